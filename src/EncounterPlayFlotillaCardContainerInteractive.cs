@@ -1,0 +1,137 @@
+using UnityEngine;
+
+public class EncounterPlayFlotillaCardContainerInteractive : EncounterPlayFlotillaCardContainer
+{
+	private EncounterPlayShipItem CurrentDraggedShipItem { get; set; }
+
+	public override void OnHide()
+	{
+		this.CurrentDraggedShipItem = null;
+		base.OnHide();
+	}
+
+	/// <summary>
+	/// Drops onto the card whose rect contains the item's center. A legal target receives a move; a
+	/// full target receives a juggernaut swap. Any failure returns false.
+	/// </summary>
+	public bool OnDropShipItem(EncounterPlayShipItemInteractive shipItem)
+	{
+		Vector2 center = shipItem.AgeTransform.Position.center;
+		for (int i = 0; i < this.shipCards.Count; i++)
+		{
+			EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive = this.shipCards[i] as EncounterPlayFlotillaCard3DInteractive;
+			Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive);
+			bool flag = encounterPlayFlotillaCard3DInteractive.CardRect.Contains(center);
+			bool flag2 = encounterPlayFlotillaCard3DInteractive.CanAddShipItem(shipItem);
+			if (flag)
+			{
+				EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive2 = shipItem.Card as EncounterPlayFlotillaCard3DInteractive;
+				Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive2);
+				if (flag2)
+				{
+					// Removing before adding keeps a ship from being in two flotillas at once.
+					if (encounterPlayFlotillaCard3DInteractive2.RemoveShipItem(shipItem, true))
+					{
+						encounterPlayFlotillaCard3DInteractive.AddShipItem(shipItem);
+						return true;
+					}
+					return false;
+				}
+				else if (shipItem.Size == Ship.ShipSizeJuggernaut)
+				{
+					EncounterShipSetup ship2;
+					// Swapping is tried only for juggernauts that cannot join directly.
+					if (EncounterFlotillaSetup.TryFindShipToSwapWith(shipItem.ShipSetup, encounterPlayFlotillaCard3DInteractive2.EncounterFlotillaSetup, encounterPlayFlotillaCard3DInteractive.EncounterFlotillaSetup, out ship2))
+					{
+						EncounterPlayShipItemInteractive encounterPlayShipItemInteractive = null;
+						for (int j = 0; j < encounterPlayFlotillaCard3DInteractive.AllShips.Length; j++)
+						{
+							EncounterPlayShipItemInteractive encounterPlayShipItemInteractive2 = encounterPlayFlotillaCard3DInteractive.AllShips[j] as EncounterPlayShipItemInteractive;
+							if (encounterPlayShipItemInteractive2 != null && encounterPlayShipItemInteractive2.ShipSetup == ship2)
+							{
+								encounterPlayShipItemInteractive = encounterPlayShipItemInteractive2;
+								break;
+							}
+						}
+						if (encounterPlayShipItemInteractive == null)
+						{
+							return false;
+						}
+						// Both removals skip the removable check, because the swap keeps each
+						// flotilla's size unchanged.
+						if (!encounterPlayFlotillaCard3DInteractive2.RemoveShipItem(shipItem, false))
+						{
+							return false;
+						}
+						if (!encounterPlayFlotillaCard3DInteractive.RemoveShipItem(encounterPlayShipItemInteractive, false))
+						{
+							// Rolls back the first removal so the dragged ship is not lost when
+							// the partner cannot be removed.
+							encounterPlayFlotillaCard3DInteractive2.AddShipItem(shipItem);
+							return false;
+						}
+						encounterPlayFlotillaCard3DInteractive.AddShipItem(shipItem);
+						encounterPlayFlotillaCard3DInteractive2.AddShipItem(encounterPlayShipItemInteractive);
+						return true;
+					}
+				}
+			}
+		}
+		return false;
+	}
+
+	protected override void BindFlotillaCard3D(EncounterPlayFlotillaCard3D flotillaCard3D, int index)
+	{
+		EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive = flotillaCard3D as EncounterPlayFlotillaCard3DInteractive;
+		if (encounterPlayFlotillaCard3DInteractive == null)
+		{
+			Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive);
+		}
+		else
+		{
+			// The setup must be assigned before the base bind refreshes the card. This expects
+			// FlotillaSetups to cover the index.
+			encounterPlayFlotillaCard3DInteractive.EncounterFlotillaSetup = this.EncounterGroup.Setup.FlotillaSetups[index];
+			base.BindFlotillaCard3D(flotillaCard3D, index);
+		}
+	}
+
+	protected override void BindFlotillaCard2D(AgeTransform tableItem, EncounterPlayShipCard3D card3D, int index)
+	{
+		EncounterPlayFlotillaCard2D component = tableItem.GetComponent<EncounterPlayFlotillaCard2D>();
+		if (component != null && card3D is EncounterPlayFlotillaCard3D)
+		{
+			EncounterPlayFlotillaCard3D encounterPlayFlotillaCard3D = card3D as EncounterPlayFlotillaCard3D;
+			component.Bind(encounterPlayFlotillaCard3D.FlotillaData, encounterPlayFlotillaCard3D, this.EncounterGroup.Leader.Empire.Color, index, this.TutorialKeyPrefix);
+			// Passes the drag state so each overlay can show the dragged ship's gauge.
+			component.CurrentDraggedShipItem = this.CurrentDraggedShipItem;
+			component.RefreshNow();
+		}
+	}
+
+	protected override bool RefreshShipCards3D()
+	{
+		bool result = base.RefreshShipCards3D();
+		if (result)
+		{
+			this.RefreshFlotillaCards2D();
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Both drag handlers refresh the 2D overlays so the dragged-ship gauges appear and disappear
+	/// with the drag.
+	/// </summary>
+	private void OnShipItemDragStarted(EncounterPlayShipItem shipItem)
+	{
+		this.CurrentDraggedShipItem = shipItem;
+		this.RefreshFlotillaCards2D();
+	}
+
+	private void OnShipItemDragCompleted()
+	{
+		this.CurrentDraggedShipItem = null;
+		this.RefreshFlotillaCards2D();
+	}
+}

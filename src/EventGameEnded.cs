@@ -1,0 +1,11 @@
+using Cyrotor.Unity.Event;
+
+/// <summary>
+/// Global event that carries no data.
+/// </summary>
+public class EventGameEnded : GameEvent
+{
+  public EventGameEnded()
+  {
+  }
+}

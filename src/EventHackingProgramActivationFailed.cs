@@ -1,0 +1,13 @@
+public class EventHackingProgramActivationFailed : EventHackingStatusChanged
+{
+	public HackingProgramDefinition ProgramDefinition { get; private set; }
+
+	/// <summary>
+	/// Start, target and GUID are left default; only the target node is set.
+	/// </summary>
+	public EventHackingProgramActivationFailed(Cyrotor.Unity.Game.Empire empire, HackingProgramDefinition definition, Cyrotor.Unity.Game.GameNode targetNode)
+		: base(empire, targetNode)
+	{
+		this.ProgramDefinition = definition;
+	}
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Carries only the empire and the population name.
+/// </summary>
+public class EventPopulationBoostEnded: EventOnPopulation
+{
+	public EventPopulationBoostEnded(Cyrotor.Unity.Game.Empire empire, Cyrotor.StaticString populationName) : base(empire, populationName)
+	{
+	}
+}

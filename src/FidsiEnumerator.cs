@@ -1,0 +1,362 @@
+using Cyrotor;
+using Cyrotor.Unity.Simulation;
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class FidsiCircularEnumerator : FidsiEnumerator
+{
+    public float StartAngle;
+
+    public float EndAngle = -180f;
+
+    public float MinSectorAngle = 30f;
+
+    public float DupletGroupDistance = 1f;
+
+    public override void Refresh(SimulationObject location, float valueMultiplier = 1f)
+    {
+        // The base pass fills in the list values and hides unused children before the chart is
+        // laid out. Only the first refresh after a load skips the value animation.
+        base.Refresh(location);
+        // The sweep is signed. The default of 0 to -180 gives a negative sweep, so arcs run
+        // clockwise from StartAngle.
+        float num = this.EndAngle - this.StartAngle;
+        float num2 = 0f;
+        // The chart covers every property in the list, including any past the displayed count.
+        float[] array = new float[this.fidsiProperties.Count];
+        float num3 = -1f;
+        float num4 = 0f;
+        for (int i = 0; i < this.fidsiProperties.Count; i++)
+        {
+            // A missing property asserts here. Its value is still read and counted toward the
+            // total.
+            Game.Assert(location.ContainsProperty(this.fidsiProperties[i].Name), string.Format("Could not retrieve property '{0}' on '{1}'", this.fidsiProperties[i], location));
+            array[i] = location.GetPropertyValue(this.fidsiProperties[i].Name);
+            num2 += array[i];
+            if (array[i] > num3)
+            {
+                num3 = array[i];
+                num4 = (float)i;
+            }
+        }
+        // Smallest value a sector may get so that it spans at least MinSectorAngle of the full
+        // sweep. With the defaults (sweep -180, minimum 30) and values summing to 60, the floor is
+        // 60 * 30 / 180 = 10.
+        float num5 = num2 * this.MinSectorAngle / Mathf.Abs(num);
+        for (int j = 0; j < this.fidsiProperties.Count; j++)
+        {
+            // Values under the floor are raised to it and the total grows with them, so later
+            // shares come from the padded total. Padding happens once, so a padded sector can
+            // still come out a little under MinSectorAngle.
+            if (array[j] < num5)
+            {
+                float num6 = num5 - array[j];
+                num2 += num6;
+                array[j] += num6;
+            }
+        }
+        float num7 = this.StartAngle;
+        for (int k = 0; k < this.fidsiProperties.Count; k++)
+        {
+            FidsiCircularDuplet component = FidsiGroup.Children[k].GetComponent<FidsiCircularDuplet>();
+            Game.AssertNotNull(component);
+            // When the total is zero or negative, every sector gets an equal share of the sweep.
+            // Otherwise the share is proportional; with a sweep of -180, a value of 10 out of 60
+            // gives -30 degrees.
+            float num8 = (num2 <= 0f) ? (num / (float)this.fidsiProperties.Count) : (array[k] / num2 * num);
+            // A negative sweep runs the arc backwards, so min and max are swapped to keep MinAngle
+            // below MaxAngle.
+            component.Arc.MinAngle = ((num8 <= 0f) ? (num7 + num8) : num7);
+            component.Arc.MaxAngle = ((num8 > 0f) ? (num7 + num8) : num7);
+            // The sector holding the largest value is drawn thicker. Ties go to the first such
+            // index, because the earlier search only replaces on a strictly greater value.
+            component.Arc.Thickness = ((k != (int)num4) ? 1.5f : 2f);
+            component.Line.Angle = (component.Arc.MaxAngle + component.Arc.MinAngle) / 2f;
+            component.Arc.Thickness = ((k != (int)num4) ? 1.5f : 2f);
+            // The angle is in degrees and gets shifted back by 90 before conversion to radians, so
+            // the label offset is measured from the vertical axis. The line's angle is the arc's
+            // midpoint.
+            double num9 = ((double)component.Line.Angle - 90.0) / 180.0 * 3.1415926535897931;
+            // The label group sits on a circle centred in the element, with DupletGroupDistance as
+            // a fraction of the width and height. At a distance of 1, a label can reach the
+            // element's edge.
+            component.DupletGroup.CenterX = (0.5f + (float)Math.Cos(num9) * this.DupletGroupDistance) * component.AgeTransform.Width;
+            component.DupletGroup.CenterY = (0.5f + (float)Math.Sin(num9) * this.DupletGroupDistance) * component.AgeTransform.Height;
+            // Sectors are laid out one after another from StartAngle, so their sum equals the full
+            // sweep.
+            num7 += num8;
+        }
+    }
+
+    protected override void RegisterSymbols()
+    {
+        base.RegisterSymbols();
+        for (int i = 0; i < this.fidsiProperties.Count; i++)
+        {
+            FidsiCircularDuplet component = FidsiGroup.Children[i].GetComponent<FidsiCircularDuplet>();
+            // The arc and line take the colour registered for the property name, which overrides
+            // the symbol tint set by the base class.
+            UnityEngine.Color color = Gui.GetColor(this.fidsiProperties[i].Name, false);
+            component.Line.TintColor = color;
+            component.Arc.TintColor = color;
+        }
+    }
+}
+
+/// <summary>
+/// Shows a fixed set of six resource values, one child per property, in slot order. Each Load
+/// method rebinds the slots and resets animation, and Refresh pushes in the current values.
+/// </summary>
+public class FidsiEnumerator : GuiBehaviour
+{
+    public AgeTransform FidsiGroup;
+
+    public Transform FidsiDupletPrefab;
+
+    public bool ColorizeValues;
+
+    private AgeTransform tooltipAnchor;
+
+    private AgeTooltipAnchorMode tooltipAnchorMode;
+
+    private bool initialized;
+
+    protected List<GuiSimulationProperty> fidsiProperties = new List<GuiSimulationProperty>();
+
+    private bool firstRefresh;
+
+    private int displayedProperties;
+
+    public List<GuiSimulationProperty> FidsiProperties
+    {
+        get
+        {
+            return this.fidsiProperties;
+        }
+    }
+
+    public int DisplayedProperties
+    {
+        get
+        {
+            return this.displayedProperties;
+        }
+    }
+
+    public void LoadPlanet(Planet planet, AgeTransform tooltipAnchor = null, AgeTooltipAnchorMode tooltipAnchorMode = AgeTooltipAnchorMode.BestMatch)
+    {
+        ColonizedPlanet colonizedPlanet = planet.ColonizedPlanet;
+        bool isOutpost = colonizedPlanet != null && colonizedPlanet.ColonizedStarSystem != null && colonizedPlanet.ColonizedStarSystem.State == StarSystemState.Outpost;
+        LoadPlanet(colonizedPlanet != null, isOutpost, tooltipAnchor, tooltipAnchorMode);
+    }
+
+    public void LoadPlanet(bool colonized, bool isOutpost, AgeTransform tooltipAnchor = null, AgeTooltipAnchorMode tooltipAnchorMode = AgeTooltipAnchorMode.BestMatch)
+    {
+        this.Init();
+        this.displayedProperties = 5;
+        if (isOutpost)
+        {
+            this.fidsiProperties[0].Bind(SimulationProperties.Planet.PlanetOutpostFood);
+            this.fidsiProperties[1].Bind(SimulationProperties.Planet.PlanetOutpostIndustry);
+            this.fidsiProperties[2].Bind(SimulationProperties.Planet.PlanetOutpostDust);
+            this.fidsiProperties[3].Bind(SimulationProperties.Planet.PlanetOutpostScience);
+            this.fidsiProperties[4].Bind(SimulationProperties.Planet.PlanetOutpostPrestige);
+        }
+        else if (colonized)
+        {
+            this.fidsiProperties[0].Bind(SimulationProperties.Planet.PlanetFood);
+            this.fidsiProperties[1].Bind(SimulationProperties.Planet.PlanetIndustry);
+            this.fidsiProperties[2].Bind(SimulationProperties.Planet.PlanetDust);
+            this.fidsiProperties[3].Bind(SimulationProperties.Planet.PlanetScience);
+            this.fidsiProperties[4].Bind(SimulationProperties.Planet.PlanetPrestige);
+        }
+        else
+        {
+            this.fidsiProperties[0].Bind(SimulationProperties.Planet.PlanetRawFood);
+            this.fidsiProperties[1].Bind(SimulationProperties.Planet.PlanetRawIndustry);
+            this.fidsiProperties[2].Bind(SimulationProperties.Planet.PlanetRawDust);
+            this.fidsiProperties[3].Bind(SimulationProperties.Planet.PlanetRawScience);
+            this.fidsiProperties[4].Bind(SimulationProperties.Planet.PlanetRawPrestige);
+        }
+        this.tooltipAnchor = tooltipAnchor;
+        this.tooltipAnchorMode = tooltipAnchorMode;
+        this.RegisterSymbols();
+        this.firstRefresh = true;
+    }
+
+    public void LoadStarSystem(AgeTransform tooltipAnchor = null, AgeTooltipAnchorMode tooltipAnchorMode = AgeTooltipAnchorMode.BestMatch)
+    {
+        this.Init();
+        this.displayedProperties = 5;
+        this.fidsiProperties[0].Bind(SimulationProperties.StarSystem.NetSystemGrowth);
+        this.fidsiProperties[1].Bind(SimulationProperties.StarSystem.NetSystemProduction);
+        this.fidsiProperties[2].Bind(SimulationProperties.StarSystem.NetSystemMoney);
+        this.fidsiProperties[3].Bind(SimulationProperties.StarSystem.NetSystemResearch);
+        this.fidsiProperties[4].Bind(SimulationProperties.StarSystem.NetSystemEmpirePoint);
+        this.tooltipAnchor = tooltipAnchor;
+        this.tooltipAnchorMode = tooltipAnchorMode;
+        this.RegisterSymbols();
+        this.firstRefresh = true;
+    }
+
+    public void LoadTerraformation(AgeTransform tooltipAnchor = null, AgeTooltipAnchorMode tooltipAnchorMode = AgeTooltipAnchorMode.BestMatch)
+    {
+        this.Init();
+        bool flag = Gui.PlayerEmpire != null && Gui.PlayerEmpire.CanUseHonor;
+        // Slot 5 is shown only for empires that cannot use honor. The other case shows five
+        // values.
+        this.displayedProperties = ((!flag) ? 6 : 5);
+        this.fidsiProperties[0].Bind(SimulationProperties.Planet.PlanetInitialFood);
+        this.fidsiProperties[1].Bind(SimulationProperties.Planet.PlanetInitialIndustry);
+        this.fidsiProperties[2].Bind(SimulationProperties.Planet.PlanetInitialDust);
+        this.fidsiProperties[3].Bind(SimulationProperties.Planet.PlanetInitialScience);
+        this.fidsiProperties[4].Bind(SimulationProperties.Planet.PlanetInitialPrestige);
+        this.fidsiProperties[5].Bind(SimulationProperties.Planet.HappinessRaw);
+        this.tooltipAnchor = tooltipAnchor;
+        this.tooltipAnchorMode = tooltipAnchorMode;
+        // The number of visible slots changes between loads, so visibility is set here as well as
+        // on refresh.
+        for (int i = 0; i < this.fidsiProperties.Count; i++)
+        {
+            this.FidsiGroup.Children[i].Visible = (i < this.displayedProperties);
+        }
+        this.RegisterSymbols();
+        this.firstRefresh = true;
+    }
+
+    public void LoadMiningProbePlanet(AgeTransform tooltipAnchor = null, AgeTooltipAnchorMode tooltipAnchorMode = AgeTooltipAnchorMode.BestMatch)
+    {
+        this.Init();
+        this.displayedProperties = 5;
+        this.fidsiProperties[0].Bind(SimulationProperties.Planet.PlanetRawFoodFromMiningProbes);
+        this.fidsiProperties[1].Bind(SimulationProperties.Planet.PlanetRawIndustryFromMiningProbes);
+        this.fidsiProperties[2].Bind(SimulationProperties.Planet.PlanetRawDustFromMiningProbes);
+        this.fidsiProperties[3].Bind(SimulationProperties.Planet.PlanetRawScienceFromMiningProbes);
+        this.fidsiProperties[4].Bind(SimulationProperties.Planet.PlanetRawPrestigeFromMiningProbes);
+        this.tooltipAnchor = tooltipAnchor;
+        this.tooltipAnchorMode = tooltipAnchorMode;
+        for (int i = 0; i < this.fidsiProperties.Count; i++)
+        {
+            this.FidsiGroup.Children[i].Visible = (i < this.displayedProperties);
+        }
+        this.RegisterSymbols();
+        this.firstRefresh = true;
+    }
+
+    public void Unload()
+    {
+        this.ReleaseTooltips();
+    }
+
+    public virtual void Refresh(SimulationObjectWrapper location, float valueMultiplier = 1f)
+    {
+        this.Refresh(location.SimulationObject, valueMultiplier);
+    }
+
+    public virtual void Refresh(SimulationObject simulationObject, float valueMultiplier = 1f)
+    {
+        // Only the first displayedProperties slots get updated. The slots after them are hidden at
+        // the end of the method.
+        for (int i = 0; i < this.displayedProperties; i++)
+        {
+            AgeTransform ageTransform = this.FidsiGroup.Children[i];
+            ageTransform.Visible = true;
+            ValueDuplet component = ageTransform.GetComponent<ValueDuplet>();
+            float num = simulationObject.GetPropertyValue(this.fidsiProperties[i].Name) * valueMultiplier;
+            GuiValueField component2 = component.Value.GetComponent<GuiValueField>();
+            if (component2 != null)
+            {
+                // On the first refresh after a load, the value field jumps straight to the value.
+                // After that it animates toward it.
+                component2.SetStaticMode(this.firstRefresh);
+                component2.TargetValue = num;
+            }
+            else
+            {
+                // Values under 10 get one decimal place and larger values get none.
+                component.Value.Text = Gui.FormatAmount(num, true, Gui.Rounding.None, false, (num >= 10f) ? 0 : 1);
+            }
+            AgeTooltip componentInChildren = component.GetComponentInChildren<AgeTooltip>();
+            if (componentInChildren != null)
+            {
+                componentInChildren.Class = this.fidsiProperties[i].TooltipClass;
+                componentInChildren.Anchor = this.tooltipAnchor;
+                componentInChildren.AnchorMode = this.tooltipAnchorMode;
+                componentInChildren.Context = simulationObject;
+                componentInChildren.Target = this.fidsiProperties[i];
+            }
+            // The highlight target is set only once per load, because the bound names do not
+            // change until the next load.
+            if (this.firstRefresh)
+            {
+                GuiHighlightBaseTarget highlight = component.Highlight;
+                if (highlight != null)
+                {
+                    highlight.Specify(this.fidsiProperties[i].Name);
+                }
+            }
+            if (component.AgeTransform.IsTable)
+            {
+                component.AgeTransform.ArrangeChildren(false);
+            }
+        }
+        for (int j = this.displayedProperties; j < this.fidsiProperties.Count; j++)
+        {
+            this.FidsiGroup.Children[j].Visible = false;
+        }
+        this.firstRefresh = false;
+    }
+
+    public void ReleaseTooltips()
+    {
+        ValueDuplet[] componentsInChildren = this.FidsiGroup.GetComponentsInChildren<ValueDuplet>();
+        for (int i = 0; i < componentsInChildren.Length; i++)
+        {
+            AgeTooltip componentInChildren = componentsInChildren[i].GetComponentInChildren<AgeTooltip>();
+            componentInChildren.ReleaseData();
+        }
+    }
+
+    protected virtual void RegisterSymbols()
+    {
+        for (int i = 0; i < this.displayedProperties; i++)
+        {
+            ValueDuplet component = this.FidsiGroup.Children[i].GetComponent<ValueDuplet>();
+            Cyrotor.Unity.Gui.ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(this.fidsiProperties[i].Name);
+            component.Symbol.TintColor = extendedGuiElement.Color;
+            component.Symbol.Image = Gui.GetTexture(extendedGuiElement, Gui.ImageSize.Small, null);
+            if (this.ColorizeValues)
+            {
+                component.Value.TintColor = component.Symbol.TintColor;
+            }
+        }
+        this.FidsiGroup.ArrangeChildren(false);
+    }
+
+    /// <summary>
+    /// Runs once the group has children. If ReserveChildren produces none, this will run again on
+    /// the next load.
+    /// </summary>
+    private void Init()
+    {
+        if (!this.initialized)
+        {
+            // Six children match the six properties created below. Every load indexes them by
+            // slot.
+            this.FidsiGroup.ReserveChildren(6, this.FidsiDupletPrefab, "FidsiDupletItem");
+            this.fidsiProperties.Clear();
+            // These names are placeholders until one of the Load methods rebinds the slots.
+            this.fidsiProperties.Add(new GuiSimulationProperty(SimulationProperties.StarSystem.NetSystemGrowth));
+            this.fidsiProperties.Add(new GuiSimulationProperty(SimulationProperties.StarSystem.NetSystemProduction));
+            this.fidsiProperties.Add(new GuiSimulationProperty(SimulationProperties.StarSystem.NetSystemMoney));
+            this.fidsiProperties.Add(new GuiSimulationProperty(SimulationProperties.StarSystem.NetSystemResearch));
+            this.fidsiProperties.Add(new GuiSimulationProperty(SimulationProperties.StarSystem.NetSystemEmpirePoint));
+            this.fidsiProperties.Add(new GuiSimulationProperty(SimulationProperties.StarSystem.Happiness));
+            if (this.FidsiGroup.Children != null && this.FidsiGroup.Children.Count > 0)
+            {
+                this.initialized = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,375 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Demand;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Session;
+using Cyrotor.Utilities.Diff;
+using ICSharpCode.SharpZipLib.GZip;
+
+public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, System.Collections.IEnumerable, IGameInterface, IDisposable
+{
+	protected override void ProcessMessage(ref Cyrotor.Unity.Messaging.IMessage message, ref SteamID steamIDRemote)
+	{
+		if (message == null)
+		{
+			LogError("GameServer.ProcessMessage(): message is null. Trying to ignore it.", new object[0]);
+			return;
+		}
+		switch (message.ID)
+		{
+		case 2001:
+		{
+			Log("Initiate connection to server with steamIDRemote: 0x{0:x}, steamIDUser: 0x{1:x}.", new object[]
+			{
+				(ulong)steamIDRemote,
+				(ulong)SteamIDUser
+			});
+			GameClientConnection gameClientConnection;
+			if (!GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection))
+			{
+				gameClientConnection = new GameClientConnection
+				{
+					GameClientConnectionFlags = GameClientConnectionFlags.Zero,
+					GameClientConnectionState = GameClientConnectionState.ConnectedToServer,
+					GameClientState = string.Empty,
+					SteamIDRemote = steamIDRemote
+				};
+				GameClientConnections.Add((ulong)steamIDRemote, gameClientConnection);
+				if (steamIDRemote == SteamIDUser)
+				{
+					GameClient gameClient = this.Session.GameClient as GameClient;
+					if (gameClient == null)
+					{
+						LogError("The game client is null.", new object[0]);
+						break;
+					}
+					MessageBox.Connect(steamIDRemote, gameClient.MessageBox.MessagePipe);
+					gameClientConnection.GameClientConnectionState = GameClientConnectionState.AuthenticatedToServer;
+				}
+			}
+			else
+			{
+				gameClientConnection.GameClientConnectionFlags = GameClientConnectionFlags.Zero;
+				gameClientConnection.GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
+				gameClientConnection.GameClientState = string.Empty;
+				gameClientConnection.LastAcknowledgedOrderSerial = 0uL;
+			}
+			if (this.GameInProgress)
+			{
+				Log("Client 0x{0:x} is flagged as PendingConnection.", new object[]
+				{
+					steamIDRemote.AccountID
+				});
+				gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.PendingConnection;
+				this.Session.SetLobbyData(LobbyData.PlayerInTransition, true);
+				string text = string.Empty;
+				if (SteamAPI.IsSteamRunning)
+				{
+					text = LobbySlot.FindUsername(this.Session, steamIDRemote);
+				}
+				string text2 = Gui.Localize("%PlayerIsJoiningChatMessage", text);
+				this.chatClientService.Target.PostMessage(new ChatMessage(text2, ChatMessageOption.TypeSystem));
+			}
+			Cyrotor.Unity.Messaging.Message message2 = new GameServerInitiateConnectionResponseMessage(this.GameInProgress);
+			MessageBox.SendMessage(ref message2, new SteamID[]
+			{
+				steamIDRemote
+			});
+			foreach (GameClientConnection current in GameClientConnections.Values)
+			{
+				Cyrotor.Unity.Messaging.Message message3 = new GameServerPlayerUpdateMessage(current.SteamIDRemote, current.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Add);
+				this.SendMessageToClients(ref message3);
+			}
+			break;
+		}
+		case 2010:
+		{
+			GameClientAuthTicketMessage gameClientAuthTicketMessage = message as GameClientAuthTicketMessage;
+			Assert(gameClientAuthTicketMessage != null, "Invalid message type. Expected GameClientAuthTicketMessage.", new object[0]);
+			Log("[Auth] Received auth ticket from 0x{0:x}, with length: {1}.", new object[]
+			{
+				(ulong)steamIDRemote,
+				gameClientAuthTicketMessage.Length
+			});
+			SteamGameServer steamGameServer = SteamAPI.SteamGameServer;
+			byte[] ticket = gameClientAuthTicketMessage.Ticket;
+			EBeginAuthSessionResult eBeginAuthSessionResult = steamGameServer.BeginAuthSession(ref ticket, gameClientAuthTicketMessage.Length, (ulong)steamIDRemote);
+			switch (eBeginAuthSessionResult)
+			{
+			case EBeginAuthSessionResult.k_EBeginAuthSessionResultOK:
+				Log("[Auth] BeginAuthSession succeeded for member 0x{0:x}.", new object[]
+				{
+					(ulong)steamIDRemote
+				});
+				break;
+			case EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidTicket:
+			case EBeginAuthSessionResult.k_EBeginAuthSessionResultDuplicateRequest:
+			case EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidVersion:
+			case EBeginAuthSessionResult.k_EBeginAuthSessionResultGameMismatch:
+			case EBeginAuthSessionResult.k_EBeginAuthSessionResultExpiredTicket:
+				LogError("[Auth]  BeginAuthSession failed with error: 0x{0:x4}, for member 0x{1:x}.", new object[]
+				{
+					(int)eBeginAuthSessionResult,
+					(ulong)steamIDRemote
+				});
+				break;
+			default:
+				throw new ArgumentOutOfRangeException(eBeginAuthSessionResult.ToString());
+			}
+			break;
+		}
+		case 2101:
+			this.PendingOrders.Enqueue(message as GameClientPostOrderMessage);
+			break;
+		case 2102:
+			if (steamIDRemote == this.SteamIDUser)
+			{
+				this.OnTicketRaised(this.PendingOrder.TicketNumber, PostOrderResponse.Processed, this.PendingOrder);
+				this.PendingOrder = null;
+			}
+			GameClientConnection gameClientConnection2;
+			if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection2))
+			{
+				GameClientPostOrderResponseMessage gameClientPostOrderResponseMessage = message as GameClientPostOrderResponseMessage;
+				gameClientConnection2.LastAcknowledgedOrderSerial = gameClientPostOrderResponseMessage.OrderSerial;
+			}
+			break;
+		case 2301:
+		{
+			Log("Download game request received from 0x{0:x}.", new object[]
+			{
+				(ulong)steamIDRemote
+			});
+			GameClientDownloadGameMessage gameClientDownloadGameMessage = message as GameClientDownloadGameMessage;
+			if (gameClientDownloadGameMessage == null)
+			{
+				break;
+			}
+			switch (gameClientDownloadGameMessage.RequestedSaveType)
+			{
+			case GameClientDownloadGameMessage.SaveType.InitialGameState:
+			{
+				GameClientConnection gameClientConnection3;
+				if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection3))
+				{
+					gameClientConnection3.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
+					gameClientConnection3.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
+					Cyrotor.Unity.Messaging.Message message4 = new GameServerDownloadGameResponseMessage();
+					MessageBox.SendMessage(ref message4, new SteamID[]
+					{
+						steamIDRemote
+					});
+					Log("Download game request received from 0x{0:x}, and acknowledged.", new object[]
+					{
+						(ulong)steamIDRemote
+					});
+				}
+				break;
+			}
+			case GameClientDownloadGameMessage.SaveType.LastAutoSave:
+				break;
+			case GameClientDownloadGameMessage.SaveType.OnUserRequest:
+				this.saveGameCoroutineQueue.Enqueue(Coroutine.StartCoroutine(this.SaveGameOnUserDemandAsync(gameClientDownloadGameMessage.Title, steamIDRemote), null));
+				break;
+			case GameClientDownloadGameMessage.SaveType.Victory:
+				break;
+			default:
+				throw new ArgumentOutOfRangeException("SaveType");
+			}
+			break;
+		}
+		case 2901:
+			this.ProcessClientDiagnosticsInfoMessage(message as GameClientDiagnosticsInfoMessage, steamIDRemote);
+			break;
+		case 2902:
+		{
+			GameClientDownloadDumpResponseMessage gameClientDownloadDumpResponseMessage = message as GameClientDownloadDumpResponseMessage;
+			if (gameClientDownloadDumpResponseMessage != null)
+			{
+				Network.Log("Dump download response received: '{0}'.", new object[]
+				{
+					gameClientDownloadDumpResponseMessage.Filename
+				});
+				this.SaveUserDump(gameClientDownloadDumpResponseMessage.Filename, gameClientDownloadDumpResponseMessage.UncompressedLength, gameClientDownloadDumpResponseMessage.Buffer);
+			}
+			break;
+		}
+		case 2903:
+		{
+			GameClientDownloadDumpFailureMessage gameClientDownloadDumpFailureMessage = message as GameClientDownloadDumpFailureMessage;
+			if (gameClientDownloadDumpFailureMessage != null)
+			{
+				Network.Log("Dump download failure received: '{0}'.", new object[]
+				{
+					gameClientDownloadDumpFailureMessage.ID
+				});
+				this.dumpFilesToGather--;
+				this.OnUserDumpSaved(null);
+			}
+			break;
+		}
+		case 2103:
+		{
+			GameClientConnection gameClientConnection4;
+			if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection4))
+			{
+				string assemblyQualifiedName = ((GameClientStateMessage)message).AssemblyQualifiedName;
+				Assert(!string.IsNullOrEmpty(assemblyQualifiedName));
+				gameClientConnection4.GameClientState = assemblyQualifiedName;
+				Cyrotor.Unity.Messaging.Message message5 = new GameServerPlayerUpdateMessage(steamIDRemote, assemblyQualifiedName, GameServerPlayerUpdateMessage.PlayerAction.Add);
+				this.SendMessageToClients(ref message5);
+				if (this.OnGameClientStateChange != null)
+				{
+					this.OnGameClientStateChange(this, new ServerGameClientStateChangeEventArgs(gameClientConnection4));
+				}
+			}
+			break;
+		}
+		case 2002:
+			Log("User '{0}' has left the game.", new object[]
+			{
+				steamIDRemote.ToString()
+			});
+			this.RemoveUserFromServer(steamIDRemote, GameDisconnectionReason.ClientLeft);
+			break;
+		}
+	}
+
+	protected override void ProcessOrders()
+	{
+		if (this.DebugHaltOrderProcessing)
+		{
+			if (!this.DebugProcessSingleOrder)
+			{
+				return;
+			}
+			this.DebugProcessSingleOrder = false;
+		}
+		OrderPolicy orderPolicy = OrderPolicy.Unset;
+		if (this.PendingOrder == null)
+		{
+			while (this.PendingOrders.Count > 0)
+			{
+				GameClientPostOrderMessage gameClientPostOrderMessage = this.PendingOrders.Dequeue();
+				Cyrotor.Unity.Game.Orders.Order order = gameClientPostOrderMessage.Order;
+				if (order != null)
+				{
+					PostOrderResponse postOrderResponse = default(PostOrderResponse);
+					GameServerState gameServerState = FiniteStateMachine.CurrentState as GameServerState;
+					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, (StaticString)gameServerState.GetType().ToString(), OrderPolicyChainType.Order, ref orderPolicy))
+					{
+						OrderPolicy orderPolicy2 = orderPolicy;
+						if (orderPolicy2 != OrderPolicy.Continue)
+						{
+							if (orderPolicy2 != OrderPolicy.Drop)
+							{
+								if (orderPolicy2 != OrderPolicy.Log)
+								{
+									if (orderPolicy2 != OrderPolicy.Reject)
+									{
+										if (orderPolicy2 == OrderPolicy.Unset)
+										{
+											Diagnostics.LogError("OrderPolicy.Unset for order '{0}' @ '{1}'.", new object[]
+											{
+												gameClientPostOrderMessage.Order.GetType(),
+												gameServerState.GetType().ToString()
+											});
+										}
+										else if (orderPolicy2 == OrderPolicy.Queue)
+										{
+											throw new NotImplementedException("OrderPolicy.Queue");
+										}
+										else
+										{
+											throw new ArgumentOutOfRangeException();
+										}
+									}
+									else
+									{
+										Diagnostics.LogWarning("OrderPolicy.Reject for order '{0}' @ '{1}'.", new object[]
+										{
+											order.GetType(),
+											gameServerState.GetType().ToString()
+										});
+										postOrderResponse = PostOrderResponse.Rejected;
+									}
+								}
+								else
+								{
+									Diagnostics.Log("[OrderPolicy.Log] Process '{0}' @ '{1}'.", new object[]
+									{
+										gameClientPostOrderMessage.Order.GetType(),
+										gameServerState.GetType().ToString()
+									});
+								}
+							}
+							else
+							{
+								Diagnostics.LogWarning("OrderPolicy.Drop for order '{0}' @ '{1}'.", new object[]
+								{
+									order.GetType(),
+									gameServerState.GetType().ToString()
+								});
+								postOrderResponse = PostOrderResponse.Rejected;
+							}
+						}
+					}
+					bool flag = true;
+					if (flag && postOrderResponse != PostOrderResponse.Rejected)
+					{
+						bool flag2 = true;
+						if (order is Order)
+						{
+							Empire empire = this.Game.Empires[((Order)order).EmpireIndex];
+							try
+							{
+								flag2 = empire.PreprocessOrder(order);
+							}
+							catch (Exception ex)
+							{
+								Diagnostics.LogException(Diagnostics.Flags.Game, ex);
+								flag2 = false;
+							}
+						}
+						else
+						{
+							OrderProcessorInfo orderProcessorInfo;
+							if (this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
+							{
+								flag2 = orderProcessorInfo.Preprocess(order);
+							}
+						}
+						if (flag2)
+						{
+							this.PendingOrder = order;
+							this.PendingOrder.Serial = this.nextPendingOrderSerial++;
+							Cyrotor.Unity.Messaging.Message message = new GameServerPostOrderMessage(this.PendingOrder);
+							this.SendMessageToClients(ref message, true);
+							break;
+						}
+						else
+						{
+							postOrderResponse = PostOrderResponse.PreprocessError;
+						}
+					}
+					else
+					{
+						postOrderResponse = PostOrderResponse.Rejected;
+					}
+					if (order.TicketNumber != 0uL)
+					{
+						Cyrotor.Unity.Messaging.Message message2 = new GameServerPostOrderResponseMessage(order, postOrderResponse);
+						this.SendMessageToClients(ref message2, true);
+						this.OnTicketRaised(order.TicketNumber, postOrderResponse, order);
+					}
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,51 @@
+using System.IO;
+using Cyrotor;
+using Cyrotor.Serialization;
+/// <summary>
+/// A strategy and the flags recorded against it. Any flag at all makes the strategy unavailable.
+/// </summary>
+public class GroundBattleSpawnReportAvailableStrategy : ISerializable
+{
+	public StaticString Name;
+	public StaticString[] FailureFlags;
+	public GroundBattleSpawnReportAvailableStrategy()
+	{
+	}
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.Name = serializer.SerializeElement<StaticString>("Name", this.Name);
+		this.FailureFlags = serializer.SerializeElement<StaticString>("FailureFlags", this.FailureFlags);
+	}
+	public bool IsEnabled
+	{
+		get
+		{
+			// A null array and an empty array both mean the strategy is enabled.
+			return this.FailureFlags == null || this.FailureFlags.Length == 0;
+		}
+	}
+	public void Pack(BinaryWriter writer)
+	{
+		writer.Write(this.Name);
+		// Pack assumes FailureFlags is non-null and throws otherwise, even though IsEnabled
+		// accepts null. After Unpack the array is always non-null, possibly empty.
+		writer.Write(this.FailureFlags.Length);
+		for (int i = 0; i < this.FailureFlags.Length; i++)
+		{
+			writer.Write(this.FailureFlags[i]);
+		}
+	}
+	public void Unpack(BinaryReader reader)
+	{
+		this.Name = reader.ReadString();
+		int num = reader.ReadInt32();
+		this.FailureFlags = new StaticString[num];
+		for (int i = 0; i < num; i++)
+		{
+			this.FailureFlags[i] = reader.ReadString();
+		}
+	}
+}

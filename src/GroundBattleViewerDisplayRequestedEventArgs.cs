@@ -1,0 +1,7 @@
+using System;
+public class GroundBattleViewerDisplayRequestedEventArgs : EventArgs
+{
+	public GroundBattleViewerDisplayRequestedEventArgs()
+	{
+	}
+}

@@ -1,0 +1,165 @@
+using System;
+using UnityEngine;
+
+public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
+{
+	public GuiSystemGrowth(ColonizedStarSystem colonizedStarSystem) : base(colonizedStarSystem.Name)
+	{
+		this.ColonizedStarSystem = colonizedStarSystem;
+	}
+
+	public ColonizedStarSystem ColonizedStarSystem { get; private set; }
+
+	public override string Title
+	{
+		get
+		{
+			return "%PanelFeatureSystemGrowthTitle";
+		}
+	}
+
+	public override string TooltipClass
+	{
+		get
+		{
+			return "SystemGrowth";
+		}
+	}
+
+	public float RelativeSystemGrowthStock
+	{
+		get
+		{
+			// Ghost systems show no growth stock.
+			if (this.ColonizedStarSystem.State == StarSystemState.Ghost)
+			{
+				return 0f;
+			}
+			// With no population type growing, the bar shows the production stock instead of
+			// growth.
+			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount <= 0)
+			{
+				return this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
+			}
+			float num;
+			float num2;
+			// Growth is shown relative to the lower limit, so stock 30 with limits 20 and 50 shows
+			// 10 of 30.
+			this.ColonizedStarSystem.GetGrowthLimits(out num, out num2);
+			return this.ColonizedStarSystem.SystemGrowthStock - num;
+		}
+	}
+
+	public float RelativeSystemGrowthMax
+	{
+		get
+		{
+			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount <= 0)
+			{
+				return this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+			}
+			float num;
+			float num2;
+			this.ColonizedStarSystem.GetGrowthLimits(out num, out num2);
+			return num2 - num;
+		}
+	}
+
+	public float NetSystemGrowth
+	{
+		get
+		{
+			if (this.ColonizedStarSystem.State == StarSystemState.Ghost)
+			{
+				return 0f;
+			}
+			float num;
+			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount > 0)
+			{
+				num = this.ColonizedStarSystem.NetSystemGrowth;
+			}
+			else
+			{
+				num = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+			}
+			// A full system that cannot create population on ghosts never shows positive growth;
+			// negative values still pass through.
+			if (this.ColonizedStarSystem.PopulationCount >= this.ColonizedStarSystem.MaximumPopulationCount && !this.ColonizedStarSystem.CanCreatePopulationOnGhosts())
+			{
+				num = Math.Min(num, 0f);
+			}
+			return num;
+		}
+	}
+
+	public int PopulationCount
+	{
+		get
+		{
+			return this.ColonizedStarSystem.PopulationCount;
+		}
+	}
+
+	public int TurnsBeforeChange
+	{
+		get
+		{
+			if (this.ColonizedStarSystem.State == StarSystemState.Ghost)
+			{
+				DepartmentOfTheInterior agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+				Gui.AssertNotNull(agency);
+				return agency.GetTurnsBeforeGhostPopulationChange(this.ColonizedStarSystem);
+			}
+			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount > 0)
+			{
+				return this.ColonizedStarSystem.GetTurnsBeforePopulationChange(false);
+			}
+			float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
+			float propertyValue2 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+			float propertyValue3 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+			// int.MaxValue means no change is coming when net production is exactly zero.
+			int result = int.MaxValue;
+			if (propertyValue3 > 0f)
+			{
+				// Turns to fill the stock are rounded up with a floor of one: stock 10 of max 40
+				// at net 7 gives ceil(30/7) = 5.
+				result = (int)Math.Max(1.0, Math.Ceiling((double)((propertyValue2 - propertyValue) / propertyValue3)));
+			}
+			else if (propertyValue3 < 0f)
+			{
+				// Turns to drain the stock: stock 10 at net -4 gives ceil(2.5) = 3.
+				result = (int)Math.Max(1.0, Math.Ceiling((double)(propertyValue / -propertyValue3)));
+			}
+			return result;
+		}
+	}
+
+	public Population NextChangingPopulation
+	{
+		get
+		{
+			PopulationChange nextChange = this.NextChange;
+			// Only Gain and Loss map to a population; any other change yields null.
+			if (nextChange != PopulationChange.Gain)
+			{
+				if (nextChange != PopulationChange.Loss)
+				{
+					return null;
+				}
+				return this.ColonizedStarSystem.GetPopulationToRemoveFirst();
+			}
+			else
+			{
+				return this.ColonizedStarSystem.GetPopulationToAddFirst();
+			}
+		}
+	}
+
+	public PopulationChange NextChange
+	{
+		get
+		{
+			return this.ColonizedStarSystem.GetNextPopulationChange();
+		}
+	}
+}

@@ -1,0 +1,65 @@
+#define ENABLE_DIAGNOSTICS
+
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+
+public class HackingOperationValidationComponent : ContextualPromptComponent
+{
+	public AgePrimitiveLabel DurationLabel;
+
+	/// <summary>
+	/// Shows the label before checking the cursor; if the cursor is not a hacking cursor with a
+	/// start node, Unbind hides it again.
+	/// </summary>
+	public override void Bind(ContextualPromptWindow promptWindow, GameEntityGUID nodeGUID)
+	{
+		base.Bind(promptWindow, nodeGUID);
+		AgeTransform.Visible = true;
+		IHackingService service = Services.GetService<IHackingService>();
+		Gui.AssertNotNull(service);
+		HackingOperationCursor hackingOperationCursor = Gui.GetCursor() as HackingOperationCursor;
+		if (hackingOperationCursor == null || hackingOperationCursor.OperationStart == null)
+		{
+			Unbind();
+			return;
+		}
+		IPositioningService service2 = Services.GetService<IPositioningService>();
+		Gui.AssertNotNull(service2);
+		bool flag = false;
+		// Stops at the first node on the path that holds one of the player's own backdoors; only
+		// that one fact is needed for the warning.
+		for (int i = 0; i < hackingOperationCursor.OperationPathToCursor.Length; i++)
+		{
+			NodePosition nodePosition = hackingOperationCursor.OperationPathToCursor[i];
+			GameNode gameNode = service2.GetGameNode(nodePosition);
+			foreach (HackingOperationBackdoor backdoor in gameNode.HackingOperationBackdoors)
+			{
+				if (backdoor.Empire == Gui.PlayerEmpire)
+				{
+					flag = true;
+					break;
+				}
+			}
+			if (flag)
+			{
+				break;
+			}
+		}
+		// The duration is estimated over the whole path to the cursor, whether or not a player
+		// backdoor was found on it.
+		int num = service.EstimateHackingOperationDuration(hackingOperationCursor.OperationStart, hackingOperationCursor.OperationPathToCursor);
+		string text = Gui.Localize("%HackingOperationEstimatedTimeTitle", (object)Gui.HighlightText(num.ToString()));
+		if (flag)
+		{
+			text = text + "\n" + Gui.Localize("%HackingOperationValidateTargetBackdoorWarning");
+		}
+		DurationLabel.Text = text;
+	}
+
+	public override void Unbind()
+	{
+		AgeTransform.Visible = false;
+		base.Unbind();
+	}
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Gives the battle play cards that are unlocked, as an array.
+/// </summary>
+public interface IGuiPlayArrayProvider
+{
+	GuiBattlePlayCard[] UnlockedPlays
+	{
+		get;
+	}
+}

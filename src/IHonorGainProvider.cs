@@ -1,0 +1,7 @@
+/// <summary>
+/// Honor gain is computed for the given empire.
+/// </summary>
+public interface IHonorGainProvider
+{
+	float ComputeHonorGain(Empire empire);
+}

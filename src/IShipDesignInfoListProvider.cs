@@ -1,0 +1,4 @@
+public interface IShipDesignInfoListProvider
+{
+	ShipDesignDefinition[] ShipDesignDefinitions { get; }
+}

@@ -1,0 +1,4 @@
+public interface IShipDesignProvider
+{
+	ShipDesign ShipDesign { get; }
+}

@@ -1,0 +1,6 @@
+public interface IShipResourceTransferInfoProvider
+{
+	float MaximumLifeforceTransferPerTurn { get; }
+
+	float LifeforceTransferPerTurn { get; }
+}

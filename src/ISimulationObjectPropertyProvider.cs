@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface ISimulationObjectPropertyProvider : ISimulationObjectProvider
+{
+	StaticString PropertyName { get; }
+}

@@ -1,0 +1,6 @@
+public interface ISkillLevelProvider
+{
+	int Level { get; }
+
+	bool HasPendingLevels { get; }
+}

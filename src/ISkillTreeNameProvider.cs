@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface ISkillTreeNameProvider
+{
+	StaticString SkillTreeName { get; }
+}

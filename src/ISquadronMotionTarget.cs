@@ -1,0 +1,6 @@
+public interface ISquadronMotionTarget : IEncounterEntityWithPositionAtTime
+{
+	EncounterEntityMotionFollower MotionFollower { get; }
+
+	SquadronMetaFormation OwnedMetaFormation { get; set; }
+}

@@ -1,0 +1,4 @@
+public interface IStarSystemGalaxyViewLevel
+{
+	GalaxyStarSystem StarSystem { get; }
+}

@@ -1,0 +1,4 @@
+public interface IStatusProvider
+{
+	string Status { get; }
+}

@@ -1,0 +1,4 @@
+public interface ISupervisorGainProvider
+{
+	SupervisorGain[] SupervisorGains { get; }
+}

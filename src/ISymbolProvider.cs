@@ -1,0 +1,4 @@
+public interface ISymbolProvider
+{
+	string SymbolString { get; }
+}

@@ -1,0 +1,4 @@
+public interface ITargetedPopulationEventProvider : IPopulationEventProvider, IPopulationEventDefinitionProvider
+{
+	Population Population { get; }
+}

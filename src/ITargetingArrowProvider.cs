@@ -1,0 +1,6 @@
+public interface ITargetingArrowProvider
+{
+	bool CanUseTargetArrow { get; }
+
+	void SetTargetingArrow(float angle);
+}

@@ -1,0 +1,6 @@
+public interface ITechnologyQuadrantClient
+{
+	AgeTransform HighlightFrameOverride { get; }
+
+	void OnSectorClick(TechnologyQuadrantItem item);
+}

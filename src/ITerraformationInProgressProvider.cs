@@ -1,0 +1,6 @@
+public interface ITerraformationInProgressProvider
+{
+	TerraformPlanetEmpireLocalAction TerraformationInProgress { get; }
+
+	string Title { get; }
+}

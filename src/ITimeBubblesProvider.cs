@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface ITimeBubblesProvider
+{
+	IEnumerable<GuiTimeBubble> GetTimeBubbles();
+}

@@ -1,0 +1,6 @@
+public interface ITitleProvider
+{
+	string Title { get; }
+
+	string GetFullTitle(AgePrimitiveLabel label, bool wordWrap = false);
+}

@@ -1,0 +1,6 @@
+public interface ITradableItem
+{
+	IGuiTradable GuiTradable { get; }
+
+	AgeControlToggle Toggle { get; }
+}

@@ -1,0 +1,4 @@
+public interface IVisibleCuriosityCountProvider
+{
+	int SearchableCuriosityCount { get; }
+}

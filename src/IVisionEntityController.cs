@@ -1,0 +1,6 @@
+public interface IVisionEntityController
+{
+	float VisionRange { get; set; }
+
+	float FogOfWarRadius { get; set; }
+}

@@ -1,0 +1,4 @@
+public interface IWarExhaustCompensationProvider : IGameEntity
+{
+	float ComputeWarExhaustCompensation(Empire compensatedEmpire);
+}

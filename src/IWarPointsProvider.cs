@@ -1,0 +1,4 @@
+public interface IWarPointsProvider
+{
+	bool TryApplyWarPointsGain();
+}

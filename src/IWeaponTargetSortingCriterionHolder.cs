@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface IWeaponTargetSortingCriterionHolder
+{
+	float GetTargetSortingCriterionModifierValue(StaticString criterionName, StaticString scoreModifierName);
+}

@@ -1,0 +1,4 @@
+public interface IWonderProvider
+{
+	GuiConstructibleElement Wonder { get; }
+}

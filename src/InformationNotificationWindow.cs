@@ -1,0 +1,6 @@
+/// <summary>
+/// Takes all its behaviour from SimpleDescriptionNotificationWindow.
+/// </summary>
+public class InformationNotificationWindow : SimpleDescriptionNotificationWindow
+	{
+	}

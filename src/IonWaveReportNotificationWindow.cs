@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
+/// <summary>
+/// Lists ships hit by an ion wave, either all hits this empire caused at a node or the hits it
+/// took.
+/// </summary>
+public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
+{
+	public AgePrimitiveLabel ShipsLabel;
+
+	public Transform ShipLineItemPrefab;
+
+	public AgeTransform ShipLinesTable;
+
+	private bool isVictim;
+
+	private List<IonWaveReport> ionWaveReports = new List<IonWaveReport>();
+
+	protected override void OnEndHide()
+	{
+		base.OnEndHide();
+		DestroyedShipInfoItem[] componentsInChildren = this.ShipLinesTable.GetComponentsInChildren<DestroyedShipInfoItem>();
+		for (int i = 0; i < componentsInChildren.Length; i++)
+		{
+			componentsInChildren[i].AgeTransform.AgeTooltip.ReleaseData();
+		}
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		NotificationIonWaveReport notificationIonWaveReport = this.GuiNotification as NotificationIonWaveReport;
+		base.Gui.AssertNotNull(notificationIonWaveReport);
+		this.ionWaveReports.Clear();
+		string text = string.Empty;
+		int num = 0;
+		// As instigator, every ion wave report at the same node is gathered and its damaged ships
+		// summed, e.g. 2 reports of 3 and 1 ships give 4.
+		if (notificationIonWaveReport.MyEmpireIndex == notificationIonWaveReport.InstigatorEmpireIndex)
+		{
+			text = "%NotificationIonWaveReportAllShipsDescription";
+			this.isVictim = false;
+			Empire empire = base.Gui.GuiWrapperProviderService.GetGuiEmpire(notificationIonWaveReport.InstigatorEmpireIndex).Empire;
+			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
+			foreach (DamageReport damageReport in agency.GetDamageReports())
+			{
+				IonWaveReport ionWaveReport = damageReport as IonWaveReport;
+				if (ionWaveReport != null)
+				{
+					if (ionWaveReport.GameNode.GUID == notificationIonWaveReport.GameNode.GUID)
+					{
+						num += ionWaveReport.DamagedShips.Count;
+						this.ionWaveReports.Add(ionWaveReport);
+					}
+				}
+			}
+		}
+		else
+		{
+			// As victim, only this notification's own report is shown.
+			IonWaveReport item = this.Report as IonWaveReport;
+			text = "%NotificationIonWaveReportShipsDescription";
+			this.isVictim = true;
+			num = item.DamagedShips.Count;
+			this.ionWaveReports.Add(item);
+		}
+		this.ShipLinesTable.ReserveChildren(this.ionWaveReports.Count, this.ShipLineItemPrefab, "Item");
+		this.ShipLinesTable.RefreshChildrenIList<IonWaveReport>(this.ionWaveReports, new AgeTransform.RefreshTableItem<IonWaveReport>(this.RefreshShipLineItem));
+		this.ShipLinesTable.ArrangeChildren(false);
+		this.ShipsLabel.Text = base.Gui.Localize(text, new object[]
+		{
+			num,
+			base.Gui.Localize((num != 1) ? "%ClassShipMultipleTitle" : "%ClassShipTitle")
+		});
+	}
+
+	private void RefreshShipLineItem(AgeTransform tableItem, IonWaveReport ionWaveReport, int index)
+	{
+		DamagedShipLineItem component = tableItem.GetComponent<DamagedShipLineItem>();
+		if (component != null)
+		{
+			// The last argument is true when this empire caused the damage.
+			component.Refresh(ionWaveReport.DamagedShips, ionWaveReport.EmpireIndex, !this.isVictim);
+		}
+	}
+}

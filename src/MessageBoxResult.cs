@@ -1,0 +1,7 @@
+public enum MessageBoxResult
+{
+	None,
+	Ok,
+	Cancel,
+	Alternative
+}

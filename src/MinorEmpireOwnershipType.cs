@@ -1,0 +1,8 @@
+public enum MinorEmpireOwnershipType
+{
+	Self,
+	Suzerainty,
+	Slavery,
+	Integration,
+	Dead
+}

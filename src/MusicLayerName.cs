@@ -1,0 +1,10 @@
+public enum MusicLayerName
+{
+	Outgame,
+	Ambiance,
+	Special,
+	Jingle,
+	GroundBattle,
+	Battle,
+	Election
+}

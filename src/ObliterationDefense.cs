@@ -1,0 +1,6 @@
+public enum ObliterationDefense
+{
+	None,
+	Shield,
+	SuperShield
+}

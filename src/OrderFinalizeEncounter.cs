@@ -1,0 +1,35 @@
+using System.IO;
+
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Carries only the encounter GUID, packed after the base order fields.
+/// </summary>
+public class OrderFinalizeEncounter : Order
+{
+	public static StaticString AuthenticationPath = "GameServer/OrderFinalizeEncounter";
+
+	public override StaticString Path { get { return OrderFinalizeEncounter.AuthenticationPath; } }
+
+	[Order.Flow(Order.Control.NoLog | Order.Control.Game)]
+	public GameEntityGUID EncounterGUID { get; set; }
+
+	public OrderFinalizeEncounter(GameEntityGUID encounterGUID)
+	{
+		this.EncounterGUID = encounterGUID;
+	}
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write((ulong)this.EncounterGUID);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
+	}
+}

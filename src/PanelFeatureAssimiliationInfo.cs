@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using Cyrotor.Unity.Gui;
+
+/// <summary>
+/// Lists the factions of the assimilated trait providers, with counts for repeats.
+/// </summary>
+public class PanelFeatureAssimiliationInfo : GuiPanelFeature
+{
+	public AgePrimitiveLabel InfoLabel;
+
+	public override void Bind(string content, object target, object context)
+	{
+		base.Bind(content, target, context);
+		if (target == null)
+		{
+			FailAndHide("Target is null.");
+			return;
+		}
+		IAssimilationInfoProvider assimilationInfoProvider = this.target as IAssimilationInfoProvider;
+		if (assimilationInfoProvider == null)
+		{
+			FailAndHide("Target '{0}' is not a IAssimilationInfoProvider.", this.target);
+			return;
+		}
+		string text = string.Empty;
+		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		// Counts providers per localized faction name so duplicates collapse into one entry.
+		for (int i = 0; i < assimilationInfoProvider.TraitProviders.Length; i++)
+		{
+			string localizedName = assimilationInfoProvider.TraitProviders[i].Faction.LocalizedName;
+			if (!dictionary.ContainsKey(localizedName))
+			{
+				dictionary.Add(localizedName, 1);
+			}
+			else
+			{
+				dictionary[localizedName]++;
+			}
+		}
+		int num = 0;
+		// Builds "A (2), B": a count only above one, with a comma after every entry but the last.
+		foreach (KeyValuePair<string, int> item in dictionary)
+		{
+			text += item.Key;
+			if (item.Value > 1)
+			{
+				string text2 = text;
+				text = text2 + " (" + item.Value + ")";
+			}
+			if (num < dictionary.Count - 1)
+			{
+				text += ", ";
+			}
+			num++;
+		}
+		// No trait providers leaves the text empty and hides the section.
+		if (string.IsNullOrEmpty(text))
+		{
+			base.AgeTransform.Visible = false;
+			return;
+		}
+		InfoLabel.Text = text;
+		base.AgeTransform.FitToLastVisibleChildVertically();
+		base.AgeTransform.Height = UnityEngine.Mathf.Max(base.AgeTransform.Height, base.minimumHeight);
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Simulation;
+
+
+public class PanelFeatureTerraformationInProgress : GuiPanelFeature
+{
+	public override void Bind(string content, object target, object context)
+	{
+		base.Bind(content, target, context);
+		ITerraformationInProgressProvider terraformationInProgressProvider = target as ITerraformationInProgressProvider;
+		if (terraformationInProgressProvider == null)
+		{
+			this.FailAndHide("Target is not ITerraformationInProgressProvider.", new object[0]);
+			return;
+		}
+		// States above Off hide the panel; only Off or lower states show the progress text.
+		if (terraformationInProgressProvider == null || terraformationInProgressProvider.TerraformationInProgress == null || terraformationInProgressProvider.TerraformationInProgress.State > TerraformationState.Off)
+		{
+			base.AgeTransform.Visible = false;
+			return;
+		}
+		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(terraformationInProgressProvider.TerraformationInProgress.Empire);
+		Gui.AssertNotNull(guiEmpire);
+		IGuiConstructible guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(terraformationInProgressProvider.TerraformationInProgress.PlanetTerraformationDefinition);
+		Gui.AssertNotNull(guiConstructible);
+		// A restoration action picks the restore description instead of the terraform one.
+		bool flag = terraformationInProgressProvider.TerraformationInProgress.Context_InitiatedAction.InitiateActionDefinition is InitiateRestorationEmpireActionFleetActionDefinition;
+		string text = Gui.Localize((!flag) ? "%PlanetTerraformWithJuggernautInProgressDescription" : "%PlanetRestoreWithJuggernautInProgressDescription", new object[]
+		{
+			Gui.HighlightText(terraformationInProgressProvider.Title),
+			Gui.HighlightText(Gui.Localize(guiConstructible.AltTitle)),
+			guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle")
+		});
+		// Remaining turns are shown only to the empire doing the work.
+		if (guiEmpire.Index == Gui.PlayerEmpire.Index)
+		{
+			text = string.Concat(new string[]
+			{
+				text,
+				"\n",
+				Gui.Localize("%PanelFeatureRemainingTurnsTitle"),
+				" ",
+				Gui.HighlightText(terraformationInProgressProvider.TerraformationInProgress.GetRemainingTurns().ToString() + "[turn]")
+			});
+		}
+		this.Description.Text = text;
+		base.AgeTransform.ArrangeChildren(false);
+	}
+
+	public AgePrimitiveLabel Description;
+}

@@ -1,0 +1,1254 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Runs A*-style searches over every node of the galaxy. Per-search state lives on pooled Node
+/// objects and in shared fields (context, open set, request id), so searches on one instance must
+/// not overlap. Initialize must run before any search.
+/// </summary>
+public class PathfindingAStar
+{
+    /// <summary>
+    /// Per-node search state, reused across searches. A node's fields only count for the current
+    /// search when its PathfindingRequestId equals the searcher's current id.
+    /// </summary>
+    public class Node : IComparable<Node>
+    {
+        public enum NodeEvaluationState : byte
+        {
+            None,
+            Open,
+            Close
+        }
+
+        /// <summary>
+        /// Movement points left on arrival at this node along the best path found so far. This
+        /// value drives the refill and out-of-points penalties for the next hops.
+        /// </summary>
+        public float CurrentMovementPoints;
+
+        /// <summary>
+        /// Real accumulated cost from the start, including out-of-points penalties. This is the
+        /// value reported as a distance or cost.
+        /// </summary>
+        public float Dist;
+
+        public NodePosition Position;
+
+        public Node Previous;
+
+        public PathfindingTransitionMethod Method;
+
+        /// <summary>
+        /// Heap priority. It starts equal to Dist but is lowered by refill refunds, so it can fall
+        /// below Dist. Never report it as a cost.
+        /// </summary>
+        public float Score;
+
+        /// <summary>
+        /// byte.MaxValue marks a node never stamped by a search. Valid search ids run from 0 to
+        /// 254.
+        /// </summary>
+        public byte PathfindingRequestId;
+
+        public NodeEvaluationState State;
+
+        public Node(NodePosition position)
+        {
+            this.CurrentMovementPoints = 0f;
+            this.Dist = float.PositiveInfinity;
+            this.Score = float.PositiveInfinity;
+            this.Previous = null;
+            this.Method = PathfindingTransitionMethod.None;
+            this.PathfindingRequestId = byte.MaxValue;
+            this.Position = position;
+            this.State = NodeEvaluationState.None;
+        }
+
+        public void ResetAStarCache()
+        {
+            this.CurrentMovementPoints = 0f;
+            this.Dist = float.PositiveInfinity;
+            this.Score = float.PositiveInfinity;
+            this.Previous = null;
+            this.Method = PathfindingTransitionMethod.None;
+            this.PathfindingRequestId = byte.MaxValue;
+            this.State = NodeEvaluationState.None;
+        }
+
+
+        /// <summary>
+        /// The open set is ordered by Score alone, so ties between equal scores come out in heap
+        /// order.
+        /// </summary>
+        public int CompareTo(Node other)
+        {
+            return this.Score.CompareTo(other.Score);
+        }
+
+        /// <summary>
+        /// Only drops the back link, so a discarded node graph does not keep other nodes alive.
+        /// </summary>
+        public void Release()
+        {
+            this.Previous = null;
+        }
+    }
+
+    public delegate float NodeCostPredicate(NodePosition start, PathfindingData pathfindingContext, NodePosition evaluatedPosition, PathfindingRequestSettings flags);
+
+    public delegate bool StopPredicate(NodePosition start, NodePosition goal, PathfindingData pathfindingContext, NodePosition evaluatedPosition, PathfindingRequestSettings flags);
+
+    public delegate bool ValidatePredicate(NodePosition start, PathfindingData pathfindingContext, NodePosition evaluatedPosition, PathfindingRequestSettings flags);
+
+    /// <summary>
+    /// Indexed by NodePosition.NodeIndex. Initialize builds node i at position i, and every search
+    /// relies on that mapping through astar[start.NodeIndex].
+    /// </summary>
+    private Node[] astar;
+
+    private bool initialized;
+
+    private Cyrotor.Collections.BinaryHeap<Node> openSet = new Cyrotor.Collections.BinaryHeap<Node>();
+
+    private IPathfindingService pathfindingService;
+
+    private readonly PathfindingData pathfindingContext = new PathfindingData();
+
+    private readonly List<NodePosition> pathBuildingCache = new List<NodePosition>();
+
+    /// <summary>
+    /// Starts at byte.MaxValue so the first search takes the wrap branch. That sets the id to 0 and
+    /// clears every node before anything is stamped.
+    /// </summary>
+    private byte pathfindingRequestId = byte.MaxValue;
+
+    public PathfindingAStar()
+    {
+        this.initialized = false;
+    }
+
+    /// <summary>
+    /// Returns true as soon as a node popped in cost order is within maximumDistance and passes the
+    /// validate predicate. It returns false if the stop predicate fires first or the reachable
+    /// graph runs out. The goal passed to the stop predicate is NodePosition.Invalid.
+    /// </summary>
+    public bool CanFindValidDestination(PathfindingData pathfindingData, NodePosition start, float maximumDistance, PathfindingRequestSettings settings)
+    {
+        Game.AssertNotNull(this.initialized);
+        Game.AssertNotNull(this.astar);
+        if (pathfindingData == null) {
+            throw new ArgumentNullException("pathfindingData");
+        }
+
+        Game.AssertNotNull(pathfindingContext);
+        // The context is a working copy because its CurrentMovementPoints is overwritten for every
+        // expanded node. The caller's data must not change.
+        pathfindingContext.Copy(pathfindingData);
+        StopPredicate stopPredicate = DefaultStopPredicate;
+        if (settings.StopPredicate != null) {
+            stopPredicate = settings.StopPredicate;
+        }
+
+        ValidatePredicate validatePredicate = DefaultValidatePredicate;
+        if (settings.ValidatePredicate != null) {
+            validatePredicate = settings.ValidatePredicate;
+        }
+
+        // Advances the request id so stale nodes can be told apart without touching the whole
+        // array. For example, id 253 becomes 254, but at 254 the sum 255 fails the test and the
+        // array is cleared instead.
+        if (pathfindingRequestId + 1 < 255) {
+            pathfindingRequestId = (byte)(pathfindingRequestId + 1);
+        } else {
+            pathfindingRequestId = 0;
+            // Full clear only on wrap-around. Otherwise stale nodes are reset lazily when first
+            // reached as a neighbour.
+            for (short i = 0; i < astar.Length; i++) {
+                Node node = astar[i];
+                node.Dist = float.PositiveInfinity;
+                node.Score = float.PositiveInfinity;
+                node.Previous = null;
+                node.Method = PathfindingTransitionMethod.None;
+                node.PathfindingRequestId = byte.MaxValue;
+            }
+        }
+
+        Game.AssertNotNull(openSet);
+        openSet.Clear();
+        Node node2 = astar[start.NodeIndex];
+        Game.AssertNotNull(node2);
+        // A start with zero or negative points is treated as a full tank. Otherwise the first hop
+        // would always take the out-of-points penalty.
+        node2.CurrentMovementPoints = (((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints));
+        node2.Dist = (0f);
+        node2.Previous = (null);
+        node2.Method = (PathfindingTransitionMethod.None);
+        node2.PathfindingRequestId = (pathfindingRequestId);
+        // Score and Dist both start at 0, so the start pops first.
+        node2.Score = (node2.Dist);
+        node2.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(node2);
+        while (openSet.Count > 0) {
+            Node node3 = openSet.Remove();
+            // The heap can still hold an entry for a node that was already closed through a
+            // cheaper entry. That leftover entry is skipped here.
+            if (node3.State == Node.NodeEvaluationState.Close)
+            {
+                continue;
+            }
+
+            node3.State = Node.NodeEvaluationState.Close;
+            // The stop predicate is checked before the validate test, so a stop node ends the
+            // search with false even if it would have validated.
+            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, node3.Position, settings))
+            {
+                break;
+            }
+
+            if (!float.IsPositiveInfinity(node3.Dist) && node3.Dist <= maximumDistance && validatePredicate(start, pathfindingContext, node3.Position, settings))
+            {
+                return true;
+            }
+
+            // Neighbour costs and dockability are evaluated with the points left at the node being
+            // expanded.
+            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float num5 = 0f;
+            // From an undockable node, walks back through Previous to the last dockable node and
+            // sums the hop costs since then. For example, hops of 4 and 3 after the last dock give
+            // 7. If 7 is at least MaximumMovementPoints, no neighbour is expanded from this node.
+            if (!flag && node3.Previous != null) {
+                Node node4 = node3;
+                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
+                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
+                    num5 += transitionCost.Cost;
+                    node4 = node5;
+                }
+            }
+
+            float num6 = node3.CurrentMovementPoints;
+            // Every node is a candidate neighbour. Connectivity is expressed only by
+            // GetTransitionCost returning positive infinity.
+            for (int j = 0; j < astar.Length; j++) {
+                Node node6 = astar[j];
+                // A closed node of this search already has its final cost and is never reopened.
+                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                {
+                    continue;
+                }
+
+                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
+                float cost = transitionCost2.Cost;
+                if (float.IsPositiveInfinity(cost))
+                {
+                    continue;
+                }
+
+                float num9 = cost;
+                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                // Moving into an undockable node without enough points costs the leftover points
+                // as a penalty, and the fleet is assumed to start the hop full. For example, 3
+                // points left and a cost of 5 gives a weight of 8 and leaves MaximumMovementPoints
+                // - 5 on arrival. num6 stays raised for the remaining neighbours of this node.
+                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
+                    num9 += pathfindingContext.CurrentMovementPoints;
+                    num6 = pathfindingContext.MaximumMovementPoints;
+                }
+
+                if (!flag && pathfindingContext.MaximumMovementPoints <= num5)
+                {
+                    continue;
+                }
+
+                // A node stamped by an earlier search is reset before its fields are compared.
+                if (node6.PathfindingRequestId < pathfindingRequestId) {
+                    node6.Previous = null;
+                    node6.Method = PathfindingTransitionMethod.None;
+                    node6.Dist = float.PositiveInfinity;
+                    node6.Score = float.PositiveInfinity;
+                    node6.PathfindingRequestId = byte.MaxValue;
+                    node6.State = Node.NodeEvaluationState.None;
+                }
+
+                float num10 = node3.Dist + num9;
+                float num11 = node3.Score + num9;
+                // Only a strictly better score replaces an open node's path.
+                if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                {
+                    continue;
+                }
+
+                // Remembers whether the node was already in the heap, so it is re-sorted in place
+                // rather than added twice.
+                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                node6.State = Node.NodeEvaluationState.Open;
+                node6.Previous = node3;
+                node6.Method = transitionCost2.Method;
+                node6.Dist = num10;
+                node6.Score = num11;
+                // This uses the raw hop cost, not the penalised weight, so the penalty affects
+                // ordering and Dist but not the points carried forward.
+                node6.CurrentMovementPoints = num6 - cost;
+                // A refill on arrival refunds the points that would be topped up from Score only,
+                // favouring refill stops in the search order. For example, with a maximum of 10
+                // and 4 left, Score drops by 6. With -3 left, it drops by 3 % 10 = 3. Dist stays
+                // unchanged.
+                if (transitionCost2.RefillMovementOnArrival)
+                {
+                    float num12;
+                    if (node6.CurrentMovementPoints < 0f) {
+                        num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    } else {
+                        num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                    }
+
+                    node6.Score -= num12;
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+
+                // Stamped last, so the stale-node reset above applies only to nodes not yet
+                // touched in this search.
+                node6.PathfindingRequestId = pathfindingRequestId;
+                if (flag3)
+                {
+                    openSet.AddOnce(node6);
+                }
+                else
+                {
+                    openSet.Add(node6);
+                }
+            }
+        }
+
+        return false;
+    }
+
+    /// <summary>
+    /// Lists nodes in cost order until the stop predicate fires or the first node fails the range
+    /// or validate test. The whole search ends at that first failure, so nodes that would come
+    /// after it are never listed.
+    /// </summary>
+    public PathfindingEvaluatedNode[] Explore(PathfindingData pathfindingData, NodePosition start, float maximumDistance, int minimumEvaluationCount, PathfindingRequestSettings settings)
+    {
+        Game.AssertNotNull(this.initialized);
+        Game.AssertNotNull(this.astar);
+        if (pathfindingData == null) {
+            throw new ArgumentNullException("pathfindingData");
+        }
+
+        Game.AssertNotNull(pathfindingContext);
+        pathfindingContext.Copy(pathfindingData);
+        StopPredicate stopPredicate = DefaultStopPredicate;
+        if (settings.StopPredicate != null) {
+            stopPredicate = settings.StopPredicate;
+        }
+
+        ValidatePredicate validatePredicate = DefaultValidatePredicate;
+        if (settings.ValidatePredicate != null) {
+            validatePredicate = settings.ValidatePredicate;
+        }
+
+        if (pathfindingRequestId + 1 < 255) {
+            pathfindingRequestId = (byte)(pathfindingRequestId + 1);
+        } else {
+            pathfindingRequestId = 0;
+            for (short i = 0; i < astar.Length; i++) {
+                Node node = astar[i];
+                node.Dist = float.PositiveInfinity;
+                node.Score = float.PositiveInfinity;
+                node.Previous = null;
+                node.Method = PathfindingTransitionMethod.None;
+                node.PathfindingRequestId = byte.MaxValue;
+            }
+        }
+        Game.AssertNotNull(openSet);
+        openSet.Clear();
+        Node node2 = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(node2);
+        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        node2.Dist = (0f);
+        node2.Previous = (null);
+        node2.Method = (PathfindingTransitionMethod.None);
+        node2.PathfindingRequestId = (pathfindingRequestId);
+        node2.Score = (node2.Dist);
+        node2.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(node2);
+        List<PathfindingEvaluatedNode> list = new List<PathfindingEvaluatedNode>();
+        while (openSet.Count > 0) {
+            Node node3 = openSet.Remove();
+            if (node3.State == Node.NodeEvaluationState.Close)
+            {
+                continue;
+            }
+
+            node3.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, node3.Position, settings))
+            {
+                break;
+            }
+
+            // The range limit is waived while fewer than minimumEvaluationCount nodes are listed.
+            // For example, with a minimum of 3 and a range of 5, the first three valid nodes are
+            // listed even at distance 8.
+            if (!(!float.IsPositiveInfinity(node3.Dist) && (node3.Dist <= maximumDistance || list.Count < minimumEvaluationCount) && validatePredicate(start, pathfindingContext, node3.Position, settings)))
+            {
+                break;
+            }
+
+            // Distance is the real Dist, penalties included, not the refund-lowered Score.
+            list.Add(new PathfindingEvaluatedNode
+            {
+                Position = node3.Position,
+                Distance = node3.Dist
+            });
+
+            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float num4 = 0f;
+            if (!flag && node3.Previous != null) {
+                Node node4 = node3;
+                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
+                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
+                    num4 += transitionCost.Cost;
+                    node4 = node5;
+                }
+            }
+
+            float num5 = node3.CurrentMovementPoints;
+            for (int j = 0; j < astar.Length; j++) {
+                Node node6 = astar[j];
+                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                {
+                    continue;
+                }
+
+                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
+                float cost = transitionCost2.Cost;
+                if (float.IsPositiveInfinity(cost))
+                {
+                    continue;
+                }
+
+                float num8 = cost;
+                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num8) {
+                    num8 += pathfindingContext.CurrentMovementPoints;
+                    num5 = pathfindingContext.MaximumMovementPoints;
+                }
+
+                if (!flag && pathfindingContext.MaximumMovementPoints <= num4)
+                {
+                    continue;
+                }
+
+                if (node6.PathfindingRequestId < pathfindingRequestId) {
+                    node6.Previous = null;
+                    node6.Method = PathfindingTransitionMethod.None;
+                    node6.Dist = float.PositiveInfinity;
+                    node6.Score = float.PositiveInfinity;
+                    node6.PathfindingRequestId = byte.MaxValue;
+                    node6.State = Node.NodeEvaluationState.None;
+                }
+
+                float num9 = node3.Dist + num8;
+                float num10 = node3.Score + num8;
+                if (node6.State == Node.NodeEvaluationState.Open && num10 >= node6.Score)
+                {
+                    continue;
+                }
+
+                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                node6.State = Node.NodeEvaluationState.Open;
+                node6.Previous = node3;
+                node6.Method = transitionCost2.Method;
+                node6.Dist = num9;
+                node6.Score = num10;
+                node6.CurrentMovementPoints = num5 - cost;
+                if (transitionCost2.RefillMovementOnArrival)
+                {
+                    float num11;
+                    if (node6.CurrentMovementPoints < 0f) {
+                        num11 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    } else {
+                        num11 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                    }
+
+                    node6.Score -= num11;
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+
+                node6.PathfindingRequestId = pathfindingRequestId;
+                if (flag3)
+                {
+                    openSet.AddOnce(node6);
+                }
+                else
+                {
+                    openSet.Add(node6);
+                }
+            }
+        }
+        return list.ToArray();
+    }
+
+    /// <summary>
+    /// Like the array overload but appends to the caller's list and keeps searching past nodes that
+    /// fail the tests. It only skips listing them, so the result can hold nodes found beyond a
+    /// failing one. Existing entries in result count toward minimumEvaluationCount.
+    /// </summary>
+    public void Explore(PathfindingData pathfindingData, NodePosition start, float maximumDistance, int minimumEvaluationCount, List<PathfindingEvaluatedNode> result, PathfindingRequestSettings settings)
+    {
+        Game.AssertNotNull(this.initialized);
+        Game.AssertNotNull(this.astar);
+        if (pathfindingData == null) {
+            throw new ArgumentNullException("pathfindingData");
+        }
+
+        // Checked before any state is touched, so a null list leaves the searcher unchanged.
+        if (result == null)
+        {
+            throw new ArgumentNullException("result");
+        }
+
+        Game.AssertNotNull(pathfindingContext);
+        pathfindingContext.Copy(pathfindingData);
+        StopPredicate stopPredicate = DefaultStopPredicate;
+        if (settings.StopPredicate != null) {
+            stopPredicate = settings.StopPredicate;
+        }
+
+        ValidatePredicate validatePredicate = DefaultValidatePredicate;
+        if (settings.ValidatePredicate != null) {
+            validatePredicate = settings.ValidatePredicate;
+        }
+
+        if (pathfindingRequestId + 1 < 255) {
+            pathfindingRequestId = (byte)(pathfindingRequestId + 1);
+        } else {
+            pathfindingRequestId = 0;
+            for (short i = 0; i < astar.Length; i++) {
+                Node node = astar[i];
+                node.Dist = float.PositiveInfinity;
+                node.Score = float.PositiveInfinity;
+                node.Previous = null;
+                node.Method = PathfindingTransitionMethod.None;
+                node.PathfindingRequestId = byte.MaxValue;
+            }
+        }
+        
+        Game.AssertNotNull(openSet);
+        openSet.Clear();
+        Node node2 = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(node2);
+        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        node2.Dist = (0f);
+        node2.Previous = (null);
+        node2.Method = (PathfindingTransitionMethod.None);
+        node2.PathfindingRequestId = (pathfindingRequestId);
+        node2.Score = (node2.Dist);
+        node2.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(node2);
+        while (openSet.Count > 0) {
+            Node node3 = openSet.Remove();
+            if (node3.State == Node.NodeEvaluationState.Close)
+            {
+                continue;
+            }
+
+            node3.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, node3.Position, settings))
+            {
+                break;
+            }
+
+            if (!float.IsPositiveInfinity(node3.Dist) && (node3.Dist <= maximumDistance || result.Count < minimumEvaluationCount) && validatePredicate(start, pathfindingContext, node3.Position, settings))
+            {
+                result.Add(new PathfindingEvaluatedNode
+                {
+                    Position = node3.Position,
+                    Distance = node3.Dist
+                });
+            }
+
+            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float num4 = 0f;
+            if (!flag && node3.Previous != null) {
+                Node node4 = node3;
+                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
+                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
+                    num4 += transitionCost.Cost;
+                    node4 = node5;
+                }
+            }
+
+            float num5 = node3.CurrentMovementPoints;
+            for (int j = 0; j < astar.Length; j++) {
+                Node node6 = astar[j];
+                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                {
+                    continue;
+                }
+
+                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
+                float cost = transitionCost2.Cost;
+                if (float.IsPositiveInfinity(cost))
+                {
+                    continue;
+                }
+
+                float num8 = cost;
+                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num8) {
+                    num8 += pathfindingContext.CurrentMovementPoints;
+                    num5 = pathfindingContext.MaximumMovementPoints;
+                }
+
+                if (!flag && pathfindingContext.MaximumMovementPoints <= num4)
+                {
+                    continue;
+                }
+
+                if (node6.PathfindingRequestId < pathfindingRequestId) {
+                    node6.Previous = null;
+                    node6.Method = PathfindingTransitionMethod.None;
+                    node6.Dist = float.PositiveInfinity;
+                    node6.Score = float.PositiveInfinity;
+                    node6.PathfindingRequestId = byte.MaxValue;
+                    node6.State = Node.NodeEvaluationState.None;
+                }
+
+                float num9 = node3.Dist + num8;
+                float num10 = node3.Score + num8;
+                if (node6.State == Node.NodeEvaluationState.Open && num10 >= node6.Score)
+                {
+                    continue;
+                }
+
+                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                node6.State = Node.NodeEvaluationState.Open;
+                node6.Previous = node3;
+                node6.Method = transitionCost2.Method;
+                node6.Dist = num9;
+                node6.Score = num10;
+                node6.CurrentMovementPoints = num5 - cost;
+                if (transitionCost2.RefillMovementOnArrival)
+                {
+                    float num11;
+                    if (node6.CurrentMovementPoints < 0f) {
+                        num11 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    } else {
+                        num11 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                    }
+
+                    node6.Score -= num11;
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+
+                node6.PathfindingRequestId = pathfindingRequestId;
+                if (flag3)
+                {
+                    openSet.AddOnce(node6);
+                }
+                else
+                {
+                    openSet.Add(node6);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Returns the path to the first popped node accepted by the stop predicate, or null if none is
+    /// reached or the path cannot be rebuilt. Unlike the other searches, the validate and node-cost
+    /// predicates filter and weigh each neighbour here.
+    /// </summary>
+    public GalaxyPath FindPath(PathfindingData pathfindingData, NodePosition start, NodePosition goal, PathfindingRequestSettings settings)
+    {
+        Game.AssertNotNull(this.initialized);
+        Game.AssertNotNull(this.astar);
+        if (pathfindingData == null) {
+            throw new ArgumentNullException("pathfindingData");
+        }
+
+        Game.AssertNotNull(pathfindingContext);
+        // Copies the context fields one by one instead of calling Copy. Any field added to
+        // PathfindingData must be added here as well.
+        pathfindingContext.CurrentMovementPoints = (pathfindingData.CurrentMovementPoints);
+        pathfindingContext.FreeMovementSpeed = (pathfindingData.FreeMovementSpeed);
+        pathfindingContext.MaximumMovementPoints = (pathfindingData.MaximumMovementPoints);
+        pathfindingContext.WarpSpeed = (pathfindingData.WarpSpeed);
+        pathfindingContext.WormholeSpeed = (pathfindingData.WormholeSpeed);
+        pathfindingContext.PortalMaximumCost = (pathfindingData.PortalMaximumCost);
+        pathfindingContext.FreeMoveMaximumRange = (pathfindingData.FreeMoveMaximumRange);
+        pathfindingContext.EmpireIndex = (pathfindingData.EmpireIndex);
+        pathfindingContext.PreviousNode = (pathfindingData.PreviousNode);
+        pathfindingContext.NextNode = (pathfindingData.NextNode);
+
+        StopPredicate stopPredicate = DefaultStopPredicate;
+        if (settings.StopPredicate != null) {
+            stopPredicate = settings.StopPredicate;
+        }
+
+        ValidatePredicate validatePredicate = DefaultValidatePredicate;
+        if (settings.ValidatePredicate != null) {
+            validatePredicate = settings.ValidatePredicate;
+        }
+
+        NodeCostPredicate NodeCostPredicate = DefaultNodeCostPredicate;
+        if (settings.NodeCostPredicate != null) {
+            NodeCostPredicate = settings.NodeCostPredicate;
+        }
+
+        if (pathfindingRequestId + 1 < 255) {
+            pathfindingRequestId = (byte)(pathfindingRequestId + 1);
+        } else {
+            pathfindingRequestId = 0;
+            for (short i = 0; i < astar.Length; i++) {
+                Node node = astar[i];
+                node.Dist = float.PositiveInfinity;
+                node.Score = float.PositiveInfinity;
+                node.Previous = null;
+                node.Method = PathfindingTransitionMethod.None;
+                node.PathfindingRequestId = byte.MaxValue;
+            }
+        }
+
+        Game.AssertNotNull(openSet);
+        openSet.Clear();
+        Node node2 = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(node2);
+        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        node2.Dist = (0f);
+        node2.Previous = (null);
+        node2.Method = (PathfindingTransitionMethod.None);
+        node2.PathfindingRequestId = (pathfindingRequestId);
+        node2.Score = (node2.Dist);
+        node2.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(node2);
+        GalaxyPath galaxyPath = null;
+        while (openSet.Count > 0) {
+            Node node3 = openSet.Remove();
+            if (node3.State == Node.NodeEvaluationState.Close) {
+                continue;
+            }
+
+            node3.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, goal, pathfindingContext, node3.Position, settings)) {
+                // The path is rebuilt from node2, the start node, through the Previous links.
+                galaxyPath = BuildWorldPath(node2, node3, settings, pathfindingData);
+                break;
+            }
+            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float num4 = 0f;
+            if (!flag && node3.Previous != null) 
+            {
+                Node node4 = node3;
+                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
+                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
+                    num4 += transitionCost.Cost;
+                    node4 = node5;
+                }
+            }
+            float num5 = node3.CurrentMovementPoints;
+            for (int j = 0; j < astar.Length; j++) {
+                Node node6 = astar[j];
+                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                {
+                    continue;
+                }
+
+                // The predicates receive the caller's pathfindingData, not the working context, so
+                // they see the fleet's original movement points.
+                if (!validatePredicate(start, pathfindingData, node6.Position, settings))
+                {
+                    continue;
+                }
+
+                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
+                float cost = transitionCost2.Cost;
+                // An extra per-node cost of positive infinity excludes the node exactly like an
+                // impassable hop. It also adds to the penalty comparison and to Dist.
+                cost += NodeCostPredicate(start, pathfindingData, node6.Position, settings);
+                if (float.IsPositiveInfinity(cost))
+                {
+                    continue;
+                }
+                float num9 = cost;
+                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
+                    num9 += pathfindingContext.CurrentMovementPoints;
+                    num5 = pathfindingContext.MaximumMovementPoints;
+                }
+
+                if (!flag && pathfindingContext.MaximumMovementPoints <= num4)
+                {
+                    continue;
+                }
+
+                if (node6.PathfindingRequestId < pathfindingRequestId) {
+                    node6.Previous = null;
+                    node6.Method = PathfindingTransitionMethod.None;
+                    node6.Dist = float.PositiveInfinity;
+                    node6.Score = float.PositiveInfinity;
+                    node6.PathfindingRequestId = byte.MaxValue;
+                    node6.State = Node.NodeEvaluationState.None;
+                }
+
+                float num10 = node3.Dist + num9;
+                float num11 = node3.Score + num9;
+                if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                {
+                    continue;
+                }
+
+                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                node6.State = Node.NodeEvaluationState.Open;
+                node6.Previous = node3;
+                node6.Method = transitionCost2.Method;
+                node6.Dist = num10;
+                node6.Score = num11;
+                node6.CurrentMovementPoints = num5 - cost;
+                if (transitionCost2.RefillMovementOnArrival)
+                {
+                    float num12;
+                    if (node6.CurrentMovementPoints < 0f) {
+                        num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    } else {
+                        num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                    }
+
+                    node6.Score -= num12;
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+
+                node6.PathfindingRequestId = pathfindingRequestId;
+                if (flag3)
+                {
+                    openSet.AddOnce(node6);
+                }
+                else
+                {
+                    openSet.Add(node6);
+                }
+            }
+        }
+
+        return galaxyPath;
+    }
+
+    /// <summary>
+    /// Only answers whether the stop predicate is met for some reachable node. There is no validate
+    /// predicate, and costs only order the search.
+    /// </summary>
+    public bool CanFindValidPath(PathfindingData pathfindingData, NodePosition start, NodePosition goal, PathfindingRequestSettings settings)
+    {
+        Game.AssertNotNull(this.initialized);
+        Game.AssertNotNull(this.astar);
+        if (pathfindingData == null) {
+            throw new ArgumentNullException("pathfindingData");
+        }
+
+        Game.AssertNotNull(pathfindingContext);
+        pathfindingContext.Copy(pathfindingData);
+        StopPredicate stopPredicate = DefaultStopPredicate;
+        if (settings.StopPredicate != null) {
+            stopPredicate = settings.StopPredicate;
+        }
+
+        if (pathfindingRequestId + 1 < 255) {
+            pathfindingRequestId = (byte)(pathfindingRequestId + 1);
+        } else {
+            pathfindingRequestId = 0;
+            for (short i = 0; i < astar.Length; i++) {
+                Node node = astar[i];
+                node.Dist = float.PositiveInfinity;
+                node.Score = float.PositiveInfinity;
+                node.Previous = null;
+                node.Method = PathfindingTransitionMethod.None;
+                node.PathfindingRequestId = byte.MaxValue;
+            }
+        }
+
+        Game.AssertNotNull(openSet);
+        openSet.Clear();
+        Node node2 = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(node2);
+        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        node2.Dist = (0f);
+        node2.Previous = (null);
+        node2.Method = (PathfindingTransitionMethod.None);
+        node2.PathfindingRequestId = (pathfindingRequestId);
+        node2.Score = (node2.Dist);
+        node2.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(node2);
+        while (openSet.Count > 0) {
+            Node node3 = openSet.Remove();
+            if (node3.State == Node.NodeEvaluationState.Close)
+            {
+                continue;
+            }
+
+            node3.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, goal, pathfindingContext, node3.Position, settings))
+            {
+                return true;
+            }
+
+            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float num5 = 0f;
+            if (!flag && node3.Previous != null) {
+                Node node4 = node3;
+                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
+                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
+                    num5 += transitionCost.Cost;
+                    node4 = node5;
+                }
+            }
+
+            float num6 = node3.CurrentMovementPoints;
+            for (int j = 0; j < astar.Length; j++) {
+                Node node6 = astar[j];
+                // Open nodes are skipped too, so each node keeps the first path that reached it.
+                // The result does not depend on improving paths.
+                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close) || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Open))
+                {
+                    continue;
+                }
+
+                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
+                float cost = transitionCost2.Cost;
+                if (float.IsPositiveInfinity(cost))
+                {
+                    continue;
+                }
+
+                float num9 = cost;
+                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
+                    num9 += pathfindingContext.CurrentMovementPoints;
+                    num6 = pathfindingContext.MaximumMovementPoints;
+                }
+
+                if (!flag && pathfindingContext.MaximumMovementPoints <= num5)
+                {
+                    continue;
+                }
+
+                if (node6.PathfindingRequestId < pathfindingRequestId) {
+                    node6.Previous = null;
+                    node6.Method = PathfindingTransitionMethod.None;
+                    node6.Dist = float.PositiveInfinity;
+                    node6.Score = float.PositiveInfinity;
+                    node6.PathfindingRequestId = byte.MaxValue;
+                    node6.State = Node.NodeEvaluationState.None;
+                }
+
+                float num10 = node3.Dist + num9;
+                float num11 = node3.Score + num9;
+                if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                {
+                    continue;
+                }
+
+                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                node6.State = Node.NodeEvaluationState.Open;
+                node6.Previous = node3;
+                node6.Method = transitionCost2.Method;
+                node6.Dist = num10;
+                node6.Score = num11;
+                node6.CurrentMovementPoints = num6 - cost;
+                if (transitionCost2.RefillMovementOnArrival)
+                {
+                    float num12;
+                    if (node6.CurrentMovementPoints < 0f) {
+                        num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    } else {
+                        num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                    }
+
+                    node6.Score -= num12;
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                }
+
+                node6.PathfindingRequestId = pathfindingRequestId;
+                if (flag3)
+                {
+                    openSet.AddOnce(node6);
+                }
+                else
+                {
+                    openSet.Add(node6);
+                }
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Follows the Previous links from goal to start, inserting at the front so the list runs start
+    /// to goal. Returns null if the chain breaks before the start, or if start and goal are the
+    /// same node, which gives only one position.
+    /// </summary>
+    private GalaxyPath BuildWorldPath(Node startNode, Node goalNode, PathfindingRequestSettings settings, PathfindingData data)
+    {
+        Game.AssertNotNull(pathBuildingCache);
+        pathBuildingCache.Clear();
+        pathBuildingCache.Insert(0, goalNode.Position);
+        bool flag = false;
+        Node node = goalNode;
+        while (node != startNode) {
+            // The path is flagged if any hop into a node on it, other than the start, used a
+            // portal.
+            if (node.Method == PathfindingTransitionMethod.Portal)
+            {
+                flag = true;
+            }
+
+            if (node.Previous != null)
+            {
+                node = node.Previous;
+                pathBuildingCache.Insert(0, node.Position);
+                continue;
+            }
+
+            return null;
+        }
+
+        if (pathBuildingCache.Count >= 2)
+        {
+            // Carries goalNode.Dist as the path cost, so out-of-points penalties are included and
+            // refill refunds are not.
+            return new GalaxyPath(pathBuildingCache.ToArray(), goalNode.Dist, settings, data, flag);
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Returns the Dist of the first node accepted by the stop predicate, or positive infinity if
+    /// none is reached.
+    /// </summary>
+    public float FindPathCost(PathfindingData pathfindingData, NodePosition start, NodePosition goal, PathfindingRequestSettings settings)
+    {
+        Game.AssertNotNull(this.initialized);
+        Game.AssertNotNull(this.astar);
+        if (pathfindingData == null) {
+            throw new ArgumentNullException("pathfindingData");
+        }
+
+        Game.AssertNotNull(pathfindingContext);
+        pathfindingContext.Copy(pathfindingData);
+        StopPredicate stopPredicate = DefaultStopPredicate;
+        if (settings.StopPredicate != null) {
+            stopPredicate = settings.StopPredicate;
+        }
+
+        ValidatePredicate validatePredicate = DefaultValidatePredicate;
+        if (settings.ValidatePredicate != null) {
+            validatePredicate = settings.ValidatePredicate;
+        }
+
+        if (pathfindingRequestId + 1 < 255) {
+            pathfindingRequestId = (byte)(pathfindingRequestId + 1);
+        } else {
+            pathfindingRequestId = 0;
+            for (short i = 0; i < astar.Length; i++) {
+                Node node = astar[i];
+                node.Dist = float.PositiveInfinity;
+                node.Score = float.PositiveInfinity;
+                node.Previous = null;
+                node.Method = PathfindingTransitionMethod.None;
+                node.PathfindingRequestId = byte.MaxValue;
+            }
+        }
+
+        Game.AssertNotNull(openSet);
+        openSet.Clear();
+        Node node2 = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(node2);
+        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        node2.Dist = (0f);
+        node2.Previous = (null);
+        node2.Method = (PathfindingTransitionMethod.None);
+        node2.PathfindingRequestId = (pathfindingRequestId);
+        node2.Score = (node2.Dist);
+        node2.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(node2);
+        float result = float.PositiveInfinity;
+        while (openSet.Count > 0) {
+            Node node3 = openSet.Remove();
+            if (node3.State == Node.NodeEvaluationState.Close)
+            {
+                continue;
+            }
+
+            node3.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, goal, pathfindingContext, node3.Position, settings))
+            {
+                result = node3.Dist;
+                break;
+            }
+
+            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
+            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float num5 = 0f;
+            if (!flag && node3.Previous != null) {
+                Node node4 = node3;
+                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
+                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
+                    num5 += transitionCost.Cost;
+                    node4 = node5;
+                }
+            }
+
+            float num6 = node3.CurrentMovementPoints;
+            for (int j = 0; j < astar.Length; j++) {
+                Node node6 = astar[j];
+                // This search also filters neighbours with the validate predicate, using the
+                // caller's data.
+                if (node6.Position != node3.Position && (node6.PathfindingRequestId != pathfindingRequestId || node6.State != Node.NodeEvaluationState.Close) && validatePredicate(start, pathfindingData, node6.Position, settings)) {
+                    PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
+                    float cost = transitionCost2.Cost;
+                    if (float.IsPositiveInfinity(cost))
+                    {
+                        continue;
+                    }
+
+                    float num9 = cost;
+                    bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                    if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
+                        num9 += pathfindingContext.CurrentMovementPoints;
+                        num6 = pathfindingContext.MaximumMovementPoints;
+                    }
+
+                    if (!flag && pathfindingContext.MaximumMovementPoints <= num5)
+                    {
+                        continue;
+                    }
+
+                    if (node6.PathfindingRequestId < pathfindingRequestId) {
+                        node6.Previous = null;
+                        node6.Method = PathfindingTransitionMethod.None;
+                        node6.Dist = float.PositiveInfinity;
+                        node6.Score = float.PositiveInfinity;
+                        node6.PathfindingRequestId = byte.MaxValue;
+                        node6.State = Node.NodeEvaluationState.None;
+                    }
+
+                    float num10 = node3.Dist + num9;
+                    float num11 = node3.Score + num9;
+                    if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                    {
+                        continue;
+                    }
+
+                    node6.State = Node.NodeEvaluationState.Open;
+                    node6.Previous = node3;
+                    node6.Method = transitionCost2.Method;
+                    node6.Dist = num10;
+                    node6.Score = num11;
+                    node6.CurrentMovementPoints = num6 - cost;
+                    if (transitionCost2.RefillMovementOnArrival)
+                    {
+                        float num12;
+                        if (node6.CurrentMovementPoints < 0f) {
+                            num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        } else {
+                            num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        }
+
+                        node6.Score -= num12;
+                        node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    }
+                    else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                        node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    }
+
+                    node6.PathfindingRequestId = pathfindingRequestId;
+                    // Always adds, even for a node already open, so the heap can hold duplicate
+                    // entries. The closed check after each pop discards the extra entries.
+                    openSet.Add(node6);
+                }
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// Reaching the goal is matched by node index only.
+    /// </summary>
+    public bool DefaultStopPredicate(NodePosition start, NodePosition goal, PathfindingData pathfindingContext, NodePosition evaluatedPosition, PathfindingRequestSettings flags)
+    {
+        return evaluatedPosition.NodeIndex == goal.NodeIndex;
+    }
+
+    /// <summary>
+    /// By default every node is valid.
+    /// </summary>
+    public bool DefaultValidatePredicate(NodePosition start, PathfindingData pathfindingContext, NodePosition evaluatedPosition, PathfindingRequestSettings flags)
+    {
+        return true;
+    }
+
+    /// <summary>
+    /// By default there is no extra per-node cost.
+    /// </summary>
+    public float DefaultNodeCostPredicate(NodePosition start, PathfindingData pathfindingContext, NodePosition evaluatedPosition, PathfindingRequestSettings flags)
+    {
+        return 0f;
+    }
+
+    /// <summary>
+    /// Sizes the node pool to the galaxy. Must run again if the galaxy's node count changes,
+    /// because searches index the pool by NodeIndex.
+    /// </summary>
+    public void Initialize(Galaxy galaxy, IPathfindingService pathfindingService)
+    {
+        this.pathfindingService = pathfindingService;
+        this.astar = new Node[galaxy.GameNodes.Length];
+        // The loop counter is a short, which matches the NodePosition constructor used here.
+        for (short i = 0; i < galaxy.GameNodes.Length; i++) {
+            this.astar[i] = new Node(new NodePosition(i));
+        }
+
+        this.initialized = true;
+    }
+
+    /// <summary>
+    /// After this call the instance holds no nodes and no service. Searching before Initialize is
+    /// called again will fail.
+    /// </summary>
+    public void Release()
+    {
+        if (this.astar != null) {
+            for (int i = 0; i < this.astar.Length; i++) {
+                this.astar[i].Release();
+            }
+
+            this.astar = null;
+        }
+        openSet.Clear();
+        this.pathfindingService = null;
+    }
+}

@@ -1,0 +1,6 @@
+public struct PathfindingEvaluatedNode
+{
+	public NodePosition Position;
+
+	public float Distance;
+}

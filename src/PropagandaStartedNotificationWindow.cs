@@ -1,0 +1,13 @@
+#region
+
+using Cyrotor.Unity.Gui;
+
+#endregion
+
+/// <summary>
+/// All behavior comes from SimpleDescriptionNotificationWindow.
+/// </summary>
+public class PropagandaStartedNotificationWindow : SimpleDescriptionNotificationWindow
+{
+    public PropagandaStartedNotificationWindow() {}
+}

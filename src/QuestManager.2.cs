@@ -1,0 +1,853 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Extensions;
+using Cyrotor.Graphics.Scene;
+using Cyrotor.Graphics.Settings;
+using Cyrotor.IO;
+using Cyrotor.Mathematics;
+using Cyrotor.Mathematics.Intersections;
+using Cyrotor.Networking;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Framework.Networking;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
+using Cyrotor.Unity.View;
+
+public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQuestManagementService, IQuestRepositoryService, ISerializable, IService, IRepositoryService<Quest>, IEnumerable<KeyValuePair<ulong, Quest>>, IDumpable, IEnumerable<Quest>, IEnumerable
+{
+    public override IEnumerator Ignite(IServiceContainer serviceContainer)
+    {
+        yield return base.Ignite(serviceContainer);
+        this.QuestDefinitions = Databases.GetDatabase<QuestDefinition>(false);
+        bool flag = this.QuestDefinitions == null;
+        if (flag)
+        {
+            Diagnostics.LogError("Failed to retrieve the database of quest definitions.");
+        }
+        this.TutorialDefinitions = Databases.GetDatabase<TutorialDefinition>(false);
+        flag = (this.TutorialDefinitions == null);
+        if (flag)
+        {
+            Diagnostics.LogError("Failed to retrieve the database of tutorial definitions.");
+        }
+        this.QuestTriggeringProbabilityDefinitions = Databases.GetDatabase<QuestTriggeringProbabilityDefinition>(false);
+        flag = (this.QuestTriggeringProbabilityDefinitions == null);
+        if (flag)
+        {
+            Diagnostics.LogError("Failed to retrieve the database of QuestTriggeringProbabilityDefinition.");
+        }
+        this.QuestTriggeringMutualExclusionDefinitions = Databases.GetDatabase<QuestTriggeringMutualExclusionDefinition>(false);
+        flag = (this.QuestTriggeringMutualExclusionDefinitions == null);
+        if (flag)
+        {
+            Diagnostics.LogError("Failed to retrieve the database of QuestTriggeringMutualExclusionDefinition.");
+        }
+        this.Droplists = Databases.GetDatabase<Droplist>(false);
+        bool flag2 = this.Droplists == null;
+        if (flag2)
+        {
+            Diagnostics.LogError("Failed to retrieve the database of droplists.");
+        }
+        this.playerControllerRepositoryService = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
+        this.gameEntityRepositoryService = Services.GetServiceWeakRef<IGameEntityRepositoryService>();
+        this.endTurnService = Services.GetServiceWeakRef<IEndTurnService>();
+        this.questManagementService = Services.GetServiceWeakRef<IQuestManagementService>();
+        this.positioningService = Services.GetServiceWeakRef<IPositioningService>();
+        ISessionService sessionService = Services.GetService<ISessionService>();
+        global::Game.AssertNotNull(sessionService);
+        Session session = sessionService.Session as Session;
+        bool flag3 = session != null && session.GameServer != null;
+        if (flag3)
+        {
+            ((IGameInterface)session.GameServer).StateChange += this.GameServer_StateChange;
+        }
+        global::Game.AssertNotNull(this.playerControllerRepositoryService);
+        global::Game.AssertNotNull(this.gameEntityRepositoryService);
+        global::Game.AssertNotNull(this.endTurnService);
+        global::Game.AssertNotNull(this.questManagementService);
+        global::Game.AssertNotNull(this.positioningService);
+        this.DiscriminateQuests();
+        yield break;
+    }
+
+    public override IEnumerator Load(Archive archive)
+    {
+        yield return base.Load(archive);
+        // Snapshot the values so quests whose definition no longer exists can be removed from the
+        // dictionary while iterating.
+        List<Quest> questList = new List<Quest>(this.quests.Values);
+        for (int i = 0; i < questList.Count; i++)
+            {
+                Quest quest = questList[i];
+                if (quest.QuestDefinition != null)
+                {
+                    this.gameEntityRepositoryService.Target.Register(quest);
+                    quest.Load();
+                }
+                else
+                {
+                    // A quest whose definition is missing cannot be loaded; it is dropped rather
+                    // than registered.
+                    this.quests.Remove((ulong)quest.GUID);
+                }
+            }
+        foreach (KeyValuePair<ulong, QuestEffect> item in this.questEffects)
+        {
+            this.gameEntityRepositoryService.Target.Register(item.Value);
+        }
+        yield break;
+    }
+
+    public override IEnumerator LoadGame(Game game)
+    {
+        yield return base.LoadGame(game);
+        foreach (List<QuestMarker> markers in this.questMarkersByTarget.Values)
+        {
+            // Iterates backwards so RemoveAt(i) does not skip the next marker.
+            for (int i = markers.Count - 1; i >= 0; i--)
+            {
+                QuestMarker marker = markers[i];
+                bool success = marker.Load();
+                if (success)
+                {
+                    this.gameEntityRepositoryService.Target.Register(marker);
+                }
+                else
+                {
+                    // A marker that fails to load is removed instead of being registered with the
+                    // entity repository.
+                    markers.RemoveAt(i);
+                }
+            }
+        }
+        // Global quest variables and quest executables are only restored on the hosting side.
+        if (this.isHosting)
+        {
+            foreach (QuestVariableRepository repo in base.State.GlobalQuestVariables.Values)
+            {
+                repo.Load();
+            }
+            bool flag = this.quests != null && this.questExecutables != null;
+            if (flag)
+            {
+                // Copy of the values, because entries with no definition are removed from
+                // questExecutables inside the loop.
+                List<QuestExecutable> executableList = new List<QuestExecutable>(this.questExecutables.Values);
+                for (int j = 0; j < executableList.Count; j++)
+                {
+                    QuestExecutable exec = executableList[j];
+                    if (exec.QuestDefinition == null)
+                    {
+                        this.questExecutables.Remove(exec.QuestInstanceID);
+                        // The instance is queued so an OrderCleanupQuest is posted for it at the
+                        // next turn begin.
+                        this.questsPendingCleanup.Add(exec.QuestInstanceID);
+                    }
+                    else
+                    {
+                        exec.Load();
+                    }
+                }
+            }
+        }
+        this.gameEntityRepositoryService.Target.GameEntityRepositoryChange += this.GameEntityRepositoryService_GameEntityRepositoryChange;
+        this.TutorialManagementService = Services.GetService<ITutorialManagementService>();
+        if (this.TutorialManagementService != null)
+        {
+            this.TutorialManagementService.KeyCollectionUpdated += this.TutorialManagementService_KeyCollectionUpdated;
+        }
+        else
+        {
+            Diagnostics.LogError("Failed to retrieve the TutorialManagementService.");
+        }
+        LesserEmpire[] lesserEmpires = game.EnumerableLesserEmpires.ToArray<LesserEmpire>();
+        // Assumes the game holds at least one lesser empire and one pirate empire; an empty
+        // sequence throws here.
+        this.LesserEmpire = lesserEmpires[0];
+        PirateEmpire[] pirateEmpires = game.EnumerablePirateEmpires.ToArray<PirateEmpire>();
+        this.PirateEmpire = pirateEmpires[0];
+        this.UpdateTutorialsVisibility();
+        ISessionService sessionService = Services.GetService<ISessionService>();
+        global::Game.AssertNotNull(sessionService);
+        // Stays 0 when random events are off, when the setting database is missing, when no
+        // selected item carries the key, or when the value does not parse.
+        float randomEventsProbability = 0f;
+        bool randomEventsActive = sessionService.Session.GetLobbyData(LobbyData.GameSettings.WithRandomEvents, false);
+        if (randomEventsActive)
+        {
+            IDatabase<GameSettingDefinition> gameSettingDefinitionDatabase = Databases.GetDatabase<GameSettingDefinition>(false);
+            if (gameSettingDefinitionDatabase != null)
+            {
+                IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
+                foreach (GameSettingDefinition gameSettingDefinition in gameSettingDefinitionDatabase.GetValues())
+                {
+                    StaticString value = gameSettingService.GetSettingValue(gameSettingDefinition, true);
+                    GameSettingDefinition.ItemDefinition itemDefinitionByName = gameSettingDefinition.GetItemDefinitionByName(value);
+                    if (itemDefinitionByName != null && itemDefinitionByName.KeyValuePairs != null)
+                    {
+                        for (int i = 0; i < itemDefinitionByName.KeyValuePairs.Length; i++)
+                        {
+                            if (LobbyData.GameSettings.RandomEventsProbability == itemDefinitionByName.KeyValuePairs[i].Key)
+                            {
+                                // If several settings carry this key, the last one found wins; a
+                                // failed parse leaves 0.
+                                float.TryParse(itemDefinitionByName.KeyValuePairs[i].Value, out randomEventsProbability);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        foreach (MajorEmpire empire in base.Game.EnumerableMajorEmpires)
+        {
+            // Every major empire gets a base value, so the property is 0 rather than unset when
+            // random events are disabled.
+            empire.SimulationObject.SetPropertyBaseValue("RandomEventsProbability", randomEventsProbability);
+        }
+        // The lobby flag is turned into a probability of 0 or 1.
+        float metaplotProbability = (!sessionService.Session.GetLobbyData(LobbyData.GameSettings.MetaplotProbability, false)) ? 0f : 1f;
+        foreach (MajorEmpire empire2 in base.Game.EnumerableMajorEmpires)
+        {
+            empire2.SimulationObject.SetPropertyBaseValue("MetaplotProbability", metaplotProbability);
+        }
+        float multiplayerQuestsEventsProbability = (!sessionService.Session.GetLobbyData(LobbyData.GameSettings.MultiplayerQuestsEventsProbability, false)) ? 0f : 1f;
+        foreach (MajorEmpire empire3 in base.Game.EnumerableMajorEmpires)
+        {
+            empire3.SimulationObject.SetPropertyBaseValue("MultiplayerQuestsEventsProbability", multiplayerQuestsEventsProbability);
+        }
+
+        bool juggernautQuestEnabled = sessionService.Session.GetLobbyData(LobbyData.GameSettings.JuggernautQuestEnabled, false);
+        if (!juggernautQuestEnabled)
+        {
+            SimulationDescriptor descriptor;
+            IDatabase<SimulationDescriptor> databaseDescriptors = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>(false);
+            global::Game.AssertNotNull(databaseDescriptors);
+            // With the juggernaut quest disabled, every major empire swaps this descriptor in;
+            // when it is missing only an error is logged.
+            if (databaseDescriptors.TryGetValue("JuggernautsCanBeResearched", out descriptor))
+            {
+                foreach (MajorEmpire empire in Game.EnumerableMajorEmpires)
+                {
+                    empire.SwapDescriptor(descriptor);
+                }
+            }
+            else
+            {
+                Data.LogError("Could not retrieve SimulationDescriptor '{0}'", new object[]
+                {
+                    "JuggernautsCanBeResearched"
+                });
+            }
+        }
+
+        foreach (MajorEmpire empire4 in base.Game.EnumerableMajorEmpires)
+        {
+            // Refresh after all base values and descriptors are set, so the later probability
+            // formulas read the new values.
+            empire4.Refresh(false);
+        }
+
+
+        IEnumerable<QuestDefinition> questDefinitions = this.QuestDefinitions;
+        foreach (QuestDefinition questDefinition in questDefinitions)
+        {
+            // Tutorials and definitions without a sub-category have no triggering probability.
+            if (!(questDefinition is TutorialDefinition) && !StaticString.IsNullOrEmpty(questDefinition.SubCategory))
+            {
+                QuestTriggeringProbabilityDefinition probabilityDef;
+                this.QuestTriggeringProbabilityDefinitions.TryGetValue(questDefinition.SubCategory, out probabilityDef);
+                // Each sub-category is filled once; a sub-category restored from a save keeps its
+                // stored probabilities unless its definition no longer exists.
+                if (!this.subCategoryTriggeringProbabilities.ContainsKey(questDefinition.SubCategory))
+                {
+                    if (probabilityDef != null)
+                    {
+                        // The array is sized by the total empire count but only major empires'
+                        // slots are written, so indices are empire indices and other slots stay 0.
+                        float[] triggeringProbabilities = new float[game.EmpiresCount];
+                        foreach (MajorEmpire empire5 in base.Game.EnumerableMajorEmpires)
+                        {
+                            this.interpreterContext.Clear();
+                            this.interpreterContext.Register(InterpreterContext.ContextName, empire5.SimulationObject);
+                            float probability = probabilityDef.GetBaseProbability(this.interpreterContext, empire5);
+                            triggeringProbabilities[empire5.Index] = probability;
+                        }
+                        this.subCategoryTriggeringProbabilities[questDefinition.SubCategory] = triggeringProbabilities;
+                    }
+                }
+                else if (probabilityDef == null)
+                {
+                    // Saved probabilities for a sub-category whose definition is gone are dropped.
+                    this.subCategoryTriggeringProbabilities.Remove(questDefinition.SubCategory);
+                }
+            }
+        }
+        // Read from the first empire; the multiplier is assumed to be the same for all empires.
+        this.cachedGameSpeedMultiplier = this.Game.Empires[0].GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+        this.BuildSubcategoriesEligibility();
+        // Update() does nothing until this flag is set.
+        this.isLoaded = true;
+        yield break;
+    }
+
+    protected override void Releasing()
+    {
+        // Cleared first so Update() stops processing while the manager is torn down.
+        this.isLoaded = false;
+        DebugClearQuests();
+        this.questsPendingExecution.Clear();
+        this.QuestTriggeringEvents.Clear();
+        this.QuestLinkedEvents.Clear();
+        this.questEffects.Clear();
+        this.variableSerializers.Clear();
+        this.subCategoryTriggeringProbabilities.Clear();
+        this.QuestDefinitions = null;
+        this.TutorialDefinitions = null;
+        this.QuestTriggeringProbabilityDefinitions = null;
+        this.QuestTriggeringMutualExclusionDefinitions = null;
+        this.Engine = null;
+        if (this.TutorialManagementService != null)
+        {
+            this.TutorialManagementService.KeyCollectionUpdated -= this.TutorialManagementService_KeyCollectionUpdated;
+            this.TutorialManagementService = null;
+        }
+        bool flag = this.EventService != null;
+        if (flag)
+        {
+            this.EventService.EventRaised -= this.EventService_EventRaised;
+            this.EventService = null;
+        }
+        bool flag2 = this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null;
+        if (flag2)
+        {
+            this.gameEntityRepositoryService.Target.GameEntityRepositoryChange -= this.GameEntityRepositoryService_GameEntityRepositoryChange;
+            // Nulled only inside this branch; if the target is already gone the weak reference
+            // stays set.
+            this.gameEntityRepositoryService = null;
+        }
+        ISessionService sessionService = Services.GetService<ISessionService>();
+        global::Game.AssertNotNull(sessionService);
+        Session session = sessionService.Session as Session;
+        bool flag3 = session != null && session.GameServer != null;
+        if (flag3)
+        {
+            ((IGameInterface)session.GameServer).StateChange -= this.GameServer_StateChange;
+        }
+        this.PlayerController = null;
+        this.playerControllerRepositoryService = null;
+        this.questManagementService = null;
+        this.endTurnService = null;
+        this.positioningService = null;
+        this.interpreterContext.Clear();
+        base.Releasing();
+    }
+
+    protected void EventService_EventRaised(object sender, EventRaisedEventArgs e)
+    {
+        bool flag = this.isHosting;
+        if (flag)
+        {
+            bool flag2 = this.executionLocked;
+            if (flag2)
+            {
+                // While execution is locked, events are queued so quests are not executed in the
+                // middle of another execution.
+                this.queuedEvents.Add(e.RaisedEvent);
+            }
+            else
+            {
+                this.HandleEvent(e.RaisedEvent);
+            }
+        }
+    }
+
+    protected void RegisterQuestEvents()
+    {
+        // Types whose events can trigger new quests, unlike QuestLinkedEvents, which are events
+        // that running quests react to; a type may be in both lists.
+        this.QuestTriggeringEvents = new List<Type>();
+        this.QuestTriggeringEvents.Add(typeof(EventBattleReport));
+        this.QuestTriggeringEvents.Add(typeof(EventHeroLevelup));
+        this.QuestTriggeringEvents.Add(typeof(EventTechnologyUnlocked));
+        this.QuestTriggeringEvents.Add(typeof(EventCuriosityDiscovered));
+        this.QuestTriggeringEvents.Add(typeof(EventCuriosityDiscoveredWithFleet));
+        this.QuestTriggeringEvents.Add(typeof(EventOutpostCreated));
+        this.QuestTriggeringEvents.Add(typeof(EventPlanetColonized));
+        this.QuestTriggeringEvents.Add(typeof(EventStarSystemNodeRevealed));
+        this.QuestTriggeringEvents.Add(typeof(EventSpecialNodeRevealed));
+        this.QuestTriggeringEvents.Add(typeof(EventFleetDocked));
+        this.QuestTriggeringEvents.Add(typeof(EventConstructionCompleted));
+        this.QuestTriggeringEvents.Add(typeof(EventPoliticsUnlocked));
+        this.QuestTriggeringEvents.Add(typeof(EventLawActivated));
+        this.QuestTriggeringEvents.Add(typeof(EventElectionFinished));
+        this.QuestTriggeringEvents.Add(typeof(EventPopulationBoostAvailable));
+        this.QuestTriggeringEvents.Add(typeof(EventLuxuryResourceAcquired));
+        this.QuestTriggeringEvents.Add(typeof(EventStrategicResourceAcquired));
+        this.QuestTriggeringEvents.Add(typeof(EventPirateEmpireEliminated));
+        this.QuestTriggeringEvents.Add(typeof(EventObliteratorFireObserved));
+        this.QuestTriggeringEvents.Add(typeof(EventUniquePlanetQuest));
+        this.QuestLinkedEvents = new List<Type>();
+        this.QuestLinkedEvents.Add(typeof(EventConstructionCompleted));
+        this.QuestLinkedEvents.Add(typeof(EventTechnologyUnlocked));
+        this.QuestLinkedEvents.Add(typeof(EventBeginTurn));
+        this.QuestLinkedEvents.Add(typeof(EventEndTurn));
+        this.QuestLinkedEvents.Add(typeof(EventPostEndTurn));
+        this.QuestLinkedEvents.Add(typeof(EventQuestChoiceMade));
+        this.QuestLinkedEvents.Add(typeof(EventColonyEstablished));
+        this.QuestLinkedEvents.Add(typeof(EventPlanetColonized));
+        this.QuestLinkedEvents.Add(typeof(EventColonizedStarSystemLevelChanged));
+        this.QuestLinkedEvents.Add(typeof(EventOutpostCreated));
+        this.QuestLinkedEvents.Add(typeof(EventMothershipAttached));
+        this.QuestLinkedEvents.Add(typeof(EventStarSystemNodeDiscovered));
+        this.QuestLinkedEvents.Add(typeof(EventSpecialNodeDiscovered));
+        this.QuestLinkedEvents.Add(typeof(EventCuriosityDiscovered));
+        this.QuestLinkedEvents.Add(typeof(EventCuriosityDiscoveredWithFleet));
+        this.QuestLinkedEvents.Add(typeof(EventBattleEnded));
+        this.QuestLinkedEvents.Add(typeof(EventHeroLevelup));
+        this.QuestLinkedEvents.Add(typeof(EventShipLevelup));
+        this.QuestLinkedEvents.Add(typeof(EventFleetDocked));
+        this.QuestLinkedEvents.Add(typeof(EventShipConstructed));
+        this.QuestLinkedEvents.Add(typeof(EventShipDestroyed));
+        this.QuestLinkedEvents.Add(typeof(EventShipLayoutChanged));
+        this.QuestLinkedEvents.Add(typeof(EventGarrisonCompositionChanged));
+        this.QuestLinkedEvents.Add(typeof(EventMinorFactionRelationChanged));
+        this.QuestLinkedEvents.Add(typeof(EventFleetHasInterceptedAnEnemy));
+        this.QuestLinkedEvents.Add(typeof(EventPopulationGained));
+        this.QuestLinkedEvents.Add(typeof(EventPopulationBoostApplied));
+        this.QuestLinkedEvents.Add(typeof(EventGroundBattleOutcomeApplied));
+        this.QuestLinkedEvents.Add(typeof(EventSystemGainedFromGroundBattle));
+        this.QuestLinkedEvents.Add(typeof(EventQuestEffectFinished));
+        this.QuestLinkedEvents.Add(typeof(EventGovernmentStarted));
+        this.QuestLinkedEvents.Add(typeof(EventAnarchyStarted));
+        this.QuestLinkedEvents.Add(typeof(EventLawActivated));
+        this.QuestLinkedEvents.Add(typeof(EventForcedLawActivated));
+        this.QuestLinkedEvents.Add(typeof(EventDiplomaticRelationChange));
+        this.QuestLinkedEvents.Add(typeof(EventDiplomaticContractStateChange));
+        this.QuestLinkedEvents.Add(typeof(EventLocalizedNameChanged));
+        this.QuestLinkedEvents.Add(typeof(EventTutorialKeysChanged));
+        this.QuestLinkedEvents.Add(typeof(EventResearchQueued));
+        this.QuestLinkedEvents.Add(typeof(EventConstructionQueued));
+        this.QuestLinkedEvents.Add(typeof(EventConstructionProgressed));
+        this.QuestLinkedEvents.Add(typeof(EventConstructionCancelled));
+        this.QuestLinkedEvents.Add(typeof(EventHeroAssigned));
+        this.QuestLinkedEvents.Add(typeof(EventFleetStartedMoveToFleetAction));
+        this.QuestLinkedEvents.Add(typeof(EventProbeLaunched));
+        this.QuestLinkedEvents.Add(typeof(EventRecipeCreated));
+        this.QuestLinkedEvents.Add(typeof(EventLawAbrogated));
+        this.QuestLinkedEvents.Add(typeof(EventShipDesignCreated));
+        this.QuestLinkedEvents.Add(typeof(EventElectionActionApplied));
+        this.QuestLinkedEvents.Add(typeof(EventOutpostActionStarted));
+        this.QuestLinkedEvents.Add(typeof(EventPopulationTransferredToSpaceport));
+        this.QuestLinkedEvents.Add(typeof(EventMinorEmpireIntegrated));
+        this.QuestLinkedEvents.Add(typeof(EventMinorEmpireRazed));
+        this.QuestLinkedEvents.Add(typeof(EventSystemGainedFromInfluence));
+        this.QuestLinkedEvents.Add(typeof(EventMinigameFinished));
+        this.QuestLinkedEvents.Add(typeof(EventMinigameObjectiveSecured));
+        this.QuestLinkedEvents.Add(typeof(EventShipDisbanded));
+        this.QuestLinkedEvents.Add(typeof(EventPlanetTerraformed));
+        this.QuestLinkedEvents.Add(typeof(EventQuestCompleted));
+        this.QuestLinkedEvents.Add(typeof(EventNarrativeEventCompleted));
+        this.QuestLinkedEvents.Add(typeof(EventDeedCompleted));
+        this.QuestLinkedEvents.Add(typeof(EventPlanetDestroyed));
+        this.QuestLinkedEvents.Add(typeof(EventTimeBubbleCreated));
+        this.QuestLinkedEvents.Add(typeof(EventHeroRecruited));
+        this.QuestLinkedEvents.Add(typeof(EventSystemDecolonized));
+        this.QuestLinkedEvents.Add(typeof(EventFleetUsedPortal));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_FleetsSelected));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_IngredientSelectedForRecipe));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_ElectionStepValidated));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_AdvancedBattleSetupElementSelected));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_DisplayedTutorialChanged));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_TechnologySelected));
+        this.QuestLinkedEvents.Add(typeof(EventTutorial_SimpleActionExecuted));
+        this.QuestLinkedEvents.Add(typeof(EventTutorialPageOpened));
+        this.QuestLinkedEvents.Add(typeof(EventObliteratorVictimReport));
+        this.QuestLinkedEvents.Add(typeof(EventObliteratorAttackReport));
+        this.QuestLinkedEvents.Add(typeof(EventJuggernautSpecialized));
+        this.QuestLinkedEvents.Add(typeof(EventHackingOperationNodeStepComplete));
+        this.QuestLinkedEvents.Add(typeof(EventTraitorSpawned));
+        this.QuestLinkedEvents.Add(typeof(EventHackingOperationStarted));
+        this.QuestLinkedEvents.Add(typeof(EventFleetInvisibilityChanged));
+    }
+
+    #region simulation
+    protected void Update()
+    {
+        bool flag = isLoaded;
+        if (flag)
+        {
+            bool flag2 = !this.executionLocked;
+            if (flag2)
+            {
+                // Loops until the pending list stays empty, because executing quests can queue
+                // further pending quests.
+                while (this.questsPendingExecution.Count > 0)
+                {
+                    List<QuestExecutable> list = new List<QuestExecutable>();
+                    for (int i = 0; i < this.questsPendingExecution.Count; i++)
+                    {
+                        ulong questId = this.questsPendingExecution[i];
+                        QuestExecutable exec;
+                        bool flag3 = this.questExecutables.TryGetValue(questId, out exec);
+                        // Ids whose executable has been unregistered are skipped.
+                        if (flag3)
+                        {
+                            list.Add(exec);
+                        }
+                    }
+                    // Cleared before executing so anything queued during execution runs on the
+                    // next pass of the while loop.
+                    this.questsPendingExecution.Clear();
+                    this.ExecuteQuests(list, null);
+                }
+            }
+            // Tutorial key changes received while quests could not be triggered are replayed here
+            // once triggering is allowed.
+            bool flag4 = tutorialKeysDirty && CanTriggerQuestsNow;
+            if (flag4)
+            {
+                this.tutorialKeysDirty = false;
+                this.OnTutorialKeysChanged();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Raises each empire's stored probability by its refill per turn, capped at the base
+    /// probability. Example: stored 0.2, refill 0.1, base 0.25 gives 0.25, not 0.3.
+    /// </summary>
+    private void UpdateTriggeringProbabilities()
+    {
+        MajorEmpire[] empires = this.Game.EnumerableMajorEmpires.ToArray<MajorEmpire>();
+        foreach (KeyValuePair<StaticString, float[]> kvp in this.subCategoryTriggeringProbabilities)
+        {
+            QuestTriggeringProbabilityDefinition probabilityDef;
+            if (this.QuestTriggeringProbabilityDefinitions.TryGetValue(kvp.Key, out probabilityDef))
+            {
+                for (int i = 0; i < empires.Length; i++)
+                {
+                    MajorEmpire empire = empires[i];
+                    this.interpreterContext.Clear();
+                    this.interpreterContext.Register(InterpreterContext.ContextName, empire.SimulationObject);
+                    float refillPerTurn = probabilityDef.GetRefillPerTurn(this.interpreterContext);
+                    float baseProbability = probabilityDef.GetBaseProbability(this.interpreterContext, empire);
+                    float probability = Math.Min(kvp.Value[empire.Index] + refillPerTurn, baseProbability);
+                    kvp.Value[empire.Index] = probability;
+                }
+            }
+        }
+    }
+
+    private void TutorialManagementService_KeyCollectionUpdated(object sender, EventArgs e)
+    {
+        bool verboseModeActive = GameManager.Preferences.QuestVerboseMode;
+        if (verboseModeActive)
+        {
+            Quest.Log("[Quests] Tutorial keys changed, triggering quests", new object[0]);
+        }
+        bool flag = this.CanTriggerQuestsNow;
+        if (flag)
+        {
+            this.OnTutorialKeysChanged();
+        }
+        else
+        {
+            // Deferred; Update() runs OnTutorialKeysChanged when CanTriggerQuestsNow becomes true.
+            this.tutorialKeysDirty = true;
+        }
+    }
+
+    private void GameServer_StateChange(object sender, FiniteStateChangeEventArgs e)
+    {
+        int turns = this.endTurnService.Target.Turn;
+        this.currentGameServerState = e.State.GetType();
+        bool flag = this.currentGameServerState == typeof(GameServerState_Turn_Begin);
+        if (flag)
+        {
+            // The event service is hooked lazily on the first turn-begin state, then kept until
+            // Releasing.
+            bool flag2 = this.EventService == null;
+            if (flag2)
+            {
+                this.EventService = Services.GetService<IEventService>();
+                bool flag3 = this.EventService != null;
+                if (flag3)
+                {
+                    this.EventService.EventRaised += this.EventService_EventRaised;
+                }
+                else
+                {
+                    Diagnostics.LogError("Failed to retrieve the event service.");
+                }
+            }
+            // Cleanup orders for executables dropped on load are posted on each turn begin, even
+            // when the turn number has not changed.
+            for (int i = 0; i < this.questsPendingCleanup.Count; i++)
+            {
+                OrderCleanupQuest order = new OrderCleanupQuest(this.questsPendingCleanup[i]);
+                this.PostOrder(order);
+            }
+            this.questsPendingCleanup.Clear();
+            // The state can be entered more than once for the same turn; the per-turn work below
+            // runs once per turn number.
+            bool flag4 = turns != this.currentTurn;
+            if (flag4)
+            {
+                // Turn 0 is the first turn of a new game, where newly active downloadable content
+                // can enable its tutorial.
+                if (turns == 0)
+                {
+                    IDownloadableContentService dlcService = Services.GetService<IDownloadableContentService>();
+                    global::Game.AssertNotNull(dlcService);
+                    dlcService.EnableTutorialIfNewDownloadableContentIsActive();
+                }
+                this.currentTurn = turns;
+                this.UpdateTriggeringProbabilities();
+                this.UpdateQuestEffects();
+                bool flag5 = this.isHosting;
+                if (flag5)
+                {
+                    // Per-turn random request ids and checked quests restart at each new turn.
+                    this.randomRequestId = 0UL;
+                    this.questsCheckedThisTurn.Clear();
+                    // 0 means no link filter: every due pending trigger is activated.
+                    this.ProcessPendingTriggers(0UL);
+                    Empire[] livingEmpires = this.GetLivingEmpiresArray();
+                    bool flag6 = livingEmpires.Length != 0;
+                    if (flag6)
+                    {
+                        this.RefreshSubcategoriesEligibility();
+                        bool verboseModeActive = GameManager.Preferences.QuestVerboseMode;
+                        if (verboseModeActive)
+                        {
+                            Quest.Log("[Trigger] BeginTurn Start", new object[0]);
+                        }
+                        bool questTriggered;
+                        // Repeats while a quest triggered, since triggering one quest can make
+                        // another eligible; it stops after the first pass with no trigger.
+                        do
+                        {
+                            questTriggered = this.questManagementService.Target.TryTriggerQuests(new Tags(new object[]
+                            {
+                                QuestDefinition.TagBeginTurn.ConvertToString()
+                            }), livingEmpires, null, null, null, false, false);
+                        }
+                        while (questTriggered);
+                        Empire localEmpire = this.playerControllerRepositoryService.Target.ActivePlayerController.Empire as Empire;
+                        // Tutorials are only triggered for the local active player's empire.
+                        do
+                        {
+                            questTriggered = this.questManagementService.Target.TryTriggerTutorials(new Tags(new object[]
+                            {
+                                QuestDefinition.TagBeginTurn.ConvertToString()
+                            }), localEmpire);
+                        }
+                        while (questTriggered);
+                        bool verboseModeActive2 = GameManager.Preferences.QuestVerboseMode;
+                        if (verboseModeActive2)
+                        {
+                            Quest.Log("[Trigger] BeginTurn End", new object[0]);
+                        }
+                    }
+                }
+            }
+        }
+    }
+
+    private void ProcessPendingTriggers(ulong linkedInstanceId = 0UL)
+    {
+        bool flag = this.CanTriggerQuestsNow;
+        if (flag)
+        {
+            int index = 0;
+            // The index is not advanced after RemoveAt, so the next trigger, now at the same
+            // index, is not skipped.
+            while (index < this.pendingQuestTriggers.Count)
+            {
+                QuestQuestTrigger pendingQuestTrigger = this.pendingQuestTriggers[index];
+                // Triggers scheduled for a later turn stay pending.
+                bool flag2 = pendingQuestTrigger.TurnToTrigger <= this.endTurnService.Target.Turn;
+                if (flag2)
+                {
+                    bool flag3 = linkedInstanceId == 0UL || linkedInstanceId == pendingQuestTrigger.LinkedInstanceId;
+                    if (flag3)
+                    {
+                        this.pendingQuestTriggers.RemoveAt(index);
+                        this.ActivateQuestTrigger(pendingQuestTrigger);
+                        continue;
+                    }
+                }
+                index++;
+            }
+        }
+    }
+
+    private void OnTutorialKeysChanged()
+    {
+        this.questManagementService.Target.TryTriggerTutorials(new Tags(new object[]
+        {
+            "TutorialKeysChanged"
+        }), this.playerControllerRepositoryService.Target.ActivePlayerController.Empire as Empire);
+        this.UpdateTutorialsVisibility();
+    }
+
+    private void UpdateTutorialsVisibility()
+    {
+        foreach (KeyValuePair<ulong, Quest> kvp in this.quests)
+        {
+            Quest quest = kvp.Value;
+            // Only in-progress tutorial quests have their visibility updated.
+            bool flag = quest.State != QuestState.InProgress;
+            if (!flag)
+            {
+                bool flag2 = !(quest.QuestDefinition is TutorialDefinition);
+                if (!flag2)
+                {
+                    this.UpdateTutorialVisibility(quest);
+                }
+            }
+        }
+    }
+
+    private void UpdateTutorialVisibility(Quest quest)
+    {
+        StaticString[] interactedKeys = this.TutorialManagementService.ActiveKeys;
+        TutorialDefinition tutorialDef = quest.QuestDefinition as TutorialDefinition;
+        global::Game.AssertNotNull(tutorialDef);
+        bool visible = tutorialDef.CheckVisibilityKeys(interactedKeys);
+        // The journal is only updated when visibility actually changes.
+        bool flag = visible && !quest.Visible;
+        if (flag)
+        {
+            Empire empire = base.Game.Empires[(int)quest.EmpireIndex];
+            global::Game.AssertNotNull(empire);
+            DepartmentOfInternalAffairs doia = empire.GetAgency<DepartmentOfInternalAffairs>();
+            doia.QuestJournal.SetQuestAutomaticVisible(quest, true);
+        }
+        else
+        {
+            bool flag2 = !visible && quest.Visible;
+            if (flag2)
+            {
+                Empire empire2 = base.Game.Empires[(int)quest.EmpireIndex];
+                global::Game.AssertNotNull(empire2);
+                DepartmentOfInternalAffairs doia2 = empire2.GetAgency<DepartmentOfInternalAffairs>();
+                doia2.QuestJournal.SetQuestAutomaticVisible(quest, false);
+            }
+        }
+    }
+
+    private void ExecuteQuests(List<QuestExecutable> questsToExecute, Cyrotor.Unity.Event.GameEvent e)
+    {
+        List<QuestExecutable> execsCompletedNow = new List<QuestExecutable>();
+        for (int index = 0; index < questsToExecute.Count; index++)
+        {
+            QuestExecutable exec = questsToExecute[index];
+            // Orders and instructions are posted whether or not the quest completed.
+            bool questCompletedNow = exec.Execute(e);
+            this.questManagementService.Target.PostInstructions(exec);
+            this.PostOrders(exec);
+            if (questCompletedNow)
+            {
+                execsCompletedNow.Add(exec);
+            }
+            else
+            {
+                // Triggers of unfinished quests are activated right away; those of completed
+                // quests are activated after the completion order is posted.
+                this.questManagementService.Target.ActivateTriggers(exec);
+            }
+        }
+        for (int index2 = 0; index2 < execsCompletedNow.Count; index2++)
+        {
+            QuestExecutable exec2 = execsCompletedNow[index2];
+            // The completion order is only posted when a player controller exists; triggers and
+            // unregistration still happen.
+            bool flag = this.PlayerController != null;
+            if (flag)
+            {
+                OrderCompleteQuest order = new OrderCompleteQuest(exec2.QuestInstanceID, exec2.Quests, exec2.States, false);
+                this.PostOrder(order);
+            }
+            this.questManagementService.Target.ActivateTriggers(exec2);
+            this.questManagementService.Target.Unregister(exec2);
+        }
+    }
+
+    private void PostOrders(QuestExecutable executable)
+    {
+        int ordersCount = executable.Orders.Count;
+        for (int index = 0; index < ordersCount; index++)
+        {
+            Order order = executable.Orders[index];
+            this.PostOrder(order);
+        }
+        // Cleared so the same orders are not posted again on the next execution.
+        executable.ClearOrders();
+    }
+
+    private QuestVariable GetQuestVariableByName(StaticString varName)
+    {
+        QuestVariable result = base.State.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == varName);
+        return result;
+    }
+
+    private bool TryGetTarget<T>(StaticString targetName, out T target) where T : SimulationObjectWrapper
+    {
+        IEnumerable<SimulationObjectWrapper> targets;
+        bool flag = base.State.Targets != null && base.State.Targets.TryGetValue(targetName, out targets);
+        bool result;
+        if (flag)
+        {
+            SimulationObjectWrapper first = targets.FirstOrDefault<SimulationObjectWrapper>();
+            // Only the first target under the name is checked; if it is not a T, the lookup fails
+            // even when later targets are.
+            bool flag2 = first != null && first is T;
+            if (flag2)
+            {
+                target = (first as T);
+                return true;
+            }
+        }
+        target = default(T);
+        result = false;
+        return result;
+    }
+
+    private bool CheckTags(QuestDefinition questDefinition, Tags tags)
+    {
+        // No tags means no filter, so every definition matches.
+        bool flag = tags == null || tags.IsNullOrEmpty;
+        bool result;
+        if (flag)
+        {
+            result = true;
+        }
+        else
+        {
+            bool flag2 = questDefinition.Tags == null || questDefinition.Tags.IsNullOrEmpty;
+            if (flag2)
+            {
+                // A definition without tags never matches a non-empty tag filter.
+                result = false;
+            }
+            else
+            {
+                bool flag3 = !questDefinition.Tags.Contains(tags);
+                result = !flag3;
+            }
+        }
+        return result;
+    }
+    #endregion
+}

@@ -1,0 +1,7 @@
+using System.Xml.Serialization;
+/// <summary>
+/// Base for system revolt actions; it adds no rules beyond StarSystemActionDefinition.
+/// </summary>
+public abstract class SystemTraitorsActionDefinition : StarSystemActionDefinition
+{
+}
