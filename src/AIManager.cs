@@ -8,7 +8,6 @@ using System.Runtime;
 using System.Text.RegularExpressions;
 using Cyrotor;
 using Cyrotor.AI.Common.DataStructure;
-using Cyrotor.Core;
 using Cyrotor.Path;
 using Cyrotor.Threading;
 using Cyrotor.Unity.AI;
@@ -1104,7 +1103,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 		{
 			global::Cyrotor.Diagnostics.LogWarning(global::Cyrotor.Diagnostics.Flags.Warning | global::Cyrotor.Diagnostics.Flags.AI | global::Cyrotor.Diagnostics.Flags.DebugOnly, "The AI is deactivated. Go to the Cyrotor -> Preferences menu to activate it.");
 		}
-		else if (global::EndlessSpace2Application.CommandLineArguments.DisableAI)
+		else if (global::GameApplication.CommandLineArguments.DisableAI)
 		{
 			global::Cyrotor.Diagnostics.LogWarning(global::Cyrotor.Diagnostics.Flags.Warning | global::Cyrotor.Diagnostics.Flags.AI | global::Cyrotor.Diagnostics.Flags.DebugOnly, "The AI is deactivated. Remove the --disable-ai argument in steam to activate it.");
 		}

@@ -9,7 +9,6 @@ using System.Linq;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Allocators;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;

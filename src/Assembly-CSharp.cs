@@ -2,10 +2,6 @@ using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Graphics.Presentation;
 using Cyrotor.Networking;
-using Cyrotor.Regular.Event;
-using Cyrotor.Regular.Localization.Events;
-using Cyrotor.Regular.WebService.Unity.Service;
-using Cyrotor.Regular.WebService.Unity.Service.Entities.Stronghold;
 using Cyrotor.Runtime;
 using Cyrotor.Runtime.Assets;
 using Cyrotor.Serialization;
@@ -15,10 +11,8 @@ using Cyrotor.Unity.Assets;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Collections;
 using Cyrotor.Unity.Combat;
-using Cyrotor.Unity.Data.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Sound;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.AI;
 using Cyrotor.Unity.Game.AutoTurn;
@@ -34,7 +28,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml.Serialization;
-using AssemblyValidator;
 using Corale.Colore.Core;
 using Corale.Colore.Implementation;
 using ICSharpCode.SharpZipLib.Core;
@@ -57,7 +50,7 @@ using Random = UnityEngine.Random;
 // Military orders for one empire. Each registered order pairs a preprocessor, which validates it
 // and may write computed values back onto the order, with a processor coroutine that applies it.
 // Processors repeat the entity lookups and stop at the first one that fails.
-[Cyrotor.Serialization.SerializationVersion(7u), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderBindPlayToDeckSlot), "BindPlayToDeckSlot"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderBlockManpowerEmptyEvents), "BlockManpowerEmptyEvents"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateAndApplyShipDesign), "CreateAndApplyShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleet), "CreateFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleetsFromGarrison), "CreateFleetsFromGarrison"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleetFromHero), "CreateFleetFromHero"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleetFromShipDesignName), "CreateFleetFromShipDesignName"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateShip), "CreateShip"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateShipDesign), "CreateShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderDeleteShipDesign), "DeleteShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderDisbandShips), "DisbandShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderFinishDockingFleet), "FinishDockingFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderManageManpower), "ManageManpower"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderMergeFleets), "MergeFleets"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRenameFleet), "RenameFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRenameShip), "RenameShip"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRepairShips), "RepairShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRetrofitMinorFleet), "RetrofitMinorFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRetrofitShips), "RetrofitShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderScrapShips), "ScrapShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderSelectGroundBattleOutcome), "SelectGroundBattleOutcome"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderSendAutomatedShip), "SendAutomatedShip"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderTransferShips), "TransferShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUnbindPlayFromDeckSlot), "UnbindPlayFromDeckSlot"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUnlockShipDesign), "UnlockShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUpdatePlayDeck), "UpdatePlayDeck"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUpgradeStartingShips), "UpgradeStartingShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderWreckMothership), "WreckMothership")] public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main> {
+[Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderBindPlayToDeckSlot), "BindPlayToDeckSlot"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderBlockManpowerEmptyEvents), "BlockManpowerEmptyEvents"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateAndApplyShipDesign), "CreateAndApplyShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleet), "CreateFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleetsFromGarrison), "CreateFleetsFromGarrison"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleetFromHero), "CreateFleetFromHero"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateFleetFromShipDesignName), "CreateFleetFromShipDesignName"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateShip), "CreateShip"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderCreateShipDesign), "CreateShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderDeleteShipDesign), "DeleteShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderDisbandShips), "DisbandShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderFinishDockingFleet), "FinishDockingFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderManageManpower), "ManageManpower"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderMergeFleets), "MergeFleets"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRenameFleet), "RenameFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRenameShip), "RenameShip"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRepairShips), "RepairShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRetrofitMinorFleet), "RetrofitMinorFleet"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderRetrofitShips), "RetrofitShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderScrapShips), "ScrapShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderSelectGroundBattleOutcome), "SelectGroundBattleOutcome"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderSendAutomatedShip), "SendAutomatedShip"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderTransferShips), "TransferShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUnbindPlayFromDeckSlot), "UnbindPlayFromDeckSlot"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUnlockShipDesign), "UnlockShipDesign"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUpdatePlayDeck), "UpdatePlayDeck"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderUpgradeStartingShips), "UpgradeStartingShips"), Cyrotor.Unity.Game.Orders.OrderProcessor(typeof(OrderWreckMothership), "WreckMothership")] public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main> {
     #region Methods
 
     // Creates one ship of the given design inside the given garrison. Invalid GUIDs end the
@@ -810,7 +803,7 @@ using Random = UnityEngine.Random;
         float cost;
         List<FailureInfo> failureInfos = new List<FailureInfo>();
         // The cost computed here serves only the check and is discarded.
-        if (!this.CanRepairShips(this.empire, ships, out cost, failureInfos)) {
+        if (!DepartmentOfDefense.CanRepairShips(this.empire, ships, out cost, failureInfos)) {
             string failure = (failureInfos != null && failureInfos.Count > 0) ? failureInfos[0].ToString() : "(no failures)";
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}", new object[] {
                 this.empire,
@@ -849,7 +842,7 @@ using Random = UnityEngine.Random;
         float cost;
         List<FailureInfo> failureInfos = new List<FailureInfo>();
         // The cost is computed again when the order runs, and that amount is what gets charged.
-        if (!this.CanRepairShips(this.empire, ships, out cost, failureInfos)) {
+        if (!DepartmentOfDefense.CanRepairShips(this.empire, ships, out cost, failureInfos)) {
             string failure = (failureInfos != null && failureInfos.Count > 0) ? failureInfos[0].ToString() : "(no failures)";
             Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2}", new object[] {
                 this.empire,

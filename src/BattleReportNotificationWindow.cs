@@ -8,13 +8,9 @@ using Cyrotor.Graphics.Text;
 using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Legacy;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Gui.Challenge;
-using Cyrotor.Unity.Gui.Legacy;
-using Cyrotor.Unity.Gui.Modal;
 using Cyrotor.Unity.Audio;
 
 using UnityEngine;

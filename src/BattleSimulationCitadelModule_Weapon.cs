@@ -264,7 +264,7 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		}
 		if (flag)
 		{
-			Refresh(initialization: false);
+			Refresh(silent: false);
 		}
 	}
 
@@ -438,9 +438,9 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		// against a chance of 0.25 crits.
 		if (num <= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.CriticalHitChance) && CriticalHitDescriptor != null)
 		{
-			battleSimulationCitadelSalvo.AddDescriptor(CriticalHitDescriptor, fireEvent: false);
+			battleSimulationCitadelSalvo.AddDescriptor(CriticalHitDescriptor, silent: false);
 		}
-		battleSimulationCitadelSalvo.Refresh(initialization: false);
+		battleSimulationCitadelSalvo.Refresh(silent: false);
 		simulation.Register(battleSimulationCitadelSalvo);
 		double currentTime = simulation.CurrentTime;
 		// The flight lasts at least 0.01, which keeps flightDuration above zero when the salvo

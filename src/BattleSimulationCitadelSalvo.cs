@@ -182,7 +182,7 @@ public class BattleSimulationCitadelSalvo : BattleSimulationEntity, IEncounterEn
 		SimulationDescriptor value = null;
 		if (database.TryGetValue(defaultSimulationClass, out value))
 		{
-			AddDescriptor(value, fireEvent: false);
+			AddDescriptor(value, silent: false);
 		}
 		SalvoDefinition salvoDefinition = Launcher.WeaponModuleDefinition.GetSalvoDefinition();
 		if (salvoDefinition == null)
@@ -191,9 +191,9 @@ public class BattleSimulationCitadelSalvo : BattleSimulationEntity, IEncounterEn
 		}
 		foreach (SimulationDescriptor descriptor in salvoDefinition.GetDescriptors())
 		{
-			AddDescriptor(descriptor, fireEvent: false);
+			AddDescriptor(descriptor, silent: false);
 		}
-		Refresh(initialization: true);
+		Refresh(silent: true);
 		// Health starts at maximum. The first Refresh must run first so that MaximumHealth
 		// includes the descriptors.
 		SetPropertyBaseValue(SimulationProperties.Citadel_Salvo.Health, GetPropertyValue(SimulationProperties.Citadel_Salvo.MaximumHealth));

@@ -4,8 +4,6 @@
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AI.Astrogation;
-using Cyrotor.Unity.AI.Decision;
 using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -13,21 +11,14 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Simulation.Diff;
-using Cyrotor.Unity.Split;
-using Cyrotor.Unity.VisualDebugging;
 using Cyrotor.Xml;
-using Lod;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
 #endregion
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Cloud.Encryption;
-using Cyrotor.Unity.Geoscape;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Simulation.Reporting;
 
 public partial class ColonizedStarSystem :
   SimulationObjectWrapper,
@@ -65,6 +56,18 @@ public partial class ColonizedStarSystem :
   IVisionEntity,
   IFogOfWarProviderEntity
 {
+    /// <summary>
+    /// How the system that influences this one relates to its owner; the name of the value is part
+    /// of the influence state descriptor name.
+    /// </summary>
+    public enum ColonizedInfluenceState
+    {
+        None,
+        Owner,
+        OwnerFriend,
+        OwnerFoe
+    }
+
     public event EventHandler<StarSystemInfluenceStateChangedEventArgs> OnInfluenceStateChanged;
 
     public event EventHandler<EventArgs> OnInfluenceConversionChanged;
@@ -397,7 +400,7 @@ public partial class ColonizedStarSystem :
         MinorEmpire minorEmpire = this.Empire as MinorEmpire;
         if (minorEmpire != null)
         {
-          return minorEmpire.OwnershipType > MinorEmpireOwnershipType.Annexation;
+          return minorEmpire.OwnershipType > MinorEmpireOwnershipType.Suzerainty;
         }
 
         return this.Empire is MajorEmpire;

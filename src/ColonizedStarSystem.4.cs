@@ -1,12 +1,8 @@
 using Cyrotor;
-using Cyrotor.Unity.AI.CouncilAgent;
-using Cyrotor.Unity.AI.CouncilAgent.WorkerAgent;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Free;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Artifact;
 using Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
@@ -28,6 +24,33 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     public event EventHandler<EventArgs> OnHonorEffectsChanged;
     public event EventHandler<EventArgs> OnBlackoutStatusChanged;
     public event EventHandler OnLastInvasionTurnChanged;
+
+    public static readonly StaticString AssignedHeroDescriptorName = "HeroAssignedToStarSystem";
+
+    public static readonly StaticString FastForwardedImprovementDescriptor = "ColonizedStarSystemFastForwardedImprovement";
+
+    public static readonly StaticString EmigratingSystem = "ColonizedStarSystemEmigrating";
+
+    public static readonly StaticString ImmigratingSystem = "ColonizedStarSystemImmigrating";
+
+    public static readonly StaticString DefaultDefaultHappinessStatusSet = "HappinessStatusSetColonizedStarSystemDefault";
+
+    /// <summary>
+    /// Name of the per-turn snapshot that holds the system's global rank.
+    /// </summary>
+    public static readonly StaticString GlobalRankName = "GlobalRank";
+
+    private static readonly StaticString[] ConstructibleCategories = new StaticString[]
+    {
+        StarSystemImprovementDefinition.ReadOnlyCategory,
+        StarSystemImprovementDefinition.ReadOnlyCategoryUnique,
+        StarSystemImprovementDefinition.ReadOnlyCategoryWonder,
+        StarSystemImprovementDefinition.ReadOnlyCategoryVictoryWonder,
+        StarSystemDecolonizeImprovementDefinition.ReadOnlyCategory,
+        StarSystemPopulationTransformImprovementDefinition.ReadOnlyCategory,
+        StarSystemResourceImprovementDefinition.ReadOnlyCategory,
+        StarSystemTimeBubbleImprovementDefinition.ReadOnlyCategory
+    };
 
     public float AlliedFleetsInOrbitDefensiveMilitaryPower
     {
@@ -1222,6 +1245,160 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             StarSystemImprovement improvement = this.StarSystemImprovements[i];
             bool flag = !improvement.IsEternal;
             this.RemoveStarSystemImprovement(improvement, flag);
+        }
+    }
+
+    private DepartmentOfCommerce DepartmentOfCommerce
+    {
+        get
+        {
+            return this.Empire.GetAgency<DepartmentOfCommerce>();
+        }
+    }
+
+    public bool HasPortal()
+    {
+        return base.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.HasPortal) > 0f;
+    }
+
+    /// <summary>
+    /// The latest turn any empire invaded this system, -1 when none has.
+    /// </summary>
+    public int GetLastInvasionTurn()
+    {
+        int lastInvasionTurn = -1;
+        if (this.lastInvasionTurnPerEmpireIndex != null)
+        {
+            for (int i = 0; i < this.lastInvasionTurnPerEmpireIndex.Length; i++)
+            {
+                lastInvasionTurn = Math.Max(lastInvasionTurn, this.lastInvasionTurnPerEmpireIndex[i]);
+            }
+        }
+
+        return lastInvasionTurn;
+    }
+
+    public int GetEmpireLastInvasionTurn(int empireIndex)
+    {
+        if (this.lastInvasionTurnPerEmpireIndex == null || empireIndex < 0 || empireIndex >= this.lastInvasionTurnPerEmpireIndex.Length)
+        {
+            return -1;
+        }
+
+        return this.lastInvasionTurnPerEmpireIndex[empireIndex];
+    }
+
+    public void SetEmpireLastInvasionTurn(int empireIndex, int turn)
+    {
+        Game.AssertNotNull(this.lastInvasionTurnPerEmpireIndex);
+        Game.Assert(empireIndex >= 0 && empireIndex < this.lastInvasionTurnPerEmpireIndex.Length);
+        if (this.lastInvasionTurnPerEmpireIndex[empireIndex] == turn)
+        {
+            return;
+        }
+
+        this.lastInvasionTurnPerEmpireIndex[empireIndex] = turn;
+        if (this.OnLastInvasionTurnChanged != null)
+        {
+            this.OnLastInvasionTurnChanged(this, EventArgs.Empty);
+        }
+    }
+
+    public void NotifyTraitorCollectionChanged(CollectionChangeAction action, Population population)
+    {
+        if (this.TraitorCollectionChange != null)
+        {
+            this.TraitorCollectionChange(this, new CollectionChangeEventArgs(action, population));
+        }
+    }
+
+    public void NotifyStarSystemSiegeStateChanged()
+    {
+        if (this.OnSiegeStateChanged != null)
+        {
+            this.OnSiegeStateChanged(this, EventArgs.Empty);
+        }
+    }
+
+    private void NotifyStarSystemStateChanged(StarSystemState oldState, StarSystemState state)
+    {
+        if (this.OnStarSystemStateChanged != null)
+        {
+            this.OnStarSystemStateChanged(this, new StarSystemStateChangedEventArgs(this, oldState, state));
+        }
+    }
+
+    /// <summary>
+    /// Re-applies the system descriptors that the support modules of the owner's fleets in orbit
+    /// give; HasOrbitingFleetEffects tells whether any applies.
+    /// </summary>
+    public void UpdateOrbitingFleetEffects()
+    {
+        base.RemoveDescriptorByType(SystemSupportModuleDefinition.DescriptorType);
+        bool hasOrbitingFleetEffects = false;
+        if (this.Node != null && this.State != StarSystemState.Lost)
+        {
+            foreach (Fleet fleet in this.Node.DockedEntities)
+            {
+                if (fleet.IsDestroyed || fleet.Empire != this.Empire)
+                {
+                    continue;
+                }
+
+                foreach (Ship ship in fleet.Ships)
+                {
+                    foreach (SimulationDescriptor descriptor in ship.GetOrbitEffects())
+                    {
+                        this.AddDescriptor(descriptor, false);
+                        hasOrbitingFleetEffects = true;
+                    }
+                }
+            }
+        }
+
+        this.HasOrbitingFleetEffects = hasOrbitingFleetEffects;
+        this.Refresh(false);
+    }
+
+    /// <summary>
+    /// A colony of a major empire has a council; in any other state the system has none.
+    /// </summary>
+    private void UpdateCouncil(StarSystemState state)
+    {
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+        if (departmentOfDomesticAffairs == null)
+        {
+            return;
+        }
+
+        if (state == StarSystemState.Colony)
+        {
+            departmentOfDomesticAffairs.AddCouncilTo<ColonizedStarSystem>(this);
+        }
+        else
+        {
+            departmentOfDomesticAffairs.RemoveCouncilFrom<ColonizedStarSystem>(this);
+        }
+    }
+
+    /// <summary>
+    /// Rebinds the saved colonized planets to this system, registers them and restores their
+    /// populations and improvements, as a newly colonized planet gets.
+    /// </summary>
+    private void LoadPlanets()
+    {
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
+        for (int i = 0; i < this.planetsColonized.Count; i++)
+        {
+            ColonizedPlanet colonizedPlanet = this.planetsColonized[i];
+            colonizedPlanet.Bind(this, false);
+            if (!gameEntityRepositoryService.Contains(colonizedPlanet.GUID))
+            {
+                gameEntityRepositoryService.Register(colonizedPlanet);
+            }
+
+            colonizedPlanet.Load();
         }
     }
 }

@@ -295,7 +295,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         if (num != level)
         {
             SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, num);
-            Refresh(forceImmediate: true);
+            Refresh(silent: true);
             UpdateRanks();
         }
     }
@@ -315,7 +315,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 UnapplyRank(activeRanks[num], refresh: false);
             }
         }
-        Refresh(forceImmediate: true);
+        Refresh(silent: true);
         // The pattern database is cached on first use. If the database is missing, no ranks are
         // added, but invalid ones have still been removed.
         if (rankPatternDefinitions == null)
@@ -539,11 +539,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             {
             case StarSystemState.Colony:
             case StarSystemState.Ghost:
-                SetFullOwnership(notifyChange: true);
+                SetFullOwnership(silent: true);
                 break;
             case StarSystemState.Outpost:
             case StarSystemState.Lost:
-                SetNoOwnership(notifyChange: true);
+                SetNoOwnership(silent: true);
                 break;
             case StarSystemState.None:
                 throw new ArgumentException(State.ToString());
@@ -590,7 +590,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             {
                 float propertyValue = GetPropertyValue("LocalManpower");
                 SetPropertyBaseValue(SimulationProperties.StarSystem.SystemManpowerStock, propertyValue);
-                Refresh(forceImmediate: true);
+                Refresh(silent: true);
             }
         }
         else if (planetsColonized.Count == 0 && State != StarSystemState.Lost && GetType() == typeof(ColonizedStarSystem))

@@ -35,8 +35,8 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     private int[] influencedSystemsCount;
     private List<int> fleetsInfluenceEmpireCache = new List<int>();
     private readonly List<ColonizedStarSystem> systemsListCache = new List<ColonizedStarSystem>();
-    private WeakReference<IPositioningService> positioningService;
-    private WeakReference<DepartmentOfDefense>[] departmentOfDefenseReferences;
+    private Cyrotor.WeakReference<IPositioningService> positioningService;
+    private Cyrotor.WeakReference<DepartmentOfDefense>[] departmentOfDefenseReferences;
     private DepartmentOfTheInterior[] departmentOfTheInteriors;
 
     public ColonizedStarSystemRepository()
@@ -76,7 +76,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     public override IEnumerator BindServices(IServiceContainer serviceContainer)
     {
         yield return base.BindServices(serviceContainer);
-        yield return this.BindService<IPositioningService>(delegate(WeakReference<IPositioningService> s)
+        yield return this.BindService<IPositioningService>(delegate(Cyrotor.WeakReference<IPositioningService> s)
         {
             this.positioningService = s;
         });
@@ -115,7 +115,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     {
         yield return base.LoadGame(game);
 
-        List<WeakReference<DepartmentOfDefense>> departmentOfDefenseList = new List<WeakReference<DepartmentOfDefense>>();
+        List<Cyrotor.WeakReference<DepartmentOfDefense>> departmentOfDefenseList = new List<Cyrotor.WeakReference<DepartmentOfDefense>>();
         // Indexed by empire index, so only the first MajorEmpiresCount empires fit. The
         // MajorEmpire check assumes those are exactly the majors.
         this.departmentOfTheInteriors = new DepartmentOfTheInterior[game.MajorEmpiresCount];
@@ -125,7 +125,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
             if (departmentOfDefense != null)
             {
-                departmentOfDefenseList.Add(new WeakReference<DepartmentOfDefense>(departmentOfDefense));
+                departmentOfDefenseList.Add(new Cyrotor.WeakReference<DepartmentOfDefense>(departmentOfDefense));
             }
             DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
             if (departmentOfTheTreasury != null)
@@ -1066,7 +1066,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         {
             for (int l = 0; l < this.departmentOfDefenseReferences.Length; l++)
             {
-                WeakReference<DepartmentOfDefense> departmentOfDefenseReference = this.departmentOfDefenseReferences[l];
+                Cyrotor.WeakReference<DepartmentOfDefense> departmentOfDefenseReference = this.departmentOfDefenseReferences[l];
                 Game.AssertNotNull(departmentOfDefenseReference);
                 if (departmentOfDefenseReference.IsAlive)
                 {

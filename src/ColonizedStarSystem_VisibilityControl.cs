@@ -63,7 +63,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 			if (this.empire.Index != i)
 			{
 				Empire empireTarget = game.Empires[i];
-				this.Visibility.SetLayer(empireTarget, EntityVisibility.Layer.Nothing, false, false);
+				this.Visibility.SetLayer(empireTarget, EntityVisibility.Layer.Unknown, false, false);
 			}
 		}
 
@@ -72,8 +72,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 
 	private void OwnVisibility_OnLayerChanged(object sender, EntityVisibilityLayerChangedEventArgs e)
 	{
-		bool visibilityFlag = e.Layer > EntityVisibility.Layer.Nothing;
-		bool wasVisibleFlag = e.PreviousLayer > EntityVisibility.Layer.Nothing;
+		bool visibilityFlag = e.Layer > EntityVisibility.Layer.Unknown;
+		bool wasVisibleFlag = e.PreviousLayer > EntityVisibility.Layer.Unknown;
 		Empire observer = e.MajorEmpire;
 
 		// A hidden home system shows its planets only to observers that can currently see it.
@@ -153,7 +153,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 			return;
 		}
 
-		if (this.Node.Visibility[lookingEmpire] < EntityVisibility.Layer.LOS)
+		if (this.Node.Visibility[lookingEmpire] < EntityVisibility.Layer.Visible)
 		{
 			// Not seen by this empire.
 			return;

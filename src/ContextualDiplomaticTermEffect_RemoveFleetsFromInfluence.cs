@@ -176,7 +176,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						while (!nextValidNodePosition.IsValid && gameNodeQueue.Count > 0)
 						{
 							GameNode gameNode3 = gameNodeQueue.Dequeue();
-							GameNode[] neighbours = gameNode3.GetNeighbours(empireWithChoice);
+							IEnumerable<GameNode> neighbours = gameNode3.GetNeighbours(empireWithChoice);
 							foreach (GameNode gameNode4 in neighbours)
 							{
 								if (testedGameNodes.Contains(gameNode4.NodePosition) || gameNode4.Visibility.IsInvisible(empireWithChoice) || gameNode4.Visibility[empireWithChoice] < Visibility.Revealed)

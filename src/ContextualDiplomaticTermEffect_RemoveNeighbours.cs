@@ -63,7 +63,7 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 				Game.AssertNotNull(agency3);
 				AttachMothershipFleetAction entityActionByEntityAndType = agency3.GetEntityActionByEntityAndType<AttachMothershipFleetAction>(garrison.GUID);
 				Game.AssertNotNull(entityActionByEntityAndType);
-				OrderCancelEntityAction order = new OrderCancelEntityAction(garrison.Empire.Index, entityActionByEntityAndType.Id, confirmedByUser: false);
+				OrderCancelEntityAction order = new OrderCancelEntityAction(garrison.Empire.Index, entityActionByEntityAndType.Id, false);
 				empireWithChoice.PlayerControllers.Server.PostOrder(order);
 				continue;
 			}
@@ -90,7 +90,7 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 			if (colonizedStarSystem.State == StarSystemState.Outpost || colonizedStarSystem is ExploitedStarSystem)
 			{
 				bool isNeighbour = false;
-				ColonizedStarSystem[] neighboursAndCloseSystems = systemRepository.GetNeighboursAndCloseSystems(colonizedStarSystem.Node);
+				IEnumerable<ColonizedStarSystem> neighboursAndCloseSystems = systemRepository.GetNeighboursAndCloseSystems(colonizedStarSystem.Node);
 				foreach (ColonizedStarSystem colonizedStarSystem2 in neighboursAndCloseSystems)
 				{
 					if (colonizedStarSystem2.Empire == otherEmpire)

@@ -17,7 +17,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Linq;
 using UnityEngine;
 
 [OrderProcessor(typeof(OrderBuyoutTradable), "BuyoutTradable")]
@@ -702,7 +701,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 					threshold = GetExperienceThreshold(tradingCompany);
 				}
 				tradingCompany.ExperienceThreshold = threshold;
-				tradingCompany.Refresh(makeDirty: false);
+				tradingCompany.Refresh(silent: false);
 			}
 		}
 	}
@@ -956,7 +955,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			cumulatedLengthModifiers += allTradingRoutesPassingThroughNode.LengthModifier;
 		}
 		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.TradingRoutesCumulatedLengthModifiers, cumulatedLengthModifiers);
-		colonizedStarSystem.Refresh(makeDirty: true);
+		colonizedStarSystem.Refresh(silent: true);
 	}
 
 	public void AttachMothershipToColonizedStarSystem(Mothership mothership)
@@ -1245,7 +1244,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			// length modifier, income and path.
 			propertyValue += 1f;
 			tradingCompany.SetPropertyBaseValue(tradingCompanyImprovementDefinition.PropertyName, propertyValue);
-			tradingCompany.Refresh(makeDirty: false);
+			tradingCompany.Refresh(silent: false);
 			foreach (TradingRoute enumerableTradingRoute in tradingCompany.EnumerableTradingRoutes)
 			{
 				enumerableTradingRoute.UpdateLengthModifier(tradingCompany);
@@ -1390,9 +1389,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		tradingCompany.Initialize(this, game.MajorEmpiresCount);
 		tradingCompanies.Add(tradingCompany);
 		simulationObjectWrapper.AddChild(tradingCompany);
-		tradingCompany.Refresh(makeDirty: false);
+		tradingCompany.Refresh(silent: false);
 		tradingCompany.ExperienceThreshold = GetExperienceThreshold(tradingCompany);
-		((SimulationObjectWrapper)base.Empire).Refresh(makeDirty: false);
+		((SimulationObjectWrapper)base.Empire).Refresh(silent: false);
 		OnTradingCompanyCreated(new TradingCompanyCreatedEventArgs(tradingCompany));
 		OnTradingCompanyCollectionChange(new TradingCompanyCollectionChangeEventArgs(TradingCompanyCollectionChangeAction.Add, tradingCompany));
 		Diagnostics.Assert(GameEntityRepositoryService != null && GameEntityRepositoryService.Target != null && GameEntityRepositoryService.IsAlive);
@@ -1826,7 +1825,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		}
 		tradingCompany.TradingRoutes.Add(tradingRoute);
 		tradingCompany.SetPropertyBaseValue(SimulationProperties.TradingCompany.NumberOfTradingRoutes, tradingCompany.TradingRoutes.Count);
-		tradingCompany.Refresh(makeDirty: true);
+		tradingCompany.Refresh(silent: true);
 		tradingRoute.UpdateLengthModifier(tradingCompany);
 		// Runs a full route update per new route so blockade and income of the new route are set
 		// immediately.
@@ -1873,7 +1872,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				}
 			}
 			tradingCompany.SetPropertyBaseValue(SimulationProperties.TradingCompany.NumberOfExternalTradingRoutes, tradingCompany.ExternalTradingRoutes.Count);
-			tradingCompany.Refresh(makeDirty: true);
+			tradingCompany.Refresh(silent: true);
 		}
 		externalStructuresCache.Clear();
 	}
@@ -1913,7 +1912,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		}
 		tradingCompany.ExternalTradingRoutes.Add(tradingRoute);
 		tradingCompany.SetPropertyBaseValue(SimulationProperties.TradingCompany.NumberOfExternalTradingRoutes, tradingCompany.ExternalTradingRoutes.Count);
-		tradingCompany.Refresh(makeDirty: true);
+		tradingCompany.Refresh(silent: true);
 		tradingRoute.UpdateLengthModifier(tradingCompany);
 		UpdateTradingRoutes();
 		RevealNodesOnTradingRoutePath(tradingRoute);
@@ -1953,7 +1952,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			Diagnostics.AssertNotNull(gameNode);
 			if ((byte)gameNode.Visibility.GetLayer(empire) < 1)
 			{
-				gameNode.Visibility.SetLayer(empire, EntityVisibility.Layer.Discovered, false, false);
+				gameNode.Visibility.SetLayer(empire, EntityVisibility.Layer.Known, false, false);
 			}
 			// Besides discovering each node, reveals a radius of 3 around every node on the path
 			// for this empire.
@@ -1965,7 +1964,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 	{
 		((SimulationObjectWrapper)base.Empire).SetPropertyBaseValue(SimulationProperties.Empire.NumberOfTradingCompanyHeadquarters, tradingCompanyHeadquarters.Count);
 		((SimulationObjectWrapper)base.Empire).SetPropertyBaseValue(SimulationProperties.Empire.NumberOfTradingCompanySubsidiaries, tradingCompanySubsidiaries.Count);
-		((SimulationObjectWrapper)base.Empire).Refresh(makeDirty: false);
+		((SimulationObjectWrapper)base.Empire).Refresh(silent: false);
 	}
 
 	/// <summary>
@@ -2005,7 +2004,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			simulationObjectWrapper.RemoveChild(tradingCompanyByHeadquartersGUID);
 			tradingCompanyByHeadquartersGUID.Dispose();
 			((SimulationObjectWrapper)base.Empire).SetPropertyBaseValue(SimulationProperties.Empire.NumberOfTradingCompanyHeadquarters, tradingCompanies.Count);
-			((SimulationObjectWrapper)base.Empire).Refresh(makeDirty: true);
+			((SimulationObjectWrapper)base.Empire).Refresh(silent: true);
 			OnTradingCompanyDestroyed(new TradingCompanyDestroyedEventArgs(tradingCompanyByHeadquartersGUID));
 			OnTradingCompanyCollectionChange(new TradingCompanyCollectionChangeEventArgs(TradingCompanyCollectionChangeAction.Remove, tradingCompanyByHeadquartersGUID));
 			// Forces the next UpdateTradingRoutes to rebuild empire totals even if no remaining
@@ -2028,7 +2027,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			StarSystemImprovement starSystemImprovementByGUID = colonizedStarSystem.GetStarSystemImprovementByGUID(structure.ImprovementGUID);
 			if (starSystemImprovementByGUID != null)
 			{
-				colonizedStarSystem.RemoveStarSystemImprovement(starSystemImprovementByGUID, notifyPropertyChange: true);
+				colonizedStarSystem.RemoveStarSystemImprovement(starSystemImprovementByGUID, erased: true);
 			}
 		}
 		else if (supportingEntity is Mothership)
@@ -2040,7 +2039,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				StarSystemImprovement exploitedImprovement = exploitedStarSystem.GetStarSystemImprovementByGUID(structure.ImprovementGUID);
 				if (exploitedImprovement != null)
 				{
-					exploitedStarSystem.RemoveStarSystemImprovement(exploitedImprovement, notifyPropertyChange: true);
+					exploitedStarSystem.RemoveStarSystemImprovement(exploitedImprovement, erased: true);
 				}
 			}
 			else
@@ -2116,7 +2115,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				Diagnostics.AssertNotNull(gameNode);
 				gameNode.OnTradingRoutesIncomeRefreshed();
 			}
-			base.Empire.Refresh(makeDirty: false);
+			base.Empire.Refresh(silent: false);
 			OnTradingCompaniesIncomeUpdated();
 		}
 		// Blockades of every route were re-evaluated above when this was set, so it is cleared
@@ -2316,7 +2315,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				((SimulationObjectWrapper)empire).SetPropertyBaseValue(propertyName, baseValue);
 			}
 		}
-		((SimulationObjectWrapper)empire).Refresh(makeDirty: false);
+		((SimulationObjectWrapper)empire).Refresh(silent: false);
 	}
 
 	private void UpdateTradingCompaniesSimulation()
@@ -2376,7 +2375,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 	private void ColonizedStarSystem_TradeRouteSystemBaseIncomeChanged(ColonizedStarSystem colonizedStarSystem)
 	{
 		Diagnostics.AssertNotNull(colonizedStarSystem);
-		if (!colonizedStarSystem.Destroyed && colonizedStarSystem.Node != null && colonizedStarSystem.Node.Exploration.GetState(base.Empire) >= GameNode.ExplorationState.Mapped)
+		if (!colonizedStarSystem.Destroyed && colonizedStarSystem.Node != null && colonizedStarSystem.Node.Exploration.GetState(base.Empire) >= EntityExploration.State.Identified)
 		{
 			for (int i = 0; i < tradingCompanyHeadquarters.Count; i++)
 			{
@@ -2507,11 +2506,11 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(throwOnError: false);
 			if (database != null && database.TryGetValue("DepartmentOfCommerce", out var value))
 			{
-				this.simulationObjectWrapper.AddDescriptor(value, refreshNow: true);
+				this.simulationObjectWrapper.AddDescriptor(value, silent: true);
 			}
 		}
 		((SimulationObjectWrapper)base.Empire).AddChild(this.simulationObjectWrapper);
-		((SimulationObjectWrapper)base.Empire).Refresh(makeDirty: false);
+		((SimulationObjectWrapper)base.Empire).Refresh(silent: false);
 		Diagnostics.Assert(GameEntityRepositoryService != null && GameEntityRepositoryService.IsAlive && GameEntityRepositoryService.Target != null);
 		foreach (TradingCompanyStructure enumerableTradingCompanyStructure in EnumerableTradingCompanyStructures)
 		{
@@ -2607,7 +2606,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		{
 			availableHeadquarters += 1f;
 			((SimulationObjectWrapper)base.Empire).SetPropertyBaseValue(SimulationProperties.Empire.AvailableNumberOfTradingCompanyHeadquarters, availableHeadquarters);
-			((SimulationObjectWrapper)base.Empire).Refresh(makeDirty: true);
+			((SimulationObjectWrapper)base.Empire).Refresh(silent: true);
 		}
 	}
 
@@ -2814,7 +2813,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		}
 	}
 
-	private void OtherDepartmentOfCommerce_TradingCompanyStructureCollectionChanged(object sender, CollectionChangeEventArgs e)
+	private void OtherDepartmentOfCommerce_TradingCompanyStructureCollectionChanged(object sender, TradingCompanyStructureCollectionChangedEventArgs e)
 	{
 		CreateAndDestroyExternalRoutes();
 	}
@@ -2926,7 +2925,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			Diagnostics.AssertNotNull(gameNode);
 			foreach (GameNode neighbour in gameNode.GetNeighbours(empireHasWormholeTechnology, base.Empire.Index))
 			{
-				if (neighbour.Exploration.GetState(base.Empire) >= GameNode.ExplorationState.Mapped)
+				if (neighbour.Exploration.GetState(base.Empire) >= EntityExploration.State.Identified)
 				{
 					ResourceIncome resourceIncome = new ResourceIncome();
 					ComputeResourceIncome(neighbour.NodePosition, resourceIncome);

@@ -6,12 +6,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AI.Blackboard;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Empires;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Game.Victory;
 using Cyrotor.Unity.Gui;
@@ -52,7 +50,6 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderUpdatePlayDeck), "UpdatePlayDeck")]
 [OrderProcessor(typeof(OrderUpgradeStartingShips), "UpgradeStartingShips")]
 [OrderProcessor(typeof(OrderWreckMothership), "WreckMothership")]
-[SerializationVersion(7u)]
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {
     public enum ShipDesignState

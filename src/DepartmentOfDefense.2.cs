@@ -593,7 +593,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// The split is computed here and carried on the order, so the processor only executes the
 		// stored descriptions. A null result rejects the whole order.
-		OrderCreateFleetsFromGarrison.FleetDescription[] fleets = DepartmentOfDefense.CreateFleetDescriptions(garrison, order.ShipGUIDs);
+		OrderCreateFleetsFromGarrison.FleetDescription[] fleets = this.CreateFleetDescriptions(garrison, order.ShipGUIDs);
 		if (fleets == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: CreateFleetDescriptions failed", new object[]

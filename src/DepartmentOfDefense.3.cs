@@ -163,7 +163,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 });
                 return false;
             }
-            if (!this.IsShipAvailableForRepair(ship, null))
+            if (!DepartmentOfDefense.IsShipAvailableForRepair(ship, null))
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not available for repair.", new object[]
                 {
@@ -357,7 +357,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             if (!order.Force)
             {
                 FailureInfo failureInfo;
-                if (!this.CanScrapShip(ship, out failureInfo))
+                if (!DepartmentOfDefense.CanScrapShip(ship, out failureInfo))
                 {
                     Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}", new object[]
                     {

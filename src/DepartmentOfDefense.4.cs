@@ -66,7 +66,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// limits 20 and 50 give a cost of 30. The processor repeats this computation, so the
 			// two must stay in step.
 			float num = order.GrowthStock;
-			if (num == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.None)
+			if (num == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.Free)
 			{
 				float num2;
 				float num3;
@@ -425,7 +425,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			float num = order.GrowthStock;
 			// Same full-range growth cost as in the preprocessor.
-			if (num == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.None)
+			if (num == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.Free)
 			{
 				float num2;
 				float num3;

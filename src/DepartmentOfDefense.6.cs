@@ -18,8 +18,6 @@ using Cyrotor.Path;
 using UnityEngine;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Unity.Framework.Service;
-using Cyrotor.Unity.Framework.Diagnostics;
 
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {

@@ -9,19 +9,16 @@ using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Graphics.Text;
 using Cyrotor.Interop;
-using Cyrotor.Unity.Communication.Message;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.UserAI;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.UserAI;
 using UnityEngine;
 
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>

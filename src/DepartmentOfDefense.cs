@@ -6,19 +6,16 @@ using System.IO;
 using System.Text;
 using Cyrotor;
 using Cyrotor.Collections;
-using Cyrotor.Compression;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Path;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.SimulationEntities;
 using Cyrotor.Unity.Xml.Serialization;
-using Scripts;
 
 #pragma warning disable
 
@@ -414,7 +411,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider,
         }
     }
 
-    public event Action RepartitionUpdated;
+    public event System.Action RepartitionUpdated;
 
     // Resolved on first use and cached. The assertion fires if the database is not registered.
     public IDatabase<ManpowerUpgradeDefinition> ManpowerUpgradesDatabase

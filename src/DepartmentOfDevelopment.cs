@@ -913,7 +913,7 @@ public class TemporaryEffectRelation : TemporaryEffect
 		var minorEmpire = empire as MinorEmpire;
 		// Relation effects are dropped on load once the minor empire is integrated or beyond,
 		// matching OnEmpireIntegrated ending them at runtime.
-		if (minorEmpire != null && minorEmpire.OwnershipType >= MinorEmpireOwnershipType.Integrated)
+		if (minorEmpire != null && minorEmpire.OwnershipType >= MinorEmpireOwnershipType.Integration)
 		{
 			return false;
 		}

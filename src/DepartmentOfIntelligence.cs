@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Diplomacy;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Games;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Session;
@@ -419,7 +418,7 @@ public class DepartmentOfIntelligence : Agency
     public bool HasSeenNode(GameNode gameNode)
     {
         // Identified or any later exploration state counts as seen.
-        return gameNode.Exploration[this.empire.Index] >= GameNode.ExplorationState.Identified;
+        return gameNode.Exploration[this.empire.Index] >= EntityExploration.State.Identified;
     }
 
     /// <summary>
@@ -435,7 +434,7 @@ public class DepartmentOfIntelligence : Agency
         for (int i = 0; i < game.Galaxy.GameNodes.Length; i++)
         {
             GameNode node = game.Galaxy.GameNodes[i];
-            if (node.Exploration[this.empire.Index] >= GameNode.ExplorationState.Identified)
+            if (node.Exploration[this.empire.Index] >= EntityExploration.State.Identified)
             {
                 yield return node;
             }
@@ -451,7 +450,7 @@ public class DepartmentOfIntelligence : Agency
     {
         foreach (ColonizedStarSystem starSystem in this.colonizedStarSystemRepository.GetValues())
         {
-            if (starSystem.Node.Visibility[this.empire] >= GameEntityVisibility.Discovered)
+            if (starSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Known)
             {
                 yield return starSystem;
             }
@@ -599,14 +598,14 @@ public class DepartmentOfIntelligence : Agency
                 }
                 // A node that is not yet explored can still count if it is at least surveyed.
                 // After that, the system itself must also be discovered.
-                if (colonizedStarSystem.Node.Exploration[this.empire.Index] < GameNode.ExplorationState.Explored)
+                if (colonizedStarSystem.Node.Exploration[this.empire.Index] < EntityExploration.State.Identified)
                 {
-                    if (colonizedStarSystem.Node.Visibility[this.empire] < GameEntityVisibility.Surveyed)
+                    if (colonizedStarSystem.Node.Visibility[this.empire] < EntityVisibility.Layer.Known)
                     {
                         continue;
                     }
                 }
-                if (colonizedStarSystem.Visibility[this.empire] < GameEntityVisibility.Discovered)
+                if (colonizedStarSystem.Visibility[this.empire] < EntityVisibility.Layer.Known)
                 {
                     continue;
                 }
@@ -712,7 +711,7 @@ public class DepartmentOfIntelligence : Agency
         ColonizedStarSystem colonizedStarSystem = e.Element as ColonizedStarSystem;
         // The count is recomputed only when the changed system is a visible colony. The owner's
         // position is refreshed for every change.
-        if (colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Node.Visibility[this.empire] >= GameEntityVisibility.Discovered)
+        if (colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Known)
         {
             switch (e.Action)
             {
@@ -737,8 +736,8 @@ public class DepartmentOfIntelligence : Agency
             ColonizedStarSystem colonizedStarSystem = (ColonizedStarSystem)args.GameEntity;
             // Only crossings of the Discovered threshold matter. Moves between layers on the same
             // side change neither the count nor the position.
-            bool flag = args.PreviousLayer >= GameEntityVisibility.Discovered;
-            bool flag2 = args.Layer >= GameEntityVisibility.Discovered;
+            bool flag = args.PreviousLayer >= EntityVisibility.Layer.Known;
+            bool flag2 = args.Layer >= EntityVisibility.Layer.Known;
             if (flag != flag2)
             {
                 if (colonizedStarSystem.State == StarSystemState.Colony)
@@ -756,7 +755,7 @@ public class DepartmentOfIntelligence : Agency
     private void ColonizedStarSystemRepository_OnStateChanged(object sender, StarSystemStateChangedEventArgs args)
     {
         ColonizedStarSystem colonizedStarSystem = args.ColonizedStarSystem;
-        if (colonizedStarSystem.Node.Visibility[empire] >= GameEntityVisibility.Discovered)
+        if (colonizedStarSystem.Node.Visibility[empire] >= EntityVisibility.Layer.Known)
         {
             // Moves into or out of Colony change the count. Other state changes only refresh the
             // position.
@@ -854,7 +853,7 @@ public class DepartmentOfIntelligence : Agency
             IHackingOperationStart hackingOperationStart2 = list[j];
             foreach (StarSystemNode node2 in game.Galaxy.StarSystemNodes)
             {
-                if (node2.Visibility[empire] < GameEntityVisibility.Discovered)
+                if (node2.Visibility[empire] < EntityVisibility.Layer.Known)
                 {
                     continue;
                 }

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AI.Helpers;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Agency;

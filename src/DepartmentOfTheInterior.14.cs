@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Scenes.Procedural;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -292,7 +291,7 @@ public partial class DepartmentOfTheInterior : Agency,
                 // Raises the growth stock by the difference between the growth limit at the new
                 // count plus delta and the limit at the new count. Exploited systems keep their
                 // stock unchanged.
-                float growthIncrease = this.ComputeGrowthLimit(starSystem, newTotalCount + delta) - this.ComputeGrowthLimit(starSystem, newTotalCount);
+                float growthIncrease = DepartmentOfTheInterior.ComputeGrowthLimit(starSystem, newTotalCount + delta) - DepartmentOfTheInterior.ComputeGrowthLimit(starSystem, newTotalCount);
                 starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, starSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock) + growthIncrease);
             }
 
@@ -447,7 +446,7 @@ public partial class DepartmentOfTheInterior : Agency,
 
     private float GetGrowthLimit(float population, string customFormula = null)
     {
-        return this.ComputeGrowthLimit(this.Empire.SimulationObject, population, customFormula);
+        return DepartmentOfTheInterior.ComputeGrowthLimit(this.Empire.SimulationObject, population, customFormula);
     }
 
     private void BindStarSystemPopulation(ColonizedStarSystem colonizedStarSystem)

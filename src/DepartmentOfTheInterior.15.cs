@@ -173,7 +173,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         return;
     }
 
-    public event Action OnTimeBubbleStockOrCollectionChanged;
+    public event System.Action OnTimeBubbleStockOrCollectionChanged;
 
     public ReadOnlyCollection<TimeBubble> TimeBubbles {
         get {

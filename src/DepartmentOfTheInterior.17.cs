@@ -249,13 +249,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			this.influenceConversionGainInterpreterContext.Clear();
 		}
-		if (this.growthInterpreterContext != null)
+		if (DepartmentOfTheInterior.growthInterpreterContext != null)
 		{
-			this.growthInterpreterContext.Clear();
+			DepartmentOfTheInterior.growthInterpreterContext.Clear();
 		}
-		if (this.planetScoreInterpreterContext != null)
+		if (DepartmentOfTheInterior.planetScoreInterpreterContext != null)
 		{
-			this.planetScoreInterpreterContext.Clear();
+			DepartmentOfTheInterior.planetScoreInterpreterContext.Clear();
 		}
 		this.populationLossResourceGainDefinitions = null;
 	}

@@ -5,20 +5,15 @@ using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AsyncJob;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Cheat;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Logs;
 using Cyrotor.Unity.Scheduler;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Snapshots;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Origin;
 
 /// <summary>
 /// The interior department is in charge of management of planets, star systems, and
@@ -489,7 +484,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     /// This context is static and shared by all instances, so evaluating conversion gains is not
     /// reentrant across empires.
     /// </summary>
-    private static InterpreterContext influenceConversionGainInterpreterContext = new InterpreterContext();
+    private InterpreterContext influenceConversionGainInterpreterContext = new InterpreterContext();
 
     private static readonly StaticString EnrollInfluenceCostFormulaRegistryKey = "Gameplay/Empire/Agencies/DepartmentOfTheInterior/EnrollInfluenceCostFormula";
 

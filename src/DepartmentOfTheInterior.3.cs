@@ -140,7 +140,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			AddStarSystemImprovement(colonizedStarSystem, eternalImprovement);
 		}
-		colonizedStarSystem.SetVisionActive(active: true);
+		colonizedStarSystem.SetVisionActive(true, true);
 		colonizedStarSystem.SetVisionAndFogOfWarDirty();
 		departmentOfIndustry.AddQueueTo(colonizedStarSystem);
 		DepartmentOfCommerce agency2 = empire.GetAgency<DepartmentOfCommerce>();
@@ -172,7 +172,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		IGameplayOptionsService service = Services.GetService<IGameplayOptionsService>();
 		// The video is skipped when cutscenes are disabled or videos are turned off from the
 		// command line. If the options service is missing, the video is allowed.
-		if (service != null && (!service.EnableColonizationCutscenes || EndlessSpace2Application.CommandLineArguments.NoVideo))
+		if (service != null && (!service.EnableColonizationCutscenes || GameApplication.CommandLineArguments.NoVideo))
 		{
 			return;
 		}
@@ -427,11 +427,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			colonizedPlanet.TransferImprovementsToOtherPlanet(colonizedPlanet2);
 		}
 		AddColonizedPlanetTypesFromSystem(colonizedStarSystem);
-		modelColonizedStarSystem.TransferImprovementsToOtherSystem(colonizedStarSystem, addEternalImprovement: true);
+		modelColonizedStarSystem.TransferImprovementsToOtherSystem(colonizedStarSystem, forceTransfer: true);
 		Citadel citadel = modelColonizedStarSystem.Citadel;
 		if (citadel != null)
 		{
-			modelColonizedStarSystem.UnbindCitadel(removeConstruction: false);
+			modelColonizedStarSystem.UnbindCitadel(dispose: false);
 			colonizedStarSystem.BindCitadel(citadel);
 		}
 		DepartmentOfDevelopment agency = base.Empire.GetAgency<DepartmentOfDevelopment>();

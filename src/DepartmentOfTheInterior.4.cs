@@ -520,7 +520,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // With no population, a default name is returned in place of an affinity.
         if (colonizedStarSystem.PopulationCount > 0)
         {
-            Population populationWithLowestScoreOrHighestCount = this.GetPopulationWithLowestScoreOrHighestCount<Population>(colonizedStarSystem, null);
+            Population populationWithLowestScoreOrHighestCount = DepartmentOfTheInterior.GetPopulationWithLowestScoreOrHighestCount<Population>(colonizedStarSystem, null);
             global::Game.AssertNotNull(populationWithLowestScoreOrHighestCount);
             populationName = populationWithLowestScoreOrHighestCount.AffinityName;
             return;

@@ -408,7 +408,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
         }
         // The node must have an exploration level of at least 4 for this empire; lower values
         // reject the order.
-        if (planet.StarSystemNode.Exploration[empire] < 4)
+        if ((int)planet.StarSystemNode.Exploration[empire] < 4)
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not revealed", new object[] {
                 base.Empire,

@@ -10,10 +10,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System.Linq;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.AI.Colonization;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Xml.Serialization.Impersistent;
-using Cyrotor.Unity.AI.Strategies;
 
 public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Population>, IRebellionProvider, IRepositoryService<SpaceRoots>, IGameStateUpdatable<GameServerState_Turn_Finished>, IGameStateUpdatable<GameServerState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Finished>, System.Collections.Generic.IEnumerable<SpaceRoots>, System.Collections.IEnumerable
 {

@@ -616,7 +616,7 @@ public class DepartmentOfTheTreasury : Agency
         for (int i = 0; i < initialCosts.Length; i++)
         {
             ICost cost = initialCosts[i];
-            array[i] = new ConstructionCost(cost.ResourceName, GetProductionCostWithBonus(context, costProvider, cost, interpreterContextVariables), instant: true, refundable: false);
+            array[i] = new ConstructionCost(cost.ResourceName, GetProductionCostWithBonus(context, costProvider, cost, interpreterContextVariables), instant: true, instantOnCompletion: false);
         }
 
         return array;
@@ -2183,7 +2183,7 @@ public class DepartmentOfTheTreasury : Agency
         float amount = -buyoutCost;
         if (!IsTransferOfResourcePossible(construction.ConstructionContext.Empire.SimulationObject, resourceName, ref amount))
         {
-            ICost cost = new ConstructionCost(resourceName, 0f - amount, instant: true, refundable: false);
+            ICost cost = new ConstructionCost(resourceName, 0f - amount, instant: true, instantOnCompletion: false);
             StaticString failureFlag = StaticString.Empty;
             if (!constructionIsTechnology)
             {
@@ -2249,7 +2249,7 @@ public class DepartmentOfTheTreasury : Agency
         float amount = -buyoutCost;
         if (!IsTransferOfResourcePossible(empire.SimulationObject, resourceName, ref amount))
         {
-            ICost cost = new ConstructionCost(resourceName, buyoutCost, instant: true, refundable: false);
+            ICost cost = new ConstructionCost(resourceName, buyoutCost, instant: true, instantOnCompletion: false);
             FailureInfo.Add(FailureFlags.CannotAfford, cost, empire, failureInfos);
             return false;
         }
@@ -3365,7 +3365,7 @@ public class DepartmentOfTheTreasury : Agency
             if (propertyValue < propertyValue2)
             {
                 empire.SetPropertyBaseValue(SimulationProperties.Empire.LowestEmpireHonorStock, propertyValue);
-                empire.Refresh(reset: true);
+                empire.Refresh(silent: true);
             }
         }
 

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
-using Gui;
 using UnityEngine;
 
 public class DestroyPlanetFleetAction : FleetAction

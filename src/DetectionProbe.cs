@@ -215,7 +215,7 @@ public class DetectionProbe : SimulationObjectWrapper, IGalaxyEntityMappingOverr
         }
         this.Visibility.Load((IVisibleEntity)this);
         // The probe's own empire gets the discovery layer switched off on load.
-        this.Visibility.SetLayer((Cyrotor.Unity.Game.Empire)this.Empire, EntityVisibility.Layer.Discovery, false,
+        this.Visibility.SetLayer(this.Empire, EntityVisibility.Layer.Exposed, false,
             false);
     }
 

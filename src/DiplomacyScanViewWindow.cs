@@ -61,9 +61,9 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
 
     private List<ScanViewDiplomacyLabel> scanViewDiplomacyLabels = new List<ScanViewDiplomacyLabel>();
 
-    private WeakReference<ICameraService> cameraService;
+    private Cyrotor.WeakReference<ICameraService> cameraService;
 
-    private WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
+    private Cyrotor.WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
 
     private GameNode[] privateGameNodes;
 
@@ -100,7 +100,7 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
         }
     }
 
-    public WeakReference<IEncounterRepositoryService> EncounterRepositoryService
+    public Cyrotor.WeakReference<IEncounterRepositoryService> EncounterRepositoryService
     {
         get
         {
@@ -171,7 +171,7 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
     {
         yield return base.Load();
 
-        yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(WeakReference<ICameraService> serviceWeakRef)
+        yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(Cyrotor.WeakReference<ICameraService> serviceWeakRef)
                                                                               {
                                                                                   this.cameraService = serviceWeakRef;
                                                                               });
@@ -213,7 +213,7 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
         }
 
         yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>(
-            delegate (WeakReference<IEncounterRepositoryService> serviceWeakRef)
+            delegate (Cyrotor.WeakReference<IEncounterRepositoryService> serviceWeakRef)
                 {
                     this.EncounterRepositoryService = serviceWeakRef;
                 });
@@ -221,7 +221,7 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
         // The layer service is also assigned by the base class; assigning again moves the
         // subscription, so the handler stays attached once.
         yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>(
-            delegate(WeakReference<ILayerService> serviceWeakRef)
+            delegate(Cyrotor.WeakReference<ILayerService> serviceWeakRef)
                 {
                     this.LayerService = serviceWeakRef;
                 });

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Xml.Template;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -115,9 +114,9 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 	private DiplomacyAllianceSidePanel diplomacyAllianceSidePanel;
 	private DiplomacyContextualEffectsSidePanel diplomacyContextualEffectsSidePanel;
 	private DepartmentOfForeignAffairs privateDepartmentOfForeignAffairs;
-	private WeakReference<IDiplomaticContractRepositoryService> privateDiplomaticContractRepositoryService;
-	private WeakReference<IAllianceRepositoryService> privateAllianceRepositoryService;
-	private WeakReference<IDiplomaticWarRepositoryService> warRepositoryService;
+	private Cyrotor.WeakReference<IDiplomaticContractRepositoryService> privateDiplomaticContractRepositoryService;
+	private Cyrotor.WeakReference<IAllianceRepositoryService> privateAllianceRepositoryService;
+	private Cyrotor.WeakReference<IDiplomaticWarRepositoryService> warRepositoryService;
 	private IMinigamesManagementService minigamesManagementService;
 	private float realSectorAngle;
 	private float realStartAngle;
@@ -235,7 +234,7 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 	/// Setting this moves event handlers from the previous service to the new one; assigning null
 	/// only unsubscribes. The same holds for the alliance and war repository properties.
 	/// </summary>
-	private WeakReference<IDiplomaticContractRepositoryService> DiplomaticContractRepositoryService
+	private Cyrotor.WeakReference<IDiplomaticContractRepositoryService> DiplomaticContractRepositoryService
 	{
 		get
 		{
@@ -257,7 +256,7 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 		}
 	}
 
-	private WeakReference<IAllianceRepositoryService> AllianceRepositoryService
+	private Cyrotor.WeakReference<IAllianceRepositoryService> AllianceRepositoryService
 	{
 		get
 		{
@@ -277,7 +276,7 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 		}
 	}
 
-	private WeakReference<IDiplomaticWarRepositoryService> WarRepositoryService
+	private Cyrotor.WeakReference<IDiplomaticWarRepositoryService> WarRepositoryService
 	{
 		get
 		{
@@ -390,9 +389,9 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 		yield return base.OnGameCreated();
 		// Services are awaited in order; each weak reference assignment also subscribes to that
 		// service's events.
-		yield return Gui.WaitForServiceThenAssignWeakRef<IDiplomaticContractRepositoryService>((WeakReference<IDiplomaticContractRepositoryService> serviceWeakRef) => this.DiplomaticContractRepositoryService = serviceWeakRef);
-		yield return Gui.WaitForServiceThenAssignWeakRef<IAllianceRepositoryService>((WeakReference<IAllianceRepositoryService> serviceWeakRef) => this.AllianceRepositoryService = serviceWeakRef);
-		yield return Gui.WaitForServiceThenAssignWeakRef<IDiplomaticWarRepositoryService>((WeakReference<IDiplomaticWarRepositoryService> serviceWeakRef) => this.WarRepositoryService = serviceWeakRef);
+		yield return Gui.WaitForServiceThenAssignWeakRef<IDiplomaticContractRepositoryService>((Cyrotor.WeakReference<IDiplomaticContractRepositoryService> serviceWeakRef) => this.DiplomaticContractRepositoryService = serviceWeakRef);
+		yield return Gui.WaitForServiceThenAssignWeakRef<IAllianceRepositoryService>((Cyrotor.WeakReference<IAllianceRepositoryService> serviceWeakRef) => this.AllianceRepositoryService = serviceWeakRef);
+		yield return Gui.WaitForServiceThenAssignWeakRef<IDiplomaticWarRepositoryService>((Cyrotor.WeakReference<IDiplomaticWarRepositoryService> serviceWeakRef) => this.WarRepositoryService = serviceWeakRef);
 		yield return Gui.WaitForServiceThenAssign<IMinigamesManagementService>((service) => this.minigamesManagementService = service);
 		negotiationModalWindow = Gui.GuiService.GetWindow<NegotiationModalWindow>();
 	}

@@ -18,9 +18,9 @@ using UnityEngine;
 /// </summary>
 public class DiplomaticWarManager : GameAncillary, IDiplomaticWarRepositoryService, IDiplomaticWarRepositoryControl, IService, IRepositoryService<WarInstance>, IEnumerable<WarInstance>, IEnumerable
 {
-	private WeakReference<IGameEntityRepositoryService> gameEntityRepository;
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepository;
 
-	private WeakReference<IEventService> eventService;
+	private Cyrotor.WeakReference<IEventService> eventService;
 
 	private PlayerController playerController;
 
@@ -297,11 +297,11 @@ public class DiplomaticWarManager : GameAncillary, IDiplomaticWarRepositoryServi
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
 		yield return this.BaseBindServices(serviceContainer);
-		yield return base.BindService<IGameEntityRepositoryService>(delegate(WeakReference<IGameEntityRepositoryService> service)
+		yield return base.BindService<IGameEntityRepositoryService>(delegate(Cyrotor.WeakReference<IGameEntityRepositoryService> service)
 		{
 			this.gameEntityRepository = service;
 		});
-		yield return base.BindService<IEventService>(delegate(WeakReference<IEventService> service)
+		yield return base.BindService<IEventService>(delegate(Cyrotor.WeakReference<IEventService> service)
 		{
 			this.eventService = service;
 		});

@@ -155,9 +155,9 @@ public class DisplacementSystemAction : StarSystemAction
 					IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 					Game.AssertNotNull(service);
 					ColonizedStarSystem colonizedStarSystem;
-					if (service.TryGetColony(specialNode.NodePosition, out colonizedStarSystem) && colonizedStarSystem.Visibility[empire] < EntityVisibility.Layer.Discovered)
+					if (service.TryGetColony(specialNode.NodePosition, out colonizedStarSystem) && colonizedStarSystem.Visibility[empire] < EntityVisibility.Layer.Known)
 					{
-						colonizedStarSystem.Visibility.SetLayer(empire, EntityVisibility.Layer.Discovered, false, false);
+						colonizedStarSystem.Visibility.SetLayer(empire, EntityVisibility.Layer.Known, false, false);
 					}
 					IEventService service2 = Services.GetService<IEventService>();
 					if (service2 != null)

@@ -1,10 +1,8 @@
 using System;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Garbage;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Templates;
 using Attribute = Cyrotor.Xml.Serialization.AttributeAttribute;
 
 /// <summary>

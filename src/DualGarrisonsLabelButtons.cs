@@ -55,7 +55,7 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 						bool flag = true;
 						// Hostile fleets below visibility level 2 for the player are left out;
 						// non-fleet hostile garrisons have no such check.
-						if (fleet2 != null && fleet2.Visibility[Gui.PlayerEmpire as MajorEmpire] < 2)
+						if (fleet2 != null && (int)fleet2.Visibility[Gui.PlayerEmpire as MajorEmpire] < 2)
 						{
 							flag = false;
 						}

@@ -351,7 +351,7 @@ public class ElectionModalWindow : GuiModalWindow, IInputHandler
 			Election election = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>().Election;
 			// Skipping turns a real election headless so it still resolves without the interactive
 			// panels.
-			if (election != null && election.Mode == Election.ElectionMode.Real)
+			if (election != null && election.Mode == Election.ElectionMode.Interactive)
 			{
 				election.ChangeMode(Election.ElectionMode.Headless);
 			}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tutorial;
 using System;
 
 /// <summary>

@@ -270,7 +270,7 @@ public class EmpireDiplomaticActionDefinition : EmpireActionDefinition
 
             // Relies on enum order: Rebelling and every ownership type declared after it are
             // refused.
-            if (entityActionContext.MinorEmpire.OwnershipType >= MinorEmpireOwnershipType.Rebelling)
+            if (entityActionContext.MinorEmpire.OwnershipType >= MinorEmpireOwnershipType.Integration)
             {
                 return false;
             }

@@ -491,7 +491,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			SimulationDescriptor descriptor = null;
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-			global::Encounter.AssertNotNull<IDatabase<SimulationDescriptor>>(database);
+			global::Encounter.AssertNotNull(database);
 			if (database.TryGetValue(checkOut, out descriptor))
 			{
 				this.AddDescriptor(descriptor, false);
@@ -1182,7 +1182,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	{
 		base.AddDefaultDescriptor(true);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-		global::Encounter.AssertNotNull<IDatabase<SimulationDescriptor>>(database);
+		global::Encounter.AssertNotNull(database);
 		StaticString determinant = null;
 		if (this.Role == EncounterGroupRole.Attacker)
 		{

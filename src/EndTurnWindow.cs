@@ -14,8 +14,6 @@ using Cyrotor.IO;
 using Cyrotor.Path;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Unity.AI.Amas.Behaviours;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

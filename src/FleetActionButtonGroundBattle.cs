@@ -194,7 +194,7 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 			{
 				groundBattleSpawnReport = GroundBattleSpawnReport.Instantiate(base.Fleet.Empire, base.Fleet.DisplayedEmpire, colonizedStarSystem, null, null, null, null, null);
 			}
-			GuiGroundBattle guiGroundBattle = new GuiGroundBattle(base.Fleet, colonizedStarSystem, groundBattleSpawnReport, null, hasSpied: true);
+			GuiGroundBattle guiGroundBattle = new GuiGroundBattle(base.Fleet, colonizedStarSystem, groundBattleSpawnReport, null, preview: true);
 			if (guiGroundBattle.IsValid)
 			{
 				validGuiGroundBattles.Add(guiGroundBattle);

@@ -46,7 +46,7 @@ public abstract class FleetActionToggle : FleetActionControl
 			// A running action is always enabled with no failure reasons, so it can be cancelled.
 			failureInfos.Clear();
 			RefreshTooltip();
-			base.fleetActionItem.SetEnable(isEnabled: true);
+			base.fleetActionItem.SetEnable(enable: true);
 		}
 	}
 

@@ -31,7 +31,7 @@ public class FleetActionToggleAutoExplore : FleetActionToggle
 					Gui.AssertNotNull(service);
 					GameNode gameNode = service.GetGameNode(Fleet.Position.NextValidNodePosition);
 					Gui.AssertNotNull(gameNode);
-					if (gameNode.Exploration[Fleet.Empire] < ExplorationState.Charted)
+					if (gameNode.Exploration[Fleet.Empire] < EntityExploration.State.Revealed)
 					{
 						FailureInfo.Add(FailureFlags.NextNodeUnknown, failureInfos);
 					}

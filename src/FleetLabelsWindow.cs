@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 {
-	private WeakReference<IVisibleGalaxyFleetRepositoryService> VisibleGalaxyFleetRepository
+	private Cyrotor.WeakReference<IVisibleGalaxyFleetRepositoryService> VisibleGalaxyFleetRepository
 	{
 		get
 		{
@@ -35,7 +35,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 	protected override IEnumerator OnGameCreated()
 	{
 		yield return base.OnGameCreated();
-		yield return Gui.WaitForServiceThenAssignWeakRef<IVisibleGalaxyFleetRepositoryService>(delegate(WeakReference<IVisibleGalaxyFleetRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IVisibleGalaxyFleetRepositoryService>(delegate(Cyrotor.WeakReference<IVisibleGalaxyFleetRepositoryService> serviceWeakRef)
 		{
 			this.VisibleGalaxyFleetRepository = serviceWeakRef;
 		});
@@ -78,7 +78,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 			for (int i = 0; i < this.VisibleGalaxyFleetRepository.Target.GalaxyFleets.Count; i++)
 			{
 				// Only fleets at visibility level 2 or higher for the player get a label.
-				if (this.VisibleGalaxyFleetRepository.Target.GalaxyFleets[i].Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= 2)
+				if (this.VisibleGalaxyFleetRepository.Target.GalaxyFleets[i].Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= EntityVisibility.Layer.Marked)
 				{
 					this.ShowLabel(this.VisibleGalaxyFleetRepository.Target.GalaxyFleets[i]);
 				}
@@ -138,7 +138,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 		}
 		else if (e.Action == CollectionChangeAction.Add)
 		{
-			if (galaxyFleet.Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= 2)
+			if ((int)galaxyFleet.Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= 2)
 			{
 				this.ShowLabel(galaxyFleet);
 			}
@@ -289,7 +289,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 
 	public Transform MergedFleetLabelsPrefab;
 
-	private WeakReference<IVisibleGalaxyFleetRepositoryService> privateVisibleGalaxyFleetRepository;
+	private Cyrotor.WeakReference<IVisibleGalaxyFleetRepositoryService> privateVisibleGalaxyFleetRepository;
 
 	private List<MergedFleetLabels> mergedFleetLabels = new List<MergedFleetLabels>();
 

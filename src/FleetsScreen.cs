@@ -91,9 +91,9 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
     /// </summary>
     private bool listOfGarrisonsDirty;
 
-    private WeakReference<ICursorService> privateCursorService;
+    private Cyrotor.WeakReference<ICursorService> privateCursorService;
 
-    private WeakReference<IGuiSelectedGarrisonsRepositoryService> guiSelectedGarrisonsRepositoryService;
+    private Cyrotor.WeakReference<IGuiSelectedGarrisonsRepositoryService> guiSelectedGarrisonsRepositoryService;
 
     private GalaxyGarrisonCursor privateCurrentGalaxyGarrisonCursor;
 
@@ -193,7 +193,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
     /// The handler is moved only when the weak target is still alive; a dead target keeps its old
     /// subscription.
     /// </summary>
-    private WeakReference<ICursorService> CursorService
+    private Cyrotor.WeakReference<ICursorService> CursorService
     {
         get
         {
@@ -213,7 +213,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         }
     }
 
-    private WeakReference<IGuiService> GuiService { get; set; }
+    private Cyrotor.WeakReference<IGuiService> GuiService { get; set; }
 
     private ITimeBubbleRepositoryService TimeBubbleRepositoryService
     {
@@ -1164,7 +1164,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         this.shipsManagementPanelLeftMarginWithHeroHidden = this.FleetHeroPanel.AgeTransform.PixelMarginLeft / upscaleFactor;
         this.heroAndShipsPanelWidthWide = this.HeroAndShipsPanel.AgeTransform.Width / upscaleFactor;
         this.CursorService = Services.GetServiceWeakRef<ICursorService>();
-        yield return Gui.WaitForServiceThenAssignWeakRef<IGuiService>(delegate (WeakReference<IGuiService> service)
+        yield return Gui.WaitForServiceThenAssignWeakRef<IGuiService>(delegate (Cyrotor.WeakReference<IGuiService> service)
         {
             this.GuiService = service;
         });

@@ -241,7 +241,7 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
             if (orbitStarSystem != null)
             {
                 IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-                IReadOnlyCollection<ColonizedStarSystem> colonizedStarSystems = colonizedStarSystemRepositoryService.GetValues(orbitStarSystem.NodePosition);
+                IEnumerable<ColonizedStarSystem> colonizedStarSystems = colonizedStarSystemRepositoryService.GetValues(orbitStarSystem.NodePosition);
                 foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystems)
                 {
                     if (colonizedStarSystem is PirateLair)

@@ -3,7 +3,6 @@
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Simulation.Advanced.Encounters.Weapon;
 using UnityEngine;
 using WeaponState = Cyrotor.Unity.Simulation.Advanced.Encounters.Weapon.WeaponState;
 

@@ -7,8 +7,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Framework.Modding;
-using Cyrotor.Unity.Logging;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;

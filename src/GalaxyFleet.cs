@@ -4,7 +4,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Interactables;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;

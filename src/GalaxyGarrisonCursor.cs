@@ -626,7 +626,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
         // Holding Control lets the route cross territory freely. This is why LateUpdate recomputes
         // the route when Control changes.
-        PathfindingFlags pathfindingFlags = Input.IsControlKeyDown() ? PathfindingFlags.IgnoreTerritory : PathfindingFlags.Default;
+        PathfindingFlags pathfindingFlags = Input.IsControlKeyDown() ? PathfindingFlags.IgnoreCloseBorder : PathfindingFlags.Default;
 
         PathfindingRequestSettings pathfindingRequestSettings = new PathfindingRequestSettings(fleet, pathfindingFlags);
         GalaxyPath path = pathfindingService.FindPath(fleet, pathStartPosition, pathGoalPosition, pathfindingRequestSettings);

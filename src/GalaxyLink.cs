@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Graphics.Rendering;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.View;
 using System.Collections;

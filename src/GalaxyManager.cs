@@ -106,14 +106,14 @@ public class GalaxyManager : GameAncillary, IGalaxyManagementService, IService
 				if (flag)
 				{
 					// Only the source refresh processes secondary objects.
-					simulationObjectWrapper.Refresh(processSecondaryObject: true);
+					simulationObjectWrapper.Refresh(silent: true);
 					if (simulationObjectWrapper2 != null)
 					{
-						simulationObjectWrapper2.Refresh(processSecondaryObject: false);
+						simulationObjectWrapper2.Refresh(silent: false);
 					}
 					if (simulationObjectWrapper3 != null)
 					{
-						simulationObjectWrapper3.Refresh(processSecondaryObject: false);
+						simulationObjectWrapper3.Refresh(silent: false);
 					}
 				}
 				ComputePlanetReserveLevels(simulationObjectWrapper, simulationObjectWrapper2);
@@ -160,10 +160,10 @@ public class GalaxyManager : GameAncillary, IGalaxyManagementService, IService
 				optionalPlanet.AddDescriptor(descriptor, false);
 			}
 		}
-		mainPlanet.Refresh(processSecondaryObject: false);
+		mainPlanet.Refresh(silent: false);
 		if (optionalPlanet != null)
 		{
-			optionalPlanet.Refresh(processSecondaryObject: false);
+			optionalPlanet.Refresh(silent: false);
 		}
 		// The shared cache is cleared here for the next call. This method must not run again while
 		// it is still running.

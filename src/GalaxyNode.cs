@@ -724,7 +724,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling, IGalaxyEntityW
         Collider collider = this.GetComponent<Collider>();
         if (collider != null)
         {
-            collider.enabled = state >= EntityExploration.State.Explored || GodGalaxyCursor.IsGuiInGodMode();
+            collider.enabled = state >= EntityExploration.State.Identified || GodGalaxyCursor.IsGuiInGodMode();
         }
 
         // The docking orbit is created once and reused; its colour is rebuilt on every call.
@@ -861,7 +861,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling, IGalaxyEntityW
         EntityExploration.State state = Node.Exploration.GetState(playerEmpire);
 
         // At Localized exploration or below, wreck markers are hidden even when wrecks exist.
-        if (state <= Cyrotor.Unity.Game.EntityExploration.State.Localized)
+        if (state <= EntityExploration.State.Localized)
         {
             if (this.WreckedMothershipCursorTarget != null && this.WreckedMothershipCursorTarget.Visible)
             {
@@ -951,7 +951,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling, IGalaxyEntityW
     {
         this.UpdateWreckedMothershipVisual();
     }
-    private void NodeExploration_OnStateChanged(object sender, Cyrotor.Unity.Game.EntityExplorationStateChangedEventArgs e)
+    private void NodeExploration_OnStateChanged(object sender, EntityExplorationStateChangedEventArgs e)
     {
         MajorEmpire playerEmpire = playerControllerRepository.ActivePlayerController.Empire as MajorEmpire;
         // Exploration changes of other empires do not affect this player's view.

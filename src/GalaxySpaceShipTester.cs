@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Interop;
-using Cyrotor.Unity.Audio.Emitter;
 using Cyrotor.Unity.Graphics;
 
 public class GalaxySpaceShipTester : HxFxBehaviour

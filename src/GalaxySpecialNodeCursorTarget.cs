@@ -41,6 +41,6 @@ public class GalaxySpecialNodeCursorTarget : GalaxyStarSystemCursorTarget
 		EntityExploration.State state = this.GalaxySpecialNode.Node.Exploration.GetState(majorEmpire);
 		// Special nodes need only Surveyed, a lower state than the Explored required for star
 		// systems.
-		return state >= EntityExploration.State.Surveyed;
+		return state >= EntityExploration.State.Localized;
 	}
 }

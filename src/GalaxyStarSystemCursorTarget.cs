@@ -106,7 +106,7 @@ public class GalaxyStarSystemCursorTarget : GalaxyEntityCursorTarget<GalaxyStarS
 		// as is.
 		MajorEmpire majorEmpire = this.playerControllerRepositoryService.ActivePlayerController.Empire as MajorEmpire;
 		EntityExploration.State state = this.GalaxyStarSystem.Node.Exploration.GetState(majorEmpire);
-		return state >= EntityExploration.State.Explored;
+		return state >= EntityExploration.State.Identified;
 	}
 
 	private void LoadIFN()

@@ -13,7 +13,6 @@ using Cyrotor.Unity.Session;
 
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {
-	[OrderProcessor(typeof(OrderStartContextualDiplomaticExchange), "StartContextualDiplomaticExchange")]
 	private System.Collections.IEnumerator StartContextualDiplomaticExchangeProcessor(OrderStartContextualDiplomaticExchange order)
 	{
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
@@ -74,7 +73,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.StartExchange(order.GUID, firstEmpire, secondEmpire, termDefinition, contextEntity, order.MoodMessageOverride, order.DynamicContexts);
 	}
 
-	[OrderProcessor(typeof(OrderStartHackingOperation), "StartHackingOperation")]
 	private System.Collections.IEnumerator StartHackingOperationProcessor(OrderStartHackingOperation order)
 	{
 		IHackingService hackingService = Services.GetService<IHackingService>();
@@ -119,7 +117,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(hackingOperation);
 	}
 
-	[OrderProcessor(typeof(OrderStartHackingProgram), "StartHackingProgram")]
 	private System.Collections.IEnumerator StartHackingProgramProcessor(OrderStartHackingProgram order)
 	{
 		IHackingService hackingService = Services.GetService<IHackingService>();
@@ -212,7 +209,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 	}
 
-	[OrderProcessor(typeof(OrderStartMarketplaceEvent), "StartMarketplaceEvent")]
 	private System.Collections.IEnumerator StartMarketplaceEventProcessor(OrderStartMarketplaceEvent order)
 	{
 		// The duration is taken from the order as given and is not checked here.
@@ -233,7 +229,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.StartMarketplaceEvent(eventDefinition, order.Duration);
 	}
 
-	[OrderProcessor(typeof(OrderStartMinigame), "StartMinigame")]
 	private System.Collections.IEnumerator StartMinigameProcessor(OrderStartMinigame order)
 	{
 		// The three shape checks run before the database lookup, so a malformed order is rejected
@@ -283,7 +278,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.StartMinigame(order.MinigameGUID, minigameDefinition, order.NodePositions);
 	}
 
-	[OrderProcessor(typeof(OrderSubmitEncounterGroupSetup), "SubmitEncounterGroupSetup")]
 	private System.Collections.IEnumerator SubmitEncounterGroupSetupProcessor(OrderSubmitEncounterGroupSetup order)
 	{
 		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
@@ -336,7 +330,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		encounterGroup.ParseSetup(order.GroupSetup, encounter);
 	}
 
-	[OrderProcessor(typeof(OrderSwitchFaction), "SwitchFaction")]
 	private System.Collections.IEnumerator SwitchFactionProcessor(OrderSwitchFaction order)
 	{
 		// The faction name is only checked for null or empty here, and the empire index only for
@@ -355,7 +348,6 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		base.Game.Empires[order.EmpireIndex].SwitchFaction(order.FactionName, isNarrative: true);
 	}
 
-	[OrderProcessor(typeof(OrderTerminateHackingOperation), "TerminateHackingOperation")]
 	private System.Collections.IEnumerator TerminateHackingOperationProcessor(OrderTerminateHackingOperation order)
 	{
 		IHackingService hackingService = Services.GetService<IHackingService>();

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.AI.Loader;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Event;
@@ -182,7 +181,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                 continue;
             }
 
-            gameNode.Visibility.SetLayer(order.EmpireIndex, EntityVisibility.Layer.Full, false, false);
+            gameNode.Visibility.SetLayer(order.EmpireIndex, EntityVisibility.Layer.Exposed, false, false);
             gameNode.VisibilityDirty = true;
             // Colonized systems at the node are raised separately, and only when the order asks
             // for it.
@@ -190,7 +189,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             {
                 foreach (var colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(gameNode.NodePosition))
                 {
-                    colonizedStarSystem.Visibility.SetLayer(order.EmpireIndex, EntityVisibility.Layer.Full, false, false);
+                    colonizedStarSystem.Visibility.SetLayer(order.EmpireIndex, EntityVisibility.Layer.Exposed, false, false);
                 }
             }
         }
@@ -259,11 +258,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                 var visibleEntity = (explorableEntity as IVisibleEntity);
                 // Only states past Discovered also lift visibility. The layer is raised to
                 // Explored and never lowered, and invisibility is cleared.
-                if (order.ExplorationState > ExplorationState.Discovered && visibleEntity != null)
+                if (order.ExplorationState > EntityExploration.State.Identified && visibleEntity != null)
                 {
-                    if (visibleEntity.Visibility[empire] < EntityVisibility.Layer.Explored)
+                    if (visibleEntity.Visibility[empire] < EntityVisibility.Layer.Visible)
                     {
-                        visibleEntity.Visibility.SetLayer(empire, EntityVisibility.Layer.Explored, false, false);
+                        visibleEntity.Visibility.SetLayer(empire, EntityVisibility.Layer.Visible, false, false);
                         visibleEntity.VisibilityDirty = true;
                     }
 

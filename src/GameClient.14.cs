@@ -13,7 +13,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Xml.Template;
-using Eleon;
 using UnityEngine;
 
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable

@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Datastore;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Debug.Console;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
@@ -28,7 +26,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			case (int)GameMessageType.GameServerInitiateConnectionResponse:
 			{
-				this.Log("Got initiate connection response from server.");
+				GameClient.Log("Got initiate connection response from server.");
 				// Any message with this ID marks the client as connected, whatever its actual
 				// type.
 				this.GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
@@ -46,7 +44,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				// state unchanged.
 				if (gameServerAuthTicketResponseMessage.SteamIDServer != this.Session.SteamIDServer)
 				{
-					this.LogWarning("[Auth] Received a AuthTicketResponse from another game (myGame=0x{0:x}, otherGame=0x{1:x}). Ignoring...", new object[]
+					GameClient.LogWarning("[Auth] Received a AuthTicketResponse from another game (myGame=0x{0:x}, otherGame=0x{1:x}). Ignoring...", new object[]
 					{
 						(this.Session.SteamIDServer != null) ? (ulong)this.Session.SteamIDServer : 0uL,
 						gameServerAuthTicketResponseMessage.SteamIDServer
@@ -75,7 +73,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					}
 					else
 					{
-						this.Log("[Auth] Received an auth ticket response from server, we're good to go :)");
+						GameClient.Log("[Auth] Received an auth ticket response from server, we're good to go :)");
 						this.GameClientConnectionState = GameClientConnectionState.AuthenticatedToServer;
 						break;
 					}
@@ -128,11 +126,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				IGameSerializationService service = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
 				if (service != null)
 				{
-					this.Log("Download game message has been acknowledged by server.");
+					GameClient.Log("Download game message has been acknowledged by server.");
 					GameServerDownloadGameResponseMessage gameServerDownloadGameResponseMessage = message as GameServerDownloadGameResponseMessage;
 					if (gameServerDownloadGameResponseMessage != null && gameServerDownloadGameResponseMessage.Binary != null)
 					{
-						this.Log("Download game message has been responded to by server.");
+						GameClient.Log("Download game message has been responded to by server.");
 						string directoryPath = string.Empty;
 						string text = string.Empty;
 						string text2 = string.Empty;
@@ -142,7 +140,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						{
 							if (requestedSaveType == GameClientDownloadGameMessage.SaveType.LastAutoSave)
 							{
-								directoryPath = EndlessSpace2Application.CurrentGameSaveDirectory;
+								directoryPath = GameApplication.CurrentGameSaveDirectory;
 								text2 = "AutoSave";
 								text = ".sav";
 								// The returned number is appended to the name. For example, 3
@@ -152,7 +150,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 							}
 							else if (requestedSaveType == GameClientDownloadGameMessage.SaveType.OnUserRequest)
 							{
-								directoryPath = EndlessSpace2Application.CurrentGameSaveDirectory;
+								directoryPath = GameApplication.CurrentGameSaveDirectory;
 								text2 = gameServerDownloadGameResponseMessage.Title;
 								text = ".sav";
 							}
@@ -162,7 +160,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 								{
 									throw new ArgumentOutOfRangeException();
 								}
-								directoryPath = EndlessSpace2Application.CurrentGameSaveDirectory;
+								directoryPath = GameApplication.CurrentGameSaveDirectory;
 								text2 = gameServerDownloadGameResponseMessage.Title;
 								text = ".sav";
 								if (service2 != null && text2.StartsWith("%"))
@@ -200,7 +198,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 							break;
 						}
 						File.WriteAllBytes(text3, gameServerDownloadGameResponseMessage.Binary);
-						this.Log("Game saved @ '{0}'", new object[]
+						GameClient.Log("Game saved @ '{0}'", new object[]
 						{
 							text3
 						});
@@ -245,14 +243,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						if (bySteamID != null)
 						{
 							num2 = bySteamID.Index;
-							this.Log("Empire index unset. Retrieved #{0} from lobby slot.", new object[]
+							GameClient.Log("Empire index unset. Retrieved #{0} from lobby slot.", new object[]
 							{
 								num2
 							});
 						}
 						else
 						{
-							this.LogWarning("Empire index unset. Could not be retrieved from lobbySlot.", new object[0]);
+							GameClient.LogWarning("Empire index unset. Could not be retrieved from lobbySlot.", new object[0]);
 						}
 					}
 					if (num2 >= 0)
@@ -270,7 +268,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				if (service3 == null)
 				{
 					// Without a player repository the message is dropped, not deferred.
-					this.LogWarning("Could not process AIExecutionMode message. Client has no IPlayerRepositoryService (probably joining a game in progress).", new object[0]);
+					GameClient.LogWarning("Could not process AIExecutionMode message. Client has no IPlayerRepositoryService (probably joining a game in progress).", new object[0]);
 				}
 				else
 				{
@@ -340,12 +338,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			return;
 		}
-		this.Log("Owner changed, server is dead in the water, disconnecting...");
+		GameClient.Log("Owner changed, server is dead in the water, disconnecting...");
 		// A lobby flag saying the game has ended turns the host's departure into a GameHasEnded
 		// disconnect instead of HostLeft.
 		if (this.Session.GetLobbyData<bool>(LobbyData.GameHasEnded, false))
 		{
-			this.Log("... but the game has ended.");
+			GameClient.Log("... but the game has ended.");
 			this.Disconnect(GameDisconnectionReason.GameHasEnded, 0, null, null);
 		}
 		else

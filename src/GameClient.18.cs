@@ -15,9 +15,6 @@ using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
-using Cyrotor.Unity.StateMachine;
-using Cyrotor.Utilities.Profiling;
-using Protocol;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -123,7 +120,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                 // below.
                 if (payerRepository.GetPlayerBySteamID(message.SteamIDUser) != null)
                 {
-                    this.Log("[Net] Player 0x{0:x8} is already registered in this game. This warning can be ignored.", message.SteamIDUser.AccountID);
+                    GameClient.Log("[Net] Player 0x{0:x8} is already registered in this game. This warning can be ignored.", message.SteamIDUser.AccountID);
                 }
 
                 // Name fallback order: the name from the message, then the lobby username while
@@ -175,7 +172,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         // disconnected state. Otherwise the request is left unanswered.
         if (this.FiniteStateMachine != null && this.FiniteStateMachine.CurrentState.GetType() != typeof(GameClientState_DisconnectedFromServer))
         {
-            this.Log("Accepting P2P connection request from 0x{0:x}.", e.Message.m_steamIDRemote);
+            GameClient.Log("Accepting P2P connection request from 0x{0:x}.", e.Message.m_steamIDRemote);
 
             SteamAPI.SteamNetworking.AcceptP2PSessionWithUser(e.Message.m_steamIDRemote);
         }
@@ -183,7 +180,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
     private void ISteamClientService_P2PSessionConnectFail(object sender, P2PSessionConnectFailEventArgs e)
     {
-        this.Log("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
+        GameClient.Log("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
 
         // While still connecting, a failure to the server is tolerated so the connection can
         // retry. Once connected or authenticating, it disconnects. Failures to other peers never
@@ -192,11 +189,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         {
             case GameClientConnectionState.ConnectingToServer:
             {
-                this.Log("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
+                GameClient.Log("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
 
                 if (e.Message.m_steamIDRemote == (ulong)SteamIDServer)
                 {
-                    this.LogWarning("Not disconnecting just yet, giving it another chance...");
+                    GameClient.LogWarning("Not disconnecting just yet, giving it another chance...");
                 }
 
                 break;
@@ -205,7 +202,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             case GameClientConnectionState.AuthenticatingToServer:
             case GameClientConnectionState.AuthenticatedToServer:
             {
-                this.Log("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
+                GameClient.Log("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
 
                 if (e.Message.m_steamIDRemote == (ulong)SteamIDServer)
                 {
@@ -238,8 +235,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                 this.Disconnect(GameDisconnectionReason.Desync);
             }
 
-            this.Log("SynchronizationState = {0}", state);
-            this.Log("PlayerInTransition = {0}", player);
+            GameClient.Log("SynchronizationState = {0}", state);
+            GameClient.Log("PlayerInTransition = {0}", player);
 
             ISynchronizationService synchronizationService = Services.GetService<ISynchronizationService>();
             synchronizationService.NotifySynchronizationStateChanged(this, new SynchronizationStateChangedArgs(state, 0, player));

@@ -13,7 +13,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Com.LuisPedroFonseca.ProCamera2D;
 using UnityEngine;
 
 public partial class GameClient : GameInterface, IGameClient

@@ -138,7 +138,7 @@ using Cyrotor.Unity.Simulation;
 [OrderProcessor(typeof(OrderUpdateVisibility), "UpdateVisibility")]
 [OrderProcessor(typeof(OrderWarnQuestCompetitors), "WarnQuestCompetitors")]
 [OrderProcessor(typeof(OrderStandByServerGroundBattle), "StandByServerGroundBattle")]
-public class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
+public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {
 	// Applies one star system node definition to several nodes. NodeGUIDs and GUIDs are parallel
 	// arrays: the node at NodeGUIDs[i] receives GUIDs[i], so both must be non-null and of equal

@@ -10,9 +10,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Audio;
-using Cyrotor.Unity.Game.Effects;
-using Cyrotor.Unity.Game.Hybride;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Math;
 using Cyrotor.Unity.Message;
@@ -157,9 +154,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             {
                 // Only raises the empire's view of the colony to Detailed and never lowers it. An
                 // empire that already sees more keeps that layer.
-                if (colonizedStarSystem.Visibility[empire] < EntityVisibility.Layer.Detailed)
+                if (colonizedStarSystem.Visibility[empire] < EntityVisibility.Layer.Exposed)
                 {
-                    colonizedStarSystem.Visibility.SetLayer(empire, EntityVisibility.Layer.Detailed, false, false);
+                    colonizedStarSystem.Visibility.SetLayer(empire, EntityVisibility.Layer.Exposed, false, false);
                 }
             }
 

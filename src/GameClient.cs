@@ -139,7 +139,7 @@ using UnityEngine;
 [OrderProcessor(typeof(OrderStandByServerGroundBattle), "StandByServerGroundBattle")]
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {
-	private WeakReference<IEndTurnService> endTurnService;
+	private Cyrotor.WeakReference<IEndTurnService> endTurnService;
 
 	// A new client begins disconnected. It moves on only through the state machine.
 	private GameClientConnectionState connectionState = global::GameClientConnectionState.DisconnectedFromServer;
@@ -161,15 +161,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
 	private uint authTicketHandle;
 
-	private WeakReference<ISteamClientService> clientService;
+	private Cyrotor.WeakReference<ISteamClientService> clientService;
 
-	private WeakReference<IPlayerRepositoryService> playerRepository;
-
-	private WeakReference<IOrderPolicyService> OrderPolicyService
-	{
-		get;
-		set;
-	}
+	private Cyrotor.WeakReference<IPlayerRepositoryService> playerRepository;
 
 	private Cyrotor.Coroutine orderProcessing;
 

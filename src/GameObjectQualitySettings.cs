@@ -1,6 +1,5 @@
 using System;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Video;
 using UnityEngine;
 
 /// <summary>

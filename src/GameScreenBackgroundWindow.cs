@@ -23,7 +23,7 @@ public class GameScreenBackgroundWindow : GuiWindow
 		}
 		// Either branch leaves exactly one of the image and the movie visible; the image is only
 		// loaded when it will be shown.
-		if (EndlessSpace2Application.CommandLineArguments.NoVideo || string.IsNullOrEmpty(movieName))
+		if (GameApplication.CommandLineArguments.NoVideo || string.IsNullOrEmpty(movieName))
 		{
 			FallbackBackground.Visible = true;
 			AVProMovie.AgeTransform.Visible = false;
@@ -45,7 +45,7 @@ public class GameScreenBackgroundWindow : GuiWindow
 	protected override void OnEndHide()
 	{
 		base.OnEndHide();
-		if (!EndlessSpace2Application.CommandLineArguments.NoVideo)
+		if (!GameApplication.CommandLineArguments.NoVideo)
 		{
 			AVProMovie.PauseMovie();
 		}
@@ -54,7 +54,7 @@ public class GameScreenBackgroundWindow : GuiWindow
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
-		if (!EndlessSpace2Application.CommandLineArguments.NoVideo)
+		if (!GameApplication.CommandLineArguments.NoVideo)
 		{
 			AVProMovie.ResumeMovie();
 		}

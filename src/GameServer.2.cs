@@ -36,7 +36,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         {
             // Each turn's dumps go in their own folder, keyed by the zero-padded turn and the dump
             // GUID; OnUserDumpSaved rebuilds the same path, so both formats must stay identical.
-            string text = Path.Combine(EndlessSpace2Application.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
+            string text = Path.Combine(GameApplication.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
             if (string.IsNullOrEmpty(filename))
             {
                 throw new ArgumentException("The dump file name is empty.", "filename");
@@ -105,7 +105,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     {
         if (path == null)
         {
-            path = Path.Combine(EndlessSpace2Application.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
+            path = Path.Combine(GameApplication.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
         }
         // Directory.GetFiles throws if the folder does not exist yet, which is the case when the
         // very first save failed before File.Create.

@@ -5,11 +5,9 @@ using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Demand;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
-using Cyrotor.Utilities.Diff;
 using ICSharpCode.SharpZipLib.GZip;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, System.Collections.IEnumerable, IGameInterface, IDisposable

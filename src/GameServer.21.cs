@@ -6,17 +6,12 @@ using System.Security;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Interop.Steamworks;
-using Cyrotor.Unity.AI.Cyrotor;
-using Cyrotor.Unity.AI.Cyrotor.AIData;
-using Cyrotor.Unity.Chat;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.AI;
 using Cyrotor.Unity.Game.Diplomacy;
 using Cyrotor.Unity.Game.GroundCombat;
-using Cyrotor.Unity.Game.GroundCombat.AttritionBased;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.Profiling;
 using Cyrotor.Unity.Game.Victory;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
@@ -27,7 +22,6 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Steam;
-using Cyrotor.Unity.Validation;
 
 using UnityEngine;
 

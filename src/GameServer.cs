@@ -9,7 +9,6 @@ using Cyrotor.Interop.Steamworks;
 using Cyrotor.IO.Binary;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Ai;
 using Cyrotor.Unity.Game.Interfaces;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
@@ -347,7 +346,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// in separate folders. The turn is zero-padded to three digits, so turn 7 gives
 		// "DesyncReport.007.<guid>".
 		this.dumpGuid = Guid.NewGuid();
-		string directory = Path.Combine(EndlessSpace2Application.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
+		string directory = Path.Combine(GameApplication.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
 		Directory.CreateDirectory(directory);
 		if (NetworkDebug.Instance.OpenDesyncReport)
 		{

@@ -18,13 +18,13 @@ public class GameServerState_Turn_Finished : GameServerState<GameServerState_Tur
 	private Coroutine coroutine;
 
 	[Ancillary]
-	private WeakReference<IServerEncounterRepositoryService> ServerEncounterRepositoryService { get; set; }
+	private Cyrotor.WeakReference<IServerEncounterRepositoryService> ServerEncounterRepositoryService { get; set; }
 
 	[Ancillary]
-	private WeakReference<IServerGroundBattleRepositoryService> ServerGroundBattleRepositoryService { get; set; }
+	private Cyrotor.WeakReference<IServerGroundBattleRepositoryService> ServerGroundBattleRepositoryService { get; set; }
 
 	[Ancillary]
-	private WeakReference<IServerEffectZoneService> ServerEffectZoneService { get; set; }
+	private Cyrotor.WeakReference<IServerEffectZoneService> ServerEffectZoneService { get; set; }
 
 	private List<DepartmentOfDefense> departmentsOfDefense = new List<DepartmentOfDefense>();
 

@@ -12,16 +12,16 @@ using System.Collections.Generic;
 /// </summary>
 public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Main>
 {
-	private WeakReference<IAIService> aiService;
+	private Cyrotor.WeakReference<IAIService> aiService;
 
 	[Ancillary]
-	private WeakReference<IServerEncounterRepositoryService> ServerEncounterRepositoryService { get; set; }
+	private Cyrotor.WeakReference<IServerEncounterRepositoryService> ServerEncounterRepositoryService { get; set; }
 
 	[Ancillary]
-	private WeakReference<IServerGroundBattleRepositoryService> ServerGroundBattleRepositoryService { get; set; }
+	private Cyrotor.WeakReference<IServerGroundBattleRepositoryService> ServerGroundBattleRepositoryService { get; set; }
 
 	[Ancillary]
-	private WeakReference<IServerEffectZoneService> ServerEffectZoneService { get; set; }
+	private Cyrotor.WeakReference<IServerEffectZoneService> ServerEffectZoneService { get; set; }
 
 	public GameServerState_Turn_Main(GameServer gameServer) : base(gameServer)
 	{

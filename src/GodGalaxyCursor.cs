@@ -2,16 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
-using Combat;
 using Cyrotor.Unity.Game.Diplomacy;
-using Cyrotor.Unity.HighLevelGraphics.Project;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 

@@ -686,7 +686,7 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 				// it comes back through GiveBackManpower when the battle finishes.
 				item.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, 0f);
 			}
-			fleet.Refresh(fastMode: false);
+			fleet.Refresh(silent: false);
 		}
 		// Strategies are checked against the new report's enabled list, so a choice kept from an
 		// earlier round that is now disabled is replaced.
@@ -978,7 +978,7 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 				colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemManpowerStock, remainingManpower);
 			}
 		}
-		colonizedStarSystem.Refresh(fastMode: false);
+		colonizedStarSystem.Refresh(silent: false);
 	}
 
 	private void DestroyPopulations(List<GroundBattleBattleReportPopulationCount> destroyedPopulations)

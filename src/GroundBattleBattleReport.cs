@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Game.Network;
 using Cyrotor;
 using System.IO;
 

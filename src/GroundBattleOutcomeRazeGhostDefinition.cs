@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Unity.AI.Troop;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -221,7 +220,7 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 							}
 							TransitingPopulation[] fleetPopulations = new TransitingPopulation[1]
 							{
-								new TransitingPopulation(staticString, num3, noToken: false)
+								new TransitingPopulation(staticString, num3, ignoreUnmovable: false)
 							};
 							OrderSendAutomatedShip order2 = new OrderSendAutomatedShip(groundBattle.AttackerEmpire.Index, groundBattle.DefenderColonizedStarSystemGUID, populationLootDestination.GUID, fleetPopulations, OrderSendAutomatedShip.AutomatedShipCostType.SystemPopulation);
 							serverPlayerController.PostOrder(order2);

@@ -175,8 +175,8 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 		base.Refresh();
 		// Manpowers are rounded before being passed to the gauge, so both sides are shown as whole
 		// numbers.
-		float num2 = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[GroundBattleNotificationWindow.LeftEmpireManpowerIndex]);
-		float num3 = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[GroundBattleNotificationWindow.RightEmpireManpowerIndex]);
+		float num2 = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[this.LeftEmpireManpowerIndex]);
+		float num3 = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[this.RightEmpireManpowerIndex]);
 		this.BattlePowerGauge.Refresh(num2, base.LeftEmpire.DefaultColor, num3, this.DisplayedRightEmpire.DefaultColor, 0.5f, false);
 		this.WatchBattleToggle.State = this.NotificationGroundBattleSetup.WatchBattle;
 		string text = string.Empty;

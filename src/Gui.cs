@@ -7,7 +7,6 @@ using AgeAudio;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.AudioScape;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
@@ -440,6 +439,9 @@ public static class Gui
 				break;
 			case Gui.Rounding.Round:
 				amount = Mathf.Round(amount);
+				break;
+			case Gui.Rounding.MidAwayFromZero:
+				amount = (float)System.Math.Round(amount, System.MidpointRounding.AwayFromZero);
 				break;
 		}
 
@@ -2041,7 +2043,8 @@ public static class Gui
 		Floor,
 		Ceil,
 		Round,
-		None
+		None,
+		MidAwayFromZero
 	}
 
 	public struct CostProperties : IEquatable<CostProperties>

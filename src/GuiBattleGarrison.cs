@@ -39,7 +39,7 @@ public class GuiBattleGarrison : GuiWrapper
         get
         {
             // EmpireIndex is used directly as an index into the game's empire list.
-            return this.Gui.Game.Empires[this.GarrisonData.EmpireIndex];
+            return Gui.Game.Empires[this.GarrisonData.EmpireIndex];
         }
     }
 

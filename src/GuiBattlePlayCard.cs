@@ -42,7 +42,7 @@ public class GuiBattlePlayCard : GuiUnlock
     {
         get
         {
-            return this.Gui.GetColor(this.Category, false);
+            return Gui.GetColor(this.Category, false);
         }
     }
 
@@ -71,7 +71,7 @@ public class GuiBattlePlayCard : GuiUnlock
         }
 
         // Range names that match no enum name are logged and return -1.
-        this.Gui.LogWarning("[BattlePlayCard] No FlotillaOptimalRangeIndex for Range {0}", new object[] { this.EncounterPlayDefinition.Flotillas[flotillaIndex].OptimalRangeName });
+        Gui.LogWarning("[BattlePlayCard] No FlotillaOptimalRangeIndex for Range {0}", new object[] { this.EncounterPlayDefinition.Flotillas[flotillaIndex].OptimalRangeName });
         return -1;
     }
 

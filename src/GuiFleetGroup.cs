@@ -47,7 +47,7 @@ public class GuiFleetGroup : GuiWrapper, IGarrisonsListProvider
         {
             if (this.Empire != null)
             {
-                GuiEmpire guiEmpire = base.Gui.GuiWrapperProviderService.GetGuiEmpire(this.Empire);
+                GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Empire);
                 // base.CategoryTitle is used as a format string whose first placeholder takes the
                 // leader and faction text.
                 return string.Format(base.CategoryTitle, guiEmpire.GetLeaderAndFaction(this.Garrisons[0].GUID, Gui.PlayerEmpire, true, true));

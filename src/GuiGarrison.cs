@@ -55,7 +55,7 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
             {
                 // Looked up lazily on first use and then kept.
                 playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-                this.Gui.AssertNotNull(playerControllerRepositoryService);
+                Gui.AssertNotNull(playerControllerRepositoryService);
             }
             return playerControllerRepositoryService.ActivePlayerController.Empire == this.Empire;
         }
@@ -330,7 +330,7 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
                             // A traitor counts if the player empire is listed, or if it is known
                             // and the fleet is the player's. Each traitor entry adds one, not its
                             // size.
-                            if (traitorPopulation.Empires.Contains(this.Gui.PlayerEmpire) || (traitorPopulation.IsKnown && Fleet.Empire == Gui.PlayerEmpire))
+                            if (traitorPopulation.Empires.Contains(Gui.PlayerEmpire) || (traitorPopulation.IsKnown && Fleet.Empire == Gui.PlayerEmpire))
                             {
                                 traitorAmount++;
                             }
@@ -361,7 +361,7 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
 
                 if (traitorAmount > 0)
                 {
-                    result = result + " " + this.Gui.Localize("%PanelFeatureGarrisonTraitorsFormat", traitorAmount.ToString());
+                    result = result + " " + Gui.Localize("%PanelFeatureGarrisonTraitorsFormat", traitorAmount.ToString());
                 }
 
                 return result;
@@ -378,9 +378,9 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
             if (this.Fleet.Path != null && this.Fleet.Path.Destination.IsValid)
             {
                 IPositioningService positioningService = Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
-                base.Gui.AssertNotNull(positioningService);
+                Gui.AssertNotNull(positioningService);
                 GameNode gameNode = positioningService.GetGameNode(this.Fleet.Path.Destination);
-                base.Gui.AssertNotNull(gameNode);
+                Gui.AssertNotNull(gameNode);
                 return gameNode.LocalizedName;
             }
             return "%FleetNoDestinationTitle";

@@ -32,7 +32,7 @@ public class GuiGovernment : GuiWrapper, IDescriptorEffectProvider, IFinalCostsP
     {
         // The GUI element comes from the active government's definition, not this wrapper's, so it
         // can belong to a different government.
-        GovernmentGuiElement guiElement = this.Gui.GetGuiElement(activeGovernment.Definition.Name) as GovernmentGuiElement;
+        GovernmentGuiElement guiElement = Gui.GetGuiElement(activeGovernment.Definition.Name) as GovernmentGuiElement;
         return guiElement.LeaderFormat;
     }
 

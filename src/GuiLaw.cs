@@ -377,7 +377,7 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 			}
 
 			return Gui.FormatCost(
-				new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, cost, true), 
+				new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, cost, true, false), 
 				senate, 
 				null, 
 				true);

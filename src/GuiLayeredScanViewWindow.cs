@@ -27,13 +27,13 @@ public abstract class GuiLayeredScanViewWindow : GuiScanViewWindow
 
     private LabelMetaModifier[] metaModifiers;
 
-    private WeakReference<ILayerService> privateLayerService;
+    private Cyrotor.WeakReference<ILayerService> privateLayerService;
 
     #endregion
 
     #region Properties
 
-    protected WeakReference<ILayerService> LayerService
+    protected Cyrotor.WeakReference<ILayerService> LayerService
     {
         get
         {
@@ -86,7 +86,7 @@ public abstract class GuiLayeredScanViewWindow : GuiScanViewWindow
         yield return  base.OnGameCreated();
 
         yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>(
-            delegate(WeakReference<ILayerService> serviceWeakRef)
+            delegate(Cyrotor.WeakReference<ILayerService> serviceWeakRef)
                 {
                     this.LayerService = serviceWeakRef;
                 });

@@ -31,9 +31,9 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 
 	private Dictionary<Type, Type> guiNotificationTypeByEventType = new Dictionary<Type, Type>();
 
-	private WeakReference<IEventService> privateEventService;
+	private Cyrotor.WeakReference<IEventService> privateEventService;
 
-	private WeakReference<IEndTurnService> privateEndTurnService;
+	private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 
 	private bool canShowNotifications = true;
 
@@ -102,7 +102,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		}
 	}
 
-	private WeakReference<IEventService> EventService
+	private Cyrotor.WeakReference<IEventService> EventService
 	{
 		get
 		{
@@ -124,7 +124,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		}
 	}
 
-	private WeakReference<IEndTurnService> EndTurnService
+	private Cyrotor.WeakReference<IEndTurnService> EndTurnService
 	{
 		get
 		{
@@ -147,11 +147,11 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
 		yield return base.BindServices(serviceContainer);
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEventService>(delegate(WeakReference<IEventService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEventService>(delegate(Cyrotor.WeakReference<IEventService> serviceWeakRef)
 		{
 			EventService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate (WeakReference<IEndTurnService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate (Cyrotor.WeakReference<IEndTurnService> serviceWeakRef)
 		{
 			EndTurnService = serviceWeakRef;
 		});

@@ -68,7 +68,7 @@ public class GuiSpecialNode : GuiStarSystem, IDescriptorSpecialEffectProvider
 			// shown without an owner and in white.
 			if (this.SpecialNode.SystemWhichInfluences != null)
 			{
-				return string.Format("{0} - {1}", Gui.Localize(this.SpecialNode.LocalizedName), Gui.GuiWrapperProviderService.GetGuiEmpire(this.SpecialNode.SystemWhichInfluences.Empire).GetLeaderName(this.SpecialNode.GUID, Gui.PlayerEmpire, bold: false, extended:true, unknownTitle: true, nullTitle: "%EmpireYouTitle"));
+				return string.Format("{0} - {1}", Gui.Localize(this.SpecialNode.LocalizedName), Gui.GuiWrapperProviderService.GetGuiEmpire(this.SpecialNode.SystemWhichInfluences.Empire).GetLeaderName(this.SpecialNode.GUID, Gui.PlayerEmpire, useYou: false, colorized:true, iconPrefix: true, useYouKey: "%EmpireYouTitle"));
 			}
 			return this.SpecialNode.LocalizedName;
 		}
@@ -96,7 +96,7 @@ public class GuiSpecialNode : GuiStarSystem, IDescriptorSpecialEffectProvider
 		{
 			if (this.SpecialNode.SystemWhichInfluences != null)
 			{
-				return Gui.GuiWrapperProviderService.GetGuiEmpire(this.SpecialNode.SystemWhichInfluences.Empire).GetLeaderName(Gui.PlayerEmpire, bold:false, extended:true, unknownTitle:true, allyTitle: false, nullTitle: "%EmpireYouTitle");
+				return Gui.GuiWrapperProviderService.GetGuiEmpire(this.SpecialNode.SystemWhichInfluences.Empire).GetLeaderName(Gui.PlayerEmpire, useYou:false, colorized:true, iconPrefix:true, centeredIconPrefix: false, useYouKey: "%EmpireYouTitle");
 			}
 			return string.Empty;
 		}

@@ -141,7 +141,7 @@ public class GuiStarSystem : GuiWrapper, ISimulationObjectProvider, ISystemGrowt
 					{
 						probeDescription += ", ";
 					}
-					probeDescription += Gui.GuiWrapperProviderService.GetGuiEmpire(empireIndex).GetLeaderName(Gui.PlayerEmpire, bold:false, extended:true, unknownTitle: true, allyTitle: false, nullTitle: "%EmpireYouTitle");
+					probeDescription += Gui.GuiWrapperProviderService.GetGuiEmpire(empireIndex).GetLeaderName(Gui.PlayerEmpire, useYou:false, colorized:true, iconPrefix: true, centeredIconPrefix: false, useYouKey: "%EmpireYouTitle");
 				}
 				return Gui.Localize("%StarSystemUnderDetectionProbeDescription", probeDescription);
 			}
@@ -157,7 +157,7 @@ public class GuiStarSystem : GuiWrapper, ISimulationObjectProvider, ISystemGrowt
 			// not revealed by its title or color.
 			if (this.ColonizedStarSystem != null && this.StarSystemNode.PlanetsVisibility[Gui.PlayerEmpire.Index])
 			{
-				return string.Format("{0} - {1}", Gui.Localize(this.StarSystemNode.LocalizedName), Gui.GuiWrapperProviderService.GetGuiEmpire(this.ColonizedStarSystem.Empire).GetLeaderName(this.ColonizedStarSystem.GUID, Gui.PlayerEmpire, bold: false, extended: true, unknownTitle: true, nullTitle: "%EmpireYouTitle"));
+				return string.Format("{0} - {1}", Gui.Localize(this.StarSystemNode.LocalizedName), Gui.GuiWrapperProviderService.GetGuiEmpire(this.ColonizedStarSystem.Empire).GetLeaderName(this.ColonizedStarSystem.GUID, Gui.PlayerEmpire, useYou: false, colorized: true, iconPrefix: true, useYouKey: "%EmpireYouTitle"));
 			}
 
 			return this.StarSystemNode.LocalizedName;

@@ -612,7 +612,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
         // Only reacts when the start empire's visibility of the mothership rises to fog of war or
         // above.
-        if (e.Layer < EntityVisibility.Layer.FogOfWar)
+        if (e.Layer < EntityVisibility.Layer.Known)
         {
             return;
         }
@@ -854,7 +854,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // serialization version 1.
             if (this.Target is ColonizedStarSystem && this.TargetSystem.State == StarSystemState.Ghost && this.TargetSystem.Visibility[this.Start.Empire] < StarEntityVisibilityState.Discovered)
             {
-                this.TargetSystem.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Discovered, false, false);
+                this.TargetSystem.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
                 this.revealedSystemGUIDs.Add(this.TargetSystem.GUID);
             }
 
@@ -866,7 +866,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 {
                     if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < StarEntityVisibilityState.Discovered)
                     {
-                        current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Discovered, false, false);
+                        current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
                         this.revealedSystemGUIDs.Add(current.GUID);
                     }
                 }
@@ -1051,7 +1051,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     IVisibleEntity visibleEntity = this.tracedOperation.Start as IVisibleEntity;
                     if (visibleEntity != null && visibleEntity.Visibility[empire] < StarEntityVisibilityState.Discovered)
                     {
-                        visibleEntity.Visibility.SetLayer(empire, EntityVisibility.Layer.Discovered, false, false);
+                        visibleEntity.Visibility.SetLayer(empire, EntityVisibility.Layer.Known, false, false);
                     }
 
                     service.Notify(new EventHackingOperationTraceSuccessful(this.Start.Empire, this.tracedOperation.Start.Empire, this));
@@ -1806,7 +1806,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             {
                 if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < StarEntityVisibilityState.Discovered)
                 {
-                    current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Discovered, false, false);
+                    current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
                     this.revealedSystemGUIDs.Add(current.GUID);
                 }
             }

@@ -40,7 +40,7 @@ public class HackingOperationOutcomeReclaimLostSystemDefinition : HackingOperati
 				return false;
 			}
 		}
-		ColonizedStarSystem starSystem = agency.GetStarSystem(specialNode.NodePosition, existingOnly: true);
+		ColonizedStarSystem starSystem = agency.GetStarSystem(specialNode.NodePosition, searchInLostSystems: true);
 		return true;
 	}
 
@@ -55,7 +55,7 @@ public class HackingOperationOutcomeReclaimLostSystemDefinition : HackingOperati
 		Empire empire = game.Empires[hackingOperation.EmpireIndex];
 		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(agency);
-		ColonizedStarSystem starSystem = agency.GetStarSystem(specialNode.NodePosition, existingOnly: true);
+		ColonizedStarSystem starSystem = agency.GetStarSystem(specialNode.NodePosition, searchInLostSystems: true);
 		GameEntityGUID planetGUID;
 		// A leftover system of this empire's own is reused through its first colonized planet.
 		// Otherwise the first planet of the node is used.

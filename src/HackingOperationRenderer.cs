@@ -3,11 +3,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.View;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;

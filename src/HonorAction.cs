@@ -89,7 +89,7 @@ public class HonorAction : EmpireAction {
 
         float honorActionsUsageCount = this.Empire.GetPropertyValue(SimulationProperties.Empire.HonorActionsUsageCount);
         this.Empire.SetPropertyBaseValue(SimulationProperties.Empire.HonorActionsUsageCount, honorActionsUsageCount + 1f);
-        this.Empire.Refresh(recursive: false);
+        this.Empire.Refresh(silent: false);
     }
 
     protected override void ClientFinalize() {
@@ -105,7 +105,7 @@ public class HonorAction : EmpireAction {
                     simulationObjectWrapper.AddDescriptor(this.HonorActionDefinition.DescriptorsOnTarget[i], false);
                 }
 
-                simulationObjectWrapper.Refresh(recursive: false);
+                simulationObjectWrapper.Refresh(silent: false);
             }
         }
 
@@ -134,7 +134,7 @@ public class HonorAction : EmpireAction {
                 for (int i = 0; i < this.HonorActionDefinition.DescriptorsOnTarget.Length; i++) {
                     simulationObjectWrapper.RemoveDescriptor(this.HonorActionDefinition.DescriptorsOnTarget[i]);
                 }
-                simulationObjectWrapper.Refresh(recursive: false);
+                simulationObjectWrapper.Refresh(silent: false);
             }
         }
 

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Heroes;
 using System;
 
 public interface IHeroAssignation : IGameEntity

@@ -12,7 +12,6 @@ using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
-using ModelViewer;
 using Object = UnityEngine.Object;
 using Application = Cyrotor.Unity.Framework.Application;
 using Cyrotor.Extensions;
@@ -103,10 +102,10 @@ public class JournalModalWindow : GuiModalWindow
         bool isJournalShowModdedGamesApplied;
         // If the setting is missing, modded games are shown and the default is stored, so the
         // toggle and Refresh always read the same value.
-        if (!Application.Registry.TryGetValue(EndlessSpace2Application.Registers.JournalShowModdedGames, out isJournalShowModdedGamesApplied))
+        if (!Application.Registry.TryGetValue(GameApplication.Registers.JournalShowModdedGames, out isJournalShowModdedGamesApplied))
         {
             isJournalShowModdedGamesApplied = true;
-            Application.Registry.SetValue(EndlessSpace2Application.Registers.JournalShowModdedGames, isJournalShowModdedGamesApplied);
+            Application.Registry.SetValue(GameApplication.Registers.JournalShowModdedGames, isJournalShowModdedGamesApplied);
         }
 
         this.ModToggle.State = isJournalShowModdedGamesApplied;
@@ -139,7 +138,7 @@ public class JournalModalWindow : GuiModalWindow
         foreach (var guiEndGameSummary in Gui.GuiWrapperProviderService.GuiEndGameSummaries)
         {
             // Filter rows admitted for display.
-            bool showModdedGames = Application.Registry.GetValue(EndlessSpace2Application.Registers.JournalShowModdedGames, true);
+            bool showModdedGames = Application.Registry.GetValue(GameApplication.Registers.JournalShowModdedGames, true);
             // When the setting is false, modded games are skipped; the fallback of true matches
             // the default stored in OnBeginShow.
             if (!showModdedGames && guiEndGameSummary.EndGameSummary.IsModded)
@@ -182,7 +181,7 @@ public class JournalModalWindow : GuiModalWindow
     {
         // The toggle writes straight to the registry, so the choice persists and the next Refresh
         // applies it.
-        Application.Registry.SetValue(EndlessSpace2Application.Registers.JournalShowModdedGames, ModToggle.State);
+        Application.Registry.SetValue(GameApplication.Registers.JournalShowModdedGames, ModToggle.State);
         this.Dirty = true;
     }
 

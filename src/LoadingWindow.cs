@@ -123,7 +123,7 @@ public class LoadingWindow : GuiWindow
       string text = string.Empty;
       if (!this.DontDisplayAnyLoadingTip)
       {
-        this.excludedLoadingTipNumbers = Cyrotor.Unity.Framework.Application.Registry.GetArrayValue<string>(EndlessSpace2Application.Registers.ExcludedLoadingTipNumbers, string.Empty);
+        this.excludedLoadingTipNumbers = Cyrotor.Unity.Framework.Application.Registry.GetArrayValue<string>(GameApplication.Registers.ExcludedLoadingTipNumbers, string.Empty);
         // The stored list is rebuilt when its length no longer matches the tip count, so indexing
         // by tip number stays in range, or when it holds no empty entry, meaning every tip has
         // already been shown.
@@ -154,7 +154,7 @@ public class LoadingWindow : GuiWindow
         // The shown tip's number is stored at its own index and the whole list is saved joined by
         // ';', so later showings skip it until all tips have been used.
         this.excludedLoadingTipNumbers[num] = text;
-        Cyrotor.Unity.Framework.Application.Registry.SetValue(EndlessSpace2Application.Registers.ExcludedLoadingTipNumbers, string.Join(";", this.excludedLoadingTipNumbers));
+        Cyrotor.Unity.Framework.Application.Registry.SetValue(GameApplication.Registers.ExcludedLoadingTipNumbers, string.Join(";", this.excludedLoadingTipNumbers));
       }
       else
       {

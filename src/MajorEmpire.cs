@@ -697,6 +697,12 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     public Player Player { get; private set; }
 
     /// <summary>
+    /// Whether the AI plays this empire; BindPlayer sets it from the player's execution mode and the
+    /// client switches it when a human leaves or takes the slot.
+    /// </summary>
+    public bool IsControlledByAI { get; set; }
+
+    /// <summary>
     /// With no bound player the raw name is used. Player types other than headless and graphical
     /// throw.
     /// </summary>

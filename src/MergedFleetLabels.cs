@@ -243,7 +243,7 @@ public class MergedFleetLabels : BaseLabelWithPole
 				array[k] = list[k].CursorTarget;
 			}
 			ICursorService service = Services.GetService<ICursorService>();
-			Gui.AssertNotNull(service, string.Empty);
+			Gui.AssertNotNull(service);
 			service.SelectMultiple(array);
 			service.ChangeCursor(typeof(GalaxyGarrisonCursor), new object[]
 			{

@@ -83,7 +83,7 @@ public class MiningProbe : SimulationObjectWrapper, IGalaxyEntityMappingOverride
 
 		// Dispose resets this depletion to zero, so the drain lasts exactly as long as the probe.
 		this.Planet.SetPropertyBaseValue(SimulationProperties.Planet.PlanetDepletionPerTurnFromMiningProbe, depletionPerTurn);
-		this.Planet.Refresh(refreshEmpire: false);
+		this.Planet.Refresh(silent: false);
 
 		// Copies the planet values after the multipliers are set, then refreshes the owning empire
 		// so its totals include the probe.
@@ -179,7 +179,7 @@ public class MiningProbe : SimulationObjectWrapper, IGalaxyEntityMappingOverride
 
 		this.Visibility.Load(this);
 		// The cast assumes the owner is a MajorEmpire; any other empire type throws here.
-		this.Visibility.SetLayer((MajorEmpire)this.Empire, EntityVisibility.Layer.Tracking, false, false);
+		this.Visibility.SetLayer((MajorEmpire)this.Empire, EntityVisibility.Layer.Exposed, false, false);
 	}
 
 	public void EndTurn()
@@ -241,11 +241,11 @@ public class MiningProbe : SimulationObjectWrapper, IGalaxyEntityMappingOverride
 			this.Planet.Refreshed -= Planet_Refreshed;
 			this.Planet.StarSystemNode.Refreshed -= StarSystemNode_Refreshed;
 			this.Planet.SetPropertyBaseValue(SimulationProperties.Planet.PlanetDepletionPerTurnFromMiningProbe, 0f);
-			this.Planet.Refresh(refreshEmpire: false);
+			this.Planet.Refresh(silent: false);
 			if (this.Planet.ColonizedPlanet != null)
 			{
 				this.Planet.ColonizedPlanet.SetPropertyBaseValue(SimulationProperties.Planet.PlanetDepletionPerTurnFromMiningProbe, 0f);
-				this.Planet.ColonizedPlanet.Refresh(refreshEmpire: false);
+				this.Planet.ColonizedPlanet.Refresh(silent: false);
 			}
 			this.Planet = null;
 		}

@@ -40,7 +40,7 @@ public class MinorEmpireMetNotificationWindow : SimpleDescriptionNotificationWin
 			// Keeps the card above the description by the group's height plus its bottom margin.
 			this.MinorFactionCard.AgeTransform.PixelMarginBottom = this.DescriptionGroup.Height + this.DescriptionGroup.PixelMarginBottom;
 			// Negotiation is offered only for ownership states ordered before Conquered.
-			this.NegotiationButton.Visible = (this.MinorEmpire.OwnershipType < MinorEmpire.OwnershipEnum.Conquered);
+			this.NegotiationButton.Visible = (this.MinorEmpire.OwnershipType < MinorEmpireOwnershipType.Slavery);
 		}
 
 		private void OnOpenMinorFactionWindowCb(GameObject obj = null)

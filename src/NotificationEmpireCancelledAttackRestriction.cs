@@ -100,9 +100,9 @@ public class NotificationEmpireCancelledAttackRestriction : GuiNotification
     public override string GetTitle()
     {
         GuiEmpire otherGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.OtherEmpire);
-        string otherEmpireName = otherGuiEmpire.GetLeaderName(Gui.PlayerEmpire, showDeclaredName: false,
-                                                              showCustomTitle: true, showTelepathTitle: true,
-                                                              showReligionTitle: false, overrideTitleLocKey: "%EmpireYouTitle");
+        string otherEmpireName = otherGuiEmpire.GetLeaderName(Gui.PlayerEmpire, useYou: false,
+                                                              colorized: true, iconPrefix: true,
+                                                              centeredIconPrefix: false, useYouKey: "%EmpireYouTitle");
         // The localization key is the element title with "Victim" or "Attacker" appended, e.g.
         // "%Title" becomes "%TitleVictim".
         return Gui.Localize(this.guiElement.Title + (this.IsVictim ? "Victim" : "Attacker"), otherEmpireName);
@@ -111,9 +111,9 @@ public class NotificationEmpireCancelledAttackRestriction : GuiNotification
     public override string GetDescription()
     {
         GuiEmpire otherGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.OtherEmpire);
-        string otherEmpireName = otherGuiEmpire.GetLeaderName(Gui.PlayerEmpire, showDeclaredName: false,
-                                                              showCustomTitle: true, showTelepathTitle: true,
-                                                              showReligionTitle: false, overrideTitleLocKey: "%EmpireYouTitle");
+        string otherEmpireName = otherGuiEmpire.GetLeaderName(Gui.PlayerEmpire, useYou: false,
+                                                              colorized: true, iconPrefix: true,
+                                                              centeredIconPrefix: false, useYouKey: "%EmpireYouTitle");
         return Gui.Localize(this.guiElement.Description + (this.IsVictim ? "Victim" : "Attacker"), otherEmpireName);
     }
 

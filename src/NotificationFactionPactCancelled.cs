@@ -68,9 +68,9 @@ public class NotificationFactionPactCancelled : GuiNotification
         // Without a GUI wrapper the text is localized without the leader name argument.
         if (empireWhoCancelled != null)
         {
-            return Gui.Localize(this.GuiElement.Description, empireWhoCancelled.GetLeaderName(Gui.PlayerEmpire, showDeclaredName: false,
-                                                                                               showCustomTitle: true, showTelepathTitle: true,
-                                                                                               showReligionTitle: false, overrideTitleLocKey: "%EmpireYouTitle"));
+            return Gui.Localize(this.GuiElement.Description, empireWhoCancelled.GetLeaderName(Gui.PlayerEmpire, useYou: false,
+                                                                                               colorized: true, iconPrefix: true,
+                                                                                               centeredIconPrefix: false, useYouKey: "%EmpireYouTitle"));
         }
         else
         {

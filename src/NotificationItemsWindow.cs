@@ -32,14 +32,14 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
   
   private bool refreshAsSoonAsPossible;
 
-  private WeakReference<IGuiNotificationService> privateGuiNotificationService;
+  private Cyrotor.WeakReference<IGuiNotificationService> privateGuiNotificationService;
 
-  private WeakReference<IEndTurnService> privateEndTurnService;
+  private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 
   // Properties
   public Empire PlayerEmpire { get; private set; }
 
-  private WeakReference<IGuiNotificationService> GuiNotificationService
+  private Cyrotor.WeakReference<IGuiNotificationService> GuiNotificationService
   {
     get
     {
@@ -64,7 +64,7 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
     }
   }
 
-  private WeakReference<IEndTurnService> EndTurnService
+  private Cyrotor.WeakReference<IEndTurnService> EndTurnService
   {
     get
     {

@@ -13,7 +13,7 @@ public class NotificationTermLine : TermLine
 	/// </summary>
 	public override void Bind(GameObject client, IGuiDiplomaticTerm guiDiplomaticTerm, bool showAIPreview)
 	{
-		base.Bind(client, guiDiplomaticTerm);
+		base.Bind(client, guiDiplomaticTerm, showAIPreview);
 		// Symmetrical terms lay out both sides as containers; other terms pair a container with an
 		// item.
 		if (GuiTerm.ApplicationMethod == DiplomaticTerm.ApplicationMethod.Symmetrical)

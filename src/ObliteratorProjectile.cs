@@ -187,7 +187,7 @@ public class ObliteratorProjectile : ISerializable, IGalaxyEntityMappingOverride
 
         // Setup the visibility
         this.Visibility.Load(this);
-        this.Visibility.SetLayer((MajorEmpire)this.Empire, EntityVisibility.Layer.Owner, false, false);
+        this.Visibility.SetLayer((MajorEmpire)this.Empire, EntityVisibility.Layer.Exposed, false, false);
 
         IPositioningService positioningService = Services.GetService<IPositioningService>();
         Game.AssertNotNull(positioningService);

@@ -8,7 +8,7 @@ public class ObliteratorProjectileLabel : VisibleEntityLabel
 	{
 		base.Bind(entity);
 		this.obliteratorProjectile = (entity as ObliteratorProjectile);
-		Gui.AssertNotNull(this.obliteratorProjectile, string.Empty);
+		Gui.AssertNotNull(this.obliteratorProjectile);
 	}
 
 	public override void Unbind()

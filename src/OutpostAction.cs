@@ -89,10 +89,10 @@ public class OutpostAction : StarSystemAction {
             for (int i = 0; i < this.OutpostActionDefinition.MigrationFluxSimulationDescriptors.Length; i++) {
                 Cyrotor.Unity.Simulation.SimulationDescriptor simulationDescriptor = this.OutpostActionDefinition.MigrationFluxSimulationDescriptors[i];
                 Game.Assert(!simulationDescriptor.IsSerializable, "{0} should not be serializable.", simulationDescriptor.Name);
-                flux.AddDescriptor(simulationDescriptor, recursive: false);
+                flux.AddDescriptor(simulationDescriptor, silent: false);
             }
 
-            flux.Refresh(recursive: false);
+            flux.Refresh(silent: false);
         }
     }
 
@@ -103,7 +103,7 @@ public class OutpostAction : StarSystemAction {
                 flux.RemoveDescriptor(simulationDescriptor);
             }
 
-            flux.Refresh(recursive: false);
+            flux.Refresh(silent: false);
         }
     }
 

@@ -55,7 +55,7 @@ public class OutpostActionBoostGrowthWithTradeRoutes : OutpostAction {
             int count = System.Linq.Enumerable.Count(tradingRoutesPassingThroughNode);
 
             this.ColonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.OutpostActionTradeRoutesCrossingBonus, (float)(count * this.OutpostActionBoostGrowthWithTradeRoutesDefinition.GrowthMultiplier));
-            this.ColonizedStarSystem.Refresh(recursive: false);
+            this.ColonizedStarSystem.Refresh(silent: false);
         }
     }
 }

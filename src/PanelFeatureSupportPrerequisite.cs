@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltips;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 using UnityEngine;

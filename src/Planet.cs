@@ -1413,7 +1413,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
             }
         }
 
-        ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.GetStarSystem(this.StarSystemNode.NodePosition, decayed: true);
+        ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.GetStarSystem(this.StarSystemNode.NodePosition, searchInLostSystems: true);
         if (colonizedStarSystem != null && colonizedStarSystem.State != StarSystemState.Lost && colonizedStarSystem.State != StarSystemState.Ghost)
         {
             if (colonizedStarSystem.Empire == empire)

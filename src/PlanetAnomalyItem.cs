@@ -52,7 +52,7 @@ public class PlanetAnomalyItem : GuiIconAndTitle
 		failureInfos.Clear();
 		// Revealed state is discarded, so the hint uses the planet only if the player's empire has
 		// colonized it.
-		ColonizedPlanet colonizedPlanet = planet.GetColonizedPlanet(Gui.PlayerEmpire, discardRevealedState: true, Gui.PlayerEmpire);
+		ColonizedPlanet colonizedPlanet = planet.GetColonizedPlanet(Gui.PlayerEmpire, fallbackOnMain: true, Gui.PlayerEmpire);
 		if (colonizedPlanet != null)
 		{
 			// Only the first reduction definition for this anomaly is checked; the loop stops

@@ -127,7 +127,7 @@ public class PlanetCircleItem : GuiBehaviour
         
         // Until exploration is Completed the planet is drawn as unknown and none of its details
         // appear in the tooltip.
-        if (this.ExplorationState < EntityExploration.State.Completed)
+        if (this.ExplorationState < EntityExploration.State.Revealed)
         {
             this.CircleImage.TintColor = this.planetUnknownGuiElement.Color;
             this.CircleImage.Image = Gui.GetTexture(this.planetUnknownGuiElement, Gui.ImageSize.Small, null);
@@ -263,7 +263,7 @@ public class PlanetCircleItem : GuiBehaviour
         if (this.CuriosityAnimatedCircle != null)
         {
             // Searchable anomalies are shown only on fully explored planets.
-            if (this.GuiPlanet.SearchableCuriosityCount > 0 && this.ExplorationState >= EntityExploration.State.Completed)
+            if (this.GuiPlanet.SearchableCuriosityCount > 0 && this.ExplorationState >= EntityExploration.State.Revealed)
             {
                 // Restarts the animation only on the hidden-to-visible change, so repeated
                 // refreshes do not reset it mid-cycle.

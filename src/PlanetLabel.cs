@@ -35,7 +35,7 @@ public abstract class PlanetLabel : GuiPanel
     protected bool keepRefreshingFocus;
     protected Rect globalPosition;
     protected float planetRadius;
-    protected WeakReference<ICameraService> cameraService;
+    protected Cyrotor.WeakReference<ICameraService> cameraService;
     protected GuiPlanet guiPlanet;
     protected AbstractGalaxyPlanet galaxyPlanet;
     protected GalaxyStarSystem galaxyStarSystem;

@@ -28,7 +28,7 @@ public class PopulationChangeNotificationWindow : NotificationWindow
     /// </summary>
     public float MaxMainContainerHeight;
 
-    private WeakReference<IGameEntityRepositoryService> gameEntityRepository;
+    private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepository;
 
     private bool isPopLost;
 

@@ -7,7 +7,6 @@ using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;
-using Cyrotor.Unity.AI.Strategy;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -313,7 +313,7 @@ public class Probe : SimulationObjectWrapper, IVisibleMovableGameEntityWithVisio
 	{
 		this.Empire = empire;
 		this.Visibility.Load(this);
-		this.Visibility.SetLayer((MajorEmpire)this.Empire, EntityVisibility.Layer.FogOfWarProvider, false, false);
+		this.Visibility.SetLayer((MajorEmpire)this.Empire, EntityVisibility.Layer.Exposed, false, false);
 	}
 	public bool TryResolve(out string mappingName)
 	{

@@ -15,9 +15,9 @@ using UnityEngine;
 /// </summary>
 public class ProbeLaunchingCursor : GalaxyCursor
 {
-	private WeakReference<ICameraService> cameraService;
+	private Cyrotor.WeakReference<ICameraService> cameraService;
 
-	private WeakReference<ProbeLaunchingRenderer> probeLaunchingRenderer;
+	private Cyrotor.WeakReference<ProbeLaunchingRenderer> probeLaunchingRenderer;
 
 	private Vector3 originPosition;
 

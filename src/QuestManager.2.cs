@@ -4,11 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Scene;
-using Cyrotor.Graphics.Settings;
 using Cyrotor.IO;
 using Cyrotor.Mathematics;
-using Cyrotor.Mathematics.Intersections;
 using Cyrotor.Networking;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Audio;
@@ -16,6 +13,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Framework.Networking;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
@@ -25,6 +23,109 @@ using Cyrotor.Unity.View;
 
 public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQuestManagementService, IQuestRepositoryService, ISerializable, IService, IRepositoryService<Quest>, IEnumerable<KeyValuePair<ulong, Quest>>, IDumpable, IEnumerable<Quest>, IEnumerable
 {
+    private readonly Dictionary<ulong, Quest> quests = new Dictionary<ulong, Quest>();
+
+    private readonly Dictionary<ulong, QuestExecutable> questExecutables = new Dictionary<ulong, QuestExecutable>();
+
+    private readonly Dictionary<ulong, QuestEffect> questEffects = new Dictionary<ulong, QuestEffect>();
+
+    /// <summary>
+    /// Markers grouped by the GUID of the entity they point at.
+    /// </summary>
+    private readonly Dictionary<ulong, List<QuestMarker>> questMarkersByTarget = new Dictionary<ulong, List<QuestMarker>>();
+
+    private readonly Dictionary<StaticString, object> variableSerializers = new Dictionary<StaticString, object>();
+
+    /// <summary>
+    /// Per sub-category, the current triggering probability of each empire, indexed by empire index.
+    /// </summary>
+    private readonly Dictionary<StaticString, float[]> subCategoryTriggeringProbabilities = new Dictionary<StaticString, float[]>();
+
+    /// <summary>
+    /// Per sub-category, whether each empire (by index) may currently get a quest of it.
+    /// </summary>
+    private readonly Dictionary<StaticString, bool[]> subCategoryEligibilities = new Dictionary<StaticString, bool[]>();
+
+    private readonly List<ulong> questsPendingExecution = new List<ulong>();
+
+    private readonly List<ulong> questsPendingCleanup = new List<ulong>();
+
+    private readonly HashSet<ulong> questsCheckedThisTurn = new HashSet<ulong>();
+
+    private readonly List<QuestQuestTrigger> pendingQuestTriggers = new List<QuestQuestTrigger>();
+
+    private readonly List<Cyrotor.Unity.Event.GameEvent> queuedEvents = new List<Cyrotor.Unity.Event.GameEvent>();
+
+    private readonly InterpreterContext interpreterContext = new InterpreterContext();
+
+    private Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepositoryService;
+
+    private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepositoryService;
+
+    private Cyrotor.WeakReference<IEndTurnService> endTurnService;
+
+    private Cyrotor.WeakReference<IQuestManagementService> questManagementService;
+
+    private Cyrotor.WeakReference<IPositioningService> positioningService;
+
+    private Type currentGameServerState;
+
+    /// <summary>
+    /// -1 so that the first turn-begin state, turn 0, counts as a new turn.
+    /// </summary>
+    private int currentTurn = -1;
+
+    private ulong randomRequestId;
+
+    private bool executionLocked;
+
+    private bool isHosting;
+
+    private bool isLoaded;
+
+    private bool tutorialKeysDirty;
+
+    private float cachedGameSpeedMultiplier;
+
+    public List<Type> QuestTriggeringEvents { get; private set; }
+
+    public List<Type> QuestLinkedEvents { get; private set; }
+
+    public IDatabase<QuestDefinition> QuestDefinitions { get; private set; }
+
+    public IDatabase<TutorialDefinition> TutorialDefinitions { get; private set; }
+
+    public IDatabase<QuestTriggeringProbabilityDefinition> QuestTriggeringProbabilityDefinitions { get; private set; }
+
+    public IDatabase<QuestTriggeringMutualExclusionDefinition> QuestTriggeringMutualExclusionDefinitions { get; private set; }
+
+    public IDatabase<Droplist> Droplists { get; private set; }
+
+    public LesserEmpire LesserEmpire { get; private set; }
+
+    public PirateEmpire PirateEmpire { get; private set; }
+
+    /// <summary>
+    /// The server's player controller, through which the host posts quest orders; null off the host.
+    /// </summary>
+    private PlayerController PlayerController { get; set; }
+
+    private IEventService EventService { get; set; }
+
+    private ITutorialManagementService TutorialManagementService { get; set; }
+
+    /// <summary>
+    /// Quests are triggered only once loaded, outside a quest execution, and while the server is
+    /// in its turn-begin or main turn state.
+    /// </summary>
+    private bool CanTriggerQuestsNow
+    {
+        get
+        {
+            return this.isLoaded && !this.executionLocked && (this.currentGameServerState == typeof(GameServerState_Turn_Begin) || this.currentGameServerState == typeof(GameServerState_Turn_Main));
+        }
+    }
+
     public override IEnumerator Ignite(IServiceContainer serviceContainer)
     {
         yield return base.Ignite(serviceContainer);
@@ -66,6 +167,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         ISessionService sessionService = Services.GetService<ISessionService>();
         global::Game.AssertNotNull(sessionService);
         Session session = sessionService.Session as Session;
+        this.isHosting = sessionService.Session.IsHosting;
         bool flag3 = session != null && session.GameServer != null;
         if (flag3)
         {
@@ -76,7 +178,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         global::Game.AssertNotNull(this.endTurnService);
         global::Game.AssertNotNull(this.questManagementService);
         global::Game.AssertNotNull(this.positioningService);
-        this.DiscriminateQuests();
+        this.RegisterQuestEvents();
         yield break;
     }
 
@@ -111,6 +213,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     public override IEnumerator LoadGame(Game game)
     {
         yield return base.LoadGame(game);
+        if (this.isHosting)
+        {
+            IPlayerControllerRepositoryControl playerControllerRepositoryControl = this.playerControllerRepositoryService.Target as IPlayerControllerRepositoryControl;
+            global::Game.AssertNotNull(playerControllerRepositoryControl);
+            this.PlayerController = playerControllerRepositoryControl.GetPlayerControllerById("server");
+        }
         foreach (List<QuestMarker> markers in this.questMarkersByTarget.Values)
         {
             // Iterates backwards so RemoveAt(i) does not skip the next marker.
@@ -848,6 +956,118 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
         }
         return result;
+    }
+    private void PostOrder(Order order)
+    {
+        if (this.PlayerController == null)
+        {
+            Diagnostics.LogError("Quest order {0} dropped: there is no server player controller.", order);
+            return;
+        }
+
+        this.PlayerController.PostOrder(order);
+    }
+
+    private Empire[] GetLivingEmpiresArray()
+    {
+        return this.Game.EnumerableMajorEmpires.Where(empire => !empire.MarkedForElimination).ToArray<Empire>();
+    }
+
+    private void BuildSubcategoriesEligibility()
+    {
+        this.subCategoryEligibilities.Clear();
+        foreach (KeyValuePair<StaticString, float[]> kvp in this.subCategoryTriggeringProbabilities)
+        {
+            this.subCategoryEligibilities[kvp.Key] = new bool[kvp.Value.Length];
+        }
+
+        this.RefreshSubcategoriesEligibility();
+    }
+
+    /// <summary>
+    /// An empire is eligible for a sub-category while its triggering probability there is above 0.
+    /// </summary>
+    private void RefreshSubcategoriesEligibility()
+    {
+        foreach (KeyValuePair<StaticString, float[]> kvp in this.subCategoryTriggeringProbabilities)
+        {
+            bool[] eligibilities;
+            if (!this.subCategoryEligibilities.TryGetValue(kvp.Key, out eligibilities) || eligibilities.Length != kvp.Value.Length)
+            {
+                eligibilities = new bool[kvp.Value.Length];
+                this.subCategoryEligibilities[kvp.Key] = eligibilities;
+            }
+
+            for (int i = 0; i < kvp.Value.Length; i++)
+            {
+                eligibilities[i] = kvp.Value[i] > 0f;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Linked events are passed to every running quest; triggering events may start new quests for
+    /// the living empires. Events queued while execution was locked are handled afterwards.
+    /// </summary>
+    private void HandleEvent(Cyrotor.Unity.Event.GameEvent e)
+    {
+        Type eventType = e.GetType();
+        this.executionLocked = true;
+        try
+        {
+            if (this.QuestLinkedEvents != null && this.QuestLinkedEvents.Contains(eventType))
+            {
+                this.ExecuteQuests(new List<QuestExecutable>(this.questExecutables.Values), e);
+            }
+        }
+        finally
+        {
+            this.executionLocked = false;
+        }
+
+        if (this.QuestTriggeringEvents != null && this.QuestTriggeringEvents.Contains(eventType) && this.CanTriggerQuestsNow)
+        {
+            Empire[] livingEmpires = this.GetLivingEmpiresArray();
+            if (livingEmpires.Length != 0)
+            {
+                this.questManagementService.Target.TryTriggerQuests(new Tags(new object[]
+                {
+                    eventType.Name
+                }), livingEmpires, null, null, null, false, false);
+            }
+        }
+
+        if (this.queuedEvents.Count > 0)
+        {
+            List<Cyrotor.Unity.Event.GameEvent> queued = new List<Cyrotor.Unity.Event.GameEvent>(this.queuedEvents);
+            this.queuedEvents.Clear();
+            for (int i = 0; i < queued.Count; i++)
+            {
+                this.HandleEvent(queued[i]);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Markers pointing at an entity that leaves the repository are dropped with it.
+    /// </summary>
+    private void GameEntityRepositoryService_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e)
+    {
+        if (e.Action != GameEntityRepositoryChangeAction.Remove)
+        {
+            return;
+        }
+
+        List<QuestMarker> markers;
+        if (this.questMarkersByTarget.TryGetValue((ulong)e.GUID, out markers))
+        {
+            for (int i = 0; i < markers.Count; i++)
+            {
+                this.gameEntityRepositoryService.Target.Unregister(markers[i]);
+            }
+
+            this.questMarkersByTarget.Remove((ulong)e.GUID);
+        }
     }
     #endregion
 }

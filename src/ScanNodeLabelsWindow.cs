@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.CrossEngineBridge;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
@@ -63,7 +62,7 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 		}
 	}
 
-	public WeakReference<IEncounterRepositoryService> EncounterRepositoryService
+	public Cyrotor.WeakReference<IEncounterRepositoryService> EncounterRepositoryService
 	{
 		get
 		{
@@ -198,7 +197,7 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();
-		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(WeakReference<ICameraService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(Cyrotor.WeakReference<ICameraService> serviceWeakRef)
 		{
 			this.cameraService = serviceWeakRef;
 		});
@@ -233,7 +232,7 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 			ScanNodeLabel scanNodeLabel = this.scanNodeLabels[j];
 			scanNodeLabel.OnLayerDescriptorChanged(this.LayerService.Target.LayerDescriptorCurrent);
 		}
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>(delegate(WeakReference<IEncounterRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>(delegate(Cyrotor.WeakReference<IEncounterRepositoryService> serviceWeakRef)
 		{
 			this.EncounterRepositoryService = serviceWeakRef;
 		});
@@ -508,13 +507,13 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 
 	public float MaximumLabelWidth = 84f;
 
-	private WeakReference<ICameraService> cameraService;
+	private Cyrotor.WeakReference<ICameraService> cameraService;
 
 	private List<ScanNodeLabel> scanNodeLabels = new List<ScanNodeLabel>();
 
 	private Vector3 previousCameraPosition = Vector3.zero;
 
-	private WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
+	private Cyrotor.WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
 
 	private ICursorService privateCursorService;
 

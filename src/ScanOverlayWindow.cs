@@ -309,7 +309,7 @@ public class ScanOverlayWindow : GuiWindow, IInputHandler
 			item.SetValue(0, (this.TraitorsBanner.AgeTransform.Y + this.TraitorsBanner.MinHeight) / AgeUtils.CurrentUpscaleFactor());
 			item.SetValue(1, (this.TraitorsBanner.AgeTransform.Y + this.TraitorsBanner.MaxHeight) / AgeUtils.CurrentUpscaleFactor());
 
-			showTraitorInfos = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewTraitorInfos, true);
+			showTraitorInfos = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(GameApplication.Registers.ShowScanViewTraitorInfos, true);
 		}
 		else
 		{

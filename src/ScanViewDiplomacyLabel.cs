@@ -210,7 +210,7 @@ public class ScanViewDiplomacyLabel : GuiPanel
 			{
 				this.PlanetsVisibility = this.StarSystemNode.PlanetsVisibility[lookingEmpire.Index];
 			}
-			bool flag = this.ExplorationState >= EntityExploration.State.Explored;
+			bool flag = this.ExplorationState >= EntityExploration.State.Identified;
 			bool flag2 = flag && this.PlanetsVisibility;
 			if (flag2)
 			{
@@ -317,7 +317,7 @@ public class ScanViewDiplomacyLabel : GuiPanel
 
 	private void RefreshEmpireNameLine()
 	{
-		if (this.ExplorationState >= EntityExploration.State.Explored && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire != null && this.StarSystemNode.IsMajorHomeSystem)
+		if (this.ExplorationState >= EntityExploration.State.Identified && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire != null && this.StarSystemNode.IsMajorHomeSystem)
 		{
 			this.EmpireNameLine.Visible = true;
 			GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire);
@@ -346,7 +346,7 @@ public class ScanViewDiplomacyLabel : GuiPanel
 
 	private void RefreshBattles()
 	{
-		if (this.ExplorationState >= EntityExploration.State.Explored && this.fightingEmpires.Count > 0)
+		if (this.ExplorationState >= EntityExploration.State.Identified && this.fightingEmpires.Count > 0)
 		{
 			foreach (Encounter encounter in this.Parent.EncounterRepositoryService.Target.Encounters)
 			{

@@ -290,7 +290,7 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 		{
 			list.Add(new GuiHackingBeacon(item));
 		}
-		ReadOnlyCollection<HackingOperationBackdoor> empireBackdoors = this.hackingService.GetEmpireBackdoors(base.Empire);
+		IEnumerable<HackingOperationBackdoor> empireBackdoors = this.hackingService.GetEmpireBackdoors(base.Empire);
 		foreach (HackingOperationBackdoor item2 in empireBackdoors)
 		{
 			list.Add(new GuiHackingOperationBackdoor(item2));

@@ -205,7 +205,7 @@ public class ScanViewWindowTraitorsBanner : ScanViewWindowSection
 
         // The folded state is read from the registry each time, so the last choice survives a
         // reopen. The default is shown.
-        this.showDetails = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewTraitorInfos, true);
+        this.showDetails = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(GameApplication.Registers.ShowScanViewTraitorInfos, true);
 
         this.DetailsToggle.State = this.showDetails;
         // The toggle is disabled when there are no traitors, and its tooltip then gives the
@@ -273,10 +273,10 @@ public class ScanViewWindowTraitorsBanner : ScanViewWindowSection
 
         // On first run, writes the default of true into the registry so that later reads and
         // writes find a value.
-        if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewTraitorInfos, out this.showDetails))
+        if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(GameApplication.Registers.ShowScanViewTraitorInfos, out this.showDetails))
         {
             this.showDetails = true;
-            Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewTraitorInfos, this.showDetails);
+            Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(GameApplication.Registers.ShowScanViewTraitorInfos, this.showDetails);
         }
     }
 
@@ -296,7 +296,7 @@ public class ScanViewWindowTraitorsBanner : ScanViewWindowSection
         // saved.
         this.AgeTransform.StartAllModifiers(this.DetailsToggle.State);
         this.AgeTransform.Parent.StartAllModifiers(this.DetailsToggle.State);
-        Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewTraitorInfos, this.showDetails);
+        Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(GameApplication.Registers.ShowScanViewTraitorInfos, this.showDetails);
     }
 
     private void DepartmentOfIntelligence_TraitorsCollectionChanged(object sender, System.ComponentModel.CollectionChangeEventArgs e)

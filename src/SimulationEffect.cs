@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.Attributes;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;

@@ -125,7 +125,7 @@ public class SleepFleetAction : FleetAction
 		EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(actionName);
 		Game.AssertNotNull(entityActionDefinition);
 		Game.Assert(entityActionDefinition.IsAbleToFindAvailableContexts, "{0} cannot find available contexts.", actionName);
-		EntityActionContext availableContext = entityActionDefinition.GetAvailableContext(base.Fleet);
+		EntityActionContext availableContext = entityActionDefinition.GetAvailableContext(base.Fleet, null);
 		if (availableContext == null)
 		{
 			return false;

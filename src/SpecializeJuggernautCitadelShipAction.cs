@@ -61,7 +61,7 @@ public class SpecializeJuggernautCitadelShipAction : SpecializeJuggernautShipAct
 		Game.AssertNotNull(agency);
 		// The ship is destroyed even if no system or definition was found, so a failed lookup
 		// still consumes it.
-		agency.DestroyShip(base.Ship, shouldRemoveEmptyGarrison: true, removeFromServices: true, shouldRestoreSupplyFolk: true);
+		agency.DestroyShip(base.Ship, dispose: true, wreckMotherships: true, disposeFleet: true);
 		base.ClientTerminate();
 	}
 }

@@ -465,7 +465,7 @@ public class StarSystemLabel : GuiPanel
 		this.PirateMarkGroup.Visible = false;
 		// The mark icon needs the surveyed layer and visible planets. The buyout button is enabled
 		// only when the mark can be cancelled.
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility && this.StarSystemNode != null && this.StarSystemNode.ActivePirateMark != null)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility && this.StarSystemNode != null && this.StarSystemNode.ActivePirateMark != null)
 		{
 			this.PirateMarkGroup.Visible = true;
 			this.failureInfos.Clear();
@@ -501,7 +501,7 @@ public class StarSystemLabel : GuiPanel
 	{
 		this.ContextualIconPortal.Visible = false;
 		this.ContextualIconBlockedFleetPortal.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility)
 		{
 			this.ContextualIconPortal.Visible = this.CanShowPortal;
 			this.ContextualIconBlockedFleetPortal.Visible = this.CanShowBlockedFleetPortal;
@@ -511,14 +511,14 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshBattleContextualIcon()
 	{
-		this.ContextualIconBattle.Visible = (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.fightingEmpires.Count > 0);
+		this.ContextualIconBattle.Visible = (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.fightingEmpires.Count > 0);
 	}
 
 
 	private void RefreshInvasionContextualIcon()
 	{
 		this.ContextualIconInvasion.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility)
 		{
 			bool flag = false;
 			for (int i = 0; i < this.colonizedStarSystems.Count; i++)
@@ -571,7 +571,7 @@ public class StarSystemLabel : GuiPanel
 	{
 		this.ContextualIconSiege.Visible = false;
 		this.ContextualIconSiege.Enable = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility)
 		{
 			Game game = Gui.Game;
 			Gui.AssertNotNull(game);
@@ -709,7 +709,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshPacificConversionContextualIcon()
 	{
 		this.PacificConversionButton.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility && this.MainColonizedStarSystem != null)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility && this.MainColonizedStarSystem != null)
 		{
 			if (this.MainColonizedStarSystem.IsBeingConverted)
 			{
@@ -831,7 +831,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshJuggernautEffectsContexualIcon()
 	{
 		this.ContextualIconJuggernautEffects.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility)
 		{
 			bool flag = false;
 			this.simulationEffectDescriptions.Clear();
@@ -926,7 +926,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshHonorZoneContextualIcon()
 	{
 		this.ContextualIconHonorZone.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.EmpireIndex == Gui.PlayerEmpire.Index)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.EmpireIndex == Gui.PlayerEmpire.Index)
 		{
 			this.simulationDescriptors.Clear();
 			this.MainColonizedStarSystem.FillDescriptorListFromType(ZoneEffectDefinition_ApplyDescriptors.ZoneEffectDescriptorType, ref this.simulationDescriptors);
@@ -959,7 +959,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshWonderContextualIcon()
 	{
 		this.ContextualIconWonder.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility && this.MainColonizedStarSystem != null)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility && this.MainColonizedStarSystem != null)
 		{
 			this.ContextualIconWonder.AgeTooltip.Content = string.Empty;
 			if (this.MainColonizedStarSystem.IsBuildingVictoryWonder)
@@ -1000,7 +1000,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshBlackoutContextualIcon()
 	{
 		this.ContextualIconBlackout.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.IsBlackedOut)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.IsBlackedOut)
 		{
 			// For the owner the blackout icon animates. Others see a still icon only through their
 			// own ghost system or through traitors there.
@@ -1043,7 +1043,7 @@ public class StarSystemLabel : GuiPanel
 		this.ContextualIconDetectionProbe.Visible = false;
 		// The count check reads GameNode while the loop reads StarSystemNode, so this assumes only
 		// star system nodes hold probes.
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.GameNode.DetectionProbes.Count > 0)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.GameNode.DetectionProbes.Count > 0)
 		{
 			string text = string.Empty;
 			// Probe owners are listed as a comma-separated list of leader names, with the player
@@ -1646,9 +1646,9 @@ public class StarSystemLabel : GuiPanel
 		this.ExplorationState = this.GameNode.Exploration[lookingEmpire];
 		this.PlanetsVisibility = this.StarSystemNode.PlanetsVisibility[lookingEmpire.Index];
 		// Show re-applies the current layer so a label that was hidden snaps to the right layout.
-		if (this.ExplorationState >= EntityExploration.State.Discovered)
+		if (this.ExplorationState >= EntityExploration.State.Identified)
 		{
-			if (this.VisibilityLayer == EntityVisibility.Layer.Known || this.VisibilityLayer >= EntityVisibility.Layer.Visited)
+			if (this.VisibilityLayer == EntityVisibility.Layer.Known || this.VisibilityLayer >= EntityVisibility.Layer.Visible)
 			{
 				if (base.Hiding || !base.Visible)
 				{
@@ -1797,7 +1797,7 @@ public class StarSystemLabel : GuiPanel
 			colonizedStarSystem.OnStarSystemStateChanged += this.ColonizedStarSystem_OnStarSystemStateChanged;
 			colonizedStarSystem.DescriptorCollectionChanged += this.ColonizedStarSystem_DescriptorCollectionChanged;
 			colonizedStarSystem.OnVisibilityLayerChanged += this.ColonizedStarSystem_OnVisibilityLayerChanged;
-			if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Surveyed)
+			if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known)
 			{
 				// Once the player's own colony has been chosen, later entries cannot replace it.
 				if (this.MainColonizedStarSystem == null || this.MainColonizedStarSystem.Empire != Gui.PlayerEmpire)
@@ -1851,7 +1851,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshPlanetsLine()
 	{
-		if (this.ExplorationState >= EntityExploration.State.Discovered && this.PlanetsVisibility)
+		if (this.ExplorationState >= EntityExploration.State.Identified && this.PlanetsVisibility)
 		{
 			this.PlanetCirclesTable.Visible = true;
 			for (int i = 0; i < this.planetCircleItems.Count; i++)
@@ -1874,7 +1874,7 @@ public class StarSystemLabel : GuiPanel
 			for (int i = 0; i < this.StarSystemNode.Planets.Count; i++)
 			{
 				GuiPlanet guiPlanet = new GuiPlanet(this.StarSystemNode.Planets[i]);
-				if (guiPlanet.Planet.GhostColonizedPlanet != null && guiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Surveyed)
+				if (guiPlanet.Planet.GhostColonizedPlanet != null && guiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known)
 				{
 					this.hauntedGuiPlanets.Add(guiPlanet);
 				}
@@ -1959,7 +1959,7 @@ public class StarSystemLabel : GuiPanel
 		HackingBeacon hackingBeacon = this.GameNode.GetHackingBeacon(Gui.PlayerEmpire);
 		// A visible colony already shows a latent beacon icon in the home line, so the button is
 		// hidden in that case.
-		if ((this.MainColonizedStarSystem != null && this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility) || hackingBeacon == null)
+		if ((this.MainColonizedStarSystem != null && this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility) || hackingBeacon == null)
 		{
 			if (flag)
 			{
@@ -2010,14 +2010,14 @@ public class StarSystemLabel : GuiPanel
 	{
 		this.EmpireColoredBarsTable.Visible = true;
 		List<UnityEngine.Color> list = new List<UnityEngine.Color>();
-		if (this.ExplorationState >= EntityExploration.State.Discovered)
+		if (this.ExplorationState >= EntityExploration.State.Identified)
 		{
 			for (int i = 0; i < this.colonizedStarSystems.Count; i++)
 			{
 				ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
 				if (colonizedStarSystem.State != StarSystemState.Lost && colonizedStarSystem.State != StarSystemState.Ghost)
 				{
-					if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Surveyed)
+					if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known)
 					{
 						if (colonizedStarSystem.Empire == Gui.PlayerEmpire)
 						{
@@ -2063,7 +2063,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshEmpireNameLabel()
 	{
-		if (this.ExplorationState >= EntityExploration.State.Discovered)
+		if (this.ExplorationState >= EntityExploration.State.Identified)
 		{
 			// Hovering conversion replaces the name with the progress value. Hovering the pirate
 			// mark shows the price, in red when it cannot be afforded.
@@ -2099,7 +2099,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshSystemLevelFrame()
 	{
-		if (this.ExplorationState >= EntityExploration.State.Discovered)
+		if (this.ExplorationState >= EntityExploration.State.Identified)
 		{
 			if (this.MainColonizedStarSystem != null && this.PlanetsVisibility)
 			{
@@ -2172,7 +2172,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshPopulationAndQueueLine()
 	{
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility && this.MainColonizedStarSystem != null && !(this.MainColonizedStarSystem is PirateLair))
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility && this.MainColonizedStarSystem != null && !(this.MainColonizedStarSystem is PirateLair))
 		{
 			this.PopulationAndQueueLine.Visible = true;
 			if (this.MainColonizedStarSystem is ExploitedStarSystem)
@@ -2393,7 +2393,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshDepositsLine()
 	{
-		if (this.StarSystemNode != null && this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility)
+		if (this.StarSystemNode != null && this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility)
 		{
 			List<ResourceDeposit> list = new List<ResourceDeposit>();
 			for (int i = 0; i < this.StarSystemNode.Planets.Count; i++)
@@ -2488,7 +2488,7 @@ public class StarSystemLabel : GuiPanel
 		this.JuggernautCitadelIconGroup.Visible = false;
 		this.MetaplotBattleRulesGroup.Visible = false;
 		this.LatentHackingBeaconIcon.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility)
 		{
 			if (this.StarSystemNode != null)
 			{
@@ -2735,7 +2735,7 @@ public class StarSystemLabel : GuiPanel
 					this.JuggernautCitadelIconGroup.AgeTooltip.Target = guiJuggernautSpecialization;
 					this.JuggernautCitadelIconGroup.AgeTooltip.Context = this.MainColonizedStarSystem;
 				}
-				if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility)
+				if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility)
 				{
 					HackingBeacon hackingBeacon = this.GameNode.GetHackingBeacon(Gui.PlayerEmpire);
 					if (hackingBeacon != null)
@@ -2819,7 +2819,7 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshLozengeFleetItems()
 	{
 		this.DualGarrisonsButtons.AgeTransform.Visible = false;
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Visited && this.PlanetsVisibility)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility)
 		{
 			this.DualGarrisonsButtons.AgeTransform.Visible = this.DualGarrisonsButtons.Bind(this.labeledGarrisons);
 		}
@@ -2828,7 +2828,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshDiplomacyInformation()
 	{
-		if (this.VisibilityLayer >= EntityVisibility.Layer.Surveyed && this.PlanetsVisibility && this.MainColonizedStarSystem != null)
+		if (this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility && this.MainColonizedStarSystem != null)
 		{
 			if (this.ShowMinorDiplomacyButton)
 			{

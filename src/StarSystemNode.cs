@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Encounter;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.DefenderBehavior;
-using Cyrotor.Unity.Gui.AI;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Simulation;
-using AssemblyValidator;
 using UnityEngine;
 
 [SerializationVersion(6)]

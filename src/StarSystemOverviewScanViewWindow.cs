@@ -51,9 +51,9 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 
 	public float MaxDistanceToScreenCenter = 350f;
 
-	private WeakReference<ColonizedStarSystem> lastBoundStarSystem;
+	private Cyrotor.WeakReference<ColonizedStarSystem> lastBoundStarSystem;
 
-	private WeakReference<StarSystemNode> lastBoundStarSystemNode;
+	private Cyrotor.WeakReference<StarSystemNode> lastBoundStarSystemNode;
 
 	private StarSystemNode[] starSystemNodes;
 
@@ -89,7 +89,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 	/// Setter unbinds the info panel from the old system before binding the new one, so the panel
 	/// is never bound to two systems at once.
 	/// </summary>
-	private WeakReference<ColonizedStarSystem> ColonizedStarSystem
+	private Cyrotor.WeakReference<ColonizedStarSystem> ColonizedStarSystem
 	{
 		get
 		{
@@ -121,7 +121,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 	/// Setter also resets the previous GalaxyStarSystem's colony ordering flag, so leaving a system
 	/// always restores the default owner ordering on its view object.
 	/// </summary>
-	private WeakReference<StarSystemNode> StarSystemNode
+	private Cyrotor.WeakReference<StarSystemNode> StarSystemNode
 	{
 		get
 		{
@@ -278,10 +278,10 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 		}
 		if (!this.IsColonizedStarSystemValid && colonizedStarSystem != null)
 		{
-			this.ColonizedStarSystem = (WeakReference<ColonizedStarSystem>)colonizedStarSystem;
+			this.ColonizedStarSystem = (Cyrotor.WeakReference<ColonizedStarSystem>)colonizedStarSystem;
 			if (this.StarSystemNode == null || this.StarSystemNode.Target != colonizedStarSystem.Node)
 			{
-				this.StarSystemNode = (WeakReference<StarSystemNode>)colonizedStarSystem.Node;
+				this.StarSystemNode = (Cyrotor.WeakReference<StarSystemNode>)colonizedStarSystem.Node;
 			}
 		}
 		bool isColonizedStarSystemValid = this.IsColonizedStarSystemValid;
@@ -304,7 +304,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 				// empire's planet visibility must allow it.
 				if (this.IsFocusedByCamera(starSystemNode) && starSystemNode.PlanetsVisibility[this.InspectedEmpire.Index])
 				{
-					this.StarSystemNode = (WeakReference<StarSystemNode>)starSystemNode;
+					this.StarSystemNode = (Cyrotor.WeakReference<StarSystemNode>)starSystemNode;
 					break;
 				}
 			}
@@ -323,7 +323,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 			// group sits above and centred on the star.
 			this.NodeInfoGroup.Position = new Rect(screenPosition.x - this.NodeInfoGroup.Width * 0.5f, (float)Screen.height - screenPosition.y - this.NodeInfoGroup.Height, this.NodeInfoGroup.Position.width, this.NodeInfoGroup.Position.height);
 			this.SystemInfoToggle.Visible = (this.InfoPanel.CanShowInfos || this.RemainsPanel.CanShowRemains);
-			this.SystemInfoToggle.State = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewSystemInfos, false);
+			this.SystemInfoToggle.State = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(GameApplication.Registers.ShowScanViewSystemInfos, false);
 			this.NodeNameLabel.Text = this.StarSystemNode.Target.LocalizedName;
 			this.NodeNameLabel.TintColor = ((!this.IsColonizedStarSystemValid) ? Color.white : this.ColonizedStarSystem.Target.Empire.Color);
 			this.GhostSwapButton.Visible = this.hasSecondSystemToDisplay;
@@ -332,7 +332,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 			{
 				if (nodeStarSystem.State == StarSystemState.Ghost)
 				{
-					byte visibility = nodeStarSystem.Visibility[this.InspectedEmpire];
+					byte visibility = (byte)nodeStarSystem.Visibility[this.InspectedEmpire];
 					if (visibility >= 1)
 					{
 						// The inspected empire's ghost moves to the front only when another colour
@@ -414,7 +414,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 			this.GhostSwapButton.Visible = false;
 		}
 		// Panels read the stored toggle value so the choice persists across systems and sessions.
-		this.showSystemInfos = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewSystemInfos);
+		this.showSystemInfos = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(GameApplication.Registers.ShowScanViewSystemInfos);
 		if (isStarSystemNodeValid && this.showSystemInfos && this.RemainsPanel.CanShowRemains)
 		{
 			this.RemainsPanel.Show();
@@ -466,7 +466,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 		float closestDistance = float.MaxValue;
 		foreach (ColonizedStarSystem starSystem in this.StarSystemRepository.GetValues())
 		{
-			if (starSystem.State != StarSystemState.Lost && starSystem.Visibility[this.InspectedEmpire] >= 1)
+			if (starSystem.State != StarSystemState.Lost && (int)starSystem.Visibility[this.InspectedEmpire] >= 1)
 			{
 				// Colonies are not grouped by node, so meeting a new node re-tests its distance; a
 				// closer one resets both picks, a farther one is skipped.
@@ -571,7 +571,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 		{
 			return false;
 		}
-		byte visibility = node.Visibility[Gui.PlayerEmpire];
+		byte visibility = (byte)node.Visibility[Gui.PlayerEmpire];
 		if (visibility < 1)
 		{
 			return false;
@@ -592,7 +592,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 		{
 			return false;
 		}
-		byte visibility = node.Visibility[Gui.PlayerEmpire];
+		byte visibility = (byte)node.Visibility[Gui.PlayerEmpire];
 		if (visibility < 1)
 		{
 			return false;
@@ -616,7 +616,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 
 	private void OnSystemInfosCb(GameObject obj)
 	{
-		Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewSystemInfos, this.SystemInfoToggle.State);
+		Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(GameApplication.Registers.ShowScanViewSystemInfos, this.SystemInfoToggle.State);
 		this.Dirty = true;
 	}
 

@@ -139,7 +139,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
                     break;
                 }
             }
-            if (superColonizerShip != null && gameEntityRepositoryService.TryGetValue(ColonizeFleetAction.HangarGUID, out hangarGarrison))
+            if (superColonizerShip != null && gameEntityRepositoryService.TryGetValue(this.HangarGUID, out hangarGarrison))
             {
                 // The ship must leave the fleet before joining the hangar, and the emptiness check
                 // must follow the removal.
@@ -221,12 +221,12 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
         starSystemNode.SimulationObject.AddDescriptor(homeSystemDescriptor);
         // The system records the owning empire index before the interior department builds the
         // home colony.
-        starSystemNode.HomeSystemEmpireIndex = ColonizeFleetAction.FleetEmpireIndex;
+        starSystemNode.HomeSystemEmpireIndex = this.FleetEmpireIndex;
 
         DepartmentOfTheInterior departmentOfTheInterior = this.Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
         Game.AssertNotNull(departmentOfTheInterior);
 
-        if (!departmentOfTheInterior.ColonizeHome(planet, ColonizeFleetAction.ColonizedStarSystemGUID, ColonizeFleetAction.ColonizedPlanetGUID, ColonizeFleetAction.HangarGUID, ColonizationContext.ManualHome))
+        if (!departmentOfTheInterior.ColonizeHome(planet, this.ColonizedStarSystemGUID, this.ColonizedPlanetGUID, this.HangarGUID, ColonizationContext.ManualHome))
         {
             return false;
         }
@@ -261,7 +261,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 			new TransitingPopulation(this.Fleet.Empire.Faction.MajorPopulationAffinity.Affinity, 1, false)
 		};
 
-        if (!departmentOfTheInterior.ColonizePlanetAndStarSystem(planet, ColonizeFleetAction.ColonizedStarSystemGUID, ColonizeFleetAction.ColonizedPlanetGUID, ColonizeFleetAction.HangarGUID, transitingPopulations, global::StarSystemState.Colony, null, ColonizationContext.ColonizationByFleet, false))
+        if (!departmentOfTheInterior.ColonizePlanetAndStarSystem(planet, this.ColonizedStarSystemGUID, this.ColonizedPlanetGUID, this.HangarGUID, transitingPopulations, global::StarSystemState.Colony, null, ColonizationContext.ColonizationByFleet, false))
         {
             return false;
         }

@@ -934,7 +934,7 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 
 					// Minors at Independent or beyond in the ownership order are skipped. Enslaved
 					// minors are only offered to their owner.
-					if (minorEmpire.OwnershipType >= MinorEmpireOwnershipType.Independent)
+					if (minorEmpire.OwnershipType >= MinorEmpireOwnershipType.Integration)
 					{
 						continue;
 					}

@@ -526,7 +526,7 @@ public static class TestAutomationCatalog
         {
             // Only the first encounter in setup is handled. Every group in it is switched to
             // manual mode and submitted, which lets the battle start.
-            if (encounter.State == Encounter.ENCOUNTER_STATE.SETUP)
+            if (encounter.State == EncounterState.Setup)
             {
                 foreach (EncounterGroup encounterGroup in encounter.Groups)
                 {

@@ -12,9 +12,7 @@ using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.IO;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.VFS;
 using Newtonsoft.Json;
 using UnityEngine;
 using Application = Cyrotor.Unity.Framework.Application;
@@ -553,7 +551,7 @@ public class TestAutomationManager : Manager, ITestAutomationService
 
         Services.AddService<ITestAutomationService>(this);
 
-        string testMethodNameToExecute = EndlessSpace2Application.CommandLineArguments.ExecuteTest;
+        string testMethodNameToExecute = GameApplication.CommandLineArguments.ExecuteTest;
         if (!string.IsNullOrEmpty(testMethodNameToExecute))
         {
             Jenkins.Log("The game has been launch in test mode with test: {0}", testMethodNameToExecute);

@@ -180,7 +180,7 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
 
 		// Add the time bubble as a child of the empire.
 		this.Empire.AddChild(this);
-		this.Empire.Refresh(refreshChildrenData: false);
+		this.Empire.Refresh(silent: false);
 
 		IPositioningService positioningService = Services.GetService<IPositioningService>();
 		Game.AssertNotNull(positioningService);
@@ -201,7 +201,7 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
 	public virtual void OnBubbleCreated()
 	{
 		// The owner always sees the bubble in full.
-		Visibility.SetLayer(this.Empire, EntityVisibility.Layer.FullVision, false, false);
+		Visibility.SetLayer(this.Empire, EntityVisibility.Layer.Exposed, false, false);
 
 		Definition.OnBubbleCreated(this);
 		// Descriptors are applied only after the definition hook has run, and removed by the
@@ -335,11 +335,11 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
 
 		// If the class descriptor lookup failed, classDescriptor is null at this point; the error
 		// is logged but construction continues.
-		this.AddDescriptor(classDescriptor, refresh: false);
+		this.AddDescriptor(classDescriptor, silent: false);
 
 		Game.AssertNotNull(this.Definition.TypeDescriptor);
-		this.AddDescriptor(this.Definition.TypeDescriptor, refresh: false);
-		this.Refresh(refreshChildrenData: false);
+		this.AddDescriptor(this.Definition.TypeDescriptor, silent: false);
+		this.Refresh(silent: false);
 	}
 
 	protected virtual void OnColonizedStarSystemCollectionChange(ColonizedStarSystem colonizedStarSystem, CollectionChangeAction action)

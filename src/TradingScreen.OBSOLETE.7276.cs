@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Traits;
 
 /// <summary>
 /// Marketplace panel that forwards binding, showing, hiding and refreshing to its four sub-panels,

@@ -45,7 +45,7 @@ public class TraitorBannerEmpireItem : GuiBehaviour
 		// The threshold list is rebuilt from the service on every refresh so the cached copy never
 		// outlives a changed definition set.
 		thresholdsCache.Clear();
-		TraitorBonusThresholdDefinition[] traitorBonusThresholds = service.GetTraitorBonusThresholds();
+		IEnumerable<TraitorBonusThresholdDefinition> traitorBonusThresholds = service.GetTraitorBonusThresholds();
 		foreach (TraitorBonusThresholdDefinition traitorBonusThresholdDefinition in traitorBonusThresholds)
 		{
 			thresholdsCache.Add(traitorBonusThresholdDefinition);
@@ -54,7 +54,7 @@ public class TraitorBannerEmpireItem : GuiBehaviour
 		EmpireIcon.Image = guiEmpire.GetImageTexture(Gui.ImageSize.Small, Gui.PlayerEmpire);
 		EmpireIcon.TintColor = guiEmpire.Color;
 		currentTraitorCount = departmentOfIntelligence.GetTraitorsCount(empire);
-		string description = Gui.Localize("%TraitorsBannerEmpireItemDescription", Gui.HighlightText(currentTraitorCount.ToString()), guiEmpire.GetLeaderName(Gui.PlayerEmpire, hasTitleBeforeFirstName: false, true, true, abbreviate: false, "%EmpireYouTitle"));
+		string description = Gui.Localize("%TraitorsBannerEmpireItemDescription", Gui.HighlightText(currentTraitorCount.ToString()), guiEmpire.GetLeaderName(Gui.PlayerEmpire, useYou: false, true, true, centeredIconPrefix: false, "%EmpireYouTitle"));
 		Dictionary<StaticString, float> traitorsGains = service.GetTraitorsGains(departmentOfIntelligence.Empire.Index, empire.Index);
 		if (traitorsGains != null && traitorsGains.Count > 0)
 		{
@@ -65,7 +65,7 @@ public class TraitorBannerEmpireItem : GuiBehaviour
 				// zero; values under 10 keep one decimal, e.g. 3.47 shows as 3.4 and 12.9 as 12.
 				if (!(item.Value < 0.1f))
 				{
-					revenues = revenues + " " + Gui.FormatAmount(item.Value, showPlusSymbol: true, Gui.Rounding.Floor, forceRefresh: false, (item.Value < 10f) ? 1 : 0) + " " + Gui.GetSymbolString(item.Key);
+					revenues = revenues + " " + Gui.FormatAmount(item.Value, handleHighAmount: true, Gui.Rounding.Floor, signed: false, (item.Value < 10f) ? 1 : 0) + " " + Gui.GetSymbolString(item.Key);
 				}
 			}
 			description = description + " " + Gui.Localize("%TraitorsBannerEmpireItemRevenueDescription", revenues);

@@ -104,7 +104,7 @@ public class TraitorsGroup : GuiBehaviour
 		// progress; otherwise it starts the action.
 		if (agency.GetEntityActionByEntityAndDefinition(colonizedStarSystem, entityActionDefinition) is EntityAction entityAction)
 		{
-			OrderCancelEntityAction order = new OrderCancelEntityAction(colonizedStarSystem.Empire.Index, entityAction.Id, abortActionInProgress: false);
+			OrderCancelEntityAction order = new OrderCancelEntityAction(colonizedStarSystem.Empire.Index, entityAction.Id, false);
 			Gui.GetActivePlayerController().PostOrder(order, OnOrderProcessed);
 		}
 		else

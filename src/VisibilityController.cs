@@ -1327,7 +1327,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
                         if (targetedGameNode.VisibilityActive)
                         {
                             targetedGameNode.Visibility.ServerSetLayer(empire, i, EntityVisibility.Layer.Marked, false);
-                            if (targetedGameNode.Exploration[empire] >= ExplorationValue.Explored)
+                            if (targetedGameNode.Exploration[empire] >= EntityExploration.State.Identified)
                             {
                                 visibility.ServerSetLayer(empire, i, EntityVisibility.Layer.Visible, false);
                                 targetedGameNode.Visibility.ServerSetLayer(empire, i, EntityVisibility.Layer.Visible, false);
@@ -1338,7 +1338,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
                     {
                         Game.AssertNotNull(position.Movement);
                         var link = galaxy.GetLink(position.Movement.Start, position.Movement.Goal);
-                        if (link != null && link.Exploration[empire] >= ExplorationValue.Explored)
+                        if (link != null && link.Exploration[empire] >= EntityExploration.State.Identified)
                         {
                             visibility.ServerSetLayer(empire, i, EntityVisibility.Layer.Visible, false);
                         }

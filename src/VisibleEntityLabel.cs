@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Xml.Data;
 using UnityEngine;
 
 /// <summary>
@@ -72,7 +71,7 @@ public abstract class VisibleEntityLabel : GuiPanel
         Gui.AssertNotNull(this.Entity);
         // This relies on the ordering of the EntityVisibility values: any level at or above
         // DiscoveredAndPreviouslySeen shows the label.
-        if (this.Entity.Visibility[lookingEmpire] >= EntityVisibility.DiscoveredAndPreviouslySeen)
+        if (this.Entity.Visibility[lookingEmpire] >= EntityVisibility.Layer.Marked)
         {
             // Show and Hide are called only on a real change, so repeated checks do not restart
             // show or hide transitions.

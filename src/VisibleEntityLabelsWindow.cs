@@ -2,7 +2,6 @@
 
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Session;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.View;
 

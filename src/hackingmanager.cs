@@ -2636,7 +2636,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				for (int i = current.Value.Count - 1; i >= 0; i--)
 				{
 					HackingProgram hackingProgram = current.Value[i];
-					if (hackingProgram.State == HackingProgram.StateIdle)
+					if (hackingProgram.State == HackingProgram.HackingProgramState.Initializing)
 					{
 						hackingProgram.ClientStart();
 					}

@@ -186,7 +186,7 @@ namespace Prophet
                 this.PlayerEncounterGroup.SetSetupPlay(availablePlays[value]);
                 this.SelectedPlayCard.Bind(
                     this,
-                    new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.SelectedPlay)),
+                    new GuiBattlePlaySlot(global::Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.SelectedPlay)),
                     this.PlayerEncounterGroup.Leader.Empire,
                     false,
                     false,
@@ -218,8 +218,8 @@ namespace Prophet
             this.NotificationBattleSetup = this.GuiNotification as NotificationBattleSetup;
             if (this.NotificationBattleSetup == null)
             {
-                Gui.LogWarning("Trying to show a BattleSetupNotificationWindow without any GuiNotification.");
-                Gui.GuiService.HideWindow(this, notify: false);
+                global::Gui.LogWarning("Trying to show a BattleSetupNotificationWindow without any GuiNotification.");
+                global::Gui.GuiService.HideWindow(this, notify: false);
                 return;
             }
 
@@ -235,8 +235,8 @@ namespace Prophet
             // value.
             if (this.Encounter == null)
             {
-                Gui.LogWarning("Trying to show a BattleSetupNotificationWindow without any encounter.");
-                Gui.GuiService.HideWindow(this, notify: false);
+                global::Gui.LogWarning("Trying to show a BattleSetupNotificationWindow without any encounter.");
+                global::Gui.GuiService.HideWindow(this, notify: false);
                 return;
             }
 
@@ -252,7 +252,7 @@ namespace Prophet
 
             // Widens the start button when the localized "ready" text plus its margins is wider
             // than the button. The button is never shrunk.
-            string startBattleReadyLabelText = Gui.Localize(this.StartBattleReadyLabel.Text);
+            string startBattleReadyLabelText = global::Gui.Localize(this.StartBattleReadyLabel.Text);
             AgeUtils.CleanLine(startBattleReadyLabelText, ref this.stringBuilder);
             float startBattleReadyLabelPixelWidth = this.StartBattleReadyLabel.Font.ComputeTextWidth(this.stringBuilder.ToString(), this.StartBattleReadyLabel.UsedSize, this.StartBattleReadyLabel.ForceCaps, false) + this.StartBattleReadyLabel.AgeTransform.PixelMarginLeft + this.StartBattleReadyLabel.AgeTransform.PixelMarginRight;
             if (startBattleReadyLabelPixelWidth > this.StartBattleButton.Width)
@@ -345,7 +345,7 @@ namespace Prophet
         {
             if (this.Encounter == null)
             {
-                Gui.LogWarning("Trying to refresh a BattleSetupNotificationWindow without any encounter.");
+                global::Gui.LogWarning("Trying to refresh a BattleSetupNotificationWindow without any encounter.");
                 return;
             }
 
@@ -362,18 +362,18 @@ namespace Prophet
             GuiBattleHelpers.RefreshLocationAndArena(this.Encounter, null, null, this.ArenaNameLabel, this.ArenaGroupTooltip);
             this.RefreshPlayGroup();
             this.RefreshReadyState(this.PlayerEncounterGroup.HasSetupBeenValidated);
-            this.AdvancedPlayButton.AgeTooltip.Content = Gui.Localize("%NotificationBattleSetupAdvancedPlayButtonDescription");
+            this.AdvancedPlayButton.AgeTooltip.Content = global::Gui.Localize("%NotificationBattleSetupAdvancedPlayButtonDescription");
 
             if (this.AdvancedPlayButtonDisablerTarget != null)
             {
                 this.AdvancedPlayButtonDisablerTarget.Refresh();
             }
 
-            string potentialRetreatTooltip = Gui.Localize("%NotificationBattleSetupRetreatButtonDescription");
+            string potentialRetreatTooltip = global::Gui.Localize("%NotificationBattleSetupRetreatButtonDescription");
             // Empires that use honor get an extra line warning about honor loss on retreat.
             if (this.PlayerEncounterGroup.Leader.Empire.CanUseHonor)
             {
-                potentialRetreatTooltip = potentialRetreatTooltip + "\n" + Gui.Localize("%HonorLossAddendumDescription");
+                potentialRetreatTooltip = potentialRetreatTooltip + "\n" + global::Gui.Localize("%HonorLossAddendumDescription");
             }
 
             // The failure list is reused between refreshes, so it is cleared before CanRetreat
@@ -388,7 +388,7 @@ namespace Prophet
                 // When retreat is not allowed, the button is disabled and its tooltip lists the
                 // failure reasons.
                 this.RetreatButton.Enable = false;
-                this.RetreatButton.AgeTooltip.Content = Gui.FormatFailureInfos(potentialRetreatTooltip, this.failureInfos, Gui.Rounding.None);
+                this.RetreatButton.AgeTooltip.Content = global::Gui.FormatFailureInfos(potentialRetreatTooltip, this.failureInfos, global::Gui.Rounding.None);
             }
         }
 
@@ -406,8 +406,8 @@ namespace Prophet
                 return;
             }
 
-            Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(encounter.Orbit.GalaxyPosition);
-            Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+            global::Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(encounter.Orbit.GalaxyPosition);
+            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
         }
 
         #endregion.
@@ -422,7 +422,7 @@ namespace Prophet
             GameNode orbit = encounter.Arena.Orbit;
             if (orbit != null)
             {
-                this.BattleTitle.Text = Gui.Localize("%NotificationBattleSetupTitleFormat", orbit.LocalizedName);
+                this.BattleTitle.Text = global::Gui.Localize("%NotificationBattleSetupTitleFormat", orbit.LocalizedName);
             }
         }
 
@@ -469,7 +469,7 @@ namespace Prophet
             {
                 this.SelectedPlayCard.Bind(
                     this,
-                    new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.SelectedPlay)),
+                    new GuiBattlePlaySlot(global::Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.SelectedPlay)),
                     this.PlayerEncounterGroup.Leader.Empire,
                     false,
                     false,
@@ -500,10 +500,10 @@ namespace Prophet
             this.StartBattleLabel.Visible = !this.playerIsReady;
             this.StartBattleReadyLabel.Visible = this.playerIsReady;
             this.StartBattleButton.Enable = !this.playerIsReady;
-            this.StartBattleButton.AgeTooltip.Content = this.playerIsReady ? Gui.Localize("%NotificationBattleSetupReadyDescription") : Gui.Localize("%NotificationBattleSetupStartButtonDescription");
+            this.StartBattleButton.AgeTooltip.Content = this.playerIsReady ? global::Gui.Localize("%NotificationBattleSetupReadyDescription") : global::Gui.Localize("%NotificationBattleSetupStartButtonDescription");
             if (this.ReplayFeedback.Visible)
             {
-                this.StartBattleButton.AgeTooltip.Content = this.StartBattleButton.AgeTooltip.Content + "\n" + Gui.Localize("%NotificationBattleSetupStartButtonDescriptionReplayable");
+                this.StartBattleButton.AgeTooltip.Content = this.StartBattleButton.AgeTooltip.Content + "\n" + global::Gui.Localize("%NotificationBattleSetupStartButtonDescriptionReplayable");
             }
 
             if (this.playerIsReady)
@@ -557,7 +557,7 @@ namespace Prophet
             this.SelectedPlayIndex = (this.SelectedPlayIndex + (this.MaxPlayIndex - 1)) % this.MaxPlayIndex;
             this.Dirty = true;
 
-            Gui.PlaySound(0x8ce3092d);
+            global::Gui.PlaySound(0x8ce3092d);
         }
 
         private void OnNextPlayCb()
@@ -568,7 +568,7 @@ namespace Prophet
             this.SelectedPlayIndex = (this.SelectedPlayIndex + 1) % this.MaxPlayIndex;
             this.Dirty = true;
 
-            Gui.PlaySound(0x8ce3092d);
+            global::Gui.PlaySound(0x8ce3092d);
         }
 
         /// <summary>
@@ -579,10 +579,10 @@ namespace Prophet
         {
             if (this.NotificationBattleSetup != null && this.SelectedPlay != null)
             {
-                Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
-                var advancedEncounterPlayModalWindow = Gui.GuiService.GetWindow<AdvancedEncounterPlayModalWindow>(ignoreLinks: true);
+                global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+                var advancedEncounterPlayModalWindow = global::Gui.GuiService.GetWindow<AdvancedEncounterPlayModalWindow>(ignoreLinks: true);
                 advancedEncounterPlayModalWindow.NotificationBattleSetup = this.NotificationBattleSetup;
-                Gui.GuiService.ShowWindow(advancedEncounterPlayModalWindow);
+                global::Gui.GuiService.ShowWindow(advancedEncounterPlayModalWindow);
             }
 
             var prismGameService = Services.GetService<IPrismGameService>();
@@ -598,7 +598,7 @@ namespace Prophet
         private void OnSwitchWatchBattleCb(GameObject obj = null)
         {
             Cyrotor.Unity.Framework.Application.Registry.SetValue(WatchSpaceBattleToggleRegistryPath, this.WatchBattleToggle.State);
-            Gui.PlaySound(0x60f88a18);
+            global::Gui.PlaySound(0x60f88a18);
         }
 
         private void OnStartBattleCb(GameObject obj)
@@ -614,7 +614,7 @@ namespace Prophet
             // Locks every setup and navigation control while the battle starts.
             this.RefreshReadyState(isReady: true);
             this.NotificationBattleSetup.StartBattle();
-            Gui.PlaySound(0x6a77a103);
+            global::Gui.PlaySound(0x6a77a103);
         }
 
         private void OnRetreatCb(GameObject obj = null)
@@ -626,7 +626,7 @@ namespace Prophet
             // It also stays true when the player has no fleet in the encounter.
             bool forceRetreatPop = true;
             List<Fleet> concernedFlotillas = new List<Fleet>();
-            EncounterGroup encounterGroupByEmpireIndex = this.Encounter.GetGroupByEmpireIndex(Gui.PlayerEmpire.Index);
+            EncounterGroup encounterGroupByEmpireIndex = this.Encounter.GetGroupByEmpireIndex(global::Gui.PlayerEmpire.Index);
             for (int i = 0; i < encounterGroupByEmpireIndex.Setup.ContenderSetups.Count; i++)
             {
                 EncounterContenderSetup encounterContenderSetup = encounterGroupByEmpireIndex.Setup.ContenderSetups[i];
@@ -635,7 +635,7 @@ namespace Prophet
                     Fleet fleet = encounterContenderSetup.GarrisonSetups[j].Garrison as Fleet;
                     if (fleet != null)
                     {
-                        if (fleet.Empire == Gui.PlayerEmpire)
+                        if (fleet.Empire == global::Gui.PlayerEmpire)
                         {
                             for (int k = 0; k < fleet.Ships.Count && forceRetreatPop; k++)
                             {
@@ -660,7 +660,7 @@ namespace Prophet
                                 for (int l = 0; l < orbit.Links.Count; l++)
                                 {
                                     Link link = orbit.Links[l];
-                                    if (link.ExtremityNode1.Visibility[Gui.PlayerEmpire] == EntityVisibility.Layer.None || link.ExtremityNode2.Visibility[Gui.PlayerEmpire] == EntityVisibility.Layer.None)
+                                    if (link.ExtremityNode1.Visibility[global::Gui.PlayerEmpire] == EntityVisibility.Layer.Unknown || link.ExtremityNode2.Visibility[global::Gui.PlayerEmpire] == EntityVisibility.Layer.Unknown)
                                     {
                                         concernedFlotillas.Add(fleet);
                                         break;
@@ -676,8 +676,8 @@ namespace Prophet
                             {
                                 // An escape node exists but is invisible to the player, so the
                                 // player is warned that the retreat destination is unknown.
-                                EntityVisibility.Layer layer = bestEscapeNodeForFleet.Visibility[Gui.PlayerEmpire];
-                                if (layer == EntityVisibility.Layer.None)
+                                EntityVisibility.Layer layer = bestEscapeNodeForFleet.Visibility[global::Gui.PlayerEmpire];
+                                if (layer == EntityVisibility.Layer.Unknown)
                                 {
                                     messageBoxLocalizationKey = BattleSetupNotificationWindow.UnknownRetreatLocalizationKey;
                                 }
@@ -697,7 +697,7 @@ namespace Prophet
             // ready state locks the controls first.
             if (messageBoxLocalizationKey != null)
             {
-                Gui.GuiService.ShowMessage(messageBoxLocalizationKey, MessageBoxType.IMPORTANT, this.OnRetreatValidated, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
+                global::Gui.GuiService.ShowMessage(messageBoxLocalizationKey, MessageBoxType.IMPORTANT, this.OnRetreatValidated, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
             }
             else
             {
@@ -720,7 +720,7 @@ namespace Prophet
                 }
 
                 this.NotificationBattleSetup.Retreat();
-                Gui.PlaySound(0xa7e4873c);
+                global::Gui.PlaySound(0xa7e4873c);
             }
         }
 
@@ -782,7 +782,7 @@ namespace Prophet
         protected override void OnBeginShow(bool instant)
         {
             base.OnBeginShow(instant);
-            Gui.AssertNotNull(this.NotificationConstellationOwnerChanged);
+            global::Gui.AssertNotNull(this.NotificationConstellationOwnerChanged);
             this.Bind(this.NotificationConstellationOwnerChanged.Constellation);
         }
 
@@ -798,7 +798,7 @@ namespace Prophet
             // Places the constellation description directly above the base description group,
             // using that group's height plus its bottom margin.
             this.ConstellationDescriptionGroup.PixelMarginBottom = this.DescriptionGroup.Height + this.DescriptionGroup.PixelMarginBottom;
-            this.ConstellationEffectTitle.Text = this.NotificationConstellationOwnerChanged.PlayerLostControl ? Gui.Localize("%NotificationConstellationOwnerChangedEffectsLostTitle") : Gui.Localize("%NotificationConstellationOwnerChangedEffectsGainedTitle");
+            this.ConstellationEffectTitle.Text = this.NotificationConstellationOwnerChanged.PlayerLostControl ? global::Gui.Localize("%NotificationConstellationOwnerChangedEffectsLostTitle") : global::Gui.Localize("%NotificationConstellationOwnerChangedEffectsGainedTitle");
         }
 
         /// <summary>
@@ -808,7 +808,7 @@ namespace Prophet
         private void Bind(Constellation constellation)
         {
             IConstellationStatusManagementService service = Services.GetService<IConstellationStatusManagementService>();
-            Gui.AssertNotNull(service);
+            global::Gui.AssertNotNull(service);
             IConstellationOwnershipStatus status = null;
             foreach (IConstellationOwnershipStatus ownershipStatus in service.ConstellationStatuses)
             {
@@ -819,7 +819,7 @@ namespace Prophet
                 }
             }
 
-            Gui.AssertNotNull(status);
+            global::Gui.AssertNotNull(status);
             this.RefreshConstellationBonuses(status);
         }
 
@@ -873,7 +873,7 @@ namespace Prophet
         #endregion
 
         #region Private Members.
-        private WeakReference<IGameEntityRepositoryService> gameEntityRepository;
+        private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepository;
 
         #endregion Private Members.
 
@@ -889,7 +889,7 @@ namespace Prophet
 
             // Keeps only a weak reference to the entity repository, which is dropped when the game
             // is released.
-            yield return Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(serviceWeakRef => this.gameEntityRepository = serviceWeakRef);
+            yield return global::Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(serviceWeakRef => this.gameEntityRepository = serviceWeakRef);
         }
 
         protected override void OnGameReleasing()
@@ -907,7 +907,7 @@ namespace Prophet
             base.Refresh();
 
             this.NotificationConstructionsCompleted = this.GuiNotification as NotificationConstructionsCompleted;
-            Gui.AssertNotNull(this.NotificationConstructionsCompleted);
+            global::Gui.AssertNotNull(this.NotificationConstructionsCompleted);
 
             // Compute the number of completed construction lines.
             this.CompletedConstructionLinesTable.ReserveChildren(this.NotificationConstructionsCompleted.ConstructionsCompleted.Count, this.CompletedConstructionLinePrefab, "CompletedConstructionLine");
@@ -950,8 +950,8 @@ namespace Prophet
         #region Notification Callbacks.
         private void OnSelectSystemCb(ColonizedStarSystem colonizeStarSystem)
         {
-            Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizeStarSystem.Node.GUID);
-            Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+            global::Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizeStarSystem.Node.GUID);
+            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
         }
 
         private void OnSystemStateChanged()
@@ -977,7 +977,7 @@ namespace Prophet
         #endregion
 
         #region Private Members.
-        private WeakReference<IGameEntityRepositoryService> gameEntityRepository;
+        private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepository;
 
         private List<ColonizedStarSystem> privateStarSystemList = new List<ColonizedStarSystem>();
 
@@ -994,7 +994,7 @@ namespace Prophet
             // Waits until game is created.
             yield return base.OnGameCreated();
 
-            yield return Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(serviceWeakRef => this.gameEntityRepository = serviceWeakRef);
+            yield return global::Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(serviceWeakRef => this.gameEntityRepository = serviceWeakRef);
         }
 
         protected override void OnGameReleasing()
@@ -1032,13 +1032,13 @@ namespace Prophet
             base.Refresh();
 
             this.NotificationConstructionQueueEmpty = this.GuiNotification as NotificationConstructionQueueEmpty;
-            Gui.AssertNotNull(this.NotificationConstructionQueueEmpty);
+            global::Gui.AssertNotNull(this.NotificationConstructionQueueEmpty);
 
             // A missing empire is only logged. The star system lines are still built.
             IGameEntity emptyOne;
             if (!this.gameEntityRepository.Target.TryGetValue(this.NotificationConstructionQueueEmpty.EmpireGUID, out emptyOne))
             {
-                Gui.LogError("No Empire found with GUID : {0}", this.NotificationConstructionQueueEmpty.EmpireGUID);
+                global::Gui.LogError("No Empire found with GUID : {0}", this.NotificationConstructionQueueEmpty.EmpireGUID);
             }
 
             this.privateStarSystemList.Clear();
@@ -1076,7 +1076,7 @@ namespace Prophet
                 if (colonizedStarSystem != null && colonizedStarSystem.Empire != null)
                 {
                     DepartmentOfIndustry agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
-                    Gui.AssertNotNull(agency);
+                    global::Gui.AssertNotNull(agency);
                     ConstructionQueue constructionQueue = agency.GetConstructionQueue(colonizedStarSystem);
                     if (constructionQueue != null)
                     {
@@ -1102,8 +1102,8 @@ namespace Prophet
         #region Notification Callbacks.
         private void OnSelectSystemCb(ColonizedStarSystem colonizedStarSystem)
         {
-            Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizedStarSystem.Node.GUID);
-            Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+            global::Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizedStarSystem.Node.GUID);
+            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
         }
 
         #endregion Notification Callbacks.

@@ -46,7 +46,7 @@ namespace Cyrotor.Gui
 			this.Quest = quest;
 			this.Step = step;
 			this.Title.Text = Gui.GetTitle(this.Quest.GuiElementName);
-			this.EventImage.Image = Gui.GetTexture(this.Quest.GuiElementName, Gui.ImageSize.Quest, null);
+			this.EventImage.Image = Gui.GetTexture(this.Quest.GuiElementName, global::Gui.ImageSize.Quest, null);
 			string text = string.Empty;
 			// Longest duration among ongoing actions; it stays -1 when none are ongoing, and then
 			// no duration is shown.
@@ -114,18 +114,18 @@ namespace Cyrotor.Gui
 					ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(objectiveSetGuiElement.PoliticsName);
 					if (extendedGuiElement != null)
 					{
-						image = Gui.GetTexture(extendedGuiElement, Gui.ImageSize.Medium, null);
+						image = Gui.GetTexture(extendedGuiElement, global::Gui.ImageSize.Medium, null);
 						tintColor = extendedGuiElement.Color;
 					}
 					else
 					{
-						image = Gui.GetTransparentTexture();
+						image = global::Gui.GetTransparentTexture();
 					}
 					content = quest.Localize(objectiveSetGuiElement.Description);
 				}
 				else
 				{
-					image = Gui.GetTransparentTexture();
+					image = global::Gui.GetTransparentTexture();
 					content = string.Empty;
 				}
 				this.TypeIcon.Image = image;

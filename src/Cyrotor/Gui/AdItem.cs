@@ -36,8 +36,8 @@ namespace Cyrotor.Gui
 			// Extents are computed before truncating so the truncation uses the label's current
 			// size.
 			this.Label.AgeTransform.ComputeExtents(0f, 0f);
-			string content = anonymous ? Gui.Localize(AnonymousEmpireLoc) : this.empire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
-			string content2 = "#REVERT# " + Gui.Localize(AdvertisementDescLoc, Gui.ColorizeText(extendedGuiElement.SymbolString + " " + Gui.Localize(extendedGuiElement.Title), extendedGuiElement.Color));
+			string content = anonymous ? global::Gui.Localize(AnonymousEmpireLoc) : this.empire.GetLeaderName(global::Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+			string content2 = "#REVERT# " + global::Gui.Localize(AdvertisementDescLoc, global::Gui.ColorizeText(extendedGuiElement.SymbolString + " " + global::Gui.Localize(extendedGuiElement.Title), extendedGuiElement.Color));
 			string label;
 			// The empire name is the part that gets shortened with '.' so the resource text stays
 			// whole.
@@ -47,7 +47,7 @@ namespace Cyrotor.Gui
 
 		public void Bind(MarketplaceAdvertisement advertisement, bool widthFitContent = false)
 		{
-			GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(advertisement.EmpireIndex);
+			GuiEmpire guiEmpire = global::Gui.GuiWrapperProviderService.GetGuiEmpire(advertisement.EmpireIndex);
 			this.Bind(guiEmpire, advertisement.ItemName, advertisement.IsAnonymous);
 		}
 

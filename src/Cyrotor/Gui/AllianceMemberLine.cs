@@ -12,7 +12,7 @@ namespace Cyrotor.Gui
 		/// </summary>
 		public void Bind(GuiEmpire guiEmpire, AgeTextAnchor textAnchor)
 		{
-			this.NameLabel.Text = guiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, true, true);
+			this.NameLabel.Text = guiEmpire.GetLeaderAndFaction(global::Gui.PlayerEmpire, true, true);
 			this.NameLabel.Alignement = textAnchor;
 		}
 	}

@@ -43,7 +43,7 @@ namespace Cyrotor.Gui
 
 		public void Refresh(HonorThresholdDefinition honorThresholdDefinition, Empire empire, float width, GuiSimulationProperty guiSimulationPropery)
 		{
-			GuiResource guiResource = Gui.GuiWrapperProviderService.GetGuiResource(DepartmentOfTheTreasury.Resources.EmpireHonor);
+			GuiResource guiResource = global::Gui.GuiWrapperProviderService.GetGuiResource(DepartmentOfTheTreasury.Resources.EmpireHonor);
 			((AgePrimitive)((Component)this.MainGauge).GetComponent<AgePrimitiveImage>()).TintColor = guiResource.Color;
 			// A negative bound means unbounded, so the band falls back to 0..100. Its span is
 			// capped at 100, which is also the full-width reference: a 20..60 band takes 40% of
@@ -97,13 +97,13 @@ namespace Cyrotor.Gui
 		/// </summary>
 		public void RefreshHonorAction(GuiHonorAction guiHonorAction, Empire empire, GameObject client)
 		{
-			Gui.AssertNotNull(guiHonorAction);
+			global::Gui.AssertNotNull(guiHonorAction);
 			this.GuiHonorAction = guiHonorAction;
 			this.client = client;
 			this.failureInfos.Clear();
-			this.ActionIcon.Image = this.GuiHonorAction.GetImage(Gui.ImageSize.SmallExtended);
+			this.ActionIcon.Image = this.GuiHonorAction.GetImage(global::Gui.ImageSize.SmallExtended);
 			DepartmentOfLabour agency = empire.GetAgency<DepartmentOfLabour>();
-			Gui.AssertNotNull(agency);
+			global::Gui.AssertNotNull(agency);
 			EntityAction entityActionByDefinition = agency.GetEntityActionByDefinition(this.GuiHonorAction.EntityActionDefinition);
 			// An existing action for this definition means it is already running, so the button
 			// stays visible but cannot be clicked.
@@ -148,7 +148,7 @@ namespace Cyrotor.Gui
 			else
 			{
 				ICursorService service = Services.GetService<ICursorService>();
-				Gui.AssertNotNull(service);
+				global::Gui.AssertNotNull(service);
 				// The highlight shows while the player is holding the targeting cursor for this
 				// same action, matched by name.
 				this.ActiveActionAnimatedFeedback.Visible = (service.CurrentCursor is HonorActionCursor && ((HonorActionCursor)service.CurrentCursor).GuiHonorAction.Name == this.GuiHonorAction.Name);
@@ -162,9 +162,9 @@ namespace Cyrotor.Gui
 				ageTransform8.ResetAllModifiers(true, false, true);
 			}
 			this.ActionTooltip.Class = this.GuiHonorAction.TooltipClass;
-			this.ActionTooltip.Context = Gui.PlayerEmpire;
+			this.ActionTooltip.Context = global::Gui.PlayerEmpire;
 			this.ActionTooltip.Target = this.GuiHonorAction;
-			this.ActionTooltip.Content = Gui.FormatFailureInfos(string.Empty, this.failureInfos, Gui.Rounding.None);
+			this.ActionTooltip.Content = global::Gui.FormatFailureInfos(string.Empty, this.failureInfos, global::Gui.Rounding.None);
 		}
 
 		/// <summary>
@@ -196,7 +196,7 @@ namespace Cyrotor.Gui
 
 		private void OnClickHonorActionCb(GameObject obj)
 		{
-			Gui.AssertNotNull(obj);
+			global::Gui.AssertNotNull(obj);
 			if (this.client != null)
 			{
 				this.client.SendMessage("OnClickHonorAction", this.GuiHonorAction);

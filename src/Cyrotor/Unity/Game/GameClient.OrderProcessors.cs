@@ -8,8 +8,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 
-namespace Cyrotor.Unity.Game
-{
     public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
     {
         private IEnumerator ChangeDiplomaticContractOptionCountProcessor(OrderChangeDiplomaticContractOptionCount order)
@@ -330,4 +328,3 @@ namespace Cyrotor.Unity.Game
             yield break;
         }
     }
-}

@@ -1,5 +1,3 @@
-namespace Cyrotor.Unity.Game
-{
     using Cyrotor;
     using Cyrotor.Interop.Steamworks;
     using Cyrotor.Unity.Framework;
@@ -186,4 +184,3 @@ namespace Cyrotor.Unity.Game
             }
         }
     }
-}

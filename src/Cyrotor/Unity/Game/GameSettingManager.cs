@@ -8,7 +8,6 @@ namespace Cyrotor.Unity.Game {
     using Cyrotor.Unity.Runtime;
     using Cyrotor.Unity.Session;
     using Cyrotor.Unity.Simulation;
-    using Cyrotor.UserData.Preferences;
 
     /// <summary>
     /// Resolves match settings for the lobby and the session host. Lookups depend on Load, which

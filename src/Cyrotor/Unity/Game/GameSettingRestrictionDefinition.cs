@@ -2,7 +2,6 @@ namespace Cyrotor.Unity.Game
 {
     using System.Collections.Generic;
     using System.Xml.Serialization;
-    using Cyrotor.Unity.Runtime.Editor;
     using Cyrotor.Unity.Framework;
 
     /// <summary>

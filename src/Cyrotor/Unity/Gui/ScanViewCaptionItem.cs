@@ -14,7 +14,7 @@ namespace Cyrotor.Unity.Gui
         public void Bind(ScanViewCaptionItemGuiElement captionItemGuiElement)
         {
             this.Title.Text = base.Gui.Localize(captionItemGuiElement.Title);
-            Texture2D texture = base.Gui.GetTexture(captionItemGuiElement, Gui.ImageSize.Small, null);
+            Texture2D texture = base.Gui.GetTexture(captionItemGuiElement, global::Gui.ImageSize.Small, null);
             this.Icon.Image = texture;
             // A null texture throws here.
             this.Icon.AgeTransform.Width = ((float) texture.width) * (AgeUtils.CurrentUpscaleFactor() / 1.5f);

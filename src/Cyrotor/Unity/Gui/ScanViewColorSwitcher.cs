@@ -20,9 +20,9 @@ namespace Cyrotor.Unity.Gui
         {
             // Needs the in-game window service; outside a game it only logs an error and changes
             // nothing.
-            if (!Gui.GuiGameWindowServiceAvailable)
+            if (!global::Gui.GuiGameWindowServiceAvailable)
             {
-                Gui.LogError("Not in game!");
+                global::Gui.LogError("Not in game!");
             }
             else
             {

@@ -39,7 +39,7 @@ namespace Cyrotor.Unity.Gui
             if (this.ScanViewGuiElement != null && this.ScanViewGuiElement.ScanViewCaptionGroupGuiElements != null && this.ScanViewGuiElement.ScanViewCaptionGroupGuiElements.Length > 0)
             {
                 base.AgeTransform.Visible = true;
-                this.showCaptions = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewCaptions);
+                this.showCaptions = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(GameApplication.Registers.ShowScanViewCaptions);
                 this.CaptionsToggle.State = this.showCaptions;
 
                 bool traitorsBannerVisible = this.TraitorsBanner != null && this.TraitorsBanner.CanBeDisplayed;
@@ -72,10 +72,10 @@ namespace Cyrotor.Unity.Gui
         {
             yield return base.Start();
 
-            if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewCaptions, out this.showCaptions))
+            if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(GameApplication.Registers.ShowScanViewCaptions, out this.showCaptions))
             {
                 this.showCaptions = false;
-                Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewCaptions, this.showCaptions);
+                Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(GameApplication.Registers.ShowScanViewCaptions, this.showCaptions);
             }
         }
 
@@ -119,7 +119,7 @@ namespace Cyrotor.Unity.Gui
 
             base.AgeTransform.StartAllModifiers(this.CaptionsToggle.State, false);
             this.ToggleBodyAgeTransform.StartAllModifiers(this.CaptionsToggle.State, true);
-            Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(EndlessSpace2Application.Registers.ShowScanViewCaptions, this.showCaptions);
+            Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(GameApplication.Registers.ShowScanViewCaptions, this.showCaptions);
 
             if (this.scrollViewNeeded)
             {

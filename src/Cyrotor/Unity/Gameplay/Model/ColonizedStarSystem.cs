@@ -1,19 +1,12 @@
-namespace Cyrotor.Unity.Gameplay.Model
-{
     using Cyrotor.Collections;
     using Cyrotor.Serialization;
-    using Cyrotor.Unity.AI.Cyrotor;
-    using Cyrotor.Unity.AI.Cyrotor.Empire;
     using Cyrotor.Unity.Event;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.Framework.Networking.MasterServer;
     using Cyrotor.Unity.Framework.Profiling;
     using Cyrotor.Unity.Game;
     using Cyrotor.Unity.Game.Diplomacy;
     using Cyrotor.Unity.Game.Lobby;
     using Cyrotor.Unity.Gui;
-    using Cyrotor.Unity.Multimedia;
-    using Cyrotor.Unity.Sim;
     using Cyrotor.Unity.Simulation;
     using Cyrotor.Unity.Simulation.Advanced;
     using Cyrotor.Unity.Steam;
@@ -1106,4 +1099,3 @@ namespace Cyrotor.Unity.Gameplay.Model
         }
         #endregion
     }
-}

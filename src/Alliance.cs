@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// Empires allied together, in the order they joined. Players may rename the alliance.
+/// </summary>
+public class Alliance : IGameEntity
+{
+	public const int DefaultMaxEmpireCount = 4;
+
+	private readonly List<AllianceEmpire> allianceEmpires = new List<AllianceEmpire>();
+
+	private string userLocalizedName;
+
+	public Alliance(GameEntityGUID guid, string defaultLocalizedName)
+	{
+		this.GUID = guid;
+		this.DefaultLocalizedName = defaultLocalizedName ?? string.Empty;
+		this.MaxEmpireCount = Alliance.DefaultMaxEmpireCount;
+	}
+
+	public event CollectionChangeEventHandler OnEmpireCollectionChange;
+
+	public event EventHandler OnRename;
+
+	public GameEntityGUID GUID { get; private set; }
+
+	public string DefaultLocalizedName { get; private set; }
+
+	public int MaxEmpireCount { get; set; }
+
+	public int EmpireCount
+	{
+		get
+		{
+			return this.allianceEmpires.Count;
+		}
+	}
+
+	public IEnumerator<AllianceEmpire> AllianceEmpires
+	{
+		get
+		{
+			return this.allianceEmpires.GetEnumerator();
+		}
+	}
+
+	/// <summary>
+	/// The members' GUIDs, in the order they joined.
+	/// </summary>
+	public ulong[] AllianceEmpiresGuids
+	{
+		get
+		{
+			ulong[] guids = new ulong[this.allianceEmpires.Count];
+			for (int index = 0; index < guids.Length; index++)
+			{
+				guids[index] = (ulong)this.allianceEmpires[index].Empire.GUID;
+			}
+			return guids;
+		}
+	}
+
+	public string UserLocalizedName
+	{
+		get
+		{
+			return this.userLocalizedName;
+		}
+		set
+		{
+			if (this.userLocalizedName == value)
+			{
+				return;
+			}
+			this.userLocalizedName = value;
+			if (this.OnRename != null)
+			{
+				this.OnRename(this, EventArgs.Empty);
+			}
+		}
+	}
+
+	public string LocalizedName
+	{
+		get
+		{
+			return string.IsNullOrEmpty(this.userLocalizedName) ? this.DefaultLocalizedName : this.userLocalizedName;
+		}
+	}
+
+	public bool Contains(Empire empire)
+	{
+		return this.GetAllianceEmpire(empire) != null;
+	}
+
+	public AllianceEmpire GetAllianceEmpire(Empire empire)
+	{
+		return this.allianceEmpires.Find(allianceEmpire => allianceEmpire.Empire == empire);
+	}
+
+	public bool AddEmpire(Empire empire)
+	{
+		return this.AddEmpire(empire, 0);
+	}
+
+	public bool AddEmpire(Empire empire, int joinTurn)
+	{
+		if (empire == null || this.Contains(empire) || this.allianceEmpires.Count >= this.MaxEmpireCount)
+		{
+			return false;
+		}
+		AllianceEmpire allianceEmpire = new AllianceEmpire(empire, joinTurn);
+		this.allianceEmpires.Add(allianceEmpire);
+		this.NotifyEmpireCollectionChange(CollectionChangeAction.Add, allianceEmpire);
+		return true;
+	}
+
+	public bool RemoveEmpire(Empire empire)
+	{
+		AllianceEmpire allianceEmpire = this.GetAllianceEmpire(empire);
+		if (allianceEmpire == null)
+		{
+			return false;
+		}
+		this.allianceEmpires.Remove(allianceEmpire);
+		this.NotifyEmpireCollectionChange(CollectionChangeAction.Remove, allianceEmpire);
+		return true;
+	}
+
+	private void NotifyEmpireCollectionChange(CollectionChangeAction action, AllianceEmpire allianceEmpire)
+	{
+		if (this.OnEmpireCollectionChange != null)
+		{
+			this.OnEmpireCollectionChange(this, new CollectionChangeEventArgs(action, allianceEmpire));
+		}
+	}
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// The empire's politics: its senate, its elections and one council per council owner (star
+/// systems, motherships, ...).
+/// </summary>
+public class DepartmentOfDomesticAffairs : Agency
+{
+	public static readonly StaticString TechnologyGovernmentGameplayDescriptorName = new StaticString("TechnologyGovernmentGameplay");
+
+	private readonly Dictionary<GameEntityGUID, Council> councilsByOwner = new Dictionary<GameEntityGUID, Council>();
+
+	private readonly List<SimulationDescriptor> populationEventModifiers = new List<SimulationDescriptor>();
+
+	public DepartmentOfDomesticAffairs(Empire empire)
+		: base(empire)
+	{
+		this.Senate = new Senate();
+		this.Election = new Election(this);
+	}
+
+	public event EventHandler<ElectionCompletedEventArgs> OnElectionComplete;
+
+	public Senate Senate { get; private set; }
+
+	public Election Election { get; private set; }
+
+	public IEnumerable<Council> Councils
+	{
+		get
+		{
+			return this.councilsByOwner.Values;
+		}
+	}
+
+	public bool GovernmentGameplayUnlocked
+	{
+		get
+		{
+			return this.empire != null && this.empire.SimulationObject != null && this.empire.GetTags().Contains(DepartmentOfDomesticAffairs.TechnologyGovernmentGameplayDescriptorName);
+		}
+	}
+
+	public Council AddCouncilTo<T>(T owner) where T : ICouncilOwner
+	{
+		Council council;
+		if (!this.councilsByOwner.TryGetValue(owner.GUID, out council))
+		{
+			council = new Council(owner);
+			this.councilsByOwner.Add(owner.GUID, council);
+		}
+		return council;
+	}
+
+	/// <summary>
+	/// Gives the owner a council that already exists (e.g. one kept while the owner had no empire).
+	/// </summary>
+	public void BindCouncilTo<T>(T owner, Council council) where T : ICouncilOwner
+	{
+		if (council == null)
+		{
+			this.AddCouncilTo(owner);
+			return;
+		}
+		council.OnLoad(owner);
+		this.councilsByOwner[owner.GUID] = council;
+	}
+
+	public Council RemoveCouncilFrom<T>(T owner) where T : ICouncilOwner
+	{
+		Council council;
+		if (!this.councilsByOwner.TryGetValue(owner.GUID, out council))
+		{
+			return null;
+		}
+		this.councilsByOwner.Remove(owner.GUID);
+		return council;
+	}
+
+	public Council GetCouncil(ICouncilOwner owner)
+	{
+		Council council;
+		return (owner != null && this.councilsByOwner.TryGetValue(owner.GUID, out council)) ? council : null;
+	}
+
+	public void NotifyElectionComplete(ElectionResult senateElectionResult)
+	{
+		if (this.OnElectionComplete != null)
+		{
+			this.OnElectionComplete(this, new ElectionCompletedEventArgs(senateElectionResult));
+		}
+	}
+
+	public void AddPopulationEventModifier(Population population, SimulationDescriptor modifier)
+	{
+		if (population == null || modifier == null)
+		{
+			return;
+		}
+		population.AddDescriptor(modifier, false);
+		this.populationEventModifiers.Add(modifier);
+	}
+
+	/// <summary>
+	/// Removes from the population the modifiers that population events put on it.
+	/// </summary>
+	public void EndPopulationEventModifiersRelatedToPopulation(Population population)
+	{
+		if (population == null)
+		{
+			return;
+		}
+		for (int index = this.populationEventModifiers.Count - 1; index >= 0; index--)
+		{
+			population.RemoveDescriptor(this.populationEventModifiers[index]);
+		}
+	}
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// The empire's heroes: the ones it recruited and still has, and the gauges that unlock new ones.
+/// </summary>
+public class DepartmentOfEducation : Agency
+{
+	private readonly List<Hero> activeHeroes = new List<Hero>();
+
+	private ReadOnlyCollection<Hero> readOnlyActiveHeroes;
+
+	public DepartmentOfEducation(Empire empire)
+		: base(empire)
+	{
+		this.HeroUnlockGauges = new HeroUnlockGauge[0];
+	}
+
+	public event CollectionChangeEventHandler ActiveHeroesCollectionChange;
+
+	public event EventHandler HeroAssigned;
+
+	public event EventHandler<HeroRecruitedEventArgs> HeroRecruited;
+
+	/// <summary>
+	/// The academy heroes are recruited from; set when the game binds it.
+	/// </summary>
+	public Academy Academy { get; set; }
+
+	public ReadOnlyCollection<Hero> ActiveHeroes
+	{
+		get
+		{
+			if (this.readOnlyActiveHeroes == null)
+			{
+				this.readOnlyActiveHeroes = this.activeHeroes.AsReadOnly();
+			}
+			return this.readOnlyActiveHeroes;
+		}
+	}
+
+	public HeroUnlockGauge[] HeroUnlockGauges { get; set; }
+
+	public bool HeroHealingLocked { get; set; }
+
+	public bool HeroRecruitmentUnlocked
+	{
+		get
+		{
+			return this.HeroUnlockGauges.Length > 0 || this.activeHeroes.Count > 0;
+		}
+	}
+
+	public void RecruitHero(Hero hero)
+	{
+		if (hero == null || this.activeHeroes.Contains(hero))
+		{
+			return;
+		}
+		this.activeHeroes.Add(hero);
+		this.empire.AddChild(hero);
+		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Add, hero);
+	}
+
+	public void RemoveHero(Hero hero)
+	{
+		if (hero == null || !this.activeHeroes.Remove(hero))
+		{
+			return;
+		}
+		this.empire.RemoveChild(hero);
+		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
+	}
+
+	public void NotifyHeroRecruited(HeroRecruitedEventArgs e)
+	{
+		if (this.HeroRecruited != null)
+		{
+			this.HeroRecruited(this, e);
+		}
+	}
+
+	public void NotifyHeroAssigned(Hero hero)
+	{
+		if (this.HeroAssigned != null)
+		{
+			this.HeroAssigned(hero, EventArgs.Empty);
+		}
+	}
+
+	private void OnActiveHeroesCollectionChange(CollectionChangeAction action, Hero hero)
+	{
+		if (this.ActiveHeroesCollectionChange != null)
+		{
+			this.ActiveHeroesCollectionChange(this, new CollectionChangeEventArgs(action, hero));
+		}
+	}
+}

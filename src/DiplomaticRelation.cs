@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Cyrotor;
+
+/// <summary>
+/// How one empire stands toward another: the state, the abilities the state grants and the
+/// relation points.
+/// </summary>
+public class DiplomaticRelation
+{
+	private readonly List<DiplomaticAbility> diplomaticAbilities = new List<DiplomaticAbility>();
+
+	public DiplomaticRelation(Empire ownerEmpire, Empire otherEmpire, DiplomaticRelationState state)
+	{
+		this.OwnerEmpire = ownerEmpire;
+		this.OtherEmpire = otherEmpire;
+		this.State = state;
+		this.DiplomaticAbilities = this.diplomaticAbilities.AsReadOnly();
+		this.AttitudeAnnotations = new string[0];
+	}
+
+	public event EventHandler AttitudeChange;
+
+	public Empire OwnerEmpire { get; private set; }
+
+	public Empire OtherEmpire { get; private set; }
+
+	public int OtherEmpireIndex
+	{
+		get
+		{
+			return (this.OtherEmpire != null) ? this.OtherEmpire.Index : -1;
+		}
+	}
+
+	public DiplomaticRelationState State { get; set; }
+
+	public ReadOnlyCollection<DiplomaticAbility> DiplomaticAbilities { get; private set; }
+
+	public float RelationPoints { get; set; }
+
+	/// <summary>
+	/// Why the owner empire feels the way it does toward the other one (localization key suffixes).
+	/// </summary>
+	public string[] AttitudeAnnotations { get; private set; }
+
+	public StaticString Attitude { get; private set; }
+
+	public StaticString GetAttitudeLocalizationKeySuffix()
+	{
+		return StaticString.IsNullOrEmpty(this.Attitude) ? new StaticString("Neutral") : this.Attitude;
+	}
+
+	public void SetAttitude(StaticString attitude, string[] annotations)
+	{
+		this.Attitude = attitude;
+		this.AttitudeAnnotations = annotations ?? new string[0];
+		if (this.AttitudeChange != null)
+		{
+			this.AttitudeChange(this, EventArgs.Empty);
+		}
+	}
+
+	public Empire GetOtherEmpire()
+	{
+		return this.OtherEmpire;
+	}
+
+	public bool HasAbility(StaticString abilityName)
+	{
+		DiplomaticAbility diplomaticAbility;
+		return this.TryFindDiplomaticAbility(abilityName, out diplomaticAbility);
+	}
+
+	public bool TryFindDiplomaticAbility(StaticString abilityName, out DiplomaticAbility diplomaticAbility)
+	{
+		diplomaticAbility = this.diplomaticAbilities.Find(ability => ability.Name == abilityName);
+		return diplomaticAbility != null;
+	}
+
+	public bool AddAbility(DiplomaticAbility diplomaticAbility)
+	{
+		if (diplomaticAbility == null || this.HasAbility(diplomaticAbility.Name))
+		{
+			return false;
+		}
+		this.diplomaticAbilities.Add(diplomaticAbility);
+		return true;
+	}
+
+	public DiplomaticAbility RemoveAbility(StaticString abilityName)
+	{
+		DiplomaticAbility diplomaticAbility;
+		if (this.TryFindDiplomaticAbility(abilityName, out diplomaticAbility))
+		{
+			this.diplomaticAbilities.Remove(diplomaticAbility);
+		}
+		return diplomaticAbility;
+	}
+}

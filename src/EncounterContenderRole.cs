@@ -1,0 +1,9 @@
+/// <summary>
+/// A contender's role in its group.
+/// </summary>
+public enum EncounterContenderRole
+{
+	None,
+	Owner,
+	GroupLeader
+}

@@ -1,0 +1,38 @@
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// The phases an encounter goes through, in order; some are battle phases.
+/// </summary>
+public class EncounterSequenceDefinition : DatatableElement
+{
+	[XmlElement("Phase")]
+	public EncounterSequenceDefinition.Phase[] Phases { get; set; } = new EncounterSequenceDefinition.Phase[0];
+
+	/// <summary>
+	/// Null when no sequence of that name is in the database.
+	/// </summary>
+	public static EncounterSequenceDefinition GetEncounterSequenceDefinition(StaticString name)
+	{
+		IDatabase<EncounterSequenceDefinition> database = Databases.GetDatabase<EncounterSequenceDefinition>(false);
+		EncounterSequenceDefinition definition;
+		if (database == null || StaticString.IsNullOrEmpty(name) || !database.TryGetValue(name, out definition))
+		{
+			return null;
+		}
+
+		return definition;
+	}
+
+	public class Phase
+	{
+		[XmlAttribute("Name")]
+		public string Name { get; set; }
+
+		[DefaultValue(false)]
+		[XmlAttribute("IsBattlePhase")]
+		public bool IsBattlePhase { get; set; }
+	}
+}

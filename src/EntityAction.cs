@@ -1,0 +1,247 @@
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// An action an entity (fleet, ship, empire, ...) carries out over one or more turns. The client
+/// drives it through ClientExecute: initialize, start, then update while Main; once terminating
+/// (cancelled or terminated) it runs ClientTerminate and ClientFinalize and ends Finalized.
+/// </summary>
+public abstract class EntityAction
+{
+	protected EntityAction(ulong entityActionID, EntityActionDefinition definition, IEntityActionInitiator initiator, EntityActionContext context)
+	{
+		this.Id = entityActionID;
+		this.Definition = definition;
+		this.Initiator = initiator;
+		this.Context = context;
+		this.State = EntityActionState.None;
+	}
+
+	protected EntityAction()
+	{
+		this.State = EntityActionState.None;
+	}
+
+	public ulong Id { get; private set; }
+
+	public EntityActionDefinition Definition { get; private set; }
+
+	public IEntityActionInitiator Initiator { get; private set; }
+
+	public EntityActionContext Context { get; private set; }
+
+	public EntityActionState State { get; private set; }
+
+	public bool HasTurnBegun { get; set; }
+
+	public bool IsCancelled { get; private set; }
+
+	public virtual bool SkipSerialization
+	{
+		get
+		{
+			return false;
+		}
+	}
+
+	public virtual List<ICost> GetCosts()
+	{
+		return new List<ICost>();
+	}
+
+	public virtual bool CanBeCancelled()
+	{
+		return this.State == EntityActionState.Main || this.State == EntityActionState.WaitingForTerminationSignal;
+	}
+
+	/// <summary>
+	/// Moves the action on from its current state, as far as it can go in one call.
+	/// </summary>
+	public void ClientExecute()
+	{
+		if (this.State == EntityActionState.None)
+		{
+			this.ClientInitialize();
+			this.State = EntityActionState.Initialized;
+		}
+		if (this.State == EntityActionState.Initialized)
+		{
+			this.State = EntityActionState.Main;
+			this.ClientStart();
+		}
+		if (this.State == EntityActionState.Main)
+		{
+			this.ClientUpdate();
+		}
+		if (this.State == EntityActionState.Terminating)
+		{
+			if (this.IsCancelled)
+			{
+				this.ClientCancel();
+			}
+			else
+			{
+				this.ClientTerminate();
+			}
+			this.ClientFinalize();
+			this.State = EntityActionState.Finalized;
+		}
+	}
+
+	public virtual void DoCancelAction(bool refund = false)
+	{
+		if (this.State >= EntityActionState.Terminating)
+		{
+			return;
+		}
+		this.IsCancelled = true;
+		this.State = EntityActionState.Terminating;
+		this.ClientExecute();
+	}
+
+	/// <summary>
+	/// Cancels the action from inside (its conditions no longer hold).
+	/// </summary>
+	public void CancelAction(bool refund = false)
+	{
+		this.DoCancelAction(refund);
+	}
+
+	public void DoTerminateAction()
+	{
+		if (this.State >= EntityActionState.Terminating)
+		{
+			return;
+		}
+		this.TerminateAction();
+		this.ClientExecute();
+	}
+
+	/// <summary>
+	/// Marks the action as terminating; the next ClientExecute finishes it.
+	/// </summary>
+	public void TerminateAction()
+	{
+		if (this.State < EntityActionState.Terminating)
+		{
+			this.State = EntityActionState.Terminating;
+		}
+	}
+
+	/// <summary>
+	/// The client stops updating the action and waits for the server's termination order.
+	/// </summary>
+	public void SetAsWaitingForTerminationSignal()
+	{
+		if (this.State == EntityActionState.Main)
+		{
+			this.State = EntityActionState.WaitingForTerminationSignal;
+		}
+	}
+
+	public virtual bool Load()
+	{
+		return this.Definition != null && this.Initiator != null;
+	}
+
+	public virtual void Release()
+	{
+		if (this.Context != null)
+		{
+			this.Context.Dispose();
+		}
+	}
+
+	public virtual void ClientBeginTurn()
+	{
+	}
+
+	public virtual void ClientEndTurn()
+	{
+	}
+
+	public virtual bool ServerInitialize()
+	{
+		return this.Definition != null && this.Initiator != null;
+	}
+
+	public virtual void ServerBeginTurn(PlayerController serverPlayerController)
+	{
+	}
+
+	public virtual void ServerUpdate(PlayerController playerController)
+	{
+	}
+
+	public virtual void ServerTurnEnded(PlayerController playerController)
+	{
+	}
+
+	public virtual void ServerEndTurn()
+	{
+	}
+
+	public virtual void ServerCancel()
+	{
+		this.DoCancelAction(false);
+	}
+
+	public virtual void ServerTerminate()
+	{
+		this.DoTerminateAction();
+	}
+
+	public virtual void Serialize(BinaryWriter writer)
+	{
+		writer.Write((byte)this.State);
+		writer.Write(this.HasTurnBegun);
+		writer.Write(this.IsCancelled);
+	}
+
+	public virtual void Deserialize(BinaryReader reader)
+	{
+		this.State = (EntityActionState)reader.ReadByte();
+		this.HasTurnBegun = reader.ReadBoolean();
+		this.IsCancelled = reader.ReadBoolean();
+	}
+
+	public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+
+	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+
+	public override string ToString()
+	{
+		return string.Format("{0} #{1} ({2})", this.GetType().Name, this.Id, this.State);
+	}
+
+	protected virtual void ClientInitialize()
+	{
+	}
+
+	protected virtual void ClientStart()
+	{
+	}
+
+	protected virtual void ClientUpdate()
+	{
+	}
+
+	protected virtual void ClientCancel()
+	{
+	}
+
+	protected virtual void ClientTerminate()
+	{
+	}
+
+	protected virtual void ClientFinalize()
+	{
+	}
+}

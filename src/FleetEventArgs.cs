@@ -1,0 +1,11 @@
+using System;
+
+public class FleetEventArgs : EventArgs
+{
+	public FleetEventArgs(Fleet fleet)
+	{
+		this.Fleet = fleet;
+	}
+
+	public Fleet Fleet { get; private set; }
+}

@@ -1,0 +1,47 @@
+/// <summary>
+/// A path found through the galaxy: its nodes from start to destination, its cost, and what it was
+/// searched with.
+/// </summary>
+public class GalaxyPath
+{
+	public GalaxyPath()
+	{
+		this.PathPositions = new NodePosition[0];
+	}
+
+	public GalaxyPath(NodePosition[] pathPositions, float pathCost, PathfindingRequestSettings settings, PathfindingData data, bool usesPortals)
+	{
+		this.PathPositions = pathPositions ?? new NodePosition[0];
+		this.PathCost = pathCost;
+		this.Settings = settings;
+		this.Data = data;
+		this.UsesPortals = usesPortals;
+	}
+
+	public NodePosition[] PathPositions { get; private set; }
+
+	public float PathCost { get; private set; }
+
+	public PathfindingRequestSettings Settings { get; private set; }
+
+	public PathfindingData Data { get; private set; }
+
+	// Set when a hop of the path goes through a portal.
+	public bool UsesPortals { get; private set; }
+
+	public NodePosition Start
+	{
+		get
+		{
+			return (this.PathPositions.Length > 0) ? this.PathPositions[0] : NodePosition.Invalid;
+		}
+	}
+
+	public NodePosition Destination
+	{
+		get
+		{
+			return (this.PathPositions.Length > 0) ? this.PathPositions[this.PathPositions.Length - 1] : NodePosition.Invalid;
+		}
+	}
+}

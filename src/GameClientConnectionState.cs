@@ -1,0 +1,13 @@
+public enum GameClientConnectionState
+{
+	UnConnected,
+	ConnectingToServer,
+	ConnectingToServerRetry,
+	ConnectedToServer,
+	ConnectionToServerHasFailed,
+	ConnectionToServerHasTimedOut,
+	AuthenticatingToServer,
+	AuthenticatedToServer,
+	AuthenticationHasFailed,
+	DisconnectedFromServer
+}

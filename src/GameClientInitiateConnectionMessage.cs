@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Messaging;
+
+public class GameClientInitiateConnectionMessage : GameClientMessage
+{
+	public GameClientInitiateConnectionMessage() : base(GameClientMessageID.InitiateConnection)
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Messaging;
+
+public class GameClientLeaveMessage : GameClientMessage
+{
+	public GameClientLeaveMessage() : base(GameClientMessageID.Leave)
+	{
+	}
+}

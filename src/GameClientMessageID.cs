@@ -1,0 +1,13 @@
+public enum GameClientMessageID : short
+{
+	InitiateConnection = 2001,
+	Leave = 2002,
+	AuthTicket = 2010,
+	PostOrder = 2101,
+	PostOrderResponse = 2102,
+	State = 2103,
+	DownloadGame = 2301,
+	GameDiagnosticsInfo = 2901,
+	DumpDownloadResponse = 2902,
+	DumpDownloadFailure = 2903
+}

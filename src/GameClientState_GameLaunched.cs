@@ -1,0 +1,9 @@
+/// <summary>
+/// The game is launched on the client.
+/// </summary>
+public class GameClientState_GameLaunched : GameClientState<GameClientState_GameLaunched>
+{
+	public GameClientState_GameLaunched(GameClient gameClient) : base(gameClient)
+	{
+	}
+}

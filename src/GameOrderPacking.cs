@@ -1,0 +1,31 @@
+using System;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Writes an order as its type name followed by its own fields, and reads it back.
+/// </summary>
+public static class GameOrderPacking
+{
+	public static void Pack(System.IO.BinaryWriter writer, Order order)
+	{
+		writer.Write(order != null);
+		if (order == null)
+		{
+			return;
+		}
+		writer.Write(order.GetType().AssemblyQualifiedName);
+		order.Pack(writer);
+	}
+
+	public static Order Unpack(System.IO.BinaryReader reader)
+	{
+		if (!reader.ReadBoolean())
+		{
+			return null;
+		}
+		Type orderType = Type.GetType(reader.ReadString(), true);
+		Order order = (Order)Activator.CreateInstance(orderType, true);
+		order.Unpack(reader);
+		return order;
+	}
+}

@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Messaging;
+
+public class GameServerDownloadGameFailureMessage : GameServerMessage
+{
+	public GameServerDownloadGameFailureMessage() : base(GameServerMessageID.DownloadGameFailure)
+	{
+	}
+}

@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Messaging;
+
+public class GameServerLeaveMessage : GameServerMessage
+{
+	public GameServerLeaveMessage() : base(GameServerMessageID.Leave)
+	{
+	}
+}

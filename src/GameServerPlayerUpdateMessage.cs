@@ -1,0 +1,35 @@
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Messaging;
+
+/// <summary>
+/// Tells the clients about a player: joined, left, or in which client state it is.
+/// </summary>
+public class GameServerPlayerUpdateMessage : GameServerMessage
+{
+	public GameServerPlayerUpdateMessage() : base(GameServerMessageID.PlayerUpdate)
+	{
+	}
+
+	public GameServerPlayerUpdateMessage(SteamID steamIDUser, string assemblyQualifiedName, GameServerPlayerUpdateMessage.PlayerAction action) : this()
+	{
+		this.SteamIDUser = steamIDUser;
+		this.AssemblyQualifiedName = assemblyQualifiedName;
+		this.Action = action;
+	}
+
+	public enum PlayerAction
+	{
+		None,
+		Add,
+		Joined,
+		Left,
+		StateUpdate,
+		DisconnectedFromServerState
+	}
+
+	public SteamID SteamIDUser { get; private set; }
+
+	public string AssemblyQualifiedName { get; private set; }
+
+	public GameServerPlayerUpdateMessage.PlayerAction Action { get; private set; }
+}

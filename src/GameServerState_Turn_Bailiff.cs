@@ -1,0 +1,74 @@
+using System;
+using System.Collections;
+using Cyrotor;
+using Cyrotor.Unity.Messaging;
+
+/// <summary>
+/// Waits for the clients' pre-collection passes, runs the bailiff passes, then has the clients end the turn.
+/// </summary>
+public class GameServerState_Turn_Bailiff : GameServerState<GameServerState_Turn_Bailiff>
+{
+	private Coroutine coroutine;
+
+	private Type nextStateType;
+
+	public GameServerState_Turn_Bailiff(GameServer gameServer) : base(gameServer)
+	{
+	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		this.nextStateType = typeof(GameServerState_Turn_Ended);
+		this.coroutine = Coroutine.StartCoroutine(this.RunAsync(), new EventHandler<CoroutineExceptionEventArgs>(this.Coroutine_Exception));
+	}
+
+	public override void Run()
+	{
+		base.Run();
+		if (this.coroutine == null)
+		{
+			return;
+		}
+		this.coroutine.Run();
+		if (this.coroutine.IsFinished)
+		{
+			this.coroutine = null;
+			base.GameServer.PostStateChange(this.nextStateType);
+		}
+	}
+
+	private IEnumerator RunAsync()
+	{
+		while (!base.VerifyGameClientStateSynchronization<GameClientState_Turn_PreResourceCollectionEnded>())
+		{
+			yield return null;
+		}
+		if (base.GameServer.Game != null)
+		{
+			Empire[] empires = base.GameServer.Game.Empires;
+			for (int index = 0; index < empires.Length; index++)
+			{
+				yield return empires[index].DoPasses("GameServerState_Bailiff");
+			}
+		}
+		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
+		{
+			yield return null;
+		}
+		Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_Turn_End));
+		base.GameServer.SendMessageToClients(ref message, true);
+	}
+
+	// On failure the state still moves on, so the turn loop never stalls.
+	private void Coroutine_Exception(object sender, CoroutineExceptionEventArgs e)
+	{
+		Game.LogError("An exception was raised when executing {0}. Skipping to next state.", new object[]
+		{
+			this.GetType()
+		});
+		Game.LogException(e.Exception);
+		this.coroutine = null;
+		base.GameServer.PostStateChange(this.nextStateType);
+	}
+}

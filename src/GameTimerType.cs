@@ -1,0 +1,6 @@
+public enum GameTimerType
+{
+	None,
+	LastPlayer,
+	Overtime
+}

@@ -1,0 +1,288 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using Cyrotor;
+using Cyrotor.Path;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// A group of ships held by an empire at a node; fleets and hangars are garrisons. The hero ship,
+/// when there is one, is kept apart from the other ships.
+/// </summary>
+public class Garrison : SimulationObjectWrapper, IGameEntity
+{
+	private readonly List<Ship> ships = new List<Ship>();
+
+	private ReadOnlyCollection<Ship> readOnlyShips;
+
+	private Empire displayedEmpire;
+
+	public Garrison(GameEntityGUID guid) : this(guid, new StaticString("Garrison#" + guid), ModifierForwardType.Default)
+	{
+	}
+
+	public Garrison(GameEntityGUID guid, StaticString name, ModifierForwardType modifierForwardType) : base(name, modifierForwardType)
+	{
+		this.GUID = guid;
+		this.Name = name.ToString();
+		this.NodePosition = NodePosition.Invalid;
+	}
+
+	public event EventHandler CompositionChanged;
+
+	public event CollectionChangeEventHandler OnShipCollectionChanged;
+
+	public event CollectionChangeEventHandler DescriptorCollectionChanged;
+
+	public GameEntityGUID GUID { get; private set; }
+
+	public string Name { get; set; }
+
+	public virtual string LocalizedName
+	{
+		get
+		{
+			return this.Name;
+		}
+	}
+
+	public Empire Empire { get; set; }
+
+	public Empire BaseEmpire
+	{
+		get
+		{
+			return this.Empire;
+		}
+	}
+
+	// The empire other players see; it is the owner unless another one was set to disguise it.
+	public Empire DisplayedEmpire
+	{
+		get
+		{
+			return this.displayedEmpire ?? this.Empire;
+		}
+		set
+		{
+			this.displayedEmpire = value;
+		}
+	}
+
+	public NodePosition NodePosition { get; set; }
+
+	public HeroShip HeroShip { get; set; }
+
+	public bool IsLocked { get; set; }
+
+	public bool IsInEncounter { get; set; }
+
+	public bool IsDisbandOnly { get; set; }
+
+	public bool IsReadOnly
+	{
+		get
+		{
+			return this.IsLocked || this.IsInEncounter;
+		}
+	}
+
+	public ReadOnlyCollection<Ship> Ships
+	{
+		get
+		{
+			if (this.readOnlyShips == null)
+			{
+				this.readOnlyShips = this.ships.AsReadOnly();
+			}
+			return this.readOnlyShips;
+		}
+	}
+
+	public IEnumerable<Ship> ShipsIncludingHero
+	{
+		get
+		{
+			if (this.HeroShip != null)
+			{
+				yield return this.HeroShip;
+			}
+			for (int index = 0; index < this.ships.Count; index++)
+			{
+				yield return this.ships[index];
+			}
+		}
+	}
+
+	public int ShipsCount
+	{
+		get
+		{
+			return this.ships.Count;
+		}
+	}
+
+	public int ShipsIncludingHeroCount
+	{
+		get
+		{
+			return this.ships.Count + ((this.HeroShip != null) ? 1 : 0);
+		}
+	}
+
+	public bool IsEmpty
+	{
+		get
+		{
+			return this.ShipsIncludingHeroCount == 0;
+		}
+	}
+
+	public float CommandPoints
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
+		}
+	}
+
+	public float MaximumCommandPoints
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Fleet.MaximumCommandPoints);
+		}
+	}
+
+	public float ExperienceAtShipCreation
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Garrison.ExperienceAtShipCreation);
+		}
+	}
+
+	public virtual void Load()
+	{
+		this.Refresh(true);
+	}
+
+	public GameNode GetGameNode()
+	{
+		if (!this.NodePosition.IsValid)
+		{
+			return null;
+		}
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService != null) ? (gameService.Game as Game) : null;
+		if (game == null || game.Galaxy == null)
+		{
+			return null;
+		}
+		return game.Galaxy.GetGameNode(this.NodePosition);
+	}
+
+	public Ship GetShipByGUID(GameEntityGUID shipGUID)
+	{
+		if (this.HeroShip != null && this.HeroShip.GUID == shipGUID)
+		{
+			return this.HeroShip;
+		}
+		for (int index = 0; index < this.ships.Count; index++)
+		{
+			if (this.ships[index].GUID == shipGUID)
+			{
+				return this.ships[index];
+			}
+		}
+		return null;
+	}
+
+	public virtual void AddShip(Ship ship, bool silent = false)
+	{
+		if (ship == null || this.ships.Contains(ship))
+		{
+			return;
+		}
+		this.ships.Add(ship);
+		ship.SetGarrison(this);
+		this.AddChild(ship);
+		if (!silent)
+		{
+			this.Refresh(false);
+		}
+		this.OnShipsChanged(CollectionChangeAction.Add, ship);
+	}
+
+	// keepShipColliders and keepEmptyFleet matter to the fleets that derive from this; a plain
+	// garrison only drops the ship.
+	public virtual void RemoveShip(Ship ship, bool keepShipColliders = false, bool keepEmptyFleet = false)
+	{
+		if (ship == null || !this.ships.Remove(ship))
+		{
+			return;
+		}
+		this.RemoveChild(ship);
+		if (ship.Garrison == this)
+		{
+			ship.SetGarrison(null);
+		}
+		this.Refresh(false);
+		this.OnShipsChanged(CollectionChangeAction.Remove, ship);
+	}
+
+	// Called once the owner has dropped the garrison; ships still listed are let go.
+	public virtual void OnDestroyed()
+	{
+		for (int index = this.ships.Count - 1; index >= 0; index--)
+		{
+			Ship ship = this.ships[index];
+			this.ships.RemoveAt(index);
+			if (ship.Garrison == this)
+			{
+				ship.SetGarrison(null);
+			}
+		}
+		this.HeroShip = null;
+		this.IsLocked = false;
+		this.IsInEncounter = false;
+	}
+
+	public void NotifyShipsShipDesignChanged()
+	{
+		this.OnShipsChanged(CollectionChangeAction.Refresh, null);
+	}
+
+	public override void AddDescriptor(SimulationDescriptor descriptor, bool silent = false)
+	{
+		base.AddDescriptor(descriptor, silent);
+		if (this.DescriptorCollectionChanged != null)
+		{
+			this.DescriptorCollectionChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, descriptor));
+		}
+	}
+
+	public override void RemoveDescriptor(SimulationDescriptor descriptor)
+	{
+		base.RemoveDescriptor(descriptor);
+		if (this.DescriptorCollectionChanged != null)
+		{
+			this.DescriptorCollectionChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, descriptor));
+		}
+	}
+
+	protected void OnShipsChanged(CollectionChangeAction action, Ship ship)
+	{
+		if (this.OnShipCollectionChanged != null)
+		{
+			this.OnShipCollectionChanged(this, new CollectionChangeEventArgs(action, ship));
+		}
+		if (this.CompositionChanged != null)
+		{
+			this.CompositionChanged(this, EventArgs.Empty);
+		}
+	}
+}

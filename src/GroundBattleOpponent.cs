@@ -1,0 +1,5 @@
+public enum GroundBattleOpponent
+{
+	Attacker,
+	Defender
+}

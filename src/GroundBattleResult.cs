@@ -1,0 +1,10 @@
+public enum GroundBattleResult
+{
+	DecisiveDefeat,
+	MajorDefeat,
+	MinorDefeat,
+	Draw,
+	MinorVictory,
+	MajorVictory,
+	DecisiveVictory
+}

@@ -1,0 +1,6 @@
+public enum GroundBattleTroopType
+{
+	Infantry,
+	Tank,
+	Plane
+}

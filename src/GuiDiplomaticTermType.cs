@@ -1,0 +1,5 @@
+public enum GuiDiplomaticTermType
+{
+	ContextualDynamicEffect,
+	ContextualExchange
+}

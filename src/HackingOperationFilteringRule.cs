@@ -1,0 +1,6 @@
+public enum HackingOperationFilteringRule
+{
+	None,
+	OnlyRegular,
+	OnlyTrace
+}

@@ -1,0 +1,180 @@
+using System;
+using System.ComponentModel;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// A hero: its definition, its ship, its level and experience (properties of its simulation
+/// object), and the role it is assigned to.
+/// </summary>
+public class Hero : SimulationObjectWrapper, IGameEntity
+{
+	private bool injured;
+
+	public Hero(HeroDefinition heroDefinition, GameEntityGUID guid, HeroShip heroShip, int level, int instanceNumber) : base(new StaticString("Hero#" + guid))
+	{
+		this.Definition = heroDefinition;
+		this.GUID = guid;
+		this.HeroShip = heroShip;
+		this.InstanceNumber = instanceNumber;
+		if (heroShip != null)
+		{
+			heroShip.Hero = this;
+		}
+		this.SetPropertyBaseValue(SimulationProperties.Hero.Level, (float)level);
+	}
+
+	public event EventHandler OnAssigned;
+
+	public event CollectionChangeEventHandler SkillsUpdated;
+
+	public event EventHandler HeroPropertyChange;
+
+	public GameEntityGUID GUID { get; private set; }
+
+	public HeroDefinition Definition { get; private set; }
+
+	public HeroShip HeroShip { get; private set; }
+
+	public Ship Ship
+	{
+		get
+		{
+			return this.HeroShip;
+		}
+	}
+
+	public int InstanceNumber { get; private set; }
+
+	public Empire Empire { get; set; }
+
+	public HeroRole Role { get; private set; }
+
+	public bool IsAssigned
+	{
+		get
+		{
+			return this.Role != null;
+		}
+	}
+
+	public int Level
+	{
+		get
+		{
+			return (int)this.GetPropertyValue(SimulationProperties.Hero.Level);
+		}
+	}
+
+	public float Experience
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Hero.Experience);
+		}
+	}
+
+	public float NextLevelRequestedExperience
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Hero.NextLevelRequestedExperience);
+		}
+	}
+
+	public float Upkeep
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Hero.Upkeep);
+		}
+	}
+
+	public float Health
+	{
+		get
+		{
+			return (this.HeroShip != null) ? this.HeroShip.Health : 0f;
+		}
+	}
+
+	public string LocalizedName
+	{
+		get
+		{
+			string name = (this.Definition != null) ? this.Definition.Name.ToString() : this.GUID.ToString();
+			return (this.InstanceNumber > 1) ? string.Format("{0} {1}", name, this.InstanceNumber) : name;
+		}
+	}
+
+	public void SetRole(HeroRole role, bool silent = false)
+	{
+		this.Role = role;
+		if (!silent && this.OnAssigned != null)
+		{
+			this.OnAssigned(this, EventArgs.Empty);
+		}
+	}
+
+	public bool IsInjured()
+	{
+		return this.injured;
+	}
+
+	// An injured hero leaves its role.
+	public void Injure()
+	{
+		this.injured = true;
+		this.SetRole(null, false);
+		this.OnHeroPropertyChange();
+	}
+
+	public void Load()
+	{
+		if (this.HeroShip != null)
+		{
+			this.HeroShip.Hero = this;
+		}
+		this.Refresh(true);
+	}
+
+	// Raises the level as long as the experience reached the next level's requirement.
+	public void UpdateLevel(bool silent = false)
+	{
+		int levelsGained = 0;
+		float requested = this.NextLevelRequestedExperience;
+		while (requested > 0f && this.Experience >= requested && levelsGained < 100)
+		{
+			this.SetPropertyBaseValue(SimulationProperties.Hero.Level, (float)(this.Level + 1));
+			this.Refresh(true);
+			levelsGained++;
+			float next = this.NextLevelRequestedExperience;
+			if (next <= requested)
+			{
+				break;
+			}
+			requested = next;
+		}
+		if (levelsGained > 0 && !silent)
+		{
+			this.OnHeroPropertyChange();
+		}
+	}
+
+	public void NotifySkillsUpdated(CollectionChangeAction action, object element)
+	{
+		if (this.SkillsUpdated != null)
+		{
+			this.SkillsUpdated(this, new CollectionChangeEventArgs(action, element));
+		}
+	}
+
+	protected void OnHeroPropertyChange()
+	{
+		if (this.HeroPropertyChange != null)
+		{
+			this.HeroPropertyChange(this, EventArgs.Empty);
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using System.Xml.Serialization;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Xml;
+
+/// <summary>
+/// Datatable description of a hero: its class, affinity, politics and ship design.
+/// </summary>
+public class HeroDefinition : DatatableElement
+{
+	[XmlElement("ClassReference")]
+	public XmlNamedReference ClassReference { get; set; }
+
+	[XmlElement("AffinityReference")]
+	public XmlNamedReference AffinityReference { get; set; }
+
+	[XmlElement("PoliticsReference")]
+	public XmlNamedReference PoliticsReference { get; set; }
+
+	[XmlElement("ShipDesignReference")]
+	public XmlNamedReference ShipDesignReference { get; set; }
+}

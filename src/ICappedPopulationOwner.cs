@@ -1,0 +1,9 @@
+/// <summary>
+/// A population owner with a population cap.
+/// </summary>
+public interface ICappedPopulationOwner<T> : IPopulationOwner<T> where T : Population
+{
+	int MaxPopulation { get; }
+
+	int BaseMaxPopulation { get; }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+public interface IEntityActionInitiator
+{
+	int EmpireIndex { get; }
+
+	GameEntityGUID GUID { get; }
+
+	Empire GetEmpire();
+}

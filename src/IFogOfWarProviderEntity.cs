@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+public interface IFogOfWarProviderEntity
+{
+	Empire Empire { get; }
+
+	VisibilityController.FogOfWarDiff FogOfWarDiffData { get; }
+
+	bool FogOfWarDirty { get; }
+}

@@ -1,0 +1,12 @@
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// The quests of the game, looked up by GUID.
+/// </summary>
+public interface IQuestRepositoryService : IService, IRepositoryService<Quest>, IEnumerable<Quest>, IEnumerable
+{
+	bool TryGetValue(GameEntityGUID guid, out Quest quest);
+}

@@ -1,0 +1,27 @@
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// Something built into a star system; its descriptors apply to the system it stands in.
+/// </summary>
+public abstract class Improvement : SimulationObjectWrapper, IGameEntity
+{
+	protected Improvement(GameEntityGUID guid, StaticString name) : base(name)
+	{
+		this.GUID = guid;
+	}
+
+	public GameEntityGUID GUID { get; private set; }
+
+	// The object the improvement stands in (its star system).
+	public SimulationObjectWrapper Context { get; set; }
+
+	// An eternal improvement is never destroyed nor given away with the system.
+	public bool IsEternal { get; set; }
+
+	public bool IsDestructible()
+	{
+		return !this.IsEternal;
+	}
+}

@@ -1,0 +1,11 @@
+public enum OrderPolicy
+{
+	Unset,
+	Accept,
+	Continue,
+	Reject,
+	Drop,
+	Queue,
+	Log,
+	Ignore
+}

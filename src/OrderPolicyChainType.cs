@@ -1,0 +1,7 @@
+public enum OrderPolicyChainType
+{
+	Order,
+	Send,
+	Outbound,
+	Inbound
+}

@@ -1,0 +1,5 @@
+public enum PlayerLocation
+{
+	Local,
+	Remote
+}

@@ -1,0 +1,5 @@
+public enum PlayerType
+{
+	Graphical,
+	Headless
+}

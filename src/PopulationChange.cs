@@ -1,0 +1,6 @@
+public enum PopulationChange
+{
+	None,
+	Gain,
+	Loss
+}

@@ -1,0 +1,8 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+public class PopulationEventDefinition
+{
+}

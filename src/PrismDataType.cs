@@ -1,0 +1,7 @@
+public enum PrismDataType
+{
+	BattleWatched,
+	BattleRewatched,
+	BattleUsedAdvancedSetup,
+	BattleUsedAdvancedReport
+}

@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// A quest given to an empire: its definition, its steps and where it stands.
+/// </summary>
+public class Quest : IGameEntity
+{
+	private readonly List<QuestStep> steps = new List<QuestStep>();
+
+	private ReadOnlyCollection<QuestStep> readOnlySteps;
+
+	public Quest(GameEntityGUID guid, QuestDefinition questDefinition, StaticString guiElementName, ulong questInstanceID, GameEntityGUID contextGUID)
+	{
+		this.GUID = guid;
+		this.QuestDefinition = questDefinition;
+		this.GuiElementName = guiElementName;
+		this.QuestInstanceID = questInstanceID;
+		this.ContextGUID = contextGUID;
+		this.State = QuestState.InProgress;
+		this.Visible = questDefinition != null && !questDefinition.Hidden;
+		this.EmpireIndex = -1;
+		this.TurnWhenCompleted = -1;
+	}
+
+	public event EventHandler QuestUpdated;
+
+	public enum MetaplotState
+	{
+		Unfinished,
+		Won,
+		LostBack,
+		LostNotBack
+	}
+
+	public enum QuestStateEnum
+	{
+		Available,
+		Blocked,
+		InProgress,
+		Completed,
+		Failed
+	}
+
+	public GameEntityGUID GUID { get; private set; }
+
+	public QuestDefinition QuestDefinition { get; private set; }
+
+	public StaticString GuiElementName { get; private set; }
+
+	public ulong QuestInstanceID { get; private set; }
+
+	public GameEntityGUID ContextGUID { get; private set; }
+
+	public int EmpireIndex { get; set; }
+
+	public QuestState State { get; set; }
+
+	public int TurnWhenStarted { get; set; }
+
+	public int TurnWhenCompleted { get; set; }
+
+	public bool Visible { get; set; }
+
+	public bool IsParticipantActive { get; set; }
+
+	public StaticString Name
+	{
+		get
+		{
+			return this.QuestDefinition.Name;
+		}
+	}
+
+	public StaticString Category
+	{
+		get
+		{
+			return this.QuestDefinition.Category;
+		}
+	}
+
+	public StaticString SubCategory
+	{
+		get
+		{
+			return this.QuestDefinition.SubCategory;
+		}
+	}
+
+	public ReadOnlyCollection<QuestStep> ReadOnlySteps
+	{
+		get
+		{
+			if (this.readOnlySteps == null)
+			{
+				this.readOnlySteps = this.steps.AsReadOnly();
+			}
+			return this.readOnlySteps;
+		}
+	}
+
+	public static void Log(string format, params object[] args)
+	{
+		Diagnostics.Log(format, args);
+	}
+
+	public static void LogError(string format, params object[] args)
+	{
+		Diagnostics.LogError(format, args);
+	}
+
+	// The state of the empire's metaplot quest; success tells whether it was completed.
+	public static void FindMetaplotState(Empire empire, out Quest.MetaplotState state, out bool success)
+	{
+		state = Quest.MetaplotState.Unfinished;
+		success = false;
+		IQuestRepositoryService questRepositoryService = Services.GetService<IQuestRepositoryService>();
+		if (empire == null || questRepositoryService == null)
+		{
+			return;
+		}
+		foreach (Quest quest in questRepositoryService)
+		{
+			if (quest.EmpireIndex != empire.Index || quest.SubCategory != QuestDefinition.SubCategoryMetaplot)
+			{
+				continue;
+			}
+			if (quest.State == QuestState.Completed)
+			{
+				state = Quest.MetaplotState.Won;
+				success = true;
+			}
+			else if (quest.State == QuestState.Failed)
+			{
+				state = (quest.TurnWhenCompleted >= 0) ? Quest.MetaplotState.LostBack : Quest.MetaplotState.LostNotBack;
+			}
+		}
+	}
+
+	public void AddStep(QuestStep step)
+	{
+		this.steps.Add(step);
+	}
+
+	public QuestStep GetCurrentStep()
+	{
+		return (this.steps.Count > 0) ? this.steps[this.steps.Count - 1] : null;
+	}
+
+	public QuestStep GetStepByName(StaticString stepName)
+	{
+		for (int index = 0; index < this.steps.Count; index++)
+		{
+			if (this.steps[index].Name == stepName)
+			{
+				return this.steps[index];
+			}
+		}
+		return null;
+	}
+
+	public bool IsInChoice()
+	{
+		QuestStep step = this.GetCurrentStep();
+		return step != null && step.HasChoice && step.StepState != QuestStepState.Finished;
+	}
+
+	public bool IsInForcedChoice()
+	{
+		QuestStep step = this.GetCurrentStep();
+		return this.IsInChoice() && step.ForcedChoice;
+	}
+
+	public bool IsWaitingForUserChoice()
+	{
+		QuestStep step = this.GetCurrentStep();
+		return step != null && step.StepState == QuestStepState.WaitingForChoice;
+	}
+
+	// The objective set chosen in the first step that had a choice, or -1.
+	public int GetFirstStepChoiceIndex()
+	{
+		for (int index = 0; index < this.steps.Count; index++)
+		{
+			if (this.steps[index].HasChoice)
+			{
+				return this.steps[index].ChosenObjectiveSetIndex;
+			}
+		}
+		return -1;
+	}
+
+	public string Localize(string key)
+	{
+		return Gui.Localize(key);
+	}
+
+	public void Load()
+	{
+		this.readOnlySteps = null;
+	}
+
+	public void NotifyQuestUpdated()
+	{
+		if (this.QuestUpdated != null)
+		{
+			this.QuestUpdated(this, EventArgs.Empty);
+		}
+	}
+
+	public override string ToString()
+	{
+		return string.Format("{0} #{1}", this.QuestDefinition.Name, this.GUID);
+	}
+}

@@ -1,0 +1,6 @@
+public enum QuestExecutionState
+{
+	Running,
+	Success,
+	Failure
+}

@@ -1,0 +1,6 @@
+public enum QuestExecutionTreeCompletionPolicy
+{
+	First,
+	Any,
+	All
+}

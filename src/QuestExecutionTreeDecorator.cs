@@ -1,0 +1,23 @@
+using Cyrotor.Unity.Event;
+
+/// <summary>
+/// A node that waits for game events of one kind: any other event, or none, leaves it running.
+/// </summary>
+public abstract class QuestExecutionTreeDecorator<T> : QuestExecutionTreeNode where T : GameEvent
+{
+	protected QuestExecutionTreeDecorator()
+	{
+	}
+
+	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
+	{
+		T typedEvent = e as T;
+		if (typedEvent == null)
+		{
+			return QuestExecutionState.Running;
+		}
+		return this.Execute(context, typedEvent);
+	}
+
+	protected abstract QuestExecutionState Execute(IQuestExecutionContext context, T e);
+}

@@ -1,0 +1,33 @@
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Event;
+
+/// <summary>
+/// A node of a quest's execution tree: bound to the quest's variables once, then run on the game
+/// events until it succeeds or fails.
+/// </summary>
+public abstract class QuestExecutionTreeNode : ISerializable
+{
+	protected QuestExecutionTreeNode()
+	{
+	}
+
+	public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+
+	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+
+	public virtual bool Initialize(IQuestInitializationContext context)
+	{
+		return true;
+	}
+
+	// The event is null when the tree is run outside of an event.
+	public abstract QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e);
+
+	public virtual void Reset()
+	{
+	}
+}

@@ -1,0 +1,5 @@
+public enum QuestInitiatorFilter
+{
+	None,
+	AllEmpires
+}

@@ -1,0 +1,5 @@
+public enum QuestProgressionFeedbackType
+{
+	Default,
+	CompetitiveRank
+}

@@ -1,0 +1,7 @@
+public enum QuestStepState
+{
+	ExecutingObjectives,
+	WaitingForChoice,
+	ChoiceValidated,
+	Finished
+}

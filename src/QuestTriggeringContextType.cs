@@ -1,0 +1,5 @@
+public enum QuestTriggeringContextType
+{
+	Solo,
+	Multi
+}

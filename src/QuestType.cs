@@ -1,0 +1,7 @@
+public enum QuestType
+{
+	Solo,
+	Competitive,
+	Cooperative,
+	Coopetitive
+}

@@ -1,0 +1,11 @@
+public enum RecipeValidityState
+{
+	Valid,
+	InvalidIngredients,
+	RecipeSlotTaken,
+	NoIngredientSlots,
+	WrongNumberOfIngredients,
+	IncompleteIngredients,
+	DuplicateIngredients,
+	AlreadyExists
+}

@@ -1,0 +1,17 @@
+using Cyrotor;
+
+/// <summary>
+/// An amount of a resource, named by the property that holds it.
+/// </summary>
+public class ResourceStock
+{
+	public ResourceStock(StaticString propertyName, float stock)
+	{
+		this.PropertyName = propertyName;
+		this.Stock = stock;
+	}
+
+	public StaticString PropertyName { get; private set; }
+
+	public float Stock { get; set; }
+}

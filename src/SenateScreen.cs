@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using Cyrotor.Unity.Gui;
+
+/// <summary>
+/// The senate screen: the senators panel, the laws, and the support thresholds (in percent of the
+/// support gauge) from which a politics reaches each support level above the first.
+/// </summary>
+public class SenateScreen : GuiScreen
+{
+	public float[] SupportThresholds;
+
+	public SenatorsPanel SenatorsPanel;
+
+	public void HighlightPolitics(string politicsName)
+	{
+		if (this.SenatorsPanel != null)
+		{
+			this.SenatorsPanel.HighlightPolitics(politicsName);
+		}
+	}
+
+	public void UnhighlightPolitics()
+	{
+		this.HighlightPolitics(null);
+	}
+
+	/// <summary>
+	/// Orders politics by decreasing support; a null entry (an empty seat) comes last.
+	/// </summary>
+	public class PoliticsSupportComparer : IComparer<GuiPolitics>
+	{
+		private readonly Dictionary<GuiPolitics, float> supportByPolitics;
+
+		public PoliticsSupportComparer(Dictionary<GuiPolitics, float> supportByPolitics)
+		{
+			this.supportByPolitics = supportByPolitics;
+		}
+
+		public int Compare(GuiPolitics left, GuiPolitics right)
+		{
+			if (left == right)
+			{
+				return 0;
+			}
+
+			if (left == null)
+			{
+				return 1;
+			}
+
+			if (right == null)
+			{
+				return -1;
+			}
+
+			float leftSupport;
+			float rightSupport;
+			this.supportByPolitics.TryGetValue(left, out leftSupport);
+			this.supportByPolitics.TryGetValue(right, out rightSupport);
+			int result = rightSupport.CompareTo(leftSupport);
+			return (result != 0) ? result : left.CompareTo(right);
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// Every contender is ready: the battle is loaded, its phase controller built from the encounter
+/// sequence, and the first phase started.
+/// </summary>
+public class ServerEncounterState_LoadBattle : ServerEncounterState
+{
+	public ServerEncounterState_LoadBattle(ServerEncounter serverEncounter) : base(serverEncounter)
+	{
+	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		Encounter encounter = this.ServerEncounter.GetEncounter();
+		if (encounter == null)
+		{
+			this.ServerEncounter.RaiseError();
+			return;
+		}
+
+		EncounterSequenceDefinition sequence = EncounterSequenceDefinition.GetEncounterSequenceDefinition(ServerEncounter.encounterSequenceName);
+		int phaseCount = (sequence != null && sequence.Phases != null) ? sequence.Phases.Length : 1;
+		this.ServerEncounter.EncounterController = new ServerEncounter.PhaseController(phaseCount);
+		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.Loading));
+		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_StartBattlePhase));
+	}
+}

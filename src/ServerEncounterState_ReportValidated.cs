@@ -1,0 +1,16 @@
+/// <summary>
+/// The report is validated: the encounter is marked so, then finished.
+/// </summary>
+public class ServerEncounterState_ReportValidated : ServerEncounterState
+{
+	public ServerEncounterState_ReportValidated(ServerEncounter serverEncounter) : base(serverEncounter)
+	{
+	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.ReportValidated));
+		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.Finished));
+	}
+}

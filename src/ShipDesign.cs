@@ -1,0 +1,107 @@
+using Cyrotor;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// A ship design an empire builds from: its model and revision, its names, its role, and how many
+/// ships use it.
+/// </summary>
+public class ShipDesign : ConstructibleElement, IGameEntity
+{
+	public const uint ModelInvalid = 0u;
+
+	public static new readonly StaticString ReadOnlyCategory = new StaticString("ShipDesign");
+
+	// Models are numbered from 1; ModelInvalid (0) is never handed out.
+	public static uint NextModel = 1u;
+
+	public ShipDesign(GameEntityGUID guid, uint model, uint revision) : this(guid, model, revision, revision)
+	{
+	}
+
+	public ShipDesign(GameEntityGUID guid, uint model, uint revision, uint displayedRevision)
+	{
+		this.GUID = guid;
+		this.Model = model;
+		this.Revision = revision;
+		this.DisplayedRevision = displayedRevision;
+		this.Name = new StaticString(string.Format("ShipDesign#{0}.{1}", model, revision));
+		this.Category = ShipDesign.ReadOnlyCategory;
+		this.Editable = true;
+	}
+
+	public GameEntityGUID GUID { get; private set; }
+
+	public uint Model { get; private set; }
+
+	public uint Revision { get; private set; }
+
+	public uint DisplayedRevision { get; private set; }
+
+	public Empire Empire { get; private set; }
+
+	public string DefaultName { get; set; }
+
+	public string UserName { get; set; }
+
+	public string LocalizedName
+	{
+		get
+		{
+			return string.IsNullOrEmpty(this.UserName) ? this.DefaultName : this.UserName;
+		}
+	}
+
+	public bool Hidden { get; set; }
+
+	public bool Editable { get; set; }
+
+	public int UsageCount { get; set; }
+
+	public ShipRoleDefinition Role { get; private set; }
+
+	// The ship the design was built into, kept to read the design's values from.
+	public Ship Ship { get; set; }
+
+	public bool IsValid
+	{
+		get
+		{
+			return this.Model != ShipDesign.ModelInvalid;
+		}
+	}
+
+	public void BindEmpire(Empire empire)
+	{
+		this.Empire = empire;
+	}
+
+	public void SetRole(ShipRoleDefinition role, bool refresh = false)
+	{
+		this.Role = role;
+	}
+
+	public void Load()
+	{
+		if (this.Ship != null && this.Ship.ShipDesign != this)
+		{
+			this.Ship = null;
+		}
+	}
+
+	public bool CanBeEditedBy(Empire empire)
+	{
+		return this.Editable && empire != null && empire == this.Empire;
+	}
+
+	public void Dispose()
+	{
+		this.Ship = null;
+		this.Empire = null;
+		this.Role = null;
+	}
+
+	public override string ToString()
+	{
+		return string.Format("{0} (model {1} rev. {2})", this.LocalizedName, this.Model, this.Revision);
+	}
+}

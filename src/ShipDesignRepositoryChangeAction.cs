@@ -1,0 +1,5 @@
+public enum ShipDesignRepositoryChangeAction
+{
+	Add,
+	Remove
+}

@@ -1,0 +1,33 @@
+using Cyrotor;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// An improvement built in a star system from an improvement definition.
+/// </summary>
+public class StarSystemImprovement : Improvement
+{
+	private static readonly StaticString MoneyUpkeepProperty = new StaticString("MoneyUpkeep");
+
+	public StarSystemImprovement(GameEntityGUID guid, StarSystemImprovementDefinition starSystemImprovementDefinition) : base(guid, new StaticString("StarSystemImprovement#" + guid))
+	{
+		this.StarSystemImprovementDefinition = starSystemImprovementDefinition;
+	}
+
+	public StarSystemImprovementDefinition StarSystemImprovementDefinition { get; private set; }
+
+	public bool IsTransferable
+	{
+		get
+		{
+			return !this.IsEternal;
+		}
+	}
+
+	public float MoneyUpkeep
+	{
+		get
+		{
+			return this.GetPropertyValue(StarSystemImprovement.MoneyUpkeepProperty);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+public enum StarSystemState
+{
+	None,
+	Colony,
+	Outpost,
+	Ghost,
+	Lost
+}

@@ -1,0 +1,11 @@
+public enum SynchronizationState
+{
+	Unset,
+	Undefined,
+	Synchronized,
+	MethodMismatch,
+	TurnMismatch,
+	ChecksumMismatch,
+	ChecksumMismatchCoolingOffPeriod,
+	Rematch
+}

@@ -1,0 +1,6 @@
+public enum TradableTransactionType
+{
+	Buy,
+	Buyout,
+	Sellout
+}

@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// A trading company an empire founded from a definition, with its headquarters structure.
+/// </summary>
+public class TradingCompany : SimulationObjectWrapper, IGameEntity
+{
+	public TradingCompany(int ownedByEmpireIndex, GameEntityGUID guid, TradingCompanyDefinition tradingCompanyDefinition, TradingCompanyStructure headquarters) : base(new StaticString("TradingCompany#" + guid))
+	{
+		this.OwnedByEmpireIndex = ownedByEmpireIndex;
+		this.GUID = guid;
+		this.TradingCompanyDefinition = tradingCompanyDefinition;
+		this.Headquarters = headquarters;
+		this.HeadquartersNodePosition = NodePosition.Invalid;
+		this.Level = 1;
+		this.TradingRoutes = new List<TradingRoute>();
+		this.ExternalTradingRoutes = new List<TradingRoute>();
+	}
+
+	public GameEntityGUID GUID { get; private set; }
+
+	public int OwnedByEmpireIndex { get; private set; }
+
+	public TradingCompanyDefinition TradingCompanyDefinition { get; private set; }
+
+	public TradingCompanyStructure Headquarters { get; set; }
+
+	public bool IsLost { get; set; }
+
+	public bool IsDisabled { get; set; }
+
+	public bool IncomeDirty { get; set; }
+
+	public int TurnsBeforeDestruction { get; set; }
+
+	public Empire Empire { get; private set; }
+
+	public NodePosition HeadquartersNodePosition { get; set; }
+
+	public int Level { get; set; }
+
+	public float Experience { get; set; }
+
+	public float ExperienceThreshold { get; set; }
+
+	public float PreviousExperienceThreshold { get; set; }
+
+	// The routes to the owner's own subsidiaries.
+	public List<TradingRoute> TradingRoutes { get; private set; }
+
+	// The routes to subsidiaries in other empires' systems.
+	public List<TradingRoute> ExternalTradingRoutes { get; private set; }
+
+	public int TradingRoutesCount
+	{
+		get
+		{
+			return this.TradingRoutes.Count + this.ExternalTradingRoutes.Count;
+		}
+	}
+
+	public IEnumerable<TradingRoute> EnumerableTradingRoutes
+	{
+		get
+		{
+			for (int index = 0; index < this.TradingRoutes.Count; index++)
+			{
+				yield return this.TradingRoutes[index];
+			}
+			for (int index = 0; index < this.ExternalTradingRoutes.Count; index++)
+			{
+				yield return this.ExternalTradingRoutes[index];
+			}
+		}
+	}
+
+	public void Initialize(DepartmentOfCommerce departmentOfCommerce, int majorEmpiresCount)
+	{
+		this.Empire = departmentOfCommerce.Empire as Empire;
+		this.IncomeDirty = true;
+	}
+
+	public void Load()
+	{
+		this.IncomeDirty = true;
+	}
+
+	public string LocalizedName
+	{
+		get
+		{
+			return (this.TradingCompanyDefinition != null) ? this.TradingCompanyDefinition.Name.ToString() : this.GUID.ToString();
+		}
+	}
+}

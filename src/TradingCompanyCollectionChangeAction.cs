@@ -1,0 +1,5 @@
+public enum TradingCompanyCollectionChangeAction
+{
+	Add,
+	Remove
+}

@@ -1,0 +1,5 @@
+public enum TradingCompanyRepositoryChangeAction
+{
+	Add,
+	Remove
+}

@@ -1,0 +1,5 @@
+public enum TradingCompanyStructureType
+{
+	Headquarters,
+	Subsidiary
+}

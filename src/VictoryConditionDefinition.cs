@@ -1,0 +1,42 @@
+using System.Xml.Serialization;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Xml;
+
+/// <summary>
+/// A way to win the game, with the empire performance trackers its screen sector shows.
+/// </summary>
+public class VictoryConditionDefinition : DatatableElement
+{
+	private EmpirePerformanceTracker[] visibleEmpirePerformanceTrackers;
+
+	[XmlElement("VisibleEmpirePerformanceTracker")]
+	public XmlNamedReference[] VisibleEmpirePerformanceTrackerReferences { get; set; }
+
+	/// <summary>
+	/// The trackers named by the data, resolved once; names missing from the database are skipped.
+	/// </summary>
+	[XmlIgnore]
+	public EmpirePerformanceTracker[] VisibleEmpirePerformanceTrackers
+	{
+		get
+		{
+			if (this.visibleEmpirePerformanceTrackers == null && this.VisibleEmpirePerformanceTrackerReferences != null)
+			{
+				IDatabase<EmpirePerformanceTracker> database = Databases.GetDatabase<EmpirePerformanceTracker>(false);
+				System.Collections.Generic.List<EmpirePerformanceTracker> trackers = new System.Collections.Generic.List<EmpirePerformanceTracker>();
+				for (int i = 0; i < this.VisibleEmpirePerformanceTrackerReferences.Length; i++)
+				{
+					EmpirePerformanceTracker tracker;
+					if (database != null && database.TryGetValue(this.VisibleEmpirePerformanceTrackerReferences[i].Name, out tracker))
+					{
+						trackers.Add(tracker);
+					}
+				}
+
+				this.visibleEmpirePerformanceTrackers = trackers.ToArray();
+			}
+
+			return this.visibleEmpirePerformanceTrackers;
+		}
+	}
+}

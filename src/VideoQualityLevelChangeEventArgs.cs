@@ -1,0 +1,11 @@
+using System;
+
+public class VideoQualityLevelChangeEventArgs : EventArgs
+{
+	public VideoQualityLevelChangeEventArgs(int qualityLevel)
+	{
+		this.QualityLevel = qualityLevel;
+	}
+
+	public int QualityLevel { get; private set; }
+}

@@ -1,0 +1,8 @@
+public enum WeaponType
+{
+	Undefined,
+	Destruction,
+	Missile,
+	Flack,
+	BoardingPod
+}

@@ -1,0 +1,9 @@
+// Stand-in for the framework's state machine transitions.
+namespace Cyrotor.Unity.Framework
+{
+	public enum FiniteStateChangeAction
+	{
+		EnterState,
+		LeaveState
+	}
+}

@@ -1,0 +1,82 @@
+// Stand-in for the framework's GUI animation: a set of modifier items on a transform; starting it completes at once.
+using UnityEngine;
+
+public class AgeModifierSet : MonoBehaviour
+{
+	private AgeModifierItem[] modifierItems = new AgeModifierItem[0];
+
+	public AgeModifierItem[] ModifierItems
+	{
+		get
+		{
+			return this.modifierItems;
+		}
+		set
+		{
+			this.modifierItems = value ?? new AgeModifierItem[0];
+		}
+	}
+
+	public bool ModifiersRunning { get; set; }
+
+	public AgeTransform AgeTransform
+	{
+		get
+		{
+			return this.GetComponent<AgeTransform>();
+		}
+	}
+
+	public AgeModifierItem GetModifierItem(string componentName, string propertyName)
+	{
+		AgeModifierItem item;
+		this.TryGetModifierItem(componentName, propertyName, out item);
+		return item;
+	}
+
+	public bool TryGetModifierItem(string componentName, string propertyName, out AgeModifierItem item)
+	{
+		foreach (AgeModifierItem candidate in this.modifierItems)
+		{
+			if (candidate != null && candidate.TargetComponentName == componentName && candidate.TargetPropertyName == propertyName)
+			{
+				item = candidate;
+				return true;
+			}
+		}
+
+		item = null;
+		return false;
+	}
+
+	public void StartModifiers(bool forward = true, bool recursive = false)
+	{
+		this.ModifiersRunning = false;
+	}
+
+	public void ResetModifiers(bool toStart = true, bool resetValues = true)
+	{
+		this.ModifiersRunning = false;
+	}
+
+	public void AnimateTo(string componentName, string propertyName, float value)
+	{
+		AgeModifierItem item = this.GetModifierItem(componentName, propertyName);
+		if (item != null)
+		{
+			item.SetValue(1, value);
+		}
+	}
+
+	public AgeModifierSetTemplate Template { get; set; }
+
+	public void Animate(string componentName, string propertyName, float startValue, float endValue, bool reverse)
+	{
+		AgeModifierItem item = this.GetModifierItem(componentName, propertyName);
+		if (item != null)
+		{
+			item.SetValue(0, startValue);
+			item.SetValue(1, endValue);
+		}
+	}
+}

@@ -1,0 +1,27 @@
+// Stand-in for the framework's GUI: a graph axis keeps its orientation and value range.
+public class GuiGraphAxis : GuiBehaviour
+{
+	public GuiGraphAxis.Axis Orientation;
+
+	public enum Axis
+	{
+		X,
+		Y,
+	}
+
+	public float MinValue { get; private set; }
+
+	public float MaxValue { get; private set; }
+
+	public void Setup(float minValue, float maxValue)
+	{
+		this.MinValue = minValue;
+		this.MaxValue = maxValue;
+	}
+
+	public void Reset()
+	{
+		this.MinValue = 0f;
+		this.MaxValue = 0f;
+	}
+}

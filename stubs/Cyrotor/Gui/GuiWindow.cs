@@ -1,0 +1,181 @@
+// Stand-in for the framework's GUI: a window with load, show/hide and refresh steps run in order; nothing is drawn.
+namespace Cyrotor.Unity.Gui
+{
+	using System.Collections;
+	using UnityEngine;
+
+	public class GuiWindow : GuiBehaviour
+	{
+		protected bool protectedDirty;
+
+		public virtual bool Dirty
+		{
+			get
+			{
+				return this.protectedDirty;
+			}
+			set
+			{
+				this.protectedDirty = value;
+			}
+		}
+
+		public bool Loaded { get; private set; }
+
+		public bool Shown { get; private set; }
+
+		public bool Showing { get; private set; }
+
+		public bool Hiding { get; private set; }
+
+		public bool GameReady { get; private set; }
+
+		public bool Visible
+		{
+			get
+			{
+				return this.AgeTransform.Visible;
+			}
+			set
+			{
+				this.AgeTransform.Visible = value;
+			}
+		}
+
+		// Runs a load step to its end, stepping into nested enumerators: nothing waits here.
+		public static void RunToEnd(IEnumerator routine)
+		{
+			if (routine == null)
+			{
+				return;
+			}
+
+			while (routine.MoveNext())
+			{
+				IEnumerator nested = routine.Current as IEnumerator;
+				if (nested != null)
+				{
+					GuiWindow.RunToEnd(nested);
+				}
+			}
+		}
+
+		public void LoadWindow()
+		{
+			if (!this.Loaded)
+			{
+				GuiWindow.RunToEnd(this.Load());
+				this.Loaded = true;
+			}
+		}
+
+		public void UnloadWindow()
+		{
+			if (this.Loaded)
+			{
+				this.Unload();
+				this.Loaded = false;
+			}
+		}
+
+		public void GameCreated()
+		{
+			GuiWindow.RunToEnd(this.OnGameCreated());
+			this.GameReady = true;
+		}
+
+		public void GameReleasing()
+		{
+			this.GameReady = false;
+			this.OnGameReleasing();
+		}
+
+		public virtual void Show(bool instant = false)
+		{
+			this.LoadWindow();
+			this.Showing = true;
+			this.AgeTransform.Visible = true;
+			this.OnBeginShow(instant);
+			this.Shown = true;
+			this.RefreshNow();
+			this.Showing = false;
+			this.OnEndShow();
+		}
+
+		public virtual void Hide(bool instant = false)
+		{
+			this.Hiding = true;
+			this.OnBeginHide(instant);
+			this.Shown = false;
+			this.AgeTransform.Visible = false;
+			this.Hiding = false;
+			this.OnEndHide();
+		}
+
+		public virtual bool HandleInput(StaticString inputAction)
+		{
+			return false;
+		}
+
+		public void RefreshNow()
+		{
+			this.protectedDirty = false;
+			this.Refresh();
+		}
+
+		protected virtual IEnumerator Load()
+		{
+			yield break;
+		}
+
+		protected virtual void Unload()
+		{
+		}
+
+		protected virtual IEnumerator OnGameCreated()
+		{
+			yield break;
+		}
+
+		protected virtual void OnGameReleasing()
+		{
+		}
+
+		protected virtual void Refresh()
+		{
+		}
+
+		protected virtual void OnBeginShow(bool instant)
+		{
+		}
+
+		protected virtual void OnEndShow()
+		{
+		}
+
+		protected virtual void OnBeginHide(bool instant)
+		{
+		}
+
+		protected virtual void OnEndHide()
+		{
+		}
+
+		protected virtual void SpecificUpdate()
+		{
+		}
+
+		protected virtual void Update()
+		{
+			if (this.Shown)
+			{
+				if (this.protectedDirty)
+				{
+					this.RefreshNow();
+				}
+
+				this.SpecificUpdate();
+			}
+		}
+	}
+}

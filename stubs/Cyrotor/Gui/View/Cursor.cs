@@ -1,0 +1,82 @@
+// Stand-in for the framework's view: a cursor mode activated by the cursor service; clicks and hovers are passed in by the caller.
+namespace Cyrotor.Unity.View
+{
+	using UnityEngine;
+
+	public class Cursor : MonoBehaviour
+	{
+		public int LayerMask { get; set; }
+
+		public bool TraverseAll { get; set; }
+
+		public bool Active { get; private set; }
+
+		public virtual string UserInstructions
+		{
+			get
+			{
+				return string.Empty;
+			}
+		}
+
+		public virtual bool HasUserInstructions
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public void Activate(bool activate, params object[] parameters)
+		{
+			this.Active = activate;
+			this.OnCursorActivate(activate, parameters);
+		}
+
+		public virtual bool ValidateHighlight(CursorTarget cursorTarget)
+		{
+			return cursorTarget != null && cursorTarget.ValidateHighlight();
+		}
+
+		public virtual bool ValidateSelection(CursorTarget cursorTarget)
+		{
+			return cursorTarget != null && cursorTarget.ValidateSelection();
+		}
+
+		public virtual void LateUpdate()
+		{
+		}
+
+		protected virtual void Awake()
+		{
+		}
+
+		protected virtual void OnCursorActivate(bool activate, params object[] parameters)
+		{
+		}
+
+		protected virtual void OnCursorClick(MouseButton mouseButton)
+		{
+		}
+
+		protected virtual void OnCursorClick(MouseButton mouseButton, params CursorTarget[] cursorTargets)
+		{
+		}
+
+		protected virtual void OnCursorDown(MouseButton mouseButton, params CursorTarget[] cursorTargets)
+		{
+		}
+
+		protected virtual void OnCursorUp(MouseButton mouseButton, params CursorTarget[] cursorTargets)
+		{
+		}
+
+		protected virtual void OnCursorEnter(params CursorTarget[] cursorTargets)
+		{
+		}
+
+		protected virtual void OnCursorExit(params CursorTarget[] cursorTargets)
+		{
+		}
+	}
+}

@@ -1,0 +1,50 @@
+// Stand-in for the Cyrotor framework: the application component (registry, preferences, version, folders, quit).
+using System.IO;
+using Cyrotor.Unity.Runtime;
+
+namespace Cyrotor.Unity.Framework
+{
+	public class Application : Manager
+	{
+		private static ApplicationPreferences preferences = new ApplicationPreferences();
+		private static ApplicationVersion version = new ApplicationVersion(1, 0, 0, Accessibility.Public);
+
+		public static Registry Registry
+		{
+			get { return Cyrotor.Unity.Runtime.Runtime.Registry; }
+		}
+
+		public static ApplicationPreferences Preferences
+		{
+			get { return Application.preferences; }
+			set { Application.preferences = value ?? new ApplicationPreferences(); }
+		}
+
+		public static ApplicationVersion Version
+		{
+			get { return Application.version; }
+			set { Application.version = value; }
+		}
+
+		public static string TempDirectory
+		{
+			get
+			{
+				string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Cyrotor");
+				if (!Directory.Exists(path))
+				{
+					Directory.CreateDirectory(path);
+				}
+
+				return path;
+			}
+		}
+
+		public static bool IsQuitting { get; private set; }
+
+		public static void Quit()
+		{
+			Application.IsQuitting = true;
+		}
+	}
+}

@@ -1,0 +1,51 @@
+// Stand-in for the Cyrotor framework: the named values a formula reads.
+using System.Collections.Generic;
+
+namespace Cyrotor.Unity.Framework
+{
+	public class InterpreterContext
+	{
+		/// <summary>
+		/// Name under which the simulation object whose properties a formula reads is registered.
+		/// </summary>
+		public static readonly StaticString ContextName = new StaticString("$Context");
+
+		private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+		public InterpreterContext()
+		{
+		}
+
+		public int Count
+		{
+			get { return this.values.Count; }
+		}
+
+		public void Register(StaticString name, object value)
+		{
+			this.values[name.ToString()] = value;
+		}
+
+		public bool Unregister(StaticString name)
+		{
+			return this.values.Remove(name.ToString());
+		}
+
+		public bool TryGetValue(string name, out object value)
+		{
+			return this.values.TryGetValue(name, out value);
+		}
+
+		public object GetValue(string name)
+		{
+			object value;
+			this.values.TryGetValue(name, out value);
+			return value;
+		}
+
+		public void Clear()
+		{
+			this.values.Clear();
+		}
+	}
+}

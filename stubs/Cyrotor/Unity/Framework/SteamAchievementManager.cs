@@ -1,0 +1,57 @@
+// Stand-in for the Cyrotor framework: achievements and statistics kept in memory; Steam never answers here, so
+// the stats are never requested nor received.
+using System.Collections.Generic;
+
+namespace Cyrotor.Unity.Framework
+{
+	public class SteamAchievementManager : Manager
+	{
+		private readonly HashSet<string> achievements = new HashSet<string>();
+		private readonly Dictionary<string, float> statistics = new Dictionary<string, float>();
+
+		public bool IsDisabled { get; set; }
+
+		public bool SteamStatsAndAchievementsRequested { get; protected set; }
+
+		public bool SteamStatsAndAchievementsReceived { get; protected set; }
+
+		public int CommitCount { get; private set; }
+
+		public virtual void Load()
+		{
+		}
+
+		public bool GetAchievement(string name)
+		{
+			return this.achievements.Contains(name);
+		}
+
+		public void SetAchievement(string name)
+		{
+			if (!this.IsDisabled)
+			{
+				this.achievements.Add(name);
+			}
+		}
+
+		public float GetStatisticValue(string name)
+		{
+			float value;
+			this.statistics.TryGetValue(name, out value);
+			return value;
+		}
+
+		public void SetStatisticValue(string name, float value)
+		{
+			if (!this.IsDisabled)
+			{
+				this.statistics[name] = value;
+			}
+		}
+
+		public void Commit()
+		{
+			this.CommitCount++;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+// Stand-in for the Cyrotor framework: the slots of a lobby, by index.
+using System.Collections.Generic;
+
+namespace Cyrotor.Unity.Session
+{
+	public interface ILobbySlotProvider : IEnumerable<LobbySlot>
+	{
+		int SlotCount { get; }
+
+		LobbySlot this[int index] { get; }
+	}
+}
