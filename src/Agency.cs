@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.UI;
 
 /// <summary>
 /// Keeps the owner typed as this game's Empire for subclasses.
@@ -11,6 +10,19 @@ public class Agency : Cyrotor.Unity.Game.Agency
         : base(owner)
     {
         this.empire = owner;
+    }
+    #endregion
+
+    #region Properties
+    public new Empire Empire
+    {
+        get { return this.empire; }
+    }
+
+    public new Game Game
+    {
+        get { return base.Game as Game; }
+        protected set { base.Game = value; }
     }
     #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
@@ -7,7 +8,7 @@ using Cyrotor.Unity.Game;
 /// <summary>
 /// Empires allied together, in the order they joined. Players may rename the alliance.
 /// </summary>
-public class Alliance : IGameEntity
+public class Alliance : IGameEntity, IEnumerable<AllianceEmpire>
 {
 	public const int DefaultMaxEmpireCount = 4;
 
@@ -129,6 +130,16 @@ public class Alliance : IGameEntity
 		this.allianceEmpires.Remove(allianceEmpire);
 		this.NotifyEmpireCollectionChange(CollectionChangeAction.Remove, allianceEmpire);
 		return true;
+	}
+
+	public IEnumerator<AllianceEmpire> GetEnumerator()
+	{
+		return this.allianceEmpires.GetEnumerator();
+	}
+
+	IEnumerator IEnumerable.GetEnumerator()
+	{
+		return this.GetEnumerator();
 	}
 
 	private void NotifyEmpireCollectionChange(CollectionChangeAction action, AllianceEmpire allianceEmpire)

@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation.Advanced;
 
 #endregion
 

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.PlayerController;
 using Cyrotor.Unity.Simulation;
 
 public class BasicEmpire : Empire

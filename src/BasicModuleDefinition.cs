@@ -5,7 +5,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 
 [XmlRoot("Module")]
 [XmlType("Module")]

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 
 [XmlRoot("BasicWeaponModule")]
 [XmlType("BasicWeaponModule")]

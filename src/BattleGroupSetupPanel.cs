@@ -1,5 +1,6 @@
 #define ENABLE_DIAGNOSTICS
 
+using Prophet;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;

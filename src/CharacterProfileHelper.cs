@@ -4,7 +4,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.State;
 using Cyrotor.Utilities;
 
 public static class CharacterProfileHelper

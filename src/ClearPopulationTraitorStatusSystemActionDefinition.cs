@@ -5,7 +5,6 @@ using Cyrotor.Interop;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// Definition for the over-time action that clears traitor status from a colonized system's

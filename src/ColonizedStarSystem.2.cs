@@ -4,14 +4,12 @@
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Xml;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -665,7 +665,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         AddChild(starSystemImprovement);
     }
 
-    public bool RemoveStarSystemImprovement(GameEntityGUID starSystemImprovementGUID, bool erased)
+    public bool RemoveStarSystemImprovement(GameEntityGUID starSystemImprovementGUID, bool erased = true)
     {
         for (int i = 0; i < starSystemImprovements.Count; i++)
         {

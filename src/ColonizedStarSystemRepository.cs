@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.IO;
-using Cyrotor.Mathematics;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

@@ -5,8 +5,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,7 @@ using Cyrotor.Unity.Simulation;
 /// Something an empire can build or research: its category, costs, prerequisites, the
 /// descriptors it gives once built (and while queued) and the contexts it can be built on.
 /// </summary>
-public class ConstructibleElement : UnlockDatatableElement, IConstructible, ICostProvider, IPrerequisiteProvider, IMetaPrerequisiteProvider
+public class ConstructibleElement : UnlockDatatableElement, IConstructible, ICategoryProvider, ICostProvider, IPrerequisiteProvider, IMetaPrerequisiteProvider
 {
 	public static readonly StaticString ReadOnlyCategory = new StaticString("Constructible");
 

@@ -12,13 +12,24 @@ public abstract class ContextualDiplomaticTermEffect
 	/// </summary>
 	public bool Hidden { get; set; }
 
+	/// <summary>
+	/// An effect that acts on the exchange's context entity is not valid without one.
+	/// </summary>
+	public virtual bool RequiresValidContext
+	{
+		get
+		{
+			return false;
+		}
+	}
+
 	public virtual void PostDeserialization(ContextualDiplomaticTermDefinition definition)
 	{
 	}
 
 	public virtual bool IsValid(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<FailureInfo> failureInfos)
 	{
-		return empireWithChoice != null && otherEmpire != null;
+		return empireWithChoice != null && otherEmpire != null && (!this.RequiresValidContext || context != null);
 	}
 
 	public abstract void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions);

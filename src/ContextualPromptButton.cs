@@ -1,3 +1,5 @@
+using UnityEngine;
+
 public class ContextualPromptButton : GuiBehaviour
 {
 	public AgeControlButton Button;

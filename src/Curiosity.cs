@@ -68,7 +68,7 @@ public class Curiosity : IGameEntity
 		}
 	}
 
-	public GameNode GetNode()
+	public StarSystemNode GetNode()
 	{
 		Planet planet = this.CuriosityController as Planet;
 		return (planet != null) ? planet.GetNode() : null;

@@ -7,15 +7,12 @@ using System.Text;
 using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.SimulationEntities;
-using Cyrotor.Unity.Xml.Serialization;
 
 #pragma warning disable
 

@@ -148,6 +148,12 @@ public class DepartmentOfForeignAffairs : Agency
 	/// <summary>
 	/// The relation toward the other empire; it is created (Unknown) the first time it is asked for.
 	/// </summary>
+	public DiplomaticRelation GetDiplomaticRelation(int otherEmpireIndex)
+	{
+		Empire[] empires = (this.Game != null) ? this.Game.Empires : null;
+		return (empires != null && otherEmpireIndex >= 0 && otherEmpireIndex < empires.Length) ? this.GetDiplomaticRelation(empires[otherEmpireIndex]) : null;
+	}
+
 	public DiplomaticRelation GetDiplomaticRelation(Empire otherEmpire)
 	{
 		if (otherEmpire == null || otherEmpire == this.empire)
@@ -289,6 +295,22 @@ public class DepartmentOfForeignAffairs : Agency
 			return false;
 		}
 		if (DepartmentOfForeignAffairs.HasDiplomaticAbility(this.empire, defendingFleet.Empire, DiplomaticAbilityDefinition.Names.War))
+		{
+			return true;
+		}
+		return DepartmentOfForeignAffairs.Fail(failureInfos, "CannotAttackNotAtWar");
+	}
+
+	/// <summary>
+	/// A star system may be invaded only while at war with its owner; the fleet is not looked at.
+	/// </summary>
+	public bool CanAttack(ColonizedStarSystem defendingSystem, Fleet attackingFleet, List<FailureInfo> failureInfos)
+	{
+		if (defendingSystem == null || defendingSystem.Empire == null || defendingSystem.Empire == this.empire)
+		{
+			return false;
+		}
+		if (DepartmentOfForeignAffairs.HasDiplomaticAbility(this.empire, defendingSystem.Empire, DiplomaticAbilityDefinition.Names.War))
 		{
 			return true;
 		}

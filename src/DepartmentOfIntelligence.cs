@@ -1,12 +1,9 @@
 using Cyrotor;
-using Cyrotor.Graphics;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Diplomacy;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using System;

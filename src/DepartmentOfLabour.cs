@@ -9,7 +9,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;

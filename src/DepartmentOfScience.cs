@@ -38,7 +38,9 @@ public class DepartmentOfScience : Agency
 
 	public event EventHandler<TechnologyLinkDefinition> TechnologyLinkUnlocked;
 
-	public event EventHandler<ConstructibleElement> TechnologyUnlocked;
+	public delegate void TechnologyUnlockedEventHandler(object sender, ConstructibleElement technology);
+
+	public event DepartmentOfScience.TechnologyUnlockedEventHandler TechnologyUnlocked;
 
 	public ConstructionQueue ResearchQueue { get; private set; }
 

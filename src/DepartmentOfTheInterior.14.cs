@@ -10,14 +10,10 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml;
 using Cyrotor.Unity.Gui.SimulationEffect;
-using Cyrotor.Unity.Framework.Context;
 using Cyrotor.Serialization;
 using UnityEngine;
 

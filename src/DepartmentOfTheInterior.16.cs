@@ -6,7 +6,6 @@ using Cyrotor.Collections;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 

@@ -10,8 +10,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 using UnityEngine;
 
 public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, IGameStateUpdatable<GameServerState_Turn_Finished>, IGameStateUpdatable<GameServerState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Finished>, IEnumerable, IPopulationOwner<Population>, IRebellionProvider, IRepositoryService<SpaceRoots>

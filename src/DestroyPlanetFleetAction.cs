@@ -7,6 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Cyrotor.Unity.Simulation.Advanced;
 
 public class DestroyPlanetFleetAction : FleetAction
 {

@@ -9,7 +9,6 @@ using Cyrotor.Interop;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// Definition for a fleet destroying a planet at once; the planet is the context and DescriptorSets

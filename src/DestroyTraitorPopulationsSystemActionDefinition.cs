@@ -5,7 +5,6 @@ using Cyrotor.Interop;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Serialization;
 
 /// <summary>
 /// Definition for killing traitor populations in a system at once; it has no context.

@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using Vector3 = UnityEngine.Vector3;
+using Cyrotor.Unity.View;
 
 public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, IComparable<DockingSlotCursorTarget>, IComparable, IEmpireProvider
 {

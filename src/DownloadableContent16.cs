@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 using Attribute = Cyrotor.Xml.Serialization.AttributeAttribute;
 
 /// <summary>

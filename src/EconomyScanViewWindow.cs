@@ -4,12 +4,10 @@ using UnityEngine;
 
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using Object = UnityEngine.Object;
-using Cyrotor.Xml;
 using Cyrotor.Unity.Graphics;
 
 /// <summary>

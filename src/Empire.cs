@@ -256,6 +256,17 @@ public class Empire : Cyrotor.Unity.Game.Empire, IEntityActionInitiator, ICostRe
 		}
 	}
 
+	/// <summary>
+	/// True when the empire's ships keep their enemies from retreating from a battle.
+	/// </summary>
+	public bool PreventsEnemyRetreat
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Empire.PreventsEnemyRetreat) >= 1f;
+		}
+	}
+
 	public bool HasGhostSystems
 	{
 		get

@@ -1,6 +1,5 @@
 #region Usings
 using System.Xml.Serialization;
-using Cyrotor.Xml;
 using Cyrotor.Unity.Framework;
 #endregion
 

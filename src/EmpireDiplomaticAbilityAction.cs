@@ -142,7 +142,7 @@ public class EmpireDiplomaticAbilityAction : EmpireDiplomaticAction
         for (int i = 0; i < state.DiplomaticAbilityChanges.Length; i++)
         {
             DiplomaticAbilityChange diplomaticAbilityChange = state.DiplomaticAbilityChanges[i];
-            if (diplomaticAbilityChange.Operation == DiplomaticAbilityChangeOperation.Add)
+            if (diplomaticAbilityChange.Operation == DiplomaticAbilityChange.AbilityOperation.Add)
             {
                 if (diplomaticAbilityChange.DiplomaticAbilityReference == abilityDefinition.DiplomaticAbilityReference)
                 {

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Xml;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 #endregion
 

@@ -8,8 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
+using System.Xml.Serialization;
 
 /// <summary>
 /// Child class EmpireDiplomaticActionDynamicCostDefinition of EmpireDiplomaticActionDefinition in which we overwrite the CostInterpreter method

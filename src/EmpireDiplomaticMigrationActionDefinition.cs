@@ -5,8 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
+using System.Xml.Serialization;
 
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Simulation;

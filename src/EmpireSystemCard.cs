@@ -7,7 +7,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Signal;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 

@@ -332,7 +332,7 @@ public class EncounterEntity : SimulationObjectWrapper, IEncounterEntity, IEncou
 			if (this.Parent != null)
 			{
 				// Checks if the entity is valid
-				EncounterEntityTags entityTags = this.GetEntityTags(this.Parent, referenceEntity);
+				EncounterEntityTags entityTags = EncounterEntity.GetEntityTags(this.Parent, referenceEntity);
 
 				// filterDefinition is dereferenced here, so unlike the sub-entity searches this
 				// one needs a non-null filter.
@@ -518,7 +518,7 @@ public class EncounterEntity : SimulationObjectWrapper, IEncounterEntity, IEncou
 				for (int i = 0; i < subEntities.Count; i++)
 				{
 					IEncounterEntity encounterEntity = subEntities[i];
-					EncounterEntityTags subEntityTags = this.GetEntityTags(encounterEntity, referenceEntity);
+					EncounterEntityTags subEntityTags = EncounterEntity.GetEntityTags(encounterEntity, referenceEntity);
 					if (filterDefinition.IsEntityValid(encounterEntity.Type, subEntityTags, encounterEntity.PrerequisiteContext))
 					{
 						result.Add(encounterEntity);

@@ -6,6 +6,8 @@ public enum EncounterEntityType
 	Undefined,
 	Group,
 	Flotilla,
+	Ship,
+	Module,
 	Salvo,
 	EffectArea,
 	Citadel,

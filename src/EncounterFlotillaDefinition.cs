@@ -214,7 +214,7 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 		if (this.FormationReference != null)
 		{
 			EncounterFormationDefinition formationDefinition = null;
-			if (XmlNamedReference.GetInstanceFromXmlReference<EncounterFormationDefinition>(this.FormationReference, out formationDefinition))
+			if (XmlNamedReference.GetInstanceFromXmlReference<EncounterFormationDefinition>(this.FormationReference, ref formationDefinition) != null)
 			{
 				return formationDefinition;
 			}

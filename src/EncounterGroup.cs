@@ -1332,7 +1332,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 					for (int l = 0; l < encounterShipSection.Modules.Length; l++)
 					{
 						EncounterModule encounterModule = encounterShipSection.Modules[l];
-						if (encounterModule.ModuleDefinition.Category == ModuleCategory.Defense)
+						if (encounterModule.ModuleDefinition.ModuleCategory == ModuleCategory.Defense)
 						{
 							if (!dictionary.ContainsKey(encounterModule.ModuleDefinition))
 							{

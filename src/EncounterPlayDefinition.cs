@@ -7,11 +7,16 @@ using Cyrotor.Unity.Simulation;
 /// A battle play (a card): its family, its costs, how it sets up each flotilla, the plays it
 /// counters and the modifiers it gives against them.
 /// </summary>
-public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProvider
+public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProvider, ICostProvider
 {
 	public EncounterPlayDefinition()
 	{
-		this.Flotillas = new EncounterPlayDefinition.FlotillaDefinition[0];
+		this.BuyoutCostModifier = 1f;
+		this.CostReductions = new CostReduction[0];
+		this.CurrentStocks = new IStock[0];
+		this.Flotillas = new EncounterFlotillaDefinition[0];
+		this.ReinforcementFlotillas = new EncounterFlotillaDefinition[0];
+		this.ReinforcementSpawnParameters = new EncounterFlotillaSpawnParametersDefinition[0];
 		this.CounteredFamilies = new string[0];
 		this.ModifiersAgainstEnemyPlay = new SimulationDescriptor[0];
 		this.StatusModifiers = new EncounterPlayStatusModifierDefinition[0];
@@ -20,9 +25,22 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 
 	public string FamilyName { get; set; }
 
+	public float BuyoutCostModifier { get; set; }
+
+	public CostReduction[] CostReductions { get; set; }
+
 	public ICost[] Costs { get; set; }
 
-	public EncounterPlayDefinition.FlotillaDefinition[] Flotillas { get; set; }
+	public IStock[] CurrentStocks { get; set; }
+
+	public EncounterFlotillaDefinition[] Flotillas { get; set; }
+
+	public EncounterFlotillaDefinition[] ReinforcementFlotillas { get; set; }
+
+	/// <summary>
+	/// Where and when reinforcements arrive; the group's setup picks one of them by index.
+	/// </summary>
+	public EncounterFlotillaSpawnParametersDefinition[] ReinforcementSpawnParameters { get; set; }
 
 	/// <summary>
 	/// The families of the plays this one counters.
@@ -34,6 +52,16 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 	public Prerequisite[] Prerequisites { get; set; }
 
 	public EncounterPlayStatusModifierDefinition[] StatusModifiers { get; set; }
+
+	public EncounterFlotillaSpawnParametersDefinition GetReinforcementSpawnParameters(int index)
+	{
+		if (this.ReinforcementSpawnParameters == null || index < 0 || index >= this.ReinforcementSpawnParameters.Length)
+		{
+			return null;
+		}
+
+		return this.ReinforcementSpawnParameters[index];
+	}
 
 	public IEnumerable<EncounterPlayStatusModifierDefinition> GetModifiersByStatus(EncounterPlayStatusTags status)
 	{
@@ -74,14 +102,6 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 				yield return this.ModifiersAgainstEnemyPlay[index];
 			}
 		}
-	}
-
-	/// <summary>
-	/// How the play sets up one flotilla (the range it fights best at).
-	/// </summary>
-	public class FlotillaDefinition
-	{
-		public string OptimalRangeName { get; set; }
 	}
 
 	public static class Tags

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 
 #region EncounterRemainsDroplists
 

@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Message;
 using System;
 using System.Collections;
 using System.Collections.Generic;

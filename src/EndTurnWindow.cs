@@ -20,7 +20,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Scheduler;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
 #endregion Using clauses.

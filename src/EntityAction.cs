@@ -103,11 +103,11 @@ public abstract class EntityAction
 	}
 
 	/// <summary>
-	/// Cancels the action from inside (its conditions no longer hold).
+	/// Cancels the action from inside (its conditions no longer hold); nothing is refunded.
 	/// </summary>
-	public void CancelAction(bool refund = false)
+	public void CancelAction(bool notifyGUI = false)
 	{
-		this.DoCancelAction(refund);
+		this.DoCancelAction(false);
 	}
 
 	public void DoTerminateAction()

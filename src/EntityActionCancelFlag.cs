@@ -9,6 +9,8 @@ using Cyrotor;
 /// </summary>
 public class EntityActionCancelFlag
 {
+	private static readonly char[] FlagSeparators = new char[] { ' ', ',', ';', '\t', '\r', '\n' };
+
 	[XmlAttribute("SameContext")]
 	public bool SameContext { get; private set; }
 
@@ -49,7 +51,7 @@ public class EntityActionCancelFlag
 				// A separator is placed between names but not after the last one. For example, A
 				// and B give "A" + separator + "B".
 				if (i < this.Flags.Count - 1)
-					stringBuilder.Append(String.Separators[0]);
+					stringBuilder.Append(EntityActionCancelFlag.FlagSeparators[0]);
 			}
 
 			return stringBuilder.ToString();
@@ -57,7 +59,7 @@ public class EntityActionCancelFlag
 		set
 		{
 			// An empty or missing attribute gives an empty list instead of one empty flag.
-			string[] values = string.IsNullOrEmpty(value) ? new string[0] : value.Split(String.Separators);
+			string[] values = string.IsNullOrEmpty(value) ? new string[0] : value.Split(EntityActionCancelFlag.FlagSeparators);
 			Flags = new List<StaticString>();
 			for (int i = 0; i < values.Length; i++)
 			{

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 
 using UnityEngine;

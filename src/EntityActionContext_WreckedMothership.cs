@@ -3,7 +3,6 @@
 using System.IO;
 using System.Xml.Serialization;
 
-using Cyrotor.Diagnostics;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 

@@ -18,6 +18,8 @@ using Cyrotor.Unity.Simulation;
         /// </summary>
         protected static PrerequisiteContext PrerequisiteContext = null;
 
+        private static readonly char[] FlagSeparators = new char[] { ' ', ',', ';', '\t', '\r', '\n' };
+
         //
         // Summary:
         //     The EntityActionDefinition class provides information about an action
@@ -196,14 +198,14 @@ using Cyrotor.Unity.Simulation;
                     stringBuilder.Append(Flags[i]);
 
                     if (i < Flags.Length - 1)
-                        stringBuilder.Append(Cyrotor.String.Separators[0]);
+                        stringBuilder.Append(EntityActionDefinition.FlagSeparators[0]);
                 }
                 return stringBuilder.ToString();
             }
             set
             {
                 // A null or empty attribute gives an empty flag array rather than null.
-                string[] array = (string.IsNullOrEmpty(value) ? new string[0] : value.Split(Cyrotor.String.Separators));
+                string[] array = (string.IsNullOrEmpty(value) ? new string[0] : value.Split(EntityActionDefinition.FlagSeparators));
                 Flags = new StaticString[array.Length];
                 for (int i = 0; i < array.Length; i++)
                 {

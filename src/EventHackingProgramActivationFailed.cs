@@ -5,7 +5,7 @@ public class EventHackingProgramActivationFailed : EventHackingStatusChanged
 	/// <summary>
 	/// Start, target and GUID are left default; only the target node is set.
 	/// </summary>
-	public EventHackingProgramActivationFailed(Cyrotor.Unity.Game.Empire empire, HackingProgramDefinition definition, Cyrotor.Unity.Game.GameNode targetNode)
+	public EventHackingProgramActivationFailed(Cyrotor.Unity.Game.Empire empire, HackingProgramDefinition definition, GameNode targetNode)
 		: base(empire, targetNode)
 	{
 		this.ProgramDefinition = definition;

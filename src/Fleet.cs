@@ -434,14 +434,7 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 		}
 	}
 
-	public float SpeedMultiplier
-	{
-		get
-		{
-			float multiplier = this.GetPropertyValue(SimulationProperties.Fleet.ScaleMultiplier);
-			return (multiplier > 0f) ? multiplier : 1f;
-		}
-	}
+	public static float SpeedMultiplier = 1f;
 
 	public bool TryResolve(out string mappingName)
 	{

@@ -107,7 +107,7 @@ public abstract class FleetAction : EntityAction
 			for (int i = 0; i < extraCosts.Length; i++)
 			{
 				FleetActionExtraCost cost = extraCosts[i];
-				float num = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Definition, cost, null);
+				float num = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Definition, cost);
 				this.computedExtraCosts[i] = new FleetAction.ComputedExtraCost(cost.ResourceName, num, cost.Location);
 			}
 		}

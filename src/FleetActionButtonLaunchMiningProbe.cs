@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Unity.AutoResolver;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game;

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// Toggle for the attach/detach mothership fleet action; starting attaches at the fleet's current

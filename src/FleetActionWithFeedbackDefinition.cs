@@ -32,12 +32,12 @@ public abstract class FleetActionWithFeedbackDefinition : FleetActionDefinition
     {
         get
         {
-            float fleetSpeedMultiplier = this.FleetAction.FleetSpeedMultiplier;
+            float fleetSpeedMultiplier = FleetAction.FleetSpeedMultiplier;
             // A multiplier of zero or less keeps the raw value and avoids division by zero. With a
             // duration of 2 and a multiplier of 4, the result is 0.5.
             if (fleetSpeedMultiplier > 0f)
             {
-                return this.FeedbackDuration / this.FleetAction.FleetSpeedMultiplier;
+                return this.FeedbackDuration / FleetAction.FleetSpeedMultiplier;
             }
             return this.FeedbackDuration;
         }
@@ -55,10 +55,10 @@ public abstract class FleetActionWithFeedbackDefinition : FleetActionDefinition
     {
         get
         {
-            float fleetSpeedMultiplier = this.FleetAction.FleetSpeedMultiplier;
+            float fleetSpeedMultiplier = FleetAction.FleetSpeedMultiplier;
             if (fleetSpeedMultiplier > 0f)
             {
-                return this.FeedbackDelay / this.FleetAction.FleetSpeedMultiplier;
+                return this.FeedbackDelay / FleetAction.FleetSpeedMultiplier;
             }
             return this.FeedbackDelay;
         }
@@ -76,10 +76,10 @@ public abstract class FleetActionWithFeedbackDefinition : FleetActionDefinition
     {
         get
         {
-            float fleetSpeedMultiplier = this.FleetAction.FleetSpeedMultiplier;
+            float fleetSpeedMultiplier = FleetAction.FleetSpeedMultiplier;
             if (fleetSpeedMultiplier > 0f)
             {
-                return this.DelayAfterFeedback / this.FleetAction.FleetSpeedMultiplier;
+                return this.DelayAfterFeedback / FleetAction.FleetSpeedMultiplier;
             }
             return this.DelayAfterFeedback;
         }

@@ -11,9 +11,10 @@ public class FleetPosition
 	{
 		this.NodePosition = NodePosition.Invalid;
 		this.NextValidNodePosition = NodePosition.Invalid;
+		this.Movement = Movement.None;
 	}
 
-	public NodePosition NodePosition { get; private set; }
+	public NodePosition NodePosition { get; set; }
 
 	/// <summary>
 	/// The node the fleet will be on when it stops: the movement's goal while moving.
@@ -28,7 +29,7 @@ public class FleetPosition
 	{
 		get
 		{
-			return this.Movement != null;
+			return this.Movement.IsValid;
 		}
 	}
 
@@ -36,7 +37,7 @@ public class FleetPosition
 	{
 		get
 		{
-			return this.Movement == null && this.NodePosition.IsValid;
+			return !this.Movement.IsValid && this.NodePosition.IsValid;
 		}
 	}
 
@@ -59,18 +60,18 @@ public class FleetPosition
 	{
 		this.NodePosition = nodePosition;
 		this.NextValidNodePosition = nodePosition;
-		this.Movement = null;
+		this.Movement = Movement.None;
 	}
 
 	public void SetMovement(Movement movement, NodePosition goal)
 	{
-		this.Movement = movement;
+		this.Movement = movement ?? Movement.None;
 		this.NextValidNodePosition = goal;
 	}
 
 	public void UnsetMovement()
 	{
-		this.Movement = null;
+		this.Movement = Movement.None;
 		this.NodePosition = this.NextValidNodePosition;
 	}
 }

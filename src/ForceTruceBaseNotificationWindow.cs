@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Image = UnityEngine.UI.Image;
 
 /// <summary>
 /// Shared layout for forced truce windows, with winner and loser panels, a war score gauge and a

@@ -87,7 +87,7 @@ public class ForceTruceProposedNotificationWindow : ForceTruceBaseNotificationWi
         }
 
         // always manually add war exhaust to the looser, because we don't get the planets given or taken back which are normally in the list
-        looserBreakdownList.Add(new NotificationForceTruceBreakdownData(this.Gui.Localize("%NotificationForceTruceBreakdownWarLostTitle"), this.NotificationForceTruceProposed.WarExhaust));
+        looserBreakdownList.Add(new NotificationForceTruceBreakdownData(Gui.Localize("%NotificationForceTruceBreakdownWarLostTitle"), this.NotificationForceTruceProposed.WarExhaust));
 
         // first winner
         this.WinnerBreakdownTable.ReserveChildren(winnerBreakdownList.Count, this.BreakdownLinePrefab, "WinnerBreakdownLine");
@@ -102,19 +102,19 @@ public class ForceTruceProposedNotificationWindow : ForceTruceBaseNotificationWi
         // The same cost string is used in the button label and, with the prestige tag, in the
         // failure tooltip.
         string costString = DepartmentOfTheTreasury.GetForceTruceRefusalCost(Gui.PlayerEmpire).ToString();
-        this.RefuseButtonCostLabel.Text = this.Gui.Localize("%NotificationForceTruceRefuseCostTitle", costString);
+        this.RefuseButtonCostLabel.Text = Gui.Localize("%NotificationForceTruceRefuseCostTitle", costString);
 
         // Refusing is disabled rather than hidden when the player cannot afford it, and the
         // tooltip names the cost as the reason.
         if (DepartmentOfTheTreasury.CanAffordForceTruceRefusalCost(Gui.PlayerEmpire))
         {
             this.RefuseButton.Enable = true;
-            this.RefuseButton.AgeTooltip.Content = this.Gui.Localize("%NotificationForceTruceRefuseDescription");
+            this.RefuseButton.AgeTooltip.Content = Gui.Localize("%NotificationForceTruceRefuseDescription");
         }
         else
         {
             this.RefuseButton.Enable = false;
-            this.RefuseButton.AgeTooltip.Content = this.Gui.FormatFailure("%NotificationForceTruceRefuseDescription", FailureFlags.CannotAfford, costString + "[prestigeColored]", null, null);
+            this.RefuseButton.AgeTooltip.Content = Gui.FormatFailure("%NotificationForceTruceRefuseDescription", FailureFlags.CannotAfford, costString + "[prestigeColored]", null, null);
         }
 
         base.Refresh();
@@ -150,7 +150,7 @@ public class ForceTruceProposedNotificationWindow : ForceTruceBaseNotificationWi
         }
 
         this.NotificationForceTruceProposed.IsAnswered = true;
-        this.Gui.GuiNotificationService.DismissGuiNotification(this.GuiNotification, false);
+        Gui.GuiNotificationService.DismissGuiNotification(this.GuiNotification, false);
     }
 
     #region UI Callbacks

@@ -11,12 +11,12 @@ public class Galaxy
 {
 	private readonly HashSet<StaticString> existingLuxuries = new HashSet<StaticString>();
 
-	public Galaxy(int seed, int empireCount, GameNode[] gameNodes, List<GalaxyLink> links, NodePosition[] startingPositions)
+	public Galaxy(int seed, int empireCount, GameNode[] gameNodes, List<Link> links, NodePosition[] startingPositions)
 	{
 		this.Seed = seed;
 		this.EmpireCount = empireCount;
 		this.GameNodes = gameNodes ?? new GameNode[0];
-		this.Links = links ?? new List<GalaxyLink>();
+		this.Links = links ?? new List<Link>();
 		this.StartingPositions = startingPositions ?? new NodePosition[0];
 		this.Scale = Vector3.one;
 		List<StarSystemNode> starSystemNodes = new List<StarSystemNode>();
@@ -48,7 +48,7 @@ public class Galaxy
 
 	public SpecialNode[] SpecialNodes { get; private set; }
 
-	public List<GalaxyLink> Links { get; private set; }
+	public List<Link> Links { get; private set; }
 
 	public NodePosition[] StartingPositions { get; private set; }
 
@@ -60,6 +60,11 @@ public class Galaxy
 	// Every node is loaded once the whole map is known, so nodes can reach their neighbours.
 	public void Load()
 	{
+		for (int index = 0; index < this.Links.Count; index++)
+		{
+			this.Links[index].Load(this);
+		}
+
 		for (int index = 0; index < this.GameNodes.Length; index++)
 		{
 			this.GameNodes[index].Load(this);
@@ -73,6 +78,19 @@ public class Galaxy
 			return null;
 		}
 		return this.GameNodes[nodePosition.NodeIndex];
+	}
+
+	public Link GetLink(NodePosition position1, NodePosition position2)
+	{
+		for (int index = 0; index < this.Links.Count; index++)
+		{
+			if (this.Links[index].Connects(position1, position2))
+			{
+				return this.Links[index];
+			}
+		}
+
+		return null;
 	}
 
 	public bool IsPositionValid(NodePosition nodePosition)

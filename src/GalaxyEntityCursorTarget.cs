@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Unity.View;
 
 public class GalaxyEntityCursorTarget<T> : CursorTarget where T : GalaxyEntity
 {

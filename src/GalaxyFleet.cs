@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Math;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;

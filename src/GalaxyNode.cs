@@ -8,6 +8,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Services = Cyrotor.Unity.Framework.Services;
+using Cyrotor.Unity.View;
 
 /// <summary>
 /// Game component class that displays a <see cref="GameNode"/> model object in the 3D world of the game.

@@ -5,7 +5,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Graphics;
 
 public class GalaxySpaceShipTester : HxFxBehaviour

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using UnityEngine;
+using Cyrotor.Unity.View;
 
 public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarSystem>
 {

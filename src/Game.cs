@@ -16,6 +16,8 @@ public class Game : Cyrotor.Unity.Game.Game
 		this.GameSpeed = StaticString.Empty;
 	}
 
+	public event EventHandler<Cyrotor.Unity.Session.LobbyDataChangeEventArgs> LobbyDataChange;
+
 	public Galaxy Galaxy { get; set; }
 
 	public Academy Academy { get; set; }
@@ -114,6 +116,15 @@ public class Game : Cyrotor.Unity.Game.Game
 		get
 		{
 			return this.EnumerateEmpires<LesserEmpire>();
+		}
+	}
+
+	// The client hands every change of the session's lobby data to the game, which passes it on.
+	public void SessionLobbyDataChanged(Cyrotor.Unity.Session.LobbyDataChangeEventArgs e)
+	{
+		if (this.LobbyDataChange != null)
+		{
+			this.LobbyDataChange(this, e);
 		}
 	}
 

@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using UnityEngine.Assertions;
 
 public partial class GameClient : GameInterface, IGameClient
 {

@@ -21,7 +21,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// from the order would otherwise throw inside the coroutine instead of logging.
 		if (order.FirstEmpireIndex < 0 || order.FirstEmpireIndex >= base.Game.Empires.Length)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Invalid FirstEmpireIndex {2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Invalid FirstEmpireIndex {2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -32,7 +32,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Empire firstEmpire = base.Game.Empires[order.FirstEmpireIndex];
 		if (order.SecondEmpireIndex < 0 || order.SecondEmpireIndex >= base.Game.Empires.Length)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Invalid SecondEmpireIndex {2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Invalid SecondEmpireIndex {2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -45,7 +45,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(database);
 		if (!database.TryGetValue(order.DefinitionName, out var termDefinition))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve ContextualDiplomaticTermDefinition {2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve ContextualDiplomaticTermDefinition {2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -58,7 +58,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		IGameEntity contextEntity = null;
 		if (order.ContextGUID.IsValid && !gameEntityRepositoryService.TryGetValue(order.ContextGUID, out contextEntity))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity {2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity {2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -81,7 +81,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// resolved at all.
 		if (!hackingService.IsHackingAvailable)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Hacking is not available in this game", new object[2]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Hacking is not available in this game", new object[2]
 			{
 				base.GetType(),
 				order.GetType()
@@ -92,7 +92,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(gameEntityRepositoryService);
 		if (!gameEntityRepositoryService.TryGetValue<IHackingOperationStart>(order.StartGUID, out var operationStart))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (IHackingOperationStart) #{2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (IHackingOperationStart) #{2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -102,7 +102,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		if (!gameEntityRepositoryService.TryGetValue<IHackingOperationTarget>(order.TargetGUID, out var operationTarget))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (IHackingOperationTarget) #{2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (IHackingOperationTarget) #{2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -123,7 +123,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(hackingService);
 		if (!hackingService.IsHackingAvailable)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Hacking is not available in this game", new object[2]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Hacking is not available in this game", new object[2]
 			{
 				base.GetType(),
 				order.GetType()
@@ -134,7 +134,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(gameEntityRepositoryService);
 		if (!gameEntityRepositoryService.TryGetValue<Empire>(order.InitiatorGUID, out var initiator))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (Empire) #{2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (Empire) #{2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -146,7 +146,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(database);
 		if (!database.TryGetValue(order.DefinitionName, out var programDefinition))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve Definition #{2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve Definition #{2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -159,7 +159,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// TargetGUID is not looked up.
 		if (programDefinition.TargetType != 0 && !gameEntityRepositoryService.TryGetValue<IHackingProgramTarget>(order.TargetGUID, out programTarget))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (IHackingProgramTarget) #{2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity (IHackingProgramTarget) #{2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -172,7 +172,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		List<FailureInfo> list = new List<FailureInfo>();
 		// launch: true is passed because this check runs at the moment of launch, not for
 		// previewing availability.
-		if (!programDefinition.CanBeLaunched(initiator, programTarget, order.Context, launch: true, list))
+		if (!programDefinition.CanBeLaunched(initiator, programTarget, order.Context, checkContext: true, list))
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			// Joins the failure entries with ", " and no trailing separator. For example, two
@@ -185,7 +185,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					stringBuilder.Append(", ");
 				}
 			}
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Cannot launch the program (failure flags: {2})", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Cannot launch the program (failure flags: {2})", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -197,7 +197,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// and the program is not started, even though every launch condition passed.
 		if (!order.HackingProgramGUID.IsValid)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Failed to generate GUID", new object[2]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Failed to generate GUID", new object[2]
 			{
 				base.GetType(),
 				order.GetType()
@@ -216,7 +216,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(database);
 		if (!database.TryGetValue(order.EventName, out var eventDefinition))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve MarketplaceEventDefinition {2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve MarketplaceEventDefinition {2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -235,7 +235,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// without touching the definition database.
 		if (!order.MinigameGUID.IsValid)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Invalid MinigameGUID", new object[2]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Invalid MinigameGUID", new object[2]
 			{
 				base.GetType(),
 				order.GetType()
@@ -244,7 +244,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		if (StaticString.IsNullOrEmpty(order.DefinitionName))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Invalid DefinitionName", new object[2]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Invalid DefinitionName", new object[2]
 			{
 				base.GetType(),
 				order.GetType()
@@ -254,7 +254,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// Only null is rejected. An empty NodePositions array passes through to StartMinigame.
 		if (order.NodePositions == null)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Invalid NodePositions", new object[2]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Invalid NodePositions", new object[2]
 			{
 				base.GetType(),
 				order.GetType()
@@ -265,7 +265,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Game.AssertNotNull(database);
 		if (!database.TryGetValue(order.DefinitionName, out var minigameDefinition))
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve MinigameDefinition {2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve MinigameDefinition {2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),
@@ -357,7 +357,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		HackingOperation hackingOperationByGUID = hackingService.GetHackingOperationByGUID(order.OperationGUID);
 		if (hackingOperationByGUID == null)
 		{
-			Diagnostics.LogError(Cyrotor.Unity.Game.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve HackingOperation#{2}", new object[3]
+			Diagnostics.LogError(Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve HackingOperation#{2}", new object[3]
 			{
 				base.GetType(),
 				order.GetType(),

@@ -5,19 +5,14 @@ using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Networking;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
 
 using UnityEngine;
 

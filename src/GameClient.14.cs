@@ -10,9 +10,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using UnityEngine;
 
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable

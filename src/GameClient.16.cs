@@ -205,7 +205,7 @@ public partial class GameClient : GameInterface, IGameClient
 			if (flag2)
 			{
 				// Disconnect comes first, while services and events are still attached.
-				base.Disconnect(GameDisconnectionReason.ClientLeft, 0, null, null);
+				this.Disconnect(GameDisconnectionReason.ClientLeft, 0, null, null);
 				bool flag3 = this.clientService != null && this.clientService.IsAlive;
 				if (flag3)
 				{

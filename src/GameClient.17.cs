@@ -11,7 +11,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Network;
 
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
@@ -39,7 +38,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			case (int)GameMessageType.GameServerAuthTicketResponse:
 			{
 				GameServerAuthTicketResponseMessage gameServerAuthTicketResponseMessage = message as GameServerAuthTicketResponseMessage;
-				this.Assert(gameServerAuthTicketResponseMessage != null, "[Auth] Invalid message type. Expected GameServerAuthTicketResponseMessage.");
+				GameClient.Assert(gameServerAuthTicketResponseMessage != null, "[Auth] Invalid message type. Expected GameServerAuthTicketResponseMessage.");
 				// A response carrying another server's ID is ignored and leaves the connection
 				// state unchanged.
 				if (gameServerAuthTicketResponseMessage.SteamIDServer != this.Session.SteamIDServer)
@@ -263,7 +262,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			case (int)GameMessageType.GameServerAIExecutionModeMessage:
 			{
 				GameServerAIExecutionModeMessage gameServerAIExecutionModeMessage = message as GameServerAIExecutionModeMessage;
-				this.AssertNotNull(gameServerAIExecutionModeMessage);
+				GameClient.AssertNotNull(gameServerAIExecutionModeMessage);
 				IPlayerRepositoryService service3 = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>();
 				if (service3 == null)
 				{
@@ -301,14 +300,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			case (int)GameMessageType.GameServerUpdateGlobalTimer:
 			{
 				GameServerUpdateGlobalTimerMessage gameServerUpdateGlobalTimerMessage = message as GameServerUpdateGlobalTimerMessage;
-				this.AssertNotNull(gameServerUpdateGlobalTimerMessage);
+				GameClient.AssertNotNull(gameServerUpdateGlobalTimerMessage);
 				GlobalGameTimer.ProcessUpdateMessage(gameServerUpdateGlobalTimerMessage);
 				break;
 			}
 			case (int)GameMessageType.GameServerUpdateEndTurnTimer:
 			{
 				GameServerUpdateEndTurnTimerMessage gameServerUpdateEndTurnTimerMessage = message as GameServerUpdateEndTurnTimerMessage;
-				this.AssertNotNull(gameServerUpdateEndTurnTimerMessage);
+				GameClient.AssertNotNull(gameServerUpdateEndTurnTimerMessage);
 				this.EndTurnTimer.ProcessUpdateMessage(gameServerUpdateEndTurnTimerMessage);
 				// The timer is updated even without an end-turn service. The service is told only
 				// when its target is still alive.

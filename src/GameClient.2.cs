@@ -5,27 +5,18 @@ using Cyrotor;
 using Cyrotor.Interop;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Mod;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Encounter;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.View;
-using Cyrotor.UnityEngine;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.UI;
-using ILogger = Cyrotor.Diagnostics.ILogger;
 
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {

@@ -2,7 +2,6 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
-using UnityEngine.Assertions;
 
 public partial class GameClient : GameInterface, IGameClient
 {

@@ -7,20 +7,14 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Networking;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Xml;
 using Newtonsoft.Json;
 using UnityEngine;
 using Session = Cyrotor.Unity.Session.Session;
-using Cyrotor.Unity.UI;
-using Cyrotor.Unity.Utilities;
 using System.Net.Mime;
 using System.Xml.Serialization;
-using Cyrotor.Xml.Serialization;
 public partial class GameClient : GameInterface, IGameClient
 {
 	private IEnumerator ApplySimplifiedEncounterProcessor(OrderApplySimplifiedEncounter order)

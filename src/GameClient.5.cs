@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Cyrotor;
 using Cyrotor.Collections;
-using Cyrotor.Runtime;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

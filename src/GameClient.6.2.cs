@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
-using UnityEngine.Assertions;
 
 public partial class GameClient : GameInterface, IGameClient
 {

@@ -5,14 +5,11 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.AI;
-using Cyrotor.Unity.AI.Diplomacy;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Math;
-using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.AI;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;

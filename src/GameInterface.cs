@@ -22,6 +22,8 @@ public abstract class GameInterface : IGameInterface
 
 	private ISessionService sessionService;
 
+	private IGameService gameService;
+
 	private bool disposed;
 
 	protected GameInterface(Cyrotor.Unity.Session.Session session)
@@ -37,6 +39,11 @@ public abstract class GameInterface : IGameInterface
 		if (this.sessionService != null)
 		{
 			this.sessionService.SessionChange += this.Session_SessionChange;
+		}
+		this.gameService = Services.GetService<IGameService>();
+		if (this.gameService != null)
+		{
+			this.gameService.GameChange += this.GameService_GameChange;
 		}
 	}
 
@@ -118,6 +125,11 @@ public abstract class GameInterface : IGameInterface
 		Cyrotor.Unity.Game.Game.AssertNotNull(value);
 	}
 
+	protected void AssertNotNull<T>(T value) where T : class
+	{
+		Cyrotor.Unity.Game.Game.AssertNotNull(value);
+	}
+
 	protected void LogWarning(string format, params object[] args)
 	{
 		Cyrotor.Unity.Game.Game.LogWarning(format, args);
@@ -150,6 +162,10 @@ public abstract class GameInterface : IGameInterface
 	{
 	}
 
+	protected virtual void GameService_GameChange(object sender, GameChangeEventArgs e)
+	{
+	}
+
 	protected virtual void FiniteStateMachine_StateChange(object sender, FiniteStateChangeEventArgs eventArgs)
 	{
 		if (this.StateChange != null)
@@ -172,6 +188,11 @@ public abstract class GameInterface : IGameInterface
 			{
 				this.sessionService.SessionChange -= this.Session_SessionChange;
 				this.sessionService = null;
+			}
+			if (this.gameService != null)
+			{
+				this.gameService.GameChange -= this.GameService_GameChange;
+				this.gameService = null;
 			}
 			this.pendingTickets.Clear();
 		}

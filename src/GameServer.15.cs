@@ -3,23 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity;
-using Cyrotor.Unity.Assets;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.AI;
-using Cyrotor.Unity.Game.Empire;
-using Cyrotor.Unity.Game.Interfaces;
-using Cyrotor.Unity.Game.Lobby;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Networking;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Xml.Serialization;
 using UnityEngine;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, IEnumerable, IGameInterface, IDisposable

@@ -1,23 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.IO;
-using Cyrotor.Network;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Network;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Utilities;
-using Cyrotor.Utilities.Maps;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 using UnityEngine;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, System.Collections.IEnumerable, IGameInterface, IDisposable

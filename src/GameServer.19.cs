@@ -1,3 +1,4 @@
+using Cyrotor.Unity.AI;
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
@@ -133,7 +134,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 // The policy is looked up by the full type name of the current server state for
                 // the Send chain. If the policy service is gone or no policy resolves, the message
                 // is sent as if accepted.
-                if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(gameServerPostOrderMessage.Order, (StaticString)gameServerState.GetType().ToString(), OrderPolicyChainType.Send, ref orderPolicy))
+                if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(gameServerPostOrderMessage.Order, (StaticString)gameServerState.GetType().ToString(), OrderPolicyChainType.Send, out orderPolicy))
                 {
                     switch (orderPolicy)
                     {

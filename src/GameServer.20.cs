@@ -260,7 +260,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				{
 					PostOrderResponse postOrderResponse = default(PostOrderResponse);
 					GameServerState gameServerState = FiniteStateMachine.CurrentState as GameServerState;
-					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, (StaticString)gameServerState.GetType().ToString(), OrderPolicyChainType.Order, ref orderPolicy))
+					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, (StaticString)gameServerState.GetType().ToString(), OrderPolicyChainType.Order, out orderPolicy))
 					{
 						OrderPolicy orderPolicy2 = orderPolicy;
 						if (orderPolicy2 != OrderPolicy.Continue)

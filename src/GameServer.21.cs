@@ -8,20 +8,16 @@ using Cyrotor.Extensions;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.AI;
-using Cyrotor.Unity.Game.Diplomacy;
-using Cyrotor.Unity.Game.GroundCombat;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.Victory;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Networking;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Steam;
+using Cyrotor.Unity.AI;
 
 using UnityEngine;
 

@@ -7,10 +7,8 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Xml.Serialization;
 using UnityEngine;
 
 [OrderProcessor(typeof(OrderSwitchFaction), "SwitchFaction")]

@@ -6,7 +6,6 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Profiling;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;

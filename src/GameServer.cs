@@ -3,18 +3,16 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Cyrotor.Unity.AI;
 using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Interop.Steamworks;
-using Cyrotor.IO.Binary;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Interfaces;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Network;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Simulation;
@@ -254,7 +252,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		service.RegisterMessageClass<GameClientDownloadDumpFailureMessage>();
 		// The connection map, order queue and coroutine queue are all created here, so every later
 		// handler can assume they are not null.
-		base.GameClientConnections = new Dictionary<ulong, GameClientConnection>();
+		this.GameClientConnections = new Dictionary<ulong, GameClientConnection>();
 		this.saveGameCoroutineQueue = new Queue<Cyrotor.Coroutine>();
 		this.PendingOrders = new Queue<GameClientPostOrderMessage>();
 		this.PendingOrder = null;

@@ -32,4 +32,8 @@ public class GameServerPlayerUpdateMessage : GameServerMessage
 	public string AssemblyQualifiedName { get; private set; }
 
 	public GameServerPlayerUpdateMessage.PlayerAction Action { get; private set; }
+
+	public string Name { get; set; }
+
+	public int EmpireIndex { get; set; }
 }

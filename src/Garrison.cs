@@ -51,6 +51,11 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 
 	public Empire Empire { get; set; }
 
+	/// <summary>
+	/// How the player last spread this garrison's ships over a battle play's flotillas.
+	/// </summary>
+	public EncounterGroupSetup.ShipsDistributionMethod PreferredEncounterShipsDistributionMethod { get; set; }
+
 	public Empire BaseEmpire
 	{
 		get

@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using System;
 using System.Collections.Generic;
 
@@ -5,8 +6,6 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Simulation;

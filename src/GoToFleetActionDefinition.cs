@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

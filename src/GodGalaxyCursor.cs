@@ -8,7 +8,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
-using Cyrotor.Unity.Game.Diplomacy;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 

@@ -5,7 +5,6 @@ using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Networking;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Data;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using System;

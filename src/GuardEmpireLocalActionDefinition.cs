@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 

@@ -16,7 +16,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
 using Cyrotor.Unity.Input;
-using Cyrotor.Graphics.Profiling;
 
 public static class Gui
 {
@@ -1554,12 +1553,12 @@ public static class Gui
 		}
 	}
 
-	public static string GetSymbolString(Cyrotor.StaticString extendedGuiElementName, bool colorized, bool returnAltTitleIfEmpty = false)
+	public static string GetSymbolString(Cyrotor.StaticString extendedGuiElementName, bool colorized = true, bool returnAltTitleIfEmpty = false)
 	{
 		return Cyrotor.Unity.Gui.Gui.GetSymbolString(extendedGuiElementName, colorized, returnAltTitleIfEmpty);
 	}
 
-	public static string GetSymbolString(ExtendedGuiElement extendedGuiElement, bool colorized)
+	public static string GetSymbolString(ExtendedGuiElement extendedGuiElement, bool colorized = true)
 	{
 		return Cyrotor.Unity.Gui.Gui.GetSymbolString(extendedGuiElement, colorized);
 	}

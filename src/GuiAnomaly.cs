@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

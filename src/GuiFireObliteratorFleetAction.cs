@@ -4,7 +4,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 /// <summary>

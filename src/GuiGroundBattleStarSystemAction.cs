@@ -1,10 +1,8 @@
 using Cyrotor;
-using Cyrotor.Graphics.Profiling;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Simulation;
 using System.Collections.Generic;
 

@@ -13,15 +13,23 @@ public abstract class GuiNotification : ISerializable
 {
 	protected ExtendedGuiElement guiElement;
 
+	private readonly System.Collections.Generic.List<NotificationComponent> components = new System.Collections.Generic.List<NotificationComponent>();
+
 	protected GuiNotification()
 	{
 		this.TurnsBeforeAutoDismiss = -1;
+		this.CanBeDelayed = true;
 	}
 
-	public enum SoundTag
+	public static class SoundTag
 	{
-		OnShow,
-		OnFirstShow
+		public static readonly StaticString OnShow = new StaticString("OnShow");
+
+		public static readonly StaticString OnFirstShow = new StaticString("OnFirstShow");
+
+		public static readonly StaticString OnHide = new StaticString("OnHide");
+
+		public static readonly StaticString OnLoadEvent = new StaticString("OnLoadEvent");
 	}
 
 	public GameEvent RaisedEvent { get; private set; }
@@ -51,13 +59,7 @@ public abstract class GuiNotification : ISerializable
 		}
 	}
 
-	public virtual bool CanBeDelayed
-	{
-		get
-		{
-			return true;
-		}
-	}
+	public virtual bool CanBeDelayed { get; protected set; }
 
 	public virtual ExtendedGuiElement GuiElement
 	{
@@ -115,23 +117,43 @@ public abstract class GuiNotification : ISerializable
 		}
 	}
 
+	// The player's auto-popup choice, kept per notification type.
 	public virtual bool AutoPopUp
 	{
 		get
 		{
-			return false;
+			return Gui.GuiNotificationSettingsService.GetAutoPopupStatus(this.GetType().ToString());
+		}
+		set
+		{
+			Gui.GuiNotificationSettingsService.SetAutoPopupStatus(this.GetType().ToString(), value);
 		}
 	}
 
 	public virtual bool Bind(GameEvent gameEvent)
 	{
 		this.RaisedEvent = gameEvent;
-		return gameEvent != null;
+		if (gameEvent == null)
+		{
+			return false;
+		}
+		for (int index = 0; index < this.components.Count; index++)
+		{
+			if (!this.components[index].Bind(gameEvent))
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	public virtual void Unbind()
 	{
 		this.RaisedEvent = null;
+		for (int index = 0; index < this.components.Count; index++)
+		{
+			this.components[index].Unbind();
+		}
 	}
 
 	public virtual bool Load()
@@ -145,6 +167,32 @@ public abstract class GuiNotification : ISerializable
 
 	public virtual void RegisterComponents()
 	{
+		this.components.Clear();
+	}
+
+	// The component is bound, unbound and saved together with this notification.
+	protected T RegisterComponent<T>() where T : NotificationComponent, new()
+	{
+		for (int index = 0; index < this.components.Count; index++)
+		{
+			if (this.components[index] is T)
+			{
+				return (T)this.components[index];
+			}
+		}
+		T component = new T();
+		this.components.Add(component);
+		return component;
+	}
+
+	public virtual StaticString GetRawTitle()
+	{
+		return (this.guiElement != null) ? this.guiElement.Title : StaticString.Empty;
+	}
+
+	public virtual StaticString GetRawDescription()
+	{
+		return (this.guiElement != null) ? this.guiElement.Description : StaticString.Empty;
 	}
 
 	public virtual string GetTitle()
@@ -171,6 +219,16 @@ public abstract class GuiNotification : ISerializable
 	{
 	}
 
+	// A notification raised once the turn is finished or locked gets one more turn of life.
+	protected void AddLifeIfTurnIsPending()
+	{
+		System.Type stateType = Gui.GuiGameWindowService.CurrentGameClientStateType;
+		if (stateType == typeof(GameClientState_Turn_Finished) || stateType == typeof(GameClientState_Turn_FinishedAndLocked))
+		{
+			this.TurnsBeforeAutoDismiss++;
+		}
+	}
+
 	public void Dismiss()
 	{
 		IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
@@ -184,9 +242,17 @@ public abstract class GuiNotification : ISerializable
 	{
 		this.AlreadyRead = serializer.SerializeAttribute<bool>("AlreadyRead", this.AlreadyRead);
 		this.TurnsBeforeAutoDismiss = serializer.SerializeAttribute<int>("TurnsBeforeAutoDismiss", this.TurnsBeforeAutoDismiss);
+		for (int index = 0; index < this.components.Count; index++)
+		{
+			this.components[index].SerializeAttributes(serializer, versionProvider);
+		}
 	}
 
 	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
+		for (int index = 0; index < this.components.Count; index++)
+		{
+			this.components[index].SerializeElements(serializer, versionProvider);
+		}
 	}
 }

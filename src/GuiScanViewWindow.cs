@@ -83,7 +83,7 @@ public abstract class GuiScanViewWindow : GuiWindow, IInputHandler
         {
             if (this.scanViewGuiElement == null)
             {
-                this.scanViewGuiElement = this.Gui.GetGuiElement(this.GetType().ToString()) as ScanViewWindowGuiElement;
+                this.scanViewGuiElement = Gui.GetGuiElement(this.GetType().ToString()) as ScanViewWindowGuiElement;
             }
 
             return this.scanViewGuiElement;
@@ -101,7 +101,7 @@ public abstract class GuiScanViewWindow : GuiWindow, IInputHandler
         {
             IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
 
-            this.Gui.AssertNotNull(viewService);
+            Gui.AssertNotNull(viewService);
 
             viewService.OnScanViewToggle();
 
@@ -221,7 +221,7 @@ public abstract class GuiScanViewWindow : GuiWindow, IInputHandler
 
         if (this.ScanViewGuiElement == null)
         {
-            this.Gui.LogWarning("Cannot find the ScanViewWindowGuiElement '{0}'", this.ScanViewGuiElement);
+            Gui.LogWarning("Cannot find the ScanViewWindowGuiElement '{0}'", this.ScanViewGuiElement);
         }
 
         if (this.Shown)
@@ -263,7 +263,7 @@ public abstract class GuiScanViewWindow : GuiWindow, IInputHandler
     private void OnCloseViewCb(GameObject obj = null)
     {
         var viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-        this.Gui.AssertNotNull(viewService);
+        Gui.AssertNotNull(viewService);
         viewService.OnScanViewToggle();
     }
 

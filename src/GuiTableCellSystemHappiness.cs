@@ -3,7 +3,6 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.Networking;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Networking;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 
 using Cyrotor;
-using Cyrotor.Unity.Communication;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;

@@ -25,7 +25,7 @@ public class GuiTooltipWindow : GuiWindow, global::Cyrotor.Unity.Gui.IGuiTooltip
 
 	private bool temporaryCompactMode;
 
-	private Coroutine defferedDetailCoroutine;
+	private UnityEngine.Coroutine defferedDetailCoroutine;
 
 	private List<GuiPanelFeature> visiblePanelFeatures = new List<GuiPanelFeature>();
 

@@ -27,11 +27,11 @@ public class GuiWindow : global::Cyrotor.Unity.Gui.GuiWindow
         }
         set
         {
-            if (this.Gui.GuiService.UseDirtyFlag)
+            if (Gui.GuiService.UseDirtyFlag)
             {
-                if (this.Gui.GuiService.DebugMode)
+                if (Gui.GuiService.DebugMode)
                 {
-                    this.Gui.LogDebug("Dirty '{0}'", new object[] { this.gameObject.GetPath(string.Empty) });
+                    Gui.LogDebug("Dirty '{0}'", new object[] { this.gameObject.GetPath(string.Empty) });
                 }
                 // A hidden window never keeps a pending refresh, even when marked dirty.
                 protectedDirty = value && this.Shown;

@@ -494,7 +494,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
         Empire empire = this.Start.Empire;
         View.AssertNotNull(empire);
-        if (this.TargetMothership.ExploitedStarSystem.Node.Visibility[empire] < StarEntityVisibilityState.Discovered)
+        if (this.TargetMothership.ExploitedStarSystem.Node.Visibility[empire] < EntityVisibility.Layer.Known)
         {
             return;
         }
@@ -682,7 +682,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         this.TargetMothership = (this.Target as Mothership);
         if (this.TargetMothership != null)
         {
-            if (this.TargetMothership.ExploitedStarSystem != null && this.TargetMothership.ExploitedStarSystem.Node.Visibility[this.Start.Empire] >= StarEntityVisibilityState.Discovered)
+            if (this.TargetMothership.ExploitedStarSystem != null && this.TargetMothership.ExploitedStarSystem.Node.Visibility[this.Start.Empire] >= EntityVisibility.Layer.Known)
             {
                 this.TargetSystem = this.TargetMothership.ExploitedStarSystem;
             }
@@ -852,7 +852,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // Ghost systems at the target that the empire cannot see are revealed and recorded.
             // HasRevealedSystem reports these, and they are saved with the operation from
             // serialization version 1.
-            if (this.Target is ColonizedStarSystem && this.TargetSystem.State == StarSystemState.Ghost && this.TargetSystem.Visibility[this.Start.Empire] < StarEntityVisibilityState.Discovered)
+            if (this.Target is ColonizedStarSystem && this.TargetSystem.State == StarSystemState.Ghost && this.TargetSystem.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
             {
                 this.TargetSystem.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
                 this.revealedSystemGUIDs.Add(this.TargetSystem.GUID);
@@ -864,7 +864,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 Game.AssertNotNull(service);
                 foreach (ColonizedStarSystem current in service.GetValues(this.TargetNode.NodePosition))
                 {
-                    if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < StarEntityVisibilityState.Discovered)
+                    if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
                     {
                         current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
                         this.revealedSystemGUIDs.Add(current.GUID);
@@ -1049,7 +1049,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     // A successful trace reveals the traced operation's start to the tracing
                     // empire if it is not yet discovered.
                     IVisibleEntity visibleEntity = this.tracedOperation.Start as IVisibleEntity;
-                    if (visibleEntity != null && visibleEntity.Visibility[empire] < StarEntityVisibilityState.Discovered)
+                    if (visibleEntity != null && visibleEntity.Visibility[empire] < EntityVisibility.Layer.Known)
                     {
                         visibleEntity.Visibility.SetLayer(empire, EntityVisibility.Layer.Known, false, false);
                     }
@@ -1443,7 +1443,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         this.TargetMothership = (this.Target as Mothership);
         if (this.TargetMothership != null)
         {
-            if (this.TargetMothership.ExploitedStarSystem != null && this.TargetMothership.ExploitedStarSystem.Node.Visibility[this.Start.Empire] >= StarEntityVisibilityState.Discovered)
+            if (this.TargetMothership.ExploitedStarSystem != null && this.TargetMothership.ExploitedStarSystem.Node.Visibility[this.Start.Empire] >= EntityVisibility.Layer.Known)
             {
                 this.TargetSystem = this.TargetMothership.ExploitedStarSystem;
             }
@@ -1692,7 +1692,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
             Game.AssertNotNull(service);
             ColonizedStarSystem result;
-            if (service.TryGetColony(this.Target.NodePosition, out result) && result.Visibility[this.Start.Empire] >= StarEntityVisibilityState.Discovered && !(result.Empire is LesserEmpire))
+            if (service.TryGetColony(this.Target.NodePosition, out result) && result.Visibility[this.Start.Empire] >= EntityVisibility.Layer.Known && !(result.Empire is LesserEmpire))
             {
                 return result;
             }
@@ -1804,7 +1804,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             Game.AssertNotNull(service);
             foreach (ColonizedStarSystem current in service.GetValues(this.TargetNode.NodePosition))
             {
-                if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < StarEntityVisibilityState.Discovered)
+                if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
                 {
                     current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
                     this.revealedSystemGUIDs.Add(current.GUID);

@@ -9,8 +9,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 
 #endregion
 

@@ -47,6 +47,11 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 
 	public int InstanceNumber { get; private set; }
 
+	/// <summary>
+	/// Battle plays the hero brings to any battle its ship fights in.
+	/// </summary>
+	public System.Collections.Generic.List<EncounterPlayDefinition> UnlockedEncounterPlayDefinitions { get; private set; } = new System.Collections.Generic.List<EncounterPlayDefinition>();
+
 	public Empire Empire { get; set; }
 
 	public HeroRole Role { get; private set; }

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.UI;
 using Cyrotor.Unity.Xml;
 using System.Collections.Generic;
 using System.Xml.Serialization;

@@ -7,4 +7,5 @@ using Cyrotor.Unity.Simulation;
 
 public interface ICameraService : IService
 {
+	UnityEngine.Camera Camera { get; }
 }

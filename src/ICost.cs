@@ -7,7 +7,7 @@ using Cyrotor.Unity.Simulation;
 
 public interface ICost
 {
-	float GetValue(InterpreterContext context);
+	float GetValue(InterpreterContext context = null);
 
 	bool Instant { get; }
 

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface ICuriosityController
+public interface ICuriosityController : IGameEntity
 {
 	Curiosity AddCuriosity(GameEntityGUID guid, CuriosityDefinition curiosityDefinition, int empireCount, CuriosityEffect effect = null);
 
@@ -18,4 +18,6 @@ public interface ICuriosityController
 	SimulationObject SimulationObject { get; }
 
 	IEnumerable<SimulationObject> GetContexts();
+
+	StarSystemNode GetNode();
 }

@@ -7,4 +7,5 @@ using Cyrotor.Unity.Simulation;
 
 public interface IEffectZoneProvider
 {
+	EffectZone EffectZone { get; }
 }

@@ -19,6 +19,8 @@ public interface IEndTurnService : IService
 
 	bool TryToEndTurn();
 
+	void ChangeEndTurnTime(EndTurnClientGameTimer endTurnTimer);
+
 	void RegisterValidator(Func<bool, bool> validator);
 
 	void UnregisterValidator(Func<bool, bool> validator);

@@ -5,11 +5,9 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IEntityActionInitiator
+public interface IEntityActionInitiator : IGameEntity
 {
 	int EmpireIndex { get; }
-
-	GameEntityGUID GUID { get; }
 
 	Empire GetEmpire();
 }

@@ -7,4 +7,5 @@ using Cyrotor.Unity.Simulation;
 
 public interface IGalaxyEntityFactoryService : IService
 {
+	bool TryGetValue(GameEntityGUID guid, out UnityEngine.GameObject gameObject);
 }

@@ -7,4 +7,11 @@ using Cyrotor.Unity.Simulation;
 
 public interface IGalaxyEntityMappingService : IService
 {
+	string LastInstanciedObjectAssetName { get; }
+
+	UnityEngine.GameObject Instantiate(string className, SimulationObject simulationObject, InterpreterContext context);
+
+	UnityEngine.GameObject GetPrefab(IGameEntity gameEntity, string className, InterpreterContext context = null);
+
+	void FillAssetPath(IGameEntity gameEntity, string className, InterpreterContext context, List<string> assetPaths);
 }

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IGameEntityWithPosition : IGameEntity
+public interface IGameEntityWithPosition : IGameEntity, INodePositionProvider
 {
-	NodePosition NodePosition { get; }
 }

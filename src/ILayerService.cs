@@ -7,4 +7,7 @@ using Cyrotor.Unity.Simulation;
 
 public interface ILayerService : IService
 {
+	event System.EventHandler<LayerDescriptorChangedEventArgs> LayerDescriptorChanged;
+
+	StaticString LayerDescriptorCurrent { get; }
 }

@@ -7,4 +7,15 @@ using Cyrotor.Unity.Simulation;
 
 public interface IMinigamesManagementService : IService
 {
+	event EventHandler<MinigameUpdatedEventArgs> MinigamesUpdated;
+
+	Minigame GetMinigameByGUID(GameEntityGUID minigameGUID);
+
+	void StartMinigame(GameEntityGUID minigameGUID, MinigameDefinition minigameDefinition, NodePosition[] nodePositions);
+
+	void BuildMinigameTeam(GameEntityGUID minigameGUID, StaticString teamName, int[] empires);
+
+	void OnMinigameFinished(Minigame minigame);
+
+	void ServerEndTurn(PlayerController serverPlayerController);
 }

@@ -7,4 +7,6 @@ using Cyrotor.Unity.Simulation;
 
 public interface IQuestManagementService : IService
 {
+	// Every quest started under this instance ID (one per empire taking part).
+	List<Quest> GetQuestsByInstanceId(ulong questInstanceID);
 }

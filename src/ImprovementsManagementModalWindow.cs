@@ -11,7 +11,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Text;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 

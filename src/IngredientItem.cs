@@ -5,7 +5,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// List entry showing one ingredient's icon and stock; clicks are forwarded to the client given at

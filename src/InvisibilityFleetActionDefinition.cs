@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Simulation;
 using Cyrotor;
 

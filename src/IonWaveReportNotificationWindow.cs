@@ -34,7 +34,7 @@ public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
 	{
 		base.Refresh();
 		NotificationIonWaveReport notificationIonWaveReport = this.GuiNotification as NotificationIonWaveReport;
-		base.Gui.AssertNotNull(notificationIonWaveReport);
+		Gui.AssertNotNull(notificationIonWaveReport);
 		this.ionWaveReports.Clear();
 		string text = string.Empty;
 		int num = 0;
@@ -44,7 +44,7 @@ public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
 		{
 			text = "%NotificationIonWaveReportAllShipsDescription";
 			this.isVictim = false;
-			Empire empire = base.Gui.GuiWrapperProviderService.GetGuiEmpire(notificationIonWaveReport.InstigatorEmpireIndex).Empire;
+			Empire empire = Gui.GuiWrapperProviderService.GetGuiEmpire(notificationIonWaveReport.InstigatorEmpireIndex).Empire;
 			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
 			foreach (DamageReport damageReport in agency.GetDamageReports())
 			{
@@ -71,10 +71,10 @@ public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
 		this.ShipLinesTable.ReserveChildren(this.ionWaveReports.Count, this.ShipLineItemPrefab, "Item");
 		this.ShipLinesTable.RefreshChildrenIList<IonWaveReport>(this.ionWaveReports, new AgeTransform.RefreshTableItem<IonWaveReport>(this.RefreshShipLineItem));
 		this.ShipLinesTable.ArrangeChildren(false);
-		this.ShipsLabel.Text = base.Gui.Localize(text, new object[]
+		this.ShipsLabel.Text = Gui.Localize(text, new object[]
 		{
 			num,
-			base.Gui.Localize((num != 1) ? "%ClassShipMultipleTitle" : "%ClassShipTitle")
+			Gui.Localize((num != 1) ? "%ClassShipMultipleTitle" : "%ClassShipTitle")
 		});
 	}
 

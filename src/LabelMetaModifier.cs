@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using UnityEngine;
+using Coroutine = UnityEngine.Coroutine;
 
 /// <summary>
 /// Awake also runs in the editor, so the null-list defaults, cached flags and high-definition

@@ -25,9 +25,9 @@ public class LawBaseNotificationWindow : NotificationWindow
 			if (null == this.lawCard)
 			{
 				AgeTransform ageTransform = this.LawCardSlot.InstantiateChild(this.LawCardPrefab, "Child");
-				base.Gui.AssertNotNull(ageTransform);
+				Gui.AssertNotNull(ageTransform);
 				this.lawCard = ageTransform.GetComponent<LawCard>();
-				base.Gui.AssertNotNull(this.lawCard);
+				Gui.AssertNotNull(this.lawCard);
 			}
 			this.lawCard.Bind(this.NotificationSimpleLaw.Law, this.NotificationSimpleLaw.Senate, false, false);
 		}

@@ -32,7 +32,7 @@ public class LawCancelledNotificationWindow : NotificationWindow
 		{
 			base.Refresh();
 			this.NotificationLawCancelled = (this.GuiNotification as NotificationLawCancelled);
-			base.Gui.AssertNotNull(this.NotificationLawCancelled);
+			Gui.AssertNotNull(this.NotificationLawCancelled);
 			this.LawCancelledLinesTable.ReserveChildren(this.NotificationLawCancelled.CancelledLaws.Count, this.LawCancelledLinePrefab, "CancelledLawLine");
 			this.LawCancelledLinesTable.RefreshChildrenIList<LawDefinition>(this.NotificationLawCancelled.CancelledLaws, new AgeTransform.RefreshTableItem<LawDefinition>(this.BindCancelledLawLine));
 			this.LawCancelledLinesTable.ArrangeChildren(false);

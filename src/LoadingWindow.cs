@@ -5,8 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.SimulationEntities;
-using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;

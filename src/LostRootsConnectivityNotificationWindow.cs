@@ -59,7 +59,7 @@ public class LostRootsConnectivityNotificationWindow : NotificationWindow
 
 		private void OnSelectSystemCb(GameNode gameNode)
 		{
-			base.Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(gameNode);
-			base.Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
+			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(gameNode);
+			Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
 		}
 	}

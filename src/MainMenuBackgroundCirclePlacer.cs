@@ -6,6 +6,7 @@ using Cyrotor.Unity.Graphics;
 
 
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 #endregion
 

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Graphics;
 using System.Collections;
 
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 #endregion
 

@@ -5,7 +5,6 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Utilities.Asserts;
 
 #endregion
 

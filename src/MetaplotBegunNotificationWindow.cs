@@ -32,12 +32,12 @@ public class MetaplotBegunNotificationWindow : NotificationWindow
 			this.NotificationMetaplotBegun = (this.GuiNotification as NotificationMetaplotBegun);
 			if (this.NotificationMetaplotBegun == null)
 			{
-				base.Gui.AssertNotNull(this.NotificationMetaplotBegun);
+				Gui.AssertNotNull(this.NotificationMetaplotBegun);
 				return;
 			}
-			this.LoreDescriptionLabel.Text = base.Gui.Localize(this.NotificationMetaplotBegun.GetLoreDescription());
-			this.EffectsDescriptionLabel.Text = base.Gui.Localize(this.NotificationMetaplotBegun.GetEffectsDescription());
-			GuiMinigameTeam guiMinigameTeam = base.Gui.GuiWrapperProviderService.GetGuiMinigameTeam(this.NotificationMetaplotBegun.TeamName);
+			this.LoreDescriptionLabel.Text = Gui.Localize(this.NotificationMetaplotBegun.GetLoreDescription());
+			this.EffectsDescriptionLabel.Text = Gui.Localize(this.NotificationMetaplotBegun.GetEffectsDescription());
+			GuiMinigameTeam guiMinigameTeam = Gui.GuiWrapperProviderService.GetGuiMinigameTeam(this.NotificationMetaplotBegun.TeamName);
 			string text = string.Empty;
 			for (int i = 0; i < guiMinigameTeam.GuiEmpires.Count; i++)
 			{
@@ -46,7 +46,7 @@ public class MetaplotBegunNotificationWindow : NotificationWindow
 					// Leader names are separated by four spaces, with none before the first.
 					text += "    ";
 				}
-				text += guiMinigameTeam.GuiEmpires[i].GetLeaderName(base.Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+				text += guiMinigameTeam.GuiEmpires[i].GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 			}
 			this.TeamCompositionDescriptionLabel.Text = text;
 			// The lore types itself out only on the first show; later shows print it at once.

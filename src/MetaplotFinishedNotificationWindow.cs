@@ -34,11 +34,11 @@ public class MetaplotFinishedNotificationWindow : NotificationWindow
 			this.NotificationMetaplotFinished = (this.GuiNotification as NotificationMetaplotFinished);
 			if (this.NotificationMetaplotFinished == null)
 			{
-				base.Gui.AssertNotNull(this.NotificationMetaplotFinished);
+				Gui.AssertNotNull(this.NotificationMetaplotFinished);
 				return;
 			}
-			this.LoreDescriptionLabel.Text = base.Gui.Localize(this.NotificationMetaplotFinished.GetLoreDescription());
-			this.EffectsDescriptionLabel.Text = base.Gui.Localize(this.NotificationMetaplotFinished.GetEffectsDescription());
+			this.LoreDescriptionLabel.Text = Gui.Localize(this.NotificationMetaplotFinished.GetLoreDescription());
+			this.EffectsDescriptionLabel.Text = Gui.Localize(this.NotificationMetaplotFinished.GetEffectsDescription());
 			// As in the begun window, the typewriter plays only on first show; afterwards text
 			// jumps to its end.
 			if (this.FirstShow)

@@ -36,7 +36,7 @@ public class MinorEmpireMetNotificationWindow : SimpleDescriptionNotificationWin
 		protected override void Refresh()
 		{
 			base.Refresh();
-			this.MinorFactionCard.Refresh(base.Gui.PlayerEmpire as MajorEmpire, this.MinorEmpire, base.Gui.ImageSize.Mood);
+			this.MinorFactionCard.Refresh(Gui.PlayerEmpire as MajorEmpire, this.MinorEmpire, Gui.ImageSize.Mood);
 			// Keeps the card above the description by the group's height plus its bottom margin.
 			this.MinorFactionCard.AgeTransform.PixelMarginBottom = this.DescriptionGroup.Height + this.DescriptionGroup.PixelMarginBottom;
 			// Negotiation is offered only for ownership states ordered before Conquered.
@@ -45,8 +45,8 @@ public class MinorEmpireMetNotificationWindow : SimpleDescriptionNotificationWin
 
 		private void OnOpenMinorFactionWindowCb(GameObject obj = null)
 		{
-			MinorFactionDiplomacyModalWindow window = base.Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
+			MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
 			window.Bind(this.MinorEmpire, this.NotificationMinorEmpireMet.HomeSystem);
-			base.Gui.GuiService.ShowWindow(window, false);
+			Gui.GuiService.ShowWindow(window, false);
 		}
 	}

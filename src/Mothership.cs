@@ -9,8 +9,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

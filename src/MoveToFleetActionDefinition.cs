@@ -1,7 +1,6 @@
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Xml.Serialization;
-using Cyrotor.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 

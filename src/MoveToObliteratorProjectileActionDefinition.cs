@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using UnityEngine;
 
 using Cyrotor;
@@ -5,10 +6,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.AI.Combat;
-using Cyrotor.Unity.Xml.Serialization;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Simulation;

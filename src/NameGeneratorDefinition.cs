@@ -3,8 +3,6 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
 using Cyrotor.Utilities;
 
 public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider

@@ -1,4 +1,3 @@
-using Cyrotor.Graphics.Navigation;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

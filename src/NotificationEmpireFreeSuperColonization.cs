@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics.Navigation;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

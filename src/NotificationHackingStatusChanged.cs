@@ -44,7 +44,7 @@ public class NotificationHackingStatusChanged : NotificationOnGameNode, IScanNot
 			Name = eventHackingStatusChanged.GetType().ToString().Replace("Event", "Notification");
 			Location = eventHackingStatusChanged.GameNode;
 			locationNodePosition = Location.NodePosition;
-			Instigator = eventHackingStatusChanged.Instigator;
+			Instigator = eventHackingStatusChanged.Instigator as Empire;
 			instigatorIndex = Instigator.Index;
 			OperationStartNode = eventHackingStatusChanged.StartNode;
 			// A missing start or target node is stored as NodePosition.Invalid, and Load then

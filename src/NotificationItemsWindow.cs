@@ -1,8 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Input;
-using Cyrotor.Unity.SimulationEntities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -278,14 +276,14 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
   {
     // Alt dismisses every notification, Shift only hides them; with neither key held nothing
     // happens.
-    if(global::Input.IsAltKeyDown())
+    if(UnityEngine.Input.IsAltKeyDown())
     {
       this.GuiNotificationService.Target.DismissAllGuiNotifications();
 
       return;
     }
 
-    if (global::Input.IsShiftKeyDown())
+    if (UnityEngine.Input.IsShiftKeyDown())
     {
       this.GuiNotificationService.Target.HideAllGuiNotifications();
 

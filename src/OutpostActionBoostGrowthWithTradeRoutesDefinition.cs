@@ -1,10 +1,10 @@
+using System.Xml.Serialization;
 using System;
 
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Xml.Serialization;
 
 using Cyrotor.Unity.Steam;
 

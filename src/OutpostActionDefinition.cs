@@ -1,8 +1,8 @@
+using System.Xml.Serialization;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Serialization;
 
 [XmlRoot("OutpostActionDefinition")]
 [XmlType("OutpostActionDefinition")]

@@ -1,7 +1,6 @@
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Utilities;
-using Cyrotor.Xml.Serialization;
 
 [XmlRoot("OutpostActionFinishDefinition")]
 [XmlType("OutpostActionFinishDefinition")]

@@ -1,8 +1,7 @@
+using System.Xml.Serialization;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Utilities;
-using Cyrotor.Xml.Serialization;
 
 [XmlRoot("OutpostActionMigrationDefinition")]
 [XmlType("OutpostActionMigrationDefinition")]

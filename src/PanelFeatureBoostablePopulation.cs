@@ -34,7 +34,7 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		StaticString[] array = service.FindPopulationFromLuxury(boosterProvider.BoosterName);
+		var array = service.FindPopulationFromLuxury(boosterProvider.BoosterName);
 		// Only populations the empire has and that can be boosted add a symbol, each preceded by a
 		// space.
 		foreach (StaticString affinity in array)

@@ -31,7 +31,7 @@ public class PanelFeaturePlanetStatus : GuiPanelFeature
 		}
 		// Ghost details appear only when the player has visibility of at least 1 on the ghost's
 		// star system.
-		if (planetStatusProvider.GhostColonizedPlanet != null && planetStatusProvider.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= 1)
+		if (planetStatusProvider.GhostColonizedPlanet != null && planetStatusProvider.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known)
 		{
 			if (planetStatusProvider.GhostColonizedPlanet.Empire == Gui.PlayerEmpire)
 			{

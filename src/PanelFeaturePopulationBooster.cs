@@ -43,7 +43,7 @@ public class PanelFeaturePopulationBooster : GuiPanelFeature
 		{
 			// Luxuries the empire has not reached Active state for show as "?" instead of their
 			// symbol.
-			LuxuryLabel.Text = ((majorEmpire.GetLuxuryState(populationLuxury) >= EmpireLuxury.LuxuryState.Active) ? Gui.GetSymbolString(populationLuxury, true) : "?");
+			LuxuryLabel.Text = ((majorEmpire.GetLuxuryState(populationLuxury) >= LuxuryState.Known) ? Gui.GetSymbolString(populationLuxury, true) : "?");
 		}
 	}
 }

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
-using Cyrotor.Utilities.Maps;
 using System;
 using System.Collections;
 using System.Collections.Generic;

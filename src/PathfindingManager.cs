@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Math;
 using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections;

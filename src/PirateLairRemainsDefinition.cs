@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 
 #region PirateLairRemainsDroplists
 

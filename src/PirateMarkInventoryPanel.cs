@@ -59,7 +59,7 @@ public class PirateMarkInventoryPanel : GuiPanel
 	{
 		base.Load();
 		this.cursorService = Services.GetService<ICursorService>();
-		base.Gui.ConfigureLabelAnimatedDots(this.AnimatedTargetingSystemLabel, "%PirateMarkPanelTargetingSystemTitle", true);
+		Gui.ConfigureLabelAnimatedDots(this.AnimatedTargetingSystemLabel, "%PirateMarkPanelTargetingSystemTitle", true);
 	}
 
 	protected override void Refresh()
@@ -95,13 +95,13 @@ public class PirateMarkInventoryPanel : GuiPanel
 			// An active mark's context is expected to be a star system node; the assert reports
 			// when it is not, before the name is read below.
 			EntityActionContext_StarSystemNode entityActionContext_StarSystemNode = this.ActivePirateMark.Context as EntityActionContext_StarSystemNode;
-			base.Gui.AssertNotNull(entityActionContext_StarSystemNode);
-			this.TargetedSystemLabel.Text = base.Gui.Localize("%PirateMarkPanelTargetedSystemTitle", new object[] { base.Gui.HighlightText(entityActionContext_StarSystemNode.StarSystemNode.LocalizedName) });
-			this.TargetedSystemRemainingTurnsLabel.Text = string.Format("{0}[turn]", base.Gui.HighlightText(this.ActivePirateMark.RemainingTurns.ToString()));
+			Gui.AssertNotNull(entityActionContext_StarSystemNode);
+			this.TargetedSystemLabel.Text = Gui.Localize("%PirateMarkPanelTargetedSystemTitle", new object[] { Gui.HighlightText(entityActionContext_StarSystemNode.StarSystemNode.LocalizedName) });
+			this.TargetedSystemRemainingTurnsLabel.Text = string.Format("{0}[turn]", Gui.HighlightText(this.ActivePirateMark.RemainingTurns.ToString()));
 			// The name and turn labels change width every refresh, so the group is laid out again
 			// after both texts are set.
 			this.TargetedSystemLabelGroup.ArrangeChildren(false);
-			this.PirateMarkItem.AgeTooltip.Content = base.Gui.Localize("%PirateMarkPanelTargetedSystemDescription", new object[] { base.Gui.HighlightText(entityActionContext_StarSystemNode.StarSystemNode.LocalizedName) });
+			this.PirateMarkItem.AgeTooltip.Content = Gui.Localize("%PirateMarkPanelTargetedSystemDescription", new object[] { Gui.HighlightText(entityActionContext_StarSystemNode.StarSystemNode.LocalizedName) });
 			return;
 		}
 		this.TargetedSystemLabelGroup.Visible = false;
@@ -119,13 +119,13 @@ public class PirateMarkInventoryPanel : GuiPanel
 			this.PirateMarkItem.Enable = false;
 			this.TargetSystemLabel.Visible = false;
 			this.AnimatedTargetingSystemLabel.AgeTransform.Visible = true;
-			this.PirateMarkItem.AgeTooltip.Content = base.Gui.Localize("%PirateMarkPanelTargetingSystemDescription");
+			this.PirateMarkItem.AgeTooltip.Content = Gui.Localize("%PirateMarkPanelTargetingSystemDescription");
 			return;
 		}
 		this.PirateMarkItem.Enable = true;
 		this.TargetSystemLabel.Visible = true;
 		this.AnimatedTargetingSystemLabel.AgeTransform.Visible = false;
-		this.PirateMarkItem.AgeTooltip.Content = base.Gui.Localize("%PirateMarkPanelTargetSystemDescription");
+		this.PirateMarkItem.AgeTooltip.Content = Gui.Localize("%PirateMarkPanelTargetSystemDescription");
 	}
 
 	private void OnClickPirateMarkCb(GameObject sender = null)
@@ -140,9 +140,9 @@ public class PirateMarkInventoryPanel : GuiPanel
 		// The show-location button is visible only while a mark is active, and that is the only
 		// time ActivePirateMark is set here.
 		EntityActionContext_StarSystemNode entityActionContext_StarSystemNode = this.ActivePirateMark.Context as EntityActionContext_StarSystemNode;
-		base.Gui.AssertNotNull(entityActionContext_StarSystemNode);
-		base.Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(entityActionContext_StarSystemNode.StarSystemNode);
-		base.Gui.PlaySound(4244732026u);
+		Gui.AssertNotNull(entityActionContext_StarSystemNode);
+		Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(entityActionContext_StarSystemNode.StarSystemNode);
+		Gui.PlaySound(4244732026u);
 	}
 
 	public void Unbind()

@@ -1,7 +1,6 @@
 #define ENABLE_DIAGNOSTICS
 
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

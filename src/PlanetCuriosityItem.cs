@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;

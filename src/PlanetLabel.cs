@@ -12,7 +12,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
-using Animation = UnityEngine.Animation;
 
 public abstract class PlanetLabel : GuiPanel
 {

@@ -9,13 +9,10 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using Object = UnityEngine.Object;
-using Cyrotor.Xml;
 
 #endregion
 

@@ -115,7 +115,7 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 		}
 		this.BattleFlotillasPanel.Bind(this.mainGuiBattleGarrisons, guiFlotillas, base.gameObject, this.OtherEmpire);
 		this.BattleFlotillasPanel.Show(true);
-		string str = base.Gui.Localize("%NotificationBattleReportResourcesEarnedDescription");
+		string str = Gui.Localize("%NotificationBattleReportResourcesEarnedDescription");
 		this.resourcesEarned.Clear();
 		float num = this.EncounterGroup.Encounter.ComputeHonorGain(this.EncounterGroup.Leader.Empire);
 		// Zero honor adds no entry. Negative honor is listed without the breakdown.
@@ -129,14 +129,14 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 				float[] fArray = this.EncounterGroup.Encounter.ComputeHonorGain(this.EncounterGroup.Leader.Empire, this.HonorComponents);
 				for (int i1 = 0; i1 < this.HonorComponentFormats.Length; i1++)
 				{
-					str = string.Concat(str, "\n", base.Gui.Localize(this.HonorComponentFormats[i1], new object[] { fArray[i1].ToString(1, false, false) }));
+					str = string.Concat(str, "\n", Gui.Localize(this.HonorComponentFormats[i1], new object[] { fArray[i1].ToString(1, false, false) }));
 				}
 				// A gain at or above the cap adds a warning line in the unaffordable-cost color.
 				if (num >= this.MaximumHonorGain)
 				{
-					string maximumHonorText = base.Gui.Localize("%NotificationBattleReportMaximumHonorReachedFormat", new object[] { this.MaximumHonorGain });
+					string maximumHonorText = Gui.Localize("%NotificationBattleReportMaximumHonorReachedFormat", new object[] { this.MaximumHonorGain });
 					var colorForAffordability = Gui.GetColor("UnaffordableCost", false);
-					str = string.Concat(str, "\n", base.Gui.ColorizeText(maximumHonorText, colorForAffordability));
+					str = string.Concat(str, "\n", Gui.ColorizeText(maximumHonorText, colorForAffordability));
 				}
 			}
 		}
@@ -169,7 +169,7 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 		if (!this.EncounterGroup.HasRetreated())
 		{
 			this.TotalExperienceTitleLabel.Visible = true;
-			this.TotalExperienceTitleLabel.Text = base.Gui.Localize("%NotificationBattleReportTotalExperienceTitle", new object[] { this.EncounterGroup.GetPropertyValue("EarnedExperience") });
+			this.TotalExperienceTitleLabel.Text = Gui.Localize("%NotificationBattleReportTotalExperienceTitle", new object[] { this.EncounterGroup.GetPropertyValue("EarnedExperience") });
 			float propertyValue = this.EncounterGroup.GetPropertyValue("EarnedExperienceForHero");
 			if (propertyValue > 0f)
 			{
@@ -191,7 +191,7 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 				string str2 = Gui.FormatAmount(keyValuePair.Value, false, Gui.Rounding.Floor, false, (keyValuePair.Value < 10f ? 1 : 0));
 				str1 = string.Concat(str1, string.Format("{0}\u00A0{1}  ", Gui.HighlightText(str2), keyValuePair.Key));
 			}
-			this.ResourcesEarnedTitleLabel.Text = base.Gui.Localize("%NotificationBattleReportResourcesEarnedTitle", new object[] { str1 });
+			this.ResourcesEarnedTitleLabel.Text = Gui.Localize("%NotificationBattleReportResourcesEarnedTitle", new object[] { str1 });
 			// The tooltip carrying the honor breakdown is attached to the resources label, so it
 			// is shown only when there is at least one entry.
 			this.ResourcesEarnedTitleLabel.AgeTransform.AgeTooltip.Content = str;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;

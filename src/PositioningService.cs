@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;

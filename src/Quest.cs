@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// A quest given to an empire: its definition, its steps and where it stands.
@@ -13,6 +14,10 @@ public class Quest : IGameEntity
 	private readonly List<QuestStep> steps = new List<QuestStep>();
 
 	private ReadOnlyCollection<QuestStep> readOnlySteps;
+
+	private static readonly StaticString Honor = "Honor";
+
+	private static readonly InterpreterContext HonorInterpreterContext = new InterpreterContext();
 
 	public Quest(GameEntityGUID guid, QuestDefinition questDefinition, StaticString guiElementName, ulong questInstanceID, GameEntityGUID contextGUID)
 	{
@@ -102,6 +107,45 @@ public class Quest : IGameEntity
 			}
 			return this.readOnlySteps;
 		}
+	}
+
+	/// <summary>
+	/// The honor the empire gains by completing this quest: the "Honor" provider of the score
+	/// provider list named after the quest definition, 0 when there is none.
+	/// </summary>
+	public float ComputeHonorGain(Empire empire)
+	{
+		ScoreProviderListDefinition scoreProviderList = ScoreProviderEvent.GetScoreProviderListDefinitionFromName(this.QuestDefinition.Name);
+		if (scoreProviderList == null || scoreProviderList.ScoreProviders == null)
+		{
+			return 0f;
+		}
+		for (int index = 0; index < scoreProviderList.ScoreProviders.Length; index++)
+		{
+			ScoreProviderListDefinition.ScoreProvider scoreProvider = scoreProviderList.ScoreProviders[index];
+			if (scoreProvider.VariableName != Quest.Honor)
+			{
+				continue;
+			}
+			lock (Quest.HonorInterpreterContext)
+			{
+				Quest.HonorInterpreterContext.Register("Empire", empire.SimulationObject);
+				try
+				{
+					return Convert.ToSingle(Interpreter.Execute(scoreProvider.Tokens, Quest.HonorInterpreterContext));
+				}
+				catch (Exception exception)
+				{
+					Game.LogException(exception);
+					return 0f;
+				}
+				finally
+				{
+					Quest.HonorInterpreterContext.Clear();
+				}
+			}
+		}
+		return 0f;
 	}
 
 	public static void Log(string format, params object[] args)

@@ -3,15 +3,12 @@ using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.IO;
-using Cyrotor.Regis;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
-using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
+using System.Xml.Serialization;
 using UnityEngine;
 
 /// <summary>

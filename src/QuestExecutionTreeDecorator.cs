@@ -9,6 +9,16 @@ public abstract class QuestExecutionTreeDecorator<T> : QuestExecutionTreeNode wh
 	{
 	}
 
+	// Which empires' events the node listens to; only stored and saved here.
+	[System.Xml.Serialization.XmlAttribute("QuestInitiatorFilter")]
+	public QuestInitiatorFilter QuestInitiatorFilter { get; set; }
+
+	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.QuestInitiatorFilter = serializer.SerializeAttribute<QuestInitiatorFilter>("QuestInitiatorFilter", this.QuestInitiatorFilter);
+	}
+
 	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
 	{
 		T typedEvent = e as T;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gameplay;
 
 /// <summary>
 /// Wait until an event giving the characteristics of the colonized system is raised and saves the characteristics in the variable.

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gameplay;
 
 /// <summary>
 /// Wait until a construction is cancelled (production or purchase) on the owner empire.

@@ -90,7 +90,7 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 		}
 		if (this.InputNode != null)
 		{
-			this.InputNode = new QuestOutputArgument(this.InputNode.VarName, context.RetrieveQuestVariableByName(this.InputNode.VarName));
+			this.InputNode = new QuestInputArgument(this.InputNode.VarName, context.RetrieveQuestVariableByName(this.InputNode.VarName));
 			if (!this.InputNode.IsValid)
 			{
 				return false;

@@ -51,7 +51,7 @@ public class QuestExecutionTreeDecorator_HackingOperationStarted : QuestExecutio
 		}
 		if (this.InputHackerEmpire != null)
 		{
-			this.InputHackerEmpire = new QuestOutputArgument(this.InputHackerEmpire.VarName, context.RetrieveQuestVariableByName(this.InputHackerEmpire.VarName));
+			this.InputHackerEmpire = new QuestInputArgument(this.InputHackerEmpire.VarName, context.RetrieveQuestVariableByName(this.InputHackerEmpire.VarName));
 			if (!this.InputHackerEmpire.IsValid)
 			{
 				return false;

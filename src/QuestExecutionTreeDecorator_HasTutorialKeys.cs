@@ -39,7 +39,7 @@ public class QuestExecutionTreeDecorator_HasTutorialKeys : QuestExecutionTreeDec
 		TutorialDefinition tutorialDefinition = questDefinition as TutorialDefinition;
 		if (tutorialDefinition == null)
 		{
-			global::Data.LogError("QuestDefinition '{0}' uses a tutorial-only decorator!", new object[]
+			Data.LogError("QuestDefinition '{0}' uses a tutorial-only decorator!", new object[]
 			{
 				questDefinition.Name
 			});
@@ -48,7 +48,7 @@ public class QuestExecutionTreeDecorator_HasTutorialKeys : QuestExecutionTreeDec
 		// Missing Keys is only logged. Execute will still run with a null Keys array.
 		if (this.Keys == null)
 		{
-			global::Data.LogError("[Quests] in quest {0}, step {1}, a {2} node should provide at least one Key!", new object[]
+			Data.LogError("[Quests] in quest {0}, step {1}, a {2} node should provide at least one Key!", new object[]
 			{
 				questDefinition.Name,
 				stepDefinition.Name,

@@ -30,4 +30,9 @@ public abstract class QuestExecutionTreeNode : ISerializable
 	public virtual void Reset()
 	{
 	}
+
+	// Checks the node once its quest definition is read; the set is null outside of an objective set.
+	public virtual void PostDeserialization(QuestDefinition questDefinition, QuestStepDefinition stepDefinition, QuestObjectiveSetDefinition objectiveSetDefinition = null)
+	{
+	}
 }

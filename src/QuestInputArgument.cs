@@ -37,6 +37,22 @@ public class QuestInputArgument : ISerializable
 		return QuestInputArgument.TryConvert<T>(this.Variable, out value);
 	}
 
+	// Two unset variables count as equal.
+	public bool HasSameValue(QuestInputArgument other)
+	{
+		object value = (this.Variable != null) ? this.Variable.Object : null;
+		object otherValue = (other != null && other.Variable != null) ? other.Variable.Object : null;
+		if (value == QuestVariable.Null)
+		{
+			value = null;
+		}
+		if (otherValue == QuestVariable.Null)
+		{
+			otherValue = null;
+		}
+		return object.Equals(value, otherValue);
+	}
+
 	// A variable holding one T counts as a sequence of one.
 	public bool TryGetEnumerableValue<T>(out IEnumerable<T> values)
 	{

@@ -215,7 +215,7 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 
 			for (int i = 0; i < this.Costs.Length; i++)
 			{
-				float cost = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this, this.Costs[i], null);
+				float cost = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this, this.Costs[i]);
 				CheckedCost.Add(costResolutionContext.StockLocationSimulationObject, this.Costs[i].ResourceName, cost, checkedCosts);
 			}
 

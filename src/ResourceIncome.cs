@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 
 /// <summary>
@@ -95,6 +96,21 @@ public class ResourceIncome : ISerializable
 	public void Clean()
 	{
 		this.items.RemoveAll(item => item.Amount == 0f);
+	}
+
+	/// <summary>
+	/// Each resource as a signed amount with its symbol, gains in green and losses in red.
+	/// </summary>
+	public string ToColorizedString()
+	{
+		List<string> parts = new List<string>();
+		for (int index = 0; index < this.items.Count; index++)
+		{
+			ResourceIncomeItem item = this.items[index];
+			string text = item.Amount.ToString(0, false, true) + " " + Gui.GetSymbolString(item.ResourceDefinitionName, true);
+			parts.Add(Gui.ColorizeText(text, (item.Amount < 0f) ? "#E73C3C#" : "#6CCB3C#"));
+		}
+		return string.Join(" ", parts.ToArray());
 	}
 
 	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)

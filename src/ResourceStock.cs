@@ -13,5 +13,13 @@ public class ResourceStock
 
 	public StaticString PropertyName { get; private set; }
 
+	public StaticString ResourceName
+	{
+		get
+		{
+			return this.PropertyName;
+		}
+	}
+
 	public float Stock { get; set; }
 }

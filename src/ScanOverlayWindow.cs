@@ -126,7 +126,7 @@ public class ScanOverlayWindow : GuiWindow, IInputHandler
     {
         yield return base.Load();
 
-        yield return this.Gui.WaitForServiceThenAssign<IDownloadableContentService>(service => this.dlcService = service);
+        yield return Gui.WaitForServiceThenAssign<IDownloadableContentService>(service => this.dlcService = service);
 
         this.GameOverlayTooltipPanel.Load();
         this.CaptionsPanel.Load(this);
@@ -160,11 +160,11 @@ public class ScanOverlayWindow : GuiWindow, IInputHandler
     {
         yield return base.OnGameCreated();
 
-        yield return this.Gui.WaitForServiceThenAssign<ILayerService>(service => this.LayerService = service);
-        yield return this.Gui.WaitForServiceThenAssign<IHackingService>(service => this.HackingService = service);
-        yield return this.Gui.WaitForServiceThenAssign<IEndTurnService>(service => this.EndTurnService = service);
-        yield return this.Gui.WaitForService<IHackingOperationRendererService>();
-        yield return this.Gui.WaitForServiceThenAssign<IGuiNotificationService>(service => this.GuiNotificationService = service);
+        yield return Gui.WaitForServiceThenAssign<ILayerService>(service => this.LayerService = service);
+        yield return Gui.WaitForServiceThenAssign<IHackingService>(service => this.HackingService = service);
+        yield return Gui.WaitForServiceThenAssign<IEndTurnService>(service => this.EndTurnService = service);
+        yield return Gui.WaitForService<IHackingOperationRendererService>();
+        yield return Gui.WaitForServiceThenAssign<IGuiNotificationService>(service => this.GuiNotificationService = service);
 		yield return this.ScanNotificationPanel.OnGameCreated();
 		this.HackingBanner.OnGameCreated();
 
@@ -331,7 +331,7 @@ public class ScanOverlayWindow : GuiWindow, IInputHandler
         if (hackingOperationCursor != null)
         {
             hackingOperationCursor.StartHackingOperation();
-            base.Gui.PlaySound(3092949507u);
+            Gui.PlaySound(3092949507u);
         }
     }
 
@@ -389,7 +389,7 @@ public class ScanOverlayWindow : GuiWindow, IInputHandler
     {
         HackingBeacon hackingBeacon = e.Element as HackingBeacon;
 
-        if (this.Shown && hackingBeacon != null && hackingBeacon.Empire == base.Gui.PlayerEmpire)
+        if (this.Shown && hackingBeacon != null && hackingBeacon.Empire == Gui.PlayerEmpire)
         {
             this.Dirty = true;
         }
@@ -402,7 +402,7 @@ public class ScanOverlayWindow : GuiWindow, IInputHandler
     {
         HackingOperationBackdoor hackingOperationBackdoor = e.Element as HackingOperationBackdoor;
 
-        if (this.Shown && hackingOperationBackdoor != null && hackingOperationBackdoor.Empire == base.Gui.PlayerEmpire)
+        if (this.Shown && hackingOperationBackdoor != null && hackingOperationBackdoor.Empire == Gui.PlayerEmpire)
         {
             this.Dirty = true;
         }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 public class ScanViewBattlePostProcess : MonoBehaviour
 {

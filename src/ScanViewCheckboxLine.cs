@@ -22,7 +22,7 @@ public class ScanViewCheckboxLine : GuiBehaviour
 	{
 		this.client = client;
 		this.checkboxLineGuiElement = guiElement;
-		this.Label.Text = base.Gui.Localize(this.checkboxLineGuiElement.Title);
+		this.Label.Text = Gui.Localize(this.checkboxLineGuiElement.Title);
 		this.Toggle.OnSwitchMethod = this.checkboxLineGuiElement.OnClickMethod;
 		// The toggle is made as wide as the label plus its left and right margins, so the whole
 		// row can be clicked.

@@ -34,7 +34,7 @@ public class SenatorsPanel : GuiPanel
 	public override void Load()
 	{
 		base.Load();
-		senateScreen = GuiService.GetWindow<SenateScreen>(true);
+		senateScreen = Gui.GuiService.GetWindow<SenateScreen>(true);
 		// The comparer reads supportByPolitics, so this dictionary must be filled before sorting.
 		politicsComparer = new SenateScreen.PoliticsSupportComparer(supportByPolitics);
 	}

@@ -32,6 +32,8 @@ public class ServerEncounter : IDisposable
 
 	public GameEntityGUID EncounterGUID { get; private set; }
 
+	public float SpeedScaleFactor { get; set; }
+
 	/// <summary>
 	/// Set when the battle is loaded; walks the phases of the encounter sequence.
 	/// </summary>
@@ -77,7 +79,7 @@ public class ServerEncounter : IDisposable
 		this.finiteStateMachine.PostStateChange(stateType, parameters);
 	}
 
-	public void PostOrder(Order order)
+	public void PostOrder(Order order, bool catchError = true)
 	{
 		IPlayerControllerRepositoryControl repositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		if (repositoryControl == null)
@@ -91,6 +93,12 @@ public class ServerEncounter : IDisposable
 		}
 
 		PlayerController playerController = repositoryControl.GetPlayerControllerById("server");
+		if (!catchError)
+		{
+			playerController.PostOrder(order);
+			return;
+		}
+
 		Ticket ticket;
 		playerController.PostOrder(order, out ticket, this.OnOrderTicketRaised);
 	}

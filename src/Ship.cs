@@ -1176,7 +1176,7 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
             {
                 continue;
             }
-            industryCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(empire, this.ShipDesign, cost, null);
+            industryCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(empire, this.ShipDesign, cost);
         }
         this.SetPropertyBaseValue(SimulationProperties.Ship.IndustryCost, industryCost);
         this.Refresh(false);

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// A ship design an empire builds from: its model and revision, its names, its role, and how many
@@ -61,6 +64,69 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 
 	// The ship the design was built into, kept to read the design's values from.
 	public Ship Ship { get; set; }
+
+	public static readonly StaticString ShipLevelUpRuleName = new StaticString("ShipLevelUpRule");
+
+	public HullDefinition Hull { get; private set; }
+
+	/// <summary>
+	/// The hull's layout with the modules put in its slots; null without a hull.
+	/// </summary>
+	public ShipDesignLayout Layout { get; private set; }
+
+	public string CustomSkinName { get; set; }
+
+	public bool IsMothershipDesign
+	{
+		get
+		{
+			return this.Hull != null && this.Hull.Size == Ship.ShipSizeMothership;
+		}
+	}
+
+	/// <summary>
+	/// The layout comes from the layout definition named after the hull.
+	/// </summary>
+	public void SetHull(HullDefinition hull)
+	{
+		this.Hull = hull;
+		this.Layout = null;
+		if (hull == null)
+		{
+			return;
+		}
+		IDatabase<ShipDesignLayoutDefinition> database = Databases.GetDatabase<ShipDesignLayoutDefinition>(false);
+		ShipDesignLayoutDefinition layoutDefinition;
+		if (database != null && database.TryGetValue(hull.Name, out layoutDefinition))
+		{
+			this.Layout = new ShipDesignLayout(layoutDefinition);
+		}
+	}
+
+	public LevelUpRuleDefinition GetLevelUpRule()
+	{
+		IDatabase<LevelUpRuleDefinition> database = Databases.GetDatabase<LevelUpRuleDefinition>(false);
+		LevelUpRuleDefinition levelUpRule;
+		return (database != null && database.TryGetValue(ShipDesign.ShipLevelUpRuleName, out levelUpRule)) ? levelUpRule : null;
+	}
+
+	/// <summary>
+	/// The hull's descriptors, then the design's own.
+	/// </summary>
+	public IEnumerable<SimulationDescriptor> GetDescriptorsToApplyOnShip()
+	{
+		if (this.Hull != null)
+		{
+			foreach (SimulationDescriptor descriptor in this.Hull.Descriptors)
+			{
+				yield return descriptor;
+			}
+		}
+		foreach (SimulationDescriptor descriptor in this.GetDescriptors())
+		{
+			yield return descriptor;
+		}
+	}
 
 	public bool IsValid
 	{

@@ -8,6 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// Ship list entry. It shows health, role, mercenary state, mothership attachment and garrison

@@ -1,13 +1,11 @@
 #define ENABLE_DIAGNOSTICS
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml.Serialization;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;

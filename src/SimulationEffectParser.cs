@@ -17,6 +17,8 @@ using UnityEngine;
 /// </summary>
 public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.SimulationEffectParser
   {
+    public static readonly StaticString IgnoreTooltipHidden = (StaticString) "IgnoreTooltipHidden";
+
     private static readonly StaticString ClassTitle = (StaticString) "Class";
 
     public void ParseDescriptorEffectProvider(IDescriptorEffectProvider descriptorEffectProvider, ref List<EffectDescription> effectDescriptions, SimulationObject source = null, bool isContextTheSource = true, bool forceOn = false)

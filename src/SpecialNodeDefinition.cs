@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml.Serialization;
 
 using System.Xml.Serialization;
 

@@ -104,7 +104,7 @@ public class SpecializeJuggernautRetrofitShipActionDefinition : SpecializeJugger
 		List<CheckedCost> list = new List<CheckedCost>();
 		for (int i = 0; i < base.Costs.Length; i++)
 		{
-			float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(collection, this, base.Costs[i], null);
+			float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(collection, this, base.Costs[i]);
 			CheckedCost.Add(collection.StockLocationSimulationObject, base.Costs[i].ResourceName, productionCostWithBonus, list);
 		}
 		List<RetrofitCost> retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(empire, ship, shipDesign);

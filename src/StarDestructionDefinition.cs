@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 using Cyrotor.Utilities;
 
 /// <summary>

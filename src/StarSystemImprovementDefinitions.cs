@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Text;
 using Cyrotor.Unity.Xml;
 
 public class PlanetImprovementDefinition : IndustryConstructibleElement

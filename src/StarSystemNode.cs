@@ -6,7 +6,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyrotor;
-using UnityEngine.UI;
 using Cyrotor.Unity.Gui;
 
 public class SystemRepresentativeItem : GuiBehaviour

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
 
 public class TargetFleetLine : GuiBehaviour

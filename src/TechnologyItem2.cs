@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Data;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Xml;
 
 
 [DebuggerDisplay("TradableDefinition {Name} Category {Category} SubCategory {SubCategory}")]
@@ -107,7 +106,7 @@ public abstract class TradableDefinition : DatatableElement
         {
             // Resolves the descriptor references on every access, passing the private field as the
             // cache slot.
-            return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SimulationDescriptorReferences, out this.privateDescriptors);
+            return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SimulationDescriptorReferences, ref this.privateDescriptors);
         }
     }
 

@@ -4,7 +4,7 @@ using Cyrotor.Unity.Gui;
 /// <summary>
 /// Gui data of a market section; a section of resources names the resource type it lists.
 /// </summary>
-public class TradableSectionGuiElement : GuiElement
+public class TradableSectionGuiElement : ExtendedGuiElement
 {
 	[XmlAttribute("ResourceType")]
 	public string ResourceType { get; set; }

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Xml;
 
 
 [DebuggerDisplay("TradableShip {Name}")]

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class TroopCellDynamic : TroopCell
 {
@@ -10,7 +9,7 @@ public class TroopCellDynamic : TroopCell
 
 	public AgePrimitiveLabel DamageCountLabel;
 
-	private Coroutine delayedDamageApplicationCoroutine;
+	private UnityEngine.Coroutine delayedDamageApplicationCoroutine;
 
 	public float DamageDelay = 1f;
 

@@ -49,6 +49,14 @@ public class WarGroup : IEnumerable<WarEmpire>, ISerializable
 	/// </summary>
 	public int ForceTruceCooldown { get; set; }
 
+	public void DecrementForceTruceCooldown()
+	{
+		if (this.ForceTruceCooldown > 0)
+		{
+			this.ForceTruceCooldown--;
+		}
+	}
+
 	public bool ForceTruceCooldownReady
 	{
 		get

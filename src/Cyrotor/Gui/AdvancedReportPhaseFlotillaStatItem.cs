@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace Cyrotor.Gui
 {
+	using Gui = global::Gui;
+
 	/// <summary>
 	/// Row for one player flotilla in one battle phase: range icon, damage comparison with the
 	/// facing enemy flotilla, and invisibility notes.

@@ -5,6 +5,8 @@ using UnityEngine;
 
 namespace Cyrotor.Gui
 {
+	using Gui = global::Gui;
+
 	/// <summary>
 	/// One phase column of the advanced battle report, with at most three flotilla rows placed at
 	/// the 3D screen's flotilla heights.

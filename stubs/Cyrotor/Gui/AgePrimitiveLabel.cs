@@ -31,11 +31,11 @@ public class AgePrimitiveLabel : AgePrimitive
 
 	public AgeTextAnchor Alignment { get; set; }
 
-	public int TextLines
+	public System.Collections.Generic.List<string> TextLines
 	{
 		get
 		{
-			return this.text.Split('\n').Length;
+			return new System.Collections.Generic.List<string>(this.text.Split('\n'));
 		}
 	}
 

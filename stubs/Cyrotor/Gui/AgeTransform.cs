@@ -285,7 +285,7 @@ public class AgeTransform : MonoBehaviour
 	{
 	}
 
-	public void ArrangeChildren(bool instant = true)
+	public void ArrangeChildren(bool forceUpdateTransform = true)
 	{
 	}
 
@@ -360,6 +360,30 @@ public class AgeTransform : MonoBehaviour
 		}
 
 		return child;
+	}
+
+	// A prefab given as a game object (or as a loaded asset): its transform is the template; with none, an empty child is made.
+	public AgeTransform InstantiateChild(Object prefab, string name = "Child")
+	{
+		Transform template = prefab as Transform;
+		if (template == null && prefab is GameObject)
+		{
+			template = ((GameObject)prefab).transform;
+		}
+
+		if (template == null && prefab is Component)
+		{
+			template = ((Component)prefab).transform;
+		}
+
+		if (template != null)
+		{
+			return this.InstantiateChild(template, name);
+		}
+
+		GameObject gameObject = new GameObject(name);
+		gameObject.transform.SetParent(this.transform, false);
+		return gameObject.AddComponent<AgeTransform>();
 	}
 
 	public T InstantiateChild<T>(Transform prefab, string name = "Child") where T : Component

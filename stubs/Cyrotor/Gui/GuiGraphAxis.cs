@@ -13,10 +13,11 @@ public class GuiGraphAxis : GuiBehaviour
 
 	public float MaxValue { get; private set; }
 
-	public void Setup(float minValue, float maxValue)
+	public bool Setup(float minValue, float maxValue)
 	{
 		this.MinValue = minValue;
 		this.MaxValue = maxValue;
+		return maxValue > minValue;
 	}
 
 	public void Reset()

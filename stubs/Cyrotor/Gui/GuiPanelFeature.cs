@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
 
-public class GuiPanelFeature : GuiBehaviour
+public class GuiPanelFeature : GuiBehaviour, IPropertyFilterProvider
 {
 	protected float minimumHeight;
 
@@ -43,6 +43,14 @@ public class GuiPanelFeature : GuiBehaviour
 
 	public GuiTooltipDescription TooltipDescription { get; set; }
 
+	protected Cyrotor.Unity.Framework.IDatabase<GuiTooltipDescription> tooltipDescriptionsDatabase
+	{
+		get
+		{
+			return Cyrotor.Unity.Framework.Databases.GetDatabase<GuiTooltipDescription>(false);
+		}
+	}
+
 	public string PrefabPath { get; set; }
 
 	public bool IsInCompactMode { get; set; }
@@ -52,6 +60,10 @@ public class GuiPanelFeature : GuiBehaviour
 	public bool ShowImage { get; set; }
 
 	public StaticString[] PropertyFilters { get; set; }
+
+	public StaticString[] PathTagFilters { get; set; }
+
+	public bool CanUseHonor { get; set; }
 
 	public virtual bool IsSeparator
 	{

@@ -29,11 +29,11 @@
                 if (this.MessageBox != null)
                 {
                     Message message = new GameServerLeaveMessage();
-                    base.SendMessageToClients(ref message);
+                    this.SendMessageToClients(ref message);
                     GameServer.Log("Leave message sent.");
                 }
 
-                foreach (KeyValuePair<ulong, GameClientConnection> pair in base.GameClientConnections)
+                foreach (KeyValuePair<ulong, GameClientConnection> pair in this.GameClientConnections)
                 {
                     // The host's own connection is skipped; it is not sent a disconnection, and it
                     // is removed along with the rest when the table is cleared below.
@@ -58,7 +58,7 @@
                         case GameClientConnectionState.AuthenticatingToServer:
                         case GameClientConnectionState.AuthenticatedToServer:
                         case GameClientConnectionState.AuthenticationHasFailed:
-                            base.RemoveUserFromServer(pair.Key, GameDisconnectionReason.HostLeft);
+                            this.RemoveUserFromServer(pair.Key, GameDisconnectionReason.HostLeft);
                             break;
 
                         default:
@@ -67,7 +67,7 @@
                 }
                 // Cleared after the loop, never during it, because removing entries while
                 // enumerating the dictionary would throw.
-                base.GameClientConnections.Clear();
+                this.GameClientConnections.Clear();
                 GameServer.Log("Logging of SteamGameServer...");
                 // Heartbeats stop before logging off, and the Steam server is shut down before the
                 // field is nulled, so a later call takes the forced-shutdown path instead of

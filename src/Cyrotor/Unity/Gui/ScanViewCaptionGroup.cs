@@ -13,7 +13,7 @@ namespace Cyrotor.Unity.Gui
 
         public void Bind(ScanViewCaptionGroupGuiElement captionGroupGuiElement)
         {
-            this.Title.Text = base.Gui.Localize(captionGroupGuiElement.Title);
+            this.Title.Text = global::Gui.Localize(captionGroupGuiElement.Title);
             // Reserves one table child per caption item before binding, so each element has a row.
             this.ItemsTable.ReserveChildren(captionGroupGuiElement.ScanViewCaptionItemGuiElements.Length, this.ScanViewCaptionItemPrefab, "ScanViewCaptionItem");
             this.ItemsTable.RefreshChildrenIList<ScanViewCaptionItemGuiElement>(captionGroupGuiElement.ScanViewCaptionItemGuiElements, new AgeTransform.RefreshTableItem<ScanViewCaptionItemGuiElement>(this.BindCaptionItem));

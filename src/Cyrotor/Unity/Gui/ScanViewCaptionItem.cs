@@ -13,8 +13,8 @@ namespace Cyrotor.Unity.Gui
         /// </summary>
         public void Bind(ScanViewCaptionItemGuiElement captionItemGuiElement)
         {
-            this.Title.Text = base.Gui.Localize(captionItemGuiElement.Title);
-            Texture2D texture = base.Gui.GetTexture(captionItemGuiElement, global::Gui.ImageSize.Small, null);
+            this.Title.Text = global::Gui.Localize(captionItemGuiElement.Title);
+            Texture2D texture = global::Gui.GetTexture(captionItemGuiElement, global::Gui.ImageSize.Small, null);
             this.Icon.Image = texture;
             // A null texture throws here.
             this.Icon.AgeTransform.Width = ((float) texture.width) * (AgeUtils.CurrentUpscaleFactor() / 1.5f);

@@ -26,7 +26,7 @@ namespace Cyrotor.Unity.Gui
             }
             else
             {
-                Color color = base.Gui.GuiGameWindowService.IsInScanView ? this.ScanColor : this.NormalColor;
+                Color color = global::Gui.GuiGameWindowService.IsInScanView ? this.ScanColor : this.NormalColor;
                 if (this.modifierSet != null)
                 {
                     for (int i = 0; i < this.modifierSet.ModifierItems.Length; i++)

@@ -13,7 +13,7 @@ namespace Cyrotor.Unity.Gui
         /// Builds one line per defined checkbox element; the banner height then follows the table
         /// height.
         /// </summary>
-        public override void Load(GuiWindow client)
+        public override void Load(global::GuiWindow client)
         {
             base.Load(client);
 

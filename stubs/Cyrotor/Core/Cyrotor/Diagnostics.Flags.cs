@@ -31,6 +31,7 @@ namespace Cyrotor
 			Lab = 1 << 21,
 			Diplomacy = 1 << 22,
 			DefaultWarning = 1 << 23,
+			xData = 1 << 24,
 		}
 	}
 }

@@ -6,24 +6,15 @@ namespace Cyrotor.Extensions
 {
 	public static class FloatExtensions
 	{
-		public static string ToString(this float value, int decimals, bool percent = false, bool signed = false)
+		// raw: the plain number, as against a grouped one (1,234); colorize is drawn by the GUI, not here.
+		public static string ToString(this float value, int decimals, bool raw = false, bool signed = false, bool colorize = false)
 		{
-			if (percent)
-			{
-				value *= 100f;
-			}
-
 			decimals = Math.Max(0, decimals);
 			double rounded = Math.Round((double)value, decimals, MidpointRounding.AwayFromZero);
-			string text = rounded.ToString("F" + decimals, CultureInfo.InvariantCulture);
+			string text = rounded.ToString((raw ? "F" : "N") + decimals, CultureInfo.InvariantCulture);
 			if (signed && rounded > 0d)
 			{
 				text = "+" + text;
-			}
-
-			if (percent)
-			{
-				text += "%";
 			}
 
 			return text;

@@ -19,7 +19,7 @@ namespace Cyrotor.Serialization
 
 		public T Element { get; private set; }
 
-		public static explicit operator T(DatabaseElementSerializer<T> serializer)
+		public static implicit operator T(DatabaseElementSerializer<T> serializer)
 		{
 			return serializer == null ? null : serializer.Element;
 		}

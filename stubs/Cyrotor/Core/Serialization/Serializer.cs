@@ -7,6 +7,11 @@ namespace Cyrotor.Serialization
 		{
 			Read,
 			Write,
+			Load = Read,
+			LoadFromStore = Read,
+			LoadGame = Read,
+			Reader = Read,
+			Reading = Read,
 		}
 	}
 }

@@ -15,6 +15,8 @@ namespace Cyrotor.Unity.AI
 
 		void AskToFinishTheTurn();
 
+		void ChangeAIClientState(AIClientState newState);
+
 		AIPlayerExecutionMode GetAIPlayerExecutionMode(int empireIndex);
 
 		void LockAICurrentState();

@@ -58,6 +58,14 @@ namespace Cyrotor.Unity.Game
 			}
 		}
 
+		public static void AssertNotNull<T>(T value)
+		{
+			if (value == null)
+			{
+				Game.LogError("Assertion failed: {0} is null.", typeof(T).Name);
+			}
+		}
+
 		public static void AssertNotNull(object value, string format, params object[] args)
 		{
 			if (value == null)

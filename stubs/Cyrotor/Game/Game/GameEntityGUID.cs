@@ -23,6 +23,12 @@ namespace Cyrotor.Unity.Game
 			}
 		}
 
+		// The low 32 bits of the identifier.
+		public int ToInt32(IFormatProvider provider)
+		{
+			return unchecked((int)this.value);
+		}
+
 		public static implicit operator ulong(GameEntityGUID guid)
 		{
 			return guid.value;

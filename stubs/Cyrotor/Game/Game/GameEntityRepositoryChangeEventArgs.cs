@@ -14,5 +14,13 @@ namespace Cyrotor.Unity.Game
 		public GameEntityRepositoryChangeAction Action { get; private set; }
 
 		public GameEntityGUID GUID { get; private set; }
+
+		public GameEntityGUID GameEntityGuid
+		{
+			get
+			{
+				return this.GUID;
+			}
+		}
 	}
 }

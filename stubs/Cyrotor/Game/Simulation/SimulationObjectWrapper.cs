@@ -25,6 +25,8 @@ namespace Cyrotor.Unity.Simulation
 			this.ModifierForwardType = modifierForwardType;
 		}
 
+		protected bool disposed;
+
 		public delegate void PropertiesRefreshedEventHandler(object sender);
 
 		public event PropertiesRefreshedEventHandler Refreshed;
@@ -74,6 +76,14 @@ namespace Cyrotor.Unity.Simulation
 		{
 			this.Dispose(true);
 			GC.SuppressFinalize(this);
+		}
+
+		public void FillDescriptorListFromType(StaticString descriptorType, ref System.Collections.Generic.List<SimulationDescriptor> descriptorList)
+		{
+			if (this.SimulationObject != null)
+			{
+				this.SimulationObject.FillDescriptorListFromType(descriptorType, ref descriptorList);
+			}
 		}
 
 		public SimulationDescriptor GetDescriptorFromType(StaticString descriptorType)
@@ -210,6 +220,8 @@ namespace Cyrotor.Unity.Simulation
 			{
 				this.SimulationObject.Dispose();
 			}
+
+			this.disposed = true;
 		}
 
 		protected virtual void OnRefreshed()

@@ -5,7 +5,7 @@ namespace Cyrotor.Unity.View
 
 	public class Cursor : MonoBehaviour
 	{
-		public int LayerMask { get; set; }
+		public LayerMask LayerMask { get; set; }
 
 		public bool TraverseAll { get; set; }
 

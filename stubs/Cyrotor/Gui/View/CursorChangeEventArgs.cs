@@ -5,13 +5,13 @@ namespace Cyrotor.Unity.View
 
 	public class CursorChangeEventArgs : EventArgs
 	{
-		public CursorChangeEventArgs(Cursor previousCursor, Cursor currentCursor)
+		public CursorChangeEventArgs(Cursor lastCursor, Cursor currentCursor)
 		{
-			this.PreviousCursor = previousCursor;
+			this.LastCursor = lastCursor;
 			this.CurrentCursor = currentCursor;
 		}
 
-		public Cursor PreviousCursor { get; private set; }
+		public Cursor LastCursor { get; private set; }
 
 		public Cursor CurrentCursor { get; private set; }
 	}

@@ -3,7 +3,7 @@ namespace Cyrotor.Unity.View
 {
 	using System;
 
-	public interface ICursorService
+	public interface ICursorService : Cyrotor.Unity.Framework.IService
 	{
 		event EventHandler<CursorChangeEventArgs> CursorChanged;
 

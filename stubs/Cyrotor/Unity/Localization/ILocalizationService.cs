@@ -10,6 +10,8 @@ namespace Cyrotor.Unity.Localization
 
 		string Localize(string key);
 
+		string Localize(string key, string defaultText, params object[] args);
+
 		bool TryLocalize(string key, out string text);
 	}
 }

@@ -38,6 +38,17 @@ namespace Cyrotor.Unity.Localization
 			return this.TryLocalize(key, out text) ? text : key;
 		}
 
+		public string Localize(string key, string defaultText, params object[] args)
+		{
+			string text;
+			if (!this.TryLocalize(key, out text))
+			{
+				text = defaultText;
+			}
+
+			return (args != null && args.Length > 0 && text != null) ? string.Format(text, args) : text;
+		}
+
 		public bool TryLocalize(string key, out string text)
 		{
 			if (key == null)

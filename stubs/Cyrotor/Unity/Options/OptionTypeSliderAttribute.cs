@@ -17,5 +17,7 @@ namespace Cyrotor.Unity.Options
 		public float Default { get; set; }
 
 		public float Increment { get; set; }
+
+		public bool HideDecimals { get; set; }
 	}
 }

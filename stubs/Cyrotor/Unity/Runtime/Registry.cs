@@ -73,6 +73,15 @@ namespace Cyrotor.Unity.Runtime
 			return (object)path != null && this.values.ContainsKey(path.ToString());
 		}
 
+		/// <summary>
+		/// The text stored at the path, or null when there is none.
+		/// </summary>
+		public string GetValue(StaticString path)
+		{
+			string text;
+			return ((object)path != null && this.values.TryGetValue(path.ToString(), out text)) ? text : null;
+		}
+
 		public T GetValue<T>(StaticString path)
 		{
 			return this.GetValue<T>(path, default(T));

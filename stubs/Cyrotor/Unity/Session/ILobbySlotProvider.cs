@@ -5,7 +5,7 @@ namespace Cyrotor.Unity.Session
 {
 	public interface ILobbySlotProvider : IEnumerable<LobbySlot>
 	{
-		int SlotCount { get; }
+		int Count { get; }
 
 		LobbySlot this[int index] { get; }
 	}

@@ -39,7 +39,7 @@ namespace Cyrotor.Unity.Session
 
 		public SteamID SteamIDUser { get; set; }
 
-		public int SlotCount
+		public int Count
 		{
 			get { return this.slots.Count; }
 		}

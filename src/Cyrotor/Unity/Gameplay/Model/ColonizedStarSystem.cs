@@ -2,15 +2,11 @@
     using Cyrotor.Serialization;
     using Cyrotor.Unity.Event;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.Framework.Profiling;
     using Cyrotor.Unity.Game;
-    using Cyrotor.Unity.Game.Diplomacy;
-    using Cyrotor.Unity.Game.Lobby;
     using Cyrotor.Unity.Gui;
     using Cyrotor.Unity.Simulation;
     using Cyrotor.Unity.Simulation.Advanced;
     using Cyrotor.Unity.Steam;
-    using Cyrotor.Xml.Serialization;
     using Newtonsoft.Json;
     using System;
     using System.Collections;

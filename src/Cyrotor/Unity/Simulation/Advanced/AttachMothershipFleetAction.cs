@@ -12,7 +12,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
     using Cyrotor.Unity.Session;
     using Cyrotor.Unity.Simulation; 
     using Cyrotor.Unity.Simulation.Advanced;
-    using Cyrotor.Unity.Simulation.Error; 
     using Cyrotor.Serialization;
     using Cyrotor.Unity.View;
 
@@ -143,13 +142,13 @@ namespace Cyrotor.Unity.Simulation.Advanced
         /// </summary>
         public Mothership GetMothership()
         {
-            Game.Assert(this.mothershipGUID.IsValid, "Invalid MothershipGUID");
+            global::Game.Assert(this.mothershipGUID.IsValid, "Invalid MothershipGUID");
             IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
-            Game.AssertNotNull(gameEntityRepositoryService);
+            global::Game.AssertNotNull(gameEntityRepositoryService);
             IGameEntity gameEntity;
             if (gameEntityRepositoryService.TryGetValue(this.mothershipGUID, out gameEntity) == false)
             {
-                Game.LogError("Could not find game entity #{0}", this.mothershipGUID);
+                global::Game.LogError("Could not find game entity #{0}", this.mothershipGUID);
             }
 
             return gameEntity as Mothership;
@@ -179,7 +178,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 return false;
             }
 
-            Game.AssertNotNull(this.Fleet.Empire.PlayerControllers.Server);
+            global::Game.AssertNotNull(this.Fleet.Empire.PlayerControllers.Server);
             Mothership mothership = Mothership.GetMothershipInFleet(this.Fleet);
             this.mothershipGUID = mothership.GUID;
 
@@ -218,12 +217,12 @@ namespace Cyrotor.Unity.Simulation.Advanced
             base.ServerCancel();
 
             IHackingService hackingService = Services.GetService<IHackingService>();
-            Game.AssertNotNull(hackingService);
+            global::Game.AssertNotNull(hackingService);
 
             // Each hacking operation of this empire that starts at the fleet's node posts a
             // cancellation-malus hacking program when the action is cancelled.
             var hackingOperations = hackingService.GetEmpireHackingOperations(this.Fleet.Empire);
-            Game.AssertNotNull(hackingOperations);
+            global::Game.AssertNotNull(hackingOperations);
             for (int i = 0; i < hackingOperations.Count; i++)
             {
                 var operation = hackingOperations[i];
@@ -269,26 +268,26 @@ namespace Cyrotor.Unity.Simulation.Advanced
         protected override void ClientFinalize()
         {
             Game game = Game.GetGame();
-            Game.AssertNotNull(game);
+            global::Game.AssertNotNull(game);
 
             DepartmentOfTheInterior departmentOfTheInterior = game.Empires[this.FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
-            Game.AssertNotNull(departmentOfTheInterior);
+            global::Game.AssertNotNull(departmentOfTheInterior);
 
             ExploitedStarSystem exploitedStarSystem = departmentOfTheInterior.GetStarSystem(this.Context_StarSystemNode.StarSystemNode.NodePosition, true) as ExploitedStarSystem;
-            Game.AssertNotNull(exploitedStarSystem);
+            global::Game.AssertNotNull(exploitedStarSystem);
 
             StarSystemNode node = exploitedStarSystem.Node;
-            Game.AssertNotNull(node);
+            global::Game.AssertNotNull(node);
 
             Mothership mothership = this.GetMothership();
-            Game.AssertNotNull(mothership);
+            global::Game.AssertNotNull(mothership);
 
             mothership.DetachFromSystem();
 
             departmentOfTheInterior.RemoveColonizedStarSystemAndPlanets(exploitedStarSystem);
 
             IColonizedStarSystemRepositoryService repository = Services.GetService<IColonizedStarSystemRepositoryService>();
-            Game.AssertNotNull(repository);
+            global::Game.AssertNotNull(repository);
 
             repository.RefreshTraitors(node);
 
@@ -307,7 +306,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 
                 if (improvements.Count > 0)
                 {
-                    Game.Log("[Vampirilis] Cleansing {0} from {1}", improvements[0], colonizedStarSystem);
+                    global::Game.Log("[Vampirilis] Cleansing {0} from {1}", improvements[0], colonizedStarSystem);
                     colonizedStarSystem.RemoveStarSystemImprovement(improvements[0].Improvement.GUID);
                 }
                 else
@@ -327,7 +326,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 var pops = Population.GetPopulationsSortedByCount(colonizedStarSystem);
                 if (pops.Count > 0 && pops[0].Count > 0)
                 {
-                    Game.Log("[Vampirilis] Cleansing {0} from {1}", pops[0], colonizedStarSystem);
+                    global::Game.Log("[Vampirilis] Cleansing {0} from {1}", pops[0], colonizedStarSystem);
                     var doti = colonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
                     if (doti != null)
                     {

@@ -10,7 +10,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
     using Cyrotor.Unity.Localization;
     using Cyrotor.Unity.Session;
     using Cyrotor.Unity.Simulation;
-    using Cyrotor.Unity.Simulation.Error;
     using Cyrotor.Unity.Xml;
 
     /// <summary>
@@ -98,13 +97,13 @@ namespace Cyrotor.Unity.Simulation.Advanced
             EntityActionContext_ColonizedStarSystem actionContext = context as EntityActionContext_ColonizedStarSystem;
             if (actionContext == null)
             {
-                Game.LogWarning("The EntityAction could not be created because the context is not a EntityActionContext_ColonizedStarSystem");
+                global::Game.LogWarning("The EntityAction could not be created because the context is not a EntityActionContext_ColonizedStarSystem");
                 return null;
             }
 
             if ((initiator is Fleet) == false)
             {
-                Game.LogWarning("The EntityAction could not be created because the initiator is not a Fleet");
+                global::Game.LogWarning("The EntityAction could not be created because the initiator is not a Fleet");
                 return null;
             }
 
@@ -136,7 +135,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 }
             }
 
-            Game.LogWarning("The given parameters did not allow the function to build the requested context.");
+            global::Game.LogWarning("The given parameters did not allow the function to build the requested context.");
             return null;
         }
 
@@ -165,7 +164,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
 
             // Search for the raidable system in the list.
             IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-            Game.AssertNotNull(service);
+            global::Game.AssertNotNull(service);
 
             // A node can hold several colonised systems, one per empire, so each is tried in turn.
             foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(node.NodePosition))
@@ -198,7 +197,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
             }
 
             Fleet fleet = initiator as Fleet;
-            Game.AssertNotNull(fleet);
+            global::Game.AssertNotNull(fleet);
 
             // check the logistics modules aren't full
             if (fleet.CanCollectResources() == false)
@@ -292,9 +291,9 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 if (colonizedStarSystem.LeechingEmpireIndex != displayedEmpire.Index)
                 {
                     var gameService = Services.GetService<IGameService>();
-                    Game.AssertNotNull(gameService);
+                    global::Game.AssertNotNull(gameService);
                     Game game = gameService.Game as Game;
-                    Game.AssertNotNull(game);
+                    global::Game.AssertNotNull(game);
                     Empire leechingEmpire = game.Empires[colonizedStarSystem.LeechingEmpireIndex];
                     FailureInfo.Add(FailureFlags.SystemIsAlreadyBeingLeeched, leechingEmpire.LocalizedName, failureInfos);
                     return false;

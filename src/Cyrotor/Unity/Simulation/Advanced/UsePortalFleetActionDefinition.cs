@@ -4,7 +4,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
     using System.Xml.Serialization;
     using Cyrotor;
     using Cyrotor.Unity.Simulation;
-    using Cyrotor.Unity.Simulation.Error;
     using Cyrotor.Unity.Xml;
 
     /// <summary>
@@ -70,13 +69,13 @@ namespace Cyrotor.Unity.Simulation.Advanced
         {
             if ((initiator is Fleet) == false)
             {
-                Game.LogWarning("The EntityAction could not be created because the initiator is not a Fleet");
+                global::Game.LogWarning("The EntityAction could not be created because the initiator is not a Fleet");
                 return null;
             }
 
             if ((context is EntityActionContext_Movement) == false)
             {
-                Game.LogWarning("The EntityAction could not be created because the context is not a EntityActionContext_Movement");
+                global::Game.LogWarning("The EntityAction could not be created because the context is not a EntityActionContext_Movement");
                 return null;
             }
 
@@ -94,7 +93,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 return new EntityActionContext_Movement((NodePosition)parameters[0], (NodePosition)parameters[1], (float)parameters[2], (float)parameters[3], (double)parameters[4], (float)parameters[5], (double)parameters[6]);
             }
 
-            Game.LogWarning("The parameters did not allow to build a context for {0}.", this.GetType());
+            global::Game.LogWarning("The parameters did not allow to build a context for {0}.", this.GetType());
             return null;
         }
         #endregion
@@ -108,7 +107,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
             }
 
             Fleet fleet = initiator as Fleet;
-            Game.AssertNotNull(fleet);
+            global::Game.AssertNotNull(fleet);
 
             GameNode node = fleet.GetGameNode();
             // -1 means no empire is preparing an encounter on the node. Any other value blocks the
@@ -132,12 +131,12 @@ namespace Cyrotor.Unity.Simulation.Advanced
             EntityActionContext_Movement contextMovement = context as EntityActionContext_Movement;
             if (contextMovement == null)
             {
-                Game.LogWarning("The context is not a EntityActionContext_Movement");
+                global::Game.LogWarning("The context is not a EntityActionContext_Movement");
                 return false;
             }
 
             Fleet fleet = initiator as Fleet;
-            Game.AssertNotNull(fleet);
+            global::Game.AssertNotNull(fleet);
             // A move that costs exactly the fleet's remaining points is allowed. This check
             // returns false without adding a FailureInfo.
             if (fleet.CurrentMovementPoints < contextMovement.MovementCost)

@@ -1,0 +1,6 @@
+public enum BattleActionEntityRole
+{
+	Owner,
+	Initiator,
+	InitiatorTarget
+}

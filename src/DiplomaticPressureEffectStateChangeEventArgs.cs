@@ -1,0 +1,11 @@
+using System;
+
+public class DiplomaticPressureEffectStateChangeEventArgs : EventArgs
+{
+	public DiplomaticPressureEffectStateChangeEventArgs(DiplomaticPressureEffect diplomaticPressureEffect)
+	{
+		this.DiplomaticPressureEffect = diplomaticPressureEffect;
+	}
+
+	public DiplomaticPressureEffect DiplomaticPressureEffect { get; private set; }
+}

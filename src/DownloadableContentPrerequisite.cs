@@ -1,0 +1,19 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// Holds when the downloadable content named by the element text is shared in the session.
+/// </summary>
+public class DownloadableContentPrerequisite : Prerequisite
+{
+	public DownloadableContentPrerequisite()
+	{
+	}
+
+	public override bool Check(PrerequisiteContext context)
+	{
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+		bool met = downloadableContentService != null && !string.IsNullOrEmpty(this.PrerequisiteContent) && downloadableContentService.IsShared(this.PrerequisiteContent.Trim());
+		return met != this.Inverted;
+	}
+}

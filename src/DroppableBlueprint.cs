@@ -1,0 +1,6 @@
+/// <summary>
+/// A ship blueprint, by name.
+/// </summary>
+public class DroppableBlueprint : DroppableReference
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A faction, by name.
+/// </summary>
+public class DroppableFaction : DroppableReference
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A fleet, by the name of its definition.
+/// </summary>
+public class DroppableFleet : DroppableReference
+{
+}

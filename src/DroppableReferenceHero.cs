@@ -1,0 +1,6 @@
+/// <summary>
+/// A hero, by the name of its definition.
+/// </summary>
+public class DroppableReferenceHero : DroppableReference
+{
+}

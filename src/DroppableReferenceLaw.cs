@@ -1,0 +1,6 @@
+/// <summary>
+/// A law, by the name of its definition.
+/// </summary>
+public class DroppableReferenceLaw : DroppableReference
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A play card, by name.
+/// </summary>
+public class DroppableReferencePlay : DroppableReference
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An unlock, by name.
+/// </summary>
+public class DroppableReferenceUnlock : DroppableReference
+{
+}

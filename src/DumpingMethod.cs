@@ -1,0 +1,5 @@
+public enum DumpingMethod : byte
+{
+	None,
+	Binary
+}

@@ -1,0 +1,6 @@
+public enum EncounterGroupStatus
+{
+	Undefined,
+	Valid,
+	Invalid
+}

@@ -1,0 +1,5 @@
+public enum EncounterRepositoryChangeAction
+{
+	Add,
+	Remove
+}

@@ -1,0 +1,8 @@
+using Cyrotor.Unity.Gui;
+
+public class FactionChoiceModalWindow : GuiModalWindow
+{
+	public CustomFactionPanel CustomFactionPanel;
+
+	public GuiFaction SelectedGuiFaction { get; set; }
+}

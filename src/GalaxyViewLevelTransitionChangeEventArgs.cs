@@ -1,0 +1,9 @@
+public class GalaxyViewLevelTransitionChangeEventArgs : System.EventArgs
+{
+	public GalaxyViewLevelTransitionChangeEventArgs(GalaxyViewLevelTransition transition)
+	{
+		this.Transition = transition;
+	}
+
+	public GalaxyViewLevelTransition Transition { get; private set; }
+}

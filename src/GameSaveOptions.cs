@@ -1,0 +1,8 @@
+using System;
+
+[Flags]
+public enum GameSaveOptions
+{
+	None = 0,
+	SaveInTempFolder = 1
+}

@@ -1,0 +1,7 @@
+public enum GroundBattleReplayStatusType
+{
+	None,
+	Requested,
+	Accepted,
+	Declined
+}

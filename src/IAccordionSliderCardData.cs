@@ -1,0 +1,4 @@
+public interface IAccordionSliderCardData
+{
+	string Title { get; }
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface IAffectingPlaysProvider
+{
+	List<string> AffectingPlayNames { get; }
+}

@@ -1,0 +1,4 @@
+public interface IAmountProvider
+{
+	string FormattedAmount { get; }
+}

@@ -1,0 +1,10 @@
+using Cyrotor;
+
+public interface IAnomalyReductionProvider
+{
+	ReduceAnomalyEmpireLocalAction AnomalyReductionInProgress { get; }
+
+	StaticString AnomalyName { get; }
+
+	string PlanetTitle { get; }
+}

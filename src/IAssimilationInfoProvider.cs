@@ -1,0 +1,4 @@
+public interface IAssimilationInfoProvider
+{
+	MinorEmpire[] TraitProviders { get; }
+}

@@ -1,0 +1,6 @@
+public interface IBoostStatusProvider
+{
+	bool IsBoosted { get; }
+
+	int RemainingTurns { get; }
+}

@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface IBoostablePopulationProvider
+{
+	StaticString AffinityName { get; }
+}

@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface IBoosterProvider
+{
+	StaticString BoosterName { get; }
+}

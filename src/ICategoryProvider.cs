@@ -1,0 +1,8 @@
+using Cyrotor;
+
+public interface ICategoryProvider
+{
+	StaticString Category { get; }
+
+	StaticString SubCategory { get; }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IColorProvider
+{
+	Color Color { get; }
+
+	bool TintMainImage { get; }
+}

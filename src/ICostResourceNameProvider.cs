@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface ICostResourceNameProvider
+{
+	StaticString ResourceName { get; }
+}

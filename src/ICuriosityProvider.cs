@@ -1,0 +1,6 @@
+public interface ICuriosityProvider
+{
+	Curiosity Curiosity { get; }
+
+	string ConstructionCost { get; }
+}

@@ -1,0 +1,4 @@
+public interface IDescriptionProvider
+{
+	string Description { get; }
+}

@@ -1,0 +1,4 @@
+public interface IDescriptorEffectMultiplierProvider
+{
+	float ValueMultiplier { get; }
+}

@@ -1,0 +1,4 @@
+public interface IDescriptorEffectProviderDynamicTitle
+{
+	string EffectsTitle { get; }
+}

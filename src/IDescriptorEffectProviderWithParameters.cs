@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Simulation;
+
+public interface IDescriptorEffectProviderWithParameters
+{
+	object[] GetParameters(SimulationObject context);
+}

@@ -1,0 +1,6 @@
+public interface IDragDropClient
+{
+	void ApplyDrop(IDragDropTarget dragDropTarget);
+
+	void OnDragDropCancelled();
+}

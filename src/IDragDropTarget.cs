@@ -1,0 +1,8 @@
+public interface IDragDropTarget
+{
+	void OnDragDropStarted();
+
+	void OnDragDropUpdated(out bool isHovered);
+
+	void OnDragDropCancelled();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives the action chosen for the current election.
+/// </summary>
+public interface IElectionActionProvider
+{
+	ElectionActionInfo ElectionActionInfo { get; }
+}

@@ -1,0 +1,6 @@
+public interface IEmpirePointGainProvider
+{
+	float GetEmpirePointGain(ICostResolutionContext costResolutionContext);
+
+	string GetEmpirePointGainString(ICostResolutionContext costResolutionContext);
+}

@@ -1,0 +1,8 @@
+public interface IEncounterEmpireRewardHolder
+{
+	void AddReward(EncounterEmpireReward reward);
+
+	void ClientApplyRewards(Encounter encounter);
+
+	void ServerApplyRewards(Encounter encounter);
+}

@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Game;
+
+public interface IEncounterEntityModule
+{
+	GameEntityGUID ModuleEncounterGUID { get; }
+}

@@ -1,0 +1,8 @@
+public interface IEncounterEntityRepository
+{
+	ulong GenerateEncounterEntityGUID();
+
+	void Register(EncounterEntity instance);
+
+	void Unregister(EncounterEntity instance);
+}

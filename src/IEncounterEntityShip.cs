@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Game;
+
+public interface IEncounterEntityShip
+{
+	GameEntityGUID ShipEncounterGUID { get; }
+}

@@ -1,0 +1,4 @@
+public interface IEventOnGameNode
+{
+	GameNode GameNode { get; }
+}

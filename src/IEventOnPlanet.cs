@@ -1,0 +1,4 @@
+public interface IEventOnPlanet
+{
+	Planet Planet { get; }
+}

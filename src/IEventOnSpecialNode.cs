@@ -1,0 +1,4 @@
+public interface IEventOnSpecialNode
+{
+	SpecialNode SpecialNode { get; }
+}

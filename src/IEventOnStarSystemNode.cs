@@ -1,0 +1,4 @@
+public interface IEventOnStarSystemNode
+{
+	StarSystemNode StarSystemNode { get; }
+}

@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Game;
+
+public interface IExplorableEntity : IGameEntity
+{
+	EntityExploration Exploration { get; }
+}

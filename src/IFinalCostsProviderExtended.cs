@@ -1,0 +1,4 @@
+public interface IFinalCostsProviderExtended : IFinalCostsProvider
+{
+	bool CanAddTurnsToFinalCostsString(ICostResolutionContext costResolutionContext);
+}

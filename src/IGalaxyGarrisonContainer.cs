@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+/// <summary>
+/// A cursor target that holds galaxy garrisons (a docking slot, a garrison, a hangar).
+/// </summary>
+public interface IGalaxyGarrisonContainer
+{
+	event CollectionChangeEventHandler GalaxyGarrisonsCollectionChanged;
+
+	Empire Empire { get; }
+
+	IGalaxyGarrisonContainer LinkedContainer { get; }
+}

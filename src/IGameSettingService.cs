@@ -1,0 +1,9 @@
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// The value a game setting holds in this game: from the lobby, the registry, or its default.
+/// </summary>
+public interface IGameSettingService : IService
+{
+	string GetSettingValue(GameSettingDefinition setting, bool unRandomized = false);
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the services that draw in the galaxy view.
+/// </summary>
+public interface IGraphicsService
+{
+}

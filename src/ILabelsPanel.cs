@@ -1,0 +1,4 @@
+public interface ILabelsPanel
+{
+	float RealLabelHeightFactor { get; }
+}

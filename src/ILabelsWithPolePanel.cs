@@ -1,0 +1,6 @@
+public interface ILabelsWithPolePanel : ILabelsPanel
+{
+	float RealDockPoleBottomOffsetFactor { get; }
+
+	float RealMaximumPoleHeight { get; }
+}

@@ -1,0 +1,8 @@
+public interface ILawAbrogationDetailsProvider
+{
+	bool CanBeAbrogated { get; }
+
+	float AbrogationCost { get; }
+
+	int AbrogationDelay { get; }
+}

@@ -1,0 +1,4 @@
+public interface ILawForcedProvider
+{
+	bool IsForced { get; }
+}

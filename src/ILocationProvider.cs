@@ -1,0 +1,4 @@
+public interface ILocationProvider
+{
+	string LocalizedName { get; }
+}

@@ -1,0 +1,4 @@
+public interface IMedalHolder
+{
+	void AddMedal(MedalDefinition medalDefinition);
+}

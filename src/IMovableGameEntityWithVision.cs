@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Framework;
+
+public interface IMovableGameEntityWithVision : IGameEntityWithVision
+{
+	GalaxyPosition PreviousGalaxyPosition { get; set; }
+}

@@ -1,0 +1,8 @@
+public interface IOwnershipProvider
+{
+	string Owner();
+
+	float GetOwnership();
+
+	float GetOwnershipPerTurn();
+}

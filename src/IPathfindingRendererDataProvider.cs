@@ -1,0 +1,4 @@
+public interface IPathfindingRendererDataProvider
+{
+	PathfindingRendererData GeneratePathfindingRendererData();
+}

@@ -1,0 +1,4 @@
+public interface IPlanetDestructionInfosProvider
+{
+	int RemainingChargeTurns { get; }
+}

@@ -1,0 +1,10 @@
+public interface IPlanetStatusProvider
+{
+	GuiPlanet.PlanetStatuses PlanetStatus { get; }
+
+	bool PlanetIsUnique { get; }
+
+	ColonizedPlanet GhostColonizedPlanet { get; }
+
+	bool PlanetIsInPirateLairSystem { get; }
+}

@@ -1,0 +1,6 @@
+using Cyrotor;
+
+public interface IPoliticalImpactProvider
+{
+	StaticString ImpactedPoliticsName { get; }
+}

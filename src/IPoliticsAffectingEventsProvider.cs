@@ -1,0 +1,4 @@
+public interface IPoliticsAffectingEventsProvider
+{
+	string PoliticsAffectingEvents { get; }
+}

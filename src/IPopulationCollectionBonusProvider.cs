@@ -1,0 +1,4 @@
+public interface IPopulationCollectionBonusProvider
+{
+	PopulationCollectionBonusTrait.Item[] ThresholdItems { get; }
+}

@@ -1,0 +1,6 @@
+public interface IPopulationCountProvider
+{
+	string PopulationCountContext { get; }
+
+	int GetVisiblePopulationCount(Empire empire);
+}

@@ -1,0 +1,4 @@
+public interface IPopulationDefinitionProvider
+{
+	GuiPopulationDefinition GuiPopulationDefinition { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Has members elected by its population.
+/// </summary>
+public interface IRepresentativesOwner
+{
+	int RepresentativesCount { get; }
+}

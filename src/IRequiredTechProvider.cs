@@ -1,0 +1,6 @@
+using Cyrotor.Unity.Simulation;
+
+public interface IRequiredTechProvider
+{
+	string GetTechRequirement(SimulationObject context);
+}

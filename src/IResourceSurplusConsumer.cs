@@ -1,0 +1,4 @@
+public interface IResourceSurplusConsumer
+{
+	bool ConsumeResourceSurplus { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A notification that acts when its item is opened in the scan view.
+/// </summary>
+public interface IScanNotification
+{
+	void OnActivate();
+}

@@ -1,0 +1,114 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// A route between two nodes of the galaxy, with its own per-empire exploration state.
+/// </summary>
+public class Link : IExplorableEntity
+{
+	public static readonly StaticString LinkMappingName = new StaticString("Link");
+
+	public Link(GameEntityGUID guid, NodePosition extremityPosition1, NodePosition extremityPosition2)
+	{
+		this.GUID = guid;
+		this.ExtremityPosition1 = extremityPosition1;
+		this.ExtremityPosition2 = extremityPosition2;
+	}
+
+	public Link(GameEntityGUID guid, GameNode extremityNode1, GameNode extremityNode2) : this(guid, extremityNode1.NodePosition, extremityNode2.NodePosition)
+	{
+		this.ExtremityNode1 = extremityNode1;
+		this.ExtremityNode2 = extremityNode2;
+	}
+
+	protected Link()
+	{
+	}
+
+	public event EventHandler<EntityExplorationStateChangedEventArgs> ExplorationStateChanged;
+
+	public GameEntityGUID GUID { get; protected set; }
+
+	public NodePosition ExtremityPosition1 { get; protected set; }
+
+	public NodePosition ExtremityPosition2 { get; protected set; }
+
+	public GameNode ExtremityNode1 { get; private set; }
+
+	public GameNode ExtremityNode2 { get; private set; }
+
+	public EntityExploration Exploration { get; private set; }
+
+	public StaticString Name
+	{
+		get
+		{
+			return this.MappingName;
+		}
+	}
+
+	protected virtual StaticString MappingName
+	{
+		get
+		{
+			return Link.LinkMappingName;
+		}
+	}
+
+	public void Load(Galaxy galaxy)
+	{
+		this.ExtremityNode1 = galaxy.GetGameNode(this.ExtremityPosition1);
+		this.ExtremityNode2 = galaxy.GetGameNode(this.ExtremityPosition2);
+		if (this.Exploration == null)
+		{
+			this.Exploration = new EntityExploration(galaxy.EmpireCount);
+		}
+
+		this.Exploration.Load(this);
+		this.Exploration.OnStateChanged -= this.Exploration_OnStateChanged;
+		this.Exploration.OnStateChanged += this.Exploration_OnStateChanged;
+	}
+
+	public void Release()
+	{
+		if (this.Exploration != null)
+		{
+			this.Exploration.OnStateChanged -= this.Exploration_OnStateChanged;
+			this.Exploration.Release();
+		}
+	}
+
+	public bool Connects(NodePosition position1, NodePosition position2)
+	{
+		return (this.ExtremityPosition1 == position1 && this.ExtremityPosition2 == position2) || (this.ExtremityPosition1 == position2 && this.ExtremityPosition2 == position1);
+	}
+
+	/// <summary>
+	/// The link is as explored as its less explored extremity.
+	/// </summary>
+	public void RefreshExplorationState(Empire empire)
+	{
+		if (this.ExtremityNode1 == null || this.ExtremityNode2 == null || this.Exploration == null)
+		{
+			return;
+		}
+
+		EntityExploration.State state1 = this.ExtremityNode1.Exploration.GetState(empire);
+		EntityExploration.State state2 = this.ExtremityNode2.Exploration.GetState(empire);
+		this.SetExplorationState(empire, state1 < state2 ? state1 : state2);
+	}
+
+	protected virtual void SetExplorationState(Empire empire, EntityExploration.State state)
+	{
+		this.Exploration.SetState(empire, state);
+	}
+
+	private void Exploration_OnStateChanged(object sender, EntityExplorationStateChangedEventArgs e)
+	{
+		if (this.ExplorationStateChanged != null)
+		{
+			this.ExplorationStateChanged(this, e);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+public class MessageBoxResultEventArgs : System.EventArgs
+{
+	public MessageBoxResultEventArgs(MessageBoxResult result)
+	{
+		this.Result = result;
+	}
+
+	public delegate void EventHandler(object sender, MessageBoxResultEventArgs e);
+
+	public MessageBoxResult Result { get; private set; }
+}

@@ -1,0 +1,5 @@
+using Cyrotor.Unity.Gui;
+
+public class MessageBoxWindow : GuiModalWindow
+{
+}

@@ -1,0 +1,45 @@
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Puts a resource for sale on the market.
+/// </summary>
+public class OrderPutResourceOnMarket : Order
+{
+	public static StaticString AuthenticationPath = "GameServer/OrderPutResourceOnMarket";
+
+	public OrderPutResourceOnMarket(int empireIndex) : base(empireIndex)
+	{
+	}
+
+	public override StaticString Path
+	{
+		get
+		{
+			return OrderPutResourceOnMarket.AuthenticationPath;
+		}
+	}
+
+	public StaticString ResourceName { get; set; }
+
+	public int Quantity { get; set; }
+
+	public ulong UID { get; set; }
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write(StaticString.IsNullOrEmpty(this.ResourceName) ? string.Empty : this.ResourceName.ToString());
+		writer.Write(this.Quantity);
+		writer.Write(this.UID);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.ResourceName = reader.ReadString();
+		this.Quantity = reader.ReadInt32();
+		this.UID = reader.ReadUInt64();
+	}
+}

@@ -1,0 +1,37 @@
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Removes a curiosity from the galaxy.
+/// </summary>
+public class OrderRemoveCuriosity : Order
+{
+	public static StaticString AuthenticationPath = "GameServer/OrderRemoveCuriosity";
+
+	public OrderRemoveCuriosity(int empireIndex) : base(empireIndex)
+	{
+	}
+
+	public override StaticString Path
+	{
+		get
+		{
+			return OrderRemoveCuriosity.AuthenticationPath;
+		}
+	}
+
+	public GameEntityGUID CuriosityGUID { get; set; }
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write((ulong)this.CuriosityGUID);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.CuriosityGUID = reader.ReadUInt64();
+	}
+}

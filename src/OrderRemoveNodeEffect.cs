@@ -1,0 +1,37 @@
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Removes a node effect.
+/// </summary>
+public class OrderRemoveNodeEffect : Order
+{
+	public static StaticString AuthenticationPath = "GameServer/OrderRemoveNodeEffect";
+
+	public OrderRemoveNodeEffect(int empireIndex) : base(empireIndex)
+	{
+	}
+
+	public override StaticString Path
+	{
+		get
+		{
+			return OrderRemoveNodeEffect.AuthenticationPath;
+		}
+	}
+
+	public GameEntityGUID GUID { get; set; }
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write((ulong)this.GUID);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.GUID = reader.ReadUInt64();
+	}
+}

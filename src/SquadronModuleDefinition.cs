@@ -1,0 +1,6 @@
+/// <summary>
+/// A hangar module launching squadrons; squadrons fight at every range without penalty.
+/// </summary>
+public class SquadronModuleDefinition : ModuleDefinition
+{
+}
