@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using Cyrotor;
 using Cyrotor.AI.Common.DataStructure;
 using Cyrotor.Path;
+using Cyrotor.Threading;
 using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

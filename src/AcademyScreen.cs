@@ -14,6 +14,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Input;
 
 using UnityEngine;
 

@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -126,7 +127,7 @@ public class ActiveLawsPanel : GuiPanel
           ActiveLaw activeLaw = this.Senate.ActiveLaws[num2];
           child.Bind(Gui.GuiWrapperProviderService.GetGuiLaw(activeLaw.LawDefinition.Name), this.Senate, false, this.gameObject, "SenateScreen", false);
           child.Toggle.State = this.SelectedGuiLaw != null && child.GuiLaw.Name == this.SelectedGuiLaw.Name;
-          if ((UnityEngine.Object) this.game == (UnityEngine.Object) null)
+          if (this.game == null)
             this.game = Services.GetService<IGameService>().Game as Game;
           // A law that became active this turn is shown disabled.
           child.AgeTransform.Enable = activeLaw == null || activeLaw.BeginTurn != this.game.Turn;

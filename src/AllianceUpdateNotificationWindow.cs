@@ -1,4 +1,5 @@
 using UnityEngine;
+using Cyrotor.Gui;
 
 public class AllianceUpdateNotificationWindow : SimpleDescriptionNotificationWindow
 {

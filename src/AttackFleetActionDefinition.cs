@@ -84,7 +84,7 @@ public class AttackFleetActionDefinition : FleetActionDefinition
             }
 
             // Fleets below the first detection layer for this empire are never offered as targets.
-            if ((byte)dockedFleet.Visibility.GetLayer(fleet.Empire) < (byte)VisibilityLayer.DetectionLv0)
+            if ((byte)dockedFleet.Visibility.GetLayer(fleet.Empire) < (byte)EntityVisibility.Layer.Visible)
             {
                 continue;
             }

@@ -177,7 +177,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
         GameNode positionObject = this.positioningService.GetGameNode(evaluatedPosition);
         Game.AssertNotNull(positionObject);
 
-        if (positionObject.Exploration[pathfindingContext.EmpireIndex] >= ExplorationStatus.Visited)
+        if (positionObject.Exploration[pathfindingContext.EmpireIndex] >= EntityExploration.State.Revealed)
         {
             return false;
         }
@@ -196,7 +196,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
         // neighbour that is Known or better.
         if (positionObject.Links.Count == 0)
         {
-            if (positionObject.Exploration[pathfindingContext.EmpireIndex] == ExplorationStatus.Discovered)
+            if (positionObject.Exploration[pathfindingContext.EmpireIndex] == EntityExploration.State.Identified)
             {
                 return false;
             }
@@ -206,7 +206,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
             bool found = false;
             for (int i = 0; i < positionObject.Links.Count; i++)
             {
-                if (positionObject.Links[i].Exploration[pathfindingContext.EmpireIndex] >= ExplorationStatus.Known)
+                if (positionObject.Links[i].Exploration[pathfindingContext.EmpireIndex] >= EntityExploration.State.Localized)
                 {
                     found = true;
                     break;

@@ -64,7 +64,7 @@ public class BailiffAuction_Improvement : BailiffSimulationAuction<AuctionItem_G
             text = (starSystemImprovement.Context as ColonizedPlanet).LocalizedName;
             locationType = AuctionInstruction.AuctionLocationType.Planet;
         }
-        GameEntityGUID guid = starSystemImprovement.Context.GUID;
+        GameEntityGUID guid = ((IGameEntity)starSystemImprovement.Context).GUID;
         AuctionInstruction.ResourceAmount resourceAmount = new AuctionInstruction.ResourceAmount(SimulationProperties.Empire.EmpireMoneyUpkeep, starSystemImprovement.MoneyUpkeep);
         AuctionInstruction.ResourceAmount resourceAmount2 = new AuctionInstruction.ResourceAmount(DepartmentOfTheTreasury.Resources.EmpireMoney, DepartmentOfTheTreasury.GetScrapValue(empire, starSystemImprovement));
         instructions.Add(new AuctionInstruction(AuctionInstruction.AuctionType.Improvement, AuctionInstruction.AuctionAction.Sell, starSystemImprovement.StarSystemImprovementDefinition.Name, text, locationType, resourceAmount, resourceAmount2));

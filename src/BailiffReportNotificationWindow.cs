@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Cyrotor.Extensions;
 
 public class BailiffReportNotificationWindow : NotificationWindow
 {

@@ -100,7 +100,7 @@ public class BattleEffectTargetFilterDefinition
                     var subEntityEnumerable = this.SubEntityFilter.GetFilteredSubEntities(target, actionOwner);
                     foreach (var subEntity in subEntityEnumerable)
                     {
-                        yield return subEntity;
+                        yield return (IBattleSimulationEntity)subEntity;
                     }
                 }
                 else

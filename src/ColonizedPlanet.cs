@@ -1225,7 +1225,7 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
     /// separately; runtime additions pass true so the ownership descriptor is added with the
     /// deposit.
     /// </summary>
-    public ColonizedResourceDeposit CreateColonizedResourceDeposit(ResourceDeposit referenceResourceDeposit, bool addDescriptor)
+    public ColonizedResourceDeposit CreateColonizedResourceDeposit(ResourceDeposit referenceResourceDeposit, bool addDescriptor = true)
     {
         ColonizedResourceDeposit colonizedResourceDeposit = new ColonizedResourceDeposit(this, referenceResourceDeposit);
         this.colonizedResourceDeposits.Add(colonizedResourceDeposit);

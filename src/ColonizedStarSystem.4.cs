@@ -1303,7 +1303,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         }
     }
 
-    public void NotifyTraitorCollectionChanged(CollectionChangeAction action, Population population)
+    public void NotifyTraitorCollectionChanged(CollectionChangeAction action, object population)
     {
         if (this.TraitorCollectionChange != null)
         {

@@ -13,6 +13,9 @@ using UnityEngine;
 
 public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOperationStart, IHackingOperationTarget, IHappinessProvider, IConstructibleContext, IEffectZoneTarget, IEncounterEntityProvider, IEncounterGlobalEffectProvider, IEntityActionContextProvider_DockedEntities, IEntityActionContextProvider_OrbitEntities, IHeroAssignation, IRankHolder, ICouncilOwner, ILocalManpowerHolder, IRebellionProvider, IVisibleEntity, IGameEntityWithVision, IVisionEntityController, IGameEntityWithPosition, IGalaxyEntityMappingOverride, ILocalizedNameProvider, ISimulationObjectProvider, IEntityActionInitiator, IEmpireProvider, IHackingProgramTarget, IHackingOperationEntity, IGameEntityWithGalaxyPosition, INodePositionProvider, IGameEntity, ICostResolutionContext, ILevelHolder, IPopulationOwner<Population>, IVisionEntity, IFogOfWarProviderEntity
 {
+    // Shared scratch list for saving the encounter entities by name.
+    private static List<StaticString> encounterEntitiesSerializationList = new List<StaticString>();
+
     /// <summary>
     /// A hero can be unassigned only when the node is not locked (frozen), not blockaded and not
     /// invaded. Those checks run in that order, and the first one that fails is reported; on
@@ -20,7 +23,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     /// </summary>
     public bool CanBeUnassignedFrom(out FailureInfo failureInfo)
     {
-        if (base.Node.IsLocked)
+        if (this.Node.IsLocked)
         {
             failureInfo = new FailureInfo(FailureFlags.SystemIsBeingFrozen);
             return false;
@@ -88,7 +91,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         {
             // The hero ship is moved to a phantom garrison before the hangar drops its reference,
             // so the ship is never left without a garrison.
-            agency.BindShipToPhantomGarrison(hero.HeroShip, keepGarrisonUpdated: false);
+            agency.BindShipToPhantomGarrison(hero.HeroShip, silent: true);
             hangar.HeroShip = null;
             hangar.Refresh();
         }
@@ -124,7 +127,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         hero.Empire.AddChild(hero);
         DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        agency.BindShipToPhantomGarrison(hero.HeroShip, keepGarrisonUpdated: false);
+        agency.BindShipToPhantomGarrison(hero.HeroShip, silent: true);
         hero.RemoveDescriptor(AssignedHeroDescriptor);
         Refresh();
         hero.Empire.Refresh();
@@ -140,7 +143,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 
     public GameNode GetGameNode()
     {
-        return base.Node;
+        return this.Node;
     }
 
     public GalaxyPosition GetGalaxyPosition()

@@ -438,6 +438,18 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 	/// Returns the existing population if the affinity is already present. Returns null and logs a
 	/// warning when the database has no definition for it.
 	/// </summary>
+	// The star system population of the affinity, created when missing.
+	public Population AddPopulation(StaticString affinity)
+	{
+		Population population;
+		if (this.PopulationsByAffinity.TryGetValue(affinity, out population))
+		{
+			return population;
+		}
+
+		return this.CreatePopulation(affinity);
+	}
+
 	private PopulationStarSystem CreatePopulation(StaticString affinity)
 	{
 		PopulationStarSystem populationStarSystem = null;

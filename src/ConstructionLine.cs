@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// One row of a star system's construction queue. Bind attaches it to a construction, Refresh

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 /// <summary>
 /// A placeholder row shown for a system whose construction queue is empty.
 /// </summary>

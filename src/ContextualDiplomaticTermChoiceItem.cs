@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// One selectable term choice in a contextual diplomatic exchange. It is disabled with its failures

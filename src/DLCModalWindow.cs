@@ -6,6 +6,7 @@ using Cyrotor.Unity.Simulation;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Cyrotor.Unity.Input;
 
 /// <summary>
 /// Modal where players switch downloadable content on or off; edits stay in a local map until Apply

@@ -1,6 +1,5 @@
 using System.Collections;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using UnityEngine;
 
 /// <summary>

@@ -263,7 +263,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// GUID and the next global model number; a revised design (Revision > 0) gets a new GUID
 		// but keeps its model. An unrevised existing design leaves ShipDesignGUID unset, and the
 		// processor then reuses it.
-		ShipDesign shipDesignByDefinitionName = this.GetShipDesignByDefinitionName(this.AvailableShipDesigns, shipDesignDefinition.Name);
+		ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(this.AvailableShipDesigns, shipDesignDefinition.Name);
 		if (shipDesignByDefinitionName == null)
 		{
 			order.ShipDesignGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
@@ -385,7 +385,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// a new one is built from the definition with revision 0 and registered.
 		if (!shipDesignGUID.IsValid)
 		{
-			shipDesign = this.GetShipDesignByDefinitionName(this.AvailableShipDesigns, factionAffinity.AutomatedShipShipDesignName);
+			shipDesign = DepartmentOfDefense.GetShipDesignByDefinitionName(this.AvailableShipDesigns, factionAffinity.AutomatedShipShipDesignName);
 		}
 		else
 		{

@@ -99,4 +99,37 @@ public class DepartmentOfEducation : Agency
 			this.ActiveHeroesCollectionChange(this, new CollectionChangeEventArgs(action, hero));
 		}
 	}
+
+	/// <summary>
+	/// The heroes a filled unlock gauge offers to choose from.
+	/// </summary>
+	public class HeroChoice : Cyrotor.Serialization.ISerializable
+	{
+		public HeroChoice()
+		{
+			this.HeroDefinitionReferences = new StaticString[0];
+		}
+
+		public HeroChoice(int gaugeIndex, StaticString[] heroDefinitionReferences)
+		{
+			this.GaugeIndex = gaugeIndex;
+			this.HeroDefinitionReferences = heroDefinitionReferences ?? new StaticString[0];
+		}
+
+		public int GaugeIndex { get; private set; }
+
+		public StaticString[] HeroDefinitionReferences { get; private set; }
+
+		public void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+			this.GaugeIndex = serializer.SerializeAttribute<int>("GaugeIndex", this.GaugeIndex);
+		}
+
+		public void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+			string[] names = System.Array.ConvertAll(this.HeroDefinitionReferences, name => name.ToString());
+			names = serializer.SerializeElement<string>("HeroDefinitionReferences", names);
+			this.HeroDefinitionReferences = System.Array.ConvertAll(names ?? new string[0], name => (StaticString)name);
+		}
+	}
 }

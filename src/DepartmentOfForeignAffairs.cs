@@ -164,7 +164,18 @@ public class DepartmentOfForeignAffairs : Agency
 		if (!this.diplomaticRelationsByEmpireIndex.TryGetValue(otherEmpire.Index, out relation))
 		{
 			StaticString unknown = (otherEmpire is MinorEmpire || this.empire is MinorEmpire) ? DiplomaticRelationState.Names.Minor.Unknown : DiplomaticRelationState.Names.Major.Unknown;
-			relation = new DiplomaticRelation(this.empire, otherEmpire, new DiplomaticRelationState(unknown));
+			if (this.empire is MinorEmpire)
+			{
+				relation = new MinorDiplomaticRelation(this.empire, otherEmpire, new DiplomaticRelationState(unknown));
+			}
+			else if (this.empire is MajorEmpire && otherEmpire is MajorEmpire)
+			{
+				relation = new MajorDiplomaticRelation(this.empire, otherEmpire, new DiplomaticRelationState(unknown));
+			}
+			else
+			{
+				relation = new DiplomaticRelation(this.empire, otherEmpire, new DiplomaticRelationState(unknown));
+			}
 			this.diplomaticRelationsByEmpireIndex.Add(otherEmpire.Index, relation);
 			this.diplomaticRelations.Add(relation);
 		}

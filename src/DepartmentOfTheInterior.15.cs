@@ -25,7 +25,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         this.roots.Add(instance);
         if(this.OnSpaceRootsRegistered != null) {
-            this.OnSpaceRootsRegistered(instance, (IRepositoryService<SpaceRoots>)this);
+            this.OnSpaceRootsRegistered(instance, this);
         }
     }
 
@@ -37,7 +37,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // The unregister event fires only when the instance was actually in the list.
             if(OnSpaceRootsUnRegistered == null || !flag)
                 return;
-            OnSpaceRootsUnRegistered(instance, (IRepositoryService<SpaceRoots>)this);
+            OnSpaceRootsUnRegistered(instance, this);
         }
     }
 

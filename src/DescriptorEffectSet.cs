@@ -6,7 +6,7 @@ using Cyrotor.Unity.Simulation;
 /// A titled group of descriptors shown together in an effects panel (e.g. a skill's effects on
 /// the hero, on the senate, on ships), with the class they apply to.
 /// </summary>
-public class DescriptorEffectSet : IDescriptorEffectProvider
+public class DescriptorEffectSet : IDescriptorEffectProvider, IDescriptorEffectProviderExtended
 {
 	private readonly List<SimulationDescriptor> descriptors;
 
@@ -17,7 +17,15 @@ public class DescriptorEffectSet : IDescriptorEffectProvider
 		this.descriptors = (descriptors != null) ? new List<SimulationDescriptor>(descriptors) : new List<SimulationDescriptor>();
 	}
 
+	public DescriptorEffectSet(StaticString title, StaticString defaultClass, Tags ignoreContextTags, IEnumerable<SimulationDescriptor> descriptors) : this(title, defaultClass, descriptors)
+	{
+		this.IgnoreContextTags = ignoreContextTags;
+	}
+
 	public StaticString Title { get; private set; }
+
+	// The context tags the effects panel leaves out (e.g. the class the set is about).
+	public Tags IgnoreContextTags { get; private set; }
 
 	public StaticString DefaultClass { get; private set; }
 

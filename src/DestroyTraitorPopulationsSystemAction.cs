@@ -116,7 +116,7 @@ public class DestroyTraitorPopulationsSystemAction : StarSystemAction
 		}
 		
 		Game game = Game.GetGame();
-		Game.Assert(game);
+		Game.AssertNotNull(game);
 		// Records the turn after all removals so later checks see this purge.
 		this.ColonizedStarSystem.TurnOfLastTraitorsDestruction = game.Turn;
 		base.ClientTerminate();

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using Cyrotor.Gui;
 
 #endregion
 

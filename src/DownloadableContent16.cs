@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Cyrotor;
-using Attribute = Cyrotor.Xml.Serialization.AttributeAttribute;
 
 /// <summary>
 /// Declares the Hisshos expansion pack. Every rule lives in the constructor: passing the id, name,

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Framework;
 /// An encounter arena: one playbook per group slot, its obstacles and the spots where additional
 /// entities can stand.
 /// </summary>
-public class EncounterArenaDefinition : DatatableElement
+public class EncounterArenaDefinition : DatatableElement, IPrerequisiteProvider
 {
 	public EncounterArenaDefinition()
 	{
@@ -20,6 +20,9 @@ public class EncounterArenaDefinition : DatatableElement
 	public List<EncounterObstacleDefinition> Obstacles { get; set; }
 
 	public List<EncounterEntitySpotDefinition> AdditionalEntitySpots { get; set; }
+
+	// What an orbit must satisfy for the arena to be picked there.
+	public Prerequisite[] Prerequisites { get; set; }
 
 	public int GetGroupsCount()
 	{

@@ -54,6 +54,19 @@ public class EncounterFlotilla : EncounterEntity_Flotilla, IEncounterFlotillaReq
 
 	public EncounterFlotillaSpawnParametersDefinition SpawnParametersDefinition { get; private set; }
 
+	/// <summary>
+	/// The path the flotilla follows in the battle, given by its match.
+	/// </summary>
+	public EncounterTrajectory Trajectory { get; set; }
+
+	public override IEnumerable<IEncounterEntity> SubEntities
+	{
+		get
+		{
+			return this.SubEntitiesList;
+		}
+	}
+
 	public override EncounterEntityType SubEntityType
 	{
 		get

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
@@ -111,6 +112,14 @@ public class EncounterShip : EncounterEntity_Ship, IEncounterShipRequestedData
 		get
 		{
 			return this.ShipDesign.Hull.Size;
+		}
+	}
+
+	public override IEnumerable<IEncounterEntity> SubEntities
+	{
+		get
+		{
+			return this.SubEntitiesList;
 		}
 	}
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 
@@ -27,6 +28,14 @@ public class EncounterShipSection : EncounterEntity_Ship
 	public EncounterModule[] Modules { get; private set; }
 
 	public ShipSection Section { get; private set; }
+
+	public override IEnumerable<IEncounterEntity> SubEntities
+	{
+		get
+		{
+			return this.SubEntitiesList;
+		}
+	}
 
 	public override EncounterEntityType SubEntityType
 	{

@@ -11,6 +11,12 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public abstract class EntityAction
 {
+	/// <summary>
+	/// The definition's costs with the initiator's bonuses, fixed by the server when the action
+	/// starts; subclasses may add to them.
+	/// </summary>
+	protected EntityActionComputedCost[] computedCosts = new EntityActionComputedCost[0];
+
 	protected EntityAction(ulong entityActionID, EntityActionDefinition definition, IEntityActionInitiator initiator, EntityActionContext context)
 	{
 		this.Id = entityActionID;
@@ -165,7 +171,21 @@ public abstract class EntityAction
 
 	public virtual bool ServerInitialize()
 	{
-		return this.Definition != null && this.Initiator != null;
+		if (this.Definition == null || this.Initiator == null)
+		{
+			return false;
+		}
+		ICostResolutionContext costResolutionContext = this.Initiator as ICostResolutionContext;
+		ICost[] costs = this.Definition.Costs;
+		if (costResolutionContext != null && costs != null)
+		{
+			this.computedCosts = new EntityActionComputedCost[costs.Length];
+			for (int i = 0; i < costs.Length; i++)
+			{
+				this.computedCosts[i] = new EntityActionComputedCost(costs[i].ResourceName, DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Definition, costs[i]));
+			}
+		}
+		return true;
 	}
 
 	public virtual void ServerBeginTurn(PlayerController serverPlayerController)
@@ -199,6 +219,12 @@ public abstract class EntityAction
 		writer.Write((byte)this.State);
 		writer.Write(this.HasTurnBegun);
 		writer.Write(this.IsCancelled);
+		writer.Write(this.computedCosts.Length);
+		for (int i = 0; i < this.computedCosts.Length; i++)
+		{
+			writer.Write((string)this.computedCosts[i].ResourceName);
+			writer.Write(this.computedCosts[i].Value);
+		}
 	}
 
 	public virtual void Deserialize(BinaryReader reader)
@@ -206,6 +232,12 @@ public abstract class EntityAction
 		this.State = (EntityActionState)reader.ReadByte();
 		this.HasTurnBegun = reader.ReadBoolean();
 		this.IsCancelled = reader.ReadBoolean();
+		this.computedCosts = new EntityActionComputedCost[reader.ReadInt32()];
+		for (int i = 0; i < this.computedCosts.Length; i++)
+		{
+			string resourceName = reader.ReadString();
+			this.computedCosts[i] = new EntityActionComputedCost(resourceName, reader.ReadSingle());
+		}
 	}
 
 	public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
@@ -214,6 +246,7 @@ public abstract class EntityAction
 
 	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
+		this.computedCosts = serializer.SerializeElement<EntityActionComputedCost>("ComputedCosts", this.computedCosts) ?? new EntityActionComputedCost[0];
 	}
 
 	public override string ToString()

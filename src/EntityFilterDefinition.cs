@@ -28,6 +28,9 @@ public class EntityFilterDefinition
 	[XmlElement(Type = typeof(SupportPrerequisite), ElementName = "SupportPrerequisite")]
 	public Prerequisite[] Prerequisites { get; set; }
 
+	[XmlElement(Type = typeof(SimulationEntityAlterationDefinition), ElementName = "SimulationEntityAlteration")]
+	public EntityAlterationDefinition[] AlterationDefinitions { get; set; }
+
 	public bool IsEntityValid(IEntityActionInitiator initiator, IGameEntity gameEntity)
 	{
 		if (gameEntity == null)

@@ -1,5 +1,7 @@
 using System;
+using System.Xml.Serialization;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 
@@ -77,5 +79,27 @@ public class FactionTrait : DatatableElement
 	private static string GetFamilyName(string name)
 	{
 		return name.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
+	}
+
+	/// <summary>
+	/// A command a trait runs on its empire (e.g. once the home system is known): a name and its arguments.
+	/// </summary>
+	public class Command : ISerializable
+	{
+		[XmlAttribute("Name")]
+		public string Name { get; set; }
+
+		[XmlElement("Argument")]
+		public string[] Arguments { get; set; }
+
+		public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+		{
+			this.Name = serializer.SerializeAttribute<string>("Name", this.Name);
+		}
+
+		public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+		{
+			this.Arguments = serializer.SerializeElement<string>("Arguments", this.Arguments);
+		}
 	}
 }

@@ -72,7 +72,7 @@ public class FireIonWaveFleetAction : FleetAction
 	public override void ClientBeginTurn()
 	{
 		base.ClientBeginTurn();
-		using (List<Ship>.Enumerator enumerator = this.Fleet.ShipsIncludingHero.GetEnumerator())
+		using (IEnumerator<Ship> enumerator = this.Fleet.ShipsIncludingHero.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
@@ -107,7 +107,7 @@ public class FireIonWaveFleetAction : FleetAction
 	protected override void ClientInitialize()
 	{
 		base.ClientInitialize();
-		using (List<Ship>.Enumerator enumerator = this.Fleet.ShipsIncludingHero.GetEnumerator())
+		using (IEnumerator<Ship> enumerator = this.Fleet.ShipsIncludingHero.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{

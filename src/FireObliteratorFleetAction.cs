@@ -120,7 +120,7 @@ public class FireObliteratorFleetAction : FleetAction
 				break;
 			}
 			// Only empires that see the node at Detailed level or better are told of the shot.
-			if (gameNode.Visibility[majorEmpire] >= GameNodeVisibility.Detailed)
+			if (gameNode.Visibility[majorEmpire] >= EntityVisibility.Layer.Exposed)
 			{
 				service.Notify(new EventObliteratorFireObserved(majorEmpire, this.Fleet.Empire, gameNode));
 			}

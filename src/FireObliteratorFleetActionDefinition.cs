@@ -9,7 +9,6 @@ using System.Linq;
 using System.Xml.Xsl;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 
@@ -123,7 +122,7 @@ public class FireObliteratorFleetActionDefinition : FleetActionDefinition
         }
 
         // Make sure it is visible
-        if (starSystemNode.Visibility[fleet.Empire] < Visibility.Discovered)
+        if (starSystemNode.Visibility[fleet.Empire] < EntityVisibility.Layer.Known)
         {
             return false;
         }

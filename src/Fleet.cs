@@ -65,7 +65,7 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 
 	public event EventHandler AssignedHeroChanged;
 
-	public event EventHandler EmpireChanged;
+	public event EventHandler<EventArgs> EmpireChanged;
 
 	public event EventHandler FleetActionStatusChanged;
 
@@ -127,7 +127,7 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 
 	public bool VisionAndFogOfWarDirty { get; private set; }
 
-	public float CachedVisionStrength { get; set; }
+	public int CachedVisionStrength { get; set; }
 
 	public EffectZone EffectZone { get; set; }
 

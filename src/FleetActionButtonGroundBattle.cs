@@ -34,7 +34,7 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 		{
 			if (null == privateTargetSelectionWindow)
 			{
-				privateTargetSelectionWindow = ((IGuiService)Gui.GuiService).GetWindow<GroundBattleTargetSelectionModalWindow>(worldPositionningWindow: true);
+				privateTargetSelectionWindow = ((IGuiService)Gui.GuiService).GetWindow<GroundBattleTargetSelectionModalWindow>(true);
 			}
 			return privateTargetSelectionWindow;
 		}
@@ -140,7 +140,7 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 			// straight to colonizedStarSystem.
 			if (validGuiGroundBattles.Count > 1)
 			{
-				GroundBattleTargetSelectionModalWindow window = ((IGuiService)Gui.GuiService).GetWindow<GroundBattleTargetSelectionModalWindow>(worldPositionningWindow: true);
+				GroundBattleTargetSelectionModalWindow window = ((IGuiService)Gui.GuiService).GetWindow<GroundBattleTargetSelectionModalWindow>(true);
 				TargetSelectionWindow.TargetSelected += OnTargetSelected;
 				TargetSelectionWindow.SelectionCanceled += OnSelectionWindowClosed;
 				TargetSelectionWindow.ShowTargets(validGuiGroundBattles, colonizedStarSystem.Node, base.Fleet);

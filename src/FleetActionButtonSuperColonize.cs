@@ -19,7 +19,7 @@ public class FleetActionButtonSuperColonize : FleetActionButtonColonize
 		guiEntityAction.RefreshFromFleet(base.Fleet);
 		// The duration group is hidden when no turns remain, e.g. 0.
 		base.fleetActionItem.DurationGroup.Visible = guiEntityAction.RemainingTurns > 0;
-		base.fleetActionItem.IconImage.Image = Gui.GetTexture(base.EntityActionDefinition.Name);
+		base.fleetActionItem.IconImage.Image = Gui.GetTexture(base.EntityActionDefinition.Name, Gui.ImageSize.Small);
 		string durationLabel = string.Format("{0}{1}", guiEntityAction.RemainingTurns, "[turn]");
 		base.fleetActionItem.SetDurationLabel(durationLabel, "%SuperColonizeFleetActionDurationDescription");
 	}

@@ -60,7 +60,7 @@ public abstract class FleetActionControl : GuiBehaviour
 		// Load must run before Bind, which uses EntityActionDefinition.Name.
 		EntityActionDefinition = global::EntityActionDefinition.GetEntityActionDefinition(actionDefinitionName);
 		Game.AssertNotNull(EntityActionDefinition);
-		fleetActionItem.IconImage.Image = Gui.GetTexture(EntityActionDefinition.Name);
+		fleetActionItem.IconImage.Image = Gui.GetTexture(EntityActionDefinition.Name, Gui.ImageSize.Small);
 		highlightTarget = GetComponent<GuiHighlightBaseTarget>();
 		if (highlightTarget != null)
 		{

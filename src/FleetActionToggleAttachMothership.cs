@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -133,7 +134,7 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 		Hangar hangar = agency.GetHangar(base.Fleet.NodePosition);
 		if (hangar != null && hangar.Ships != null && hangar.Ships.Count > 0)
 		{
-			Order order = new OrderCreateFleetsFromGarrison(base.Fleet.Empire.Index, hangar.GUID, hangar.Ships.ConvertAll((Ship match) => match.GUID).ToArray(), base.Fleet.NodePosition);
+			Order order = new OrderCreateFleetsFromGarrison(base.Fleet.Empire.Index, hangar.GUID, hangar.Ships.Select((Ship match) => match.GUID).ToArray(), base.Fleet.NodePosition);
 			base.Fleet.Empire.PlayerControllers.Client.PostOrder(order);
 		}
 		CancelEntityAction(GetEntityAction());

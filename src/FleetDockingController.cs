@@ -449,7 +449,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
         {
             foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(gameNode.NodePosition))
             {
-                if (colonizedStarSystem.Visibility[empire] > VisibilityLevel.None)
+                if (colonizedStarSystem.Visibility[empire] > EntityVisibility.Layer.Unknown)
                 {
                     this.GetDockingSlotByEmpire(colonizedStarSystem.Empire, true, false);
                 }
@@ -578,8 +578,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
             View.AssertNotNull(gameNode);
             // The slot is shown only at Visible node visibility or higher and only with something
             // to display; its fleets show from Surveyed up.
-            bool visible = gameNode.Visibility[owner] >= VisibilityLevel.Visible;
-            bool galaxyFleetsVisible = gameNode.Visibility[owner] >= VisibilityLevel.Surveyed;
+            bool visible = gameNode.Visibility[owner] >= EntityVisibility.Layer.Visible;
+            bool galaxyFleetsVisible = gameNode.Visibility[owner] >= EntityVisibility.Layer.Known;
             this.mothershipDockingSlot.SetVisible(visible && this.mothershipDockingSlot.HasAnyGalaxyFleetToDisplay(owner), galaxyFleetsVisible);
         }
         else if (this.mothershipDockingSlot != null)
@@ -710,8 +710,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
     {
         View.AssertNotNull(this.node);
         MajorEmpire owner = this.playerControllerRepositoryService.Target.ActivePlayerController.Empire as MajorEmpire;
-        bool visible = this.node.Visibility[owner] >= VisibilityLevel.Visible;
-        bool galaxyFleetsVisible = this.node.Visibility[owner] >= VisibilityLevel.Surveyed;
+        bool visible = this.node.Visibility[owner] >= EntityVisibility.Layer.Visible;
+        bool galaxyFleetsVisible = this.node.Visibility[owner] >= EntityVisibility.Layer.Known;
         for (int i = 0; i < this.activeDockingSlots.Count; i++)
         {
             DockingSlotCursorTarget dockingSlotCursorTarget = this.activeDockingSlots[i];

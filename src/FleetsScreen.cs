@@ -1086,7 +1086,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
                     continue;
                 }
                 Fleet fleet = galaxyGarrison.Garrison as Fleet;
-                if (fleet != null && (fleet.IsDestroyed || fleet.Visibility[playerEmpire] < VisibilityLevel.Visible))
+                if (fleet != null && (fleet.IsDestroyed || fleet.Visibility[playerEmpire] < EntityVisibility.Layer.Visible))
                 {
                     continue;
                 }

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 
 /// <summary>
@@ -5,4 +6,59 @@ using Cyrotor.Unity.View;
 /// </summary>
 public class GalaxyCursor : Cyrotor.Unity.View.Cursor
 {
+	public const string ScanLayerName = "Scan";
+
+	protected MouseButton SelectionButton
+	{
+		get
+		{
+			return MouseButton.Left;
+		}
+	}
+
+	protected ICursorService CursorService
+	{
+		get
+		{
+			return Services.GetService<ICursorService>();
+		}
+	}
+
+	protected T GetFirstHoveredCursorTarget<T>(CursorTarget[] cursorTargets) where T : CursorTarget
+	{
+		if (cursorTargets == null)
+		{
+			return null;
+		}
+
+		for (int index = 0; index < cursorTargets.Length; index++)
+		{
+			T cursorTarget = cursorTargets[index] as T;
+			if (cursorTarget != null)
+			{
+				return cursorTarget;
+			}
+		}
+
+		return null;
+	}
+
+	protected GalaxyNode GetFirstHoveredGalaxyNode(CursorTarget[] cursorTargets)
+	{
+		if (cursorTargets == null)
+		{
+			return null;
+		}
+
+		for (int index = 0; index < cursorTargets.Length; index++)
+		{
+			GalaxyNode galaxyNode = cursorTargets[index] != null ? cursorTargets[index].GetComponent<GalaxyNode>() : null;
+			if (galaxyNode != null)
+			{
+				return galaxyNode;
+			}
+		}
+
+		return null;
+	}
 }

@@ -1,3 +1,5 @@
+using System.IO;
+
 /// <summary>
 /// A path found through the galaxy: its nodes from start to destination, its cost, and what it was
 /// searched with.
@@ -43,5 +45,31 @@ public class GalaxyPath
 		{
 			return (this.PathPositions.Length > 0) ? this.PathPositions[this.PathPositions.Length - 1] : NodePosition.Invalid;
 		}
+	}
+
+	/// <summary>
+	/// Writes the nodes, the cost and the portal flag; the search settings and data stay local.
+	/// </summary>
+	public void Serialize(BinaryWriter writer)
+	{
+		writer.Write(this.PathPositions.Length);
+		for (int i = 0; i < this.PathPositions.Length; i++)
+		{
+			NodePosition.Serialize(writer, this.PathPositions[i]);
+		}
+		writer.Write(this.PathCost);
+		writer.Write(this.UsesPortals);
+	}
+
+	public void Deserialize(BinaryReader reader)
+	{
+		int count = reader.ReadInt32();
+		this.PathPositions = new NodePosition[count];
+		for (int i = 0; i < count; i++)
+		{
+			this.PathPositions[i] = NodePosition.Deserialize(reader);
+		}
+		this.PathCost = reader.ReadSingle();
+		this.UsesPortals = reader.ReadBoolean();
 	}
 }

@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using System.Collections;
 using UnityEngine;
+using Cyrotor.Unity.Input;
 
 /// <summary>
 /// Ground battle level: plays a discovery sequence on the defending system if a definition exists,

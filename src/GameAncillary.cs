@@ -56,6 +56,11 @@ public abstract class GameAncillary : MonoBehaviour, ISerializable
 	{
 	}
 
+	// Writes what the ancillary keeps into the save being made.
+	public virtual void Save(IArchiveJobData archiveJobData)
+	{
+	}
+
 	public void Release()
 	{
 		this.Releasing();
@@ -68,6 +73,16 @@ public abstract class GameAncillary : MonoBehaviour, ISerializable
 
 	protected virtual void Releasing()
 	{
+	}
+
+	// Waits for the service T to be registered, then hands it to the callback.
+	protected IEnumerator BindService<T>(Action<T> callback) where T : class
+	{
+		yield return Services.WaitForService<T>(null);
+		if (callback != null)
+		{
+			callback(Services.GetService<T>());
+		}
 	}
 
 	// Waits for the service T to be registered, then hands a weak reference to it to the callback.

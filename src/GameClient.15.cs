@@ -189,7 +189,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		global::Game.AssertNotNull(pirateEmpire);
 		DepartmentOfDefense agency = pirateEmpire.GetAgency<DepartmentOfDefense>();
 		global::Game.AssertNotNull(agency);
-		Fleet fleet = agency.CreateFleet(order.FleetGUID, order.NodePosition, false, default(Cyrotor.StaticString), false);
+		Fleet fleet = agency.CreateFleet(order.FleetGUID, order.NodePosition, false, null, false);
 		global::Game.AssertNotNull(fleet);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		global::Game.AssertNotNull(database);

@@ -253,7 +253,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
         // The transfer needs a non-zero value and a real group. Negative values pass as well,
         // because only the magnitude is compared with float.Epsilon.
-        if (Math.Abs(order.InitialWarExhaustValue) > float.Epsilon && order.InitialWarExhaustGroup != WarExhaustGroup.None)
+        if (Math.Abs(order.InitialWarExhaustValue) > float.Epsilon && order.InitialWarExhaustGroup != WarGroup.Role.None)
         {
             warInstance.TransferWarExhaust(order.InitialWarExhaustGroup, order.InitialWarExhaustValue);
         }

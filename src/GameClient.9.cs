@@ -232,7 +232,7 @@ public partial class GameClient : GameInterface, IGameClient {
       global::Game.LogError("Order processor failed because the war instance #{0} could not be found in the repository.", order.WarInstanceGUID);
       yield break;
     }
-    if (order.Role == EncounterContenderRole.None) {
+    if (order.Role == WarGroup.Role.None) {
       global::Game.LogError("Order processor failed because role is not set.");
       yield break;
     }

@@ -687,7 +687,7 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         for (int i = 0; i < galaxy.GameNodes.Length; i++)
         {
             GameNode gameNode = galaxy.GameNodes[i];
-            distanceToOtherNodes[gameNode.NodePosition] = global::GalaxyPosition.Distance(GalaxyPosition, gameNode.GalaxyPosition);
+            distanceToOtherNodes[gameNode.NodePosition] = Cyrotor.Unity.Framework.GalaxyPosition.Distance(GalaxyPosition, gameNode.GalaxyPosition);
         }
     }
 
@@ -1697,7 +1697,7 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
                 continue;
             }
 
-            float num = global::GalaxyPosition.Distance(fleet.GalaxyPosition, GalaxyPosition);
+            float num = Cyrotor.Unity.Framework.GalaxyPosition.Distance(fleet.GalaxyPosition, GalaxyPosition);
             // A hero's fleet earns discovery experience when its vision range plus the node's
             // radius of 2 is greater than the distance. For example, a vision of 5 reaches nodes
             // less than 7 away.

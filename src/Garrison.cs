@@ -62,6 +62,10 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		{
 			return this.Empire;
 		}
+		set
+		{
+			this.Empire = value;
+		}
 	}
 
 	// The empire other players see; it is the owner unless another one was set to disguise it.

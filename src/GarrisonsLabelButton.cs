@@ -279,7 +279,7 @@ public class GarrisonsLabelButton : GuiBehaviour
 
                 if (fleet.Visibility != null && Gui.PlayerEmpire != null)
                 {
-                    if (fleet.Visibility[Gui.PlayerEmpire] < VisibilityState.UnitsCounts)
+                    if (fleet.Visibility[Gui.PlayerEmpire] < EntityVisibility.Layer.Exposed)
                     {
                         continue;
                     }
@@ -314,7 +314,7 @@ public class GarrisonsLabelButton : GuiBehaviour
 
                     if (fleet != null && fleet.Visibility != null)
                     {
-                        if (fleet.Visibility[Gui.PlayerEmpire] < VisibilityState.UnitsCounts)
+                        if (fleet.Visibility[Gui.PlayerEmpire] < EntityVisibility.Layer.Exposed)
                         {
                             continue;
                         }
@@ -572,7 +572,7 @@ public class GarrisonsLabelButton : GuiBehaviour
                 invisibleShips = true;
                 detectedInvisibleShips = true;
             }
-            else if (Gui.PlayerEmpire != null && fleet.Visibility[Gui.PlayerEmpire] >= VisibilityState.UnitsCounts)
+            else if (Gui.PlayerEmpire != null && fleet.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Exposed)
             {
                 invisibleShips = true;
             }
@@ -588,8 +588,8 @@ public class GarrisonsLabelButton : GuiBehaviour
             }
             else
             {
-                this.LozengeBackground.AgeTransform.ResetAllModifiers(includeChildren: false, searchInChildren: true);
-                this.ShipCountLabel.AgeTransform.ResetAllModifiers(includeChildren: false, searchInChildren: true);
+                this.LozengeBackground.AgeTransform.ResetAllModifiers(false, true);
+                this.ShipCountLabel.AgeTransform.ResetAllModifiers(false, true);
             }
         }
         else

@@ -319,7 +319,7 @@ public class GodGalaxyCursor : GalaxyCursor {
     private static Dictionary<StaticString, int> GetDefaultShipDesignsToCreateFromRegistry()
     {
         Dictionary<StaticString, int> shipDesignCounts = new Dictionary<StaticString, int>();
-        string[] designNamesArray = Runtime.Registry.GetArrayValue("Miscellaneous/DebugShipDesigns", "ShipDesignAttack01Sophons");
+        string[] designNamesArray = Runtime.Registry.GetArrayValue<string>("Miscellaneous/DebugShipDesigns", "ShipDesignAttack01Sophons");
         for (int i = 0; i < designNamesArray.Length; i++)
         {
             string designName = designNamesArray[i];

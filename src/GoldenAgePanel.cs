@@ -371,7 +371,7 @@ public class GoldenAgePanel : GuiPanel
 		SimpleGaugeThresholdItem component = tableItem.GetComponent<SimpleGaugeThresholdItem>();
 		if (component != null)
 		{
-			component.Bind(data.Value, data.Prefix, reverse: false);
+			component.Bind(data.Value, data.Prefix);
 		}
 	}
 

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Cyrotor.Extensions;
 
 #pragma warning disable 649
 

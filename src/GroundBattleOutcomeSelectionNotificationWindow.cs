@@ -4,6 +4,7 @@ using Cyrotor.Unity.Gui;
 using System;
 using System.Collections;
 using UnityEngine;
+using Coroutine = UnityEngine.Coroutine;
 
 public class GroundBattleOutcomeSelectionNotificationWindow : NotificationWindow
 {

@@ -5,7 +5,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml.Serialization;
 
 #region GroundBattleRemainsDroplists
 

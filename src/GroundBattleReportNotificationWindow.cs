@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
 using UnityEngine;
+using Coroutine = UnityEngine.Coroutine;
 
 public class GroundBattleReportNotificationWindow : GroundBattleNotificationWindow
 {

@@ -5,9 +5,9 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using UnityEngine;
+using Coroutine = UnityEngine.Coroutine;
 
 /// <summary>
 /// Setup window for a ground battle: the left empire picks a strategy card, sees the expected

@@ -420,7 +420,7 @@ public static class Gui
 		Cyrotor.Diagnostics.LogException(DiagnosticsFlags, e.Exception);
 	}
 
-	public static string FormatAmount(float amount, bool handleHighAmount, Gui.Rounding rounding, bool signed, int decimals = 0)
+	public static string FormatAmount(float amount, bool handleHighAmount = true, Gui.Rounding rounding = Gui.Rounding.Floor, bool signed = false, int decimals = 0)
 	{
 		string text = string.Empty;
 		// Scaling by 10^decimals first lets rounding act on the chosen decimal place: 12.345 with

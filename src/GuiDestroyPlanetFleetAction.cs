@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;

@@ -198,7 +198,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 		{
 			return "AffinityMappingMinorFactionPirates";
 		}
-		return (string)faction.AffinityMapping;
+		return (string)faction.AffinityMapping.Name;
 	}
 
 	private void RefreshTrait(AgeTransform tableItem, FactionTrait factionTrait, int index)
@@ -406,7 +406,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 			{
 				for (int i = 0; i < factionTrait.UnlockedAbstractShipDesigns.Length; i++)
 				{
-					string key;
+					StaticString key;
 					if (this.Faction.AbstractToShipDesignDictionary.TryGetValue(factionTrait.UnlockedAbstractShipDesigns[i], out key))
 					{
 						ShipDesignDefinition shipDesignDefinition;

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics.Profiling;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

@@ -3,9 +3,9 @@ using Cyrotor;
 /// <summary>
 /// Wraps a ship module (the simulation object built from its definition) for the GUI.
 /// </summary>
-public class GuiModule : GuiWrapper
+public class GuiModule : GuiUnlock
 {
-	private GuiModule(Module module) : base((string)module.Definition.Name)
+	private GuiModule(Module module) : base(module.Definition)
 	{
 		this.Module = module;
 	}

@@ -57,7 +57,7 @@ public class GuiValueField : GuiBehaviour
 	private AgeInterpolationMode animationMode;
 
 	[SerializeField]
-	private AnimationCurve animationCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+	private UnityEngine.AnimationCurve animationCurve = UnityEngine.AnimationCurve.Linear(0f, 0f, 1f, 1f);
 
 	[SerializeField]
 	private bool tintGainAndLoss = true;
@@ -319,7 +319,7 @@ public class GuiValueField : GuiBehaviour
 		}
 	}
 
-	public AnimationCurve AnimationCurve
+	public UnityEngine.AnimationCurve AnimationCurve
 	{
 		get
 		{

@@ -1,5 +1,6 @@
 using System.Linq;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

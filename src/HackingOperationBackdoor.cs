@@ -96,7 +96,7 @@ public class HackingOperationBackdoor : SimulationObjectWrapper, Cyrotor.Seriali
         {
             if (this.GameNode == null)
             {
-                return global::GalaxyPosition.Zero;
+                return GalaxyPosition.Zero;
             }
             return this.GameNode.GalaxyPosition;
         }

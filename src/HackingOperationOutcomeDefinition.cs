@@ -444,7 +444,7 @@ public class HackingOperationOutcomeDefinition : DatatableElement, IPrerequisite
     protected virtual bool CheckTargetType(IHackingOperationTarget target, ColonizedStarSystem targetSystem, Empire hackingEmpire)
     {
         // We need to make sure that the target in a star system can be targetted by this outcome definition
-        if (this.CanTargetColonizedStarSystems == false && targetSystem != null && targetSystem.Visibility[hackingEmpire] >= Visibility.Revealed)
+        if (this.CanTargetColonizedStarSystems == false && targetSystem != null && targetSystem.Visibility[hackingEmpire] >= EntityVisibility.Layer.Visible)
         {
             return false;
         }

@@ -5,7 +5,6 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltip;
 using UnityEngine;
 
 /// <summary>
@@ -64,7 +63,7 @@ public class HackingOperationOutcomeSelectionNotificationWindow : NotificationWi
 
 	private bool parametersMenuVisibility;
 
-	private Coroutine timerCoroutine;
+	private UnityEngine.Coroutine timerCoroutine;
 
 	private List<FailureInfo> failureInfos = new List<FailureInfo>();
 

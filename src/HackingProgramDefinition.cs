@@ -321,7 +321,7 @@ public abstract class HackingProgramDefinition : UnlockDatatableElement,
 
 					// The node must be seen at sensor-network level or better before the system
 					// itself is examined.
-					if (colonizedStarSystem.Node.Visibility[initiator] < VisibilityLevel.SensorNetwork)
+					if (colonizedStarSystem.Node.Visibility[initiator] < EntityVisibility.Layer.Marked)
 					{
 						FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 						return false;
@@ -330,7 +330,7 @@ public abstract class HackingProgramDefinition : UnlockDatatableElement,
 					// Hidden or ghost systems also need the system itself to be spied.
 					if (colonizedStarSystem.IsHiddenSystem == true || colonizedStarSystem.State == StarSystemState.Ghost)
 					{
-						if (colonizedStarSystem.Visibility[initiator] < VisibilityLevel.Spied)
+						if (colonizedStarSystem.Visibility[initiator] < EntityVisibility.Layer.Exposed)
 						{
 							FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 							return false;

@@ -175,6 +175,39 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
+	/// <summary>
+	/// Turns left before the hero may be assigned again (the stored value, no modifiers).
+	/// </summary>
+	public float GetAssignmentCooldownRaw()
+	{
+		return this.GetPropertyBaseValue(SimulationProperties.Hero.AssignmentCooldown);
+	}
+
+	public float GetAssignmentCooldown()
+	{
+		return this.GetPropertyValue(SimulationProperties.Hero.AssignmentCooldown);
+	}
+
+	public void SetAssignmentCooldown(float cooldown)
+	{
+		this.SetPropertyBaseValue(SimulationProperties.Hero.AssignmentCooldown, Math.Max(0f, cooldown));
+		this.OnHeroPropertyChange();
+	}
+
+	/// <summary>
+	/// The cooldown falls by the per-turn decrement (1 when none is set); e.g. 5 at 2 per turn leaves 3 turns.
+	/// </summary>
+	public int GetAssignmentCooldownTurnsRemaining()
+	{
+		float cooldown = this.GetAssignmentCooldown();
+		if (cooldown <= 0f)
+		{
+			return 0;
+		}
+		float decrement = this.GetPropertyValue(SimulationProperties.Hero.AssignmentCooldownDecrementPerTurn);
+		return (int)Math.Ceiling(cooldown / ((decrement > 0f) ? decrement : 1f));
+	}
+
 	protected void OnHeroPropertyChange()
 	{
 		if (this.HeroPropertyChange != null)

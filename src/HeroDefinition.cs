@@ -1,3 +1,4 @@
+using Cyrotor;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Xml;
@@ -15,6 +16,16 @@ public class HeroDefinition : DatatableElement
 
 	[XmlElement("PoliticsReference")]
 	public XmlNamedReference PoliticsReference { get; set; }
+
+	// The name of the hero's politics (empty when none is given).
+	[XmlIgnore]
+	public StaticString Politics
+	{
+		get
+		{
+			return (this.PoliticsReference != null) ? this.PoliticsReference.Name : StaticString.Empty;
+		}
+	}
 
 	[XmlElement("ShipDesignReference")]
 	public XmlNamedReference ShipDesignReference { get; set; }

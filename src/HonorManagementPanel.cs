@@ -5,6 +5,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Cyrotor.Gui;
 
 /// <summary>
 /// Shows the inspected empire's honor stock and threshold gauge and lets the player trigger or

@@ -8,4 +8,6 @@ using Cyrotor.Unity.Simulation;
 public interface ICameraService : IService
 {
 	UnityEngine.Camera Camera { get; }
+
+	ICameraController CameraController { get; }
 }

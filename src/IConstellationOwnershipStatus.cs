@@ -7,4 +7,14 @@ public interface IConstellationOwnershipStatus
 	SimulationDescriptor[] ColonyBonusSimulationDescriptors { get; }
 
 	List<EffectDescription> GetEffectsDescription();
+
+	bool HasOwner();
+
+	bool IsOwnedBy(Empire empire);
+
+	int GetColoniesCount(Empire empire);
+
+	int GetOwnershipThreshold();
+
+	string GetLocalizedOwner(out UnityEngine.Color ownerColor);
 }

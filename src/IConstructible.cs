@@ -5,7 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IConstructible
+public interface IConstructible : Cyrotor.Unity.Framework.IPrerequisiteProvider, Cyrotor.Unity.Framework.IMetaPrerequisiteProvider
 {
 	float BuyoutCostModifier { get; }
 
@@ -29,7 +29,6 @@ public interface IConstructible
 
 	bool IsAvailableOnContext(Empire empire, IGameEntity context);
 
-	MetaPrerequisite[] MetaPrerequisites { get; }
 
 	Cyrotor.StaticString Name { get; }
 

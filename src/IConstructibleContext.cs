@@ -12,4 +12,9 @@ public interface IConstructibleContext
 	GameEntityGUID GUID { get; }
 
 	Cyrotor.StaticString[] ConstructibleCategories { get; }
+
+	/// <summary>
+	/// Where the resources of the constructions are taken from.
+	/// </summary>
+	IGameEntity StockLocation { get; }
 }

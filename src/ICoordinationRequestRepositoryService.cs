@@ -7,4 +7,11 @@ using Cyrotor.Unity.Simulation;
 
 public interface ICoordinationRequestRepositoryService : IService
 {
+	CoordinationRequest GetCoordinationRequest(GameEntityGUID coordinationRequestGUID);
+
+	CoordinationRequest CreateCoordinationRequest(GameEntityGUID coordinationRequestGUID, Empire empire, CoordinationRequest.CoordinationRequestType requestType, GalaxyPosition galaxyPosition, string message, bool notify);
+
+	void UpdateCoordinationRequest(CoordinationRequest coordinationRequest, GalaxyPosition galaxyPosition, string message);
+
+	void DestroyCoordinationRequest(CoordinationRequest coordinationRequest);
 }

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IEffectZoneProvider
+public interface IEffectZoneProvider : IGameEntityWithGalaxyPosition, ISimulationObjectProvider, IEmpireProvider
 {
 	EffectZone EffectZone { get; }
 }

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Simulation;
 
 public interface IEffectZoneTarget
 {
-	bool EffectZoneTargetDirty { get; }
+	bool EffectZoneTargetDirty { get; set; }
 
 	Empire Empire { get; }
 

@@ -5,11 +5,9 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IFogOfWarProviderEntity
+public interface IFogOfWarProviderEntity : IEmpireProvider
 {
-	Empire Empire { get; }
-
 	VisibilityController.FogOfWarDiff FogOfWarDiffData { get; }
 
-	bool FogOfWarDirty { get; }
+	bool FogOfWarDirty { get; set; }
 }

@@ -8,7 +8,7 @@ using UnityEngine;
 
 public interface IGalaxyEntityWithCulling
 {
-	bool Visible { get; }
+	bool Visible { get; set; }
 
 	bool Static { get; }
 

@@ -5,23 +5,19 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IGameEntityWithVision : IGameEntity
+public interface IGameEntityWithVision : IGameEntityWithGalaxyPosition, IEmpireProvider, IFogOfWarProviderEntity
 {
 	bool CanShareVision { get; }
 
-	Empire Empire { get; }
-
 	bool FogOfWarActive { get; }
 
-	bool FogOfWarDirty { get; }
-
-	Cyrotor.Unity.Framework.GalaxyPosition GalaxyPosition { get; }
+	new bool FogOfWarDirty { get; set; }
 
 	void OnServerSeeEntity(IVisibleEntity entity, bool canSendOrders);
 
 	bool VisionActive { get; }
 
-	bool VisionDirty { get; }
+	bool VisionDirty { get; set; }
 
 	float VisionRange { get; }
 

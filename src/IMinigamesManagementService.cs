@@ -9,6 +9,8 @@ public interface IMinigamesManagementService : IService
 {
 	event EventHandler<MinigameUpdatedEventArgs> MinigamesUpdated;
 
+	List<Minigame> ActiveMinigames { get; }
+
 	Minigame GetMinigameByGUID(GameEntityGUID minigameGUID);
 
 	void StartMinigame(GameEntityGUID minigameGUID, MinigameDefinition minigameDefinition, NodePosition[] nodePositions);

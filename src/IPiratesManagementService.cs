@@ -35,4 +35,18 @@ public interface IPiratesManagementService : IService
 	void ServerEndTurn(PlayerController serverPlayerController);
 
 	void ServerTurnEnded(PlayerController serverPlayerController);
+
+	Garrison PiratePhantomGarrison { get; }
+
+	bool TryGetEstimatedSpawn(float reinforcementsStock, out Dictionary<StaticString, int> shipAmountsByName, out StaticString[] descriptorNames, out int newShipCount);
+
+	bool ServerGenerateFleetSpawnData(out Dictionary<GameEntityGUID, int> shipAmountsByGUID, out GameEntityGUID[] lairGUIDs, out GameEntityGUID[] fleetGUIDs, out GameEntityGUID[] missionGUIDs, out GameEntityGUID[] shipGUIDs, out StaticString[] descriptorNames, out StaticString missionName, out StaticString nextFleetSpawnPowerLevelName, out int nextFleetSpawnIndex);
+
+	void ClientSpawnFleets(Dictionary<GameEntityGUID, int> shipAmountsByGUID, GameEntityGUID[] lairGUIDs, GameEntityGUID[] fleetGUIDs, GameEntityGUID[] missionGUIDs, GameEntityGUID[] shipGUIDs, StaticString[] descriptorNames, StaticString missionName, StaticString nextFleetSpawnPowerLevelName, int nextFleetSpawnIndex);
+
+	void ClientUpdatePiratePhantomGarrison(Dictionary<StaticString, int> shipAmountsByName, GameEntityGUID fleetGUID, GameEntityGUID[] shipGUIDs, StaticString[] descriptorNames);
+
+	void SpawnPirateLair(GameEntityGUID lairGUID, GameEntityGUID hangarGUID, int targetEmpireIndex, StarSystemNode starSystemNode);
+
+	void NotifySimplifiedEncounterApplied(Encounter encounter, List<Ship> damagedAttackerShips, List<Ship> destroyedAttackerShips, List<Ship> damagedDefenderShips, List<Ship> destroyedDefenderShips);
 }

@@ -18,6 +18,10 @@ public class IndustryConstructibleElement : ConstructibleElement
 
 	public bool Stackable { get; set; }
 
+	// What a cancelled construction of a refundable constructible has stocked is given back.
+	[System.Xml.Serialization.XmlAttribute]
+	public bool IsRefundable { get; set; }
+
 	public bool IsWonder
 	{
 		get

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.UI;
 using Cyrotor.Unity.Xml;
 using System.Xml.Serialization;
 

@@ -21,7 +21,7 @@ public class InitiateRestorationEmpireActionFleetActionDefinition : InitiateTerr
     /// </summary>
     public override bool CheckConstructibleTags(IConstructible constructible)
     {
-        StringList tags = constructible.Tags;
+        Tags tags = constructible.Tags;
         if (tags.Contains(InitiateTerraformationEmpireActionFleetActionDefinition.InvalidTag))
         {
             return false;

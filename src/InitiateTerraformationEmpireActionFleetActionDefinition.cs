@@ -60,7 +60,7 @@ public class InitiateTerraformationEmpireActionFleetActionDefinition : InitiateP
     /// </summary>
     public virtual bool CheckConstructibleTags(IConstructible constructible)
     {
-        StringList tags = constructible.Tags;
+        Tags tags = constructible.Tags;
         if (tags.Contains(InitiateTerraformationEmpireActionFleetActionDefinition.InvalidTag))
         {
             return false;

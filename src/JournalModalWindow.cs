@@ -15,6 +15,7 @@ using UnityEngine;
 using Object = UnityEngine.Object;
 using Application = Cyrotor.Unity.Framework.Application;
 using Cyrotor.Extensions;
+using Cyrotor.Unity.Input;
 
 #endregion
 

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Selectable card for one capital ship specialization, showing its cost and the reasons it cannot

@@ -1,5 +1,6 @@
 using System;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
 /// <summary>
@@ -54,6 +55,19 @@ public class Link : IExplorableEntity
 		{
 			return Link.LinkMappingName;
 		}
+	}
+
+	public bool TryResolve(out string mappingName)
+	{
+		mappingName = this.MappingName;
+		return true;
+	}
+
+	public bool TryResolve(out InterpreterContext context)
+	{
+		context = new InterpreterContext();
+		context.Register("GUID", this.GUID);
+		return true;
 	}
 
 	public void Load(Galaxy galaxy)

@@ -13,20 +13,20 @@ public class LuxuryDiscoveredNotificationWindow : SimpleDescriptionNotificationW
 			NotificationLuxuryDiscovered notificationLuxuryDiscovered = this.GuiNotification as NotificationLuxuryDiscovered;
 			if (notificationLuxuryDiscovered != null)
 			{
-				GuiResource guiResource = base.Gui.GuiWrapperProviderService.GetGuiResource(notificationLuxuryDiscovered.LuxuryName);
+				GuiResource guiResource = Gui.GuiWrapperProviderService.GetGuiResource(notificationLuxuryDiscovered.LuxuryName);
 				if (guiResource != null)
 				{
 					this.ResourceTooltip.Class = guiResource.TooltipClass;
 					this.ResourceTooltip.Content = guiResource.Name;
 					this.ResourceTooltip.Target = guiResource;
-					this.ResourceTooltip.Context = base.Gui.PlayerEmpire;
+					this.ResourceTooltip.Context = Gui.PlayerEmpire;
 				}
 			}
 		}
 
 		private void OnEconomyScreenCb(GameObject source = null)
 		{
-			base.Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
-			base.Gui.GuiService.ShowWindow<EconomyScreen>(false);
+			Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
+			Gui.GuiService.ShowWindow<EconomyScreen>(false);
 		}
 	}

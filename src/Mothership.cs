@@ -868,6 +868,17 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		}
 	}
 
+	/// <summary>
+	/// The population on board can be moved only while the mothership is attached to a system.
+	/// </summary>
+	public bool CanMovePopulation
+	{
+		get
+		{
+			return this.IsAttached;
+		}
+	}
+
 	public uint InstanceIndex { get; private set; }
 
 	/// <summary>

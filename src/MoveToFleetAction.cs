@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Event;
@@ -126,7 +127,7 @@ public class MoveToFleetAction : FleetAction, global::Cyrotor.Serialization.ISer
                     // time-bubble event for the link just crossed.
                     if (gameNode != null && gameNode.RefillMovementPoints)
                     {
-                        Ship[] shipsIncludingHero = this.Fleet.ShipsIncludingHero;
+                        Ship[] shipsIncludingHero = this.Fleet.ShipsIncludingHero.ToArray();
                         for (int i = 0; i < shipsIncludingHero.Length; i++)
                         {
                             Ship ship = shipsIncludingHero[i];
@@ -147,7 +148,7 @@ public class MoveToFleetAction : FleetAction, global::Cyrotor.Serialization.ISer
                     else
                     {
                         Game.AssertNotNull(this.spentMovementByShip);
-                        Ship[] shipsIncludingHero2 = this.Fleet.ShipsIncludingHero;
+                        Ship[] shipsIncludingHero2 = this.Fleet.ShipsIncludingHero.ToArray();
                         for (int j = 0; j < shipsIncludingHero2.Length; j++)
                         {
                             Ship ship2 = shipsIncludingHero2[j];
@@ -200,7 +201,7 @@ public class MoveToFleetAction : FleetAction, global::Cyrotor.Serialization.ISer
         // Takes each ship's spent movement before moving; ClientUpdate and ClientTerminate add
         // cost on top of these values.
         this.spentMovementByShip = new Dictionary<GameEntityGUID, float>();
-        Ship[] shipsIncludingHero = this.Fleet.ShipsIncludingHero;
+        Ship[] shipsIncludingHero = this.Fleet.ShipsIncludingHero.ToArray();
         for (int i = 0; i < shipsIncludingHero.Length; i++)
         {
             Ship ship = shipsIncludingHero[i];
@@ -239,7 +240,7 @@ public class MoveToFleetAction : FleetAction, global::Cyrotor.Serialization.ISer
         Game.AssertNotNull(this.Fleet);
         this.Fleet.UpdateMovement(this.Context_Movement.MovementProgressAtDeparture, this.Context_Movement.MovementProgressAtArrival, progress);
         Game.AssertNotNull(this.spentMovementByShip);
-        Ship[] shipsIncludingHero = this.Fleet.ShipsIncludingHero;
+        Ship[] shipsIncludingHero = this.Fleet.ShipsIncludingHero.ToArray();
         for (int i = 0; i < shipsIncludingHero.Length; i++)
         {
             Ship ship = shipsIncludingHero[i];

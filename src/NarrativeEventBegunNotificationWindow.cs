@@ -6,7 +6,6 @@ using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 
 /// <summary>

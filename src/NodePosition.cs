@@ -40,6 +40,11 @@ public struct NodePosition : IEquatable<NodePosition>
 		return nodePosition.NodeIndex;
 	}
 
+	public static explicit operator NodePosition(int nodeIndex)
+	{
+		return new NodePosition(nodeIndex);
+	}
+
 	public static bool operator ==(NodePosition left, NodePosition right)
 	{
 		return left.NodeIndex == right.NodeIndex;

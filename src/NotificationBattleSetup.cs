@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Serialization;
+using Prophet;
 
 /// <summary>
 /// Notification shown before a battle; the player chooses to watch, auto-resolve or retreat, under

@@ -8,6 +8,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Serialization;
 using UnityEngine;
+using Prophet;
 
 public abstract class NotificationBattleSetupCommon : GuiNotification
 {

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using Prophet;
 
 
 /// <summary>

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 using Cyrotor.Serialization;
+using Prophet;
 
 /// <summary>
 /// Stackable notification gathering every star system whose construction queue emptied, held by one

@@ -205,7 +205,7 @@ public class NotificationDiplomaticContractStateChange : GuiNotification
 
 		// Assigning the contract also records its GUID, which is what gets saved.
 		this.DiplomaticContract = diplomaticContract;
-		this.PreviousState = diplomaticContractStateChange.PreviousState;
+		this.PreviousState = diplomaticContractStateChange.PreviousState.ToString();
 		this.MyEmpire = diplomaticContractStateChange.Empire as Empire;
 
 		return true;

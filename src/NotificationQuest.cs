@@ -20,6 +20,20 @@ public abstract class NotificationQuest : GuiNotification
 	{
 	}
 
+	private GuiQuest guiQuest;
+
+	public GuiQuest GuiQuest
+	{
+		get
+		{
+			if ((this.guiQuest == null || this.guiQuest.Quest != this.Quest) && this.Quest != null)
+			{
+				this.guiQuest = GuiQuest.Create(this.Quest);
+			}
+			return this.guiQuest;
+		}
+	}
+
 	// Lets the player dismiss the notification even while a choice is pending.
 	public bool CanForceDismiss { get; set; }
 
@@ -65,6 +79,11 @@ public abstract class NotificationQuest : GuiNotification
 			this.empire = value;
 			this.empireIndex = (value != null) ? value.Index : -1;
 		}
+	}
+
+	protected string GetLocalizedQuestTitle()
+	{
+		return (this.GuiQuest != null) ? this.GuiQuest.Title : string.Empty;
 	}
 
 	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)

@@ -5,7 +5,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
-using UnityEngine.Events;
 
 
 

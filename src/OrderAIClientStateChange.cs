@@ -1,5 +1,6 @@
 using System.IO;
 using Cyrotor;
+using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 

@@ -32,7 +32,7 @@ public class OrderCreateWarInstance : Order
 
 	public float InitialWarExhaustValue { get; set; }
 
-	public WarExhaustGroup InitialWarExhaustGroup { get; set; }
+	public WarGroup.Role InitialWarExhaustGroup { get; set; }
 
 	public Dictionary<GameEntityGUID, float> AttackerWarExhaustCompensation { get; set; }
 
@@ -77,7 +77,7 @@ public class OrderCreateWarInstance : Order
 		this.GUID = reader.ReadUInt64();
 		this.OverrideDuration = reader.ReadInt32();
 		this.InitialWarExhaustValue = reader.ReadSingle();
-		this.InitialWarExhaustGroup = (WarExhaustGroup)reader.ReadInt32();
+		this.InitialWarExhaustGroup = (WarGroup.Role)reader.ReadInt32();
 		int attackerWarExhaustCompensationCount = reader.ReadInt32();
 		this.AttackerWarExhaustCompensation = (attackerWarExhaustCompensationCount >= 0) ? new Dictionary<GameEntityGUID, float>() : null;
 		for (int index = 0; index < attackerWarExhaustCompensationCount; index++)

@@ -13,11 +13,13 @@ public class OrderDecolonize : Order
 
 	public OrderDecolonize()
 	{
+		this.EmpireThatCapturedTheOutpostIndex = -1;
 	}
 
 	public OrderDecolonize(int empireIndex, GameEntityGUID colonizeStarSystemGUID, bool spawnColonyShip = true, bool refoundOutpostBuyout = false, bool groupWithSourceOrder = false, bool destroyAllStructures = false)
 		: base(empireIndex)
 	{
+		this.EmpireThatCapturedTheOutpostIndex = -1;
 		this.ColonizeStarSystemGUID = colonizeStarSystemGUID;
 		this.SpawnColonyShip = spawnColonyShip;
 		this.RefoundOutpostBuyout = refoundOutpostBuyout;
@@ -43,6 +45,8 @@ public class OrderDecolonize : Order
 
 	public bool DestroyAllStructures { get; set; }
 
+	public int EmpireThatCapturedTheOutpostIndex { get; set; }
+
 	public float RefoundOutpostBuyoutAmount { get; set; }
 
 	public GameEntityGUID ShipDesignGUID { get; set; }
@@ -61,6 +65,7 @@ public class OrderDecolonize : Order
 		writer.Write(this.RefoundOutpostBuyout);
 		writer.Write(this.GroupWithSourceOrder);
 		writer.Write(this.DestroyAllStructures);
+		writer.Write(this.EmpireThatCapturedTheOutpostIndex);
 		writer.Write(this.RefoundOutpostBuyoutAmount);
 		writer.Write((ulong)this.ShipDesignGUID);
 		writer.Write(this.ShipDesignModel);
@@ -76,6 +81,7 @@ public class OrderDecolonize : Order
 		this.RefoundOutpostBuyout = reader.ReadBoolean();
 		this.GroupWithSourceOrder = reader.ReadBoolean();
 		this.DestroyAllStructures = reader.ReadBoolean();
+		this.EmpireThatCapturedTheOutpostIndex = reader.ReadInt32();
 		this.RefoundOutpostBuyoutAmount = reader.ReadSingle();
 		this.ShipDesignGUID = reader.ReadUInt64();
 		this.ShipDesignModel = reader.ReadUInt32();

@@ -1,23 +1,21 @@
-using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
-/// Destroys a ghost star system.
+/// Destroys a ghost star system: a decolonization with no colony ship and no refund.
 /// </summary>
-public class OrderDestroyGhostSystem : Order
+public class OrderDestroyGhostSystem : OrderDecolonize
 {
-	public static StaticString AuthenticationPath = "DepartmentOfTheInterior/OrderDestroyGhostSystem";
+	public static new StaticString AuthenticationPath = "DepartmentOfTheInterior/OrderDestroyGhostSystem";
 
 	public OrderDestroyGhostSystem()
 	{
 	}
 
 	public OrderDestroyGhostSystem(int empireIndex, GameEntityGUID colonizeStarSystemGUID)
-		: base(empireIndex)
+		: base(empireIndex, colonizeStarSystemGUID, false, false)
 	{
-		this.ColonizeStarSystemGUID = colonizeStarSystemGUID;
 	}
 
 	public override StaticString Path
@@ -26,19 +24,5 @@ public class OrderDestroyGhostSystem : Order
 		{
 			return OrderDestroyGhostSystem.AuthenticationPath;
 		}
-	}
-
-	public GameEntityGUID ColonizeStarSystemGUID { get; set; }
-
-	public override void Pack(BinaryWriter writer)
-	{
-		base.Pack(writer);
-		writer.Write((ulong)this.ColonizeStarSystemGUID);
-	}
-
-	public override void Unpack(BinaryReader reader)
-	{
-		base.Unpack(reader);
-		this.ColonizeStarSystemGUID = reader.ReadUInt64();
 	}
 }

@@ -33,6 +33,11 @@ public class OrderEntityAction : Order
 		this.InitiatorGUID = initiatorGUID;
 	}
 
+	public OrderEntityAction(int empireIndex, StaticString actionDefinitionName, GameEntityGUID initiatorGUID, StaticString flag) : this(empireIndex, actionDefinitionName, initiatorGUID)
+	{
+		this.Flag = flag;
+	}
+
 	public override StaticString Path
 	{
 		get
@@ -104,5 +109,13 @@ public class OrderEntityAction : Order
 	public override string ToString()
 	{
 		return string.Format("{0}; Action:{1}, Initiator:{2}", base.ToString(), this.ActionDefinitionName, this.InitiatorGUID);
+	}
+
+	/// <summary>
+	/// The order's own description, without the action's.
+	/// </summary>
+	protected string BaseToString()
+	{
+		return base.ToString();
 	}
 }

@@ -29,7 +29,7 @@ public class PanelFeatureAssimilationEffects : GuiPanelFeature
 		IDescriptorEffectProviderExtended descriptorEffectProviderExtended = this.target as IDescriptorEffectProviderExtended;
 		// Targets without the extended interface parse with null ignore tags.
 		Tags tags = descriptorEffectProviderExtended?.IgnoreContextTags;
-		List<SimulationEffect.EffectDescription> effects = new List<SimulationEffect.EffectDescription>();
+		List<EffectDescription> effects = new List<EffectDescription>();
 		new SimulationEffectParser().ParseSimulationDescriptors(assimilationEffectsProvider.GetAssimilationDescriptors(), ref effects, assimilationEffectsProvider.DefaultClass, tags, null, true, false, 0, 1f);
 		// Effects are filtered by this panel and then by the inspected filter provider; if none
 		// survive, the section hides.

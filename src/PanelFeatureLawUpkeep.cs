@@ -31,7 +31,7 @@ public class PanelFeatureLawUpkeep : GuiPanelFeature
             // Tags to ignore are passed to the parser only when the target provides them;
             // otherwise null.
             Cyrotor.Tags tags = (descriptorEffectProviderExtended == null) ? null : descriptorEffectProviderExtended.IgnoreContextTags;
-            List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+            List<EffectDescription> list = new List<EffectDescription>();
             SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
             simulationEffectParser.ParseSimulationDescriptors(lawUpkeepProvider.GetUpkeepDescriptors(), ref list, lawUpkeepProvider.DefaultClass, tags, null, true, false, 0, 1f);
             if (null != this.TitleLabel)

@@ -175,11 +175,11 @@ public class PlanetConstructiblePanel : GuiPanel
 	public void BindPlanet(Planet planet, ConstructionMode constructionMode)
 	{
 		this.Planet = planet;
-		base.Gui.AssertNotNull(this.Planet);
+		Gui.AssertNotNull(this.Planet);
 		this.ColonizedPlanet = this.Planet.ColonizedPlanet;
-		base.Gui.AssertNotNull(this.ColonizedPlanet);
-		base.Gui.AssertNotNull(this.ColonizedPlanet.Empire);
-		base.Gui.Assert(this.ColonizedPlanet.Empire == base.Gui.PlayerEmpire);
+		Gui.AssertNotNull(this.ColonizedPlanet);
+		Gui.AssertNotNull(this.ColonizedPlanet.Empire);
+		Gui.Assert(this.ColonizedPlanet.Empire == Gui.PlayerEmpire);
 		this.TitleLabel.Text = string.Concat("%PlanetConstructiblePanel", constructionMode.ToString(), "Title");
 		this.DepartmentOfIndustry = this.ColonizedPlanet.Empire.GetAgency<DepartmentOfIndustry>();
 		this.Mode = constructionMode;
@@ -206,8 +206,8 @@ public class PlanetConstructiblePanel : GuiPanel
 	/// </summary>
 	public void BindPlanet(IOngoingFleetActionProvider ongoingFleetActionProvider, Planet planet, ConstructionMode constructionMode)
 	{
-		base.Gui.AssertNotNull(planet);
-		base.Gui.AssertNotNull(ongoingFleetActionProvider);
+		Gui.AssertNotNull(planet);
+		Gui.AssertNotNull(ongoingFleetActionProvider);
 		this.TitleLabel.Text = string.Concat("%PlanetConstructiblePanel", constructionMode.ToString(), "FromFleetTitle");
 		this.Planet = planet;
 		this.OngoingFleetActionProvider = ongoingFleetActionProvider;
@@ -259,12 +259,12 @@ public class PlanetConstructiblePanel : GuiPanel
 		this.availableGuiConstructibles.Clear();
 		if (this.ColonizedPlanet != null)
 		{
-			base.Gui.AssertNotNull(this.ColonizedPlanet.Empire);
+			Gui.AssertNotNull(this.ColonizedPlanet.Empire);
 			// Constructibles flagged Discard are excluded from the list.
 			IEnumerable<IConstructible> availableConstructibles = this.DepartmentOfIndustry.GetAvailableConstructibles(this.ColonizedPlanet, this.constructibleCategories, new string[] { ConstructionFlags.Discard });
 			foreach (IConstructible availableConstructible in availableConstructibles)
 			{
-				this.availableGuiConstructibles.Add(base.Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(availableConstructible));
+				this.availableGuiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(availableConstructible));
 			}
 		}
 		else if (this.TerraformationActionDefinition != null && this.OngoingFleetActionProvider != null)
@@ -277,7 +277,7 @@ public class PlanetConstructiblePanel : GuiPanel
 			IEnumerable<IConstructible> constructibles = this.TerraformationActionDefinition.GetAvailableConstructibles(fleetForActionDefinition, this.Planet);
 			foreach (IConstructible constructible in constructibles)
 			{
-				this.availableGuiConstructibles.Add(base.Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible));
+				this.availableGuiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible));
 			}
 		}
 		else if (this.AnomalyReductionActionDefinition != null && this.OngoingFleetActionProvider != null)
@@ -290,7 +290,7 @@ public class PlanetConstructiblePanel : GuiPanel
 			IEnumerable<IConstructible> availableConstructibles1 = this.AnomalyReductionActionDefinition.GetAvailableConstructibles(fleet, this.Planet);
 			foreach (IConstructible constructible1 in availableConstructibles1)
 			{
-				this.availableGuiConstructibles.Add(base.Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible1));
+				this.availableGuiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible1));
 			}
 		}
 	}
@@ -299,7 +299,7 @@ public class PlanetConstructiblePanel : GuiPanel
 	{
 		this.PanelAnimator.StartAllModifiers(false, false);
 		base.OnBeginHide(instant);
-		base.Gui.PlaySound(3182103545u);
+		Gui.PlaySound(3182103545u);
 	}
 
 	protected override void OnBeginShow(bool instant)
@@ -325,7 +325,7 @@ public class PlanetConstructiblePanel : GuiPanel
 		base.Refresh();
 		if (this.ColonizedPlanet == null && this.TerraformationActionDefinition == null && this.AnomalyReductionActionDefinition == null)
 		{
-			base.Gui.LogError("Trying to refresh PlanetConstructiblePanel without any ColonizedPlanet nor EntityActionDefinition");
+			Gui.LogError("Trying to refresh PlanetConstructiblePanel without any ColonizedPlanet nor EntityActionDefinition");
 			return;
 		}
 		// Old bindings are released before the list is rebuilt, because ReserveChildren reuses
@@ -345,7 +345,7 @@ public class PlanetConstructiblePanel : GuiPanel
 		this.ConstructibleTable.ArrangeChildren(false);
 		// Items can be clicked only while the client state is ready, and turn state changes set
 		// Dirty so this is checked again.
-		this.ConstructibleTable.Enable = base.Gui.GuiGameWindowService.IsCurrentClientStateReady();
+		this.ConstructibleTable.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 		this.ConstructibleTable.Y = this.TitleGroup.Height + 1f;
 		// The panel height is title + 1 + table + 1. A 20 title and a 100 table give a height of
 		// 122.
@@ -383,7 +383,7 @@ public class PlanetConstructiblePanel : GuiPanel
 			{
 				colonizedPlanet = fleetForActionDefinition1;
 			}
-			base.Gui.AssertNotNull(colonizedPlanet);
+			Gui.AssertNotNull(colonizedPlanet);
 			// The flag is false when a fleet is found for one of the set action definitions. The
 			// item is then bound with both trailing flags true.
 			bool terraformationActionDefinition = (this.TerraformationActionDefinition == null || fleetForActionDefinition == null) && (this.AnomalyReductionActionDefinition == null || fleetForActionDefinition1 == null);
@@ -417,39 +417,39 @@ public class PlanetConstructiblePanel : GuiPanel
 				// Kept so the confirmation callback knows which item was picked, since the message
 				// box does not pass it along.
 				this.selectedConstructibleItem = constructibleItem;
-				base.Gui.GuiService.ShowMessage(base.Gui.Localize("%PlanetCancelConstructionConfirmation", new object[] { base.Gui.Localize(base.Gui.GetTitle(pendingConstruction.ConstructibleElement.Name)), base.Gui.Localize(constructibleItem.GuiConstructible.Title) }), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmCancelConstruction), "%MessageBoxConfirmationTitle", "%MessageBoxOkTitle", "%MessageBoxCancelTitle", null);
+				Gui.GuiService.ShowMessage(Gui.Localize("%PlanetCancelConstructionConfirmation", new object[] { Gui.Localize(Gui.GetTitle(pendingConstruction.ConstructibleElement.Name)), Gui.Localize(constructibleItem.GuiConstructible.Title) }), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmCancelConstruction), "%MessageBoxConfirmationTitle", "%MessageBoxOkTitle", "%MessageBoxCancelTitle", null);
 				break;
 			}
 			if (!flag)
 			{
-				PlayerController activePlayerController = base.Gui.GetActivePlayerController();
+				PlayerController activePlayerController = Gui.GetActivePlayerController();
 				// The planet GUID is passed as both the construction location and its context.
 				Order orderQueueConstruction = new OrderQueueConstruction(activePlayerController.Empire.Index, this.ColonizedPlanet.GUID, constructibleItem.GuiConstructible.Constructible.Name, this.ColonizedPlanet.GUID);
 				activePlayerController.PostOrder(orderQueueConstruction);
-				((IGuiService)base.Gui.GuiService).GetWindow<StarSystemScreen>(true).AcknowledgeConstruction(constructibleItem.AgeTransform, constructibleItem.Icon.Image);
+				((IGuiService)Gui.GuiService).GetWindow<StarSystemScreen>(true).AcknowledgeConstruction(constructibleItem.AgeTransform, constructibleItem.Icon.Image);
 				this.Client.SendMessage("OnCloseConstructiblePanel");
 			}
 		}
 		else if (this.TerraformationActionDefinition != null && this.OngoingFleetActionProvider != null)
 		{
 			Fleet fleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.TerraformationActionDefinition);
-			base.Gui.AssertNotNull(fleet);
+			Gui.AssertNotNull(fleet);
 			EntityActionContext entityActionContext = this.TerraformationActionDefinition.BuildEntityActionContext(fleet, new object[] { this.Planet, constructibleItem.GuiConstructible.Constructible.Name });
-			base.Gui.AssertNotNull(entityActionContext);
+			Gui.AssertNotNull(entityActionContext);
 			Order orderEntityAction = new OrderEntityAction(fleet.Empire.Index, this.TerraformationActionDefinition, fleet, entityActionContext);
 			Ticket ticket = null;
 			// The panel closes when the order's ticket is raised, not right after posting.
-			base.Gui.GetActivePlayerController().PostOrder(orderEntityAction, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
+			Gui.GetActivePlayerController().PostOrder(orderEntityAction, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
 		}
 		else if (this.AnomalyReductionActionDefinition != null && this.OngoingFleetActionProvider != null)
 		{
 			Fleet fleetForActionDefinition = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.AnomalyReductionActionDefinition);
-			base.Gui.AssertNotNull(fleetForActionDefinition);
+			Gui.AssertNotNull(fleetForActionDefinition);
 			EntityActionContext entityActionContext1 = this.AnomalyReductionActionDefinition.BuildEntityActionContext(fleetForActionDefinition, new object[] { this.Planet, constructibleItem.GuiConstructible.Constructible.Name });
-			base.Gui.AssertNotNull(entityActionContext1);
+			Gui.AssertNotNull(entityActionContext1);
 			Order order = new OrderEntityAction(fleetForActionDefinition.Empire.Index, this.AnomalyReductionActionDefinition, fleetForActionDefinition, entityActionContext1);
 			Ticket ticket1 = null;
-			base.Gui.GetActivePlayerController().PostOrder(order, out ticket1, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
+			Gui.GetActivePlayerController().PostOrder(order, out ticket1, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
 		}
 	}
 
@@ -460,10 +460,10 @@ public class PlanetConstructiblePanel : GuiPanel
 	{
 		if (e.Result == MessageBoxResult.Ok)
 		{
-			PlayerController activePlayerController = base.Gui.GetActivePlayerController();
+			PlayerController activePlayerController = Gui.GetActivePlayerController();
 			Order orderQueueConstruction = new OrderQueueConstruction(activePlayerController.Empire.Index, this.ColonizedPlanet.GUID, this.selectedConstructibleItem.GuiConstructible.Constructible.Name, this.ColonizedPlanet.GUID);
 			activePlayerController.PostOrder(orderQueueConstruction);
-			((IGuiService)base.Gui.GuiService).GetWindow<StarSystemScreen>(true).AcknowledgeConstruction(this.selectedConstructibleItem.AgeTransform, this.selectedConstructibleItem.Icon.Image);
+			((IGuiService)Gui.GuiService).GetWindow<StarSystemScreen>(true).AcknowledgeConstruction(this.selectedConstructibleItem.AgeTransform, this.selectedConstructibleItem.Icon.Image);
 			this.Client.SendMessage("OnCloseConstructiblePanel");
 		}
 	}

@@ -872,7 +872,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		{
 			// States up to InProgress count as ongoing. The tag check keeps a restoration in
 			// progress from showing up as a terraformation, and the other way round.
-			if (this.Planet.TerraformationInProgress.State <= PlanetConstructionState.InProgress && fleetActionDefinition.CheckConstructibleTags(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition))
+			if (this.Planet.TerraformationInProgress.State <= EntityActionState.Main && fleetActionDefinition.CheckConstructibleTags(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition))
 			{
 				var guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition);
 				Gui.AssertNotNull(guiConstructible);
@@ -958,7 +958,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		Gui.AssertNotNull(guiEntityAction);
 		if (this.Planet.TerraformationInProgress != null)
 		{
-			if (this.Planet.TerraformationInProgress.State <= PlanetConstructionState.InProgress && fleetActionDefinition.CheckConstructibleTags(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition))
+			if (this.Planet.TerraformationInProgress.State <= EntityActionState.Main && fleetActionDefinition.CheckConstructibleTags(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition))
 			{
 				var guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition);
 				Gui.AssertNotNull(guiConstructible);
@@ -1043,7 +1043,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		ageTooltip.ReleaseData();
 		if (this.Planet.AnomalyReductionInProgress != null)
 		{
-			if (this.Planet.AnomalyReductionInProgress.State <= PlanetConstructionState.InProgress)
+			if (this.Planet.AnomalyReductionInProgress.State <= EntityActionState.Main)
 			{
 				var guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(this.Planet.AnomalyReductionInProgress.AnomalyReductionDefinition);
 				Gui.AssertNotNull(guiConstructible);

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
+using Cyrotor.Unity.Input;
 using Object = UnityEngine.Object;
 
 #endregion
@@ -96,9 +97,9 @@ public class PlanetScanViewWindow : GuiScanViewWindow
     {
         yield return base.Load();
 
-        this.planetScanViewWindowGuiElement = this.Gui.GetGuiElement(this.GetType().ToString()) as PlanetScanViewWindowGuiElement;
+        this.planetScanViewWindowGuiElement = Gui.GetGuiElement(this.GetType().ToString()) as PlanetScanViewWindowGuiElement;
 
-        this.Gui.AssertNotNull(this.planetScanViewWindowGuiElement);
+        Gui.AssertNotNull(this.planetScanViewWindowGuiElement);
 
         this.guiPlanetTypeBaseStatsDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<GuiPlanetTypeBaseStats>(true);
         
@@ -120,7 +121,7 @@ public class PlanetScanViewWindow : GuiScanViewWindow
 
         // The planet and its base stats are read again on each show, since the focused planet can
         // change between shows.
-        this.Planet = this.Gui.GuiGameWindowService.FocusedPlanet;
+        this.Planet = Gui.GuiGameWindowService.FocusedPlanet;
 
         this.GuiPlanetTypeBaseStats = this.guiPlanetTypeBaseStatsDatabase.GetValue(
             this.Planet.Type,
@@ -130,7 +131,7 @@ public class PlanetScanViewWindow : GuiScanViewWindow
         // tables still have data.
         if (this.GuiPlanetTypeBaseStats == null)
         {
-            this.Gui.LogError("Could not find GuiPlanetTypeBaseStats named '{0}'", this.Planet.Type);
+            Gui.LogError("Could not find GuiPlanetTypeBaseStats named '{0}'", this.Planet.Type);
             this.GuiPlanetTypeBaseStats = this.guiPlanetTypeBaseStatsDatabase.GetValue(
                 "PlanetTypeTerran",
                 null);

@@ -15,6 +15,8 @@ public abstract class Population : SimulationObjectWrapper
 
 	public static readonly StaticString NonMajorPopulationDescriptor = new StaticString("NonMajorPopulation");
 
+	public static readonly StaticString CustomAffinityDescriptor = new StaticString("CustomAffinity");
+
 	public static readonly StaticString ParasitingPopulationTag = new StaticString("ParasitingPopulation");
 
 	public static readonly StaticString PopulationEventModifierDescriptorType = new StaticString("PopulationEventModifier");
@@ -231,11 +233,74 @@ public abstract class Population : SimulationObjectWrapper
 		return planet.HasProperty(this.planetScoreProperty) ? planet.GetPropertyValue(this.planetScoreProperty) : 0f;
 	}
 
-	protected void RefreshActiveAspirations()
+	public void RefreshActiveAspirations()
 	{
 		for (int index = 0; index < this.activeAspirations.Count; index++)
 		{
 			this.activeAspirations[index].Load(this);
+		}
+	}
+
+	public void CancelActiveAspirationsByType(PopulationAspirationDefinition.AspirationType type)
+	{
+		for (int index = this.activeAspirations.Count - 1; index >= 0; index--)
+		{
+			PopulationActiveAspiration activeAspiration = this.activeAspirations[index];
+			if (activeAspiration.AspirationDefinition != null && activeAspiration.AspirationDefinition.Type == type)
+			{
+				activeAspiration.RemoveAspirationEffects(false);
+				this.activeAspirations.RemoveAt(index);
+				activeAspiration.Dispose();
+			}
+		}
+	}
+
+	// The major population of a faction carries the MajorPopulation descriptor, the others NonMajorPopulation.
+	public void SetAsMajorPopulation(bool isMajorPopulation, Faction faction)
+	{
+		StaticString descriptorName = isMajorPopulation ? Population.MajorPopulationDescriptor : Population.NonMajorPopulationDescriptor;
+		StaticString otherDescriptorName = isMajorPopulation ? Population.NonMajorPopulationDescriptor : Population.MajorPopulationDescriptor;
+		this.RemoveDescriptorByName(otherDescriptorName);
+		SimulationDescriptor descriptor;
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		if (database != null && database.TryGetValue(descriptorName, out descriptor))
+		{
+			this.AddDescriptor(descriptor, true);
+		}
+	}
+
+	// Guardian populations follow the war status of the empire they live in with the guardians.
+	public void CheckForGuardianStatus(Empire empire)
+	{
+		if (this.Affinity != GuardiansManager.GuardianAffinityName && this.Affinity != GuardiansManager.SuperGuardianAffinityName)
+		{
+			return;
+		}
+
+		IGuardiansService guardiansService = Services.GetService<IGuardiansService>();
+		if (guardiansService == null || !guardiansService.IsReady)
+		{
+			return;
+		}
+
+		MajorEmpire majorEmpire = empire as MajorEmpire;
+		guardiansService.UpdatePopulationDiplomacyDescriptor(this, majorEmpire != null && guardiansService.IsAtWarWithGuardians(majorEmpire));
+	}
+
+	// A population of a custom (cloned) definition carries the CustomAffinity descriptor.
+	public void CheckForCustomAffinity()
+	{
+		if (this.PopulationDefinition == null || this.PopulationDefinition.IsStandard)
+		{
+			this.RemoveDescriptorByName(Population.CustomAffinityDescriptor);
+			return;
+		}
+
+		SimulationDescriptor descriptor;
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		if (database != null && database.TryGetValue(Population.CustomAffinityDescriptor, out descriptor))
+		{
+			this.AddDescriptor(descriptor, true);
 		}
 	}
 

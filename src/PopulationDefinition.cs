@@ -42,6 +42,90 @@ public class PopulationDefinition : DatatableElement
 	[XmlElement("CollectionBonus")]
 	public PopulationCollectionBonusTrait.Item[] CollectionBonuses { get; set; }
 
+	private XmlNamedReference[] xmlSerializableTraits;
+
+	private PopulationTrait[] traits;
+
+	public PopulationDefinition()
+	{
+		this.UniquePopulationId = -1;
+		this.IsStandard = true;
+	}
+
+	[XmlAttribute("UniquePopulationId")]
+	public int UniquePopulationId { get; set; }
+
+	// False for the clones the populations manager makes (custom and super populations).
+	[XmlIgnore]
+	public bool IsStandard { get; private set; }
+
+	[XmlIgnore]
+	public StaticString BasePopulationName { get; private set; }
+
+	[XmlElement("Trait")]
+	public XmlNamedReference[] XmlSerializableTraits
+	{
+		get
+		{
+			return this.xmlSerializableTraits;
+		}
+
+		set
+		{
+			this.xmlSerializableTraits = value;
+			this.traits = null;
+		}
+	}
+
+	[XmlIgnore]
+	public PopulationTrait[] Traits
+	{
+		get
+		{
+			return XmlNamedReference.GetInstancesFromXmlReferences<PopulationTrait>(this.xmlSerializableTraits, ref this.traits);
+		}
+	}
+
+	public PopulationDefinition Clone()
+	{
+		PopulationDefinition clone = (PopulationDefinition)this.MemberwiseClone();
+		clone.IsStandard = false;
+		clone.XmlSerializableTraits = (this.xmlSerializableTraits != null) ? (XmlNamedReference[])this.xmlSerializableTraits.Clone() : new XmlNamedReference[0];
+		return clone;
+	}
+
+	// The super population of this one: named after it with the "Super" prefix.
+	public PopulationDefinition CreateSuperClone()
+	{
+		PopulationDefinition clone = this.Clone();
+		clone.BasePopulationName = this.Name;
+		clone.Name = new StaticString("Super" + this.Name);
+		clone.IsSuperPopulation = true;
+		return clone;
+	}
+
+	// Drops the trait references the trait database no longer knows, keeping the others in order.
+	public void RemoveMissingTraitsAndFixOrder()
+	{
+		if (this.xmlSerializableTraits == null)
+		{
+			return;
+		}
+
+		IDatabase<PopulationTrait> database = Databases.GetDatabase<PopulationTrait>(false);
+		List<XmlNamedReference> references = new List<XmlNamedReference>();
+		foreach (XmlNamedReference reference in this.xmlSerializableTraits)
+		{
+			PopulationTrait trait;
+			if (reference != null && database != null && database.TryGetValue(reference.Name, out trait))
+			{
+				references.Add(reference);
+			}
+		}
+
+		this.XmlSerializableTraits = references.ToArray();
+	}
+
 	// "AffinityHumansMapping" gives "AffinityHumans".
 	public static StaticString ExtractAffinityMapping(string affinityMapping)
 	{

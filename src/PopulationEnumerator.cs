@@ -181,7 +181,7 @@ public class PopulationEnumerator : GuiPanel
 
     protected virtual bool IsAvailable()
     {
-        return ((this.populationOwner != null) && this.Gui.GuiGameWindowService.IsCurrentClientStateReady());
+        return ((this.populationOwner != null) && Gui.GuiGameWindowService.IsCurrentClientStateReady());
     }
 
     private void OnPopulationMarkerDragStarted(PopulationMarker populationMarker)

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.View;
 using UnityEngine;
 
 /// <summary>

@@ -26,6 +26,7 @@ public class Quest : IGameEntity
 		this.GuiElementName = guiElementName;
 		this.QuestInstanceID = questInstanceID;
 		this.ContextGUID = contextGUID;
+		this.StringVariables = new Dictionary<string, string>();
 		this.State = QuestState.InProgress;
 		this.Visible = questDefinition != null && !questDefinition.Hidden;
 		this.EmpireIndex = -1;
@@ -72,6 +73,9 @@ public class Quest : IGameEntity
 	public bool Visible { get; set; }
 
 	public bool IsParticipantActive { get; set; }
+
+	// The quest's text variables ("$Name" -> value), used by its texts.
+	public Dictionary<string, string> StringVariables { get; private set; }
 
 	public StaticString Name
 	{
@@ -211,7 +215,7 @@ public class Quest : IGameEntity
 	public bool IsInChoice()
 	{
 		QuestStep step = this.GetCurrentStep();
-		return step != null && step.HasChoice && step.StepState != QuestStepState.Finished;
+		return step != null && step.HasChoice() && step.StepState != QuestStepState.Finished;
 	}
 
 	public bool IsInForcedChoice()
@@ -231,7 +235,7 @@ public class Quest : IGameEntity
 	{
 		for (int index = 0; index < this.steps.Count; index++)
 		{
-			if (this.steps[index].HasChoice)
+			if (this.steps[index].HasChoice())
 			{
 				return this.steps[index].ChosenObjectiveSetIndex;
 			}

@@ -7,6 +7,8 @@ using Cyrotor.Unity.Framework;
 /// </summary>
 public class QuestDefinition : DatatableElement
 {
+	private Tags tags;
+
 	public static readonly StaticString CategoryDeed = new StaticString("Deed");
 
 	public static readonly StaticString CategoryMinorFaction = new StaticString("MinorFaction");
@@ -50,11 +52,47 @@ public class QuestDefinition : DatatableElement
 	}
 
 	[XmlElement("Tag")]
-	public StaticString[] Tags { get; set; }
+	public string[] XmlSerializableTags { get; set; }
+
+	[XmlIgnore]
+	public Tags Tags
+	{
+		get
+		{
+			if (this.tags == null)
+			{
+				this.tags = (this.XmlSerializableTags == null) ? new Tags() : new Tags(this.XmlSerializableTags);
+			}
+			return this.tags;
+		}
+	}
 
 	[XmlAttribute("Hidden")]
 	public bool Hidden { get; set; }
 
 	[XmlAttribute("IsInstant")]
 	public bool IsInstant { get; set; }
+
+	[XmlElement("QuestTriggeringContext")]
+	public QuestTriggeringContext QuestTriggeringContext { get; set; }
+
+	[XmlElement("Step")]
+	public QuestStepDefinition[] Steps { get; set; }
+
+	// Null when the quest has no step of that name.
+	public QuestStepDefinition GetStepDefinitionByName(StaticString stepName)
+	{
+		if (this.Steps == null)
+		{
+			return null;
+		}
+		for (int index = 0; index < this.Steps.Length; index++)
+		{
+			if (this.Steps[index].Name == stepName)
+			{
+				return this.Steps[index];
+			}
+		}
+		return null;
+	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Cyrotor;
 
 /// <summary>
@@ -10,6 +11,8 @@ public class QuestStep
 		this.Name = name;
 		this.StepState = QuestStepState.ExecutingObjectives;
 		this.ChosenObjectiveSetIndex = -1;
+		this.ActionLog = new List<QuestActionDescription>();
+		this.State = QuestState.InProgress;
 	}
 
 	public StaticString Name { get; private set; }
@@ -19,7 +22,70 @@ public class QuestStep
 	// -1 while no objective set was chosen.
 	public int ChosenObjectiveSetIndex { get; set; }
 
-	public bool HasChoice { get; set; }
+	[System.Flags]
+	public enum ChoiceFailure
+	{
+		None = 0,
+		Hidden = 1,
+		Unavailable = 2
+	}
+
+	// How the step ended (in progress until then).
+	public QuestState State { get; set; }
+
+	public QuestObjectiveSet[] ObjectiveSets { get; set; }
+
+	// One entry per choice item, sent by the server; null until it arrives.
+	public ChoiceFailure[] ChoicesFailureFlags { get; set; }
+
+	public int ShownChoiceCount
+	{
+		get
+		{
+			int count = 0;
+			for (int index = 0; this.ChoicesFailureFlags != null && index < this.ChoicesFailureFlags.Length; index++)
+			{
+				if (this.IsChoiceShown(index))
+				{
+					count++;
+				}
+			}
+			return count;
+		}
+	}
+
+	public bool IsChoiceShown(int index)
+	{
+		return this.ChoicesFailureFlags != null && index >= 0 && index < this.ChoicesFailureFlags.Length && (this.ChoicesFailureFlags[index] & ChoiceFailure.Hidden) == ChoiceFailure.None;
+	}
+
+	public bool IsChoiceAvailable(int index)
+	{
+		return this.ChoicesFailureFlags != null && index >= 0 && index < this.ChoicesFailureFlags.Length && this.ChoicesFailureFlags[index] == ChoiceFailure.None;
+	}
+
+	// The actions the step has run so far.
+	public List<QuestActionDescription> ActionLog { get; private set; }
+
+	// A step offers a choice when it has more than one objective set.
+	public bool HasChoice()
+	{
+		return this.ObjectiveSets != null && this.ObjectiveSets.Length > 1;
+	}
+
+	// The chosen objective set, or the only one; null while a choice is pending.
+	public QuestObjectiveSet GetOwnObjectiveSet()
+	{
+		if (this.ObjectiveSets == null || this.ObjectiveSets.Length == 0)
+		{
+			return null;
+		}
+		if (this.ChosenObjectiveSetIndex >= 0 && this.ChosenObjectiveSetIndex < this.ObjectiveSets.Length)
+		{
+			return this.ObjectiveSets[this.ChosenObjectiveSetIndex];
+		}
+		return this.HasChoice() ? null : this.ObjectiveSets[0];
+	}
 
 	public bool ForcedChoice { get; set; }
 }

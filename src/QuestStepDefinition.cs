@@ -9,6 +9,13 @@ public class QuestStepDefinition
 	[XmlIgnore]
 	public StaticString Name { get; private set; }
 
+	// Null for a step without a choice.
+	[XmlElement("Choice")]
+	public QuestStepChoiceDefinition Choice { get; set; }
+
+	[XmlElement("ObjectiveSet")]
+	public QuestObjectiveSetDefinition[] ObjectiveSets { get; set; }
+
 	[XmlAttribute("Name")]
 	public string XmlSerializableName
 	{

@@ -48,7 +48,7 @@ using Cyrotor.Unity.Simulation;
     private GameEntityGUID NewShipDesignGUID { get; set; }
 
     public ReclaimMothershipFleetAction(ulong entityActionID, ReclaimMothershipFleetActionDefinition definition, Fleet initiator, EntityActionContext_WreckedMothership context)
-      : base(entityActionID, (FleetActionDefinition) definition, (IAggregableEntity) initiator, (EntityActionContext) context)
+      : base(entityActionID, (FleetActionDefinition) definition, initiator, (EntityActionContext) context)
     {
     }
 
@@ -186,7 +186,7 @@ using Cyrotor.Unity.Simulation;
       {
         FleetAction.ComputedExtraCost computedExtraCost = this.computedExtraCosts[index];
         FleetAction.ComputedExtraCost refundedExtraCost = new FleetAction.ComputedExtraCost(computedExtraCost.ResourceName, -computedExtraCost.Value, computedExtraCost.Location);
-        this.FleetActionDefinition.TryPayExtraCost(this.Fleet, refundedExtraCost, (ICollection<string>) null);
+        this.FleetActionDefinition.TryPayExtraCost(this.Fleet, refundedExtraCost, null);
       }
     }
 
@@ -226,7 +226,7 @@ using Cyrotor.Unity.Simulation;
         DepartmentOfDefense agency = this.Fleet.Empire.GetAgency<DepartmentOfDefense>();
         Diagnostics.Assert(agency != null);
 
-        Fleet fleet = agency.CreateFleet(this.MothershipFleetGUID, gameNode.NodePosition, false, (Selector) null, false);
+        Fleet fleet = agency.CreateFleet(this.MothershipFleetGUID, gameNode.NodePosition, false, (SimulationDescriptor) null, false);
         fleet.AddShip(mothership);
         mothership.ReplaceAllPopulations((StaticString) this.Fleet.Empire.Faction.MajorPopulationAffinity.Affinity);
         gameNode.RemoveWreckedMothership(wreckedMothership);

@@ -108,9 +108,9 @@ public class RequestsListPanel : GuiPanel
 
 	public void BuildToggleTooltips()
 	{
-		EndTurnWindow window = GuiService.GetWindow<EndTurnWindow>(true);
+		EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(true);
 		Gui.AssertNotNull(window);
-		CoordinationRequestLabelsWindow window2 = GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
+		CoordinationRequestLabelsWindow window2 = Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
 		Gui.AssertNotNull(window2);
 		List<FailureInfo> list = new List<FailureInfo>();
 		// Several failures can be collected; if any exist, both tooltips show the same failure

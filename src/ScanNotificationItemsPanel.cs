@@ -161,11 +161,11 @@ public class ScanNotificationItemsPanel : GuiPanel
 	{
 		if (Animated)
 		{
-			NotificationItemsTable.StartAllModifiers(start: true, restore: false);
+			NotificationItemsTable.StartAllModifiers(forward: true);
 			for (int i = 0; i < notificationItems.Count; i++)
 			{
 				ScanNotificationItem scanNotificationItem = notificationItems[i];
-				scanNotificationItem.Animate(intensifying: true, instant: false);
+				scanNotificationItem.Animate(forward: true, instant: false);
 				scanNotificationItem.Button.PropagateInteraction = true;
 				scanNotificationItem.Button.Enable = true;
 			}
@@ -177,11 +177,11 @@ public class ScanNotificationItemsPanel : GuiPanel
 	{
 		if (Animated)
 		{
-			NotificationItemsTable.StartAllModifiers(start: false, restore: false);
+			NotificationItemsTable.StartAllModifiers(forward: false);
 			for (int i = 0; i < notificationItems.Count; i++)
 			{
 				ScanNotificationItem scanNotificationItem = notificationItems[i];
-				scanNotificationItem.Animate(intensifying: false, instant: false);
+				scanNotificationItem.Animate(forward: false, instant: false);
 				scanNotificationItem.Button.PropagateInteraction = (i == 0);
 				scanNotificationItem.Button.Enable = (i == 0);
 			}
@@ -227,7 +227,7 @@ public class ScanNotificationItemsPanel : GuiPanel
 			// count keeps the current expand state.
 			if (notificationItems.Count != previousItemCount)
 			{
-				NotificationItemsTable.ResetAllModifiers(whileHidden: true);
+				NotificationItemsTable.ResetAllModifiers(forceVisible: true);
 				previousItemCount = notificationItems.Count;
 			}
 		}

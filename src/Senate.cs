@@ -63,6 +63,8 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 
 	public List<Senator> Senators { get; } = new List<Senator>();
 
+	public PoliticalSupportHistory PoliticalSupportHistory { get; } = new PoliticalSupportHistory();
+
 	public ActiveGovernment Government { get; private set; }
 
 	public int GovernmentChangeCooldown { get; set; }
@@ -310,6 +312,19 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 		{
 			this.MainPolitics = primeSenator.Politics;
 		}
+	}
+
+	/// <summary>
+	/// Records the support of each senator for this turn.
+	/// </summary>
+	public void RecordPoliticalSupport(int turn)
+	{
+		PoliticalSupportHistoryRecord record = new PoliticalSupportHistoryRecord(turn);
+		foreach (Senator senator in this.Senators)
+		{
+			record.SetSupport(senator.Politics.Name, senator.Support);
+		}
+		this.PoliticalSupportHistory.AddRecord(record);
 	}
 
 	public float GetPoliticsExperience(PoliticsDefinition politics)

@@ -586,7 +586,7 @@ public class ServerEncounterState_RunSimpleBattle : ServerEncounterState
 		return result;
 	}
 
-	private float SumSimulationProperty<T>(List<T> simulationObjects, StaticString propertyName, bool multiplyByHealthRatio = false) where T : SimulationObjectWrapper
+	private float SumSimulationProperty<T>(IList<T> simulationObjects, StaticString propertyName, bool multiplyByHealthRatio = false) where T : SimulationObjectWrapper
 	{
 		float totalSum = 0f;
 

@@ -69,6 +69,15 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 
 	public HullDefinition Hull { get; private set; }
 
+	// The GUI element (title, images) of the design's hull.
+	public StaticString HullGuiElementName
+	{
+		get
+		{
+			return (this.Hull != null) ? this.Hull.Name : StaticString.Empty;
+		}
+	}
+
 	/// <summary>
 	/// The hull's layout with the modules put in its slots; null without a hull.
 	/// </summary>

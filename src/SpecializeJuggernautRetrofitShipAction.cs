@@ -110,8 +110,8 @@ public class SpecializeJuggernautRetrofitShipAction : SpecializeJuggernautShipAc
 		// The retrofitted ship leaves the hangar for a new fleet with the pre-generated GUID, so
 		// clients agree on its id.
 		Fleet fleet = agency.CreateFleet(this.newEntityGUID, base.Ship.Garrison.NodePosition);
-		base.Ship.Garrison.RemoveShip(base.Ship, shouldRemoveEmptyGarrison: true, removeFromServices: true);
-		fleet.AddShip(base.Ship, autoIntegration: false);
+		base.Ship.Garrison.RemoveShip(base.Ship);
+		fleet.AddShip(base.Ship);
 		IEventService service = Services.GetService<IEventService>();
 		if (service != null)
 		{

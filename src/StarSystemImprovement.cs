@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// An improvement built in a star system from an improvement definition.
@@ -29,5 +31,15 @@ public class StarSystemImprovement : Improvement
 		{
 			return this.GetPropertyValue(StarSystemImprovement.MoneyUpkeepProperty);
 		}
+	}
+
+	public IEnumerable<EncounterEntityDefinition> GetEncounterEntities()
+	{
+		return this.StarSystemImprovementDefinition.GetEncounterEntities();
+	}
+
+	public IEnumerable<SimulationDescriptor> GetEncounterGlobalEffectDescriptors()
+	{
+		return this.StarSystemImprovementDefinition.GetEncounterGlobalEffectDescriptors();
 	}
 }

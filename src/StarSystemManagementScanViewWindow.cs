@@ -4,6 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
+using Cyrotor.Unity.Input;
 using System.Collections;
 using UnityEngine;
 

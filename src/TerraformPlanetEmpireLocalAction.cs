@@ -158,7 +158,7 @@ public class TerraformPlanetEmpireLocalAction : PlanetConstructionEmpireLocalAct
     /// </summary>
     private void Planet_OnTerraformed(object sender, PlanetTerraformationEventArgs e)
     {
-        if (this.State <= StaticActionState.Running)
+        if (this.State <= EntityActionState.Main)
         {
             this.CancelAction(false);
         }
@@ -175,7 +175,7 @@ public class TerraformPlanetEmpireLocalAction : PlanetConstructionEmpireLocalAct
             return;
         }
 
-        if (this.State <= StaticActionState.Running)
+        if (this.State <= EntityActionState.Main)
         {
             this.CancelAction(false);
         }

@@ -9,6 +9,7 @@ using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.Test;
 using Cyrotor.Unity;
+using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

@@ -143,7 +143,7 @@ public class TimeBubbleCursor : GalaxyCursor
 		global::View.AssertNotNull(service);
 		Empire empire = service.ActivePlayerController.Empire as Empire;
         global::View.AssertNotNull(empire);  
-		if (gameNode.Visibility[empire] < VisibilityLevel.Surveyed)
+		if (gameNode.Visibility[empire] < EntityVisibility.Layer.Known)
 		{
             return false;
         }

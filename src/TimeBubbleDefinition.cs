@@ -35,7 +35,7 @@ public class TimeBubbleDefinition : DatatableElement
 	public SimulationDescriptor[] Descriptors
 	{
 		// Resolved from the XML references on first access and cached afterwards.
-		get { return this.descriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, out this.descriptors); }
+		get { return this.descriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, ref this.descriptors); }
 	}
 
 

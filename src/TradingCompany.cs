@@ -49,6 +49,11 @@ public class TradingCompany : SimulationObjectWrapper, IGameEntity
 	public float PreviousExperienceThreshold { get; set; }
 
 	// The routes to the owner's own subsidiaries.
+	/// <summary>
+	/// What the company brings in each turn, gathered from its trading routes.
+	/// </summary>
+	public ResourceIncome ResourceIncome { get; } = new ResourceIncome();
+
 	public List<TradingRoute> TradingRoutes { get; private set; }
 
 	// The routes to subsidiaries in other empires' systems.

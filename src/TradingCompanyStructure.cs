@@ -34,7 +34,7 @@ public class TradingCompanyStructure : IGameEntity, ISerializable
 
 	public TradingCompanyStructureType TradingCompanyStructureType { get; private set; }
 
-	public NodePosition NodePosition { get; private set; }
+	public NodePosition NodePosition { get; set; }
 
 	public int TurnBuilt { get; private set; }
 

@@ -1233,7 +1233,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
 
                 if (fleet.NodePosition.IsValid)
                 {
-                    var gameNode = galaxy.GameNodes[fleet.NodePosition];
+                    var gameNode = galaxy.GameNodes[(int)fleet.NodePosition];
                     if (gameNode.VisibilityActive
                         && gameNode.Visibility.ServerGetLayer(empire) < EntityVisibility.Layer.Known)
                     {
@@ -1627,7 +1627,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
             return;
         }
 
-        if (e.Action == DiplomaticAbilityChangeAction.Add)
+        if (e.Action == DiplomaticAbilityChangeEventArgs.ChangeAction.Add)
         {
             e.Empire.VisionSharingBits |= (e.EmpireWithWhichTheAbilityChanged.Bits);
         }

@@ -46,7 +46,7 @@ public class AgeManager
 		this.dynamicTextures[path] = texture;
 	}
 
-	public Texture2D FindDynamicTexture(string path, bool logError = true, bool asynchronous = false)
+	public Texture2D FindDynamicTexture(string path, bool checkUnknownTextureName = true, bool asynchronous = false)
 	{
 		Texture2D texture;
 		if (path != null && this.dynamicTextures.TryGetValue(path, out texture))

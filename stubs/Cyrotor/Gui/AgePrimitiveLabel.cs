@@ -39,7 +39,7 @@ public class AgePrimitiveLabel : AgePrimitive
 		}
 	}
 
-	public float ComputeTextWidth(string value, bool includeMargins = false, bool forceCaps = false)
+	public float ComputeTextWidth(string value, bool ignoreTruncation = false, bool forceCaps = false)
 	{
 		return (value == null) ? 0f : value.Length * 7f;
 	}

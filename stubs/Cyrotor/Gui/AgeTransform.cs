@@ -344,6 +344,12 @@ public class AgeTransform : MonoBehaviour
 		this.ModifiersRunning = false;
 	}
 
+	// forceVisible: reset even while the transform is hidden.
+	public void ResetAllModifiers(bool forceVisible)
+	{
+		this.ModifiersRunning = false;
+	}
+
 	public void PrimitiveCleanGUI(AgeCleanFlags flags)
 	{
 	}

@@ -13,11 +13,11 @@ namespace Cyrotor.Unity.Gui
 
         public override IEnumerator Start()
         {
-            IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+            global::IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<global::IViewService>();
             while (viewService == null)
             {
                 yield return null;
-                viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+                viewService = Cyrotor.Unity.Framework.Services.GetService<global::IViewService>();
             }
 
             if (!this.scanViewSwitchedEventRegistered)
@@ -41,7 +41,7 @@ namespace Cyrotor.Unity.Gui
             if (this.scanViewSwitchedEventRegistered)
             {
                 this.scanViewSwitchedEventRegistered = false;
-                IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+                global::IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<global::IViewService>();
                 if (service2 != null)
                 {
                     service2.ScanViewSwitched -= this.ViewService_ScanViewSwitched;

@@ -29,6 +29,17 @@ namespace Cyrotor.Extensions
 			}
 		}
 
+		public static void Shuffle<T>(this IList<T> list, System.Random random)
+		{
+			for (int index = list.Count - 1; index > 0; index--)
+			{
+				int other = random.Next(index + 1);
+				T item = list[index];
+				list[index] = list[other];
+				list[other] = item;
+			}
+		}
+
 		public static IEnumerable<T> Shuffle<T>(this IEnumerable<T> source, Cyrotor.Utilities.Random random = null)
 		{
 			List<T> list = source.ToList();

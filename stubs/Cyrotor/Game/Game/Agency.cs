@@ -21,6 +21,8 @@ namespace Cyrotor.Unity.Game
 
 		public bool IsInitialized { get; private set; }
 
+		public bool HasBeenLoaded { get; private set; }
+
 		public virtual byte[] DumpAsBytes()
 		{
 			using (MemoryStream stream = new MemoryStream())
@@ -58,13 +60,14 @@ namespace Cyrotor.Unity.Game
 		public IEnumerator LoadGame(Game game)
 		{
 			this.Game = game;
-			return this.OnLoadGame(game);
+			return this.LoadGameAndMarkLoaded(game);
 		}
 
 		public void Release()
 		{
 			this.OnRelease();
 			this.Game = null;
+			this.HasBeenLoaded = false;
 		}
 
 		public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
@@ -93,6 +96,17 @@ namespace Cyrotor.Unity.Game
 		protected virtual IEnumerator OnLoadGame(Game game)
 		{
 			yield break;
+		}
+
+		private IEnumerator LoadGameAndMarkLoaded(Game game)
+		{
+			IEnumerator enumerator = this.OnLoadGame(game);
+			while (enumerator != null && enumerator.MoveNext())
+			{
+				yield return enumerator.Current;
+			}
+
+			this.HasBeenLoaded = true;
 		}
 
 		protected virtual void OnRelease()

@@ -215,6 +215,11 @@ namespace Cyrotor.Unity.Game
 			this.passesByState.Clear();
 		}
 
+		public int CompareTo(Empire other)
+		{
+			return other == null ? 1 : this.Index.CompareTo(other.Index);
+		}
+
 		public override string ToString()
 		{
 			return string.Format("Empire#{0} {1}", this.Index, this.Name);

@@ -91,7 +91,7 @@ namespace Cyrotor.Unity.Game.Orders
 			return string.Format("{0}#{1}", this.GetType().Name, this.Serial);
 		}
 
-		[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
+		[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true)]
 		public class FlowAttribute : Attribute
 		{
 			public FlowAttribute(Order.Control control)

@@ -7,7 +7,7 @@ namespace Cyrotor.Unity.Framework
 	public class Application : Manager
 	{
 		private static ApplicationPreferences preferences = new ApplicationPreferences();
-		private static ApplicationVersion version = new ApplicationVersion(1, 0, 0, Accessibility.Public);
+		private static ApplicationVersion version = new ApplicationVersion(1, 0, 0, AccessibilityLevel.Public);
 
 		public static Registry Registry
 		{

@@ -5,7 +5,7 @@ namespace Cyrotor.Unity.Framework
 {
 	public class ApplicationVersion
 	{
-		public ApplicationVersion(int major, int minor, int revision, Accessibility accessibility)
+		public ApplicationVersion(int major, int minor, int revision, AccessibilityLevel accessibility)
 		{
 			this.Major = major;
 			this.Minor = minor;
@@ -26,7 +26,7 @@ namespace Cyrotor.Unity.Framework
 
 		public string Label { get; set; }
 
-		public Accessibility Accessibility { get; set; }
+		public AccessibilityLevel Accessibility { get; set; }
 
 		/// <summary>
 		/// {0} major, {1} minor, {2} revision, {3} build, {4} serial, {5} label.

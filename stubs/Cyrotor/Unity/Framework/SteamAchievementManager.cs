@@ -41,12 +41,26 @@ namespace Cyrotor.Unity.Framework
 			return value;
 		}
 
-		public void SetStatisticValue(string name, float value)
+		public void SetStatisticValue(string name, float value, bool sendToServer = false)
 		{
 			if (!this.IsDisabled)
 			{
 				this.statistics[name] = value;
+				if (sendToServer)
+				{
+					this.Commit();
+				}
 			}
+		}
+
+		public void AddToStatistic(string name, float value)
+		{
+			this.SetStatisticValue(name, this.GetStatisticValue(name) + value);
+		}
+
+		public void IncrementStatistic(string name)
+		{
+			this.AddToStatistic(name, 1f);
 		}
 
 		public void Commit()

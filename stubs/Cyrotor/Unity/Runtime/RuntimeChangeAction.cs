@@ -10,6 +10,7 @@ namespace Cyrotor.Unity.Runtime
 		Stop,
 		Unload,
 		Destroy,
-		Runtime
+		Runtime,
+		Runtime_Mods
 	}
 }

@@ -4,7 +4,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
     using System.Collections.Generic;
     using System.Xml.Serialization;
     using Cyrotor;
-    using Cyrotor.Diagnostics;
     using Cyrotor.Unity.Event;
     using Cyrotor.Unity.Framework;
     using Cyrotor.Unity.Game;

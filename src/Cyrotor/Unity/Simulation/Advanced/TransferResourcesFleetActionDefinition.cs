@@ -4,7 +4,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
     using System.ComponentModel;
     using System.Xml.Serialization;
     using Cyrotor;
-    using Cyrotor.Diagnostics;
     using Cyrotor.Unity.Framework;
     using Cyrotor.Unity.Game;
     using Cyrotor.Unity.Localization;
@@ -149,7 +148,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
             Fleet fleet = initiator as Fleet;
             if (fleet == null)
             {
-                throw new Exception("The initiator is not a Fleet (type = {0})", initiator.GetType());
+                throw new Cyrotor.Diagnostics.Exception("The initiator is not a Fleet (type = {0})", initiator.GetType());
             }
 
             // Validate the node.
@@ -224,7 +223,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
             EntityActionContext_ColonizedStarSystem actionContext = context as EntityActionContext_ColonizedStarSystem;
             if (actionContext == null)
             {
-                throw new Exception("The context is not an EntityActionContext_ColonizedStarSystem (type = {0})", context.GetType());
+                throw new Cyrotor.Diagnostics.Exception("The context is not an EntityActionContext_ColonizedStarSystem (type = {0})", context.GetType());
             }
 
             ColonizedStarSystem colonizedStarSystem = actionContext.ColonizedStarSystem;
@@ -239,11 +238,11 @@ namespace Cyrotor.Unity.Simulation.Advanced
             Fleet fleet = initiator as Fleet;
             if (fleet == null)
             {
-                throw new Exception("The initiator is not a Fleet (type = {0})", initiator.GetType());
+                throw new Cyrotor.Diagnostics.Exception("The initiator is not a Fleet (type = {0})", initiator.GetType());
             }
 
             // check diplomacy
-            Empire colonizedEmpire = actionContext.ColonizedStarSystem.Empire;
+            global::Empire colonizedEmpire = actionContext.ColonizedStarSystem.Empire;
             // Raiding is refused for the fleet's real empire and also for its displayed empire. A
             // disguised fleet is judged by the empire it shows.
             if (fleet.Empire == colonizedEmpire)
@@ -251,7 +250,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                 FailureInfo.Add(FailureFlags.CannotRaidSystem, failureInfos);
                 return false;
             }
-            Empire displayedEmpire = fleet.DisplayedEmpire;
+            global::Empire displayedEmpire = fleet.DisplayedEmpire;
             // The diplomatic ability is looked up from the displayed empire, not from
             // fleet.Empire.
             if (displayedEmpire == colonizedEmpire || DepartmentOfForeignAffairs.HasDiplomaticAbility(displayedEmpire, colonizedEmpire, DiplomaticAbilityDefinition.Names.RaidSystem) == false)
@@ -294,7 +293,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                     global::Game.AssertNotNull(gameService);
                     Game game = gameService.Game as Game;
                     global::Game.AssertNotNull(game);
-                    Empire leechingEmpire = game.Empires[colonizedStarSystem.LeechingEmpireIndex];
+                    global::Empire leechingEmpire = (global::Empire)game.Empires[colonizedStarSystem.LeechingEmpireIndex];
                     FailureInfo.Add(FailureFlags.SystemIsAlreadyBeingLeeched, leechingEmpire.LocalizedName, failureInfos);
                     return false;
                 }

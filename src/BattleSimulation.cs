@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using UnityEngine;
+
+/// <summary>
+/// The server's run of a battle: its clock moving by fixed steps through the phases, the entities
+/// taking part, a seeded random source so a battle plays the same again, and the report of the
+/// current phase where everything that happens is written.
+/// </summary>
+public class BattleSimulation : IEncounterReportInstructionsContainer
+{
+	private Dictionary<IBattleSimulationEntity, List<BattleActionDefinition>> battleActionsByEntity = new Dictionary<IBattleSimulationEntity, List<BattleActionDefinition>>();
+
+	private List<BattleSimulationEntity> destroyedSalvos = new List<BattleSimulationEntity>();
+
+	private Dictionary<ulong, BattleSimulationEntity> entitiesByGUID = new Dictionary<ulong, BattleSimulationEntity>();
+
+	private uint nextActionId = 1;
+
+	private ulong nextEncounterEntityGUID;
+
+	private System.Random random;
+
+	private List<BattleSimulationEvent> raisedEvents = new List<BattleSimulationEvent>();
+
+	private List<IBattleSimulationTarget> targets = new List<IBattleSimulationTarget>();
+
+	public BattleSimulation(int randomSeed, int groupCount, double deltaTime, ulong firstEncounterEntityGUID, List<EncounterObstacleDefinition> obstacles)
+	{
+		this.random = new System.Random(randomSeed);
+		this.Groups = new BattleSimulationGroup[groupCount];
+		this.DeltaTime = (deltaTime > 0.0) ? deltaTime : 0.1;
+		this.nextEncounterEntityGUID = firstEncounterEntityGUID;
+		this.Obstacles = obstacles ?? new List<EncounterObstacleDefinition>();
+		this.Targets = this.targets.AsReadOnly();
+		this.CurrentPhaseIndex = -1;
+		this.CurrentPhaseReport = new EncounterPhaseReport();
+	}
+
+	public EncounterPhaseDefinition CurrentPhaseDefinition { get; private set; }
+
+	public int CurrentPhaseIndex { get; private set; }
+
+	public EncounterPhaseReport CurrentPhaseReport { get; private set; }
+
+	public double CurrentTime { get; private set; }
+
+	public double DeltaTime { get; private set; }
+
+	public BattleSimulationGroup[] Groups { get; private set; }
+
+	public bool IsBattlePhase
+	{
+		get
+		{
+			return this.CurrentPhaseDefinition != null && this.CurrentPhaseDefinition.IsBattlePhase;
+		}
+	}
+
+	public double LastInstructionStartTime
+	{
+		get
+		{
+			return this.CurrentTime;
+		}
+	}
+
+	public List<EncounterObstacleDefinition> Obstacles { get; private set; }
+
+	public ReadOnlyCollection<BattleSimulationEvent> RaisedEvents
+	{
+		get
+		{
+			return this.raisedEvents.AsReadOnly();
+		}
+	}
+
+	public ReadOnlyCollection<IBattleSimulationTarget> Targets { get; private set; }
+
+	public void AddDestroyedSalvo(BattleSimulationEntity salvo)
+	{
+		if (salvo != null && !this.destroyedSalvos.Contains(salvo))
+		{
+			this.destroyedSalvos.Add(salvo);
+		}
+	}
+
+	public void AddInstruction(EncounterReportInstruction instruction)
+	{
+		this.CurrentPhaseReport.AddInstruction(instruction);
+	}
+
+	/// <summary>
+	/// Opens a phase: a new report, and every group told the phase starts.
+	/// </summary>
+	public void BeginPhase(int phaseIndex, EncounterPhaseDefinition phaseDefinition, bool isLastPhase)
+	{
+		this.CurrentPhaseIndex = phaseIndex;
+		this.CurrentPhaseDefinition = phaseDefinition;
+		this.CurrentPhaseReport = new EncounterPhaseReport(phaseIndex, isLastPhase);
+		this.RaiseBattleSimulationEvent(EncounterEventType.PhaseStart, null, null);
+		for (int i = 0; i < this.Groups.Length; i++)
+		{
+			if (this.Groups[i] != null)
+			{
+				this.Groups[i].PhaseStart(this);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Steps need whole steps: a duration is rounded up to a multiple of the step, one step at least.
+	/// </summary>
+	public float ClampDurationAccordingToDeltaTime(float duration)
+	{
+		double steps = Math.Max(1.0, Math.Ceiling(duration / this.DeltaTime - 1E-06));
+		return (float)(steps * this.DeltaTime);
+	}
+
+	/// <summary>
+	/// Closes the phase and hands over its report.
+	/// </summary>
+	public EncounterPhaseReport EndPhase()
+	{
+		for (int i = 0; i < this.Groups.Length; i++)
+		{
+			if (this.Groups[i] != null)
+			{
+				this.Groups[i].PhaseEnd(this);
+			}
+		}
+
+		return this.CurrentPhaseReport;
+	}
+
+	public uint GenerateActionId()
+	{
+		return this.nextActionId++;
+	}
+
+	public ulong GenerateEncounterEntityGUID()
+	{
+		return this.nextEncounterEntityGUID++;
+	}
+
+	public void RaiseBattleSimulationEvent(EncounterEventType eventType, IBattleSimulationEntity initiator, IBattleSimulationEntity target, IEncounterReportInstructionsContainer instructionsContainer = null, bool fromFleet = true, uint actionId = 0)
+	{
+		this.raisedEvents.Add(new BattleSimulationEvent(eventType, this.CurrentTime, initiator, target, fromFleet, actionId));
+		GameEntityGUID initiatorGUID = (initiator != null) ? initiator.EncounterEntityGUID : GameEntityGUID.Zero;
+		EncounterReportInstruction_Event instruction = new EncounterReportInstruction_Event(this.CurrentTime, initiatorGUID, eventType);
+		if (instructionsContainer != null)
+		{
+			instructionsContainer.AddInstruction(instruction);
+		}
+		else
+		{
+			this.AddInstruction(instruction);
+		}
+	}
+
+	public float RandomRange(float min, float max)
+	{
+		return min + (float)this.random.NextDouble() * (max - min);
+	}
+
+	public void Register(BattleSimulationEntity entity)
+	{
+		if (entity == null || this.entitiesByGUID.ContainsKey(entity.EncounterEntityGUID))
+		{
+			return;
+		}
+
+		this.entitiesByGUID.Add(entity.EncounterEntityGUID, entity);
+		IBattleSimulationTarget target = entity as IBattleSimulationTarget;
+		if (target != null)
+		{
+			this.targets.Add(target);
+		}
+	}
+
+	public void RegisterBattleActionForEntity(IBattleSimulationEntity entity, BattleActionDefinition battleAction)
+	{
+		List<BattleActionDefinition> battleActions;
+		if (!this.battleActionsByEntity.TryGetValue(entity, out battleActions))
+		{
+			battleActions = new List<BattleActionDefinition>();
+			this.battleActionsByEntity.Add(entity, battleActions);
+		}
+
+		if (!battleActions.Contains(battleAction))
+		{
+			battleActions.Add(battleAction);
+		}
+	}
+
+	public bool TryGetValue(GameEntityGUID encounterEntityGUID, out BattleSimulationEntity entity)
+	{
+		return this.entitiesByGUID.TryGetValue(encounterEntityGUID, out entity);
+	}
+
+	public void Unregister(BattleSimulationEntity entity)
+	{
+		if (entity == null)
+		{
+			return;
+		}
+
+		this.entitiesByGUID.Remove(entity.EncounterEntityGUID);
+		IBattleSimulationTarget target = entity as IBattleSimulationTarget;
+		if (target != null)
+		{
+			this.targets.Remove(target);
+		}
+
+		this.battleActionsByEntity.Remove(entity);
+	}
+
+	public void UnregisterBattleActionForEntity(IBattleSimulationEntity entity, BattleActionDefinition battleAction)
+	{
+		List<BattleActionDefinition> battleActions;
+		if (this.battleActionsByEntity.TryGetValue(entity, out battleActions))
+		{
+			battleActions.Remove(battleAction);
+		}
+	}
+
+	/// <summary>
+	/// Moves the clock one step and lets every group act.
+	/// </summary>
+	public void Update()
+	{
+		this.CurrentTime += this.DeltaTime;
+		for (int i = 0; i < this.Groups.Length; i++)
+		{
+			if (this.Groups[i] != null)
+			{
+				this.Groups[i].PhaseUpdate(this);
+			}
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Shows a diplomatic event between two empires with its title and description.
+/// </summary>
+public class DiplomaticInteractionNotificationWindow : SimpleDescriptionNotificationWindow
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// GUI data of a downloadable content.
+/// </summary>
+public class DownloadableContentGuiElement : ContentGuiElement
+{
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel;
+using Cyrotor.Unity.Framework;
+
+public interface IGameStatisticsManagementService : IService
+{
+	event EventHandler<CollectionChangeEventArgs> EndGameSummariesCollectionChange;
+
+	event EventHandler FinishedLoadingEndGameSummaries;
+
+	void LoadEndGameSummaries();
+
+	void SaveEndGameSummary(EndGameSummary endGameSummary);
+}

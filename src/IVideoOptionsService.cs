@@ -1,0 +1,7 @@
+using System;
+using Cyrotor.Unity.Framework;
+
+public interface IVideoOptionsService : IService
+{
+	event EventHandler<VideoQualityLevelChangeEventArgs> QualityChange;
+}

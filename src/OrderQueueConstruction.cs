@@ -1,0 +1,58 @@
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Queues a constructible, by name, in the construction queue of a context, to be built on a target.
+/// </summary>
+public class OrderQueueConstruction : Order
+{
+	public static StaticString AuthenticationPath = "DepartmentOfIndustry/OrderQueueConstruction";
+
+	public OrderQueueConstruction()
+	{
+	}
+
+	public OrderQueueConstruction(int empireIndex, GameEntityGUID contextGUID, StaticString constructibleElementName, GameEntityGUID targetGUID)
+		: base(empireIndex)
+	{
+		this.ContextGUID = contextGUID;
+		this.ConstructibleElementName = constructibleElementName;
+		this.TargetGUID = targetGUID;
+	}
+
+	public override StaticString Path
+	{
+		get
+		{
+			return OrderQueueConstruction.AuthenticationPath;
+		}
+	}
+
+	public GameEntityGUID ContextGUID { get; set; }
+
+	public StaticString ConstructibleElementName { get; set; }
+
+	public GameEntityGUID TargetGUID { get; set; }
+
+	public GameEntityGUID ConstructionGameEntityGUID { get; set; }
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write((ulong)this.ContextGUID);
+		writer.Write((string)this.ConstructibleElementName ?? string.Empty);
+		writer.Write((ulong)this.TargetGUID);
+		writer.Write((ulong)this.ConstructionGameEntityGUID);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.ContextGUID = reader.ReadUInt64();
+		this.ConstructibleElementName = reader.ReadString();
+		this.TargetGUID = reader.ReadUInt64();
+		this.ConstructionGameEntityGUID = reader.ReadUInt64();
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// One row of a political opinion list: the politics' title.
+/// </summary>
+public class PoliticalOpinionLine : GuiBehaviour
+{
+	public AgePrimitiveLabel Value;
+}
