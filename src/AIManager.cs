@@ -164,7 +164,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 			{
 				return Configuration.Release;
 			}
-			if (global::Cyrotor.Unity.Framework.Application.Version.Accessibility > global::Cyrotor.Unity.Framework.Accessibility.Release)
+			if (global::Cyrotor.Unity.Framework.Application.Version.Accessibility > global::Cyrotor.Unity.Framework.AccessibilityLevel.Release)
 			{
 				return Configuration.Release;
 			}

@@ -103,21 +103,22 @@ public class Alliance : IGameEntity, IEnumerable<AllianceEmpire>
 		return this.allianceEmpires.Find(allianceEmpire => allianceEmpire.Empire == empire);
 	}
 
-	public bool AddEmpire(Empire empire)
+	public AllianceEmpire AddEmpire(Empire empire)
 	{
 		return this.AddEmpire(empire, 0);
 	}
 
-	public bool AddEmpire(Empire empire, int joinTurn)
+	// The new member, or null when the empire is already in or the alliance is full.
+	public AllianceEmpire AddEmpire(Empire empire, int joinTurn)
 	{
 		if (empire == null || this.Contains(empire) || this.allianceEmpires.Count >= this.MaxEmpireCount)
 		{
-			return false;
+			return null;
 		}
 		AllianceEmpire allianceEmpire = new AllianceEmpire(empire, joinTurn);
 		this.allianceEmpires.Add(allianceEmpire);
 		this.NotifyEmpireCollectionChange(CollectionChangeAction.Add, allianceEmpire);
-		return true;
+		return allianceEmpire;
 	}
 
 	public bool RemoveEmpire(Empire empire)

@@ -489,7 +489,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         if (spacePortPopulationCount > 0)
         {
             Spaceport.RemovePopulation(oldMajorPopulationAffinity, spacePortPopulationCount);
-            Spaceport.AddPopulation(newMajorPopulationAffinity, spacePortPopulationCount);
+            Spaceport.AddPopulation(newMajorPopulationAffinity, spacePortPopulationCount, false);
         }
 
         // Destroy previous population
@@ -953,7 +953,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         {
             IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
             Game.AssertNotNull(service);
-            service.Notify(new EventTraitorPopulationDiscovered(base.Empire, this));
+            service.Notify(new EventTraitorPopulationDiscovered(this.Empire, this));
         }
     }
 

@@ -16,6 +16,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     // Shared scratch list for saving the encounter entities by name.
     private static List<StaticString> encounterEntitiesSerializationList = new List<StaticString>();
 
+    private static readonly StaticString ColonizedStarSystemLevelUpRule = new StaticString("ColonizedStarSystemLevelUpRule");
+
+    // The simulation property of the level the system has reached, 0-based.
+    private static readonly StaticString LevelProperty = new StaticString("Level");
+
     /// <summary>
     /// A hero can be unassigned only when the node is not locked (frozen), not blockaded and not
     /// invaded. Those checks run in that order, and the first one that fails is reported; on

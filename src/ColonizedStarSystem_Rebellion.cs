@@ -13,6 +13,10 @@ using UnityEngine;
 /// </summary>
 public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOperationStart, IHackingOperationTarget, IHappinessProvider, IConstructibleContext, IEffectZoneTarget, IEncounterEntityProvider, IEncounterGlobalEffectProvider, IEntityActionContextProvider_DockedEntities, IEntityActionContextProvider_OrbitEntities, IHeroAssignation, IRankHolder, ICouncilOwner, ILocalManpowerHolder, IRebellionProvider, IVisibleEntity, IGameEntityWithVision, IVisionEntityController, IGameEntityWithPosition, IGalaxyEntityMappingOverride, ILocalizedNameProvider, ISimulationObjectProvider, IEntityActionInitiator, IEmpireProvider, IHackingProgramTarget, IHackingOperationEntity, IGameEntityWithGalaxyPosition, INodePositionProvider, IGameEntity, ICostResolutionContext, ILevelHolder, IPopulationOwner<Population>, IVisionEntity, IFogOfWarProviderEntity
 {
+	private static readonly StaticString ImminentThresholdRegistry = new StaticString("Gameplay/Empire/Agencies/DepartmentOfTheInterior/RebellionImminentThreshold");
+
+	private static readonly StaticString ImminentHysteresisRegistry = new StaticString("Gameplay/Empire/Agencies/DepartmentOfTheInterior/RebellionImminentHysteresis");
+
 	#region IRebellionValueProvider implementation
 	#region settings 
 	/// <summary>
@@ -318,7 +322,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 
 			luxuriesThatLuxuriousPlebs.Add(luxuryResourceDefinition);
 
-			if (majorEmpire.GetLuxuryState(luxuryResourceDefinition.Name) >= DepartmentOfForeignAffairs.LuxuryState.Discovered)
+			if (majorEmpire.GetLuxuryState(luxuryResourceDefinition.Name) >= LuxuryState.Known)
 			{
 				luxuriesThatEmpireHas.Add(luxuryResourceDefinition);
 			}

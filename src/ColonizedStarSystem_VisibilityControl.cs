@@ -112,7 +112,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 		this.SiegeDirty = true;
 		this.SetMigrationDirty();
 		this.UpdateEmpireSeen(e.MajorEmpire);
-		this.DepartmentOfCommerce.NotifyColonizedStarSystemUpdated(this);
+		DepartmentOfCommerce.NotifyColonizedStarSystemUpdated(this);
 
 		if (OnVisibilityLayerChanged != null)
 		{

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using UnityEngine;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// Side panel for one colonized star system. Bind attaches it to a node and system, Refresh

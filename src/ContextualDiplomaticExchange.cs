@@ -62,7 +62,7 @@ public class ContextualDiplomaticExchange : IGameEntity
 
 	public GameEntityGUID ContextGUID { get; private set; }
 
-	public string MoodMessageOverride { get; private set; }
+	public string MoodMessageOverride { get; set; }
 
 	public Dictionary<StaticString, ContextualDiplomaticTermDynamicEffectContext> DynamicEffectContexts { get; private set; }
 

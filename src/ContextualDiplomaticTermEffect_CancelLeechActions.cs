@@ -1,5 +1,6 @@
 using Cyrotor;
 using System.Collections.Generic;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// Cancels resource-transfer fleet actions of the choosing empire whose source system belongs to

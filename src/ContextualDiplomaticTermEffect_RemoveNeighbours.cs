@@ -2,6 +2,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using System.Collections.Generic;
 using System.Text;
+using Cyrotor.Unity.Simulation.Advanced;
 
 /// <summary>
 /// Abandons the choosing empire's outposts and exploited systems that neighbour the other empire's

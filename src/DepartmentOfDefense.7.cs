@@ -562,7 +562,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         context.Refresh(false);
     }
 
-    public void RemoveHangarFrom<T>(T context) where T : SimulationObjectWrapper, IGameEntityWithGalaxyPosition
+    public void RemoveHangarFrom<T>(T context) where T : SimulationObjectWrapper, IGameEntity
     {
         if (context == null)
         {

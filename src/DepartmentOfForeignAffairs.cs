@@ -12,7 +12,7 @@ using Cyrotor.Unity.Simulation;
 /// the relation points with minor empires, faction pacts and the lasting effects of contextual
 /// exchanges.
 /// </summary>
-public class DepartmentOfForeignAffairs : Agency
+public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
 {
 	public static readonly string[] TermPrerequisiteCheckTags = new string[] { "Prerequisite", "Discard" };
 

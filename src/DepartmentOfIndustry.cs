@@ -42,14 +42,14 @@ public class DepartmentOfIndustry : Agency
 		}
 	}
 
-	public void AddConstructionChangeEventHandler<T>(ConstructionChangeEventHandler handler) where T : ConstructibleElement
+	public void AddConstructionChangeEventHandler<T>(ConstructionChangeEventHandler handler) where T : IConstructible
 	{
 		ConstructionChangeEventHandler handlers;
 		this.constructionChangeEventHandlers.TryGetValue(typeof(T), out handlers);
 		this.constructionChangeEventHandlers[typeof(T)] = handlers + handler;
 	}
 
-	public void RemoveConstructionChangeEventHandler<T>(ConstructionChangeEventHandler handler) where T : ConstructibleElement
+	public void RemoveConstructionChangeEventHandler<T>(ConstructionChangeEventHandler handler) where T : IConstructible
 	{
 		ConstructionChangeEventHandler handlers;
 		if (this.constructionChangeEventHandlers.TryGetValue(typeof(T), out handlers))
@@ -104,6 +104,11 @@ public class DepartmentOfIndustry : Agency
 	{
 		ConstructionQueue constructionQueue;
 		return this.constructionQueues.TryGetValue(contextGUID, out constructionQueue) ? constructionQueue : null;
+	}
+
+	public void ClearConstructionQueue<T>(T context, Construction keptConstruction) where T : IGameEntity
+	{
+		this.ClearConstructionQueue(this.GetConstructionQueue(context), keptConstruction);
 	}
 
 	/// <summary>

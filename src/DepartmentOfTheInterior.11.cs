@@ -174,7 +174,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             DepartmentOfDefense agency = this.empire.GetAgency<DepartmentOfDefense>();
             Hangar hangar2 = agency.GetHangar(colonizedStarSystem.NodePosition);
-            OrderCreateFleetsFromGarrison.FleetDescription[] array = agency.CreateFleetDescriptions(hangar2, hangar2.Ships.ConvertAll<GameEntityGUID>((Ship match) => match.GUID).ToArray<GameEntityGUID>());
+            OrderCreateFleetsFromGarrison.FleetDescription[] array = agency.CreateFleetDescriptions(hangar2, hangar2.Ships.Select((Ship match) => match.GUID).ToArray<GameEntityGUID>());
             if (array == null)
             {
                 return false;

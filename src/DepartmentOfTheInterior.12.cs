@@ -734,4 +734,13 @@ public partial class DepartmentOfTheInterior : Agency, IRebellionProvider, IRepo
 			return Mathf.RoundToInt(this.empire.GetPropertyValue(SimulationProperties.Empire.Population));
 		}
 	}
+
+	// The empire-wide populations are the sum of the systems' ones: they are never moved as such.
+	public bool CanMovePopulation
+	{
+		get
+		{
+			return false;
+		}
+	}
 }

@@ -470,7 +470,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         ICostResolutionContext context = (ICostResolutionContext)colonizedStarSystem;
         float productionCost = 0.0f;
         if(definition.Costs != null) {
-            foreach(ResourceQuantity resourceQuantity in definition.Costs) {
+            foreach(ICost resourceQuantity in definition.Costs) {
                 // Only SystemProduction costs go into ProductionCost, with bonuses applied.
                 // Entries of 30 and 20 give 50. Other resources are ignored, and with no costs the
                 // value is 0.

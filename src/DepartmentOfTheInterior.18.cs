@@ -431,7 +431,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             }
         }
 
-        if (e.Action == DiplomaticAbilityChangeEventAction.Add)
+        if (e.Action == DiplomaticAbilityChangeEventArgs.ChangeAction.Add)
         {
             // Siege flags are raised only when a siege ability is added. Removing one leaves the
             // flag unchanged.

@@ -193,7 +193,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			return;
 		}
-		string text2 = Path.Combine(Application.streamingAssetsPath, extendedGuiElement.Movies[Gui.MovieType.Default]);
+		string text2 = Path.Combine(UnityEngine.Application.streamingAssetsPath, extendedGuiElement.Movies[Gui.MovieType.Default]);
 		ColonizationCutsceneModalWindow window = Gui.GuiService.GetWindow<ColonizationCutsceneModalWindow>();
 		if (null != window && File.Exists(text2))
 		{

@@ -248,7 +248,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
                 else
                 {
-                    global::Data.LogWarning("[GroundBattle] an InvasionEffect references the simulation descriptor {0}, which was not found in the database", new object[]
+                    Data.LogWarning("[GroundBattle] an InvasionEffect references the simulation descriptor {0}, which was not found in the database", new object[]
                     {
                         order.AttackerDescriptors[i]
                     });
@@ -269,7 +269,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
                 else
                 {
-                    global::Data.LogWarning("[GroundBattle] an InvasionEffect references the simulation descriptor {0}, which was not found in the database", new object[]
+                    Data.LogWarning("[GroundBattle] an InvasionEffect references the simulation descriptor {0}, which was not found in the database", new object[]
                     {
                         order.DefenderDescriptors[i]
                     });

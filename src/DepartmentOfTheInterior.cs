@@ -374,7 +374,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 IDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor> database = Cyrotor.Unity.Framework.Databases.GetDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(false);
                 Game.AssertNotNull(database);
                 if (!database.TryGetValue(BestSystemDescriptorReference, out this.bestSystemDescriptor)) {
-                    global::Data.LogError("Could not retrieve SimulationDescriptor '{0}'", new object[] {
+                    Data.LogError("Could not retrieve SimulationDescriptor '{0}'", new object[] {
                         BestSystemDescriptorReference
                     });
                 }

@@ -184,7 +184,7 @@ public class DestroyPlanetFleetAction : FleetAction
 						galaxyView.PlayPlanetDestruction(component, ship);
 						// Keeps notification popups from covering the cutscene until the galaxy
 						// view level changes.
-						GuiGameWindowService.DisableNotificationAutoPopupUntilNextGalaxyViewLevelChange();
+						Gui.GuiGameWindowService.DisableNotificationAutoPopupUntilNextGalaxyViewLevelChange();
 					}
 				}
 			}

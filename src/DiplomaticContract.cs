@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game;
 /// A contract between two empires: options of terms, one of which is signed. It goes from negotiation
 /// to proposed, then to signed, refused or ignored, then to acknowledged.
 /// </summary>
-public class DiplomaticContract : IGameEntity
+public class DiplomaticContract : IGameEntity, IDiplomaticContractManagement, IDiplomaticContractAIManagement, System.IDisposable
 {
 	public DiplomaticContract(GameEntityGUID guid, Empire empireWhichInitiated, Empire empireWhichReceives, DiplomaticOption[] options)
 	{
@@ -44,6 +44,11 @@ public class DiplomaticContract : IGameEntity
 	public float EmpireWhichProposesEmpirePointInvestment { get; set; }
 
 	public float EmpireWhichReceivesEmpirePointInvestment { get; set; }
+
+	public event System.EventHandler<System.ComponentModel.CollectionChangeEventArgs> TermCollectionChange;
+
+	// The last evaluation each AI empire made of the contract, by empire index.
+	private readonly Dictionary<int, float> aiEvaluations = new Dictionary<int, float>();
 
 	/// <summary>
 	/// Every term gives from the proposing empire only.
@@ -116,6 +121,59 @@ public class DiplomaticContract : IGameEntity
 			clone.Options.Add(this.Options[index].Clone());
 		}
 		return clone;
+	}
+
+	public void ChangeOptionCount(int optionCount)
+	{
+		while (this.Options.Count < optionCount)
+		{
+			this.Options.Add(new DiplomaticOption());
+		}
+		if (optionCount >= 0 && this.Options.Count > optionCount)
+		{
+			this.Options.RemoveRange(optionCount, this.Options.Count - optionCount);
+		}
+	}
+
+	public void ApplyDiplomaticTermChange(DiplomaticTermChange diplomaticTermChange)
+	{
+		if (diplomaticTermChange == null || diplomaticTermChange.OptionIndex < 0 || diplomaticTermChange.OptionIndex >= this.Options.Count)
+		{
+			return;
+		}
+		List<DiplomaticTerm> terms = this.Options[diplomaticTermChange.OptionIndex].Terms;
+		switch (diplomaticTermChange.Action)
+		{
+		case System.ComponentModel.CollectionChangeAction.Add:
+			terms.Add(diplomaticTermChange.Term);
+			break;
+		case System.ComponentModel.CollectionChangeAction.Remove:
+			terms.Remove(diplomaticTermChange.Term);
+			break;
+		}
+	}
+
+	public void NotifyTermCollectionChange(System.ComponentModel.CollectionChangeAction action, List<DiplomaticTermChange> diplomaticTermChanges)
+	{
+		if (this.TermCollectionChange != null)
+		{
+			this.TermCollectionChange(this, new System.ComponentModel.CollectionChangeEventArgs(action, diplomaticTermChanges));
+		}
+	}
+
+	public void Evaluate(Empire empireWhichEvaluates, int optionIndex, float evaluation, string evaluationAnnotations, Cyrotor.StaticString[] evaluatedTerms, bool suggestTermsSuccess, float suggestedTermsEvaluation, Cyrotor.StaticString[] suggestedTerms)
+	{
+		if (empireWhichEvaluates != null)
+		{
+			this.aiEvaluations[empireWhichEvaluates.Index] = evaluation;
+		}
+	}
+
+	public void Dispose()
+	{
+		this.Options.Clear();
+		this.aiEvaluations.Clear();
+		this.TermCollectionChange = null;
 	}
 
 	public IEnumerable<DiplomaticTerm> EnumerateTerms()

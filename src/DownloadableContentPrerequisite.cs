@@ -10,6 +10,12 @@ public class DownloadableContentPrerequisite : Prerequisite
 	{
 	}
 
+	// Whether the downloadable content is shared does not depend on any context.
+	public bool Check()
+	{
+		return this.Check(null);
+	}
+
 	public override bool Check(PrerequisiteContext context)
 	{
 		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();

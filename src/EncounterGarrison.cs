@@ -31,6 +31,16 @@ public class EncounterGarrison : IEncounterGarrisonRequestedData
 		}
 	}
 
+	// The hero leading the garrison's fleet (null when it has none).
+	public Hero Hero
+	{
+		get
+		{
+			IHeroAssignation heroAssignation = this.Garrison as IHeroAssignation;
+			return (heroAssignation != null) ? heroAssignation.AssignedHero : null;
+		}
+	}
+
 	public bool InvolvedInEncounter { get; private set; }
 
 	public bool Reinforcement { get; private set; }

@@ -1,9 +1,12 @@
 /// <summary>
-/// One resource sector of the circular resource output display: its arc and its line.
+/// One resource sector of the circular resource output display: its arc, the radial line at its
+/// middle and the group of its labels.
 /// </summary>
 public class FidsiCircularDuplet : GuiBehaviour
 {
 	public AgePrimitiveArc Arc;
 
-	public AgePrimitiveLine Line;
+	public AgePrimitiveLineRadial Line;
+
+	public AgeTransform DupletGroup;
 }

@@ -63,7 +63,7 @@ public class FleetNameGenerator : ISerializable
             return definition;
         }
 
-        StaticString key = faction is PirateFaction ? AffinityMappingPirates : faction.AffinityMapping.Name;
+        StaticString key = faction.Name == Faction.PirateFaction ? AffinityMappingPirates : faction.AffinityMapping.Name;
         
         if (!database.TryGetValue(key, out definition))
         {

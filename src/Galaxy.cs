@@ -11,6 +11,8 @@ public class Galaxy
 {
 	private readonly HashSet<StaticString> existingLuxuries = new HashSet<StaticString>();
 
+	private readonly Dictionary<StaticString, Dictionary<int, LuxuryState>> luxuryStates = new Dictionary<StaticString, Dictionary<int, LuxuryState>>();
+
 	public Galaxy(int seed, int empireCount, GameNode[] gameNodes, List<Link> links, NodePosition[] startingPositions)
 	{
 		this.Seed = seed;
@@ -19,6 +21,7 @@ public class Galaxy
 		this.Links = links ?? new List<Link>();
 		this.StartingPositions = startingPositions ?? new NodePosition[0];
 		this.Scale = Vector3.one;
+		this.SimulationObject = new Cyrotor.Unity.Simulation.SimulationObject("Galaxy");
 		List<StarSystemNode> starSystemNodes = new List<StarSystemNode>();
 		List<SpecialNode> specialNodes = new List<SpecialNode>();
 		for (int index = 0; index < this.GameNodes.Length; index++)
@@ -57,6 +60,9 @@ public class Galaxy
 
 	public Vector3 Scale { get; set; }
 
+	// Holds the effects that apply galaxy-wide, such as those of special nodes.
+	public Cyrotor.Unity.Simulation.SimulationObject SimulationObject { get; private set; }
+
 	// Every node is loaded once the whole map is known, so nodes can reach their neighbours.
 	public void Load()
 	{
@@ -68,6 +74,27 @@ public class Galaxy
 		for (int index = 0; index < this.GameNodes.Length; index++)
 		{
 			this.GameNodes[index].Load(this);
+		}
+
+		// A luxury exists in the galaxy when a planet has a deposit of it.
+		for (int index = 0; this.StarSystemNodes != null && index < this.StarSystemNodes.Length; index++)
+		{
+			if (this.StarSystemNodes[index] == null || this.StarSystemNodes[index].Planets == null)
+			{
+				continue;
+			}
+
+			foreach (Planet planet in this.StarSystemNodes[index].Planets)
+			{
+				foreach (ResourceDeposit resourceDeposit in planet.ResourceDeposits)
+				{
+					ResourceDefinition resourceDefinition = (resourceDeposit.Definition != null) ? resourceDeposit.Definition.RelatedResourceDefinition : null;
+					if (resourceDefinition != null && resourceDefinition.ResourceType == ResourceDefinition.Type.Luxury)
+					{
+						this.AddExistingLuxury(resourceDefinition.Name);
+					}
+				}
+			}
 		}
 	}
 
@@ -106,6 +133,36 @@ public class Galaxy
 	public bool IsLuxuryExistent(StaticString luxuryName)
 	{
 		return this.existingLuxuries.Contains(luxuryName);
+	}
+
+	// Inexistent for a luxury no deposit of the galaxy gives, else what the empire knows of it (Unknown at first).
+	public LuxuryState GetLuxuryState(StaticString luxuryName, Empire empire)
+	{
+		if (!this.IsLuxuryExistent(luxuryName))
+		{
+			return LuxuryState.Inexistent;
+		}
+
+		Dictionary<int, LuxuryState> statesByEmpire;
+		LuxuryState luxuryState;
+		if (empire != null && this.luxuryStates.TryGetValue(luxuryName, out statesByEmpire) && statesByEmpire.TryGetValue(empire.Index, out luxuryState))
+		{
+			return luxuryState;
+		}
+
+		return LuxuryState.Unknown;
+	}
+
+	public void SetLuxuryState(StaticString luxuryName, Empire empire, LuxuryState luxuryState)
+	{
+		Dictionary<int, LuxuryState> statesByEmpire;
+		if (!this.luxuryStates.TryGetValue(luxuryName, out statesByEmpire))
+		{
+			statesByEmpire = new Dictionary<int, LuxuryState>();
+			this.luxuryStates.Add(luxuryName, statesByEmpire);
+		}
+
+		statesByEmpire[empire.Index] = luxuryState;
 	}
 
 	public void NotifyPlanetColonization(Empire empire, Planet planet)

@@ -14,7 +14,7 @@ using UnityEngine;
 /// Base visual for encounter entities. Identity, status, name and type come from the underlying
 /// EncounterEntity when one is set, with fallbacks otherwise.
 /// </summary>
-public abstract class GalaxyEncounterEntity : Behaviour, IGalaxyEncounterEntity, IEncounterEntityGroup, IEncounterEntity, IAlterable, IGalaxyTarget, ICameraTarget, IEncounterEntityWithPositionAtTime
+public abstract class GalaxyEncounterEntity : Cyrotor.Unity.Framework.Behaviour, IGalaxyEncounterEntity, IEncounterEntityGroup, IEncounterEntity, IAlterable, IGalaxyTarget, ICameraTarget, IEncounterEntityWithPositionAtTime
 {
 	public static readonly StaticString DisabledStatusDescriptorName = "EncounterEntityStatusDisabled";
 

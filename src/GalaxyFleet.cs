@@ -11,8 +11,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
-using UnityEngine.UI;
 using Services = Cyrotor.Unity.Framework.Services;
 
 /// <summary>

@@ -272,7 +272,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
         // The report is rejected when the defender system cannot be found, and then neither the
         // report nor any loot is applied.
-        StarSystem defenderSystem = groundBattle.TryRetrieveDefenderSystem();
+        ColonizedStarSystem defenderSystem = groundBattle.TryRetrieveDefenderSystem();
         if (defenderSystem == null)
         {
             Diagnostics.LogError("cannot find the defender system");

@@ -8,6 +8,14 @@ public static class GameManager
 
 	private static GamePreferences preferences = new GamePreferences();
 
+	public static IGameplayOptionsService GameplayOptionsService
+	{
+		get
+		{
+			return Cyrotor.Unity.Framework.Services.GetService<IGameplayOptionsService>();
+		}
+	}
+
 	public static GamePreferences Preferences
 	{
 		get

@@ -111,6 +111,22 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
+	// True when no ship other than a hero's still has health left.
+	public bool ContainsNoHealthyRegularShips
+	{
+		get
+		{
+			for (int index = 0; index < this.ships.Count; index++)
+			{
+				if (!(this.ships[index] is HeroShip) && this.ships[index].GetPropertyValue(SimulationProperties.Ship.Health) > 0f)
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+	}
+
 	public IEnumerable<Ship> ShipsIncludingHero
 	{
 		get

@@ -3,6 +3,7 @@ using System;
 using Cyrotor.Unity.Graphics;
 
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 public class GlobalIlluminationComputerEncounter : GlobalIlluminationComputer
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation.GroundBattle;
 using UnityEngine;
 
 /// <summary>

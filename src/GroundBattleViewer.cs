@@ -5,8 +5,9 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation.GroundBattle;
+using AnimationCurve = UnityEngine.AnimationCurve;
 using UnityEngine;
-using UnityEngine.UI;
 using Cyrotor.Unity.Gui;
 
 public class GroundBattleViewer : MonoBehaviour

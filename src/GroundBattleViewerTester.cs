@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
 using System;
 using System.Collections;
+using Cyrotor.Unity.Simulation.GroundBattle;
 using UnityEngine;
 
 /// <summary>

@@ -122,11 +122,16 @@ public abstract class GuiNotification : ISerializable
 	{
 		get
 		{
-			return Gui.GuiNotificationSettingsService.GetAutoPopupStatus(this.GetType().ToString());
+			IGuiNotificationOptionsService settings = Gui.GuiNotificationSettingsService;
+			return settings != null && settings.GetAutoPopupStatus(this.GetType().ToString());
 		}
 		set
 		{
-			Gui.GuiNotificationSettingsService.SetAutoPopupStatus(this.GetType().ToString(), value);
+			IGuiNotificationOptionsService settings = Gui.GuiNotificationSettingsService;
+			if (settings != null)
+			{
+				settings.SetAutoPopupStatus(this.GetType().ToString(), value);
+			}
 		}
 	}
 

@@ -15,6 +15,15 @@ public class GuiResource : GuiWrapper
 
 	public ResourceDefinition ResourceDefinition { get; private set; }
 
+	public StaticString TargetEffect
+	{
+		get
+		{
+			ResourceGuiElement resourceGuiElement = this.guiElement as ResourceGuiElement;
+			return resourceGuiElement != null ? resourceGuiElement.TargetEffect : StaticString.Empty;
+		}
+	}
+
 	public ResourceDefinition.Type ResourceType
 	{
 		get

@@ -19,7 +19,7 @@ public class HackingOperationOutcomeDestroyBackdoorDefinition : HackingOperation
 		Game.AssertNotNull(hackingOperationBackdoor);
 		// The order is credited to the empire that started the operation, and recoverFleet is
 		// false, so no fleet is given back when the backdoor goes.
-		OrderDestroyHackingOperationBackdoor order = new OrderDestroyHackingOperationBackdoor(hackingOperationBackdoor.GUID, hackingOperation.Start.Empire.Index, recoverFleet: false);
+		OrderDestroyHackingOperationBackdoor order = new OrderDestroyHackingOperationBackdoor(hackingOperationBackdoor.GUID, hackingOperation.Start.Empire.Index, false) { RecoverFleet = false };
 		serverPlayerController.PostOrder(order);
 	}
 

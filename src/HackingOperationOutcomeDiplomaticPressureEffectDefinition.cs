@@ -87,8 +87,8 @@ public class HackingOperationOutcomeDiplomaticPressureEffectDefinition : Hacking
 		int num = Mathf.CeilToInt(hackingOperation.Start.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * (float)diplomaticPressureEffectDefinition.Duration);
 		// Both parse calls append to the same shared static list, so initiator lines come first
 		// and target lines follow.
-		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnInitiator, ref effectDescriptions, "ClassDiplomaticEmpire", null, hackingOperation.Start.Empire, allowZeroValue: false, displayCurrentValue: false, num);
-		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnTarget, ref effectDescriptions, "ClassDiplomaticEmpire", null, colonyOnTargetNode.Empire, allowZeroValue: false, displayCurrentValue: false, num);
+		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnInitiator, ref effectDescriptions, "ClassDiplomaticEmpire", null, hackingOperation.Start.Empire, false, false, num);
+		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnTarget, ref effectDescriptions, "ClassDiplomaticEmpire", null, colonyOnTargetNode.Empire, false, false, num);
 		PropertyFilteringHelpers.FilterOutEffectDescriptions(Gui.InspectedPropertyFilterProvider, effectDescriptions);
 		// When nothing survives the filter, the method returns here without clearing the list.
 		if (effectDescriptions.Count <= 0)

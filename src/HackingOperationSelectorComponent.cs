@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using Cyrotor.Unity.View;
+using UnityEngine;
 
 /// <summary>
 /// Lists hacking operations for the prompt. It uses the GUIDs passed as the parameter, or else the

@@ -29,4 +29,8 @@ public class HeroDefinition : DatatableElement
 
 	[XmlElement("ShipDesignReference")]
 	public XmlNamedReference ShipDesignReference { get; set; }
+
+	// A hidden hero's name is kept out of descriptions.
+	[XmlAttribute("Hidden")]
+	public bool Hidden { get; set; }
 }

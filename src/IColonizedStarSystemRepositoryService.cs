@@ -17,6 +17,9 @@ public interface IColonizedStarSystemRepositoryService : IService, IRepositorySe
 
 	event EventHandler<StarSystemStateChangedEventArgs> OnColonizedStarSystemStateChanged;
 
+	// The repository's own map of the systems by node; callers must not change it.
+	MultiMap<NodePosition, ColonizedStarSystem> Unsafe_ColonizedStarSystems { get; }
+
 	List<ColonizedStarSystem> GetValuesAsAList(NodePosition position);
 
 	IEnumerable<ColonizedStarSystem> GetValues(NodePosition position);

@@ -14,4 +14,6 @@ public interface ICouncilOwner
 	int PopulationCount { get; }
 
 	Dictionary<StaticString, Population> PopulationsByAffinity { get; }
+
+	Council GetCouncil();
 }

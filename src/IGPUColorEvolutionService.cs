@@ -12,6 +12,8 @@ public interface IGPUColorEvolutionService
 
 	void ChangeColorSlot(int slotIndex, Color color, float speed);
 
+	void ChangeColorSlot(int slotIndex, Color color, float delay, float speed);
+
 	void FreeColorSlot(int slotIndex);
 
 	int GetPredefinedColorSlotIndex(PredefinedGPUColor predefinedColor);

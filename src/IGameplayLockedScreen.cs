@@ -4,4 +4,6 @@
 public interface IGameplayLockedScreen
 {
 	bool IsAccessible { get; }
+
+	FailureInfo InaccessibilityFailureInfo { get; }
 }

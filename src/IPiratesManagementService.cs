@@ -26,6 +26,9 @@ public interface IPiratesManagementService : IService
 
 	float GetNextPowerPointsThreshold();
 
+	// The pirate mark the empire has running, null when none.
+	AttackSystemPirateDiplomaticAction GetActivePirateMark(int empireIndex);
+
 	void TransferRelationPoints(Empire empire, float relationPoints);
 
 	void NotifyLairInvaded(Empire newOwnerEmpire);

@@ -10,6 +10,9 @@ public interface IQuestManagementService : IService
 {
 	event EventHandler MetaplotFinished;
 
+	// False while a running quest already uses that target.
+	bool IsQuestTargetFree(QuestTargetEntity target);
+
 	// Every quest started under this instance ID (one per empire taking part).
 	List<Quest> GetQuestsByInstanceId(ulong questInstanceID);
 
@@ -34,6 +37,13 @@ public interface IQuestManagementService : IService
 	void RemoveEffectsOfQuest(ulong questInstanceID);
 
 	void RemoveMarkersOfQuest(ulong questInstanceID);
+
+	void Register(QuestMarker questMarker);
+
+	void Unregister(QuestMarker questMarker);
+
+	// The markers bound to that target (empty when none).
+	List<QuestMarker> GetMarkers(GameEntityGUID targetGUID);
 
 	// Quests are not run from LockExecution until UnlockExecution has run.
 	void LockExecution();

@@ -3,7 +3,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using UnityEngine.UI;
 
 
 /// <summary>

@@ -12,6 +12,7 @@ public class OrderCreateWarInstance : Order
 
 	public OrderCreateWarInstance(int empireIndex) : base(empireIndex)
 	{
+		this.OverrideDuration = -1;
 	}
 
 	public override StaticString Path

@@ -20,6 +20,15 @@ public abstract class PathValidityPrerequisite : Prerequisite
 		this.XmlSerializableFlags = (flags != null && flags.Length > 0) ? string.Join(",", flags) : null;
 	}
 
+	// The name of the descriptor the content names.
+	public Cyrotor.StaticString SimulationDescriptorReference
+	{
+		get
+		{
+			return string.IsNullOrEmpty(this.PrerequisiteContent) ? Cyrotor.StaticString.Empty : new Cyrotor.StaticString(this.PrerequisiteContent.Trim());
+		}
+	}
+
 	/// <summary>
 	/// Path, from the context object, of the object that must carry the descriptor.
 	/// </summary>

@@ -105,7 +105,7 @@ public class PopulationTrait : DatatableElement
 	[XmlElement("Command")]
 	public FactionTrait.Command[] Commands { get; private set; }
 
-	public override DownloadableContentRestrictionCategory DownloadableContentRestrictionCategory => DownloadableContentRestrictionCategory.PopulationTrait;
+	public DownloadableContentRestrictionCategory DownloadableContentRestrictionCategory => DownloadableContentRestrictionCategory.PopulationTrait;
 
 	public PopulationTrait()
 	{

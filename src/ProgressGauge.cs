@@ -12,6 +12,10 @@ public class ProgressGauge : GuiBehaviour
 
 	public AgeTransform NegativeDiffGauge;
 
+	public bool Vertical;
+
+	public float DiffGaugeMinimumSize;
+
 	public void Refresh(float min, float max, float value, float diff = 0f)
 	{
 		float ratio = ProgressGauge.Ratio(min, max, value);
@@ -34,6 +38,13 @@ public class ProgressGauge : GuiBehaviour
 			this.NegativeDiffGauge.PercentLeft = 100f * nextRatio;
 			this.NegativeDiffGauge.PercentRight = 100f * ratio;
 		}
+	}
+
+	protected virtual float GetDiffGaugeSize(float minimumLimit, float maximumLimit, float diffValue)
+	{
+		float value = Mathf.Abs(diffValue) / (maximumLimit - minimumLimit);
+		float size = this.Vertical ? this.AgeTransform.Height * value : this.AgeTransform.Width * value;
+		return Mathf.Max(size, this.DiffGaugeMinimumSize);
 	}
 
 	public static float Ratio(float min, float max, float value)

@@ -18,7 +18,7 @@ using Cyrotor.Unity.Simulation;
     private int duration;
 
     public PropagandaSystemAction(ulong entityActionID, EntityActionDefinition definition, ColonizedStarSystem initiator, EntityActionContext_ConstructionInQueue context)
-      : base(entityActionID, definition, (ISimulationObject) initiator, (EntityActionContext) context)
+      : base(entityActionID, definition, initiator, (EntityActionContext) context)
     {
     }
 
@@ -56,7 +56,7 @@ using Cyrotor.Unity.Simulation;
           PropagandaSystemAction.politicalScoreGainInterpreterContext.Register((StaticString) "Duration", (object) duration);
           try
           {
-              return (float)Interpreter.Execute(definition.PoliticsScoreGainFormulaTokens, (IInterpreterContext)PropagandaSystemAction.politicalScoreGainInterpreterContext);
+              return (float)Interpreter.Execute(definition.PoliticsScoreGainFormulaTokens, PropagandaSystemAction.politicalScoreGainInterpreterContext);
           }
           catch (Exception ex)
           {

@@ -143,7 +143,7 @@ public class QuestExecutionTreeCondition_BattleEnded_FleetDestroyed : QuestExecu
 							{
 								// One living ship is enough to keep the fleet counted as not
 								// destroyed.
-								if (shipRequested.Status == EncounterShipData.Status.Alive)
+								if (shipRequested.Status == EncounterEntityStatus.Alive)
 								{
 									destroyed = false;
 									break;

@@ -516,7 +516,7 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 		{
 			for (int i = 0; i < this.Costs.Length; i++)
 			{
-				if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, this, this.Costs[i], null))
+				if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, this, this.Costs[i], (InterpreterContext)null))
 				{
 					return false;
 				}

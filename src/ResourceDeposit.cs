@@ -97,6 +97,11 @@ public class ResourceDeposit : SimulationObjectWrapper, Cyrotor.Serialization.IS
     /// <summary>
     /// Only detaches the planet; the simulation object is left alone.
     /// </summary>
+    public void Rename(StaticString name)
+    {
+        this.SimulationObject.Rename(name);
+    }
+
     public void Release()
     {
         this.Planet = null;

@@ -43,6 +43,13 @@ public class ResourceItem : GuiBehaviour
 		this.Refresh();
 	}
 
+	public void Bind(GuiLocatedResource guiLocatedResource, float amount, bool usePlusForNet, bool showSmallValueDecimal)
+	{
+		this.usePlusForNet = usePlusForNet;
+		this.showSmallValueDecimal = showSmallValueDecimal;
+		this.Bind(guiLocatedResource, amount);
+	}
+
 	public virtual void SetTooltipProperties()
 	{
 		if (this.Tooltip != null)

@@ -3,7 +3,7 @@ using Cyrotor;
 /// <summary>
 /// An amount of a resource, named by the property that holds it.
 /// </summary>
-public class ResourceStock
+public class ResourceStock : IStock
 {
 	public ResourceStock(StaticString propertyName, float stock)
 	{

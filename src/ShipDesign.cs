@@ -112,6 +112,30 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 		}
 	}
 
+	/// <summary>
+	/// The hull's layout with, slot by slot, the module named at the same index (none for an empty
+	/// or unknown name).
+	/// </summary>
+	public void SetLayout(HullDefinition hull, ShipRoleDefinition role, StaticString[] moduleNames)
+	{
+		this.SetHull(hull);
+		this.SetRole(role, false);
+		if (this.Layout == null || moduleNames == null)
+		{
+			return;
+		}
+		IDatabase<ModuleDefinition> database = Databases.GetDatabase<ModuleDefinition>(false);
+		for (int i = 0; i < this.Layout.Slots.Count && i < moduleNames.Length; i++)
+		{
+			ModuleDefinition moduleDefinition = null;
+			if (database != null && !StaticString.IsNullOrEmpty(moduleNames[i]))
+			{
+				database.TryGetValue(moduleNames[i], out moduleDefinition);
+			}
+			this.Layout.Slots[i].ModuleDefinition = moduleDefinition;
+		}
+	}
+
 	public LevelUpRuleDefinition GetLevelUpRule()
 	{
 		IDatabase<LevelUpRuleDefinition> database = Databases.GetDatabase<LevelUpRuleDefinition>(false);

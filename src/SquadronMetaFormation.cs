@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class SquadronMetaFormation : ISquadronFormation
 {
-	public SquadronMetaFormation(SquadronMetaFormationDefinition definition, GalaxyEncounterShip owner)
+	public SquadronMetaFormation(SquadronMetaFormationDefinition definition, ISquadronMotionTarget owner)
 	{
 		this.Definition = definition;
 		this.Owner = owner;
@@ -15,7 +15,7 @@ public class SquadronMetaFormation : ISquadronFormation
 
 	public SquadronMetaFormationDefinition Definition { get; private set; }
 
-	public GalaxyEncounterShip Owner { get; private set; }
+	public ISquadronMotionTarget Owner { get; private set; }
 
 	public Vector3 Position { get; private set; }
 

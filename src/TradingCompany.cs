@@ -8,6 +8,8 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class TradingCompany : SimulationObjectWrapper, IGameEntity
 {
+	private string userName;
+
 	public TradingCompany(int ownedByEmpireIndex, GameEntityGUID guid, TradingCompanyDefinition tradingCompanyDefinition, TradingCompanyStructure headquarters) : base(new StaticString("TradingCompany#" + guid))
 	{
 		this.OwnedByEmpireIndex = ownedByEmpireIndex;
@@ -97,7 +99,61 @@ public class TradingCompany : SimulationObjectWrapper, IGameEntity
 	{
 		get
 		{
+			if (!string.IsNullOrEmpty(this.userName))
+			{
+				return this.userName;
+			}
+
 			return (this.TradingCompanyDefinition != null) ? this.TradingCompanyDefinition.Name.ToString() : this.GUID.ToString();
 		}
+
+		set
+		{
+			this.userName = value;
+		}
+	}
+
+	public float DustIncome
+	{
+		get
+		{
+			return this.GetIncome(SimulationProperties.Empire.EmpireMoney);
+		}
+	}
+
+	public float ScienceIncome
+	{
+		get
+		{
+			return this.GetIncome(SimulationProperties.Empire.EmpireResearch);
+		}
+	}
+
+	// The route, own or external, whose subsidiary is the given structure.
+	public TradingRoute GetTradingRouteBySubsidiaryGUID(GameEntityGUID subsidiaryGUID)
+	{
+		foreach (TradingRoute tradingRoute in this.EnumerableTradingRoutes)
+		{
+			if (tradingRoute.TradingCompanySubsidiaryStructure != null && tradingRoute.TradingCompanySubsidiaryStructure.GUID == subsidiaryGUID)
+			{
+				return tradingRoute;
+			}
+		}
+
+		return null;
+	}
+
+	private float GetIncome(StaticString resourceName)
+	{
+		float income = 0f;
+		for (int index = 0; index < this.ResourceIncome.Items.Count; index++)
+		{
+			if (this.ResourceIncome.Items[index].ResourceDefinitionName == resourceName)
+			{
+				income += this.ResourceIncome.Items[index].Amount;
+			}
+		}
+
+		return income;
 	}
 }

@@ -43,7 +43,7 @@ public class TradingCompanyStructure : IGameEntity, ISerializable
 	/// <summary>
 	/// The star system improvement that stands for this structure on its system.
 	/// </summary>
-	public GameEntityGUID ImprovementGUID { get; private set; }
+	public GameEntityGUID ImprovementGUID { get; set; }
 
 	/// <summary>
 	/// The colonized star system, or the mothership, the structure stands on.

@@ -46,12 +46,12 @@ namespace Cyrotor.Gui
 		{
 			get
 			{
-				Gui.AssertNotNull(this.Definition);
+				global::Gui.AssertNotNull(this.Definition);
 				if (!this.onGoing)
 				{
-					return Gui.GetLocalizedDescription("OnGoing" + this.Definition.Name);
+					return global::Gui.GetLocalizedDescription("OnGoing" + this.Definition.Name);
 				}
-				return Gui.GetLocalizedDescription(this.Definition.Name);
+				return global::Gui.GetLocalizedDescription(this.Definition.Name);
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace Cyrotor.Gui
 			{
 				return string.Empty;
 			}
-			Gui.AssertNotNull(this.Definition);
+			global::Gui.AssertNotNull(this.Definition);
 			List<ICost> list = new List<ICost>();
 			if (this.Definition.Costs != null)
 			{
@@ -144,7 +144,7 @@ namespace Cyrotor.Gui
 			{
 				list.AddRange(this.Definition.ExtraCosts);
 			}
-			string text = Gui.FormatCosts(list.ToArray(), costResolutionContext, null, Gui.Rounding.None);
+			string text = global::Gui.FormatCosts(list.ToArray(), costResolutionContext, null, global::Gui.Rounding.None);
 			ShipDesign latestMothershipShipDesign = Mothership.GetLatestMothershipShipDesign(costResolutionContext.Empire);
 			// With no mothership design to retrofit to, only the action costs are shown.
 			if (latestMothershipShipDesign == null)
@@ -152,7 +152,7 @@ namespace Cyrotor.Gui
 				return text;
 			}
 			List<RetrofitCost> retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(costResolutionContext.Empire, this.Ship, latestMothershipShipDesign);
-			string text2 = Gui.FormatCosts(retrofitCosts.ToArray(), costResolutionContext, null, Gui.Rounding.None);
+			string text2 = global::Gui.FormatCosts(retrofitCosts.ToArray(), costResolutionContext, null, global::Gui.Rounding.None);
 			if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
 			{
 				return text + " + " + text2;

@@ -60,6 +60,16 @@ public class AgePrimitive : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// The texture the primitive draws with; Invalid until one is loaded.
+	/// </summary>
+	protected AgeAssetDataId textureId = AgeAssetDataId.Invalid;
+
+	/// <summary>
+	/// Set when the texture must be drawn again.
+	/// </summary>
+	protected bool DirtyTexture { get; set; }
+
 	protected virtual void UpdatePositionAndSizeIfNeeded()
 	{
 	}

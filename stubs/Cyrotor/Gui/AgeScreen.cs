@@ -16,6 +16,11 @@ public class AgeScreen : MonoBehaviour, IAgeScreen
 		return new Vector2(localPoint.x, localPoint.y);
 	}
 
+	Vector2 IAgeScreen.LocalToCameraPoint(Vector3 localPoint)
+	{
+		return AgeScreen.LocalToCameraPoint(localPoint);
+	}
+
 	public class ResolutionMessage
 	{
 		public int Width { get; set; }

@@ -81,6 +81,11 @@ public class GuiPanelFeature : GuiBehaviour, IPropertyFilterProvider
 		}
 	}
 
+	public void Bind(string content, object target)
+	{
+		this.Bind(content, target, null);
+	}
+
 	public virtual void Bind(string content, object target, object context)
 	{
 		if (!this.initialized)

@@ -20,6 +20,11 @@ namespace Cyrotor.Extensions
 			return text;
 		}
 
+		public static float Round(this float value)
+		{
+			return (float)Math.Round((double)value, MidpointRounding.AwayFromZero);
+		}
+
 		public static int ToInt(this float value)
 		{
 			return (int)Math.Round((double)value, MidpointRounding.AwayFromZero);

@@ -6,6 +6,34 @@ namespace Cyrotor.Extensions
 {
 	public static class ListExtensions
 	{
+		// Binary search of a sorted list with a comparison of each item to the sought one (negative when
+		// the item comes before it): the index found, or the complement of the insertion index.
+		public static int BinarySearch<T>(this List<T> list, System.Func<T, int> compare)
+		{
+			int low = 0;
+			int high = list.Count - 1;
+			while (low <= high)
+			{
+				int middle = low + ((high - low) / 2);
+				int comparison = compare(list[middle]);
+				if (comparison == 0)
+				{
+					return middle;
+				}
+
+				if (comparison < 0)
+				{
+					low = middle + 1;
+				}
+				else
+				{
+					high = middle - 1;
+				}
+			}
+
+			return ~low;
+		}
+
 		public static bool AddOnce<T>(this List<T> list, T item)
 		{
 			if (list.Contains(item))

@@ -66,6 +66,15 @@ namespace Cyrotor.Unity.Game
 			this.OnGameEntityRepositoryChange(GameEntityRepositoryChangeAction.Add, gameEntity.GUID);
 		}
 
+		public IGameEntity this[GameEntityGUID guid]
+		{
+			get
+			{
+				IGameEntity gameEntity;
+				return this.gameEntities.TryGetValue(guid, out gameEntity) ? gameEntity : null;
+			}
+		}
+
 		public bool TryGetValue(GameEntityGUID guid, out IGameEntity gameEntity)
 		{
 			return this.gameEntities.TryGetValue(guid, out gameEntity);

@@ -13,6 +13,8 @@ namespace Cyrotor.Unity.Game
 
 		int Count { get; }
 
+		IGameEntity this[GameEntityGUID guid] { get; }
+
 		bool Contains(GameEntityGUID guid);
 
 		GameEntityGUID GenerateGUID();

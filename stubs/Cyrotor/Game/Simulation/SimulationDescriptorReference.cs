@@ -17,6 +17,11 @@ namespace Cyrotor.Unity.Simulation
 
 		public StaticString Name { get; set; }
 
+		public static implicit operator StaticString(SimulationDescriptorReference reference)
+		{
+			return (reference != null) ? reference.Name : null;
+		}
+
 		public static SimulationDescriptor GetSimulationDescriptorFromXmlReference(SimulationDescriptorReference reference, ref SimulationDescriptor descriptor)
 		{
 			if (descriptor == null && reference != null)

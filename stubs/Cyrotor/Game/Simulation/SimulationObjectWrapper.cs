@@ -86,6 +86,27 @@ namespace Cyrotor.Unity.Simulation
 			}
 		}
 
+		/// <summary>
+		/// Adds the names of the descriptors of that type to the list (made when null).
+		/// </summary>
+		public void FillDescriptorNameListFromType(StaticString descriptorType, ref System.Collections.Generic.List<StaticString> descriptorNames)
+		{
+			if (descriptorNames == null)
+			{
+				descriptorNames = new System.Collections.Generic.List<StaticString>();
+			}
+
+			System.Collections.Generic.List<SimulationDescriptor> descriptors = null;
+			this.FillDescriptorListFromType(descriptorType, ref descriptors);
+			if (descriptors != null)
+			{
+				foreach (SimulationDescriptor descriptor in descriptors)
+				{
+					descriptorNames.Add(descriptor.Name);
+				}
+			}
+		}
+
 		public SimulationDescriptor GetDescriptorFromType(StaticString descriptorType)
 		{
 			return (this.SimulationObject != null) ? this.SimulationObject.GetDescriptorFromType(descriptorType) : null;

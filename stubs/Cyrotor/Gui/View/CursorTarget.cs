@@ -11,6 +11,10 @@ namespace Cyrotor.Unity.View
 		private bool highlighted;
 		private bool selected;
 
+		public event EventHandler<CursorTargetEventArgs> HighlightChanged;
+
+		public event EventHandler<CursorTargetEventArgs> SelectionChanged;
+
 		public bool Highlighted
 		{
 			get
@@ -24,6 +28,10 @@ namespace Cyrotor.Unity.View
 					bool previous = this.highlighted;
 					this.highlighted = value;
 					this.OnHighlightChanged(previous, value);
+					if (this.HighlightChanged != null)
+					{
+						this.HighlightChanged(this, new CursorTargetEventArgs(this));
+					}
 				}
 			}
 		}
@@ -41,6 +49,10 @@ namespace Cyrotor.Unity.View
 					bool previous = this.selected;
 					this.selected = value;
 					this.OnSelectionChanged(previous, value);
+					if (this.SelectionChanged != null)
+					{
+						this.SelectionChanged(this, new CursorTargetEventArgs(this));
+					}
 				}
 			}
 		}

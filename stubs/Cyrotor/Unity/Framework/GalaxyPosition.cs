@@ -73,6 +73,11 @@ namespace Cyrotor.Unity.Framework
 			return new GalaxyPosition(a.X - b.X, a.Y - b.Y);
 		}
 
+		public static GalaxyPosition operator -(GalaxyPosition a, Vector3 b)
+		{
+			return a - (GalaxyPosition)b;
+		}
+
 		public static GalaxyPosition operator -(GalaxyPosition a)
 		{
 			return new GalaxyPosition(-a.X, -a.Y);

@@ -541,7 +541,7 @@
                 PathfindingData pathData = new PathfindingData(hackingWarpSpeed, hackingNonWarpSpeed, hackingNonWarpSpeed, 0f, maximumHackingFreeMoveRange, this.empire.Index);
 
                 PathfindingFlags pathFlags = PathfindingFlags.Hacking;
-                PathfindingRequestSettings settings = new PathfindingRequestSettings(pathFlags, 0uL);
+                PathfindingRequestSettings settings = new PathfindingRequestSettings(pathFlags, 0L);
                 // Only major empires are limited by their vision when routing a hack. Other
                 // empires route through unseen space.
                 if (!(this.empire is MajorEmpire))
@@ -916,6 +916,12 @@
         }
 
         #region IEffectZoneTarget Members
+
+        public static readonly StaticString EffectZoneTargetType = new StaticString("ColonizedStarSystem");
+
+        private static readonly StaticString EmpireHasHuntingGround = new StaticString("EmpireHasHuntingGround");
+
+        private static readonly StaticString EmpireHasPirateHuntingGround = new StaticString("EmpireHasPirateHuntingGround");
 
         public bool EffectZoneTargetDirty { get; set; }
 

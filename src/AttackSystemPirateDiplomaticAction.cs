@@ -1,0 +1,159 @@
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+
+/// <summary>
+/// A pirate mark: an empire pays the pirates to send fleets against a star system for some turns. The
+/// targeted empire may pay a bounty to have it cancelled; a mark whose fleets are gone is interrupted.
+/// </summary>
+public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
+{
+	public static readonly StaticString ActionDefinitionReference = "AttackSystemPirateAction";
+
+	public static readonly StaticString FailureCannotAffordBounty = "PirateMarkFailureCannotAffordBounty";
+
+	public static readonly StaticString FailureInterrupted = "PirateMarkFailureInterrupted";
+
+	private readonly List<Fleet> contenders = new List<Fleet>();
+
+	private readonly List<GameEntityGUID> missionGUIDs = new List<GameEntityGUID>();
+
+	public AttackSystemPirateDiplomaticAction(ulong entityActionID, PirateDiplomaticActionDefinition definition, Empire empire, EntityActionContext_StarSystemNode context, int duration) : base(entityActionID, definition, empire, context)
+	{
+		this.RemainingTurns = duration;
+	}
+
+	protected AttackSystemPirateDiplomaticAction()
+	{
+	}
+
+	public int RemainingTurns { get; set; }
+
+	public bool HasBeenInterrupted { get; private set; }
+
+	public bool BountyPaid { get; private set; }
+
+	public int ContenderCount
+	{
+		get
+		{
+			return this.contenders.Count;
+		}
+	}
+
+	// Given when the action terminates: the missions the contender fleets go on with.
+	public GameEntityGUID[] NewMissionGUIDs { get; set; }
+
+	public StarSystemNode TargetNode
+	{
+		get
+		{
+			EntityActionContext_StarSystemNode context = this.Context as EntityActionContext_StarSystemNode;
+			return (context != null) ? context.StarSystemNode : null;
+		}
+	}
+
+	public ColonizedStarSystem GetTargetColony()
+	{
+		StarSystemNode targetNode = this.TargetNode;
+		IColonizedStarSystemRepositoryService repository = Services.GetService<IColonizedStarSystemRepositoryService>();
+		ColonizedStarSystem colony;
+		if (targetNode != null && repository != null && repository.TryGetColony(targetNode.NodePosition, out colony))
+		{
+			return colony;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The bounty is what the marking empire paid for the mark.
+	/// </summary>
+	public float GetCancelCost()
+	{
+		float cost = 0f;
+		for (int index = 0; index < this.computedCosts.Length; index++)
+		{
+			cost += this.computedCosts[index].Value;
+		}
+		return cost;
+	}
+
+	public bool CanEmpireCancelMark(Empire empire, out float cost, List<FailureInfo> failureInfos)
+	{
+		cost = this.GetCancelCost();
+		if (this.HasBeenInterrupted || this.BountyPaid)
+		{
+			if (failureInfos != null)
+			{
+				failureInfos.Add(new FailureInfo(AttackSystemPirateDiplomaticAction.FailureInterrupted));
+			}
+			return false;
+		}
+		DepartmentOfTheTreasury departmentOfTheTreasury = (empire != null) ? empire.GetAgency<DepartmentOfTheTreasury>() : null;
+		float amount = -cost;
+		if (departmentOfTheTreasury == null || !departmentOfTheTreasury.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref amount))
+		{
+			if (failureInfos != null)
+			{
+				failureInfos.Add(new FailureInfo(AttackSystemPirateDiplomaticAction.FailureCannotAffordBounty));
+			}
+			return false;
+		}
+		return true;
+	}
+
+	public void ClientAddContender(Fleet fleet, GameEntityGUID missionGUID)
+	{
+		if (fleet == null || this.contenders.Contains(fleet))
+		{
+			return;
+		}
+		this.contenders.Add(fleet);
+		this.missionGUIDs.Add(missionGUID);
+	}
+
+	/// <summary>
+	/// The bounty was paid: the mark stops and its fleets stand down.
+	/// </summary>
+	public void ClientPayBounty()
+	{
+		this.BountyPaid = true;
+		this.Interrupt();
+	}
+
+	public override void ClientEndTurn()
+	{
+		base.ClientEndTurn();
+		this.contenders.RemoveAll(fleet => fleet == null || fleet.IsDestroyed);
+		if (this.RemainingTurns > 0)
+		{
+			this.RemainingTurns--;
+		}
+	}
+
+	public override void Serialize(BinaryWriter writer)
+	{
+		base.Serialize(writer);
+		writer.Write(this.RemainingTurns);
+		writer.Write(this.HasBeenInterrupted);
+		writer.Write(this.BountyPaid);
+	}
+
+	public override void Deserialize(BinaryReader reader)
+	{
+		base.Deserialize(reader);
+		this.RemainingTurns = reader.ReadInt32();
+		this.HasBeenInterrupted = reader.ReadBoolean();
+		this.BountyPaid = reader.ReadBoolean();
+	}
+
+	private void Interrupt()
+	{
+		this.HasBeenInterrupted = true;
+		this.contenders.Clear();
+		this.missionGUIDs.Clear();
+		this.TerminateAction();
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Draws the planets and moons of a renderer context.
+/// </summary>
+public interface IPlanetoidRendererService
+{
+}
