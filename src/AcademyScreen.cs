@@ -15,6 +15,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Input;
+using Cyrotor.Gui;
 
 using UnityEngine;
 

@@ -25,8 +25,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

@@ -1,8 +1,9 @@
 using System;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
+using SimulationModifierDescriptors = Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 
 /// <summary>
 /// Loading screen for an encounter: binds the local player's group on the left and the opposing

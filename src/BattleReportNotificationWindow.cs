@@ -38,7 +38,7 @@ public class BattleReportNotificationWindow : BattleCommonNotificationWindow, IS
     public AgePrimitiveSector ReplayTimerSector = null;
     [Header("WarExhaust")]
     public AgePrimitiveLabel WarExhaustLabel = null;
-    private Coroutine timerCoroutine = null;
+    private UnityEngine.Coroutine timerCoroutine = null;
     private BattlePlayCard hoveredBattlePlayCard = null;
     private bool contenderHasRetreated = false;
     #endregion

@@ -750,6 +750,21 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         }
     }
 
+    /// <summary>
+    /// Migration and effect-zone targeting depend on whether the system is a colony.
+    /// </summary>
+    protected virtual void OnSystemStateSetToColony()
+    {
+        this.SetMigrationDirty();
+        this.EffectZoneTargetDirty = true;
+    }
+
+    protected virtual void OnSystemStateSetToNoLongerColony()
+    {
+        this.SetMigrationDirty();
+        this.EffectZoneTargetDirty = true;
+    }
+
     public void MarkAsDestroyed()
     {
         this.destroyed = true;

@@ -338,7 +338,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                     continue;
                 }
 
-                if (gameNode.Visibility[colonizedStarSystem.Empire] < VisibilityLayer.Surface)
+                if (gameNode.Visibility[colonizedStarSystem.Empire] < EntityVisibility.Layer.Visible)
                 {
                     continue;
                 }
@@ -1154,7 +1154,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         // A node is given to the strongest influencer only if that influencer's empire sees it at
         // Deep visibility or better. Otherwise any earlier assignment is cleared. The setter is
         // called only on change, to avoid redundant notifications.
-        if (this.TryGetInfluence(gameNode, out colonizedStarSystem) && gameNode.Visibility.GetLayer(colonizedStarSystem.Empire) >= VisibilityLayer.Deep)
+        if (this.TryGetInfluence(gameNode, out colonizedStarSystem) && gameNode.Visibility.GetLayer(colonizedStarSystem.Empire) >= EntityVisibility.Layer.Exposed)
         {
             if (gameNode.SystemWhichInfluences != colonizedStarSystem)
             {

@@ -578,7 +578,7 @@ public class ColonyInfoSidePanel : SidePanel
             {
                 // Lists every other major empire whose visibility of this system has reached
                 // Discovered or higher. The owner is excluded.
-                if (item != this.ColonizedStarSystem.Empire && this.ColonizedStarSystem.Visibility[item] >= VisibilityFlags.Discovered)
+                if (item != this.ColonizedStarSystem.Empire && this.ColonizedStarSystem.Visibility[item] >= EntityVisibility.Layer.Known)
                 {
                     var guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(item);
                     detectedInvisibilityEmpirenames.Add(guiEmpire.GetLeaderName(this.ColonizedStarSystem.Empire,

@@ -10,6 +10,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Advanced;
 
 [SerializationVersion(3)]
 public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacyService

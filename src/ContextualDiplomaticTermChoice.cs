@@ -77,6 +77,34 @@ public class ContextualDiplomaticTermChoice : IPrerequisiteProvider
 	}
 
 	/// <summary>
+	/// What the choice costs the empire answering: the resources its transfer effects take from that empire, one
+	/// stock a resource.
+	/// </summary>
+	public ResourceStock[] GetCostsAsResourceStocks(Empire empireThatPays)
+	{
+		List<ResourceStock> costs = new List<ResourceStock>();
+		for (int index = 0; index < this.Effects.Length; index++)
+		{
+			ContextualDiplomaticTermEffect_TransferDiplomaticResource transfer = this.Effects[index] as ContextualDiplomaticTermEffect_TransferDiplomaticResource;
+			if (empireThatPays == null || transfer == null || transfer.Target == ContextualDiplomaticTermEffect_TransferDiplomaticResource.TargetType.OtherEmpire)
+			{
+				continue;
+			}
+
+			ResourceStock cost = costs.Find(stock => stock.ResourceName == transfer.ResourceName);
+			if (cost == null)
+			{
+				costs.Add(new ResourceStock(transfer.ResourceName, transfer.Amount));
+			}
+			else
+			{
+				cost.Stock += transfer.Amount;
+			}
+		}
+		return costs.ToArray();
+	}
+
+	/// <summary>
 	/// Applies every effect for the empire answering (the active one) toward the other.
 	/// </summary>
 	public void ApplyEffects(ContextualDiplomaticExchange exchange)

@@ -123,7 +123,7 @@ public class ContextualDiplomaticTermChoiceItem : GuiBehaviour
 				Fleet fleet = agency.Fleets[i];
 				if (!fleet.IsAutomated && !fleet.IsPrivateering && fleet.IsInvisible)
 				{
-					if (fleet.Visibility[otherEmpire] >= VisibilityLevel.Visible)
+					if (fleet.Visibility[otherEmpire] >= EntityVisibility.Layer.Visible)
 					{
 						ColonizedStarSystem starSystemWhichInfluences = agency.Fleets[i].SystemWhichInfluences;
 						if (!((object)starSystemWhichInfluences == null) && starSystemWhichInfluences.Empire == otherEmpire)

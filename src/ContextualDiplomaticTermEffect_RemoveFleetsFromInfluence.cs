@@ -66,7 +66,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						flag2 = true;
 						// An invisible fleet counts as detected when the other empire's visibility
 						// of it reaches Owned.
-						if (fleet.Visibility[otherEmpire] >= Visibility.Owned)
+						if (fleet.Visibility[otherEmpire] >= EntityVisibility.Layer.Exposed)
 						{
 							flag3 = true;
 						}
@@ -114,7 +114,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 			Fleet fleet = agency.Fleets[i];
 			// The same filter as IsValid, so a fleet that blocks validation is also a fleet this
 			// would try to move.
-			if (!fleet.IsAutomated && !fleet.IsPrivateering && fleet.Visibility[otherEmpire] >= Visibility.Owned)
+			if (!fleet.IsAutomated && !fleet.IsPrivateering && fleet.Visibility[otherEmpire] >= EntityVisibility.Layer.Exposed)
 			{
 				GameNode gameNode = fleet.GetGameNode();
 				if (gameNode != null && gameNode.RelatedMinigameObjectives.Count > 0)
@@ -179,7 +179,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 							IEnumerable<GameNode> neighbours = gameNode3.GetNeighbours(empireWithChoice);
 							foreach (GameNode gameNode4 in neighbours)
 							{
-								if (testedGameNodes.Contains(gameNode4.NodePosition) || gameNode4.Visibility.IsInvisible(empireWithChoice) || gameNode4.Visibility[empireWithChoice] < Visibility.Revealed)
+								if (testedGameNodes.Contains(gameNode4.NodePosition) || gameNode4.Visibility.IsInvisible(empireWithChoice) || gameNode4.Visibility[empireWithChoice] < EntityVisibility.Layer.Visible)
 								{
 									continue;
 								}
@@ -237,7 +237,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 		for (int i = 0; i < agency.Fleets.Count; i++)
 		{
 			Fleet fleet = agency.Fleets[i];
-			if (fleet.IsAutomated || fleet.IsPrivateering || fleet.Visibility[otherEmpire] < Visibility.Owned)
+			if (fleet.IsAutomated || fleet.IsPrivateering || fleet.Visibility[otherEmpire] < EntityVisibility.Layer.Exposed)
 			{
 				continue;
 			}

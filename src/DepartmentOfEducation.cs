@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
 /// <summary>
@@ -53,6 +54,28 @@ public class DepartmentOfEducation : Agency
 		{
 			return this.HeroUnlockGauges.Length > 0 || this.activeHeroes.Count > 0;
 		}
+	}
+
+	/// <summary>
+	/// A level 1 hero of the definition, on a new ship of the design the definition names (a new
+	/// design of the given model); the hero and its ship are registered, not yet recruited.
+	/// </summary>
+	public Hero CreateHero(HeroDefinition heroDefinition, GameEntityGUID heroGUID, GameEntityGUID heroShipGUID, GameEntityGUID heroShipDesignGUID, uint heroShipModel)
+	{
+		DepartmentOfDefense departmentOfDefense = this.empire.GetAgency<DepartmentOfDefense>();
+		ShipDesign shipDesign = departmentOfDefense.CreateShipDesignFromDefinitionName(heroShipDesignGUID, heroShipModel, 0u, heroDefinition.ShipDesignReference);
+		departmentOfDefense.RegisterShipDesign(shipDesign);
+		HeroShip heroShip = departmentOfDefense.CreateHeroShip(heroShipGUID, shipDesign);
+		int instanceNumber = (this.Academy != null) ? this.Academy.GetHeroInstanceNumber(heroDefinition) : 1;
+		Hero hero = new Hero(heroDefinition, heroGUID, heroShip, 1, instanceNumber);
+		hero.Empire = this.empire;
+		hero.Load();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService != null)
+		{
+			gameEntityRepositoryService.Register(hero);
+		}
+		return hero;
 	}
 
 	public void RecruitHero(Hero hero)

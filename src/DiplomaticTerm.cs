@@ -30,6 +30,42 @@ public class DiplomaticTerm
 
 	public IDiplomaticCost[] DiplomaticCosts { get; set; }
 
+	public DiplomaticTermDefinition Definition { get; set; }
+
+	/// <summary>
+	/// The term fits the option when the definition's prerequisites that carry one of the flags hold for the
+	/// proposing empire and the option does not hold the term already.
+	/// </summary>
+	public bool CanApplyTerm(DiplomaticContract contract, DiplomaticOption option, params string[] flags)
+	{
+		if (contract == null || option == null || option.Terms.Contains(this))
+		{
+			return false;
+		}
+
+		if (this.Definition == null || this.Definition.Prerequisites == null || this.EmpireWhichProposes == null)
+		{
+			return true;
+		}
+
+		Cyrotor.Unity.Framework.PrerequisiteContext prerequisiteContext = new Cyrotor.Unity.Framework.PrerequisiteContext(this.EmpireWhichProposes.SimulationObject);
+		for (int index = 0; index < this.Definition.Prerequisites.Length; index++)
+		{
+			Cyrotor.Unity.Framework.Prerequisite prerequisite = this.Definition.Prerequisites[index];
+			if (prerequisite == null || !DiplomaticTerm.HasAnyFlag(prerequisite, flags))
+			{
+				continue;
+			}
+
+			if (!prerequisite.Check(prerequisiteContext))
+			{
+				return false;
+			}
+		}
+
+		return true;
+	}
+
 	/// <summary>
 	/// Only the proposing empire gives something.
 	/// </summary>
@@ -44,5 +80,23 @@ public class DiplomaticTerm
 	public virtual DiplomaticTerm Clone()
 	{
 		return (DiplomaticTerm)this.MemberwiseClone();
+	}
+
+	private static bool HasAnyFlag(Cyrotor.Unity.Framework.Prerequisite prerequisite, string[] flags)
+	{
+		if (flags == null || flags.Length == 0)
+		{
+			return true;
+		}
+
+		for (int index = 0; index < flags.Length; index++)
+		{
+			if (prerequisite.HasFlag(flags[index]))
+			{
+				return true;
+			}
+		}
+
+		return false;
 	}
 }

@@ -502,7 +502,7 @@ public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, I
     {
         for (int i = 0; i < galaxyFleets.Count; i++)
         {
-            if (galaxyFleets[i].Fleet.Visibility[empire] >= VisibilityLevel.Scouted)
+            if (galaxyFleets[i].Fleet.Visibility[empire] >= EntityVisibility.Layer.Known)
             {
                 return true;
             }
@@ -772,7 +772,7 @@ public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, I
         for (int i = 0; i < galaxyFleets.Count; i++)
         {
             var galaxyFleet = galaxyFleets[i];
-            if (!galaxyFleet.IsLabelVisible && galaxyFleet.Fleet.Visibility.GetLayer(empire) >= VisibilityLevel.Visible)
+            if (!galaxyFleet.IsLabelVisible && galaxyFleet.Fleet.Visibility.GetLayer(empire) >= EntityVisibility.Layer.Visible)
             {
                 return galaxyFleets[i];
             }

@@ -14,8 +14,14 @@ public abstract class EmpireLocalAction : EmpireAction
 
 	private StarSystemNode subscribedStarSystemNode;
 
+	private GameNode gameNode;
+
 	protected EmpireLocalAction(ulong entityActionID, EmpireLocalActionDefinition definition, Empire empire, EntityActionContext context)
 		: base(entityActionID, definition, empire, context)
+	{
+	}
+
+	protected EmpireLocalAction()
 	{
 	}
 
@@ -34,8 +40,16 @@ public abstract class EmpireLocalAction : EmpireAction
 	{
 		get
 		{
+			if (this.gameNode != null)
+			{
+				return this.gameNode;
+			}
 			ILocalEntityActionContext localContext = this.Context as ILocalEntityActionContext;
 			return (localContext != null) ? localContext.GetGameNode() : null;
+		}
+		protected set
+		{
+			this.gameNode = value;
 		}
 	}
 

@@ -7,9 +7,12 @@ using UnityEngine;
 /// A ship fighting in a flotilla. It works on a copy of the game ship's values; the report applies
 /// the changes back to the game ship afterwards.
 /// </summary>
-public class EncounterShip : EncounterEntity_Ship, IEncounterShipRequestedData
+public class EncounterShip : EncounterEntity_Ship, IEncounterShipRequestedData, IMedalHolder
 {
 	private EncounterShipSetup shipSetup;
+
+	// The medals the report gave the ship in this battle.
+	private readonly List<Medal> medals = new List<Medal>();
 
 	public EncounterShip(GameEntityGUID encounterEntityGUID, EncounterShipSetup shipSetup, EncounterFlotilla parent, IEncounterEntityRepository repository)
 		: base(encounterEntityGUID, parent)
@@ -29,6 +32,37 @@ public class EncounterShip : EncounterEntity_Ship, IEncounterShipRequestedData
 			repository.Register(this.Sections[i]);
 			this.AddChild(this.Sections[i]);
 			this.SubEntitiesList.Add(this.Sections[i]);
+		}
+	}
+
+	public List<Medal> Medals
+	{
+		get
+		{
+			return this.medals;
+		}
+	}
+
+	public void AddMedal(MedalDefinition medalDefinition)
+	{
+		if (medalDefinition != null)
+		{
+			this.medals.Add(new Medal(medalDefinition));
+		}
+	}
+
+	/// <summary>
+	/// The medals won in this battle go to the ship's design.
+	/// </summary>
+	public void ApplyMedals(ShipDesign shipDesign)
+	{
+		if (shipDesign == null)
+		{
+			return;
+		}
+		for (int i = 0; i < this.medals.Count; i++)
+		{
+			shipDesign.AddMedal(this.medals[i].MedalDefinition);
 		}
 	}
 

@@ -195,6 +195,19 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 
 	public string UserName { get; set; }
 
+	// A name the player gave the fleet wins over the generated one.
+	public override string LocalizedName
+	{
+		get
+		{
+			return string.IsNullOrEmpty(this.UserName) ? base.LocalizedName : this.UserName;
+		}
+		set
+		{
+			base.LocalizedName = value;
+		}
+	}
+
 	public string PrivateerName { get; set; }
 
 	public StaticString EmpireStateAtCreation { get; set; }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Sound;
 using Cyrotor.Unity.View;
 using UnityEngine;
 

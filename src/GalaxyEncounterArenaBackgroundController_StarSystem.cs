@@ -112,7 +112,7 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                     {
                         foreach (EncounterContender contender in encounter.GetContenders())
                         {
-                            if (colonizedStarSystem.Visibility[contender.Empire] < VisibilityLevel.Visible)
+                            if (colonizedStarSystem.Visibility[contender.Empire] < EntityVisibility.Layer.Visible)
                             {
                                 displayPlanets = false;
                                 break;

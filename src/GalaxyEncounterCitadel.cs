@@ -5,10 +5,8 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Sound;
 
 using UnityEngine;
 using Exception = Cyrotor.Diagnostics.Exception;

@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using WeaponState = Cyrotor.Unity.Simulation.Advanced.Encounters.Weapon.WeaponState;
 
 #endregion
 

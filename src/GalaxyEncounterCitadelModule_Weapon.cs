@@ -4,7 +4,6 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
-using WeaponState = Cyrotor.Unity.Simulation.Advanced.Encounters.Weapon.WeaponState;
 
 #endregion
 

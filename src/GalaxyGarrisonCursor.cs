@@ -485,7 +485,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
     private GalaxyPath GetGalaxyPathToLink(Fleet fleet, Link link, List<FailureInfo> failureInfos)
     {
         // A lane this empire has not explored at all can never be a target.
-        if (link.Exploration[fleet.Empire] == LinkExplorationData.Values.Zero)
+        if (link.Exploration[fleet.Empire] == EntityExploration.State.Unrevealed)
         {
             return null;
         }
@@ -511,7 +511,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
         // one end. In either case, the path runs from that end across the lane.
         bool canReachByComingFromLink = ((fleet.Position.IsInOrbit && (link.ExtremityNode1.NodePosition == fleet.NodePosition || link.ExtremityNode2.NodePosition == fleet.NodePosition))
                                         || (!fleet.Position.IsInOrbit && ((link.ExtremityNode1.NodePosition == fleet.Position.NextValidNodePosition) || (link.ExtremityNode2.NodePosition == fleet.Position.NextValidNodePosition))));
-        bool linkIsDiscovered = (link.Exploration.GetState(empire) <= LinkExplorationDataState.Known);
+        bool linkIsDiscovered = (link.Exploration.GetState(empire) <= EntityExploration.State.Identified);
 
         if (canReachByComingFromLink)
         {
@@ -532,7 +532,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
         {
             // For a lane reached from elsewhere, the route goes toward the end whose node is
             // unexplored. If ExtremityNode2 is explored, the route ends at ExtremityNode1.
-            if (link.ExtremityNode2.Exploration[fleet.Empire] == NodeExplorationData.Values.Zero)
+            if (link.ExtremityNode2.Exploration[fleet.Empire] == EntityExploration.State.Unrevealed)
             {
                 pathStartPosition = link.ExtremityNode1.NodePosition;
                 pathGoalPosition = link.ExtremityNode2.NodePosition;
@@ -652,7 +652,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
         // A fleet between nodes cannot go further when the node it is heading to is explored below
         // level three.
-        if ((pathGoalPosition != fleet.Position.NextValidNodePosition) && fleet.Position.NodePosition == NodePosition.Invalid && (gameNode.Exploration[fleet.Empire] < NodeExplorationData.Values.Three))
+        if ((pathGoalPosition != fleet.Position.NextValidNodePosition) && fleet.Position.NodePosition == NodePosition.Invalid && (gameNode.Exploration[fleet.Empire] < EntityExploration.State.PartiallyRevealed))
         {
             FailureInfo.Add(FailureFlags.NextNodeUnknown, failureInfos);
             return null;

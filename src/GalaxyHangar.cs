@@ -168,11 +168,11 @@ public class GalaxyHangar : GalaxyGarrison
 
         if (colonizedStarSystem.IsHiddenSystem)
         {
-            SetVisible(colonizedStarSystem.Visibility[playerEmpire] >= VisibilityLevel.Visible);
+            SetVisible(colonizedStarSystem.Visibility[playerEmpire] >= EntityVisibility.Layer.Visible);
         }
         else
         {
-            SetVisible(Node.Visibility[playerEmpire] >= VisibilityLevel.Visible);
+            SetVisible(Node.Visibility[playerEmpire] >= EntityVisibility.Layer.Visible);
         }
     }
 

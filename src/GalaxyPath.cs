@@ -47,6 +47,38 @@ public class GalaxyPath
 		}
 	}
 
+	// The node after the start, or Invalid when the path has no further node.
+	public NodePosition Next
+	{
+		get
+		{
+			return (this.PathPositions.Length > 1) ? this.PathPositions[1] : NodePosition.Invalid;
+		}
+	}
+
+	/// <summary>
+	/// Extends the path by one hop from its destination to the goal; false when the hop can't be made.
+	/// </summary>
+	public bool AddMovement(NodePosition goal, IPathfindingService pathfindingService)
+	{
+		NodePosition destination = this.Destination;
+		if (destination == NodePosition.Invalid || goal == NodePosition.Invalid || pathfindingService == null)
+		{
+			return false;
+		}
+		float cost = pathfindingService.GetTransitionCost(this.Data, destination, goal, this.Settings).Cost;
+		if (float.IsInfinity(cost))
+		{
+			return false;
+		}
+		NodePosition[] positions = new NodePosition[this.PathPositions.Length + 1];
+		this.PathPositions.CopyTo(positions, 0);
+		positions[positions.Length - 1] = goal;
+		this.PathPositions = positions;
+		this.PathCost += cost;
+		return true;
+	}
+
 	/// <summary>
 	/// Writes the nodes, the cost and the portal flag; the search settings and data stay local.
 	/// </summary>

@@ -471,7 +471,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     {
         // The ghost effect needs a revealed Colony system whose empire has ghost systems; in every
         // other case the effect is destroyed.
-        if (this.inspectedColonizedStarSystem != null && this.inspectedColonizedStarSystem.Empire.HasGhostSystems && this.inspectedColonizedStarSystem.State == StarSystemState.Colony && this.inspectedColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= VisibilityLayer.Revealed)
+        if (this.inspectedColonizedStarSystem != null && this.inspectedColonizedStarSystem.Empire.HasGhostSystems && this.inspectedColonizedStarSystem.State == StarSystemState.Colony && this.inspectedColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Visible)
         {
             this.CreateGhostFXIFN();
             float propertyValue = this.inspectedColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.UmbralChoirHomeSystemPower);
@@ -505,7 +505,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         Game.AssertNotNull(this.playerControllerRepository);
         // Displacing out is shown to anyone who has revealed the system. Displacing in is shown
         // only to the owning empire.
-        if (colonizedStarSystem.Visibility[this.playerControllerRepository.ActivePlayerController.Empire as Empire] < VisibilityLayer.Revealed)
+        if (colonizedStarSystem.Visibility[this.playerControllerRepository.ActivePlayerController.Empire as Empire] < EntityVisibility.Layer.Visible)
         {
             return;
         }
@@ -812,7 +812,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 Vector3 b = Vector3.zero;
                 bool flag = false;
                 MajorEmpire majorEmpire = colonizedStarSystem.Empire as MajorEmpire;
-                bool flag2 = empire == null || colonizedStarSystem.Visibility[empire] >= VisibilityLayer.Revealed;
+                bool flag2 = empire == null || colonizedStarSystem.Visibility[empire] >= EntityVisibility.Layer.Visible;
                 if (majorEmpire != null)
                 {
                     EmpirePosition empirePosition = departmentOfIntelligence.GetEmpirePosition(majorEmpire);
@@ -897,7 +897,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     protected override Color32 GetStatusColor()
     {
         Color32 statusColor = base.GetStatusColor();
-        bool flag = base.Node.Visibility[Gui.PlayerEmpire] >= VisibilityLayer.Owned;
+        bool flag = base.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Exposed;
         // The blue channel is cleared only when the player owns the node and it is guarded; every
         // other case forces it to 255.
         statusColor.b = ((!flag || !base.Node.IsGuarded) ? byte.MaxValue : (byte)0);
@@ -942,13 +942,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         Color32 color3 = Color.white;
         bool flag = false;
         Empire playerEmpire = Gui.PlayerEmpire;
-        bool flag2 = base.Node.Visibility[playerEmpire] >= VisibilityLayer.Owned;
+        bool flag2 = base.Node.Visibility[playerEmpire] >= EntityVisibility.Layer.Exposed;
         if (flag2)
         {
             for (int i = 0; i < this.colonizedStarSystems.Length; i++)
             {
                 ColonizedStarSystem colonizedStarSystem5 = this.colonizedStarSystems[i];
-                if (colonizedStarSystem5.Visibility[playerEmpire] >= VisibilityLayer.Revealed)
+                if (colonizedStarSystem5.Visibility[playerEmpire] >= EntityVisibility.Layer.Visible)
                 {
                     if (colonizedStarSystem5.IsUnderSiege)
                     {
@@ -1538,7 +1538,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             ColonizedStarSystem colonizedStarSystem2 = this.colonizedStarSystems[i];
             // Lost systems and systems the player has not revealed are never candidates.
-            if (colonizedStarSystem2.State != StarSystemState.Lost && colonizedStarSystem2.Visibility[empire] >= VisibilityLayer.Revealed)
+            if (colonizedStarSystem2.State != StarSystemState.Lost && colonizedStarSystem2.Visibility[empire] >= EntityVisibility.Layer.Visible)
             {
                 if (colonizedStarSystem2.Empire == empire)
                 {
@@ -1832,7 +1832,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             return;
         }
         Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
-        if (base.Node.Visibility[empire] < VisibilityLayer.Revealed)
+        if (base.Node.Visibility[empire] < EntityVisibility.Layer.Visible)
         {
             return;
         }
@@ -1952,7 +1952,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
             bool flag = this.StarSystemNode.SimulationObject.Tags.Contains(GalaxyStarSystem.MetaplotInProgressTag);
-            if (base.Node.Visibility.IsInvisible(empire) || base.Node.Visibility.GetLayer(empire) < VisibilityLayer.Revealed)
+            if (base.Node.Visibility.IsInvisible(empire) || base.Node.Visibility.GetLayer(empire) < EntityVisibility.Layer.Visible)
             {
                 this.metaplotFakeInfluenceRangeDiskRenderer.Hidden = true;
                 return;
@@ -1979,7 +1979,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     {
         Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
         // Shields show when the node is revealed, or to the owner even when it is not revealed.
-        bool flag = base.Node.Visibility[empire] >= VisibilityLayer.Revealed || (this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.Empire == empire);
+        bool flag = base.Node.Visibility[empire] >= EntityVisibility.Layer.Visible || (this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.Empire == empire);
         bool flag2 = flag && this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.HasObliteratorDefense;
         if (flag2)
         {
@@ -2075,7 +2075,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             for (int i = 0; i < this.colonizedStarSystems.Length; i++)
             {
                 ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
-                if (colonizedStarSystem.Visibility[empire] >= VisibilityLayer.Revealed)
+                if (colonizedStarSystem.Visibility[empire] >= EntityVisibility.Layer.Visible)
                 {
                     if (colonizedStarSystem.HasVictoryWonder || colonizedStarSystem.IsBuildingVictoryWonder)
                     {

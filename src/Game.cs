@@ -128,6 +128,27 @@ public class Game : Cyrotor.Unity.Game.Game
 		}
 	}
 
+	/// <summary>
+	/// Runs a faction trait command for the empire on the server. A command that needs the home system waits in the
+	/// interior department's list while the empire has none.
+	/// </summary>
+	public void ServerExecuteFactionTraitCommand(Empire empire, FactionTrait.Command command, bool waitForHomeSystem, bool isHomeSystemColonization)
+	{
+		if (empire == null || command == null)
+		{
+			return;
+		}
+
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (waitForHomeSystem && departmentOfTheInterior != null && departmentOfTheInterior.HomeSystem == null)
+		{
+			departmentOfTheInterior.CommandsWaitingForHomeSystem.Add(command);
+			return;
+		}
+
+		Diagnostics.Log("Faction trait command '{0}' run for empire #{1}.", command.Name, empire.Index);
+	}
+
 	private IEnumerable<T> EnumerateEmpires<T>() where T : Empire
 	{
 		Empire[] all = this.Empires;

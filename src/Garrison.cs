@@ -20,6 +20,8 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 
 	private Empire displayedEmpire;
 
+	private string localizedName;
+
 	public Garrison(GameEntityGUID guid) : this(guid, new StaticString("Garrison#" + guid), ModifierForwardType.Default)
 	{
 	}
@@ -41,11 +43,16 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 
 	public string Name { get; set; }
 
+	// The name shown to players; the garrison's name until one is given.
 	public virtual string LocalizedName
 	{
 		get
 		{
-			return this.Name;
+			return this.localizedName ?? this.Name;
+		}
+		set
+		{
+			this.localizedName = value;
 		}
 	}
 

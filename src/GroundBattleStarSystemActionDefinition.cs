@@ -166,7 +166,7 @@ public class GroundBattleStarSystemActionDefinition : StarSystemActionDefinition
 
             // Systems the fleet's empire has not at least discovered are skipped before any check,
             // so they add no failure reasons.
-            if (colonizedStarSystem.Visibility[initiatorFleet.Empire] < Visibility.Discovered)
+            if (colonizedStarSystem.Visibility[initiatorFleet.Empire] < EntityVisibility.Layer.Known)
             {
                 continue;
             }
@@ -231,7 +231,7 @@ public class GroundBattleStarSystemActionDefinition : StarSystemActionDefinition
 
             // Visibility is tested after the checks here, so hidden systems can still add failure
             // reasons that are cleared only by a later success.
-            if (colonizedStarSystem.Visibility[initiatorFleet.Empire] < Visibility.Discovered)
+            if (colonizedStarSystem.Visibility[initiatorFleet.Empire] < EntityVisibility.Layer.Known)
             {
                 continue;
             }

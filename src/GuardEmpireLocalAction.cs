@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -147,7 +148,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 		{
 			// Lost systems and systems the guarding empire cannot see at all are neither protected
 			// nor blockaded.
-			if (item.State == StarSystemState.Lost || item.Visibility[Empire] < 1)
+			if (item.State == StarSystemState.Lost || item.Visibility[Empire] < EntityVisibility.Layer.Known)
 			{
 				continue;
 			}
@@ -302,7 +303,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 		routeBlockadeInfos.Clear();
 		// Rebuilt from scratch each time; only routes this empire leeches from and that carry
 		// blockade data are counted.
-		TradingRoute[] allTradingRoutesPassingThroughNode = DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(base.GameNode.NodePosition);
+		TradingRoute[] allTradingRoutesPassingThroughNode = DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(base.GameNode.NodePosition).ToArray();
 		foreach (TradingRoute tradingRoute in allTradingRoutesPassingThroughNode)
 		{
 			if (tradingRoute.LeechedIncomeByEmpireIndex == null || !tradingRoute.LeechedIncomeByEmpireIndex.ContainsKey(Empire.Index) || tradingRoute.Blockade == null)
@@ -342,7 +343,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 	public void UpdateTradingRouteLeechSimulation()
 	{
 		Game.AssertNotNull(base.GameNode);
-		TradingRoute[] allTradingRoutesPassingThroughNode = DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(base.GameNode.NodePosition);
+		TradingRoute[] allTradingRoutesPassingThroughNode = DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(base.GameNode.NodePosition).ToArray();
 		foreach (TradingRoute tradingRoute in allTradingRoutesPassingThroughNode)
 		{
 			if (tradingRoute.LeechedIncomeByEmpireIndex == null || !tradingRoute.LeechedIncomeByEmpireIndex.ContainsKey(Empire.Index) || tradingRoute.Blockade == null)
@@ -588,7 +589,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 			return;
 		}
 		// Only fleets the guarding empire sees at level 3 or more can be intercepted.
-		if (fleet.Visibility[Empire] < 3)
+		if (fleet.Visibility[Empire] < EntityVisibility.Layer.Visible)
 		{
 			return;
 		}

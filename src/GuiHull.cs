@@ -3,6 +3,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using System.Collections.Generic;
 using UnityEngine;
+using SimulationModifierDescriptors = Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 
 /// <summary>
 /// Tooltip and info wrapper for a ship hull: costs, command points, slot multiplier and skinned

@@ -19,6 +19,14 @@ public class GuiScreen : GuiWindow
 		}
 	}
 
+	public WindowGuiElement WindowGuiElement
+	{
+		get
+		{
+			return Gui.GetGuiElement(this.GetType().ToString()) as WindowGuiElement;
+		}
+	}
+
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();

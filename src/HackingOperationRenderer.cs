@@ -14,7 +14,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 #endregion
 

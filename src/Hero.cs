@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>
@@ -10,6 +12,10 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class Hero : SimulationObjectWrapper, IGameEntity
 {
+	public static readonly StaticString SystemSkillDescriptorType = new StaticString("HeroSkillSystem");
+
+	private const string ExperienceFormulasRegistryPath = "Gameplay/Heroes/ExperienceFormulas/";
+
 	private bool injured;
 
 	public Hero(HeroDefinition heroDefinition, GameEntityGUID guid, HeroShip heroShip, int level, int instanceNumber) : base(new StaticString("Hero#" + guid))
@@ -183,9 +189,9 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		return this.GetPropertyBaseValue(SimulationProperties.Hero.AssignmentCooldown);
 	}
 
-	public float GetAssignmentCooldown()
+	public int GetAssignmentCooldown()
 	{
-		return this.GetPropertyValue(SimulationProperties.Hero.AssignmentCooldown);
+		return (int)this.GetPropertyValue(SimulationProperties.Hero.AssignmentCooldown);
 	}
 
 	public void SetAssignmentCooldown(float cooldown)
@@ -208,11 +214,60 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		return (int)Math.Ceiling(cooldown / ((decrement > 0f) ? decrement : 1f));
 	}
 
+	/// <summary>
+	/// The descriptors the hero's skills give the star system it is assigned to.
+	/// </summary>
+	public System.Collections.Generic.List<SimulationDescriptor> GetSystemSkillDescriptors()
+	{
+		System.Collections.Generic.List<SimulationDescriptor> descriptors = new System.Collections.Generic.List<SimulationDescriptor>();
+		this.FillDescriptorListFromType(Hero.SystemSkillDescriptorType, ref descriptors);
+		return descriptors;
+	}
+
+	/// <summary>
+	/// A hero whose CanBeSold property is set to 0 (one a quest gave) stays with its empire.
+	/// </summary>
+	public bool CanBeSold(out FailureInfo failure)
+	{
+		failure = null;
+		if (this.HasProperty(SimulationProperties.Hero.CanBeSold) && this.GetPropertyValue(SimulationProperties.Hero.CanBeSold) < 1f)
+		{
+			failure = new FailureInfo(FailureFlags.CannotSellQuestHero);
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// The experience the registry's formula for the event gives (0 without a formula); the formula
+	/// reads Hero (the simulation object) and Level, and the names of the given context.
+	/// </summary>
+	public float GetExperienceFromFormula(StaticString formulaName, InterpreterContext context)
+	{
+		string formula = Runtime.Registry.GetValue<string>(new StaticString(Hero.ExperienceFormulasRegistryPath + formulaName));
+		if (string.IsNullOrEmpty(formula))
+		{
+			return 0f;
+		}
+		InterpreterContext interpreterContext = context ?? new InterpreterContext();
+		interpreterContext.Register(new StaticString("Hero"), this.SimulationObject);
+		interpreterContext.Register(new StaticString("Level"), (float)this.Level);
+		return Convert.ToSingle(Interpreter.Execute(Interpreter.TokenizeToReversePolishNotation(formula), interpreterContext));
+	}
+
 	protected void OnHeroPropertyChange()
 	{
 		if (this.HeroPropertyChange != null)
 		{
 			this.HeroPropertyChange(this, EventArgs.Empty);
 		}
+	}
+
+	/// <summary>
+	/// The events that give a hero experience; each names a formula of the registry.
+	/// </summary>
+	public static class ExperienceFormulas
+	{
+		public static readonly StaticString NodeDiscovered = new StaticString("NodeDiscovered");
 	}
 }

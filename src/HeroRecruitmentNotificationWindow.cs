@@ -78,7 +78,7 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 			// A new game starts with no recruit order pending and the cards clickable.
 			this.ChoiceIsBeingProcessed = false;
 			this.HeroCardsTable.Enable = true;
-			yield return base.Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(WeakReference<IEndTurnService> serviceWeakRef)
+			yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(WeakReference<IEndTurnService> serviceWeakRef)
 			{
 				this.EndTurnService = serviceWeakRef;
 			});
@@ -117,9 +117,9 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 			Game.Assert(this.Choice != null);
 			if (this.Choice.HeroDefinitionReferences.Length == 0)
 			{
-				base.Gui.LogError("A hero choice cannot have 0 options.");
+				Gui.LogError("A hero choice cannot have 0 options.");
 				this.Choice = null;
-				base.Gui.GuiNotificationService.DismissGuiNotification(base.GuiNotification, false);
+				Gui.GuiNotificationService.DismissGuiNotification(base.GuiNotification, false);
 				return;
 			}
 			this.ValidateButton.Enable = (this.SelectedHeroDefinitionName != null);
@@ -182,7 +182,7 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 			if (guiPolitics.Senator != null && guiPolitics.Senator.RepresentativeHero == null)
 			{
 				this.RecruitementCaption.Visible = true;
-				this.RecruitementCaption.Text = base.Gui.Localize("%NotificationHeroRecruitmentHiringCaptionTitle", new object[]
+				this.RecruitementCaption.Text = Gui.Localize("%NotificationHeroRecruitmentHiringCaptionTitle", new object[]
 				{
 					guiPolitics.Title
 				});
@@ -196,8 +196,8 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 			}
 			// Every click posts a prepare order with the card index, even when the click cleared
 			// the selection.
-			Order order = new OrderPrepareHeroChoice(base.Gui.PlayerEmpire.Index, this.Choice.GaugeIndex, heroCard.CardIndex);
-			base.Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
+			Order order = new OrderPrepareHeroChoice(Gui.PlayerEmpire.Index, this.Choice.GaugeIndex, heroCard.CardIndex);
+			Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 
 		private void OnHeroDoubleClickCb(HeroDetailedCard heroCard)
@@ -217,16 +217,16 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 			// Blocks a second recruit order until the ticket for the first one is raised.
 			if (this.ChoiceIsBeingProcessed)
 			{
-				base.Gui.Log("[Heroes] User clicked on Hero card in recruitment window before order was processed.");
+				Gui.Log("[Heroes] User clicked on Hero card in recruitment window before order was processed.");
 				return;
 			}
 			this.ChoiceIsBeingProcessed = true;
 			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 			Ticket ticket;
-			OrderRecruitHero order = new OrderRecruitHero(base.Gui.PlayerEmpire.Index, this.SelectedHeroDefinitionName, this.Choice.GaugeIndex);
+			OrderRecruitHero order = new OrderRecruitHero(Gui.PlayerEmpire.Index, this.SelectedHeroDefinitionName, this.Choice.GaugeIndex);
 			service.ActivePlayerController.PostOrder(order, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderProcessed));
 			// Dismissed right after posting, without waiting for the order result.
-			base.Gui.GuiNotificationService.DismissGuiNotification(base.GuiNotification, false);
+			Gui.GuiNotificationService.DismissGuiNotification(base.GuiNotification, false);
 			this.SelectedHeroDefinitionName = null;
 		}
 
@@ -234,7 +234,7 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 		{
 			if (base.Visible)
 			{
-				base.Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
+				Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
 			}
 		}
 
@@ -242,7 +242,7 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 		{
 			// Cards stay clickable only while the client state is ready; a new turn also marks the
 			// window for refresh.
-			this.HeroCardsTable.Enable = base.Gui.GuiGameWindowService.IsClientStateReady(e.GameClientStateType);
+			this.HeroCardsTable.Enable = Gui.GuiGameWindowService.IsClientStateReady(e.GameClientStateType);
 			if (e.GameClientStateType == typeof(GameClientState_Turn_Begin))
 			{
 				this.Dirty = true;

@@ -29,22 +29,22 @@ public class HeroUpdateNotificationWindow : NotificationWindow
 
 		public void OnAcademyCb()
 		{
-			base.Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
-			base.Gui.GuiService.ShowWindow<AcademyScreen>(false);
+			Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
+			Gui.GuiService.ShowWindow<AcademyScreen>(false);
 		}
 
 		public void OnInspectCb()
 		{
-			base.Gui.AssertNotNull(this.NotificationHeroUpdate.GuiHero.Hero);
-			HeroInspectionModalWindow window = base.Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
+			Gui.AssertNotNull(this.NotificationHeroUpdate.GuiHero.Hero);
+			HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
 			window.Bind(this.NotificationHeroUpdate.GuiHero.Hero);
-			base.Gui.GuiService.ShowWindow(window, false);
+			Gui.GuiService.ShowWindow(window, false);
 			// With unspent skill points the inspection opens straight on the skill tree.
 			if (this.NotificationHeroUpdate.GuiHero.AvailableSkillPoints > 0)
 			{
 				window.SwitchHubMode(HeroInspectionModalWindow.HeroHubMode.SkillTree, true);
 			}
-			base.Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
+			Gui.GuiNotificationService.ToggleGuiNotification(base.GuiNotification, false);
 		}
 
 		protected override void OnEndHide()
@@ -59,7 +59,7 @@ public class HeroUpdateNotificationWindow : NotificationWindow
 		protected override void Refresh()
 		{
 			this.NotificationHeroUpdate = (base.GuiNotification as NotificationHeroUpdate);
-			base.Gui.Assert(this.NotificationHeroUpdate != null);
+			Gui.Assert(this.NotificationHeroUpdate != null);
 			GameObject heroModel = this.NotificationHeroUpdate.GuiHero.LoadModel();
 			// Falls back to the static notification image when no hero model could be loaded.
 			if (heroModel != null)
@@ -83,7 +83,7 @@ public class HeroUpdateNotificationWindow : NotificationWindow
 			}
 			base.Refresh();
 			// Heroes of other empires cannot be inspected, so the button group is hidden.
-			if (this.NotificationHeroUpdate.GuiHero.Hero.Empire != base.Gui.PlayerEmpire)
+			if (this.NotificationHeroUpdate.GuiHero.Hero.Empire != Gui.PlayerEmpire)
 			{
 				this.InspectGroup.Visible = false;
 				return;

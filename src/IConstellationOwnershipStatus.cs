@@ -4,6 +4,8 @@ using Cyrotor.Unity.Simulation;
 
 public interface IConstellationOwnershipStatus
 {
+	Constellation Constellation { get; }
+
 	SimulationDescriptor[] ColonyBonusSimulationDescriptors { get; }
 
 	List<EffectDescription> GetEffectsDescription();

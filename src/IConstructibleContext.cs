@@ -5,16 +5,9 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IConstructibleContext
+public interface IConstructibleContext : ICostResolutionContext
 {
-	Empire Empire { get; }
-
 	GameEntityGUID GUID { get; }
 
 	Cyrotor.StaticString[] ConstructibleCategories { get; }
-
-	/// <summary>
-	/// Where the resources of the constructions are taken from.
-	/// </summary>
-	IGameEntity StockLocation { get; }
 }

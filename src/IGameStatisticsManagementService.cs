@@ -8,7 +8,11 @@ public interface IGameStatisticsManagementService : IService
 
 	event EventHandler FinishedLoadingEndGameSummaries;
 
+	Snapshot Snapshot { get; }
+
 	void LoadEndGameSummaries();
 
 	void SaveEndGameSummary(EndGameSummary endGameSummary);
+
+	Snapshot TakeSnapshot(int turn);
 }

@@ -1,4 +1,6 @@
 public interface IMedalHolder
 {
+	System.Collections.Generic.List<Medal> Medals { get; }
+
 	void AddMedal(MedalDefinition medalDefinition);
 }

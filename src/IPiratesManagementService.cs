@@ -26,6 +26,9 @@ public interface IPiratesManagementService : IService
 
 	float GetNextPowerPointsThreshold();
 
+	// The pirate fleets sent against the empire's system at the node.
+	IEnumerable<Fleet> GetFleetsForAttack(Empire targetEmpire, StarSystemNode targetNode);
+
 	// The pirate mark the empire has running, null when none.
 	AttackSystemPirateDiplomaticAction GetActivePirateMark(int empireIndex);
 

@@ -45,6 +45,22 @@ public interface IQuestManagementService : IService
 	// The markers bound to that target (empty when none).
 	List<QuestMarker> GetMarkers(GameEntityGUID targetGUID);
 
+	// Tries to start the quests whose tags match for the empires (only the named quest when a name
+	// is given); the context entity and event, when given, are what the quest is about. Returns
+	// whether a quest started (or, with checkOnly, could start).
+	bool TryTriggerQuests(Tags tags, Empire[] empires, StaticString questDefinitionName, IGameEntity context, Cyrotor.Unity.Event.GameEvent triggeringEvent, bool ignoreProbability, bool checkOnly);
+
+	// Tries to start the tutorials whose tags and start keys match for the empire.
+	bool TryTriggerTutorials(Tags tags, Empire empire);
+
+	// Sends the instructions the executable gathered to the clients.
+	void PostInstructions(QuestExecutable questExecutable);
+
+	// Schedules the quests the executable asked to start.
+	void ActivateTriggers(QuestExecutable questExecutable);
+
+	void Unregister(QuestExecutable questExecutable);
+
 	// Quests are not run from LockExecution until UnlockExecution has run.
 	void LockExecution();
 

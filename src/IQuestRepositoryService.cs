@@ -9,4 +9,10 @@ using Cyrotor.Unity.Game;
 public interface IQuestRepositoryService : IService, IRepositoryService<Quest>, IEnumerable<Quest>, IEnumerable
 {
 	bool TryGetValue(GameEntityGUID guid, out Quest quest);
+
+	// The server's running copy of the quest instance; null off the host or once it ended.
+	QuestExecutable GetQuestExecutable(ulong questInstanceID);
+
+	// The quests of one empire.
+	IEnumerable<Quest> AsEnumerable(int empireIndex);
 }

@@ -8,6 +8,9 @@ public class Movement
 {
 	public static readonly Movement None = new Movement(NodePosition.Invalid, NodePosition.Invalid, 0f);
 
+	// The descriptor that grants moves off the lanes; failures name it as what is missing.
+	public static readonly Cyrotor.StaticString FreeMovementDescriptorName = new Cyrotor.StaticString("FreeMovement");
+
 	public Movement(NodePosition start, NodePosition goal, float progress)
 	{
 		this.Start = start;

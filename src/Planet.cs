@@ -1352,7 +1352,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
     {
         if (this.ColonizedPlanet != null && this.ColonizedPlanet.Empire == empire)
         {
-            if (empireWhoMustSeeIt == null || this.ColonizedPlanet.ColonizedStarSystem.Visibility[empireWhoMustSeeIt] >= StarSystemVisibility.Discovered)
+            if (empireWhoMustSeeIt == null || this.ColonizedPlanet.ColonizedStarSystem.Visibility[empireWhoMustSeeIt] >= EntityVisibility.Layer.Known)
             {
                 return this.ColonizedPlanet;
             }
@@ -1360,7 +1360,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
 
         if (this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.Empire == empire)
         {
-            if (empireWhoMustSeeIt == null || this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[empireWhoMustSeeIt] >= StarSystemVisibility.Discovered)
+            if (empireWhoMustSeeIt == null || this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[empireWhoMustSeeIt] >= EntityVisibility.Layer.Known)
             {
                 return this.GhostColonizedPlanet;
             }
@@ -1368,7 +1368,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
 
         if (fallbackOnMain && this.MainColonizedPlanet != null)
         {
-            if (empireWhoMustSeeIt == null || this.MainColonizedPlanet.ColonizedStarSystem.Visibility[empireWhoMustSeeIt] >= StarSystemVisibility.Discovered)
+            if (empireWhoMustSeeIt == null || this.MainColonizedPlanet.ColonizedStarSystem.Visibility[empireWhoMustSeeIt] >= EntityVisibility.Layer.Known)
             {
                 return this.MainColonizedPlanet;
             }

@@ -210,7 +210,7 @@ public class PlanetCircleItem : GuiBehaviour
             {
                 // Only constructions at Pending or earlier count as in progress, so a finished or
                 // cancelled job hides the marker.
-                if (this.GuiPlanet.TerraformationInProgress != null && this.GuiPlanet.TerraformationInProgress.State <= Construction.States.Pending)
+                if (this.GuiPlanet.TerraformationInProgress != null && this.GuiPlanet.TerraformationInProgress.State <= EntityActionState.Main)
                 {
                     this.TerraformationFeedback.TintColor = this.GuiPlanet.Planet.TerraformationInProgress.Empire.Color;
                     this.TerraformationFeedback.Visible = true;
@@ -228,7 +228,7 @@ public class PlanetCircleItem : GuiBehaviour
 
             if (this.AnomalyReductionFeedback != null)
             {
-                if (this.GuiPlanet.AnomalyReductionInProgress != null && this.GuiPlanet.AnomalyReductionInProgress.State <= Construction.States.Pending)
+                if (this.GuiPlanet.AnomalyReductionInProgress != null && this.GuiPlanet.AnomalyReductionInProgress.State <= EntityActionState.Main)
                 {
                     this.AnomalyReductionFeedback.TintColor = this.GuiPlanet.AnomalyReductionInProgress.Empire.Color;
                     this.AnomalyReductionFeedback.Visible = true;
@@ -248,7 +248,7 @@ public class PlanetCircleItem : GuiBehaviour
             {
                 // The ghost marker shows only when the player has at least scouted the ghost
                 // colony's system.
-                if (this.GuiPlanet.Planet.GhostColonizedPlanet != null && this.GuiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= VisibilityLevel.Scouted)
+                if (this.GuiPlanet.Planet.GhostColonizedPlanet != null && this.GuiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known)
                 {
                     this.GhostFeedback.TintColor = this.GuiPlanet.Planet.GhostColonizedPlanet.Empire.Color;
                     this.GhostFeedback.Visible = true;

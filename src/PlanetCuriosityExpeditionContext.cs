@@ -48,4 +48,20 @@ public class PlanetCuriosityExpeditionContext : IConstructibleContext
 			return this.ColonizedStarSystem;
 		}
 	}
+
+	public Cyrotor.Unity.Simulation.SimulationObject SimulationObject
+	{
+		get
+		{
+			return this.ColonizedStarSystem.SimulationObject;
+		}
+	}
+
+	public Cyrotor.Unity.Simulation.SimulationObject StockLocationSimulationObject
+	{
+		get
+		{
+			return this.ColonizedStarSystem.SimulationObject;
+		}
+	}
 }

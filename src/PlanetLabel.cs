@@ -198,7 +198,7 @@ public abstract class PlanetLabel : GuiPanel
     /// This reads Planet without a null check and is meant only while bound. It is true once the
     /// player's exploration of the node reaches IntelCollected.
     /// </summary>
-    public bool IsNodeRevealed { get { return this.Planet.StarSystemNode.Exploration[Gui.PlayerEmpire] >= StarSystemNodeExplorationState.IntelCollected; } }
+    public bool IsNodeRevealed { get { return this.Planet.StarSystemNode.Exploration[Gui.PlayerEmpire] >= EntityExploration.State.Revealed; } }
 
     public IOngoingFleetActionProvider OngoingFleetActionProvider { get; set; }
     #endregion Properties which HAVE TO BE KEPT

@@ -1126,7 +1126,7 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
 
         // The in-progress marker is shown only while the terraformation's state is at or below
         // Peaceful and its definition carries tags accepted by the terraformation fleet action.
-        if (this.Planet.TerraformationInProgress.State <= LiveObjectState.Peaceful && initiateTerraformationFleetAction.CheckConstructibleTags(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition))
+        if (this.Planet.TerraformationInProgress.State <= EntityActionState.Main && initiateTerraformationFleetAction.CheckConstructibleTags(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition))
         {
             IGuiConstructible guiTerraformation = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(this.Planet.TerraformationInProgress.PlanetTerraformationDefinition);
             Diagnostics.Assert(guiTerraformation != null);
@@ -1507,7 +1507,7 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
     {
         ColonizedPlanet ghostColonizedPlanet = this.GhostColonizedPlanet;
         // The ghost group needs a ghost colony that the player has at least discovered.
-        this.GhostGroup.Visible = ghostColonizedPlanet != null && ghostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= VisibilityValues.Discovered;
+        this.GhostGroup.Visible = ghostColonizedPlanet != null && ghostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known;
         if (this.GhostGroup.Visible)
         {
             this.GhostTitle.Text = ghostColonizedPlanet.Empire == Gui.PlayerEmpire ? "%PlanetStatusGhostTitle" : "%PlanetStatusGhostByTitle";

@@ -471,7 +471,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		PlanetLabel.RefreshPlanetStatus(this.Planet, this.ColonizeStatus, null);
 		// The haunt icon is shown only once the ghost's system is at least discovered by the
 		// player.
-		if (this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= Visibility.Discovered)
+		if (this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known)
 		{
 			this.HauntIcon.Visible = true;
 			var guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.GhostColonizedPlanet.Empire);
@@ -1458,7 +1458,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			}
 		}
 		// A discovered ghost on this planet already occupies it, so the hint is suppressed.
-		bool flag2 = this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= Visibility.Discovered;
+		bool flag2 = this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known;
 		this.UmbralChoirHintButton.Visible = (flag && !flag2 && !this.Planet.IsDestroyed);
 		this.FilterFailureInfos();
 		this.UmbralChoirHintButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos("%PlanetColonizeButtonUmbralChoirDescription", this.failureInfos, Gui.Rounding.None);

@@ -366,7 +366,7 @@ public abstract class PlanetLabelsWindow : GuiWindow, IOngoingFleetActionProvide
 	{
 		// Labels appear only when the player's empire has at least Owned visibility on the system
 		// and its planets are flagged visible.
-		if (this.StarSystemNode != null && this.StarSystemNode.Visibility[Gui.PlayerEmpire] >= Visibility.Owned && this.StarSystemNode.PlanetsVisibility[Gui.PlayerEmpire.Index])
+		if (this.StarSystemNode != null && this.StarSystemNode.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Exposed && this.StarSystemNode.PlanetsVisibility[Gui.PlayerEmpire.Index])
 		{
 			for (int i = 0; i < this.StarSystemNode.Planets.Count; i++)
 			{

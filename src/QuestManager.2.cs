@@ -2,16 +2,14 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.IO;
-using Cyrotor.Mathematics;
-using Cyrotor.Networking;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Networking;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
@@ -241,7 +239,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         // Global quest variables and quest executables are only restored on the hosting side.
         if (this.isHosting)
         {
-            foreach (QuestVariableRepository repo in base.State.GlobalQuestVariables.Values)
+            foreach (QuestVariableRepository repo in this.GlobalQuestVariables.Values)
             {
                 repo.Load();
             }
@@ -906,14 +904,14 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
     private QuestVariable GetQuestVariableByName(StaticString varName)
     {
-        QuestVariable result = base.State.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == varName);
+        QuestVariable result = this.QuestVariables.FirstOrDefault((QuestVariable match) => match.Name == varName);
         return result;
     }
 
     private bool TryGetTarget<T>(StaticString targetName, out T target) where T : SimulationObjectWrapper
     {
-        IEnumerable<SimulationObjectWrapper> targets;
-        bool flag = base.State.Targets != null && base.State.Targets.TryGetValue(targetName, out targets);
+        IEnumerable<SimulationObjectWrapper> targets = null;
+        bool flag = this.Targets != null && this.Targets.TryGetValue(targetName, out targets);
         bool result;
         if (flag)
         {
@@ -1068,6 +1066,674 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             this.questMarkersByTarget.Remove((ulong)e.GUID);
         }
+    }
+    #endregion
+
+    #region quest services
+    private readonly Dictionary<ulong, GameEntityGUID> questEffectContexts = new Dictionary<ulong, GameEntityGUID>();
+
+    public event EventHandler MetaplotFinished;
+
+    /// <summary>
+    /// Quest variables shared between quests, by the name of their scope.
+    /// </summary>
+    public Dictionary<StaticString, QuestVariableRepository> GlobalQuestVariables { get; private set; } = new Dictionary<StaticString, QuestVariableRepository>();
+
+    public List<QuestVariable> QuestVariables { get; private set; } = new List<QuestVariable>();
+
+    public Dictionary<StaticString, IEnumerable<SimulationObjectWrapper>> Targets { get; private set; } = new Dictionary<StaticString, IEnumerable<SimulationObjectWrapper>>();
+
+    /// <summary>
+    /// The random engine behind triggering rolls and random seeds, seeded from the galaxy so the
+    /// host draws the same numbers for the same game.
+    /// </summary>
+    private Cyrotor.Utilities.Random Engine { get; set; }
+
+    public override IEnumerator BindServices(IServiceContainer serviceContainer)
+    {
+        yield return base.BindServices(serviceContainer);
+        serviceContainer.AddService<IQuestManagementService>(this);
+        serviceContainer.AddService<IQuestRepositoryService>(this);
+    }
+
+    public override void UnbindServices(IServiceContainer serviceContainer)
+    {
+        serviceContainer.RemoveService<IQuestRepositoryService>();
+        serviceContainer.RemoveService<IQuestManagementService>();
+        base.UnbindServices(serviceContainer);
+    }
+
+    public bool TryGetValue(GameEntityGUID guid, out Quest quest)
+    {
+        return this.quests.TryGetValue((ulong)guid, out quest);
+    }
+
+    public void Register(Quest quest)
+    {
+        this.quests[(ulong)quest.GUID] = quest;
+        if (this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null)
+        {
+            this.gameEntityRepositoryService.Target.Register(quest);
+        }
+    }
+
+    public void Unregister(Quest quest)
+    {
+        if (this.quests.Remove((ulong)quest.GUID) && this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null)
+        {
+            this.gameEntityRepositoryService.Target.Unregister(quest);
+        }
+    }
+
+    public QuestExecutable GetQuestExecutable(ulong questInstanceID)
+    {
+        QuestExecutable questExecutable;
+        return this.questExecutables.TryGetValue(questInstanceID, out questExecutable) ? questExecutable : null;
+    }
+
+    public IEnumerable<Quest> AsEnumerable(int empireIndex)
+    {
+        return this.quests.Values.Where(quest => quest.EmpireIndex == empireIndex).ToList();
+    }
+
+    IEnumerator<KeyValuePair<ulong, Quest>> IEnumerable<KeyValuePair<ulong, Quest>>.GetEnumerator()
+    {
+        return this.quests.GetEnumerator();
+    }
+
+    IEnumerator<Quest> IEnumerable<Quest>.GetEnumerator()
+    {
+        return this.quests.Values.GetEnumerator();
+    }
+
+    IEnumerator IEnumerable.GetEnumerator()
+    {
+        return this.quests.Values.GetEnumerator();
+    }
+
+    public bool IsQuestTargetFree(QuestTargetEntity target)
+    {
+        foreach (Quest quest in this.quests.Values)
+        {
+            if (quest.State == QuestState.InProgress && quest.ContextGUID == target.GUID)
+            {
+                return false;
+            }
+        }
+        List<QuestMarker> markers;
+        return !this.questMarkersByTarget.TryGetValue((ulong)target.GUID, out markers) || markers.Count == 0;
+    }
+
+    public List<Quest> GetQuestsByInstanceId(ulong questInstanceID)
+    {
+        return this.quests.Values.Where(quest => quest.QuestInstanceID == questInstanceID).ToList();
+    }
+
+    public Quest GetQuestByInstanceIdAndEmpire(ulong questInstanceID, int empireIndex)
+    {
+        return this.quests.Values.FirstOrDefault(quest => quest.QuestInstanceID == questInstanceID && quest.EmpireIndex == empireIndex);
+    }
+
+    /// <summary>
+    /// Ends, as failed for everyone, the running instances of that quest the empire takes part in.
+    /// Only the host runs quests, so elsewhere nothing happens.
+    /// </summary>
+    public void TryCancelQuest(Empire empire, StaticString questDefinitionName)
+    {
+        List<QuestExecutable> cancelled = this.questExecutables.Values.Where(executable => executable.QuestDefinition.Name == questDefinitionName && executable.Participants.Contains(empire)).ToList();
+        for (int index = 0; index < cancelled.Count; index++)
+        {
+            QuestExecutable executable = cancelled[index];
+            executable.ForceCompletion(-1);
+            this.PostInstructions(executable);
+            this.PostOrder(new OrderCompleteQuest(executable.QuestInstanceID, executable.Quests, executable.States, true));
+            this.Unregister(executable);
+        }
+    }
+
+    /// <summary>
+    /// Starts, for the major empire, one of the minor faction quests it is not running (picked at
+    /// random), unless it already runs a quest from that minor empire.
+    /// </summary>
+    public bool HandleMinorFactionQuestRequest(Empire majorEmpire, MinorEmpire minorEmpire, bool checkOnly)
+    {
+        if (!this.isHosting || this.QuestDefinitions == null || majorEmpire == null || minorEmpire == null)
+        {
+            return false;
+        }
+        foreach (Quest quest in this.quests.Values)
+        {
+            if (quest.State == QuestState.InProgress && quest.EmpireIndex == majorEmpire.Index && quest.ContextGUID == minorEmpire.GUID)
+            {
+                return false;
+            }
+        }
+        List<QuestDefinition> candidates = new List<QuestDefinition>();
+        foreach (QuestDefinition questDefinition in this.QuestDefinitions)
+        {
+            if (!(questDefinition is TutorialDefinition) && questDefinition.Category == QuestDefinition.CategoryMinorFaction && !this.IsQuestRunning(questDefinition.Name, majorEmpire.Index))
+            {
+                candidates.Add(questDefinition);
+            }
+        }
+        if (candidates.Count == 0)
+        {
+            return false;
+        }
+        if (checkOnly)
+        {
+            return true;
+        }
+        QuestDefinition chosen = candidates[this.GetEngine().Next(candidates.Count)];
+        return this.BeginQuest(chosen, new Empire[] { majorEmpire }, minorEmpire.GUID);
+    }
+
+    // Runs the triggers that waited for that quest instance to finish.
+    public void NotifyQuestFinished(ulong questInstanceID)
+    {
+        this.ProcessPendingTriggers(questInstanceID);
+    }
+
+    public void NotifyMetaplotFinished()
+    {
+        if (this.MetaplotFinished != null)
+        {
+            this.MetaplotFinished(this, EventArgs.Empty);
+        }
+    }
+
+    public QuestEffect GetEffect(GameEntityGUID effectGUID)
+    {
+        QuestEffect effect;
+        return this.questEffects.TryGetValue((ulong)effectGUID, out effect) ? effect : null;
+    }
+
+    /// <summary>
+    /// Starts the named effect for the quest instance; an effect that adds descriptors puts them
+    /// on the context entity until it is removed.
+    /// </summary>
+    public void AddEffect(GameEntityGUID effectGUID, ulong questInstanceID, StaticString effectName, GameEntityGUID contextGUID)
+    {
+        IDatabase<QuestEffectDefinition> database = Databases.GetDatabase<QuestEffectDefinition>(false);
+        QuestEffectDefinition effectDefinition;
+        if (database == null || !database.TryGetValue(effectName, out effectDefinition))
+        {
+            Diagnostics.LogError("The quest effect named {0} is not in the database.", effectName);
+            return;
+        }
+        QuestEffect effect = new QuestEffect(effectGUID, questInstanceID, effectDefinition);
+        this.questEffects[(ulong)effectGUID] = effect;
+        this.questEffectContexts[(ulong)effectGUID] = contextGUID;
+        if (this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null)
+        {
+            this.gameEntityRepositoryService.Target.Register(effect);
+        }
+        this.ApplyEffectDescriptors(effect, true);
+    }
+
+    public void RemoveEffect(GameEntityGUID effectGUID)
+    {
+        QuestEffect effect;
+        if (!this.questEffects.TryGetValue((ulong)effectGUID, out effect))
+        {
+            return;
+        }
+        this.ApplyEffectDescriptors(effect, false);
+        this.questEffects.Remove((ulong)effectGUID);
+        this.questEffectContexts.Remove((ulong)effectGUID);
+        if (this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null)
+        {
+            this.gameEntityRepositoryService.Target.Unregister(effect);
+        }
+        IEventService eventService = Services.GetService<IEventService>();
+        if (eventService != null)
+        {
+            eventService.Notify(new EventQuestEffectFinished(effect));
+        }
+    }
+
+    public void RemoveEffectsOfQuest(ulong questInstanceID)
+    {
+        List<QuestEffect> effects = this.questEffects.Values.Where(effect => effect.QuestInstanceID == questInstanceID).ToList();
+        for (int index = 0; index < effects.Count; index++)
+        {
+            this.RemoveEffect(effects[index].GUID);
+        }
+    }
+
+    public void RemoveMarkersOfQuest(ulong questInstanceID)
+    {
+        List<QuestMarker> markers = this.questMarkersByTarget.Values.SelectMany(list => list).Where(marker => marker.QuestInstanceID == questInstanceID).ToList();
+        for (int index = 0; index < markers.Count; index++)
+        {
+            this.Unregister(markers[index]);
+        }
+    }
+
+    public void Register(QuestMarker questMarker)
+    {
+        List<QuestMarker> markers;
+        if (!this.questMarkersByTarget.TryGetValue((ulong)questMarker.BoundTargetGUID, out markers))
+        {
+            markers = new List<QuestMarker>();
+            this.questMarkersByTarget[(ulong)questMarker.BoundTargetGUID] = markers;
+        }
+        if (!markers.Contains(questMarker))
+        {
+            markers.Add(questMarker);
+            if (this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null)
+            {
+                this.gameEntityRepositoryService.Target.Register(questMarker);
+            }
+        }
+    }
+
+    public void Unregister(QuestMarker questMarker)
+    {
+        List<QuestMarker> markers;
+        if (!this.questMarkersByTarget.TryGetValue((ulong)questMarker.BoundTargetGUID, out markers) || !markers.Remove(questMarker))
+        {
+            return;
+        }
+        if (markers.Count == 0)
+        {
+            this.questMarkersByTarget.Remove((ulong)questMarker.BoundTargetGUID);
+        }
+        if (this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null)
+        {
+            this.gameEntityRepositoryService.Target.Unregister(questMarker);
+        }
+    }
+
+    public List<QuestMarker> GetMarkers(GameEntityGUID targetGUID)
+    {
+        List<QuestMarker> markers;
+        return this.questMarkersByTarget.TryGetValue((ulong)targetGUID, out markers) ? new List<QuestMarker>(markers) : new List<QuestMarker>();
+    }
+
+    public void LockExecution()
+    {
+        this.executionLocked = true;
+    }
+
+    // Unlocks, then handles the events queued while locked.
+    public IEnumerator UnlockExecution()
+    {
+        this.executionLocked = false;
+        if (this.queuedEvents.Count > 0)
+        {
+            List<Cyrotor.Unity.Event.GameEvent> queued = new List<Cyrotor.Unity.Event.GameEvent>(this.queuedEvents);
+            this.queuedEvents.Clear();
+            for (int index = 0; index < queued.Count; index++)
+            {
+                this.HandleEvent(queued[index]);
+            }
+        }
+        yield break;
+    }
+
+    /// <summary>
+    /// Starts the first quest whose tags match, once per empire when it is a solo quest, for all
+    /// taking empires at once otherwise. An empire takes it when it does not run it already, no
+    /// quest of a mutually exclusive sub-category runs for it, and (unless ignored) the roll
+    /// against its sub-category probability passes; starting spends that probability until it
+    /// refills.
+    /// </summary>
+    public bool TryTriggerQuests(Tags tags, Empire[] empires, StaticString questDefinitionName, IGameEntity context, Cyrotor.Unity.Event.GameEvent triggeringEvent, bool ignoreProbability, bool checkOnly)
+    {
+        if (!this.isHosting || this.QuestDefinitions == null || empires == null || empires.Length == 0)
+        {
+            return false;
+        }
+        bool beginTurn = tags != null && tags.Contains(QuestDefinition.TagBeginTurn);
+        GameEntityGUID contextGUID = (context != null) ? context.GUID : GameEntityGUID.Zero;
+        foreach (QuestDefinition questDefinition in this.QuestDefinitions)
+        {
+            if (questDefinition is TutorialDefinition || (!StaticString.IsNullOrEmpty(questDefinitionName) && questDefinition.Name != questDefinitionName) || !this.CheckTags(questDefinition, tags))
+            {
+                continue;
+            }
+            List<Empire> takers = new List<Empire>();
+            for (int index = 0; index < empires.Length; index++)
+            {
+                Empire empire = empires[index];
+                if (empire == null || empire.HasBeenEliminated || this.IsQuestRunning(questDefinition.Name, empire.Index) || this.IsExcludedBySubCategory(questDefinition, empire.Index))
+                {
+                    continue;
+                }
+                // A quest is tried once per empire and turn at the beginning of the turn.
+                if (beginTurn && !checkOnly && !this.questsCheckedThisTurn.Add(((ulong)(uint)questDefinition.Name.GetHashCode() << 32) | (uint)empire.Index))
+                {
+                    continue;
+                }
+                if (!ignoreProbability && !this.RollTriggeringProbability(questDefinition, empire.Index))
+                {
+                    continue;
+                }
+                takers.Add(empire);
+            }
+            if (takers.Count == 0)
+            {
+                continue;
+            }
+            if (checkOnly)
+            {
+                return true;
+            }
+            bool started = false;
+            if (questDefinition.QuestTriggeringContext == null || questDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Solo)
+            {
+                for (int index = 0; index < takers.Count; index++)
+                {
+                    started |= this.BeginQuest(questDefinition, new Empire[] { takers[index] }, contextGUID);
+                }
+            }
+            else
+            {
+                started = this.BeginQuest(questDefinition, takers.ToArray(), contextGUID);
+            }
+            if (started)
+            {
+                this.SpendTriggeringProbability(questDefinition, takers);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Starts the first tutorial whose tags and start keys match that the empire was never given
+    /// and its tutorial level allows.
+    /// </summary>
+    public bool TryTriggerTutorials(Tags tags, Empire empire)
+    {
+        if (!this.isHosting || empire == null || this.TutorialDefinitions == null || this.TutorialManagementService == null)
+        {
+            return false;
+        }
+        StaticString[] activeKeys = this.TutorialManagementService.ActiveKeys;
+        int tutorialLevel = (int)empire.GetPropertyValue(SimulationProperties.Empire.TutorialLevel);
+        foreach (TutorialDefinition tutorialDefinition in this.TutorialDefinitions)
+        {
+            if (tutorialLevel < (int)tutorialDefinition.MinimumTutorialLevel || !this.CheckTags(tutorialDefinition, tags) || this.WasQuestGiven(tutorialDefinition.Name, empire.Index) || !tutorialDefinition.CheckStartKeys(activeKeys))
+            {
+                continue;
+            }
+            if (this.BeginQuest(tutorialDefinition, new Empire[] { empire }, GameEntityGUID.Zero))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public void PostInstructions(QuestExecutable questExecutable)
+    {
+        if (questExecutable.Instructions.Count == 0)
+        {
+            return;
+        }
+        Quest[] questsToUpdate = new Quest[questExecutable.Quests.Length];
+        for (int index = 0; index < questsToUpdate.Length; index++)
+        {
+            Quest quest;
+            // The begin order of a quest that has just started may not have been run yet.
+            if (!this.quests.TryGetValue((ulong)questExecutable.Quests[index], out quest))
+            {
+                quest = new Quest(questExecutable.Quests[index], questExecutable.QuestDefinition, questExecutable.QuestDefinition.Name, questExecutable.QuestInstanceID, GameEntityGUID.Zero);
+            }
+            questsToUpdate[index] = quest;
+        }
+        this.PostOrder(new OrderUpdateQuests(questsToUpdate, questExecutable.Instructions));
+        questExecutable.ClearInstructions();
+    }
+
+    public void ActivateTriggers(QuestExecutable questExecutable)
+    {
+        this.pendingQuestTriggers.AddRange(questExecutable.Triggers);
+        questExecutable.ClearTriggers();
+        this.ProcessPendingTriggers(questExecutable.QuestInstanceID);
+    }
+
+    public void Unregister(QuestExecutable questExecutable)
+    {
+        this.questExecutables.Remove(questExecutable.QuestInstanceID);
+        this.questsPendingExecution.Remove(questExecutable.QuestInstanceID);
+    }
+
+    public void DumpAsText(StringBuilder content, string indent = "")
+    {
+        content.AppendFormat("{0}Quests: {1}, running: {2}, effects: {3}\n", indent, this.quests.Count, this.questExecutables.Count, this.questEffects.Count);
+        foreach (Quest quest in this.quests.Values)
+        {
+            content.AppendFormat("{0}  {1} empire #{2} {3}\n", indent, quest, quest.EmpireIndex, quest.State);
+        }
+    }
+
+    public byte[] DumpAsBytes()
+    {
+        StringBuilder content = new StringBuilder();
+        this.DumpAsText(content, string.Empty);
+        return Encoding.UTF8.GetBytes(content.ToString());
+    }
+
+    private void ActivateQuestTrigger(QuestQuestTrigger questTrigger)
+    {
+        QuestDefinition questDefinition;
+        if (this.QuestDefinitions == null || !this.QuestDefinitions.TryGetValue(questTrigger.QuestDefinitionName, out questDefinition))
+        {
+            Diagnostics.LogError("Cannot trigger the quest {0}: it is not in the database.", questTrigger.QuestDefinitionName);
+            return;
+        }
+        List<Empire> empires = new List<Empire>();
+        for (int index = 0; questTrigger.EmpireIndexes != null && index < questTrigger.EmpireIndexes.Length; index++)
+        {
+            int empireIndex = questTrigger.EmpireIndexes[index];
+            if (empireIndex >= 0 && empireIndex < this.Game.Empires.Length)
+            {
+                Empire empire = this.Game.Empires[empireIndex] as Empire;
+                if (empire != null && !empire.HasBeenEliminated && !this.IsQuestRunning(questDefinition.Name, empireIndex))
+                {
+                    empires.Add(empire);
+                }
+            }
+        }
+        if (empires.Count > 0)
+        {
+            this.BeginQuest(questDefinition, empires.ToArray(), GameEntityGUID.Zero);
+        }
+    }
+
+    /// <summary>
+    /// Makes the running copy of the quest, tells the clients to begin it, and runs it at the next
+    /// update.
+    /// </summary>
+    private bool BeginQuest(QuestDefinition questDefinition, Empire[] empires, GameEntityGUID contextGUID)
+    {
+        IGameEntityRepositoryService entityRepository = this.gameEntityRepositoryService.Target;
+        ulong questInstanceID = (ulong)entityRepository.GenerateGUID();
+        GameEntityGUID[] questGUIDs = entityRepository.GenerateGUID(empires.Length);
+        QuestExecutable questExecutable = new QuestExecutable(questInstanceID, questDefinition, empires, questGUIDs, this.Game.Empires.Length);
+        if (!questExecutable.Load())
+        {
+            Diagnostics.LogError("The quest {0} could not be initialized.", questDefinition.Name);
+            return false;
+        }
+        this.questExecutables[questInstanceID] = questExecutable;
+        OrderBeginQuest order = new OrderBeginQuest(-1);
+        order.EmpireIndexes = empires.Select(empire => (int)empire.Index).ToArray();
+        order.QuestGUIDs = questGUIDs;
+        order.QuestDefinition = questDefinition.Name;
+        order.GuiElementName = questDefinition.Name;
+        order.QuestInstanceID = questInstanceID;
+        order.ContextGUID = contextGUID;
+        order.Turn = this.endTurnService.Target.Turn;
+        order.QuestInstructions = questExecutable.Instructions.ToArray();
+        questExecutable.ClearInstructions();
+        this.PostOrder(order);
+        this.questsPendingExecution.Add(questInstanceID);
+        if (GameManager.Preferences.QuestVerboseMode)
+        {
+            Quest.Log("[Trigger] Quest {0} (#{1}) begun for {2} empire(s)", questDefinition.Name, questInstanceID, empires.Length);
+        }
+        return true;
+    }
+
+    private bool IsQuestRunning(StaticString questDefinitionName, int empireIndex)
+    {
+        foreach (QuestExecutable questExecutable in this.questExecutables.Values)
+        {
+            if (questExecutable.QuestDefinition.Name == questDefinitionName && questExecutable.Participants.Any(empire => empire.Index == empireIndex))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private bool WasQuestGiven(StaticString questDefinitionName, int empireIndex)
+    {
+        return this.IsQuestRunning(questDefinitionName, empireIndex) || this.quests.Values.Any(quest => quest.EmpireIndex == empireIndex && quest.QuestDefinition != null && quest.QuestDefinition.Name == questDefinitionName);
+    }
+
+    // True when the empire runs a quest of another sub-category listed with this one.
+    private bool IsExcludedBySubCategory(QuestDefinition questDefinition, int empireIndex)
+    {
+        if (this.QuestTriggeringMutualExclusionDefinitions == null || StaticString.IsNullOrEmpty(questDefinition.SubCategory))
+        {
+            return false;
+        }
+        foreach (QuestTriggeringMutualExclusionDefinition exclusion in this.QuestTriggeringMutualExclusionDefinitions)
+        {
+            if (exclusion.SubCategories == null || !exclusion.SubCategories.Contains(questDefinition.SubCategory.ToString()))
+            {
+                continue;
+            }
+            foreach (QuestExecutable questExecutable in this.questExecutables.Values)
+            {
+                StaticString subCategory = questExecutable.QuestDefinition.SubCategory;
+                if (!StaticString.IsNullOrEmpty(subCategory) && subCategory != questDefinition.SubCategory && exclusion.SubCategories.Contains(subCategory.ToString()) && questExecutable.Participants.Any(empire => empire.Index == empireIndex))
+                {
+                    return true;
+                }
+            }
+        }
+        return false;
+    }
+
+    // Definitions without a sub-category probability always pass.
+    private bool RollTriggeringProbability(QuestDefinition questDefinition, int empireIndex)
+    {
+        float[] probabilities;
+        if (StaticString.IsNullOrEmpty(questDefinition.SubCategory) || !this.subCategoryTriggeringProbabilities.TryGetValue(questDefinition.SubCategory, out probabilities))
+        {
+            return true;
+        }
+        bool[] eligibilities;
+        if (this.subCategoryEligibilities.TryGetValue(questDefinition.SubCategory, out eligibilities) && empireIndex < eligibilities.Length && !eligibilities[empireIndex])
+        {
+            return false;
+        }
+        return empireIndex < probabilities.Length && this.GetEngine().NextDouble() < probabilities[empireIndex];
+    }
+
+    private void SpendTriggeringProbability(QuestDefinition questDefinition, List<Empire> empires)
+    {
+        float[] probabilities;
+        if (StaticString.IsNullOrEmpty(questDefinition.SubCategory) || !this.subCategoryTriggeringProbabilities.TryGetValue(questDefinition.SubCategory, out probabilities))
+        {
+            return;
+        }
+        for (int index = 0; index < empires.Count; index++)
+        {
+            if (empires[index].Index < probabilities.Length)
+            {
+                probabilities[empires[index].Index] = 0f;
+            }
+        }
+        this.RefreshSubcategoriesEligibility();
+    }
+
+    /// <summary>
+    /// Counts down the effects that last some turns; on the host, those that ran out are removed
+    /// through an order.
+    /// </summary>
+    private void UpdateQuestEffects()
+    {
+        foreach (QuestEffect effect in this.questEffects.Values.ToList())
+        {
+            if (effect.EffectDefinition == null || effect.EffectDefinition.Duration <= 0)
+            {
+                continue;
+            }
+            effect.RemainingTurns--;
+            if (effect.RemainingTurns <= 0 && this.isHosting)
+            {
+                OrderRemoveQuestEffect order = new OrderRemoveQuestEffect(-1);
+                order.GUID = effect.GUID;
+                this.PostOrder(order);
+            }
+        }
+    }
+
+    private void ApplyEffectDescriptors(QuestEffect effect, bool add)
+    {
+        QuestEffectAddDescriptorsDefinition addDescriptorsDefinition = effect.EffectDefinition as QuestEffectAddDescriptorsDefinition;
+        GameEntityGUID contextGUID;
+        IGameEntity context;
+        if (addDescriptorsDefinition == null || addDescriptorsDefinition.Descriptors == null || !this.questEffectContexts.TryGetValue((ulong)effect.GUID, out contextGUID) || this.gameEntityRepositoryService == null || this.gameEntityRepositoryService.Target == null || !this.gameEntityRepositoryService.Target.TryGetValue(contextGUID, out context))
+        {
+            return;
+        }
+        SimulationObjectWrapper wrapper = context as SimulationObjectWrapper;
+        if (wrapper == null)
+        {
+            return;
+        }
+        for (int index = 0; index < addDescriptorsDefinition.Descriptors.Length; index++)
+        {
+            if (add)
+            {
+                wrapper.AddDescriptor(addDescriptorsDefinition.Descriptors[index], false);
+            }
+            else
+            {
+                wrapper.RemoveDescriptor(addDescriptorsDefinition.Descriptors[index]);
+            }
+        }
+        wrapper.Refresh(false);
+    }
+
+    private Cyrotor.Utilities.Random GetEngine()
+    {
+        if (this.Engine == null)
+        {
+            this.Engine = new Cyrotor.Utilities.Random((this.Game != null && this.Game.Galaxy != null) ? this.Game.Galaxy.Seed : 0);
+        }
+        return this.Engine;
+    }
+
+    // A new seed for each random request of the turn.
+    private int GetNextRandomSeed()
+    {
+        this.randomRequestId++;
+        return this.GetEngine().Next(int.MaxValue);
+    }
+
+    // Drops every quest, running copy and marker (from the entity repository too).
+    private void DebugClearQuests()
+    {
+        foreach (Quest quest in this.quests.Values.ToList())
+        {
+            this.Unregister(quest);
+        }
+        foreach (QuestMarker marker in this.questMarkersByTarget.Values.SelectMany(list => list).ToList())
+        {
+            this.Unregister(marker);
+        }
+        this.questExecutables.Clear();
+        this.pendingQuestTriggers.Clear();
+        this.questEffectContexts.Clear();
     }
     #endregion
 }

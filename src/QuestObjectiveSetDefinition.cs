@@ -9,6 +9,11 @@ public class QuestObjectiveSetDefinition
 	[XmlIgnore]
 	public StaticString Name { get; private set; }
 
+	// The objectives of the set, run on the game events until they succeed or fail; null when
+	// the set has nothing to wait for.
+	[XmlElement("ExecutionTree")]
+	public QuestExecutionTreeController_Sequence ExecutionTree { get; set; }
+
 	[XmlAttribute("Name")]
 	public string XmlSerializableName
 	{

@@ -64,6 +64,24 @@ public class QuestStep
 		return this.ChoicesFailureFlags != null && index >= 0 && index < this.ChoicesFailureFlags.Length && this.ChoicesFailureFlags[index] == ChoiceFailure.None;
 	}
 
+	// One entry per choice item: true when it can be picked; null until the server sent it.
+	public bool[] ChoicesAvailability
+	{
+		get
+		{
+			if (this.ChoicesFailureFlags == null)
+			{
+				return null;
+			}
+			bool[] availability = new bool[this.ChoicesFailureFlags.Length];
+			for (int index = 0; index < availability.Length; index++)
+			{
+				availability[index] = this.IsChoiceAvailable(index);
+			}
+			return availability;
+		}
+	}
+
 	// The actions the step has run so far.
 	public List<QuestActionDescription> ActionLog { get; private set; }
 

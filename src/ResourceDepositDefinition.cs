@@ -60,19 +60,19 @@ public class ResourceDepositDefinition : DatatableElement
 	}
 
 	[XmlAttribute("RelatedResource")]
-	public string RelatedResourceReference { get; set; }
+	public string XmlSerializableRelatedResourceDefinitionReference { get; set; }
 
 	[XmlIgnore]
 	public ResourceDefinition RelatedResourceDefinition
 	{
 		get
 		{
-			if (this.relatedResourceDefinition == null && !string.IsNullOrEmpty(this.RelatedResourceReference))
+			if (this.relatedResourceDefinition == null && !string.IsNullOrEmpty(this.XmlSerializableRelatedResourceDefinitionReference))
 			{
 				IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
 				if (database != null)
 				{
-					database.TryGetValue(this.RelatedResourceReference, out this.relatedResourceDefinition);
+					database.TryGetValue(this.XmlSerializableRelatedResourceDefinitionReference, out this.relatedResourceDefinition);
 				}
 			}
 

@@ -37,6 +37,11 @@ public class ResourceIncome : ISerializable
 		return this.Find(resourceName) != null;
 	}
 
+	public void AddItem(ResourceIncomeItem item)
+	{
+		this.items.Add(item);
+	}
+
 	public void Add(StaticString resourceName, float amount)
 	{
 		ResourceIncomeItem item = this.Find(resourceName);

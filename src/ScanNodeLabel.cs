@@ -1092,10 +1092,10 @@ public class ScanNodeLabel : GuiBehaviour
 			return;
 		}
 		string text = string.Empty;
-		List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
+		List<EffectDescription> list = new List<EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
 		simulationEffectParser.ParseSimulationDescriptor(simulationDescriptor, ref list, "ClassEmpire", null, false, empire.SimulationObject, true, false, 0, 1f);
-		foreach (SimulationEffect.EffectDescription current in list)
+		foreach (EffectDescription current in list)
 		{
 			if (!string.IsNullOrEmpty(text))
 			{

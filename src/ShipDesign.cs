@@ -17,6 +17,9 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 	// Models are numbered from 1; ModelInvalid (0) is never handed out.
 	public static uint NextModel = 1u;
 
+	// The medals the design's ships won in battles.
+	private readonly List<MedalDefinition> medals = new List<MedalDefinition>();
+
 	public ShipDesign(GameEntityGUID guid, uint model, uint revision) : this(guid, model, revision, revision)
 	{
 	}
@@ -61,6 +64,34 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 	public int UsageCount { get; set; }
 
 	public ShipRoleDefinition Role { get; private set; }
+
+	/// <summary>
+	/// Unlocking a unique design again gives a new model instead of reusing the earlier one.
+	/// </summary>
+	public bool IsUnique { get; private set; }
+
+	public bool BuildAsFleet { get; private set; }
+
+	public Prerequisite[] UnlockPrerequisites { get; private set; }
+
+	public bool HasUnlockPrerequisites
+	{
+		get
+		{
+			return this.UnlockPrerequisites != null && this.UnlockPrerequisites.Length > 0;
+		}
+	}
+
+	/// <summary>
+	/// A built ship reserves a GUID for itself and one for the fleet it may spawn into.
+	/// </summary>
+	public override int AdditionalGUIDsCount
+	{
+		get
+		{
+			return 2;
+		}
+	}
 
 	// The ship the design was built into, kept to read the design's values from.
 	public Ship Ship { get; set; }
@@ -133,6 +164,62 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 				database.TryGetValue(moduleNames[i], out moduleDefinition);
 			}
 			this.Layout.Slots[i].ModuleDefinition = moduleDefinition;
+		}
+	}
+
+	/// <summary>
+	/// Takes the definition's name as default name, its flags, and its hull, role and modules; with no
+	/// role named, the hull's first one.
+	/// </summary>
+	public void BuildShipDesignFromDefinition(ShipDesignDefinition definition)
+	{
+		this.DefaultName = definition.Name;
+		this.IsUnique = definition.Unique;
+		this.BuildAsFleet = definition.BuildAsFleet;
+		this.UnlockPrerequisites = definition.UnlockPrerequisites ?? new Prerequisite[0];
+		HullDefinition hull = definition.GetHullDefinition();
+		ShipRoleDefinition role = null;
+		IDatabase<ShipRoleDefinition> roleDatabase = Databases.GetDatabase<ShipRoleDefinition>(false);
+		if (definition.RoleReference != null && roleDatabase != null)
+		{
+			roleDatabase.TryGetValue(definition.RoleReference.Name, out role);
+		}
+		if (role == null && hull != null)
+		{
+			role = hull.GetFirstAvailableRole(this.Empire);
+		}
+		StaticString[] moduleNames = new StaticString[(definition.ModuleReferences != null) ? definition.ModuleReferences.Length : 0];
+		for (int i = 0; i < moduleNames.Length; i++)
+		{
+			moduleNames[i] = definition.ModuleReferences[i];
+		}
+		this.SetLayout(hull, role, moduleNames);
+	}
+
+	/// <summary>
+	/// The modules put in the layout's slots, in slot order; empty slots are left out.
+	/// </summary>
+	public List<ModuleDefinition> BuildModuleList()
+	{
+		List<ModuleDefinition> modules = new List<ModuleDefinition>();
+		if (this.Layout != null)
+		{
+			for (int i = 0; i < this.Layout.Slots.Count; i++)
+			{
+				if (this.Layout.Slots[i].ModuleDefinition != null)
+				{
+					modules.Add(this.Layout.Slots[i].ModuleDefinition);
+				}
+			}
+		}
+		return modules;
+	}
+
+	public void AddMedal(MedalDefinition medalDefinition)
+	{
+		if (medalDefinition != null)
+		{
+			this.medals.Add(medalDefinition);
 		}
 	}
 

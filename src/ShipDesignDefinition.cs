@@ -21,6 +21,38 @@ public class ShipDesignDefinition : DatatableElement
 	[XmlAttribute("InspectionBypass")]
 	public bool InspectionBypass { get; set; }
 
+	[XmlElement("RoleReference")]
+	public XmlNamedReference RoleReference { get; set; }
+
+	/// <summary>
+	/// The module of each slot of the hull's layout, in slot order (an empty name leaves the slot empty).
+	/// </summary>
+	[XmlElement("Module")]
+	public XmlNamedReference[] ModuleReferences { get; set; }
+
+	/// <summary>
+	/// An empire gets a new model of a unique design each time it unlocks it.
+	/// </summary>
+	[DefaultValue(false)]
+	[XmlAttribute("Unique")]
+	public bool Unique { get; set; }
+
+	/// <summary>
+	/// A ship of this design is built into a fleet of its own rather than into the system's hangar.
+	/// </summary>
+	[DefaultValue(false)]
+	[XmlAttribute("BuildAsFleet")]
+	public bool BuildAsFleet { get; set; }
+
+	/// <summary>
+	/// Once an empire meets all of them, its design is upgraded to the best modules it has.
+	/// </summary>
+	[XmlArray("UnlockPrerequisites")]
+	[XmlArrayItem("PathPrerequisite", typeof(PathPrerequisite))]
+	[XmlArrayItem("InterpreterPrerequisite", typeof(InterpreterPrerequisite))]
+	[XmlArrayItem("TechnologyPrerequisite", typeof(TechnologyPrerequisite))]
+	public Prerequisite[] UnlockPrerequisites { get; set; }
+
 	/// <summary>
 	/// Null when the design names no hull or the hull is not in the database.
 	/// </summary>

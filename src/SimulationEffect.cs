@@ -385,7 +385,7 @@ public class HackingOperationOutcomeSpawnGhostSystemDefinition : HackingOperatio
     }
     // An existing ghost colony blocks the planet only when the hacker can see it. A hidden one
     // does not stop the check.
-    if (planet.GhostColonizedPlanet != null && planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[hackingEmpire] != VisibilityLevel.None)
+    if (planet.GhostColonizedPlanet != null && planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[hackingEmpire] != EntityVisibility.Layer.Unknown)
     {
       FailureInfo.Add(FailureFlags.PlanetAlreadyColonized, failureInfos);
       return false;

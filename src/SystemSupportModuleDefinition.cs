@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Cyrotor;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>
@@ -6,6 +7,9 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class SystemSupportModuleDefinition : ModuleDefinition
 {
+	// The type of the descriptors the module gives the system, so they can be taken off together.
+	public static readonly StaticString DescriptorType = new StaticString("SystemSupportModule");
+
 	private SimulationDescriptor[] systemDescriptors;
 
 	[XmlElement("SystemDescriptorReference")]

@@ -9,6 +9,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using UnityEngine;
+using SimulationModifierDescriptors = Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 
 /// <summary>
 /// One row for a diplomatic term, showing its icon, name, cost, AI hint and tooltip, with an

@@ -182,9 +182,9 @@ public class TradingRouteBlockade : ISerializable
 			{
 				if (!DepartmentOfForeignAffairs.HasDiplomaticAbility(colonizedStarSystem.Empire, owner, DiplomaticAbilityDefinition.Names.RelayTradingRoutes))
 				{
-					if (headquartersVisibility == null || headquartersVisibility[colonizedStarSystem.Empire] >= VisibilityLevel.Tangible)
+					if (headquartersVisibility == null || headquartersVisibility[colonizedStarSystem.Empire] >= EntityVisibility.Layer.Visible)
 					{
-						if (subsidiaryVisibility == null || subsidiaryVisibility[colonizedStarSystem.Empire] >= VisibilityLevel.Tangible)
+						if (subsidiaryVisibility == null || subsidiaryVisibility[colonizedStarSystem.Empire] >= EntityVisibility.Layer.Visible)
 						{
 							blockadeInfo.IsBeingHardBlockadedByEmpireIndex = colonizedStarSystem.Empire.Index;
 							return true;
@@ -220,11 +220,11 @@ public class TradingRouteBlockade : ISerializable
 		{
 			return false;
 		}
-		if (headquartersVisibility != null && headquartersVisibility[empire] < VisibilityLevel.Tangible)
+		if (headquartersVisibility != null && headquartersVisibility[empire] < EntityVisibility.Layer.Visible)
 		{
 			return false;
 		}
-		if (subsidiaryVisibility != null && subsidiaryVisibility[empire] < VisibilityLevel.Tangible)
+		if (subsidiaryVisibility != null && subsidiaryVisibility[empire] < EntityVisibility.Layer.Visible)
 		{
 			return false;
 		}

@@ -844,7 +844,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		{
 			if (!current.Destroyed)
 			{
-				if (current.Visibility[activeEmpire] >= VisibilityLevel.Visible)
+				if (current.Visibility[activeEmpire] >= EntityVisibility.Layer.Visible)
 				{
 					if (current.State == StarSystemState.Colony || current.State == StarSystemState.Ghost)
 					{
@@ -866,7 +866,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		{
 			if (!current.Destroyed)
 			{
-				if (current.Visibility[activeEmpire] >= VisibilityLevel.Visible)
+				if (current.Visibility[activeEmpire] >= EntityVisibility.Layer.Visible)
 				{
 					if (current.State == StarSystemState.Colony)
 					{
@@ -1292,9 +1292,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				ColonizedStarSystem colonizedStarSystem4 = this.startCache[m];
 				// The target's owner must see the start node, and a hidden target system must be
 				// visible to the start's owner.
-				if (colonizedStarSystem4.Node.Visibility[empire] >= VisibilityLevel.Visible)
+				if (colonizedStarSystem4.Node.Visibility[empire] >= EntityVisibility.Layer.Visible)
 				{
-					if (!colonizedStarSystem2.IsHiddenSystem || colonizedStarSystem2.Visibility[colonizedStarSystem4.Empire] >= VisibilityLevel.Visible)
+					if (!colonizedStarSystem2.IsHiddenSystem || colonizedStarSystem2.Visibility[colonizedStarSystem4.Empire] >= EntityVisibility.Layer.Visible)
 					{
 						DepartmentOfForeignAffairs agency3 = colonizedStarSystem4.Empire.GetAgency<DepartmentOfForeignAffairs>();
 						DiplomaticRelation diplomaticRelation = agency3.GetDiplomaticRelation(empire);

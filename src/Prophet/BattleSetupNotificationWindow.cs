@@ -91,7 +91,7 @@ namespace Prophet
 
         private bool playerIsReady;
 
-        private Coroutine timerCoroutine;
+        private UnityEngine.Coroutine timerCoroutine;
 
         private StringBuilder stringBuilder = new StringBuilder();
 
@@ -407,7 +407,7 @@ namespace Prophet
             }
 
             global::Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(encounter.Orbit.GalaxyPosition);
-            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, false);
         }
 
         #endregion.
@@ -579,8 +579,8 @@ namespace Prophet
         {
             if (this.NotificationBattleSetup != null && this.SelectedPlay != null)
             {
-                global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
-                var advancedEncounterPlayModalWindow = global::Gui.GuiService.GetWindow<AdvancedEncounterPlayModalWindow>(ignoreLinks: true);
+                global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, false);
+                var advancedEncounterPlayModalWindow = global::Gui.GuiService.GetWindow<AdvancedEncounterPlayModalWindow>();
                 advancedEncounterPlayModalWindow.NotificationBattleSetup = this.NotificationBattleSetup;
                 global::Gui.GuiService.ShowWindow(advancedEncounterPlayModalWindow);
             }
@@ -837,16 +837,14 @@ namespace Prophet
                 // whatever the mapper already holds is left as is.
                 if (colonyBonusSimulationDescriptors.Length > 0)
                 {
-                    var list = new List<SimulationEffect.EffectDescription>();
+                    var list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
                     var simulationEffectParser = new SimulationEffectParser();
                     simulationEffectParser.ParseSimulationDescriptors(
                         constellationStatus.ColonyBonusSimulationDescriptors,
                         ref list,
                         "ClassColonizedStarSystem",
                         null,
-                        null,
-                        showZero: true,
-                        showHidden: false);
+                        null);
                     this.EffectMapper.LoadEffects(list, top: true, bottom: false, put: true);
                 }
             }
@@ -951,7 +949,7 @@ namespace Prophet
         private void OnSelectSystemCb(ColonizedStarSystem colonizeStarSystem)
         {
             global::Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizeStarSystem.Node.GUID);
-            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, false);
         }
 
         private void OnSystemStateChanged()
@@ -1103,7 +1101,7 @@ namespace Prophet
         private void OnSelectSystemCb(ColonizedStarSystem colonizedStarSystem)
         {
             global::Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizedStarSystem.Node.GUID);
-            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, visible: false);
+            global::Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, false);
         }
 
         #endregion Notification Callbacks.

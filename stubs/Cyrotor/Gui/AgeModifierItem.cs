@@ -89,7 +89,7 @@ public class AgeModifierItem
 		this.CurrentTime = toEnd ? this.Duration : 0f;
 	}
 
-	public void ResetToEnd(bool update)
+	public void ResetToEnd(bool noCallbacksCall)
 	{
 		this.Reset(true);
 	}

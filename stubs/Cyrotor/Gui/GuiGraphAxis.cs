@@ -13,6 +13,15 @@ public class GuiGraphAxis : GuiBehaviour
 
 	public float MaxValue { get; private set; }
 
+	// The axis span (MaxValue - MinValue); callers divide by it to normalize a value.
+	public float Cyrotor
+	{
+		get
+		{
+			return this.MaxValue - this.MinValue;
+		}
+	}
+
 	public bool Setup(float minValue, float maxValue)
 	{
 		this.MinValue = minValue;

@@ -101,6 +101,25 @@ namespace Cyrotor.Unity.Simulation
 			return destination != null && Array.IndexOf(this.GetValidatedObjects(source), destination) >= 0;
 		}
 
+		/// <summary>
+		/// Like the two-argument form; when the destination is not on the path, the first object the path does reach is handed back.
+		/// </summary>
+		public bool IsDestinationValid(SimulationObject source, SimulationObject destination, ref SimulationObject foundObject)
+		{
+			SimulationObject[] objects = this.GetValidatedObjects(source);
+			if (destination != null && Array.IndexOf(objects, destination) >= 0)
+			{
+				return true;
+			}
+
+			if (objects.Length > 0)
+			{
+				foundObject = objects[0];
+			}
+
+			return false;
+		}
+
 		public bool IsSimulationObjectValid(SimulationObjectWrapper simulationObjectWrapper)
 		{
 			return simulationObjectWrapper != null && this.IsSimulationObjectValid(simulationObjectWrapper.SimulationObject);

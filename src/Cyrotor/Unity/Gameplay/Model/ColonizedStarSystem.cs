@@ -227,6 +227,21 @@
             }
         }
 
+        /// <summary>
+        /// The object created by the base constructor takes the colonized system class; the node keeps its own object.
+        /// </summary>
+        private void BuildSimulationObject(StarSystemNode node)
+        {
+            Game.AssertNotNull(node);
+            SimulationDescriptor descriptor;
+            if (this.DescriptorDatabase.TryGetValue(OutpostActionDefinition.ReadOnlyDefaultClass, out descriptor))
+            {
+                this.AddDescriptor(descriptor, false);
+            }
+
+            this.Refresh(true);
+        }
+
         public void UnbindCitadel(bool dispose = false)
         {
             if (this.Citadel != null)
@@ -583,7 +598,7 @@
 
             // Hidden systems cannot be targeted by an empire that sees nothing of them. Trace
             // operations skip this visibility check.
-            if (this.IsHiddenSystem && !isTrace && this.Visibility[start.Empire] <= VisibilityLevel.Nothing)
+            if (this.IsHiddenSystem && !isTrace && this.Visibility[start.Empire] <= EntityVisibility.Layer.Unknown)
             {
                 return false;
             }

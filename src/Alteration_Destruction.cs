@@ -1,0 +1,6 @@
+/// <summary>
+/// The alteration for the entity's destruction.
+/// </summary>
+public class Alteration_Destruction : Alteration
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The alteration for the ship's stall when it stops.
+/// </summary>
+public class Alteration_Stall : Alteration
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The alteration for the ship's invisibility look.
+/// </summary>
+public class Alteration_UpdateInvisibility : Alteration
+{
+}

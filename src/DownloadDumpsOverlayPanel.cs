@@ -1,0 +1,4 @@
+// The game's panel DownloadDumpsOverlayPanel.
+public class DownloadDumpsOverlayPanel : GuiPanel
+{
+}

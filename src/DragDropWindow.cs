@@ -1,0 +1,66 @@
+// The game's window that carries a dragged item (population, ghost population) from its client to its drop targets.
+using System.Collections.Generic;
+
+public class DragDropWindow : GuiWindow
+{
+	public GuiBehaviour PopulationDraggedItem;
+
+	public GuiBehaviour GhostPopulationDraggedItem;
+
+	private readonly List<IDragDropTarget> targets = new List<IDragDropTarget>();
+
+	public IDragDropClient Client { get; private set; }
+
+	public GuiBehaviour DraggedItem { get; private set; }
+
+	public object DragContext { get; private set; }
+
+	public bool IsDragDropInProgress
+	{
+		get
+		{
+			return this.Client != null;
+		}
+	}
+
+	public void StartDragDrop(IDragDropClient client, GuiBehaviour draggedItem, IEnumerable<IDragDropTarget> targets, object dragContext, bool instant = false)
+	{
+		this.Client = client;
+		this.DraggedItem = draggedItem;
+		this.DragContext = dragContext;
+		this.targets.Clear();
+		this.targets.AddRange(targets);
+		for (int i = 0; i < this.targets.Count; i++)
+		{
+			this.targets[i].OnDragDropStarted();
+		}
+	}
+
+	public void Drop(IDragDropTarget target)
+	{
+		IDragDropClient client = this.Client;
+		this.Client = null;
+		this.DraggedItem = null;
+		this.targets.Clear();
+		if (client != null)
+		{
+			client.ApplyDrop(target);
+		}
+	}
+
+	public void CancelDragDrop()
+	{
+		IDragDropClient client = this.Client;
+		for (int i = 0; i < this.targets.Count; i++)
+		{
+			this.targets[i].OnDragDropCancelled();
+		}
+		this.targets.Clear();
+		this.Client = null;
+		this.DraggedItem = null;
+		if (client != null)
+		{
+			client.OnDragDropCancelled();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The battle camera the player flies freely; it keeps the target it follows.
+/// </summary>
+public class EncounterFreeCameraController : MonoBehaviour
+{
+	public ICameraTarget Target { get; set; }
+}

@@ -1,0 +1,6 @@
+// The game's component GPUGlobalTimeManager.
+using UnityEngine;
+
+public class GPUGlobalTimeManager : MonoBehaviour
+{
+}

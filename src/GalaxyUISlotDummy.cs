@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks where a ship model's labels are shown.
+/// </summary>
+public class GalaxyUISlotDummy : MonoBehaviour
+{
+}

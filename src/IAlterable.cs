@@ -1,0 +1,7 @@
+/// <summary>
+/// A battle view entity that alterations (arrival, damage, destruction...) act upon.
+/// </summary>
+public interface IAlterable
+{
+	EncounterEntity EncounterEntity { get; }
+}

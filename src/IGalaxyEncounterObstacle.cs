@@ -1,0 +1,6 @@
+/// <summary>
+/// A battle view entity that squadrons and cameras steer around.
+/// </summary>
+public interface IGalaxyEncounterObstacle
+{
+}

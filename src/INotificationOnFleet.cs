@@ -1,0 +1,7 @@
+/// <summary>
+/// A notification about a fleet.
+/// </summary>
+public interface INotificationOnFleet
+{
+	Fleet Fleet { get; }
+}

@@ -1,0 +1,4 @@
+// The game's modal window LawsManagementModalWindow.
+public class LawsManagementModalWindow : GuiModalWindow
+{
+}

@@ -1,0 +1,27 @@
+using Cyrotor.Unity.Event;
+
+/// <summary>
+/// Tells that the empire can build a trading headquarter.
+/// </summary>
+public class NotificationTradingHeadquarterUnlocked : GuiNotification
+{
+	public NotificationTradingHeadquarterUnlocked()
+	{
+		this.NotificationWindow = Gui.GuiService.GetWindow<InformationNotificationWindow>(true);
+		Gui.AssertNotNull(this.NotificationWindow);
+	}
+
+	public override bool Bind(GameEvent gameEvent)
+	{
+		if (!base.Bind(gameEvent))
+		{
+			return false;
+		}
+		if (!(gameEvent is EventTradingHeadquarterUnlocked))
+		{
+			Gui.LogError("Cannot bind a '{0}' to an event of type '{1}'", this.GetType().ToString(), gameEvent.GetType().ToString());
+			return false;
+		}
+		return true;
+	}
+}

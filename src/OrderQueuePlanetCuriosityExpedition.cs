@@ -1,0 +1,58 @@
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// Queues an expedition to a planet curiosity in the construction queue of a colonized star system.
+/// </summary>
+public class OrderQueuePlanetCuriosityExpedition : Order
+{
+	public static StaticString AuthenticationPath = "DepartmentOfIndustry/OrderQueuePlanetCuriosityExpedition";
+
+	public OrderQueuePlanetCuriosityExpedition()
+	{
+	}
+
+	public OrderQueuePlanetCuriosityExpedition(int empireIndex, ColonizedStarSystem colonizedStarSystem, Curiosity curiosity, PlanetCuriosityExpeditionDefinition expeditionDefinition)
+		: base(empireIndex)
+	{
+		this.ContextGUID = colonizedStarSystem.GUID;
+		this.CuriosityGUID = curiosity.GUID;
+		this.ConstructibleElementName = expeditionDefinition.Name;
+	}
+
+	public override StaticString Path
+	{
+		get
+		{
+			return OrderQueuePlanetCuriosityExpedition.AuthenticationPath;
+		}
+	}
+
+	public GameEntityGUID ContextGUID { get; set; }
+
+	public GameEntityGUID CuriosityGUID { get; set; }
+
+	public StaticString ConstructibleElementName { get; set; }
+
+	public GameEntityGUID ConstructionGameEntityGUID { get; set; }
+
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write((ulong)this.ContextGUID);
+		writer.Write((ulong)this.CuriosityGUID);
+		writer.Write((string)this.ConstructibleElementName ?? string.Empty);
+		writer.Write((ulong)this.ConstructionGameEntityGUID);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.ContextGUID = reader.ReadUInt64();
+		this.CuriosityGUID = reader.ReadUInt64();
+		this.ConstructibleElementName = reader.ReadString();
+		this.ConstructionGameEntityGUID = reader.ReadUInt64();
+	}
+}

@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Game.Orders;
+
+/// <summary>
+/// The server's running copy of a quest instance: one quest per empire taking part, run step
+/// after step on the game events. The orders, instructions and triggers it gathers are sent by
+/// the quest manager after each run.
+/// </summary>
+public class QuestExecutable : IQuestExecutionContext, IQuestInitializationContext
+{
+	private readonly Dictionary<StaticString, QuestVariable> variables = new Dictionary<StaticString, QuestVariable>();
+
+	private int currentStepIndex;
+
+	public QuestExecutable(ulong questInstanceID, QuestDefinition questDefinition, Empire[] participants, GameEntityGUID[] questGUIDs, int empireCount)
+	{
+		this.QuestInstanceID = questInstanceID;
+		this.QuestDefinition = questDefinition;
+		this.Participants = participants;
+		this.Quests = questGUIDs;
+		this.States = new QuestState[participants.Length];
+		for (int index = 0; index < this.States.Length; index++)
+		{
+			this.States[index] = QuestState.InProgress;
+		}
+		QuestStepDefinition[] stepDefinitions = questDefinition.Steps ?? new QuestStepDefinition[0];
+		this.Steps = new QuestStepExecutable[stepDefinitions.Length];
+		for (int index = 0; index < stepDefinitions.Length; index++)
+		{
+			// The objectives belong to the definition: a new instance starts them over.
+			this.Steps[index] = new QuestStepExecutable(stepDefinitions[index], empireCount);
+			this.Steps[index].Reset();
+		}
+		this.Orders = new List<Order>();
+		this.Instructions = new List<QuestInstruction>();
+		this.Triggers = new List<QuestQuestTrigger>();
+	}
+
+	public ulong QuestInstanceID { get; private set; }
+
+	public QuestDefinition QuestDefinition { get; private set; }
+
+	// The empires taking part, in the order of Quests and States.
+	public Empire[] Participants { get; private set; }
+
+	public GameEntityGUID[] Quests { get; private set; }
+
+	public QuestState[] States { get; private set; }
+
+	public QuestStepExecutable[] Steps { get; private set; }
+
+	public bool IsCompleted { get; private set; }
+
+	public StaticString CurrentStepName
+	{
+		get
+		{
+			return (this.currentStepIndex < this.Steps.Length) ? this.Steps[this.currentStepIndex].Name : StaticString.Empty;
+		}
+	}
+
+	public List<Order> Orders { get; private set; }
+
+	public List<QuestInstruction> Instructions { get; private set; }
+
+	public List<QuestQuestTrigger> Triggers { get; private set; }
+
+	public void ClearOrders()
+	{
+		this.Orders.Clear();
+	}
+
+	public void ClearInstructions()
+	{
+		this.Instructions.Clear();
+	}
+
+	public void ClearTriggers()
+	{
+		this.Triggers.Clear();
+	}
+
+	// The variable of that name, made empty on first use.
+	public QuestVariable RetrieveQuestVariableByName(StaticString varName)
+	{
+		QuestVariable variable;
+		if (!this.variables.TryGetValue(varName, out variable))
+		{
+			variable = new QuestVariable(varName);
+			this.variables[varName] = variable;
+		}
+		return variable;
+	}
+
+	// Binds every step's objectives to the quest's variables.
+	public bool Load()
+	{
+		for (int index = 0; index < this.Steps.Length; index++)
+		{
+			if (!this.Steps[index].Initialize(this))
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Runs the current step on the event, and the next ones while steps succeed. Returns true
+	/// when the quest ended during this run: all steps succeeded (completed) or one failed.
+	/// </summary>
+	public bool Execute(GameEvent e)
+	{
+		if (this.IsCompleted)
+		{
+			return false;
+		}
+		while (this.currentStepIndex < this.Steps.Length)
+		{
+			QuestExecutionState state = this.Steps[this.currentStepIndex].Execute(this, e);
+			if (state == QuestExecutionState.Running)
+			{
+				return false;
+			}
+			if (state == QuestExecutionState.Failure)
+			{
+				this.Complete(QuestState.Failed);
+				return true;
+			}
+			this.currentStepIndex++;
+		}
+		this.Complete(QuestState.Completed);
+		return true;
+	}
+
+	// Ends the quest now: the winner's quest is completed, the others failed (all of them when no
+	// empire has that index).
+	public void ForceCompletion(int winnerEmpireIndex)
+	{
+		for (int index = 0; index < this.Participants.Length; index++)
+		{
+			this.States[index] = (this.Participants[index].Index == winnerEmpireIndex) ? QuestState.Completed : QuestState.Failed;
+		}
+		this.IsCompleted = true;
+	}
+
+	private void Complete(QuestState state)
+	{
+		for (int index = 0; index < this.States.Length; index++)
+		{
+			this.States[index] = state;
+		}
+		this.IsCompleted = true;
+	}
+}

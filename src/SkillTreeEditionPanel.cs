@@ -1,0 +1,4 @@
+// The game's panel SkillTreeEditionPanel.
+public class SkillTreeEditionPanel : GuiPanel
+{
+}

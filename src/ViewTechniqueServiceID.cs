@@ -1,0 +1,6 @@
+// Stand-in for the rendering service contexts of the view techniques.
+public enum ViewTechniqueServiceID
+{
+	None,
+	StarSystem = 3,
+}
