@@ -1,13 +1,106 @@
 using System;
+using System.Globalization;
+using UnityEngine;
 
 /// <summary>
-/// The start: does the engine's part for the game (creates its objects and runs their frames).
+/// The start: does the engine's part for the game. It creates the scene's object with the game's
+/// Application component, found by name as the engine finds a scene's component class, and runs its
+/// frames until the game quits or the frame limit is reached.
 /// </summary>
 public static class Program
 {
+	private const string ApplicationTypeName = "GameApplication, Assembly-CSharp";
+
+	private const int DefaultFrameLimit = 100000;
+
+	private const float FrameDeltaTime = 1f / 30f;
+
 	public static int Main(string[] args)
 	{
-		Console.WriteLine("player: the game's start is not joined up yet.");
+		// The game reads its settings (-galaxysize, -empires, -turns) from this same command line
+		// through Environment.GetCommandLineArgs(); the player only checks them and reads its own
+		// frame limit.
+		int frameLimit = Program.DefaultFrameLimit;
+		for (int index = 0; index < args.Length; index++)
+		{
+			string name = args[index].TrimStart('-', '/').ToLowerInvariant();
+			switch (name)
+			{
+			case "help":
+			case "h":
+			case "?":
+				Program.PrintUsage();
+				return 0;
+			case "galaxysize":
+				if (index + 1 >= args.Length)
+				{
+					return Program.Fail("-galaxysize needs a size name (e.g. Small).");
+				}
+				index++;
+				break;
+			case "empires":
+			case "turns":
+			case "frames":
+				int value;
+				if (index + 1 >= args.Length || !int.TryParse(args[index + 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out value) || value <= 0)
+				{
+					return Program.Fail("-" + name + " needs a positive whole number.");
+				}
+				index++;
+				if (name == "frames")
+				{
+					frameLimit = value;
+				}
+				break;
+			}
+		}
+		Type applicationType = Type.GetType(Program.ApplicationTypeName, false);
+		if (applicationType == null)
+		{
+			return Program.Fail("the game's Application component '" + Program.ApplicationTypeName + "' is not in the game's assembly (it is not in the build yet), so there is nothing to start.");
+		}
+		if (!typeof(MonoBehaviour).IsAssignableFrom(applicationType))
+		{
+			return Program.Fail("'" + applicationType.FullName + "' is not a MonoBehaviour, so the engine can't add it to an object.");
+		}
+		// The engine tells the game where its data files lie: the Data folder beside the program.
+		UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+		UnityEngine.Application.isPlaying = true;
+		GameObject gameObject = new GameObject("Application");
+		EngineLoop engineLoop = new EngineLoop(Program.FrameDeltaTime);
+		engineLoop.AddRoot(gameObject);
+		gameObject.AddComponent(applicationType);
+		engineLoop.AwakeNewBehaviours();
+		if (!engineLoop.CanStepCoroutines)
+		{
+			Console.WriteLine("player: the engine stand-in keeps no coroutines the loop can reach; coroutines won't run.");
+		}
+		while (!Cyrotor.Unity.Framework.Application.IsQuitting && engineLoop.FrameCount < frameLimit)
+		{
+			engineLoop.RunFrame();
+		}
+		UnityEngine.Application.isPlaying = false;
+		if (!Cyrotor.Unity.Framework.Application.IsQuitting)
+		{
+			Console.WriteLine("player: stopped after {0} frames (the frame limit) before the game quit.", engineLoop.FrameCount);
+			return 2;
+		}
+		Console.WriteLine("player: the game quit after {0} frames.", engineLoop.FrameCount);
 		return 0;
+	}
+
+	private static int Fail(string message)
+	{
+		Console.Error.WriteLine("player: " + message);
+		return 1;
+	}
+
+	private static void PrintUsage()
+	{
+		Console.WriteLine("usage: player [-galaxysize NAME] [-empires N] [-turns N] [-frames N]");
+		Console.WriteLine("  -galaxysize NAME  size of the new galaxy (a galaxy size of the game's data, e.g. Small)");
+		Console.WriteLine("  -empires N        number of empires in the new game");
+		Console.WriteLine("  -turns N          turns to play before the game quits");
+		Console.WriteLine("  -frames N         most frames to run (default " + Program.DefaultFrameLimit + ")");
 	}
 }

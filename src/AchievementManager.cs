@@ -923,7 +923,7 @@ public class AchievementManager : SteamAchievementManager
 		}
 		EncounterContender contenderByEmpireIndex = encounter.GetContenderByEmpireIndex(activeEmpire.EmpireIndex);
 		float statisticValue = GetStatisticValue("MAX_NUMBER_OF_COMMAND_POINTS_DESTROYED_WHILE_INVISIBLE");
-		ReadOnlyCollection<EncounterGarrison> garrisons = contenderByEmpireIndex.Garrisons;
+		ReadOnlyCollection<EncounterGarrison> garrisons = Array.AsReadOnly(contenderByEmpireIndex.Garrisons);
 		foreach (EncounterGarrison item5 in garrisons)
 		{
 			// Only fleets that survived the battle receive the notifications.

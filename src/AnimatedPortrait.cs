@@ -9,10 +9,13 @@ public class AnimatedPortrait
 		if (model != null)
 		{
 			this.AnimationDataReceiver = model.GetComponent<IAnimationDataReceiver>();
+			this.LipSync = model.GetComponent<DiplomaticPortraitLipSync>();
 		}
 	}
 
 	public GameObject Model { get; private set; }
 
 	public IAnimationDataReceiver AnimationDataReceiver { get; private set; }
+
+	public DiplomaticPortraitLipSync LipSync { get; private set; }
 }

@@ -18,6 +18,8 @@ public class AnimatedPortraitDisplay : GuiBehaviour
 
 	public Empire OtherEmpire { get; private set; }
 
+	public AnimatedPortrait Portrait { get; protected set; }
+
 	public bool IsBinded
 	{
 		get
@@ -34,6 +36,7 @@ public class AnimatedPortraitDisplay : GuiBehaviour
 		this.Animated = animated;
 		this.MyEmpire = myEmpire;
 		this.OtherEmpire = otherEmpire;
+		this.Portrait = (model != null) ? new AnimatedPortrait(model) : null;
 	}
 
 	public void Unbind()
@@ -42,5 +45,6 @@ public class AnimatedPortraitDisplay : GuiBehaviour
 		this.Hero = null;
 		this.MyEmpire = null;
 		this.OtherEmpire = null;
+		this.Portrait = null;
 	}
 }

@@ -54,6 +54,17 @@ public class BaseLabelWithPole : BaseLabel
 		this.WorldPosition = worldPosition;
 	}
 
+	public StaticString CurrentLayerDescriptor { get; private set; }
+
+	public virtual void OnLayerDescriptorChanged(StaticString targetLayerDescriptor)
+	{
+		this.CurrentLayerDescriptor = targetLayerDescriptor;
+		foreach (LabelMetaModifier metaModifier in this.GetComponentsInChildren<LabelMetaModifier>())
+		{
+			metaModifier.AnimateToLayer(targetLayerDescriptor);
+		}
+	}
+
 	protected virtual string GetBoundGameObjectName()
 	{
 		return this.GetType().ToString() + "_bound";

@@ -2,13 +2,21 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A card showing one battle play of an empire, for the window that provides the selected plays.
+/// A card showing one battle play of an empire, inside the window that binds it.
 /// </summary>
 public class BattlePlayCard : GuiBehaviour
 {
 	public AgeControlToggle Toggle;
 
-	public ISelectedEncounterPlayProvider Provider { get; private set; }
+	public GuiWindow Window { get; private set; }
+
+	public ISelectedEncounterPlayProvider Provider
+	{
+		get
+		{
+			return this.Window as ISelectedEncounterPlayProvider;
+		}
+	}
 
 	public GuiBattlePlaySlot GuiBattlePlaySlot { get; private set; }
 
@@ -34,9 +42,9 @@ public class BattlePlayCard : GuiBehaviour
 		}
 	}
 
-	public void Bind(ISelectedEncounterPlayProvider provider, GuiBattlePlaySlot guiBattlePlaySlot, Empire empire, bool selectable = false, bool locked = false, int index = 0, GameObject client = null, Empire opposingEmpire = null, List<EncounterFlotillaSetup> flotillaSetups = null)
+	public void Bind(GuiWindow window, GuiBattlePlaySlot guiBattlePlaySlot, Empire empire, bool selectable = false, bool locked = false, int index = 0, GameObject client = null, Empire opposingEmpire = null, List<EncounterFlotillaSetup> flotillaSetups = null)
 	{
-		this.Provider = provider;
+		this.Window = window;
 		this.GuiBattlePlaySlot = guiBattlePlaySlot;
 		this.Empire = empire;
 		this.Selectable = selectable;
@@ -50,7 +58,7 @@ public class BattlePlayCard : GuiBehaviour
 
 	public void Unbind()
 	{
-		this.Provider = null;
+		this.Window = null;
 		this.GuiBattlePlaySlot = null;
 		this.Empire = null;
 		this.OpposingEmpire = null;

@@ -226,6 +226,16 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 	}
 
 	/// <summary>
+	/// How the ships of a flotilla come into the battle: the time a ship takes to arrive, and the time between two ships.
+	/// </summary>
+	public class ShipSpawnParameters
+	{
+		public double ShipArrivalDuration { get; set; }
+
+		public double DelayBetweenShips { get; set; }
+	}
+
+	/// <summary>
 	/// Moves the clock one step and lets every group act.
 	/// </summary>
 	public void Update()

@@ -23,6 +23,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     public event EventHandler<EventArgs> OnHonorEffectsChanged;
     public event EventHandler<EventArgs> OnBlackoutStatusChanged;
     public event EventHandler OnLastInvasionTurnChanged;
+    public event CollectionChangeEventHandler DescriptorCollectionChanged;
 
     public static readonly StaticString AssignedHeroDescriptorName = "HeroAssignedToStarSystem";
 
@@ -434,6 +435,17 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         private set;
     }
 
+    // The system's IsBlackedOut property counts the turns the blackout still lasts (0: none).
+    public int GetBlackoutRemainingTurns()
+    {
+        if (!this.IsBlackedOut)
+        {
+            return 0;
+        }
+
+        return Math.Max(0, (int)Math.Ceiling(this.GetPropertyValue(SimulationProperties.StarSystem.IsBlackedOut)));
+    }
+
     public bool IsBeingLeeched
     {
         get
@@ -763,6 +775,24 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         this.SetMigrationDirty();
         this.EffectZoneTargetDirty = true;
+    }
+
+    public override void AddDescriptor(SimulationDescriptor descriptor, bool silent = false)
+    {
+        base.AddDescriptor(descriptor, silent);
+        if (this.DescriptorCollectionChanged != null)
+        {
+            this.DescriptorCollectionChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, descriptor));
+        }
+    }
+
+    public override void RemoveDescriptor(SimulationDescriptor descriptor)
+    {
+        base.RemoveDescriptor(descriptor);
+        if (this.DescriptorCollectionChanged != null)
+        {
+            this.DescriptorCollectionChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, descriptor));
+        }
     }
 
     public void MarkAsDestroyed()

@@ -894,7 +894,7 @@ public class ColonyInfoSidePanel : SidePanel
                 // The wrecked-mothership property and the node's list are expected to agree. Only
                 // the first wreck is described in the tooltip.
                 Game.Assert(this.ColonizedStarSystem.Node.WreckedMotherships.Count > 0);
-                this.MothershipsTooltip.Target = new GuiWreckedMothership(WreckedMothershipLabelWindow.ReclaimMothershipActionDefinition,
+                this.MothershipsTooltip.Target = new Cyrotor.Gui.GuiWreckedMothership(WreckedMothershipLabelWindow.ReclaimMothershipActionDefinition,
                                                                           this.ColonizedStarSystem.Node.WreckedMotherships[0].Mothership,
                                                                           Gui.PlayerGuiEmpire);
                 this.MothershipsTooltip.Context = ColonizedStarSystem;

@@ -88,6 +88,14 @@ public class ConstructionQueue
 		return this.pendingConstructions.Find(match);
 	}
 
+	/// <summary>
+	/// The pending construction of the element, if any.
+	/// </summary>
+	public Construction Get(ConstructibleElement constructibleElement)
+	{
+		return this.pendingConstructions.Find(construction => construction.ConstructibleElement == constructibleElement);
+	}
+
 	public void Clear()
 	{
 		this.pendingConstructions.Clear();

@@ -72,7 +72,7 @@ public class DepartmentOfScience : Agency
 		return !StaticString.IsNullOrEmpty(technologyName) && this.researchedTechnologies.Contains(technologyName);
 	}
 
-	public ScienceConstructibleElement.State GetTechnologyState(TechnologyDefinition technologyDefinition)
+	public ScienceConstructibleElement.State GetTechnologyState(ScienceConstructibleElement technologyDefinition)
 	{
 		return (technologyDefinition != null) ? this.GetTechnologyState(technologyDefinition.Name) : ScienceConstructibleElement.State.NotAvailable;
 	}

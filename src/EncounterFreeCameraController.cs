@@ -5,5 +5,5 @@ using UnityEngine;
 /// </summary>
 public class EncounterFreeCameraController : MonoBehaviour
 {
-	public ICameraTarget Target { get; set; }
+	public virtual ICameraTarget Target { get; set; }
 }

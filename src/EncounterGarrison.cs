@@ -14,8 +14,41 @@ public class EncounterGarrison : IEncounterGarrisonRequestedData
 		this.GarrisonGUID = garrisonSetup.GarrisonGUID;
 		this.InvolvedInEncounter = garrisonSetup.InvolvedInEncounter;
 		this.Reinforcement = garrisonSetup.Reinforcement;
+		this.Ranking = garrisonSetup.Ranking;
 		this.UpdateEscapeNode();
 	}
+
+	public int EmpireIndex
+	{
+		get
+		{
+			return (this.Garrison != null && this.Garrison.Empire != null) ? this.Garrison.Empire.Index : -1;
+		}
+	}
+
+	/// <summary>
+	/// Involved with all of its ships.
+	/// </summary>
+	public bool FullyInvolvedInEncounter
+	{
+		get
+		{
+			return this.InvolvedInEncounter && this.Garrison != null && this.ships.Count == this.Garrison.ShipsCount;
+		}
+	}
+
+	public GameEntityGUID HeroShipGUID
+	{
+		get
+		{
+			return (this.Garrison != null && this.Garrison.HeroShip != null) ? this.Garrison.HeroShip.GUID : GameEntityGUID.Zero;
+		}
+	}
+
+	/// <summary>
+	/// The garrison's place in the attack order, from its setup.
+	/// </summary>
+	public int Ranking { get; private set; }
 
 	public GameNode EstimatedEscapeNode { get; private set; }
 

@@ -23,6 +23,53 @@ public class EncounterGarrisonSetup : IEncounterGarrisonRequestedData
 
 	public int AttackSequence { get; private set; }
 
+	public int EmpireIndex
+	{
+		get
+		{
+			return (this.Garrison != null && this.Garrison.Empire != null) ? this.Garrison.Empire.Index : -1;
+		}
+	}
+
+	/// <summary>
+	/// Involved with all of its ships.
+	/// </summary>
+	public bool FullyInvolvedInEncounter
+	{
+		get
+		{
+			return this.InvolvedInEncounter && this.Garrison != null && this.ShipSetups.Count == this.Garrison.ShipsCount;
+		}
+	}
+
+	public Hero Hero
+	{
+		get
+		{
+			IHeroAssignation heroAssignation = this.Garrison as IHeroAssignation;
+			return (heroAssignation != null) ? heroAssignation.AssignedHero : null;
+		}
+	}
+
+	public GameEntityGUID HeroShipGUID
+	{
+		get
+		{
+			return (this.Garrison != null && this.Garrison.HeroShip != null) ? this.Garrison.HeroShip.GUID : GameEntityGUID.Zero;
+		}
+	}
+
+	/// <summary>
+	/// The garrison's place in the attack order.
+	/// </summary>
+	public int Ranking
+	{
+		get
+		{
+			return this.AttackSequence;
+		}
+	}
+
 	public GameNode EstimatedEscapeNode
 	{
 		get

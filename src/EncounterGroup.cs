@@ -702,21 +702,16 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		return result;
 	}
 
-	public IEnumerable<EncounterShip> GetEncounterShips()
+	public System.Collections.ObjectModel.ReadOnlyCollection<EncounterShip> GetEncounterShips()
 	{
+		List<EncounterShip> ships = new List<EncounterShip>();
 		int flotillaIndex = 0;
 		while (this.Flotillas != null && flotillaIndex < this.Flotillas.Length)
 		{
-			EncounterFlotilla flotilla = this.Flotillas[flotillaIndex];
-			int shipIndex = 0;
-			while (shipIndex < flotilla.Ships.Length)
-			{
-				yield return flotilla.Ships[shipIndex];
-				shipIndex++;
-			}
+			ships.AddRange(this.Flotillas[flotillaIndex].Ships);
 			flotillaIndex++;
 		}
-		yield break;
+		return ships.AsReadOnly();
 	}
 
 	public List<Ship> GetInitialSetupShips()

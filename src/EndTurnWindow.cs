@@ -1790,7 +1790,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 			AreAIsReady = true;
 		}
 
-		DirtyFromAI = true;
+		Dirty = true;
 	}
 
 	private void EventService_EventRaised(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)

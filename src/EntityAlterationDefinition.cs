@@ -6,4 +6,6 @@ using Cyrotor.Unity.Game;
 public abstract class EntityAlterationDefinition
 {
 	public abstract void ApplyAlteration(IGameEntity gameEntity, bool refresh);
+
+	public abstract void RemoveAlteration(IGameEntity gameEntity, bool refresh);
 }

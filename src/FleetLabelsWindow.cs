@@ -124,7 +124,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 		FleetLabel fleetLabel = base.HideLabel((FleetLabel label) => label.GalaxyFleet == galaxyFleet);
 		if (fleetLabel != null)
 		{
-			fleetLabel.PositionAndSizeRefreshed -= this.FleetLabel_PositionAndSizeRefreshed;
+			fleetLabel.AnchorMoved -= this.FleetLabel_PositionAndSizeRefreshed;
 		}
 	}
 

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Input;
-using Cyrotor.Unity.Math;
 using Cyrotor.Unity.View;
 using System;
 using System.Collections;

@@ -18,6 +18,8 @@ public class GalaxyEncounter : MonoBehaviour, IGalaxyEncounterEntityRepository
 
 	private readonly List<GalaxyEncounterGroup> groups = new List<GalaxyEncounterGroup>();
 
+	private int postExecutionWatchEmpireIndex = -1;
+
 	public enum GalaxyEncounterState
 	{
 		None,
@@ -40,6 +42,15 @@ public class GalaxyEncounter : MonoBehaviour, IGalaxyEncounterEntityRepository
 
 	public double CurrentTime { get; private set; }
 
+	// The free camera of the arena shown.
+	public EncounterFreeCameraController CameraFPSController
+	{
+		get
+		{
+			return this.GetComponentInChildren<EncounterFreeCameraController>();
+		}
+	}
+
 	public List<GalaxyEncounterGroup> Groups
 	{
 		get
@@ -49,7 +60,13 @@ public class GalaxyEncounter : MonoBehaviour, IGalaxyEncounterEntityRepository
 	}
 
 	// The empire whose report is watched after the battle (-1 when none).
-	public int PostExecutionWatchEmpireIndex { get; private set; }
+	public int PostExecutionWatchEmpireIndex
+	{
+		get
+		{
+			return this.postExecutionWatchEmpireIndex;
+		}
+	}
 
 	public void Register(IGalaxyEncounterEntity entity)
 	{
@@ -64,7 +81,7 @@ public class GalaxyEncounter : MonoBehaviour, IGalaxyEncounterEntityRepository
 	public void StartPostExecutionWatch(int empireIndex, Encounter encounter)
 	{
 		this.Encounter = encounter;
-		this.PostExecutionWatchEmpireIndex = empireIndex;
+		this.postExecutionWatchEmpireIndex = empireIndex;
 		GalaxyEncounter.CurrentManualGalaxyEncounter = this;
 		this.SetState(GalaxyEncounterState.PostExecution);
 	}

@@ -29,6 +29,7 @@ public class GalaxyModuleHull : GalaxyModule
 		}
 	}
 
+	// Back to the settings a new hull model starts with.
 	public void Reset(string modelName)
 	{
 		this.DisappearanceDelayAfterDestruction = 1f;

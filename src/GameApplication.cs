@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Cyrotor;
 
@@ -6,7 +7,7 @@ using Cyrotor;
 /// The game's application: its command line, the registry keys of its preferences and the
 /// folders where saves and dumps go.
 /// </summary>
-public class GameApplication : Cyrotor.Unity.Framework.Application
+public partial class GameApplication : Cyrotor.Unity.Framework.Application
 {
 	private static string userDirectory;
 
@@ -68,7 +69,8 @@ public class GameApplication : Cyrotor.Unity.Framework.Application
 	}
 
 	/// <summary>
-	/// The switches given on the command line: -nov(ideo), -disableai, -executetest NAME.
+	/// The switches given on the command line: -nov(ideo), -disableai, -executetest NAME, and the new
+	/// game's settings -galaxysize NAME, -empires N, -turns N (turns to play before quitting).
 	/// </summary>
 	public class CommandLine
 	{
@@ -96,6 +98,28 @@ public class GameApplication : Cyrotor.Unity.Framework.Application
 						this.ExecuteTest = arguments[++index];
 					}
 					break;
+				case "galaxysize":
+					if (index + 1 < arguments.Length)
+					{
+						this.GalaxySize = arguments[++index];
+					}
+					break;
+				case "empires":
+				case "turns":
+					int value;
+					if (index + 1 < arguments.Length && int.TryParse(arguments[index + 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out value))
+					{
+						index++;
+						if (argument == "empires")
+						{
+							this.Empires = value;
+						}
+						else
+						{
+							this.Turns = value;
+						}
+					}
+					break;
 				}
 			}
 		}
@@ -105,6 +129,14 @@ public class GameApplication : Cyrotor.Unity.Framework.Application
 		public bool DisableAI { get; private set; }
 
 		public string ExecuteTest { get; private set; }
+
+		public string GalaxySize { get; private set; }
+
+		// Zero when not given.
+		public int Empires { get; private set; }
+
+		// Zero when not given: play on until told to quit.
+		public int Turns { get; private set; }
 	}
 
 	/// <summary>

@@ -6,4 +6,10 @@ public class GameClientState_GameLaunched : GameClientState<GameClientState_Game
 	public GameClientState_GameLaunched(GameClient gameClient) : base(gameClient)
 	{
 	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		base.GameClient.PostStateChange(typeof(GameClientState_GameLaunchedAndReady));
+	}
 }

@@ -383,7 +383,7 @@ public class GameOverlayWindow : GuiWindow
 		}
 		// Order matters: the tertiary group is arranged, then the banner group is fitted to its
 		// last visible child, and only then is its Bottom used as the side panel's top margin.
-		TertiaryGroup.ArrangeChildren(forceRecalculateBounds: false);
+		TertiaryGroup.ArrangeChildren(false);
 		TopLeftBannersGroup.FitToLastVisibleChildVertically();
 		sidePanelsWindow.AgeTransform.PixelMarginTop = TopLeftBannersGroup.Bottom;
 		sidePanelsWindow.Dirty = true;

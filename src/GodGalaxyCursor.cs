@@ -624,7 +624,7 @@ public class GodGalaxyCursor : GalaxyCursor {
 		StarSystemNode systemNode = Gui.Game.Galaxy.GameNodes[(int)orderCreateFleet.Position] as StarSystemNode;
 		Gui.AssertNotNull(systemNode);
 
-		EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(AttachMothershipFleetAction.ActionDefinitionReference);
+		EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(Cyrotor.Unity.Simulation.Advanced.AttachMothershipFleetAction.ActionDefinitionReference);
 		Gui.AssertNotNull(entityActionDefinition);
 
 		EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(fleet, new object[] { systemNode });

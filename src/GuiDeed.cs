@@ -94,6 +94,18 @@ public class GuiDeed : GuiQuest, IWonderProvider
 		return Gui.GetTexture(this.QuestGuiElement, size, null);
 	}
 
+	// The tooltip is the current step's text for that objective set; empty when the GUI element has none.
+	public string GetObjectiveTooltip(QuestObjectiveSet objectiveSet)
+	{
+		QuestGuiElement.StepGuiElement stepGuiElement = this.CurrentStepGuiElement;
+		if (objectiveSet == null || stepGuiElement == null || stepGuiElement.ObjectivesSets == null || objectiveSet.Index < 0 || objectiveSet.Index >= stepGuiElement.ObjectivesSets.Length)
+		{
+			return string.Empty;
+		}
+		string tooltipDescription = stepGuiElement.ObjectivesSets[objectiveSet.Index].TooltipDescription;
+		return string.IsNullOrEmpty(tooltipDescription) ? string.Empty : Gui.Localize(tooltipDescription);
+	}
+
 	public bool IsDeedAvailable()
 	{
 		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Quest.EmpireIndex);

@@ -1,5 +1,6 @@
 public enum GuiDiplomaticTermType
 {
 	ContextualDynamicEffect,
-	ContextualExchange
+	ContextualExchange,
+	Diplomatic
 }

@@ -121,7 +121,7 @@ public class GuiFactionTrait : GuiWrapper, IDescriptorEffectProvider, ITechnolog
 		{
 			// The technology name is the trait subcategory without the trait prefix; null is
 			// returned when no such technology exists.
-			GuiTechnology2 guiTechnology = Gui.GuiWrapperProviderService.GetGuiTechnology2((StaticString)this.FactionTrait.TraitSubCategory.ConvertToString().Replace(GuiFactionTrait.FactionTraitSubCategoryPrefix, string.Empty), false);
+			GuiTechnology2 guiTechnology = Gui.GuiWrapperProviderService.GetGuiTechnology2((StaticString)this.FactionTrait.SubCategory.ConvertToString().Replace(GuiFactionTrait.FactionTraitSubCategoryPrefix, string.Empty), false);
 			if (guiTechnology != null)
 			{
 				return guiTechnology.TechnologyUnlocks;

@@ -137,7 +137,7 @@ public class GuiHackingBeacon : GuiWrapper, IFinalCostsProvider, IProcessingPowe
 					// The modifier is assumed to be a single modifier holding a fraction. Its sign
 					// is dropped so a reduction shows as a positive amount. With a stock of 200
 					// and a value of -0.25, the penalty reads 50 and 25%.
-					float simulationModifierDescriptors = Mathf.Abs((simulationModifierDescriptor as SimulationModifierDescriptors.SingleSimulationModifierDescriptor).ValueAsFloat);
+					float simulationModifierDescriptors = Mathf.Abs((simulationModifierDescriptor as Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor).ValueAsFloat);
 					penaltyValue = Gui.HighlightText((this.Beacon.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireProcessingPowerStock) * simulationModifierDescriptors).ToString(0, false, false));
 					penaltyPercent = simulationModifierDescriptors.ToString(0, true, false);
 					flag = true;

@@ -54,7 +54,7 @@ public class GuiHero : GuiWrapper, IImageProvider, IDescriptorEffectSetProvider,
             IGameService igs = Services.GetService<IGameService>();
             Gui.Assert(igs != null);
             Game game = igs.Game as Game;
-            Gui.Assert(game != (UnityEngine.Object)null);
+            Gui.Assert(game != null);
             Academy academy = game.Academy;
             Gui.Assert(academy != null);
             this.academyLevel = academy.Level;

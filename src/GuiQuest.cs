@@ -95,6 +95,34 @@ public class GuiQuest
 		}
 	}
 
+	/// <summary>
+	/// Writes the objective set's title and description (from the current step's GUI texts) in the labels given,
+	/// and the description in the tooltip.
+	/// </summary>
+	public void SetupObjectiveTitle(QuestObjectiveSet objectiveSet, AgePrimitiveLabel titleLabel, AgePrimitiveLabel descriptionLabel, AgeTooltip tooltip, bool showProgress, bool wordWrap)
+	{
+		QuestGuiElement.StepGuiElement stepGuiElement = this.CurrentStepGuiElement;
+		QuestGuiElement.ObjectiveSetGuiElement objectiveSetGuiElement = null;
+		if (objectiveSet != null && stepGuiElement != null && stepGuiElement.ObjectivesSets != null && objectiveSet.Index >= 0 && objectiveSet.Index < stepGuiElement.ObjectivesSets.Length)
+		{
+			objectiveSetGuiElement = stepGuiElement.ObjectivesSets[objectiveSet.Index];
+		}
+		string title = (objectiveSetGuiElement != null) ? Gui.Localize(objectiveSetGuiElement.Title) : this.Title;
+		string description = (objectiveSetGuiElement != null) ? Gui.Localize(objectiveSetGuiElement.Description) : string.Empty;
+		if (titleLabel != null)
+		{
+			titleLabel.Text = title;
+		}
+		if (descriptionLabel != null)
+		{
+			descriptionLabel.Text = description;
+		}
+		if (tooltip != null)
+		{
+			tooltip.Content = description;
+		}
+	}
+
 	// A deed gets its own wrapper.
 	public static GuiQuest Create(Quest quest)
 	{

@@ -244,7 +244,7 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 			// Instant costs and costs paid on completion are left out of the progress totals.
 			if (!cost2.Instant && !cost2.InstantOnCompletion)
 			{
-				cost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Construction.ConstructionContext, this.Construction.ConstructibleElement, cost2, null);
+				cost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Construction.ConstructionContext, this.Construction.ConstructibleElement, cost2);
 				stock += stock2.Stock;
 			}
 		}

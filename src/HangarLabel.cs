@@ -105,7 +105,7 @@ public class HangarLabel : BaseLabelWithPole
         }
         else
         {
-            this.Hide(withAnimation: true);
+            this.Hide(false);
         }
     }
 

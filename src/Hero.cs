@@ -62,6 +62,51 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 
 	public HeroRole Role { get; private set; }
 
+	private readonly System.Collections.Generic.List<HeroSkill> unlockedSkills = new System.Collections.Generic.List<HeroSkill>();
+
+	public System.Collections.ObjectModel.ReadOnlyCollection<HeroSkill> UnlockedSkills
+	{
+		get
+		{
+			return this.unlockedSkills.AsReadOnly();
+		}
+	}
+
+	public HeroSkillTreeDefinition[] SkillTrees
+	{
+		get
+		{
+			return (this.Definition != null) ? this.Definition.GetSkillTrees() : new HeroSkillTreeDefinition[0];
+		}
+	}
+
+	/// <summary>
+	/// One point per unlocked skill level.
+	/// </summary>
+	public int SpentSkillPoints
+	{
+		get
+		{
+			int points = 0;
+			for (int i = 0; i < this.unlockedSkills.Count; i++)
+			{
+				points += this.unlockedSkills[i].Level + 1;
+			}
+			return points;
+		}
+	}
+
+	/// <summary>
+	/// One point per hero level, less the points spent.
+	/// </summary>
+	public int AvailableSkillPoints
+	{
+		get
+		{
+			return System.Math.Max(0, this.Level - this.SpentSkillPoints);
+		}
+	}
+
 	public bool IsAssigned
 	{
 		get
@@ -253,6 +298,133 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		interpreterContext.Register(new StaticString("Hero"), this.SimulationObject);
 		interpreterContext.Register(new StaticString("Level"), (float)this.Level);
 		return Convert.ToSingle(Interpreter.Execute(Interpreter.TokenizeToReversePolishNotation(formula), interpreterContext));
+	}
+
+	/// <summary>
+	/// The copy takes the source's definition and unlocked skills.
+	/// </summary>
+	public static void InitializeCopy(Hero source, Hero copy)
+	{
+		copy.Definition = source.Definition;
+		copy.unlockedSkills.Clear();
+		for (int i = 0; i < source.unlockedSkills.Count; i++)
+		{
+			copy.unlockedSkills.Add(new HeroSkill(source.unlockedSkills[i].Definition, source.unlockedSkills[i].Level));
+		}
+	}
+
+	/// <summary>
+	/// The copy takes the definition alone, with no skill unlocked.
+	/// </summary>
+	public static void InitializeDummy(HeroDefinition heroDefinition, Hero copy)
+	{
+		copy.Definition = heroDefinition;
+		copy.unlockedSkills.Clear();
+	}
+
+	/// <summary>
+	/// Unlocks the skill at the level (or raises it to that level).
+	/// </summary>
+	public void UnlockSkill(HeroSkillDefinition definition, int level)
+	{
+		HeroSkill skill = this.unlockedSkills.Find(match => match.Definition == definition);
+		if (skill == null)
+		{
+			skill = new HeroSkill(definition, level);
+			this.unlockedSkills.Add(skill);
+			this.NotifySkillsUpdated(CollectionChangeAction.Add, skill);
+			return;
+		}
+		skill.Level = level;
+		this.NotifySkillsUpdated(CollectionChangeAction.Refresh, skill);
+	}
+
+	/// <summary>
+	/// The level index of the unlocked skill; -1 when it is not unlocked.
+	/// </summary>
+	public int GetSkillLevel(HeroSkillDefinition definition)
+	{
+		HeroSkill skill = this.unlockedSkills.Find(match => match.Definition == definition || (definition != null && match.Definition.Name == definition.Name));
+		return (skill != null) ? skill.Level : -1;
+	}
+
+	/// <summary>
+	/// The unlocked skill levels that belong to the mastery.
+	/// </summary>
+	public int GetMasteryLevel(StaticString masteryName)
+	{
+		int level = 0;
+		for (int i = 0; i < this.unlockedSkills.Count; i++)
+		{
+			HeroSkillDefinition definition = this.unlockedSkills[i].Definition;
+			for (int j = 0; definition.SkillLevels != null && j <= this.unlockedSkills[i].Level && j < definition.SkillLevels.Length; j++)
+			{
+				level += HeroDefinition.CountMastery(definition.SkillLevels[j], masteryName);
+			}
+		}
+		return level;
+	}
+
+	/// <summary>
+	/// The effects of the current levels of the unlocked skills, by target (hero, senate, ship, system).
+	/// </summary>
+	public System.Collections.Generic.List<DescriptorEffectSet> GetDescriptorSet(PanelFeatureEffectsSets.EffectSet demandedSet)
+	{
+		System.Collections.Generic.List<SimulationDescriptor> heroDescriptors = new System.Collections.Generic.List<SimulationDescriptor>();
+		System.Collections.Generic.List<SimulationDescriptor> senateDescriptors = new System.Collections.Generic.List<SimulationDescriptor>();
+		System.Collections.Generic.List<SimulationDescriptor> shipDescriptors = new System.Collections.Generic.List<SimulationDescriptor>();
+		System.Collections.Generic.List<SimulationDescriptor> systemDescriptors = new System.Collections.Generic.List<SimulationDescriptor>();
+		for (int i = 0; i < this.unlockedSkills.Count; i++)
+		{
+			HeroSkillDefinition.HeroSkillLevelDefinition levelDefinition = this.unlockedSkills[i].CurrentLevel;
+			if (levelDefinition == null)
+			{
+				continue;
+			}
+			Hero.AddAll(heroDescriptors, levelDefinition.HeroDescriptors);
+			Hero.AddAll(senateDescriptors, levelDefinition.SenateDescriptors);
+			Hero.AddAll(shipDescriptors, levelDefinition.ShipDescriptors);
+			Hero.AddAll(systemDescriptors, levelDefinition.SystemDescriptors);
+		}
+		System.Collections.Generic.List<DescriptorEffectSet> result = new System.Collections.Generic.List<DescriptorEffectSet>();
+		if (heroDescriptors.Count > 0)
+		{
+			result.Add(new DescriptorEffectSet("%OnHero", "ClassHero", heroDescriptors));
+		}
+		if (senateDescriptors.Count > 0)
+		{
+			result.Add(new DescriptorEffectSet("%OnSenate", "ClassCharacterSenator", senateDescriptors));
+		}
+		if (shipDescriptors.Count > 0)
+		{
+			result.Add(new DescriptorEffectSet("%OnShip", "ClassShip", shipDescriptors));
+		}
+		if (systemDescriptors.Count > 0)
+		{
+			result.Add(new DescriptorEffectSet("%OnSystem", "ClassColonizedStarSystem", systemDescriptors));
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Where the hero's ship stands; NodePosition.Invalid when it is in no garrison.
+	/// </summary>
+	public NodePosition GetNextValidNodePosition()
+	{
+		Ship ship = this.Ship;
+		if (ship == null || ship.Garrison == null)
+		{
+			return NodePosition.Invalid;
+		}
+		return ship.Garrison.NodePosition;
+	}
+
+	private static void AddAll(System.Collections.Generic.List<SimulationDescriptor> list, SimulationDescriptor[] descriptors)
+	{
+		if (descriptors != null)
+		{
+			list.AddRange(descriptors);
+		}
 	}
 
 	protected void OnHeroPropertyChange()

@@ -37,7 +37,7 @@ public class HeroSkillDefinition : DatatableElement
 	[XmlElement("SkillLevel")]
 	public HeroSkillDefinition.HeroSkillLevelDefinition[] SkillLevels { get; set; }
 
-	public class HeroSkillLevelDefinition
+	public class HeroSkillLevelDefinition : IDescriptorEffectProvider
 	{
 		private SimulationDescriptor[] heroDescriptors;
 		private SimulationDescriptor[] shipDescriptors;
@@ -92,6 +92,34 @@ public class HeroSkillDefinition : DatatableElement
 			get
 			{
 				return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SenateDescriptorReferences, ref this.senateDescriptors);
+			}
+		}
+
+		[XmlIgnore]
+		public StaticString DefaultClass
+		{
+			get
+			{
+				return "ClassHero";
+			}
+		}
+
+		/// <summary>
+		/// The descriptors of the level on every target: hero, ship, system and senate.
+		/// </summary>
+		public System.Collections.Generic.IEnumerable<SimulationDescriptor> GetDescriptors()
+		{
+			SimulationDescriptor[][] sets = new SimulationDescriptor[][] { this.HeroDescriptors, this.ShipDescriptors, this.SystemDescriptors, this.SenateDescriptors };
+			for (int i = 0; i < sets.Length; i++)
+			{
+				if (sets[i] == null)
+				{
+					continue;
+				}
+				for (int j = 0; j < sets[i].Length; j++)
+				{
+					yield return sets[i][j];
+				}
 			}
 		}
 	}

@@ -7,8 +7,6 @@ public class HologramPortaitDisplay : AnimatedPortraitDisplay
 
 	public string ReflectionMaterialPath { get; private set; }
 
-	public AnimatedPortrait Portrait { get; private set; }
-
 	public void ReplaceMaterial(Material material)
 	{
 		this.Material = material;

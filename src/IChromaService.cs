@@ -16,4 +16,6 @@ public interface IChromaService : IService
 	void UpdateDefaultChromaColor(Corale.Colore.Core.Color color, bool refresh);
 
 	void RecordChromaColorForInputBinding(Corale.Colore.Core.Color color, InputBinding inputBinding);
+
+	void UpdateChromaKeyboardKeys();
 }

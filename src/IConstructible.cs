@@ -5,7 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IConstructible : Cyrotor.Unity.Framework.IPrerequisiteProvider, Cyrotor.Unity.Framework.IMetaPrerequisiteProvider
+public interface IConstructible : ICostProvider, Cyrotor.Unity.Framework.IPrerequisiteProvider, Cyrotor.Unity.Framework.IMetaPrerequisiteProvider
 {
 	float BuyoutCostModifier { get; }
 

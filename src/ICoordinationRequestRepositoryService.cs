@@ -14,4 +14,13 @@ public interface ICoordinationRequestRepositoryService : IService
 	void UpdateCoordinationRequest(CoordinationRequest coordinationRequest, GalaxyPosition galaxyPosition, string message);
 
 	void DestroyCoordinationRequest(CoordinationRequest coordinationRequest);
+
+	/// <summary>
+	/// Whether the player shows the coordination requests; changing it raises OnShowRequestToggleChange.
+	/// </summary>
+	bool ShowRequestToggle { get; set; }
+
+	void SetRequestToggle(bool showRequests);
+
+	event System.EventHandler OnShowRequestToggleChange;
 }

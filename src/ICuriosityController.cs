@@ -13,6 +13,8 @@ public interface ICuriosityController : IGameEntity
 
 	GameEntityGUID GUID { get; }
 
+	string LocalizedName { get; }
+
 	void RemoveCuriosity(Curiosity curiosity, bool release = true);
 
 	SimulationObject SimulationObject { get; }

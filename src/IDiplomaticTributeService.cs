@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor.Unity.Framework;
 
@@ -11,4 +13,6 @@ public interface IDiplomaticTributeService : IService
 	void StartNewDiplomaticTribute(DiplomaticTribute diplomaticTribute);
 
 	int GetCurrentStatusDuration(Empire empire, Empire otherEmpire);
+
+	IEnumerable<DiplomaticTribute> EnumerateDiplomaticTributes(Func<DiplomaticTribute, bool> match);
 }

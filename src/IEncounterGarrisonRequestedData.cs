@@ -5,7 +5,21 @@ using System.Collections.Generic;
 /// </summary>
 public interface IEncounterGarrisonRequestedData
 {
+	int EmpireIndex { get; }
+
 	GameNode EstimatedEscapeNode { get; }
+
+	bool FullyInvolvedInEncounter { get; }
+
+	GameEntityGUID GarrisonGUID { get; }
+
+	Hero Hero { get; }
+
+	GameEntityGUID HeroShipGUID { get; }
+
+	int Ranking { get; }
+
+	bool Reinforcement { get; }
 
 	string GarrisonLocalizedName { get; }
 

@@ -13,6 +13,8 @@ public interface IEndTurnService : IService
 
 	event EventHandler EndTurnValidated;
 
+	event EventHandler<EndTurnTimeChangedEventArgs> EndTurnTimeChanged;
+
 	int Turn { get; }
 
 	bool CanEndTurn();

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 
 /// <summary>
@@ -10,4 +11,6 @@ public interface IGalaxyGarrisonContainer
 	Empire Empire { get; }
 
 	IGalaxyGarrisonContainer LinkedContainer { get; }
+
+	IEnumerable<GalaxyGarrison> GalaxyGarrisons { get; }
 }

@@ -1,4 +1,3 @@
-using Cyrotor.Graphics.Collider;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
 

@@ -18,4 +18,6 @@ public interface IPlayerRepositoryService : IService, IEnumerable<Player>
 	Player GetPlayerBySteamID(Cyrotor.Interop.Steamworks.SteamID steamID);
 
 	Player GetPlayerByEmpireIndex(int empireIndex);
+
+	IList<Player> AsReadOnlyList();
 }

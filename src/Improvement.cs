@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
@@ -23,5 +24,31 @@ public abstract class Improvement : SimulationObjectWrapper, IGameEntity
 	public bool IsDestructible()
 	{
 		return !this.IsEternal;
+	}
+
+	// The definition (or recipe) the improvement was built from.
+	public virtual IConstructible Constructible
+	{
+		get
+		{
+			return null;
+		}
+	}
+
+	public StaticString DefaultClass
+	{
+		get
+		{
+			return (this.Constructible != null) ? this.Constructible.DefaultClass : StaticString.Empty;
+		}
+	}
+
+	public virtual IEnumerable<SimulationDescriptor> GetDescriptors()
+	{
+		if (this.Constructible == null)
+		{
+			return new SimulationDescriptor[0];
+		}
+		return this.Constructible.GetDescriptors();
 	}
 }

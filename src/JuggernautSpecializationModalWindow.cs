@@ -19,6 +19,8 @@ public class JuggernautSpecializationModalWindow : GuiModalWindow
 
     public Transform SpecializationCardPrefab;
 
+    public AgeTransform MainContainer;
+
     public AgeTransform SpecializationCardTable;
 
     public AgeTransform ValidateButton;

@@ -16,7 +16,7 @@ public class KingOfTheHillScoreLine : GuiBehaviour
         public void Refresh(KingOfTheHillMinigameObjective objective, StaticString team)
         {
                 // update the icon
-                this.TeamIcon.Image = Gui.GetTexture(team);
+                this.TeamIcon.Image = Gui.GetTexture(team, Gui.ImageSize.Small);
 
                 // update the tooltip
                 GuiMinigameTeam guiMinigameTeam = Gui.GuiWrapperProviderService.GetGuiMinigameTeam(team);

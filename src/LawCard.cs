@@ -49,13 +49,13 @@ public class LawCard : GuiBehaviour {
                 // full height.
                 this.IconGroup.PercentBottom = 60;
 
-                this.LawIcon.Image = this.GuiLaw.GetImage();
+                this.LawIcon.Image = this.GuiLaw.GetImage(Gui.ImageSize.Medium);
 
                 this.TitleGroup.Visible = true;
                 this.LawShortTitle.Text = this.GuiLaw.Title;
 
                 this.BannerGroup.Visible = true;
-                this.PoliticsIcon.Image = this.GuiLaw.GuiPolitics.GetImage();
+                this.PoliticsIcon.Image = this.GuiLaw.GuiPolitics.GetImage(Gui.ImageSize.Small);
                 this.PoliticsIcon.TintColor = this.GuiLaw.GuiPolitics.Color;
 
                 this.UpdateForcedLawIcon();
@@ -201,7 +201,7 @@ public class LawCard : GuiBehaviour {
                 if (this.ForcedLawIcon != null)
                 {
                         this.ForcedLawIcon.Visible = this.GuiLaw != null && this.GuiLaw.IsForced;
-                        this.ForcedLawIcon.Image = Gui.GetTexture(LawCard.SubCategoryForcedLaw);
+                        this.ForcedLawIcon.Image = Gui.GetTexture(LawCard.SubCategoryForcedLaw, Gui.ImageSize.Small);
                         this.ForcedLawIcon.AgeTransform.AgeTooltip.Content = Gui.GetDescription(LawCard.SubCategoryForcedLaw);
                         this.ForcedLawFrame.Visible = this.ForcedLawIcon.Visible;
                 }

@@ -57,4 +57,16 @@ public class LeaderCard : GuiBehaviour
 	{
 		this.ContextMenuShown = false;
 	}
+
+	public TributeItem ShownTribute { get; private set; }
+
+	public void ShowTribute(TributeItem tributeItem)
+	{
+		this.ShownTribute = tributeItem;
+	}
+
+	public void HideTribute()
+	{
+		this.ShownTribute = null;
+	}
 }

@@ -60,6 +60,26 @@ public class ModuleDefinition : ConstructibleElement
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
 	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
+	[XmlElement(Type = typeof(Cyrotor.Unity.Xml.XmlNamedReference), ElementName = "BattleActionReference")]
+	public Cyrotor.Unity.Xml.XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
+
+	/// <summary>
+	/// The battle actions the module gives in battle (named like a basic module's).
+	/// </summary>
+	public System.Collections.Generic.IEnumerable<BattleActionDefinition> GetBattleActions()
+	{
+		BattleActionDefinition[] battleActions = null;
+		Cyrotor.Unity.Xml.XmlNamedReference.GetInstancesFromXmlReferences(this.XmlSerializableBattleActionReferences, ref battleActions);
+		if (battleActions == null)
+		{
+			yield break;
+		}
+		for (int i = 0; i < battleActions.Length; i++)
+		{
+			yield return battleActions[i];
+		}
+	}
+
 	public override void PostDeserialization()
 	{
 		base.PostDeserialization();
@@ -67,5 +87,39 @@ public class ModuleDefinition : ConstructibleElement
 		{
 			this.Descriptors = SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, ref this.descriptors) ?? new SimulationDescriptor[0];
 		}
+	}
+
+	/// <summary>
+	/// The module's descriptors as shown on a slot, grouped under the module's category.
+	/// </summary>
+	public System.Collections.Generic.List<ModuleDefinition.DescriptorEffectProviderWithCategory> CategorizedSimulationDescriptorsToDisplay
+	{
+		get
+		{
+			System.Collections.Generic.List<ModuleDefinition.DescriptorEffectProviderWithCategory> list = new System.Collections.Generic.List<ModuleDefinition.DescriptorEffectProviderWithCategory>();
+			list.Add(new ModuleDefinition.DescriptorEffectProviderWithCategory(this.Category, this.DefaultClass, this.GetDescriptors()));
+			return list;
+		}
+	}
+
+	public class DescriptorEffectProviderWithCategory : IDescriptorEffectProvider
+	{
+		public DescriptorEffectProviderWithCategory(StaticString category, StaticString defaultClass, System.Collections.Generic.IEnumerable<SimulationDescriptor> descriptors)
+		{
+			this.Category = category;
+			this.DefaultClass = defaultClass;
+			this.descriptors = descriptors;
+		}
+
+		public StaticString Category { get; private set; }
+
+		public StaticString DefaultClass { get; private set; }
+
+		public System.Collections.Generic.IEnumerable<SimulationDescriptor> GetDescriptors()
+		{
+			return this.descriptors;
+		}
+
+		private readonly System.Collections.Generic.IEnumerable<SimulationDescriptor> descriptors;
 	}
 }

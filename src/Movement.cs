@@ -24,6 +24,11 @@ public class Movement
 
 	public float Progress { get; set; }
 
+	/// <summary>
+	/// The pathfinding settings the move was found with.
+	/// </summary>
+	public PathfindingRequestSettings Settings { get; set; }
+
 	public bool IsValid
 	{
 		get

@@ -16,8 +16,8 @@ public class PanelFeatureTerraformationInProgress : GuiPanelFeature
 			this.FailAndHide("Target is not ITerraformationInProgressProvider.", new object[0]);
 			return;
 		}
-		// States above Off hide the panel; only Off or lower states show the progress text.
-		if (terraformationInProgressProvider == null || terraformationInProgressProvider.TerraformationInProgress == null || terraformationInProgressProvider.TerraformationInProgress.State > TerraformationState.Off)
+		// States past Main (terminating or finalized) hide the panel; Main or earlier states show the progress text.
+		if (terraformationInProgressProvider == null || terraformationInProgressProvider.TerraformationInProgress == null || terraformationInProgressProvider.TerraformationInProgress.State > EntityActionState.Main)
 		{
 			base.AgeTransform.Visible = false;
 			return;

@@ -12,4 +12,12 @@ public class PlanetImprovement : Improvement
 	}
 
 	public PlanetImprovementDefinition PlanetImprovementDefinition { get; private set; }
+
+	public override IConstructible Constructible
+	{
+		get
+		{
+			return this.PlanetImprovementDefinition;
+		}
+	}
 }

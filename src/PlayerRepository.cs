@@ -60,6 +60,11 @@ public class PlayerRepository : GameAncillary, IPlayerRepositoryService
 		return this.players.Find(player => player.Empire != null && player.Empire.Index == empireIndex);
 	}
 
+	public IList<Player> AsReadOnlyList()
+	{
+		return this.players.AsReadOnly();
+	}
+
 	public IEnumerator<Player> GetEnumerator()
 	{
 		return this.players.GetEnumerator();

@@ -212,6 +212,11 @@ public class Quest : IGameEntity
 		return null;
 	}
 
+	public QuestType GetQuestType()
+	{
+		return this.QuestDefinition.QuestType;
+	}
+
 	public bool IsInChoice()
 	{
 		QuestStep step = this.GetCurrentStep();

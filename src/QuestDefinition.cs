@@ -73,6 +73,10 @@ public class QuestDefinition : DatatableElement
 	[XmlAttribute("IsInstant")]
 	public bool IsInstant { get; set; }
 
+	// Who takes part and how: one empire alone, or several competing or cooperating.
+	[XmlAttribute("QuestType")]
+	public QuestType QuestType { get; set; }
+
 	[XmlElement("QuestTriggeringContext")]
 	public QuestTriggeringContext QuestTriggeringContext { get; set; }
 

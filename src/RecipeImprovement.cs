@@ -15,7 +15,15 @@ public class RecipeImprovement : Improvement
 
 	public Recipe Recipe { get; private set; }
 
-	public IEnumerable<SimulationDescriptor> GetDescriptors()
+	public override IConstructible Constructible
+	{
+		get
+		{
+			return this.Recipe;
+		}
+	}
+
+	public override IEnumerable<SimulationDescriptor> GetDescriptors()
 	{
 		if (this.Recipe == null)
 		{

@@ -16,6 +16,8 @@ public class Senator : SimulationObjectWrapper
 
 	public PoliticsSupportStatusDefinition CurrentPoliticsSupportStatusDefinition { get; set; }
 
+	public Hero RepresentativeHero { get; set; }
+
 	public float Support
 	{
 		get

@@ -168,6 +168,23 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 	}
 
 	/// <summary>
+	/// Takes back the hull, role, modules and names of the base design.
+	/// </summary>
+	public void ResetShipDesign(ShipDesign baseShipDesign)
+	{
+		this.DefaultName = baseShipDesign.DefaultName;
+		this.UserName = baseShipDesign.UserName;
+		this.CustomSkinName = baseShipDesign.CustomSkinName;
+		StaticString[] moduleNames = new StaticString[(baseShipDesign.Layout != null) ? baseShipDesign.Layout.Slots.Count : 0];
+		for (int i = 0; i < moduleNames.Length; i++)
+		{
+			ModuleDefinition moduleDefinition = baseShipDesign.Layout.Slots[i].ModuleDefinition;
+			moduleNames[i] = (moduleDefinition != null) ? moduleDefinition.Name : StaticString.Empty;
+		}
+		this.SetLayout(baseShipDesign.Hull, baseShipDesign.Role, moduleNames);
+	}
+
+	/// <summary>
 	/// Takes the definition's name as default name, its flags, and its hull, role and modules; with no
 	/// role named, the hull's first one.
 	/// </summary>

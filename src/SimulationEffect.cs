@@ -13,6 +13,7 @@ using System.Reflection.Emit;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 
 /// <summary>
 /// Outcome that forces one politics on every population of the hacked colony and zeroes every other

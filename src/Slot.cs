@@ -19,7 +19,30 @@ public class Slot
 		}
 	}
 
-	public ModuleDefinition ModuleDefinition { get; set; }
+	public event System.EventHandler ModuleBound;
+
+	// Setting a different module tells the ModuleBound listeners.
+	public ModuleDefinition ModuleDefinition
+	{
+		get
+		{
+			return this.moduleDefinition;
+		}
+		set
+		{
+			if (this.moduleDefinition == value)
+			{
+				return;
+			}
+			this.moduleDefinition = value;
+			if (this.ModuleBound != null)
+			{
+				this.ModuleBound(this, System.EventArgs.Empty);
+			}
+		}
+	}
+
+	private ModuleDefinition moduleDefinition;
 
 	public Slot[] EditingListeners { get; set; }
 }

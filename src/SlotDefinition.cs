@@ -12,7 +12,21 @@ public class SlotDefinition : ConstructibleElement
 	public SlotDefinition()
 	{
 		this.ModuleCostMultiplier = 1f;
+		this.EffectMultiplier = 1f;
 	}
+
+	[XmlAttribute("Large")]
+	public bool IsLargeSlot { get; set; }
+
+	[XmlAttribute("ShowPositionMarker")]
+	public bool ShowPositionMarker { get; set; }
+
+	[XmlAttribute("PositionMarkerAngle")]
+	public float PositionMarkerAngle { get; set; }
+
+	// Multiplier applied to the effects of the module put in the slot.
+	[XmlAttribute("EffectMultiplier")]
+	public float EffectMultiplier { get; set; }
 
 	[XmlAttribute("SectionIndex")]
 	public int SectionIndex { get; set; }

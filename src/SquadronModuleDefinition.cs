@@ -3,4 +3,12 @@
 /// </summary>
 public class SquadronModuleDefinition : ModuleDefinition
 {
+	public enum SquadronType
+	{
+		Fighter,
+		Bomber
+	}
+
+	[System.Xml.Serialization.XmlAttribute("SquadronType")]
+	public SquadronModuleDefinition.SquadronType Type { get; set; }
 }

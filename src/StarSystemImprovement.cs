@@ -17,6 +17,14 @@ public class StarSystemImprovement : Improvement
 
 	public StarSystemImprovementDefinition StarSystemImprovementDefinition { get; private set; }
 
+	public override IConstructible Constructible
+	{
+		get
+		{
+			return this.StarSystemImprovementDefinition;
+		}
+	}
+
 	public bool IsTransferable
 	{
 		get

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
+using UnityEngine;
 
 /// <summary>
 /// Marketplace panel that forwards binding, showing, hiding and refreshing to its four sub-panels,

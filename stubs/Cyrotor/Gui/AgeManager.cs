@@ -25,7 +25,7 @@ public class AgeManager
 
 	public AgeCursor AgeCursor { get; } = new AgeCursor();
 
-	public Vector3 Cursor
+	public Vector2 Cursor
 	{
 		get
 		{

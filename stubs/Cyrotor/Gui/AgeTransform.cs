@@ -285,7 +285,7 @@ public class AgeTransform : MonoBehaviour
 	{
 	}
 
-	public void ArrangeChildren(bool forceUpdateTransform = true)
+	public void ArrangeChildren(bool refreshChildren = true, bool forceUpdateTransform = true)
 	{
 	}
 

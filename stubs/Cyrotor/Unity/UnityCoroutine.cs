@@ -7,7 +7,7 @@ namespace Cyrotor.Unity
 {
 	public static class UnityCoroutine
 	{
-		public static UnityEngine.Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, EventHandler<CoroutineExceptionEventArgs> exceptionCallback)
+		public static UnityEngine.Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, EventHandler<CoroutineExceptionEventArgs> exceptionCallback = null)
 		{
 			if (owner == null)
 			{

@@ -31,6 +31,14 @@ namespace Cyrotor.Unity.Simulation
 		/// </summary>
 		public abstract float? ComputeValue(SimulationObject simulationObject);
 
+		/// <summary>
+		/// The value this modifier brings on the object it applies to (0 when it can't be computed).
+		/// </summary>
+		public float ComputeValue(SimulationObject simulationObject, SimulationObject sourceObject, SimulationPropertyRefreshContext refreshContext)
+		{
+			return this.ComputeValue(simulationObject).GetValueOrDefault();
+		}
+
 		public float Apply(float value, SimulationObject simulationObject)
 		{
 			float? modifierValue = this.ComputeValue(simulationObject);

@@ -5,7 +5,19 @@ namespace Cyrotor.Unity.View
 
 	public class Cursor : MonoBehaviour
 	{
+		public event System.EventHandler<CursorTargetSelectionChangeEventArgs> SelectionChanged;
+
+		public event System.EventHandler<CursorTargetMouseEventArgs> Click;
+
 		public LayerMask LayerMask { get; set; }
+
+		protected ICursorService CursorTargetService
+		{
+			get
+			{
+				return Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
+			}
+		}
 
 		public bool TraverseAll { get; set; }
 
@@ -59,8 +71,28 @@ namespace Cyrotor.Unity.View
 		{
 		}
 
+		// A click reports the targets under the cursor, then selects those that accept selection.
 		protected virtual void OnCursorClick(MouseButton mouseButton, params CursorTarget[] cursorTargets)
 		{
+			if (this.Click != null)
+			{
+				this.Click(this, new CursorTargetMouseEventArgs(mouseButton, cursorTargets));
+			}
+			System.Collections.Generic.List<CursorTarget> selected = new System.Collections.Generic.List<CursorTarget>();
+			if (cursorTargets != null)
+			{
+				foreach (CursorTarget cursorTarget in cursorTargets)
+				{
+					if (this.ValidateSelection(cursorTarget))
+					{
+						selected.Add(cursorTarget);
+					}
+				}
+			}
+			if (this.SelectionChanged != null)
+			{
+				this.SelectionChanged(this, new CursorTargetSelectionChangeEventArgs(cursorTargets, selected));
+			}
 		}
 
 		protected virtual void OnCursorDown(MouseButton mouseButton, params CursorTarget[] cursorTargets)

@@ -72,6 +72,20 @@ namespace Cyrotor.Unity.View
 			}
 		}
 
+		// Drops the target from the selection without telling its listeners.
+		public void UnselectSilent(CursorTarget cursorTarget)
+		{
+			if (cursorTarget == null)
+			{
+				return;
+			}
+			cursorTarget.SetSelectedSilent(false);
+			if (this.SelectedTarget == cursorTarget)
+			{
+				this.SelectedTarget = null;
+			}
+		}
+
 		public void SelectMultiple(CursorTarget[] cursorTargets)
 		{
 			this.Select(null);

@@ -36,6 +36,11 @@ namespace Cyrotor.Unity.View
 			}
 		}
 
+		public void SetSelectedSilent(bool selected)
+		{
+			this.selected = selected;
+		}
+
 		public bool Selected
 		{
 			get

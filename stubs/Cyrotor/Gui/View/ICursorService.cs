@@ -16,6 +16,8 @@ namespace Cyrotor.Unity.View
 
 		void Select(CursorTarget cursorTarget);
 
+		void UnselectSilent(CursorTarget cursorTarget);
+
 		void SelectMultiple(CursorTarget[] cursorTargets);
 
 		void ResetCursorToNull();

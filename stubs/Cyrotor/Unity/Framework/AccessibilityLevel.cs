@@ -8,6 +8,8 @@ namespace Cyrotor.Unity.Framework
 		Alpha,
 		BetaProgram,
 		Release,
-		Public
+		Public,
+		Disabled,
+		Versus
 	}
 }

@@ -26,6 +26,19 @@ namespace Cyrotor.Unity.Framework
 			set { Application.version = value; }
 		}
 
+		/// <summary>
+		/// The accessibility levels under the name some callers give them.
+		/// </summary>
+		public static class Versions
+		{
+			public static class Accessibility
+			{
+				public const AccessibilityLevel Disabled = AccessibilityLevel.Disabled;
+
+				public const AccessibilityLevel Versus = AccessibilityLevel.Versus;
+			}
+		}
+
 		public static string TempDirectory
 		{
 			get

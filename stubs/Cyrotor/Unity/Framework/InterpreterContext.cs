@@ -16,6 +16,22 @@ namespace Cyrotor.Unity.Framework
 		{
 		}
 
+		// Lets name/value pairs stand for a context; it also makes a null argument pick the pairs
+		// overload where a method takes either.
+		public static implicit operator InterpreterContext(KeyValuePair<StaticString, object>[] variables)
+		{
+			if (variables == null)
+			{
+				return null;
+			}
+			InterpreterContext context = new InterpreterContext();
+			for (int i = 0; i < variables.Length; i++)
+			{
+				context.Register(variables[i].Key, variables[i].Value);
+			}
+			return context;
+		}
+
 		public int Count
 		{
 			get { return this.values.Count; }

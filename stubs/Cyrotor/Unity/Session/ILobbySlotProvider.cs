@@ -8,5 +8,7 @@ namespace Cyrotor.Unity.Session
 		int Count { get; }
 
 		LobbySlot this[int index] { get; }
+
+		LobbySlot GetBySteamID(Cyrotor.Interop.Steamworks.SteamID steamID);
 	}
 }

@@ -228,7 +228,8 @@
         }
 
         /// <summary>
-        /// The object created by the base constructor takes the colonized system class; the node keeps its own object.
+        /// The object created by the base constructor takes the colonized system class (refreshed once the system is loaded);
+        /// the node keeps its own object.
         /// </summary>
         private void BuildSimulationObject(StarSystemNode node)
         {
@@ -238,8 +239,6 @@
             {
                 this.AddDescriptor(descriptor, false);
             }
-
-            this.Refresh(true);
         }
 
         public void UnbindCitadel(bool dispose = false)

@@ -1,0 +1,278 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The engine's frame loop: calls the magic methods (Awake, Start, Update, LateUpdate) of the
+/// MonoBehaviours of active GameObjects by name, and steps the coroutines each MonoBehaviour keeps.
+/// </summary>
+public class EngineLoop
+{
+	private const BindingFlags MagicMethodFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+	private readonly List<GameObject> roots = new List<GameObject>();
+
+	private readonly HashSet<MonoBehaviour> awoken = new HashSet<MonoBehaviour>();
+
+	private readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
+
+	// What each running coroutine is inside (nested routines it yielded) and what it waits for.
+	private readonly Dictionary<Coroutine, CoroutineFrame> frames = new Dictionary<Coroutine, CoroutineFrame>();
+
+	private readonly HashSet<Coroutine> finishedCoroutines = new HashSet<Coroutine>();
+
+	private readonly FieldInfo coroutinesField = typeof(MonoBehaviour).GetField("coroutines", BindingFlags.Instance | BindingFlags.NonPublic);
+
+	private readonly PropertyInfo routineProperty = typeof(Coroutine).GetProperty("Routine", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
+	public EngineLoop(float deltaTime)
+	{
+		this.DeltaTime = deltaTime;
+	}
+
+	public float DeltaTime { get; private set; }
+
+	public int FrameCount { get; private set; }
+
+	/// <summary>
+	/// False when the engine stand-in does not keep started coroutines where the loop can step them.
+	/// </summary>
+	public bool CanStepCoroutines
+	{
+		get
+		{
+			return this.coroutinesField != null && this.routineProperty != null;
+		}
+	}
+
+	/// <summary>
+	/// A GameObject of the scene; its children are reached through its Transform.
+	/// </summary>
+	public void AddRoot(GameObject gameObject)
+	{
+		this.roots.Add(gameObject);
+	}
+
+	/// <summary>
+	/// Awake on the new behaviours, as the engine does when a component is added to an active object.
+	/// </summary>
+	public void AwakeNewBehaviours()
+	{
+		foreach (MonoBehaviour behaviour in this.ActiveBehaviours())
+		{
+			if (this.awoken.Add(behaviour))
+			{
+				EngineLoop.Invoke(behaviour, "Awake");
+			}
+		}
+	}
+
+	/// <summary>
+	/// One frame: Awake and Start of the behaviours met for the first time, Update, the coroutines,
+	/// then LateUpdate.
+	/// </summary>
+	public void RunFrame()
+	{
+		this.FrameCount++;
+		Time.frameCount = this.FrameCount;
+		Time.deltaTime = this.DeltaTime * Time.timeScale;
+		Time.smoothDeltaTime = Time.deltaTime;
+		Time.time += Time.deltaTime;
+		Time.timeSinceLevelLoad += Time.deltaTime;
+		Time.realtimeSinceStartup += this.DeltaTime;
+		this.AwakeNewBehaviours();
+		List<MonoBehaviour> behaviours = this.ActiveBehaviours();
+		foreach (MonoBehaviour behaviour in behaviours)
+		{
+			if (this.started.Add(behaviour))
+			{
+				object result = EngineLoop.Invoke(behaviour, "Start");
+				IEnumerator routine = result as IEnumerator;
+				if (routine != null)
+				{
+					// A Start coroutine runs up to its first yield at once, as in the engine.
+					Coroutine coroutine = behaviour.StartCoroutine(routine);
+					if (this.CanStepCoroutines)
+					{
+						this.StepCoroutine(behaviour, coroutine);
+					}
+				}
+			}
+		}
+		foreach (MonoBehaviour behaviour in behaviours)
+		{
+			if (behaviour.isActiveAndEnabled)
+			{
+				EngineLoop.Invoke(behaviour, "Update");
+			}
+		}
+		if (this.CanStepCoroutines)
+		{
+			foreach (MonoBehaviour behaviour in behaviours)
+			{
+				this.StepCoroutines(behaviour);
+			}
+		}
+		foreach (MonoBehaviour behaviour in behaviours)
+		{
+			if (behaviour.isActiveAndEnabled)
+			{
+				EngineLoop.Invoke(behaviour, "LateUpdate");
+			}
+		}
+	}
+
+	private static object Invoke(MonoBehaviour behaviour, string methodName)
+	{
+		MethodInfo method = behaviour.GetType().GetMethod(methodName, EngineLoop.MagicMethodFlags, null, Type.EmptyTypes, null);
+		if (method == null)
+		{
+			return null;
+		}
+		try
+		{
+			return method.Invoke(behaviour, null);
+		}
+		catch (TargetInvocationException exception)
+		{
+			Debug.LogError(string.Format("{0}.{1}: {2}", behaviour.GetType().Name, methodName, exception.InnerException));
+			return null;
+		}
+	}
+
+	private List<MonoBehaviour> ActiveBehaviours()
+	{
+		List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		foreach (GameObject root in this.roots)
+		{
+			if (root != null && root.activeInHierarchy)
+			{
+				behaviours.AddRange(root.GetComponentsInChildren<MonoBehaviour>(false));
+			}
+		}
+		return behaviours;
+	}
+
+	private void StepCoroutines(MonoBehaviour behaviour)
+	{
+		IList kept = this.coroutinesField.GetValue(behaviour) as IList;
+		if (kept == null || kept.Count == 0)
+		{
+			return;
+		}
+		// Coroutines started during this step wait for the next frame, as in the engine.
+		Coroutine[] coroutines = new Coroutine[kept.Count];
+		kept.CopyTo(coroutines, 0);
+		foreach (Coroutine coroutine in coroutines)
+		{
+			if (kept.Contains(coroutine))
+			{
+				this.StepCoroutine(behaviour, coroutine);
+			}
+		}
+	}
+
+	// Once a frame at most.
+	private void StepCoroutine(MonoBehaviour behaviour, Coroutine coroutine)
+	{
+		CoroutineFrame frame;
+		if (!this.frames.TryGetValue(coroutine, out frame))
+		{
+			frame = new CoroutineFrame((IEnumerator)this.routineProperty.GetValue(coroutine));
+			this.frames.Add(coroutine, frame);
+		}
+		if (frame.LastSteppedFrame == this.FrameCount)
+		{
+			return;
+		}
+		frame.LastSteppedFrame = this.FrameCount;
+		bool finished;
+		try
+		{
+			finished = !this.Step(frame);
+		}
+		catch (Exception exception)
+		{
+			Debug.LogError(string.Format("Coroutine of {0}: {1}", behaviour.GetType().Name, exception));
+			finished = true;
+		}
+		if (finished)
+		{
+			this.frames.Remove(coroutine);
+			this.finishedCoroutines.Add(coroutine);
+			behaviour.StopCoroutine(coroutine);
+		}
+	}
+
+	// False once the outermost routine has ended.
+	private bool Step(CoroutineFrame frame)
+	{
+		if (!this.IsWaitOver(frame))
+		{
+			return true;
+		}
+		frame.Waiting = null;
+		while (frame.Routines.Count > 0)
+		{
+			IEnumerator routine = frame.Routines.Peek();
+			if (routine == null || !routine.MoveNext())
+			{
+				frame.Routines.Pop();
+				continue;
+			}
+			object yielded = routine.Current;
+			IEnumerator nested = yielded as IEnumerator;
+			if (nested != null)
+			{
+				frame.Routines.Push(nested);
+				continue;
+			}
+			frame.Waiting = yielded;
+			frame.StartTime = Time.time;
+			frame.StartRealtime = Time.realtimeSinceStartup;
+			return true;
+		}
+		return false;
+	}
+
+	private bool IsWaitOver(CoroutineFrame frame)
+	{
+		WaitForSeconds waitForSeconds = frame.Waiting as WaitForSeconds;
+		if (waitForSeconds != null)
+		{
+			return Time.time - frame.StartTime >= waitForSeconds.Seconds;
+		}
+		WaitForSecondsRealtime waitForSecondsRealtime = frame.Waiting as WaitForSecondsRealtime;
+		if (waitForSecondsRealtime != null)
+		{
+			return Time.realtimeSinceStartup - frame.StartRealtime >= waitForSecondsRealtime.waitTime;
+		}
+		Coroutine coroutine = frame.Waiting as Coroutine;
+		if (coroutine != null)
+		{
+			return this.finishedCoroutines.Contains(coroutine);
+		}
+		return true;
+	}
+
+	private class CoroutineFrame
+	{
+		public CoroutineFrame(IEnumerator routine)
+		{
+			this.Routines = new Stack<IEnumerator>();
+			this.Routines.Push(routine);
+		}
+
+		public Stack<IEnumerator> Routines { get; private set; }
+
+		public object Waiting { get; set; }
+
+		public float StartTime { get; set; }
+
+		public float StartRealtime { get; set; }
+
+		public int LastSteppedFrame { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of line a diplomatic portrait says.
+/// </summary>
+public enum DiplomaticDialogueType
+{
+	Mood
+}

@@ -1,0 +1,150 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Session;
+using UnityEngine;
+
+/// <summary>
+/// Makes the new game of a hosting session: the game's data, one major empire a lobby slot, the
+/// game's ancillaries (its repositories and managers) bound, loaded and ignited, and the game made
+/// current for the server and the client of this process.
+/// </summary>
+public static class GameLauncher
+{
+	public const string FactionsFileName = "Factions.xml";
+
+	// An ancillary still waiting after this many frames is reported and left behind.
+	private const int MaximumFramesPerStep = 300;
+
+	/// <summary>
+	/// The object the game's object is put under, so that the engine runs its components.
+	/// </summary>
+	public static Transform Parent { get; set; }
+
+	/// <summary>
+	/// The folder of the game's data files, where the engine says its data lies.
+	/// </summary>
+	public static string DataDirectory
+	{
+		get
+		{
+			return UnityEngine.Application.streamingAssetsPath;
+		}
+	}
+
+	public static IEnumerator LaunchNewGame(Session session)
+	{
+		Database<Faction> factions = Databases.GetOrCreateDatabase<Faction>();
+		if (factions.Count == 0)
+		{
+			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
+			int count = factions.LoadXmlFile(path, typeof(MajorFaction));
+			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
+		}
+		List<MajorFaction> majorFactions = new List<MajorFaction>();
+		foreach (Faction faction in factions)
+		{
+			MajorFaction majorFaction = faction as MajorFaction;
+			if (majorFaction != null && !majorFaction.IsHidden)
+			{
+				majorFactions.Add(majorFaction);
+			}
+		}
+		if (majorFactions.Count == 0)
+		{
+			throw new InvalidOperationException("The game's data holds no major faction to play.");
+		}
+		GameEntityRepositoryService gameEntityRepositoryService = new GameEntityRepositoryService();
+		Services.AddService<IGameEntityRepositoryService>(gameEntityRepositoryService);
+		Game game = new Game();
+		game.Turn = 0;
+		for (int index = 0; index < session.Count; index++)
+		{
+			LobbySlot slot = session[index];
+			MajorFaction faction = null;
+			if (!StaticString.IsNullOrEmpty(slot.FactionName))
+			{
+				faction = factions.GetValue(slot.FactionName, null) as MajorFaction;
+			}
+			if (faction == null)
+			{
+				faction = majorFactions[index % majorFactions.Count];
+			}
+			MajorEmpire empire = new MajorEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Empire#" + index), faction, slot.ColorIndex);
+			game.AddEmpire(empire);
+		}
+		GameObject gameObject = new GameObject("Game");
+		if (GameLauncher.Parent != null)
+		{
+			gameObject.transform.parent = GameLauncher.Parent;
+		}
+		List<GameAncillary> ancillaries = new List<GameAncillary>();
+		foreach (Type type in typeof(GameAncillary).Assembly.GetTypes())
+		{
+			if (!type.IsAbstract && typeof(GameAncillary).IsAssignableFrom(type))
+			{
+				ancillaries.Add((GameAncillary)gameObject.AddComponent(type));
+			}
+		}
+		IServiceContainer serviceContainer = Services.ServiceContainer;
+		yield return GameLauncher.RunAll("BindServices", ancillaries, ancillary => ancillary.BindServices(serviceContainer));
+		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
+		yield return GameLauncher.RunAll("Ignite", ancillaries, ancillary => ancillary.Ignite(serviceContainer));
+		GameService gameService = Services.GetService<IGameService>() as GameService;
+		if (gameService != null)
+		{
+			gameService.SetGame(game);
+		}
+		GameServer gameServer = session.GameServer as GameServer;
+		if (gameServer != null)
+		{
+			gameServer.Game = game;
+		}
+		GameClient gameClient = session.GameClient as GameClient;
+		if (gameClient != null)
+		{
+			gameClient.Game = game;
+		}
+		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
+	}
+
+	// Runs one step of every ancillary side by side, a frame at a time.
+	private static IEnumerator RunAll(string step, List<GameAncillary> ancillaries, Func<GameAncillary, IEnumerator> start)
+	{
+		Dictionary<GameAncillary, Cyrotor.Coroutine> running = new Dictionary<GameAncillary, Cyrotor.Coroutine>();
+		foreach (GameAncillary ancillary in ancillaries)
+		{
+			GameAncillary owner = ancillary;
+			running.Add(ancillary, Cyrotor.Coroutine.StartCoroutine(start(ancillary), (sender, e) => Diagnostics.LogError("{0}.{1}: {2}", owner.GetType().Name, step, e.Exception)));
+		}
+		for (int frame = 0; running.Count > 0; frame++)
+		{
+			foreach (GameAncillary ancillary in new List<GameAncillary>(running.Keys))
+			{
+				Cyrotor.Coroutine coroutine = running[ancillary];
+				coroutine.Run();
+				if (coroutine.IsFinished)
+				{
+					running.Remove(ancillary);
+				}
+			}
+			if (running.Count == 0)
+			{
+				break;
+			}
+			if (frame >= GameLauncher.MaximumFramesPerStep)
+			{
+				foreach (GameAncillary ancillary in running.Keys)
+				{
+					Diagnostics.LogWarning("{0}.{1} still waits (for a service nobody registered?); going on without it.", ancillary.GetType().Name, step);
+				}
+				break;
+			}
+			yield return null;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// The marketplace's advertising banner.
+/// </summary>
+public class MarketplaceAdBanner : GuiPanel
+{
+}

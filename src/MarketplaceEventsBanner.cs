@@ -1,0 +1,6 @@
+/// <summary>
+/// The marketplace's banner of current market events.
+/// </summary>
+public class MarketplaceEventsBanner : GuiPanel
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Modal window listing the empire's populations.
+/// </summary>
+public class PopulationModalWindow : GuiModalWindow
+{
+}
