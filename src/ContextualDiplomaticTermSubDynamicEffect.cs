@@ -19,6 +19,9 @@ public abstract class ContextualDiplomaticTermSubDynamicEffect : ContextualDiplo
         private set { this.Name = value; }
     }
 
+    [XmlAttribute("GuiCategory")]
+    public string GuiCategory { get; set; }
+
     public abstract bool CheckParameter(Empire empireWithChoice, Empire otherEmpire, object parameter);
 
     public abstract void FillAvailableParameters(Empire firstEmpire, Empire empireWithChoice, Empire otherEmpire, List<object> parameters);

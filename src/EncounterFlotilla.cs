@@ -20,6 +20,11 @@ public class EncounterFlotilla : EncounterEntity_Flotilla, IEncounterFlotillaReq
 		this.BuildSimulationObject(string.Format("{0}Flotilla#{1}", reinforcement ? "Reinforcement" : string.Empty, index));
 	}
 
+	/// <summary>
+	/// The range the flotilla fights at in each phase, as set by the battle; null until then.
+	/// </summary>
+	public EncounterFlotillaTargetingRange[] AvailableTargetingRanges { get; set; }
+
 	public EncounterFlotillaDefinition FlotillaDefinition { get; private set; }
 
 	public int Index { get; private set; }

@@ -22,6 +22,7 @@ using Cyrotor.Unity.Input;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
+using Cyrotor.Unity.AI;
 #endregion Using clauses.
 
 public class EndTurnWindow : GuiWindow, IInputHandler

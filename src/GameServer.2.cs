@@ -6,6 +6,7 @@ using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using System.IO;
+using Path = System.IO.Path;
 using ICSharpCode.SharpZipLib.BZip2;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game.Orders;

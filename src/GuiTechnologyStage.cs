@@ -173,7 +173,7 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 			{
 				// Blocked deeds are skipped; the first remaining deed tagged with this stage name
 				// wins.
-				if (item.State != Quest.QuestStateEnum.Blocked && item.QuestDefinition.Tags.Contains(name))
+				if (item.State != QuestState.Blocked && item.QuestDefinition.Tags.Contains(name))
 				{
 					result = item;
 					break;

@@ -14,6 +14,8 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 {
 	public static readonly StaticString SystemSkillDescriptorType = new StaticString("HeroSkillSystem");
 
+	private static readonly StaticString HealCostPropertyName = new StaticString("HealCost");
+
 	private const string ExperienceFormulasRegistryPath = "Gameplay/Heroes/ExperienceFormulas/";
 
 	private bool injured;
@@ -281,6 +283,33 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 			return false;
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// An injured hero, or one whose assignment cooldown still runs, cannot take a role.
+	/// </summary>
+	public bool CanBeAssigned(out FailureInfo failure)
+	{
+		failure = null;
+		if (this.IsInjured())
+		{
+			failure = new FailureInfo(FailureFlags.HeroIsInjured);
+			return false;
+		}
+		if (this.GetAssignmentCooldown() > 0)
+		{
+			failure = new FailureInfo(FailureFlags.HeroAssignmentOnCooldown);
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// The money healing costs: the hero's HealCost property (0 without one).
+	/// </summary>
+	public float GetHealCost()
+	{
+		return this.HasProperty(Hero.HealCostPropertyName) ? this.GetPropertyValue(Hero.HealCostPropertyName) : 0f;
 	}
 
 	/// <summary>

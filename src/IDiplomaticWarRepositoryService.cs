@@ -6,7 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
-public interface IDiplomaticWarRepositoryService : IService
+public interface IDiplomaticWarRepositoryService : IService, IEnumerable<WarInstance>
 {
 	event EventHandler<ForceTruceStateChangedEventArgs> OnForceTruceStateChanged;
 

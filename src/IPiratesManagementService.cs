@@ -44,6 +44,9 @@ public interface IPiratesManagementService : IService
 
 	Garrison PiratePhantomGarrison { get; }
 
+	// The design the ship shows to others while its fleet is camouflaged.
+	ShipDesign GetCamouflagedDesign(Ship ship);
+
 	bool TryGetEstimatedSpawn(float reinforcementsStock, out Dictionary<StaticString, int> shipAmountsByName, out StaticString[] descriptorNames, out int newShipCount);
 
 	bool ServerGenerateFleetSpawnData(out Dictionary<GameEntityGUID, int> shipAmountsByGUID, out GameEntityGUID[] lairGUIDs, out GameEntityGUID[] fleetGUIDs, out GameEntityGUID[] missionGUIDs, out GameEntityGUID[] shipGUIDs, out StaticString[] descriptorNames, out StaticString missionName, out StaticString nextFleetSpawnPowerLevelName, out int nextFleetSpawnIndex);

@@ -14,10 +14,10 @@ public class OrderRecruitHero : Order
 	{
 	}
 
-	public OrderRecruitHero(int empireIndex, IGameEntity hero)
+	public OrderRecruitHero(int empireIndex, HeroDefinition heroDefinition)
 		: base(empireIndex)
 	{
-		this.HeroGUID = hero.GUID;
+		this.HeroDefinitionName = heroDefinition.Name;
 	}
 
 	public OrderRecruitHero(int empireIndex, StaticString heroDefinitionName, int gaugeIndex)

@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 
@@ -10,12 +11,23 @@ public class PoliticsDefinition : DatatableElement
 
 	public PoliticsDefinition.PopulationModifierDefinition PopulationModifier { get; set; }
 
+	/// <summary>
+	/// The experience at which the politics reaches its top experience status.
+	/// </summary>
+	[XmlAttribute("MaximumExperience")]
+	public float MaximumExperience { get; set; }
+
 	public bool IsNeutral
 	{
 		get
 		{
 			return this.Name == PoliticsDefinition.NeutralPolitics;
 		}
+	}
+
+	public float FindMaximumPoliticsExperienceScore()
+	{
+		return this.MaximumExperience;
 	}
 
 	/// <summary>

@@ -43,15 +43,6 @@ public class Quest : IGameEntity
 		LostNotBack
 	}
 
-	public enum QuestStateEnum
-	{
-		Available,
-		Blocked,
-		InProgress,
-		Completed,
-		Failed
-	}
-
 	public GameEntityGUID GUID { get; private set; }
 
 	public QuestDefinition QuestDefinition { get; private set; }
@@ -188,6 +179,30 @@ public class Quest : IGameEntity
 				state = (quest.TurnWhenCompleted >= 0) ? Quest.MetaplotState.LostBack : Quest.MetaplotState.LostNotBack;
 			}
 		}
+	}
+
+	/// <summary>
+	/// The name of the team that the quest's empire plays for in the active minigames (empty when none).
+	/// </summary>
+	public StaticString GetWinnerTeam()
+	{
+		IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService != null) ? (gameService.Game as Game) : null;
+		if (minigamesManagementService == null || game == null || this.EmpireIndex < 0 || this.EmpireIndex >= game.Empires.Length)
+		{
+			return StaticString.Empty;
+		}
+		Empire empire = game.Empires[this.EmpireIndex];
+		for (int i = 0; i < minigamesManagementService.ActiveMinigames.Count; i++)
+		{
+			MinigameTeam team = minigamesManagementService.ActiveMinigames[i].GetTeam(empire);
+			if (team != null)
+			{
+				return team.Name;
+			}
+		}
+		return StaticString.Empty;
 	}
 
 	public void AddStep(QuestStep step)

@@ -2,5 +2,6 @@ public enum QuestState
 {
 	InProgress,
 	Completed,
-	Failed
+	Failed,
+	Blocked
 }

@@ -143,6 +143,46 @@ public class TradingCompany : SimulationObjectWrapper, IGameEntity
 		return null;
 	}
 
+	// The nodes where a soft blockade takes a share of a route's income.
+	public List<GameNode> GetGameNodesWhereRoutesIncomeIsLeeched()
+	{
+		return this.GetGameNodesOfRoutes(nodeInfo => nodeInfo.IsBeingSoftBlockaded && nodeInfo.EffectiveSoftBlockadeLeechRatio > 0f);
+	}
+
+	// The nodes where a hard blockade cuts a route, so it brings no income.
+	public List<GameNode> GetGameNodesWhereRoutesIncomeIsNegated()
+	{
+		return this.GetGameNodesOfRoutes(nodeInfo => nodeInfo.IsBeingHardBlockaded);
+	}
+
+	private List<GameNode> GetGameNodesOfRoutes(System.Predicate<TradingRouteBlockadedNodeInfo> match)
+	{
+		List<GameNode> gameNodes = new List<GameNode>();
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		foreach (TradingRoute tradingRoute in this.TradingRoutes)
+		{
+			if (tradingRoute.Blockade == null || tradingRoute.Blockade.NodeInfo == null || tradingRoute.Path == null)
+			{
+				continue;
+			}
+
+			for (int index = 0; index < tradingRoute.Blockade.NodeInfo.Length && index < tradingRoute.Path.Length; index++)
+			{
+				TradingRouteBlockadedNodeInfo nodeInfo = tradingRoute.Blockade.NodeInfo[index];
+				if (nodeInfo != null && match(nodeInfo))
+				{
+					GameNode gameNode = positioningService.GetGameNode(tradingRoute.Path[index]);
+					if (gameNode != null && !gameNodes.Contains(gameNode))
+					{
+						gameNodes.Add(gameNode);
+					}
+				}
+			}
+		}
+
+		return gameNodes;
+	}
+
 	private float GetIncome(StaticString resourceName)
 	{
 		float income = 0f;
