@@ -17,9 +17,9 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
-		// The game reads its settings (-galaxysize, -empires, -turns) from this same command line
-		// through Environment.GetCommandLineArgs(); the player only checks them and reads its own
-		// frame limit.
+		// The game reads its settings (-galaxysize, -empires, -turns) from the command line it is
+		// given; the player checks them, reads its own frame limit and hands them to the game (a test
+		// calls Main in its own process, whose command line is not this one).
 		int frameLimit = Program.DefaultFrameLimit;
 		for (int index = 0; index < args.Length; index++)
 		{
@@ -63,6 +63,12 @@ public static class Program
 		{
 			return Program.Fail("'" + applicationType.FullName + "' is not a MonoBehaviour, so the engine can't add it to an object.");
 		}
+		// Without settings the player starts a small galaxy of two empires and plays two turns.
+		System.Collections.Generic.List<string> settings = new System.Collections.Generic.List<string>(args);
+		Program.AddDefault(settings, "galaxysize", "Small");
+		Program.AddDefault(settings, "empires", "2");
+		Program.AddDefault(settings, "turns", "2");
+		GameApplication.CommandLineArguments = new GameApplication.CommandLine(settings.ToArray());
 		// The engine tells the game where its data files lie: the Data folder beside the program.
 		UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
 		UnityEngine.Application.isPlaying = true;
@@ -89,6 +95,19 @@ public static class Program
 		return 0;
 	}
 
+	private static void AddDefault(System.Collections.Generic.List<string> settings, string name, string value)
+	{
+		foreach (string setting in settings)
+		{
+			if (setting.TrimStart('-', '/').ToLowerInvariant() == name)
+			{
+				return;
+			}
+		}
+		settings.Add("-" + name);
+		settings.Add(value);
+	}
+
 	private static int Fail(string message)
 	{
 		Console.Error.WriteLine("player: " + message);
@@ -98,9 +117,9 @@ public static class Program
 	private static void PrintUsage()
 	{
 		Console.WriteLine("usage: player [-galaxysize NAME] [-empires N] [-turns N] [-frames N]");
-		Console.WriteLine("  -galaxysize NAME  size of the new galaxy (a galaxy size of the game's data, e.g. Small)");
-		Console.WriteLine("  -empires N        number of empires in the new game");
-		Console.WriteLine("  -turns N          turns to play before the game quits");
+		Console.WriteLine("  -galaxysize NAME  size of the new galaxy (a galaxy size of the game's data; default Small)");
+		Console.WriteLine("  -empires N        number of empires in the new game (default 2)");
+		Console.WriteLine("  -turns N          turns to play before the game quits (default 2)");
 		Console.WriteLine("  -frames N         most frames to run (default " + Program.DefaultFrameLimit + ")");
 	}
 }

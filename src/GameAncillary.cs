@@ -12,7 +12,25 @@ using UnityEngine;
 /// </summary>
 public abstract class GameAncillary : MonoBehaviour, ISerializable
 {
-	public Game Game { get; private set; }
+	private Game game;
+
+	// An ancillary whose LoadGame doesn't call the base still reaches the game the game service holds.
+	public Game Game
+	{
+		get
+		{
+			if (this.game == null)
+			{
+				IGameService gameService = Services.GetService<IGameService>();
+				return (gameService != null) ? (gameService.Game as Game) : null;
+			}
+			return this.game;
+		}
+		private set
+		{
+			this.game = value;
+		}
+	}
 
 	public virtual IEnumerator BindServices(IServiceContainer serviceContainer = null)
 	{

@@ -47,6 +47,7 @@ public partial class GameApplication
 		Services.AddService<IOrderPolicyService>(orderPolicyService);
 		Services.AddService<IChatClientService>(new ChatClientService());
 		Services.AddService<ISynchronizationService>(new SynchronizationService());
+		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{

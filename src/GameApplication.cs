@@ -17,7 +17,8 @@ public partial class GameApplication : Cyrotor.Unity.Framework.Application
 		GameApplication.CommandLineArguments = new GameApplication.CommandLine(Environment.GetCommandLineArgs());
 	}
 
-	public static GameApplication.CommandLine CommandLineArguments { get; private set; }
+	// The engine's command line by default; a host running the game in its own process sets it.
+	public static GameApplication.CommandLine CommandLineArguments { get; set; }
 
 	/// <summary>
 	/// The folder under which saves and dumps are written; the user's local application data by

@@ -18,6 +18,10 @@ public static class GameLauncher
 {
 	public const string FactionsFileName = "Factions.xml";
 
+	private const int StarSystemsPerEmpire = 3;
+
+	private const float GalaxyRadius = 100f;
+
 	// An ancillary still waiting after this many frames is reported and left behind.
 	private const int MaximumFramesPerStep = 300;
 
@@ -78,6 +82,7 @@ public static class GameLauncher
 			MajorEmpire empire = new MajorEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Empire#" + index), faction, slot.ColorIndex);
 			game.AddEmpire(empire);
 		}
+		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length);
 		GameObject gameObject = new GameObject("Game");
 		if (GameLauncher.Parent != null)
 		{
@@ -93,8 +98,21 @@ public static class GameLauncher
 		}
 		IServiceContainer serviceContainer = Services.ServiceContainer;
 		yield return GameLauncher.RunAll("BindServices", ancillaries, ancillary => ancillary.BindServices(serviceContainer));
+		// The nodes reach the services the ancillaries have bound.
+		game.Galaxy.Load();
+		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("Ignite", ancillaries, ancillary => ancillary.Ignite(serviceContainer));
+		// The local player controls the empire of the human slot.
+		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
+		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
+		{
+			if (session[index].IsHuman)
+			{
+				playerControllerRepository.SetActivePlayerController(playerControllerRepository.GetPlayerControllerById(game.Empires[index].Name.ToString()));
+				break;
+			}
+		}
 		GameService gameService = Services.GetService<IGameService>() as GameService;
 		if (gameService != null)
 		{
@@ -111,6 +129,34 @@ public static class GameLauncher
 			gameClient.Game = game;
 		}
 		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
+	}
+
+	// A small galaxy with no planets yet: a few star systems an empire in one constellation, each
+	// linked to the next around a ring; the empires start evenly spread around it.
+	private static Galaxy CreateGalaxy(GameEntityRepositoryService gameEntityRepositoryService, int empireCount)
+	{
+		int count = Math.Max(2, empireCount * GameLauncher.StarSystemsPerEmpire);
+		Constellation constellation = new Constellation(gameEntityRepositoryService.GenerateGUID(), new StaticString("Constellation#0"));
+		GameNode[] gameNodes = new GameNode[count];
+		for (int index = 0; index < count; index++)
+		{
+			float angle = 2f * Mathf.PI * index / count;
+			Vector3 position = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * GameLauncher.GalaxyRadius;
+			gameNodes[index] = new StarSystemNode(gameEntityRepositoryService.GenerateGUID(), new NodePosition(index), position, 1f, new StaticString("StarSystem#" + index), constellation, null);
+		}
+		List<Link> links = new List<Link>();
+		for (int index = 0; index < count; index++)
+		{
+			links.Add(new Link(gameEntityRepositoryService.GenerateGUID(), gameNodes[index], gameNodes[(index + 1) % count]));
+		}
+		NodePosition[] startingPositions = new NodePosition[empireCount];
+		for (int index = 0; index < empireCount; index++)
+		{
+			startingPositions[index] = new NodePosition(index * count / Math.Max(1, empireCount));
+		}
+		Galaxy galaxy = new Galaxy(0, empireCount, gameNodes, links, startingPositions);
+		galaxy.Size = new Vector3(2f * GameLauncher.GalaxyRadius, 0f, 2f * GameLauncher.GalaxyRadius);
+		return galaxy;
 	}
 
 	// Runs one step of every ancillary side by side, a frame at a time.

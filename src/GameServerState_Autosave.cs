@@ -34,8 +34,18 @@ public class GameServerState_Autosave : GameServerState<GameServerState_Autosave
 		if (this.coroutine.IsFinished)
 		{
 			this.coroutine = null;
-			base.GameServer.PostStateChange(this.nextStateType);
+			this.BeginNextTurn();
 		}
+	}
+
+	// The turn that ended is saved; the game goes on to the next turn.
+	private void BeginNextTurn()
+	{
+		if (base.GameServer.Game != null)
+		{
+			base.GameServer.Game.Turn++;
+		}
+		base.GameServer.PostStateChange(this.nextStateType);
 	}
 
 	private IEnumerator RunAsync()
@@ -55,6 +65,6 @@ public class GameServerState_Autosave : GameServerState<GameServerState_Autosave
 		});
 		Game.LogException(e.Exception);
 		this.coroutine = null;
-		base.GameServer.PostStateChange(this.nextStateType);
+		this.BeginNextTurn();
 	}
 }

@@ -1049,7 +1049,11 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 	private bool EndTurnValidator(bool force)
 	{
 		// This assumes LoadGame has filled the player's list; the player empire index is used
-		// without a range check.
+		// without a range check. With no game window there is no player empire nor its notifications.
+		if (Gui.PlayerEmpire == null || guiNotificationsByEmpireIndex == null)
+		{
+			return true;
+		}
 		List<GuiNotification> list = this.guiNotificationsByEmpireIndex[Gui.PlayerEmpire.Index];
 		for (int i = 0; i < list.Count; i++)
 		{

@@ -24,6 +24,8 @@ public class WarInstance : IGameEntity, IDisposable
 	public WarInstance(GameEntityGUID guid)
 	{
 		this.GUID = guid;
+		this.AttackerGroup = new WarGroup(this, WarGroup.Role.Attacker);
+		this.DefenderGroup = new WarGroup(this, WarGroup.Role.Defender);
 	}
 
 	public GameEntityGUID GUID { get; private set; }

@@ -1,10 +1,13 @@
 // Stand-in for the framework's StaticString: an interned string, compared by value through a shared handle.
 using System;
 using System.Collections.Generic;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 
 namespace Cyrotor
 {
-	public sealed class StaticString : IComparable, IComparable<StaticString>, IEquatable<StaticString>
+	public sealed class StaticString : IComparable, IComparable<StaticString>, IEquatable<StaticString>, IXmlSerializable
 	{
 		public static readonly StaticString Empty;
 
@@ -17,6 +20,12 @@ namespace Cyrotor
 			StaticString.ValuesByHandle.Add(string.Empty);
 			StaticString.HandlesByValue.Add(string.Empty, 0);
 			StaticString.Empty = new StaticString(string.Empty);
+		}
+
+		// For the XML reader, which then reads the text of the element.
+		public StaticString()
+			: this(string.Empty)
+		{
 		}
 
 		public StaticString(string value)
@@ -163,6 +172,22 @@ namespace Cyrotor
 		public override string ToString()
 		{
 			return this.Value;
+		}
+
+		XmlSchema IXmlSerializable.GetSchema()
+		{
+			return null;
+		}
+
+		void IXmlSerializable.ReadXml(XmlReader reader)
+		{
+			this.Value = reader.ReadElementContentAsString() ?? string.Empty;
+			this.Handle = StaticString.Intern(this.Value);
+		}
+
+		void IXmlSerializable.WriteXml(XmlWriter writer)
+		{
+			writer.WriteString(this.Value);
 		}
 
 		private static int Intern(string value)

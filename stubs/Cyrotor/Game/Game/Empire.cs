@@ -252,7 +252,8 @@ namespace Cyrotor.Unity.Game
 		{
 			public Pass(string name, Agency.Action action, string[] dependencies)
 			{
-					this.Action = action;
+				this.Name = name;
+				this.Action = action;
 				this.Dependencies = dependencies;
 			}
 

@@ -156,22 +156,262 @@ namespace Cyrotor.Unity.Framework
 					type = typeof(T);
 				}
 
-				XmlSerializer serializer = new XmlSerializer(type, new XmlRootAttribute(element.LocalName));
-				using (XmlNodeReader nodeReader = new XmlNodeReader(element))
+				T value = (T)Database<T>.ReadElement(type, element);
+				DatatableElement datatableElement = value as DatatableElement;
+				if (datatableElement != null)
 				{
-					T value = (T)serializer.Deserialize(nodeReader);
-					DatatableElement datatableElement = value as DatatableElement;
-					if (datatableElement != null)
-					{
-						datatableElement.PostDeserialization();
-					}
-
-					this.Touch(value);
-					count++;
+					datatableElement.PostDeserialization();
 				}
+
+				this.Touch(value);
+				count++;
 			}
 
 			return count;
+		}
+
+		// Reads an element as the given type: its attributes and child elements set the members of the same
+		// name (or named by XmlAttribute/XmlElement/XmlArray); only what the file holds is read.
+		private static object ReadElement(Type type, XmlElement element)
+		{
+			if (Database<T>.IsText(type))
+			{
+				return Database<T>.ReadText(type, element.InnerText);
+			}
+
+			object value = Activator.CreateInstance(type, true);
+			foreach (XmlAttribute attribute in element.Attributes)
+			{
+				MemberInfo member = Database<T>.FindMember(type, attribute.LocalName, true);
+				if (member != null)
+				{
+					Database<T>.SetMember(value, member, Database<T>.ReadText(Database<T>.MemberType(member), attribute.Value));
+				}
+			}
+
+			foreach (XmlNode node in element.ChildNodes)
+			{
+				XmlElement child = node as XmlElement;
+				MemberInfo member = child == null ? null : Database<T>.FindMember(type, child.LocalName, false);
+				if (member == null)
+				{
+					continue;
+				}
+
+				Type memberType = Database<T>.MemberType(member);
+				Type itemType = Database<T>.ItemType(memberType);
+				if (itemType == null)
+				{
+					Database<T>.SetMember(value, member, Database<T>.ReadElement(memberType, child));
+					continue;
+				}
+
+				// [XmlElement] on a list: each element is an item; otherwise the element holds the items.
+				List<object> items = new List<object>();
+				if (member.IsDefined(typeof(XmlElementAttribute), false))
+				{
+					items.Add(Database<T>.ReadElement(Database<T>.ItemTypeOf(member, child.LocalName, itemType), child));
+				}
+				else
+				{
+					foreach (XmlNode itemNode in child.ChildNodes)
+					{
+						XmlElement itemElement = itemNode as XmlElement;
+						if (itemElement != null)
+						{
+							items.Add(Database<T>.ReadElement(Database<T>.ItemTypeOf(member, itemElement.LocalName, itemType), itemElement));
+						}
+					}
+				}
+
+				Database<T>.AddItems(value, member, memberType, itemType, items);
+			}
+
+			return value;
+		}
+
+		private static bool IsText(Type type)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(StaticString) || type == typeof(decimal);
+		}
+
+		private static object ReadText(Type type, string text)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
+			text = text == null ? string.Empty : text.Trim();
+			if (type == typeof(string))
+			{
+				return text;
+			}
+
+			if (type == typeof(StaticString))
+			{
+				return new StaticString(text);
+			}
+
+			if (type.IsEnum)
+			{
+				return Enum.Parse(type, text.Replace(' ', ','), true);
+			}
+
+			if (type == typeof(bool))
+			{
+				return XmlConvert.ToBoolean(text.ToLowerInvariant());
+			}
+
+			if (!Database<T>.IsText(type))
+			{
+				return null;
+			}
+
+			return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		private static MemberInfo FindMember(Type type, string name, bool attribute)
+		{
+			MemberInfo byName = null;
+			foreach (MemberInfo member in type.GetMembers(BindingFlags.Public | BindingFlags.Instance))
+			{
+				PropertyInfo property = member as PropertyInfo;
+				if (property == null ? !(member is FieldInfo) : property.GetIndexParameters().Length > 0)
+				{
+					continue;
+				}
+
+				if (member.IsDefined(typeof(XmlIgnoreAttribute), true))
+				{
+					continue;
+				}
+
+				if (attribute)
+				{
+					XmlAttributeAttribute named = (XmlAttributeAttribute)Attribute.GetCustomAttribute(member, typeof(XmlAttributeAttribute));
+					if (named != null && (named.AttributeName == name || (string.IsNullOrEmpty(named.AttributeName) && member.Name == name)))
+					{
+						return member;
+					}
+				}
+				else
+				{
+					foreach (XmlElementAttribute named in member.GetCustomAttributes(typeof(XmlElementAttribute), true))
+					{
+						if (named.ElementName == name)
+						{
+							return member;
+						}
+					}
+
+					XmlArrayAttribute array = (XmlArrayAttribute)Attribute.GetCustomAttribute(member, typeof(XmlArrayAttribute));
+					if (array != null && array.ElementName == name)
+					{
+						return member;
+					}
+				}
+
+				if (member.Name == name && byName == null)
+				{
+					byName = member;
+				}
+			}
+
+			return byName;
+		}
+
+		private static Type MemberType(MemberInfo member)
+		{
+			PropertyInfo property = member as PropertyInfo;
+			return property != null ? property.PropertyType : ((FieldInfo)member).FieldType;
+		}
+
+		// The item type of an array or list, null for anything else.
+		private static Type ItemType(Type type)
+		{
+			if (type.IsArray)
+			{
+				return type.GetElementType();
+			}
+
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				return type.GetGenericArguments()[0];
+			}
+
+			return null;
+		}
+
+		private static Type ItemTypeOf(MemberInfo member, string elementName, Type itemType)
+		{
+			foreach (XmlElementAttribute named in member.GetCustomAttributes(typeof(XmlElementAttribute), true))
+			{
+				if (named.ElementName == elementName && named.Type != null)
+				{
+					return named.Type;
+				}
+			}
+
+			foreach (XmlArrayItemAttribute named in member.GetCustomAttributes(typeof(XmlArrayItemAttribute), true))
+			{
+				if (named.ElementName == elementName && named.Type != null)
+				{
+					return named.Type;
+				}
+			}
+
+			return itemType;
+		}
+
+		private static void AddItems(object owner, MemberInfo member, Type memberType, Type itemType, List<object> items)
+		{
+			object current = member is PropertyInfo ? ((PropertyInfo)member).GetValue(owner, null) : ((FieldInfo)member).GetValue(owner);
+			IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(itemType));
+			if (current != null)
+			{
+				foreach (object item in (IEnumerable)current)
+				{
+					list.Add(item);
+				}
+			}
+
+			foreach (object item in items)
+			{
+				list.Add(item);
+			}
+
+			object result = list;
+			if (memberType.IsArray)
+			{
+				Array array = Array.CreateInstance(itemType, list.Count);
+				list.CopyTo(array, 0);
+				result = array;
+			}
+
+			Database<T>.SetMember(owner, member, result);
+		}
+
+		private static void SetMember(object owner, MemberInfo member, object value)
+		{
+			PropertyInfo property = member as PropertyInfo;
+			if (property == null)
+			{
+				((FieldInfo)member).SetValue(owner, value);
+			}
+			else if (property.CanWrite)
+			{
+				property.SetValue(owner, value, null);
+			}
+			else
+			{
+				IList list = property.GetValue(owner, null) as IList;
+				if (list != null && value is IList && !object.ReferenceEquals(list, value))
+				{
+					list.Clear();
+					foreach (object item in (IList)value)
+					{
+						list.Add(item);
+					}
+				}
+			}
 		}
 
 		public int LoadXmlFile(string path, params Type[] elementTypes)

@@ -31,13 +31,8 @@ namespace Cyrotor.Unity.Framework
 
 		public static Cyrotor.WeakReference<T> GetServiceWeakRef<T>() where T : class
 		{
-			T service = Services.Container.GetService<T>();
-			if (service == null)
-			{
-				return null;
-			}
-
-			return new Cyrotor.WeakReference<T>(service);
+			// A service nobody registered gives a reference that is not alive (callers test IsAlive).
+			return new Cyrotor.WeakReference<T>(Services.Container.GetService<T>());
 		}
 
 		public static void RemoveService<T>() where T : class
