@@ -18,6 +18,8 @@ public static class GameLauncher
 {
 	public const string FactionsFileName = "Factions.xml";
 
+	public const string SimulationDescriptorsFileName = "SimulationDescriptors.xml";
+
 	private const int StarSystemsPerEmpire = 3;
 
 	private const float GalaxyRadius = 100f;
@@ -50,6 +52,7 @@ public static class GameLauncher
 			int count = factions.LoadXmlFile(path, typeof(MajorFaction));
 			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
 		}
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -98,7 +101,12 @@ public static class GameLauncher
 		}
 		IServiceContainer serviceContainer = Services.ServiceContainer;
 		yield return GameLauncher.RunAll("BindServices", ancillaries, ancillary => ancillary.BindServices(serviceContainer));
-		// The nodes reach the services the ancillaries have bound.
+		// The nodes reach the game and the services the ancillaries have bound.
+		GameService gameService = Services.GetService<IGameService>() as GameService;
+		if (gameService != null)
+		{
+			gameService.AllocateGame(game);
+		}
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
@@ -113,7 +121,6 @@ public static class GameLauncher
 				break;
 			}
 		}
-		GameService gameService = Services.GetService<IGameService>() as GameService;
 		if (gameService != null)
 		{
 			gameService.SetGame(game);
@@ -129,6 +136,17 @@ public static class GameLauncher
 			gameClient.Game = game;
 		}
 		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
+	}
+
+	private static void LoadDatabase<T>(string fileName)
+	{
+		Database<T> database = Databases.GetOrCreateDatabase<T>();
+		if (database.Count == 0)
+		{
+			string path = Path.Combine(GameLauncher.DataDirectory, fileName);
+			int count = database.LoadXmlFile(path);
+			Diagnostics.Log("{0} {1}(s) loaded from '{2}'.", count, typeof(T).Name, path);
+		}
 	}
 
 	// A small galaxy with no planets yet: a few star systems an empire in one constellation, each
@@ -155,6 +173,10 @@ public static class GameLauncher
 			startingPositions[index] = new NodePosition(index * count / Math.Max(1, empireCount));
 		}
 		Galaxy galaxy = new Galaxy(0, empireCount, gameNodes, links, startingPositions);
+		foreach (GameNode gameNode in gameNodes)
+		{
+			gameNode.Initialize(galaxy);
+		}
 		galaxy.Size = new Vector3(2f * GameLauncher.GalaxyRadius, 0f, 2f * GameLauncher.GalaxyRadius);
 		return galaxy;
 	}

@@ -26,6 +26,15 @@ namespace Cyrotor.Unity.Game
 		}
 
 		/// <summary>
+		/// Makes the game current while it is being made (its entities reach it through the service);
+		/// SetGame then reports it created.
+		/// </summary>
+		public void AllocateGame(Game game)
+		{
+			this.Game = game;
+		}
+
+		/// <summary>
 		/// Makes the game current and reports its creation as complete.
 		/// </summary>
 		public void SetGame(Game game)
