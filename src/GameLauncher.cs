@@ -20,6 +20,10 @@ public static class GameLauncher
 
 	public const string SimulationDescriptorsFileName = "SimulationDescriptors.xml";
 
+	public const string HackingProgramsFileName = "HackingPrograms.xml";
+
+	public const string HackingOperationOutcomesFileName = "HackingOperationOutcomes.xml";
+
 	private const int StarSystemsPerEmpire = 3;
 
 	private const float GalaxyRadius = 100f;
@@ -49,10 +53,12 @@ public static class GameLauncher
 		if (factions.Count == 0)
 		{
 			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
-			int count = factions.LoadXmlFile(path, typeof(MajorFaction));
+			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(Faction));
 			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
 		}
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
+		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName);
+		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName);
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -70,6 +76,7 @@ public static class GameLauncher
 		Services.AddService<IGameEntityRepositoryService>(gameEntityRepositoryService);
 		Game game = new Game();
 		game.Turn = 0;
+		game.Academy = new Academy();
 		for (int index = 0; index < session.Count; index++)
 		{
 			LobbySlot slot = session[index];
@@ -84,6 +91,12 @@ public static class GameLauncher
 			}
 			MajorEmpire empire = new MajorEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Empire#" + index), faction, slot.ColorIndex);
 			game.AddEmpire(empire);
+		}
+		// The pirates play beside the major empires, after them.
+		Faction pirateFaction = factions.GetValue(Faction.PirateFaction, null);
+		if (pirateFaction != null)
+		{
+			game.AddEmpire(new PirateEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Pirates"), pirateFaction, session.Count));
 		}
 		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length);
 		GameObject gameObject = new GameObject("Game");
@@ -109,6 +122,8 @@ public static class GameLauncher
 		}
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
+		// A new game loads from no archive: the ancillaries set up their empty state.
+		yield return GameLauncher.RunAll("Load", ancillaries, ancillary => ancillary.Load(null));
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("Ignite", ancillaries, ancillary => ancillary.Ignite(serviceContainer));
 		// The local player controls the empire of the human slot.

@@ -1,0 +1,84 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// The minigames running in the game: started from their definition, teams built, ended each turn.
+/// </summary>
+public class MinigamesManager : GameAncillary, IMinigamesManagementService
+{
+	private readonly List<Minigame> activeMinigames = new List<Minigame>();
+
+	public event EventHandler<MinigameUpdatedEventArgs> MinigamesUpdated;
+
+	public List<Minigame> ActiveMinigames
+	{
+		get
+		{
+			return this.activeMinigames;
+		}
+	}
+
+	public override IEnumerator BindServices(IServiceContainer serviceContainer)
+	{
+		yield return base.BindServices(serviceContainer);
+		serviceContainer.AddService<IMinigamesManagementService>(this);
+	}
+
+	public override void UnbindServices(IServiceContainer serviceContainer)
+	{
+		serviceContainer.RemoveService<IMinigamesManagementService>();
+		base.UnbindServices(serviceContainer);
+	}
+
+	public Minigame GetMinigameByGUID(GameEntityGUID minigameGUID)
+	{
+		return this.activeMinigames.Find((Minigame minigame) => minigame.GUID == minigameGUID);
+	}
+
+	public void StartMinigame(GameEntityGUID minigameGUID, MinigameDefinition minigameDefinition, NodePosition[] nodePositions)
+	{
+		Minigame minigame = minigameDefinition.StartMinigame(minigameGUID, nodePositions);
+		if (minigame == null)
+		{
+			return;
+		}
+		this.activeMinigames.Add(minigame);
+		this.OnMinigamesUpdated(minigame);
+	}
+
+	public void BuildMinigameTeam(GameEntityGUID minigameGUID, StaticString teamName, int[] empires)
+	{
+		Minigame minigame = this.GetMinigameByGUID(minigameGUID);
+		if (minigame != null)
+		{
+			minigame.BuildTeam(teamName, empires);
+			this.OnMinigamesUpdated(minigame);
+		}
+	}
+
+	public void OnMinigameFinished(Minigame minigame)
+	{
+		minigame.IsFinished = true;
+		this.activeMinigames.Remove(minigame);
+		this.OnMinigamesUpdated(minigame);
+	}
+
+	public void ServerEndTurn(PlayerController serverPlayerController)
+	{
+		foreach (Minigame minigame in this.activeMinigames.ToArray())
+		{
+			minigame.ServerEndTurn(serverPlayerController);
+		}
+	}
+
+	private void OnMinigamesUpdated(Minigame minigame)
+	{
+		if (this.MinigamesUpdated != null)
+		{
+			this.MinigamesUpdated(this, new MinigameUpdatedEventArgs(minigame));
+		}
+	}
+}
