@@ -375,8 +375,6 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
     public bool AllSystemsSiegeDirty { get; set; }
 
-    private Game Game { get; set; }
-
     /// <summary>
     /// Linear search of owned systems. Lost systems are searched only when searchInLostSystems is
     /// true, and owned systems take priority.

@@ -44,6 +44,8 @@ public partial class GameApplication
 		// The server logs each order it processes, so the user can follow the orders of the turn.
 		OrderPolicyService orderPolicyService = new OrderPolicyService();
 		orderPolicyService.SetOrderPolicy(OrderPolicyChainType.Order, OrderPolicy.Log);
+		// The clients process the orders the server sends them (an inbound order with no policy is dropped).
+		orderPolicyService.SetOrderPolicy(OrderPolicyChainType.Inbound, OrderPolicy.Accept);
 		Services.AddService<IOrderPolicyService>(orderPolicyService);
 		Services.AddService<IChatClientService>(new ChatClientService());
 		Services.AddService<ISynchronizationService>(new SynchronizationService());

@@ -87,6 +87,7 @@ public abstract class GameInterface : IGameInterface
 		{
 			this.ProcessMessage(ref message, ref sender);
 		}
+		this.ProcessOrders();
 	}
 
 	public virtual void SendMessageToServer(ref Message message)

@@ -24,6 +24,10 @@ public static class GameLauncher
 
 	public const string HackingOperationOutcomesFileName = "HackingOperationOutcomes.xml";
 
+	private const string ClassEmpireDescriptorName = "ClassEmpire";
+
+	private const string LesserFactionName = "FactionMinorLessers";
+
 	private const int StarSystemsPerEmpire = 3;
 
 	private const float GalaxyRadius = 100f;
@@ -59,6 +63,24 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
 		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName);
 		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName);
+		GameLauncher.LoadDatabase<Droplist>("Droplists.xml");
+		GameLauncher.LoadDatabase<QuestTriggeringMutualExclusionDefinition>("QuestTriggeringMutualExclusions.xml");
+		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
+		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
+		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml");
+		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
+		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
+		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
+		GameLauncher.LoadDatabase<ManpowerUpgradeDefinition>("ManpowerUpgrades.xml");
+		GameLauncher.LoadDatabase<PopulationLossResourceGainDefinition>("PopulationLossResourceGains.xml");
+		GameLauncher.LoadDatabase<FleetNameMappingDefinition>("FleetNameMappings.xml");
+		GameLauncher.LoadDatabase<HappinessStatusSetDefinition>("HappinessStatusSets.xml");
+		GameLauncher.LoadDatabase<RecipeSlotDefinition>("RecipeSlots.xml");
+		GameLauncher.LoadDatabase<RecipeSpecialEffectDefinition>("RecipeSpecialEffects.xml");
+		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
+		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
+		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -98,6 +120,12 @@ public static class GameLauncher
 		{
 			game.AddEmpire(new PirateEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Pirates"), pirateFaction, session.Count));
 		}
+		// The lesser empire holds the galaxy's minor peoples (QuestManager takes the first one).
+		Faction lesserFaction = factions.GetValue(GameLauncher.LesserFactionName, null);
+		if (lesserFaction != null)
+		{
+			game.AddEmpire(new LesserEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Lessers"), lesserFaction, session.Count + 1));
+		}
 		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length);
 		GameObject gameObject = new GameObject("Game");
 		if (GameLauncher.Parent != null)
@@ -120,12 +148,27 @@ public static class GameLauncher
 		{
 			gameService.AllocateGame(game);
 		}
+		List<Empire> empires = new List<Empire>(game.Empires);
+		// Every empire is of the empire class: its base properties come from that descriptor.
+		SimulationDescriptor classEmpire = Databases.GetDatabase<SimulationDescriptor>(false).GetValue(GameLauncher.ClassEmpireDescriptorName);
+		foreach (Empire empire in empires)
+		{
+			if (classEmpire != null)
+			{
+				empire.AddDescriptor(classEmpire, false);
+			}
+		}
+		// Each empire creates its departments and they initialize.
+		yield return GameLauncher.RunAll("Initialize", empires, empire => empire.Initialize());
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
+		// Ignited ancillaries hold the services their Load and LoadGame use (QuestManager).
+		yield return GameLauncher.RunAll("Ignite", ancillaries, ancillary => ancillary.Ignite(serviceContainer));
 		// A new game loads from no archive: the ancillaries set up their empty state.
 		yield return GameLauncher.RunAll("Load", ancillaries, ancillary => ancillary.Load(null));
+		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
-		yield return GameLauncher.RunAll("Ignite", ancillaries, ancillary => ancillary.Ignite(serviceContainer));
+		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		// The local player controls the empire of the human slot.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
@@ -196,18 +239,18 @@ public static class GameLauncher
 		return galaxy;
 	}
 
-	// Runs one step of every ancillary side by side, a frame at a time.
-	private static IEnumerator RunAll(string step, List<GameAncillary> ancillaries, Func<GameAncillary, IEnumerator> start)
+	// Runs one step of every ancillary (or empire) side by side, a frame at a time.
+	private static IEnumerator RunAll<T>(string step, List<T> ancillaries, Func<T, IEnumerator> start)
 	{
-		Dictionary<GameAncillary, Cyrotor.Coroutine> running = new Dictionary<GameAncillary, Cyrotor.Coroutine>();
-		foreach (GameAncillary ancillary in ancillaries)
+		Dictionary<T, Cyrotor.Coroutine> running = new Dictionary<T, Cyrotor.Coroutine>();
+		foreach (T ancillary in ancillaries)
 		{
-			GameAncillary owner = ancillary;
+			T owner = ancillary;
 			running.Add(ancillary, Cyrotor.Coroutine.StartCoroutine(start(ancillary), (sender, e) => Diagnostics.LogError("{0}.{1}: {2}", owner.GetType().Name, step, e.Exception)));
 		}
 		for (int frame = 0; running.Count > 0; frame++)
 		{
-			foreach (GameAncillary ancillary in new List<GameAncillary>(running.Keys))
+			foreach (T ancillary in new List<T>(running.Keys))
 			{
 				Cyrotor.Coroutine coroutine = running[ancillary];
 				coroutine.Run();
@@ -222,7 +265,7 @@ public static class GameLauncher
 			}
 			if (frame >= GameLauncher.MaximumFramesPerStep)
 			{
-				foreach (GameAncillary ancillary in running.Keys)
+				foreach (T ancillary in running.Keys)
 				{
 					Diagnostics.LogWarning("{0}.{1} still waits (for a service nobody registered?); going on without it.", ancillary.GetType().Name, step);
 				}

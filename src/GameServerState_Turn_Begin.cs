@@ -31,7 +31,8 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 			return;
 		}
 		this.coroutine.Run();
-		if (this.coroutine.IsFinished)
+		// A failed coroutine has already moved the state on (Coroutine_Exception).
+		if (this.coroutine != null && this.coroutine.IsFinished)
 		{
 			this.coroutine = null;
 			base.GameServer.PostStateChange(this.nextStateType);

@@ -46,6 +46,9 @@ public class PlayerControllerRepository : GameAncillary, IPlayerControllerReposi
 			PlayerController playerController = new PlayerController(empire.Name.ToString(), empire);
 			playerController.Bind(gameClient);
 			this.playerControllers[playerController.Id] = playerController;
+			// The empire posts its server-side orders through the server controller, its own through its controller.
+			empire.PlayerControllers.Server = serverPlayerController;
+			empire.PlayerControllers.Client = playerController;
 		}
 	}
 
