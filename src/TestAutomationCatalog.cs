@@ -196,7 +196,7 @@ public static class TestAutomationCatalog
         yield return testService.SetGameSetting("GameSettings/Galaxy/GalaxyShape", "Ovoid");
         // Space battles are watched here, unlike the other tests, so that the battle screen and
         // its camera modes are exercised.
-        yield return testService.SetGameOption(BattleSetupNotificationWindow.WatchSpaceBattleToggleRegistryPath, "True");
+        yield return testService.SetGameOption(Prophet.BattleSetupNotificationWindow.WatchSpaceBattleToggleRegistryPath, "True");
 
         // Counts the slots filled below; after the nine calls it equals 9 and bounds the pairing
         // loop.
@@ -286,7 +286,7 @@ public static class TestAutomationCatalog
 
         // Makes every downloadable content available when the application's accessibility level is
         // at most Available, so the autotest can use the content.
-        if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= DownloadableContentAccessibility.Available)
+        if ((int)Cyrotor.Unity.Framework.Application.Version.Accessibility <= (int)DownloadableContentAccessibility.Available)
         {
             foreach (DownloadableContent content in downloadableContentService.EnumerableDownloadableContents)
             {
