@@ -1,3 +1,4 @@
+using System.Xml.Serialization;
 using Cyrotor;
 
 /// <summary>
@@ -5,6 +6,15 @@ using Cyrotor;
 /// </summary>
 public class DiplomaticTermDefinition : ForeignAffairsConstructibleElement
 {
+	public DiplomaticTermDefinition()
+	{
+		this.DiplomaticCosts = new IDiplomaticCost[0];
+	}
+
+	[XmlElement(Type = typeof(DiplomaticCost), ElementName = "DiplomaticCost")]
+	[XmlElement(Type = typeof(DiplomaticCustomCost), ElementName = "DiplomaticCustomCost")]
+	public IDiplomaticCost[] DiplomaticCosts { get; set; }
+
 	public static class Names
 	{
 		public static readonly StaticString DeclareWar = "DeclareWar";

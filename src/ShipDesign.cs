@@ -114,6 +114,22 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 	/// </summary>
 	public ShipDesignLayout Layout { get; private set; }
 
+	/// <summary>
+	/// What the slots' prerequisites are checked against: the design's ship, else its empire.
+	/// </summary>
+	public PrerequisiteContext SlotPrerequisitesContext
+	{
+		get
+		{
+			if (this.Ship != null)
+			{
+				return new PrerequisiteContext(this.Ship.SimulationObject);
+			}
+
+			return new PrerequisiteContext(this.Empire != null ? this.Empire.SimulationObject : null);
+		}
+	}
+
 	public string CustomSkinName { get; set; }
 
 	public bool IsMothershipDesign

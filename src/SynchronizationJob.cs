@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cyrotor.Unity.AI;
 using UnityEngine;
 
 public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameStateSyncMessage>
@@ -1333,7 +1334,7 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 		{
 			return;
 		}
-		IAIService gainsService = Cyrotor.Unity.Framework.Services.GetService<IAIService>();
+		AIManager gainsService = Cyrotor.Unity.Framework.Services.GetService<IAIService>() as AIManager;
 		var currentStep = quest.GetCurrentStep();
 		if (currentStep == null || currentStep.ObjectiveSets == null)
 		{

@@ -1,8 +1,9 @@
-// Stand-in for the AI module's service: the AI state, its locking and the execution mode of each empire.
+// Stand-in for the AI module's service: the AI state, its locking, the execution mode of each empire and the gains it sees in an element.
 namespace Cyrotor.Unity.AI
 {
 	using System;
 	using Cyrotor.AI.Common;
+	using Cyrotor.AI.Common.DataStructure;
 	using Cyrotor.Unity.Framework;
 
 	public interface IAIService : IService
@@ -16,6 +17,8 @@ namespace Cyrotor.Unity.AI
 		void AskToFinishTheTurn();
 
 		void ChangeAIClientState(AIClientState newState);
+
+		GainsSnapshot ComputeGains(object elementToEvaluate, GainsSnapshot gains = null);
 
 		AIPlayerExecutionMode GetAIPlayerExecutionMode(int empireIndex);
 
