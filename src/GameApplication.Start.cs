@@ -50,6 +50,7 @@ public partial class GameApplication
 		Services.AddService<IChatClientService>(new ChatClientService());
 		Services.AddService<ISynchronizationService>(new SynchronizationService());
 		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
+		Services.AddService<ITutorialManagementService>(new TutorialManager());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
