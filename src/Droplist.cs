@@ -112,15 +112,15 @@ public class Droplist : DatatableElement, ICategoryProvider
         {
             reward = droplist.Pick(empire, out fallback);
 
-            // Pick also returns a fallback after a successful pick, so this loop keeps drawing
-            // from the chain and only stops at a list that has no fallback. PostDeserialization
-            // only reports a cycle in the chain.
+            // Pick also returns a fallback after a successful pick, so the chain is only drawn
+            // further while nothing was picked. PostDeserialization only reports a cycle in the
+            // chain.
             if (fallback != null)
             {
                 droplist = fallback;
             }
         }
-        while (fallback != null);
+        while (reward == null && fallback != null);
 
         return reward;
     }

@@ -31,7 +31,7 @@ public class RewardTests
 	}
 
 	[Fact]
-	public void ADroplistWithNothingToDrawHandsOverToItsFallback()
+	public void ADroplistHandsOverToItsFallbackOnlyWhenItHasNothingToDraw()
 	{
 		Droplist backup = new Droplist();
 		backup.Name = "RewardTestsBackup";
@@ -46,5 +46,8 @@ public class RewardTests
 		IDroppable pick = main.Pick(null, out fallback, 5);
 
 		Assert.Equal(7, ((DroppableInteger)pick).Value);
+
+		main.Droppables = new IDroppable[] { new DroppableInteger { Value = 1, Weight = 1 } };
+		Assert.Equal(1, ((DroppableInteger)Droplist.GetReward(null, main)).Value);
 	}
 }
