@@ -61,7 +61,7 @@ public static class GameLauncher
 			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
 		}
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
-		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName);
+		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName, typeof(OffenseHackingProgramDefinition), typeof(DefenseHackingProgramDefinition));
 		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName);
 		GameLauncher.LoadDatabase<Droplist>("Droplists.xml");
 		GameLauncher.LoadDatabase<QuestTriggeringMutualExclusionDefinition>("QuestTriggeringMutualExclusions.xml");
@@ -196,13 +196,13 @@ public static class GameLauncher
 		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
 	}
 
-	private static void LoadDatabase<T>(string fileName)
+	private static void LoadDatabase<T>(string fileName, params Type[] elementTypes)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
 		if (database.Count == 0)
 		{
 			string path = Path.Combine(GameLauncher.DataDirectory, fileName);
-			int count = database.LoadXmlFile(path);
+			int count = database.LoadXmlFile(path, elementTypes);
 			Diagnostics.Log("{0} {1}(s) loaded from '{2}'.", count, typeof(T).Name, path);
 		}
 	}

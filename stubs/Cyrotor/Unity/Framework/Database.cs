@@ -189,6 +189,24 @@ namespace Cyrotor.Unity.Framework
 				}
 			}
 
+			MemberInfo textMember = Database<T>.FindTextMember(type);
+			if (textMember != null && Database<T>.IsText(Database<T>.MemberType(textMember)))
+			{
+				string text = string.Empty;
+				foreach (XmlNode node in element.ChildNodes)
+				{
+					if (node is XmlText || node is XmlCDataSection)
+					{
+						text += node.Value;
+					}
+				}
+
+				if (text.Trim().Length > 0)
+				{
+					Database<T>.SetMember(value, textMember, Database<T>.ReadText(Database<T>.MemberType(textMember), text));
+				}
+			}
+
 			foreach (XmlNode node in element.ChildNodes)
 			{
 				XmlElement child = node as XmlElement;
@@ -318,6 +336,20 @@ namespace Cyrotor.Unity.Framework
 			return byName;
 		}
 
+		// The member that [XmlText] marks takes the element's own text.
+		private static MemberInfo FindTextMember(Type type)
+		{
+			foreach (MemberInfo member in type.GetMembers(BindingFlags.Public | BindingFlags.Instance))
+			{
+				if ((member is PropertyInfo || member is FieldInfo) && Attribute.IsDefined(member, typeof(XmlTextAttribute), true))
+				{
+					return member;
+				}
+			}
+
+			return null;
+		}
+
 		private static Type MemberType(MemberInfo member)
 		{
 			PropertyInfo property = member as PropertyInfo;
@@ -392,6 +424,12 @@ namespace Cyrotor.Unity.Framework
 		private static void SetMember(object owner, MemberInfo member, object value)
 		{
 			PropertyInfo property = member as PropertyInfo;
+			if (property != null && !property.CanWrite && property.DeclaringType != property.ReflectedType)
+			{
+				// A private setter is only seen from the class that declares the property.
+				property = property.DeclaringType.GetProperty(property.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly) ?? property;
+			}
+
 			if (property == null)
 			{
 				((FieldInfo)member).SetValue(owner, value);
