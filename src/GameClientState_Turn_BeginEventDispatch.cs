@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// Dispatches the turn-begin events, then reports them dispatched.
@@ -34,9 +36,19 @@ public class GameClientState_Turn_BeginEventDispatch : GameClientState<GameClien
 		}
 	}
 
+	// Each empire hears that its turn begins (quests wait on it).
 	private IEnumerator RunAsync()
 	{
-		yield break;
+		IEventService eventService = Services.GetService<IEventService>();
+		if (base.GameClient.Game == null || eventService == null)
+		{
+			yield break;
+		}
+		Empire[] empires = base.GameClient.Game.Empires;
+		for (int index = 0; index < empires.Length; index++)
+		{
+			eventService.Notify(new EventBeginTurn(empires[index], base.GameClient.Game.Turn));
+		}
 	}
 
 	// A failing pass is logged and the state still moves on, so the turn never stalls on it.

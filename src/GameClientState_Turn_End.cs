@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// Runs every empire's end-of-turn passes.
@@ -44,6 +46,17 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		for (int index = 0; index < empires.Length; index++)
 		{
 			yield return empires[index].DoPasses("GameClientState_Turn_End");
+		}
+		// The wars age by a turn, then everyone hears that the turn ended.
+		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = Services.GetService<IDiplomaticWarRepositoryService>() as IDiplomaticWarRepositoryControl;
+		if (diplomaticWarRepositoryControl != null)
+		{
+			diplomaticWarRepositoryControl.OnClientEndTurn();
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventEndTurn(base.GameClient.Game.Turn));
 		}
 	}
 

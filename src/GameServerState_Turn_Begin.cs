@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
 
 /// <summary>
@@ -41,6 +42,12 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 
 	private IEnumerator RunAsync()
 	{
+		// Truce proposals left unanswered too long are refused first.
+		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = Services.GetService<IDiplomaticWarRepositoryService>() as IDiplomaticWarRepositoryControl;
+		if (diplomaticWarRepositoryControl != null)
+		{
+			diplomaticWarRepositoryControl.OnServerBeginTurn();
+		}
 		if (base.GameServer.Game != null)
 		{
 			Empire[] empires = base.GameServer.Game.Empires;

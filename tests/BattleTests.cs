@@ -1,5 +1,12 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
 using Xunit;
 
+[Collection("Databases")]
 public class BattleTests
 {
 	[Fact]
@@ -17,5 +24,48 @@ public class BattleTests
 		report.OpponentFinalManPowers = new float[] { 5f, 0f };
 		Assert.Equal(GroundBattleResult.DecisiveVictory, report.GetOpponentResult(GroundBattleOpponent.Attacker));
 		Assert.Equal(GroundBattleResult.DecisiveDefeat, report.GetOpponentResult(GroundBattleOpponent.Defender));
+	}
+
+	[Fact]
+	public void TheServerDropsItsFinishedGroundBattlesWhenTheTurnIsLocked()
+	{
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		Services.AddService<Cyrotor.Unity.Event.IEventService>(new Cyrotor.Unity.Event.EventService());
+		ServerGroundBattleRepository repository = new GameObject("BattleTestsGroundBattles").AddComponent<ServerGroundBattleRepository>();
+		BattleTests.Run(repository.BindServices(Services.ServiceContainer));
+		ServerGroundBattle finished = BattleTests.NewBattle(77UL, 78UL, typeof(ServerGroundBattleState_Finished));
+		ServerGroundBattle waiting = BattleTests.NewBattle(90UL, 91UL, typeof(ServerGroundBattleState_WaitForNextTurn));
+		repository.Register(finished);
+		repository.Register(waiting);
+		Assert.Same(finished, repository.GetServerGroundBattleBySystemGUID(new GameEntityGUID(78UL)));
+		// The turn's main phase runs the battles: this one reaches its end.
+		finished.Update();
+
+		new GameServerState_Turn_FinishedAndLocked((GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer))).End(false);
+
+		Assert.Same(waiting, Assert.Single(repository));
+	}
+
+	// The battles come back from a save this way: their GUIDs and state set, then loaded.
+	private static ServerGroundBattle NewBattle(ulong guid, ulong systemGUID, Type state)
+	{
+		ServerGroundBattle battle = new ServerGroundBattle();
+		typeof(ServerGroundBattle).GetProperty("GUID").SetValue(battle, new GameEntityGUID(guid));
+		typeof(ServerGroundBattle).GetProperty("DefenderColonizedStarSystemGUID").SetValue(battle, new GameEntityGUID(systemGUID));
+		battle.State = state;
+		battle.Load();
+		return battle;
+	}
+
+	private static void Run(IEnumerator steps)
+	{
+		while (steps.MoveNext())
+		{
+			IEnumerator inner = steps.Current as IEnumerator;
+			if (inner != null)
+			{
+				BattleTests.Run(inner);
+			}
+		}
 	}
 }

@@ -1,6 +1,11 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Xunit;
@@ -37,6 +42,83 @@ public class DiplomacyTests
 		Assert.Equal(1, war.Duration);
 		Assert.Equal(WarInstance.WarExhaustTrendCap, war.AttackerGroup.WarExhaust);
 		Assert.Equal(0f, war.DefenderGroup.WarExhaust);
+	}
+
+	[Fact]
+	public void AnAllianceOrderJoinsTheEmpiresAndLeavingItEndsTheAlliance()
+	{
+		Databases.GetOrCreateDatabase<AllianceGuiElement>().Touch(new AllianceGuiElement { Name = "DiplomacyTestsAlliance", Title = "Pact" });
+		AllianceRepository alliances = new GameObject("DiplomacyTestsAlliances").AddComponent<AllianceRepository>();
+		DiplomacyTests.Run(alliances.BindServices(Services.ServiceContainer));
+		Services.AddService<Cyrotor.Unity.Event.IEventService>(new Cyrotor.Unity.Event.EventService());
+		Game game = new Game();
+		Empire[] empires = new Empire[] { DiplomacyTests.NewEmpire(0), DiplomacyTests.NewEmpire(1), DiplomacyTests.NewEmpire(2) };
+		foreach (Empire empire in empires)
+		{
+			game.AddEmpire(empire);
+		}
+		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
+		OrderCreateAlliance create = new OrderCreateAlliance(0) { GUID = new GameEntityGUID(500UL), AllianceGuiElementName = "DiplomacyTestsAlliance", EmpireIndices = new int[] { 0, 1 } };
+
+		DiplomacyTests.Run(processors[typeof(OrderCreateAlliance)].Process(create));
+
+		Alliance alliance = alliances.FindAllianceOf(empires[1]);
+		Assert.Same(alliance, alliances.FindAllianceOf(empires[0]));
+		Assert.Equal(2, alliance.EmpireCount);
+		Assert.Null(alliances.FindAllianceOf(empires[2]));
+		DiplomacyTests.Run(processors[typeof(OrderLeaveAlliance)].Process(new OrderLeaveAlliance(true, 1)));
+		Assert.Equal(0, alliances.AllianceCount);
+	}
+
+	[Fact]
+	public void TwoEmpiresHaveOneContractUnderWayUntilItIsRefused()
+	{
+		Game game = new Game();
+		Empire proposer = DiplomacyTests.NewEmpire(0);
+		Empire receiver = DiplomacyTests.NewEmpire(1);
+		game.AddEmpire(proposer);
+		game.AddEmpire(receiver);
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsContracts").AddComponent<DiplomaticContractRepository>();
+		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
+		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
+		server.Game = game;
+		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
+		OrderCreateDiplomaticContract first = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
+		OrderCreateDiplomaticContract second = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
+
+		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", first));
+		DiplomacyTests.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(first));
+
+		DiplomaticContract contract;
+		Assert.True(contracts.TryGetActiveDiplomaticContract(proposer, receiver, out contract));
+		Assert.False(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", second));
+		((IDiplomaticContractRepositoryControl)contracts).SetDiplomaticContractState(contract, DiplomaticContractState.Refused, 0);
+		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", second));
+	}
+
+	private static GameClient NewClient(Game game)
+	{
+		GameClient client = (GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient));
+		client.Game = game;
+		return client;
+	}
+
+	private static bool Preprocess(GameServer server, string preprocessor, Order order)
+	{
+		return (bool)typeof(GameServer).GetMethod(preprocessor, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(server, new object[] { order });
+	}
+
+	private static void Run(IEnumerator steps)
+	{
+		while (steps.MoveNext())
+		{
+			IEnumerator inner = steps.Current as IEnumerator;
+			if (inner != null)
+			{
+				DiplomacyTests.Run(inner);
+			}
+		}
 	}
 
 	private static Empire NewEmpire(int index)

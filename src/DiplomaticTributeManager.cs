@@ -1,0 +1,78 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// The tributes empires pay each other after a forced truce; the truce between two empires lasts
+/// as long as the longest tribute still running between them.
+/// </summary>
+public class DiplomaticTributeManager : GameAncillary, IDiplomaticTributeService
+{
+	private readonly List<DiplomaticTribute> diplomaticTributes = new List<DiplomaticTribute>();
+
+	public event CollectionChangeEventHandler OnTributeCollectionChange;
+
+	public override IEnumerator BindServices(IServiceContainer serviceContainer)
+	{
+		yield return base.BindServices(serviceContainer);
+		serviceContainer.AddService<IDiplomaticTributeService>(this);
+	}
+
+	public override void UnbindServices(IServiceContainer serviceContainer)
+	{
+		serviceContainer.RemoveService<IDiplomaticTributeService>();
+		base.UnbindServices(serviceContainer);
+	}
+
+	public void StartNewDiplomaticTribute(DiplomaticTribute diplomaticTribute)
+	{
+		if (diplomaticTribute == null)
+		{
+			throw new ArgumentNullException("diplomaticTribute");
+		}
+		if (this.diplomaticTributes.Contains(diplomaticTribute))
+		{
+			return;
+		}
+		this.diplomaticTributes.Add(diplomaticTribute);
+		if (this.OnTributeCollectionChange != null)
+		{
+			this.OnTributeCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, diplomaticTribute));
+		}
+	}
+
+	// The turns left of the longest tribute between the two empires, whichever pays; -1 when none
+	// runs.
+	public int GetCurrentStatusDuration(Empire empire, Empire otherEmpire)
+	{
+		int duration = -1;
+		foreach (DiplomaticTribute diplomaticTribute in this.diplomaticTributes)
+		{
+			bool between = (diplomaticTribute.EmpireWhichProvides == empire && diplomaticTribute.EmpireWhichReceives == otherEmpire) || (diplomaticTribute.EmpireWhichProvides == otherEmpire && diplomaticTribute.EmpireWhichReceives == empire);
+			if (between && diplomaticTribute.RemainingDuration > duration)
+			{
+				duration = diplomaticTribute.RemainingDuration;
+			}
+		}
+		return duration;
+	}
+
+	public IEnumerable<DiplomaticTribute> EnumerateDiplomaticTributes(Func<DiplomaticTribute, bool> match)
+	{
+		foreach (DiplomaticTribute diplomaticTribute in this.diplomaticTributes)
+		{
+			if (match == null || match(diplomaticTribute))
+			{
+				yield return diplomaticTribute;
+			}
+		}
+	}
+
+	protected override void Releasing()
+	{
+		this.diplomaticTributes.Clear();
+		base.Releasing();
+	}
+}
