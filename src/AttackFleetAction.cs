@@ -40,6 +40,16 @@ public class AttackFleetAction : FleetAction
 		if (defender != null && orbit != null && !this.Fleet.IsDestroyed)
 		{
 			playerController.PostOrder(new OrderCreateEncounter(this.Fleet, defender, orbit, GameEntityGUID.Zero));
+			Fleet defenderFleet = defender as Fleet;
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventFleetHasAttackedAnEnemy(this.Fleet.Empire, this.Fleet, defender.Empire, this.Fleet.IsPrivateering || (defenderFleet != null && defenderFleet.IsPrivateering)));
+				if (defenderFleet != null)
+				{
+					eventService.Notify(new EventFleetGotAttackedByAnEnemy(defender.Empire, defenderFleet));
+				}
+			}
 		}
 		this.SetAsWaitingForTerminationSignal();
 		playerController.PostOrder(new OrderTerminateEntityAction(this.FleetEmpireIndex, this.Id));

@@ -22,5 +22,13 @@ public class AutoExploreFleetAction : GoToFleetAction
 		{
 			playerController.PostOrder(new OrderEntityAction(this.FleetEmpireIndex, this.Definition, this.Fleet, nextContext));
 		}
+		else
+		{
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventFleetFinishedAutoExplore(this.Fleet.Empire, this.Fleet));
+			}
+		}
 	}
 }

@@ -153,9 +153,16 @@ public class Curiosity : IGameEntity
 			{
 				this.discoveredByEmpire[empire.Index] = true;
 			}
-			if (this.Effect != null)
+			List<CuriosityEffectInfo> curiosityEffectInfos = new List<CuriosityEffectInfo>();
+			CuriosityEffectInfo curiosityEffectInfo = (this.Effect != null) ? this.Effect.ApplyEffect(empire, this.CuriosityController, seed) : null;
+			if (curiosityEffectInfo != null)
 			{
-				this.Effect.ApplyEffect(empire, this.CuriosityController, seed);
+				curiosityEffectInfos.Add(curiosityEffectInfo);
+			}
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventCuriosityDiscovered(empire, this, curiosityEffectInfos));
 			}
 		}
 		this.State = Curiosity.States.Discovered;

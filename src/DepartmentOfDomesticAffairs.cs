@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
@@ -8,7 +10,7 @@ using Cyrotor.Unity.Simulation;
 /// The empire's politics: its senate, its elections and one council per council owner (star
 /// systems, motherships, ...).
 /// </summary>
-public class DepartmentOfDomesticAffairs : Agency
+public partial class DepartmentOfDomesticAffairs : Agency
 {
 	public static readonly StaticString TechnologyGovernmentGameplayDescriptorName = new StaticString("TechnologyGovernmentGameplay");
 
@@ -20,6 +22,7 @@ public class DepartmentOfDomesticAffairs : Agency
 		: base(empire)
 	{
 		this.Senate = new Senate();
+		this.Senate.Empire = empire;
 		this.Election = new Election(this);
 	}
 
@@ -92,6 +95,11 @@ public class DepartmentOfDomesticAffairs : Agency
 		if (this.OnElectionComplete != null)
 		{
 			this.OnElectionComplete(this, new ElectionCompletedEventArgs(senateElectionResult));
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventElectionFinished(this.empire, senateElectionResult));
 		}
 	}
 

@@ -9,7 +9,7 @@ using Cyrotor.Unity.Game;
 /// <summary>
 /// The empire's heroes: the ones it recruited and still has, and the gauges that unlock new ones.
 /// </summary>
-public class DepartmentOfEducation : Agency
+public partial class DepartmentOfEducation : Agency
 {
 	private readonly List<Hero> activeHeroes = new List<Hero>();
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
@@ -12,7 +13,7 @@ using Cyrotor.Unity.Simulation;
 /// the relation points with minor empires, faction pacts and the lasting effects of contextual
 /// exchanges.
 /// </summary>
-public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
+public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
 {
 	public static readonly string[] TermPrerequisiteCheckTags = new string[] { "Prerequisite", "Discard" };
 
@@ -191,9 +192,18 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
 		}
 		DiplomaticRelationState previousState = relation.State;
 		relation.State = new DiplomaticRelationState(newStateName);
-		if (emitEvent && this.DiplomaticRelationStateChange != null)
+		if (!emitEvent)
+		{
+			return;
+		}
+		if (this.DiplomaticRelationStateChange != null)
 		{
 			this.DiplomaticRelationStateChange(this, new DiplomaticRelationStateChangeEventArgs(this.empire, otherEmpire, previousState, relation.State));
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventDiplomaticRelationChange(this.empire, otherEmpire, newStateName, (previousState != null) ? previousState.Name : StaticString.Empty, true, instigator));
 		}
 	}
 
@@ -266,6 +276,11 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
 		if (refresh)
 		{
 			this.RefreshMinorRelationsSimulation(majorEmpire, false);
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null && this.empire is MinorEmpire && majorEmpire is MajorEmpire && this.GetMinorRelationTrend(majorEmpire) != 0f)
+		{
+			eventService.Notify(new EventMinorFactionRelationChanged((MajorEmpire)majorEmpire, (MinorEmpire)this.empire));
 		}
 	}
 

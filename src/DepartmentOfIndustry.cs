@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
@@ -8,7 +9,7 @@ using Cyrotor.Unity.Game;
 /// The empire's industry: one construction queue per context (star system, exploited system,
 /// ...), and the listeners told when a construction of a given kind changes.
 /// </summary>
-public class DepartmentOfIndustry : Agency
+public partial class DepartmentOfIndustry : Agency
 {
 	public static readonly StaticString TerraformationTechnologyReferenceName = new StaticString("TechnologyTerraformation");
 
@@ -241,6 +242,14 @@ public class DepartmentOfIndustry : Agency
 			if (this.constructionChangeEventHandlers.TryGetValue(type, out handlers) && handlers != null)
 			{
 				handlers(this, e);
+			}
+		}
+		if (action == ConstructionChangeEventAction.Cancelled)
+		{
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventConstructionCancelled(this.empire, construction));
 			}
 		}
 	}

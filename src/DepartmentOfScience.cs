@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
@@ -10,7 +11,7 @@ using Cyrotor.Unity.Simulation;
 /// The empire's research: which technologies it has researched, the research queue and what is in
 /// progress. Researching a technology gives the empire's research object the technology's tag.
 /// </summary>
-public class DepartmentOfScience : Agency
+public partial class DepartmentOfScience : Agency
 {
 	public static readonly StaticString AdvancedResearchLaw = new StaticString("LawAdvancedResearch");
 
@@ -218,9 +219,17 @@ public class DepartmentOfScience : Agency
 		{
 			this.empire.Refresh(silent);
 		}
-		if (notifyUnlocks && technology != null && this.TechnologyUnlocked != null)
+		if (notifyUnlocks && technology != null)
 		{
-			this.TechnologyUnlocked(this, technology);
+			if (this.TechnologyUnlocked != null)
+			{
+				this.TechnologyUnlocked(this, technology);
+			}
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventTechnologyUnlocked(this.empire, technology as TechnologyDefinition));
+			}
 		}
 	}
 

@@ -471,6 +471,11 @@ public class Empire : Cyrotor.Unity.Game.Empire, IEntityActionInitiator, ICostRe
 		{
 			this.OnFactionChanged();
 		}
+		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventFactionSwitched(this));
+		}
 	}
 
 	public bool IsFactionSwitchNarrative { get; private set; }

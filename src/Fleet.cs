@@ -734,6 +734,11 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 		{
 			this.OnPortalUsed(this, new FleetUsedPortalEventArgs(this, Game.Time, start, goal));
 		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventFleetUsedPortal(this.Empire, this, start, goal));
+		}
 	}
 
 	public void PresetPosition(NodePosition position)

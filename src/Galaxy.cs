@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 using UnityEngine;
 
 /// <summary>
@@ -162,7 +164,17 @@ public class Galaxy
 			this.luxuryStates.Add(luxuryName, statesByEmpire);
 		}
 
+		LuxuryState previousState;
+		statesByEmpire.TryGetValue(empire.Index, out previousState);
 		statesByEmpire[empire.Index] = luxuryState;
+		if (luxuryState == LuxuryState.Known && previousState != LuxuryState.Known)
+		{
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventLuxuryDiscovered(empire, luxuryName));
+			}
+		}
 	}
 
 	public void NotifyPlanetColonization(Empire empire, Planet planet)

@@ -57,6 +57,7 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		if (eventService != null)
 		{
 			eventService.Notify(new EventEndTurn(base.GameClient.Game.Turn));
+			eventService.Notify(new EventPostEndTurn(base.GameClient.Game.Turn));
 		}
 	}
 

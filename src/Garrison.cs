@@ -246,7 +246,7 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		{
 			this.Refresh(false);
 		}
-		this.OnShipsChanged(CollectionChangeAction.Add, ship);
+		this.OnShipsChanged(CollectionChangeAction.Add, ship, silent);
 	}
 
 	// keepShipColliders and keepEmptyFleet matter to the fleets that derive from this; a plain
@@ -306,7 +306,7 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
-	protected void OnShipsChanged(CollectionChangeAction action, Ship ship)
+	protected void OnShipsChanged(CollectionChangeAction action, Ship ship, bool discreet = false)
 	{
 		if (this.OnShipCollectionChanged != null)
 		{
@@ -315,6 +315,11 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		if (this.CompositionChanged != null)
 		{
 			this.CompositionChanged(this, EventArgs.Empty);
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null && this.Empire != null)
+		{
+			eventService.Notify(new EventGarrisonCompositionChanged(this.Empire, this, discreet));
 		}
 	}
 }

@@ -168,10 +168,16 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 
 	public void SetRole(HeroRole role, bool silent = false)
 	{
+		bool leftUnassigned = this.Role != null && role == null;
 		this.Role = role;
 		if (!silent && this.OnAssigned != null)
 		{
 			this.OnAssigned(this, EventArgs.Empty);
+		}
+		// An injured hero's notice is the injury's.
+		if (!silent && leftUnassigned && !this.injured)
+		{
+			this.NotifyEvent(new EventHeroLeftUnassigned(this.Empire, this));
 		}
 	}
 
@@ -183,9 +189,26 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 	// An injured hero leaves its role.
 	public void Injure()
 	{
+		bool wasInjured = this.injured;
 		this.injured = true;
 		this.SetRole(null, false);
 		this.OnHeroPropertyChange();
+		if (!wasInjured)
+		{
+			this.NotifyEvent(new EventHeroInjured(this.Empire, this));
+		}
+	}
+
+	// A healed hero may take a role again.
+	public void Heal()
+	{
+		if (!this.injured)
+		{
+			return;
+		}
+		this.injured = false;
+		this.OnHeroPropertyChange();
+		this.NotifyEvent(new EventHeroRecovered(this.Empire, this));
 	}
 
 	public void Load()
@@ -217,6 +240,7 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		if (levelsGained > 0 && !silent)
 		{
 			this.OnHeroPropertyChange();
+			this.NotifyEvent(new EventHeroLevelup(this.Empire, this));
 		}
 	}
 
@@ -453,6 +477,15 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		if (descriptors != null)
 		{
 			list.AddRange(descriptors);
+		}
+	}
+
+	private void NotifyEvent(EventOnHero heroEvent)
+	{
+		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+		if (this.Empire != null && eventService != null)
+		{
+			eventService.Notify(heroEvent);
 		}
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -61,9 +62,17 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService
 
 	public void OnMinigameFinished(Minigame minigame)
 	{
+		bool wasFinished = minigame.IsFinished;
 		minigame.IsFinished = true;
 		this.activeMinigames.Remove(minigame);
 		this.OnMinigamesUpdated(minigame);
+		IEventService eventService = Services.GetService<IEventService>();
+		if (!wasFinished && eventService != null)
+		{
+			List<MinigameTeam> teamsInWinningOrder = new List<MinigameTeam>(minigame.Teams);
+			teamsInWinningOrder.Sort((MinigameTeam first, MinigameTeam second) => second.Score.CompareTo(first.Score));
+			eventService.Notify(new EventMinigameFinished(minigame, teamsInWinningOrder));
+		}
 	}
 
 	public void ServerEndTurn(PlayerController serverPlayerController)

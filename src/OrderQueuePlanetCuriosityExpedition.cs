@@ -38,6 +38,11 @@ public class OrderQueuePlanetCuriosityExpedition : Order
 
 	public GameEntityGUID ConstructionGameEntityGUID { get; set; }
 
+	/// <summary>
+	/// The GUIDs the server reserves for what the construction spawns (its element's AdditionalGUIDsCount).
+	/// </summary>
+	public GameEntityGUID[] AdditionalGUIDs { get; set; }
+
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
@@ -45,6 +50,12 @@ public class OrderQueuePlanetCuriosityExpedition : Order
 		writer.Write((ulong)this.CuriosityGUID);
 		writer.Write((string)this.ConstructibleElementName ?? string.Empty);
 		writer.Write((ulong)this.ConstructionGameEntityGUID);
+		GameEntityGUID[] additionalGUIDs = this.AdditionalGUIDs ?? new GameEntityGUID[0];
+		writer.Write(additionalGUIDs.Length);
+		for (int index = 0; index < additionalGUIDs.Length; index++)
+		{
+			writer.Write((ulong)additionalGUIDs[index]);
+		}
 	}
 
 	public override void Unpack(BinaryReader reader)
@@ -54,5 +65,15 @@ public class OrderQueuePlanetCuriosityExpedition : Order
 		this.CuriosityGUID = reader.ReadUInt64();
 		this.ConstructibleElementName = reader.ReadString();
 		this.ConstructionGameEntityGUID = reader.ReadUInt64();
+		int count = reader.ReadInt32();
+		if (count < 0)
+		{
+			throw new EndOfStreamException();
+		}
+		this.AdditionalGUIDs = new GameEntityGUID[count];
+		for (int index = 0; index < count; index++)
+		{
+			this.AdditionalGUIDs[index] = reader.ReadUInt64();
+		}
 	}
 }

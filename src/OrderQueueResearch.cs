@@ -33,11 +33,15 @@ public class OrderQueueResearch : Order
 
 	public OrderQueueResearch.QueuePosition Position { get; set; }
 
+	[Order.Flow(Order.Control.Server)]
+	public GameEntityGUID ConstructionGameEntityGUID { get; set; }
+
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
 		writer.Write((string)this.TechnologyName ?? string.Empty);
 		writer.Write((int)this.Position);
+		writer.Write((ulong)this.ConstructionGameEntityGUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
@@ -45,6 +49,7 @@ public class OrderQueueResearch : Order
 		base.Unpack(reader);
 		this.TechnologyName = reader.ReadString();
 		this.Position = (OrderQueueResearch.QueuePosition)reader.ReadInt32();
+		this.ConstructionGameEntityGUID = reader.ReadUInt64();
 	}
 
 	public enum QueuePosition

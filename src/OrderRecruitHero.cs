@@ -18,6 +18,7 @@ public class OrderRecruitHero : Order
 		: base(empireIndex)
 	{
 		this.HeroDefinitionName = heroDefinition.Name;
+		this.GaugeIndex = -1;
 	}
 
 	public OrderRecruitHero(int empireIndex, StaticString heroDefinitionName, int gaugeIndex)
@@ -39,7 +40,16 @@ public class OrderRecruitHero : Order
 
 	public StaticString HeroDefinitionName { get; set; }
 
+	/// <summary>
+	/// The unlock gauge that offered the hero; -1 for a hero of the academy.
+	/// </summary>
 	public int GaugeIndex { get; set; }
+
+	public GameEntityGUID HeroShipGUID { get; set; }
+
+	public GameEntityGUID HeroShipDesignGUID { get; set; }
+
+	public uint HeroShipModel { get; set; }
 
 	public override void Pack(BinaryWriter writer)
 	{
@@ -47,6 +57,9 @@ public class OrderRecruitHero : Order
 		writer.Write((ulong)this.HeroGUID);
 		writer.Write((string)this.HeroDefinitionName ?? string.Empty);
 		writer.Write(this.GaugeIndex);
+		writer.Write((ulong)this.HeroShipGUID);
+		writer.Write((ulong)this.HeroShipDesignGUID);
+		writer.Write(this.HeroShipModel);
 	}
 
 	public override void Unpack(BinaryReader reader)
@@ -55,5 +68,8 @@ public class OrderRecruitHero : Order
 		this.HeroGUID = reader.ReadUInt64();
 		this.HeroDefinitionName = reader.ReadString();
 		this.GaugeIndex = reader.ReadInt32();
+		this.HeroShipGUID = reader.ReadUInt64();
+		this.HeroShipDesignGUID = reader.ReadUInt64();
+		this.HeroShipModel = reader.ReadUInt32();
 	}
 }

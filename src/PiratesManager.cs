@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -97,11 +98,20 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
 	public void Eliminate()
 	{
+		if (this.PirateEmpire != null)
+		{
+			this.PirateEmpire.PiratesEliminated = true;
+		}
 		this.lairs.Clear();
 		this.marksByEmpire.Clear();
 		if (this.MarksByEmpireCollectionChanged != null)
 		{
 			this.MarksByEmpireCollectionChanged(this, new CollectionChangeEventArgs(CollectionChangeAction.Refresh, null));
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventPirateEmpireEliminated(this.PirateEmpire));
 		}
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
@@ -390,6 +391,11 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 			return;
 		}
 		this.SetGovernment(new ActiveGovernment(anarchy, current, (int)anarchy.ComputeDuration(this, current)));
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null && this.Empire != null)
+		{
+			eventService.Notify(new EventAnarchyStarted(this.Empire));
+		}
 	}
 
 	public override void AddDescriptor(SimulationDescriptor descriptor, bool silent = false)

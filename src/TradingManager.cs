@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 
@@ -267,6 +268,14 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			this.ActiveAdvertisementsChanged(advertisement, true);
 		}
+		if (advertisement.HasNotification)
+		{
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventMarketplaceAdvertisementPosted(advertisement));
+			}
+		}
 	}
 
 	public void GetEventsFeedback(List<KeyValuePair<StaticString, StaticString>> affectedElements)
@@ -481,6 +490,11 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			marketplaceEvent.ApplyEffects(this.SimulationObject);
 			this.activeEvents.Add(marketplaceEvent);
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
+			{
+				eventService.Notify(new EventMarketplaceEventStarted(marketplaceEvent));
+			}
 		}
 	}
 }

@@ -2,6 +2,8 @@ namespace Cyrotor.Unity.Simulation.Advanced
 {
     using System.Collections.Generic;
     using Cyrotor;
+    using Cyrotor.Unity.Event;
+    using Cyrotor.Unity.Framework;
 
     /// <summary>
     /// A fleet with logistics modules leeches resources from a colonized system it orbits: while the
@@ -101,6 +103,13 @@ namespace Cyrotor.Unity.Simulation.Advanced
             {
                 colonizedStarSystem.LeechingEmpireIndex = this.Fleet.Empire.Index;
                 colonizedStarSystem.LeechDirty = true;
+                TransferResourcesFleetActionDefinition definition = this.Definition as TransferResourcesFleetActionDefinition;
+                IEventService eventService = Services.GetService<IEventService>();
+                if (eventService != null && definition != null)
+                {
+                    eventService.Notify(new EventResourcesTransferStartedOnSystem(colonizedStarSystem.Empire, this.Fleet.Empire, colonizedStarSystem, definition.StartEventName, definition.SystemPopulationEventName));
+                    eventService.Notify(new EventResourcesTransferStartedOnFleet(this.Fleet.Empire, this.Fleet, definition.FleetPopulationEventName));
+                }
             }
         }
 
