@@ -348,9 +348,21 @@ public partial class DepartmentOfIndustry
 		}
 	}
 
+	/// <summary>
+	/// An expedition gets its own kind of construction: completing it marks it done so the queue
+	/// does not complete it twice.
+	/// </summary>
 	private static Construction CreateConstruction(GameEntityGUID guid, ConstructibleElement constructibleElement, IConstructibleContext context, GameEntityGUID[] additionalGUIDs)
 	{
-		Construction construction = new Construction(guid, constructibleElement, context, additionalGUIDs);
+		Construction construction;
+		if (constructibleElement is PlanetCuriosityExpeditionDefinition && context is PlanetCuriosityExpeditionContext)
+		{
+			construction = new PlanetCuriosityExpeditionConstruction(guid, (PlanetCuriosityExpeditionDefinition)constructibleElement, (PlanetCuriosityExpeditionContext)context);
+		}
+		else
+		{
+			construction = new Construction(guid, constructibleElement, context, additionalGUIDs);
+		}
 		construction.Costs = constructibleElement.Costs ?? new ICost[0];
 		construction.CostReductions = constructibleElement.CostReductions ?? new CostReduction[0];
 		construction.BuyoutCostModifier = constructibleElement.BuyoutCostModifier;

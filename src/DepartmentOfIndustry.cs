@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Event;
@@ -41,6 +42,16 @@ public partial class DepartmentOfIndustry : Agency
 		{
 			return this.empire != null && this.empire.SimulationObject != null && this.empire.GetTags().Contains(DepartmentOfIndustry.TerraformationTechnologyReferenceName);
 		}
+	}
+
+	protected override IEnumerator OnInitialize()
+	{
+		IEnumerator enumerator = base.OnInitialize();
+		while (enumerator.MoveNext())
+		{
+			yield return enumerator.Current;
+		}
+		this.RegisterPasses();
 	}
 
 	public void AddConstructionChangeEventHandler<T>(ConstructionChangeEventHandler handler) where T : IConstructible
@@ -227,7 +238,9 @@ public partial class DepartmentOfIndustry : Agency
 	}
 
 	/// <summary>
-	/// Tells the listeners of the construction's kind (and of its base kinds) what happened to it.
+	/// Tells the listeners of the construction's exact kind what happened to it: listeners register
+	/// each derived kind they handle (a trade company headquarters beside the plain system
+	/// improvement), so a base kind's listener must not hear a derived kind.
 	/// </summary>
 	public void OnConstructionChange(ConstructionChangeEventAction action, Construction construction)
 	{
@@ -236,13 +249,10 @@ public partial class DepartmentOfIndustry : Agency
 			return;
 		}
 		ConstructionChangeEventArgs e = new ConstructionChangeEventArgs(action, construction);
-		for (Type type = construction.ConstructibleElement.GetType(); type != null && type != typeof(object); type = type.BaseType)
+		ConstructionChangeEventHandler handlers;
+		if (this.constructionChangeEventHandlers.TryGetValue(construction.ConstructibleElement.GetType(), out handlers) && handlers != null)
 		{
-			ConstructionChangeEventHandler handlers;
-			if (this.constructionChangeEventHandlers.TryGetValue(type, out handlers) && handlers != null)
-			{
-				handlers(this, e);
-			}
+			handlers(this, e);
 		}
 		if (action == ConstructionChangeEventAction.Cancelled)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
@@ -108,6 +109,13 @@ public partial class DepartmentOfScience
 		}
 		Construction construction = new Construction(order.ConstructionGameEntityGUID, technologyDefinition, new DepartmentOfScience.ResearchContext(this.empire));
 		construction.Costs = technologyDefinition.Costs ?? new ICost[0];
+		construction.CostReductions = technologyDefinition.CostReductions ?? new CostReduction[0];
+		IStock[] stocks = new IStock[construction.Costs.Length];
+		for (int index = 0; index < stocks.Length; index++)
+		{
+			stocks[index] = new ConstructionResourceStock(construction.Costs[index].ResourceName, 0f);
+		}
+		construction.CurrentStocks = stocks;
 		if (order.Position == OrderQueueResearch.QueuePosition.Head)
 		{
 			this.ResearchQueue.Insert(0, construction);
@@ -115,6 +123,11 @@ public partial class DepartmentOfScience
 		else
 		{
 			this.ResearchQueue.Enqueue(construction);
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventResearchQueued(this.empire, this.ResearchQueue, construction));
 		}
 		yield break;
 	}

@@ -193,12 +193,10 @@ public partial class DepartmentOfScience : Agency
 		{
 			this.technologiesBoughtOutThisTurn.Add(name);
 		}
-		ConstructibleElement technology = null;
-		IDatabase<TechnologyDefinition> database = Databases.GetDatabase<TechnologyDefinition>(false);
-		TechnologyDefinition technologyDefinition;
-		if (database != null && database.TryGetValue(name, out technologyDefinition))
+		ScienceConstructibleElement technology = DepartmentOfScience.FindScienceElement(name);
+		TechnologyDefinition technologyDefinition = technology as TechnologyDefinition;
+		if (technologyDefinition != null)
 		{
-			technology = technologyDefinition;
 			this.suggestedTechnologies.Remove(technologyDefinition);
 		}
 		if (removeFromQueue)
@@ -214,6 +212,19 @@ public partial class DepartmentOfScience : Agency
 		if (applyDescriptors && this.empire.SimulationObject != null)
 		{
 			this.empire.GetTags().AddTag(name);
+			if (technology != null && technology.Descriptors != null)
+			{
+				// The research object carries what was researched: technology prerequisites and the
+				// stages' technology counts read it.
+				foreach (SimulationDescriptor descriptor in technology.Descriptors)
+				{
+					if (descriptor != null)
+					{
+						this.ResearchSimulationObjectWrapper.AddDescriptor(descriptor, true);
+					}
+				}
+				this.ResearchSimulationObjectWrapper.Refresh(silent);
+			}
 		}
 		if (refresh)
 		{
@@ -228,7 +239,14 @@ public partial class DepartmentOfScience : Agency
 			IEventService eventService = Services.GetService<IEventService>();
 			if (eventService != null)
 			{
-				eventService.Notify(new EventTechnologyUnlocked(this.empire, technology as TechnologyDefinition));
+				if (technology is TechnologyStageDefinition)
+				{
+					eventService.Notify(new EventTechnologyStageUnlocked(this.empire));
+				}
+				else
+				{
+					eventService.Notify(new EventTechnologyUnlocked(this.empire, technologyDefinition));
+				}
 			}
 		}
 	}

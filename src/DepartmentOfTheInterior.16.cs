@@ -292,6 +292,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		this.empire.RegisterPass("GameServerState_Turn_Ended", "ComputeMigration", GameServerState_Turn_Ended_ComputeMigration);
 		this.empire.RegisterPass("GameServerState_Turn_Ended", "ComputeOutpostMigration", GameServerState_Turn_Ended_ComputeOutpostMigration, "ComputeMigration");
 		base.Empire.RegisterPass("GameServerState_Turn_Ended", "SendInteriorPendingOrders", GameServerState_Turn_Ended_SendInteriorPendingOrders);
+		this.RegisterPlanetReservesPass();
 		this.endTurnService = Services.GetServiceWeakRef<IEndTurnService>();
 		// EndTurnValidator is registered through the service target, so the end turn service must
 		// be alive by the time this department initializes.

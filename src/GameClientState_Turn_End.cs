@@ -5,7 +5,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
-/// Runs every empire's end-of-turn passes.
+/// Collects every empire's resources, then runs their end-of-turn passes.
 /// </summary>
 public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End>
 {
@@ -43,6 +43,11 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 			yield break;
 		}
 		Empire[] empires = base.GameClient.Game.Empires;
+		// The resources are collected before the turn-end passes spend them.
+		for (int index = 0; index < empires.Length; index++)
+		{
+			yield return empires[index].DoPasses("GameClientState_Turn_ResourcesCollection");
+		}
 		for (int index = 0; index < empires.Length; index++)
 		{
 			yield return empires[index].DoPasses("GameClientState_Turn_End");

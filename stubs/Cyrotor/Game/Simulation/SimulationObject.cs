@@ -206,7 +206,7 @@ namespace Cyrotor.Unity.Simulation
 		public SimulationProperty GetProperty(StaticString propertyName)
 		{
 			SimulationProperty property;
-			return this.properties.TryGetValue(propertyName, out property) ? property : null;
+			return (object)propertyName != null && this.properties.TryGetValue(propertyName, out property) ? property : null;
 		}
 
 		public float GetPropertyBaseValue(StaticString propertyName)
@@ -228,7 +228,7 @@ namespace Cyrotor.Unity.Simulation
 
 		public bool HasProperty(StaticString propertyName)
 		{
-			return this.properties.ContainsKey(propertyName);
+			return (object)propertyName != null && this.properties.ContainsKey(propertyName);
 		}
 
 		public bool HasTag(string tag)
