@@ -9,7 +9,8 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using Xunit;
 
-// Orders of an empire's departments, posted through the empire as the server and the clients run them.
+// Orders of an empire's departments, posted through the empire as the server and the clients run them, and
+// the end-of-turn passes that spend the resources in stock on the queues, first queued first.
 [Collection("Databases")]
 public class OrderJobTests
 {
@@ -106,6 +107,90 @@ public class OrderJobTests
 		Assert.Empty(domesticAffairs.Senate.ActiveLaws);
 	}
 
+	[Fact]
+	public void ProductionCompletesTheFirstConstructionAndCarriesTheRestToTheNext()
+	{
+		List<GameEvent> raised = OrderJobTests.NewStockServices();
+		Database<ConstructibleElement> database = Databases.GetOrCreateDatabase<ConstructibleElement>();
+		database.Touch(new ConstructibleElement { Name = "TurnPassTestsFirst", Category = "TurnPassTestsA", Costs = new ICost[] { new ConstructionCost("TurnPassTestsResource", 100f, false, false) } });
+		database.Touch(new ConstructibleElement { Name = "TurnPassTestsSecond", Category = "TurnPassTestsB", Costs = new ICost[] { new ConstructionCost("TurnPassTestsResource", 100f, false, false) } });
+		Empire empire = OrderJobTests.NewEmpireWithStock();
+		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
+		empire.AddAgency(industry);
+		OrderJobTests.Run(industry.Initialize());
+		Context context = new Context(new GameEntityGUID(951UL), empire);
+		Services.GetService<IGameEntityRepositoryService>().Register(context);
+		industry.AddQueueTo(context);
+		OrderJobTests.Post(empire, new OrderQueueConstruction(0, context.GUID, "TurnPassTestsFirst", context.GUID));
+		OrderQueueConstruction second = new OrderQueueConstruction(0, context.GUID, "TurnPassTestsSecond", context.GUID);
+		OrderJobTests.Post(empire, second);
+
+		OrderJobTests.EndTurn(empire, 150f);
+
+		ConstructionQueue queue = industry.GetConstructionQueue(context.GUID);
+		Assert.Equal(1, queue.Count);
+		Assert.Equal(second.ConstructionGameEntityGUID, queue.Peek().GUID);
+		Assert.Equal(50f, queue.Peek().CurrentStocks[0].Stock);
+		Assert.Contains(raised, gameEvent => gameEvent is EventConstructionCompleted);
+		OrderJobTests.EndTurn(empire, 80f);
+		Assert.Equal(0, queue.Count);
+		Assert.Equal(30f, empire.GetPropertyValue("TurnPassTestsStock"));
+	}
+
+	[Fact]
+	public void ResearchPointsResearchTheQueuedTechnologiesInOrder()
+	{
+		List<GameEvent> raised = OrderJobTests.NewStockServices();
+		Database<TechnologyDefinition> technologies = Databases.GetOrCreateDatabase<TechnologyDefinition>();
+		technologies.Touch(new TechnologyDefinition { Name = "TurnPassTestsFirstTechnology", Costs = new ICost[] { new ConstructionCost("TurnPassTestsResource", 100f, false, false) } });
+		technologies.Touch(new TechnologyDefinition { Name = "TurnPassTestsSecondTechnology", Costs = new ICost[] { new ConstructionCost("TurnPassTestsResource", 50f, false, false) } });
+		Empire empire = OrderJobTests.NewEmpireWithStock();
+		DepartmentOfScience science = new DepartmentOfScience(empire);
+		empire.AddAgency(science);
+		OrderJobTests.Run(science.Initialize());
+		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TurnPassTestsFirstTechnology"));
+		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TurnPassTestsSecondTechnology"));
+
+		OrderJobTests.EndTurn(empire, 60f);
+
+		Assert.Equal(ScienceConstructibleElement.State.InProgress, science.GetTechnologyState("TurnPassTestsFirstTechnology"));
+		OrderJobTests.EndTurn(empire, 70f);
+		Assert.True(science.IsResearched("TurnPassTestsFirstTechnology"));
+		Assert.Equal(30f, science.ResearchesInProgress[0].CurrentStocks[0].Stock);
+		Assert.Contains(raised, gameEvent => gameEvent is EventTechnologyUnlocked);
+	}
+
+	private static List<GameEvent> NewStockServices()
+	{
+		List<GameEvent> raised = OrderJobTests.NewServices();
+		Services.AddService<IEndTurnService>(new EndTurnService());
+		Databases.GetOrCreateDatabase<RecipeIngredientDefinition>();
+		Databases.GetOrCreateDatabase<RecipeSpecialEffectDefinition>();
+		Databases.GetOrCreateDatabase<RecipeSlotDefinition>();
+		Databases.GetOrCreateDatabase<ResourceDefinition>().LoadXml(new StringReader("<Datatable><ResourceDefinition Name=\"TurnPassTestsResource\"><ResourceLocation Path=\".\" ResourceStockPropertyName=\"TurnPassTestsStock\" NetResourcePropertyName=\"TurnPassTestsNet\"/></ResourceDefinition></Datatable>"));
+		return raised;
+	}
+
+	// An empire whose resource stock is kept on itself, with a treasury to spend it.
+	private static Empire NewEmpireWithStock()
+	{
+		Empire empire = OrderJobTests.NewEmpire();
+		SimulationDescriptor stocks = new SimulationDescriptor("TurnPassTestsStocks", "TurnPassTests");
+		stocks.SimulationPropertyDescriptors = new SimulationPropertyDescriptor[] { new SimulationPropertyDescriptor("TurnPassTestsStock", 0f) { IsSealed = true } };
+		empire.AddDescriptor(stocks);
+		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(empire);
+		empire.AddAgency(treasury);
+		OrderJobTests.Run(treasury.Initialize());
+		return empire;
+	}
+
+	private static void EndTurn(Empire empire, float stock)
+	{
+		empire.SetPropertyBaseValue("TurnPassTestsStock", stock);
+		empire.Refresh();
+		OrderJobTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+	}
+
 	private static List<GameEvent> NewServices()
 	{
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
@@ -127,9 +212,18 @@ public class OrderJobTests
 	private static void Post(Empire empire, Order order)
 	{
 		Assert.True(empire.PreprocessOrder(order));
-		IEnumerator steps = empire.ProcessOrder(order);
+		OrderJobTests.Run(empire.ProcessOrder(order));
+	}
+
+	private static void Run(IEnumerator steps)
+	{
 		while (steps.MoveNext())
 		{
+			IEnumerator inner = steps.Current as IEnumerator;
+			if (inner != null)
+			{
+				OrderJobTests.Run(inner);
+			}
 		}
 	}
 
