@@ -660,7 +660,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		base.Empire.RegisterPass("GameClientState_Turn_PreResourceCollection", "ComputeShipExperience", new Agency.Action(this.GameClientState_Turn_End_ComputeShipExperience), new string[0]);
 		base.Empire.RegisterPass("GameClientState_Turn_PreResourceCollection", "UpdatePlayDeckChangeCostRemainingTurns", new Agency.Action(this.GameClientState_Turn_End_UpdatePlayDeckChangeCostRemainingTurns), new string[0]);
 		base.Empire.RegisterPass("GameClientState_Turn_End", "NotifyReadyJuggernauts", new Agency.Action(this.GameClientState_Turn_End_NotifyReadyJuggernauts), new string[0]);
-		// This pass depends on ComputeBuildConstruction, which is not a pass registered here.
+		// This pass runs after DepartmentOfIndustry's ComputeBuildConstruction.
 		base.Empire.RegisterPass("GameClientState_Turn_End", "RefreshManpowerRefill", new Agency.Action(this.GameClientState_Turn_End_RefreshManpowerRefill), new string[]
 		{
 			"ComputeBuildConstruction"
