@@ -6,6 +6,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 
@@ -36,6 +37,9 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamManager>();
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
+		this.gameObject.AddComponent<GameSettingManager>();
+		RuntimeService runtimeService = new RuntimeService();
+		Services.AddService<IRuntimeService>(runtimeService);
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);
@@ -59,6 +63,8 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
+		yield return this.BindService<IGameSettingService>();
+		GameLauncher.StartRuntime(runtimeService);
 		this.StartSession();
 	}
 
@@ -100,6 +106,7 @@ public partial class GameApplication
 			LobbySlot slot = session.AddSlot();
 			slot.IsHuman = index == 0;
 			slot.ColorIndex = index;
+			slot.FactionName = Services.GetService<IGameSettingService>().GetCompetitorFactionName(index);
 			if (slot.IsHuman)
 			{
 				slot.SteamIDMember = session.SteamIDUser;

@@ -6,6 +6,7 @@ using Path = System.IO.Path;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 
@@ -28,7 +29,21 @@ public static class GameLauncher
 
 	private const string LesserFactionName = "FactionMinorLessers";
 
-	private const int StarSystemsPerEmpire = 3;
+	public const string RegistryFileName = "Registry.xml";
+
+	public const string GameSettingsFileName = "GameSettings.xml";
+
+	private const string StarSystemsPerEmpireKey = "StarSystemsPerEmpire";
+
+	private const int DefaultStarSystemsPerEmpire = 3;
+
+	private const int MinimumPlanetsPerStarSystem = 1;
+
+	private const int MaximumPlanetsPerStarSystem = 3;
+
+	private static readonly StaticString PlanetTypeDescriptorType = new StaticString("PlanetType");
+
+	private static readonly StaticString PlanetSizeDescriptorType = new StaticString("PlanetSize");
 
 	private const float GalaxyRadius = 100f;
 
@@ -57,7 +72,7 @@ public static class GameLauncher
 		if (factions.Count == 0)
 		{
 			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
-			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(Faction));
+			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
 			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
 		}
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
@@ -81,6 +96,12 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
 		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
+		GameLauncher.LoadDatabase<PlanetColonizationConstructibleElement>("PlanetColonizationConstructibles.xml");
+		GameLauncher.LoadDatabase<LevelUpRuleDefinition>("LevelUpRules.xml");
+		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
+		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
+		GameLauncher.LoadDatabase<PropagatedPlanetPropertyDefinition>("PropagatedPlanetProperties.xml");
+		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -96,37 +117,52 @@ public static class GameLauncher
 		}
 		GameEntityRepositoryService gameEntityRepositoryService = new GameEntityRepositoryService();
 		Services.AddService<IGameEntityRepositoryService>(gameEntityRepositoryService);
+		IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
 		Game game = new Game();
 		game.Turn = 0;
 		game.Academy = new Academy();
 		for (int index = 0; index < session.Count; index++)
 		{
 			LobbySlot slot = session[index];
+			StaticString factionName = (gameSettingService != null) ? gameSettingService.GetCompetitorFactionName(index) : slot.FactionName;
 			MajorFaction faction = null;
-			if (!StaticString.IsNullOrEmpty(slot.FactionName))
+			if (!StaticString.IsNullOrEmpty(factionName))
 			{
-				faction = factions.GetValue(slot.FactionName, null) as MajorFaction;
+				faction = factions.GetValue(factionName, null) as MajorFaction;
 			}
 			if (faction == null)
 			{
 				faction = majorFactions[index % majorFactions.Count];
+				Diagnostics.LogWarning("Slot {0}: no major faction '{1}' in the data; the slot plays {2}.", index, factionName, faction.Name);
 			}
 			MajorEmpire empire = new MajorEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Empire#" + index), faction, slot.ColorIndex);
 			game.AddEmpire(empire);
 		}
+		// The galaxy's minor peoples: an empire for each minor faction, after the major empires.
+		foreach (Faction faction in factions)
+		{
+			MinorFaction minorFaction = faction as MinorFaction;
+			if (minorFaction != null && !minorFaction.IsHidden)
+			{
+				game.AddEmpire(new MinorEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Minor#" + game.Empires.Length), minorFaction, game.Empires.Length));
+			}
+		}
+		// The major and minor empires start somewhere in the galaxy; the pirates and the lessers do not.
+		int startingEmpireCount = game.Empires.Length;
 		// The pirates play beside the major empires, after them.
 		Faction pirateFaction = factions.GetValue(Faction.PirateFaction, null);
 		if (pirateFaction != null)
 		{
-			game.AddEmpire(new PirateEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Pirates"), pirateFaction, session.Count));
+			game.AddEmpire(new PirateEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Pirates"), pirateFaction, game.Empires.Length));
 		}
 		// The lesser empire holds the galaxy's minor peoples (QuestManager takes the first one).
 		Faction lesserFaction = factions.GetValue(GameLauncher.LesserFactionName, null);
 		if (lesserFaction != null)
 		{
-			game.AddEmpire(new LesserEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Lessers"), lesserFaction, session.Count + 1));
+			game.AddEmpire(new LesserEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Lessers"), lesserFaction, game.Empires.Length));
 		}
-		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length);
+		int starSystemsPerEmpire = GameLauncher.GetStarSystemsPerEmpire(gameSettingService);
+		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length, session.Count, startingEmpireCount, starSystemsPerEmpire);
 		GameObject gameObject = new GameObject("Game");
 		if (GameLauncher.Parent != null)
 		{
@@ -160,6 +196,7 @@ public static class GameLauncher
 		}
 		// Each empire creates its departments and they initialize.
 		yield return GameLauncher.RunAll("Initialize", empires, empire => empire.Initialize());
+		GameLauncher.CreatePlanets(game.Galaxy, gameEntityRepositoryService);
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		// Ignited ancillaries hold the services their Load and LoadGame use (QuestManager).
@@ -169,6 +206,7 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
+		GameLauncher.SettleMinorEmpires(game);
 		// The local player controls the empire of the human slot.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
@@ -207,11 +245,54 @@ public static class GameLauncher
 		}
 	}
 
-	// A small galaxy with no planets yet: a few star systems an empire in one constellation, each
-	// linked to the next around a ring; the empires start evenly spread around it.
-	private static Galaxy CreateGalaxy(GameEntityRepositoryService gameEntityRepositoryService, int empireCount)
+	/// <summary>
+	/// Starts the runtime: the registry and the game settings come from the data, then the managers
+	/// that wait for the runtime (GameSettingManager) load what they need.
+	/// </summary>
+	public static void StartRuntime(RuntimeService runtimeService)
 	{
-		int count = Math.Max(2, empireCount * GameLauncher.StarSystemsPerEmpire);
+		string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.RegistryFileName);
+		Cyrotor.Unity.Runtime.Runtime.Registry.LoadFile(path);
+		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
+		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
+		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
+	}
+
+	// The galaxy size setting's item tells how many star systems the galaxy holds an empire; an
+	// unknown size is reported and the setting's default is played.
+	private static int GetStarSystemsPerEmpire(IGameSettingService gameSettingService)
+	{
+		GameSettingDefinition setting = (gameSettingService != null) ? gameSettingService.GetSettingByLobbyDataName(LobbyData.WorldSettings.GalaxySize) : null;
+		if (setting == null)
+		{
+			return GameLauncher.DefaultStarSystemsPerEmpire;
+		}
+		string value = gameSettingService.GetSettingValue(setting, true);
+		GameSettingDefinition.ItemDefinition item = setting.GetItemDefinitionByName(value);
+		if (item == null)
+		{
+			Diagnostics.LogError("Unknown galaxy size '{0}': the galaxy is made {1}.", value, setting.DefaultName);
+			item = setting.GetItemDefinitionByName(setting.DefaultName);
+		}
+		for (int index = 0; item != null && item.KeyValuePairs != null && index < item.KeyValuePairs.Length; index++)
+		{
+			int count;
+			if (item.KeyValuePairs[index].Key == GameLauncher.StarSystemsPerEmpireKey && int.TryParse(item.KeyValuePairs[index].Value, out count))
+			{
+				Diagnostics.Log("Galaxy size '{0}': {1} star system(s) an empire.", item.Name, count);
+				return count;
+			}
+		}
+		return GameLauncher.DefaultStarSystemsPerEmpire;
+	}
+
+	// A small galaxy in one constellation, each star system linked to the next around a ring: a few
+	// star systems a major empire and one a minor empire. The major empires start evenly spread
+	// around it, the minor empires between them.
+	private static Galaxy CreateGalaxy(GameEntityRepositoryService gameEntityRepositoryService, int empireCount, int majorEmpireCount, int startingEmpireCount, int starSystemsPerEmpire)
+	{
+		int minorEmpireCount = startingEmpireCount - majorEmpireCount;
+		int count = Math.Max(2, majorEmpireCount * starSystemsPerEmpire + minorEmpireCount);
 		Constellation constellation = new Constellation(gameEntityRepositoryService.GenerateGUID(), new StaticString("Constellation#0"));
 		GameNode[] gameNodes = new GameNode[count];
 		for (int index = 0; index < count; index++)
@@ -225,10 +306,27 @@ public static class GameLauncher
 		{
 			links.Add(new Link(gameEntityRepositoryService.GenerateGUID(), gameNodes[index], gameNodes[(index + 1) % count]));
 		}
-		NodePosition[] startingPositions = new NodePosition[empireCount];
-		for (int index = 0; index < empireCount; index++)
+		NodePosition[] startingPositions = new NodePosition[startingEmpireCount];
+		List<int> freeNodes = new List<int>();
+		for (int index = 0; index < count; index++)
 		{
-			startingPositions[index] = new NodePosition(index * count / Math.Max(1, empireCount));
+			freeNodes.Add(index);
+		}
+		for (int index = 0; index < majorEmpireCount; index++)
+		{
+			startingPositions[index] = new NodePosition(index * count / Math.Max(1, majorEmpireCount));
+			freeNodes.Remove(startingPositions[index].NodeIndex);
+		}
+		List<int> nodesLeft = new List<int>(freeNodes);
+		for (int index = 0; index < minorEmpireCount && nodesLeft.Count > 0; index++)
+		{
+			int node = freeNodes[(index * freeNodes.Count / minorEmpireCount + freeNodes.Count / (2 * minorEmpireCount)) % freeNodes.Count];
+			if (!nodesLeft.Remove(node))
+			{
+				node = nodesLeft[0];
+				nodesLeft.RemoveAt(0);
+			}
+			startingPositions[majorEmpireCount + index] = new NodePosition(node);
 		}
 		Galaxy galaxy = new Galaxy(0, empireCount, gameNodes, links, startingPositions);
 		foreach (GameNode gameNode in gameNodes)
@@ -237,6 +335,72 @@ public static class GameLauncher
 		}
 		galaxy.Size = new Vector3(2f * GameLauncher.GalaxyRadius, 0f, 2f * GameLauncher.GalaxyRadius);
 		return galaxy;
+	}
+
+	// Each star system gets a few planets of the planet types and sizes the data holds, drawn from
+	// the galaxy's seed.
+	private static void CreatePlanets(Galaxy galaxy, GameEntityRepositoryService gameEntityRepositoryService)
+	{
+		List<SimulationDescriptor> planetTypes = new List<SimulationDescriptor>();
+		List<SimulationDescriptor> planetSizes = new List<SimulationDescriptor>();
+		foreach (SimulationDescriptor descriptor in Databases.GetDatabase<SimulationDescriptor>(false))
+		{
+			if (descriptor.Type == GameLauncher.PlanetTypeDescriptorType)
+			{
+				planetTypes.Add(descriptor);
+			}
+			else if (descriptor.Type == GameLauncher.PlanetSizeDescriptorType)
+			{
+				planetSizes.Add(descriptor);
+			}
+		}
+		if (planetTypes.Count == 0)
+		{
+			Diagnostics.LogError("The data holds no planet type: the star systems have no planets.");
+			return;
+		}
+		System.Random random = new System.Random(galaxy.Seed);
+		foreach (StarSystemNode starSystemNode in galaxy.StarSystemNodes)
+		{
+			int planetCount = GameLauncher.MinimumPlanetsPerStarSystem + random.Next(GameLauncher.MaximumPlanetsPerStarSystem - GameLauncher.MinimumPlanetsPerStarSystem + 1);
+			for (int index = 0; index < planetCount; index++)
+			{
+				Planet planet = new Planet(gameEntityRepositoryService.GenerateGUID(), new StaticString("Planet " + index), starSystemNode, index);
+				planet.AddDescriptor(planetTypes[random.Next(planetTypes.Count)], false);
+				if (planetSizes.Count > 0)
+				{
+					planet.AddDescriptor(planetSizes[random.Next(planetSizes.Count)], false);
+				}
+				starSystemNode.AttachPlanet(planet);
+			}
+		}
+	}
+
+	// The minor empires found their home systems on their starting star systems, as a made galaxy
+	// holds them.
+	private static void SettleMinorEmpires(Game game)
+	{
+		foreach (MinorEmpire minorEmpire in game.EnumerableMinorEmpires)
+		{
+			StarSystemNode starSystemNode = game.Galaxy.GetGameNode(game.Galaxy.StartingPositions[minorEmpire.Index]) as StarSystemNode;
+			if (starSystemNode == null || starSystemNode.Planets.Count == 0)
+			{
+				Diagnostics.LogWarning("{0} has no star system with a planet to live on.", minorEmpire.Name);
+				continue;
+			}
+			DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+			Planet planet = starSystemNode.Planets[0];
+			GameEntityGUID colonizedStarSystemGUID;
+			GameEntityGUID colonizedPlanetGUID;
+			GameEntityGUID hangarGUID;
+			GameEntityGUID propagandaGUID;
+			departmentOfTheInterior.GetOrGenerateGUIDsForColonization(planet, StarSystemState.Colony, out colonizedStarSystemGUID, out colonizedPlanetGUID, out hangarGUID, out propagandaGUID);
+			starSystemNode.HomeSystemEmpireIndex = minorEmpire.Index;
+			if (!departmentOfTheInterior.ColonizeHome(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, ColonizationContext.None))
+			{
+				Diagnostics.LogWarning("{0} could not found its home system on {1}.", minorEmpire.Name, starSystemNode.Name);
+			}
+		}
 	}
 
 	// Runs one step of every ancillary (or empire) side by side, a frame at a time.

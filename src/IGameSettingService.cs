@@ -6,4 +6,8 @@ using Cyrotor.Unity.Framework;
 public interface IGameSettingService : IService
 {
 	string GetSettingValue(GameSettingDefinition setting, bool unRandomized = false);
+
+	GameSettingDefinition GetSettingByLobbyDataName(Cyrotor.StaticString lobbyDataName);
+
+	Cyrotor.StaticString GetCompetitorFactionName(int slotIndex);
 }

@@ -50,6 +50,10 @@ public class PopulationDefinition : DatatableElement
 	{
 		this.UniquePopulationId = -1;
 		this.IsStandard = true;
+		this.GrowthBoostLuxuryOptions = new StaticString[0];
+		this.DefaultPolitics = new PopulationDefinition.DefaultPoliticsItem[0];
+		this.PopulationPoliticalTraitDefinitions = new PopulationPoliticalTraitDefinition[0];
+		this.CollectionBonuses = new PopulationCollectionBonusTrait.Item[0];
 	}
 
 	[XmlAttribute("UniquePopulationId")]
