@@ -81,6 +81,12 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
 		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
+		GameLauncher.LoadDatabase<ShipRoleDefinition>("ShipRoles.xml");
+		GameLauncher.LoadDatabase<HullDefinition>("Hulls.xml");
+		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
+		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
+		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
