@@ -285,7 +285,7 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 	{
 		get
 		{
-			return this.Model != ShipDesign.ModelInvalid;
+			return this.Model != ShipDesign.ModelInvalid && this.Hull != null && this.Role != null && this.Layout != null;
 		}
 	}
 
