@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -38,6 +39,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, ICat
 
 	public float BuyoutCostModifier { get; set; }
 
+	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	public ICost[] Costs { get; set; }
 
 	public CostReduction[] CostReductions { get; set; }

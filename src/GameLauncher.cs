@@ -81,6 +81,10 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
 		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
+		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
+		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
+		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
+		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{

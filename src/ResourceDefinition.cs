@@ -10,6 +10,7 @@ public class ResourceDefinition : DatatableElement
 {
 	public enum Type
 	{
+		Common,
 		Gameplay,
 		Strategic,
 		Luxury,
