@@ -413,7 +413,7 @@ public class Election : IDisposable, IElectionActionProvider
 		{
 			politicsDefinition = this.Senate.MainPolitics;
 		}
-		Order order = new OrderApplyElectionAction(this.Empire.Index, electionActionDefinition.Name, politicsDefinition.Name);
+		Order order = new OrderApplyElectionAction(this.Empire.Index, electionActionDefinition.Name, (politicsDefinition != null) ? politicsDefinition.Name : StaticString.Empty);
 		Ticket ticket;
 		this.Empire.PlayerControllers.Client.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnTicketRaised));
 	}

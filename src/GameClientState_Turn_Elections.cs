@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// Elections of the turn; reports them finished once run.
@@ -34,9 +36,25 @@ public class GameClientState_Turn_Elections : GameClientState<GameClientState_Tu
 		}
 	}
 
+	/// <summary>
+	/// The election of the empire played here: headless, since the console has nobody at the screen
+	/// to go through the election window, so the turn goes on once the senate is seated.
+	/// </summary>
 	private IEnumerator RunAsync()
 	{
-		yield break;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		PlayerController playerController = (playerControllerRepositoryService != null) ? playerControllerRepositoryService.ActivePlayerController : null;
+		Empire empire = (playerController != null) ? playerController.Empire : null;
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = (empire != null) ? empire.GetAgency<DepartmentOfDomesticAffairs>() : null;
+		if (departmentOfDomesticAffairs == null)
+		{
+			yield break;
+		}
+		Election election = departmentOfDomesticAffairs.Election;
+		election.SetPlayerController(playerController);
+		election.SetElectionProcesses(new CouncilElectionProcess(), new SenateElectionProcess());
+		election.ChangeMode(Election.ElectionMode.Headless);
+		yield return election.Run();
 	}
 
 	// A failing pass is logged and the state still moves on, so the turn never stalls on it.

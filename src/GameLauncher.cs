@@ -85,6 +85,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
 		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
+		GameLauncher.LoadDatabase<PoliticsDefinition>("Politics.xml");
+		GameLauncher.LoadDatabase<ElectionActionDefinition>("ElectionActions.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
