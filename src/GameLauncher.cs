@@ -87,6 +87,12 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
 		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition));
+		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
+		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
+		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
+		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
+		GameLauncher.LoadDatabase<PoliticsDefinition>("Politics.xml");
+		GameLauncher.LoadDatabase<ElectionActionDefinition>("ElectionActions.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
