@@ -17,7 +17,7 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
-		// The game reads its settings (-galaxysize, -empires, -turns) from the command line it is
+		// The game reads its settings (-galaxysize, -empires, -turns, -executetest) from the command line it is
 		// given; the player checks them, reads its own frame limit and hands them to the game (a test
 		// calls Main in its own process, whose command line is not this one).
 		int frameLimit = Program.DefaultFrameLimit;
@@ -35,6 +35,13 @@ public static class Program
 				if (index + 1 >= args.Length)
 				{
 					return Program.Fail("-galaxysize needs a size name (e.g. Small).");
+				}
+				index++;
+				break;
+			case "executetest":
+				if (index + 1 >= args.Length)
+				{
+					return Program.Fail("-executetest needs the name of a test of the game's catalog (e.g. RunQuickTest).");
 				}
 				index++;
 				break;
@@ -63,11 +70,15 @@ public static class Program
 		{
 			return Program.Fail("'" + applicationType.FullName + "' is not a MonoBehaviour, so the engine can't add it to an object.");
 		}
-		// Without settings the player starts a small galaxy of two empires and plays two turns.
+		// Without settings the player starts a small galaxy of two empires and plays two turns; a
+		// test plays as many turns as it says.
 		System.Collections.Generic.List<string> settings = new System.Collections.Generic.List<string>(args);
 		Program.AddDefault(settings, "galaxysize", "Small");
 		Program.AddDefault(settings, "empires", "2");
-		Program.AddDefault(settings, "turns", "2");
+		if (!Program.HasSetting(settings, "executetest"))
+		{
+			Program.AddDefault(settings, "turns", "2");
+		}
 		GameApplication.CommandLineArguments = new GameApplication.CommandLine(settings.ToArray());
 		// The engine tells the game where its data files lie: the Data folder beside the program.
 		UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
@@ -97,15 +108,23 @@ public static class Program
 
 	private static void AddDefault(System.Collections.Generic.List<string> settings, string name, string value)
 	{
+		if (!Program.HasSetting(settings, name))
+		{
+			settings.Add("-" + name);
+			settings.Add(value);
+		}
+	}
+
+	private static bool HasSetting(System.Collections.Generic.List<string> settings, string name)
+	{
 		foreach (string setting in settings)
 		{
 			if (setting.TrimStart('-', '/').ToLowerInvariant() == name)
 			{
-				return;
+				return true;
 			}
 		}
-		settings.Add("-" + name);
-		settings.Add(value);
+		return false;
 	}
 
 	private static int Fail(string message)
@@ -116,10 +135,11 @@ public static class Program
 
 	private static void PrintUsage()
 	{
-		Console.WriteLine("usage: player [-galaxysize NAME] [-empires N] [-turns N] [-frames N]");
+		Console.WriteLine("usage: player [-galaxysize NAME] [-empires N] [-turns N] [-frames N] [-executetest NAME]");
 		Console.WriteLine("  -galaxysize NAME  size of the new galaxy (a galaxy size of the game's data; default Small)");
 		Console.WriteLine("  -empires N        number of empires in the new game (default 2)");
 		Console.WriteLine("  -turns N          turns to play before the game quits (default 2)");
 		Console.WriteLine("  -frames N         most frames to run (default " + Program.DefaultFrameLimit + ")");
+		Console.WriteLine("  -executetest NAME runs the test NAME of the game's catalog (e.g. RunQuickTest) and quits with its result");
 	}
 }

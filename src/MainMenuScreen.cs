@@ -1,8 +1,14 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Session;
+
 /// <summary>
-/// The main menu screen; it shows the game version.
+/// The main menu screen; it shows the game version and opens the lobby of a new game.
 /// </summary>
 public class MainMenuScreen : GuiScreen
 {
+	// The local user's ID when Steam does not run.
+	public static readonly Cyrotor.Interop.Steamworks.SteamID LocalSteamID = new Cyrotor.Interop.Steamworks.SteamID(1uL);
+
 	public GameVersionInfoItem GameVersionInfoItem;
 
 	/// <summary>
@@ -21,9 +27,38 @@ public class MainMenuScreen : GuiScreen
 		return (service != null) ? service.GameSaveDescriptor : null;
 	}
 
+	/// <summary>
+	/// Opens a lobby hosted here; once its session is open the new-game screen shows it, and with
+	/// auto start the local player is ready at once, which launches the game.
+	/// </summary>
 	public void OpenLobbyAndWatchSessionOpening(Cyrotor.Unity.Session.SessionMode sessionMode, bool autoStart)
 	{
 		this.RequestedSessionMode = sessionMode;
 		this.AutoStart = autoStart;
+		SessionService sessionService = Services.GetService<ISessionService>() as SessionService;
+		sessionService.SessionChange += this.SessionService_SessionChange;
+		sessionService.OpenSession(sessionMode, MainMenuScreen.LocalSteamID);
+	}
+
+	private void SessionService_SessionChange(object sender, SessionChangeEventArgs e)
+	{
+		if (e.Action != SessionChangeAction.CreateSucceeded && e.Action != SessionChangeAction.CreateFailed)
+		{
+			return;
+		}
+		((ISessionService)sender).SessionChange -= this.SessionService_SessionChange;
+		if (e.Action == SessionChangeAction.CreateFailed)
+		{
+			Diagnostics.LogError("The lobby could not be opened.");
+			return;
+		}
+		NewGameScreen newGameScreen = Gui.GuiService.GetWindow<NewGameScreen>(true);
+		newGameScreen.Session = e.Session;
+		Gui.GuiService.HideWindow(this);
+		Gui.GuiService.ShowWindow(newGameScreen);
+		if (this.AutoStart)
+		{
+			e.Session.LocalPlayerReady = true;
+		}
 	}
 }

@@ -126,6 +126,11 @@ namespace Cyrotor.Test
 		{
 			this.State = state;
 			this.ErrorMessage = errorMessage;
+			if (errorMessage != null)
+			{
+				Jenkins.Log("{0}: {1}", this.Name, errorMessage);
+			}
+
 			Jenkins.SetVariable("TestResult", state.ToString());
 			if (string.IsNullOrEmpty(this.outputPath))
 			{

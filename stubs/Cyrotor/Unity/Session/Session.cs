@@ -27,7 +27,13 @@ namespace Cyrotor.Unity.Session
 
 		public bool IsHosting { get; set; }
 
-		public bool LocalPlayerReady { get; set; }
+		// The local player is the only member that sits in a lobby here: its readiness is the lobby's,
+		// and a hosting session's game is launched once the lobby is ready.
+		public bool LocalPlayerReady
+		{
+			get { return this.GetLobbyData<bool>(LobbyData.Ready, false); }
+			set { this.SetLobbyData(LobbyData.Ready, value); }
+		}
 
 		public IGameServer GameServer { get; set; }
 

@@ -9,6 +9,19 @@ namespace Cyrotor.Unity.Session
 
 		public Session Session { get; private set; }
 
+		/// <summary>
+		/// Opens a lobby that this process hosts for the local user and makes it the current session.
+		/// </summary>
+		public Session OpenSession(SessionMode sessionMode, Cyrotor.Interop.Steamworks.SteamID steamIDUser)
+		{
+			Session session = new Session(sessionMode, true);
+			session.SteamIDUser = steamIDUser;
+			session.SteamIDServer = steamIDUser;
+			this.ChangeSession(SessionChangeAction.Create, session);
+			this.ChangeSession(SessionChangeAction.CreateSucceeded, session);
+			return session;
+		}
+
 		public void ChangeSession(SessionChangeAction action, Session session)
 		{
 			this.Session = session;
