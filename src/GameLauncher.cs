@@ -196,13 +196,21 @@ public static class GameLauncher
 			gameService.AllocateGame(game);
 		}
 		List<Empire> empires = new List<Empire>(game.Empires);
-		// Every empire is of the empire class: its base properties come from that descriptor.
+		// Every empire is of the empire class: its base properties come from that descriptor; its
+		// faction's traits add theirs.
 		SimulationDescriptor classEmpire = Databases.GetDatabase<SimulationDescriptor>(false).GetValue(GameLauncher.ClassEmpireDescriptorName);
 		foreach (Empire empire in empires)
 		{
 			if (classEmpire != null)
 			{
 				empire.AddDescriptor(classEmpire, false);
+			}
+			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
+			{
+				for (int index = 0; index < factionTrait.Descriptors.Length; index++)
+				{
+					empire.AddDescriptor(factionTrait.Descriptors[index], false);
+				}
 			}
 		}
 		// Each empire creates its departments and they initialize.
@@ -218,6 +226,7 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
+		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		// The local player controls the empire of the human slot.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
@@ -410,6 +419,40 @@ public static class GameLauncher
 			if (!departmentOfTheInterior.ColonizeHome(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, ColonizationContext.None))
 			{
 				Diagnostics.LogWarning("{0} could not found its home system on {1}.", minorEmpire.Name, starSystemNode.Name);
+			}
+		}
+	}
+
+	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
+	// traits unlock its starting ship designs, the mothership design among them gives the ships.
+	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
+	{
+		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
+		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
+		{
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
+			{
+				for (int index = 0; factionTrait.UnlockedAbstractShipDesigns != null && index < factionTrait.UnlockedAbstractShipDesigns.Length; index++)
+				{
+					StaticString shipDesignName;
+					if (!empire.Faction.AbstractToShipDesignDictionary.TryGetValue(factionTrait.UnlockedAbstractShipDesigns[index], out shipDesignName))
+					{
+						shipDesignName = factionTrait.UnlockedAbstractShipDesigns[index];
+					}
+					departmentOfDefense.ServerAddShipDesign(shipDesignName);
+				}
+			}
+			ShipDesign mothershipDesign = Mothership.GetLatestMothershipShipDesign(empire);
+			if (mothershipDesign == null)
+			{
+				Diagnostics.LogWarning("{0} ({1}) has no mothership design: it starts without a fleet.", empire.Name, empire.Faction.Name);
+				continue;
+			}
+			Fleet fleet = departmentOfDefense.CreateFleet(gameEntityRepositoryService.GenerateGUID(), game.Galaxy.StartingPositions[empire.Index]);
+			for (int index = 0; index < mothershipCount; index++)
+			{
+				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), mothershipDesign, fleet);
 			}
 		}
 	}

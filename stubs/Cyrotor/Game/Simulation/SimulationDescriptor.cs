@@ -22,6 +22,7 @@ namespace Cyrotor.Unity.Simulation
 
 		public StaticString Name { get; set; }
 
+		[System.Xml.Serialization.XmlArrayItem(typeof(SimulationModifierDescriptors.SingleSimulationModifierDescriptor), ElementName = "SimulationModifierDescriptor")]
 		public SimulationModifierDescriptor[] SimulationModifierDescriptors { get; set; }
 
 		public SimulationPropertyDescriptor[] SimulationPropertyDescriptors { get; set; }
