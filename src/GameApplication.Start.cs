@@ -37,7 +37,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamManager>();
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
-		this.gameObject.AddComponent<GameSettingManager>();
+		GameSettingManager gameSettingManager = this.gameObject.AddComponent<GameSettingManager>();
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.sessionService = new SessionService();
@@ -63,7 +63,10 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
-		yield return this.BindService<IGameSettingService>();
+		while (!gameSettingManager.IsBound)
+		{
+			yield return null;
+		}
 		GameLauncher.StartRuntime(runtimeService);
 		this.StartSession();
 	}

@@ -101,7 +101,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -113,6 +113,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetPropertyDefinition>("PropagatedPlanetProperties.xml");
+		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -223,8 +224,8 @@ public static class GameLauncher
 		// A new game loads from no archive: the ancillaries set up their empty state.
 		yield return GameLauncher.RunAll("Load", ancillaries, ancillary => ancillary.Load(null));
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
-		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
+		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
 		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		// The local player controls the empire of the human slot.

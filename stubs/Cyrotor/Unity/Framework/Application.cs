@@ -9,6 +9,12 @@ namespace Cyrotor.Unity.Framework
 		private static ApplicationPreferences preferences = new ApplicationPreferences();
 		private static ApplicationVersion version = new ApplicationVersion(1, 0, 0, AccessibilityLevel.Public);
 
+		public Application()
+		{
+			// A new application does not quit because an earlier one of this process did.
+			Application.IsQuitting = false;
+		}
+
 		public static Registry Registry
 		{
 			get { return Cyrotor.Unity.Runtime.Runtime.Registry; }

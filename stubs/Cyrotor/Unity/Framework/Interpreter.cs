@@ -23,6 +23,11 @@ namespace Cyrotor.Unity.Framework
 
 		public static object[] TokenizeToReversePolishNotation(string formula)
 		{
+			if (formula == null)
+			{
+				throw new ArgumentNullException("formula");
+			}
+
 			List<object> output = new List<object>();
 			Stack<Operator> operators = new Stack<Operator>();
 			if (string.IsNullOrEmpty(formula))

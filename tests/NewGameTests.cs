@@ -1,0 +1,121 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Xunit;
+
+[Collection("Start")]
+public class NewGameTests
+{
+	[Fact]
+	public void ALaunchedGameHoldsPlanetsTheSettingsFactionsStartingMothershipsAndMinorEmpires()
+	{
+		string log = NewGameTests.Start("-galaxysize", "Tiny");
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		Assert.Equal(2 * 2 + 2, game.Galaxy.GameNodes.Length);
+		Assert.All(game.Galaxy.StarSystemNodes, node => Assert.NotEmpty(node.Planets));
+		Assert.Equal(new string[] { "FactionTerrans", "FactionSophons" }, new string[] { game.Empires[0].Faction.Name, game.Empires[1].Faction.Name });
+		Assert.Equal(game.MajorEmpiresCount + 2, game.Galaxy.StartingPositions.Length);
+		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
+		{
+			Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			Assert.Equal(game.Galaxy.StartingPositions[empire.Index], fleet.NodePosition);
+			Assert.IsType<Mothership>(Assert.Single(fleet.Ships));
+		}
+		foreach (MinorEmpire empire in game.EnumerableMinorEmpires)
+		{
+			DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+			Assert.Equal(game.Galaxy.StartingPositions[empire.Index], interior.HomeSystemNode.NodePosition);
+			Assert.True(interior.HomeSystem.PopulationCount > 0, log);
+		}
+	}
+
+	[Fact]
+	public void TheMothershipsSuperColonizationFoundsTheHomeSystemAndNoSecondOneWhereNoPlanetIsFree()
+	{
+		NewGameTests.Start("-galaxysize", "Tiny");
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		MajorEmpire empire = (MajorEmpire)game.Empires[0];
+		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+		StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(fleet.NodePosition);
+		EntityActionDefinition definition = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+		OrderEntityAction order = new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[0]));
+		Assert.True(empire.PreprocessOrder(order));
+		NewGameTests.Run(empire.ProcessOrder(order));
+		Assert.False(empire.PreprocessOrder(new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[node.Planets.Count - 1]))));
+		empire.GetAgency<DepartmentOfLabour>().EntityActions[0].ServerTerminate();
+		DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+		Assert.Same(node, interior.HomeSystemNode);
+		Assert.Equal(StarSystemState.Colony, interior.HomeSystem.State);
+		Assert.True(interior.HomeSystem.PopulationCount > 0);
+	}
+
+	[Fact]
+	public void AnUnknownGalaxySizeIsReportedAndTheDefaultSizeIsPlayed()
+	{
+		string log = NewGameTests.Start("-galaxysize", "Gigantic");
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		Assert.Contains("Unknown galaxy size 'Gigantic'", log);
+		Assert.Equal(2 * 4 + 2, game.Galaxy.GameNodes.Length);
+	}
+
+	[Fact]
+	public void TheStartingMothershipCountComesFromTheRegistryFormulaOrFallsBackToOne()
+	{
+		Galaxy galaxy = new Galaxy(0, 3, new GameNode[6], null, new NodePosition[3]);
+		string path = "Gameplay/Empire/Agencies/DepartmentOfDefense/StartingMothershipCountFormula";
+		string formula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue(path);
+		try
+		{
+			Cyrotor.Unity.Runtime.Runtime.Registry.SetValue(path, "GameNodeCount / EmpireCount");
+			Assert.Equal(2, Mothership.GetStartingNumberOfMotherships(galaxy));
+			Cyrotor.Unity.Runtime.Runtime.Registry.Remove(path);
+			Assert.Equal(1, Mothership.GetStartingNumberOfMotherships(galaxy));
+		}
+		finally
+		{
+			if (formula != null)
+			{
+				Cyrotor.Unity.Runtime.Runtime.Registry.SetValue(path, formula);
+			}
+		}
+	}
+
+	private static string Start(params string[] settings)
+	{
+		TextWriter output = Console.Out;
+		TextWriter error = Console.Error;
+		StringWriter log = new StringWriter();
+		List<string> args = new List<string>(settings);
+		args.AddRange(new string[] { "-empires", "2", "-turns", "1", "-frames", "5000" });
+		// The game's data is read afresh, not left over from the other tests' tables.
+		Databases.Clear();
+		try
+		{
+			Console.SetOut(log);
+			Console.SetError(log);
+			Assert.True(Program.Main(args.ToArray()) == 0, log.ToString());
+		}
+		finally
+		{
+			Console.SetOut(output);
+			Console.SetError(error);
+		}
+		return log.ToString();
+	}
+
+	private static void Run(IEnumerator steps)
+	{
+		while (steps.MoveNext())
+		{
+			IEnumerator inner = steps.Current as IEnumerator;
+			if (inner != null)
+			{
+				NewGameTests.Run(inner);
+			}
+		}
+	}
+}
