@@ -52,9 +52,9 @@ public abstract class BailiffAuction<T> : IBailiffAuction where T : IAuctionItem
 	/// <summary>
 	/// Returns null when nothing is left. The item is removed even if SellOne returned null.
 	/// </summary>
-	public Order SellNext(Empire empire, ref List<AuctionInstruction> instructions)
+	public Cyrotor.Unity.Game.Orders.Order SellNext(Empire empire, ref List<AuctionInstruction> instructions)
 	{
-		Order result = null;
+		Cyrotor.Unity.Game.Orders.Order result = null;
 		if (this.items.Count > 0)
 		{
 			T t = this.items[0];
@@ -64,7 +64,7 @@ public abstract class BailiffAuction<T> : IBailiffAuction where T : IAuctionItem
 		return result;
 	}
 
-	protected abstract Order SellOne(Empire empire, T auctionItem, ref List<AuctionInstruction> instructions);
+	protected abstract Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, T auctionItem, ref List<AuctionInstruction> instructions);
 
 	public virtual void PostDeserialization(BailiffDefinition bailiffDefinition)
 	{

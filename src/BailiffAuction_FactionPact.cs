@@ -24,7 +24,7 @@ public class BailiffAuction_FactionPact : BailiffSimulationAuction<AuctionItem_F
 		}
 	}
 
-	protected override Order SellOne(Empire empire, AuctionItem_FactionPact auctionItem, ref List<AuctionInstruction> instructions)
+	protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_FactionPact auctionItem, ref List<AuctionInstruction> instructions)
 	{
 		DiplomaticFactionPactEffect factionPact = auctionItem.FactionPact;
 		Game.AssertNotNull(factionPact);

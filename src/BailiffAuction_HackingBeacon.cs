@@ -21,7 +21,7 @@ public class BailiffAuction_HackingBeacon : BailiffSimulationAuction<AuctionItem
 		}
 	}
 
-	protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+	protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
 	{
 		HackingBeacon hackingBeacon = auctionItem.GameEntity as HackingBeacon;
 		Game.AssertNotNull(hackingBeacon);

@@ -66,7 +66,7 @@ public class BailiffAuction_HackingProgram : BailiffSimulationAuction<AuctionIte
     /// Cancelling a program gives back its final processing power allocation, which the player
     /// notice reports against the processing power stock.
     /// </summary>
-    protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
     {
         HackingProgram hackingProgram = (auctionItem.GameEntity as HackingProgram);
         Game.AssertNotNull(hackingProgram);

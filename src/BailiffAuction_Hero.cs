@@ -37,7 +37,7 @@ public class BailiffAuction_Hero : BailiffSimulationAuction<AuctionItem_GameEnti
             }
         }
     }
-    protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
     {
         Hero hero = auctionItem.GameEntity as Hero;
         Game.AssertNotNull(hero);

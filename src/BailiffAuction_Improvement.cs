@@ -46,7 +46,7 @@ public class BailiffAuction_Improvement : BailiffSimulationAuction<AuctionItem_G
     /// <summary>
     /// The notice lists two amounts, the upkeep saved and the money returned by scrapping.
     /// </summary>
-    protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
     {
         StarSystemImprovement starSystemImprovement = auctionItem.GameEntity as StarSystemImprovement;
         Game.AssertNotNull(starSystemImprovement);

@@ -36,7 +36,7 @@ public class BailiffAuction_Law : BailiffSimulationAuction<AuctionItem_GameEntit
             }
         }
     }
-    protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
     {
         ActiveLaw activeLaw = auctionItem.GameEntity as ActiveLaw;
         Game.AssertNotNull(activeLaw);

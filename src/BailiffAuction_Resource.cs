@@ -26,7 +26,7 @@ public class BailiffAuction_Resource : BailiffAuction<AuctionItem_Resource>
     public BailiffAuction_Resource()
     {
     }
-    protected override Order SellOne(Empire empire, AuctionItem_Resource auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_Resource auctionItem, ref List<AuctionInstruction> instructions)
     {
         return null;
     }

@@ -58,7 +58,7 @@ public class BailiffAuction_Ship : BailiffSimulationAuction<AuctionItem_GameEnti
             }
         }
     }
-    protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
     {
         Ship ship = auctionItem.GameEntity as Ship;
         Game.AssertNotNull(ship);

@@ -32,7 +32,7 @@ public class BailiffAuction_TimeBubble : BailiffSimulationAuction<AuctionItem_Ga
             }
         }
     }
-    protected override Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
+    protected override Cyrotor.Unity.Game.Orders.Order SellOne(Empire empire, AuctionItem_GameEntity auctionItem, ref List<AuctionInstruction> instructions)
     {
         TimeBubble timeBubble = auctionItem.GameEntity as TimeBubble;
         Game.AssertNotNull(timeBubble);

@@ -278,7 +278,7 @@ public class DiplomacyAllianceSidePanel : SidePanel
             PlayerController playerController = Gui.GetActivePlayerController();
             // Leaving sends only the player's own empire index and sets the relation state to cold
             // war.
-            Order order = new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new int[]
+            Cyrotor.Unity.Game.Orders.Order order = new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new int[]
             {
                 playerController.Empire.Index
             });

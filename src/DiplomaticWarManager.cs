@@ -237,7 +237,7 @@ public class DiplomaticWarManager : GameAncillary, IDiplomaticWarRepositoryServi
 				// turn 12 begins.
 				if (turn > warInstance.ForceTruce.TurnAtTheBeginningAtProposal + ForceTruce.TurnsToAnswer)
 				{
-					Order order = new OrderAnswerForceTruce(warInstance, ForceTruce.State.Refused);
+					Cyrotor.Unity.Game.Orders.Order order = new OrderAnswerForceTruce(warInstance, ForceTruce.State.Refused);
 					this.PlayerController.PostOrder(order);
 				}
 			}

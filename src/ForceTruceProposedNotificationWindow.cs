@@ -141,7 +141,7 @@ public class ForceTruceProposedNotificationWindow : ForceTruceBaseNotificationWi
         WarInstance warInstance = null;
         if (diplomaticWarRepositoryService.TryGetWarInstance(this.NotificationForceTruceProposed.WarInstanceGUID, out warInstance))
         {
-            Order order = new OrderAnswerForceTruce(warInstance, state);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderAnswerForceTruce(warInstance, state);
             Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
         }
         else

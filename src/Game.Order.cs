@@ -156,7 +156,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 	}
 
-	public ReadOnlyCollection<Order> ReadOnlyOrderHistory { get; private set; }
+	public ReadOnlyCollection<Cyrotor.Unity.Game.Orders.Order> ReadOnlyOrderHistory { get; private set; }
 
 	private Cyrotor.WeakReference<IOrderPolicyService> OrderPolicyService { get; set; }
 

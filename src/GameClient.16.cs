@@ -255,7 +255,7 @@ public partial class GameClient : GameInterface, IGameClient
 			bool flag = this.orderQueue.Count > 0;
 			if (flag)
 			{
-				Order order = this.orderQueue.Dequeue();
+				Cyrotor.Unity.Game.Orders.Order order = this.orderQueue.Dequeue();
 				Game.AssertNotNull(order);
 				Game.AssertNotNull(this);
 				// The serial is recorded even when the policy later rejects or drops the order.
@@ -325,6 +325,8 @@ public partial class GameClient : GameInterface, IGameClient
 				{
 					this.orderProcessing.LastException.ToString()
 				});
+				Cyrotor.Unity.Messaging.Message aknowledge = new GameClientPostOrderResponseMessage(this.lastOrderSerial);
+				this.SendMessageToServer(ref aknowledge);
 				this.orderProcessing = null;
 			}
 			else

@@ -146,7 +146,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 	private GameClientConnectionState connectionState = global::GameClientConnectionState.DisconnectedFromServer;
 
 	// Orders are held first in, first out, so they are handled in the order they arrive.
-	private Queue<Order> orderQueue = new Queue<Order>();
+	private Queue<Cyrotor.Unity.Game.Orders.Order> orderQueue = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 
 	// Starts at ulong.MaxValue rather than zero, so zero stays free for a real serial. An
 	// unchecked increment from this value wraps to 0.
@@ -172,7 +172,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
 	// Keeps every order handed to the client. It is exposed to callers only through the read-only
 	// view built in the constructor.
-	private List<Order> ordersHistory;
+	private List<Cyrotor.Unity.Game.Orders.Order> ordersHistory;
 
 	// Builds the client state machine, registers the server message types and hooks the end-turn
 	// and lobby events. Everything here runs once per client instance.
@@ -230,7 +230,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.RegisterMessageClass<GameServerAIExecutionModeMessage>();
 		service.RegisterMessageClass<GameServerUpdateGlobalTimerMessage>();
 		service.RegisterMessageClass<GameServerUpdateEndTurnTimerMessage>();
-		this.ordersHistory = new List<Order>();
+		this.ordersHistory = new List<Cyrotor.Unity.Game.Orders.Order>();
 		// AsReadOnly wraps the list without copying it. Orders added to ordersHistory later still
 		// show through ReadOnlyOrderHistory, and callers cannot change the list through that view.
 		this.ReadOnlyOrderHistory = this.ordersHistory.AsReadOnly();

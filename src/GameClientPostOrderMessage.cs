@@ -12,12 +12,12 @@ public class GameClientPostOrderMessage : GameClientMessage
 	{
 	}
 
-	public GameClientPostOrderMessage(Order order) : this()
+	public GameClientPostOrderMessage(Cyrotor.Unity.Game.Orders.Order order) : this()
 	{
 		this.Order = order;
 	}
 
-	public Order Order { get; private set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
 	protected override void Pack(BinaryWriter writer)
 	{

@@ -99,14 +99,14 @@ public abstract class GameInterface : IGameInterface
 		this.MessageBox.SendMessage(ref message, recipients);
 	}
 
-	public void PostOrder(Order order)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
 	{
 		Ticket ticket;
 		this.PostOrder(order, out ticket, null);
 	}
 
 	// The ticket is raised, and the handler called, when the order comes back processed or refused.
-	public void PostOrder(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler)
 	{
 		ticket = new Ticket(order);
 		order.TicketNumber = this.nextTicketNumber++;
@@ -136,7 +136,7 @@ public abstract class GameInterface : IGameInterface
 		Cyrotor.Unity.Game.Game.LogWarning(format, args);
 	}
 
-	protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse response, Order order)
+	protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse response, Cyrotor.Unity.Game.Orders.Order order)
 	{
 		KeyValuePair<Ticket, EventHandler<TicketRaisedEventArgs>> pending;
 		if (!this.pendingTickets.TryGetValue(ticketNumber, out pending))

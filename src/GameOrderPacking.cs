@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// </summary>
 public static class GameOrderPacking
 {
-	public static void Pack(System.IO.BinaryWriter writer, Order order)
+	public static void Pack(System.IO.BinaryWriter writer, Cyrotor.Unity.Game.Orders.Order order)
 	{
 		writer.Write(order != null);
 		if (order == null)
@@ -17,14 +17,14 @@ public static class GameOrderPacking
 		order.Pack(writer);
 	}
 
-	public static Order Unpack(System.IO.BinaryReader reader)
+	public static Cyrotor.Unity.Game.Orders.Order Unpack(System.IO.BinaryReader reader)
 	{
 		if (!reader.ReadBoolean())
 		{
 			return null;
 		}
 		Type orderType = Type.GetType(reader.ReadString(), true);
-		Order order = (Order)Activator.CreateInstance(orderType, true);
+		Cyrotor.Unity.Game.Orders.Order order = (Cyrotor.Unity.Game.Orders.Order)Activator.CreateInstance(orderType, true);
 		order.Unpack(reader);
 		return order;
 	}

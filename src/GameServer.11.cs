@@ -59,7 +59,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             throw new NotSupportedException();
         }
         int empireIndex = order.EmpireIndices[0];
-        Queue<Order> generatedOrders = new Queue<Order>();
+        Queue<Cyrotor.Unity.Game.Orders.Order> generatedOrders = new Queue<Cyrotor.Unity.Game.Orders.Order>();
         if (!WarInstanceHelper.GenerateSplitWarsOrders(empireIndex, generatedOrders, order.LeaveWars)) {
             LogWarning("Order preprocessor failed because it could not split wars properly");
             return false;

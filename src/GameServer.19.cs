@@ -75,7 +75,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         set;
     }
 
-    private Order PendingOrder
+    private Cyrotor.Unity.Game.Orders.Order PendingOrder
     {
         get;
         set;

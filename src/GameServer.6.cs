@@ -89,7 +89,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		order.AllianceGuiElementName = allianceGuiElement;
-		Queue<Order> queue = new Queue<Order>();
+		Queue<Cyrotor.Unity.Game.Orders.Order> queue = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 		List<GameEntityGUID> list = new List<GameEntityGUID>();
 		// Wars held by the joining empires are merged: follow-up orders land in the queue and the
 		// GUIDs of war instances to drop land in the list; nothing is posted if merging fails.

@@ -10,12 +10,12 @@ public class GameServerPostOrderMessage : GameServerMessage
 	{
 	}
 
-	public GameServerPostOrderMessage(Order order) : this()
+	public GameServerPostOrderMessage(Cyrotor.Unity.Game.Orders.Order order) : this()
 	{
 		this.Order = order;
 	}
 
-	public Order Order { get; private set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
 	protected override void Pack(BinaryWriter writer)
 	{

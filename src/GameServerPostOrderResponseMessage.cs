@@ -11,13 +11,13 @@ public class GameServerPostOrderResponseMessage : GameServerMessage
 	{
 	}
 
-	public GameServerPostOrderResponseMessage(Order order, PostOrderResponse response) : this()
+	public GameServerPostOrderResponseMessage(Cyrotor.Unity.Game.Orders.Order order, PostOrderResponse response) : this()
 	{
 		this.Order = order;
 		this.Response = response;
 	}
 
-	public Order Order { get; private set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
 	public PostOrderResponse Response { get; private set; }
 

@@ -7,3 +7,5 @@ global using Cyrotor.Unity.Simulation;
 global using Cyrotor.Unity.Event;
 global using Cyrotor.Unity.Gui;
 global using Cyrotor.Unity.Session;
+// Unqualified Order is the empire order; the framework's base order is written Cyrotor.Unity.Game.Orders.Order.
+global using Order = Cyrotor.Unity.Game.Order;

@@ -14,7 +14,7 @@ public interface IBailiffAuction
 
 	void SortAuctionItems();
 
-	Order SellNext(Empire empire, ref List<AuctionInstruction> instructions);
+	Cyrotor.Unity.Game.Orders.Order SellNext(Empire empire, ref List<AuctionInstruction> instructions);
 
 	void PostDeserialization(BailiffDefinition bailiffDefinition);
 }

@@ -8,5 +8,5 @@ using Cyrotor.Unity.Game.Orders;
 /// </summary>
 public interface IOrderPolicyService : IService
 {
-	bool TryResolveOrderPolicy(Order order, StaticString stateName, OrderPolicyChainType chainType, out OrderPolicy orderPolicy);
+	bool TryResolveOrderPolicy(Cyrotor.Unity.Game.Orders.Order order, StaticString stateName, OrderPolicyChainType chainType, out OrderPolicy orderPolicy);
 }

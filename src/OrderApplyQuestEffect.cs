@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Applies a quest effect, by name, to a quest instance.
 /// </summary>
-public class OrderApplyQuestEffect : Order
+public class OrderApplyQuestEffect : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderApplyQuestEffect";
 
-	public OrderApplyQuestEffect(int empireIndex) : base(empireIndex)
+	public OrderApplyQuestEffect(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -32,6 +35,7 @@ public class OrderApplyQuestEffect : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GUID);
 		writer.Write(StaticString.IsNullOrEmpty(this.EffectName) ? string.Empty : this.EffectName.ToString());
 		writer.Write(this.QuestInstanceId);
@@ -41,6 +45,7 @@ public class OrderApplyQuestEffect : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GUID = reader.ReadUInt64();
 		this.EffectName = reader.ReadString();
 		this.QuestInstanceId = reader.ReadUInt64();

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The outcome of a battle resolved without being played: damage and captures per ship, and the fleets that welcome captured ships.
 /// </summary>
-public class OrderApplySimplifiedEncounter : Order
+public class OrderApplySimplifiedEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderApplySimplifiedEncounter";
 
@@ -26,12 +26,14 @@ public class OrderApplySimplifiedEncounter : Order
 
 	public static readonly StaticString EndBattleStatusMajorDefeatDescriptorName = "EndBattleStatusMajorDefeat";
 
-	public OrderApplySimplifiedEncounter(int empireIndex) : base(empireIndex)
+	public OrderApplySimplifiedEncounter(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderApplySimplifiedEncounter(GameEntityGUID encounterGUID, Dictionary<GameEntityGUID, float> attackerDamagePerShip, Dictionary<GameEntityGUID, float> defenderDamagePerShip, Dictionary<GameEntityGUID, float> attackerManpowerDamagePerShip, Dictionary<GameEntityGUID, float> defenderManpowerDamagePerShip, GameEntityGUID defenderFleetGUIDToWelcomeCapturedShips, GameEntityGUID attackerFleetGUIDToWelcomeCapturedShips) : base(-1)
+	public OrderApplySimplifiedEncounter(GameEntityGUID encounterGUID, Dictionary<GameEntityGUID, float> attackerDamagePerShip, Dictionary<GameEntityGUID, float> defenderDamagePerShip, Dictionary<GameEntityGUID, float> attackerManpowerDamagePerShip, Dictionary<GameEntityGUID, float> defenderManpowerDamagePerShip, GameEntityGUID defenderFleetGUIDToWelcomeCapturedShips, GameEntityGUID attackerFleetGUIDToWelcomeCapturedShips)
 	{
+		this.EmpireIndex = -1;
 		this.EncounterGUID = encounterGUID;
 		this.AttackerDamagePerShip = attackerDamagePerShip;
 		this.DefenderDamagePerShip = defenderDamagePerShip;
@@ -40,6 +42,8 @@ public class OrderApplySimplifiedEncounter : Order
 		this.DefenderFleetGUIDToWelcomeCapturedShips = defenderFleetGUIDToWelcomeCapturedShips;
 		this.AttackerFleetGUIDToWelcomeCapturedShips = attackerFleetGUIDToWelcomeCapturedShips;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -66,6 +70,7 @@ public class OrderApplySimplifiedEncounter : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.EncounterGUID);
 		writer.Write((this.AttackerDamagePerShip != null) ? this.AttackerDamagePerShip.Count : -1);
 		if (this.AttackerDamagePerShip != null)
@@ -110,6 +115,7 @@ public class OrderApplySimplifiedEncounter : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.EncounterGUID = reader.ReadUInt64();
 		int attackerDamagePerShipCount = reader.ReadInt32();
 		this.AttackerDamagePerShip = (attackerDamagePerShipCount >= 0) ? new Dictionary<GameEntityGUID, float>() : null;

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Turns star system nodes into systems of the given definition; the server reserves the GUIDs of what gets created on each.
 /// </summary>
-public class OrderApplyStarSystemDefinition : Order
+public class OrderApplyStarSystemDefinition : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderApplyStarSystemDefinition";
 
-	public OrderApplyStarSystemDefinition(int empireIndex) : base(empireIndex)
+	public OrderApplyStarSystemDefinition(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -30,6 +33,7 @@ public class OrderApplyStarSystemDefinition : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((this.NodeGUIDs != null) ? this.NodeGUIDs.Length : -1);
 		for (int index = 0; this.NodeGUIDs != null && index < this.NodeGUIDs.Length; index++)
 		{
@@ -41,6 +45,7 @@ public class OrderApplyStarSystemDefinition : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		int nodeGUIDsLength = reader.ReadInt32();
 		this.NodeGUIDs = (nodeGUIDsLength >= 0) ? new GameEntityGUID[nodeGUIDsLength] : null;
 		for (int index = 0; index < nodeGUIDsLength; index++)

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Begins a quest for one or more empires.
 /// </summary>
-public class OrderBeginQuest : Order
+public class OrderBeginQuest : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderBeginQuest";
 
-	public OrderBeginQuest(int empireIndex) : base(empireIndex)
+	public OrderBeginQuest(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -40,6 +43,7 @@ public class OrderBeginQuest : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((this.EmpireIndexes != null) ? this.EmpireIndexes.Length : -1);
 		for (int index = 0; this.EmpireIndexes != null && index < this.EmpireIndexes.Length; index++)
 		{
@@ -60,6 +64,7 @@ public class OrderBeginQuest : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		int empireIndexesLength = reader.ReadInt32();
 		this.EmpireIndexes = (empireIndexesLength >= 0) ? new int[empireIndexesLength] : null;
 		for (int index = 0; index < empireIndexesLength; index++)

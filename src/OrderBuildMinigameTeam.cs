@@ -6,7 +6,7 @@ using System.IO;
 /// <summary>
 /// Server-issued order that groups the listed empires into one named team of a minigame.
 /// </summary>
-public class OrderBuildMinigameTeam : Order
+public class OrderBuildMinigameTeam : Cyrotor.Unity.Game.Orders.Order
 {
     public OrderBuildMinigameTeam(int[] empires, GameEntityGUID minigameGUID, StaticString team, bool notifyGUI)
     {

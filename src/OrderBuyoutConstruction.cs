@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Order = Cyrotor.Unity.Game.Orders.Order;
 using System;
 using System.IO;
 using System.IO.Compression;

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Cancels a pirate attack diplomatic action; ActionEmpireIndex and ActionId together pick which
 /// action.
 /// </summary>
-public class OrderCancelAttackSystemPirateDiplomaticAction : Order
+public class OrderCancelAttackSystemPirateDiplomaticAction : Cyrotor.Unity.Game.Orders.Order
 {
     /// <summary>
     /// Sets EmpireIndex through this class's own property rather than through a base constructor

@@ -6,7 +6,7 @@ using System;
 /// <summary>
 /// Server order that cancels a fleet mission by its GUID; it carries no empire index of its own.
 /// </summary>
-public class OrderCancelFleetMission : Order
+public class OrderCancelFleetMission : Cyrotor.Unity.Game.Orders.Order
 {
     public OrderCancelFleetMission(GameEntityGUID missionGUID)
     {

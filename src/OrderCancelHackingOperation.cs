@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Client order that cancels a running hacking operation.
 /// </summary>
-public class OrderCancelHackingOperation : Order
+public class OrderCancelHackingOperation : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameClient/OrderCancelHackingOperation";
 

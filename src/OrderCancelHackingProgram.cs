@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Client order that cancels a hacking program, optionally with Force.
 /// </summary>
-public class OrderCancelHackingProgram : Order
+public class OrderCancelHackingProgram : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameClient/OrderCancelHackingProgram";
 

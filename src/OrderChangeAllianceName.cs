@@ -5,19 +5,23 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Renames an alliance.
 /// </summary>
-public class OrderChangeAllianceName : Order
+public class OrderChangeAllianceName : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderChangeAllianceName";
 
-	public OrderChangeAllianceName(int empireIndex) : base(empireIndex)
+	public OrderChangeAllianceName(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderChangeAllianceName(GameEntityGUID allianceGUID, string localizedName) : base(-1)
+	public OrderChangeAllianceName(GameEntityGUID allianceGUID, string localizedName)
 	{
+		this.EmpireIndex = -1;
 		this.AllianceGUID = allianceGUID;
 		this.LocalizedName = localizedName;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -34,6 +38,7 @@ public class OrderChangeAllianceName : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.AllianceGUID);
 		writer.Write(this.LocalizedName ?? string.Empty);
 	}
@@ -41,6 +46,7 @@ public class OrderChangeAllianceName : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.AllianceGUID = reader.ReadUInt64();
 		this.LocalizedName = reader.ReadString();
 	}

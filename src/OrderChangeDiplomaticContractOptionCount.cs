@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Changes how many options a diplomatic contract offers.
 /// </summary>
-public class OrderChangeDiplomaticContractOptionCount : Order
+public class OrderChangeDiplomaticContractOptionCount : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderChangeDiplomaticContractOptionCount";
 
-	public OrderChangeDiplomaticContractOptionCount(int empireIndex) : base(empireIndex)
+	public OrderChangeDiplomaticContractOptionCount(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -28,6 +31,7 @@ public class OrderChangeDiplomaticContractOptionCount : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.ContractGUID);
 		writer.Write(this.OptionCount);
 	}
@@ -35,6 +39,7 @@ public class OrderChangeDiplomaticContractOptionCount : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.ContractGUID = reader.ReadUInt64();
 		this.OptionCount = reader.ReadInt32();
 	}

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Moves a diplomatic contract to a new state; the server fills in the empire point costs.
 /// </summary>
-public class OrderChangeDiplomaticContractState : Order
+public class OrderChangeDiplomaticContractState : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderChangeDiplomaticContractState";
 
-	public OrderChangeDiplomaticContractState(int empireIndex) : base(empireIndex)
+	public OrderChangeDiplomaticContractState(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -34,6 +37,7 @@ public class OrderChangeDiplomaticContractState : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.ContractGUID);
 		writer.Write((int)this.DiplomaticContractNewState);
 		writer.Write(this.OptionIndex);
@@ -44,6 +48,7 @@ public class OrderChangeDiplomaticContractState : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.ContractGUID = reader.ReadUInt64();
 		this.DiplomaticContractNewState = (DiplomaticContractState)reader.ReadInt32();
 		this.OptionIndex = reader.ReadInt32();

@@ -6,13 +6,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Adds or removes terms of a diplomatic contract.
 /// </summary>
-public class OrderChangeDiplomaticContractTermsCollection : Order
+public class OrderChangeDiplomaticContractTermsCollection : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderChangeDiplomaticContractTermsCollection";
 
-	public OrderChangeDiplomaticContractTermsCollection(int empireIndex) : base(empireIndex)
+	public OrderChangeDiplomaticContractTermsCollection(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -31,6 +34,7 @@ public class OrderChangeDiplomaticContractTermsCollection : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.ContractGUID);
 		writer.Write(this.SimulateTermsApplicationOnPreprocessor);
 	}
@@ -38,6 +42,7 @@ public class OrderChangeDiplomaticContractTermsCollection : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.ContractGUID = reader.ReadUInt64();
 		this.SimulateTermsApplicationOnPreprocessor = reader.ReadBoolean();
 	}

@@ -5,21 +5,25 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Changes the diplomatic relation between two empires.
 /// </summary>
-public class OrderChangeDiplomaticRelationState : Order
+public class OrderChangeDiplomaticRelationState : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderChangeDiplomaticRelationState";
 
-	public OrderChangeDiplomaticRelationState(int empireIndex) : base(empireIndex)
+	public OrderChangeDiplomaticRelationState(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderChangeDiplomaticRelationState(int initiatorEmpireIndex, int targetEmpireIndex, StaticString newDiplomaticRelationStateName, bool notify) : base(-1)
+	public OrderChangeDiplomaticRelationState(int initiatorEmpireIndex, int targetEmpireIndex, StaticString newDiplomaticRelationStateName, bool notify)
 	{
+		this.EmpireIndex = -1;
 		this.InitiatorEmpireIndex = initiatorEmpireIndex;
 		this.TargetEmpireIndex = targetEmpireIndex;
 		this.NewDiplomaticRelationStateName = newDiplomaticRelationStateName;
 		this.Notify = notify;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -40,6 +44,7 @@ public class OrderChangeDiplomaticRelationState : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(this.InitiatorEmpireIndex);
 		writer.Write(this.TargetEmpireIndex);
 		writer.Write(StaticString.IsNullOrEmpty(this.NewDiplomaticRelationStateName) ? string.Empty : this.NewDiplomaticRelationStateName.ToString());
@@ -49,6 +54,7 @@ public class OrderChangeDiplomaticRelationState : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.InitiatorEmpireIndex = reader.ReadInt32();
 		this.TargetEmpireIndex = reader.ReadInt32();
 		this.NewDiplomaticRelationStateName = reader.ReadString();

@@ -5,21 +5,25 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Completes the quests of a quest instance, with their final states.
 /// </summary>
-public class OrderCompleteQuest : Order
+public class OrderCompleteQuest : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCompleteQuest";
 
-	public OrderCompleteQuest(int empireIndex) : base(empireIndex)
+	public OrderCompleteQuest(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderCompleteQuest(ulong questInstanceID, GameEntityGUID[] questGUIDs, QuestState[] questStates, bool removeMarkers) : base(-1)
+	public OrderCompleteQuest(ulong questInstanceID, GameEntityGUID[] questGUIDs, QuestState[] questStates, bool removeMarkers)
 	{
+		this.EmpireIndex = -1;
 		this.QuestInstanceID = questInstanceID;
 		this.QuestGUIDs = questGUIDs;
 		this.QuestStates = questStates;
 		this.RemoveMarkers = removeMarkers;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -42,6 +46,7 @@ public class OrderCompleteQuest : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(this.QuestInstanceID);
 		writer.Write((this.QuestGUIDs != null) ? this.QuestGUIDs.Length : -1);
 		for (int index = 0; this.QuestGUIDs != null && index < this.QuestGUIDs.Length; index++)
@@ -60,6 +65,7 @@ public class OrderCompleteQuest : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.QuestInstanceID = reader.ReadUInt64();
 		int questGUIDsLength = reader.ReadInt32();
 		this.QuestGUIDs = (questGUIDsLength >= 0) ? new GameEntityGUID[questGUIDsLength] : null;

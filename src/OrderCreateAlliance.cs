@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Creates an alliance of empires, ending the wars between them.
 /// </summary>
-public class OrderCreateAlliance : Order
+public class OrderCreateAlliance : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateAlliance";
 
-	public OrderCreateAlliance(int empireIndex) : base(empireIndex)
+	public OrderCreateAlliance(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -32,6 +35,7 @@ public class OrderCreateAlliance : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GUID);
 		writer.Write(StaticString.IsNullOrEmpty(this.AllianceGuiElementName) ? string.Empty : this.AllianceGuiElementName.ToString());
 		writer.Write((this.WarInstancesToDestroyGUIDs != null) ? this.WarInstancesToDestroyGUIDs.Length : -1);
@@ -49,6 +53,7 @@ public class OrderCreateAlliance : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GUID = reader.ReadUInt64();
 		this.AllianceGuiElementName = reader.ReadString();
 		int warInstancesToDestroyGUIDsLength = reader.ReadInt32();

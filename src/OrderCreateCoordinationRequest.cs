@@ -6,20 +6,24 @@ using Cyrotor.Unity.Framework;
 /// <summary>
 /// Places a coordination request on the galaxy map for the empire's allies.
 /// </summary>
-public class OrderCreateCoordinationRequest : Order
+public class OrderCreateCoordinationRequest : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateCoordinationRequest";
 
-	public OrderCreateCoordinationRequest(int empireIndex) : base(empireIndex)
+	public OrderCreateCoordinationRequest(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderCreateCoordinationRequest(int empireIndex, CoordinationRequest.CoordinationRequestType requestType, GalaxyPosition galaxyPosition, string message) : base(empireIndex)
+	public OrderCreateCoordinationRequest(int empireIndex, CoordinationRequest.CoordinationRequestType requestType, GalaxyPosition galaxyPosition, string message)
 	{
+		this.EmpireIndex = empireIndex;
 		this.RequestType = requestType;
 		this.GalaxyPosition = galaxyPosition;
 		this.Message = message;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -40,6 +44,7 @@ public class OrderCreateCoordinationRequest : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.CoordinationRequestGUID);
 		writer.Write((int)this.RequestType);
 		writer.Write(this.Message ?? string.Empty);
@@ -48,6 +53,7 @@ public class OrderCreateCoordinationRequest : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.CoordinationRequestGUID = reader.ReadUInt64();
 		this.RequestType = (CoordinationRequest.CoordinationRequestType)reader.ReadInt32();
 		this.Message = reader.ReadString();

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Creates a diplomatic contract between two empires.
 /// </summary>
-public class OrderCreateDiplomaticContract : Order
+public class OrderCreateDiplomaticContract : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateDiplomaticContract";
 
-	public OrderCreateDiplomaticContract(int empireIndex) : base(empireIndex)
+	public OrderCreateDiplomaticContract(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -36,6 +39,7 @@ public class OrderCreateDiplomaticContract : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.ContractGUID);
 		writer.Write(this.EmpireWhichInitiatedIndex);
 		writer.Write(this.EmpireWhichReceivesIndex);
@@ -46,6 +50,7 @@ public class OrderCreateDiplomaticContract : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.ContractGUID = reader.ReadUInt64();
 		this.EmpireWhichInitiatedIndex = reader.ReadInt32();
 		this.EmpireWhichReceivesIndex = reader.ReadInt32();

@@ -8,7 +8,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Base order for starting a battle between two garrisons at an orbit; the derived create-and-init
 /// order packs its own data after these fields.
 /// </summary>
-public class OrderCreateEncounter : Order
+public class OrderCreateEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateEncounter";
 

@@ -3,7 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using System.IO;
 
-public class OrderCreateFleetMission : Order
+public class OrderCreateFleetMission : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateFleetMission";
 

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Creates a team of empires; the server picks its GUID and look.
 /// </summary>
-public class OrderCreateTeam : Order
+public class OrderCreateTeam : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateTeam";
 
-	public OrderCreateTeam(int empireIndex) : base(empireIndex)
+	public OrderCreateTeam(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -30,6 +33,7 @@ public class OrderCreateTeam : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((this.EmpireIndices != null) ? this.EmpireIndices.Length : -1);
 		for (int index = 0; this.EmpireIndices != null && index < this.EmpireIndices.Length; index++)
 		{
@@ -42,6 +46,7 @@ public class OrderCreateTeam : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		int empireIndicesLength = reader.ReadInt32();
 		this.EmpireIndices = (empireIndicesLength >= 0) ? new int[empireIndicesLength] : null;
 		for (int index = 0; index < empireIndicesLength; index++)

@@ -6,14 +6,17 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Starts a war between two sides.
 /// </summary>
-public class OrderCreateWarInstance : Order
+public class OrderCreateWarInstance : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateWarInstance";
 
-	public OrderCreateWarInstance(int empireIndex) : base(empireIndex)
+	public OrderCreateWarInstance(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 		this.OverrideDuration = -1;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -46,6 +49,7 @@ public class OrderCreateWarInstance : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GUID);
 		writer.Write(this.OverrideDuration);
 		writer.Write(this.InitialWarExhaustValue);
@@ -75,6 +79,7 @@ public class OrderCreateWarInstance : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GUID = reader.ReadUInt64();
 		this.OverrideDuration = reader.ReadInt32();
 		this.InitialWarExhaustValue = reader.ReadSingle();

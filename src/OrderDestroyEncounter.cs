@@ -8,7 +8,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Carries only the encounter GUID; the base fields are written first and read back in the same
 /// order.
 /// </summary>
-public class OrderDestroyEncounter : Order
+public class OrderDestroyEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderDestroyEncounter";
 

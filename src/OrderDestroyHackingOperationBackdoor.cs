@@ -5,20 +5,24 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Destroys a hacking operation's backdoor.
 /// </summary>
-public class OrderDestroyHackingOperationBackdoor : Order
+public class OrderDestroyHackingOperationBackdoor : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderDestroyHackingOperationBackdoor";
 
-	public OrderDestroyHackingOperationBackdoor(int empireIndex) : base(empireIndex)
+	public OrderDestroyHackingOperationBackdoor(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderDestroyHackingOperationBackdoor(GameEntityGUID backdoorGUID, int empireIndex, bool silent) : base(-1)
+	public OrderDestroyHackingOperationBackdoor(GameEntityGUID backdoorGUID, int empireIndex, bool silent)
 	{
+		this.EmpireIndex = -1;
 		this.BackdoorGUID = backdoorGUID;
 		this.EmpireIndex = empireIndex;
 		this.Silent = silent;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -37,6 +41,7 @@ public class OrderDestroyHackingOperationBackdoor : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.BackdoorGUID);
 		writer.Write(this.Silent);
 		writer.Write(this.RecoverFleet);
@@ -45,6 +50,7 @@ public class OrderDestroyHackingOperationBackdoor : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.BackdoorGUID = reader.ReadUInt64();
 		this.Silent = reader.ReadBoolean();
 		this.RecoverFleet = reader.ReadBoolean();

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Ends a war.
 /// </summary>
-public class OrderDestroyWarInstance : Order
+public class OrderDestroyWarInstance : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderDestroyWarInstance";
 
-	public OrderDestroyWarInstance(int empireIndex) : base(empireIndex)
+	public OrderDestroyWarInstance(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -26,12 +29,14 @@ public class OrderDestroyWarInstance : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.WarInstanceGUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.WarInstanceGUID = reader.ReadUInt64();
 	}
 }

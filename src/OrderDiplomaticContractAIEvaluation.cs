@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// An AI empire's evaluation of a diplomatic contract option, and the terms it suggests instead.
 /// </summary>
-public class OrderDiplomaticContractAIEvaluation : Order
+public class OrderDiplomaticContractAIEvaluation : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderDiplomaticContractAIEvaluation";
 
-	public OrderDiplomaticContractAIEvaluation(int empireIndex) : base(empireIndex)
+	public OrderDiplomaticContractAIEvaluation(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -42,6 +45,7 @@ public class OrderDiplomaticContractAIEvaluation : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(this.EmpireWhichEvaluatesIndex);
 		writer.Write((ulong)this.ContractGUID);
 		writer.Write(this.OptionIndex);
@@ -64,6 +68,7 @@ public class OrderDiplomaticContractAIEvaluation : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.EmpireWhichEvaluatesIndex = reader.ReadInt32();
 		this.ContractGUID = reader.ReadUInt64();
 		this.OptionIndex = reader.ReadInt32();

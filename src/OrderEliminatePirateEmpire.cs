@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Eliminates the pirates' empire.
 /// </summary>
-public class OrderEliminatePirateEmpire : Order
+public class OrderEliminatePirateEmpire : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderEliminatePirateEmpire";
 
-	public OrderEliminatePirateEmpire(int empireIndex) : base(empireIndex)
+	public OrderEliminatePirateEmpire(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{

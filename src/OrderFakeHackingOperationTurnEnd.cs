@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Order with no empire index passed to the base, routed on the "GameClient" path; only the
 /// operation GUID travels beyond the base fields.
 /// </summary>
-public class OrderFakeHackingOperationTurnEnd : Order
+public class OrderFakeHackingOperationTurnEnd : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderFakeHackingOperationTurnEnd(GameEntityGUID operationGUID)
 	{

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Carries only the encounter GUID, packed after the base order fields.
 /// </summary>
-public class OrderFinalizeEncounter : Order
+public class OrderFinalizeEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderFinalizeEncounter";
 

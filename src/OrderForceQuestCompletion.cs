@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderForceQuestCompletion : Order
+public class OrderForceQuestCompletion : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// A winner index of -1 is the default when no winner is given; no empire index is passed to

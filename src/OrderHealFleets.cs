@@ -11,7 +11,7 @@ using UnityEngine;
 /// Heals several fleets by one amount; the GUID array must not be null when packing, since Pack
 /// reads its Length.
 /// </summary>
-public class OrderHealFleets : Order
+public class OrderHealFleets : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderHealFleets(GameEntityGUID[] fleetGUIDs, float amount, bool includeHeroShip)
 	{

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Tells the listed empires about a message tied to a quest instance; no empire index is passed to
 /// the base.
 /// </summary>
-public class OrderInformEmpires : Order
+public class OrderInformEmpires : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderInformEmpires(int[] empireIndexes, string messageReference, ulong questInstanceID)
 	{

@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderJoinAlliance : Order
+public class OrderJoinAlliance : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// Starts with an empty war list, not null, so Pack can read its Length before the list is ever

@@ -5,7 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderJoinEncounter : Order
+public class OrderJoinEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// One contender's entry data; the default constructor marks empire and group as -1 until

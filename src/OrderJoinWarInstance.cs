@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderJoinWarInstance : Order
+public class OrderJoinWarInstance : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// Server-controlled order that puts an empire into a war instance with the given role.

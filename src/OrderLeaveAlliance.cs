@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderLeaveAlliance : Order
+public class OrderLeaveAlliance : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// Indices come last as params, so callers can list empires directly. A null array would make

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The eliminated empire's index is a field of the order, not passed to the base.
 /// </summary>
-public class OrderMarkEmpireForElimination : Order
+public class OrderMarkEmpireForElimination : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderMarkEmpireForElimination(int empireIndex)
 	{

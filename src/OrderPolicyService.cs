@@ -16,7 +16,7 @@ public class OrderPolicyService : IOrderPolicyService
 		this.policies[chainType] = orderPolicy;
 	}
 
-	public bool TryResolveOrderPolicy(Order order, StaticString stateName, OrderPolicyChainType chainType, out OrderPolicy orderPolicy)
+	public bool TryResolveOrderPolicy(Cyrotor.Unity.Game.Orders.Order order, StaticString stateName, OrderPolicyChainType chainType, out OrderPolicy orderPolicy)
 	{
 		if (order != null && this.policies.TryGetValue(chainType, out orderPolicy))
 		{

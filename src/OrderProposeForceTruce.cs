@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Proposes a forced truce in a war; the server computes the tributes.
 /// </summary>
-public class OrderProposeForceTruce : Order
+public class OrderProposeForceTruce : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderProposeForceTruce";
 
-	public OrderProposeForceTruce(int empireIndex) : base(empireIndex)
+	public OrderProposeForceTruce(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -32,6 +35,7 @@ public class OrderProposeForceTruce : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.WarInstanteGUID);
 		writer.Write(this.EmpireIndexWhichInitiates);
 		writer.Write(this.EmpireIndexWhichReceives);
@@ -40,6 +44,7 @@ public class OrderProposeForceTruce : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.WarInstanteGUID = reader.ReadUInt64();
 		this.EmpireIndexWhichInitiates = reader.ReadInt32();
 		this.EmpireIndexWhichReceives = reader.ReadInt32();

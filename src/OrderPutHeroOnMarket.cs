@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Puts a hero for sale on the market; the server creates its hero, ship and ship design.
 /// </summary>
-public class OrderPutHeroOnMarket : Order
+public class OrderPutHeroOnMarket : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderPutHeroOnMarket";
 
-	public OrderPutHeroOnMarket(int empireIndex) : base(empireIndex)
+	public OrderPutHeroOnMarket(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -38,6 +41,7 @@ public class OrderPutHeroOnMarket : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.HeroGUID);
 		writer.Write((ulong)this.ShipDesignGUID);
 		writer.Write((ulong)this.ShipGUID);
@@ -49,6 +53,7 @@ public class OrderPutHeroOnMarket : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.HeroGUID = reader.ReadUInt64();
 		this.ShipDesignGUID = reader.ReadUInt64();
 		this.ShipGUID = reader.ReadUInt64();

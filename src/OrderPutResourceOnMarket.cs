@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Puts a resource for sale on the market.
 /// </summary>
-public class OrderPutResourceOnMarket : Order
+public class OrderPutResourceOnMarket : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderPutResourceOnMarket";
 
-	public OrderPutResourceOnMarket(int empireIndex) : base(empireIndex)
+	public OrderPutResourceOnMarket(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -30,6 +33,7 @@ public class OrderPutResourceOnMarket : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(StaticString.IsNullOrEmpty(this.ResourceName) ? string.Empty : this.ResourceName.ToString());
 		writer.Write(this.Quantity);
 		writer.Write(this.UID);
@@ -38,6 +42,7 @@ public class OrderPutResourceOnMarket : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.ResourceName = reader.ReadString();
 		this.Quantity = reader.ReadInt32();
 		this.UID = reader.ReadUInt64();

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Puts ships of a design for sale on the market.
 /// </summary>
-public class OrderPutShipOnMarket : Order
+public class OrderPutShipOnMarket : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderPutShipOnMarket";
 
-	public OrderPutShipOnMarket(int empireIndex) : base(empireIndex)
+	public OrderPutShipOnMarket(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -32,6 +35,7 @@ public class OrderPutShipOnMarket : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(this.ShipDesignModel);
 		writer.Write(this.Count);
 		writer.Write((this.ShipGUIDs != null) ? this.ShipGUIDs.Length : -1);
@@ -49,6 +53,7 @@ public class OrderPutShipOnMarket : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.ShipDesignModel = reader.ReadUInt32();
 		this.Count = reader.ReadInt32();
 		int shipGUIDsLength = reader.ReadInt32();

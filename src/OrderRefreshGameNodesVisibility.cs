@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Refreshes which game nodes each empire sees.
 /// </summary>
-public class OrderRefreshGameNodesVisibility : Order
+public class OrderRefreshGameNodesVisibility : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderRefreshGameNodesVisibility";
 
-	public OrderRefreshGameNodesVisibility(int empireIndex) : base(empireIndex)
+	public OrderRefreshGameNodesVisibility(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{

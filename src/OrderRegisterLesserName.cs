@@ -5,7 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderRegisterLesserName : Order
+public class OrderRegisterLesserName : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRegisterLesserName";
 

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Removes a coordination request.
 /// </summary>
-public class OrderRemoveCoordinationRequest : Order
+public class OrderRemoveCoordinationRequest : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRemoveCoordinationRequest";
 
-	public OrderRemoveCoordinationRequest(int empireIndex) : base(empireIndex)
+	public OrderRemoveCoordinationRequest(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -26,12 +29,14 @@ public class OrderRemoveCoordinationRequest : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.CoordinationRequestGUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.CoordinationRequestGUID = reader.ReadUInt64();
 	}
 }

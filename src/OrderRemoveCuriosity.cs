@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Removes a curiosity from the galaxy.
 /// </summary>
-public class OrderRemoveCuriosity : Order
+public class OrderRemoveCuriosity : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRemoveCuriosity";
 
-	public OrderRemoveCuriosity(int empireIndex) : base(empireIndex)
+	public OrderRemoveCuriosity(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -26,12 +29,14 @@ public class OrderRemoveCuriosity : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.CuriosityGUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.CuriosityGUID = reader.ReadUInt64();
 	}
 }

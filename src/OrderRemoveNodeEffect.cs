@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Removes a node effect.
 /// </summary>
-public class OrderRemoveNodeEffect : Order
+public class OrderRemoveNodeEffect : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRemoveNodeEffect";
 
-	public OrderRemoveNodeEffect(int empireIndex) : base(empireIndex)
+	public OrderRemoveNodeEffect(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -26,12 +29,14 @@ public class OrderRemoveNodeEffect : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GUID = reader.ReadUInt64();
 	}
 }

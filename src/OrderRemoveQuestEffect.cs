@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Removes a quest effect.
 /// </summary>
-public class OrderRemoveQuestEffect : Order
+public class OrderRemoveQuestEffect : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRemoveQuestEffect";
 
-	public OrderRemoveQuestEffect(int empireIndex) : base(empireIndex)
+	public OrderRemoveQuestEffect(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -26,12 +29,14 @@ public class OrderRemoveQuestEffect : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GUID);
 	}
 
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GUID = reader.ReadUInt64();
 	}
 }

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Removes the quest markers placed on the given targets.
 /// </summary>
-public class OrderRemoveQuestMarkersByTarget : Order
+public class OrderRemoveQuestMarkersByTarget : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRemoveQuestMarkersByTarget";
 
-	public OrderRemoveQuestMarkersByTarget(int empireIndex) : base(empireIndex)
+	public OrderRemoveQuestMarkersByTarget(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -26,6 +29,7 @@ public class OrderRemoveQuestMarkersByTarget : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((this.TargetGUIDs != null) ? this.TargetGUIDs.Length : -1);
 		for (int index = 0; this.TargetGUIDs != null && index < this.TargetGUIDs.Length; index++)
 		{
@@ -36,6 +40,7 @@ public class OrderRemoveQuestMarkersByTarget : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		int targetGUIDsLength = reader.ReadInt32();
 		this.TargetGUIDs = (targetGUIDsLength >= 0) ? new GameEntityGUID[targetGUIDsLength] : null;
 		for (int index = 0; index < targetGUIDsLength; index++)

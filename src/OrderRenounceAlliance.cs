@@ -14,6 +14,8 @@ public class OrderRenounceAlliance : OrderLeaveAlliance
 		this.EmpireIndex = empireIndex;
 	}
 
+	public int EmpireIndex { get; private set; }
+
 	public override StaticString Path
 	{
 		get

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Carries only the encounter GUID, packed after the base order fields.
 /// </summary>
-public class OrderReplayEncounter : Order
+public class OrderReplayEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderReplayEncounter";
 

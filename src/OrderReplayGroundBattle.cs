@@ -5,19 +5,23 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Asks to replay a ground battle, or refuses the replay.
 /// </summary>
-public class OrderReplayGroundBattle : Order
+public class OrderReplayGroundBattle : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderReplayGroundBattle";
 
-	public OrderReplayGroundBattle(int empireIndex) : base(empireIndex)
+	public OrderReplayGroundBattle(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderReplayGroundBattle(GameEntityGUID groundBattleGUID, bool isReplayRefused) : base(-1)
+	public OrderReplayGroundBattle(GameEntityGUID groundBattleGUID, bool isReplayRefused)
 	{
+		this.EmpireIndex = -1;
 		this.GroundBattleGUID = groundBattleGUID;
 		this.IsReplayRefused = isReplayRefused;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -34,6 +38,7 @@ public class OrderReplayGroundBattle : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GroundBattleGUID);
 		writer.Write(this.IsReplayRefused);
 	}
@@ -41,6 +46,7 @@ public class OrderReplayGroundBattle : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GroundBattleGUID = reader.ReadUInt64();
 		this.IsReplayRefused = reader.ReadBoolean();
 	}

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// ReplayTimeLimit is not set by the constructor and is packed as 0 unless assigned first.
 /// </summary>
-public class OrderReportEncounter : Order
+public class OrderReportEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderReportEncounter";
 

@@ -5,7 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderReportValidatedEncounter : Order
+public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// Fleet GUIDs for one group; RegisterFleetGUID keeps the list free of duplicates.

@@ -5,22 +5,26 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// An empire's answer to the current term of a contextual diplomatic exchange; the server fills in what it costs.
 /// </summary>
-public class OrderRespondToContextualDiplomaticExchange : Order
+public class OrderRespondToContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRespondToContextualDiplomaticExchange";
 
-	public OrderRespondToContextualDiplomaticExchange(int empireIndex) : base(empireIndex)
+	public OrderRespondToContextualDiplomaticExchange(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderRespondToContextualDiplomaticExchange(GameEntityGUID gUID, StaticString currentTermName, StaticString choiceName, bool validate, string moodMessageOverride) : base(-1)
+	public OrderRespondToContextualDiplomaticExchange(GameEntityGUID gUID, StaticString currentTermName, StaticString choiceName, bool validate, string moodMessageOverride)
 	{
+		this.EmpireIndex = -1;
 		this.GUID = gUID;
 		this.CurrentTermName = currentTermName;
 		this.ChoiceName = choiceName;
 		this.Validate = validate;
 		this.MoodMessageOverride = moodMessageOverride;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -45,6 +49,7 @@ public class OrderRespondToContextualDiplomaticExchange : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.GUID);
 		writer.Write(StaticString.IsNullOrEmpty(this.CurrentTermName) ? string.Empty : this.CurrentTermName.ToString());
 		writer.Write(StaticString.IsNullOrEmpty(this.ChoiceName) ? string.Empty : this.ChoiceName.ToString());
@@ -55,6 +60,7 @@ public class OrderRespondToContextualDiplomaticExchange : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.GUID = reader.ReadUInt64();
 		this.CurrentTermName = reader.ReadString();
 		this.ChoiceName = reader.ReadString();

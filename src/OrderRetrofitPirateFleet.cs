@@ -6,13 +6,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Reinforces a pirate fleet; the server picks the new ships and the fleet's mission.
 /// </summary>
-public class OrderRetrofitPirateFleet : Order
+public class OrderRetrofitPirateFleet : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRetrofitPirateFleet";
 
-	public OrderRetrofitPirateFleet(int empireIndex) : base(empireIndex)
+	public OrderRetrofitPirateFleet(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -39,6 +42,7 @@ public class OrderRetrofitPirateFleet : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((ulong)this.FleetGUID);
 		writer.Write(this.ReinforcementsStock);
 		writer.Write((this.ShipAmountsByName != null) ? this.ShipAmountsByName.Count : -1);
@@ -67,6 +71,7 @@ public class OrderRetrofitPirateFleet : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.FleetGUID = reader.ReadUInt64();
 		this.ReinforcementsStock = reader.ReadSingle();
 		int shipAmountsByNameCount = reader.ReadInt32();

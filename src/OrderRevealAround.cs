@@ -6,20 +6,24 @@ using Cyrotor.Unity.Framework;
 /// <summary>
 /// Reveals the galaxy around a position for an empire.
 /// </summary>
-public class OrderRevealAround : Order
+public class OrderRevealAround : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRevealAround";
 
-	public OrderRevealAround(int empireIndex) : base(empireIndex)
+	public OrderRevealAround(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
 
-	public OrderRevealAround(int empireIndex, GalaxyPosition position, float range, bool revealHiddenSystems) : base(empireIndex)
+	public OrderRevealAround(int empireIndex, GalaxyPosition position, float range, bool revealHiddenSystems)
 	{
+		this.EmpireIndex = empireIndex;
 		this.Position = position;
 		this.Range = range;
 		this.RevealHiddenSystems = revealHiddenSystems;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -38,6 +42,7 @@ public class OrderRevealAround : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(this.Range);
 		writer.Write(this.RevealHiddenSystems);
 	}
@@ -45,6 +50,7 @@ public class OrderRevealAround : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.Range = reader.ReadSingle();
 		this.RevealHiddenSystems = reader.ReadBoolean();
 	}

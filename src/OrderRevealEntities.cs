@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Reveals entities to empires, up to an exploration state.
 /// </summary>
-public class OrderRevealEntities : Order
+public class OrderRevealEntities : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRevealEntities";
 
-	public OrderRevealEntities(int empireIndex) : base(empireIndex)
+	public OrderRevealEntities(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -30,6 +33,7 @@ public class OrderRevealEntities : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write((this.EmpireIndexes != null) ? this.EmpireIndexes.Length : -1);
 		for (int index = 0; this.EmpireIndexes != null && index < this.EmpireIndexes.Length; index++)
 		{
@@ -46,6 +50,7 @@ public class OrderRevealEntities : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		int empireIndexesLength = reader.ReadInt32();
 		this.EmpireIndexes = (empireIndexesLength >= 0) ? new int[empireIndexesLength] : null;
 		for (int index = 0; index < empireIndexesLength; index++)

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The speed factor is written as a 4-byte float and must be read back with ReadSingle.
 /// </summary>
-public class OrderScaleEncounterSpeed : Order
+public class OrderScaleEncounterSpeed : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderScaleEncounterSpeed";
 

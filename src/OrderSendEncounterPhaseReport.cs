@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// PhaseReport is never null after construction or Unpack, so Pack can call it without a guard.
 /// </summary>
-public class OrderSendEncounterPhaseReport : Order
+public class OrderSendEncounterPhaseReport : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderSendEncounterPhaseReport";
 

@@ -5,7 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSetEncounterContendersMode : Order
+public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 {
 	public class EncounterContenderData
 	{

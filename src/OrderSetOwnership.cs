@@ -2,7 +2,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSetOwnership : Order
+public class OrderSetOwnership : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = new StaticString("GameClient/OrderSetOwnership");
     [Flow(Control.ClientAuthorized)]

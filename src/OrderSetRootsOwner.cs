@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSetRootsOwner : Order
+public class OrderSetRootsOwner : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = new StaticString("GameClient/OrderSetRootsOwner");
 

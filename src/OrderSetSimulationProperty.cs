@@ -4,7 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 using System.Text;
 
-public class OrderSetSimulationProperty : Order
+public class OrderSetSimulationProperty : Cyrotor.Unity.Game.Orders.Order
 {
     /// <summary>
     /// One entry sets a named float property on one entity. On the wire it is an eight-byte GUID, a

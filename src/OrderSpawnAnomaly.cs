@@ -1,7 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSpawnAnomaly : Order
+public class OrderSpawnAnomaly : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = new StaticString("GameServer/OrderSpawnAnomaly");
 

@@ -2,7 +2,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSpawnHackingOperationBackdoor : Order
+public class OrderSpawnHackingOperationBackdoor : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = new StaticString("GameClient/OrderSpawnHackingOperationBackdoor");
 

@@ -4,7 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSpawnPirateFleetForAttack : Order
+public class OrderSpawnPirateFleetForAttack : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = new StaticString("GameServer/OrderSpawnPirateFleetForAttack");
 

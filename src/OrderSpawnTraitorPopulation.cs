@@ -4,7 +4,7 @@ using System.IO;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor;
 
-public class OrderSpawnTraitorPopulation : Cyrotor.Unity.Game.Orders.Order
+public class OrderSpawnTraitorPopulation : Order
 {
     public OrderSpawnTraitorPopulation(int empireIndex, GameEntityGUID colonizedStarSystemGUID)
         : base(empireIndex)

@@ -4,7 +4,7 @@ using System.IO;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor;
 
-public class OrderStartContextualDiplomaticExchange : Order
+public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.Order
 {
     public OrderStartContextualDiplomaticExchange(int firstEmpireIndex, int secondEmpireIndex, StaticString definitionName, GameEntityGUID contextGUID, Dictionary<StaticString, ContextualDiplomaticTermDynamicEffectContext> dynamicContexts)
     {

@@ -4,7 +4,7 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 
-public class OrderStartHackingProgram : Order
+public class OrderStartHackingProgram : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constructors and destructor
     public OrderStartHackingProgram(GameEntityGUID initiatorGUID, StaticString definitionName, GameEntityGUID targetGUID, HackingProgramContext context)

@@ -6,7 +6,7 @@ using System.IO;
 /// Order that starts a marketplace event by name. The event name and duration follow the base order
 /// fields on the wire, in that order.
 /// </summary>
-public class OrderStartMarketplaceEvent : Order
+public class OrderStartMarketplaceEvent : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderStartMarketplaceEvent(StaticString eventName)
 	{

@@ -6,7 +6,7 @@ using System.IO;
 /// Server-side order that starts a minigame with a given identity, definition and list of node
 /// positions.
 /// </summary>
-public class OrderStartMinigame : Order
+public class OrderStartMinigame : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderStartMinigame(GameEntityGUID minigameGUID, StaticString definition, NodePosition[] nodePositions)
 	{

@@ -6,7 +6,7 @@ using System.IO;
 /// Order that changes the faction of the empire given by EmpireIndex. The index is stored as this
 /// class's own property, not passed to the base constructor.
 /// </summary>
-public class OrderSwitchFaction : Order
+public class OrderSwitchFaction : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderSwitchFaction(int empireIndex, StaticString factionName)
 	{

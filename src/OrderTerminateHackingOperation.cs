@@ -6,7 +6,7 @@ using System.IO;
 /// Client order that ends a hacking operation identified by its entity identity. The constructor
 /// passes no empire index to the base.
 /// </summary>
-public class OrderTerminateHackingOperation : Order
+public class OrderTerminateHackingOperation : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderTerminateHackingOperation(GameEntityGUID operationGUID)
 	{

@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>
 /// Client order that sets local manpower for one or more entities.
 /// </summary>
-public class OrderTransferLocalManpower : Order
+public class OrderTransferLocalManpower : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderTransferLocalManpower(GameEntityGUID[] guids, float localManpower)
 	{

@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>
 /// Order that applies war exhaustion to one side (Role) of a war instance.
 /// </summary>
-public class OrderTransferWarExhaust : Order
+public class OrderTransferWarExhaust : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderTransferWarExhaust";
 

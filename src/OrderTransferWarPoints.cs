@@ -6,7 +6,7 @@ using System.IO;
 /// Order that gives war points to an empire within one war instance. Every field flows from the
 /// game server.
 /// </summary>
-public class OrderTransferWarPoints : Order
+public class OrderTransferWarPoints : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderTransferWarPoints";
 

@@ -7,7 +7,7 @@ using UnityEngine;
 /// Order that starts a rebellion for a whole empire. The target index is its own field, not the
 /// base order's empire.
 /// </summary>
-public class OrderTriggerEmpireRebellion : Order
+public class OrderTriggerEmpireRebellion : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderTriggerEmpireRebellion";
 

@@ -8,7 +8,7 @@ using System.IO;
 /// <summary>
 /// Order that fires one or more population events for an empire, tied to a context entity.
 /// </summary>
-public class OrderTriggerPopulationEvent : Order
+public class OrderTriggerPopulationEvent : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderTriggerPopulationEvent";
 

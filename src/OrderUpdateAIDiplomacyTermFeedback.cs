@@ -8,7 +8,7 @@ using System.IO;
 /// Order that carries the AI's feedback on diplomacy terms between two empires: the terms
 /// themselves and the resource, star system and technology terms.
 /// </summary>
-public class OrderUpdateAIDiplomacyTermFeedback : Order
+public class OrderUpdateAIDiplomacyTermFeedback : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderUpdateAIDiplomacyTermFeedback";
 

@@ -5,13 +5,16 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Warns the empires competing for a quest of the turns left.
 /// </summary>
-public class OrderWarnQuestCompetitors : Order
+public class OrderWarnQuestCompetitors : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderWarnQuestCompetitors";
 
-	public OrderWarnQuestCompetitors(int empireIndex) : base(empireIndex)
+	public OrderWarnQuestCompetitors(int empireIndex)
 	{
+		this.EmpireIndex = empireIndex;
 	}
+
+	public int EmpireIndex { get; private set; }
 
 	public override StaticString Path
 	{
@@ -30,6 +33,7 @@ public class OrderWarnQuestCompetitors : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
 		writer.Write(this.QuestInstanceId);
 		writer.Write((this.EmpireIndexes != null) ? this.EmpireIndexes.Length : -1);
 		for (int index = 0; this.EmpireIndexes != null && index < this.EmpireIndexes.Length; index++)
@@ -42,6 +46,7 @@ public class OrderWarnQuestCompetitors : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
 		this.QuestInstanceId = reader.ReadUInt64();
 		int empireIndexesLength = reader.ReadInt32();
 		this.EmpireIndexes = (empireIndexesLength >= 0) ? new int[empireIndexesLength] : null;

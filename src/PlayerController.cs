@@ -25,20 +25,20 @@ public class PlayerController
 		this.GameInterface = gameInterface;
 	}
 
-	public void PostOrder(Order order)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
 	{
 		Ticket ticket;
 		this.PostOrder(order, out ticket, null);
 	}
 
-	public void PostOrder(Order order, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler)
 	{
 		Ticket ticket;
 		this.PostOrder(order, out ticket, ticketRaisedEventHandler);
 	}
 
 	// Without a game interface the order cannot leave: its ticket is raised at once as refused.
-	public void PostOrder(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> ticketRaisedEventHandler)
 	{
 		if (this.GameInterface == null)
 		{

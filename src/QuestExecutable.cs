@@ -33,7 +33,7 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 			this.Steps[index] = new QuestStepExecutable(stepDefinitions[index], empireCount);
 			this.Steps[index].Reset();
 		}
-		this.Orders = new List<Order>();
+		this.Orders = new List<Cyrotor.Unity.Game.Orders.Order>();
 		this.Instructions = new List<QuestInstruction>();
 		this.Triggers = new List<QuestQuestTrigger>();
 	}
@@ -61,7 +61,7 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 		}
 	}
 
-	public List<Order> Orders { get; private set; }
+	public List<Cyrotor.Unity.Game.Orders.Order> Orders { get; private set; }
 
 	public List<QuestInstruction> Instructions { get; private set; }
 

@@ -895,7 +895,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         int ordersCount = executable.Orders.Count;
         for (int index = 0; index < ordersCount; index++)
         {
-            Order order = executable.Orders[index];
+            Cyrotor.Unity.Game.Orders.Order order = executable.Orders[index];
             this.PostOrder(order);
         }
         // Cleared so the same orders are not posted again on the next execution.
@@ -955,7 +955,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         }
         return result;
     }
-    private void PostOrder(Order order)
+    private void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
         if (this.PlayerController == null)
         {

@@ -79,7 +79,7 @@ public class ServerEncounter : IDisposable
 		this.finiteStateMachine.PostStateChange(stateType, parameters);
 	}
 
-	public void PostOrder(Order order, bool catchError = true)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, bool catchError = true)
 	{
 		IPlayerControllerRepositoryControl repositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		if (repositoryControl == null)

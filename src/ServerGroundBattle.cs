@@ -919,7 +919,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		Dispose();
 		return true;
 	}
-	public void PostOrder(Order order, bool catchError = true)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, bool catchError = true)
 	{
 		var repoControl = (IPlayerControllerRepositoryControl)Services.GetService<IPlayerControllerRepositoryService>();
 		PlayerController playerController = repoControl.GetPlayerControllerById("server");

@@ -31,7 +31,7 @@ public class ServerGroundBattleState_Finish : ServerGroundBattleState {
 
         // The finish order carries the outcome, so every value reaches it, including ones that are
         // not victories.
-        Order order = new OrderFinishGroundBattle(this.ServerGroundBattle.GUID, groundBattleState);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderFinishGroundBattle(this.ServerGroundBattle.GUID, groundBattleState);
         this.ServerGroundBattle.PostOrder(order, true);
     }
 }

@@ -680,7 +680,7 @@ public static class TestAutomationCatalog
     /// has no pending orders. Orders it triggers, such as encounter submissions, are settled before
     /// the caller continues.
     /// </summary>
-    static IEnumerator PostOrder(Order order)
+    static IEnumerator PostOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
         IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 

@@ -15,7 +15,7 @@ public static class WarInstanceHelper
 	/// destruction. A single war only gets the missing allies joined to it. False when an empire
 	/// would stand on both sides.
 	/// </summary>
-	public static bool GenerateMergeWarsOrders(int[] empireIndices, Queue<Order> orders, List<GameEntityGUID> warInstancesToDestroy)
+	public static bool GenerateMergeWarsOrders(int[] empireIndices, Queue<Cyrotor.Unity.Game.Orders.Order> orders, List<GameEntityGUID> warInstancesToDestroy)
 	{
 		List<WarInstance> wars;
 		if (empireIndices == null || empireIndices.Length == 0 || !WarInstanceHelper.TryGetWars(empireIndices, out wars))
@@ -77,7 +77,7 @@ public static class WarInstanceHelper
 	/// Each war the empire fights alongside allies is replaced by the same war without it and, unless
 	/// it leaves its wars, by a war of its own against the same enemies.
 	/// </summary>
-	public static bool GenerateSplitWarsOrders(int empireIndex, Queue<Order> orders, bool leaveWars)
+	public static bool GenerateSplitWarsOrders(int empireIndex, Queue<Cyrotor.Unity.Game.Orders.Order> orders, bool leaveWars)
 	{
 		List<WarInstance> wars;
 		if (!WarInstanceHelper.TryGetWars(new int[] { empireIndex }, out wars))

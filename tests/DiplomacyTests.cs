@@ -104,7 +104,7 @@ public class DiplomacyTests
 		return client;
 	}
 
-	private static bool Preprocess(GameServer server, string preprocessor, Order order)
+	private static bool Preprocess(GameServer server, string preprocessor, Cyrotor.Unity.Game.Orders.Order order)
 	{
 		return (bool)typeof(GameServer).GetMethod(preprocessor, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(server, new object[] { order });
 	}

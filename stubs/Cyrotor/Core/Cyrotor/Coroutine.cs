@@ -78,6 +78,10 @@ namespace Cyrotor
 					{
 						this.exceptionHandler(this, new CoroutineExceptionEventArgs(exception));
 					}
+					else
+					{
+						Diagnostics.LogException(exception);
+					}
 
 					return;
 				}

@@ -161,7 +161,7 @@ namespace Cyrotor.Unity.Game
 		/// <summary>
 		/// Runs the preprocessor bound to the order's type; an order no agency handles is refused.
 		/// </summary>
-		public bool PreprocessOrder(Order order)
+		public bool PreprocessOrder(Cyrotor.Unity.Game.Orders.Order order)
 		{
 			OrderProcessorInfo info;
 			if (order == null || !this.orderProcessorInfoByType.TryGetValue(order.GetType(), out info))
@@ -175,7 +175,7 @@ namespace Cyrotor.Unity.Game
 		/// <summary>
 		/// Runs the processor bound to the order's type; an order no agency handles does nothing.
 		/// </summary>
-		public IEnumerator ProcessOrder(Order order)
+		public IEnumerator ProcessOrder(Cyrotor.Unity.Game.Orders.Order order)
 		{
 			OrderProcessorInfo info;
 			if (order == null || !this.orderProcessorInfoByType.TryGetValue(order.GetType(), out info))

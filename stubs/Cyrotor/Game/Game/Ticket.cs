@@ -5,14 +5,14 @@ namespace Cyrotor.Unity.Game
 
 	public class Ticket
 	{
-		public Ticket(Order order)
+		public Ticket(Orders.Order order)
 		{
 			this.Order = order;
 		}
 
 		public bool IsRaised { get; private set; }
 
-		public Order Order { get; private set; }
+		public Orders.Order Order { get; private set; }
 
 		public PostOrderResponse PostOrderResponse { get; private set; }
 

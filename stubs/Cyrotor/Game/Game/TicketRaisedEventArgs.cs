@@ -6,13 +6,13 @@ namespace Cyrotor.Unity.Game
 
 	public class TicketRaisedEventArgs : EventArgs
 	{
-		public TicketRaisedEventArgs(Order order, PostOrderResponse result)
+		public TicketRaisedEventArgs(Orders.Order order, PostOrderResponse result)
 		{
 			this.Order = order;
 			this.Result = result;
 		}
 
-		public Order Order { get; private set; }
+		public Orders.Order Order { get; private set; }
 
 		public PostOrderResponse Response
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the framework's order: a serializable command for one empire, dispatched by type.
+// Stand-in for the framework's base order: a serializable command, dispatched by type.
 namespace Cyrotor.Unity.Game.Orders
 {
 	using System;
@@ -7,16 +7,6 @@ namespace Cyrotor.Unity.Game.Orders
 	public abstract class Order
 	{
 		public static Cyrotor.Diagnostics.Flags LogFlags = Cyrotor.Diagnostics.Flags.Order;
-
-		protected Order()
-		{
-			this.EmpireIndex = -1;
-		}
-
-		protected Order(int empireIndex)
-		{
-			this.EmpireIndex = empireIndex;
-		}
 
 		[Flags]
 		public enum Control
@@ -56,8 +46,6 @@ namespace Cyrotor.Unity.Game.Orders
 			ServerAuthorized = 16777216
 		}
 
-		public int EmpireIndex { get; set; }
-
 		public virtual bool NotifyQuests
 		{
 			get
@@ -76,14 +64,12 @@ namespace Cyrotor.Unity.Game.Orders
 		{
 			writer.Write(this.Serial);
 			writer.Write(this.TicketNumber);
-			writer.Write(this.EmpireIndex);
 		}
 
 		public virtual void Unpack(BinaryReader reader)
 		{
 			this.Serial = reader.ReadUInt64();
 			this.TicketNumber = reader.ReadUInt64();
-			this.EmpireIndex = reader.ReadInt32();
 		}
 
 		public override string ToString()
