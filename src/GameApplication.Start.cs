@@ -36,6 +36,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamManager>();
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
+		this.gameObject.AddComponent<AIManager>();
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);
@@ -51,6 +52,8 @@ public partial class GameApplication
 		Services.AddService<ISynchronizationService>(new SynchronizationService());
 		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
+		Services.AddService<Cyrotor.Unity.Runtime.IRuntimeService>(new Cyrotor.Unity.Runtime.RuntimeService());
+		Services.AddService<IUriService>(new UriService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{

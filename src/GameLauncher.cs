@@ -81,6 +81,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
 		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
+		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -125,6 +126,11 @@ public static class GameLauncher
 		if (lesserFaction != null)
 		{
 			game.AddEmpire(new LesserEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Lessers"), lesserFaction, session.Count + 1));
+		}
+		// The empires are found by their GUID like the other game entities.
+		foreach (Empire empire in game.Empires)
+		{
+			gameEntityRepositoryService.Register(empire);
 		}
 		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length);
 		GameObject gameObject = new GameObject("Game");
@@ -183,6 +189,7 @@ public static class GameLauncher
 		{
 			gameService.SetGame(game);
 		}
+		GameLauncher.BindPlayers(session, game);
 		GameServer gameServer = session.GameServer as GameServer;
 		if (gameServer != null)
 		{
@@ -194,6 +201,25 @@ public static class GameLauncher
 			gameClient.Game = game;
 		}
 		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
+	}
+
+	// Each slot's empire gets its player: the person at this machine for the human slot, the AI for the others.
+	private static void BindPlayers(Session session, Game game)
+	{
+		for (int index = 0; index < session.Count; index++)
+		{
+			LobbySlot slot = session[index];
+			MajorEmpire empire = (MajorEmpire)game.Empires[index];
+			empire.BindPlayer(new Player(empire)
+			{
+				Type = slot.IsHuman ? PlayerType.Graphical : PlayerType.Headless,
+				Location = PlayerLocation.Local,
+				LocalizedName = slot.IsHuman ? "%DefaultPlayerName" : Gui.Localize("%AIPlayerName"),
+				SteamID = slot.SteamIDMember,
+				TeamIndex = index,
+				AiExecutionMode = slot.IsHuman ? Cyrotor.AI.Common.AIPlayerExecutionMode.NOT_ACTIVATED : Cyrotor.AI.Common.AIPlayerExecutionMode.ARTIFICIAL_INTELLIGENCE
+			});
+		}
 	}
 
 	private static void LoadDatabase<T>(string fileName, params Type[] elementTypes)

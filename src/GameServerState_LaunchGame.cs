@@ -20,6 +20,7 @@ public class GameServerState_LaunchGame : GameServerState<GameServerState_Launch
 	{
 		base.Begin(parameters);
 		this.nextStateType = typeof(GameServerState_GameLaunchedAndReady);
+		base.GameServer.RegisterAncillaries();
 		this.coroutine = Coroutine.StartCoroutine(this.RunAsync(), new EventHandler<CoroutineExceptionEventArgs>(this.Coroutine_Exception));
 	}
 

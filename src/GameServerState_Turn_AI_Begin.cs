@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Messaging;
 
 /// <summary>
@@ -40,6 +41,12 @@ public class GameServerState_Turn_AI_Begin : GameServerState<GameServerState_Tur
 
 	private IEnumerator RunAsync()
 	{
+		// The AI was locked when the last turn finished: its new turn may begin.
+		IAIService aiService = Services.GetService<IAIService>();
+		if (aiService != null)
+		{
+			aiService.UnlockAICurrentState();
+		}
 		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
 		{
 			yield return null;

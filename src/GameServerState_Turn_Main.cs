@@ -49,10 +49,7 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 		// the transition happens.
 		if (base.VerifyGameClientStateSynchronization<GameClientState_Turn_Finished>())
 		{
-			if (this.aiService.IsAlive)
-			{
-				this.aiService.Target.AskToFinishTheTurn();
-			}
+			this.aiService.Target.AskToFinishTheTurn();
 			if (base.VerifyGameClientOrderProcessingSynchronization(false) && this.VerifyIfAIIsReadyToEndTheTurn())
 			{
 				base.GameServer.PostStateChange(typeof(GameServerState_Turn_Finished), new object[0]);

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
+using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Session;
 using Xunit;
 
 [Collection("Databases")]
@@ -52,6 +54,65 @@ public class AISynchronizationTests
 		Assert.Contains("500", AISynchronizationTests.Request(job, "/d"));
 	}
 
+	[Fact]
+	public void TheLoadedAIHandsItsSynchronizationToTheGameAndGetsTheEmpiresAndTheirTerms()
+	{
+		GameEntityRepositoryService repository = new GameEntityRepositoryService();
+		Services.AddService<IGameEntityRepositoryService>(repository);
+		Game game = new Game();
+		MajorEmpire reference = AISynchronizationTests.NewEmpire(repository, game, 0);
+		AISynchronizationTests.NewEmpire(repository, game, 1);
+		Databases.GetOrCreateDatabase<ForeignAffairsConstructibleElement>().LoadXml(new StringReader("<Datatable><DiplomaticTermDefinition Name=\"SyncTerm\"><DiplomaticCost ResourceName=\"EmpirePoint\" Value=\"25\"/></DiplomaticTermDefinition></Datatable>"), typeof(DiplomaticTermDefinition));
+		Session session = new Session(SessionMode.Single, true) { GameServer = new Server() };
+		SessionService sessionService = new SessionService();
+		sessionService.ChangeSession(SessionChangeAction.Create, session);
+		Services.AddService<ISessionService>(sessionService);
+		GameService gameService = new GameService();
+		Services.AddService<IGameService>(gameService);
+		Services.AddService<Cyrotor.Unity.Runtime.IRuntimeService>(new Cyrotor.Unity.Runtime.RuntimeService());
+		Services.AddService<IUriService>(new UriService());
+		UnityEngine.GameObject gameObject = new UnityEngine.GameObject("Application");
+		Services.AddService<IPlayerRepositoryService>(gameObject.AddComponent<PlayerRepository>());
+		AIManager manager = gameObject.AddComponent<AIManager>();
+		EngineLoop loop = new EngineLoop(1f / 30f);
+		loop.AddRoot(gameObject);
+		loop.RunFrame();
+		Assert.True(manager.IsBound);
+
+		gameService.AllocateGame(game);
+		gameService.SetGame(game);
+		SynchronizationTypeByGuidMessage empires = new SynchronizationTypeByGuidMessage { Uri = "/empires", Segments = new[] { "empires" } };
+		ContextDataSync.SyncDiplomaticTerm terms = new ContextDataSync.SyncDiplomaticTerm { ReferenceGuid = reference.GUID };
+		manager.TestOnly_PostToAI(empires);
+		manager.TestOnly_PostToAI(terms);
+		loop.RunFrame();
+
+		Assert.Equal(Cyrotor.Unity.AI.AIState.Running, manager.CurrentState);
+		Assert.Equal(new[] { "MajorEmpire", "MajorEmpire" }, empires.GameEntityType);
+		Assert.Equal(new[] { (ulong)reference.GUID, (ulong)game.Empires[1].GUID }, empires.GameEntityGuid);
+		var term = terms.DiplomaticTerms.Find(snapshot => snapshot.DiplomaticTermName == "SyncTerm");
+		Assert.Equal(1, term.OtherEmpireIndex);
+		Assert.Equal(25f, term.ReferenceProposesAndProvides.Costs[0].Amount);
+		Assert.Equal(MessageState.Done, terms.State);
+		UnityEngine.Object.Destroy(gameObject);
+	}
+
+	[Fact]
+	public void TheUriServiceFindsTheEmpiresAndRefusesWhatNamesNothing()
+	{
+		GameService gameService = new GameService();
+		Game game = new Game();
+		AISynchronizationTests.NewEmpire(new GameEntityRepositoryService(), game, 0);
+		gameService.SetGame(game);
+		Services.AddService<IGameService>(gameService);
+		UriService uris = new UriService();
+
+		Assert.Same(game.Empires[0], Assert.Single(uris.GetObjects("/empires/0")));
+		Assert.Throws<Cyrotor.AI.Common.Routing.NotFoundException>(() => uris.GetObjects("/empires/1"));
+		Assert.Throws<Cyrotor.AI.Common.Routing.BadRequestException>(() => uris.GetObjects("/empires/first"));
+		Assert.Throws<Cyrotor.AI.Common.Routing.NotFoundException>(() => uris.GetObjects("/fleets"));
+	}
+
 	private static string Request(SynchronizationJob job, string uri)
 	{
 		RestRequestMessage message = new RestRequestMessage { Segments = new[] { uri.Substring(1) }, Uri = uri };
@@ -85,6 +146,16 @@ public class AISynchronizationTests
 			}
 
 			return new object[] { new Dictionary<string, int> { { "a", 1 } }, "x" };
+		}
+	}
+
+	private class Server : IGameServer
+	{
+		public event EventHandler<FiniteStateChangeEventArgs> StateChange;
+
+		public void Dispose()
+		{
+			this.StateChange = null;
 		}
 	}
 

@@ -178,7 +178,11 @@
                     }
                     break;
 
-                // Any game-change action other than creation or disposal throws.
+                // The game is only allocated: the server takes it when it is created.
+                case GameChangeAction.GameAllocated:
+                    break;
+
+                // Any other game-change action throws.
                 default:
                     throw new ArgumentOutOfRangeException();
             }

@@ -26,12 +26,13 @@ namespace Cyrotor.Unity.Game
 		}
 
 		/// <summary>
-		/// Makes the game current while it is being made (its entities reach it through the service);
-		/// SetGame then reports it created.
+		/// Makes the game current while it is being made (its entities reach it through the service)
+		/// and reports it allocated; SetGame then reports it created.
 		/// </summary>
 		public void AllocateGame(Game game)
 		{
 			this.Game = game;
+			this.OnGameChange(GameChangeAction.GameAllocated, game);
 		}
 
 		/// <summary>
