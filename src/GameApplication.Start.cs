@@ -36,6 +36,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamManager>();
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
+		this.gameObject.AddComponent<GuiManager>();
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);

@@ -1,10 +1,323 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
 
 /// <summary>
-/// The game's GUI manager; Registers names the registry paths of the GUI's user options.
+/// The game's GUI manager: its windows (kept by the framework's GUI service), message boxes,
+/// failure infos and quick save; it registers the GUI service and the game window service.
+/// Registers names the registry paths of the GUI's user options.
 /// </summary>
-public class GuiManager
+public class GuiManager : Manager, IGuiService
 {
+	private readonly Cyrotor.Unity.Gui.GuiService windows = new Cyrotor.Unity.Gui.GuiService();
+
+	private GuiGameWindowService guiGameWindowService;
+
+	public event EventHandler<FailureInfosEventArgs> OverlayFailureInfosChanged;
+
+	public DraggableItem ActiveDraggableItem { get; set; }
+
+	public List<Color> EmpireColors
+	{
+		get
+		{
+			return new List<Color>(Gui.GetVisibleEmpireColors());
+		}
+	}
+
+	public bool ModdingDisclaimerAcknowledged { get; set; }
+
+	public bool Loaded
+	{
+		get
+		{
+			return this.windows.Loaded;
+		}
+	}
+
+	public bool UseDirtyFlag
+	{
+		get
+		{
+			return this.windows.UseDirtyFlag;
+		}
+	}
+
+	public bool DebugMode
+	{
+		get
+		{
+			return this.windows.DebugMode;
+		}
+	}
+
+	public bool DebugFullControlEnabled
+	{
+		get
+		{
+			return this.windows.DebugFullControlEnabled;
+		}
+	}
+
+	public IEnumerable<Cyrotor.Unity.Gui.GuiWindow> Windows
+	{
+		get
+		{
+			return this.windows.Windows;
+		}
+	}
+
+	public event Action<Cyrotor.Unity.Gui.GuiWindow> WindowCreated
+	{
+		add
+		{
+			this.windows.WindowCreated += value;
+		}
+		remove
+		{
+			this.windows.WindowCreated -= value;
+		}
+	}
+
+	public override IEnumerator BindServices()
+	{
+		yield return base.BindServices();
+		this.windows.Parent = this.transform;
+		Services.AddService<IGuiService>(this);
+		Services.AddService<Cyrotor.Unity.Gui.IGuiService>(this);
+		this.guiGameWindowService = new GuiGameWindowService(this);
+		Services.AddService<IGuiGameWindowService>(this.guiGameWindowService);
+		yield return base.BindService<IGameService>(delegate(IGameService service)
+		{
+			service.GameChange += this.guiGameWindowService.GameService_GameChange;
+		});
+	}
+
+	protected virtual void Update()
+	{
+		if (this.guiGameWindowService != null)
+		{
+			this.guiGameWindowService.Update();
+		}
+	}
+
+	public T GetWindow<T>(bool creates = true) where T : Cyrotor.Unity.Gui.GuiWindow
+	{
+		return this.windows.GetWindow<T>(creates);
+	}
+
+	public Cyrotor.Unity.Gui.GuiWindow GetWindow(string windowName)
+	{
+		return this.windows.GetWindow(windowName);
+	}
+
+	public void ShowWindow<T>(bool instant = false) where T : Cyrotor.Unity.Gui.GuiWindow
+	{
+		this.windows.ShowWindow<T>(instant);
+	}
+
+	public void ShowWindow(Cyrotor.Unity.Gui.GuiWindow window, bool instant = false)
+	{
+		this.windows.ShowWindow(window, instant);
+	}
+
+	public void HideWindow<T>(bool instant = false) where T : Cyrotor.Unity.Gui.GuiWindow
+	{
+		this.windows.HideWindow<T>(instant);
+	}
+
+	public void HideWindow(Cyrotor.Unity.Gui.GuiWindow window, bool instant = false, bool notify = true)
+	{
+		this.windows.HideWindow(window, instant, notify);
+	}
+
+	public void HideWindow(string windowName, bool instant = false)
+	{
+		this.windows.HideWindow(windowName, instant);
+	}
+
+	public AgeModifierSetTemplate FindModifierSetTemplate(StaticString templateName)
+	{
+		return this.windows.FindModifierSetTemplate(templateName);
+	}
+
+	// No mouse cursor is drawn here.
+	public bool ChangeMouseCursor(StaticString cursorName)
+	{
+		return false;
+	}
+
+	// No movie is played here: the element has no texture to hand on.
+	public void LoadMovieTexture(GuiElement guiElement, StaticString size, Action<Texture> action)
+	{
+	}
+
+	public void SendMessageToChat(string message, ChatMessageOption option = ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal)
+	{
+		IChatClientService chatClientService = Services.GetService<IChatClientService>();
+		if (chatClientService != null)
+		{
+			chatClientService.PostMessage(new ChatMessage(message, option));
+		}
+	}
+
+	public void ShowMessage(string message, MessageBoxType type, MessageBoxResultEventArgs.EventHandler eventHandler, string title = "%MessageBoxConfirmationTitle", string validateTitle = "%MessageBoxValidateTitle", string cancelTitle = "%MessageBoxCancelTitle", string alternativeTitle = null)
+	{
+		Diagnostics.Log("[Gui] {0}: {1}", Gui.Localize(title), Gui.Localize(message));
+		this.ShowWindow<MessageBoxWindow>(false);
+	}
+
+	public void ShowMessageWithTimeout(string message, MessageBoxType type, int timeoutDuration, MessageBoxResultEventArgs.EventHandler eventHandler, string title = "%MessageBoxConfirmationTitle", string validateTitle = "%MessageBoxValidateTitle", string cancelTitle = "%MessageBoxCancelTitle")
+	{
+		this.ShowMessageBox(message, type, timeoutDuration, eventHandler, title, validateTitle, cancelTitle);
+	}
+
+	public void ShowMessageNonBlocking(string message, MessageBoxType type, MessageBoxResultEventArgs.EventHandler eventHandler, string title = "%MessageBoxConfirmationTitle", string validateTitle = "%MessageBoxValidateTitle", string cancelTitle = "%MessageBoxCancelTitle")
+	{
+		this.ShowMessageBox(message, type, 0, eventHandler, title, validateTitle, cancelTitle);
+	}
+
+	public void ShowErrorMessageWithG2GButton(string message, bool delayed = false)
+	{
+		this.ShowMessageNonBlocking(message, MessageBoxType.WARNING, null, "%MessageBoxErrorTitle", "%MessageBoxValidateTitle", null);
+	}
+
+	public void RequestNewName(string message, string originalName, int maxChars, RenameModalWindow.RenameInputChanged onInputChanged, RenameModalWindow.RenameInputValidated onValidated)
+	{
+		RenameModalWindow window = this.GetWindow<RenameModalWindow>(true);
+		window.Bind(message, originalName, maxChars, onInputChanged, onValidated);
+		this.ShowWindow(window, false);
+	}
+
+	public void ShowError(string logFlags, string logMessage, string stackTrace, LogType logType)
+	{
+		Diagnostics.LogError("[{0}] {1}\n{2}", logFlags, logMessage, stackTrace);
+	}
+
+	public void ShowAllAgeScreensBehind(IAgeScreen screen)
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.WindowsBehind(screen))
+		{
+			window.AgeTransform.Visible = window.Shown;
+		}
+	}
+
+	public void HideAllAgeScreensBehind(IAgeScreen screen)
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.WindowsBehind(screen))
+		{
+			window.AgeTransform.Visible = false;
+		}
+	}
+
+	public void EnableAllAgeScreensBehind(IAgeScreen screen)
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.WindowsBehind(screen))
+		{
+			window.AgeTransform.Enable = true;
+		}
+	}
+
+	public void DisableAllAgeScreensBehind(IAgeScreen screen)
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.WindowsBehind(screen))
+		{
+			window.AgeTransform.Enable = false;
+		}
+	}
+
+	public void HideAllModalWindows(bool instant = false)
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.windows.Windows))
+		{
+			if (window is GuiModalWindow && window.Shown)
+			{
+				this.HideWindow(window, instant, true);
+			}
+		}
+	}
+
+	public void ClearFailureInfos()
+	{
+		this.SetFailureInfos(null, null);
+	}
+
+	public void SetFailureInfos(List<FailureInfo> failureInfos)
+	{
+		this.SetFailureInfos(null, failureInfos);
+	}
+
+	public void SetFailureInfos(string message, List<FailureInfo> failureInfos)
+	{
+		if (this.OverlayFailureInfosChanged != null)
+		{
+			this.OverlayFailureInfosChanged(this, new FailureInfosEventArgs(message, failureInfos));
+		}
+	}
+
+	public void DoQuickSave()
+	{
+		StaticString failureFlag;
+		IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+		if (!Gui.CanSave(out failureFlag))
+		{
+			Diagnostics.LogWarning("Quick save refused: {0}.", failureFlag);
+			return;
+		}
+		Gui.GuiGameWindowService.IsSaving = true;
+		gameSerializationService.SaveGame("%QuickSaveFileName", "QuickSave", GameSaveOptions.None, delegate(string fileName)
+		{
+			Gui.GuiGameWindowService.IsSaving = false;
+		}, delegate(Exception exception)
+		{
+			Gui.GuiGameWindowService.IsSaving = false;
+			Diagnostics.LogError("Quick save failed: {0}", exception.Message);
+		});
+	}
+
+	public void DoQuickLoad()
+	{
+		StaticString failureFlag;
+		IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+		GameSaveDescriptor gameSaveDescriptor = (gameSerializationService != null) ? gameSerializationService.RetrieveGameSaveDescriptor("QuickSave") : null;
+		if (!Gui.CanLoad(out failureFlag) || gameSaveDescriptor == null)
+		{
+			Diagnostics.LogWarning("Quick load refused: {0}.", (gameSaveDescriptor == null) ? "no quick save" : failureFlag.ToString());
+			return;
+		}
+		gameSerializationService.LoadGame(gameSaveDescriptor);
+	}
+
+	private void ShowMessageBox(string message, MessageBoxType type, int timeoutDuration, MessageBoxResultEventArgs.EventHandler eventHandler, string title, string validateTitle, string cancelTitle)
+	{
+		MessageBoxNonBlockingWindow window = this.GetWindow<MessageBoxNonBlockingWindow>(true);
+		window.Message = message;
+		window.Type = type;
+		window.TimeoutDuration = timeoutDuration;
+		window.ActiveEventHandler = eventHandler;
+		window.Title = title;
+		window.ValidateTitle = validateTitle;
+		window.CancelTitle = cancelTitle;
+		this.ShowWindow(window, false);
+	}
+
+	private IEnumerable<Cyrotor.Unity.Gui.GuiWindow> WindowsBehind(IAgeScreen screen)
+	{
+		List<Cyrotor.Unity.Gui.GuiWindow> behind = new List<Cyrotor.Unity.Gui.GuiWindow>();
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.windows.Windows)
+		{
+			if (window.AgeTransform.Screen != screen)
+			{
+				behind.Add(window);
+			}
+		}
+		return behind;
+	}
+
 	public static class Registers
 	{
 		public static readonly StaticString DisplayRealTimeClock = "UserOptions/DisplayRealTimeClock";

@@ -1,4 +1,4 @@
-// Stand-in for the framework's GUI service: windows are created on demand as components, kept by type, shown and hidden in memory.
+// Stand-in for the framework's GUI service: windows are created on demand as components (their prefab's widgets blank), kept by type, shown and hidden in memory.
 namespace Cyrotor.Unity.Gui
 {
 	using System;
@@ -10,7 +10,12 @@ namespace Cyrotor.Unity.Gui
 		private readonly Dictionary<Type, GuiWindow> windows = new Dictionary<Type, GuiWindow>();
 		private readonly Dictionary<string, AgeModifierSetTemplate> modifierSetTemplates = new Dictionary<string, AgeModifierSetTemplate>();
 
+		public event Action<GuiWindow> WindowCreated;
+
 		public bool Loaded { get; set; } = true;
+
+		// The object the created windows go under, so that the engine runs them.
+		public Transform Parent { get; set; }
 
 		public bool UseDirtyFlag { get; set; } = true;
 
@@ -60,11 +65,18 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			GameObject gameObject = new GameObject(typeof(T).Name);
+			gameObject.transform.parent = this.Parent;
 			gameObject.AddComponent<AgeTransform>();
 			T created = gameObject.AddComponent<T>();
 			created.AgeTransform.Visible = false;
+			GuiPrefab.Fill(created);
 			this.windows[typeof(T)] = created;
 			created.LoadWindow();
+			if (this.WindowCreated != null)
+			{
+				this.WindowCreated(created);
+			}
+
 			return created;
 		}
 

@@ -1,0 +1,368 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
+/// <summary>
+/// The game window: once a game is created, its windows are loaded, told the game and the player's
+/// empire, and the overlay and end turn window are shown; it follows the screens shown, the view,
+/// the focus and the client state of the turn.
+/// </summary>
+public class GuiGameWindowService : IGuiGameWindowService
+{
+	private readonly GuiManager guiManager;
+
+	private readonly List<GuiWindow> followedWindows = new List<GuiWindow>();
+
+	private IEndTurnService endTurnService;
+
+	private bool isSaving;
+
+	private bool notificationAutoPopupDisabled;
+
+	private bool gameCreated;
+
+	public GuiGameWindowService(GuiManager guiManager)
+	{
+		this.guiManager = guiManager;
+		this.guiManager.WindowCreated += this.GuiService_WindowCreated;
+	}
+
+	public event EventHandler ScreenVisibilityChanged;
+
+	public event EventHandler<ScanViewSwitchedEventArgs> ScanViewSwitched;
+
+	public event EventHandler SavingStatusChanged;
+
+	public Empire PlayerEmpire { get; private set; }
+
+	public GameNode FocusedGameNode { get; set; }
+
+	public StarSystemNode FocusedStarSystemNode
+	{
+		get
+		{
+			return this.FocusedGameNode as StarSystemNode;
+		}
+	}
+
+	public Planet FocusedPlanet { get; set; }
+
+	public GalaxyViewLevel CurrentGalaxyViewLevel { get; private set; }
+
+	public Type CurrentGameClientStateType { get; set; }
+
+	public bool GameReady { get; private set; }
+
+	public bool GuiWindowsLoaded { get; private set; }
+
+	public bool IsAnyScreenVisible
+	{
+		get
+		{
+			return this.FindShown<GuiScreen>() != null;
+		}
+	}
+
+	public bool IsAnyNotificationVisible
+	{
+		get
+		{
+			IGuiNotificationService guiNotificationService = Gui.GuiNotificationService;
+			return guiNotificationService != null && guiNotificationService.CurrentGuiNotification != null;
+		}
+	}
+
+	public bool IsAnyModalVisible
+	{
+		get
+		{
+			return this.GetFirstVisibleModalWindow() != null;
+		}
+	}
+
+	public bool IsInLoadingWindow
+	{
+		get
+		{
+			return this.FindShown<LoadingWindow>() != null;
+		}
+	}
+
+	public bool IsInBattle
+	{
+		get
+		{
+			return this.FindShown<BattleScreen>() != null || this.FindShown<GroundBattleScreen>() != null;
+		}
+	}
+
+	public bool IsInScanView { get; private set; }
+
+	public bool IsInNormalView
+	{
+		get
+		{
+			return !this.IsInScanView && !this.IsInBattle;
+		}
+	}
+
+	public bool IsInGalaxyScanView
+	{
+		get
+		{
+			return this.IsInScanView && !(this.CurrentGalaxyViewLevel is IStarSystemGalaxyViewLevel);
+		}
+	}
+
+	public bool CanToggleScanView
+	{
+		get
+		{
+			return this.GameReady && !this.IsInBattle && !this.IsAnyModalVisible;
+		}
+	}
+
+	public bool CanEndTurnByShortcut
+	{
+		get
+		{
+			return this.GameReady && !this.IsAnyModalVisible && !this.IsInBattle && !this.IsSaving;
+		}
+	}
+
+	public bool IsSaving
+	{
+		get
+		{
+			return this.isSaving;
+		}
+		set
+		{
+			if (this.isSaving != value)
+			{
+				this.isSaving = value;
+				if (this.SavingStatusChanged != null)
+				{
+					this.SavingStatusChanged(this, EventArgs.Empty);
+				}
+			}
+		}
+	}
+
+	public bool IsCurrentClientStateReady()
+	{
+		return this.IsClientStateReady(this.CurrentGameClientStateType);
+	}
+
+	// The player acts only in the main phase of a turn, and not while a save is written.
+	public bool IsClientStateReady(Type stateType)
+	{
+		return this.GameReady && stateType == typeof(GameClientState_Turn_Main) && !this.IsSaving;
+	}
+
+	public void DisableNotificationAutoPopupUntilNextGalaxyViewLevelChange()
+	{
+		this.notificationAutoPopupDisabled = true;
+	}
+
+	public void SetGalaxyViewLevel(GalaxyViewLevel galaxyViewLevel, float transitionDuration)
+	{
+		this.CurrentGalaxyViewLevel = galaxyViewLevel;
+		this.notificationAutoPopupDisabled = false;
+	}
+
+	public void RequestGalaxyOverviewViewLevel(IGameEntityWithGalaxyPosition entityToFocus)
+	{
+		this.guiManager.HideWindow<StarSystemScreen>(false);
+		this.FocusedGameNode = null;
+		this.FocusedPlanet = null;
+	}
+
+	public void RequestGalaxyOverviewViewLevel(Vector3 transformToFocusOn)
+	{
+		this.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+	}
+
+	public void RequestStarSystemManagementViewLevel(GameEntityGUID starSystemNodeGUID)
+	{
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		StarSystemNode starSystemNode;
+		if (gameEntityRepositoryService == null || !gameEntityRepositoryService.TryGetValue(starSystemNodeGUID, out starSystemNode))
+		{
+			Diagnostics.LogWarning("No star system node {0} to manage.", starSystemNodeGUID);
+			return;
+		}
+		this.FocusedGameNode = starSystemNode;
+		this.guiManager.ShowWindow<StarSystemScreen>(false);
+	}
+
+	// A quest's location is pointed at on the galaxy view, which is not drawn here.
+	public void ShowQuestLocation(Quest quest, QuestStep step)
+	{
+	}
+
+	public void ToggleScanView()
+	{
+		if (!this.IsInScanView && !this.CanToggleScanView)
+		{
+			return;
+		}
+		this.IsInScanView = !this.IsInScanView;
+		if (this.ScanViewSwitched != null)
+		{
+			this.ScanViewSwitched(this, new ScanViewSwitchedEventArgs(this.IsInScanView));
+		}
+	}
+
+	public GuiModalWindow GetFirstVisibleModalWindow()
+	{
+		return this.FindShown<GuiModalWindow>();
+	}
+
+	public void DisableButtonIfSavingOrNotReady(AgeTransform button, string tooltipContent, bool previouslyEnabled = true)
+	{
+		if (this.IsSaving || !this.GameReady)
+		{
+			button.Enable = false;
+			button.AgeTooltip.Content = tooltipContent;
+		}
+		else
+		{
+			button.Enable = previouslyEnabled;
+		}
+	}
+
+	public void ManualRefresh()
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.guiManager.Windows)
+		{
+			if (window.Shown)
+			{
+				window.RefreshNow();
+			}
+		}
+	}
+
+	public void GameService_GameChange(object sender, GameChangeEventArgs e)
+	{
+		if (e.Action == GameChangeAction.GameCreated)
+		{
+			this.gameCreated = true;
+		}
+		else if (e.Action == GameChangeAction.Releasing)
+		{
+			this.OnGameReleasing();
+		}
+	}
+
+	/// <summary>
+	/// The frame after a game is created, the windows of the game are loaded (the overlay loads the
+	/// banner and its screens), then each window is told the game is created and who the player is.
+	/// </summary>
+	public void Update()
+	{
+		if (!this.gameCreated)
+		{
+			return;
+		}
+		this.gameCreated = false;
+		PlayerController playerController = Gui.GetActivePlayerController();
+		this.PlayerEmpire = (playerController != null) ? playerController.Empire : null;
+		this.endTurnService = Services.GetService<IEndTurnService>();
+		if (this.endTurnService != null)
+		{
+			this.endTurnService.GameClientStateChange += this.EndTurnService_GameClientStateChange;
+		}
+		this.guiManager.GetWindow<GameOverlayWindow>(true);
+		this.guiManager.GetWindow<EndTurnWindow>(true);
+		this.guiManager.GetWindow<NotificationItemsWindow>(true);
+		this.GuiWindowsLoaded = true;
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
+		{
+			this.BindToGame(window);
+		}
+		this.GameReady = true;
+		this.guiManager.ShowWindow<GameOverlayWindow>(false);
+		this.guiManager.ShowWindow<EndTurnWindow>(false);
+		this.guiManager.ShowWindow<NotificationItemsWindow>(false);
+		Diagnostics.Log("[Gui] game window ready for empire {0}.", (this.PlayerEmpire != null) ? this.PlayerEmpire.Name.ToString() : "none");
+	}
+
+	private void OnGameReleasing()
+	{
+		this.gameCreated = false;
+		this.GameReady = false;
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
+		{
+			if (window.Shown)
+			{
+				this.guiManager.HideWindow(window, true, true);
+			}
+			if (window.GameReady)
+			{
+				window.SendMessage("OnPlayerEmpireChanged", null, SendMessageOptions.DontRequireReceiver);
+				window.GameReleasing();
+			}
+		}
+		if (this.endTurnService != null)
+		{
+			this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
+			this.endTurnService = null;
+		}
+		this.PlayerEmpire = null;
+		this.FocusedGameNode = null;
+		this.FocusedPlanet = null;
+	}
+
+	private void BindToGame(Cyrotor.Unity.Gui.GuiWindow window)
+	{
+		if (window.GameReady)
+		{
+			return;
+		}
+		window.GameCreated();
+		window.SendMessage("OnPlayerEmpireChanged", this.PlayerEmpire, SendMessageOptions.DontRequireReceiver);
+	}
+
+	private void GuiService_WindowCreated(Cyrotor.Unity.Gui.GuiWindow window)
+	{
+		GuiWindow gameWindow = window as GuiWindow;
+		if (gameWindow != null && !this.followedWindows.Contains(gameWindow))
+		{
+			this.followedWindows.Add(gameWindow);
+			gameWindow.VisibilityChanged += this.Window_VisibilityChanged;
+		}
+		if (this.GuiWindowsLoaded)
+		{
+			this.BindToGame(window);
+		}
+	}
+
+	private void Window_VisibilityChanged(object sender, EventArgs e)
+	{
+		if (sender is GuiScreen && this.ScreenVisibilityChanged != null)
+		{
+			this.ScreenVisibilityChanged(this, EventArgs.Empty);
+		}
+	}
+
+	private void EndTurnService_GameClientStateChange(object sender, GameClientStateChangeEventArgs e)
+	{
+		this.CurrentGameClientStateType = e.GameClientStateType;
+	}
+
+	private T FindShown<T>() where T : Cyrotor.Unity.Gui.GuiWindow
+	{
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.guiManager.Windows)
+		{
+			T candidate = window as T;
+			if (candidate != null && candidate.Shown)
+			{
+				return candidate;
+			}
+		}
+		return null;
+	}
+}

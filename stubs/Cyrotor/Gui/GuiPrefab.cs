@@ -1,0 +1,86 @@
+// Stand-in for the engine's prefab instantiation: the widget fields a window's prefab would fill get blank widgets.
+namespace Cyrotor.Unity.Gui
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Reflection;
+	using UnityEngine;
+
+	public static class GuiPrefab
+	{
+		private const int MaximumDepth = 6;
+
+		private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+		/// <summary>
+		/// Gives each empty serialized field of a component type (and of GameObject) a blank object
+		/// under the component's own object, then fills those in turn. Windows are left to the GUI
+		/// service and fields hidden from the inspector to the code that sets them.
+		/// </summary>
+		public static void Fill(Component component)
+		{
+			GuiPrefab.Fill(component, new List<Type>());
+		}
+
+		private static void Fill(Component component, List<Type> path)
+		{
+			if (path.Count >= GuiPrefab.MaximumDepth)
+			{
+				return;
+			}
+
+			path.Add(component.GetType());
+			for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(GuiPrefab.FieldFlags))
+				{
+					if (!GuiPrefab.IsPrefabField(field) || field.GetValue(component) != null)
+					{
+						continue;
+					}
+
+					Type fieldType = field.FieldType;
+					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
+					{
+						field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+						continue;
+					}
+
+					if (fieldType == typeof(GameObject))
+					{
+						GameObject blank = new GameObject(field.Name);
+						blank.transform.parent = component.transform;
+						field.SetValue(component, blank);
+						continue;
+					}
+
+					if (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract || typeof(GuiWindow).IsAssignableFrom(fieldType) || path.Contains(fieldType))
+					{
+						continue;
+					}
+
+					GameObject gameObject = new GameObject(field.Name);
+					gameObject.transform.parent = component.transform;
+					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType);
+					field.SetValue(component, widget);
+					if (widget is MonoBehaviour)
+					{
+						GuiPrefab.Fill(widget, path);
+					}
+				}
+			}
+
+			path.RemoveAt(path.Count - 1);
+		}
+
+		private static bool IsPrefabField(FieldInfo field)
+		{
+			if (field.IsDefined(typeof(HideInInspectorAttribute), true) || field.IsDefined(typeof(NonSerializedAttribute), true))
+			{
+				return false;
+			}
+
+			return field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute), true);
+		}
+	}
+}
