@@ -41,6 +41,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<GameSettingManager>();
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
+		this.gameObject.AddComponent<GuiManager>();
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);
