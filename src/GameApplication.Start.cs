@@ -10,21 +10,16 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 
 /// <summary>
-/// The start of a new single player game: the application's services, then a hosting session with
-/// the game server and the game client in this process, their message boxes joined in memory.
+/// The start: the application's services, then the main menu. With nobody at the screen, the main
+/// menu opens a single player lobby that starts by itself; once the local player is ready the
+/// hosting session's game server and game client are made in this process, their message boxes
+/// joined in memory, and the game is launched.
 /// </summary>
 public partial class GameApplication
 {
-	// The local player's ID when Steam does not run.
-	private const ulong LocalSteamID = 1uL;
-
 	private SessionService sessionService;
 
 	private EndTurnService endTurnService;
-
-	private GameServer gameServer;
-
-	private GameClient gameClient;
 
 	// The turns the server has ended since the game began.
 	private int turnsPlayed;
@@ -37,6 +32,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<GuiManager>();
+		this.gameObject.AddComponent<TestAutomationManager>();
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);
@@ -60,19 +56,24 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
-		this.StartSession();
+		yield return this.BindService<IGuiService>();
+		this.sessionService.SessionChange += this.SessionService_SessionChange;
+		this.OpenMainMenu();
 	}
 
 	protected virtual void Update()
 	{
-		if (this.gameServer == null || this.gameClient == null)
+		Session session = (this.sessionService != null) ? this.sessionService.Session : null;
+		GameServer gameServer = (session != null) ? session.GameServer as GameServer : null;
+		GameClient gameClient = (session != null) ? session.GameClient as GameClient : null;
+		if (gameServer == null || gameClient == null)
 		{
 			return;
 		}
-		this.gameServer.Update();
-		this.gameClient.Update();
-		// Nobody sits at the screen: the turn is ended as soon as the client may end it.
-		if (this.gameClient.CurrentState is GameClientState_Turn_Main && this.endTurnService.CanEndTurn())
+		gameServer.Update();
+		gameClient.Update();
+		// Nobody sits at the screen: unless a test plays, the turn is ended as soon as the client may end it.
+		if (string.IsNullOrEmpty(GameApplication.CommandLineArguments.ExecuteTest) && gameClient.CurrentState is GameClientState_Turn_Main && this.endTurnService.CanEndTurn())
 		{
 			this.endTurnService.TryToEndTurn();
 		}
@@ -84,42 +85,63 @@ public partial class GameApplication
 		}
 	}
 
-	private void StartSession()
+	/// <summary>
+	/// Shows the main menu. The command line's new game settings are the user's settings; with
+	/// nobody at the screen and no test to play, the menu opens a single player lobby that starts
+	/// by itself.
+	/// </summary>
+	private void OpenMainMenu()
 	{
 		GameApplication.CommandLine settings = GameApplication.CommandLineArguments;
-		Session session = new Session(SessionMode.Single, true);
-		session.SteamIDUser = new SteamID(GameApplication.LocalSteamID);
-		session.SteamIDServer = session.SteamIDUser;
 		if (!string.IsNullOrEmpty(settings.GalaxySize))
 		{
-			session.SetLobbyData(LobbyData.WorldSettings.GalaxySize, settings.GalaxySize);
+			Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, settings.GalaxySize);
 		}
-		// One slot an empire: the first is the local player, the others are played by the AI.
-		int empires = Math.Max(1, settings.Empires);
-		for (int index = 0; index < empires; index++)
+		if (settings.Empires > 0)
 		{
-			LobbySlot slot = session.AddSlot();
-			slot.IsHuman = index == 0;
-			slot.ColorIndex = index;
-			if (slot.IsHuman)
-			{
-				slot.SteamIDMember = session.SteamIDUser;
-			}
+			Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.CompetitorCountRegistryPath, settings.Empires);
 		}
-		this.sessionService.ChangeSession(SessionChangeAction.Create, session);
+		MainMenuScreen mainMenuScreen = Gui.GuiService.GetWindow<MainMenuScreen>(true);
+		Gui.GuiService.ShowWindow(mainMenuScreen);
+		if (string.IsNullOrEmpty(settings.ExecuteTest))
+		{
+			mainMenuScreen.OpenLobbyAndWatchSessionOpening(SessionMode.Single, true);
+		}
+	}
+
+	private void SessionService_SessionChange(object sender, SessionChangeEventArgs e)
+	{
+		if (e.Action == SessionChangeAction.CreateSucceeded)
+		{
+			e.Session.LobbyDataChange += this.Session_LobbyDataChange;
+		}
+	}
+
+	// A hosting lobby is launched once it is ready.
+	private void Session_LobbyDataChange(object sender, LobbyDataChangeEventArgs e)
+	{
+		Session session = (Session)sender;
+		if (e.Key == LobbyData.Ready && session.IsHosting && session.GameServer == null && session.GetLobbyData<bool>(LobbyData.Ready, false))
+		{
+			this.LaunchGame(session);
+		}
+	}
+
+	private void LaunchGame(Session session)
+	{
 		GameLauncher.Parent = this.transform;
-		this.gameServer = new GameServer(session);
-		session.GameServer = this.gameServer;
-		this.gameServer.GlobalGameTimer.Initialize();
-		this.gameServer.EndTurnGameTimer.Initialize();
-		this.gameServer.StateChange += this.GameInterface_StateChange;
-		this.gameClient = new GameClient(session);
-		session.GameClient = this.gameClient;
-		this.gameClient.StateChange += this.endTurnService.GameClient_StateChange;
-		this.gameClient.StateChange += this.GameInterface_StateChange;
-		this.sessionService.ChangeSession(SessionChangeAction.CreateSucceeded, session);
-		Diagnostics.Log("New game: {0} empire(s), galaxy size '{1}', {2}.", empires, settings.GalaxySize ?? "default", (settings.Turns > 0) ? (settings.Turns + " turn(s) to play") : "no turn limit");
-		this.gameClient.Connect();
+		GameServer gameServer = new GameServer(session);
+		session.GameServer = gameServer;
+		gameServer.GlobalGameTimer.Initialize();
+		gameServer.EndTurnGameTimer.Initialize();
+		gameServer.StateChange += this.GameInterface_StateChange;
+		GameClient gameClient = new GameClient(session);
+		session.GameClient = gameClient;
+		gameClient.StateChange += this.endTurnService.GameClient_StateChange;
+		gameClient.StateChange += this.GameInterface_StateChange;
+		GameApplication.CommandLine settings = GameApplication.CommandLineArguments;
+		Diagnostics.Log("New game: {0} empire(s), galaxy size '{1}', {2}.", session.Count, session.GetLobbyData(LobbyData.WorldSettings.GalaxySize) ?? "default", (settings.Turns > 0) ? (settings.Turns + " turn(s) to play") : "no turn limit");
+		gameClient.Connect();
 	}
 
 	private void GameInterface_StateChange(object sender, FiniteStateChangeEventArgs e)

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Session;
 using Xunit;
 
 [CollectionDefinition("Start", DisableParallelization = true)]
@@ -13,25 +15,52 @@ public class StartTests
 	[Fact]
 	public void TheGameStartsPlaysTwoTurnsAndQuits()
 	{
+		int exitCode;
+		string text = StartTests.Run(out exitCode, "-empires", "2", "-turns", "2", "-frames", "5000");
+		Assert.True(exitCode == 0, text);
+		Assert.Contains("[server] turn 0: GameServerState_Turn_Ended", text);
+		Assert.Contains("[server] turn 1: GameServerState_Turn_Ended", text);
+		Assert.Contains("empire Empire#1", text);
+		// The game was launched from the main menu's single player lobby, shown on the new-game screen.
+		MainMenuScreen mainMenuScreen = Gui.GuiService.GetWindow<MainMenuScreen>(false);
+		NewGameScreen newGameScreen = Gui.GuiService.GetWindow<NewGameScreen>(false);
+		Session session = Services.GetService<ISessionService>().Session;
+		Assert.True(mainMenuScreen.AutoStart);
+		Assert.Equal(SessionMode.Single, session.SessionMode);
+		Assert.Same(session, newGameScreen.Session);
+		Assert.True(session.LocalPlayerReady);
+		Assert.Equal(2, session.Count);
+		Assert.True(session[0].IsHuman && !session[1].IsHuman);
+		Assert.Equal("Small", session.GetLobbyData(LobbyData.WorldSettings.GalaxySize));
+	}
+
+	[Fact]
+	public void AnUnknownTestIsReportedAsAnErrorAndTheGameQuits()
+	{
+		int exitCode;
+		string text = StartTests.Run(out exitCode, "-executetest", "NoSuchTest", "-frames", "100");
+		Assert.True(exitCode == 0, text);
+		Assert.Contains("Can't retrieve test method: NoSuchTest", text);
+		Assert.Contains("TestResult=Error", text);
+		Assert.DoesNotContain("New game:", text);
+	}
+
+	public static string Run(out int exitCode, params string[] args)
+	{
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
 		StringWriter log = new StringWriter();
-		int exitCode;
 		try
 		{
 			Console.SetOut(log);
 			Console.SetError(log);
-			exitCode = Program.Main(new string[] { "-empires", "2", "-turns", "2", "-frames", "5000" });
+			exitCode = Program.Main(args);
 		}
 		finally
 		{
 			Console.SetOut(output);
 			Console.SetError(error);
 		}
-		string text = log.ToString();
-		Assert.True(exitCode == 0, text);
-		Assert.Contains("[server] turn 0: GameServerState_Turn_Ended", text);
-		Assert.Contains("[server] turn 1: GameServerState_Turn_Ended", text);
-		Assert.Contains("empire Empire#1", text);
+		return log.ToString();
 	}
 }

@@ -59,5 +59,12 @@ namespace Cyrotor.Unity.Framework
 		{
 			Application.IsQuitting = true;
 		}
+
+		// A new application runs until it is told to quit (a host may run one after another in its process).
+		protected override void Awake()
+		{
+			base.Awake();
+			Application.IsQuitting = false;
+		}
 	}
 }
