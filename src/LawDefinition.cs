@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
@@ -13,13 +14,40 @@ public class LawDefinition : ConstructibleElement
 
 	public static readonly StaticString ReadOnlyDurationProperty = new StaticString("LawDuration");
 
+	private PoliticsDefinition politics;
+
 	public LawDefinition()
 	{
 		this.LawEffects = new LawEffect[0];
 		this.BattleActionNames = new StaticString[0];
 	}
 
-	public PoliticsDefinition Politics { get; set; }
+	/// <summary>
+	/// The politics the law belongs to, named in the data and found in its database.
+	/// </summary>
+	[XmlIgnore]
+	public PoliticsDefinition Politics
+	{
+		get
+		{
+			if (this.politics == null && !string.IsNullOrEmpty(this.PoliticsName))
+			{
+				IDatabase<PoliticsDefinition> database = Databases.GetDatabase<PoliticsDefinition>(false);
+				if (database != null)
+				{
+					database.TryGetValue(this.PoliticsName, out this.politics);
+				}
+			}
+			return this.politics;
+		}
+		set
+		{
+			this.politics = value;
+		}
+	}
+
+	[XmlAttribute("Politics")]
+	public string PoliticsName { get; set; }
 
 	public LawEffect[] LawEffects { get; set; }
 
