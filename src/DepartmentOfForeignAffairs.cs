@@ -29,8 +29,6 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 
 	private readonly Dictionary<int, SimulationObjectWrapper> minorRelationSimulationWrappers = new Dictionary<int, SimulationObjectWrapper>();
 
-	private readonly Dictionary<int, float> diplomaticPressureTowardEmpire = new Dictionary<int, float>();
-
 	private readonly List<ActiveContextualDiplomacyEffect> activeContextualDiplomacyEffects = new List<ActiveContextualDiplomacyEffect>();
 
 	private readonly List<DiplomaticFactionPactEffect> diplomaticFactionPacts = new List<DiplomaticFactionPactEffect>();
@@ -468,15 +466,16 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 
 	public float GetDiplomaticPressureValueTowardEmpire(Empire otherEmpire)
 	{
-		float value;
-		return (otherEmpire != null && this.diplomaticPressureTowardEmpire.TryGetValue(otherEmpire.Index, out value)) ? value : 0f;
+		return (otherEmpire != null) ? this.GetDiplomaticEmpireSimulationObject(otherEmpire.Index).GetPropertyValue(SimulationProperties.Diplomacy.PressureValue) : 0f;
 	}
 
 	public void AddDiplomaticPressureValueTowardEmpire(Empire otherEmpire, float value)
 	{
 		if (otherEmpire != null)
 		{
-			this.diplomaticPressureTowardEmpire[otherEmpire.Index] = this.GetDiplomaticPressureValueTowardEmpire(otherEmpire) + value;
+			SimulationObjectWrapper wrapper = this.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
+			wrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, wrapper.GetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue) + value);
+			wrapper.Refresh();
 		}
 	}
 
@@ -486,7 +485,9 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		{
 			return;
 		}
-		this.diplomaticPressureTowardEmpire.Remove(otherEmpire.Index);
+		SimulationObjectWrapper wrapper = this.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
+		wrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, 0f);
+		wrapper.Refresh();
 		if (this.OnPressureReset != null)
 		{
 			this.OnPressureReset(this, EventArgs.Empty);

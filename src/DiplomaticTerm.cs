@@ -77,6 +77,13 @@ public class DiplomaticTerm
 		}
 	}
 
+	/// <summary>
+	/// The orders by which the term takes effect once its contract is signed; the server posts them.
+	/// </summary>
+	public virtual void FillApplicationOrders(System.Collections.Generic.Queue<Cyrotor.Unity.Game.Orders.Order> orders)
+	{
+	}
+
 	public virtual DiplomaticTerm Clone()
 	{
 		return (DiplomaticTerm)this.MemberwiseClone();

@@ -14,4 +14,13 @@ public class DiplomaticTermResourceExchangeDemand : DiplomaticTerm
 	public StaticString ResourceName { get; private set; }
 
 	public float Amount { get; set; }
+
+	// The receiving empire gives when the term asks (receiver only); otherwise the proposing one gives.
+	public override void FillApplicationOrders(System.Collections.Generic.Queue<Cyrotor.Unity.Game.Orders.Order> orders)
+	{
+		Empire giver = (this.Application == DiplomaticTerm.ApplicationMethod.ReceiverOnly) ? this.EmpireWhichReceives : this.EmpireWhichProposes;
+		Empire taker = (giver == this.EmpireWhichProposes) ? this.EmpireWhichReceives : this.EmpireWhichProposes;
+		orders.Enqueue(new OrderTransferResource(giver.Index, this.ResourceName, -this.Amount));
+		orders.Enqueue(new OrderTransferResource(taker.Index, this.ResourceName, this.Amount));
+	}
 }

@@ -81,6 +81,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
 		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
+		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
+		GameLauncher.LoadDatabase<AllianceGuiElement>("AllianceGuiElements.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{

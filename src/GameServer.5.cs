@@ -253,6 +253,21 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
+		// The signed option's terms take effect through the orders the server posts after this one.
+		if (order.DiplomaticContractNewState == DiplomaticContractState.Signed)
+		{
+			global::System.Collections.Generic.Queue<Order> applicationOrders = new global::System.Collections.Generic.Queue<Order>();
+			foreach (DiplomaticTerm term in contract.Options[order.OptionIndex].Terms)
+			{
+				term.FillApplicationOrders(applicationOrders);
+			}
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = (IPlayerControllerRepositoryControl)global::Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+			PlayerController serverPlayerController = playerControllerRepositoryControl.GetPlayerControllerById("server");
+			while (applicationOrders.Count > 0)
+			{
+				serverPlayerController.PostOrder(applicationOrders.Dequeue());
+			}
+		}
 		return true;
 	}
 
@@ -359,6 +374,34 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				order.TargetEmpireIndex
 			});
 			return false;
+		}
+		if (order.InitiatorEmpireIndex < 0 || order.InitiatorEmpireIndex >= this.Game.Empires.Length || order.TargetEmpireIndex < 0 || order.TargetEmpireIndex >= this.Game.Empires.Length)
+		{
+			return true;
+		}
+		// War starts a war instance between the two empires and any other state ends theirs; the
+		// server posts that change after this order, as it posts the alliance merges.
+		IDiplomaticWarRepositoryService warRepository = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
+		WarInstance warInstance;
+		bool atWar = warRepository.TryGetWarInstanceOpposingEmpires(this.Game.Empires[order.InitiatorEmpireIndex], this.Game.Empires[order.TargetEmpireIndex], out warInstance);
+		Order warOrder = null;
+		if (order.NewDiplomaticRelationStateName == DiplomaticRelationState.Names.Major.War && !atWar)
+		{
+			OrderCreateWarInstance createWarOrder = new OrderCreateWarInstance(order.InitiatorEmpireIndex);
+			createWarOrder.AttackerEmpireDescriptors = new global::System.Collections.Generic.List<WarEmpireDescriptor> { new WarEmpireDescriptor(order.InitiatorEmpireIndex) };
+			createWarOrder.DefenderEmpireDescriptors = new global::System.Collections.Generic.List<WarEmpireDescriptor> { new WarEmpireDescriptor(order.TargetEmpireIndex) };
+			warOrder = createWarOrder;
+		}
+		else if (order.NewDiplomaticRelationStateName != DiplomaticRelationState.Names.Major.War && atWar)
+		{
+			OrderDestroyWarInstance destroyWarOrder = new OrderDestroyWarInstance(order.InitiatorEmpireIndex);
+			destroyWarOrder.WarInstanceGUID = warInstance.GUID;
+			warOrder = destroyWarOrder;
+		}
+		if (warOrder != null)
+		{
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = (IPlayerControllerRepositoryControl)global::Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+			playerControllerRepositoryControl.GetPlayerControllerById("server").PostOrder(warOrder);
 		}
 		return true;
 	}

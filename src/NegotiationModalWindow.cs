@@ -1,13 +1,28 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using UnityEngine;
 
 /// <summary>
 /// The window where two empires negotiate a diplomatic contract; a term may be picked beforehand.
+/// The watching empire builds a contract of one option with the inspected empire, adds the terms it
+/// selects and proposes it; a contract the inspected empire proposed is accepted or refused here.
 /// </summary>
 public class NegotiationModalWindow : GuiModalWindow
 {
 	public AgeTransform CustomTooltipAnchor;
 
 	public AgeTooltipAnchorMode CustomTooltipAnchorMode;
+
+	// Terms selected before the server has created the contract; they are added once it exists.
+	private readonly List<DiplomaticTerm> pendingTerms = new List<DiplomaticTerm>();
+
+	private int ordersInProgress;
+
+	private bool proposalRequested;
 
 	public GuiEmpire WatchingGuiEmpire { get; private set; }
 
@@ -18,11 +33,28 @@ public class NegotiationModalWindow : GuiModalWindow
 
 	public DiplomaticTerm.ApplicationMethod AutoSelectedTermApplication { get; private set; }
 
+	// The contract the watching empire negotiates, or the one the inspected empire proposed to it.
+	public DiplomaticContract Contract { get; private set; }
+
+	public List<GuiDiplomaticTerm> AvailableTerms { get; private set; }
+
+	private PlayerController PlayerController
+	{
+		get
+		{
+			return this.WatchingGuiEmpire.Empire.PlayerControllers.Client;
+		}
+	}
+
 	public void Bind(GuiEmpire watchingGuiEmpire, GuiEmpire inspectedGuiEmpire)
 	{
 		this.WatchingGuiEmpire = watchingGuiEmpire;
 		this.InspectedGuiEmpire = inspectedGuiEmpire;
 		this.AutoSelectedTermName = StaticString.Empty;
+		this.Contract = null;
+		this.pendingTerms.Clear();
+		this.proposalRequested = false;
+		this.AvailableTerms = NegotiationModalWindow.CreateAvailableTerms(watchingGuiEmpire.Empire, inspectedGuiEmpire.Empire);
 		this.Dirty = true;
 	}
 
@@ -30,6 +62,171 @@ public class NegotiationModalWindow : GuiModalWindow
 	{
 		this.AutoSelectedTermName = termName;
 		this.AutoSelectedTermApplication = application;
+		this.Dirty = true;
+	}
+
+	/// <summary>
+	/// One term per diplomatic term definition the two empires may use; a resource term is offered
+	/// both as a gift and as a demand.
+	/// </summary>
+	public static List<GuiDiplomaticTerm> CreateAvailableTerms(Empire empireWhichProposes, Empire empireWhichReceives)
+	{
+		List<GuiDiplomaticTerm> terms = new List<GuiDiplomaticTerm>();
+		IDatabase<ForeignAffairsConstructibleElement> database = Databases.GetDatabase<ForeignAffairsConstructibleElement>(false);
+		if (database == null)
+		{
+			return terms;
+		}
+		foreach (ForeignAffairsConstructibleElement element in database)
+		{
+			DiplomaticTermDefinition definition = element as DiplomaticTermDefinition;
+			List<DiplomaticTerm> definitionTerms = new List<DiplomaticTerm>();
+			if (definition is DiplomaticTermResourceExchangeDefinition)
+			{
+				DiplomaticTermResourceExchangeDefinition resourceDefinition = (DiplomaticTermResourceExchangeDefinition)definition;
+				definitionTerms.Add(new DiplomaticTermResourceExchangeDemand(empireWhichProposes, empireWhichReceives, DiplomaticTerm.ApplicationMethod.ProviderOnly, resourceDefinition.ResourceName, resourceDefinition.Amount));
+				definitionTerms.Add(new DiplomaticTermResourceExchangeDemand(empireWhichProposes, empireWhichReceives, DiplomaticTerm.ApplicationMethod.ReceiverOnly, resourceDefinition.ResourceName, resourceDefinition.Amount));
+			}
+			else if (definition != null && definition.Name == DiplomaticTermDefinition.Names.DeclareWar)
+			{
+				definitionTerms.Add(new DiplomaticTermDeclareWar(empireWhichProposes, empireWhichReceives, DiplomaticTerm.ApplicationMethod.Symmetrical));
+			}
+			else if (definition != null && definition.Name == DiplomaticTermDefinition.Names.AskAlliance)
+			{
+				definitionTerms.Add(new DiplomaticTermAlliance(empireWhichProposes, empireWhichReceives, DiplomaticTerm.ApplicationMethod.Symmetrical));
+			}
+			foreach (DiplomaticTerm term in definitionTerms)
+			{
+				term.Definition = definition;
+				term.DiplomaticCosts = definition.DiplomaticCosts;
+				terms.Add(new GuiDiplomaticTerm(term));
+			}
+		}
+		return terms;
+	}
+
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		IDiplomaticContractRepositoryService repository = Services.GetService<IDiplomaticContractRepositoryService>();
+		Empire watchingEmpire = this.WatchingGuiEmpire.Empire;
+		Empire inspectedEmpire = this.InspectedGuiEmpire.Empire;
+		DiplomaticContract contract;
+		if (repository.TryGetProposedDiplomaticContract(inspectedEmpire, watchingEmpire, out contract) || repository.TryGetActiveDiplomaticContract(watchingEmpire, inspectedEmpire, out contract))
+		{
+			this.Contract = contract;
+		}
+		else
+		{
+			OrderCreateDiplomaticContract order = new OrderCreateDiplomaticContract(watchingEmpire.Index);
+			order.EmpireWhichInitiatedIndex = watchingEmpire.Index;
+			order.EmpireWhichReceivesIndex = inspectedEmpire.Index;
+			order.Options = new DiplomaticOption[]
+			{
+				new DiplomaticOption()
+			};
+			this.PostOrder(order);
+		}
+		if (!StaticString.IsNullOrEmpty(this.AutoSelectedTermName))
+		{
+			GuiDiplomaticTerm term = this.AvailableTerms.Find((GuiDiplomaticTerm match) => match.Name == this.AutoSelectedTermName && match.ApplicationMethod == this.AutoSelectedTermApplication);
+			if (term != null)
+			{
+				this.OnSelectTerm(term);
+			}
+		}
+	}
+
+	private void OnSelectTerm(IGuiDiplomaticTerm guiTerm)
+	{
+		GuiDiplomaticTerm guiDiplomaticTerm = guiTerm as GuiDiplomaticTerm;
+		if (guiDiplomaticTerm == null)
+		{
+			return;
+		}
+		this.pendingTerms.Add(guiDiplomaticTerm.Term.Clone());
+		this.PostPendingTerms();
+	}
+
+	private void OnProposeCb(GameObject obj = null)
+	{
+		this.proposalRequested = true;
+		this.PostProposal();
+	}
+
+	private void OnAcceptCb(GameObject obj = null)
+	{
+		this.AnswerProposal(DiplomaticContractState.Signed);
+	}
+
+	private void OnRefuseCb(GameObject obj = null)
+	{
+		this.AnswerProposal(DiplomaticContractState.Refused);
+	}
+
+	private void AnswerProposal(DiplomaticContractState newState)
+	{
+		if (this.Contract == null || this.Contract.State != DiplomaticContractState.Proposed || this.Contract.EmpireWhichReceives != this.WatchingGuiEmpire.Empire)
+		{
+			return;
+		}
+		this.PostOrder(NegotiationModalWindow.CreateStateOrder(this.WatchingGuiEmpire.Empire, this.Contract, newState));
+	}
+
+	private void PostPendingTerms()
+	{
+		if (this.Contract == null || this.pendingTerms.Count == 0)
+		{
+			return;
+		}
+		OrderChangeDiplomaticContractTermsCollection order = new OrderChangeDiplomaticContractTermsCollection(this.WatchingGuiEmpire.Empire.Index);
+		order.ContractGUID = this.Contract.GUID;
+		order.SimulateTermsApplicationOnPreprocessor = true;
+		order.DiplomaticTermChanges = this.pendingTerms.ConvertAll((DiplomaticTerm term) => new DiplomaticTermChange(CollectionChangeAction.Add, 0, term));
+		this.pendingTerms.Clear();
+		this.PostOrder(order);
+	}
+
+	// A declaration is signed at once; any other contract is put to the other empire.
+	private void PostProposal()
+	{
+		if (!this.proposalRequested || this.Contract == null || this.ordersInProgress > 0 || this.pendingTerms.Count > 0 || this.Contract.State != DiplomaticContractState.Negotiation)
+		{
+			return;
+		}
+		this.proposalRequested = false;
+		DiplomaticContractState newState = (this.Contract.GetPropositionMethod() == DiplomaticContract.PropositionMethod.Declaration) ? DiplomaticContractState.Signed : DiplomaticContractState.Proposed;
+		this.PostOrder(NegotiationModalWindow.CreateStateOrder(this.WatchingGuiEmpire.Empire, this.Contract, newState));
+	}
+
+	private static OrderChangeDiplomaticContractState CreateStateOrder(Empire empire, DiplomaticContract contract, DiplomaticContractState newState)
+	{
+		OrderChangeDiplomaticContractState order = new OrderChangeDiplomaticContractState(empire.Index);
+		order.ContractGUID = contract.GUID;
+		order.DiplomaticContractNewState = newState;
+		order.OptionIndex = 0;
+		return order;
+	}
+
+	private void PostOrder(Order order)
+	{
+		Ticket ticket;
+		this.ordersInProgress++;
+		this.PlayerController.PostOrder(order, out ticket, this.OnOrderTicketRaised);
+	}
+
+	private void OnOrderTicketRaised(object sender, TicketRaisedEventArgs e)
+	{
+		this.ordersInProgress--;
+		OrderCreateDiplomaticContract createOrder = e.Order as OrderCreateDiplomaticContract;
+		if (createOrder != null && e.Result == PostOrderResponse.Processed)
+		{
+			DiplomaticContract contract;
+			Services.GetService<IDiplomaticContractRepositoryService>().TryGetValue(createOrder.ContractGUID, out contract);
+			this.Contract = contract;
+		}
+		this.PostPendingTerms();
+		this.PostProposal();
 		this.Dirty = true;
 	}
 }
