@@ -58,6 +58,12 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		{
 			diplomaticWarRepositoryControl.OnClientEndTurn();
 		}
+		// The marketplace closes its turn: the prices take in what was bought and sold.
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		if (tradingManagementService != null)
+		{
+			tradingManagementService.ClientEndTurn();
+		}
 		IEventService eventService = Services.GetService<IEventService>();
 		if (eventService != null)
 		{

@@ -87,6 +87,9 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
 		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
 		GameLauncher.LoadDatabase<AllianceGuiElement>("AllianceGuiElements.xml");
+		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
+		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
+		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{

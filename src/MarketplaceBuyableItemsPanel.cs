@@ -1,10 +1,17 @@
+using System;
 using System.Collections.Generic;
+using Cyrotor.Unity.Game;
+using UnityEngine;
 
 /// <summary>
-/// The marketplace part listing the sections of items the inspected empire can buy.
+/// The marketplace part listing the sections of items the inspected empire can buy. A click on an
+/// item adds to the quantity picked of it; buying posts one purchase per item picked.
 /// </summary>
 public class MarketplaceBuyableItemsPanel : GuiPanel
 {
+	// The quantity picked of each tradable, by its UID.
+	private readonly Dictionary<ulong, int> selectedQuantities = new Dictionary<ulong, int>();
+
 	public MarketplacePanel MarketplacePanel { get; private set; }
 
 	public GuiEmpire InspectedGuiEmpire { get; private set; }
@@ -27,5 +34,24 @@ public class MarketplaceBuyableItemsPanel : GuiPanel
 	public void RefreshInteraction()
 	{
 		this.AgeTransform.Enable = this.MarketplacePanel != null && this.MarketplacePanel.AllowInteraction;
+	}
+
+	private void OnSelectTradableCb(GuiBuyable guiBuyable)
+	{
+		int quantity;
+		this.selectedQuantities.TryGetValue(guiBuyable.Tradable.UID, out quantity);
+		this.selectedQuantities[guiBuyable.Tradable.UID] = Math.Min(guiBuyable.Tradable.Quantity, quantity + MarketplacePanel.GetQuantityToAddFromClick(guiBuyable.Tradable.Quantity));
+		this.Dirty = true;
+	}
+
+	private void OnBuyCb(GameObject obj = null)
+	{
+		Empire empire = this.InspectedGuiEmpire.Empire;
+		foreach (KeyValuePair<ulong, int> selection in this.selectedQuantities)
+		{
+			empire.PlayerControllers.Client.PostOrder(new OrderBuyoutTradable(empire.Index, selection.Key, selection.Value, DepartmentOfTheTreasury.Resources.EmpireMoney));
+		}
+		this.selectedQuantities.Clear();
+		this.Dirty = true;
 	}
 }

@@ -1,8 +1,18 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
 /// <summary>
-/// The marketplace part listing what the inspected empire can sell.
+/// The marketplace part listing what the inspected empire can sell. A click on a resource adds to
+/// the quantity picked of it; selling posts one sale per resource picked.
 /// </summary>
 public class MarketplaceSalableItemsPanel : GuiPanel
 {
+	// The quantity picked of each resource, by its name.
+	private readonly Dictionary<StaticString, int> selectedQuantities = new Dictionary<StaticString, int>();
+
 	public MarketplacePanel MarketplacePanel { get; private set; }
 
 	public GuiEmpire InspectedGuiEmpire { get; private set; }
@@ -23,5 +33,24 @@ public class MarketplaceSalableItemsPanel : GuiPanel
 	public void RefreshInteraction()
 	{
 		this.AgeTransform.Enable = this.MarketplacePanel != null && this.MarketplacePanel.AllowInteraction;
+	}
+
+	private void OnSelectTradableCb(IGuiTradable guiTradable)
+	{
+		int quantity;
+		this.selectedQuantities.TryGetValue(guiTradable.Name, out quantity);
+		this.selectedQuantities[guiTradable.Name] = Math.Min(guiTradable.Quantity, quantity + MarketplacePanel.GetQuantityToAddFromClick(guiTradable.Quantity));
+		this.Dirty = true;
+	}
+
+	private void OnSellCb(GameObject obj = null)
+	{
+		Empire empire = this.InspectedGuiEmpire.Empire;
+		foreach (KeyValuePair<StaticString, int> selection in this.selectedQuantities)
+		{
+			empire.PlayerControllers.Client.PostOrder(new OrderSelloutTradableResource(empire.Index, selection.Key, selection.Value));
+		}
+		this.selectedQuantities.Clear();
+		this.Dirty = true;
 	}
 }

@@ -1,5 +1,7 @@
+using Cyrotor.Unity.Framework;
+
 /// <summary>
-/// The marketplace part showing the taxes on trades.
+/// The marketplace part showing the taxes on trades; the marketplace's owner sets its tax rate here.
 /// </summary>
 public class MarketplaceTaxesPanel : GuiPanel
 {
@@ -18,5 +20,15 @@ public class MarketplaceTaxesPanel : GuiPanel
 	{
 		this.MarketplacePanel = null;
 		this.InspectedGuiEmpire = null;
+	}
+
+	private void OnTaxRateChangeCb(float taxRate)
+	{
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Empire empire = this.InspectedGuiEmpire.Empire;
+		if (tradingManagementService.Owner == empire)
+		{
+			empire.PlayerControllers.Client.PostOrder(new OrderSetMarketplaceTaxRate(empire.Index, taxRate));
+		}
 	}
 }

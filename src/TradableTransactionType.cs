@@ -1,6 +1,6 @@
 public enum TradableTransactionType
 {
-	Buy,
 	Buyout,
+	Buy = Buyout,
 	Sellout
 }

@@ -16,6 +16,9 @@ public class TradingManager : GameAncillary, ITradingManagementService
 
 	private const float DefaultMaximumOwnerTaxRate = 0.5f;
 
+	// A tradable resource's definition is named after its resource with this prefix.
+	private const string TradableResourcePrefix = "TradableResource";
+
 	private readonly List<TradableCategory> tradableCategories = new List<TradableCategory>();
 
 	private readonly List<TradableTransaction> tradableTransactions = new List<TradableTransaction>();
@@ -209,8 +212,24 @@ public class TradingManager : GameAncillary, ITradingManagementService
 	{
 	}
 
+	// Each tradable resource missing from the marketplace is put back on it with its starting quantity.
 	public void ServerEndTurn(PlayerController serverPlayerController)
 	{
+		IDatabase<TradableDefinition> database = Databases.GetDatabase<TradableDefinition>(false);
+		if (database == null)
+		{
+			return;
+		}
+		foreach (TradableDefinition definition in database.GetValues())
+		{
+			Tradable tradable;
+			if (definition is TradableResourceDefinition && !this.TryGetTradableByDefinitionName(definition.Name, out tradable))
+			{
+				OrderPutResourceOnMarket order = new OrderPutResourceOnMarket(-1);
+				order.ResourceName = definition.Name.ToString().Substring(TradingManager.TradableResourcePrefix.Length);
+				serverPlayerController.PostOrder(order);
+			}
+		}
 	}
 
 	public void ServerTurnEnded(PlayerController serverPlayerController)
@@ -302,12 +321,10 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			return false;
 		}
-		foreach (TradableCategory tradableCategory in this.tradableCategories)
+		TradableCategory tradableCategory;
+		if (this.TryGetTradableCategory(tradable.Category.Name, out tradableCategory) && tradableCategory.CanAddTradable(tradable))
 		{
-			if (tradableCategory.CanAddTradable(tradable))
-			{
-				return tradableCategory.AddTradable(tradable);
-			}
+			return tradableCategory.AddTradable(tradable);
 		}
 		return false;
 	}
@@ -334,8 +351,9 @@ public class TradingManager : GameAncillary, ITradingManagementService
 
 	public float GetTradableResourceValue(TradableTransactionType transactionType, StaticString resourceName, int quantity)
 	{
+		TradableResourceDefinition definition = TradableResourceDefinition.GetTradableDefinition(resourceName);
 		Tradable tradable;
-		if (this.TryGetTradableByDefinitionName(resourceName, out tradable))
+		if (definition != null && this.TryGetTradableByDefinitionName(definition.Name, out tradable))
 		{
 			return tradable.GetValue(transactionType, quantity);
 		}
@@ -384,11 +402,16 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			return false;
 		}
+		int quantityBefore = tradable.Quantity;
 		if (!tradable.TryAllocateTo(empire, quantity, generatedGUID, nodePosition))
 		{
 			return false;
 		}
-		tradable.AddQuantity(-quantity);
+		// A resource takes the quantity off its own stock when it is allocated.
+		if (tradable.Quantity == quantityBefore)
+		{
+			tradable.AddQuantity(-quantity);
+		}
 		if (tradable.Quantity <= 0 && tradable.DisposeWhenBought)
 		{
 			foreach (TradableCategory tradableCategory in this.tradableCategories)
