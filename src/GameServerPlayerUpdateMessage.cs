@@ -20,10 +20,11 @@ public class GameServerPlayerUpdateMessage : GameServerMessage
 	public enum PlayerAction
 	{
 		None,
-		Add,
 		Joined,
 		Left,
 		StateUpdate,
+		// The server posts a client's state under this name (on a state change and to a new connection).
+		Add = StateUpdate,
 		DisconnectedFromServerState
 	}
 

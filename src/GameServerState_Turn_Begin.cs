@@ -42,6 +42,8 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 
 	private IEnumerator RunAsync()
 	{
+		// Each turn begins with the clients' synchronization state refreshed.
+		base.GameServer.RefreshSynchronizationState();
 		// Truce proposals left unanswered too long are refused first.
 		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = Services.GetService<IDiplomaticWarRepositoryService>() as IDiplomaticWarRepositoryControl;
 		if (diplomaticWarRepositoryControl != null)

@@ -25,7 +25,7 @@ namespace Cyrotor.Unity.Game
 			}
 		}
 
-		public bool HasBeenInitialized { get; protected set; }
+		public bool HasBeenInitialized { get; protected internal set; }
 
 		public int Turn { get; set; }
 

@@ -41,6 +41,7 @@ namespace Cyrotor.Unity.Game
 		public void SetGame(Game game)
 		{
 			this.Game = game;
+			game.HasBeenInitialized = true;
 			this.OnGameChange(GameChangeAction.GameCreated, game);
 			if (this.CreateGameComplete != null)
 			{
