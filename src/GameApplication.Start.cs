@@ -37,6 +37,8 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<GuiManager>();
+		this.gameObject.AddComponent<GuiWrapperProvider>();
+		Services.AddService<Cyrotor.Unity.Runtime.IRuntimeService>(new Cyrotor.Unity.Runtime.RuntimeService());
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);

@@ -93,6 +93,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
 		GameLauncher.LoadDatabase<PoliticsDefinition>("Politics.xml");
 		GameLauncher.LoadDatabase<ElectionActionDefinition>("ElectionActions.xml");
+		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
+		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{

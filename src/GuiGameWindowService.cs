@@ -275,6 +275,7 @@ public class GuiGameWindowService : IGuiGameWindowService
 		{
 			this.endTurnService.GameClientStateChange += this.EndTurnService_GameClientStateChange;
 		}
+		GuiSimulationProperty.ResourcePropertySetsDatabase = Databases.GetDatabase<GuiResourcePropertySet>(false);
 		this.guiManager.GetWindow<GameOverlayWindow>(true);
 		this.guiManager.GetWindow<EndTurnWindow>(true);
 		this.guiManager.GetWindow<NotificationItemsWindow>(true);

@@ -1487,7 +1487,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     /// </summary>
     private void GameService_GameChange(object sender, GameChangeEventArgs e)
     {
-        if (e.Action == GameChangeAction.Created)
+        if (e.Action == GameChangeAction.GameCreated)
             this.OnGameCreated(e.Game as Game);
         else if (e.Action == GameChangeAction.Releasing)
             this.OnGameReleasing();

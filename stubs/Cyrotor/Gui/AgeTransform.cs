@@ -399,6 +399,7 @@ public class AgeTransform : MonoBehaviour
 		if (component == null)
 		{
 			component = child.gameObject.AddComponent<T>();
+			Cyrotor.Unity.Gui.GuiPrefab.Fill(component);
 		}
 
 		return component;

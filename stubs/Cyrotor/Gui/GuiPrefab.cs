@@ -68,6 +68,25 @@ namespace Cyrotor.Unity.Gui
 						GuiPrefab.Fill(widget, path);
 					}
 				}
+
+				// A widget property bound to the prefab's child of its name gets that child.
+				foreach (PropertyInfo property in type.GetProperties(GuiPrefab.FieldFlags))
+				{
+					Type propertyType = property.PropertyType;
+					if (!property.IsDefined(typeof(GuiBoundAttribute), true) || !property.CanWrite || !typeof(Component).IsAssignableFrom(propertyType) || propertyType.IsAbstract || property.GetValue(component) != null)
+					{
+						continue;
+					}
+
+					GameObject gameObject = new GameObject(property.Name);
+					gameObject.transform.parent = component.transform;
+					Component widget = gameObject.AddComponent(propertyType);
+					property.SetValue(component, widget);
+					if (widget is MonoBehaviour && !path.Contains(propertyType))
+					{
+						GuiPrefab.Fill(widget, path);
+					}
+				}
 			}
 
 			path.RemoveAt(path.Count - 1);

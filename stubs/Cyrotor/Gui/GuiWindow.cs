@@ -42,7 +42,8 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
-		// Runs a load step to its end, stepping into nested enumerators: nothing waits here.
+		// Runs a load step to its end, stepping into nested enumerators: nothing waits here, so a step
+		// still waiting (for a service never registered) after many frames' worth of tries is dropped.
 		public static void RunToEnd(IEnumerator routine)
 		{
 			if (routine == null)
@@ -50,12 +51,18 @@ namespace Cyrotor.Unity.Gui
 				return;
 			}
 
+			int waits = 0;
 			while (routine.MoveNext())
 			{
 				IEnumerator nested = routine.Current as IEnumerator;
 				if (nested != null)
 				{
 					GuiWindow.RunToEnd(nested);
+				}
+				else if (++waits > 1000)
+				{
+					Cyrotor.Diagnostics.LogWarning("A GUI load step still waits after 1000 tries: {0}", routine.GetType().Name);
+					return;
 				}
 			}
 		}
