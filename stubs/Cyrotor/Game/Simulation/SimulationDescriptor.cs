@@ -24,6 +24,7 @@ namespace Cyrotor.Unity.Simulation
 
 		[System.Xml.Serialization.XmlArrayItem(ElementName = "SingleSimulationModifierDescriptor", Type = typeof(SimulationModifierDescriptors.SingleSimulationModifierDescriptor))]
 		[System.Xml.Serialization.XmlArrayItem(ElementName = "BinarySimulationModifierDescriptor", Type = typeof(SimulationModifierDescriptors.BinarySimulationModifierDescriptor))]
+		[System.Xml.Serialization.XmlArrayItem(typeof(SimulationModifierDescriptors.SingleSimulationModifierDescriptor), ElementName = "SimulationModifierDescriptor")]
 		public SimulationModifierDescriptor[] SimulationModifierDescriptors { get; set; }
 
 		public SimulationPropertyDescriptor[] SimulationPropertyDescriptors { get; set; }
