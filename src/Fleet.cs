@@ -9,9 +9,11 @@ using Cyrotor.Unity.Simulation;
 /// A garrison that moves through the galaxy: it has a position, a path, a hero, a visibility and the
 /// state its fleet actions set on it (privateering, invisibility, minigame teams, ...).
 /// </summary>
-public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider, IHeroAssignation, ICostResolutionContext, IGameEntityWithGalaxyPosition, ILocalManpowerHolder, IGalaxyEntityMappingOverride
+public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityActionInitiator, IPathfindingDataProvider, IHeroAssignation, ICostResolutionContext, IGameEntityWithGalaxyPosition, ILocalManpowerHolder, IGalaxyEntityMappingOverride
 {
 	public static readonly StaticString HeroAssignmentName = new StaticString("Fleet");
+
+	public static readonly StaticString SimulationClass = new StaticString("ClassGarrisonFleet");
 
 	public static readonly StaticString AutomatedFleetDescriptorName = new StaticString("FleetAutomated");
 
@@ -126,6 +128,59 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 	public bool VisionActive { get; set; }
 
 	public bool VisionAndFogOfWarDirty { get; private set; }
+
+	public bool VisionDirty
+	{
+		get
+		{
+			return this.VisionAndFogOfWarDirty;
+		}
+		set
+		{
+			this.VisionAndFogOfWarDirty = value;
+		}
+	}
+
+	public bool CanShareVision
+	{
+		get
+		{
+			return true;
+		}
+	}
+
+	// Nothing draws the fog of war here: a fleet never asks for its fog to be refreshed.
+	public bool FogOfWarActive
+	{
+		get
+		{
+			return false;
+		}
+	}
+
+	public bool FogOfWarDirty { get; set; }
+
+	public VisibilityController.FogOfWarDiff FogOfWarDiffData { get; private set; }
+
+	public float VisionStrength
+	{
+		get
+		{
+			return this.GetPropertyValue(SimulationProperties.Fleet.VisionStrength);
+		}
+	}
+
+	public float VisibilityRadius
+	{
+		get
+		{
+			return 0f;
+		}
+	}
+
+	public void OnServerSeeEntity(IVisibleEntity entity, bool canSendOrders)
+	{
+	}
 
 	public int CachedVisionStrength { get; set; }
 
@@ -538,7 +593,14 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 
 	public override void Load()
 	{
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		SimulationDescriptor classDescriptor;
+		if (database != null && !this.HasDescriptor(Fleet.SimulationClass) && database.TryGetValue(Fleet.SimulationClass, out classDescriptor))
+		{
+			this.AddDescriptor(classDescriptor, false);
+		}
 		base.Load();
+		this.Visibility.Load(this);
 		this.VisibilityDirty = true;
 	}
 
@@ -1047,7 +1109,7 @@ public class Fleet : Garrison, IEntityActionInitiator, IPathfindingDataProvider,
 
 	public PathfindingData GeneratePathfindingData()
 	{
-		return new PathfindingData(this.GetPropertyValue(SimulationProperties.Fleet.WarpSpeed), this.GetPropertyValue(SimulationProperties.Fleet.FreeMovementSpeed), this.GetPropertyValue(SimulationProperties.Fleet.WormholeSpeed), this.GetPropertyValue(SimulationProperties.Fleet.PortalMaximumCost), this.CurrentMovementPoints, this.EmpireIndex);
+		return new PathfindingData(this.CurrentMovementPoints, this.GetPropertyValue(SimulationProperties.Fleet.MaximumMovement), this.GetPropertyValue(SimulationProperties.Fleet.WarpSpeed), this.GetPropertyValue(SimulationProperties.Fleet.FreeMovementSpeed), this.GetPropertyValue(SimulationProperties.Fleet.WormholeSpeed), this.GetPropertyValue(SimulationProperties.Fleet.PortalMaximumCost), 0f, this.EmpireIndex, NodePosition.Invalid, NodePosition.Invalid);
 	}
 
 	public PathfindingFlags GetPathfindingFlags()

@@ -73,8 +73,15 @@ public class Galaxy
 			this.Links[index].Load(this);
 		}
 
+		// The nodes are entities the game looks up by GUID (paths, visibility, exploration).
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		for (int index = 0; index < this.GameNodes.Length; index++)
 		{
+			IGameEntity registered;
+			if (gameEntityRepositoryService != null && !gameEntityRepositoryService.TryGetValue(this.GameNodes[index].GUID, out registered))
+			{
+				gameEntityRepositoryService.Register(this.GameNodes[index]);
+			}
 			this.GameNodes[index].Load(this);
 		}
 

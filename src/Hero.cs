@@ -169,7 +169,23 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 	public void SetRole(HeroRole role, bool silent = false)
 	{
 		bool leftUnassigned = this.Role != null && role == null;
+		IHeroAssignation previous = (this.Role != null) ? this.Role.Assignation : null;
+		IHeroAssignation next = (role != null) ? role.Assignation : null;
+		if (previous != null && previous != next && previous.AssignedHero == this)
+		{
+			previous.UnassignHero(this);
+		}
 		this.Role = role;
+		// The assignation takes this hero; the hero it had is left without a role.
+		if (next != null && next.AssignedHero != this)
+		{
+			Hero replacedHero = next.AssignedHero;
+			next.AssignHero(this);
+			if (replacedHero != null && replacedHero.Role != null && replacedHero.Role.Assignation == next)
+			{
+				replacedHero.SetRole(null, silent);
+			}
+		}
 		if (!silent && this.OnAssigned != null)
 		{
 			this.OnAssigned(this, EventArgs.Empty);

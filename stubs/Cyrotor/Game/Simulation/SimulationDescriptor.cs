@@ -22,6 +22,8 @@ namespace Cyrotor.Unity.Simulation
 
 		public StaticString Name { get; set; }
 
+		[System.Xml.Serialization.XmlArrayItem("SimulationModifierDescriptor", typeof(SimulationModifierDescriptors.SingleSimulationModifierDescriptor))]
+		[System.Xml.Serialization.XmlArrayItem("BinarySimulationModifierDescriptor", typeof(SimulationModifierDescriptors.BinarySimulationModifierDescriptor))]
 		public SimulationModifierDescriptor[] SimulationModifierDescriptors { get; set; }
 
 		public SimulationPropertyDescriptor[] SimulationPropertyDescriptors { get; set; }

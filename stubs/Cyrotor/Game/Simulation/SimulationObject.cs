@@ -250,11 +250,31 @@ namespace Cyrotor.Unity.Simulation
 			foreach (SimulationProperty property in this.properties.Values)
 			{
 				property.Value = property.BaseValue;
-				if (property.PropertyDescriptor != null && property.PropertyDescriptor.Composition == SimulationPropertyComposition.Sum)
+				SimulationPropertyComposition composition = (property.PropertyDescriptor != null) ? property.PropertyDescriptor.Composition : SimulationPropertyComposition.None;
+				if (composition == SimulationPropertyComposition.Sum)
 				{
 					foreach (SimulationObject child in this.children)
 					{
 						property.Value += child.GetPropertyValue(property.Name);
+					}
+				}
+				else if (composition != SimulationPropertyComposition.None)
+				{
+					// Among the children that have the property; the base value when none has it.
+					int count = 0;
+					float total = 0f;
+					foreach (SimulationObject child in this.children)
+					{
+						if (child.HasProperty(property.Name))
+						{
+							float value = child.GetPropertyValue(property.Name);
+							total = (count == 0) ? value : (composition == SimulationPropertyComposition.Minimum) ? Math.Min(total, value) : (composition == SimulationPropertyComposition.Maximum) ? Math.Max(total, value) : total + value;
+							count++;
+						}
+					}
+					if (count > 0)
+					{
+						property.Value = (composition == SimulationPropertyComposition.Average) ? total / count : total;
 					}
 				}
 			}
