@@ -1,0 +1,220 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using Xunit;
+
+// The economy with the game's own data (player/Data): an empire of the empire class with a home
+// system of the colonized system class, its treasury collecting and spending the stocks.
+[Collection("Databases")]
+public class EconomyJobTests
+{
+	[Fact]
+	public void TheHomeSystemsYieldIsCollectedIntoTheEmpiresStocksEachTurn()
+	{
+		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
+		float money = empire.GetPropertyValue("EmpireMoney");
+
+		EconomyJobTests.EndTurn(empire);
+		EconomyJobTests.EndTurn(empire);
+
+		Assert.Equal(money + 30f, empire.GetPropertyValue("EmpireMoney"));
+		Assert.Equal(40f, empire.GetPropertyValue("EmpireResearchStock"));
+		Assert.False(empire.PreprocessOrder(new OrderTransferResource(0, "EmpireMoney", -(money + 31f))));
+	}
+
+	[Fact]
+	public void QueuedResearchesCompleteInOrderAndWhatIsLeftGoesToTheNext()
+	{
+		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
+		DepartmentOfScience science = new DepartmentOfScience(empire);
+		empire.AddAgency(science);
+		EconomyJobTests.Run(science.Initialize());
+		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyEngines"));
+		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyHydroponics"));
+
+		EconomyJobTests.EndTurn(empire);
+		EconomyJobTests.EndTurn(empire);
+
+		Assert.True(science.IsResearched("TechnologyEngines"));
+		Assert.Equal(ScienceConstructibleElement.State.InProgress, science.GetTechnologyState("TechnologyHydroponics"));
+		Assert.Equal(10f, science.ResearchesInProgress[0].CurrentStocks[0].Stock);
+		EconomyJobTests.EndTurn(empire);
+		Assert.True(science.IsResearched("TechnologyHydroponics"));
+		Assert.Equal(5f, empire.GetPropertyValue("EmpireResearchStock"));
+	}
+
+	[Fact]
+	public void AResearchAndAConstructionAreBoughtOutWithMoneyAtTheConvertersRate()
+	{
+		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
+		DepartmentOfScience science = new DepartmentOfScience(empire);
+		empire.AddAgency(science);
+		EconomyJobTests.Run(science.Initialize());
+		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
+		empire.AddAgency(industry);
+		EconomyJobTests.Run(industry.Initialize());
+		Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(new ConstructibleElement { Name = "EconomyJobTestsYard", Category = "EconomyJobTests", Costs = new ICost[] { new ConstructionCost("SystemProduction", 40f, false, false) } });
+		HomeSystem homeSystem = new HomeSystem(new GameEntityGUID(1901UL), empire);
+		Services.GetService<IGameEntityRepositoryService>().Register(homeSystem);
+		industry.AddQueueTo(homeSystem);
+		OrderQueueResearch research = new OrderQueueResearch(0, "TechnologyHydroponics");
+		EconomyJobTests.Post(empire, research);
+		OrderQueueConstruction construction = new OrderQueueConstruction(0, homeSystem.GUID, "EconomyJobTestsYard", homeSystem.GUID);
+		EconomyJobTests.Post(empire, construction);
+		float money = empire.GetPropertyValue("EmpireMoney");
+
+		EconomyJobTests.Post(empire, new OrderBuyoutTechnology(0, (ulong)research.ConstructionGameEntityGUID, "EmpireMoney"));
+		EconomyJobTests.Post(empire, new OrderBuyoutConstruction(0, homeSystem.GUID, construction.ConstructionGameEntityGUID, "EmpireMoney"));
+
+		Assert.True(science.IsResearched("TechnologyHydroponics"));
+		Assert.Equal(money - 50f - 80f, empire.GetPropertyValue("EmpireMoney"));
+		EconomyJobTests.EndTurn(empire);
+		Assert.Equal(0, industry.GetConstructionQueue(homeSystem.GUID).Count);
+	}
+
+	[Fact]
+	public void LawsArePaidWhenActivatedAndAbrogatedAndAnUnaffordableLawIsRefused()
+	{
+		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
+		DepartmentOfDomesticAffairs domesticAffairs = new DepartmentOfDomesticAffairs(empire);
+		empire.AddAgency(domesticAffairs);
+		float money = empire.GetPropertyValue("EmpireMoney");
+		float influence = empire.GetPropertyValue("EmpireEmpirePointStock");
+		OrderActivateLaw freeTrade = new OrderActivateLaw(0, "LawFreeTrade");
+
+		EconomyJobTests.Post(empire, freeTrade);
+		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+		Assert.False(empire.PreprocessOrder(new OrderActivateLaw(0, "LawGrandProjects")));
+		EconomyJobTests.Post(empire, new OrderCancelLaw(0, freeTrade.LawGUID, true, false));
+
+		Assert.Equal("LawAcademies", Assert.Single(domesticAffairs.Senate.ActiveLaws).LawDefinition.Name.ToString());
+		Assert.Equal(money - 50f, empire.GetPropertyValue("EmpireMoney"));
+		Assert.Equal(influence - 10f, empire.GetPropertyValue("EmpireEmpirePointStock"));
+	}
+
+	private static Empire NewEmpireWithHomeSystem()
+	{
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		Services.AddService<IEventService>(new EventService());
+		Services.AddService<IEndTurnService>(new EndTurnService());
+		Databases.GetOrCreateDatabase<RecipeIngredientDefinition>();
+		Databases.GetOrCreateDatabase<RecipeSpecialEffectDefinition>();
+		Databases.GetOrCreateDatabase<RecipeSlotDefinition>();
+		EconomyJobTests.Load<SimulationDescriptor>("SimulationDescriptors.xml");
+		EconomyJobTests.Load<ResourceDefinition>("Resources.xml");
+		EconomyJobTests.Load<ResourceConverterDefinition>("ResourceConverters.xml");
+		EconomyJobTests.Load<TechnologyDefinition>("Technologies.xml");
+		EconomyJobTests.Load<PoliticsDefinition>("Politics.xml");
+		EconomyJobTests.Load<LawDefinition>("Laws.xml");
+		IDatabase<SimulationDescriptor> descriptors = Databases.GetDatabase<SimulationDescriptor>(false);
+		Empire empire = new Empire(new GameEntityGUID(1900UL), "EconomyJobTestsEmpire", null, 0);
+		empire.Index = 0;
+		empire.AddDescriptor(descriptors.GetValue("ClassEmpire"));
+		SimulationObject homeSystem = new SimulationObject("EconomyJobTestsHomeSystem");
+		homeSystem.AddDescriptor(descriptors.GetValue("ClassColonizedStarSystem"));
+		empire.SimulationObject.AddChild(homeSystem);
+		empire.Refresh();
+		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(empire);
+		empire.AddAgency(treasury);
+		EconomyJobTests.Run(treasury.Initialize());
+		return empire;
+	}
+
+	private static void Load<T>(string fileName)
+	{
+		Databases.GetOrCreateDatabase<T>().LoadXmlFile(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", fileName));
+	}
+
+	private static void EndTurn(Empire empire)
+	{
+		EconomyJobTests.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
+		EconomyJobTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+	}
+
+	// The server accepts the order, then the client applies it.
+	private static void Post(Empire empire, Order order)
+	{
+		Assert.True(empire.PreprocessOrder(order));
+		EconomyJobTests.Run(empire.ProcessOrder(order));
+	}
+
+	private static void Run(IEnumerator steps)
+	{
+		while (steps.MoveNext())
+		{
+			IEnumerator inner = steps.Current as IEnumerator;
+			if (inner != null)
+			{
+				EconomyJobTests.Run(inner);
+			}
+		}
+	}
+
+	// The construction context: the home system, which stocks its production.
+	private class HomeSystem : IGameEntity, IConstructibleContext
+	{
+		public HomeSystem(GameEntityGUID guid, Empire empire)
+		{
+			this.GUID = guid;
+			this.Empire = empire;
+		}
+
+		public GameEntityGUID GUID { get; private set; }
+
+		public Empire Empire { get; private set; }
+
+		public StaticString[] ConstructibleCategories
+		{
+			get
+			{
+				return new StaticString[0];
+			}
+		}
+
+		public SimulationObject SimulationObject
+		{
+			get
+			{
+				return this.Empire.SimulationObject.Children[0];
+			}
+		}
+
+		public SimulationObject StockLocationSimulationObject
+		{
+			get
+			{
+				return this.SimulationObject;
+			}
+		}
+
+		public IGameEntity StockLocation
+		{
+			get
+			{
+				return this;
+			}
+		}
+
+		public float BuyoutCostModifier
+		{
+			get
+			{
+				return 0f;
+			}
+		}
+
+		public CostReduction[] CostReductions
+		{
+			get
+			{
+				return new CostReduction[0];
+			}
+		}
+	}
+}
