@@ -98,6 +98,27 @@ public class EconomyJobTests
 		Assert.Equal(influence - 10f, empire.GetPropertyValue("EmpireEmpirePointStock"));
 	}
 
+	[Fact]
+	public void AnElectionCountsThePopulationsVotesAndSeatsASenatorForEachPoliticsTheyChose()
+	{
+		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
+		EconomyJobTests.Load<PopulationDefinition>("Populations.xml");
+		DepartmentOfDomesticAffairs domesticAffairs = new DepartmentOfDomesticAffairs(empire);
+		empire.AddAgency(domesticAffairs);
+		Senate senate = domesticAffairs.Senate;
+		Voters voters = new Voters(empire);
+		voters.PopulationsByAffinity.Add("AffinityTerrans", new PopulationStarSystem(senate, Databases.GetDatabase<PopulationDefinition>(false).GetValue("AffinityTerrans")));
+		CouncilElectionProcess process = new CouncilElectionProcess();
+
+		EconomyJobTests.Run(process.StartElectionProcess(domesticAffairs.Election, empire, empire, voters, senate, senate, senate, senate, domesticAffairs.Election));
+		EconomyJobTests.Post(empire, new OrderApplySenateElectionResult(0, process.ElectionResult));
+
+		Assert.Equal(new[] { "PoliticsIndustrialist", "PoliticsScientist" }, senate.Senators.ConvertAll(senator => senator.Politics.Name.ToString()));
+		Assert.Equal(0.6f, senate.Senators[0].Support, 3);
+		Assert.Equal("PoliticsIndustrialist", senate.MainPoliticsName.ToString());
+		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+	}
+
 	private static Empire NewEmpireWithHomeSystem()
 	{
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
@@ -153,6 +174,41 @@ public class EconomyJobTests
 			{
 				EconomyJobTests.Run(inner);
 			}
+		}
+	}
+
+	// The populations of a star system that elect its council.
+	private class Voters : ICouncilOwner
+	{
+		public Voters(Empire empire)
+		{
+			this.Empire = empire;
+			this.PopulationsByAffinity = new Dictionary<StaticString, Population>();
+		}
+
+		public Empire Empire { get; private set; }
+
+		public GameEntityGUID GUID
+		{
+			get
+			{
+				return new GameEntityGUID(1902UL);
+			}
+		}
+
+		public int PopulationCount
+		{
+			get
+			{
+				return this.PopulationsByAffinity.Count;
+			}
+		}
+
+		public Dictionary<StaticString, Population> PopulationsByAffinity { get; private set; }
+
+		public Council GetCouncil()
+		{
+			return null;
 		}
 	}
 
