@@ -113,6 +113,11 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetPropertyDefinition>("PropagatedPlanetProperties.xml");
+		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
+		GameLauncher.LoadDatabase<AllianceGuiElement>("AllianceGuiElements.xml");
+		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
+		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
+		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -171,6 +176,11 @@ public static class GameLauncher
 		if (lesserFaction != null)
 		{
 			game.AddEmpire(new LesserEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Lessers"), lesserFaction, game.Empires.Length));
+		}
+		// The empires are found by their GUID like the other game entities.
+		foreach (Empire empire in game.Empires)
+		{
+			gameEntityRepositoryService.Register(empire);
 		}
 		int starSystemsPerEmpire = GameLauncher.GetStarSystemsPerEmpire(gameSettingService);
 		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length, session.Count, startingEmpireCount, starSystemsPerEmpire);
@@ -232,6 +242,7 @@ public static class GameLauncher
 		{
 			gameService.SetGame(game);
 		}
+		GameLauncher.BindPlayers(session, game);
 		GameServer gameServer = session.GameServer as GameServer;
 		if (gameServer != null)
 		{
@@ -243,6 +254,25 @@ public static class GameLauncher
 			gameClient.Game = game;
 		}
 		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
+	}
+
+	// Each slot's empire gets its player: the person at this machine for the human slot, the AI for the others.
+	private static void BindPlayers(Session session, Game game)
+	{
+		for (int index = 0; index < session.Count; index++)
+		{
+			LobbySlot slot = session[index];
+			MajorEmpire empire = (MajorEmpire)game.Empires[index];
+			empire.BindPlayer(new Player(empire)
+			{
+				Type = slot.IsHuman ? PlayerType.Graphical : PlayerType.Headless,
+				Location = PlayerLocation.Local,
+				LocalizedName = slot.IsHuman ? "%DefaultPlayerName" : Gui.Localize("%AIPlayerName"),
+				SteamID = slot.SteamIDMember,
+				TeamIndex = index,
+				AiExecutionMode = slot.IsHuman ? Cyrotor.AI.Common.AIPlayerExecutionMode.NOT_ACTIVATED : Cyrotor.AI.Common.AIPlayerExecutionMode.ARTIFICIAL_INTELLIGENCE
+			});
+		}
 	}
 
 	private static void LoadDatabase<T>(string fileName, params Type[] elementTypes)
