@@ -159,7 +159,7 @@ public class EconomyJobTests
 	}
 
 	// The server accepts the order, then the client applies it.
-	private static void Post(Empire empire, Order order)
+	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
 	{
 		Assert.True(empire.PreprocessOrder(order));
 		EconomyJobTests.Run(empire.ProcessOrder(order));
