@@ -38,6 +38,7 @@ public partial class GameApplication
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
 		this.gameObject.AddComponent<TestAutomationManager>();
+		this.gameObject.AddComponent<GuiWrapperProvider>();
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);
