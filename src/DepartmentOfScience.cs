@@ -68,6 +68,20 @@ public partial class DepartmentOfScience : Agency
 		return DepartmentOfScience.EmpiresByTechnologyUnlock.TryGetValue(technologyName, out empires) ? empires.Count : 0;
 	}
 
+	// The researched technologies; read back, each is unlocked again (its descriptors come back with the empire's).
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		List<StaticString> researched = serializer.SerializeElement<StaticString>("ResearchedTechnologies", new List<StaticString>(this.researchedTechnologies), "Technology");
+		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && researched != null)
+		{
+			foreach (StaticString technologyName in researched)
+			{
+				this.UnlockTechnology(technologyName, true, false, false, false, true, false);
+			}
+		}
+	}
+
 	public bool IsResearched(StaticString technologyName)
 	{
 		return !StaticString.IsNullOrEmpty(technologyName) && this.researchedTechnologies.Contains(technologyName);

@@ -24,6 +24,9 @@ public partial class GameApplication
 	// The turns the server has ended since the game began.
 	private int turnsPlayed;
 
+	// The client has left the game: its session is closed at the next frame.
+	private bool sessionClosing;
+
 	protected override IEnumerator Start()
 	{
 		// The framework's managers are components of this object; each registers its services
@@ -48,6 +51,7 @@ public partial class GameApplication
 		Services.AddService<ISynchronizationService>(new SynchronizationService());
 		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
+		Services.AddService<IGameSerializationService>(new GameSerializationService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
@@ -68,6 +72,11 @@ public partial class GameApplication
 		GameClient gameClient = (session != null) ? session.GameClient as GameClient : null;
 		if (gameServer == null || gameClient == null)
 		{
+			return;
+		}
+		if (this.sessionClosing)
+		{
+			this.CloseSession(session, gameServer, gameClient);
 			return;
 		}
 		gameServer.Update();
@@ -144,6 +153,35 @@ public partial class GameApplication
 		gameClient.Connect();
 	}
 
+	/// <summary>
+	/// The game is over for this process: the client and the server are released with the game,
+	/// the session is left and the main menu shows again; a save waiting to be loaded opens then.
+	/// </summary>
+	private void CloseSession(Session session, GameServer gameServer, GameClient gameClient)
+	{
+		this.sessionClosing = false;
+		session.GameClient = null;
+		session.GameServer = null;
+		// The server leaves first: it hears no more of the game, which the client releases.
+		gameServer.Dispose();
+		gameClient.Dispose();
+		UnityEngine.Transform gameObjectTransform = this.transform.Find("Game");
+		if (gameObjectTransform != null)
+		{
+			UnityEngine.Object.Destroy(gameObjectTransform.gameObject);
+		}
+		this.sessionService.CloseSession();
+		this.turnsPlayed = 0;
+		Diagnostics.Log("The game session is closed.");
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<NewGameScreen>(true));
+		Gui.GuiService.ShowWindow(Gui.GuiService.GetWindow<MainMenuScreen>(true));
+		GameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>() as GameSerializationService;
+		if (gameSerializationService != null)
+		{
+			gameSerializationService.OpenPendingSave();
+		}
+	}
+
 	private void GameInterface_StateChange(object sender, FiniteStateChangeEventArgs e)
 	{
 		if (e.Action != FiniteStateChangeAction.EnterState || e.State == null)
@@ -151,6 +189,10 @@ public partial class GameApplication
 			return;
 		}
 		GameInterface gameInterface = (GameInterface)sender;
+		if (gameInterface is GameClient && e.State is GameClientState_DisconnectedFromServer)
+		{
+			this.sessionClosing = true;
+		}
 		Game game = gameInterface.Game;
 		string side = (gameInterface is GameServer) ? "server" : "client";
 		if (game == null)

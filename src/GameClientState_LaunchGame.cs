@@ -29,7 +29,7 @@ public class GameClientState_LaunchGame : GameClientState<GameClientState_Launch
 			return;
 		}
 		this.coroutine.Run();
-		if (this.coroutine.IsFinished)
+		if (this.coroutine != null && this.coroutine.IsFinished)
 		{
 			this.coroutine = null;
 			base.GameClient.PostStateChange(typeof(GameClientState_GameLaunched));

@@ -172,6 +172,8 @@ public static class GameLauncher
 		}
 		// Each empire creates its departments and they initialize.
 		yield return GameLauncher.RunAll("Initialize", empires, empire => empire.Initialize());
+		// A saved game being loaded is read into the game made from its lobby.
+		GameSerializationService.ReadPendingGame(game);
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		// Ignited ancillaries hold the services their Load and LoadGame use (QuestManager).

@@ -12,6 +12,9 @@ public class GameServerState_Autosave : GameServerState<GameServerState_Autosave
 
 	private Type nextStateType;
 
+	// Whether the next turn's number was already given before the save.
+	private bool turnBegun;
+
 	public GameServerState_Autosave(GameServer gameServer) : base(gameServer)
 	{
 	}
@@ -38,20 +41,48 @@ public class GameServerState_Autosave : GameServerState<GameServerState_Autosave
 		}
 	}
 
-	// The turn that ended is saved; the game goes on to the next turn.
+	// The game goes on to the next turn.
 	private void BeginNextTurn()
 	{
-		if (base.GameServer.Game != null)
+		if (base.GameServer.Game != null && !this.turnBegun)
 		{
 			base.GameServer.Game.Turn++;
 		}
+		this.turnBegun = false;
 		base.GameServer.PostStateChange(this.nextStateType);
 	}
 
+	// The game is saved as the next turn begins, under the next number of the autosaves' series.
 	private IEnumerator RunAsync()
 	{
 		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
 		{
+			yield return null;
+		}
+		IGameSerializationService service = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
+		if (service == null || base.GameServer.Game == null)
+		{
+			yield break;
+		}
+		base.GameServer.Game.Turn++;
+		this.turnBegun = true;
+		string directory = GameApplication.CurrentGameSaveDirectory;
+		string fileName = string.Format("{0} {1}", "AutoSave", service.ProcessIncremental(directory, "AutoSave"));
+		bool saved = false;
+		Exception exceptionRaised = null;
+		service.SaveGame(fileName, fileName, GameSaveOptions.None, delegate(string path)
+		{
+			saved = true;
+		}, delegate(Exception exception)
+		{
+			exceptionRaised = exception;
+		});
+		while (!saved)
+		{
+			if (exceptionRaised != null)
+			{
+				throw exceptionRaised;
+			}
 			yield return null;
 		}
 	}

@@ -45,6 +45,14 @@ namespace Cyrotor.Serialization
 			return serializer.SerializeElement<T>(element.Name.LocalName, default(T));
 		}
 
+		// Reads the element into the object given (a new one when it is of another type).
+		public static T Read<T>(XElement element, T existing)
+		{
+			XElement root = new XElement("Root", element);
+			XmlTreeSerializer serializer = new XmlTreeSerializer(root, SerializationMode.Read, 0u);
+			return serializer.SerializeElement<T>(element.Name.LocalName, existing);
+		}
+
 		public uint GetVersionNumber()
 		{
 			return this.version;

@@ -21,6 +21,18 @@ namespace Cyrotor.Unity.Game
 			this.Index = -1;
 		}
 
+		/// <summary>
+		/// Writes each agency under its type's name; read back into the agencies the empire holds.
+		/// </summary>
+		public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+			base.SerializeElements(serializer, versionProvider);
+			foreach (Agency agency in this.agencies)
+			{
+				serializer.SerializeElement<Agency>(agency.GetType().Name, agency);
+			}
+		}
+
 		public IEnumerable<Agency> Agencies
 		{
 			get

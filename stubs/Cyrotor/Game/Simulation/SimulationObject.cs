@@ -4,7 +4,7 @@ namespace Cyrotor.Unity.Simulation
 	using System;
 	using System.Collections.Generic;
 
-	public class SimulationObject : IDisposable
+	public class SimulationObject : IDisposable, Cyrotor.Serialization.ISerializable
 	{
 		private readonly List<SimulationObject> children = new List<SimulationObject>();
 
@@ -13,6 +13,11 @@ namespace Cyrotor.Unity.Simulation
 		private readonly Dictionary<StaticString, SimulationProperty> properties = new Dictionary<StaticString, SimulationProperty>();
 
 		private readonly Tags tags = new Tags();
+
+		// For the serializer, which reads the name.
+		private SimulationObject()
+		{
+		}
 
 		public SimulationObject(StaticString name)
 		{
@@ -356,6 +361,52 @@ namespace Cyrotor.Unity.Simulation
 		public override string ToString()
 		{
 			return (string)this.Name;
+		}
+
+		public void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+			this.Name = serializer.SerializeAttribute<StaticString>("Name", this.Name);
+		}
+
+		// Its descriptors by name and its properties' base values; the children are written by the entities that own them.
+		public void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+			List<StaticString> descriptorNames = new List<StaticString>();
+			Dictionary<StaticString, float> baseValues = new Dictionary<StaticString, float>();
+			if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Write)
+			{
+				foreach (SimulationDescriptor descriptor in this.descriptors)
+				{
+					descriptorNames.Add(descriptor.Name);
+				}
+
+				foreach (SimulationProperty property in this.properties.Values)
+				{
+					baseValues[property.Name] = property.BaseValue;
+				}
+			}
+
+			descriptorNames = serializer.SerializeElement<StaticString>("Descriptors", descriptorNames, "Descriptor");
+			baseValues = serializer.SerializeElement<StaticString, float>("BaseValues", baseValues);
+			if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read)
+			{
+				Cyrotor.Unity.Framework.IDatabase<SimulationDescriptor> database = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>(false);
+				foreach (StaticString descriptorName in descriptorNames ?? new List<StaticString>())
+				{
+					SimulationDescriptor descriptor;
+					if (database != null && this.GetDescriptorByName(descriptorName) == null && database.TryGetValue(descriptorName, out descriptor))
+					{
+						this.AddDescriptor(descriptor, true);
+					}
+				}
+
+				foreach (KeyValuePair<StaticString, float> pair in baseValues ?? new Dictionary<StaticString, float>())
+				{
+					this.SetPropertyBaseValue(pair.Key, pair.Value);
+				}
+
+				this.Refresh();
+			}
 		}
 	}
 }

@@ -206,6 +206,7 @@ namespace Cyrotor.Unity.Simulation
 
 		public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 		{
+			this.SimulationObject = serializer.SerializeElement<SimulationObject>("SimulationObject", this.SimulationObject);
 		}
 
 		public virtual void SetPropertyBaseValue(StaticString propertyName, float value)

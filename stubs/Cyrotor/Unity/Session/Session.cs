@@ -45,6 +45,11 @@ namespace Cyrotor.Unity.Session
 
 		public SteamID SteamIDUser { get; set; }
 
+		public IEnumerable<KeyValuePair<string, string>> LobbyDataItems
+		{
+			get { return this.lobbyData; }
+		}
+
 		public int Count
 		{
 			get { return this.slots.Count; }

@@ -22,6 +22,21 @@ namespace Cyrotor.Unity.Session
 			return session;
 		}
 
+		/// <summary>
+		/// Leaves the current session; there is none after.
+		/// </summary>
+		public void CloseSession()
+		{
+			Session session = this.Session;
+			if (session == null)
+			{
+				return;
+			}
+
+			this.ChangeSession(SessionChangeAction.Leave, session);
+			this.ChangeSession(SessionChangeAction.Leaved, null);
+		}
+
 		public void ChangeSession(SessionChangeAction action, Session session)
 		{
 			this.Session = session;
