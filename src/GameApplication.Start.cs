@@ -6,6 +6,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 
@@ -34,6 +35,10 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamManager>();
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
+		this.gameObject.AddComponent<AIManager>();
+		this.gameObject.AddComponent<GameSettingManager>();
+		RuntimeService runtimeService = new RuntimeService();
+		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
 		this.gameObject.AddComponent<TestAutomationManager>();
 		this.sessionService = new SessionService();
@@ -52,6 +57,7 @@ public partial class GameApplication
 		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
 		Services.AddService<IGameSerializationService>(new GameSerializationService());
+		Services.AddService<IUriService>(new UriService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
@@ -60,6 +66,8 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
+		yield return this.BindService<IGameSettingService>();
+		GameLauncher.StartRuntime(runtimeService);
 		yield return this.BindService<IGuiService>();
 		this.sessionService.SessionChange += this.SessionService_SessionChange;
 		this.OpenMainMenu();
