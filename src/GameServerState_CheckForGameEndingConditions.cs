@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Messaging;
 
@@ -38,12 +39,46 @@ public class GameServerState_CheckForGameEndingConditions : GameServerState<Game
 		}
 	}
 
+	/// <summary>
+	/// The victory service says which empires meet a victory condition; their victory is ordered to
+	/// every client and the game ends.
+	/// </summary>
 	private IEnumerator RunAsync()
 	{
 		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
 		{
 			yield return null;
 		}
+		IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
+		if (victoryManagementService == null || playerControllerRepositoryControl == null)
+		{
+			yield break;
+		}
+		PlayerController serverPlayerController = playerControllerRepositoryControl.GetPlayerControllerById("server");
+		Dictionary<string, List<int>> victoriousEmpiresPerVictoryConditionName = new Dictionary<string, List<int>>();
+		victoryManagementService.ServerCheckForVictoryConditions(serverPlayerController, base.GameServer.Game.Turn, victoriousEmpiresPerVictoryConditionName);
+		if (victoriousEmpiresPerVictoryConditionName.Count == 0)
+		{
+			yield break;
+		}
+		List<int> empireIndexes = new List<int>();
+		List<StaticString> victoryTypes = new List<StaticString>();
+		foreach (KeyValuePair<string, List<int>> victory in victoriousEmpiresPerVictoryConditionName)
+		{
+			foreach (int empireIndex in victory.Value)
+			{
+				empireIndexes.Add(empireIndex);
+				victoryTypes.Add(victory.Key);
+			}
+		}
+		serverPlayerController.PostOrder(new OrderAchieveVictory(empireIndexes.ToArray(), victoryTypes.ToArray()));
+		victoryManagementService.ServerDiscardAllVictoryConditionsRaisedThisTurn();
+		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
+		{
+			yield return null;
+		}
+		this.nextStateType = typeof(GameServerState_DealWithGameEndingConditions);
 	}
 
 	// On failure the state still moves on, so the turn loop never stalls.

@@ -19,7 +19,7 @@ public class GameServerState_DealWithGameEndingConditions : GameServerState<Game
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
-		this.nextStateType = typeof(GameServerState_Turn_Begin);
+		this.nextStateType = typeof(GameServerState_Autosave);
 		this.coroutine = Coroutine.StartCoroutine(this.RunAsync(), new EventHandler<CoroutineExceptionEventArgs>(this.Coroutine_Exception));
 	}
 

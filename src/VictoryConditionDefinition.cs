@@ -3,11 +3,24 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Xml;
 
 /// <summary>
-/// A way to win the game, with the empire performance trackers its screen sector shows.
+/// A way to win the game: the empire that meets its prerequisites wins. Its screen sector shows the
+/// empire performance trackers it names.
 /// </summary>
-public class VictoryConditionDefinition : DatatableElement
+public class VictoryConditionDefinition : DatatableElement, IPrerequisiteProvider
 {
 	private EmpirePerformanceTracker[] visibleEmpirePerformanceTrackers;
+
+	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
+	public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+
+	[XmlIgnore]
+	public Prerequisite[] Prerequisites
+	{
+		get
+		{
+			return this.XmlSerializablePrerequisites;
+		}
+	}
 
 	[XmlElement("VisibleEmpirePerformanceTracker")]
 	public XmlNamedReference[] VisibleEmpirePerformanceTrackerReferences { get; set; }

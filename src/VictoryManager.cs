@@ -12,7 +12,13 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 {
 	public static readonly StaticString ConstructibleSubCategoryVictoryWonder = "SubCategoryVictoryWonder";
 
+	public static readonly StaticString TurnContextName = "Turn";
+
 	private readonly List<VictoryConditionDefinition> victoryConditions = new List<VictoryConditionDefinition>();
+
+	private readonly List<VictoryConditionRaisedEventArgs> victoriesRaisedThisTurn = new List<VictoryConditionRaisedEventArgs>();
+
+	private Game game;
 
 	public event EventHandler<VictoryConditionRaisedEventArgs> VictoryConditionRaised;
 
@@ -61,6 +67,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 	public override IEnumerator LoadGame(Game game)
 	{
 		yield return base.LoadGame(game);
+		this.game = game;
 		this.victoryConditions.Clear();
 		IDatabase<VictoryConditionDefinition> database = Databases.GetDatabase<VictoryConditionDefinition>(false);
 		if (database != null)
@@ -69,9 +76,42 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 		}
 	}
 
-	// The conditions carry no test of their own here: a victory is raised by ForceRiseVictory.
+	/// <summary>
+	/// Each major empire still in the game that meets the prerequisites of a condition it has not
+	/// yet achieved wins it; a condition with no prerequisite is never met.
+	/// </summary>
 	public void ServerCheckForVictoryConditions(PlayerController serverPlayerController, int turn, Dictionary<string, List<int>> victoriousEmpiresPerVictoryConditionName)
 	{
+		if (this.game == null)
+		{
+			return;
+		}
+		foreach (Empire empire in this.game.Empires)
+		{
+			MajorEmpire majorEmpire = empire as MajorEmpire;
+			if (majorEmpire == null || majorEmpire.HasBeenEliminated)
+			{
+				continue;
+			}
+			// The conditions read the empire's properties and the turn.
+			PrerequisiteContext context = new PrerequisiteContext(majorEmpire.SimulationObject);
+			context.Register(VictoryManager.TurnContextName, turn);
+			foreach (VictoryConditionDefinition victoryCondition in this.VictoryConditionsEnabledThisGame)
+			{
+				if (victoryCondition.Prerequisites == null || victoryCondition.Prerequisites.Length == 0 || majorEmpire.HasAchievedVictory(victoryCondition.Name) || !PrerequisiteHelper.CheckPrerequisites(context, victoryCondition))
+				{
+					continue;
+				}
+				List<int> empireIndexes;
+				if (!victoriousEmpiresPerVictoryConditionName.TryGetValue(victoryCondition.Name, out empireIndexes))
+				{
+					empireIndexes = new List<int>();
+					victoriousEmpiresPerVictoryConditionName.Add(victoryCondition.Name, empireIndexes);
+				}
+				empireIndexes.Add(majorEmpire.Index);
+				this.ForceRiseVictory(victoryCondition, majorEmpire);
+			}
+		}
 	}
 
 	public void ClientCheckForAlerts()
@@ -80,6 +120,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 
 	public void ServerDiscardAllVictoryConditionsRaisedThisTurn()
 	{
+		this.victoriesRaisedThisTurn.Clear();
 	}
 
 	public void ClientRefreshEmpireRanks()
@@ -122,9 +163,11 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 
 	public void ForceRiseVictory(VictoryConditionDefinition victoryCondition, Empire empire)
 	{
+		VictoryConditionRaisedEventArgs raised = new VictoryConditionRaisedEventArgs(victoryCondition, empire);
+		this.victoriesRaisedThisTurn.Add(raised);
 		if (this.VictoryConditionRaised != null)
 		{
-			this.VictoryConditionRaised(this, new VictoryConditionRaisedEventArgs(victoryCondition, empire));
+			this.VictoryConditionRaised(this, raised);
 		}
 	}
 }
