@@ -38,6 +38,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<AIManager>();
+		this.gameObject.AddComponent<AchievementManager>();
 		this.gameObject.AddComponent<GameSettingManager>();
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);

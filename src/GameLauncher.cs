@@ -115,6 +115,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PropagatedPlanetPropertyDefinition>("PropagatedPlanetProperties.xml");
 		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition));
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
+		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -225,7 +226,12 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
-		// The local player controls the empire of the human slot.
+		if (gameService != null)
+		{
+			gameService.SetGame(game);
+		}
+		GameLauncher.BindPlayers(session, game);
+		// The local player controls the empire of the human slot, once the game is created.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
 		{
@@ -235,11 +241,6 @@ public static class GameLauncher
 				break;
 			}
 		}
-		if (gameService != null)
-		{
-			gameService.SetGame(game);
-		}
-		GameLauncher.BindPlayers(session, game);
 		GameServer gameServer = session.GameServer as GameServer;
 		if (gameServer != null)
 		{

@@ -1,5 +1,5 @@
-// Stand-in for the Cyrotor framework: achievements and statistics kept in memory; Steam never answers here, so
-// the stats are never requested nor received.
+// Stand-in for the Cyrotor framework: achievements and statistics kept in memory; Steam does not run here, so
+// loading them asks this memory, which answers at once.
 using System.Collections.Generic;
 
 namespace Cyrotor.Unity.Framework
@@ -19,6 +19,8 @@ namespace Cyrotor.Unity.Framework
 
 		public virtual void Load()
 		{
+			this.SteamStatsAndAchievementsRequested = true;
+			this.SteamStatsAndAchievementsReceived = true;
 		}
 
 		public bool GetAchievement(string name)
