@@ -38,6 +38,8 @@ public class OrderRevealAround : Order
 	public override void Pack(BinaryWriter writer)
 	{
 		base.Pack(writer);
+		writer.Write(this.Position.X);
+		writer.Write(this.Position.Y);
 		writer.Write(this.Range);
 		writer.Write(this.RevealHiddenSystems);
 	}
@@ -45,6 +47,7 @@ public class OrderRevealAround : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
+		this.Position = new GalaxyPosition(reader.ReadSingle(), reader.ReadSingle());
 		this.Range = reader.ReadSingle();
 		this.RevealHiddenSystems = reader.ReadBoolean();
 	}
