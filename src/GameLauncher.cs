@@ -120,6 +120,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
 		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
+		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
+		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -241,7 +243,12 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
 		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
-		// The local player controls the empire of the human slot.
+		if (gameService != null)
+		{
+			gameService.SetGame(game);
+		}
+		GameLauncher.BindPlayers(session, game);
+		// The local player controls the empire of the human slot, once the game is created.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
 		{
@@ -251,11 +258,6 @@ public static class GameLauncher
 				break;
 			}
 		}
-		if (gameService != null)
-		{
-			gameService.SetGame(game);
-		}
-		GameLauncher.BindPlayers(session, game);
 		GameServer gameServer = session.GameServer as GameServer;
 		if (gameServer != null)
 		{
