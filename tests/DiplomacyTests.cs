@@ -97,6 +97,109 @@ public class DiplomacyTests
 		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", second));
 	}
 
+	[Fact]
+	public void SigningAContractPostsTheOrdersOfItsTermsThroughTheServer()
+	{
+		Game game = new Game();
+		Empire proposer = DiplomacyTests.NewEmpire(0);
+		Empire receiver = DiplomacyTests.NewEmpire(1);
+		game.AddEmpire(proposer);
+		game.AddEmpire(receiver);
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsSignedContracts").AddComponent<DiplomaticContractRepository>();
+		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
+		server.Game = game;
+		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
+		OrderCreateDiplomaticContract create = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
+		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", create));
+		DiplomacyTests.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(create));
+		DiplomaticContract contract;
+		contracts.TryGetValue(create.ContractGUID, out contract);
+		OrderChangeDiplomaticContractTermsCollection terms = new OrderChangeDiplomaticContractTermsCollection(0) { ContractGUID = contract.GUID };
+		terms.DiplomaticTermChanges = new List<DiplomaticTermChange>
+		{
+			new DiplomaticTermChange(System.ComponentModel.CollectionChangeAction.Add, 0, new DiplomaticTermResourceExchangeDemand(proposer, receiver, DiplomaticTerm.ApplicationMethod.ProviderOnly, "EmpireMoney", 50f)),
+			new DiplomaticTermChange(System.ComponentModel.CollectionChangeAction.Add, 0, new DiplomaticTermAlliance(proposer, receiver, DiplomaticTerm.ApplicationMethod.Symmetrical))
+		};
+		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", terms));
+		DiplomacyTests.Run(processors[typeof(OrderChangeDiplomaticContractTermsCollection)].Process(terms));
+		OrderChangeDiplomaticContractState sign = new OrderChangeDiplomaticContractState(1) { ContractGUID = contract.GUID, DiplomaticContractNewState = DiplomaticContractState.Signed, OptionIndex = 0 };
+
+		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractStatePreprocessor", sign));
+
+		Assert.Equal(4, serverOrders.Orders.Count);
+		OrderTransferResource given = (OrderTransferResource)serverOrders.Orders[0];
+		OrderTransferResource received = (OrderTransferResource)serverOrders.Orders[1];
+		Assert.Equal(new object[] { 0, -50f, 1, 50f }, new object[] { given.EmpireIndex, given.Amount, received.EmpireIndex, received.Amount });
+		Assert.Equal(DiplomaticRelationState.Names.Major.Alliance, ((OrderChangeDiplomaticRelationState)serverOrders.Orders[2]).NewDiplomaticRelationStateName);
+		Assert.Equal(new int[] { 0, 1 }, ((OrderCreateAlliance)serverOrders.Orders[3]).EmpireIndices);
+	}
+
+	[Fact]
+	public void TheNegotiationWindowOffersTheTableTermsAndAResourceBothAsAGiftAndAsADemand()
+	{
+		Databases.GetOrCreateDatabase<Cyrotor.Unity.Gui.GuiElement>();
+		Database<ForeignAffairsConstructibleElement> terms = Databases.GetOrCreateDatabase<ForeignAffairsConstructibleElement>();
+		terms.LoadXml(new System.IO.StringReader("<Datatable><DiplomaticTermDefinition Name=\"DeclareWar\" /><DiplomaticTermResourceExchangeDefinition Name=\"DiplomacyTestsMoney\" ResourceName=\"EmpireMoney\" Amount=\"30\" /></Datatable>"), typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
+
+		List<GuiDiplomaticTerm> available = NegotiationModalWindow.CreateAvailableTerms(DiplomacyTests.NewEmpire(0), DiplomacyTests.NewEmpire(1));
+
+		GuiDiplomaticTerm war = available.Find(match => match.Name == "DeclareWar");
+		Assert.Equal(DiplomaticContract.PropositionMethod.Declaration, war.Term.PropositionMethod);
+		List<GuiDiplomaticTerm> money = available.FindAll(match => match.Name == "DiplomacyTestsMoney");
+		Assert.Equal(new DiplomaticTerm.ApplicationMethod[] { DiplomaticTerm.ApplicationMethod.ProviderOnly, DiplomaticTerm.ApplicationMethod.ReceiverOnly }, money.ConvertAll(match => match.ApplicationMethod).ToArray());
+		Assert.Equal(30f, ((DiplomaticTermResourceExchangeDemand)money[1].Term).Amount);
+	}
+
+	[Fact]
+	public void PressureAddedBetweenTwoEmpiresIsReadByBothOfThem()
+	{
+		Game game = new Game();
+		Empire first = DiplomacyTests.NewEmpire(0);
+		Empire second = DiplomacyTests.NewEmpire(1);
+		game.AddEmpire(first);
+		game.AddEmpire(second);
+		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
+
+		DiplomacyTests.Run(processors[typeof(OrderAddDiplomaticPressure)].Process(new OrderAddDiplomaticPressure(0, 1, 15f)));
+
+		Assert.Equal(15f, first.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticPressureValueTowardEmpire(second));
+		Assert.Equal(-15f, second.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticPressureValueTowardEmpire(first));
+	}
+
+	[Fact]
+	public void WarBetweenTwoEmpiresStartsAWarInstanceAndPeaceEndsIt()
+	{
+		Database<SimulationDescriptor> descriptors = Databases.GetOrCreateDatabase<SimulationDescriptor>();
+		descriptors.Touch(new SimulationDescriptor("IsWarAttacker", "War"));
+		descriptors.Touch(new SimulationDescriptor("IsWarDefender", "War"));
+		Game game = new Game();
+		game.AddEmpire(DiplomacyTests.NewEmpire(0));
+		game.AddEmpire(DiplomacyTests.NewEmpire(1));
+		WarInstance war = new WarInstance(new GameEntityGUID(43UL));
+		war.AttackerGroup = new WarGroup(war, WarGroup.Role.Attacker);
+		war.DefenderGroup = new WarGroup(war, WarGroup.Role.Defender);
+		DiplomaticWarManager wars = new GameObject("DiplomacyTestsWars").AddComponent<DiplomaticWarManager>();
+		Services.AddService<IDiplomaticWarRepositoryService>(wars);
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
+		server.Game = game;
+
+		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticRelationStatePreprocessor", new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true)));
+		war.AttackerGroup.OnOpponentEmpireAdded(war.DefenderGroup.AddEmpire(game.Empires[1]));
+		war.AttackerGroup.AddEmpire(game.Empires[0]);
+		wars.Register(war);
+		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticRelationStatePreprocessor", new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true)));
+		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticRelationStatePreprocessor", new OrderChangeDiplomaticRelationState(1, 0, DiplomaticRelationState.Names.Major.Peace, true)));
+
+		Assert.Equal(2, serverOrders.Orders.Count);
+		OrderCreateWarInstance create = (OrderCreateWarInstance)serverOrders.Orders[0];
+		Assert.Equal(new int[] { 0, 1 }, new int[] { create.AttackerEmpireDescriptors[0].EmpireIndex, create.DefenderEmpireDescriptors[0].EmpireIndex });
+		Assert.Equal(war.GUID, ((OrderDestroyWarInstance)serverOrders.Orders[1]).WarInstanceGUID);
+	}
+
 	private static GameClient NewClient(Game game)
 	{
 		GameClient client = (GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient));
