@@ -256,7 +256,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// The signed option's terms take effect through the orders the server posts after this one.
 		if (order.DiplomaticContractNewState == DiplomaticContractState.Signed)
 		{
-			global::System.Collections.Generic.Queue<Order> applicationOrders = new global::System.Collections.Generic.Queue<Order>();
+			global::System.Collections.Generic.Queue<global::Cyrotor.Unity.Game.Orders.Order> applicationOrders = new global::System.Collections.Generic.Queue<global::Cyrotor.Unity.Game.Orders.Order>();
 			foreach (DiplomaticTerm term in contract.Options[order.OptionIndex].Terms)
 			{
 				term.FillApplicationOrders(applicationOrders);
@@ -384,7 +384,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		IDiplomaticWarRepositoryService warRepository = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
 		WarInstance warInstance;
 		bool atWar = warRepository.TryGetWarInstanceOpposingEmpires(this.Game.Empires[order.InitiatorEmpireIndex], this.Game.Empires[order.TargetEmpireIndex], out warInstance);
-		Order warOrder = null;
+		global::Cyrotor.Unity.Game.Orders.Order warOrder = null;
 		if (order.NewDiplomaticRelationStateName == DiplomaticRelationState.Names.Major.War && !atWar)
 		{
 			OrderCreateWarInstance createWarOrder = new OrderCreateWarInstance(order.InitiatorEmpireIndex);

@@ -208,7 +208,7 @@ public class NegotiationModalWindow : GuiModalWindow
 		return order;
 	}
 
-	private void PostOrder(Order order)
+	private void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
 	{
 		Ticket ticket;
 		this.ordersInProgress++;
