@@ -113,6 +113,15 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetPropertyDefinition>("PropagatedPlanetProperties.xml");
+		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
+		GameLauncher.LoadDatabase<AllianceGuiElement>("AllianceGuiElements.xml");
+		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
+		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
+		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
+		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
+		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
+		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
+		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
@@ -173,6 +182,11 @@ public static class GameLauncher
 		{
 			game.AddEmpire(new LesserEmpire(gameEntityRepositoryService.GenerateGUID(), new StaticString("Lessers"), lesserFaction, game.Empires.Length));
 		}
+		// The empires are found by their GUID like the other game entities.
+		foreach (Empire empire in game.Empires)
+		{
+			gameEntityRepositoryService.Register(empire);
+		}
 		int starSystemsPerEmpire = GameLauncher.GetStarSystemsPerEmpire(gameSettingService);
 		game.Galaxy = GameLauncher.CreateGalaxy(gameEntityRepositoryService, game.Empires.Length, session.Count, startingEmpireCount, starSystemsPerEmpire);
 		GameObject gameObject = new GameObject("Game");
@@ -217,6 +231,8 @@ public static class GameLauncher
 		// Each empire creates its departments and they initialize.
 		yield return GameLauncher.RunAll("Initialize", empires, empire => empire.Initialize());
 		GameLauncher.CreatePlanets(game.Galaxy, gameEntityRepositoryService);
+		// A saved game being loaded is read into the game made from its lobby.
+		GameSerializationService.ReadPendingGame(game);
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		// Ignited ancillaries hold the services their Load and LoadGame use (QuestManager).
@@ -228,7 +244,12 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
 		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
-		// The local player controls the empire of the human slot.
+		if (gameService != null)
+		{
+			gameService.SetGame(game);
+		}
+		GameLauncher.BindPlayers(session, game);
+		// The local player controls the empire of the human slot, once the game is created.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
 		{
@@ -237,10 +258,6 @@ public static class GameLauncher
 				playerControllerRepository.SetActivePlayerController(playerControllerRepository.GetPlayerControllerById(game.Empires[index].Name.ToString()));
 				break;
 			}
-		}
-		if (gameService != null)
-		{
-			gameService.SetGame(game);
 		}
 		GameServer gameServer = session.GameServer as GameServer;
 		if (gameServer != null)
@@ -253,6 +270,25 @@ public static class GameLauncher
 			gameClient.Game = game;
 		}
 		Diagnostics.Log("New game launched: {0} empire(s), {1} ancillaries.", game.Empires.Length, ancillaries.Count);
+	}
+
+	// Each slot's empire gets its player: the person at this machine for the human slot, the AI for the others.
+	private static void BindPlayers(Session session, Game game)
+	{
+		for (int index = 0; index < session.Count; index++)
+		{
+			LobbySlot slot = session[index];
+			MajorEmpire empire = (MajorEmpire)game.Empires[index];
+			empire.BindPlayer(new Player(empire)
+			{
+				Type = slot.IsHuman ? PlayerType.Graphical : PlayerType.Headless,
+				Location = PlayerLocation.Local,
+				LocalizedName = slot.IsHuman ? "%DefaultPlayerName" : Gui.Localize("%AIPlayerName"),
+				SteamID = slot.SteamIDMember,
+				TeamIndex = index,
+				AiExecutionMode = slot.IsHuman ? Cyrotor.AI.Common.AIPlayerExecutionMode.NOT_ACTIVATED : Cyrotor.AI.Common.AIPlayerExecutionMode.ARTIFICIAL_INTELLIGENCE
+			});
+		}
 	}
 
 	private static void LoadDatabase<T>(string fileName, params Type[] elementTypes)

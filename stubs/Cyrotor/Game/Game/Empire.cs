@@ -21,6 +21,18 @@ namespace Cyrotor.Unity.Game
 			this.Index = -1;
 		}
 
+		/// <summary>
+		/// Writes each agency under its type's name; read back into the agencies the empire holds.
+		/// </summary>
+		public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+			base.SerializeElements(serializer, versionProvider);
+			foreach (Agency agency in this.agencies)
+			{
+				serializer.SerializeElement<Agency>(agency.GetType().Name, agency);
+			}
+		}
+
 		public IEnumerable<Agency> Agencies
 		{
 			get
@@ -161,7 +173,7 @@ namespace Cyrotor.Unity.Game
 		/// <summary>
 		/// Runs the preprocessor bound to the order's type; an order no agency handles is refused.
 		/// </summary>
-		public bool PreprocessOrder(Order order)
+		public bool PreprocessOrder(Cyrotor.Unity.Game.Orders.Order order)
 		{
 			OrderProcessorInfo info;
 			if (order == null || !this.orderProcessorInfoByType.TryGetValue(order.GetType(), out info))
@@ -175,7 +187,7 @@ namespace Cyrotor.Unity.Game
 		/// <summary>
 		/// Runs the processor bound to the order's type; an order no agency handles does nothing.
 		/// </summary>
-		public IEnumerator ProcessOrder(Order order)
+		public IEnumerator ProcessOrder(Cyrotor.Unity.Game.Orders.Order order)
 		{
 			OrderProcessorInfo info;
 			if (order == null || !this.orderProcessorInfoByType.TryGetValue(order.GetType(), out info))
