@@ -68,13 +68,7 @@ public static class GameLauncher
 
 	public static IEnumerator LaunchNewGame(Session session)
 	{
-		Database<Faction> factions = Databases.GetOrCreateDatabase<Faction>();
-		if (factions.Count == 0)
-		{
-			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
-			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
-			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
-		}
+		Database<Faction> factions = GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
 		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName, typeof(OffenseHackingProgramDefinition), typeof(DefenseHackingProgramDefinition));
 		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName);
@@ -291,6 +285,30 @@ public static class GameLauncher
 		}
 	}
 
+	// The factions, each also in the table of its kind (major or minor).
+	private static Database<Faction> LoadFactions()
+	{
+		Database<Faction> factions = Databases.GetOrCreateDatabase<Faction>();
+		if (factions.Count == 0)
+		{
+			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
+			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
+			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
+			foreach (Faction faction in factions)
+			{
+				if (faction is MajorFaction)
+				{
+					Databases.GetOrCreateDatabase<MajorFaction>().Touch((MajorFaction)faction);
+				}
+				else if (faction is MinorFaction)
+				{
+					Databases.GetOrCreateDatabase<MinorFaction>().Touch((MinorFaction)faction);
+				}
+			}
+		}
+		return factions;
+	}
+
 	private static void LoadDatabase<T>(string fileName, params Type[] elementTypes)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
@@ -303,13 +321,14 @@ public static class GameLauncher
 	}
 
 	/// <summary>
-	/// Starts the runtime: the registry and the game settings come from the data, then the managers
-	/// that wait for the runtime (GameSettingManager) load what they need.
+	/// Starts the runtime: the registry, the factions and the game settings come from the data, then
+	/// the managers that wait for the runtime (GameSettingManager) load what they need.
 	/// </summary>
 	public static void StartRuntime(RuntimeService runtimeService)
 	{
 		string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.RegistryFileName);
 		Cyrotor.Unity.Runtime.Runtime.Registry.LoadFile(path);
+		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());

@@ -17,7 +17,7 @@ public class NewGameTests
 		Game game = (Game)Services.GetService<IGameService>().Game;
 		Assert.Equal(2 * 2 + 2, game.Galaxy.GameNodes.Length);
 		Assert.All(game.Galaxy.StarSystemNodes, node => Assert.NotEmpty(node.Planets));
-		Assert.Equal(new string[] { "FactionTerrans", "FactionSophons" }, new string[] { game.Empires[0].Faction.Name, game.Empires[1].Faction.Name });
+		Assert.Equal(new string[] { "FactionSophons", "FactionTerrans" }, new string[] { game.Empires[0].Faction.Name, game.Empires[1].Faction.Name });
 		Assert.Equal(game.MajorEmpiresCount + 2, game.Galaxy.StartingPositions.Length);
 		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
 		{
