@@ -453,7 +453,7 @@ public static class GameLauncher
 	}
 
 	// The minor empires found their home systems on their starting star systems, as a made galaxy
-	// holds them.
+	// holds them (a saved game already holds them).
 	private static void SettleMinorEmpires(Game game)
 	{
 		foreach (MinorEmpire minorEmpire in game.EnumerableMinorEmpires)
@@ -465,6 +465,10 @@ public static class GameLauncher
 				continue;
 			}
 			DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior.HomeSystemNode != null)
+			{
+				continue;
+			}
 			Planet planet = starSystemNode.Planets[0];
 			GameEntityGUID colonizedStarSystemGUID;
 			GameEntityGUID colonizedPlanetGUID;
@@ -480,13 +484,18 @@ public static class GameLauncher
 	}
 
 	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
-	// traits unlock its starting ship designs, the mothership design among them gives the ships.
+	// traits unlock its starting ship designs, the mothership design among them gives the ships. An
+	// empire of a saved game, with its fleets or its home system, starts with nothing more.
 	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
 	{
 		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
 		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
 		{
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense.Fleets.Count > 0 || empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode != null)
+			{
+				continue;
+			}
 			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
 			{
 				for (int index = 0; factionTrait.UnlockedAbstractShipDesigns != null && index < factionTrait.UnlockedAbstractShipDesigns.Length; index++)
