@@ -68,7 +68,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement));
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");

@@ -11,6 +11,9 @@ using UnityEngine;
 /// </summary>
 public class GuiGameWindowService : IGuiGameWindowService
 {
+	// The windows of the game window, shown while a game is on.
+	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(NotificationItemsWindow) };
+
 	private readonly GuiManager guiManager;
 
 	private readonly List<GuiWindow> followedWindows = new List<GuiWindow>();
@@ -276,18 +279,29 @@ public class GuiGameWindowService : IGuiGameWindowService
 			this.endTurnService.GameClientStateChange += this.EndTurnService_GameClientStateChange;
 		}
 		GuiSimulationProperty.ResourcePropertySetsDatabase = Databases.GetDatabase<GuiResourcePropertySet>(false);
-		this.guiManager.GetWindow<GameOverlayWindow>(true);
-		this.guiManager.GetWindow<EndTurnWindow>(true);
-		this.guiManager.GetWindow<NotificationItemsWindow>(true);
+		foreach (Type windowType in GuiGameWindowService.GameWindowTypes)
+		{
+			this.Try(windowType.Name, delegate
+			{
+				this.guiManager.GetWindow(windowType);
+			});
+		}
 		this.GuiWindowsLoaded = true;
 		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
 		{
-			this.BindToGame(window);
+			this.Try(window.GetType().Name, delegate
+			{
+				this.BindToGame(window);
+			});
 		}
 		this.GameReady = true;
-		this.guiManager.ShowWindow<GameOverlayWindow>(false);
-		this.guiManager.ShowWindow<EndTurnWindow>(false);
-		this.guiManager.ShowWindow<NotificationItemsWindow>(false);
+		foreach (Type windowType in GuiGameWindowService.GameWindowTypes)
+		{
+			this.Try(windowType.Name, delegate
+			{
+				this.guiManager.ShowWindow(this.guiManager.GetWindow(windowType), false);
+			});
+		}
 		Diagnostics.Log("[Gui] game window ready for empire {0}.", (this.PlayerEmpire != null) ? this.PlayerEmpire.Name.ToString() : "none");
 	}
 
@@ -325,6 +339,19 @@ public class GuiGameWindowService : IGuiGameWindowService
 		}
 		window.GameCreated();
 		window.SendMessage("OnPlayerEmpireChanged", this.PlayerEmpire, SendMessageOptions.DontRequireReceiver);
+	}
+
+	// A window that fails to load or bind is reported and left out, as the framework does; the others go on.
+	private void Try(string windowName, Action action)
+	{
+		try
+		{
+			action();
+		}
+		catch (Exception exception)
+		{
+			Diagnostics.LogError("[Gui] The window {0} failed: {1}", windowName, exception);
+		}
 	}
 
 	private void GuiService_WindowCreated(Cyrotor.Unity.Gui.GuiWindow window)

@@ -110,6 +110,11 @@ public class GuiManager : Manager, IGuiService
 		return this.windows.GetWindow<T>(creates);
 	}
 
+	public Cyrotor.Unity.Gui.GuiWindow GetWindow(Type windowType)
+	{
+		return (Cyrotor.Unity.Gui.GuiWindow)typeof(GuiManager).GetMethod("GetWindow", new Type[] { typeof(bool) }).MakeGenericMethod(windowType).Invoke(this, new object[] { true });
+	}
+
 	public Cyrotor.Unity.Gui.GuiWindow GetWindow(string windowName)
 	{
 		return this.windows.GetWindow(windowName);

@@ -59,9 +59,8 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
-					GameObject gameObject = new GameObject(field.Name);
-					gameObject.transform.parent = component.transform;
-					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType);
+					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
+					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
 					field.SetValue(component, widget);
 					if (widget is MonoBehaviour)
 					{
@@ -73,14 +72,14 @@ namespace Cyrotor.Unity.Gui
 				foreach (PropertyInfo property in type.GetProperties(GuiPrefab.FieldFlags))
 				{
 					Type propertyType = property.PropertyType;
-					if (!property.IsDefined(typeof(GuiBoundAttribute), true) || !property.CanWrite || !typeof(Component).IsAssignableFrom(propertyType) || propertyType.IsAbstract || property.GetValue(component) != null)
+					bool widgetProperty = property.IsDefined(typeof(GuiBoundAttribute), true) || (type.Assembly == typeof(GuiPrefab).Assembly && property.GetSetMethod() != null);
+					if (!widgetProperty || !property.CanWrite || property.GetIndexParameters().Length > 0 || !typeof(Component).IsAssignableFrom(propertyType) || propertyType.IsAbstract || property.GetValue(component) != null)
 					{
 						continue;
 					}
 
-					GameObject gameObject = new GameObject(property.Name);
-					gameObject.transform.parent = component.transform;
-					Component widget = gameObject.AddComponent(propertyType);
+					GameObject gameObject = GuiPrefab.CreateWidgetObject(property.Name, component);
+					Component widget = (propertyType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(propertyType);
 					property.SetValue(component, widget);
 					if (widget is MonoBehaviour && !path.Contains(propertyType))
 					{
@@ -90,6 +89,15 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			path.RemoveAt(path.Count - 1);
+		}
+
+		// Every widget object of a prefab holds its layout transform.
+		private static GameObject CreateWidgetObject(string name, Component owner)
+		{
+			GameObject gameObject = new GameObject(name);
+			gameObject.transform.parent = owner.transform;
+			gameObject.AddComponent<AgeTransform>();
+			return gameObject;
 		}
 
 		private static bool IsPrefabField(FieldInfo field)
