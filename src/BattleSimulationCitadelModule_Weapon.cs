@@ -438,7 +438,7 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		// against a chance of 0.25 crits.
 		if (num <= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.CriticalHitChance) && CriticalHitDescriptor != null)
 		{
-			battleSimulationCitadelSalvo.AddDescriptor(CriticalHitDescriptor, silent: false);
+			battleSimulationCitadelSalvo.AddDescriptor(CriticalHitDescriptor, silent: true);
 		}
 		battleSimulationCitadelSalvo.Refresh(silent: false);
 		simulation.Register(battleSimulationCitadelSalvo);

@@ -182,7 +182,7 @@ public class BattleSimulationCitadelSalvo : BattleSimulationEntity, IEncounterEn
 		SimulationDescriptor value = null;
 		if (database.TryGetValue(defaultSimulationClass, out value))
 		{
-			AddDescriptor(value, silent: false);
+			AddDescriptor(value, silent: true);
 		}
 		SalvoDefinition salvoDefinition = Launcher.WeaponModuleDefinition.GetSalvoDefinition();
 		if (salvoDefinition == null)
@@ -191,7 +191,7 @@ public class BattleSimulationCitadelSalvo : BattleSimulationEntity, IEncounterEn
 		}
 		foreach (SimulationDescriptor descriptor in salvoDefinition.GetDescriptors())
 		{
-			AddDescriptor(descriptor, silent: false);
+			AddDescriptor(descriptor, silent: true);
 		}
 		Refresh(silent: true);
 		// Health starts at maximum. The first Refresh must run first so that MaximumHealth

@@ -547,11 +547,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             {
             case StarSystemState.Colony:
             case StarSystemState.Ghost:
-                SetFullOwnership(silent: true);
+                SetFullOwnership(silent: false);
                 break;
             case StarSystemState.Outpost:
             case StarSystemState.Lost:
-                SetNoOwnership(silent: true);
+                SetNoOwnership(silent: false);
                 break;
             case StarSystemState.None:
                 throw new ArgumentException(State.ToString());

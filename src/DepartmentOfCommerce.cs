@@ -2504,7 +2504,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(throwOnError: false);
 			if (database != null && database.TryGetValue("DepartmentOfCommerce", out var value))
 			{
-				this.simulationObjectWrapper.AddDescriptor(value, silent: true);
+				this.simulationObjectWrapper.AddDescriptor(value, silent: false);
 			}
 		}
 		((SimulationObjectWrapper)base.Empire).AddChild(this.simulationObjectWrapper);

@@ -335,10 +335,10 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
 
 		// If the class descriptor lookup failed, classDescriptor is null at this point; the error
 		// is logged but construction continues.
-		this.AddDescriptor(classDescriptor, silent: false);
+		this.AddDescriptor(classDescriptor, silent: true);
 
 		Game.AssertNotNull(this.Definition.TypeDescriptor);
-		this.AddDescriptor(this.Definition.TypeDescriptor, silent: false);
+		this.AddDescriptor(this.Definition.TypeDescriptor, silent: true);
 		this.Refresh(silent: false);
 	}
 
