@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
@@ -16,10 +19,55 @@ public class ServerOrderTests
 	public void TheServerProcessesADiplomaticPressureOrderAndRefusesAnUnknownEmpire()
 	{
 		List<Ticket> tickets = new List<Ticket>();
-		GameClient client = null;
+		string log = ServerOrderTests.Play(client =>
+		{
+			tickets.Add(ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 1, 5f)));
+			tickets.Add(ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 7, 5f)));
+		}, () => tickets.Count == 2 && tickets.TrueForAll(ticket => ticket.IsRaised));
+
+		Assert.True(tickets.Count == 2 && tickets.TrueForAll(ticket => ticket.IsRaised), log);
+		Assert.Equal(PostOrderResponse.Processed, tickets[0].PostOrderResponse);
+		Assert.Equal(PostOrderResponse.PreprocessError, tickets[1].PostOrderResponse);
+		Assert.Contains("preprocessor failed: Invalid SecondEmpireIndex", log);
+		Game game = Game.GetGame();
+		Assert.Equal(5f, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticEmpireSimulationObject(1).SimulationObject.GetPropertyBaseValue("PressureValue"));
+		Assert.Equal(-5f, game.Empires[1].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticEmpireSimulationObject(0).SimulationObject.GetPropertyBaseValue("PressureValue"));
+	}
+
+	// A processor that throws is logged and acknowledged, so the server takes up the next order.
+	[Fact]
+	public void AnOrderWhoseProcessingThrowsDoesNotHoldBackTheNextOrder()
+	{
+		Ticket next = null;
+		string log = ServerOrderTests.Play(client =>
+		{
+			FieldInfo field = typeof(GameInterface).GetField("orderProcessorInfoByType", BindingFlags.Instance | BindingFlags.NonPublic);
+			IDictionary processors = (IDictionary)field.GetValue(client);
+			processors[typeof(OrderAddDiplomaticPressure)] = new OrderProcessorInfo(new FailingOwner(), typeof(OrderAddDiplomaticPressure), "Failing");
+			ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 1, 5f));
+			next = ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 7, 5f));
+		}, () => next != null && next.IsRaised);
+
+		Assert.True(next != null && next.IsRaised, log);
+		Assert.Contains("The order processing has raised an exception", log);
+	}
+
+	private static Ticket Post(Cyrotor.Unity.Game.Orders.Order order)
+	{
+		Ticket ticket;
+		Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order, out ticket, null);
+		return ticket;
+	}
+
+	// Starts a new game as the player does and runs its frames until done; act runs when the client
+	// first enters a turn's main phase. Returns what the game logged.
+	private static string Play(Action<GameClient> act, Func<bool> done)
+	{
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
 		StringWriter log = new StringWriter();
+		GameClient client = null;
+		bool acted = false;
 		try
 		{
 			Console.SetOut(log);
@@ -32,7 +80,7 @@ public class ServerOrderTests
 			loop.AddRoot(gameObject);
 			gameObject.AddComponent<GameApplication>();
 			loop.AwakeNewBehaviours();
-			while (loop.FrameCount < 5000 && !(tickets.Count == 2 && tickets.TrueForAll(ticket => ticket.IsRaised)))
+			while (loop.FrameCount < 5000 && !done())
 			{
 				loop.RunFrame();
 				ISessionService sessionService = Services.GetService<ISessionService>();
@@ -41,14 +89,10 @@ public class ServerOrderTests
 					client = (GameClient)sessionService.Session.GameClient;
 					client.StateChange += (sender, e) =>
 					{
-						if (tickets.Count == 0 && e.Action == FiniteStateChangeAction.EnterState && e.State is GameClientState_Turn_Main)
+						if (!acted && e.Action == FiniteStateChangeAction.EnterState && e.State is GameClientState_Turn_Main)
 						{
-							PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-							Ticket ticket;
-							player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 5f), out ticket, null);
-							tickets.Add(ticket);
-							player.PostOrder(new OrderAddDiplomaticPressure(0, 7, 5f), out ticket, null);
-							tickets.Add(ticket);
+							acted = true;
+							act(client);
 						}
 					};
 				}
@@ -60,12 +104,14 @@ public class ServerOrderTests
 			Console.SetOut(output);
 			Console.SetError(error);
 		}
-		Assert.True(tickets.Count == 2 && tickets.TrueForAll(ticket => ticket.IsRaised), log.ToString());
-		Assert.Equal(PostOrderResponse.Processed, tickets[0].PostOrderResponse);
-		Assert.Equal(PostOrderResponse.PreprocessError, tickets[1].PostOrderResponse);
-		Assert.Contains("preprocessor failed: Invalid SecondEmpireIndex", log.ToString());
-		Game game = client.Game;
-		Assert.Equal(5f, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticEmpireSimulationObject(1).SimulationObject.GetPropertyBaseValue("PressureValue"));
-		Assert.Equal(-5f, game.Empires[1].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticEmpireSimulationObject(0).SimulationObject.GetPropertyBaseValue("PressureValue"));
+		return log.ToString();
+	}
+
+	private class FailingOwner
+	{
+		private IEnumerator FailingProcessor(OrderAddDiplomaticPressure order)
+		{
+			throw new InvalidOperationException("The processor fails.");
+		}
 	}
 }
