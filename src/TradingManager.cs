@@ -188,9 +188,17 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		}
 	}
 
+	// Ships are sold into the marketplace's ship category, when it has one whose prerequisites the empire meets.
 	public bool CanSellShips(Empire empire, List<FailureInfo> failureInfos = null)
 	{
-		return empire != null;
+		TradableCategory shipCategory;
+		if (empire == null || !this.TryGetTradableCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName, out shipCategory))
+		{
+			return false;
+		}
+		PrerequisiteContext prerequisiteContext = new PrerequisiteContext(empire.SimulationObject);
+		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, empire.SimulationObject);
+		return PrerequisiteHelper.CheckPrerequisitesAndMetaPrerequisites(prerequisiteContext, shipCategory.Definition, shipCategory.Definition, failureInfos);
 	}
 
 	public ulong GenerateUID()
