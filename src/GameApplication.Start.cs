@@ -42,6 +42,8 @@ public partial class GameApplication
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
+		this.gameObject.AddComponent<GuiWrapperProvider>();
+		Services.AddService<Cyrotor.Unity.Runtime.IRuntimeService>(new Cyrotor.Unity.Runtime.RuntimeService());
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);

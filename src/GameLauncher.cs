@@ -118,6 +118,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
 		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
 		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
+		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
+		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
