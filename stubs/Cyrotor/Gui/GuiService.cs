@@ -90,6 +90,16 @@ namespace Cyrotor.Unity.Gui
 				}
 			}
 
+			// Every window of the GUI is there once it is loaded: a window not made yet is made now.
+			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type type = assembly.GetType(windowName, false);
+				if (type != null && typeof(GuiWindow).IsAssignableFrom(type) && !type.IsAbstract)
+				{
+					return (GuiWindow)typeof(GuiService).GetMethod("GetWindow", new Type[] { typeof(bool) }).MakeGenericMethod(type).Invoke(this, new object[] { true });
+				}
+			}
+
 			return null;
 		}
 
