@@ -36,11 +36,13 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<AIManager>();
+		this.gameObject.AddComponent<AchievementManager>();
 		this.gameObject.AddComponent<GameSettingManager>();
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
 		this.gameObject.AddComponent<TestAutomationManager>();
+		this.gameObject.AddComponent<GuiWrapperProvider>();
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);

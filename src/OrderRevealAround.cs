@@ -43,6 +43,8 @@ public class OrderRevealAround : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Pack(writer);
 		writer.Write(this.EmpireIndex);
+		writer.Write(this.Position.X);
+		writer.Write(this.Position.Y);
 		writer.Write(this.Range);
 		writer.Write(this.RevealHiddenSystems);
 	}
@@ -51,6 +53,7 @@ public class OrderRevealAround : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.EmpireIndex = reader.ReadInt32();
+		this.Position = new GalaxyPosition(reader.ReadSingle(), reader.ReadSingle());
 		this.Range = reader.ReadSingle();
 		this.RevealHiddenSystems = reader.ReadBoolean();
 	}
