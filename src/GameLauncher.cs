@@ -328,19 +328,10 @@ public static class GameLauncher
 	{
 		string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.RegistryFileName);
 		Cyrotor.Unity.Runtime.Runtime.Registry.LoadFile(path);
+		// The lobby's slots are given their factions among the major ones.
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
-		// The lobby's slots are given their factions among the major ones.
-		GameLauncher.LoadDatabase<Faction>(GameLauncher.FactionsFileName, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
-		Database<MajorFaction> majorFactions = Databases.GetOrCreateDatabase<MajorFaction>();
-		foreach (Faction faction in Databases.GetDatabase<Faction>())
-		{
-			if (faction is MajorFaction)
-			{
-				majorFactions.Touch((MajorFaction)faction);
-			}
-		}
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}
 
