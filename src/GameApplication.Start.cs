@@ -38,7 +38,11 @@ public partial class GameApplication
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<GuiManager>();
 		this.gameObject.AddComponent<GuiWrapperProvider>();
+		this.gameObject.AddComponent<InputOptionsManager>();
 		Services.AddService<Cyrotor.Unity.Runtime.IRuntimeService>(new Cyrotor.Unity.Runtime.RuntimeService());
+		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());
+		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService());
+		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(new Cyrotor.Unity.Audio.AudioService());
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);

@@ -8,16 +8,91 @@ using UnityEngine;
 
 /// <summary>
 /// The game's GUI manager: its windows (kept by the framework's GUI service), message boxes,
-/// failure infos and quick save; it registers the GUI service and the game window service.
+/// failure infos, quick save and the GUI's user options (kept in the registry under UserOptions/);
+/// it registers the GUI service, the GUI options service and the game window service.
 /// Registers names the registry paths of the GUI's user options.
 /// </summary>
-public class GuiManager : Manager, IGuiService
+public class GuiManager : Manager, IGuiService, IGuiOptionsService
 {
 	private readonly Cyrotor.Unity.Gui.GuiService windows = new Cyrotor.Unity.Gui.GuiService();
 
 	private GuiGameWindowService guiGameWindowService;
 
 	public event EventHandler<FailureInfosEventArgs> OverlayFailureInfosChanged;
+
+	public event EventHandler<OptionChangedEventArgs> OptionChanged;
+
+	public string UserInterfaceSize
+	{
+		get { return this.GetOption("UserInterfaceSize", "Adaptive"); }
+		set { this.SetOption("UserInterfaceSize", value); }
+	}
+
+	public float CustomInterfaceScale
+	{
+		get { return this.GetOption("CustomInterfaceScale", 1f); }
+		set { this.SetOption("CustomInterfaceScale", value); }
+	}
+
+	public string EmpireColorPalette
+	{
+		get { return this.GetOption("EmpireColorPalette", "Default"); }
+		set { this.SetOption("EmpireColorPalette", value); }
+	}
+
+	public float TooltipDisplayDelay
+	{
+		get { return this.GetOption("TooltipDisplayDelay", 0.3f); }
+		set { this.SetOption("TooltipDisplayDelay", value); }
+	}
+
+	public string TooltipDetail
+	{
+		get { return this.GetOption("TooltipDetail", "Progressive"); }
+		set { this.SetOption("TooltipDetail", value); }
+	}
+
+	public float ProgressiveTooltipDelay
+	{
+		get { return this.GetOption("ProgressiveTooltipDelay", 3f); }
+		set { this.SetOption("ProgressiveTooltipDelay", value); }
+	}
+
+	public bool DisplayResearchKey
+	{
+		get { return this.GetOption("DisplayResearchKey", false); }
+		set { this.SetOption("DisplayResearchKey", value); }
+	}
+
+	public bool ExpandSystemPanels
+	{
+		get { return this.GetOption("ExpandSystemPanels", false); }
+		set { this.SetOption("ExpandSystemPanels", value); }
+	}
+
+	public bool ExpandFleetPanels
+	{
+		get { return this.GetOption("ExpandFleetPanels", false); }
+		set { this.SetOption("ExpandFleetPanels", value); }
+	}
+
+	public bool DisplayRealTimeClock
+	{
+		get { return this.GetOption("DisplayRealTimeClock", true); }
+		set { this.SetOption("DisplayRealTimeClock", value); }
+	}
+
+	public string RealTimeClockFormat
+	{
+		get { return this.GetOption("RealTimeClockFormat", "Default"); }
+		set { this.SetOption("RealTimeClockFormat", value); }
+	}
+
+	public bool EnableRazerChroma
+	{
+		get { return this.GetOption("EnableRazerChroma", false); }
+		set { this.SetOption("EnableRazerChroma", value); }
+	}
 
 	public DraggableItem ActiveDraggableItem { get; set; }
 
@@ -89,6 +164,7 @@ public class GuiManager : Manager, IGuiService
 		this.windows.Parent = this.transform;
 		Services.AddService<IGuiService>(this);
 		Services.AddService<Cyrotor.Unity.Gui.IGuiService>(this);
+		Services.AddService<IGuiOptionsService>(this);
 		this.guiGameWindowService = new GuiGameWindowService(this);
 		Services.AddService<IGuiGameWindowService>(this.guiGameWindowService);
 		yield return base.BindService<IGameService>(delegate(IGameService service)
@@ -295,6 +371,21 @@ public class GuiManager : Manager, IGuiService
 			return;
 		}
 		gameSerializationService.LoadGame(gameSaveDescriptor);
+	}
+
+	private T GetOption<T>(string name, T defaultValue)
+	{
+		return Cyrotor.Unity.Framework.Application.Registry.GetValue<T>("UserOptions/" + name, defaultValue);
+	}
+
+	private void SetOption<T>(string name, T value)
+	{
+		StaticString path = "UserOptions/" + name;
+		Cyrotor.Unity.Framework.Application.Registry.SetValue<T>(path, value);
+		if (this.OptionChanged != null)
+		{
+			this.OptionChanged(this, new OptionChangedEventArgs(path));
+		}
 	}
 
 	private void ShowMessageBox(string message, MessageBoxType type, int timeoutDuration, MessageBoxResultEventArgs.EventHandler eventHandler, string title, string validateTitle, string cancelTitle)

@@ -1,5 +1,25 @@
-// Stand-in for the framework's GUI: a scroll bar keeps its thumb transform.
+// Stand-in for the framework's GUI: a scroll bar keeps its thumb transform, which is dragged.
 public class AgeControlScrollBar : AgeControl
 {
-	public AgeTransform Thumb { get; set; }
+	private AgeTransform thumb;
+
+	public AgeTransform Thumb
+	{
+		get
+		{
+			if (this.thumb == null)
+			{
+				UnityEngine.GameObject gameObject = new UnityEngine.GameObject("Thumb");
+				gameObject.transform.parent = this.transform;
+				this.thumb = gameObject.AddComponent<AgeTransform>();
+				gameObject.AddComponent<AgeControlDragArea>();
+			}
+
+			return this.thumb;
+		}
+		set
+		{
+			this.thumb = value;
+		}
+	}
 }

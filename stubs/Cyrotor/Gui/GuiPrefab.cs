@@ -40,6 +40,13 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Type fieldType = field.FieldType;
+					if (fieldType == typeof(string))
+					{
+						// The engine reads an unset serialized text as empty, never as null.
+						field.SetValue(component, string.Empty);
+						continue;
+					}
+
 					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
 					{
 						field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
@@ -56,6 +63,12 @@ namespace Cyrotor.Unity.Gui
 
 					if (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract || typeof(GuiWindow).IsAssignableFrom(fieldType) || path.Contains(fieldType))
 					{
+						continue;
+					}
+
+					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
+					{
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), component.GetType().Assembly, path));
 						continue;
 					}
 
@@ -91,12 +104,29 @@ namespace Cyrotor.Unity.Gui
 			path.RemoveAt(path.Count - 1);
 		}
 
-		// Every widget object of a prefab holds its layout transform.
+		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
+		// or XItem when there is one; it stays out of the scene, its copies go in.
+		private static Transform CreatePrefab(string itemName, Assembly assembly, List<Type> path)
+		{
+			GameObject gameObject = new GameObject(itemName);
+			gameObject.AddComponent<AgeTransform>();
+			gameObject.AddComponent<AgeTooltip>();
+			Type itemType = assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item");
+			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
+			{
+				GuiPrefab.Fill(gameObject.AddComponent(itemType), path);
+			}
+
+			return gameObject.transform;
+		}
+
+		// Every widget object of a prefab holds its layout transform and tooltip.
 		private static GameObject CreateWidgetObject(string name, Component owner)
 		{
 			GameObject gameObject = new GameObject(name);
 			gameObject.transform.parent = owner.transform;
 			gameObject.AddComponent<AgeTransform>();
+			gameObject.AddComponent<AgeTooltip>();
 			return gameObject;
 		}
 
