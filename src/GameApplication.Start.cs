@@ -6,28 +6,27 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 
 /// <summary>
-/// The start of a new single player game: the application's services, then a hosting session with
-/// the game server and the game client in this process, their message boxes joined in memory.
+/// The start: the application's services, then the main menu. With nobody at the screen, the main
+/// menu opens a single player lobby that starts by itself; once the local player is ready the
+/// hosting session's game server and game client are made in this process, their message boxes
+/// joined in memory, and the game is launched.
 /// </summary>
 public partial class GameApplication
 {
-	// The local player's ID when Steam does not run.
-	private const ulong LocalSteamID = 1uL;
-
 	private SessionService sessionService;
 
 	private EndTurnService endTurnService;
 
-	private GameServer gameServer;
-
-	private GameClient gameClient;
-
 	// The turns the server has ended since the game began.
 	private int turnsPlayed;
+
+	// The client has left the game: its session is closed at the next frame.
+	private bool sessionClosing;
 
 	protected override IEnumerator Start()
 	{
@@ -36,10 +35,15 @@ public partial class GameApplication
 		this.gameObject.AddComponent<SteamManager>();
 		this.gameObject.AddComponent<SteamNetworkingManager>();
 		this.gameObject.AddComponent<EventManager>();
+		this.gameObject.AddComponent<AIManager>();
+		this.gameObject.AddComponent<AchievementManager>();
+		this.gameObject.AddComponent<GameSettingManager>();
+		RuntimeService runtimeService = new RuntimeService();
+		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
+		this.gameObject.AddComponent<TestAutomationManager>();
 		this.gameObject.AddComponent<GuiWrapperProvider>();
 		this.gameObject.AddComponent<InputOptionsManager>();
-		Services.AddService<Cyrotor.Unity.Runtime.IRuntimeService>(new Cyrotor.Unity.Runtime.RuntimeService());
 		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());
 		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService());
 		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(new Cyrotor.Unity.Audio.AudioService());
@@ -58,6 +62,8 @@ public partial class GameApplication
 		Services.AddService<ISynchronizationService>(new SynchronizationService());
 		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
+		Services.AddService<IGameSerializationService>(new GameSerializationService());
+		Services.AddService<IUriService>(new UriService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
@@ -66,19 +72,31 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
-		this.StartSession();
+		yield return this.BindService<IGameSettingService>();
+		GameLauncher.StartRuntime(runtimeService);
+		yield return this.BindService<IGuiService>();
+		this.sessionService.SessionChange += this.SessionService_SessionChange;
+		this.OpenMainMenu();
 	}
 
 	protected virtual void Update()
 	{
-		if (this.gameServer == null || this.gameClient == null)
+		Session session = (this.sessionService != null) ? this.sessionService.Session : null;
+		GameServer gameServer = (session != null) ? session.GameServer as GameServer : null;
+		GameClient gameClient = (session != null) ? session.GameClient as GameClient : null;
+		if (gameServer == null || gameClient == null)
 		{
 			return;
 		}
-		this.gameServer.Update();
-		this.gameClient.Update();
-		// Nobody sits at the screen: the turn is ended as soon as the client may end it.
-		if (this.gameClient.CurrentState is GameClientState_Turn_Main && this.endTurnService.CanEndTurn())
+		if (this.sessionClosing)
+		{
+			this.CloseSession(session, gameServer, gameClient);
+			return;
+		}
+		gameServer.Update();
+		gameClient.Update();
+		// Nobody sits at the screen: unless a test plays, the turn is ended as soon as the client may end it.
+		if (string.IsNullOrEmpty(GameApplication.CommandLineArguments.ExecuteTest) && gameClient.CurrentState is GameClientState_Turn_Main && this.endTurnService.CanEndTurn())
 		{
 			this.endTurnService.TryToEndTurn();
 		}
@@ -90,42 +108,92 @@ public partial class GameApplication
 		}
 	}
 
-	private void StartSession()
+	/// <summary>
+	/// Shows the main menu. The command line's new game settings are the user's settings; with
+	/// nobody at the screen and no test to play, the menu opens a single player lobby that starts
+	/// by itself.
+	/// </summary>
+	private void OpenMainMenu()
 	{
 		GameApplication.CommandLine settings = GameApplication.CommandLineArguments;
-		Session session = new Session(SessionMode.Single, true);
-		session.SteamIDUser = new SteamID(GameApplication.LocalSteamID);
-		session.SteamIDServer = session.SteamIDUser;
 		if (!string.IsNullOrEmpty(settings.GalaxySize))
 		{
-			session.SetLobbyData(LobbyData.WorldSettings.GalaxySize, settings.GalaxySize);
+			Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, settings.GalaxySize);
 		}
-		// One slot an empire: the first is the local player, the others are played by the AI.
-		int empires = Math.Max(1, settings.Empires);
-		for (int index = 0; index < empires; index++)
+		if (settings.Empires > 0)
 		{
-			LobbySlot slot = session.AddSlot();
-			slot.IsHuman = index == 0;
-			slot.ColorIndex = index;
-			if (slot.IsHuman)
-			{
-				slot.SteamIDMember = session.SteamIDUser;
-			}
+			Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.CompetitorCountRegistryPath, settings.Empires);
 		}
-		this.sessionService.ChangeSession(SessionChangeAction.Create, session);
+		MainMenuScreen mainMenuScreen = Gui.GuiService.GetWindow<MainMenuScreen>(true);
+		Gui.GuiService.ShowWindow(mainMenuScreen);
+		if (string.IsNullOrEmpty(settings.ExecuteTest))
+		{
+			mainMenuScreen.OpenLobbyAndWatchSessionOpening(SessionMode.Single, true);
+		}
+	}
+
+	private void SessionService_SessionChange(object sender, SessionChangeEventArgs e)
+	{
+		if (e.Action == SessionChangeAction.CreateSucceeded)
+		{
+			e.Session.LobbyDataChange += this.Session_LobbyDataChange;
+		}
+	}
+
+	// A hosting lobby is launched once it is ready.
+	private void Session_LobbyDataChange(object sender, LobbyDataChangeEventArgs e)
+	{
+		Session session = (Session)sender;
+		if (e.Key == LobbyData.Ready && session.IsHosting && session.GameServer == null && session.GetLobbyData<bool>(LobbyData.Ready, false))
+		{
+			this.LaunchGame(session);
+		}
+	}
+
+	private void LaunchGame(Session session)
+	{
 		GameLauncher.Parent = this.transform;
-		this.gameServer = new GameServer(session);
-		session.GameServer = this.gameServer;
-		this.gameServer.GlobalGameTimer.Initialize();
-		this.gameServer.EndTurnGameTimer.Initialize();
-		this.gameServer.StateChange += this.GameInterface_StateChange;
-		this.gameClient = new GameClient(session);
-		session.GameClient = this.gameClient;
-		this.gameClient.StateChange += this.endTurnService.GameClient_StateChange;
-		this.gameClient.StateChange += this.GameInterface_StateChange;
-		this.sessionService.ChangeSession(SessionChangeAction.CreateSucceeded, session);
-		Diagnostics.Log("New game: {0} empire(s), galaxy size '{1}', {2}.", empires, settings.GalaxySize ?? "default", (settings.Turns > 0) ? (settings.Turns + " turn(s) to play") : "no turn limit");
-		this.gameClient.Connect();
+		GameServer gameServer = new GameServer(session);
+		session.GameServer = gameServer;
+		gameServer.GlobalGameTimer.Initialize();
+		gameServer.EndTurnGameTimer.Initialize();
+		gameServer.StateChange += this.GameInterface_StateChange;
+		GameClient gameClient = new GameClient(session);
+		session.GameClient = gameClient;
+		gameClient.StateChange += this.endTurnService.GameClient_StateChange;
+		gameClient.StateChange += this.GameInterface_StateChange;
+		GameApplication.CommandLine settings = GameApplication.CommandLineArguments;
+		Diagnostics.Log("New game: {0} empire(s), galaxy size '{1}', {2}.", session.Count, session.GetLobbyData(LobbyData.WorldSettings.GalaxySize) ?? "default", (settings.Turns > 0) ? (settings.Turns + " turn(s) to play") : "no turn limit");
+		gameClient.Connect();
+	}
+
+	/// <summary>
+	/// The game is over for this process: the client and the server are released with the game,
+	/// the session is left and the main menu shows again; a save waiting to be loaded opens then.
+	/// </summary>
+	private void CloseSession(Session session, GameServer gameServer, GameClient gameClient)
+	{
+		this.sessionClosing = false;
+		session.GameClient = null;
+		session.GameServer = null;
+		// The server leaves first: it hears no more of the game, which the client releases.
+		gameServer.Dispose();
+		gameClient.Dispose();
+		UnityEngine.Transform gameObjectTransform = this.transform.Find("Game");
+		if (gameObjectTransform != null)
+		{
+			UnityEngine.Object.Destroy(gameObjectTransform.gameObject);
+		}
+		this.sessionService.CloseSession();
+		this.turnsPlayed = 0;
+		Diagnostics.Log("The game session is closed.");
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<NewGameScreen>(true));
+		Gui.GuiService.ShowWindow(Gui.GuiService.GetWindow<MainMenuScreen>(true));
+		GameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>() as GameSerializationService;
+		if (gameSerializationService != null)
+		{
+			gameSerializationService.OpenPendingSave();
+		}
 	}
 
 	private void GameInterface_StateChange(object sender, FiniteStateChangeEventArgs e)
@@ -135,6 +203,10 @@ public partial class GameApplication
 			return;
 		}
 		GameInterface gameInterface = (GameInterface)sender;
+		if (gameInterface is GameClient && e.State is GameClientState_DisconnectedFromServer)
+		{
+			this.sessionClosing = true;
+		}
 		Game game = gameInterface.Game;
 		string side = (gameInterface is GameServer) ? "server" : "client";
 		if (game == null)

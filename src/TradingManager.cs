@@ -16,6 +16,9 @@ public class TradingManager : GameAncillary, ITradingManagementService
 
 	private const float DefaultMaximumOwnerTaxRate = 0.5f;
 
+	// A tradable resource's definition is named after its resource with this prefix.
+	private const string TradableResourcePrefix = "TradableResource";
+
 	private readonly List<TradableCategory> tradableCategories = new List<TradableCategory>();
 
 	private readonly List<TradableTransaction> tradableTransactions = new List<TradableTransaction>();
@@ -185,9 +188,17 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		}
 	}
 
+	// Ships are sold into the marketplace's ship category, when it has one whose prerequisites the empire meets.
 	public bool CanSellShips(Empire empire, List<FailureInfo> failureInfos = null)
 	{
-		return empire != null;
+		TradableCategory shipCategory;
+		if (empire == null || !this.TryGetTradableCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName, out shipCategory))
+		{
+			return false;
+		}
+		PrerequisiteContext prerequisiteContext = new PrerequisiteContext(empire.SimulationObject);
+		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, empire.SimulationObject);
+		return PrerequisiteHelper.CheckPrerequisitesAndMetaPrerequisites(prerequisiteContext, shipCategory.Definition, shipCategory.Definition, failureInfos);
 	}
 
 	public ulong GenerateUID()
@@ -209,8 +220,24 @@ public class TradingManager : GameAncillary, ITradingManagementService
 	{
 	}
 
+	// Each tradable resource missing from the marketplace is put back on it with its starting quantity.
 	public void ServerEndTurn(PlayerController serverPlayerController)
 	{
+		IDatabase<TradableDefinition> database = Databases.GetDatabase<TradableDefinition>(false);
+		if (database == null)
+		{
+			return;
+		}
+		foreach (TradableDefinition definition in database.GetValues())
+		{
+			Tradable tradable;
+			if (definition is TradableResourceDefinition && !this.TryGetTradableByDefinitionName(definition.Name, out tradable))
+			{
+				OrderPutResourceOnMarket order = new OrderPutResourceOnMarket(-1);
+				order.ResourceName = definition.Name.ToString().Substring(TradingManager.TradableResourcePrefix.Length);
+				serverPlayerController.PostOrder(order);
+			}
+		}
 	}
 
 	public void ServerTurnEnded(PlayerController serverPlayerController)
@@ -302,12 +329,10 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			return false;
 		}
-		foreach (TradableCategory tradableCategory in this.tradableCategories)
+		TradableCategory tradableCategory;
+		if (this.TryGetTradableCategory(tradable.Category.Name, out tradableCategory) && tradableCategory.CanAddTradable(tradable))
 		{
-			if (tradableCategory.CanAddTradable(tradable))
-			{
-				return tradableCategory.AddTradable(tradable);
-			}
+			return tradableCategory.AddTradable(tradable);
 		}
 		return false;
 	}
@@ -334,8 +359,9 @@ public class TradingManager : GameAncillary, ITradingManagementService
 
 	public float GetTradableResourceValue(TradableTransactionType transactionType, StaticString resourceName, int quantity)
 	{
+		TradableResourceDefinition definition = TradableResourceDefinition.GetTradableDefinition(resourceName);
 		Tradable tradable;
-		if (this.TryGetTradableByDefinitionName(resourceName, out tradable))
+		if (definition != null && this.TryGetTradableByDefinitionName(definition.Name, out tradable))
 		{
 			return tradable.GetValue(transactionType, quantity);
 		}
@@ -384,11 +410,16 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			return false;
 		}
+		int quantityBefore = tradable.Quantity;
 		if (!tradable.TryAllocateTo(empire, quantity, generatedGUID, nodePosition))
 		{
 			return false;
 		}
-		tradable.AddQuantity(-quantity);
+		// A resource takes the quantity off its own stock when it is allocated.
+		if (tradable.Quantity == quantityBefore)
+		{
+			tradable.AddQuantity(-quantity);
+		}
 		if (tradable.Quantity <= 0 && tradable.DisposeWhenBought)
 		{
 			foreach (TradableCategory tradableCategory in this.tradableCategories)

@@ -22,6 +22,9 @@ namespace Cyrotor.Unity.Simulation
 
 		public StaticString Name { get; set; }
 
+		[System.Xml.Serialization.XmlArrayItem(ElementName = "SingleSimulationModifierDescriptor", Type = typeof(SimulationModifierDescriptors.SingleSimulationModifierDescriptor))]
+		[System.Xml.Serialization.XmlArrayItem(ElementName = "BinarySimulationModifierDescriptor", Type = typeof(SimulationModifierDescriptors.BinarySimulationModifierDescriptor))]
+		[System.Xml.Serialization.XmlArrayItem(typeof(SimulationModifierDescriptors.SingleSimulationModifierDescriptor), ElementName = "SimulationModifierDescriptor")]
 		public SimulationModifierDescriptor[] SimulationModifierDescriptors { get; set; }
 
 		public SimulationPropertyDescriptor[] SimulationPropertyDescriptors { get; set; }
