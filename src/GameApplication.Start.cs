@@ -44,6 +44,9 @@ public partial class GameApplication
 		this.gameObject.AddComponent<TestAutomationManager>();
 		this.gameObject.AddComponent<GuiWrapperProvider>();
 		this.gameObject.AddComponent<InputOptionsManager>();
+		this.gameObject.AddComponent<GameplayOptionsManager>();
+		Cyrotor.Unity.Framework.Application.PreferencesFilePath = System.IO.Path.Combine(GameApplication.UserDirectory, "Preferences.xml");
+		Cyrotor.Unity.Framework.Application.LoadPreferences();
 		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());
 		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService());
 		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(new Cyrotor.Unity.Audio.AudioService());

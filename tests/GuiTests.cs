@@ -30,6 +30,32 @@ public class GuiTests
 		Assert.IsType<InformationNotificationWindow>(notification.NotificationWindow);
 	}
 
+	[Fact]
+	public void AGuiOptionAndAGameplayOptionChangedAreStillSetAtTheNextStart()
+	{
+		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
+		GameApplication.UserDirectory = userDirectory;
+		try
+		{
+			GuiTests.Start();
+			Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>().ExpandFleetPanels = true;
+			Cyrotor.Unity.Framework.Services.GetService<IGameplayOptionsService>().EnableColonizationCutscenes = false;
+			Cyrotor.Unity.Framework.Application.Quit();
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/ExpandFleetPanels");
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableColonizationCutscenes");
+			GuiTests.Start();
+			Assert.True(Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>().ExpandFleetPanels);
+			Assert.False(Cyrotor.Unity.Framework.Services.GetService<IGameplayOptionsService>().EnableColonizationCutscenes);
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/ExpandFleetPanels");
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableColonizationCutscenes");
+			GameApplication.UserDirectory = null;
+			Directory.Delete(userDirectory, true);
+		}
+	}
+
 	private static string Start()
 	{
 		TextWriter output = Console.Out;

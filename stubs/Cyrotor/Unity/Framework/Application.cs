@@ -55,9 +55,30 @@ namespace Cyrotor.Unity.Framework
 
 		public static bool IsQuitting { get; private set; }
 
+		// The file the user's options and preferences last in from one start to the next (none: they don't last).
+		public static string PreferencesFilePath { get; set; }
+
+		public static void LoadPreferences()
+		{
+			if (!string.IsNullOrEmpty(Application.PreferencesFilePath) && System.IO.File.Exists(Application.PreferencesFilePath))
+			{
+				Application.Registry.LoadFile(Application.PreferencesFilePath);
+			}
+		}
+
+		public static void SavePreferences()
+		{
+			if (!string.IsNullOrEmpty(Application.PreferencesFilePath))
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(Application.PreferencesFilePath));
+				Application.Registry.SaveFile(Application.PreferencesFilePath, "UserOptions/", "Preferences/");
+			}
+		}
+
 		public static void Quit()
 		{
 			Application.IsQuitting = true;
+			Application.SavePreferences();
 		}
 
 		// A new application runs until it is told to quit (a host may run one after another in its process).

@@ -177,6 +177,41 @@ namespace Cyrotor.Unity.Runtime
 			}
 		}
 
+		/// <summary>
+		/// Writes the values whose path starts with one of the prefixes as a settings file Load reads
+		/// back: each part of a path an element.
+		/// </summary>
+		public void SaveFile(string path, params string[] prefixes)
+		{
+			XmlDocument document = new XmlDocument();
+			XmlElement root = document.CreateElement("Registry");
+			document.AppendChild(root);
+			foreach (KeyValuePair<string, string> pair in this.values)
+			{
+				if (!Array.Exists(prefixes, prefix => pair.Key.StartsWith(prefix, StringComparison.Ordinal)))
+				{
+					continue;
+				}
+
+				XmlElement element = root;
+				foreach (string part in pair.Key.Split('/'))
+				{
+					XmlElement child = element[part];
+					if (child == null)
+					{
+						child = document.CreateElement(part);
+						element.AppendChild(child);
+					}
+
+					element = child;
+				}
+
+				element.InnerText = pair.Value;
+			}
+
+			document.Save(path);
+		}
+
 		public void LoadFile(string path)
 		{
 			using (StreamReader reader = new StreamReader(path))
