@@ -753,6 +753,7 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 	{
 		this.previousNodePosition = base.NodePosition;
 		this.previousGalaxyPosition = this.Position.GalaxyPosition;
+		this.Position.SetMovement(new Movement(movement.StartPosition, movement.GoalPosition, movement.MovementProgressAtDeparture), movement.GoalPosition);
 		if (this.OnMoveToStarted != null)
 		{
 			this.OnMoveToStarted(this, new FleetMoveToStartedEventArgs(this, Game.Time, movement.MovementProgressAtArrival));
@@ -778,7 +779,9 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	public void UpdateMovement(float progressAtDeparture, float progressAtArrival, float progress)
 	{
+		this.Position.SetMovementProgress(progressAtDeparture + (progressAtArrival - progressAtDeparture) * progress);
 		this.VisibilityDirty = true;
+		this.VisionAndFogOfWarDirty = true;
 	}
 
 	public void PortalPrepare(NodePosition start, NodePosition goal)

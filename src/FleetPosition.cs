@@ -61,6 +61,28 @@ public class FleetPosition
 		this.NodePosition = nodePosition;
 		this.NextValidNodePosition = nodePosition;
 		this.Movement = Movement.None;
+		GameNode orbit = this.GetOrbit();
+		if (orbit != null)
+		{
+			this.GalaxyPosition = orbit.GalaxyPosition;
+		}
+	}
+
+	/// <summary>
+	/// Places the fleet along its movement's lane: progress 0 at the start node, 1 at the goal.
+	/// </summary>
+	public void SetMovementProgress(float progress)
+	{
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService != null) ? (gameService.Game as Game) : null;
+		if (!this.Movement.IsValid || game == null || game.Galaxy == null)
+		{
+			return;
+		}
+		this.Movement.Progress = progress;
+		GalaxyPosition start = game.Galaxy.GetGameNode(this.Movement.Start).GalaxyPosition;
+		GalaxyPosition goal = game.Galaxy.GetGameNode(this.Movement.Goal).GalaxyPosition;
+		this.GalaxyPosition = new GalaxyPosition(start.X + (goal.X - start.X) * progress, start.Y + (goal.Y - start.Y) * progress);
 	}
 
 	public void SetMovement(Movement movement, NodePosition goal)

@@ -345,7 +345,7 @@ public static class GameLauncher
 		List<Link> links = new List<Link>();
 		for (int index = 0; index < count; index++)
 		{
-			links.Add(new Link(gameEntityRepositoryService.GenerateGUID(), gameNodes[index], gameNodes[(index + 1) % count]));
+			links.Add(new WarpLink(gameEntityRepositoryService.GenerateGUID(), gameNodes[index], gameNodes[(index + 1) % count]));
 		}
 		NodePosition[] startingPositions = new NodePosition[startingEmpireCount];
 		List<int> freeNodes = new List<int>();

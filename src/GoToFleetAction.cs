@@ -20,6 +20,8 @@ public class GoToFleetAction : FleetAction
 
 	private bool isMoveOrdered;
 
+	private NodePosition moveOrderedFrom;
+
 	public GoToFleetAction(ulong entityActionID, GoToFleetActionDefinition definition, Fleet fleet, EntityActionContext_GalaxyPath context) : base(entityActionID, definition, fleet, context)
 	{
 	}
@@ -90,6 +92,11 @@ public class GoToFleetAction : FleetAction
 		{
 			return;
 		}
+		// An ordered move that has not started yet is still on its way.
+		if (this.isMoveOrdered && this.Fleet.NodePosition == this.moveOrderedFrom)
+		{
+			return;
+		}
 		this.isMoveOrdered = false;
 		PlayerController server = this.Fleet.Empire.PlayerControllers.Server;
 		if (this.Fleet.NodePosition == this.Context_GalaxyPath.Path.Destination)
@@ -122,6 +129,7 @@ public class GoToFleetAction : FleetAction
 			return;
 		}
 		this.isMoveOrdered = true;
+		this.moveOrderedFrom = this.Fleet.NodePosition;
 		server.PostOrder(new OrderEntityAction(this.FleetEmpireIndex, moveToDefinition, this.Fleet, movement));
 	}
 

@@ -82,6 +82,10 @@ public class Link : IExplorableEntity
 		this.Exploration.Load(this);
 		this.Exploration.OnStateChanged -= this.Exploration_OnStateChanged;
 		this.Exploration.OnStateChanged += this.Exploration_OnStateChanged;
+		this.ExtremityNode1.Exploration.OnStateChanged -= this.ExtremityExploration_OnStateChanged;
+		this.ExtremityNode1.Exploration.OnStateChanged += this.ExtremityExploration_OnStateChanged;
+		this.ExtremityNode2.Exploration.OnStateChanged -= this.ExtremityExploration_OnStateChanged;
+		this.ExtremityNode2.Exploration.OnStateChanged += this.ExtremityExploration_OnStateChanged;
 	}
 
 	public void Release()
@@ -116,6 +120,15 @@ public class Link : IExplorableEntity
 	protected virtual void SetExplorationState(Empire empire, EntityExploration.State state)
 	{
 		this.Exploration.SetState(empire, state);
+	}
+
+	private void ExtremityExploration_OnStateChanged(object sender, EntityExplorationStateChangedEventArgs e)
+	{
+		Empire empire = e.Empire as Empire;
+		if (empire != null)
+		{
+			this.RefreshExplorationState(empire);
+		}
 	}
 
 	private void Exploration_OnStateChanged(object sender, EntityExplorationStateChangedEventArgs e)
