@@ -264,7 +264,8 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 	}
 
 	/// <summary>
-	/// The hull's descriptors, then the design's own.
+	/// The hull's descriptors, the role's (named after it: ships are tagged with their role), then
+	/// the design's own.
 	/// </summary>
 	public IEnumerable<SimulationDescriptor> GetDescriptorsToApplyOnShip()
 	{
@@ -274,6 +275,12 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 			{
 				yield return descriptor;
 			}
+		}
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		SimulationDescriptor roleDescriptor;
+		if (this.Role != null && database != null && database.TryGetValue(this.Role.Name, out roleDescriptor))
+		{
+			yield return roleDescriptor;
 		}
 		foreach (SimulationDescriptor descriptor in this.GetDescriptors())
 		{

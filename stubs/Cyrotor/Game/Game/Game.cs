@@ -13,7 +13,14 @@ namespace Cyrotor.Unity.Game
 
 		private static Game current;
 
-		public static double Time { get; set; }
+		// The game clock runs with the engine's time.
+		public static double Time
+		{
+			get
+			{
+				return UnityEngine.Time.time;
+			}
+		}
 
 		public Empire[] Empires { get; protected set; }
 
