@@ -1,0 +1,114 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+using UnityEngine;
+using Xunit;
+
+// Ship designs from the game's ship data, the design editor's choices, heroes made into fleets, and
+// lanes explored as their systems are.
+[Collection("Databases")]
+public class ShipTests
+{
+	[Fact]
+	public void TheDesignEditorKeepsAHullsModulesInTheSlotsThatAcceptThemAndADesignNeedsAKnownHull()
+	{
+		ShipTests.LoadShipData();
+		ShipDesignEditionPanel panel = new GameObject("ShipTestsEditor").AddComponent<ShipDesignEditionPanel>();
+		panel.Bind(null);
+		panel.SelectHull(Databases.GetDatabase<HullDefinition>(false).GetValue("HullSmall"));
+		ModuleDefinition laser = Databases.GetDatabase<ModuleDefinition>(false).GetValue("ModuleWeaponLaser");
+		ModuleDefinition engine = Databases.GetDatabase<ModuleDefinition>(false).GetValue("ModuleSupportEngine");
+
+		Assert.Equal("ShipRoleBattleship", panel.Role.Name.ToString());
+		Assert.True(panel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleColonizer")));
+		Assert.False(panel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleMothership")));
+		Assert.True(panel.SelectModule(0, laser));
+		Assert.False(panel.SelectModule(1, laser));
+		Assert.True(panel.SelectModule(1, engine));
+		Assert.Equal(new StaticString[] { "ModuleWeaponLaser", "ModuleSupportEngine" }, panel.GetModuleNames());
+
+		ShipDesign design = new ShipDesign(new GameEntityGUID(1601UL), 1u, 0u);
+		design.SetLayout(panel.Hull, panel.Role, panel.GetModuleNames());
+		Assert.True(design.IsValid);
+		Assert.Equal(2, design.BuildModuleList().Count);
+		Assert.Contains(design.GetDescriptorsToApplyOnShip(), descriptor => descriptor.Name == "ShipRoleColonizer");
+		ShipDesign unknownHull = new ShipDesign(new GameEntityGUID(1602UL), 2u, 0u);
+		HullDefinition missing;
+		Databases.GetDatabase<HullDefinition>(false).TryGetValue("HullUnknown", out missing);
+		unknownHull.SetLayout(missing, panel.Role, panel.GetModuleNames());
+		Assert.False(unknownHull.IsValid);
+	}
+
+	[Fact]
+	public void TheStartingMothershipDesignIsAMothershipOnItsHullsLayout()
+	{
+		ShipTests.LoadShipData();
+		ShipDesign design = new ShipDesign(new GameEntityGUID(1603UL), 3u, 0u);
+		design.BuildShipDesignFromDefinition(Databases.GetDatabase<ShipDesignDefinition>(false).GetValue("ShipDesignMothership"));
+		Assert.True(design.IsValid);
+		Assert.True(design.IsMothershipDesign);
+		Assert.True(design.Layout.Definition.SectionPattern.IsPatternValid());
+		Assert.Equal(2, design.BuildModuleList().Count);
+	}
+
+	[Fact]
+	public void AHeroGivenAFleetIsThatFleetsHeroAndTheHeroItHadLeaves()
+	{
+		Fleet fleet = new Fleet(new GameEntityGUID(1604UL));
+		Hero first = new Hero(null, new GameEntityGUID(1605UL), null, 1, 1);
+		Hero second = new Hero(null, new GameEntityGUID(1606UL), null, 1, 2);
+
+		first.SetRole(new HeroRole(fleet), true);
+		Assert.Same(first, fleet.AssignedHero);
+		second.SetRole(new HeroRole(fleet), true);
+		Assert.Same(second, fleet.AssignedHero);
+		Assert.Null(first.Role);
+		second.SetRole(null, true);
+		Assert.Null(fleet.AssignedHero);
+	}
+
+	[Fact]
+	public void ALaneIsAsExploredAsItsLessExploredSystem()
+	{
+		Databases.GetOrCreateDatabase<SimulationDescriptor>().Touch(new SimulationDescriptor("ClassStarSystem", "Class"));
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		GameNode[] nodes = new GameNode[]
+		{
+			new StarSystemNode(new GameEntityGUID(1607UL), new NodePosition(0), Vector3.zero, 1f, "System0", null, null),
+			new StarSystemNode(new GameEntityGUID(1608UL), new NodePosition(1), new Vector3(10f, 0f, 0f), 1f, "System1", null, null)
+		};
+		WarpLink link = new WarpLink(new GameEntityGUID(1609UL), nodes[0], nodes[1]);
+		Galaxy galaxy = new Galaxy(0, 1, nodes, new System.Collections.Generic.List<Link> { link }, null);
+		foreach (GameNode node in nodes)
+		{
+			node.Initialize(galaxy);
+		}
+		link.Load(galaxy);
+		Empire empire = new Empire(new GameEntityGUID(1610UL), "ShipTestsEmpire", null, 0);
+		empire.Index = 0;
+
+		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		Assert.Equal(EntityExploration.State.Unrevealed, link.Exploration.GetState(empire));
+		nodes[1].Exploration.SetState(empire, EntityExploration.State.Localized);
+		Assert.Equal(EntityExploration.State.Localized, link.Exploration.GetState(empire));
+	}
+
+	private static void LoadShipData()
+	{
+		string data = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+		ShipTests.Load<ShipRoleDefinition>(System.IO.Path.Combine(data, "ShipRoles.xml"));
+		ShipTests.Load<HullDefinition>(System.IO.Path.Combine(data, "Hulls.xml"));
+		ShipTests.Load<ShipDesignLayoutDefinition>(System.IO.Path.Combine(data, "ShipDesignLayouts.xml"));
+		ShipTests.Load<ModuleDefinition>(System.IO.Path.Combine(data, "Modules.xml"));
+		ShipTests.Load<ShipDesignDefinition>(System.IO.Path.Combine(data, "ShipDesigns.xml"));
+		ShipTests.Load<SimulationDescriptor>(System.IO.Path.Combine(data, "SimulationDescriptors.xml"));
+	}
+
+	private static void Load<T>(string path)
+	{
+		Database<T> database = Databases.GetOrCreateDatabase<T>();
+		database.LoadXmlFile(path);
+	}
+}
