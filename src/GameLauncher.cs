@@ -118,6 +118,10 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
 		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
 		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
+		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
+		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
+		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
+		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -206,7 +210,8 @@ public static class GameLauncher
 			gameService.AllocateGame(game);
 		}
 		List<Empire> empires = new List<Empire>(game.Empires);
-		// Every empire is of the empire class: its base properties come from that descriptor.
+		// Every empire is of the empire class: its base properties come from that descriptor; its
+		// faction's traits add theirs.
 		SimulationDescriptor classEmpire = Databases.GetDatabase<SimulationDescriptor>(false).GetValue(GameLauncher.ClassEmpireDescriptorName);
 		foreach (Empire empire in empires)
 		{
@@ -214,10 +219,19 @@ public static class GameLauncher
 			{
 				empire.AddDescriptor(classEmpire, false);
 			}
+			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
+			{
+				for (int index = 0; index < factionTrait.Descriptors.Length; index++)
+				{
+					empire.AddDescriptor(factionTrait.Descriptors[index], false);
+				}
+			}
 		}
 		// Each empire creates its departments and they initialize.
 		yield return GameLauncher.RunAll("Initialize", empires, empire => empire.Initialize());
 		GameLauncher.CreatePlanets(game.Galaxy, gameEntityRepositoryService);
+		// A saved game being loaded is read into the game made from its lobby.
+		GameSerializationService.ReadPendingGame(game);
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		// Ignited ancillaries hold the services their Load and LoadGame use (QuestManager).
@@ -228,7 +242,13 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
-		// The local player controls the empire of the human slot.
+		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
+		if (gameService != null)
+		{
+			gameService.SetGame(game);
+		}
+		GameLauncher.BindPlayers(session, game);
+		// The local player controls the empire of the human slot, once the game is created.
 		IPlayerControllerRepositoryControl playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		for (int index = 0; index < session.Count && playerControllerRepository != null; index++)
 		{
@@ -238,11 +258,6 @@ public static class GameLauncher
 				break;
 			}
 		}
-		if (gameService != null)
-		{
-			gameService.SetGame(game);
-		}
-		GameLauncher.BindPlayers(session, game);
 		GameServer gameServer = session.GameServer as GameServer;
 		if (gameServer != null)
 		{
@@ -440,6 +455,40 @@ public static class GameLauncher
 			if (!departmentOfTheInterior.ColonizeHome(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, ColonizationContext.None))
 			{
 				Diagnostics.LogWarning("{0} could not found its home system on {1}.", minorEmpire.Name, starSystemNode.Name);
+			}
+		}
+	}
+
+	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
+	// traits unlock its starting ship designs, the mothership design among them gives the ships.
+	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
+	{
+		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
+		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
+		{
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
+			{
+				for (int index = 0; factionTrait.UnlockedAbstractShipDesigns != null && index < factionTrait.UnlockedAbstractShipDesigns.Length; index++)
+				{
+					StaticString shipDesignName;
+					if (!empire.Faction.AbstractToShipDesignDictionary.TryGetValue(factionTrait.UnlockedAbstractShipDesigns[index], out shipDesignName))
+					{
+						shipDesignName = factionTrait.UnlockedAbstractShipDesigns[index];
+					}
+					departmentOfDefense.ServerAddShipDesign(shipDesignName);
+				}
+			}
+			ShipDesign mothershipDesign = Mothership.GetLatestMothershipShipDesign(empire);
+			if (mothershipDesign == null)
+			{
+				Diagnostics.LogWarning("{0} ({1}) has no mothership design: it starts without a fleet.", empire.Name, empire.Faction.Name);
+				continue;
+			}
+			Fleet fleet = departmentOfDefense.CreateFleet(gameEntityRepositoryService.GenerateGUID(), game.Galaxy.StartingPositions[empire.Index]);
+			for (int index = 0; index < mothershipCount; index++)
+			{
+				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), mothershipDesign, fleet);
 			}
 		}
 	}
