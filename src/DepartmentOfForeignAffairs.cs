@@ -149,7 +149,9 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 	/// </summary>
 	public DiplomaticRelation GetDiplomaticRelation(int otherEmpireIndex)
 	{
-		Empire[] empires = (this.Game != null) ? this.Game.Empires : null;
+		// Asked before the empire's own game is loaded (the ancillaries load theirs first), the current game answers.
+		global::Game game = this.Game ?? (Cyrotor.Unity.Game.Game.GetGame() as global::Game);
+		Empire[] empires = (game != null) ? game.Empires : null;
 		return (empires != null && otherEmpireIndex >= 0 && otherEmpireIndex < empires.Length) ? this.GetDiplomaticRelation(empires[otherEmpireIndex]) : null;
 	}
 
