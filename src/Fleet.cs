@@ -186,7 +186,15 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	public EffectZone EffectZone { get; set; }
 
-	public ColonizedStarSystem SystemWhichInfluences { get; set; }
+	// The system whose influence covers the node the fleet stands on.
+	public ColonizedStarSystem SystemWhichInfluences
+	{
+		get
+		{
+			GameNode node = this.Position.IsInOrbit ? this.GetGameNode() : null;
+			return (node != null) ? node.SystemWhichInfluences : null;
+		}
+	}
 
 	public InfluenceStates InfluenceState
 	{
