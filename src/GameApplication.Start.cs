@@ -37,7 +37,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<AIManager>();
 		this.gameObject.AddComponent<AchievementManager>();
-		this.gameObject.AddComponent<GameSettingManager>();
+		GameSettingManager gameSettingManager = this.gameObject.AddComponent<GameSettingManager>();
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
@@ -68,7 +68,10 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
-		yield return this.BindService<IGameSettingService>();
+		while (!gameSettingManager.IsBound)
+		{
+			yield return null;
+		}
 		GameLauncher.StartRuntime(runtimeService);
 		yield return this.BindService<IGuiService>();
 		this.sessionService.SessionChange += this.SessionService_SessionChange;

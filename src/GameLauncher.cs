@@ -83,7 +83,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement));
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -122,6 +122,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
+		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -239,8 +240,8 @@ public static class GameLauncher
 		// A new game loads from no archive: the ancillaries set up their empty state.
 		yield return GameLauncher.RunAll("Load", ancillaries, ancillary => ancillary.Load(null));
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
-		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
+		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
 		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		if (gameService != null)
@@ -311,6 +312,16 @@ public static class GameLauncher
 		Cyrotor.Unity.Runtime.Runtime.Registry.LoadFile(path);
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
+		// The lobby's slots are given their factions among the major ones.
+		GameLauncher.LoadDatabase<Faction>(GameLauncher.FactionsFileName, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
+		Database<MajorFaction> majorFactions = Databases.GetOrCreateDatabase<MajorFaction>();
+		foreach (Faction faction in Databases.GetDatabase<Faction>())
+		{
+			if (faction is MajorFaction)
+			{
+				majorFactions.Touch((MajorFaction)faction);
+			}
+		}
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}
 
