@@ -37,7 +37,8 @@ public class MainMenuScreen : GuiScreen
 		this.AutoStart = autoStart;
 		SessionService sessionService = Services.GetService<ISessionService>() as SessionService;
 		sessionService.SessionChange += this.SessionService_SessionChange;
-		sessionService.OpenSession(sessionMode, MainMenuScreen.LocalSteamID);
+		// Without Steam nobody else can join a lobby hosted here: it is played as a single player session.
+		sessionService.OpenSession((sessionMode == SessionMode.Host) ? SessionMode.Single : sessionMode, MainMenuScreen.LocalSteamID);
 	}
 
 	private void SessionService_SessionChange(object sender, SessionChangeEventArgs e)

@@ -100,6 +100,12 @@ namespace Cyrotor.Unity.AI
 		public void PostToENFERModule(Cyrotor.AI.Common.IO.Message message)
 		{
 			this.postedMessages.Add(message);
+			// No AI plugin plays here: taking an empire in or out of the AI's hands is all there is to do.
+			if (message is ChangePlayerStateMessage)
+			{
+				message.State = MessageState.Done;
+			}
+
 			GameStateSyncMessage syncMessage = message as GameStateSyncMessage;
 			if (syncMessage != null)
 			{
