@@ -45,6 +45,12 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	private InfluenceStates influenceState;
 
+	// For the serializer, which reads the GUID.
+	private Fleet()
+		: this(GameEntityGUID.Zero)
+	{
+	}
+
 	public Fleet(GameEntityGUID guid)
 		: base(guid)
 	{

@@ -231,7 +231,7 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("Initialize", empires, empire => empire.Initialize());
 		GameLauncher.CreatePlanets(game.Galaxy, gameEntityRepositoryService);
 		// A saved game being loaded is read into the game made from its lobby.
-		GameSerializationService.ReadPendingGame(game);
+		bool savedGameRead = GameSerializationService.ReadPendingGame(game);
 		game.Galaxy.Load();
 		yield return GameLauncher.RunAll("OnGalaxyLoaded", ancillaries, ancillary => ancillary.OnGalaxyLoaded(game.Galaxy));
 		// Ignited ancillaries hold the services their Load and LoadGame use (QuestManager).
@@ -242,7 +242,10 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
-		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
+		if (!savedGameRead)
+		{
+			GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
+		}
 		if (gameService != null)
 		{
 			gameService.SetGame(game);

@@ -24,15 +24,15 @@ public class GameSerializationService : IGameSerializationService
 	public GameSaveDescriptor GameSaveDescriptor { get; set; }
 
 	/// <summary>
-	/// Reads the save being loaded, if any, into the game being launched: its turn, empires and
-	/// star systems.
+	/// Reads the save being loaded, if any, into the game being launched: its turn, empires (their
+	/// fleets among them) and star systems. False when there is none.
 	/// </summary>
-	public static void ReadPendingGame(Game game)
+	public static bool ReadPendingGame(Game game)
 	{
 		GameSerializationService service = Services.GetService<IGameSerializationService>() as GameSerializationService;
 		if (service == null || service.pendingSave == null)
 		{
-			return;
+			return false;
 		}
 		XElement gameElement = service.pendingSave.Element("Game");
 		service.pendingSave = null;
@@ -65,6 +65,7 @@ public class GameSerializationService : IGameSerializationService
 			XmlTreeSerializer.Read<GameNode>(nodeElement.Element("Node"), gameNode);
 		}
 		Diagnostics.Log("Saved game '{0}' read: turn {1}.", service.GameSaveDescriptor.Title, game.Turn);
+		return true;
 	}
 
 	public void SaveGame(string title, string fileName, GameSaveOptions options, Action<string> onSaved, Action<Exception> onFailed)

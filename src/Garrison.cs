@@ -33,6 +33,34 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		this.NodePosition = NodePosition.Invalid;
 	}
 
+	// The garrison's GUID, name, node and empire, and its ships; read back, the empire is the game's of that index.
+	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.Name = serializer.SerializeAttribute<string>("Name", this.Name);
+		this.NodePosition = new NodePosition(serializer.SerializeAttribute<int>("NodePosition", this.NodePosition.NodeIndex));
+		int empireIndex = serializer.SerializeAttribute<int>("EmpireIndex", (this.Empire != null) ? this.Empire.Index : -1);
+		IGameService gameService = Services.GetService<IGameService>();
+		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && empireIndex >= 0 && gameService != null && gameService.Game != null)
+		{
+			this.Empire = ((global::Game)gameService.Game).Empires[empireIndex];
+		}
+	}
+
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		List<Ship> savedShips = serializer.SerializeElement<Ship>("Ships", new List<Ship>(this.ships), "Ship");
+		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && savedShips != null)
+		{
+			foreach (Ship ship in savedShips)
+			{
+				this.AddShip(ship, true);
+			}
+		}
+	}
+
 	public event EventHandler CompositionChanged;
 
 	public event CollectionChangeEventHandler OnShipCollectionChanged;

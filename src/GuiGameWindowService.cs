@@ -309,16 +309,20 @@ public class GuiGameWindowService : IGuiGameWindowService
 	{
 		this.gameCreated = false;
 		this.GameReady = false;
+		// Every window lets the game go before any is hidden, so that no window's hiding reaches a window still bound to it.
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
+		{
+			if (window.GameReady)
+			{
+				window.SendMessage("OnPlayerEmpireChanged", null, SendMessageOptions.DontRequireReceiver);
+				window.GameReleasing();
+			}
+		}
 		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
 		{
 			if (window.Shown)
 			{
 				this.guiManager.HideWindow(window, true, true);
-			}
-			if (window.GameReady)
-			{
-				window.SendMessage("OnPlayerEmpireChanged", null, SendMessageOptions.DontRequireReceiver);
-				window.GameReleasing();
 			}
 		}
 		if (this.endTurnService != null)

@@ -10,6 +10,11 @@ public class Hangar : Garrison, ILocalManpowerHolder
 {
 	private float localManpowerStock;
 
+	// For the serializer, which reads the GUID.
+	private Hangar() : this(GameEntityGUID.Zero)
+	{
+	}
+
 	public Hangar(GameEntityGUID guid) : base(guid, new StaticString("Hangar#" + guid), ModifierForwardType.Default)
 	{
 	}
