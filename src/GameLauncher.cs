@@ -113,7 +113,13 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetPropertyDefinition>("PropagatedPlanetProperties.xml");
-		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition));
+		GameLauncher.LoadDatabase<ForeignAffairsConstructibleElement>("DiplomaticTerms.xml", typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
+		GameLauncher.LoadDatabase<AllianceGuiElement>("AllianceGuiElements.xml");
+		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
+		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
+		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
+		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
+		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
