@@ -56,6 +56,7 @@ public partial class GameApplication
 		Services.AddService<IDownloadableContentService>(new DownloadableContentService());
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
 		Services.AddService<IUriService>(new UriService());
+		Services.AddService<IPrismGameService>(new PrismGameService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
