@@ -85,13 +85,6 @@ public class Galaxy
 			this.GameNodes[index].Load(this);
 		}
 
-		// The nodes are game entities: the services that follow entities (visibility) find them there.
-		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
-		for (int index = 0; gameEntityRepositoryService != null && index < this.GameNodes.Length; index++)
-		{
-			gameEntityRepositoryService.Register(this.GameNodes[index]);
-		}
-
 		// A luxury exists in the galaxy when a planet has a deposit of it.
 		for (int index = 0; this.StarSystemNodes != null && index < this.StarSystemNodes.Length; index++)
 		{
