@@ -17,4 +17,19 @@ public class OrderSerializationTests
 		Assert.Equal(new StaticString[] { "VictoryEconomy", "VictoryScience" }, received.VictoryTypes);
 		Assert.Equal(stream.Length, stream.Position);
 	}
+
+	[Fact]
+	public void ARevealAroundOrderReachesTheClientsWithItsPosition()
+	{
+		OrderRevealAround sent = new OrderRevealAround(1, new Cyrotor.Unity.Framework.GalaxyPosition(12f, -3f), 5f, true);
+		MemoryStream stream = new MemoryStream();
+		sent.Pack(new BinaryWriter(stream));
+		stream.Position = 0L;
+		OrderRevealAround received = new OrderRevealAround(0);
+		received.Unpack(new BinaryReader(stream));
+		Assert.Equal(12f, received.Position.X);
+		Assert.Equal(-3f, received.Position.Y);
+		Assert.Equal(5f, received.Range);
+		Assert.Equal(stream.Length, stream.Position);
+	}
 }
