@@ -30,9 +30,9 @@ namespace Cyrotor.Unity.Framework
 
 		public void SetAchievement(string name)
 		{
-			if (!this.IsDisabled)
+			if (!this.IsDisabled && this.achievements.Add(name))
 			{
-				this.achievements.Add(name);
+				Diagnostics.Log("Achievement unlocked: {0}.", name);
 			}
 		}
 
