@@ -77,7 +77,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement));
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -331,6 +331,16 @@ public static class GameLauncher
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
+		// The lobby's slots are given their factions among the major ones.
+		GameLauncher.LoadDatabase<Faction>(GameLauncher.FactionsFileName, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
+		Database<MajorFaction> majorFactions = Databases.GetOrCreateDatabase<MajorFaction>();
+		foreach (Faction faction in Databases.GetDatabase<Faction>())
+		{
+			if (faction is MajorFaction)
+			{
+				majorFactions.Touch((MajorFaction)faction);
+			}
+		}
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}
 
