@@ -67,6 +67,7 @@ public partial class GameApplication
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
 		Services.AddService<IGameSerializationService>(new GameSerializationService());
 		Services.AddService<IUriService>(new UriService());
+		Services.AddService<IPrismGameService>(new PrismGameService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
