@@ -156,6 +156,8 @@ public partial class GameApplication
 
 	private void LaunchGame(Session session)
 	{
+		// The game takes the screen the new game was set up on.
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<NewGameScreen>(true));
 		GameLauncher.Parent = this.transform;
 		GameServer gameServer = new GameServer(session);
 		session.GameServer = gameServer;
