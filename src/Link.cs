@@ -103,7 +103,8 @@ public class Link : IExplorableEntity
 	}
 
 	/// <summary>
-	/// The link is as explored as its less explored extremity.
+	/// The link is as explored as its less explored extremity, but partially revealed when only one
+	/// extremity is revealed.
 	/// </summary>
 	public void RefreshExplorationState(Empire empire)
 	{
@@ -114,7 +115,9 @@ public class Link : IExplorableEntity
 
 		EntityExploration.State state1 = this.ExtremityNode1.Exploration.GetState(empire);
 		EntityExploration.State state2 = this.ExtremityNode2.Exploration.GetState(empire);
-		this.SetExplorationState(empire, state1 < state2 ? state1 : state2);
+		EntityExploration.State lower = (state1 < state2) ? state1 : state2;
+		EntityExploration.State higher = (state1 < state2) ? state2 : state1;
+		this.SetExplorationState(empire, (higher >= EntityExploration.State.Revealed && lower < EntityExploration.State.PartiallyRevealed) ? EntityExploration.State.PartiallyRevealed : lower);
 	}
 
 	protected virtual void SetExplorationState(Empire empire, EntityExploration.State state)

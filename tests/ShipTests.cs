@@ -70,7 +70,7 @@ public class ShipTests
 	}
 
 	[Fact]
-	public void ALaneIsAsExploredAsItsLessExploredSystem()
+	public void ALaneIsPartiallyRevealedFromOneRevealedSystemAndAsExploredAsItsLessExploredSystemOtherwise()
 	{
 		Databases.GetOrCreateDatabase<SimulationDescriptor>().Touch(new SimulationDescriptor("ClassStarSystem", "Class"));
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
@@ -89,10 +89,12 @@ public class ShipTests
 		Empire empire = new Empire(new GameEntityGUID(1610UL), "ShipTestsEmpire", null, 0);
 		empire.Index = 0;
 
-		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		nodes[0].Exploration.SetState(empire, EntityExploration.State.Localized);
 		Assert.Equal(EntityExploration.State.Unrevealed, link.Exploration.GetState(empire));
-		nodes[1].Exploration.SetState(empire, EntityExploration.State.Localized);
-		Assert.Equal(EntityExploration.State.Localized, link.Exploration.GetState(empire));
+		nodes[1].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		Assert.Equal(EntityExploration.State.PartiallyRevealed, link.Exploration.GetState(empire));
+		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		Assert.Equal(EntityExploration.State.Revealed, link.Exploration.GetState(empire));
 	}
 
 	private static void LoadShipData()
