@@ -54,6 +54,33 @@ public class ShipTests
 	}
 
 	[Fact]
+	public void ShipsBuiltFromADesignCarryItsRoleAndAFleetMovesAsFarAsItsMostSpentShip()
+	{
+		ShipTests.LoadShipData();
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		ShipDesign design = new ShipDesign(new GameEntityGUID(1611UL), 4u, 0u);
+		design.BuildShipDesignFromDefinition(Databases.GetDatabase<ShipDesignDefinition>(false).GetValue("ShipDesignColonizer"));
+		Fleet fleet = new Fleet(new GameEntityGUID(1612UL));
+		fleet.AddDescriptor(Databases.GetDatabase<SimulationDescriptor>(false).GetValue(Fleet.SimulationClass), false);
+		Ship rested = new Ship(new GameEntityGUID(1613UL));
+		rested.Load();
+		DepartmentOfDefense.ApplyShipDesignToShip(rested, design);
+		Ship spent = new Ship(new GameEntityGUID(1614UL));
+		spent.Load();
+		DepartmentOfDefense.ApplyShipDesignToShip(spent, design);
+		fleet.AddShip(rested, true);
+		fleet.AddShip(spent, true);
+
+		spent.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 1.5f);
+		fleet.Refresh(false);
+		Assert.True(rested.SimulationObject.Tags.Contains("ShipRoleColonizer"));
+		Assert.Equal(4f, rested.Movement);
+		Assert.Equal(2.5f, fleet.CurrentMovementPoints);
+		Assert.Equal(4f, fleet.GeneratePathfindingData().MaximumMovementPoints);
+		Assert.Equal(2.5f, fleet.GeneratePathfindingData().CurrentMovementPoints);
+	}
+
+	[Fact]
 	public void AHeroGivenAFleetIsThatFleetsHeroAndTheHeroItHadLeaves()
 	{
 		Fleet fleet = new Fleet(new GameEntityGUID(1604UL));
