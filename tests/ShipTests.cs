@@ -54,6 +54,33 @@ public class ShipTests
 	}
 
 	[Fact]
+	public void ShipsBuiltFromADesignCarryItsRoleAndAFleetMovesAsFarAsItsMostSpentShip()
+	{
+		ShipTests.LoadShipData();
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		ShipDesign design = new ShipDesign(new GameEntityGUID(1611UL), 4u, 0u);
+		design.BuildShipDesignFromDefinition(Databases.GetDatabase<ShipDesignDefinition>(false).GetValue("ShipDesignColonizer"));
+		Fleet fleet = new Fleet(new GameEntityGUID(1612UL));
+		fleet.AddDescriptor(Databases.GetDatabase<SimulationDescriptor>(false).GetValue(Fleet.SimulationClass), false);
+		Ship rested = new Ship(new GameEntityGUID(1613UL));
+		rested.Load();
+		DepartmentOfDefense.ApplyShipDesignToShip(rested, design);
+		Ship spent = new Ship(new GameEntityGUID(1614UL));
+		spent.Load();
+		DepartmentOfDefense.ApplyShipDesignToShip(spent, design);
+		fleet.AddShip(rested, true);
+		fleet.AddShip(spent, true);
+
+		spent.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 1.5f);
+		fleet.Refresh(false);
+		Assert.True(rested.SimulationObject.Tags.Contains("ShipRoleColonizer"));
+		Assert.Equal(4f, rested.Movement);
+		Assert.Equal(2.5f, fleet.CurrentMovementPoints);
+		Assert.Equal(4f, fleet.GeneratePathfindingData().MaximumMovementPoints);
+		Assert.Equal(2.5f, fleet.GeneratePathfindingData().CurrentMovementPoints);
+	}
+
+	[Fact]
 	public void AHeroGivenAFleetIsThatFleetsHeroAndTheHeroItHadLeaves()
 	{
 		Fleet fleet = new Fleet(new GameEntityGUID(1604UL));
@@ -70,7 +97,7 @@ public class ShipTests
 	}
 
 	[Fact]
-	public void ALaneIsAsExploredAsItsLessExploredSystem()
+	public void ALaneIsPartiallyRevealedFromOneRevealedSystemAndAsExploredAsItsLessExploredSystemOtherwise()
 	{
 		Databases.GetOrCreateDatabase<SimulationDescriptor>().Touch(new SimulationDescriptor("ClassStarSystem", "Class"));
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
@@ -89,10 +116,12 @@ public class ShipTests
 		Empire empire = new Empire(new GameEntityGUID(1610UL), "ShipTestsEmpire", null, 0);
 		empire.Index = 0;
 
-		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		nodes[0].Exploration.SetState(empire, EntityExploration.State.Localized);
 		Assert.Equal(EntityExploration.State.Unrevealed, link.Exploration.GetState(empire));
-		nodes[1].Exploration.SetState(empire, EntityExploration.State.Localized);
-		Assert.Equal(EntityExploration.State.Localized, link.Exploration.GetState(empire));
+		nodes[1].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		Assert.Equal(EntityExploration.State.PartiallyRevealed, link.Exploration.GetState(empire));
+		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
+		Assert.Equal(EntityExploration.State.Revealed, link.Exploration.GetState(empire));
 	}
 
 	private static void LoadShipData()
