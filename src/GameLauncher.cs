@@ -120,6 +120,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
 		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.Palette>("Palettes.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.PaletteChroma>("PaletteChromas.xml");
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();

@@ -165,6 +165,7 @@ public class GuiManager : Manager, IGuiService, IGuiOptionsService
 		Services.AddService<IGuiService>(this);
 		Services.AddService<Cyrotor.Unity.Gui.IGuiService>(this);
 		Services.AddService<IGuiOptionsService>(this);
+		Services.AddService<IChromaService>(new ChromaService());
 		this.guiGameWindowService = new GuiGameWindowService(this);
 		Services.AddService<IGuiGameWindowService>(this.guiGameWindowService);
 		yield return base.BindService<IGameService>(delegate(IGameService service)

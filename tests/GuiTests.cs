@@ -56,6 +56,35 @@ public class GuiTests
 		}
 	}
 
+	[Fact]
+	public void WithTheLightingOptionOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
+	{
+		GuiTests.Start();
+		IGuiOptionsService guiOptionsService = Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>();
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[2];
+		Assert.IsType<EconomyScreen>(toggle.Screen);
+		Corale.Colore.Core.Keyboard keyboard = Corale.Colore.Core.Chroma.Instance.Keyboard;
+		try
+		{
+			guiOptionsService.EnableRazerChroma = true;
+			keyboard.Clear();
+			toggle.Toggle.Switch();
+			Assert.True(toggle.Screen.Shown);
+			Assert.Equal(255, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Green);
+			toggle.Toggle.Switch();
+			guiOptionsService.EnableRazerChroma = false;
+			keyboard.Clear();
+			toggle.Toggle.Switch();
+			Assert.True(toggle.Screen.Shown);
+			Assert.False(keyboard.IsSet(Corale.Colore.Razer.Keyboard.Key.F3));
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableRazerChroma");
+			Gui.GuiService.HideWindow(toggle.Screen);
+		}
+	}
+
 	private static string Start()
 	{
 		TextWriter output = Console.Out;
