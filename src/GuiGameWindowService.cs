@@ -7,12 +7,13 @@ using UnityEngine;
 /// <summary>
 /// The game window: once a game is created, its windows are loaded, told the game and the player's
 /// empire, and the overlay and end turn window are shown; it follows the screens shown, the view,
-/// the focus and the client state of the turn.
+/// the focus and the client state of the turn, and the galaxy layer the view shows (the star system
+/// being managed, or the galaxy map).
 /// </summary>
-public class GuiGameWindowService : IGuiGameWindowService
+public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 {
 	// The windows of the game window, shown while a game is on.
-	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(NotificationItemsWindow) };
+	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow) };
 
 	private readonly GuiManager guiManager;
 
@@ -37,6 +38,10 @@ public class GuiGameWindowService : IGuiGameWindowService
 	public event EventHandler<ScanViewSwitchedEventArgs> ScanViewSwitched;
 
 	public event EventHandler SavingStatusChanged;
+
+	public event EventHandler<LayerDescriptorChangedEventArgs> LayerDescriptorChanged;
+
+	public StaticString LayerDescriptorCurrent { get; private set; } = StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer;
 
 	public Empire PlayerEmpire { get; private set; }
 
@@ -181,6 +186,7 @@ public class GuiGameWindowService : IGuiGameWindowService
 		this.guiManager.HideWindow<StarSystemScreen>(false);
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
+		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer);
 	}
 
 	public void RequestGalaxyOverviewViewLevel(Vector3 transformToFocusOn)
@@ -198,6 +204,7 @@ public class GuiGameWindowService : IGuiGameWindowService
 			return;
 		}
 		this.FocusedGameNode = starSystemNode;
+		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.SystemManagementLayer);
 		this.guiManager.ShowWindow<StarSystemScreen>(false);
 	}
 
@@ -339,6 +346,18 @@ public class GuiGameWindowService : IGuiGameWindowService
 		}
 		window.GameCreated();
 		window.SendMessage("OnPlayerEmpireChanged", this.PlayerEmpire, SendMessageOptions.DontRequireReceiver);
+	}
+
+	private void ChangeLayerDescriptor(StaticString layerDescriptor)
+	{
+		if (this.LayerDescriptorCurrent != layerDescriptor)
+		{
+			this.LayerDescriptorCurrent = layerDescriptor;
+			if (this.LayerDescriptorChanged != null)
+			{
+				this.LayerDescriptorChanged(this, new LayerDescriptorChangedEventArgs(layerDescriptor));
+			}
+		}
 	}
 
 	// A window that fails to load or bind is reported and left out, as the framework does; the others go on.

@@ -168,6 +168,7 @@ public class GuiManager : Manager, IGuiService, IGuiOptionsService
 		Services.AddService<IChromaService>(new ChromaService());
 		this.guiGameWindowService = new GuiGameWindowService(this);
 		Services.AddService<IGuiGameWindowService>(this.guiGameWindowService);
+		Services.AddService<ILayerService>(this.guiGameWindowService);
 		yield return base.BindService<IGameService>(delegate(IGameService service)
 		{
 			service.GameChange += this.guiGameWindowService.GameService_GameChange;

@@ -1,4 +1,4 @@
-// Stand-in for the framework's GUI animation: a set of modifier items on a transform; starting it completes at once.
+// Stand-in for the framework's GUI animation: a set of modifier items on a transform (blank ones made when asked for); starting it completes at once.
 using UnityEngine;
 
 public class AgeModifierSet : MonoBehaviour
@@ -27,10 +27,21 @@ public class AgeModifierSet : MonoBehaviour
 		}
 	}
 
+	// An item the set's prefab would hold for the target is made blank the first time it is asked for.
 	public AgeModifierItem GetModifierItem(string componentName, string propertyName)
 	{
 		AgeModifierItem item;
-		this.TryGetModifierItem(componentName, propertyName, out item);
+		if (!this.TryGetModifierItem(componentName, propertyName, out item))
+		{
+			item = new AgeModifierItem();
+			item.TargetComponentName = componentName;
+			item.TargetPropertyName = propertyName;
+			AgeModifierItem[] items = new AgeModifierItem[this.modifierItems.Length + 1];
+			this.modifierItems.CopyTo(items, 0);
+			items[this.modifierItems.Length] = item;
+			this.modifierItems = items;
+		}
+
 		return item;
 	}
 

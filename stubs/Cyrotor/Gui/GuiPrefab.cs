@@ -111,6 +111,7 @@ namespace Cyrotor.Unity.Gui
 			GameObject gameObject = new GameObject(itemName);
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
+			gameObject.AddComponent<AgeModifierSet>();
 			Type itemType = assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item");
 			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
 			{
@@ -120,13 +121,14 @@ namespace Cyrotor.Unity.Gui
 			return gameObject.transform;
 		}
 
-		// Every widget object of a prefab holds its layout transform and tooltip.
+		// Every widget object of a prefab holds its layout transform, tooltip and modifier set.
 		private static GameObject CreateWidgetObject(string name, Component owner)
 		{
 			GameObject gameObject = new GameObject(name);
 			gameObject.transform.parent = owner.transform;
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
+			gameObject.AddComponent<AgeModifierSet>();
 			return gameObject;
 		}
 
