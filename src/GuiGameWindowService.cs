@@ -302,6 +302,14 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			});
 		}
 		this.GameReady = true;
+		// The screens of the menu that launched the game give way to the game window.
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
+		{
+			if (window is GuiScreen && window.Shown)
+			{
+				this.guiManager.HideWindow(window, true, true);
+			}
+		}
 		foreach (Type windowType in GuiGameWindowService.GameWindowTypes)
 		{
 			this.Try(windowType.Name, delegate
