@@ -85,6 +85,27 @@ public class GuiTests
 		}
 	}
 
+	[Fact]
+	public void TheEndTurnWindowsButtonAsksToEndTheTurn()
+	{
+		GuiTests.Start();
+		EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+		Assert.True(window.Shown);
+		IEndTurnService endTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
+		bool requested = false;
+		EventHandler onRequested = (sender, e) => requested = true;
+		endTurnService.EndTurnRequested += onRequested;
+		try
+		{
+			window.SendMessage("OnEndTurnCb");
+		}
+		finally
+		{
+			endTurnService.EndTurnRequested -= onRequested;
+		}
+		Assert.True(requested);
+	}
+
 	private static string Start()
 	{
 		TextWriter output = Console.Out;
