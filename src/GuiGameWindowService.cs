@@ -314,15 +314,18 @@ public class GuiGameWindowService : IGuiGameWindowService
 		{
 			if (window.GameReady)
 			{
-				window.SendMessage("OnPlayerEmpireChanged", null, SendMessageOptions.DontRequireReceiver);
-				window.GameReleasing();
+				this.Try(window.GetType().Name, delegate
+				{
+					window.SendMessage("OnPlayerEmpireChanged", null, SendMessageOptions.DontRequireReceiver);
+					window.GameReleasing();
+				});
 			}
 		}
 		foreach (Cyrotor.Unity.Gui.GuiWindow window in new List<Cyrotor.Unity.Gui.GuiWindow>(this.guiManager.Windows))
 		{
 			if (window.Shown)
 			{
-				this.guiManager.HideWindow(window, true, true);
+				this.Try(window.GetType().Name, () => this.guiManager.HideWindow(window, true, true));
 			}
 		}
 		if (this.endTurnService != null)
