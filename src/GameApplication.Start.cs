@@ -155,6 +155,9 @@ public partial class GameApplication
 
 	private void LaunchGame(Session session)
 	{
+		// The lobby's screens give way to the game.
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<NewGameScreen>(true));
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<MainMenuScreen>(true));
 		GameLauncher.Parent = this.transform;
 		GameServer gameServer = new GameServer(session);
 		session.GameServer = gameServer;

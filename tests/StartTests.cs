@@ -3,6 +3,7 @@ using System.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 using Xunit;
+using Path = System.IO.Path;
 
 [CollectionDefinition("Start", DisableParallelization = true)]
 public class StartCollection
@@ -50,6 +51,10 @@ public class StartTests
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
 		StringWriter log = new StringWriter();
+		if (!GameApplication.UserDirectory.StartsWith(Path.GetTempPath()))
+		{
+			GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "StartTests");
+		}
 		try
 		{
 			Console.SetOut(log);

@@ -81,10 +81,12 @@ namespace Cyrotor.Unity.Framework
 			Application.SavePreferences();
 		}
 
-		// A new application runs until it is told to quit (a host may run one after another in its process).
+		// A new application starts with no services and runs until it is told to quit, as in a new
+		// process (a host may run one after another in its process).
 		protected override void Awake()
 		{
 			base.Awake();
+			Services.Clear();
 			Application.IsQuitting = false;
 		}
 	}
