@@ -37,7 +37,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<EventManager>();
 		this.gameObject.AddComponent<AIManager>();
 		this.gameObject.AddComponent<AchievementManager>();
-		this.gameObject.AddComponent<GameSettingManager>();
+		GameSettingManager gameSettingManager = this.gameObject.AddComponent<GameSettingManager>();
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
@@ -67,6 +67,7 @@ public partial class GameApplication
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
 		Services.AddService<IGameSerializationService>(new GameSerializationService());
 		Services.AddService<IUriService>(new UriService());
+		Services.AddService<IPrismGameService>(new PrismGameService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
@@ -75,7 +76,10 @@ public partial class GameApplication
 		yield return this.BindService<ISteamNetworkingService>();
 		yield return this.BindService<ISteamServerService>();
 		yield return this.BindService<IEventService>();
-		yield return this.BindService<IGameSettingService>();
+		while (!gameSettingManager.IsBound)
+		{
+			yield return null;
+		}
 		GameLauncher.StartRuntime(runtimeService);
 		yield return this.BindService<IGuiService>();
 		this.sessionService.SessionChange += this.SessionService_SessionChange;

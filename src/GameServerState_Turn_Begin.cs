@@ -20,6 +20,12 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
+		// The visibility updates, held back since the last turn ended, go out again.
+		IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+		if (visibilityService != null)
+		{
+			visibilityService.AllowSendOrders(true);
+		}
 		this.nextStateType = typeof(GameServerState_Turn_AI_Begin);
 		this.coroutine = Coroutine.StartCoroutine(this.RunAsync(), new EventHandler<CoroutineExceptionEventArgs>(this.Coroutine_Exception));
 	}

@@ -82,6 +82,10 @@ public class Link : IExplorableEntity
 		this.Exploration.Load(this);
 		this.Exploration.OnStateChanged -= this.Exploration_OnStateChanged;
 		this.Exploration.OnStateChanged += this.Exploration_OnStateChanged;
+		this.ExtremityNode1.Exploration.OnStateChanged -= this.ExtremityExploration_OnStateChanged;
+		this.ExtremityNode1.Exploration.OnStateChanged += this.ExtremityExploration_OnStateChanged;
+		this.ExtremityNode2.Exploration.OnStateChanged -= this.ExtremityExploration_OnStateChanged;
+		this.ExtremityNode2.Exploration.OnStateChanged += this.ExtremityExploration_OnStateChanged;
 	}
 
 	public void Release()
@@ -99,7 +103,8 @@ public class Link : IExplorableEntity
 	}
 
 	/// <summary>
-	/// The link is as explored as its less explored extremity.
+	/// The link is as explored as its less explored extremity, but partially revealed when only one
+	/// extremity is revealed.
 	/// </summary>
 	public void RefreshExplorationState(Empire empire)
 	{
@@ -110,12 +115,23 @@ public class Link : IExplorableEntity
 
 		EntityExploration.State state1 = this.ExtremityNode1.Exploration.GetState(empire);
 		EntityExploration.State state2 = this.ExtremityNode2.Exploration.GetState(empire);
-		this.SetExplorationState(empire, state1 < state2 ? state1 : state2);
+		EntityExploration.State lower = (state1 < state2) ? state1 : state2;
+		EntityExploration.State higher = (state1 < state2) ? state2 : state1;
+		this.SetExplorationState(empire, (higher >= EntityExploration.State.Revealed && lower < EntityExploration.State.PartiallyRevealed) ? EntityExploration.State.PartiallyRevealed : lower);
 	}
 
 	protected virtual void SetExplorationState(Empire empire, EntityExploration.State state)
 	{
 		this.Exploration.SetState(empire, state);
+	}
+
+	private void ExtremityExploration_OnStateChanged(object sender, EntityExplorationStateChangedEventArgs e)
+	{
+		Empire empire = e.Empire as Empire;
+		if (empire != null)
+		{
+			this.RefreshExplorationState(empire);
+		}
 	}
 
 	private void Exploration_OnStateChanged(object sender, EntityExplorationStateChangedEventArgs e)

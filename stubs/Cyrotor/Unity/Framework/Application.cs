@@ -9,6 +9,12 @@ namespace Cyrotor.Unity.Framework
 		private static ApplicationPreferences preferences = new ApplicationPreferences();
 		private static ApplicationVersion version = new ApplicationVersion(1, 0, 0, AccessibilityLevel.Public);
 
+		public Application()
+		{
+			// A new application does not quit because an earlier one of this process did.
+			Application.IsQuitting = false;
+		}
+
 		public static Registry Registry
 		{
 			get { return Cyrotor.Unity.Runtime.Runtime.Registry; }
@@ -81,13 +87,11 @@ namespace Cyrotor.Unity.Framework
 			Application.SavePreferences();
 		}
 
-		// A new application starts with no services and runs until it is told to quit, as in a new
-		// process (a host may run one after another in its process).
+		// A new application starts with no services, as in a new process (a host may run one after another in its process).
 		protected override void Awake()
 		{
 			base.Awake();
 			Services.Clear();
-			Application.IsQuitting = false;
 		}
 	}
 }
