@@ -117,6 +117,20 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
+		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
+		// tables they read that the data doesn't fill stand empty.
+		Databases.GetOrCreateDatabase<MinorFaction>();
+		Databases.GetOrCreateDatabase<FactionTrait>();
+		Databases.GetOrCreateDatabase<GovernmentDefinition>();
+		Databases.GetOrCreateDatabase<AnomalyDefinition>();
+		Databases.GetOrCreateDatabase<EncounterPlayDefinition>();
+		Databases.GetOrCreateDatabase<EmpireImprovementDefinition>();
+		Databases.GetOrCreateDatabase<ScienceConstructibleElement>();
+		Databases.GetOrCreateDatabase<TechnologyLinkDefinition>();
+		Databases.GetOrCreateDatabase<UnlockDatatableElement>();
+		Databases.GetOrCreateDatabase<RuntimeModule>();
+		RuntimeService runtimeService = Services.GetService<IRuntimeService>() as RuntimeService;
+		runtimeService.ChangeRuntime(RuntimeChangeAction.Load, runtimeService.Runtime);
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
