@@ -38,23 +38,27 @@ public class GameClientState_Turn_Elections : GameClientState<GameClientState_Tu
 
 	/// <summary>
 	/// The election of the empire played here: headless, since the console has nobody at the screen
-	/// to go through the election window, so the turn goes on once the senate is seated.
+	/// to go through the election window, so the turn goes on once the senate is seated. The other
+	/// major empires hold theirs headless for the AI, with the queued or the default action.
 	/// </summary>
 	private IEnumerator RunAsync()
 	{
 		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 		PlayerController playerController = (playerControllerRepositoryService != null) ? playerControllerRepositoryService.ActivePlayerController : null;
-		Empire empire = (playerController != null) ? playerController.Empire : null;
-		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = (empire != null) ? empire.GetAgency<DepartmentOfDomesticAffairs>() : null;
-		if (departmentOfDomesticAffairs == null)
+		Empire playerEmpire = (playerController != null) ? playerController.Empire : null;
+		foreach (Empire empire in base.GameClient.Game.Empires)
 		{
-			yield break;
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = (empire is MajorEmpire) ? empire.GetAgency<DepartmentOfDomesticAffairs>() : null;
+			if (departmentOfDomesticAffairs == null || empire.PlayerControllers.Client == null)
+			{
+				continue;
+			}
+			Election election = departmentOfDomesticAffairs.Election;
+			election.SetPlayerController(empire.PlayerControllers.Client);
+			election.SetElectionProcesses(new CouncilElectionProcess(), new SenateElectionProcess());
+			election.ChangeMode((empire == playerEmpire) ? Election.ElectionMode.Headless : Election.ElectionMode.HeadlessAI);
+			yield return election.Run();
 		}
-		Election election = departmentOfDomesticAffairs.Election;
-		election.SetPlayerController(playerController);
-		election.SetElectionProcesses(new CouncilElectionProcess(), new SenateElectionProcess());
-		election.ChangeMode(Election.ElectionMode.Headless);
-		yield return election.Run();
 	}
 
 	// A failing pass is logged and the state still moves on, so the turn never stalls on it.
