@@ -15,7 +15,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, ICat
 
 	public ConstructibleElement()
 	{
-		this.BuyoutCostModifier = 1f;
+		this.BuyoutCostModifier = 0f;
 		this.Costs = new ICost[0];
 		this.CostReductions = new CostReduction[0];
 		this.CurrentStocks = new IStock[0];

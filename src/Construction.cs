@@ -18,7 +18,7 @@ public class Construction : IGameEntity, ICostProvider
 		this.Costs = new ICost[0];
 		this.CurrentStocks = new IStock[0];
 		this.CostReductions = new CostReduction[0];
-		this.BuyoutCostModifier = 1f;
+		this.BuyoutCostModifier = 0f;
 	}
 
 	public enum States

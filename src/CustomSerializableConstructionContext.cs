@@ -4,7 +4,8 @@ using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// A construction context that stands for another one (a colonized star system) while naming the entity the
-/// construction is for (a planet, ...): costs and stocks are those of the inner context.
+/// construction is for (a planet, ...): costs and stocks are those of the inner context, the GUID is the
+/// target's (the completion handlers look the planet up by the construction context's GUID).
 /// </summary>
 public class CustomSerializableConstructionContext : IConstructibleContext
 {
@@ -22,7 +23,7 @@ public class CustomSerializableConstructionContext : IConstructibleContext
 	{
 		get
 		{
-			return this.Context.GUID;
+			return this.Target.GUID;
 		}
 	}
 

@@ -227,12 +227,14 @@ public partial class DepartmentOfIndustry
 		PlanetColonizationConstructibleElement constructibleElement = DepartmentOfIndustry.FindPlanetColonizationConstructible(order.ConstructibleElementName);
 		ConstructionQueue constructionQueue = this.GetQueueOfContext(order.ContextGUID);
 		Planet planet;
-		if (constructibleElement == null || constructionQueue == null || !this.TryGetEntity<Planet>(order.PlanetGUID, out planet))
+		ColonizedStarSystem colonizedStarSystem;
+		if (constructibleElement == null || constructionQueue == null || !this.TryGetEntity<Planet>(order.PlanetGUID, out planet) || !this.TryGetEntity<ColonizedStarSystem>(order.ContextGUID, out colonizedStarSystem))
 		{
 			this.LogProcessorFailure(order, "Could not retrieve the constructible, the queue or the planet");
 			yield break;
 		}
-		constructionQueue.Enqueue(DepartmentOfIndustry.CreateConstruction(order.ConstructionGameEntityGUID, constructibleElement, planet, order.AdditionalGUIDs));
+		// The planet has no stock nor owner yet: the colonization is paid by the system that builds it.
+		constructionQueue.Enqueue(DepartmentOfIndustry.CreateConstruction(order.ConstructionGameEntityGUID, constructibleElement, new CustomSerializableConstructionContext(colonizedStarSystem, planet), order.AdditionalGUIDs));
 	}
 
 	private bool QueuePlanetCuriosityExpeditionPreprocessor(OrderQueuePlanetCuriosityExpedition order)

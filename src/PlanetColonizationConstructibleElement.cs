@@ -14,4 +14,15 @@ public class PlanetColonizationConstructibleElement : ConstructibleElement
 	}
 
 	public StaticString PlanetType { get; set; }
+
+	/// <summary>
+	/// The colonized planet's spaceport takes the GUID reserved with the construction.
+	/// </summary>
+	public override int AdditionalGUIDsCount
+	{
+		get
+		{
+			return 1;
+		}
+	}
 }

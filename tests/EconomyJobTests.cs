@@ -73,7 +73,7 @@ public class EconomyJobTests
 		EconomyJobTests.Post(empire, new OrderBuyoutConstruction(0, homeSystem.GUID, construction.ConstructionGameEntityGUID, "EmpireMoney"));
 
 		Assert.True(science.IsResearched("TechnologyHydroponics"));
-		Assert.Equal(money - 50f - 80f, empire.GetPropertyValue("EmpireMoney"));
+		Assert.Equal(money - 25f - 40f, empire.GetPropertyValue("EmpireMoney"));
 		EconomyJobTests.EndTurn(empire);
 		Assert.Equal(0, industry.GetConstructionQueue(homeSystem.GUID).Count);
 	}
