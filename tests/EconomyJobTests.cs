@@ -1,17 +1,21 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
+using UnityEngine;
 using Xunit;
 
 // The economy with the game's own data (player/Data): an empire of the empire class with a home
 // system of the colonized system class, its treasury collecting and spending the stocks.
-[Collection("Databases")]
+[Collection("Start")]
 public class EconomyJobTests
 {
 	[Fact]
@@ -117,6 +121,179 @@ public class EconomyJobTests
 		Assert.Equal(0.6f, senate.Senators[0].Support, 3);
 		Assert.Equal("PoliticsIndustrialist", senate.MainPoliticsName.ToString());
 		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+	}
+
+	[Fact]
+	public void TwoLawsAreVotedFromTheLawsWindowsCardsAndOneIsAbrogatedFromTheActiveLawsPanel()
+	{
+		float[] money = new float[4];
+		float[] influence = new float[4];
+		Senate senate = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			money[turn] = empire.GetPropertyValue("EmpireMoney");
+			influence[turn] = empire.GetPropertyValue("EmpireEmpirePointStock");
+			senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+			if (turn == 1)
+			{
+				EconomyJobTests.VoteFromTheLawsWindow("LawFreeTrade");
+				EconomyJobTests.VoteFromTheLawsWindow("LawAcademies");
+			}
+			else if (turn == 2)
+			{
+				GameObject gameObject = new GameObject("ActiveLawsPanel");
+				ActiveLawsPanel panel = gameObject.AddComponent<ActiveLawsPanel>();
+				GuiPrefab.Fill(panel);
+				panel.Bind(senate);
+				panel.RefreshNow();
+				EconomyJobTests.Pick(panel.LawCardsTable, "LawFreeTrade");
+				Assert.True(panel.AbrogateButton.Enable);
+				gameObject.SendMessage("OnAbrogateCb", null);
+			}
+		});
+
+		Assert.Equal("LawAcademies", Assert.Single(senate.ActiveLaws).LawDefinition.Name.ToString());
+		Assert.Equal(money[1] - 50f, money[2]);
+		Assert.Equal(influence[2] - 10f, influence[3]);
+	}
+
+	[Fact]
+	public void AColonizationQueuedInTheHomeSystemIsBuiltFromItsProductionAndAnotherIsBoughtOut()
+	{
+		ColonizedStarSystem homeSystem = null;
+		List<Planet> planets = new List<Planet>();
+		float[] money = new float[5];
+		float[] production = new float[5];
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			money[turn] = empire.GetPropertyValue("EmpireMoney");
+			homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			DepartmentOfIndustry industry = empire.GetAgency<DepartmentOfIndustry>();
+			if (turn == 0)
+			{
+				return;
+			}
+			if (turn == 1)
+			{
+				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+				return;
+			}
+			production[turn] = homeSystem.GetPropertyValue("SystemProductionStock");
+			if (turn == 2)
+			{
+				planets.AddRange(homeSystem.Node.Planets.FindAll(planet => !planet.IsColonized).GetRange(0, 2));
+				foreach (Planet planet in planets)
+				{
+					EconomyJobTests.PostAsThePlayer(new OrderQueuePlanetColonizationConstruction(empire.Index, homeSystem.GUID, planet.GetColonizationConstructible(empire, null).Name, planet.GUID));
+				}
+			}
+			else if (turn == 3)
+			{
+				ConstructionQueue queue = industry.GetConstructionQueue(homeSystem);
+				Assert.Equal(production[2] + homeSystem.GetPropertyValue("NetSystemProduction"), queue.PendingConstructions[0].CurrentStocks[0].Stock);
+				Assert.False(planets[0].IsColonized);
+				EconomyJobTests.PostAsThePlayer(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, queue.PendingConstructions[1].GUID, "EmpireMoney", false));
+			}
+		});
+
+		Assert.True(planets[0].IsColonized && planets[1].IsColonized);
+		Assert.Equal(money[3] + (money[3] - money[2]) - 50f, money[4]);
+	}
+
+	[Fact]
+	public void AtTheElectionsPhaseEachMajorEmpireHoldsItsElection()
+	{
+		EconomyJobTests.Play(2, (turn, empire) => { });
+
+		foreach (MajorEmpire empire in ((Game)Services.GetService<IGameService>().Game).EnumerableMajorEmpires)
+		{
+			Assert.Equal(Election.ElectionProcessingState.Acknowledged, empire.GetAgency<DepartmentOfDomesticAffairs>().Election.CurrentElectionProcessingState);
+		}
+	}
+
+	// The user picks a law's card in the laws window and validates.
+	private static void VoteFromTheLawsWindow(string lawName)
+	{
+		Gui.GuiService.ShowWindow<LawsManagementModalWindow>(false);
+		LawsManagementModalWindow window = Gui.GuiService.GetWindow<LawsManagementModalWindow>(true);
+		window.RefreshNow();
+		EconomyJobTests.Pick(window.LawCardsTable, lawName);
+		Assert.True(window.ValidateButton.Enable);
+		window.gameObject.SendMessage("OnValidateCb", null);
+	}
+
+	private static void Pick(AgeTransform lawCardsTable, string lawName)
+	{
+		LawCard lawCard = lawCardsTable.GetChildren<LawCard>(true).Find(card => card.GuiLaw != null && card.GuiLaw.Name == lawName);
+		lawCard.Toggle.State = true;
+		lawCard.gameObject.SendMessage("OnSwitchCb", null);
+	}
+
+	private static void PostAsThePlayer(Cyrotor.Unity.Game.Order order)
+	{
+		Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order);
+	}
+
+	// Starts a new game as the player does and plays the given turns; act runs as each turn's main
+	// phase begins, with the player's empire.
+	private static void Play(int turns, Action<int, Empire> act)
+	{
+		TextWriter output = Console.Out;
+		TextWriter error = Console.Error;
+		StringWriter log = new StringWriter();
+		GameClient client = null;
+		Exception failure = null;
+		Databases.Clear();
+		try
+		{
+			Console.SetOut(log);
+			Console.SetError(log);
+			GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", turns.ToString() });
+			UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+			UnityEngine.Application.isPlaying = true;
+			GameObject gameObject = new GameObject("EconomyJobTests");
+			EngineLoop loop = new EngineLoop(1f / 30f);
+			loop.AddRoot(gameObject);
+			gameObject.AddComponent<GameApplication>();
+			loop.AwakeNewBehaviours();
+			while (loop.FrameCount < 10000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
+			{
+				loop.RunFrame();
+				ISessionService sessionService = Services.GetService<ISessionService>();
+				if (client == null && sessionService != null && sessionService.Session != null && sessionService.Session.GameClient != null)
+				{
+					client = (GameClient)sessionService.Session.GameClient;
+					client.StateChange += (sender, e) =>
+					{
+						if (e.Action == FiniteStateChangeAction.EnterState && e.State is GameClientState_Turn_Main)
+						{
+							try
+							{
+								act(client.Game.Turn, Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire);
+							}
+							catch (Exception exception)
+							{
+								failure = failure ?? exception;
+							}
+						}
+					};
+				}
+			}
+		}
+		finally
+		{
+			UnityEngine.Application.isPlaying = false;
+			Console.SetOut(output);
+			Console.SetError(error);
+		}
+		if (failure != null)
+		{
+			throw new Xunit.Sdk.XunitException(failure.ToString());
+		}
+		Assert.True(Cyrotor.Unity.Framework.Application.IsQuitting, log.ToString());
 	}
 
 	private static Empire NewEmpireWithHomeSystem()
