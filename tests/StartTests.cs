@@ -5,6 +5,9 @@ using Cyrotor.Unity.Session;
 using Xunit;
 using Path = System.IO.Path;
 
+// The game keeps its services and databases in statics: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 [CollectionDefinition("Start", DisableParallelization = true)]
 public class StartCollection
 {
