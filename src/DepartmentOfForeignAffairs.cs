@@ -189,7 +189,23 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 			return;
 		}
 		DiplomaticRelationState previousState = relation.State;
-		relation.State = new DiplomaticRelationState(newStateName);
+		IDatabase<DiplomaticRelationState> states = Databases.GetDatabase<DiplomaticRelationState>(false);
+		DiplomaticRelationState state;
+		relation.State = (states != null && states.TryGetValue(newStateName, out state)) ? state : new DiplomaticRelationState(newStateName);
+		if (relation.State.DiplomaticAbilityChanges != null)
+		{
+			foreach (DiplomaticAbilityChange change in relation.State.DiplomaticAbilityChanges)
+			{
+				if (change.Operation == DiplomaticAbilityChange.AbilityOperation.Add)
+				{
+					this.AddDiplomaticRelationAbility(otherEmpire, change.DiplomaticAbilityReference);
+				}
+				else
+				{
+					this.RemoveDiplomaticRelationAbility(otherEmpire, change.DiplomaticAbilityReference);
+				}
+			}
+		}
 		if (!emitEvent)
 		{
 			return;

@@ -122,6 +122,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
+		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
+		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
