@@ -961,7 +961,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
             {
                 // A relation that is not a MajorDiplomaticRelation becomes null here, and later
                 // per-pair access would fail on it.
-                this.diplomaticRelations[empireIndex1][empireIndex2] = doffa.GetDiplomaticRelation(empireIndex2) as MajorDiplomaticRelation;
+                this.diplomaticRelations[empireIndex1][empireIndex2] = doffa.GetDiplomaticRelation(game.Empires[empireIndex2]) as MajorDiplomaticRelation;
             }
         }
     }

@@ -5,5 +5,5 @@ public enum EncounterContenderRole
 {
 	None,
 	Owner,
-	GroupLeader
+	GroupLeader = EncounterContenderRole.Owner
 }

@@ -127,10 +127,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	{
 		get
 		{
-			// finalSetup is returned in every other state, and it stays null until SetFinalSetup
-			// is called, so callers outside matchmaking creation, non-initial loading or simple
-			// encounters may get null here.
-			if (this.Encounter.State == EncounterState.MatchmakingCreation || (!this.Encounter.IsInitialExecution && this.Encounter.State == EncounterState.Loading) || this.Encounter.IsSimpleEncounter)
+			// Until a setup is submitted (SetFinalSetup), the setup being made is the initial one.
+			if (this.Encounter.State == EncounterState.MatchmakingCreation || (!this.Encounter.IsInitialExecution && this.Encounter.State == EncounterState.Loading) || this.Encounter.IsSimpleEncounter || (this.Encounter.State == EncounterState.Setup && this.finalSetup == null))
 			{
 				return this.initialSetup;
 			}

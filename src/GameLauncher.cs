@@ -124,6 +124,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
 		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
+		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");
+		GameLauncher.LoadDatabase<EncounterArenaDefinition>("EncounterArenas.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
