@@ -17,10 +17,10 @@ public class ServerEncounterState_Report : ServerEncounterState
 			return;
 		}
 
-		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.Report));
+		this.ServerEncounter.PostOrder(new OrderReportEncounter(this.ServerEncounter.EncounterGUID));
 		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_WaitForContendersState), new object[]
 		{
-			EncounterContenderState.ReportValidated,
+			EncounterContenderState.ReportAknowledged,
 			-1f,
 			new ServerEncounterState_WaitForContendersState.NextStateRequest(typeof(ServerEncounterState_ReportValidated))
 		});

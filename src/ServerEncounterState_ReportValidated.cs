@@ -10,7 +10,7 @@ public class ServerEncounterState_ReportValidated : ServerEncounterState
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
-		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.ReportValidated));
-		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.Finished));
+		this.ServerEncounter.PostOrder(new OrderReportValidatedEncounter(this.ServerEncounter.EncounterGUID));
+		this.ServerEncounter.PostOrder(new OrderFinalizeEncounter(this.ServerEncounter.EncounterGUID));
 	}
 }
