@@ -68,13 +68,7 @@ public static class GameLauncher
 
 	public static IEnumerator LaunchNewGame(Session session)
 	{
-		Database<Faction> factions = Databases.GetOrCreateDatabase<Faction>();
-		if (factions.Count == 0)
-		{
-			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
-			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
-			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
-		}
+		Database<Faction> factions = GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
 		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName, typeof(OffenseHackingProgramDefinition), typeof(DefenseHackingProgramDefinition));
 		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName);
@@ -83,7 +77,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement));
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -101,7 +95,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -122,6 +116,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
+		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
 		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
 		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
 		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");
@@ -243,8 +238,8 @@ public static class GameLauncher
 		// A new game loads from no archive: the ancillaries set up their empty state.
 		yield return GameLauncher.RunAll("Load", ancillaries, ancillary => ancillary.Load(null));
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
-		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
+		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		GameLauncher.SettleMinorEmpires(game);
 		GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		if (gameService != null)
@@ -294,6 +289,30 @@ public static class GameLauncher
 		}
 	}
 
+	// The factions, each also in the table of its kind (major or minor).
+	private static Database<Faction> LoadFactions()
+	{
+		Database<Faction> factions = Databases.GetOrCreateDatabase<Faction>();
+		if (factions.Count == 0)
+		{
+			string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.FactionsFileName);
+			int count = factions.LoadXmlFile(path, typeof(MajorFaction), typeof(MinorFaction), typeof(Faction));
+			Diagnostics.Log("{0} faction(s) loaded from '{1}'.", count, path);
+			foreach (Faction faction in factions)
+			{
+				if (faction is MajorFaction)
+				{
+					Databases.GetOrCreateDatabase<MajorFaction>().Touch((MajorFaction)faction);
+				}
+				else if (faction is MinorFaction)
+				{
+					Databases.GetOrCreateDatabase<MinorFaction>().Touch((MinorFaction)faction);
+				}
+			}
+		}
+		return factions;
+	}
+
 	private static void LoadDatabase<T>(string fileName, params Type[] elementTypes)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
@@ -306,13 +325,15 @@ public static class GameLauncher
 	}
 
 	/// <summary>
-	/// Starts the runtime: the registry and the game settings come from the data, then the managers
-	/// that wait for the runtime (GameSettingManager) load what they need.
+	/// Starts the runtime: the registry, the factions and the game settings come from the data, then
+	/// the managers that wait for the runtime (GameSettingManager) load what they need.
 	/// </summary>
 	public static void StartRuntime(RuntimeService runtimeService)
 	{
 		string path = Path.Combine(GameLauncher.DataDirectory, GameLauncher.RegistryFileName);
 		Cyrotor.Unity.Runtime.Runtime.Registry.LoadFile(path);
+		// The lobby's slots are given their factions among the major ones.
+		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
@@ -437,7 +458,7 @@ public static class GameLauncher
 	}
 
 	// The minor empires found their home systems on their starting star systems, as a made galaxy
-	// holds them.
+	// holds them (a saved game already holds them).
 	private static void SettleMinorEmpires(Game game)
 	{
 		foreach (MinorEmpire minorEmpire in game.EnumerableMinorEmpires)
@@ -449,6 +470,10 @@ public static class GameLauncher
 				continue;
 			}
 			DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior.HomeSystemNode != null)
+			{
+				continue;
+			}
 			Planet planet = starSystemNode.Planets[0];
 			GameEntityGUID colonizedStarSystemGUID;
 			GameEntityGUID colonizedPlanetGUID;
@@ -464,13 +489,18 @@ public static class GameLauncher
 	}
 
 	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
-	// traits unlock its starting ship designs, the mothership design among them gives the ships.
+	// traits unlock its starting ship designs, the mothership design among them gives the ships. An
+	// empire of a saved game, with its fleets or its home system, starts with nothing more.
 	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
 	{
 		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
 		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
 		{
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense.Fleets.Count > 0 || empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode != null)
+			{
+				continue;
+			}
 			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
 			{
 				for (int index = 0; factionTrait.UnlockedAbstractShipDesigns != null && index < factionTrait.UnlockedAbstractShipDesigns.Length; index++)
