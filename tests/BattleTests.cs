@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using Cyrotor;
 using System.Runtime.CompilerServices;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -44,6 +46,43 @@ public class BattleTests
 		new GameServerState_Turn_FinishedAndLocked((GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer))).End(false);
 
 		Assert.Same(waiting, Assert.Single(repository));
+	}
+
+	[Fact]
+	public void AFleetMayAttackAnotherEmpiresFleetOnlyWhileTheirRelationIsAtWar()
+	{
+		BattleTests.Load<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
+		BattleTests.Load<DiplomaticRelationState>("DiplomaticRelationStates.xml");
+		Empire attacker = BattleTests.NewEmpire(0);
+		Empire defender = BattleTests.NewEmpire(1);
+		Fleet attackingFleet = new Fleet(new GameEntityGUID(201UL)) { Empire = attacker };
+		Fleet defendingFleet = new Fleet(new GameEntityGUID(202UL)) { Empire = defender };
+		DepartmentOfForeignAffairs foreignAffairs = attacker.GetAgency<DepartmentOfForeignAffairs>();
+		List<FailureInfo> failures = new List<FailureInfo>();
+
+		foreignAffairs.SetDiplomaticRelationState(defender, DiplomaticRelationState.Names.Major.War, false);
+		Assert.True(foreignAffairs.CanAttack(attackingFleet, defendingFleet, failures));
+
+		foreignAffairs.SetDiplomaticRelationState(defender, DiplomaticRelationState.Names.Major.Peace, false);
+		Assert.False(foreignAffairs.CanAttack(attackingFleet, defendingFleet, failures));
+		Assert.Equal("CannotAttackNotAtWar", Assert.Single(failures).ToString());
+	}
+
+	private static void Load<T>(string fileName)
+	{
+		Database<T> database = Databases.GetOrCreateDatabase<T>();
+		if (database.Count == 0)
+		{
+			database.LoadXmlFile(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", fileName));
+		}
+	}
+
+	private static Empire NewEmpire(int index)
+	{
+		Empire empire = new Empire(new GameEntityGUID((ulong)(300 + index)), "BattleTestsEmpire" + index, null, index);
+		empire.Index = index;
+		empire.AddAgency(new DepartmentOfForeignAffairs(empire));
+		return empire;
 	}
 
 	// The battles come back from a save this way: their GUIDs and state set, then loaded.
