@@ -814,20 +814,36 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		}
 	}
 
+	/// <summary>
+	/// A new fleet stands at its position and docks there once its visibility is known (OrderFinishDockingFleet).
+	/// </summary>
 	public void PresetPosition(NodePosition position)
 	{
 		base.NodePosition = position;
 		this.Position.SetNodePosition(position);
+		this.IsDocking = true;
 	}
 
 	public void SetPosition(NodePosition position, bool silent)
 	{
+		GameNode previousOrbit = this.GetGameNode();
 		if (base.NodePosition.IsValid && base.NodePosition != position)
 		{
 			this.previousNodePosition = base.NodePosition;
 		}
 		base.NodePosition = position;
 		this.Position.SetNodePosition(position);
+		// The fleet stands in its node's orbit: it leaves the one it was docked at.
+		GameNode orbit = this.GetGameNode();
+		if (previousOrbit != null && previousOrbit != orbit)
+		{
+			previousOrbit.UndockEntity(this);
+		}
+		if (orbit != null && !orbit.DockedEntities.Contains(this))
+		{
+			orbit.DockEntity(this, !silent);
+		}
+		this.IsDocking = false;
 		this.VisibilityDirty = true;
 		this.VisionAndFogOfWarDirty = true;
 		if (!silent)

@@ -44,6 +44,12 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 	{
 		// Each turn begins with the clients' synchronization state refreshed.
 		base.GameServer.RefreshSynchronizationState();
+		// The visibility orders held back since the last turn's end go out again.
+		IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+		if (visibilityService != null)
+		{
+			visibilityService.AllowSendOrders(true);
+		}
 		// Truce proposals left unanswered too long are refused first.
 		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = Services.GetService<IDiplomaticWarRepositoryService>() as IDiplomaticWarRepositoryControl;
 		if (diplomaticWarRepositoryControl != null)
