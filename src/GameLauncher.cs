@@ -121,6 +121,9 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
 		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");
 		GameLauncher.LoadDatabase<EncounterArenaDefinition>("EncounterArenas.xml");
+		GameLauncher.LoadDatabase<GroundBattleStrategyDefinition>("GroundBattleStrategies.xml");
+		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
+		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
