@@ -123,6 +123,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<EncounterArenaDefinition>("EncounterArenas.xml");
 		GameLauncher.LoadDatabase<GroundBattleStrategyDefinition>("GroundBattleStrategies.xml");
 		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
+		GameLauncher.LoadDatabase<RemainsDefinition>("Remains.xml", typeof(GroundBattleRemainsDefinition), typeof(EncounterRemainsDefinition));
 		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
