@@ -68,6 +68,19 @@ public class BattleTests
 		Assert.Equal("CannotAttackNotAtWar", Assert.Single(failures).ToString());
 	}
 
+	[Fact]
+	public void AValidatedEncounterReportAppliesTheBattleToTheFleetsThenFinalizesTheEncounter()
+	{
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		ServerEncounter serverEncounter = new ServerEncounter(new GameEntityGUID(401UL));
+		serverEncounter.PostStateChange(typeof(ServerEncounterState_ReportValidated));
+
+		serverEncounter.Update();
+
+		Assert.IsType<ServerEncounterState_ReportValidated>(serverEncounter.CurrentState);
+		Assert.Equal(new Type[] { typeof(OrderReportValidatedEncounter), typeof(OrderFinalizeEncounter) }, serverOrders.Orders.ConvertAll(order => order.GetType()).ToArray());
+	}
+
 	private static void Load<T>(string fileName)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
