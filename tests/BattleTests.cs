@@ -98,6 +98,30 @@ public class BattleTests
 		return empire;
 	}
 
+	[Fact]
+	public void TheClientDropsItsFinishedGroundBattlesWhenTheTurnIsLocked()
+	{
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		GroundBattleRepository repository = new GameObject("BattleTestsClientGroundBattles").AddComponent<GroundBattleRepository>();
+		BattleTests.Run(repository.BindServices(Services.ServiceContainer));
+		GroundBattle finished = BattleTests.NewClientBattle(81UL, true);
+		GroundBattle ongoing = BattleTests.NewClientBattle(82UL, false);
+		repository.Register(finished);
+		repository.Register(ongoing);
+
+		new GameClientState_Turn_FinishedAndLocked((GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient))).End(false);
+
+		Assert.Same(ongoing, Assert.Single(repository));
+	}
+
+	private static GroundBattle NewClientBattle(ulong guid, bool finished)
+	{
+		GroundBattle battle = new GroundBattle();
+		typeof(GroundBattle).GetProperty("GUID").SetValue(battle, new GameEntityGUID(guid));
+		typeof(GroundBattle).GetProperty("Finished").SetValue(battle, finished);
+		return battle;
+	}
+
 	// The battles come back from a save this way: their GUIDs and state set, then loaded.
 	private static ServerGroundBattle NewBattle(ulong guid, ulong systemGUID, Type state)
 	{
