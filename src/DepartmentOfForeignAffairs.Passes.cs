@@ -30,11 +30,11 @@ public partial class DepartmentOfForeignAffairs
 		Empire[] empires = this.Game.Empires;
 		for (int index = 0; index < empires.Length; index++)
 		{
-			SimulationObjectWrapper relation;
-			if (!(empires[index] is MajorEmpire) || !this.minorRelationSimulationWrappers.TryGetValue(empires[index].Index, out relation))
+			if (!(empires[index] is MajorEmpire))
 			{
 				continue;
 			}
+			SimulationObjectWrapper relation = this.GetMinorRelationSimulationWrapper(empires[index]);
 			float points = this.GetMinorRelationPoints(empires[index]);
 			relation.SetPropertyBaseValue(SimulationProperties.MinorRelation.RelationPoint, points);
 			relation.Refresh(true);

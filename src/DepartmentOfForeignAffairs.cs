@@ -27,6 +27,8 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 
 	private readonly Dictionary<int, float> minorRelationTrends = new Dictionary<int, float>();
 
+	private static readonly StaticString ClassMinorRelation = "ClassMinorRelation";
+
 	private readonly Dictionary<int, SimulationObjectWrapper> minorRelationSimulationWrappers = new Dictionary<int, SimulationObjectWrapper>();
 
 	private readonly List<ActiveContextualDiplomacyEffect> activeContextualDiplomacyEffects = new List<ActiveContextualDiplomacyEffect>();
@@ -298,6 +300,11 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		if (!this.minorRelationSimulationWrappers.TryGetValue(majorEmpire.Index, out wrapper))
 		{
 			wrapper = new SimulationObjectWrapper("MinorRelation#" + majorEmpire.Index);
+			SimulationDescriptor descriptor;
+			if (Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(DepartmentOfForeignAffairs.ClassMinorRelation, out descriptor))
+			{
+				wrapper.AddDescriptor(descriptor, true);
+			}
 			this.minorRelationSimulationWrappers.Add(majorEmpire.Index, wrapper);
 		}
 		return wrapper;
