@@ -5,6 +5,8 @@ using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
 
 /// <summary>
 /// The pirates of the game: their empire, lairs and the marks bought against the empires' systems.
@@ -12,6 +14,14 @@ using Cyrotor.Unity.Framework;
 /// </summary>
 public class PiratesManager : GameAncillary, IPiratesManagementService
 {
+	private static readonly StaticString ClassPirateEmpire = "ClassPirateEmpire";
+
+	private static readonly StaticString PowerPointsPerTurn = "PowerPointsPerTurn";
+
+	private readonly List<PiratePowerLevelDefinition> powerLevels = new List<PiratePowerLevelDefinition>();
+
+	private int nextFleetSpawnIndex;
+
 	private readonly List<PirateLair> lairs = new List<PirateLair>();
 
 	private readonly Dictionary<int, AttackSystemPirateDiplomaticAction> marksByEmpire = new Dictionary<int, AttackSystemPirateDiplomaticAction>();
@@ -22,7 +32,21 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
 	public PirateEmpire PirateEmpire { get; private set; }
 
-	public PiratePowerLevelDefinition PowerLevel { get; private set; }
+	public PiratePowerLevelDefinition PowerLevel
+	{
+		get
+		{
+			PiratePowerLevelDefinition powerLevel = null;
+			for (int index = 0; index < this.powerLevels.Count; index++)
+			{
+				if (powerLevel == null || this.powerLevels[index].MinimumPowerPointsStock <= this.PowerPointsStock)
+				{
+					powerLevel = this.powerLevels[index];
+				}
+			}
+			return powerLevel;
+		}
+	}
 
 	public PiratePowerLevelDefinition SelectedPowerLevelDefinition { get; private set; }
 
@@ -34,11 +58,29 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		}
 	}
 
-	public int TurnsBeforeFleetSpawn { get; private set; }
+	public int TurnsBeforeFleetSpawn
+	{
+		get
+		{
+			return (this.PirateEmpire == null) ? 0 : (int)this.PirateEmpire.GetPropertyValue(SimulationProperties.PirateEmpire.TurnsBeforeFleetSpawn);
+		}
+	}
 
-	public float PowerPointsStock { get; private set; }
+	public float PowerPointsStock
+	{
+		get
+		{
+			return (this.PirateEmpire == null) ? 0f : this.PirateEmpire.GetPropertyValue(SimulationProperties.PirateEmpire.PowerPointsStock);
+		}
+	}
 
-	public float PirateReinforcementsStock { get; private set; }
+	public float PirateReinforcementsStock
+	{
+		get
+		{
+			return (this.PirateEmpire == null) ? 0f : this.PirateEmpire.GetPropertyValue(SimulationProperties.PirateEmpire.PirateReinforcementsStock);
+		}
+	}
 
 	public Garrison PiratePhantomGarrison { get; private set; }
 
@@ -66,11 +108,46 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 				break;
 			}
 		}
+		this.powerLevels.Clear();
+		IDatabase<PiratePowerLevelDefinition> database = Databases.GetDatabase<PiratePowerLevelDefinition>(false);
+		if (database != null)
+		{
+			this.powerLevels.AddRange(database.GetValues());
+			this.powerLevels.Sort((left, right) => left.MinimumPowerPointsStock.CompareTo(right.MinimumPowerPointsStock));
+		}
+		this.SelectedPowerLevelDefinition = this.PowerLevel;
+		this.lairs.Clear();
+		if (this.PirateEmpire == null)
+		{
+			yield break;
+		}
+		SimulationDescriptor descriptor;
+		if (!this.PirateEmpire.HasProperty(SimulationProperties.PirateEmpire.BaseTurnsBeforeFleetSpawn) && Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(PiratesManager.ClassPirateEmpire, out descriptor))
+		{
+			this.PirateEmpire.AddDescriptor(descriptor, true);
+			this.PirateEmpire.Refresh(true);
+			this.PirateEmpire.SetPropertyBaseValue(SimulationProperties.PirateEmpire.TurnsBeforeFleetSpawn, this.PirateEmpire.GetPropertyValue(SimulationProperties.PirateEmpire.BaseTurnsBeforeFleetSpawn));
+		}
+		foreach (ColonizedStarSystem starSystem in this.PirateEmpire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems)
+		{
+			if (starSystem is PirateLair)
+			{
+				this.lairs.Add((PirateLair)starSystem);
+			}
+		}
 	}
 
 	public float GetNextPowerPointsThreshold()
 	{
-		return 0f;
+		PiratePowerLevelDefinition powerLevel = this.PowerLevel;
+		for (int index = 0; index < this.powerLevels.Count; index++)
+		{
+			if (this.powerLevels[index].MinimumPowerPointsStock > powerLevel.MinimumPowerPointsStock)
+			{
+				return this.powerLevels[index].MinimumPowerPointsStock;
+			}
+		}
+		return (powerLevel == null) ? 0f : powerLevel.MinimumPowerPointsStock;
 	}
 
 	public IEnumerable<Fleet> GetFleetsForAttack(Empire targetEmpire, StarSystemNode targetNode)
@@ -94,6 +171,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
 	public void NotifyLairInvaded(Empire newOwnerEmpire)
 	{
+		this.lairs.RemoveAll(lair => lair.Empire != this.PirateEmpire);
 	}
 
 	public void Eliminate()
@@ -115,8 +193,42 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		}
 	}
 
+	/// <summary>
+	/// The pirates gain their power points, then count down to their next spawn: when it ends, each
+	/// major empire that has fewer lairs against it than allowed gets a lair on the free star
+	/// system nearest its start, and the lairs already standing launch their fleets.
+	/// </summary>
 	public void ServerEndTurn(PlayerController serverPlayerController)
 	{
+		if (this.PirateEmpire == null || this.PirateEmpire.PiratesEliminated || this.powerLevels.Count == 0)
+		{
+			return;
+		}
+		this.PirateEmpire.SetPropertyBaseValue(SimulationProperties.PirateEmpire.PowerPointsStock, this.PowerPointsStock + this.PirateEmpire.GetPropertyValue(PiratesManager.PowerPointsPerTurn));
+		int turnsBeforeFleetSpawn = this.TurnsBeforeFleetSpawn - 1;
+		if (turnsBeforeFleetSpawn <= 0)
+		{
+			turnsBeforeFleetSpawn = (int)this.PirateEmpire.GetPropertyValue(SimulationProperties.PirateEmpire.BaseTurnsBeforeFleetSpawn);
+			if (this.lairs.Count > 0)
+			{
+				serverPlayerController.PostOrder(new OrderSpawnPirateFleets());
+			}
+			foreach (Empire empire in this.Game.Empires)
+			{
+				MajorEmpire targetEmpire = empire as MajorEmpire;
+				if (targetEmpire == null || this.lairs.FindAll(lair => lair.TargetEmpireIndex == targetEmpire.Index).Count >= (int)this.PirateEmpire.GetPropertyValue(SimulationProperties.PirateEmpire.MaximumLairsByEmpire))
+				{
+					continue;
+				}
+				StarSystemNode node = this.FindLairNode(targetEmpire);
+				if (node != null)
+				{
+					serverPlayerController.PostOrder(new OrderSpawnPirateLair(targetEmpire, node));
+				}
+			}
+		}
+		this.PirateEmpire.SetPropertyBaseValue(SimulationProperties.PirateEmpire.TurnsBeforeFleetSpawn, (float)turnsBeforeFleetSpawn);
+		this.PirateEmpire.Refresh(false);
 	}
 
 	public void ServerTurnEnded(PlayerController serverPlayerController)
@@ -128,12 +240,46 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		return ship.ShipDesign;
 	}
 
+	/// <summary>
+	/// The next fleet: the selected spawn of the selected power level, with each of its
+	/// reinforcements, in order, that the stock still pays for.
+	/// </summary>
 	public bool TryGetEstimatedSpawn(float reinforcementsStock, out Dictionary<StaticString, int> shipAmountsByName, out StaticString[] descriptorNames, out int newShipCount)
 	{
 		shipAmountsByName = new Dictionary<StaticString, int>();
 		descriptorNames = new StaticString[0];
 		newShipCount = 0;
-		return false;
+		PiratePowerLevelDefinition powerLevel = this.SelectedPowerLevelDefinition ?? this.PowerLevel;
+		if (powerLevel == null || powerLevel.FleetSpawns.Length == 0)
+		{
+			return false;
+		}
+		PirateFleetSpawn fleetSpawn = powerLevel.FleetSpawns[Math.Min(this.nextFleetSpawnIndex, powerLevel.FleetSpawns.Length - 1)];
+		List<ShipDesignDefinition> shipDesigns = new List<ShipDesignDefinition>(fleetSpawn.ShipDesignDefinitions);
+		List<StaticString> descriptors = new List<StaticString>();
+		for (int index = 0; index < fleetSpawn.Reinforcements.Length; index++)
+		{
+			PirateFleetReinforcement reinforcement = fleetSpawn.Reinforcements[index];
+			if (reinforcement.Cost > reinforcementsStock)
+			{
+				break;
+			}
+			reinforcementsStock -= reinforcement.Cost;
+			shipDesigns.AddRange(reinforcement.ShipDesignDefinitions);
+			foreach (SimulationDescriptor descriptor in reinforcement.SimulationDescriptors)
+			{
+				descriptors.Add(descriptor.Name);
+			}
+		}
+		foreach (ShipDesignDefinition shipDesign in shipDesigns)
+		{
+			int amount;
+			shipAmountsByName.TryGetValue(shipDesign.Name, out amount);
+			shipAmountsByName[shipDesign.Name] = amount + 1;
+		}
+		descriptorNames = descriptors.ToArray();
+		newShipCount = shipDesigns.Count;
+		return newShipCount > 0;
 	}
 
 	public bool ServerGenerateFleetSpawnData(out Dictionary<GameEntityGUID, int> shipAmountsByGUID, out GameEntityGUID[] lairGUIDs, out GameEntityGUID[] fleetGUIDs, out GameEntityGUID[] missionGUIDs, out GameEntityGUID[] shipGUIDs, out StaticString[] descriptorNames, out StaticString missionName, out StaticString nextFleetSpawnPowerLevelName, out int nextFleetSpawnIndex)
@@ -147,11 +293,89 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		missionName = StaticString.Empty;
 		nextFleetSpawnPowerLevelName = StaticString.Empty;
 		nextFleetSpawnIndex = 0;
-		return false;
+		Dictionary<StaticString, int> shipAmountsByName;
+		int shipCount;
+		List<PirateLair> spawningLairs = this.lairs.FindAll(lair => lair.PirateFleetCount < lair.MaximumPirateFleetCount);
+		if (spawningLairs.Count == 0 || !this.TryGetEstimatedSpawn(this.PirateReinforcementsStock, out shipAmountsByName, out descriptorNames, out shipCount))
+		{
+			return false;
+		}
+		DepartmentOfDefense departmentOfDefense = this.PirateEmpire.GetAgency<DepartmentOfDefense>();
+		foreach (KeyValuePair<StaticString, int> shipAmount in shipAmountsByName)
+		{
+			ShipDesign shipDesign = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, shipAmount.Key) ?? departmentOfDefense.ServerAddShipDesign(shipAmount.Key);
+			shipAmountsByGUID[shipDesign.GUID] = shipAmount.Value;
+		}
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		lairGUIDs = spawningLairs.ConvertAll(lair => lair.GUID).ToArray();
+		fleetGUIDs = gameEntityRepositoryService.GenerateGUID(spawningLairs.Count);
+		missionGUIDs = gameEntityRepositoryService.GenerateGUID(spawningLairs.Count);
+		shipGUIDs = gameEntityRepositoryService.GenerateGUID(spawningLairs.Count * shipCount);
+		PiratePowerLevelDefinition powerLevel = this.PowerLevel;
+		if (powerLevel.FleetMissionDefinition != null)
+		{
+			missionName = powerLevel.FleetMissionDefinition.Name;
+		}
+		nextFleetSpawnPowerLevelName = powerLevel.Name;
+		int totalWeight = 0;
+		for (int index = 0; index < powerLevel.FleetSpawns.Length; index++)
+		{
+			totalWeight += powerLevel.FleetSpawns[index].Weight;
+		}
+		int draw = new System.Random(this.Game.Turn).Next(Math.Max(totalWeight, 1));
+		while (nextFleetSpawnIndex < powerLevel.FleetSpawns.Length - 1 && draw >= powerLevel.FleetSpawns[nextFleetSpawnIndex].Weight)
+		{
+			draw -= powerLevel.FleetSpawns[nextFleetSpawnIndex].Weight;
+			nextFleetSpawnIndex++;
+		}
+		return true;
 	}
 
+	/// <summary>
+	/// Each lair launches one fleet of the spawned ships at its node; the next spawn is then the
+	/// one the server drew.
+	/// </summary>
 	public void ClientSpawnFleets(Dictionary<GameEntityGUID, int> shipAmountsByGUID, GameEntityGUID[] lairGUIDs, GameEntityGUID[] fleetGUIDs, GameEntityGUID[] missionGUIDs, GameEntityGUID[] shipGUIDs, StaticString[] descriptorNames, StaticString missionName, StaticString nextFleetSpawnPowerLevelName, int nextFleetSpawnIndex)
 	{
+		DepartmentOfDefense departmentOfDefense = this.PirateEmpire.GetAgency<DepartmentOfDefense>();
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		int shipIndex = 0;
+		for (int index = 0; index < lairGUIDs.Length; index++)
+		{
+			PirateLair lair = this.lairs.Find(candidate => candidate.GUID == lairGUIDs[index]);
+			if (lair == null)
+			{
+				Diagnostics.LogError("Could not retrieve pirate lair #{0}.", new object[] { lairGUIDs[index] });
+				continue;
+			}
+			Fleet fleet = departmentOfDefense.CreateFleet(fleetGUIDs[index], lair.Node.NodePosition, false, null, false);
+			for (int descriptorIndex = 0; descriptorIndex < descriptorNames.Length; descriptorIndex++)
+			{
+				SimulationDescriptor descriptor;
+				if (descriptorDatabase.TryGetValue(descriptorNames[descriptorIndex], out descriptor))
+				{
+					fleet.AddDescriptor(descriptor, false);
+				}
+			}
+			foreach (KeyValuePair<GameEntityGUID, int> shipAmount in shipAmountsByGUID)
+			{
+				ShipDesign shipDesign = departmentOfDefense.AvailableShipDesigns.Find(candidate => candidate.GUID == shipAmount.Key);
+				for (int count = 0; count < shipAmount.Value; count++)
+				{
+					Ship ship = departmentOfDefense.CreateShipInGarrison(shipGUIDs[shipIndex++], shipDesign, fleet, true, true);
+					ship.ComputeIndustryCost(this.PirateEmpire);
+				}
+			}
+			fleet.Refresh(false);
+			fleet.OnCompositionChanged();
+			lair.PirateFleetCount++;
+		}
+		PiratePowerLevelDefinition nextPowerLevel;
+		if (Databases.GetDatabase<PiratePowerLevelDefinition>(false).TryGetValue(nextFleetSpawnPowerLevelName, out nextPowerLevel))
+		{
+			this.SelectedPowerLevelDefinition = nextPowerLevel;
+		}
+		this.nextFleetSpawnIndex = nextFleetSpawnIndex;
 	}
 
 	public void ClientUpdatePiratePhantomGarrison(Dictionary<StaticString, int> shipAmountsByName, GameEntityGUID fleetGUID, GameEntityGUID[] shipGUIDs, StaticString[] descriptorNames)
@@ -160,9 +384,32 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
 	public void SpawnPirateLair(GameEntityGUID lairGUID, GameEntityGUID hangarGUID, int targetEmpireIndex, StarSystemNode starSystemNode)
 	{
+		PirateLair lair = this.PirateEmpire.GetAgency<DepartmentOfTheInterior>().CreatePirateLair(starSystemNode, lairGUID, hangarGUID, targetEmpireIndex);
+		this.lairs.Add(lair);
 	}
 
 	public void NotifySimplifiedEncounterApplied(Encounter encounter, List<Ship> damagedAttackerShips, List<Ship> destroyedAttackerShips, List<Ship> damagedDefenderShips, List<Ship> destroyedDefenderShips)
 	{
+	}
+
+	// The free star system nearest the target empire's start: no empire's system stands on it and it is nobody's home.
+	private StarSystemNode FindLairNode(MajorEmpire targetEmpire)
+	{
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		GameNode start = positioningService.GetGameNode(this.Game.Galaxy.StartingPositions[targetEmpire.Index]);
+		StarSystemNode nearest = null;
+		foreach (StarSystemNode node in this.Game.Galaxy.StarSystemNodes)
+		{
+			if (node is SpecialNode || node.HomeSystemEmpireIndex != -1 || new List<ColonizedStarSystem>(colonizedStarSystemRepositoryService.GetValues(node.NodePosition)).Count > 0)
+			{
+				continue;
+			}
+			if (nearest == null || (start != null && start.GetDistance(node) < start.GetDistance(nearest)))
+			{
+				nearest = node;
+			}
+		}
+		return nearest;
 	}
 }
