@@ -4,7 +4,7 @@ using Cyrotor.Unity.Gui;
 /// <summary>
 /// The look of an empire action, with the message to confirm before it is taken (none when empty).
 /// </summary>
-public class EmpireActionGuiElement : ExtendedGuiElement
+public class EmpireActionGuiElement : EntityActionGuiElement
 {
 	[XmlElement("ConfirmationMessage")]
 	public string ConfirmationMessage { get; set; }

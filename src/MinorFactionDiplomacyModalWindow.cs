@@ -1,4 +1,6 @@
 using Cyrotor;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
 
 /// <summary>
 /// The window where the player deals with a minor empire, opened on one of its nodes.
@@ -12,15 +14,62 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 	// The temporary effect a minor empire shows while it praises a major empire.
 	public static readonly StaticString MinorRelationWithMajorPraise = "MinorRelationWithMajorPraise";
 
+	public AgeTransform ActionsTable;
+
+	public Transform ActionButtonPrefab;
+
 	public MinorEmpire MinorEmpire { get; private set; }
 
 	public GameNode GameNode { get; private set; }
 
+	/// <summary>
+	/// One button for each diplomatic action the game offers toward a minor empire, bound to the
+	/// player's empire and this minor empire.
+	/// </summary>
 	public void Bind(MinorEmpire minorEmpire, GameNode gameNode)
 	{
 		this.MinorEmpire = minorEmpire;
 		this.GameNode = gameNode;
+		foreach (EmpireActionButtonMinorDiplomacy button in this.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>())
+		{
+			button.Unbind();
+		}
+		this.ActionsTable.DestroyAllChildren();
+		foreach (EntityActionDefinition definition in Databases.GetDatabase<EntityActionDefinition>(false).GetValues())
+		{
+			EmpireDiplomaticActionDefinition empireDiplomaticActionDefinition = definition as EmpireDiplomaticActionDefinition;
+			if (empireDiplomaticActionDefinition != null)
+			{
+				EmpireActionButtonMinorDiplomacy button = this.ActionsTable.InstantiateChild<EmpireActionButtonMinorDiplomacy>(this.ActionButtonPrefab, definition.Name);
+				button.Load(empireDiplomaticActionDefinition);
+				button.Bind(minorEmpire, Gui.PlayerEmpire, base.gameObject);
+			}
+		}
 		this.Dirty = true;
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		foreach (EmpireActionButtonMinorDiplomacy button in this.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>())
+		{
+			button.RefreshContent();
+		}
+	}
+
+	private void OnEntityActionStartedCb(EmpireActionButtonMinorDiplomacy button)
+	{
+		this.Dirty = true;
+	}
+
+	private void OnActionRefresh(EmpireActionButtonMinorDiplomacy button)
+	{
+		button.RefreshContent();
+	}
+
+	private void OnCloseCb(GameObject obj = null)
+	{
+		this.Hide(false);
 	}
 
 	/// <summary>
