@@ -45,6 +45,12 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	private InfluenceStates influenceState;
 
+	// For the serializer, which reads the GUID.
+	private Fleet()
+		: this(GameEntityGUID.Zero)
+	{
+	}
+
 	public Fleet(GameEntityGUID guid)
 		: base(guid)
 	{
@@ -186,7 +192,15 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	public EffectZone EffectZone { get; set; }
 
-	public ColonizedStarSystem SystemWhichInfluences { get; set; }
+	// The system whose influence covers the node the fleet stands on.
+	public ColonizedStarSystem SystemWhichInfluences
+	{
+		get
+		{
+			GameNode node = this.Position.IsInOrbit ? this.GetGameNode() : null;
+			return (node != null) ? node.SystemWhichInfluences : null;
+		}
+	}
 
 	public InfluenceStates InfluenceState
 	{
@@ -753,6 +767,7 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 	{
 		this.previousNodePosition = base.NodePosition;
 		this.previousGalaxyPosition = this.Position.GalaxyPosition;
+		this.Position.SetMovement(new Movement(movement.StartPosition, movement.GoalPosition, movement.MovementProgressAtDeparture), movement.GoalPosition);
 		if (this.OnMoveToStarted != null)
 		{
 			this.OnMoveToStarted(this, new FleetMoveToStartedEventArgs(this, Game.Time, movement.MovementProgressAtArrival));
@@ -778,7 +793,9 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	public void UpdateMovement(float progressAtDeparture, float progressAtArrival, float progress)
 	{
+		this.Position.SetMovementProgress(progressAtDeparture + (progressAtArrival - progressAtDeparture) * progress);
 		this.VisibilityDirty = true;
+		this.VisionAndFogOfWarDirty = true;
 	}
 
 	public void PortalPrepare(NodePosition start, NodePosition goal)

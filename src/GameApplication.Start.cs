@@ -43,6 +43,13 @@ public partial class GameApplication
 		this.gameObject.AddComponent<GuiManager>();
 		this.gameObject.AddComponent<TestAutomationManager>();
 		this.gameObject.AddComponent<GuiWrapperProvider>();
+		this.gameObject.AddComponent<InputOptionsManager>();
+		this.gameObject.AddComponent<GameplayOptionsManager>();
+		Cyrotor.Unity.Framework.Application.PreferencesFilePath = System.IO.Path.Combine(GameApplication.UserDirectory, "Preferences.xml");
+		Cyrotor.Unity.Framework.Application.LoadPreferences();
+		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());
+		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService());
+		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(new Cyrotor.Unity.Audio.AudioService());
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		Services.AddService<ISessionService>(this.sessionService);
@@ -60,6 +67,7 @@ public partial class GameApplication
 		Services.AddService<ITutorialManagementService>(new TutorialManager());
 		Services.AddService<IGameSerializationService>(new GameSerializationService());
 		Services.AddService<IUriService>(new UriService());
+		Services.AddService<IPrismGameService>(new PrismGameService());
 		IEnumerator binding = base.Start();
 		while (binding.MoveNext())
 		{
@@ -151,6 +159,8 @@ public partial class GameApplication
 
 	private void LaunchGame(Session session)
 	{
+		// The game takes the screen the new game was set up on.
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<NewGameScreen>(true));
 		GameLauncher.Parent = this.transform;
 		GameServer gameServer = new GameServer(session);
 		session.GameServer = gameServer;
