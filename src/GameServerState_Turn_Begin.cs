@@ -63,6 +63,13 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 			{
 				yield return empires[index].DoPasses("GameServerState_Turn_Begin");
 			}
+			// The hacking programs begin their turn, and the minors and pirates start theirs.
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
+			IHackingService hackingService = Services.GetService<IHackingService>();
+			if (hackingService != null && playerControllerRepositoryControl != null)
+			{
+				hackingService.ServerBeginTurn(playerControllerRepositoryControl.GetPlayerControllerById("server"));
+			}
 		}
 		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
 		{
