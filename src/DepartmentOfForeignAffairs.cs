@@ -29,6 +29,8 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 
 	private static readonly StaticString ClassMinorRelation = "ClassMinorRelation";
 
+	private static readonly StaticString ClassDiplomaticEmpire = "ClassDiplomaticEmpire";
+
 	private readonly Dictionary<int, SimulationObjectWrapper> minorRelationSimulationWrappers = new Dictionary<int, SimulationObjectWrapper>();
 
 	private readonly List<ActiveContextualDiplomacyEffect> activeContextualDiplomacyEffects = new List<ActiveContextualDiplomacyEffect>();
@@ -247,6 +249,11 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		if (!this.diplomaticEmpireSimulationObjects.TryGetValue(empireIndex, out wrapper))
 		{
 			wrapper = new SimulationObjectWrapper("DiplomaticEmpire#" + empireIndex);
+			SimulationDescriptor descriptor;
+			if (Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(DepartmentOfForeignAffairs.ClassDiplomaticEmpire, out descriptor))
+			{
+				wrapper.AddDescriptor(descriptor, false);
+			}
 			this.diplomaticEmpireSimulationObjects.Add(empireIndex, wrapper);
 			this.DiplomacySimulationObject.AddChild(wrapper);
 		}
@@ -305,7 +312,7 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 			SimulationDescriptor descriptor;
 			if (Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(DepartmentOfForeignAffairs.ClassMinorRelation, out descriptor))
 			{
-				wrapper.AddDescriptor(descriptor, true);
+				wrapper.AddDescriptor(descriptor, false);
 			}
 			this.minorRelationSimulationWrappers.Add(majorEmpire.Index, wrapper);
 		}

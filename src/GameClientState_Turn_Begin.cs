@@ -45,6 +45,11 @@ public class GameClientState_Turn_Begin : GameClientState<GameClientState_Turn_B
 		{
 			yield return empires[index].DoPasses("GameClientState_Turn_Begin");
 		}
+		IHackingService hackingService = Services.GetService<IHackingService>();
+		if (hackingService != null)
+		{
+			hackingService.ClientBeginTurn();
+		}
 	}
 
 	// A failing pass is logged and the state still moves on, so the turn never stalls on it.

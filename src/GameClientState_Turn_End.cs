@@ -64,6 +64,12 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		{
 			tradingManagementService.ClientEndTurn();
 		}
+		// The hacking operations move on and the programs count down.
+		IHackingService hackingService = Services.GetService<IHackingService>();
+		if (hackingService != null)
+		{
+			hackingService.ClientEndTurn();
+		}
 		IEventService eventService = Services.GetService<IEventService>();
 		if (eventService != null)
 		{

@@ -44,7 +44,8 @@ public class NotificationHackingStatusChanged : NotificationOnGameNode, IScanNot
 			Name = eventHackingStatusChanged.GetType().ToString().Replace("Event", "Notification");
 			Location = eventHackingStatusChanged.GameNode;
 			locationNodePosition = Location.NodePosition;
-			Instigator = eventHackingStatusChanged.Instigator as Empire;
+			// A step of an operation is instigated by the empire that runs it.
+			Instigator = (eventHackingStatusChanged.Instigator ?? eventHackingStatusChanged.Empire) as Empire;
 			instigatorIndex = Instigator.Index;
 			OperationStartNode = eventHackingStatusChanged.StartNode;
 			// A missing start or target node is stored as NodePosition.Invalid, and Load then
