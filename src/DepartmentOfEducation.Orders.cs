@@ -68,6 +68,7 @@ public partial class DepartmentOfEducation
 			yield break;
 		}
 		gauge.Points += order.Points;
+		this.CheckHeroUnlockGauge(gauge);
 	}
 
 	private bool AssignHeroPreprocessor(OrderAssignHero order)

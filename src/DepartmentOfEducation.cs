@@ -69,6 +69,12 @@ public partial class DepartmentOfEducation : Agency
 		int instanceNumber = (this.Academy != null) ? this.Academy.GetHeroInstanceNumber(heroDefinition) : 1;
 		Hero hero = new Hero(heroDefinition, heroGUID, heroShip, 1, instanceNumber);
 		hero.Empire = this.empire;
+		IDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor> descriptors = Databases.GetDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(false);
+		Cyrotor.Unity.Simulation.SimulationDescriptor classDescriptor;
+		if (descriptors != null && heroDefinition.ClassReference != null && descriptors.TryGetValue(heroDefinition.ClassReference.Name, out classDescriptor))
+		{
+			hero.AddDescriptor(classDescriptor, true);
+		}
 		hero.Load();
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		if (gameEntityRepositoryService != null)
