@@ -40,6 +40,13 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Type fieldType = field.FieldType;
+					if (fieldType == typeof(string))
+					{
+						// The engine reads an unset serialized text as empty, never as null.
+						field.SetValue(component, string.Empty);
+						continue;
+					}
+
 					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
 					{
 						field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
@@ -59,9 +66,14 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
-					GameObject gameObject = new GameObject(field.Name);
-					gameObject.transform.parent = component.transform;
-					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType);
+					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
+					{
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), component.GetType().Assembly, path));
+						continue;
+					}
+
+					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
+					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
 					field.SetValue(component, widget);
 					if (widget is MonoBehaviour)
 					{
@@ -73,14 +85,14 @@ namespace Cyrotor.Unity.Gui
 				foreach (PropertyInfo property in type.GetProperties(GuiPrefab.FieldFlags))
 				{
 					Type propertyType = property.PropertyType;
-					if (!property.IsDefined(typeof(GuiBoundAttribute), true) || !property.CanWrite || !typeof(Component).IsAssignableFrom(propertyType) || propertyType.IsAbstract || property.GetValue(component) != null)
+					bool widgetProperty = property.IsDefined(typeof(GuiBoundAttribute), true) || (type.Assembly == typeof(GuiPrefab).Assembly && property.GetSetMethod() != null);
+					if (!widgetProperty || !property.CanWrite || property.GetIndexParameters().Length > 0 || !typeof(Component).IsAssignableFrom(propertyType) || propertyType.IsAbstract || property.GetValue(component) != null)
 					{
 						continue;
 					}
 
-					GameObject gameObject = new GameObject(property.Name);
-					gameObject.transform.parent = component.transform;
-					Component widget = gameObject.AddComponent(propertyType);
+					GameObject gameObject = GuiPrefab.CreateWidgetObject(property.Name, component);
+					Component widget = (propertyType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(propertyType);
 					property.SetValue(component, widget);
 					if (widget is MonoBehaviour && !path.Contains(propertyType))
 					{
@@ -90,6 +102,32 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			path.RemoveAt(path.Count - 1);
+		}
+
+		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
+		// or XItem when there is one; it stays out of the scene, its copies go in.
+		private static Transform CreatePrefab(string itemName, Assembly assembly, List<Type> path)
+		{
+			GameObject gameObject = new GameObject(itemName);
+			gameObject.AddComponent<AgeTransform>();
+			gameObject.AddComponent<AgeTooltip>();
+			Type itemType = assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item");
+			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
+			{
+				GuiPrefab.Fill(gameObject.AddComponent(itemType), path);
+			}
+
+			return gameObject.transform;
+		}
+
+		// Every widget object of a prefab holds its layout transform and tooltip.
+		private static GameObject CreateWidgetObject(string name, Component owner)
+		{
+			GameObject gameObject = new GameObject(name);
+			gameObject.transform.parent = owner.transform;
+			gameObject.AddComponent<AgeTransform>();
+			gameObject.AddComponent<AgeTooltip>();
+			return gameObject;
 		}
 
 		private static bool IsPrefabField(FieldInfo field)
