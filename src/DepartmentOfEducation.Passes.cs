@@ -7,7 +7,7 @@ using Cyrotor.Unity.Runtime;
 
 /// <summary>
 /// The hero unlock gauges: one for each hero class of the database, filled at each turn's begin;
-/// a filled gauge offers the heroes of its class.
+/// a filled gauge offers the heroes of its class. Heroes gain their experience per turn at each turn's end.
 /// </summary>
 public partial class DepartmentOfEducation
 {
@@ -37,6 +37,23 @@ public partial class DepartmentOfEducation
 		}
 		this.HeroUnlockGauges = gauges.ToArray();
 		base.Empire.RegisterPass("GameServerState_Turn_Begin", "FillHeroUnlockGauges", this.GameServerState_Turn_Begin_FillHeroUnlockGauges);
+		base.Empire.RegisterPass("GameClientState_Turn_End", "ComputeHeroExperience", this.GameClientState_Turn_End_ComputeHeroExperience);
+	}
+
+	private IEnumerator GameClientState_Turn_End_ComputeHeroExperience(string context, string name)
+	{
+		for (int index = 0; index < this.activeHeroes.Count; index++)
+		{
+			Hero hero = this.activeHeroes[index];
+			float experiencePerTurn = hero.GetPropertyValue(SimulationProperties.Hero.ExperiencePerTurn);
+			if (experiencePerTurn > 0f)
+			{
+				hero.SetPropertyBaseValue(SimulationProperties.Hero.Experience, hero.GetPropertyBaseValue(SimulationProperties.Hero.Experience) + experiencePerTurn);
+				hero.Refresh(false);
+				hero.UpdateLevel(false);
+			}
+		}
+		yield break;
 	}
 
 	/// <summary>
