@@ -80,8 +80,15 @@ public class QuestDefinition : DatatableElement
 	[XmlElement("QuestTriggeringContext")]
 	public QuestTriggeringContext QuestTriggeringContext { get; set; }
 
+	[XmlElement("Var")]
+	public QuestVariableDefinition[] Variables { get; set; }
+
 	[XmlElement("Step")]
 	public QuestStepDefinition[] Steps { get; set; }
+
+	// The droplist the quest's reward is drawn from when it completes; empty for none.
+	[XmlAttribute("Droplist")]
+	public string DroplistName { get; set; }
 
 	// Null when the quest has no step of that name.
 	public QuestStepDefinition GetStepDefinitionByName(StaticString stepName)

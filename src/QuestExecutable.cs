@@ -12,6 +12,8 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 {
 	private readonly Dictionary<StaticString, QuestVariable> variables = new Dictionary<StaticString, QuestVariable>();
 
+	public static readonly StaticString EmpireVariableName = new StaticString("Empire");
+
 	private int currentStepIndex;
 
 	public QuestExecutable(ulong questInstanceID, QuestDefinition questDefinition, Empire[] participants, GameEntityGUID[] questGUIDs, int empireCount)
@@ -29,9 +31,7 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 		this.Steps = new QuestStepExecutable[stepDefinitions.Length];
 		for (int index = 0; index < stepDefinitions.Length; index++)
 		{
-			// The objectives belong to the definition: a new instance starts them over.
 			this.Steps[index] = new QuestStepExecutable(stepDefinitions[index], empireCount);
-			this.Steps[index].Reset();
 		}
 		this.Orders = new List<Cyrotor.Unity.Game.Orders.Order>();
 		this.Instructions = new List<QuestInstruction>();
@@ -94,16 +94,30 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 		return variable;
 	}
 
-	// Binds every step's objectives to the quest's variables.
+	/// <summary>
+	/// Binds every step's objectives to the quest's variables: the definition's, and Empire, the
+	/// first empire taking part.
+	/// </summary>
 	public bool Load()
 	{
+		if (this.Participants.Length > 0)
+		{
+			this.RetrieveQuestVariableByName(QuestExecutable.EmpireVariableName).Object = this.Participants[0];
+		}
+		QuestVariableDefinition[] variableDefinitions = this.QuestDefinition.Variables ?? new QuestVariableDefinition[0];
+		for (int index = 0; index < variableDefinitions.Length; index++)
+		{
+			this.RetrieveQuestVariableByName(variableDefinitions[index].Name).Object = variableDefinitions[index].GetValue();
+		}
 		for (int index = 0; index < this.Steps.Length; index++)
 		{
 			if (!this.Steps[index].Initialize(this))
 			{
 				return false;
 			}
+			this.Steps[index].Reset();
 		}
+		this.AddStepInstruction(QuestState.InProgress);
 		return true;
 	}
 
@@ -126,10 +140,13 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 			}
 			if (state == QuestExecutionState.Failure)
 			{
+				this.AddStepInstruction(QuestState.Failed);
 				this.Complete(QuestState.Failed);
 				return true;
 			}
+			this.AddStepInstruction(QuestState.Completed);
 			this.currentStepIndex++;
+			this.AddStepInstruction(QuestState.InProgress);
 		}
 		this.Complete(QuestState.Completed);
 		return true;
@@ -144,6 +161,21 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 			this.States[index] = (this.Participants[index].Index == winnerEmpireIndex) ? QuestState.Completed : QuestState.Failed;
 		}
 		this.IsCompleted = true;
+	}
+
+	// The clients learn how the current step stands.
+	private void AddStepInstruction(QuestState state)
+	{
+		if (this.currentStepIndex >= this.Steps.Length)
+		{
+			return;
+		}
+		int[] empireIndexes = new int[this.Participants.Length];
+		for (int index = 0; index < empireIndexes.Length; index++)
+		{
+			empireIndexes[index] = this.Participants[index].Index;
+		}
+		this.Instructions.Add(new QuestInstruction_UpdateStep(empireIndexes, this.Steps[this.currentStepIndex].Name, state));
 	}
 
 	private void Complete(QuestState state)

@@ -30,6 +30,16 @@ public abstract class QuestExecutionTreeController : QuestExecutionTreeNode
 		this.Children = serializer.SerializeElement<QuestExecutionTreeNode>("Children", this.Children);
 	}
 
+	public override QuestExecutionTreeNode Clone()
+	{
+		QuestExecutionTreeController clone = (QuestExecutionTreeController)base.Clone();
+		if (this.Children != null)
+		{
+			clone.Children = System.Array.ConvertAll(this.Children, child => child.Clone());
+		}
+		return clone;
+	}
+
 	public override bool Initialize(IQuestInitializationContext context)
 	{
 		if (!base.Initialize(context))

@@ -69,7 +69,7 @@ public class QuestExecutionTreeController_Parallel : QuestExecutionTreeControlle
 			{
 				if (this.RunningNodes[i])
 				{
-					QuestExecutionState state2 = this.Children[i].Execute(context, e);
+					QuestExecutionState state2 = QuestExecutionTreeCondition.Apply(this.Children[i], this.Children[i].Execute(context, e));
 					if (state2 == QuestExecutionState.Success)
 					{
 						this.RunningNodes[i] = false;
@@ -99,7 +99,8 @@ public class QuestExecutionTreeController_Parallel : QuestExecutionTreeControlle
 				bool flag = true;
 				for (int i = 0; i < RunningNodes.Length; i++)
 				{
-					if (RunningNodes[i])
+					// A failure condition that never held does not hold the objective back.
+					if (RunningNodes[i] && !QuestExecutionTreeCondition.IsFailureConditionNode(this.Children[i]))
 					{
 						flag = false;
 						break;

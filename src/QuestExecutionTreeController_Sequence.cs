@@ -41,7 +41,7 @@ public class QuestExecutionTreeController_Sequence : QuestExecutionTreeControlle
 			// the same event.
 			while (this.index >= 0 && this.index < this.Children.Length)
 			{
-				state = this.Children[this.index].Execute(context, e);
+				state = QuestExecutionTreeCondition.Apply(this.Children[this.index], this.Children[this.index].Execute(context, e));
 				if (GameManager.Preferences.QuestVerboseMode)
 				{
 					StaticString stepName = context.CurrentStepName;

@@ -9,7 +9,7 @@ public abstract class QuestExecutionTreeDecorator<T> : QuestExecutionTreeNode wh
 	{
 	}
 
-	// Which empires' events the node listens to; only stored and saved here.
+	// Which empires' events the node listens to (see QuestExecutionTreeDecorator_EmpireEvent).
 	[System.Xml.Serialization.XmlAttribute("QuestInitiatorFilter")]
 	public QuestInitiatorFilter QuestInitiatorFilter { get; set; }
 

@@ -24,6 +24,12 @@ public abstract class QuestExecutionTreeNode : ISerializable
 		return true;
 	}
 
+	// A copy for one running quest: the definition's nodes stay as they were read.
+	public virtual QuestExecutionTreeNode Clone()
+	{
+		return (QuestExecutionTreeNode)this.MemberwiseClone();
+	}
+
 	// The event is null when the tree is run outside of an event.
 	public abstract QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e);
 

@@ -884,9 +884,35 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             {
                 OrderCompleteQuest order = new OrderCompleteQuest(exec2.QuestInstanceID, exec2.Quests, exec2.States, false);
                 this.PostOrder(order);
+                this.PostRewardOrders(exec2);
             }
             this.questManagementService.Target.ActivateTriggers(exec2);
             this.questManagementService.Target.Unregister(exec2);
+        }
+    }
+
+    /// <summary>
+    /// Each empire that completed the quest gets a reward drawn from the quest's droplist.
+    /// </summary>
+    private void PostRewardOrders(QuestExecutable executable)
+    {
+        Droplist droplist;
+        if (string.IsNullOrEmpty(executable.QuestDefinition.DroplistName) || this.Droplists == null || !this.Droplists.TryGetValue(executable.QuestDefinition.DroplistName, out droplist))
+        {
+            return;
+        }
+        for (int index = 0; index < executable.Participants.Length; index++)
+        {
+            if (executable.States[index] != QuestState.Completed)
+            {
+                continue;
+            }
+            Empire empire = executable.Participants[index];
+            DroppableResource resource = Droplist.GetReward(empire, droplist) as DroppableResource;
+            if (resource != null)
+            {
+                this.PostOrder(new OrderTransferResource(empire.Index, resource.ResourceName, (float)resource.Quantity));
+            }
         }
     }
 

@@ -10,6 +10,12 @@ public class QuestStepExecutable
 	public QuestStepExecutable(QuestStepDefinition stepDefinition, int empireCount)
 	{
 		this.StepDefinition = stepDefinition;
+		QuestObjectiveSetDefinition[] objectiveSets = stepDefinition.ObjectiveSets ?? new QuestObjectiveSetDefinition[0];
+		this.ExecutionTrees = new QuestExecutionTreeNode[objectiveSets.Length];
+		for (int index = 0; index < objectiveSets.Length; index++)
+		{
+			this.ExecutionTrees[index] = (objectiveSets[index].ExecutionTree != null) ? objectiveSets[index].ExecutionTree.Clone() : null;
+		}
 		if (stepDefinition.Choice != null)
 		{
 			this.ChoiceData = new QuestStepExecutable.ChoiceExecutionData(empireCount);
@@ -17,6 +23,9 @@ public class QuestStepExecutable
 	}
 
 	public QuestStepDefinition StepDefinition { get; private set; }
+
+	// This quest's own copies of the objective sets' trees (null for a set without one).
+	public QuestExecutionTreeNode[] ExecutionTrees { get; private set; }
 
 	public StaticString Name
 	{
@@ -31,10 +40,9 @@ public class QuestStepExecutable
 
 	public bool Initialize(IQuestInitializationContext context)
 	{
-		QuestObjectiveSetDefinition[] objectiveSets = this.StepDefinition.ObjectiveSets;
-		for (int index = 0; objectiveSets != null && index < objectiveSets.Length; index++)
+		for (int index = 0; index < this.ExecutionTrees.Length; index++)
 		{
-			if (objectiveSets[index].ExecutionTree != null && !objectiveSets[index].ExecutionTree.Initialize(context))
+			if (this.ExecutionTrees[index] != null && !this.ExecutionTrees[index].Initialize(context))
 			{
 				return false;
 			}
@@ -51,22 +59,20 @@ public class QuestStepExecutable
 		{
 			return QuestExecutionState.Running;
 		}
-		QuestObjectiveSetDefinition[] objectiveSets = this.StepDefinition.ObjectiveSets;
-		if (objectiveSets == null || objectiveSetIndex >= objectiveSets.Length || objectiveSets[objectiveSetIndex].ExecutionTree == null)
+		if (objectiveSetIndex >= this.ExecutionTrees.Length || this.ExecutionTrees[objectiveSetIndex] == null)
 		{
 			return QuestExecutionState.Success;
 		}
-		return objectiveSets[objectiveSetIndex].ExecutionTree.Execute(context, e);
+		return this.ExecutionTrees[objectiveSetIndex].Execute(context, e);
 	}
 
 	public void Reset()
 	{
-		QuestObjectiveSetDefinition[] objectiveSets = this.StepDefinition.ObjectiveSets;
-		for (int index = 0; objectiveSets != null && index < objectiveSets.Length; index++)
+		for (int index = 0; index < this.ExecutionTrees.Length; index++)
 		{
-			if (objectiveSets[index].ExecutionTree != null)
+			if (this.ExecutionTrees[index] != null)
 			{
-				objectiveSets[index].ExecutionTree.Reset();
+				this.ExecutionTrees[index].Reset();
 			}
 		}
 	}

@@ -179,6 +179,17 @@ namespace Cyrotor.Unity.Framework
 				return Database<T>.ReadText(type, element.InnerText);
 			}
 
+			// An abstract item names its class as XmlSerializer does, in xsi:type.
+			string typeName = element.GetAttribute("type", "http://www.w3.org/2001/XMLSchema-instance");
+			if ((type.IsAbstract || type.IsInterface) && !string.IsNullOrEmpty(typeName))
+			{
+				Type derived = type.Assembly.GetType(typeName);
+				if (derived != null && type.IsAssignableFrom(derived))
+				{
+					type = derived;
+				}
+			}
+
 			object value = Activator.CreateInstance(type, true);
 			foreach (XmlAttribute attribute in element.Attributes)
 			{
