@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor.Unity.Framework;
+using Xunit;
+
+// The game's own quests (player/Data/Quests.xml), played from the start: the player posts at the
+// turns' main phase what the screens post.
+[Collection("Start")]
+public class QuestJobTests
+{
+	[Fact]
+	public void ABeginTurnQuestOfTwoStepsCompletesWithItsRewardAndItsRewardFailsAnotherQuest()
+	{
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+		actions[2] = () => Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0]));
+		actions[3] = () => Harness.Post(new OrderActivateLaw(0, "LawFreeTrade"));
+		string log = Harness.Run(actions, 5);
+		Quest fleetCommand = null;
+		Quest modestTreasury = null;
+		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
+		{
+			if (quest.QuestDefinition.Name == "QuestFleetCommand" && fleetCommand == null)
+			{
+				fleetCommand = quest;
+			}
+			if (quest.QuestDefinition.Name == "QuestModestTreasury" && modestTreasury == null)
+			{
+				modestTreasury = quest;
+			}
+		}
+		Assert.True(fleetCommand != null && modestTreasury != null, log);
+		Assert.Equal(QuestState.Completed, fleetCommand.State);
+		Assert.Equal(QuestState.Completed, fleetCommand.GetStepByName("AssignHero").State);
+		Assert.Equal(QuestState.Completed, fleetCommand.GetStepByName("ActivateLaw").State);
+		// 200, less the law's 20, and the droplist's 100: over the other quest's ceiling of 250.
+		Assert.Equal(280f, Gui.PlayerEmpire.GetPropertyValue("EmpireMoney"));
+		Assert.Equal(QuestState.Failed, modestTreasury.State);
+	}
+
+	private static class Harness
+	{
+		public static void Post(Cyrotor.Unity.Game.Orders.Order order)
+		{
+			Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order);
+		}
+
+		// Runs the game's start for the turns; at the main phase of a turn, the turn's action runs.
+		public static string Run(Dictionary<int, Action> actions, int turns)
+		{
+			IEndTurnService endTurnService = null;
+			EventHandler<GameClientStateChangeEventArgs> stateChange = (sender, e) =>
+			{
+				Action action;
+				if (e.GameClientStateType == typeof(GameClientState_Turn_Main) && actions.TryGetValue(endTurnService.Turn, out action))
+				{
+					actions.Remove(endTurnService.Turn);
+					action();
+				}
+			};
+			EventHandler<ServiceAddedEventArgs> serviceAdded = (sender, e) =>
+			{
+				if (e.Service is IEndTurnService)
+				{
+					endTurnService = (IEndTurnService)e.Service;
+					endTurnService.GameClientStateChange += stateChange;
+				}
+			};
+			TextWriter output = Console.Out;
+			StringWriter log = new StringWriter();
+			try
+			{
+				Services.ServiceAdded += serviceAdded;
+				Console.SetOut(log);
+				Program.Main(new string[] { "-empires", "2", "-turns", turns.ToString(), "-frames", "8000" });
+			}
+			finally
+			{
+				Console.SetOut(output);
+				Services.ServiceAdded -= serviceAdded;
+			}
+			return log.ToString();
+		}
+	}
+}
