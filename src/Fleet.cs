@@ -809,14 +809,27 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		this.Position.SetNodePosition(position);
 	}
 
+	/// <summary>
+	/// The fleet stands on the node: it leaves the node it was docked at and docks there.
+	/// </summary>
 	public void SetPosition(NodePosition position, bool silent)
 	{
 		if (base.NodePosition.IsValid && base.NodePosition != position)
 		{
 			this.previousNodePosition = base.NodePosition;
 		}
+		GameNode previousNode = base.GetGameNode();
 		base.NodePosition = position;
 		this.Position.SetNodePosition(position);
+		GameNode node = base.GetGameNode();
+		if (previousNode != null && previousNode != node && previousNode.DockedEntities.Contains(this))
+		{
+			previousNode.UndockEntity(this);
+		}
+		if (node != null)
+		{
+			node.DockEntity(this, !silent);
+		}
 		this.VisibilityDirty = true;
 		this.VisionAndFogOfWarDirty = true;
 		if (!silent)

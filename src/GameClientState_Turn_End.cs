@@ -64,6 +64,11 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		{
 			tradingManagementService.ClientEndTurn();
 		}
+		IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+		if (minigamesManagementService != null)
+		{
+			minigamesManagementService.ClientEndTurn();
+		}
 		IEventService eventService = Services.GetService<IEventService>();
 		if (eventService != null)
 		{

@@ -123,6 +123,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
+		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{

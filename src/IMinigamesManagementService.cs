@@ -20,4 +20,7 @@ public interface IMinigamesManagementService : IService
 	void OnMinigameFinished(Minigame minigame);
 
 	void ServerEndTurn(PlayerController serverPlayerController);
+
+	// The minigames score their objectives at each turn's end; those that were won end.
+	void ClientEndTurn();
 }

@@ -47,6 +47,12 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService
 			return;
 		}
 		this.activeMinigames.Add(minigame);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService != null)
+		{
+			gameEntityRepositoryService.Register(minigame);
+		}
+		minigame.LoadGame(this.Game);
 		this.OnMinigamesUpdated(minigame);
 	}
 
@@ -65,6 +71,11 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService
 		bool wasFinished = minigame.IsFinished;
 		minigame.IsFinished = true;
 		this.activeMinigames.Remove(minigame);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService != null)
+		{
+			gameEntityRepositoryService.Unregister(minigame.GUID);
+		}
 		this.OnMinigamesUpdated(minigame);
 		IEventService eventService = Services.GetService<IEventService>();
 		if (!wasFinished && eventService != null)
@@ -72,6 +83,14 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService
 			List<MinigameTeam> teamsInWinningOrder = new List<MinigameTeam>(minigame.Teams);
 			teamsInWinningOrder.Sort((MinigameTeam first, MinigameTeam second) => second.Score.CompareTo(first.Score));
 			eventService.Notify(new EventMinigameFinished(minigame, teamsInWinningOrder));
+		}
+	}
+
+	public void ClientEndTurn()
+	{
+		foreach (Minigame minigame in this.activeMinigames.ToArray())
+		{
+			minigame.ClientEndTurn();
 		}
 	}
 
