@@ -39,6 +39,37 @@ public class QuestJobTests
 		Assert.Equal(QuestState.Failed, modestTreasury.State);
 	}
 
+	[Fact]
+	public void AQuestStartsAMinigameThatEndsWhenItsTeamsHeroFleetHoldsTheObjective()
+	{
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+		actions[2] = () =>
+		{
+			Fleet fleet = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], fleet));
+			// What the docking order does once the visibility update lets it through.
+			fleet.SetPosition(fleet.NodePosition, false);
+		};
+		Minigame minigame = null;
+		actions[3] = () => minigame = Services.GetService<IMinigamesManagementService>().ActiveMinigames.Find(candidate => candidate.GetTeam("TeamChallenger").Empires.Contains(Gui.PlayerEmpire));
+		string log = Harness.Run(actions, 6);
+		Assert.True(minigame != null, log);
+		// The hero's fleet scores 50 a turn on the objective: won at the second turn's end.
+		Assert.True(minigame.IsFinished);
+		Assert.Equal(1, minigame.GetTeam("TeamChallenger").Score);
+		Assert.Equal("TeamChallenger", minigame.Objectives[0].Winner.ToString());
+		Quest holdTheHill = null;
+		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
+		{
+			if (quest.QuestDefinition.Name == "QuestHoldTheHill" && holdTheHill == null)
+			{
+				holdTheHill = quest;
+			}
+		}
+		Assert.Equal(QuestState.Completed, holdTheHill.State);
+	}
+
 	private static class Harness
 	{
 		public static void Post(Cyrotor.Unity.Game.Orders.Order order)
@@ -67,6 +98,8 @@ public class QuestJobTests
 					endTurnService.GameClientStateChange += stateChange;
 				}
 			};
+			// Other tests' droplists in the database would keep the game from loading its own.
+			Databases.GetOrCreateDatabase<Droplist>().LoadXmlFile(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Droplists.xml"));
 			TextWriter output = Console.Out;
 			StringWriter log = new StringWriter();
 			try
