@@ -70,7 +70,7 @@ public class QuestJobTests
 		Assert.Equal(QuestState.Completed, holdTheHill.State);
 	}
 
-	private static class Harness
+	internal static class Harness
 	{
 		public static void Post(Cyrotor.Unity.Game.Orders.Order order)
 		{
