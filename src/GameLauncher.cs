@@ -129,6 +129,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
 		GameLauncher.LoadDatabase<PiratePowerLevelDefinition>("PiratePowerLevels.xml");
 		GameLauncher.LoadDatabase<TemporaryEffectDefinition>("TemporaryEffects.xml", typeof(TemporaryEffectMinorRelationDefinition));
+		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
+		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();
