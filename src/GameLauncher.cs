@@ -119,6 +119,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
+		GameLauncher.LoadDatabase<TemporaryEffectDefinition>("TemporaryEffects.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
@@ -238,9 +239,9 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
-		GameLauncher.SettleMinorEmpires(game);
 		if (!savedGameRead)
 		{
+			GameLauncher.SettleMinorEmpires(game);
 			GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		}
 		if (gameService != null)

@@ -10,7 +10,7 @@ using ICSharpCode.SharpZipLib.GZip;
 using Path = System.IO.Path;
 
 /// <summary>
-/// Saves the game (its title and turn, the lobby it was made in, the empires and the star systems,
+/// Saves the game (its title and turn, the lobby it was made in, the empires, the star systems and the colonized ones,
 /// each written through its own serialization members) to a GZip archive of XML, and loads a save:
 /// a lobby like the saved one is opened and launched, and the saved state is read into the game
 /// being made.
@@ -25,7 +25,7 @@ public class GameSerializationService : IGameSerializationService
 
 	/// <summary>
 	/// Reads the save being loaded, if any, into the game being launched: its turn, empires (their
-	/// fleets among them) and star systems. False when there is none.
+	/// fleets among them), star systems and colonized star systems. False when there is none.
 	/// </summary>
 	public static bool ReadPendingGame(Game game)
 	{
@@ -64,6 +64,13 @@ public class GameSerializationService : IGameSerializationService
 			}
 			XmlTreeSerializer.Read<GameNode>(nodeElement.Element("Node"), gameNode);
 		}
+		// The colonized star systems (their planets and populations), registered when the repository loads.
+		ColonizedStarSystemRepository colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>() as ColonizedStarSystemRepository;
+		XElement colonizedStarSystemsElement = gameElement.Element("ColonizedStarSystemRepository");
+		if (colonizedStarSystemRepository != null && colonizedStarSystemsElement != null)
+		{
+			XmlTreeSerializer.Read<ColonizedStarSystemRepository>(colonizedStarSystemsElement, colonizedStarSystemRepository);
+		}
 		Diagnostics.Log("Saved game '{0}' read: turn {1}.", service.GameSaveDescriptor.Title, game.Turn);
 		return true;
 	}
@@ -91,6 +98,11 @@ public class GameSerializationService : IGameSerializationService
 			for (int index = 0; index < game.Galaxy.GameNodes.Length; index++)
 			{
 				gameElement.Add(new XElement("Node", new XAttribute("Index", index), XmlTreeSerializer.Write<GameNode>("Node", game.Galaxy.GameNodes[index])));
+			}
+			ColonizedStarSystemRepository colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>() as ColonizedStarSystemRepository;
+			if (colonizedStarSystemRepository != null)
+			{
+				gameElement.Add(XmlTreeSerializer.Write<ColonizedStarSystemRepository>("ColonizedStarSystemRepository", colonizedStarSystemRepository));
 			}
 			save.Add(gameElement);
 			using (FileStream stream = File.Create(path))

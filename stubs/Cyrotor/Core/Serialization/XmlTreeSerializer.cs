@@ -324,6 +324,17 @@ namespace Cyrotor.Serialization
 				return element;
 			}
 
+			Type[] dictionaryArguments = XmlTreeSerializer.DictionaryArguments(type);
+			if (dictionaryArguments != null)
+			{
+				foreach (DictionaryEntry entry in (IDictionary)value)
+				{
+					element.Add(new XElement(XmlTreeSerializer.ItemName, this.WriteValue(XmlTreeSerializer.KeyName, entry.Key, dictionaryArguments[0]), this.WriteValue(XmlTreeSerializer.ValueName, entry.Value, dictionaryArguments[1])));
+				}
+
+				return element;
+			}
+
 			IEnumerable sequence = value as IEnumerable;
 			if (sequence != null && type.IsGenericType)
 			{
@@ -375,6 +386,19 @@ namespace Cyrotor.Serialization
 				return serializable;
 			}
 
+			Type[] dictionaryArguments = XmlTreeSerializer.DictionaryArguments(type);
+			if (dictionaryArguments != null)
+			{
+				IDictionary dictionary = (IDictionary)instance;
+				dictionary.Clear();
+				foreach (XElement item in element.Elements(XmlTreeSerializer.ItemName))
+				{
+					dictionary[this.ReadValue(item.Element(XmlTreeSerializer.KeyName), dictionaryArguments[0], null)] = this.ReadValue(item.Element(XmlTreeSerializer.ValueName), dictionaryArguments[1], null);
+				}
+
+				return dictionary;
+			}
+
 			IList list = instance as IList;
 			if (list != null && type.IsGenericType)
 			{
@@ -398,6 +422,20 @@ namespace Cyrotor.Serialization
 			}
 
 			return instance;
+		}
+
+		// The key and value types of a dictionary (a Dictionary<,> or a class deriving from one), else null.
+		private static Type[] DictionaryArguments(Type type)
+		{
+			for (Type current = type; current != null; current = current.BaseType)
+			{
+				if (current.IsGenericType && current.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+				{
+					return current.GetGenericArguments();
+				}
+			}
+
+			return null;
 		}
 
 		private static IEnumerable<MemberInfo> DataMembers(Type type)
