@@ -107,15 +107,7 @@ public partial class DepartmentOfScience
 		{
 			yield break;
 		}
-		Construction construction = new Construction(order.ConstructionGameEntityGUID, technologyDefinition, new DepartmentOfScience.ResearchContext(this.empire));
-		construction.Costs = technologyDefinition.Costs ?? new ICost[0];
-		construction.CostReductions = technologyDefinition.CostReductions ?? new CostReduction[0];
-		IStock[] stocks = new IStock[construction.Costs.Length];
-		for (int index = 0; index < stocks.Length; index++)
-		{
-			stocks[index] = new ConstructionResourceStock(construction.Costs[index].ResourceName, 0f);
-		}
-		construction.CurrentStocks = stocks;
+		Construction construction = this.CreateResearch(order.ConstructionGameEntityGUID, technologyDefinition);
 		if (order.Position == OrderQueueResearch.QueuePosition.Head)
 		{
 			this.ResearchQueue.Insert(0, construction);
@@ -130,6 +122,21 @@ public partial class DepartmentOfScience
 			eventService.Notify(new EventResearchQueued(this.empire, this.ResearchQueue, construction));
 		}
 		yield break;
+	}
+
+	// A research of the technology, nothing put into it yet.
+	private Construction CreateResearch(GameEntityGUID constructionGUID, TechnologyDefinition technologyDefinition)
+	{
+		Construction construction = new Construction(constructionGUID, technologyDefinition, new DepartmentOfScience.ResearchContext(this.empire));
+		construction.Costs = technologyDefinition.Costs ?? new ICost[0];
+		construction.CostReductions = technologyDefinition.CostReductions ?? new CostReduction[0];
+		IStock[] stocks = new IStock[construction.Costs.Length];
+		for (int index = 0; index < stocks.Length; index++)
+		{
+			stocks[index] = new ConstructionResourceStock(construction.Costs[index].ResourceName, 0f);
+		}
+		construction.CurrentStocks = stocks;
+		return construction;
 	}
 
 	private bool CancelResearchPreprocessor(OrderCancelResearch order)

@@ -80,6 +80,32 @@ public partial class DepartmentOfScience : Agency
 				this.UnlockTechnology(technologyName, true, false, false, false, true, false);
 			}
 		}
+		List<DepartmentOfScience.SavedResearch> inProgress = serializer.SerializeElement<DepartmentOfScience.SavedResearch>("ResearchesInProgress", DepartmentOfScience.SavedResearch.Save(this.researchesInProgress), "Research");
+		List<DepartmentOfScience.SavedResearch> queued = serializer.SerializeElement<DepartmentOfScience.SavedResearch>("ResearchQueue", DepartmentOfScience.SavedResearch.Save(this.ResearchQueue.PendingConstructions), "Research");
+		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read)
+		{
+			this.researchesInProgress.Clear();
+			this.ResearchQueue.Clear();
+			for (int index = 0; inProgress != null && index < inProgress.Count; index++)
+			{
+				this.researchesInProgress.Add(this.LoadResearch(inProgress[index], Construction.States.InProgress));
+			}
+			for (int index = 0; queued != null && index < queued.Count; index++)
+			{
+				this.ResearchQueue.Enqueue(this.LoadResearch(queued[index], Construction.States.Pending));
+			}
+		}
+	}
+
+	private Construction LoadResearch(DepartmentOfScience.SavedResearch savedResearch, Construction.States state)
+	{
+		Construction construction = this.CreateResearch(savedResearch.GUID, DepartmentOfScience.FindTechnologyDefinition(savedResearch.Technology));
+		for (int index = 0; index < construction.CurrentStocks.Length && index < savedResearch.Stocks.Count; index++)
+		{
+			construction.CurrentStocks[index].Stock = savedResearch.Stocks[index];
+		}
+		construction.State = state;
+		return construction;
 	}
 
 	public bool IsResearched(StaticString technologyName)
@@ -286,6 +312,36 @@ public partial class DepartmentOfScience : Agency
 		if (this.ResearchQueueChanged != null)
 		{
 			this.ResearchQueueChanged(this, new ConstructionChangeEventArgs(action, construction));
+		}
+	}
+
+	// A research as a save holds it: its GUID, technology and what has been put into each of its costs.
+	private class SavedResearch
+	{
+		public GameEntityGUID GUID;
+
+		public string Technology;
+
+		public List<float> Stocks;
+
+		public static List<DepartmentOfScience.SavedResearch> Save(IEnumerable<Construction> constructions)
+		{
+			List<DepartmentOfScience.SavedResearch> savedResearches = new List<DepartmentOfScience.SavedResearch>();
+			foreach (Construction construction in constructions)
+			{
+				List<float> stocks = new List<float>();
+				for (int index = 0; index < construction.CurrentStocks.Length; index++)
+				{
+					stocks.Add(construction.CurrentStocks[index].Stock);
+				}
+				savedResearches.Add(new DepartmentOfScience.SavedResearch
+				{
+					GUID = construction.GUID,
+					Technology = construction.ConstructibleElement.Name,
+					Stocks = stocks
+				});
+			}
+			return savedResearches;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using Cyrotor;
 using Cyrotor.Path;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
@@ -9,6 +10,8 @@ using Cyrotor.Unity.Simulation;
 public class Hangar : Garrison, ILocalManpowerHolder
 {
 	private float localManpowerStock;
+
+	private GameEntityGUID ownerEntityGUID;
 
 	// For the serializer, which reads the GUID.
 	private Hangar() : this(GameEntityGUID.Zero)
@@ -20,6 +23,24 @@ public class Hangar : Garrison, ILocalManpowerHolder
 	}
 
 	public SimulationObjectWrapper OwnerEntity { get; set; }
+
+	// A saved hangar keeps its owner's GUID; once loaded, it finds its owner (a colonized star system) by it.
+	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		IGameEntity owner = this.OwnerEntity as IGameEntity;
+		this.ownerEntityGUID = serializer.SerializeAttribute<GameEntityGUID>("OwnerEntityGUID", (owner != null) ? owner.GUID : GameEntityGUID.Zero);
+	}
+
+	public override void Load()
+	{
+		IGameEntity owner;
+		if (this.OwnerEntity == null && Services.GetService<IGameEntityRepositoryService>().TryGetValue(this.ownerEntityGUID, out owner))
+		{
+			this.OwnerEntity = owner as SimulationObjectWrapper;
+		}
+		base.Load();
+	}
 
 	public float GetLocalManpowerStock()
 	{
