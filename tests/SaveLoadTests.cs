@@ -12,7 +12,7 @@ using Path = System.IO.Path;
 public class SaveLoadTests
 {
 	[Fact]
-	public void AGameSavedAtItsMainPhaseLoadsAtTheSavedTurnWithTheSameEmpiresSystemsAndFleets()
+	public void AGameSavedAtItsMainPhaseLoadsAtTheSavedTurnWithTheSameEmpiresColoniesFleetsAndResearch()
 	{
 		string userDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
 		GameApplication.UserDirectory = userDirectory;
@@ -26,6 +26,7 @@ public class SaveLoadTests
 		loop.AwakeNewBehaviours();
 		string saved = null;
 		string loaded = null;
+		bool founded = false;
 		IGameClient savingClient = null;
 		while (loaded == null && loop.FrameCount < 5000)
 		{
@@ -37,7 +38,19 @@ public class SaveLoadTests
 				continue;
 			}
 			IGameSerializationService service = Services.GetService<IGameSerializationService>();
-			if (saved == null)
+			if (!founded)
+			{
+				// As the fleet action button and the technology screen post them: empire 0's mothership founds its home system, two researches are queued.
+				Empire empire = client.Game.Empires[0];
+				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				StarSystemNode node = (StarSystemNode)client.Game.Galaxy.GetGameNode(fleet.NodePosition);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
+				player.PostOrder(new OrderQueueResearch(empire.Index, "TechnologyShields"));
+				player.PostOrder(new OrderQueueResearch(empire.Index, "TechnologyHydroponics"));
+				founded = true;
+			}
+			else if (saved == null && client.Game.Turn == 2)
 			{
 				client.Game.Empires[0].GetAgency<DepartmentOfScience>().UnlockTechnology("TechnologyEngines", true, true, false, true, true, false);
 				saved = SaveLoadTests.Describe(client.Game);
@@ -56,7 +69,10 @@ public class SaveLoadTests
 		Cyrotor.Unity.Framework.Application.Quit();
 		UnityEngine.Object.Destroy(gameObject);
 		Assert.Contains("researched TechnologyEngines", saved);
+		Assert.Matches("in progress TechnologyShields:[0-9.]+ queued [0-9]+TechnologyHydroponics", saved);
 		Assert.Matches("fleets [0-9]+@[0-9]+x[0-9]+", saved);
+		Assert.Matches("Empire#0 [^;]* home [0-9]+ systems [0-9]+@[0-9]+:0:Colony:[0-9]+pop[1-9]", saved);
+		Assert.Matches("Minor#2 [^;]* home [0-9]+ systems [0-9]+@[0-9]+:2:Colony:[0-9]+pop[1-9]", saved);
 		Assert.NotNull(loaded);
 		Assert.Equal(saved, loaded);
 	}
@@ -84,7 +100,7 @@ public class SaveLoadTests
 		Directory.Delete(userDirectory, true);
 	}
 
-	// The turn, each empire's faction, fleets (node and ships) and researched technologies, and each star system's planets.
+	// The turn; each empire's faction, fleets (node and ships), stocks, researches, home system and colonized systems (node, owner, state, planets and their population); each star system's planets.
 	private static string Describe(Game game)
 	{
 		string text = "turn " + game.Turn;
@@ -94,6 +110,17 @@ public class SaveLoadTests
 			DepartmentOfScience science = empire.GetAgency<DepartmentOfScience>();
 			text += "; " + empire.Name + " " + empire.Faction.Name + " fleets " + ((defense != null) ? string.Join(",", defense.Fleets.Select(fleet => fleet.GUID + "@" + fleet.NodePosition.NodeIndex + "x" + fleet.ShipsCount)) : string.Empty);
 			text += " researched " + ((science != null) ? string.Join(",", Databases.GetDatabase<TechnologyDefinition>().Where(technology => science.IsResearched(technology.Name)).Select(technology => technology.Name)) : string.Empty);
+			if (science != null)
+			{
+				text += " in progress " + string.Join(",", science.ResearchesInProgress.Select(research => research.ConstructibleElement.Name + ":" + string.Join("/", research.CurrentStocks.Select(stock => stock.Stock))));
+				text += " queued " + string.Join(",", science.ResearchQueue.PendingConstructions.Select(research => research.GUID + research.ConstructibleElement.Name));
+			}
+			text += " money " + empire.GetPropertyValue(SimulationProperties.Empire.EmpireMoney) + " research " + empire.GetPropertyValue(SimulationProperties.Empire.EmpireResearchStock);
+			DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (interior != null)
+			{
+				text += " home " + ((interior.HomeSystemNode != null) ? interior.HomeSystemNode.NodePosition.NodeIndex.ToString() : "-") + " systems " + string.Join(",", interior.ColonizedStarSystems.Select(system => system.GUID + "@" + system.NodePosition.NodeIndex + ":" + system.EmpireIndex + ":" + system.State + ":" + string.Join("/", system.PlanetsColonized.Select(planet => planet.GUID + "pop" + planet.PopulationCount))));
+			}
 		}
 		foreach (GameNode gameNode in game.Galaxy.GameNodes)
 		{
