@@ -19,6 +19,8 @@ public class SaveLoadTests
 		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-galaxysize", "Small" });
 		UnityEngine.Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data");
 		UnityEngine.Application.isPlaying = true;
+		// The game's data is read afresh, not left over from the other tests' tables.
+		Databases.Clear();
 		GameObject gameObject = new GameObject("Application");
 		EngineLoop loop = new EngineLoop(1f / 30f);
 		loop.AddRoot(gameObject);
