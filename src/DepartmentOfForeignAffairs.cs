@@ -27,6 +27,10 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 
 	private readonly Dictionary<int, float> minorRelationTrends = new Dictionary<int, float>();
 
+	private static readonly StaticString ClassMinorRelation = "ClassMinorRelation";
+
+	private static readonly StaticString ClassDiplomaticEmpire = "ClassDiplomaticEmpire";
+
 	private readonly Dictionary<int, SimulationObjectWrapper> minorRelationSimulationWrappers = new Dictionary<int, SimulationObjectWrapper>();
 
 	private readonly List<ActiveContextualDiplomacyEffect> activeContextualDiplomacyEffects = new List<ActiveContextualDiplomacyEffect>();
@@ -191,7 +195,23 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 			return;
 		}
 		DiplomaticRelationState previousState = relation.State;
-		relation.State = new DiplomaticRelationState(newStateName);
+		IDatabase<DiplomaticRelationState> states = Databases.GetDatabase<DiplomaticRelationState>(false);
+		DiplomaticRelationState state;
+		relation.State = (states != null && states.TryGetValue(newStateName, out state)) ? state : new DiplomaticRelationState(newStateName);
+		if (relation.State.DiplomaticAbilityChanges != null)
+		{
+			foreach (DiplomaticAbilityChange change in relation.State.DiplomaticAbilityChanges)
+			{
+				if (change.Operation == DiplomaticAbilityChange.AbilityOperation.Add)
+				{
+					this.AddDiplomaticRelationAbility(otherEmpire, change.DiplomaticAbilityReference);
+				}
+				else
+				{
+					this.RemoveDiplomaticRelationAbility(otherEmpire, change.DiplomaticAbilityReference);
+				}
+			}
+		}
 		if (!emitEvent)
 		{
 			return;
@@ -245,6 +265,11 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		if (!this.diplomaticEmpireSimulationObjects.TryGetValue(empireIndex, out wrapper))
 		{
 			wrapper = new SimulationObjectWrapper("DiplomaticEmpire#" + empireIndex);
+			SimulationDescriptor descriptor;
+			if (Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(DepartmentOfForeignAffairs.ClassDiplomaticEmpire, out descriptor))
+			{
+				wrapper.AddDescriptor(descriptor, false);
+			}
 			this.diplomaticEmpireSimulationObjects.Add(empireIndex, wrapper);
 			this.DiplomacySimulationObject.AddChild(wrapper);
 		}
@@ -300,6 +325,11 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		if (!this.minorRelationSimulationWrappers.TryGetValue(majorEmpire.Index, out wrapper))
 		{
 			wrapper = new SimulationObjectWrapper("MinorRelation#" + majorEmpire.Index);
+			SimulationDescriptor descriptor;
+			if (Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(DepartmentOfForeignAffairs.ClassMinorRelation, out descriptor))
+			{
+				wrapper.AddDescriptor(descriptor, false);
+			}
 			this.minorRelationSimulationWrappers.Add(majorEmpire.Index, wrapper);
 		}
 		return wrapper;

@@ -50,6 +50,12 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 	{
 		// Each turn begins with the clients' synchronization state refreshed.
 		base.GameServer.RefreshSynchronizationState();
+		// The visibility orders held back since the last turn's end go out again.
+		IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+		if (visibilityService != null)
+		{
+			visibilityService.AllowSendOrders(true);
+		}
 		// Truce proposals left unanswered too long are refused first.
 		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = Services.GetService<IDiplomaticWarRepositoryService>() as IDiplomaticWarRepositoryControl;
 		if (diplomaticWarRepositoryControl != null)
@@ -62,6 +68,13 @@ public class GameServerState_Turn_Begin : GameServerState<GameServerState_Turn_B
 			for (int index = 0; index < empires.Length; index++)
 			{
 				yield return empires[index].DoPasses("GameServerState_Turn_Begin");
+			}
+			// The hacking programs begin their turn, and the minors and pirates start theirs.
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
+			IHackingService hackingService = Services.GetService<IHackingService>();
+			if (hackingService != null && playerControllerRepositoryControl != null)
+			{
+				hackingService.ServerBeginTurn(playerControllerRepositoryControl.GetPlayerControllerById("server"));
 			}
 		}
 		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
