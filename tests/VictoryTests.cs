@@ -14,6 +14,8 @@ public class VictoryTests
 		GameEntityRepositoryService repository = new GameEntityRepositoryService();
 		Services.AddService<IGameEntityRepositoryService>(repository);
 		Database<VictoryConditionDefinition> database = Databases.GetOrCreateDatabase<VictoryConditionDefinition>();
+		// A start run before this test leaves the data's conditions loaded.
+		database.Clear();
 		database.LoadXml(new StringReader("<Datatable><VictoryConditionDefinition Name=\"VictoryEarly\"><InterpreterPrerequisite>Turn &gt;= 2</InterpreterPrerequisite></VictoryConditionDefinition><VictoryConditionDefinition Name=\"VictoryLate\"><InterpreterPrerequisite>Turn &gt;= 5</InterpreterPrerequisite></VictoryConditionDefinition></Datatable>"));
 		// The start loads the victory conditions of its data only into an empty database.
 		try
