@@ -119,6 +119,14 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
+		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
+		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
+		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");
+		GameLauncher.LoadDatabase<EncounterArenaDefinition>("EncounterArenas.xml");
+		GameLauncher.LoadDatabase<GroundBattleStrategyDefinition>("GroundBattleStrategies.xml");
+		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
+		GameLauncher.LoadDatabase<RemainsDefinition>("Remains.xml", typeof(GroundBattleRemainsDefinition), typeof(EncounterRemainsDefinition));
+		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
 		GameLauncher.LoadDatabase<TemporaryEffectDefinition>("TemporaryEffects.xml");
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
