@@ -113,6 +113,8 @@ public class GuiTests
 		try
 		{
 			Console.SetOut(log);
+			// The game's data is read afresh, not left over from the other tests' tables.
+			Cyrotor.Unity.Framework.Databases.Clear();
 			Program.Main(new string[] { "-empires", "2", "-turns", "1", "-frames", "5000" });
 		}
 		finally

@@ -12,17 +12,8 @@ using Xunit;
 // Orders of an empire's departments, posted through the empire as the server and the clients run them, and
 // the end-of-turn passes that spend the resources in stock on the queues, first queued first.
 [Collection("Databases")]
-public class OrderJobTests : System.IDisposable
+public class OrderJobTests
 {
-	// The tables these tests fill would keep a later start from loading the data's own.
-	public void Dispose()
-	{
-		Databases.GetOrCreateDatabase<TechnologyDefinition>().Clear();
-		Databases.GetOrCreateDatabase<LawDefinition>().Clear();
-		Databases.GetOrCreateDatabase<ResourceDefinition>().Clear();
-		Databases.GetOrCreateDatabase<ConstructibleElement>().Clear();
-	}
-
 	[Fact]
 	public void AResearchIsQueuedOnceAndItsBuyoutUnlocksTheTechnologyForTheEmpire()
 	{

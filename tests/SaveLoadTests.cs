@@ -16,6 +16,8 @@ public class SaveLoadTests
 	{
 		string userDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
 		GameApplication.UserDirectory = userDirectory;
+		// The game's data is read afresh, not left over from the other tests' tables.
+		Databases.Clear();
 		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-galaxysize", "Small" });
 		UnityEngine.Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data");
 		UnityEngine.Application.isPlaying = true;

@@ -72,6 +72,8 @@ public class ServerOrderTests
 		{
 			Console.SetOut(log);
 			Console.SetError(log);
+			// The game's data is read afresh, not left over from the other tests' tables.
+			Databases.Clear();
 			GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", "2" });
 			UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
 			UnityEngine.Application.isPlaying = true;

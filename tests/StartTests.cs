@@ -54,6 +54,8 @@ public class StartTests
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
 		StringWriter log = new StringWriter();
+		// The game's data is read afresh, not left over from the other tests' tables.
+		Databases.Clear();
 		if (!GameApplication.UserDirectory.StartsWith(Path.GetTempPath()))
 		{
 			GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "StartTests");
