@@ -64,6 +64,17 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		{
 			tradingManagementService.ClientEndTurn();
 		}
+		// The hacking operations move on and the programs count down.
+		IHackingService hackingService = Services.GetService<IHackingService>();
+		if (hackingService != null)
+		{
+			hackingService.ClientEndTurn();
+		}
+		IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+		if (minigamesManagementService != null)
+		{
+			minigamesManagementService.ClientEndTurn();
+		}
 		IEventService eventService = Services.GetService<IEventService>();
 		if (eventService != null)
 		{
