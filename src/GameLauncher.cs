@@ -117,6 +117,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
+		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
 		foreach (Faction faction in factions)
 		{
