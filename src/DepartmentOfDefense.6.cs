@@ -157,6 +157,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			this.shipDesignRepositoryService.Target.Register(shipDesign);
 		}
+		IConstructibleRepositoryService constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
+		if (constructibleRepositoryService != null)
+		{
+			constructibleRepositoryService.Register(shipDesign);
+		}
 	}
 
 	public ShipDesign GetLatestShipDesignOfModel(uint model)

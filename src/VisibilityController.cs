@@ -922,6 +922,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
             }
 
             playerController.PostOrder(this.orderUpdateVisibility);
+            playerController.PostOrder(new OrderRefreshGameNodesVisibility(0));
             this.orderUpdateVisibility = null;
             this.lastSendOrder = DateTime.Now;
         }
@@ -1053,6 +1054,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
             {
                 var playerController = ((IPlayerControllerRepositoryControl)this.playerControllerRepositoryService).GetPlayerControllerById("server");
                 playerController.PostOrder(this.orderUpdateVisibility);
+                playerController.PostOrder(new OrderRefreshGameNodesVisibility(0));
                 this.orderUpdateVisibility = null;
                 this.lastSendOrder = DateTime.Now;
             }
@@ -1489,7 +1491,14 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
                     shareVisionToEmpire |= gameEntityWithVision.Empire == ((IEmpireProvider)visibleEntity).Empire;
                 }
 
-                entityVisibility.ServerSetLayer(empire, empireIndex, EntityVisibility.Layer.Visible, shareVisionToEmpire);
+                // A system exposes its own node to its empire; no later viewer lowers that.
+                ColonizedStarSystem viewingSystem = gameEntityWithVision as ColonizedStarSystem;
+                EntityVisibility.Layer layer = (viewingSystem != null && viewingSystem.Node == visibleEntity) ? EntityVisibility.Layer.Exposed : EntityVisibility.Layer.Visible;
+                if (entityVisibility.ServerGetLayer(empire) > layer)
+                {
+                    layer = entityVisibility.ServerGetLayer(empire);
+                }
+                entityVisibility.ServerSetLayer(empire, empireIndex, layer, shareVisionToEmpire);
             }
         }
 
