@@ -181,6 +181,13 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 			}
 			this.Layout.Slots[i].ModuleDefinition = moduleDefinition;
 		}
+		List<ICost> costs = new List<ICost>();
+		CostHelper.AddCosts(hull.Costs, ref costs);
+		foreach (ModuleDefinition moduleDefinition in this.BuildModuleList())
+		{
+			CostHelper.AddCosts(moduleDefinition.Costs, ref costs);
+		}
+		this.Costs = costs.ToArray();
 	}
 
 	/// <summary>
