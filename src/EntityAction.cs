@@ -211,7 +211,6 @@ public abstract class EntityAction
 
 	public virtual void ServerTerminate()
 	{
-		this.DoTerminateAction();
 	}
 
 	public virtual void Serialize(BinaryWriter writer)

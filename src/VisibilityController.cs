@@ -922,7 +922,6 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
             }
 
             playerController.PostOrder(this.orderUpdateVisibility);
-            playerController.PostOrder(new OrderRefreshGameNodesVisibility(0));
             this.orderUpdateVisibility = null;
             this.lastSendOrder = DateTime.Now;
         }
@@ -1054,7 +1053,6 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
             {
                 var playerController = ((IPlayerControllerRepositoryControl)this.playerControllerRepositoryService).GetPlayerControllerById("server");
                 playerController.PostOrder(this.orderUpdateVisibility);
-                playerController.PostOrder(new OrderRefreshGameNodesVisibility(0));
                 this.orderUpdateVisibility = null;
                 this.lastSendOrder = DateTime.Now;
             }

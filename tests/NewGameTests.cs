@@ -46,7 +46,7 @@ public class NewGameTests
 		Assert.True(empire.PreprocessOrder(order));
 		NewGameTests.Run(empire.ProcessOrder(order));
 		Assert.False(empire.PreprocessOrder(new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[node.Planets.Count - 1]))));
-		empire.GetAgency<DepartmentOfLabour>().EntityActions[0].ServerTerminate();
+		empire.GetAgency<DepartmentOfLabour>().TerminateEntityAction(empire.GetAgency<DepartmentOfLabour>().EntityActions[0]);
 		DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
 		Assert.Same(node, interior.HomeSystemNode);
 		Assert.Equal(StarSystemState.Colony, interior.HomeSystem.State);

@@ -34,6 +34,9 @@ public class ShipTests
 		Assert.True(design.IsValid);
 		Assert.Equal(2, design.BuildModuleList().Count);
 		Assert.Contains(design.GetDescriptorsToApplyOnShip(), descriptor => descriptor.Name == "ShipRoleColonizer");
+		ConstructionCost cost = Assert.IsType<ConstructionCost>(Assert.Single(design.Costs));
+		Assert.Equal("SystemProduction", cost.ResourceName.ToString());
+		Assert.Equal(35f, cost.Value);
 		ShipDesign unknownHull = new ShipDesign(new GameEntityGUID(1602UL), 2u, 0u);
 		HullDefinition missing;
 		Databases.GetDatabase<HullDefinition>(false).TryGetValue("HullUnknown", out missing);
