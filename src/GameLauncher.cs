@@ -114,10 +114,20 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
 		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.Palette>("Palettes.xml");
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.PaletteChroma>("PaletteChromas.xml");
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
 		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
+		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
+		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
+		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");
+		GameLauncher.LoadDatabase<EncounterArenaDefinition>("EncounterArenas.xml");
+		GameLauncher.LoadDatabase<GroundBattleStrategyDefinition>("GroundBattleStrategies.xml");
+		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
+		GameLauncher.LoadDatabase<RemainsDefinition>("Remains.xml", typeof(GroundBattleRemainsDefinition), typeof(EncounterRemainsDefinition));
+		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();

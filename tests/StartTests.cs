@@ -3,6 +3,10 @@ using System.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 using Xunit;
+using Path = System.IO.Path;
+
+// The game keeps its services and databases in statics: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 [CollectionDefinition("Start", DisableParallelization = true)]
 public class StartCollection
@@ -50,6 +54,10 @@ public class StartTests
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
 		StringWriter log = new StringWriter();
+		if (!GameApplication.UserDirectory.StartsWith(Path.GetTempPath()))
+		{
+			GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "StartTests");
+		}
 		try
 		{
 			Console.SetOut(log);

@@ -87,11 +87,11 @@ namespace Cyrotor.Unity.Framework
 			Application.SavePreferences();
 		}
 
-		// A new application runs until it is told to quit (a host may run one after another in its process).
+		// A new application starts with no services, as in a new process (a host may run one after another in its process).
 		protected override void Awake()
 		{
 			base.Awake();
-			Application.IsQuitting = false;
+			Services.Clear();
 		}
 	}
 }
