@@ -1217,12 +1217,6 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
 
     private void ColonizedStarSystem_OnVisibilityLayerChanged(object sender, EntityVisibilityLayerChangedEventArgs args)
     {
-        // A node goes to its influencer only once the owner has it exposed (UpdateNodeInfluence).
-        ColonizedStarSystem colonizedStarSystem = args.GameEntity as ColonizedStarSystem;
-        if (colonizedStarSystem != null && args.MajorEmpire == colonizedStarSystem.Empire)
-        {
-            this.UpdateInfluence();
-        }
         if (this.OnColonizedStarSystemVisibilityChanged != null)
         {
             this.OnColonizedStarSystemVisibilityChanged(this, args);

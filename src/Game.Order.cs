@@ -326,6 +326,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 			}
 		}
+		// A node goes to its influencer only once the owner has it exposed (UpdateNodeInfluence).
+		IInfluenceService influenceService = Cyrotor.Unity.Framework.Services.GetService<IInfluenceService>();
+		if (influenceService != null)
+		{
+			influenceService.UpdateInfluence();
+		}
 		yield break;
 	}
 
