@@ -830,6 +830,9 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		this.IsDocking = true;
 	}
 
+	/// <summary>
+	/// The fleet stands on the node: it leaves the node it was docked at and docks there.
+	/// </summary>
 	public void SetPosition(NodePosition position, bool silent)
 	{
 		GameNode previousOrbit = this.GetGameNode();

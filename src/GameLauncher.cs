@@ -71,13 +71,13 @@ public static class GameLauncher
 		Database<Faction> factions = GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Simulation.SimulationDescriptor>(GameLauncher.SimulationDescriptorsFileName);
 		GameLauncher.LoadDatabase<HackingProgramDefinition>(GameLauncher.HackingProgramsFileName, typeof(OffenseHackingProgramDefinition), typeof(DefenseHackingProgramDefinition));
-		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName);
+		GameLauncher.LoadDatabase<HackingOperationOutcomeDefinition>(GameLauncher.HackingOperationOutcomesFileName, typeof(HackingOperationOutcomeDefinition), typeof(HackingOperationOutcomeMinorRelationTemporaryEffectDefinition));
 		GameLauncher.LoadDatabase<Droplist>("Droplists.xml");
 		GameLauncher.LoadDatabase<QuestTriggeringMutualExclusionDefinition>("QuestTriggeringMutualExclusions.xml");
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement));
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -95,7 +95,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(EmpireDiplomaticActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -128,6 +128,10 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
 		GameLauncher.LoadDatabase<RemainsDefinition>("Remains.xml", typeof(GroundBattleRemainsDefinition), typeof(EncounterRemainsDefinition));
 		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
+		GameLauncher.LoadDatabase<PiratePowerLevelDefinition>("PiratePowerLevels.xml");
+		GameLauncher.LoadDatabase<TemporaryEffectDefinition>("TemporaryEffects.xml", typeof(TemporaryEffectMinorRelationDefinition));
+		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
+		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();
@@ -261,9 +265,9 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
-		GameLauncher.SettleMinorEmpires(game);
 		if (!savedGameRead)
 		{
+			GameLauncher.SettleMinorEmpires(game);
 			GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		}
 		if (gameService != null)
