@@ -119,6 +119,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
+		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
 		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
 		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
 		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");

@@ -1483,7 +1483,14 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
                     shareVisionToEmpire |= gameEntityWithVision.Empire == ((IEmpireProvider)visibleEntity).Empire;
                 }
 
-                entityVisibility.ServerSetLayer(empire, empireIndex, EntityVisibility.Layer.Visible, shareVisionToEmpire);
+                // A system exposes its own node to its empire; no later viewer lowers that.
+                ColonizedStarSystem viewingSystem = gameEntityWithVision as ColonizedStarSystem;
+                EntityVisibility.Layer layer = (viewingSystem != null && viewingSystem.Node == visibleEntity) ? EntityVisibility.Layer.Exposed : EntityVisibility.Layer.Visible;
+                if (entityVisibility.ServerGetLayer(empire) > layer)
+                {
+                    layer = entityVisibility.ServerGetLayer(empire);
+                }
+                entityVisibility.ServerSetLayer(empire, empireIndex, layer, shareVisionToEmpire);
             }
         }
 
