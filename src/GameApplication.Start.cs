@@ -28,6 +28,9 @@ public partial class GameApplication
 	// The client has left the game: its session is closed at the next frame.
 	private bool sessionClosing;
 
+	// The turn whose end was last validated (by the user or by the automatic end), so that it is ended once.
+	private int turnEnded = -1;
+
 	protected override IEnumerator Start()
 	{
 		// The framework's managers are components of this object; each registers its services
@@ -52,6 +55,7 @@ public partial class GameApplication
 		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(new Cyrotor.Unity.Audio.AudioService());
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
+		this.endTurnService.EndTurnValidated += (sender, e) => this.turnEnded = this.endTurnService.Turn;
 		Services.AddService<ISessionService>(this.sessionService);
 		Services.AddService<IGameService>(new GameService());
 		Services.AddService<IEndTurnService>(this.endTurnService);
@@ -103,7 +107,7 @@ public partial class GameApplication
 		gameServer.Update();
 		gameClient.Update();
 		// Nobody sits at the screen: unless a test plays, the turn is ended as soon as the client may end it.
-		if (string.IsNullOrEmpty(GameApplication.CommandLineArguments.ExecuteTest) && gameClient.CurrentState is GameClientState_Turn_Main && this.endTurnService.CanEndTurn())
+		if (string.IsNullOrEmpty(GameApplication.CommandLineArguments.ExecuteTest) && gameClient.CurrentState is GameClientState_Turn_Main && this.turnEnded != this.endTurnService.Turn && this.endTurnService.CanEndTurn())
 		{
 			this.endTurnService.TryToEndTurn();
 		}
@@ -171,6 +175,7 @@ public partial class GameApplication
 		GameClient gameClient = new GameClient(session);
 		session.GameClient = gameClient;
 		gameClient.StateChange += this.endTurnService.GameClient_StateChange;
+		this.turnEnded = -1;
 		gameClient.StateChange += this.GameInterface_StateChange;
 		GameApplication.CommandLine settings = GameApplication.CommandLineArguments;
 		Diagnostics.Log("New game: {0} empire(s), galaxy size '{1}', {2}.", session.Count, session.GetLobbyData(LobbyData.WorldSettings.GalaxySize) ?? "default", (settings.Turns > 0) ? (settings.Turns + " turn(s) to play") : "no turn limit");

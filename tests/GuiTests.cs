@@ -106,6 +106,49 @@ public class GuiTests
 		Assert.True(requested);
 	}
 
+	[Fact]
+	public void TheEndTurnButtonPressedAsThePlayersTurnStartsEndsTheTurnOnceAndTheGameGoesOn()
+	{
+		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", "3" });
+		UnityEngine.Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data");
+		UnityEngine.Application.isPlaying = true;
+		UnityEngine.GameObject gameObject = new UnityEngine.GameObject("Application");
+		EngineLoop loop = new EngineLoop(1f / 30f);
+		loop.AddRoot(gameObject);
+		gameObject.AddComponent<GameApplication>();
+		loop.AwakeNewBehaviours();
+		GameClient client = null;
+		int finished = 0;
+		while (!Cyrotor.Unity.Framework.Application.IsQuitting && loop.FrameCount < 5000)
+		{
+			loop.RunFrame();
+			Cyrotor.Unity.Session.ISessionService sessionService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
+			if (client == null && sessionService != null && sessionService.Session != null && sessionService.Session.GameClient != null)
+			{
+				client = (GameClient)sessionService.Session.GameClient;
+				client.StateChange += (sender, e) =>
+				{
+					if (e.Action == Cyrotor.Unity.Framework.FiniteStateChangeAction.EnterState && client.Game.Turn == 1)
+					{
+						if (e.State is GameClientState_Turn_Main)
+						{
+							Gui.GuiService.GetWindow<EndTurnWindow>(false).SendMessage("OnEndTurnCb");
+						}
+						else if (e.State is GameClientState_Turn_Finished)
+						{
+							finished++;
+						}
+					}
+				};
+			}
+		}
+		bool quit = Cyrotor.Unity.Framework.Application.IsQuitting;
+		Cyrotor.Unity.Framework.Application.Quit();
+		UnityEngine.Object.Destroy(gameObject);
+		Assert.True(quit);
+		Assert.Equal(1, finished);
+	}
+
 	private static string Start()
 	{
 		TextWriter output = Console.Out;

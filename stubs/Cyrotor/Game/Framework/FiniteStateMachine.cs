@@ -62,7 +62,8 @@ namespace Cyrotor.Unity.Framework
 		/// </summary>
 		public void Update()
 		{
-			while (this.pendingChanges.Count > 0)
+			// A change posted while these are applied waits for the next update.
+			for (int count = this.pendingChanges.Count; count > 0; count--)
 			{
 				KeyValuePair<Type, object[]> change = this.pendingChanges.Dequeue();
 				if (this.CurrentState != null)
