@@ -298,6 +298,16 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 				break;
 			}
+			case (int)GameMessageType.GameServerChat:
+			{
+				GameServerChatMessage gameServerChatMessage = message as GameServerChatMessage;
+				IChatClientService chatClientService = Services.GetService<IChatClientService>();
+				if (gameServerChatMessage != null && chatClientService != null)
+				{
+					chatClientService.PostMessage(new ChatMessage(gameServerChatMessage.Sender, null, gameServerChatMessage.Text, gameServerChatMessage.Option | ChatMessageOption.ScopeNetwork));
+				}
+				break;
+			}
 			case (int)GameMessageType.GameServerUpdateGlobalTimer:
 			{
 				GameServerUpdateGlobalTimerMessage gameServerUpdateGlobalTimerMessage = message as GameServerUpdateGlobalTimerMessage;

@@ -230,6 +230,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.RegisterMessageClass<GameServerAIExecutionModeMessage>();
 		service.RegisterMessageClass<GameServerUpdateGlobalTimerMessage>();
 		service.RegisterMessageClass<GameServerUpdateEndTurnTimerMessage>();
+		service.RegisterMessageClass<GameServerChatMessage>();
 		this.ordersHistory = new List<Cyrotor.Unity.Game.Orders.Order>();
 		// AsReadOnly wraps the list without copying it. Orders added to ordersHistory later still
 		// show through ReadOnlyOrderHistory, and callers cannot change the list through that view.

@@ -6,6 +6,7 @@ public enum GameClientMessageID : short
 	PostOrder = 2101,
 	PostOrderResponse = 2102,
 	State = 2103,
+	Chat = 2201,
 	DownloadGame = 2301,
 	GameDiagnosticsInfo = 2901,
 	DumpDownloadResponse = 2902,

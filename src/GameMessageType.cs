@@ -9,6 +9,7 @@ public enum GameMessageType
 	GameServerPostStateChange = GameServerMessageID.PostStateChange,
 	GameServerPlayerUpdate = GameServerMessageID.PlayerUpdate,
 	GameServerAIExecutionModeMessage = GameServerMessageID.AIExecutionMode,
+	GameServerChat = GameServerMessageID.Chat,
 	GameServerDownloadGameResponse = GameServerMessageID.DownloadGameResponse,
 	GameServerDownloadGameFailure = GameServerMessageID.DownloadGameFailure,
 	GameServerUpdateGlobalTimer = GameServerMessageID.UpdateGlobalTimer,

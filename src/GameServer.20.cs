@@ -212,6 +212,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			break;
 		}
+		case (int)GameClientMessageID.Chat:
+			this.ProcessClientChatMessage(message as GameClientChatMessage, steamIDRemote);
+			break;
 		case 2103:
 		{
 			GameClientConnection gameClientConnection4;

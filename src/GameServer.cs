@@ -251,6 +251,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		service.RegisterMessageClass<GameClientDiagnosticsInfoMessage>();
 		service.RegisterMessageClass<GameClientDownloadDumpResponseMessage>();
 		service.RegisterMessageClass<GameClientDownloadDumpFailureMessage>();
+		service.RegisterMessageClass<GameClientChatMessage>();
 		// The connection map, order queue and coroutine queue are all created here, so every later
 		// handler can assume they are not null.
 		this.GameClientConnections = new Dictionary<ulong, GameClientConnection>();

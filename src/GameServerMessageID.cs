@@ -8,6 +8,7 @@ public enum GameServerMessageID : short
 	PostStateChange = 1103,
 	PlayerUpdate = 1104,
 	AIExecutionMode = 1105,
+	Chat = 1201,
 	DownloadGameResponse = 1301,
 	DownloadGameFailure = 1302,
 	UpdateGlobalTimer = 1401,

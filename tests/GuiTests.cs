@@ -109,6 +109,50 @@ public class GuiTests
 	[Fact]
 	public void TheEndTurnButtonPressedAsThePlayersTurnStartsEndsTheTurnOnceAndTheGameGoesOn()
 	{
+		int finished = 0;
+		bool quit = GuiTests.Play((client, state) =>
+		{
+			if (client.Game.Turn == 1 && state is GameClientState_Turn_Main)
+			{
+				Gui.GuiService.GetWindow<EndTurnWindow>(false).SendMessage("OnEndTurnCb");
+			}
+			else if (client.Game.Turn == 1 && state is GameClientState_Turn_Finished)
+			{
+				finished++;
+			}
+		});
+		Assert.True(quit);
+		Assert.Equal(1, finished);
+	}
+
+	[Fact]
+	public void AChatLineGoesThroughTheServerToThePlayersItsOptionNamesAndAnEmptyOneIsDropped()
+	{
+		System.Collections.Generic.List<ChatMessage> received = new System.Collections.Generic.List<ChatMessage>();
+		Cyrotor.Interop.Steamworks.SteamID player = default(Cyrotor.Interop.Steamworks.SteamID);
+		GuiTests.Play((client, state) =>
+		{
+			if (client.Game.Turn == 1 && state is GameClientState_Turn_Main)
+			{
+				IChatClientService chat = Cyrotor.Unity.Framework.Services.GetService<IChatClientService>();
+				chat.OnChatMessageReceived += (sender, e) => received.Add(e.Message);
+				player = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>().GetPlayerByEmpireIndex(Gui.PlayerEmpire.Index).SteamID;
+				chat.PostMessage(new ChatMessage("  "));
+				chat.PostMessage(new ChatMessage("hello"));
+				chat.PostMessage(new ChatMessage(player, null, "allies", ChatMessageOption.RecipientAlliance));
+				Assert.Empty(received);
+			}
+		});
+		Assert.Equal(2, received.Count);
+		Assert.Equal("hello", received[0].Text);
+		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientGlobal, received[0].Option);
+		Assert.Equal(player, received[0].Sender);
+		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientAlliance, received[1].Option);
+	}
+
+	// Plays three turns from the start, telling the action each state the client enters; true when the game quit.
+	private static bool Play(Action<GameClient, Cyrotor.Unity.Framework.FiniteState> onEnterState)
+	{
 		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", "3" });
 		UnityEngine.Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data");
 		UnityEngine.Application.isPlaying = true;
@@ -118,7 +162,6 @@ public class GuiTests
 		gameObject.AddComponent<GameApplication>();
 		loop.AwakeNewBehaviours();
 		GameClient client = null;
-		int finished = 0;
 		while (!Cyrotor.Unity.Framework.Application.IsQuitting && loop.FrameCount < 5000)
 		{
 			loop.RunFrame();
@@ -128,16 +171,9 @@ public class GuiTests
 				client = (GameClient)sessionService.Session.GameClient;
 				client.StateChange += (sender, e) =>
 				{
-					if (e.Action == Cyrotor.Unity.Framework.FiniteStateChangeAction.EnterState && client.Game.Turn == 1)
+					if (e.Action == Cyrotor.Unity.Framework.FiniteStateChangeAction.EnterState)
 					{
-						if (e.State is GameClientState_Turn_Main)
-						{
-							Gui.GuiService.GetWindow<EndTurnWindow>(false).SendMessage("OnEndTurnCb");
-						}
-						else if (e.State is GameClientState_Turn_Finished)
-						{
-							finished++;
-						}
+						onEnterState(client, e.State);
 					}
 				};
 			}
@@ -145,8 +181,7 @@ public class GuiTests
 		bool quit = Cyrotor.Unity.Framework.Application.IsQuitting;
 		Cyrotor.Unity.Framework.Application.Quit();
 		UnityEngine.Object.Destroy(gameObject);
-		Assert.True(quit);
-		Assert.Equal(1, finished);
+		return quit;
 	}
 
 	private static string Start()
