@@ -264,9 +264,9 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("Load", empires, empire => empire.Load());
 		yield return GameLauncher.RunAll("LoadGame", empires, empire => empire.LoadGame(game));
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
-		GameLauncher.SettleMinorEmpires(game);
 		if (!savedGameRead)
 		{
+			GameLauncher.SettleMinorEmpires(game);
 			GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		}
 		if (gameService != null)
