@@ -106,6 +106,84 @@ public class GuiTests
 		Assert.True(requested);
 	}
 
+	[Fact]
+	public void TheEndTurnButtonPressedAsThePlayersTurnStartsEndsTheTurnOnceAndTheGameGoesOn()
+	{
+		int finished = 0;
+		bool quit = GuiTests.Play((client, state) =>
+		{
+			if (client.Game.Turn == 1 && state is GameClientState_Turn_Main)
+			{
+				Gui.GuiService.GetWindow<EndTurnWindow>(false).SendMessage("OnEndTurnCb");
+			}
+			else if (client.Game.Turn == 1 && state is GameClientState_Turn_Finished)
+			{
+				finished++;
+			}
+		});
+		Assert.True(quit);
+		Assert.Equal(1, finished);
+	}
+
+	[Fact]
+	public void AChatLineGoesThroughTheServerToThePlayersItsOptionNamesAndAnEmptyOneIsDropped()
+	{
+		System.Collections.Generic.List<ChatMessage> received = new System.Collections.Generic.List<ChatMessage>();
+		Cyrotor.Interop.Steamworks.SteamID player = default(Cyrotor.Interop.Steamworks.SteamID);
+		GuiTests.Play((client, state) =>
+		{
+			if (client.Game.Turn == 1 && state is GameClientState_Turn_Main)
+			{
+				IChatClientService chat = Cyrotor.Unity.Framework.Services.GetService<IChatClientService>();
+				chat.OnChatMessageReceived += (sender, e) => received.Add(e.Message);
+				player = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>().GetPlayerByEmpireIndex(Gui.PlayerEmpire.Index).SteamID;
+				chat.PostMessage(new ChatMessage("  "));
+				chat.PostMessage(new ChatMessage("hello"));
+				chat.PostMessage(new ChatMessage(player, null, "allies", ChatMessageOption.RecipientAlliance));
+				Assert.Empty(received);
+			}
+		});
+		Assert.Equal(2, received.Count);
+		Assert.Equal("hello", received[0].Text);
+		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientGlobal, received[0].Option);
+		Assert.Equal(player, received[0].Sender);
+		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientAlliance, received[1].Option);
+	}
+
+	// Plays three turns from the start, telling the action each state the client enters; true when the game quit.
+	private static bool Play(Action<GameClient, Cyrotor.Unity.Framework.FiniteState> onEnterState)
+	{
+		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", "3" });
+		UnityEngine.Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "Data");
+		UnityEngine.Application.isPlaying = true;
+		UnityEngine.GameObject gameObject = new UnityEngine.GameObject("Application");
+		EngineLoop loop = new EngineLoop(1f / 30f);
+		loop.AddRoot(gameObject);
+		gameObject.AddComponent<GameApplication>();
+		loop.AwakeNewBehaviours();
+		GameClient client = null;
+		while (!Cyrotor.Unity.Framework.Application.IsQuitting && loop.FrameCount < 5000)
+		{
+			loop.RunFrame();
+			Cyrotor.Unity.Session.ISessionService sessionService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
+			if (client == null && sessionService != null && sessionService.Session != null && sessionService.Session.GameClient != null)
+			{
+				client = (GameClient)sessionService.Session.GameClient;
+				client.StateChange += (sender, e) =>
+				{
+					if (e.Action == Cyrotor.Unity.Framework.FiniteStateChangeAction.EnterState)
+					{
+						onEnterState(client, e.State);
+					}
+				};
+			}
+		}
+		bool quit = Cyrotor.Unity.Framework.Application.IsQuitting;
+		Cyrotor.Unity.Framework.Application.Quit();
+		UnityEngine.Object.Destroy(gameObject);
+		return quit;
+	}
+
 	private static string Start()
 	{
 		TextWriter output = Console.Out;
