@@ -20,6 +20,17 @@ public class ServerEncounterState_LoadBattle : ServerEncounterState
 			return;
 		}
 
+		// A group nobody chose a play for (the AI, or a player who let the setup run out) fights with
+		// its setup's default play.
+		for (int i = 0; i < encounter.Groups.Length; i++)
+		{
+			EncounterGroup group = encounter.Groups[i];
+			if (group.PlayDefinition == null && group.Setup != null && group.Setup.PlayDefinition != null)
+			{
+				this.ServerEncounter.PostOrder(new OrderSubmitEncounterGroupSetup(encounter.GUID, group.Index, group.Setup));
+			}
+		}
+
 		EncounterSequenceDefinition sequence = EncounterSequenceDefinition.GetEncounterSequenceDefinition(ServerEncounter.encounterSequenceName);
 		int phaseCount = (sequence != null && sequence.Phases != null) ? sequence.Phases.Length : 1;
 		this.ServerEncounter.EncounterController = new ServerEncounter.PhaseController(phaseCount);
