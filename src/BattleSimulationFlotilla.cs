@@ -1,13 +1,16 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// A flotilla in the battle simulation: it builds one simulation ship per encounter ship active in the battle,
 /// spawns them one after another and forwards the phase calls to them.
 /// </summary>
-public class BattleSimulationFlotilla : BattleSimulationEntity, IEncounterEntityFlotilla, IEncounterEntityGroup
+public class BattleSimulationFlotilla : BattleSimulationEntity, IEncounterEntityFlotilla, IEncounterEntityGroup, IBattleSimulationTarget
 {
+	private int targetersCount;
+
 	private bool ignited;
 
 	private BattleSimulationGroup group;
@@ -18,6 +21,32 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, IEncounterEntity
 	}
 
 	public BattleSimulationShip[] Ships { get; private set; }
+
+	public List<BattleSimulationShieldData> ShieldData { get; } = new List<BattleSimulationShieldData>();
+
+	public void AddTargeter()
+	{
+		this.targetersCount++;
+	}
+
+	public void RemoveTargeter()
+	{
+		this.targetersCount--;
+	}
+
+	/// <summary>
+	/// A shot at the flotilla hits the preferred ship while it stands, else its first standing ship.
+	/// </summary>
+	public IBattleSimulationEntity GetEntityToTargetAtTime(IBattleSimulationEntity attacker, double shootStartTime, double hitTime, IBattleSimulationEntity preferredTarget = null)
+	{
+		BattleSimulationShip preferred = preferredTarget as BattleSimulationShip;
+		if (preferred != null && preferred.Flotilla == this && preferred.Status == EncounterEntityStatus.Alive)
+		{
+			return preferred;
+		}
+
+		return Array.Find(this.Ships, ship => ship.Status == EncounterEntityStatus.Alive) ?? (IBattleSimulationEntity)this;
+	}
 
 	public EncounterFlotilla EncounterFlotilla { get; private set; }
 

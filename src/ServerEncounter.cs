@@ -39,6 +39,11 @@ public class ServerEncounter : IDisposable
 	/// </summary>
 	public ServerEncounter.PhaseController EncounterController { get; set; }
 
+	/// <summary>
+	/// The battle run on the server once the encounter is loaded.
+	/// </summary>
+	public BattleSimulation BattleSimulation { get; set; }
+
 	public bool HasError { get; private set; }
 
 	public FiniteState CurrentState

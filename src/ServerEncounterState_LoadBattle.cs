@@ -34,6 +34,7 @@ public class ServerEncounterState_LoadBattle : ServerEncounterState
 		EncounterSequenceDefinition sequence = EncounterSequenceDefinition.GetEncounterSequenceDefinition(ServerEncounter.encounterSequenceName);
 		int phaseCount = (sequence != null && sequence.Phases != null) ? sequence.Phases.Length : 1;
 		this.ServerEncounter.EncounterController = new ServerEncounter.PhaseController(phaseCount);
+		this.ServerEncounter.BattleSimulation = new BattleSimulation(this.ServerEncounter.GetEncounterId(), encounter.Groups.Length, 0.1, encounter.GenerateEncounterEntityGUID(), null);
 		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.Loading));
 		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_StartBattlePhase));
 	}

@@ -16,6 +16,35 @@ public class ServerEncounterState_RunBattlePhase : ServerEncounterState
 			return;
 		}
 
+		// The groups join the simulation at its first phase, once their plays are parsed.
+		BattleSimulation simulation = this.ServerEncounter.BattleSimulation;
+		ServerEncounter.PhaseController controller = this.ServerEncounter.EncounterController;
+		Encounter encounter = this.ServerEncounter.GetEncounter();
+		if (controller.PhaseIndex == 0)
+		{
+			for (int i = 0; i < encounter.Groups.Length; i++)
+			{
+				if (encounter.Groups[i].Flotillas != null)
+				{
+					simulation.Groups[i] = new BattleSimulationGroup();
+					Cyrotor.Coroutine.StartCoroutine(simulation.Groups[i].Ignite(simulation, encounter.Groups[i])).RunUntilIsFinished();
+					simulation.Register(simulation.Groups[i]);
+				}
+			}
+		}
+
+		EncounterPhaseDefinition phase = new EncounterPhaseDefinition();
+		phase.Duration = ServerEncounterState_RunBattlePhase.PhaseDuration;
+		phase.IsBattlePhase = true;
+		simulation.BeginPhase(controller.PhaseIndex, phase, controller.PhaseIndex + 1 >= controller.PhaseCount);
+		while (simulation.CurrentTime < (controller.PhaseIndex + 1) * phase.Duration)
+		{
+			simulation.Update();
+		}
+
+		this.ServerEncounter.PostOrder(new OrderSendEncounterPhaseReport(this.ServerEncounter.EncounterGUID, simulation.EndPhase()));
 		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_StartBattlePhase));
 	}
+
+	private const double PhaseDuration = 30.0;
 }
