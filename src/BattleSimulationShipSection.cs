@@ -54,7 +54,7 @@ public class BattleSimulationShipSection : BattleSimulationEntity, IEncounterEnt
 		this.Modules = new BattleSimulationModule[referenceModules.Length];
 		for (int index = 0; index < referenceModules.Length; index++)
 		{
-			this.Modules[index] = (referenceModules[index].ModuleDefinition is SquadronModuleDefinition) ? new BattleSimulationModule_Squadron() : new BattleSimulationModule();
+			this.Modules[index] = (referenceModules[index].ModuleDefinition is SquadronModuleDefinition) ? new BattleSimulationModule_Squadron() : (referenceModules[index].ModuleDefinition.ModuleCategory == ModuleCategory.Weapon) ? new BattleSimulationModule_Weapon() : new BattleSimulationModule();
 			yield return this.Modules[index].Ignite(simulation, referenceModules[index], this);
 			this.AddChild(this.Modules[index]);
 			simulation.Register(this.Modules[index]);
