@@ -176,6 +176,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 				else
 				{
+					// The health the ship kept through the battle is its health after it.
+					item4.Ship.SetPropertyBaseValue(SimulationProperties.Ship.Health, item4.GetPropertyValue(SimulationProperties.Ship.Health));
 					item4.Ship.UpdateLevel();
 					item4.SetPropertyBaseValue(SimulationProperties.Ship.Experience, item4.Ship.Experience);
 					item4.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, item4.Ship.NextLevelRequestedExperience);
