@@ -81,6 +81,37 @@ public class BattleTests
 		Assert.Equal(new Type[] { typeof(OrderReportValidatedEncounter), typeof(OrderFinalizeEncounter) }, serverOrders.Orders.ConvertAll(order => order.GetType()).ToArray());
 	}
 
+	[Fact]
+	public void ScoutsAttackingAFleetAtWarDestroyItAndComeOutDamaged()
+	{
+		Fleet scouts = null;
+		Fleet enemy = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			if (turn == 1)
+			{
+				enemy = other.GetAgency<DepartmentOfDefense>().Fleets[0];
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 3);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, enemy.NodePosition, designs));
+			}
+			else if (turn == 2)
+			{
+				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
+				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, enemy)));
+			}
+		});
+
+		Assert.Empty(enemy.Ships);
+		Assert.Equal(3, scouts.Ships.Count);
+		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
 	private static void Load<T>(string fileName)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();

@@ -232,14 +232,14 @@ public class EconomyJobTests
 		lawCard.gameObject.SendMessage("OnSwitchCb", null);
 	}
 
-	private static void PostAsThePlayer(Cyrotor.Unity.Game.Order order)
+	internal static void PostAsThePlayer(Cyrotor.Unity.Game.Order order)
 	{
 		Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order);
 	}
 
 	// Starts a new game as the player does and plays the given turns; act runs as each turn's main
 	// phase begins, with the player's empire.
-	private static void Play(int turns, Action<int, Empire> act)
+	internal static void Play(int turns, Action<int, Empire> act)
 	{
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
