@@ -1198,6 +1198,8 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         // this design added.
         this.descriptorsGivenByShipDesign.Clear();
         this.ShipDesign = shipDesign;
+        // The first ship built from a design is the one the design reads its values from.
+        shipDesign.Ship = shipDesign.Ship ?? this;
         if (increasingUsage)
         {
             this.ShipDesign.UsageCount++;
