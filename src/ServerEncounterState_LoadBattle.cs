@@ -20,9 +20,21 @@ public class ServerEncounterState_LoadBattle : ServerEncounterState
 			return;
 		}
 
+		// A group nobody chose a play for (the AI, or a player who let the setup run out) fights with
+		// its setup's default play.
+		for (int i = 0; i < encounter.Groups.Length; i++)
+		{
+			EncounterGroup group = encounter.Groups[i];
+			if (group.PlayDefinition == null && group.Setup != null && group.Setup.PlayDefinition != null)
+			{
+				this.ServerEncounter.PostOrder(new OrderSubmitEncounterGroupSetup(encounter.GUID, group.Index, group.Setup));
+			}
+		}
+
 		EncounterSequenceDefinition sequence = EncounterSequenceDefinition.GetEncounterSequenceDefinition(ServerEncounter.encounterSequenceName);
 		int phaseCount = (sequence != null && sequence.Phases != null) ? sequence.Phases.Length : 1;
 		this.ServerEncounter.EncounterController = new ServerEncounter.PhaseController(phaseCount);
+		this.ServerEncounter.BattleSimulation = new BattleSimulation(this.ServerEncounter.GetEncounterId(), encounter.Groups.Length, 0.1, encounter.GenerateEncounterEntityGUID(), null);
 		this.ServerEncounter.PostOrder(new OrderSetEncounterState(this.ServerEncounter.EncounterGUID, EncounterState.Loading));
 		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_StartBattlePhase));
 	}
