@@ -1056,12 +1056,6 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
                 this.orderUpdateVisibility = null;
                 this.lastSendOrder = DateTime.Now;
             }
-            else
-            {
-                // Clearing this means the event fires only on the update that actually posts the
-                // order, or on a refresh that queued nothing.
-                updateDone = false;
-            }
         }
 
         // visibility update event
