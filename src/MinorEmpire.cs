@@ -416,6 +416,16 @@ public class MinorEmpire : Empire
 
 	private void EventService_EventRaised(object sender, EventRaisedEventArgs e)
 	{
+		// A major empire whose vision reaches one of this minor's systems meets it.
+		EventEmpireSeen seen = e.RaisedEvent as EventEmpireSeen;
+		MajorEmpire major = (seen != null && seen.EmpireWhoHasBeenSeen == this) ? seen.EmpireWhoSaw as MajorEmpire : null;
+		if (major == null || DepartmentOfForeignAffairs.HasDiplomaticAbility(major, this, DiplomaticAbilityDefinition.Names.IsKnown))
+		{
+			return;
+		}
+		major.GetAgency<DepartmentOfForeignAffairs>().AddDiplomaticRelationAbility(this, DiplomaticAbilityDefinition.Names.IsKnown);
+		this.GetAgency<DepartmentOfForeignAffairs>().AddDiplomaticRelationAbility(major, DiplomaticAbilityDefinition.Names.IsKnown);
+		((IEventService)sender).Notify(new EventMinorEmpireMet(major, this, seen.Witness));
 	}
 
 	private void DepartmentOfForeignAffairs_DiplomaticRelationStateChange(object sender, DiplomaticRelationStateChangeEventArgs e)
