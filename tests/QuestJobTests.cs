@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor.Unity.Framework;
+using Xunit;
+
+// The game's own quests (player/Data/Quests.xml), played from the start: the player posts at the
+// turns' main phase what the screens post.
+[Collection("Start")]
+public class QuestJobTests
+{
+	[Fact]
+	public void ABeginTurnQuestOfTwoStepsCompletesWithItsRewardAndItsRewardFailsAnotherQuest()
+	{
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+		actions[2] = () => Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0]));
+		actions[3] = () => Harness.Post(new OrderActivateLaw(0, "LawFreeTrade"));
+		string log = Harness.Run(actions, 5);
+		Quest fleetCommand = null;
+		Quest modestTreasury = null;
+		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
+		{
+			if (quest.QuestDefinition.Name == "QuestFleetCommand" && fleetCommand == null)
+			{
+				fleetCommand = quest;
+			}
+			if (quest.QuestDefinition.Name == "QuestModestTreasury" && modestTreasury == null)
+			{
+				modestTreasury = quest;
+			}
+		}
+		Assert.True(fleetCommand != null && modestTreasury != null, log);
+		Assert.Equal(QuestState.Completed, fleetCommand.State);
+		Assert.Equal(QuestState.Completed, fleetCommand.GetStepByName("AssignHero").State);
+		Assert.Equal(QuestState.Completed, fleetCommand.GetStepByName("ActivateLaw").State);
+		// 200, less the law's 20, and the droplist's 100: over the other quest's ceiling of 250.
+		Assert.Equal(280f, Gui.PlayerEmpire.GetPropertyValue("EmpireMoney"));
+		Assert.Equal(QuestState.Failed, modestTreasury.State);
+	}
+
+	[Fact]
+	public void AQuestStartsAMinigameThatEndsWhenItsTeamsHeroFleetHoldsTheObjective()
+	{
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+		actions[2] = () =>
+		{
+			Fleet fleet = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], fleet));
+			// What the docking order does once the visibility update lets it through.
+			fleet.SetPosition(fleet.NodePosition, false);
+		};
+		Minigame minigame = null;
+		actions[3] = () => minigame = Services.GetService<IMinigamesManagementService>().ActiveMinigames.Find(candidate => candidate.GetTeam("TeamChallenger").Empires.Contains(Gui.PlayerEmpire));
+		string log = Harness.Run(actions, 6);
+		Assert.True(minigame != null, log);
+		// The hero's fleet scores 50 a turn on the objective: won at the second turn's end.
+		Assert.True(minigame.IsFinished);
+		Assert.Equal(1, minigame.GetTeam("TeamChallenger").Score);
+		Assert.Equal("TeamChallenger", minigame.Objectives[0].Winner.ToString());
+		Quest holdTheHill = null;
+		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
+		{
+			if (quest.QuestDefinition.Name == "QuestHoldTheHill" && holdTheHill == null)
+			{
+				holdTheHill = quest;
+			}
+		}
+		Assert.Equal(QuestState.Completed, holdTheHill.State);
+	}
+
+	internal static class Harness
+	{
+		public static void Post(Cyrotor.Unity.Game.Orders.Order order)
+		{
+			Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order);
+		}
+
+		// Runs the game's start for the turns; at the main phase of a turn, the turn's action runs.
+		public static string Run(Dictionary<int, Action> actions, int turns)
+		{
+			IEndTurnService endTurnService = null;
+			EventHandler<GameClientStateChangeEventArgs> stateChange = (sender, e) =>
+			{
+				Action action;
+				if (e.GameClientStateType == typeof(GameClientState_Turn_Main) && actions.TryGetValue(endTurnService.Turn, out action))
+				{
+					actions.Remove(endTurnService.Turn);
+					action();
+				}
+			};
+			EventHandler<ServiceAddedEventArgs> serviceAdded = (sender, e) =>
+			{
+				if (e.Service is IEndTurnService)
+				{
+					endTurnService = (IEndTurnService)e.Service;
+					endTurnService.GameClientStateChange += stateChange;
+				}
+			};
+			// Other tests' droplists in the database would keep the game from loading its own.
+			Databases.GetOrCreateDatabase<Droplist>().LoadXmlFile(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", "Droplists.xml"));
+			TextWriter output = Console.Out;
+			StringWriter log = new StringWriter();
+			try
+			{
+				Services.ServiceAdded += serviceAdded;
+				Console.SetOut(log);
+				Program.Main(new string[] { "-empires", "2", "-turns", turns.ToString(), "-frames", "8000" });
+			}
+			finally
+			{
+				Console.SetOut(output);
+				Services.ServiceAdded -= serviceAdded;
+			}
+			return log.ToString();
+		}
+	}
+}
