@@ -38,6 +38,43 @@ public class PirateTests
 		}
 	}
 
+	// A major meets the minor its vision reaches; praise from the minor diplomacy window toward it
+	// (the order its button posts) is accepted and raises the relation over the next turn, toward a minor not met it is refused.
+	[Fact]
+	public void PraiseFromTheMinorDiplomacyWindowChangesTheRelationOfAMetMinorOnly()
+	{
+		Dictionary<MinorEmpire, Ticket> tickets = new Dictionary<MinorEmpire, Ticket>();
+		HackingJobTests.Play(4, false, turn =>
+		{
+			Game game = (Game)Game.GetGame();
+			Empire empire = game.Empires[0];
+			if (turn == 1)
+			{
+				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(fleet.NodePosition);
+				HackingJobTests.Post(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
+			}
+			else if (turn == 2)
+			{
+				EmpireDiplomaticActionDefinition praise = (EmpireDiplomaticActionDefinition)EntityActionDefinition.GetEntityActionDefinition("PraiseMinorEmpireAction");
+				foreach (MinorEmpire minor in game.EnumerableMinorEmpires)
+				{
+					tickets[minor] = HackingJobTests.Post(new OrderEntityAction(empire.Index, praise, empire, praise.BuildEntityActionContext(empire, new object[] { minor })));
+				}
+			}
+		});
+		Game finished = (Game)Game.GetGame();
+		Assert.Contains(finished.EnumerableMinorEmpires, minor => DepartmentOfForeignAffairs.HasDiplomaticAbility(finished.Empires[0], minor, DiplomaticAbilityDefinition.Names.IsKnown));
+		Assert.Contains(finished.EnumerableMinorEmpires, minor => !DepartmentOfForeignAffairs.HasDiplomaticAbility(finished.Empires[0], minor, DiplomaticAbilityDefinition.Names.IsKnown));
+		foreach (MinorEmpire minor in finished.EnumerableMinorEmpires)
+		{
+			bool known = DepartmentOfForeignAffairs.HasDiplomaticAbility(finished.Empires[0], minor, DiplomaticAbilityDefinition.Names.IsKnown);
+			DepartmentOfForeignAffairs foreignAffairs = minor.GetAgency<DepartmentOfForeignAffairs>();
+			Assert.Equal(known, tickets[minor].PostOrderResponse == PostOrderResponse.Processed);
+			Assert.Equal(known, foreignAffairs.GetMinorRelationPoints(finished.Empires[0]) > foreignAffairs.GetMinorRelationPoints(finished.Empires[1]));
+		}
+	}
+
 	private static string Start(int turns)
 	{
 		TextWriter output = Console.Out;
