@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Xunit;
@@ -53,6 +54,10 @@ public class PirateTests
 				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
 				StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(fleet.NodePosition);
 				HackingJobTests.Post(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
+				// The major's vision reaches the last minor's home system (where the galaxy puts it depends on the tests run before).
+				StarSystemNode home = game.EnumerableMinorEmpires.Last().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+				home.SetPlanetsVisibility(true, empire);
+				home.Visibility.SetLayer(empire, EntityVisibility.Layer.Visible);
 			}
 			else if (turn == 2)
 			{
