@@ -1610,9 +1610,9 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
 
     private void IEndTurnService_GameClientStateChange(object sender, GameClientStateChangeEventArgs e)
     {
-        // The handler runs once. At the first turn begin it unsubscribes, requests a full refresh
-        // and allows orders to be sent.
-        if (e.GameClientStateType == typeof(GameClientState_Turn_Begin))
+        // The handler runs once. At the first turn's main phase it unsubscribes, requests a full
+        // refresh and allows orders to be sent: the refresh's event docks the new fleets then.
+        if (e.GameClientStateType == typeof(GameClientState_Turn_Main))
         {
             var endTurnService = Services.GetService<IEndTurnService>();
             endTurnService.GameClientStateChange -= this.IEndTurnService_GameClientStateChange;

@@ -44,13 +44,7 @@ public class QuestJobTests
 	{
 		Dictionary<int, Action> actions = new Dictionary<int, Action>();
 		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
-		actions[2] = () =>
-		{
-			Fleet fleet = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0];
-			Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], fleet));
-			// What the docking order does once the visibility update lets it through.
-			fleet.SetPosition(fleet.NodePosition, false);
-		};
+		actions[2] = () => Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0]));
 		Minigame minigame = null;
 		actions[3] = () => minigame = Services.GetService<IMinigamesManagementService>().ActiveMinigames.Find(candidate => candidate.GetTeam("TeamChallenger").Empires.Contains(Gui.PlayerEmpire));
 		string log = Harness.Run(actions, 6);
