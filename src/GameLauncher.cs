@@ -77,7 +77,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement));
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -132,6 +132,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TemporaryEffectDefinition>("TemporaryEffects.xml", typeof(TemporaryEffectMinorRelationDefinition));
 		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
 		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
+		GameLauncher.LoadDatabase<TechnologyQuadrantDefinition>("TechnologyQuadrants.xml");
+		GameLauncher.LoadDatabase<ScienceConstructibleElement>("TechnologyStages.xml", typeof(TechnologyStageDefinition));
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();
@@ -144,6 +146,7 @@ public static class GameLauncher
 		Databases.GetOrCreateDatabase<TechnologyLinkDefinition>();
 		Databases.GetOrCreateDatabase<UnlockDatatableElement>();
 		Databases.GetOrCreateDatabase<RuntimeModule>();
+		Databases.GetOrCreateDatabase<GuiSorter>();
 		RuntimeService runtimeService = Services.GetService<IRuntimeService>() as RuntimeService;
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Load, runtimeService.Runtime);
 		List<MajorFaction> majorFactions = new List<MajorFaction>();
