@@ -49,7 +49,17 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
 					{
-						field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
+						// A widget array holds a few blank widgets (one a quadrant, a slot...), the count no code relies on.
+						Type elementType = fieldType.GetElementType();
+						bool blankWidgets = !elementType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(elementType) && elementType != typeof(Transform) && !path.Contains(elementType);
+						Array widgets = Array.CreateInstance(elementType, blankWidgets ? 4 : 0);
+						for (int index = 0; index < widgets.Length; index++)
+						{
+							GameObject widgetObject = GuiPrefab.CreateWidgetObject(field.Name, component);
+							widgets.SetValue((elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(elementType), index);
+						}
+
+						field.SetValue(component, widgets);
 						continue;
 					}
 
@@ -117,6 +127,11 @@ namespace Cyrotor.Unity.Gui
 			{
 				GuiPrefab.Fill(gameObject.AddComponent(itemType), path);
 			}
+			else if (itemType == null)
+			{
+				// An item with no code of its own is an icon.
+				gameObject.AddComponent<AgePrimitiveImage>();
+			}
 
 			return gameObject.transform;
 		}
@@ -128,7 +143,18 @@ namespace Cyrotor.Unity.Gui
 			gameObject.transform.parent = owner.transform;
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
-			gameObject.AddComponent<AgeModifierSet>();
+			// The prefab's animations: the game's code sets the values of its first items by index.
+			gameObject.AddComponent<AgeModifierSet>().ModifierItems = new AgeModifierItem[] { new AgeModifierItem(), new AgeModifierItem(), new AgeModifierItem(), new AgeModifierItem() };
+			// The game's zoom controller and observers its screens look up on their widgets.
+			foreach (string typeName in new string[] { "GuiValueController", "GuiValueObserverMultiplier", "GuiValueObserverBlender" })
+			{
+				Type type = owner.GetType().Assembly.GetType(typeName);
+				if (type != null)
+				{
+					gameObject.AddComponent(type);
+				}
+			}
+
 			return gameObject;
 		}
 
