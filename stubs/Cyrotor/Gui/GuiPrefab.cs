@@ -114,6 +114,18 @@ namespace Cyrotor.Unity.Gui
 			path.RemoveAt(path.Count - 1);
 		}
 
+		/// <summary>
+		/// Wakes a component once its prefab holds its widgets, as the engine does.
+		/// </summary>
+		public static void Awake(Component component)
+		{
+			MethodInfo awake = component.GetType().GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			if (awake != null)
+			{
+				awake.Invoke(component, null);
+			}
+		}
+
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
 		// or XItem when there is one; it stays out of the scene, its copies go in.
 		private static Transform CreatePrefab(string itemName, Assembly assembly, List<Type> path)
@@ -125,7 +137,9 @@ namespace Cyrotor.Unity.Gui
 			Type itemType = assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item");
 			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
 			{
-				GuiPrefab.Fill(gameObject.AddComponent(itemType), path);
+				Component item = gameObject.AddComponent(itemType);
+				GuiPrefab.Fill(item, path);
+				GuiPrefab.Awake(item);
 			}
 			else if (itemType == null)
 			{

@@ -70,6 +70,7 @@ namespace Cyrotor.Unity.Gui
 			T created = gameObject.AddComponent<T>();
 			created.AgeTransform.Visible = false;
 			GuiPrefab.Fill(created);
+			GuiPrefab.Awake(created);
 			this.windows[typeof(T)] = created;
 			created.LoadWindow();
 			if (this.WindowCreated != null)
