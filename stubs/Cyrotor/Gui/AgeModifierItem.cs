@@ -33,7 +33,8 @@ public class AgeModifierItem
 
 	public object GetValue(int index)
 	{
-		return (index < this.values.Count) ? this.values[index] : null;
+		// A value the prefab would hold and nothing has set reads as zero (the values are numbers).
+		return (index < this.values.Count && this.values[index] != null) ? this.values[index] : (object)0f;
 	}
 
 	public void StartAnimation()
