@@ -49,6 +49,31 @@ public class StartTests
 		Assert.DoesNotContain("New game:", text);
 	}
 
+	[Fact]
+	public void TheQuickTestOpensTheTechnologyScreenThroughTheGuiService()
+	{
+		int exitCode;
+		string text;
+		try
+		{
+			text = StartTests.Run(out exitCode, "-executetest", "RunQuickTest", "-frames", "8000");
+		}
+		finally
+		{
+			// The test's game settings (its slots' factions) stay out of the other tests' games.
+			Cyrotor.Unity.Framework.Application.Registry.Clear();
+		}
+
+		Assert.True(exitCode == 0, text);
+		Assert.Contains("Checking in game screens", text);
+		Assert.Contains("TestResult=", text);
+		Assert.DoesNotContain("The window TechnologyScreen failed", text);
+		TechnologyScreen technologyScreen = Gui.GuiService.GetWindow<TechnologyScreen>(false);
+		Assert.True(technologyScreen.Loaded);
+		Assert.NotNull(technologyScreen.InspectedEmpire);
+		Assert.Same(Gui.PlayerEmpire, technologyScreen.InspectedEmpire);
+	}
+
 	public static string Run(out int exitCode, params string[] args)
 	{
 		TextWriter output = Console.Out;
