@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -125,6 +127,50 @@ public class ShipTests
 		Assert.Equal(EntityExploration.State.PartiallyRevealed, link.Exploration.GetState(empire));
 		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
 		Assert.Equal(EntityExploration.State.Revealed, link.Exploration.GetState(empire));
+	}
+
+	[Fact]
+	public void AShipDesignQueuedInTheHomeSystemIsBuiltIntoItsHangar()
+	{
+		ShipDesign lancer = null;
+		List<string> hangarShips = new List<string>();
+		EconomyJobTests.Play(9, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				ShipTests.SuperColonizeAndDesignALancer(empire);
+			}
+			else if (turn == 2)
+			{
+				lancer = defense.AvailableShipDesigns.Find(design => design.UserName == "Lancer");
+				Assert.DoesNotContain(defense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships), ship => ship.ShipDesign == lancer);
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				EconomyJobTests.PostAsThePlayer(new OrderQueueConstruction(empire.Index, home.GUID, lancer.Name, home.GUID));
+			}
+			hangarShips.Clear();
+			hangarShips.AddRange(defense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships).Select(ship => ship.ShipDesign.UserName));
+		});
+
+		Assert.Contains("Lancer", hangarShips);
+	}
+
+	// Super-colonizes the home system with the starting fleet, and designs a small laser ship in the
+	// design window as the user does.
+	private static ShipDesignModalWindow SuperColonizeAndDesignALancer(Empire empire)
+	{
+		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+		StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
+		EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+		ShipDesignModalWindow window = new GameObject("ShipTestsDesignWindow").AddComponent<ShipDesignModalWindow>();
+		window.Bind(null, true);
+		window.ShipDesignEditionPanel.SelectHull(Databases.GetDatabase<HullDefinition>(false).GetValue("HullSmall"));
+		window.ShipDesignEditionPanel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleBattleship"));
+		window.ShipDesignEditionPanel.SelectModule(0, Databases.GetDatabase<ModuleDefinition>(false).GetValue("ModuleWeaponLaser"));
+		window.ShipDesignEditionPanel.UserName = "Lancer";
+		window.OnValidateCB();
+		return window;
 	}
 
 	private static void LoadShipData()
