@@ -208,7 +208,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			return;
 		}
-		if (this.PhantomGarrison == null)
+		// A design reads its values from the first ship built from it (Ship.BindShipDesign), which
+		// sits in a fleet or hangar, not in the phantom garrison: that ship is left where it is.
+		if (this.PhantomGarrison == null || ship.Garrison != this.PhantomGarrison)
 		{
 			return;
 		}

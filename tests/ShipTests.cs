@@ -130,6 +130,42 @@ public class ShipTests
 	}
 
 	[Fact]
+	public void ShipsOfAFleetInItsHomeOrbitAreRetrofittedToTheirDesignsNewRevision()
+	{
+		ShipDesignModalWindow window = null;
+		List<Ship> ships = new List<Ship>();
+		ShipDesign revision = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				window = ShipTests.SuperColonizeAndDesignALancer(empire);
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 2);
+				ShipTests.LeaveOutTheEndTurnWindowsFleetsListener(defense);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, defense.Fleets[0].NodePosition, designs));
+			}
+			else if (turn == 2)
+			{
+				ships.AddRange(defense.Fleets.Single(fleet => fleet.Ships.Count == 2).Ships);
+				window.Bind(new GuiShipDesign(ships[0].ShipDesign), true);
+				window.ShipDesignEditionPanel.UserName = "Scout Mk2";
+				window.OnValidateCB();
+			}
+			else if (turn == 3)
+			{
+				revision = defense.AvailableShipDesigns.Find(design => design.UserName == "Scout Mk2");
+				Assert.Equal(ships[0].ShipDesign.Model, revision.Model);
+				Assert.NotSame(revision, ships[0].ShipDesign);
+				EconomyJobTests.PostAsThePlayer(new OrderRetrofitShips(empire.Index, ships));
+			}
+		});
+
+		Assert.All(ships, ship => Assert.Same(revision, ship.ShipDesign));
+	}
+
+	[Fact]
 	public void AShipDesignQueuedInTheHomeSystemIsBuiltIntoItsHangar()
 	{
 		ShipDesign lancer = null;
@@ -153,6 +189,19 @@ public class ShipTests
 		});
 
 		Assert.Contains("Lancer", hangarShips);
+	}
+
+	// The end-turn window asks each new fleet for its go-to action before the fleet has a node
+	// (GoToFleetActionDefinition fails on it, as in BattleTests): it is left out here.
+	private static void LeaveOutTheEndTurnWindowsFleetsListener(DepartmentOfDefense defense)
+	{
+		System.Reflection.FieldInfo fleetsChange = typeof(DepartmentOfDefense).GetField("FleetsCollectionChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		Delegate handlers = (Delegate)fleetsChange.GetValue(defense);
+		foreach (Delegate handler in handlers.GetInvocationList())
+		{
+			handlers = (handler.Target is EndTurnWindow) ? Delegate.Remove(handlers, handler) : handlers;
+		}
+		fleetsChange.SetValue(defense, handlers);
 	}
 
 	// Super-colonizes the home system with the starting fleet, and designs a small laser ship in the
