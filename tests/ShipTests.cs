@@ -166,6 +166,37 @@ public class ShipTests
 	}
 
 	[Fact]
+	public void AHeroMadeIntoAFleetAtTheHomeSystemIsThatFleetsHero()
+	{
+		Hero hero = null;
+		Fleet heroFleet = null;
+		NodePosition home = NodePosition.Invalid;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				ShipTests.SuperColonizeAndDesignALancer(empire);
+				EconomyJobTests.PostAsThePlayer(new OrderRecruitHero(empire.Index, "HeroPilotAurora", 0));
+			}
+			else if (turn == 2)
+			{
+				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
+				home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition;
+				ShipTests.LeaveOutTheEndTurnWindowsFleetsListener(defense);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromHero(empire.Index, home, hero));
+			}
+			else if (turn == 3)
+			{
+				heroFleet = defense.Fleets.SingleOrDefault(fleet => fleet.AssignedHero == hero);
+			}
+		});
+
+		Assert.NotNull(heroFleet);
+		Assert.Equal(home, heroFleet.NodePosition);
+	}
+
+	[Fact]
 	public void AShipDesignQueuedInTheHomeSystemIsBuiltIntoItsHangar()
 	{
 		ShipDesign lancer = null;
