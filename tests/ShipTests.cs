@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -125,6 +127,130 @@ public class ShipTests
 		Assert.Equal(EntityExploration.State.PartiallyRevealed, link.Exploration.GetState(empire));
 		nodes[0].Exploration.SetState(empire, EntityExploration.State.Revealed);
 		Assert.Equal(EntityExploration.State.Revealed, link.Exploration.GetState(empire));
+	}
+
+	[Fact]
+	public void ShipsOfAFleetInItsHomeOrbitAreRetrofittedToTheirDesignsNewRevision()
+	{
+		ShipDesignModalWindow window = null;
+		List<Ship> ships = new List<Ship>();
+		ShipDesign revision = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				window = ShipTests.SuperColonizeAndDesignALancer(empire);
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 2);
+				ShipTests.LeaveOutTheEndTurnWindowsFleetsListener(defense);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, defense.Fleets[0].NodePosition, designs));
+			}
+			else if (turn == 2)
+			{
+				ships.AddRange(defense.Fleets.Single(fleet => fleet.Ships.Count == 2).Ships);
+				window.Bind(new GuiShipDesign(ships[0].ShipDesign), true);
+				window.ShipDesignEditionPanel.UserName = "Scout Mk2";
+				window.OnValidateCB();
+			}
+			else if (turn == 3)
+			{
+				revision = defense.AvailableShipDesigns.Find(design => design.UserName == "Scout Mk2");
+				Assert.Equal(ships[0].ShipDesign.Model, revision.Model);
+				Assert.NotSame(revision, ships[0].ShipDesign);
+				EconomyJobTests.PostAsThePlayer(new OrderRetrofitShips(empire.Index, ships));
+			}
+		});
+
+		Assert.All(ships, ship => Assert.Same(revision, ship.ShipDesign));
+	}
+
+	[Fact]
+	public void AHeroMadeIntoAFleetAtTheHomeSystemIsThatFleetsHero()
+	{
+		Hero hero = null;
+		Fleet heroFleet = null;
+		NodePosition home = NodePosition.Invalid;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				ShipTests.SuperColonizeAndDesignALancer(empire);
+				EconomyJobTests.PostAsThePlayer(new OrderRecruitHero(empire.Index, "HeroPilotAurora", 0));
+			}
+			else if (turn == 2)
+			{
+				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
+				home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition;
+				ShipTests.LeaveOutTheEndTurnWindowsFleetsListener(defense);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromHero(empire.Index, home, hero));
+			}
+			else if (turn == 3)
+			{
+				heroFleet = defense.Fleets.SingleOrDefault(fleet => fleet.AssignedHero == hero);
+			}
+		});
+
+		Assert.NotNull(heroFleet);
+		Assert.Equal(home, heroFleet.NodePosition);
+	}
+
+	[Fact]
+	public void AShipDesignQueuedInTheHomeSystemIsBuiltIntoItsHangar()
+	{
+		ShipDesign lancer = null;
+		List<string> hangarShips = new List<string>();
+		EconomyJobTests.Play(9, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				ShipTests.SuperColonizeAndDesignALancer(empire);
+			}
+			else if (turn == 2)
+			{
+				lancer = defense.AvailableShipDesigns.Find(design => design.UserName == "Lancer");
+				Assert.DoesNotContain(defense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships), ship => ship.ShipDesign == lancer);
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				EconomyJobTests.PostAsThePlayer(new OrderQueueConstruction(empire.Index, home.GUID, lancer.Name, home.GUID));
+			}
+			hangarShips.Clear();
+			hangarShips.AddRange(defense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships).Select(ship => ship.ShipDesign.UserName));
+		});
+
+		Assert.Contains("Lancer", hangarShips);
+	}
+
+	// The end-turn window asks each new fleet for its go-to action before the fleet has a node
+	// (GoToFleetActionDefinition fails on it, as in BattleTests): it is left out here.
+	private static void LeaveOutTheEndTurnWindowsFleetsListener(DepartmentOfDefense defense)
+	{
+		System.Reflection.FieldInfo fleetsChange = typeof(DepartmentOfDefense).GetField("FleetsCollectionChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		Delegate handlers = (Delegate)fleetsChange.GetValue(defense);
+		foreach (Delegate handler in handlers.GetInvocationList())
+		{
+			handlers = (handler.Target is EndTurnWindow) ? Delegate.Remove(handlers, handler) : handlers;
+		}
+		fleetsChange.SetValue(defense, handlers);
+	}
+
+	// Super-colonizes the home system with the starting fleet, and designs a small laser ship in the
+	// design window as the user does.
+	private static ShipDesignModalWindow SuperColonizeAndDesignALancer(Empire empire)
+	{
+		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+		StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
+		EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+		ShipDesignModalWindow window = new GameObject("ShipTestsDesignWindow").AddComponent<ShipDesignModalWindow>();
+		window.Bind(null, true);
+		window.ShipDesignEditionPanel.SelectHull(Databases.GetDatabase<HullDefinition>(false).GetValue("HullSmall"));
+		window.ShipDesignEditionPanel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleBattleship"));
+		window.ShipDesignEditionPanel.SelectModule(0, Databases.GetDatabase<ModuleDefinition>(false).GetValue("ModuleWeaponLaser"));
+		window.ShipDesignEditionPanel.UserName = "Lancer";
+		window.OnValidateCB();
+		return window;
 	}
 
 	private static void LoadShipData()
