@@ -55,6 +55,8 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		: base(guid)
 	{
 		this.Position = new FleetPosition();
+		// A new fleet is docking until it stands on its node (SetPosition).
+		this.IsDocking = true;
 		this.Visibility = new EntityVisibility(Fleet.GetEmpiresCount());
 		this.VisionActive = true;
 		this.VisibilityActive = true;

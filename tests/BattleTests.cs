@@ -92,15 +92,6 @@ public class BattleTests
 			if (turn == 1)
 			{
 				enemy = other.GetAgency<DepartmentOfDefense>().Fleets[0];
-				// The end-turn window asks each new fleet for its go-to action before the fleet has a node
-				// (GoToFleetActionDefinition fails on it): it is left out of this battle.
-				System.Reflection.FieldInfo fleetsChange = typeof(DepartmentOfDefense).GetField("FleetsCollectionChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-				Delegate handlers = (Delegate)fleetsChange.GetValue(empire.GetAgency<DepartmentOfDefense>());
-				foreach (Delegate handler in handlers.GetInvocationList())
-				{
-					handlers = (handler.Target is EndTurnWindow) ? Delegate.Remove(handlers, handler) : handlers;
-				}
-				fleetsChange.SetValue(empire.GetAgency<DepartmentOfDefense>(), handlers);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
 				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));

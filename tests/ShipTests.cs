@@ -143,7 +143,6 @@ public class ShipTests
 				window = ShipTests.SuperColonizeAndDesignALancer(empire);
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 2);
-				ShipTests.LeaveOutTheEndTurnWindowsFleetsListener(defense);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, defense.Fleets[0].NodePosition, designs));
 			}
 			else if (turn == 2)
@@ -183,7 +182,6 @@ public class ShipTests
 			{
 				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
 				home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition;
-				ShipTests.LeaveOutTheEndTurnWindowsFleetsListener(defense);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromHero(empire.Index, home, hero));
 			}
 			else if (turn == 3)
@@ -220,19 +218,6 @@ public class ShipTests
 		});
 
 		Assert.Contains("Lancer", hangarShips);
-	}
-
-	// The end-turn window asks each new fleet for its go-to action before the fleet has a node
-	// (GoToFleetActionDefinition fails on it, as in BattleTests): it is left out here.
-	private static void LeaveOutTheEndTurnWindowsFleetsListener(DepartmentOfDefense defense)
-	{
-		System.Reflection.FieldInfo fleetsChange = typeof(DepartmentOfDefense).GetField("FleetsCollectionChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-		Delegate handlers = (Delegate)fleetsChange.GetValue(defense);
-		foreach (Delegate handler in handlers.GetInvocationList())
-		{
-			handlers = (handler.Target is EndTurnWindow) ? Delegate.Remove(handlers, handler) : handlers;
-		}
-		fleetsChange.SetValue(defense, handlers);
 	}
 
 	// Super-colonizes the home system with the starting fleet, and designs a small laser ship in the
