@@ -446,14 +446,14 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 
 	public GameObject LoadModel(bool eliminated = false)
 	{
-		return this.AffinityVisualGuiElement.LoadModel();
+		return (this.AffinityVisualGuiElement != null) ? this.AffinityVisualGuiElement.LoadModel() : null;
 	}
 
 	public GameObject LoadUnkownModel()
 	{
 		AffinityGuiElement guiElement = Gui.GetGuiElement<AffinityGuiElement>(GuiFaction.AffinityMappingUnknown);
 		Game.AssertNotNull(guiElement);
-		return guiElement.LoadModel();
+		return (guiElement != null) ? guiElement.LoadModel() : null;
 	}
 
 	public string GetMovie(StaticString type)

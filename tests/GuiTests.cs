@@ -1,22 +1,48 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
 using Xunit;
 
 [Collection("Start")]
 public class GuiTests
 {
 	[Fact]
-	public void AfterTheStartAScreenOpensAndClosesThroughTheGuiServiceForThePlayersEmpire()
+	public void AfterTheStartTheScreensOpenAndCloseThroughTheGuiServiceForThePlayersEmpire()
 	{
-		string log = GuiTests.Start();
-		Assert.True(Gui.GuiGameWindowService.GameReady, log);
-		Assert.Equal("Empire#0", Gui.PlayerEmpire.Name.ToString());
-		EconomyScreen screen = Gui.GuiService.GetWindow<EconomyScreen>(true);
-		Gui.GuiService.ShowWindow(screen);
-		Assert.True(screen.Shown);
-		Assert.True(Gui.GuiGameWindowService.IsAnyScreenVisible);
-		Gui.GuiService.HideWindow(screen);
-		Assert.False(Gui.GuiGameWindowService.IsAnyScreenVisible);
+		List<string> shown = new List<string>();
+		StarSystemNode node = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (node == null)
+			{
+				// The star system screen shows a colonized system: the mothership's super-colonize makes the first.
+				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				node = (StarSystemNode)((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GetGameNode(mothership.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				return;
+			}
+
+			Assert.True(Gui.GuiGameWindowService.GameReady);
+			Assert.Same(empire, Gui.PlayerEmpire);
+			shown.Clear();
+			GuiWindow[] screens = { Gui.GuiService.GetWindow<EconomyScreen>(true), Gui.GuiService.GetWindow<EmpireScreen>(true), Gui.GuiService.GetWindow<SenateScreen>(true), Gui.GuiService.GetWindow<NarrativeScreen>(true), Gui.GuiService.GetWindow<AcademyScreen>(true), Gui.GuiService.GetWindow<TechnologyScreen>(true), Gui.GuiService.GetWindow<DiplomacyScreen>(true), Gui.GuiService.GetWindow<FleetsScreen>(true) };
+			foreach (GuiWindow screen in screens)
+			{
+				Gui.GuiService.ShowWindow(screen);
+				if (screen.Shown)
+				{
+					shown.Add(screen.GetType().Name);
+				}
+
+				Gui.GuiService.HideWindow(screen);
+				Assert.False(screen.Shown);
+			}
+		});
+		// The fleets screen hides itself when it lists no fleet: the mothership went into the colony.
+		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,DiplomacyScreen", string.Join(",", shown));
 	}
 
 	[Fact]

@@ -47,6 +47,13 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
+					if (fieldType.IsClass && fieldType.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(fieldType) && (fieldType.IsArray ? !typeof(Component).IsAssignableFrom(fieldType.GetElementType()) : fieldType.GetConstructor(Type.EmptyTypes) != null))
+					{
+						// The engine reads an unset serialized class as a blank one and an unset data array as empty, never as null.
+						field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+						continue;
+					}
+
 					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
 					{
 						// A widget array holds a few blank widgets (one a quadrant, a slot...), the count no code relies on.
@@ -85,6 +92,14 @@ namespace Cyrotor.Unity.Gui
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
 					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
 					field.SetValue(component, widget);
+					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field))
+					{
+						if (!Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
+						{
+							gameObject.AddComponent(readType);
+						}
+					}
+
 					if (widget is MonoBehaviour)
 					{
 						GuiPrefab.Fill(widget, path);
@@ -170,6 +185,32 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			return gameObject;
+		}
+
+		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()"): the prefab's widget holds them.
+		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field)
+		{
+			foreach (MethodInfo method in field.DeclaringType.GetMethods(GuiPrefab.FieldFlags))
+			{
+				MethodBody body = method.GetMethodBody();
+				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
+				for (int index = 0; index + 10 <= code.Length; index++)
+				{
+					// ldfld <field> followed by callvirt <method>.
+					if (code[index] != 0x7B || BitConverter.ToInt32(code, index + 1) != field.MetadataToken || code[index + 5] != 0x6F)
+					{
+						continue;
+					}
+
+					// The framework's widget accessors ("Field.AgeControl") look up their component too.
+					MethodInfo called = (MethodInfo)field.Module.ResolveMethod(BitConverter.ToInt32(code, index + 6));
+					Type readType = (called.Name == "GetComponent" && called.IsGenericMethod) ? called.GetGenericArguments()[0] : ((called.IsSpecialName && called.Name.StartsWith("get_", StringComparison.Ordinal) && called.DeclaringType.Assembly == typeof(GuiPrefab).Assembly) ? called.ReturnType : null);
+					if (readType != null && typeof(Component).IsAssignableFrom(readType) && !readType.IsAbstract)
+					{
+						yield return readType;
+					}
+				}
+			}
 		}
 
 		private static bool IsPrefabField(FieldInfo field)
