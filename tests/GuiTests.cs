@@ -17,7 +17,7 @@ public class GuiTests
 		{
 			if (node == null)
 			{
-				// The star system screen shows a colonized system: the mothership's super-colonize makes the first.
+				// The screens open on a game past its start: the mothership super-colonizes the first system.
 				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
 				node = (StarSystemNode)((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GetGameNode(mothership.NodePosition);
 				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
@@ -41,7 +41,7 @@ public class GuiTests
 				Assert.False(screen.Shown);
 			}
 		});
-		// The fleets screen hides itself when it lists no fleet: the mothership went into the colony.
+		// The fleets screen lists the garrisons selected on the galaxy and hides itself when none is: the game's rule.
 		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,DiplomacyScreen", string.Join(",", shown));
 	}
 
