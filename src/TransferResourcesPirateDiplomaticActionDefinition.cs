@@ -7,6 +7,7 @@ using Cyrotor.Unity.Xml;
 /// Buys a resource from the pirates (or gives it to them): the resource, its amount and an optional
 /// temporary effect started on the pirate empire.
 /// </summary>
+[XmlRoot("TransferResourcesPirateDiplomaticAction"), XmlType("TransferResourcesPirateDiplomaticAction")]
 public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomaticActionDefinition
 {
 	[XmlIgnore]

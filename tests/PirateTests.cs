@@ -80,6 +80,38 @@ public class PirateTests
 		}
 	}
 
+	// The pirate diplomacy window lists the support the pirates are offered; the order its item posts
+	// is processed and takes its fifty credits from the player's empire alone.
+	[Fact]
+	public void SupportFromThePirateDiplomacyWindowTakesTheEmpiresMoney()
+	{
+		Ticket ticket = null;
+		float[] before = new float[2];
+		float[] after = new float[2];
+		HackingJobTests.Play(3, false, turn =>
+		{
+			Game game = (Game)Game.GetGame();
+			Empire empire = game.Empires[0];
+			if (turn == 1)
+			{
+				PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
+				window.Bind(Services.GetService<IPiratesManagementService>().PirateEmpire);
+				PirateDiplomacyActionItem item = Assert.Single(window.ActionsTable.GetChildren<PirateDiplomacyActionItem>());
+				PirateDiplomaticActionDefinition support = item.PirateDiplomaticActionDefinition;
+				before[0] = empire.GetPropertyValue("EmpireMoney");
+				before[1] = game.Empires[1].GetPropertyValue("EmpireMoney");
+				ticket = HackingJobTests.Post(new OrderEntityAction(empire.Index, support, empire, support.BuildEntityActionContext(empire, new object[] { window.PirateEmpire })));
+			}
+			else if (turn == 2)
+			{
+				after[0] = empire.GetPropertyValue("EmpireMoney");
+				after[1] = game.Empires[1].GetPropertyValue("EmpireMoney");
+			}
+		});
+		Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+		Assert.Equal(after[1] - before[1] - 50f, after[0] - before[0]);
+	}
+
 	private static string Start(int turns)
 	{
 		TextWriter output = Console.Out;
