@@ -43,6 +43,14 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		}
 	}
 
+	public IEnumerable<Fleet> Contenders
+	{
+		get
+		{
+			return this.contenders;
+		}
+	}
+
 	// Given when the action terminates: the missions the contender fleets go on with.
 	public GameEntityGUID[] NewMissionGUIDs { get; set; }
 

@@ -150,9 +150,23 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		return (powerLevel == null) ? 0f : powerLevel.MinimumPowerPointsStock;
 	}
 
+	/// <summary>
+	/// The fleets contending for the marks bought against the target empire's system on that node.
+	/// </summary>
 	public IEnumerable<Fleet> GetFleetsForAttack(Empire targetEmpire, StarSystemNode targetNode)
 	{
-		yield break;
+		foreach (AttackSystemPirateDiplomaticAction mark in this.marksByEmpire.Values)
+		{
+			ColonizedStarSystem targetColony = mark.GetTargetColony();
+			if (mark.TargetNode != targetNode || targetColony == null || targetColony.Empire != targetEmpire)
+			{
+				continue;
+			}
+			foreach (Fleet fleet in mark.Contenders)
+			{
+				yield return fleet;
+			}
+		}
 	}
 
 	public AttackSystemPirateDiplomaticAction GetActivePirateMark(int empireIndex)
@@ -378,8 +392,52 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		this.nextFleetSpawnIndex = nextFleetSpawnIndex;
 	}
 
+	/// <summary>
+	/// The phantom garrison shows the next spawn: a fleet off the map whose ships are made again from
+	/// the estimate, on the GUIDs the server gave.
+	/// </summary>
 	public void ClientUpdatePiratePhantomGarrison(Dictionary<StaticString, int> shipAmountsByName, GameEntityGUID fleetGUID, GameEntityGUID[] shipGUIDs, StaticString[] descriptorNames)
 	{
+		DepartmentOfDefense departmentOfDefense = this.PirateEmpire.GetAgency<DepartmentOfDefense>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Fleet fleet = this.PiratePhantomGarrison as Fleet;
+		if (fleet == null)
+		{
+			fleet = new Fleet(fleetGUID);
+			fleet.Load();
+			fleet.BaseEmpire = this.PirateEmpire;
+			fleet.Empire = this.PirateEmpire;
+			this.PiratePhantomGarrison = fleet;
+		}
+		for (int index = fleet.Ships.Count - 1; index >= 0; index--)
+		{
+			Ship ship = fleet.Ships[index];
+			fleet.RemoveShip(ship, false, true);
+			gameEntityRepositoryService.Unregister(ship);
+		}
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		for (int index = 0; index < descriptorNames.Length; index++)
+		{
+			SimulationDescriptor descriptor;
+			if (descriptorDatabase.TryGetValue(descriptorNames[index], out descriptor) && !fleet.SimulationObject.Tags.Contains(descriptor.Name))
+			{
+				fleet.AddDescriptor(descriptor, false);
+			}
+		}
+		int shipIndex = 0;
+		foreach (KeyValuePair<StaticString, int> shipAmount in shipAmountsByName)
+		{
+			ShipDesign shipDesign = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, shipAmount.Key);
+			for (int count = 0; count < shipAmount.Value && shipIndex < shipGUIDs.Length; count++)
+			{
+				GameEntityGUID shipGUID = shipGUIDs[shipIndex++];
+				if (shipDesign != null)
+				{
+					departmentOfDefense.CreateShipInGarrison(shipGUID, shipDesign, fleet, true, true);
+				}
+			}
+		}
+		fleet.Refresh(false);
 	}
 
 	public void SpawnPirateLair(GameEntityGUID lairGUID, GameEntityGUID hangarGUID, int targetEmpireIndex, StarSystemNode starSystemNode)
