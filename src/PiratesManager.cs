@@ -24,6 +24,8 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
 	private readonly List<PirateLair> lairs = new List<PirateLair>();
 
+	private readonly List<PirateFleetData> fleetDatas = new List<PirateFleetData>();
+
 	private readonly Dictionary<int, AttackSystemPirateDiplomaticAction> marksByEmpire = new Dictionary<int, AttackSystemPirateDiplomaticAction>();
 
 	private readonly Dictionary<Empire, float> relationPointsByEmpire = new Dictionary<Empire, float>();
@@ -117,6 +119,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		}
 		this.SelectedPowerLevelDefinition = this.PowerLevel;
 		this.lairs.Clear();
+		this.fleetDatas.Clear();
 		if (this.PirateEmpire == null)
 		{
 			yield break;
@@ -383,6 +386,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 			fleet.Refresh(false);
 			fleet.OnCompositionChanged();
 			lair.PirateFleetCount++;
+			this.fleetDatas.Add(new PirateFleetData(fleet, nextFleetSpawnPowerLevelName, this.PirateReinforcementsStock) { OriginLair = lair });
 		}
 		PiratePowerLevelDefinition nextPowerLevel;
 		if (Databases.GetDatabase<PiratePowerLevelDefinition>(false).TryGetValue(nextFleetSpawnPowerLevelName, out nextPowerLevel))
@@ -446,8 +450,20 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		this.lairs.Add(lair);
 	}
 
+	/// <summary>
+	/// A pirate fleet the encounter left without ships frees its place at the lair that launched it.
+	/// </summary>
 	public void NotifySimplifiedEncounterApplied(Encounter encounter, List<Ship> damagedAttackerShips, List<Ship> destroyedAttackerShips, List<Ship> damagedDefenderShips, List<Ship> destroyedDefenderShips)
 	{
+		for (int index = this.fleetDatas.Count - 1; index >= 0; index--)
+		{
+			Fleet fleet = this.fleetDatas[index].Fleet;
+			if (fleet == null || fleet.Ships.Count == 0)
+			{
+				this.fleetDatas[index].Release();
+				this.fleetDatas.RemoveAt(index);
+			}
+		}
 	}
 
 	// The free star system nearest the target empire's start: no empire's system stands on it and it is nobody's home.
