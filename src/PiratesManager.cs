@@ -24,6 +24,8 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
 	private readonly List<PirateLair> lairs = new List<PirateLair>();
 
+	private readonly List<PirateFleetData> fleetDatas = new List<PirateFleetData>();
+
 	private readonly Dictionary<int, AttackSystemPirateDiplomaticAction> marksByEmpire = new Dictionary<int, AttackSystemPirateDiplomaticAction>();
 
 	private readonly Dictionary<Empire, float> relationPointsByEmpire = new Dictionary<Empire, float>();
@@ -117,6 +119,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		}
 		this.SelectedPowerLevelDefinition = this.PowerLevel;
 		this.lairs.Clear();
+		this.fleetDatas.Clear();
 		if (this.PirateEmpire == null)
 		{
 			yield break;
@@ -150,9 +153,23 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		return (powerLevel == null) ? 0f : powerLevel.MinimumPowerPointsStock;
 	}
 
+	/// <summary>
+	/// The fleets contending for the marks bought against the target empire's system on that node.
+	/// </summary>
 	public IEnumerable<Fleet> GetFleetsForAttack(Empire targetEmpire, StarSystemNode targetNode)
 	{
-		yield break;
+		foreach (AttackSystemPirateDiplomaticAction mark in this.marksByEmpire.Values)
+		{
+			ColonizedStarSystem targetColony = mark.GetTargetColony();
+			if (mark.TargetNode != targetNode || targetColony == null || targetColony.Empire != targetEmpire)
+			{
+				continue;
+			}
+			foreach (Fleet fleet in mark.Contenders)
+			{
+				yield return fleet;
+			}
+		}
 	}
 
 	public AttackSystemPirateDiplomaticAction GetActivePirateMark(int empireIndex)
@@ -369,6 +386,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 			fleet.Refresh(false);
 			fleet.OnCompositionChanged();
 			lair.PirateFleetCount++;
+			this.fleetDatas.Add(new PirateFleetData(fleet, nextFleetSpawnPowerLevelName, this.PirateReinforcementsStock) { OriginLair = lair });
 		}
 		PiratePowerLevelDefinition nextPowerLevel;
 		if (Databases.GetDatabase<PiratePowerLevelDefinition>(false).TryGetValue(nextFleetSpawnPowerLevelName, out nextPowerLevel))
@@ -378,8 +396,52 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		this.nextFleetSpawnIndex = nextFleetSpawnIndex;
 	}
 
+	/// <summary>
+	/// The phantom garrison shows the next spawn: a fleet off the map whose ships are made again from
+	/// the estimate, on the GUIDs the server gave.
+	/// </summary>
 	public void ClientUpdatePiratePhantomGarrison(Dictionary<StaticString, int> shipAmountsByName, GameEntityGUID fleetGUID, GameEntityGUID[] shipGUIDs, StaticString[] descriptorNames)
 	{
+		DepartmentOfDefense departmentOfDefense = this.PirateEmpire.GetAgency<DepartmentOfDefense>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Fleet fleet = this.PiratePhantomGarrison as Fleet;
+		if (fleet == null)
+		{
+			fleet = new Fleet(fleetGUID);
+			fleet.Load();
+			fleet.BaseEmpire = this.PirateEmpire;
+			fleet.Empire = this.PirateEmpire;
+			this.PiratePhantomGarrison = fleet;
+		}
+		for (int index = fleet.Ships.Count - 1; index >= 0; index--)
+		{
+			Ship ship = fleet.Ships[index];
+			fleet.RemoveShip(ship, false, true);
+			gameEntityRepositoryService.Unregister(ship);
+		}
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		for (int index = 0; index < descriptorNames.Length; index++)
+		{
+			SimulationDescriptor descriptor;
+			if (descriptorDatabase.TryGetValue(descriptorNames[index], out descriptor) && !fleet.SimulationObject.Tags.Contains(descriptor.Name))
+			{
+				fleet.AddDescriptor(descriptor, false);
+			}
+		}
+		int shipIndex = 0;
+		foreach (KeyValuePair<StaticString, int> shipAmount in shipAmountsByName)
+		{
+			ShipDesign shipDesign = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, shipAmount.Key);
+			for (int count = 0; count < shipAmount.Value && shipIndex < shipGUIDs.Length; count++)
+			{
+				GameEntityGUID shipGUID = shipGUIDs[shipIndex++];
+				if (shipDesign != null)
+				{
+					departmentOfDefense.CreateShipInGarrison(shipGUID, shipDesign, fleet, true, true);
+				}
+			}
+		}
+		fleet.Refresh(false);
 	}
 
 	public void SpawnPirateLair(GameEntityGUID lairGUID, GameEntityGUID hangarGUID, int targetEmpireIndex, StarSystemNode starSystemNode)
@@ -388,8 +450,20 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		this.lairs.Add(lair);
 	}
 
+	/// <summary>
+	/// A pirate fleet the encounter left without ships frees its place at the lair that launched it.
+	/// </summary>
 	public void NotifySimplifiedEncounterApplied(Encounter encounter, List<Ship> damagedAttackerShips, List<Ship> destroyedAttackerShips, List<Ship> damagedDefenderShips, List<Ship> destroyedDefenderShips)
 	{
+		for (int index = this.fleetDatas.Count - 1; index >= 0; index--)
+		{
+			Fleet fleet = this.fleetDatas[index].Fleet;
+			if (fleet == null || fleet.Ships.Count == 0)
+			{
+				this.fleetDatas[index].Release();
+				this.fleetDatas.RemoveAt(index);
+			}
+		}
 	}
 
 	// The free star system nearest the target empire's start: no empire's system stands on it and it is nobody's home.
