@@ -85,7 +85,7 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), component.GetType().Assembly, path));
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path));
 						continue;
 					}
 
@@ -142,9 +142,11 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
-		// or XItem when there is one; it stays out of the scene, its copies go in.
-		private static Transform CreatePrefab(string itemName, Assembly assembly, List<Type> path)
+		// or XItem when there is one, else the game's components its owner's code reads from items;
+		// it stays out of the scene, its copies go in.
+		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path)
 		{
+			Assembly assembly = owner.Assembly;
 			GameObject gameObject = new GameObject(itemName);
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
@@ -160,6 +162,15 @@ namespace Cyrotor.Unity.Gui
 			{
 				// An item with no code of its own is an icon.
 				gameObject.AddComponent<AgePrimitiveImage>();
+				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
+				{
+					if (!path.Contains(readType))
+					{
+						Component item = gameObject.AddComponent(readType);
+						GuiPrefab.Fill(item, path);
+						GuiPrefab.Awake(item);
+					}
+				}
 			}
 
 			return gameObject.transform;
@@ -211,6 +222,43 @@ namespace Cyrotor.Unity.Gui
 					}
 				}
 			}
+		}
+
+		// The game's own components the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()").
+		private static IEnumerable<Type> ItemTypesReadBy(Type owner)
+		{
+			List<Type> readTypes = new List<Type>();
+			foreach (MethodInfo method in owner.GetMethods(GuiPrefab.FieldFlags))
+			{
+				MethodBody body = method.GetMethodBody();
+				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
+				for (int index = 0; index + 5 <= code.Length; index++)
+				{
+					// call or callvirt <generic method instance>.
+					if ((code[index] != 0x28 && code[index] != 0x6F) || code[index + 4] != 0x2B)
+					{
+						continue;
+					}
+
+					MethodBase called;
+					try
+					{
+						called = owner.Module.ResolveMethod(BitConverter.ToInt32(code, index + 1));
+					}
+					catch (ArgumentException)
+					{
+						continue;
+					}
+
+					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren") ? called.GetGenericArguments()[0] : null;
+					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !readType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
+					{
+						readTypes.Add(readType);
+					}
+				}
+			}
+
+			return readTypes;
 		}
 
 		private static bool IsPrefabField(FieldInfo field)
