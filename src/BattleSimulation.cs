@@ -157,6 +157,14 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 		{
 			this.AddInstruction(instruction);
 		}
+
+		// A citadel's salvo that hits a ship deals it the hit's damage.
+		EncounterReportInstruction_Hit hit = instructionsContainer as EncounterReportInstruction_Hit;
+		BattleSimulationShip ship = target as BattleSimulationShip;
+		if (eventType == EncounterEventType.CitadelAttack_HitTarget && hit != null && ship != null && ship.Status == EncounterEntityStatus.Alive)
+		{
+			ship.ReceiveDamage(hit.Damage, hit);
+		}
 	}
 
 	public float RandomRange(float min, float max)
@@ -172,6 +180,12 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 		}
 
 		this.entitiesByGUID.Add(entity.EncounterEntityGUID, entity);
+		// The entities the simulation makes (salvos) take GUIDs past those of the encounter's own.
+		if ((ulong)entity.EncounterEntityGUID >= this.nextEncounterEntityGUID)
+		{
+			this.nextEncounterEntityGUID = (ulong)entity.EncounterEntityGUID + 1;
+		}
+
 		IBattleSimulationTarget target = entity as IBattleSimulationTarget;
 		if (target != null)
 		{

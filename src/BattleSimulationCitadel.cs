@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using Cyrotor;
 using UnityEngine;
 
@@ -8,13 +9,15 @@ using UnityEngine;
 /// Citadel entity that builds one simulation module per encounter module and forwards the phase
 /// calls to those modules.
 /// </summary>
-public class BattleSimulationCitadel : BattleSimulationEntity, IEncounterEntityCitadel
+public class BattleSimulationCitadel : BattleSimulationEntity, IEncounterEntityCitadel, IBattleSimulationTarget
 {
     #region Fields
 
     private bool ignited;
 
     private BattleSimulationGroup group;
+
+    private int targetersCount;
 
     #endregion
 
@@ -50,6 +53,8 @@ public class BattleSimulationCitadel : BattleSimulationEntity, IEncounterEntityC
     public EncounterCitadel EncounterCitadel { get; private set; }
 
     private BattleSimulationCitadelModule[] Modules { get; set; }
+
+    public List<BattleSimulationShieldData> ShieldData { get; } = new List<BattleSimulationShieldData>();
 
     #endregion
 
@@ -118,6 +123,16 @@ public class BattleSimulationCitadel : BattleSimulationEntity, IEncounterEntityC
         yield break;
     }
 	
+	public void AddTargeter()
+	{
+		this.targetersCount++;
+	}
+
+	public void RemoveTargeter()
+	{
+		this.targetersCount--;
+	}
+
 	/// <summary>
 	/// Always returns the citadel itself, whatever the attacker, times or preferred target.
 	/// </summary>

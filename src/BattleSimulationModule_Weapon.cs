@@ -27,18 +27,6 @@ public class BattleSimulationModule_Weapon : BattleSimulationModule
 			return;
 		}
 
-		float damage = this.GetPropertyValue(SimulationProperties.Ship.DamagePerSecond) * (float)simulation.DeltaTime;
-		float health = ship.GetPropertyValue(SimulationProperties.Ship.Health) - damage;
-		ship.SetPropertyBaseValue(SimulationProperties.Ship.Health, health);
-		ship.Refresh(true);
-		simulation.AddInstruction(new EncounterReportInstruction_UpdateProperty(simulation.CurrentTime, ship.EncounterEntityGUID, SimulationProperties.Ship.Health, health, -damage));
-		if (health <= 0f)
-		{
-			ship.SetStatus(EncounterEntityStatus.Destroyed, simulation, true);
-			if (System.Array.TrueForAll(ship.Flotilla.Ships, other => other.Status != EncounterEntityStatus.Alive))
-			{
-				ship.Flotilla.SetStatus(EncounterEntityStatus.Destroyed, simulation, true);
-			}
-		}
+		ship.ReceiveDamage(this.GetPropertyValue(SimulationProperties.Ship.DamagePerSecond) * (float)simulation.DeltaTime, simulation);
 	}
 }

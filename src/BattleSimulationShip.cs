@@ -72,6 +72,25 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 		this.ignited = true;
 	}
 
+	/// <summary>
+	/// A hit takes its damage from the ship's health; the ship is destroyed when none is left, and its flotilla with its last ship.
+	/// </summary>
+	public void ReceiveDamage(float damage, IEncounterReportInstructionsContainer instructionsContainer)
+	{
+		float health = this.GetPropertyValue(SimulationProperties.Ship.Health) - damage;
+		this.SetPropertyBaseValue(SimulationProperties.Ship.Health, health);
+		this.Refresh(true);
+		instructionsContainer.AddInstruction(new EncounterReportInstruction_UpdateProperty(instructionsContainer.LastInstructionStartTime, this.EncounterEntityGUID, SimulationProperties.Ship.Health, health, -damage));
+		if (health <= 0f)
+		{
+			this.SetStatus(EncounterEntityStatus.Destroyed, instructionsContainer, true);
+			if (Array.TrueForAll(this.Flotilla.Ships, other => other.Status != EncounterEntityStatus.Alive))
+			{
+				this.Flotilla.SetStatus(EncounterEntityStatus.Destroyed, instructionsContainer, true);
+			}
+		}
+	}
+
 	public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation)
 	{
 		this.Flotilla.GetPositionAndRotationAtTime(time, out position, out rotation);

@@ -95,7 +95,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -134,6 +134,9 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
 		GameLauncher.LoadDatabase<TechnologyQuadrantDefinition>("TechnologyQuadrants.xml");
 		GameLauncher.LoadDatabase<ScienceConstructibleElement>("TechnologyStages.xml", typeof(TechnologyStageDefinition));
+		GameLauncher.LoadDatabase<SalvoDefinition>("Salvos.xml");
+		GameLauncher.LoadDatabase<BasicModuleDefinition>("CitadelModules.xml", typeof(BasicWeaponModuleDefinition));
+		GameLauncher.LoadDatabase<CitadelDefinition>("Citadels.xml");
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();

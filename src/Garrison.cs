@@ -116,7 +116,7 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
-	public NodePosition NodePosition { get; set; }
+	public virtual NodePosition NodePosition { get; set; }
 
 	public HeroShip HeroShip { get; set; }
 

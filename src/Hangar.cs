@@ -24,6 +24,20 @@ public class Hangar : Garrison, ILocalManpowerHolder
 
 	public SimulationObjectWrapper OwnerEntity { get; set; }
 
+	// A hangar stands where its owner stands.
+	public override NodePosition NodePosition
+	{
+		get
+		{
+			INodePositionProvider owner = this.OwnerEntity as INodePositionProvider;
+			return (owner != null) ? owner.NodePosition : base.NodePosition;
+		}
+		set
+		{
+			base.NodePosition = value;
+		}
+	}
+
 	// A saved hangar keeps its owner's GUID; once loaded, it finds its owner (a colonized star system) by it.
 	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
