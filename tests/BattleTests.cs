@@ -112,6 +112,58 @@ public class BattleTests
 		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
 	}
 
+	[Fact]
+	public void ScoutsAttackingAnUnarmedFleetAtItsDefendedSystemAreDamagedByTheCitadel()
+	{
+		ColonizedStarSystem system = null;
+		Fleet scouts = null;
+		Fleet guard = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			DepartmentOfDefense defense = other.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				// The other empire settles its home with its mothership and keeps two unarmed ships there.
+				Fleet mothership = defense.Fleets[0];
+				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(mothership.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				Dictionary<StaticString, int> colonizer = new Dictionary<StaticString, int>();
+				colonizer.Add(new StaticString("ShipDesignColonizer"), 1);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+			}
+			else if (turn == 2)
+			{
+				// One of them is made into the system's citadel, as the juggernaut specialization window does.
+				system = other.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				Ship juggernaut = defense.Fleets[0].Ships[0];
+				guard = defense.Fleets[1];
+				EntityActionDefinition specialize = Databases.GetDatabase<EntityActionDefinition>().GetValue("SpecializeJuggernautCitadelBatteryShipAction");
+				EntityActionContext context = specialize.BuildEntityActionContext(juggernaut, defense.GetHangar(system.NodePosition));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, specialize.Name, juggernaut, context));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 3);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, system.NodePosition, designs));
+			}
+			else if (turn == 3)
+			{
+				Assert.NotNull(system.Citadel);
+				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
+				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, guard)));
+			}
+		});
+
+		Assert.Empty(guard.Ships);
+		Assert.Equal(3, scouts.Ships.Count);
+		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
 	private static void Load<T>(string fileName)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
