@@ -40,6 +40,14 @@ public class GuiTests
 				Gui.GuiService.HideWindow(screen);
 				Assert.False(screen.Shown);
 			}
+
+			StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(node.GUID);
+			Assert.True(starSystemScreen.Shown);
+			Assert.Same(node, starSystemScreen.StarSystemNode);
+			Assert.Same(empire, starSystemScreen.ColonizedStarSystem.Empire);
+			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+			Assert.False(starSystemScreen.Shown);
 		});
 		// The fleets screen lists the garrisons selected on the galaxy and hides itself when none is: the game's rule.
 		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,DiplomacyScreen", string.Join(",", shown));
