@@ -8,6 +8,7 @@ namespace Cyrotor.Unity.Simulation
 			this.Name = name;
 			this.BaseValue = baseValue;
 			this.Value = baseValue;
+			this.PropertyDescriptor = new SimulationPropertyDescriptor(name, baseValue) { MinValue = float.NegativeInfinity, MaxValue = float.PositiveInfinity };
 		}
 
 		public SimulationProperty(SimulationPropertyDescriptor propertyDescriptor) : this(propertyDescriptor.Name, propertyDescriptor.BaseValue)
