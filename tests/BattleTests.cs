@@ -112,6 +112,73 @@ public class BattleTests
 		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
 	}
 
+	[Fact]
+	public void TroopshipsInvadingASystemAtWarCaptureItWhileItsAIDefenderTakesTheDefaultStrategy()
+	{
+		ColonizedStarSystem target = null;
+		Game game = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			game = (Game)Services.GetService<IGameService>().Game;
+			Empire other = game.Empires[1];
+			if (turn == 0)
+			{
+				foreach (Empire colonizer in new Empire[] { empire, other })
+				{
+					Fleet mothership = colonizer.GetAgency<DepartmentOfDefense>().Fleets[0];
+					StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
+					EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(colonizer.Index, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				}
+			}
+			else if (turn == 1)
+			{
+				target = other.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignTroopship"), 2);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
+			}
+			else if (turn == 3)
+			{
+				// The fleet's ground battle button posts this action on the system.
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+			}
+			else if (turn == 4)
+			{
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+
+		ColonizedStarSystem captured = Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+		Assert.Same(game.Empires[0], captured.Empire);
+		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+	}
+
+	// The player's setup notification starts the battle with its selected strategy; the outcome
+	// selection window validates the capture.
+	private static void ChooseAsThePlayer(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
+	{
+		EventGroundBattleSetup setup = e.RaisedEvent as EventGroundBattleSetup;
+		if (setup != null && setup.Empire == Gui.PlayerEmpire)
+		{
+			GuiNotificationManager notifications = (GuiNotificationManager)Services.GetService<IGuiNotificationService>();
+			GuiNotification notification = notifications.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationGroundBattleSetup && ((NotificationGroundBattleSetup)each).GroundBattle == setup.GroundBattle);
+			((NotificationGroundBattleSetup)notification).StartBattle();
+		}
+		EventGroundBattleOutcomeSelection selection = e.RaisedEvent as EventGroundBattleOutcomeSelection;
+		if (selection != null && selection.Empire == Gui.PlayerEmpire)
+		{
+			EconomyJobTests.PostAsThePlayer(new OrderSelectGroundBattleOutcome(Gui.PlayerEmpire.Index, selection.GroundBattle.GUID, new StaticString("GroundBattleOutcomeCapture"), true));
+		}
+	}
+
 	private static void Load<T>(string fileName)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
