@@ -49,6 +49,41 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AGroundBattleWaitsForTheSidePlayedAtAScreenAndGivesTheAIsSideItsFirstEnabledStrategyOnce()
+	{
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		PlayerRepository players = new GameObject("BattleTestsPlayers").AddComponent<PlayerRepository>();
+		BattleTests.Run(players.BindServices(Services.ServiceContainer));
+		Empire attacker = BattleTests.NewEmpire(0);
+		Empire defender = BattleTests.NewEmpire(1);
+		players.Register(new Player(attacker) { Type = PlayerType.Graphical });
+		players.Register(new Player(defender) { Type = PlayerType.Headless });
+		GroundBattleSpawnReport spawnReport = new GroundBattleSpawnReport();
+		spawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[][]
+		{
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyAssault") },
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyHold", "NotEnoughManpower"), BattleTests.NewStrategy("GroundBattleStrategyCounterattack") }
+		};
+		ServerGroundBattle battle = new ServerGroundBattle();
+		typeof(ServerGroundBattle).GetProperty("AttackerEmpire").SetValue(battle, attacker);
+		typeof(ServerGroundBattle).GetProperty("DefenderEmpire").SetValue(battle, defender);
+		typeof(ServerGroundBattle).GetProperty("SpawnReport").SetValue(battle, spawnReport);
+		ServerGroundBattleState_WaitForStrategies state = new ServerGroundBattleState_WaitForStrategies(battle);
+
+		state.Begin();
+		state.Run();
+		state.Run();
+
+		OrderGroundBattleSelectDefenderStrategy order = Assert.IsType<OrderGroundBattleSelectDefenderStrategy>(Assert.Single(serverOrders.Orders));
+		Assert.Equal("GroundBattleStrategyCounterattack", order.DefenderStrategyName.ToString());
+	}
+
+	private static GroundBattleSpawnReportAvailableStrategy NewStrategy(string name, params string[] failureFlags)
+	{
+		return new GroundBattleSpawnReportAvailableStrategy { Name = new StaticString(name), FailureFlags = Array.ConvertAll(failureFlags, flag => new StaticString(flag)) };
+	}
+
+	[Fact]
 	public void AFleetMayAttackAnotherEmpiresFleetOnlyWhileTheirRelationIsAtWar()
 	{
 		BattleTests.Load<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
