@@ -39,7 +39,6 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	private GalaxyPosition previousGalaxyPosition;
 
-	private float localManpowerStock;
 
 	private Hero assignedHero;
 
@@ -1026,19 +1025,32 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		return best;
 	}
 
+	// A fleet's troops are its ships' manpower, each ship holding up to its maximum.
 	public float GetLocalManpowerStock()
 	{
-		return this.localManpowerStock;
+		return this.GetPropertyValue(SimulationProperties.Fleet.ShipManpowerStock);
 	}
 
 	public void SetLocalManpowerStock(float value)
 	{
-		this.localManpowerStock = Math.Max(0f, Math.Min(value, this.GetMaximumLocalManpower()));
+		float manpower = Math.Max(0f, value);
+		foreach (Ship ship in base.ShipsIncludingHero)
+		{
+			float shipManpower = Math.Min(manpower, ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower));
+			ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, shipManpower);
+			manpower -= shipManpower;
+		}
+		this.Refresh(false);
 	}
 
 	public float GetMaximumLocalManpower()
 	{
-		return this.GetPropertyValue(SimulationProperties.Fleet.ShipManpowerStock) + this.GetPropertyValue(SimulationProperties.Fleet.AdditionalGroundBattleManpowerLimit);
+		float maximum = 0f;
+		foreach (Ship ship in base.ShipsIncludingHero)
+		{
+			maximum += ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+		}
+		return maximum;
 	}
 
 	public float GetMaximumLifeforcePerTurn()

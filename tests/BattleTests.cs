@@ -148,9 +148,10 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void TroopshipsInvadingASystemAtWarCaptureItWhileItsAIDefenderTakesTheDefaultStrategy()
+	public void TroopshipsInvadingASystemAtWarCaptureItWhileItsAIDefenderTakesTheDefaultStrategyAndTheSurvivorsReboard()
 	{
 		ColonizedStarSystem target = null;
+		Fleet troopships = null;
 		Game game = null;
 		EconomyJobTests.Play(5, (turn, empire) =>
 		{
@@ -181,7 +182,7 @@ public class BattleTests
 			{
 				// The fleet's ground battle button posts this action on the system.
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
+				troopships = defense.Fleets[defense.Fleets.Count - 1];
 				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
 			}
@@ -194,6 +195,8 @@ public class BattleTests
 		ColonizedStarSystem captured = Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
 		Assert.Same(game.Empires[0], captured.Empire);
 		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+		// The surviving troops are back on board.
+		Assert.True(troopships.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
 	}
 
 	// The player's setup notification starts the battle with its selected strategy; the outcome
