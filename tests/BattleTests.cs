@@ -49,41 +49,6 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void AGroundBattleWaitsForTheSidePlayedAtAScreenAndGivesTheAIsSideItsFirstEnabledStrategyOnce()
-	{
-		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
-		PlayerRepository players = new GameObject("BattleTestsPlayers").AddComponent<PlayerRepository>();
-		BattleTests.Run(players.BindServices(Services.ServiceContainer));
-		Empire attacker = BattleTests.NewEmpire(0);
-		Empire defender = BattleTests.NewEmpire(1);
-		players.Register(new Player(attacker) { Type = PlayerType.Graphical });
-		players.Register(new Player(defender) { Type = PlayerType.Headless });
-		GroundBattleSpawnReport spawnReport = new GroundBattleSpawnReport();
-		spawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[][]
-		{
-			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyAssault") },
-			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyHold", "NotEnoughManpower"), BattleTests.NewStrategy("GroundBattleStrategyCounterattack") }
-		};
-		ServerGroundBattle battle = new ServerGroundBattle();
-		typeof(ServerGroundBattle).GetProperty("AttackerEmpire").SetValue(battle, attacker);
-		typeof(ServerGroundBattle).GetProperty("DefenderEmpire").SetValue(battle, defender);
-		typeof(ServerGroundBattle).GetProperty("SpawnReport").SetValue(battle, spawnReport);
-		ServerGroundBattleState_WaitForStrategies state = new ServerGroundBattleState_WaitForStrategies(battle);
-
-		state.Begin();
-		state.Run();
-		state.Run();
-
-		OrderGroundBattleSelectDefenderStrategy order = Assert.IsType<OrderGroundBattleSelectDefenderStrategy>(Assert.Single(serverOrders.Orders));
-		Assert.Equal("GroundBattleStrategyCounterattack", order.DefenderStrategyName.ToString());
-	}
-
-	private static GroundBattleSpawnReportAvailableStrategy NewStrategy(string name, params string[] failureFlags)
-	{
-		return new GroundBattleSpawnReportAvailableStrategy { Name = new StaticString(name), FailureFlags = Array.ConvertAll(failureFlags, flag => new StaticString(flag)) };
-	}
-
-	[Fact]
 	public void AFleetMayAttackAnotherEmpiresFleetOnlyWhileTheirRelationIsAtWar()
 	{
 		BattleTests.Load<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
@@ -145,6 +110,39 @@ public class BattleTests
 		Assert.Empty(enemy.Ships);
 		Assert.Equal(3, scouts.Ships.Count);
 		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
+	private static void Load<T>(string fileName)
+	{
+		Database<T> database = Databases.GetOrCreateDatabase<T>();
+		if (database.Count == 0)
+		{
+			database.LoadXmlFile(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", fileName));
+		}
+	}
+
+	private static Empire NewEmpire(int index)
+	{
+		Empire empire = new Empire(new GameEntityGUID((ulong)(300 + index)), "BattleTestsEmpire" + index, null, index);
+		empire.Index = index;
+		empire.AddAgency(new DepartmentOfForeignAffairs(empire));
+		return empire;
+	}
+
+	[Fact]
+	public void TheClientDropsItsFinishedGroundBattlesWhenTheTurnIsLocked()
+	{
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		GroundBattleRepository repository = new GameObject("BattleTestsClientGroundBattles").AddComponent<GroundBattleRepository>();
+		BattleTests.Run(repository.BindServices(Services.ServiceContainer));
+		GroundBattle finished = BattleTests.NewClientBattle(81UL, true);
+		GroundBattle ongoing = BattleTests.NewClientBattle(82UL, false);
+		repository.Register(finished);
+		repository.Register(ongoing);
+
+		new GameClientState_Turn_FinishedAndLocked((GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient))).End(false);
+
+		Assert.Same(ongoing, Assert.Single(repository));
 	}
 
 	[Fact]
@@ -217,37 +215,39 @@ public class BattleTests
 		}
 	}
 
-	private static void Load<T>(string fileName)
-	{
-		Database<T> database = Databases.GetOrCreateDatabase<T>();
-		if (database.Count == 0)
-		{
-			database.LoadXmlFile(System.IO.Path.Combine(AppContext.BaseDirectory, "Data", fileName));
-		}
-	}
-
-	private static Empire NewEmpire(int index)
-	{
-		Empire empire = new Empire(new GameEntityGUID((ulong)(300 + index)), "BattleTestsEmpire" + index, null, index);
-		empire.Index = index;
-		empire.AddAgency(new DepartmentOfForeignAffairs(empire));
-		return empire;
-	}
-
 	[Fact]
-	public void TheClientDropsItsFinishedGroundBattlesWhenTheTurnIsLocked()
+	public void AGroundBattleWaitsForTheSidePlayedAtAScreenAndGivesTheAIsSideItsFirstEnabledStrategyOnce()
 	{
-		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
-		GroundBattleRepository repository = new GameObject("BattleTestsClientGroundBattles").AddComponent<GroundBattleRepository>();
-		BattleTests.Run(repository.BindServices(Services.ServiceContainer));
-		GroundBattle finished = BattleTests.NewClientBattle(81UL, true);
-		GroundBattle ongoing = BattleTests.NewClientBattle(82UL, false);
-		repository.Register(finished);
-		repository.Register(ongoing);
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		PlayerRepository players = new GameObject("BattleTestsPlayers").AddComponent<PlayerRepository>();
+		BattleTests.Run(players.BindServices(Services.ServiceContainer));
+		Empire attacker = BattleTests.NewEmpire(0);
+		Empire defender = BattleTests.NewEmpire(1);
+		players.Register(new Player(attacker) { Type = PlayerType.Graphical });
+		players.Register(new Player(defender) { Type = PlayerType.Headless });
+		GroundBattleSpawnReport spawnReport = new GroundBattleSpawnReport();
+		spawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[][]
+		{
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyAssault") },
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyHold", "NotEnoughManpower"), BattleTests.NewStrategy("GroundBattleStrategyCounterattack") }
+		};
+		ServerGroundBattle battle = new ServerGroundBattle();
+		typeof(ServerGroundBattle).GetProperty("AttackerEmpire").SetValue(battle, attacker);
+		typeof(ServerGroundBattle).GetProperty("DefenderEmpire").SetValue(battle, defender);
+		typeof(ServerGroundBattle).GetProperty("SpawnReport").SetValue(battle, spawnReport);
+		ServerGroundBattleState_WaitForStrategies state = new ServerGroundBattleState_WaitForStrategies(battle);
 
-		new GameClientState_Turn_FinishedAndLocked((GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient))).End(false);
+		state.Begin();
+		state.Run();
+		state.Run();
 
-		Assert.Same(ongoing, Assert.Single(repository));
+		OrderGroundBattleSelectDefenderStrategy order = Assert.IsType<OrderGroundBattleSelectDefenderStrategy>(Assert.Single(serverOrders.Orders));
+		Assert.Equal("GroundBattleStrategyCounterattack", order.DefenderStrategyName.ToString());
+	}
+
+	private static GroundBattleSpawnReportAvailableStrategy NewStrategy(string name, params string[] failureFlags)
+	{
+		return new GroundBattleSpawnReportAvailableStrategy { Name = new StaticString(name), FailureFlags = Array.ConvertAll(failureFlags, flag => new StaticString(flag)) };
 	}
 
 	private static GroundBattle NewClientBattle(ulong guid, bool finished)
