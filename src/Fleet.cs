@@ -39,7 +39,6 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	private GalaxyPosition previousGalaxyPosition;
 
-
 	private Hero assignedHero;
 
 	private InfluenceStates influenceState;
