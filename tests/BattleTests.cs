@@ -197,6 +197,111 @@ public class BattleTests
 		Assert.Same(ongoing, Assert.Single(repository));
 	}
 
+	[Fact]
+	public void TroopshipsInvadingASystemAtWarCaptureItWhileItsAIDefenderTakesTheDefaultStrategyAndTheSurvivorsReboard()
+	{
+		ColonizedStarSystem target = null;
+		Fleet troopships = null;
+		Game game = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			game = (Game)Services.GetService<IGameService>().Game;
+			Empire other = game.Empires[1];
+			if (turn == 0)
+			{
+				foreach (Empire colonizer in new Empire[] { empire, other })
+				{
+					Fleet mothership = colonizer.GetAgency<DepartmentOfDefense>().Fleets[0];
+					StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
+					EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(colonizer.Index, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				}
+			}
+			else if (turn == 1)
+			{
+				target = other.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignTroopship"), 2);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
+			}
+			else if (turn == 3)
+			{
+				// The fleet's ground battle button posts this action on the system.
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				troopships = defense.Fleets[defense.Fleets.Count - 1];
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+			}
+			else if (turn == 4)
+			{
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+
+		ColonizedStarSystem captured = Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+		Assert.Same(game.Empires[0], captured.Empire);
+		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+		// The surviving troops are back on board.
+		Assert.True(troopships.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+	}
+
+	// The player's setup notification starts the battle with its selected strategy; the outcome
+	// selection window validates the capture.
+	private static void ChooseAsThePlayer(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
+	{
+		EventGroundBattleSetup setup = e.RaisedEvent as EventGroundBattleSetup;
+		if (setup != null && setup.Empire == Gui.PlayerEmpire)
+		{
+			GuiNotificationManager notifications = (GuiNotificationManager)Services.GetService<IGuiNotificationService>();
+			GuiNotification notification = notifications.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationGroundBattleSetup && ((NotificationGroundBattleSetup)each).GroundBattle == setup.GroundBattle);
+			((NotificationGroundBattleSetup)notification).StartBattle();
+		}
+		EventGroundBattleOutcomeSelection selection = e.RaisedEvent as EventGroundBattleOutcomeSelection;
+		if (selection != null && selection.Empire == Gui.PlayerEmpire)
+		{
+			EconomyJobTests.PostAsThePlayer(new OrderSelectGroundBattleOutcome(Gui.PlayerEmpire.Index, selection.GroundBattle.GUID, new StaticString("GroundBattleOutcomeCapture"), true));
+		}
+	}
+
+	[Fact]
+	public void AGroundBattleWaitsForTheSidePlayedAtAScreenAndGivesTheAIsSideItsFirstEnabledStrategyOnce()
+	{
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		PlayerRepository players = new GameObject("BattleTestsPlayers").AddComponent<PlayerRepository>();
+		BattleTests.Run(players.BindServices(Services.ServiceContainer));
+		Empire attacker = BattleTests.NewEmpire(0);
+		Empire defender = BattleTests.NewEmpire(1);
+		players.Register(new Player(attacker) { Type = PlayerType.Graphical });
+		players.Register(new Player(defender) { Type = PlayerType.Headless });
+		GroundBattleSpawnReport spawnReport = new GroundBattleSpawnReport();
+		spawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[][]
+		{
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyAssault") },
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyHold", "NotEnoughManpower"), BattleTests.NewStrategy("GroundBattleStrategyCounterattack") }
+		};
+		ServerGroundBattle battle = new ServerGroundBattle();
+		typeof(ServerGroundBattle).GetProperty("AttackerEmpire").SetValue(battle, attacker);
+		typeof(ServerGroundBattle).GetProperty("DefenderEmpire").SetValue(battle, defender);
+		typeof(ServerGroundBattle).GetProperty("SpawnReport").SetValue(battle, spawnReport);
+		ServerGroundBattleState_WaitForStrategies state = new ServerGroundBattleState_WaitForStrategies(battle);
+
+		state.Begin();
+		state.Run();
+		state.Run();
+
+		OrderGroundBattleSelectDefenderStrategy order = Assert.IsType<OrderGroundBattleSelectDefenderStrategy>(Assert.Single(serverOrders.Orders));
+		Assert.Equal("GroundBattleStrategyCounterattack", order.DefenderStrategyName.ToString());
+	}
+
+	private static GroundBattleSpawnReportAvailableStrategy NewStrategy(string name, params string[] failureFlags)
+	{
+		return new GroundBattleSpawnReportAvailableStrategy { Name = new StaticString(name), FailureFlags = Array.ConvertAll(failureFlags, flag => new StaticString(flag)) };
+	}
+
 	private static GroundBattle NewClientBattle(ulong guid, bool finished)
 	{
 		GroundBattle battle = new GroundBattle();
