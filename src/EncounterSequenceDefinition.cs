@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -9,7 +8,7 @@ using Cyrotor.Unity.Framework;
 public class EncounterSequenceDefinition : DatatableElement
 {
 	[XmlElement("Phase")]
-	public EncounterSequenceDefinition.Phase[] Phases { get; set; } = new EncounterSequenceDefinition.Phase[0];
+	public EncounterPhaseDefinition[] Phases { get; set; } = new EncounterPhaseDefinition[0];
 
 	/// <summary>
 	/// Null when no sequence of that name is in the database.
@@ -24,15 +23,5 @@ public class EncounterSequenceDefinition : DatatableElement
 		}
 
 		return definition;
-	}
-
-	public class Phase
-	{
-		[XmlAttribute("Name")]
-		public string Name { get; set; }
-
-		[DefaultValue(false)]
-		[XmlAttribute("IsBattlePhase")]
-		public bool IsBattlePhase { get; set; }
 	}
 }

@@ -138,6 +138,10 @@ public abstract class GuiNotification : ISerializable
 	public virtual bool Bind(GameEvent gameEvent)
 	{
 		this.RaisedEvent = gameEvent;
+		if (this.guiElement == null)
+		{
+			this.guiElement = Gui.GetExtendedGuiElement(this.GetType().ToString());
+		}
 		if (gameEvent == null)
 		{
 			return false;

@@ -33,11 +33,10 @@ public class ServerEncounterState_RunBattlePhase : ServerEncounterState
 			}
 		}
 
-		EncounterPhaseDefinition phase = new EncounterPhaseDefinition();
-		phase.Duration = ServerEncounterState_RunBattlePhase.PhaseDuration;
-		phase.IsBattlePhase = true;
+		EncounterPhaseDefinition phase = EncounterSequenceDefinition.GetEncounterSequenceDefinition(ServerEncounter.encounterSequenceName).Phases[controller.PhaseIndex];
+		double phaseEndTime = simulation.CurrentTime + phase.Duration;
 		simulation.BeginPhase(controller.PhaseIndex, phase, controller.PhaseIndex + 1 >= controller.PhaseCount);
-		while (simulation.CurrentTime < (controller.PhaseIndex + 1) * phase.Duration)
+		while (simulation.CurrentTime < phaseEndTime)
 		{
 			simulation.Update();
 		}
@@ -45,6 +44,4 @@ public class ServerEncounterState_RunBattlePhase : ServerEncounterState
 		this.ServerEncounter.PostOrder(new OrderSendEncounterPhaseReport(this.ServerEncounter.EncounterGUID, simulation.EndPhase()));
 		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_StartBattlePhase));
 	}
-
-	private const double PhaseDuration = 30.0;
 }

@@ -84,32 +84,60 @@ public class BattleTests
 	[Fact]
 	public void ScoutsAttackingAFleetAtWarDestroyItAndComeOutDamaged()
 	{
-		Fleet scouts = null;
-		Fleet enemy = null;
+		Fleet scouts;
+		Fleet enemy;
+		BattleTests.AttackAnEnemyFleetWithScouts(null, out scouts, out enemy);
+
+		Assert.Empty(enemy.Ships);
+		Assert.Equal(3, scouts.Ships.Count);
+		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
+	[Fact]
+	public void ThePlayChosenOnTheBattleSetupScreenIsThePlayItsGroupFightsWith()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts("EncounterPlayDefense", out scouts, out enemy);
+
+		BattleSimulationGroup[] groups = user.ServerEncounter.BattleSimulation.Groups;
+		Assert.Equal("EncounterPlayDefense", groups[user.GroupIndex].PlayDefinition.Name.ToString());
+		// Nobody chose for the AI's group: it fights with its setup's default play.
+		Assert.Equal("EncounterPlayAssault", groups[1 - user.GroupIndex].PlayDefinition.Name.ToString());
+	}
+
+	// The player's fleet of three scouts attacks the other empire's first fleet at war; the player
+	// answers the battle setup screen, choosing the given play (or keeping the setup's).
+	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy)
+	{
+		Fleet attacking = null;
+		Fleet attacked = null;
+		BattleSetupScreenUser user = null;
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
 			if (turn == 1)
 			{
-				enemy = other.GetAgency<DepartmentOfDefense>().Fleets[0];
+				attacked = other.GetAgency<DepartmentOfDefense>().Fleets[0];
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
 				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
-				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, enemy.NodePosition, designs));
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+				user = ((MonoBehaviour)Gui.GuiService).gameObject.AddComponent<BattleSetupScreenUser>();
+				user.Play = play;
 			}
 			else if (turn == 2)
 			{
-				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
+				attacking = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
 				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, enemy)));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
 			}
 		});
-
-		Assert.Empty(enemy.Ships);
-		Assert.Equal(3, scouts.Ships.Count);
-		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+		scouts = attacking;
+		enemy = attacked;
+		return user;
 	}
 
 	private static void Load<T>(string fileName)
@@ -173,6 +201,39 @@ public class BattleTests
 			{
 				BattleTests.Run(inner);
 			}
+		}
+	}
+
+	// The player at the battle setup screen: a moment after it is shown, steps with its next-play
+	// button to the wanted play, then presses its start button.
+	private class BattleSetupScreenUser : MonoBehaviour
+	{
+		public string Play;
+
+		public int GroupIndex;
+
+		public ServerEncounter ServerEncounter;
+
+		private int framesShown;
+
+		private void Update()
+		{
+			Prophet.BattleSetupNotificationWindow window = Gui.GuiService.GetWindow<Prophet.BattleSetupNotificationWindow>(false);
+			if (this.ServerEncounter != null || window == null || !window.Shown || ++this.framesShown < 30)
+			{
+				return;
+			}
+
+			NotificationBattleSetup notification = (NotificationBattleSetup)window.GuiNotification;
+			EncounterGroup group = notification.GetEncounter().Groups[notification.LeftEmpireGroupIndex];
+			for (int i = 0; this.Play != null && group.Setup.PlayDefinition.Name != this.Play && i < group.AvailablePlays.Count; i++)
+			{
+				window.gameObject.SendMessage("OnNextPlayCb", null);
+			}
+
+			window.gameObject.SendMessage("OnStartBattleCb", null);
+			this.GroupIndex = group.Index;
+			Services.GetService<IServerEncounterRepositoryService>().TryGetValue(notification.EncounterGUID, out this.ServerEncounter);
 		}
 	}
 }
