@@ -135,6 +135,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TechnologyQuadrantDefinition>("TechnologyQuadrants.xml");
 		GameLauncher.LoadDatabase<ScienceConstructibleElement>("TechnologyStages.xml", typeof(TechnologyStageDefinition));
 		GameLauncher.LoadDatabase<EncounterSequenceDefinition>("EncounterSequences.xml");
+		GameLauncher.LoadDatabase<EncounterFlotillaMatchDefinition>("EncounterFlotillaMatches.xml");
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();
