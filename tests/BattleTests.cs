@@ -125,8 +125,7 @@ public class BattleTests
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
-				user = ((MonoBehaviour)Gui.GuiService).gameObject.AddComponent<BattleSetupScreenUser>();
-				user.Play = play;
+				user = BattleTests.AnswerTheBattleSetupScreen(play);
 			}
 			else if (turn == 2)
 			{
@@ -204,9 +203,18 @@ public class BattleTests
 		}
 	}
 
+	// From now on the player answers the battle setup screen when it comes up, choosing the given
+	// play (or keeping the setup's); the battle waits for the player's answer.
+	internal static BattleSetupScreenUser AnswerTheBattleSetupScreen(string play)
+	{
+		BattleSetupScreenUser user = ((MonoBehaviour)Gui.GuiService).gameObject.AddComponent<BattleSetupScreenUser>();
+		user.Play = play;
+		return user;
+	}
+
 	// The player at the battle setup screen: a moment after it is shown, steps with its next-play
 	// button to the wanted play, then presses its start button.
-	private class BattleSetupScreenUser : MonoBehaviour
+	internal class BattleSetupScreenUser : MonoBehaviour
 	{
 		public string Play;
 
