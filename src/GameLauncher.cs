@@ -137,6 +137,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<SalvoDefinition>("Salvos.xml");
 		GameLauncher.LoadDatabase<BasicModuleDefinition>("CitadelModules.xml", typeof(BasicWeaponModuleDefinition));
 		GameLauncher.LoadDatabase<CitadelDefinition>("Citadels.xml");
+		GameLauncher.LoadDatabase<EncounterSequenceDefinition>("EncounterSequences.xml");
+		GameLauncher.LoadDatabase<EncounterFlotillaMatchDefinition>("EncounterFlotillaMatches.xml");
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();
