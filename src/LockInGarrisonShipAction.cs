@@ -111,6 +111,7 @@ public class LockInGarrisonShipAction : ShipAction
 				}
 			}
 		}
+		this.SetAsWaitingForTerminationSignal();
 		playerController.PostOrder(new OrderTerminateEntityAction(this.Initiator.EmpireIndex, this.Id));
 	}
 

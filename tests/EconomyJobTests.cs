@@ -214,6 +214,34 @@ public class EconomyJobTests
 		}
 	}
 
+	// The registry's probability formula reads the system's rebellion value: at its top the roll at
+	// the turn's end always calls the rebellion.
+	[Fact]
+	public void AColonyAtTheTopOfItsRebellionRollsARebellionAtTheTurnsEnd()
+	{
+		bool shouldTriggerRebellion = false;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+			}
+			else if (turn == 2)
+			{
+				empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.RebellionValue = 100f;
+			}
+			else if (turn == 3)
+			{
+				shouldTriggerRebellion = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.ShouldTriggerRebellion;
+			}
+		});
+
+		Assert.True(shouldTriggerRebellion);
+	}
+
 	// The user picks a law's card in the laws window and validates.
 	private static void VoteFromTheLawsWindow(string lawName)
 	{
