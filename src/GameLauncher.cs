@@ -88,7 +88,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeSlotDefinition>("RecipeSlots.xml");
 		GameLauncher.LoadDatabase<RecipeSpecialEffectDefinition>("RecipeSpecialEffects.xml");
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
-		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
+		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml", typeof(LuxuryResourceDefinition));
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
 		GameLauncher.LoadDatabase<ShipRoleDefinition>("ShipRoles.xml");
 		GameLauncher.LoadDatabase<HullDefinition>("Hulls.xml");
@@ -134,6 +134,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
 		GameLauncher.LoadDatabase<TechnologyQuadrantDefinition>("TechnologyQuadrants.xml");
 		GameLauncher.LoadDatabase<ScienceConstructibleElement>("TechnologyStages.xml", typeof(TechnologyStageDefinition));
+		GameLauncher.LoadDatabase<ResourceDepositDefinition>("ResourceDeposits.xml");
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();
@@ -472,6 +473,7 @@ public static class GameLauncher
 			Diagnostics.LogError("The data holds no planet type: the star systems have no planets.");
 			return;
 		}
+		ResourceDepositDefinition[] depositDefinitions = Databases.GetDatabase<ResourceDepositDefinition>(false).GetValues();
 		System.Random random = new System.Random(galaxy.Seed);
 		foreach (StarSystemNode starSystemNode in galaxy.StarSystemNodes)
 		{
@@ -485,6 +487,14 @@ public static class GameLauncher
 					planet.AddDescriptor(planetSizes[random.Next(planetSizes.Count)], false);
 				}
 				starSystemNode.AttachPlanet(planet);
+			}
+			// Each star system's last planet holds a deposit, the deposits dealt in turn.
+			if (depositDefinitions.Length > 0)
+			{
+				Planet planet = starSystemNode.Planets[planetCount - 1];
+				ResourceDeposit deposit = new ResourceDeposit(planet, depositDefinitions[starSystemNode.NodePosition.NodeIndex % depositDefinitions.Length], 0);
+				deposit.Load(planet);
+				planet.AddResourceDeposit(deposit);
 			}
 		}
 	}

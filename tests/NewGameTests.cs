@@ -54,6 +54,20 @@ public class NewGameTests
 	}
 
 	[Fact]
+	public void EachPopulationGrowsOnALuxuryOfItsOptionsThatTheGalaxysDepositsHold()
+	{
+		NewGameTests.Start("-galaxysize", "Tiny");
+		Galaxy galaxy = ((Game)Services.GetService<IGameService>().Game).Galaxy;
+		IPopulationsManagementService populations = Services.GetService<IPopulationsManagementService>();
+		foreach (PopulationDefinition population in Databases.GetDatabase<PopulationDefinition>(false))
+		{
+			StaticString luxury = populations.GetPopulationLuxury(population.Name);
+			Assert.Contains(luxury, population.GrowthBoostLuxuryOptions);
+			Assert.True(galaxy.IsLuxuryExistent(luxury));
+		}
+	}
+
+	[Fact]
 	public void AnUnknownGalaxySizeIsReportedAndTheDefaultSizeIsPlayed()
 	{
 		string log = NewGameTests.Start("-galaxysize", "Gigantic");
