@@ -169,6 +169,11 @@ public static class GameLauncher
 		IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
 		Game game = new Game();
 		game.Turn = 0;
+		GameSettingDefinition difficulty = (gameSettingService != null) ? gameSettingService.GetSettingByLobbyDataName(LobbyData.GameSettings.GameDifficulty) : null;
+		if (difficulty != null)
+		{
+			game.GameDifficulty = gameSettingService.GetSettingValue(difficulty, true);
+		}
 		game.Academy = new Academy();
 		for (int index = 0; index < session.Count; index++)
 		{
