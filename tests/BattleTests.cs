@@ -145,7 +145,7 @@ public class BattleTests
 		ColonizedStarSystem system = null;
 		Fleet scouts = null;
 		Fleet guard = null;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
 			DepartmentOfDefense defense = other.GetAgency<DepartmentOfDefense>();
@@ -178,7 +178,7 @@ public class BattleTests
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, system.NodePosition, designs));
 			}
-			else if (turn == 3)
+			else if (turn == 4)
 			{
 				Assert.NotNull(system.Citadel);
 				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
