@@ -92,7 +92,7 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 	}
 
 	/// <summary>
-	/// Opens a phase: a new report, and every group told the phase starts.
+	/// Opens a phase: a new report, and every group given its play status's modifiers for the phase and told it starts.
 	/// </summary>
 	public void BeginPhase(int phaseIndex, EncounterPhaseDefinition phaseDefinition, bool isLastPhase)
 	{
@@ -104,6 +104,7 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 		{
 			if (this.Groups[i] != null)
 			{
+				this.Groups[i].ActivatePlayStatusModifierForPhase(this, phaseIndex);
 				this.Groups[i].PhaseStart(this);
 			}
 		}
@@ -119,7 +120,7 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 	}
 
 	/// <summary>
-	/// Closes the phase and hands over its report.
+	/// Closes the phase, ending the play status modifiers that end with it, and hands over its report.
 	/// </summary>
 	public EncounterPhaseReport EndPhase()
 	{
@@ -128,6 +129,7 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 			if (this.Groups[i] != null)
 			{
 				this.Groups[i].PhaseEnd(this);
+				this.Groups[i].DeactivatePlayStatusModifierAfterPhase(this, this.CurrentPhaseIndex);
 			}
 		}
 

@@ -364,14 +364,6 @@ public class BattleSimulationGroup : BattleSimulationEntity
         {
             if (this.activePlayStatusModifiers[i].MustBeEndedAfterPhase(phaseIndex))
             {
-                // With SameGroup set, the element at i is removed here, so the OtherGroups branch
-                // below reads a different element or indexes past the end. Keep the SameGroup
-                // branch after the other-group pass when changing this.
-                if ((this.activePlayStatusModifiers[i].ScopeTags & EncounterPlayStatusModifierDefinition.ApplicationScopeTags.SameGroup) == EncounterPlayStatusModifierDefinition.ApplicationScopeTags.SameGroup)
-                {
-                    this.DeactivatePlayStatusModifier(simulation, this.activePlayStatusModifiers[i]);
-                }
-
                 if ((this.activePlayStatusModifiers[i].ScopeTags & EncounterPlayStatusModifierDefinition.ApplicationScopeTags.OtherGroups) == EncounterPlayStatusModifierDefinition.ApplicationScopeTags.OtherGroups)
                 {
                     for (int indexGroup = 0; indexGroup < simulation.Groups.Length; indexGroup++)
@@ -383,6 +375,12 @@ public class BattleSimulationGroup : BattleSimulationEntity
 
                         simulation.Groups[indexGroup].DeactivatePlayStatusModifier(simulation, this.activePlayStatusModifiers[i]);
                     }
+                }
+
+                // Last, as it removes the element at i from the list.
+                if ((this.activePlayStatusModifiers[i].ScopeTags & EncounterPlayStatusModifierDefinition.ApplicationScopeTags.SameGroup) == EncounterPlayStatusModifierDefinition.ApplicationScopeTags.SameGroup)
+                {
+                    this.DeactivatePlayStatusModifier(simulation, this.activePlayStatusModifiers[i]);
                 }
             }
         }

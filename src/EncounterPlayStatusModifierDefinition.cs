@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>
@@ -8,9 +9,10 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class EncounterPlayStatusModifierDefinition
 {
+	private SimulationDescriptor[] descriptors;
+
 	public EncounterPlayStatusModifierDefinition()
 	{
-		this.Descriptors = new SimulationDescriptor[0];
 		this.BattleActions = new BattleActionDefinition[0];
 		this.StartPhaseIndex = -1;
 		this.EndPhaseIndex = -1;
@@ -39,7 +41,17 @@ public class EncounterPlayStatusModifierDefinition
 	/// </summary>
 	public int EndPhaseIndex { get; set; }
 
-	public SimulationDescriptor[] Descriptors { get; set; }
+	[XmlIgnore]
+	public SimulationDescriptor[] Descriptors
+	{
+		get
+		{
+			return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableDescriptorReferences, ref this.descriptors);
+		}
+	}
+
+	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
+	public SimulationDescriptorReference[] XmlSerializableDescriptorReferences { get; set; }
 
 	public BattleActionDefinition[] BattleActions { get; set; }
 

@@ -106,6 +106,31 @@ public class BattleTests
 		Assert.Equal("EncounterPlayAssault", groups[1 - user.GroupIndex].PlayDefinition.Name.ToString());
 	}
 
+	[Fact]
+	public void APlayThatCountersTheEnemysGivesItsGroupsShipsItsStatusBonusForThePhaseItsDataNames()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts("EncounterPlayDefense", out scouts, out enemy);
+
+		BattleSimulationGroup[] groups = user.ServerEncounter.BattleSimulation.Groups;
+		Assert.Equal(EncounterPlayStatusTags.Counter, groups[user.GroupIndex].PlayStatus);
+		Assert.Equal(EncounterPlayStatusTags.Undefined, groups[1 - user.GroupIndex].PlayStatus);
+		// The clients get the first phase's report: the status's modifier comes and goes with the phase, and
+		// meanwhile the scouts' lasers hit half again as hard (10 damage a second, 0.1 s a step) as the enemy's.
+		Encounter encounter;
+		Assert.True(Services.GetService<IEncounterRepositoryService>().TryGetValue(user.ServerEncounter.EncounterGUID, out encounter));
+		List<EncounterReportInstruction> report = encounter.PhaseReports[0].Instructions;
+		List<EncounterReportInstruction_PlayStatusModifier> statuses = report.FindAll(i => i is EncounterReportInstruction_PlayStatusModifier).ConvertAll(i => (EncounterReportInstruction_PlayStatusModifier)i);
+		Assert.Equal(new[] { EncounterReportInstruction_PlayStatusModifier.ModifierAction.Add, EncounterReportInstruction_PlayStatusModifier.ModifierAction.Remove }, statuses.ConvertAll(i => i.Action).ToArray());
+		Assert.All(statuses, i => Assert.Equal(groups[user.GroupIndex].EncounterEntityGUID, i.EntityEncounterGUID));
+		Assert.Equal("EncounterPlayStatusCounterDamage", ((EncounterReportInstruction_Descriptor)Assert.Single(statuses[0].SubInstructions)).DescriptorName.ToString());
+		List<float> hits = report.FindAll(i => i is EncounterReportInstruction_UpdateProperty).ConvertAll(i => ((EncounterReportInstruction_UpdateProperty)i).ValueDelta);
+		Assert.Contains(hits, hit => Math.Abs(hit + 1.5f) < 1E-4f);
+		Assert.Contains(hits, hit => Math.Abs(hit + 1f) < 1E-4f);
+		Assert.Empty(enemy.Ships);
+	}
+
 	// The player's fleet of three scouts attacks the other empire's first fleet at war; the player
 	// answers the battle setup screen, choosing the given play (or keeping the setup's).
 	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy)

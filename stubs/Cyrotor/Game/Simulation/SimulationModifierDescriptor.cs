@@ -18,6 +18,20 @@ namespace Cyrotor.Unity.Simulation
 
 		public SimulationPath Path { get; set; }
 
+		[System.Xml.Serialization.XmlAttribute("Path")]
+		public string XmlSerializablePath
+		{
+			get
+			{
+				return (this.Path != null) ? this.Path.ToString() : null;
+			}
+
+			set
+			{
+				this.Path = string.IsNullOrEmpty(value) ? null : new SimulationPath(value);
+			}
+		}
+
 		public float Priority { get; set; }
 
 		public bool SearchValueFromPath { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the framework's simulation object: base property values, descriptors and children; Refresh recomputes values = base + modifiers.
+// Stand-in for the framework's simulation object: base property values, descriptors and children; Refresh recomputes values = base + modifiers (its own, and its ancestors' that a path forwards to it).
 namespace Cyrotor.Unity.Simulation
 {
 	using System;
@@ -284,23 +284,27 @@ namespace Cyrotor.Unity.Simulation
 				}
 			}
 
-			foreach (SimulationDescriptor descriptor in this.descriptors)
+			// A modifier with a path is forwarded: it applies to the descendants of its holder that the path reaches.
+			for (SimulationObject holder = this; holder != null; holder = holder.Parent)
 			{
-				foreach (SimulationModifierDescriptor modifier in descriptor.SimulationModifierDescriptors ?? new SimulationModifierDescriptor[0])
+				foreach (SimulationDescriptor descriptor in holder.descriptors)
 				{
-					if (modifier == null || StaticString.IsNullOrEmpty(modifier.TargetPropertyName))
+					foreach (SimulationModifierDescriptor modifier in descriptor.SimulationModifierDescriptors ?? new SimulationModifierDescriptor[0])
 					{
-						continue;
-					}
+						if (modifier == null || StaticString.IsNullOrEmpty(modifier.TargetPropertyName) || (modifier.Path == null) != (holder == this) || (modifier.Path != null && !modifier.Path.IsForwardedTo(holder, this)))
+						{
+							continue;
+						}
 
-					SimulationProperty property = this.GetProperty(modifier.TargetPropertyName);
-					if (property == null)
-					{
-						property = new SimulationProperty(modifier.TargetPropertyName, 0f);
-						this.properties.Add(modifier.TargetPropertyName, property);
-					}
+						SimulationProperty property = this.GetProperty(modifier.TargetPropertyName);
+						if (property == null)
+						{
+							property = new SimulationProperty(modifier.TargetPropertyName, 0f);
+							this.properties.Add(modifier.TargetPropertyName, property);
+						}
 
-					property.Value = modifier.Apply(property.Value, this);
+						property.Value = modifier.Apply(property.Value, this);
+					}
 				}
 			}
 

@@ -120,6 +120,29 @@ namespace Cyrotor.Unity.Simulation
 			return false;
 		}
 
+		/// <summary>
+		/// Whether a modifier held by the source reaches the destination, one of its descendants: the steps name, in
+		/// order, objects on the way down from the source, the last one naming the destination itself.
+		/// </summary>
+		public bool IsForwardedTo(SimulationObject source, SimulationObject destination)
+		{
+			int step = this.steps.Length - 1;
+			if (step < 0 || destination == null || !SimulationPath.Matches(destination, this.steps[step]))
+			{
+				return false;
+			}
+
+			for (SimulationObject simulationObject = destination.Parent; simulationObject != null && simulationObject != source && step > 0; simulationObject = simulationObject.Parent)
+			{
+				if (SimulationPath.Matches(simulationObject, this.steps[step - 1]))
+				{
+					step--;
+				}
+			}
+
+			return step == 0;
+		}
+
 		public bool IsSimulationObjectValid(SimulationObjectWrapper simulationObjectWrapper)
 		{
 			return simulationObjectWrapper != null && this.IsSimulationObjectValid(simulationObjectWrapper.SimulationObject);
