@@ -166,6 +166,7 @@ public class GuiManager : Manager, IGuiService, IGuiOptionsService
 		Services.AddService<Cyrotor.Unity.Gui.IGuiService>(this);
 		Services.AddService<IGuiOptionsService>(this);
 		Services.AddService<IChromaService>(new ChromaService());
+		Services.AddService<IGuiSelectedGarrisonsRepositoryService>(new GuiSelectedGarrisonsRepositoryService());
 		this.guiGameWindowService = new GuiGameWindowService(this);
 		Services.AddService<IGuiGameWindowService>(this.guiGameWindowService);
 		Services.AddService<ILayerService>(this.guiGameWindowService);

@@ -89,6 +89,11 @@ namespace Cyrotor.Unity.View
 					}
 				}
 			}
+			this.ReportSelection(cursorTargets, selected);
+		}
+
+		internal void ReportSelection(CursorTarget[] cursorTargets, System.Collections.Generic.List<CursorTarget> selected)
+		{
 			if (this.SelectionChanged != null)
 			{
 				this.SelectionChanged(this, new CursorTargetSelectionChangeEventArgs(cursorTargets, selected));

@@ -1,4 +1,4 @@
-// Stand-in for the framework's view: keeps one cursor of each type on a holder object, switches between them and tracks the selection.
+// Stand-in for the framework's view: keeps one cursor of each type on a holder object, switches between them and tracks the selection, which it reports to the active cursor.
 namespace Cyrotor.Unity.View
 {
 	using System;
@@ -9,13 +9,20 @@ namespace Cyrotor.Unity.View
 	{
 		private readonly Dictionary<Type, Cursor> cursors = new Dictionary<Type, Cursor>();
 		private readonly List<StaticString> keys = new List<StaticString>();
+		private readonly List<CursorTarget> selectedTargets = new List<CursorTarget>();
 		private GameObject holder;
 
 		public event EventHandler<CursorChangeEventArgs> CursorChanged;
 
 		public Cursor CurrentCursor { get; private set; }
 
-		public CursorTarget SelectedTarget { get; private set; }
+		public CursorTarget SelectedTarget
+		{
+			get
+			{
+				return this.selectedTargets.Count > 0 ? this.selectedTargets[0] : null;
+			}
+		}
 
 		public IList<StaticString> Keys
 		{
@@ -56,20 +63,14 @@ namespace Cyrotor.Unity.View
 			{
 				this.CursorChanged(this, new CursorChangeEventArgs(previous, cursor));
 			}
+
+			// A cursor taking over is told of the selection it acts on.
+			this.ReportSelection();
 		}
 
 		public void Select(CursorTarget cursorTarget)
 		{
-			if (this.SelectedTarget != null && this.SelectedTarget != cursorTarget)
-			{
-				this.SelectedTarget.Selected = false;
-			}
-
-			this.SelectedTarget = cursorTarget;
-			if (cursorTarget != null)
-			{
-				cursorTarget.Selected = true;
-			}
+			this.SelectMultiple(cursorTarget == null ? new CursorTarget[0] : new CursorTarget[] { cursorTarget });
 		}
 
 		// Drops the target from the selection without telling its listeners.
@@ -80,25 +81,34 @@ namespace Cyrotor.Unity.View
 				return;
 			}
 			cursorTarget.SetSelectedSilent(false);
-			if (this.SelectedTarget == cursorTarget)
-			{
-				this.SelectedTarget = null;
-			}
+			this.selectedTargets.Remove(cursorTarget);
 		}
 
+		// The targets become the selection, and the active cursor is told of it.
 		public void SelectMultiple(CursorTarget[] cursorTargets)
 		{
-			this.Select(null);
+			List<CursorTarget> selected = new List<CursorTarget>();
 			if (cursorTargets != null)
 			{
-				foreach (CursorTarget cursorTarget in cursorTargets)
+				selected.AddRange(Array.FindAll(cursorTargets, cursorTarget => cursorTarget != null));
+			}
+
+			foreach (CursorTarget previous in this.selectedTargets.ToArray())
+			{
+				if (!selected.Contains(previous))
 				{
-					if (cursorTarget != null)
-					{
-						cursorTarget.Selected = true;
-					}
+					previous.Selected = false;
 				}
 			}
+
+			this.selectedTargets.Clear();
+			this.selectedTargets.AddRange(selected);
+			foreach (CursorTarget cursorTarget in selected)
+			{
+				cursorTarget.Selected = true;
+			}
+
+			this.ReportSelection();
 		}
 
 		public void ResetCursorToNull()
@@ -113,6 +123,15 @@ namespace Cyrotor.Unity.View
 			if (previous != null && this.CursorChanged != null)
 			{
 				this.CursorChanged(this, new CursorChangeEventArgs(previous, null));
+			}
+		}
+
+		private void ReportSelection()
+		{
+			if (this.CurrentCursor != null)
+			{
+				CursorTarget[] selected = this.selectedTargets.ToArray();
+				this.CurrentCursor.ReportSelection(selected, new List<CursorTarget>(selected));
 			}
 		}
 
