@@ -17,6 +17,8 @@ public abstract class GuiNotification : ISerializable
 
 	protected GuiNotification()
 	{
+		// A notification's texts and images are those of the GUI element named after its type.
+		this.guiElement = Gui.GetExtendedGuiElement(this.GetType().ToString());
 		this.TurnsBeforeAutoDismiss = -1;
 		this.CanBeDelayed = true;
 	}

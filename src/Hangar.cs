@@ -13,6 +13,8 @@ public class Hangar : Garrison, ILocalManpowerHolder
 
 	private GameEntityGUID ownerEntityGUID;
 
+	private SimulationObjectWrapper ownerEntity;
+
 	// For the serializer, which reads the GUID.
 	private Hangar() : this(GameEntityGUID.Zero)
 	{
@@ -22,7 +24,23 @@ public class Hangar : Garrison, ILocalManpowerHolder
 	{
 	}
 
-	public SimulationObjectWrapper OwnerEntity { get; set; }
+	// A hangar stands where its owner stands.
+	public SimulationObjectWrapper OwnerEntity
+	{
+		get
+		{
+			return this.ownerEntity;
+		}
+		set
+		{
+			this.ownerEntity = value;
+			INodePositionProvider owner = value as INodePositionProvider;
+			if (owner != null)
+			{
+				this.NodePosition = owner.NodePosition;
+			}
+		}
+	}
 
 	// A saved hangar keeps its owner's GUID; once loaded, it finds its owner (a colonized star system) by it.
 	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
