@@ -176,6 +176,61 @@ public class GuiTests
 		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientAlliance, received[1].Option);
 	}
 
+	[Fact]
+	public void AFleetClickedOnTheGalaxyIsListedAndSelectedByTheFleetsScreenUntilItCloses()
+	{
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn != 1)
+			{
+				return;
+			}
+
+			Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			// The galaxy view, an engine scene, shows the fleet with a garrison object and its cursor target.
+			UnityEngine.GameObject fleetObject = new UnityEngine.GameObject("GalaxyGarrison");
+			GalaxyGarrison galaxyGarrison = fleetObject.AddComponent<GalaxyGarrison>();
+			GuiPrefab.Awake(fleetObject.AddComponent<GalaxyGarrisonCursorTarget>());
+			Cyrotor.Coroutine.StartCoroutine(galaxyGarrison.Ignite(fleet)).RunUntilIsFinished();
+			// As the fleet's label does when clicked.
+			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+			cursorService.Select(galaxyGarrison.CursorTarget);
+			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), galaxyGarrison);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(true);
+			IGuiSelectedGarrisonsRepositoryService selection = Cyrotor.Unity.Framework.Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
+			Gui.GuiService.ShowWindow(screen);
+			Assert.True(screen.Shown);
+			Assert.Equal(new Garrison[] { fleet }, screen.Garrisons);
+			Assert.Equal(new Garrison[] { fleet }, selection.Garrisons);
+			Gui.GuiService.HideWindow(screen);
+			Assert.False(screen.Shown);
+			Assert.Empty(selection.Garrisons);
+		});
+	}
+
+	[Fact]
+	public void AHeroChosenInTheRecruitmentWindowIsListedInThePlayersNotifications()
+	{
+		List<GuiNotification> listed = new List<GuiNotification>();
+		System.ComponentModel.CollectionChangeEventHandler onListed = (sender, e) => listed.Add((GuiNotification)e.Element);
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				Gui.GuiNotificationService.PlayerEmpireNotificationsCollectionChanged += onListed;
+				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
+				Gui.GuiNotificationService.ToggleGuiNotification(offer, false);
+				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
+				window.SendMessage("OnHeroDoubleClickCb", window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>()[0]);
+			}
+		});
+		Gui.GuiNotificationService.PlayerEmpireNotificationsCollectionChanged -= onListed;
+		NotificationHeroRecruited recruited = (NotificationHeroRecruited)listed.Find(candidate => candidate is NotificationHeroRecruited);
+		Assert.NotNull(recruited);
+		Assert.Same(Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], recruited.GuiHero.Hero);
+		Assert.Equal("%NotificationHeroRecruitedDescription", recruited.GetDescription());
+	}
+
 	// Plays three turns from the start, telling the action each state the client enters; true when the game quit.
 	private static bool Play(Action<GameClient, Cyrotor.Unity.Framework.FiniteState> onEnterState)
 	{
