@@ -88,14 +88,14 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<RecipeSlotDefinition>("RecipeSlots.xml");
 		GameLauncher.LoadDatabase<RecipeSpecialEffectDefinition>("RecipeSpecialEffects.xml");
 		GameLauncher.LoadDatabase<RecipeIngredientDefinition>("RecipeIngredients.xml");
-		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml");
+		GameLauncher.LoadDatabase<ResourceDefinition>("Resources.xml", typeof(LuxuryResourceDefinition));
 		GameLauncher.LoadDatabase<ShipConditionalConstructionEffectDefinition>("ShipConditionalConstructionEffects.xml");
 		GameLauncher.LoadDatabase<ShipRoleDefinition>("ShipRoles.xml");
 		GameLauncher.LoadDatabase<HullDefinition>("Hulls.xml");
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -134,6 +134,12 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<MinigameDefinition>("Minigames.xml", typeof(KingOfTheHillMinigameDefinition), typeof(ExplorationMinigameDefinition));
 		GameLauncher.LoadDatabase<TechnologyQuadrantDefinition>("TechnologyQuadrants.xml");
 		GameLauncher.LoadDatabase<ScienceConstructibleElement>("TechnologyStages.xml", typeof(TechnologyStageDefinition));
+		GameLauncher.LoadDatabase<SalvoDefinition>("Salvos.xml");
+		GameLauncher.LoadDatabase<BasicModuleDefinition>("CitadelModules.xml", typeof(BasicWeaponModuleDefinition));
+		GameLauncher.LoadDatabase<CitadelDefinition>("Citadels.xml");
+		GameLauncher.LoadDatabase<EncounterSequenceDefinition>("EncounterSequences.xml");
+		GameLauncher.LoadDatabase<EncounterFlotillaMatchDefinition>("EncounterFlotillaMatches.xml");
+		GameLauncher.LoadDatabase<ResourceDepositDefinition>("ResourceDeposits.xml");
 		// The technologies are science elements too: the research screen's wrappers and the hacking of technologies read them there.
 		foreach (TechnologyDefinition technology in Databases.GetDatabase<TechnologyDefinition>(false))
 		{
@@ -173,6 +179,11 @@ public static class GameLauncher
 		IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
 		Game game = new Game();
 		game.Turn = 0;
+		GameSettingDefinition difficulty = (gameSettingService != null) ? gameSettingService.GetSettingByLobbyDataName(LobbyData.GameSettings.GameDifficulty) : null;
+		if (difficulty != null)
+		{
+			game.GameDifficulty = gameSettingService.GetSettingValue(difficulty, true);
+		}
 		game.Academy = new Academy();
 		for (int index = 0; index < session.Count; index++)
 		{
@@ -477,6 +488,7 @@ public static class GameLauncher
 			Diagnostics.LogError("The data holds no planet type: the star systems have no planets.");
 			return;
 		}
+		ResourceDepositDefinition[] depositDefinitions = Databases.GetDatabase<ResourceDepositDefinition>(false).GetValues();
 		System.Random random = new System.Random(galaxy.Seed);
 		foreach (StarSystemNode starSystemNode in galaxy.StarSystemNodes)
 		{
@@ -490,6 +502,14 @@ public static class GameLauncher
 					planet.AddDescriptor(planetSizes[random.Next(planetSizes.Count)], false);
 				}
 				starSystemNode.AttachPlanet(planet);
+			}
+			// Each star system's last planet holds a deposit, the deposits dealt in turn.
+			if (depositDefinitions.Length > 0)
+			{
+				Planet planet = starSystemNode.Planets[planetCount - 1];
+				ResourceDeposit deposit = new ResourceDeposit(planet, depositDefinitions[starSystemNode.NodePosition.NodeIndex % depositDefinitions.Length], 0);
+				deposit.Load(planet);
+				planet.AddResourceDeposit(deposit);
 			}
 		}
 	}

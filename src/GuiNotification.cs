@@ -17,8 +17,6 @@ public abstract class GuiNotification : ISerializable
 
 	protected GuiNotification()
 	{
-		// A notification's texts and images are those of the GUI element named after its type.
-		this.guiElement = Gui.GetExtendedGuiElement(this.GetType().ToString());
 		this.TurnsBeforeAutoDismiss = -1;
 		this.CanBeDelayed = true;
 	}
@@ -140,6 +138,10 @@ public abstract class GuiNotification : ISerializable
 	public virtual bool Bind(GameEvent gameEvent)
 	{
 		this.RaisedEvent = gameEvent;
+		if (this.guiElement == null)
+		{
+			this.guiElement = Gui.GetExtendedGuiElement(this.GetType().ToString());
+		}
 		if (gameEvent == null)
 		{
 			return false;

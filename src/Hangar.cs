@@ -13,8 +13,6 @@ public class Hangar : Garrison, ILocalManpowerHolder
 
 	private GameEntityGUID ownerEntityGUID;
 
-	private SimulationObjectWrapper ownerEntity;
-
 	// For the serializer, which reads the GUID.
 	private Hangar() : this(GameEntityGUID.Zero)
 	{
@@ -24,21 +22,19 @@ public class Hangar : Garrison, ILocalManpowerHolder
 	{
 	}
 
+	public SimulationObjectWrapper OwnerEntity { get; set; }
+
 	// A hangar stands where its owner stands.
-	public SimulationObjectWrapper OwnerEntity
+	public override NodePosition NodePosition
 	{
 		get
 		{
-			return this.ownerEntity;
+			INodePositionProvider owner = this.OwnerEntity as INodePositionProvider;
+			return (owner != null) ? owner.NodePosition : base.NodePosition;
 		}
 		set
 		{
-			this.ownerEntity = value;
-			INodePositionProvider owner = value as INodePositionProvider;
-			if (owner != null)
-			{
-				this.NodePosition = owner.NodePosition;
-			}
+			base.NodePosition = value;
 		}
 	}
 

@@ -84,30 +84,110 @@ public class BattleTests
 	[Fact]
 	public void ScoutsAttackingAFleetAtWarDestroyItAndComeOutDamaged()
 	{
-		Fleet scouts = null;
-		Fleet enemy = null;
+		Fleet scouts;
+		Fleet enemy;
+		BattleTests.AttackAnEnemyFleetWithScouts(null, out scouts, out enemy);
+
+		Assert.Empty(enemy.Ships);
+		Assert.Equal(3, scouts.Ships.Count);
+		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
+	[Fact]
+	public void ThePlayChosenOnTheBattleSetupScreenIsThePlayItsGroupFightsWith()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts("EncounterPlayDefense", out scouts, out enemy);
+
+		BattleSimulationGroup[] groups = user.ServerEncounter.BattleSimulation.Groups;
+		Assert.Equal("EncounterPlayDefense", groups[user.GroupIndex].PlayDefinition.Name.ToString());
+		// Nobody chose for the AI's group: it fights with its setup's default play.
+		Assert.Equal("EncounterPlayAssault", groups[1 - user.GroupIndex].PlayDefinition.Name.ToString());
+	}
+
+	// The player's fleet of three scouts attacks the other empire's first fleet at war; the player
+	// answers the battle setup screen, choosing the given play (or keeping the setup's).
+	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy)
+	{
+		Fleet attacking = null;
+		Fleet attacked = null;
+		BattleSetupScreenUser user = null;
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
 			if (turn == 1)
 			{
-				enemy = other.GetAgency<DepartmentOfDefense>().Fleets[0];
+				attacked = other.GetAgency<DepartmentOfDefense>().Fleets[0];
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
 				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
-				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, enemy.NodePosition, designs));
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+				user = BattleTests.AnswerTheBattleSetupScreen(play);
 			}
 			else if (turn == 2)
 			{
+				attacking = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
+				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
+			}
+		});
+		scouts = attacking;
+		enemy = attacked;
+		return user;
+	}
+
+	[Fact]
+	public void ScoutsAttackingAnUnarmedFleetAtItsDefendedSystemAreDamagedByTheCitadel()
+	{
+		ColonizedStarSystem system = null;
+		Fleet scouts = null;
+		Fleet guard = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			DepartmentOfDefense defense = other.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				// The other empire settles its home with its mothership and keeps two unarmed ships there.
+				Fleet mothership = defense.Fleets[0];
+				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(mothership.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				Dictionary<StaticString, int> colonizer = new Dictionary<StaticString, int>();
+				colonizer.Add(new StaticString("ShipDesignColonizer"), 1);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 2)
+			{
+				// One of them is made into the system's citadel, as the juggernaut specialization window does.
+				system = other.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				Ship juggernaut = defense.Fleets[0].Ships[0];
+				guard = defense.Fleets[1];
+				EntityActionDefinition specialize = Databases.GetDatabase<EntityActionDefinition>().GetValue("SpecializeJuggernautCitadelBatteryShipAction");
+				EntityActionContext context = specialize.BuildEntityActionContext(juggernaut, defense.GetHangar(system.NodePosition));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, specialize.Name, juggernaut, context));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 3);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, system.NodePosition, designs));
+			}
+			else if (turn == 4)
+			{
+				Assert.NotNull(system.Citadel);
 				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
 				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, enemy)));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, guard)));
 			}
 		});
 
-		Assert.Empty(enemy.Ships);
+		Assert.Empty(guard.Ships);
 		Assert.Equal(3, scouts.Ships.Count);
 		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
 	}
@@ -145,6 +225,111 @@ public class BattleTests
 		Assert.Same(ongoing, Assert.Single(repository));
 	}
 
+	[Fact]
+	public void TroopshipsInvadingASystemAtWarCaptureItWhileItsAIDefenderTakesTheDefaultStrategyAndTheSurvivorsReboard()
+	{
+		ColonizedStarSystem target = null;
+		Fleet troopships = null;
+		Game game = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			game = (Game)Services.GetService<IGameService>().Game;
+			Empire other = game.Empires[1];
+			if (turn == 0)
+			{
+				foreach (Empire colonizer in new Empire[] { empire, other })
+				{
+					Fleet mothership = colonizer.GetAgency<DepartmentOfDefense>().Fleets[0];
+					StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
+					EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(colonizer.Index, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				}
+			}
+			else if (turn == 1)
+			{
+				target = other.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignTroopship"), 2);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
+			}
+			else if (turn == 3)
+			{
+				// The fleet's ground battle button posts this action on the system.
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				troopships = defense.Fleets[defense.Fleets.Count - 1];
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+			}
+			else if (turn == 4)
+			{
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+
+		ColonizedStarSystem captured = Assert.Single(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+		Assert.Same(game.Empires[0], captured.Empire);
+		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
+		// The surviving troops are back on board.
+		Assert.True(troopships.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+	}
+
+	// The player's setup notification starts the battle with its selected strategy; the outcome
+	// selection window validates the capture.
+	private static void ChooseAsThePlayer(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
+	{
+		EventGroundBattleSetup setup = e.RaisedEvent as EventGroundBattleSetup;
+		if (setup != null && setup.Empire == Gui.PlayerEmpire)
+		{
+			GuiNotificationManager notifications = (GuiNotificationManager)Services.GetService<IGuiNotificationService>();
+			GuiNotification notification = notifications.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationGroundBattleSetup && ((NotificationGroundBattleSetup)each).GroundBattle == setup.GroundBattle);
+			((NotificationGroundBattleSetup)notification).StartBattle();
+		}
+		EventGroundBattleOutcomeSelection selection = e.RaisedEvent as EventGroundBattleOutcomeSelection;
+		if (selection != null && selection.Empire == Gui.PlayerEmpire)
+		{
+			EconomyJobTests.PostAsThePlayer(new OrderSelectGroundBattleOutcome(Gui.PlayerEmpire.Index, selection.GroundBattle.GUID, new StaticString("GroundBattleOutcomeCapture"), true));
+		}
+	}
+
+	[Fact]
+	public void AGroundBattleWaitsForTheSidePlayedAtAScreenAndGivesTheAIsSideItsFirstEnabledStrategyOnce()
+	{
+		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
+		PlayerRepository players = new GameObject("BattleTestsPlayers").AddComponent<PlayerRepository>();
+		BattleTests.Run(players.BindServices(Services.ServiceContainer));
+		Empire attacker = BattleTests.NewEmpire(0);
+		Empire defender = BattleTests.NewEmpire(1);
+		players.Register(new Player(attacker) { Type = PlayerType.Graphical });
+		players.Register(new Player(defender) { Type = PlayerType.Headless });
+		GroundBattleSpawnReport spawnReport = new GroundBattleSpawnReport();
+		spawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[][]
+		{
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyAssault") },
+			new GroundBattleSpawnReportAvailableStrategy[] { BattleTests.NewStrategy("GroundBattleStrategyHold", "NotEnoughManpower"), BattleTests.NewStrategy("GroundBattleStrategyCounterattack") }
+		};
+		ServerGroundBattle battle = new ServerGroundBattle();
+		typeof(ServerGroundBattle).GetProperty("AttackerEmpire").SetValue(battle, attacker);
+		typeof(ServerGroundBattle).GetProperty("DefenderEmpire").SetValue(battle, defender);
+		typeof(ServerGroundBattle).GetProperty("SpawnReport").SetValue(battle, spawnReport);
+		ServerGroundBattleState_WaitForStrategies state = new ServerGroundBattleState_WaitForStrategies(battle);
+
+		state.Begin();
+		state.Run();
+		state.Run();
+
+		OrderGroundBattleSelectDefenderStrategy order = Assert.IsType<OrderGroundBattleSelectDefenderStrategy>(Assert.Single(serverOrders.Orders));
+		Assert.Equal("GroundBattleStrategyCounterattack", order.DefenderStrategyName.ToString());
+	}
+
+	private static GroundBattleSpawnReportAvailableStrategy NewStrategy(string name, params string[] failureFlags)
+	{
+		return new GroundBattleSpawnReportAvailableStrategy { Name = new StaticString(name), FailureFlags = Array.ConvertAll(failureFlags, flag => new StaticString(flag)) };
+	}
+
 	private static GroundBattle NewClientBattle(ulong guid, bool finished)
 	{
 		GroundBattle battle = new GroundBattle();
@@ -173,6 +358,48 @@ public class BattleTests
 			{
 				BattleTests.Run(inner);
 			}
+		}
+	}
+
+	// From now on the player answers the battle setup screen when it comes up, choosing the given
+	// play (or keeping the setup's); the battle waits for the player's answer.
+	internal static BattleSetupScreenUser AnswerTheBattleSetupScreen(string play)
+	{
+		BattleSetupScreenUser user = ((MonoBehaviour)Gui.GuiService).gameObject.AddComponent<BattleSetupScreenUser>();
+		user.Play = play;
+		return user;
+	}
+
+	// The player at the battle setup screen: a moment after it is shown, steps with its next-play
+	// button to the wanted play, then presses its start button.
+	internal class BattleSetupScreenUser : MonoBehaviour
+	{
+		public string Play;
+
+		public int GroupIndex;
+
+		public ServerEncounter ServerEncounter;
+
+		private int framesShown;
+
+		private void Update()
+		{
+			Prophet.BattleSetupNotificationWindow window = Gui.GuiService.GetWindow<Prophet.BattleSetupNotificationWindow>(false);
+			if (this.ServerEncounter != null || window == null || !window.Shown || ++this.framesShown < 30)
+			{
+				return;
+			}
+
+			NotificationBattleSetup notification = (NotificationBattleSetup)window.GuiNotification;
+			EncounterGroup group = notification.GetEncounter().Groups[notification.LeftEmpireGroupIndex];
+			for (int i = 0; this.Play != null && group.Setup.PlayDefinition.Name != this.Play && i < group.AvailablePlays.Count; i++)
+			{
+				window.gameObject.SendMessage("OnNextPlayCb", null);
+			}
+
+			window.gameObject.SendMessage("OnStartBattleCb", null);
+			this.GroupIndex = group.Index;
+			Services.GetService<IServerEncounterRepositoryService>().TryGetValue(notification.EncounterGUID, out this.ServerEncounter);
 		}
 	}
 }
