@@ -239,6 +239,28 @@ public class GuiTests
 		Assert.Equal("%NotificationHeroRecruitedDescription", recruited.GetDescription());
 	}
 
+	[Fact]
+	public void TheTechnologyScreenListsTheGamesTechnologiesAndThePlayersResearchQueue()
+	{
+		List<string> queued = new List<string>();
+		int listed = 0;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyShields"));
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
+				return;
+			}
+
+			TechnologyScreen screen = Gui.GuiService.GetWindow<TechnologyScreen>(true);
+			listed = screen.TechnologyItemByGuiTechnology.Count;
+			queued = screen.GuiTechnologiesQueue.ConvertAll(technology => technology.Name.ToString());
+		});
+		Assert.Equal(Cyrotor.Unity.Framework.Databases.GetDatabase<TechnologyDefinition>(false).GetValues().Length, listed);
+		Assert.Equal(new string[] { "TechnologyEngines" }, queued);
+	}
+
 	// Plays three turns from the start, telling the action each state the client enters; true when the game quit.
 	private static bool Play(Action<GameClient, Cyrotor.Unity.Framework.FiniteState> onEnterState)
 	{
