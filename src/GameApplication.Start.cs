@@ -44,6 +44,7 @@ public partial class GameApplication
 		RuntimeService runtimeService = new RuntimeService();
 		Services.AddService<IRuntimeService>(runtimeService);
 		this.gameObject.AddComponent<GuiManager>();
+		this.gameObject.AddComponent<ViewManager>();
 		this.gameObject.AddComponent<TestAutomationManager>();
 		this.gameObject.AddComponent<GuiWrapperProvider>();
 		this.gameObject.AddComponent<InputOptionsManager>();

@@ -21,6 +21,8 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 
 	private IEndTurnService endTurnService;
 
+	private IViewService viewService;
+
 	private bool isSaving;
 
 	private bool notificationAutoPopupDisabled;
@@ -106,7 +108,13 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		}
 	}
 
-	public bool IsInScanView { get; private set; }
+	public bool IsInScanView
+	{
+		get
+		{
+			return this.viewService != null && this.viewService.InScanViewMode;
+		}
+	}
 
 	public bool IsInNormalView
 	{
@@ -213,17 +221,14 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 	{
 	}
 
+	// The view service holds the scan view; its switches are told to this service's listeners too.
 	public void ToggleScanView()
 	{
-		if (!this.IsInScanView && !this.CanToggleScanView)
+		if (this.viewService == null || (!this.IsInScanView && !this.CanToggleScanView))
 		{
 			return;
 		}
-		this.IsInScanView = !this.IsInScanView;
-		if (this.ScanViewSwitched != null)
-		{
-			this.ScanViewSwitched(this, new ScanViewSwitchedEventArgs(this.IsInScanView));
-		}
+		this.viewService.OnScanViewToggle();
 	}
 
 	public GuiModalWindow GetFirstVisibleModalWindow()
@@ -284,6 +289,11 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		if (this.endTurnService != null)
 		{
 			this.endTurnService.GameClientStateChange += this.EndTurnService_GameClientStateChange;
+		}
+		this.viewService = Services.GetService<IViewService>();
+		if (this.viewService != null)
+		{
+			this.viewService.ScanViewSwitched += this.ViewService_ScanViewSwitched;
 		}
 		GuiSimulationProperty.ResourcePropertySetsDatabase = Databases.GetDatabase<GuiResourcePropertySet>(false);
 		foreach (Type windowType in GuiGameWindowService.GameWindowTypes)
@@ -348,6 +358,11 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
 			this.endTurnService = null;
 		}
+		if (this.viewService != null)
+		{
+			this.viewService.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
+			this.viewService = null;
+		}
 		this.PlayerEmpire = null;
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
@@ -407,6 +422,14 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		if (sender is GuiScreen && this.ScreenVisibilityChanged != null)
 		{
 			this.ScreenVisibilityChanged(this, EventArgs.Empty);
+		}
+	}
+
+	private void ViewService_ScanViewSwitched(object sender, ScanViewSwitchedEventArgs e)
+	{
+		if (this.ScanViewSwitched != null)
+		{
+			this.ScanViewSwitched(this, e);
 		}
 	}
 

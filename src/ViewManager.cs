@@ -1,0 +1,80 @@
+using System;
+using System.Collections;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
+/// <summary>
+/// The game's view manager: it registers the view service. While a game is on, the current view is
+/// the galaxy view; the scan view is switched on and off over it, and each switch is told to the
+/// listeners of ScanViewSwitched.
+/// </summary>
+public class ViewManager : Manager, IViewService
+{
+	public event EventHandler<ScanViewSwitchedEventArgs> ScanViewSwitched;
+
+	public MonoBehaviour CurrentView { get; private set; }
+
+	public bool InScanViewMode { get; private set; }
+
+	// The scan view is shown over the galaxy view, once a change of its view level is over.
+	public bool CanToggleScanView
+	{
+		get
+		{
+			GalaxyView galaxyView = this.CurrentView as GalaxyView;
+			return galaxyView != null && (galaxyView.GalaxyViewLevelTransitionCurrent == null || !galaxyView.GalaxyViewLevelTransitionCurrent.IsRunning);
+		}
+	}
+
+	public override IEnumerator BindServices()
+	{
+		yield return base.BindServices();
+		Services.AddService<IViewService>(this);
+		Services.AddService<Cyrotor.Unity.View.IViewService>(this);
+		yield return base.BindService<IGameService>(delegate(IGameService service)
+		{
+			service.GameChange += this.GameService_GameChange;
+		});
+	}
+
+	// The scan view can always be left.
+	public bool OnScanViewToggle()
+	{
+		if (!this.InScanViewMode && !this.CanToggleScanView)
+		{
+			return false;
+		}
+		this.ForceScanViewStatus(!this.InScanViewMode);
+		return true;
+	}
+
+	public void ForceScanViewStatus(bool scanViewStatus)
+	{
+		if (this.InScanViewMode == scanViewStatus)
+		{
+			return;
+		}
+		this.InScanViewMode = scanViewStatus;
+		if (this.ScanViewSwitched != null)
+		{
+			this.ScanViewSwitched(this, new ScanViewSwitchedEventArgs(scanViewStatus));
+		}
+	}
+
+	private void GameService_GameChange(object sender, GameChangeEventArgs e)
+	{
+		if (e.Action == GameChangeAction.GameCreated && this.CurrentView == null)
+		{
+			GameObject galaxyViewObject = new GameObject("GalaxyView");
+			galaxyViewObject.transform.parent = this.transform;
+			this.CurrentView = galaxyViewObject.AddComponent<GalaxyView>();
+		}
+		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
+		{
+			this.ForceScanViewStatus(false);
+			UnityEngine.Object.Destroy(this.CurrentView.gameObject);
+			this.CurrentView = null;
+		}
+	}
+}
