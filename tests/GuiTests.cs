@@ -141,6 +141,25 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheEndTurnWindowLoadedWithTheViewServiceSwitchesTheScanViewOnAndOffWithItsPendingNotificationButton()
+	{
+		GuiTests.Start();
+		EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+		IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+		Assert.Same(viewService, window.ViewService);
+		Assert.Same(Gui.GuiNotificationService, window.GuiNotificationService);
+		window.SendMessage("OnPendingNotificationCb");
+		window.RefreshNow();
+		Assert.True(viewService.InScanViewMode);
+		Assert.True(window.ScanViewGroup.Visible);
+		Assert.False(window.NormalViewGroup.Visible);
+		window.SendMessage("OnPendingNotificationCb");
+		window.RefreshNow();
+		Assert.False(Gui.GuiGameWindowService.IsInScanView);
+		Assert.True(window.NormalViewGroup.Visible);
+	}
+
+	[Fact]
 	public void TheEndTurnButtonPressedAsThePlayersTurnStartsEndsTheTurnOnceAndTheGameGoesOn()
 	{
 		int finished = 0;
