@@ -47,8 +47,17 @@ public class QuestJobTests
 		actions[2] = () => Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0]));
 		Minigame minigame = null;
 		actions[3] = () => minigame = Services.GetService<IMinigamesManagementService>().ActiveMinigames.Find(candidate => candidate.GetTeam("TeamChallenger").Empires.Contains(Gui.PlayerEmpire));
+		string secured = null;
+		actions[4] = () =>
+		{
+			GuiNotification notification = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationMinigameObjectiveSecured);
+			Gui.GuiNotificationService.ToggleGuiNotification(notification, false);
+			secured = notification.NotificationWindow.Visible ? notification.GetTitle() : null;
+		};
 		string log = Harness.Run(actions, 6);
 		Assert.True(minigame != null, log);
+		// The player's notification opens on the minigame and the team that secured its objective.
+		Assert.Equal("%NotificationMinigameObjectiveSecuredMinigameHoldTheHillTeamChallengerTitle", secured);
 		// The hero's fleet scores 50 a turn on the objective: won at the second turn's end.
 		Assert.True(minigame.IsFinished);
 		Assert.Equal(1, minigame.GetTeam("TeamChallenger").Score);
