@@ -49,7 +49,7 @@ public class DiplomacyTests
 	{
 		Databases.GetOrCreateDatabase<AllianceGuiElement>().Touch(new AllianceGuiElement { Name = "DiplomacyTestsAlliance", Title = "Pact" });
 		AllianceRepository alliances = new GameObject("DiplomacyTestsAlliances").AddComponent<AllianceRepository>();
-		DiplomacyTests.Run(alliances.BindServices(Services.ServiceContainer));
+		Steps.Run(alliances.BindServices(Services.ServiceContainer));
 		Services.AddService<Cyrotor.Unity.Event.IEventService>(new Cyrotor.Unity.Event.EventService());
 		Game game = new Game();
 		Empire[] empires = new Empire[] { DiplomacyTests.NewEmpire(0), DiplomacyTests.NewEmpire(1), DiplomacyTests.NewEmpire(2) };
@@ -60,13 +60,13 @@ public class DiplomacyTests
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateAlliance create = new OrderCreateAlliance(0) { GUID = new GameEntityGUID(500UL), AllianceGuiElementName = "DiplomacyTestsAlliance", EmpireIndices = new int[] { 0, 1 } };
 
-		DiplomacyTests.Run(processors[typeof(OrderCreateAlliance)].Process(create));
+		Steps.Run(processors[typeof(OrderCreateAlliance)].Process(create));
 
 		Alliance alliance = alliances.FindAllianceOf(empires[1]);
 		Assert.Same(alliance, alliances.FindAllianceOf(empires[0]));
 		Assert.Equal(2, alliance.EmpireCount);
 		Assert.Null(alliances.FindAllianceOf(empires[2]));
-		DiplomacyTests.Run(processors[typeof(OrderLeaveAlliance)].Process(new OrderLeaveAlliance(true, 1)));
+		Steps.Run(processors[typeof(OrderLeaveAlliance)].Process(new OrderLeaveAlliance(true, 1)));
 		Assert.Equal(0, alliances.AllianceCount);
 	}
 
@@ -88,7 +88,7 @@ public class DiplomacyTests
 		OrderCreateDiplomaticContract second = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 
 		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", first));
-		DiplomacyTests.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(first));
+		Steps.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(first));
 
 		DiplomaticContract contract;
 		Assert.True(contracts.TryGetActiveDiplomaticContract(proposer, receiver, out contract));
@@ -114,7 +114,7 @@ public class DiplomacyTests
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateDiplomaticContract create = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", create));
-		DiplomacyTests.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(create));
+		Steps.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(create));
 		DiplomaticContract contract;
 		contracts.TryGetValue(create.ContractGUID, out contract);
 		OrderChangeDiplomaticContractTermsCollection terms = new OrderChangeDiplomaticContractTermsCollection(0) { ContractGUID = contract.GUID };
@@ -124,7 +124,7 @@ public class DiplomacyTests
 			new DiplomaticTermChange(System.ComponentModel.CollectionChangeAction.Add, 0, new DiplomaticTermAlliance(proposer, receiver, DiplomaticTerm.ApplicationMethod.Symmetrical))
 		};
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", terms));
-		DiplomacyTests.Run(processors[typeof(OrderChangeDiplomaticContractTermsCollection)].Process(terms));
+		Steps.Run(processors[typeof(OrderChangeDiplomaticContractTermsCollection)].Process(terms));
 		OrderChangeDiplomaticContractState sign = new OrderChangeDiplomaticContractState(1) { ContractGUID = contract.GUID, DiplomaticContractNewState = DiplomaticContractState.Signed, OptionIndex = 0 };
 
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractStatePreprocessor", sign));
@@ -163,7 +163,7 @@ public class DiplomacyTests
 		game.AddEmpire(second);
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 
-		DiplomacyTests.Run(processors[typeof(OrderAddDiplomaticPressure)].Process(new OrderAddDiplomaticPressure(0, 1, 15f)));
+		Steps.Run(processors[typeof(OrderAddDiplomaticPressure)].Process(new OrderAddDiplomaticPressure(0, 1, 15f)));
 
 		Assert.Equal(15f, first.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticPressureValueTowardEmpire(second));
 		Assert.Equal(-15f, second.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticPressureValueTowardEmpire(first));
@@ -210,18 +210,6 @@ public class DiplomacyTests
 	private static bool Preprocess(GameServer server, string preprocessor, Cyrotor.Unity.Game.Orders.Order order)
 	{
 		return (bool)typeof(GameServer).GetMethod(preprocessor, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(server, new object[] { order });
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				DiplomacyTests.Run(inner);
-			}
-		}
 	}
 
 	private static Empire NewEmpire(int index)

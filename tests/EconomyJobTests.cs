@@ -38,7 +38,7 @@ public class EconomyJobTests
 		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
-		EconomyJobTests.Run(science.Initialize());
+		Steps.Run(science.Initialize());
 		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyEngines"));
 		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyHydroponics"));
 
@@ -59,10 +59,10 @@ public class EconomyJobTests
 		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
-		EconomyJobTests.Run(science.Initialize());
+		Steps.Run(science.Initialize());
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
-		EconomyJobTests.Run(industry.Initialize());
+		Steps.Run(industry.Initialize());
 		Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(new ConstructibleElement { Name = "EconomyJobTestsYard", Category = "EconomyJobTests", Costs = new ICost[] { new ConstructionCost("SystemProduction", 40f, false, false) } });
 		HomeSystem homeSystem = new HomeSystem(new GameEntityGUID(1901UL), empire);
 		Services.GetService<IGameEntityRepositoryService>().Register(homeSystem);
@@ -114,7 +114,7 @@ public class EconomyJobTests
 		voters.PopulationsByAffinity.Add("AffinityTerrans", new PopulationStarSystem(senate, Databases.GetDatabase<PopulationDefinition>(false).GetValue("AffinityTerrans")));
 		CouncilElectionProcess process = new CouncilElectionProcess();
 
-		EconomyJobTests.Run(process.StartElectionProcess(domesticAffairs.Election, empire, empire, voters, senate, senate, senate, senate, domesticAffairs.Election));
+		Steps.Run(process.StartElectionProcess(domesticAffairs.Election, empire, empire, voters, senate, senate, senate, senate, domesticAffairs.Election));
 		EconomyJobTests.Post(empire, new OrderApplySenateElectionResult(0, process.ElectionResult));
 
 		Assert.Equal(new[] { "PoliticsIndustrialist", "PoliticsScientist" }, senate.Senators.ConvertAll(senator => senator.Politics.Name.ToString()));
@@ -348,7 +348,7 @@ public class EconomyJobTests
 		empire.Refresh();
 		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(empire);
 		empire.AddAgency(treasury);
-		EconomyJobTests.Run(treasury.Initialize());
+		Steps.Run(treasury.Initialize());
 		return empire;
 	}
 
@@ -359,27 +359,15 @@ public class EconomyJobTests
 
 	private static void EndTurn(Empire empire)
 	{
-		EconomyJobTests.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
-		EconomyJobTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+		Steps.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
+		Steps.Run(empire.DoPasses("GameClientState_Turn_End"));
 	}
 
 	// The server accepts the order, then the client applies it.
 	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
 	{
 		Assert.True(empire.PreprocessOrder(order));
-		EconomyJobTests.Run(empire.ProcessOrder(order));
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				EconomyJobTests.Run(inner);
-			}
-		}
+		Steps.Run(empire.ProcessOrder(order));
 	}
 
 	// The populations of a star system that elect its council.

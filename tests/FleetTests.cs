@@ -20,7 +20,7 @@ public class FleetTests
 		repository.Register(fleet);
 		OrderRenameFleet order = new OrderRenameFleet(0, fleet.GUID, "Vanguard");
 		Assert.True(empire.PreprocessOrder(order));
-		FleetTests.Run(empire.ProcessOrder(order));
+		Steps.Run(empire.ProcessOrder(order));
 		Assert.Equal("Vanguard", fleet.UserName);
 		Assert.False(empire.PreprocessOrder(new OrderRenameFleet(0, repository.GenerateGUID(), "Lost")));
 		Assert.False(empire.PreprocessOrder(new OrderMergeFleets(0, new GameEntityGUID[] { fleet.GUID })));
@@ -48,24 +48,12 @@ public class FleetTests
 			nodes[lane[1]].Links.Add(link);
 		}
 		PathfindingManager pathfinding = new PathfindingManager();
-		FleetTests.Run(pathfinding.BindServices(new ServiceContainer()));
-		FleetTests.Run(pathfinding.OnGalaxyLoaded(new Galaxy(0, 1, nodes, links, null)));
+		Steps.Run(pathfinding.BindServices(new ServiceContainer()));
+		Steps.Run(pathfinding.OnGalaxyLoaded(new Galaxy(0, 1, nodes, links, null)));
 		PathfindingData fleetData = new PathfindingData(100f, 100f, 2f, 0f, 0f, 0f, 0f, -1, NodePosition.Invalid, NodePosition.Invalid);
 		PathfindingRequestSettings settings = new PathfindingRequestSettings(PathfindingFlags.IgnoreVision | PathfindingFlags.IgnoreInvisibleNodes | PathfindingFlags.IgnoreCloseBorder);
 		GalaxyPath path = pathfinding.FindPath(fleetData, new NodePosition(0), new NodePosition(3), settings);
 		Assert.Equal(new NodePosition[] { new NodePosition(0), new NodePosition(1), new NodePosition(3) }, path.PathPositions);
 		Assert.Null(pathfinding.FindPath(fleetData, new NodePosition(0), new NodePosition(4), settings));
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				FleetTests.Run(inner);
-			}
-		}
 	}
 }

@@ -44,7 +44,7 @@ public class NewGameTests
 		EntityActionDefinition definition = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
 		OrderEntityAction order = new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[0]));
 		Assert.True(empire.PreprocessOrder(order));
-		NewGameTests.Run(empire.ProcessOrder(order));
+		Steps.Run(empire.ProcessOrder(order));
 		Assert.False(empire.PreprocessOrder(new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[node.Planets.Count - 1]))));
 		empire.GetAgency<DepartmentOfLabour>().TerminateEntityAction(empire.GetAgency<DepartmentOfLabour>().EntityActions[0]);
 		DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
@@ -119,17 +119,5 @@ public class NewGameTests
 			Console.SetError(error);
 		}
 		return log.ToString();
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				NewGameTests.Run(inner);
-			}
-		}
 	}
 }

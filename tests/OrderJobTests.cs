@@ -117,7 +117,7 @@ public class OrderJobTests
 		Empire empire = OrderJobTests.NewEmpireWithStock();
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
-		OrderJobTests.Run(industry.Initialize());
+		Steps.Run(industry.Initialize());
 		Context context = new Context(new GameEntityGUID(951UL), empire);
 		Services.GetService<IGameEntityRepositoryService>().Register(context);
 		industry.AddQueueTo(context);
@@ -147,7 +147,7 @@ public class OrderJobTests
 		Empire empire = OrderJobTests.NewEmpireWithStock();
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
-		OrderJobTests.Run(science.Initialize());
+		Steps.Run(science.Initialize());
 		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TurnPassTestsFirstTechnology"));
 		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TurnPassTestsSecondTechnology"));
 
@@ -180,7 +180,7 @@ public class OrderJobTests
 		empire.AddDescriptor(stocks);
 		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(empire);
 		empire.AddAgency(treasury);
-		OrderJobTests.Run(treasury.Initialize());
+		Steps.Run(treasury.Initialize());
 		return empire;
 	}
 
@@ -188,7 +188,7 @@ public class OrderJobTests
 	{
 		empire.SetPropertyBaseValue("TurnPassTestsStock", stock);
 		empire.Refresh();
-		OrderJobTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+		Steps.Run(empire.DoPasses("GameClientState_Turn_End"));
 	}
 
 	private static List<GameEvent> NewServices()
@@ -212,19 +212,7 @@ public class OrderJobTests
 	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
 	{
 		Assert.True(empire.PreprocessOrder(order));
-		OrderJobTests.Run(empire.ProcessOrder(order));
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				OrderJobTests.Run(inner);
-			}
-		}
+		Steps.Run(empire.ProcessOrder(order));
 	}
 
 	private class Context : IGameEntity, IConstructibleContext

@@ -57,14 +57,14 @@ public class TradeTests
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		TradingManager market = new UnityEngine.GameObject("TradeTests").AddComponent<TradingManager>();
 		Services.AddService<ITradingManagementService>(market);
-		TradeTests.Run(market.LoadGame(new Game()));
+		Steps.Run(market.LoadGame(new Game()));
 		Empire buyer = new Empire(new GameEntityGUID(900UL), "TradeTestsEmpire", null, 0);
 		SimulationDescriptor stock = new SimulationDescriptor("TradeTestsStocks", "TradeTests");
 		stock.SimulationPropertyDescriptors = new SimulationPropertyDescriptor[] { new SimulationPropertyDescriptor("TradeTestsStock", 0f) { IsSealed = true } };
 		buyer.AddDescriptor(stock);
 		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(buyer);
 		buyer.AddAgency(treasury);
-		TradeTests.Run(treasury.Initialize());
+		Steps.Run(treasury.Initialize());
 		TradableResource lot = new TradableResource(market.GenerateUID(), 20, TradableResourceDefinition.GetTradableDefinition("TradeTestsStock"), "TradeTestsStock");
 		lot.BaseValue = 4f;
 		Assert.True(market.TryCollectTradable(lot));
@@ -78,17 +78,5 @@ public class TradeTests
 		Assert.Equal(2f, buyer.GetPropertyValue("TradeTestsStock"));
 		Assert.Equal(3.2f, price, 3);
 		Assert.Equal(4.4f, lot.Value, 3);
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				TradeTests.Run(inner);
-			}
-		}
 	}
 }
