@@ -39,8 +39,8 @@ public class EconomyJobTests
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
 		Steps.Run(science.Initialize());
-		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyEngines"));
-		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyHydroponics"));
+		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyEngines"));
+		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyHydroponics"));
 
 		EconomyJobTests.EndTurn(empire);
 		EconomyJobTests.EndTurn(empire);
@@ -68,13 +68,13 @@ public class EconomyJobTests
 		Services.GetService<IGameEntityRepositoryService>().Register(homeSystem);
 		industry.AddQueueTo(homeSystem);
 		OrderQueueResearch research = new OrderQueueResearch(0, "TechnologyHydroponics");
-		EconomyJobTests.Post(empire, research);
+		OrderJobTests.Post(empire, research);
 		OrderQueueConstruction construction = new OrderQueueConstruction(0, homeSystem.GUID, "EconomyJobTestsYard", homeSystem.GUID);
-		EconomyJobTests.Post(empire, construction);
+		OrderJobTests.Post(empire, construction);
 		float money = empire.GetPropertyValue("EmpireMoney");
 
-		EconomyJobTests.Post(empire, new OrderBuyoutTechnology(0, (ulong)research.ConstructionGameEntityGUID, "EmpireMoney"));
-		EconomyJobTests.Post(empire, new OrderBuyoutConstruction(0, homeSystem.GUID, construction.ConstructionGameEntityGUID, "EmpireMoney"));
+		OrderJobTests.Post(empire, new OrderBuyoutTechnology(0, (ulong)research.ConstructionGameEntityGUID, "EmpireMoney"));
+		OrderJobTests.Post(empire, new OrderBuyoutConstruction(0, homeSystem.GUID, construction.ConstructionGameEntityGUID, "EmpireMoney"));
 
 		Assert.True(science.IsResearched("TechnologyHydroponics"));
 		Assert.Equal(money - 25f - 40f, empire.GetPropertyValue("EmpireMoney"));
@@ -92,10 +92,10 @@ public class EconomyJobTests
 		float influence = empire.GetPropertyValue("EmpireEmpirePointStock");
 		OrderActivateLaw freeTrade = new OrderActivateLaw(0, "LawFreeTrade");
 
-		EconomyJobTests.Post(empire, freeTrade);
-		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+		OrderJobTests.Post(empire, freeTrade);
+		OrderJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
 		Assert.False(empire.PreprocessOrder(new OrderActivateLaw(0, "LawGrandProjects")));
-		EconomyJobTests.Post(empire, new OrderCancelLaw(0, freeTrade.LawGUID, true, false));
+		OrderJobTests.Post(empire, new OrderCancelLaw(0, freeTrade.LawGUID, true, false));
 
 		Assert.Equal("LawAcademies", Assert.Single(domesticAffairs.Senate.ActiveLaws).LawDefinition.Name.ToString());
 		Assert.Equal(money - 50f, empire.GetPropertyValue("EmpireMoney"));
@@ -115,12 +115,12 @@ public class EconomyJobTests
 		CouncilElectionProcess process = new CouncilElectionProcess();
 
 		Steps.Run(process.StartElectionProcess(domesticAffairs.Election, empire, empire, voters, senate, senate, senate, senate, domesticAffairs.Election));
-		EconomyJobTests.Post(empire, new OrderApplySenateElectionResult(0, process.ElectionResult));
+		OrderJobTests.Post(empire, new OrderApplySenateElectionResult(0, process.ElectionResult));
 
 		Assert.Equal(new[] { "PoliticsIndustrialist", "PoliticsScientist" }, senate.Senators.ConvertAll(senator => senator.Politics.Name.ToString()));
 		Assert.Equal(0.6f, senate.Senators[0].Support, 3);
 		Assert.Equal("PoliticsIndustrialist", senate.MainPoliticsName.ToString());
-		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+		OrderJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
 	}
 
 	[Fact]
@@ -361,13 +361,6 @@ public class EconomyJobTests
 	{
 		Steps.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
 		Steps.Run(empire.DoPasses("GameClientState_Turn_End"));
-	}
-
-	// The server accepts the order, then the client applies it.
-	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
-	{
-		Assert.True(empire.PreprocessOrder(order));
-		Steps.Run(empire.ProcessOrder(order));
 	}
 
 	// The populations of a star system that elect its council.

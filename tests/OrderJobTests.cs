@@ -209,7 +209,7 @@ public class OrderJobTests
 	}
 
 	// The server accepts the order, then the client applies it.
-	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
+	internal static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
 	{
 		Assert.True(empire.PreprocessOrder(order));
 		Steps.Run(empire.ProcessOrder(order));

@@ -21,8 +21,8 @@ public class ServerOrderTests
 		List<Ticket> tickets = new List<Ticket>();
 		string log = ServerOrderTests.Play(client =>
 		{
-			tickets.Add(ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 1, 5f)));
-			tickets.Add(ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 7, 5f)));
+			tickets.Add(HackingJobTests.Post(new OrderAddDiplomaticPressure(0, 1, 5f)));
+			tickets.Add(HackingJobTests.Post(new OrderAddDiplomaticPressure(0, 7, 5f)));
 		}, () => tickets.Count == 2 && tickets.TrueForAll(ticket => ticket.IsRaised));
 
 		Assert.True(tickets.Count == 2 && tickets.TrueForAll(ticket => ticket.IsRaised), log);
@@ -44,19 +44,12 @@ public class ServerOrderTests
 			FieldInfo field = typeof(GameInterface).GetField("orderProcessorInfoByType", BindingFlags.Instance | BindingFlags.NonPublic);
 			IDictionary processors = (IDictionary)field.GetValue(client);
 			processors[typeof(OrderAddDiplomaticPressure)] = new OrderProcessorInfo(new FailingOwner(), typeof(OrderAddDiplomaticPressure), "Failing");
-			ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 1, 5f));
-			next = ServerOrderTests.Post(new OrderAddDiplomaticPressure(0, 7, 5f));
+			HackingJobTests.Post(new OrderAddDiplomaticPressure(0, 1, 5f));
+			next = HackingJobTests.Post(new OrderAddDiplomaticPressure(0, 7, 5f));
 		}, () => next != null && next.IsRaised);
 
 		Assert.True(next != null && next.IsRaised, log);
 		Assert.Contains("The order processing has raised an exception", log);
-	}
-
-	private static Ticket Post(Cyrotor.Unity.Game.Orders.Order order)
-	{
-		Ticket ticket;
-		Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order, out ticket, null);
-		return ticket;
 	}
 
 	// Starts a new game as the player does and runs its frames until done; act runs when the client
