@@ -64,7 +64,8 @@ public class EconomyJobTests
 		empire.AddAgency(industry);
 		Steps.Run(industry.Initialize());
 		Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(new ConstructibleElement { Name = "EconomyJobTestsYard", Category = "EconomyJobTests", Costs = new ICost[] { new ConstructionCost("SystemProduction", 40f, false, false) } });
-		HomeSystem homeSystem = new HomeSystem(new GameEntityGUID(1901UL), empire);
+		// The construction context: the home system, which stocks its production.
+		OrderJobTests.Context homeSystem = new OrderJobTests.Context(new GameEntityGUID(1901UL), empire, empire.SimulationObject.Children[0]);
 		Services.GetService<IGameEntityRepositoryService>().Register(homeSystem);
 		industry.AddQueueTo(homeSystem);
 		OrderQueueResearch research = new OrderQueueResearch(0, "TechnologyHydroponics");
@@ -395,68 +396,6 @@ public class EconomyJobTests
 		public Council GetCouncil()
 		{
 			return null;
-		}
-	}
-
-	// The construction context: the home system, which stocks its production.
-	private class HomeSystem : IGameEntity, IConstructibleContext
-	{
-		public HomeSystem(GameEntityGUID guid, Empire empire)
-		{
-			this.GUID = guid;
-			this.Empire = empire;
-		}
-
-		public GameEntityGUID GUID { get; private set; }
-
-		public Empire Empire { get; private set; }
-
-		public StaticString[] ConstructibleCategories
-		{
-			get
-			{
-				return new StaticString[0];
-			}
-		}
-
-		public SimulationObject SimulationObject
-		{
-			get
-			{
-				return this.Empire.SimulationObject.Children[0];
-			}
-		}
-
-		public SimulationObject StockLocationSimulationObject
-		{
-			get
-			{
-				return this.SimulationObject;
-			}
-		}
-
-		public IGameEntity StockLocation
-		{
-			get
-			{
-				return this;
-			}
-		}
-
-		public float BuyoutCostModifier
-		{
-			get
-			{
-				return 0f;
-			}
-		}
-
-		public CostReduction[] CostReductions
-		{
-			get
-			{
-				return new CostReduction[0];
-			}
 		}
 	}
 }

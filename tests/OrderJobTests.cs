@@ -44,7 +44,7 @@ public class OrderJobTests
 		Empire empire = OrderJobTests.NewEmpire();
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
-		Context context = new Context(new GameEntityGUID(801UL), empire);
+		Context context = new Context(new GameEntityGUID(801UL), empire, empire.SimulationObject);
 		Services.GetService<IGameEntityRepositoryService>().Register(context);
 		industry.AddQueueTo(context);
 		OrderQueueConstruction first = new OrderQueueConstruction(0, context.GUID, "OrderJobTestsFirst", context.GUID);
@@ -118,7 +118,7 @@ public class OrderJobTests
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
 		Steps.Run(industry.Initialize());
-		Context context = new Context(new GameEntityGUID(951UL), empire);
+		Context context = new Context(new GameEntityGUID(951UL), empire, empire.SimulationObject);
 		Services.GetService<IGameEntityRepositoryService>().Register(context);
 		industry.AddQueueTo(context);
 		OrderJobTests.Post(empire, new OrderQueueConstruction(0, context.GUID, "TurnPassTestsFirst", context.GUID));
@@ -215,12 +215,14 @@ public class OrderJobTests
 		Steps.Run(empire.ProcessOrder(order));
 	}
 
-	private class Context : IGameEntity, IConstructibleContext
+	// A construction context whose simulation object pays for its production and stocks it.
+	internal class Context : IGameEntity, IConstructibleContext
 	{
-		public Context(GameEntityGUID guid, Empire empire)
+		public Context(GameEntityGUID guid, Empire empire, SimulationObject simulationObject)
 		{
 			this.GUID = guid;
 			this.Empire = empire;
+			this.SimulationObject = simulationObject;
 		}
 
 		public GameEntityGUID GUID { get; private set; }
@@ -235,19 +237,13 @@ public class OrderJobTests
 			}
 		}
 
-		public SimulationObject SimulationObject
-		{
-			get
-			{
-				return this.Empire.SimulationObject;
-			}
-		}
+		public SimulationObject SimulationObject { get; private set; }
 
 		public SimulationObject StockLocationSimulationObject
 		{
 			get
 			{
-				return this.Empire.SimulationObject;
+				return this.SimulationObject;
 			}
 		}
 
