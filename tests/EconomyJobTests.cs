@@ -280,14 +280,7 @@ public class EconomyJobTests
 		{
 			Console.SetOut(log);
 			Console.SetError(log);
-			GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", turns.ToString() });
-			UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
-			UnityEngine.Application.isPlaying = true;
-			GameObject gameObject = new GameObject("EconomyJobTests");
-			EngineLoop loop = new EngineLoop(1f / 30f);
-			loop.AddRoot(gameObject);
-			gameObject.AddComponent<GameApplication>();
-			loop.AwakeNewBehaviours();
+			EngineLoop loop = EconomyJobTests.StartTheGame("EconomyJobTests", turns);
 			while (loop.FrameCount < 10000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
 			{
 				loop.RunFrame();
@@ -323,6 +316,20 @@ public class EconomyJobTests
 			throw new Xunit.Sdk.XunitException(failure.ToString());
 		}
 		Assert.True(Cyrotor.Unity.Framework.Application.IsQuitting, log.ToString());
+	}
+
+	// Boots the game on a new engine loop as the player's start does, for the given turns.
+	internal static EngineLoop StartTheGame(string name, int turns)
+	{
+		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", turns.ToString() });
+		UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+		UnityEngine.Application.isPlaying = true;
+		GameObject gameObject = new GameObject(name);
+		EngineLoop loop = new EngineLoop(1f / 30f);
+		loop.AddRoot(gameObject);
+		gameObject.AddComponent<GameApplication>();
+		loop.AwakeNewBehaviours();
+		return loop;
 	}
 
 	private static Empire NewEmpireWithHomeSystem()

@@ -67,14 +67,7 @@ public class ServerOrderTests
 			Console.SetError(log);
 			// The game's data is read afresh, not left over from the other tests' tables.
 			Databases.Clear();
-			GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", "2" });
-			UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
-			UnityEngine.Application.isPlaying = true;
-			GameObject gameObject = new GameObject("ServerOrderTests");
-			EngineLoop loop = new EngineLoop(1f / 30f);
-			loop.AddRoot(gameObject);
-			gameObject.AddComponent<GameApplication>();
-			loop.AwakeNewBehaviours();
+			EngineLoop loop = EconomyJobTests.StartTheGame("ServerOrderTests", 2);
 			while (loop.FrameCount < 5000 && !done())
 			{
 				loop.RunFrame();
