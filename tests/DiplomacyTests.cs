@@ -81,8 +81,7 @@ public class DiplomacyTests
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsContracts").AddComponent<DiplomaticContractRepository>();
 		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
-		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
-		server.Game = game;
+		GameServer server = DiplomacyTests.NewServer(game);
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateDiplomaticContract first = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 		OrderCreateDiplomaticContract second = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
@@ -109,8 +108,7 @@ public class DiplomacyTests
 		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsSignedContracts").AddComponent<DiplomaticContractRepository>();
 		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
 		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
-		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
-		server.Game = game;
+		GameServer server = DiplomacyTests.NewServer(game);
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateDiplomaticContract create = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", create));
@@ -184,8 +182,7 @@ public class DiplomacyTests
 		DiplomaticWarManager wars = new GameObject("DiplomacyTestsWars").AddComponent<DiplomaticWarManager>();
 		Services.AddService<IDiplomaticWarRepositoryService>(wars);
 		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
-		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
-		server.Game = game;
+		GameServer server = DiplomacyTests.NewServer(game);
 
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticRelationStatePreprocessor", new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true)));
 		war.AttackerGroup.OnOpponentEmpireAdded(war.DefenderGroup.AddEmpire(game.Empires[1]));
@@ -205,6 +202,13 @@ public class DiplomacyTests
 		GameClient client = (GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient));
 		client.Game = game;
 		return client;
+	}
+
+	private static GameServer NewServer(Game game)
+	{
+		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
+		server.Game = game;
+		return server;
 	}
 
 	private static bool Preprocess(GameServer server, string preprocessor, Cyrotor.Unity.Game.Orders.Order order)
