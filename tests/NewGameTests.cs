@@ -100,24 +100,11 @@ public class NewGameTests
 
 	private static string Start(params string[] settings)
 	{
-		TextWriter output = Console.Out;
-		TextWriter error = Console.Error;
-		StringWriter log = new StringWriter();
 		List<string> args = new List<string>(settings);
 		args.AddRange(new string[] { "-empires", "2", "-turns", "1", "-frames", "5000" });
-		// The game's data is read afresh, not left over from the other tests' tables.
-		Databases.Clear();
-		try
-		{
-			Console.SetOut(log);
-			Console.SetError(log);
-			Assert.True(Program.Main(args.ToArray()) == 0, log.ToString());
-		}
-		finally
-		{
-			Console.SetOut(output);
-			Console.SetError(error);
-		}
-		return log.ToString();
+		int exitCode;
+		string log = StartTests.Run(out exitCode, args.ToArray());
+		Assert.True(exitCode == 0, log);
+		return log;
 	}
 }

@@ -114,21 +114,9 @@ public class PirateTests
 
 	private static string Start(int turns)
 	{
-		TextWriter output = Console.Out;
-		TextWriter error = Console.Error;
-		StringWriter log = new StringWriter();
-		Databases.Clear();
-		try
-		{
-			Console.SetOut(log);
-			Console.SetError(log);
-			Assert.True(Program.Main(new string[] { "-empires", "2", "-turns", turns.ToString(), "-frames", "5000" }) == 0, log.ToString());
-		}
-		finally
-		{
-			Console.SetOut(output);
-			Console.SetError(error);
-		}
-		return log.ToString();
+		int exitCode;
+		string log = StartTests.Run(out exitCode, "-empires", "2", "-turns", turns.ToString(), "-frames", "5000");
+		Assert.True(exitCode == 0, log);
+		return log;
 	}
 }
