@@ -73,11 +73,9 @@ public class DiplomacyTests
 	[Fact]
 	public void TwoEmpiresHaveOneContractUnderWayUntilItIsRefused()
 	{
-		Game game = new Game();
-		Empire proposer = DiplomacyTests.NewEmpire(0);
-		Empire receiver = DiplomacyTests.NewEmpire(1);
-		game.AddEmpire(proposer);
-		game.AddEmpire(receiver);
+		Game game = DiplomacyTests.NewGame();
+		Empire proposer = game.Empires[0];
+		Empire receiver = game.Empires[1];
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsContracts").AddComponent<DiplomaticContractRepository>();
 		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
@@ -99,11 +97,9 @@ public class DiplomacyTests
 	[Fact]
 	public void SigningAContractPostsTheOrdersOfItsTermsThroughTheServer()
 	{
-		Game game = new Game();
-		Empire proposer = DiplomacyTests.NewEmpire(0);
-		Empire receiver = DiplomacyTests.NewEmpire(1);
-		game.AddEmpire(proposer);
-		game.AddEmpire(receiver);
+		Game game = DiplomacyTests.NewGame();
+		Empire proposer = game.Empires[0];
+		Empire receiver = game.Empires[1];
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsSignedContracts").AddComponent<DiplomaticContractRepository>();
 		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
@@ -154,11 +150,9 @@ public class DiplomacyTests
 	[Fact]
 	public void PressureAddedBetweenTwoEmpiresIsReadByBothOfThem()
 	{
-		Game game = new Game();
-		Empire first = DiplomacyTests.NewEmpire(0);
-		Empire second = DiplomacyTests.NewEmpire(1);
-		game.AddEmpire(first);
-		game.AddEmpire(second);
+		Game game = DiplomacyTests.NewGame();
+		Empire first = game.Empires[0];
+		Empire second = game.Empires[1];
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 
 		Steps.Run(processors[typeof(OrderAddDiplomaticPressure)].Process(new OrderAddDiplomaticPressure(0, 1, 15f)));
@@ -173,9 +167,7 @@ public class DiplomacyTests
 		Database<SimulationDescriptor> descriptors = Databases.GetOrCreateDatabase<SimulationDescriptor>();
 		descriptors.Touch(new SimulationDescriptor("IsWarAttacker", "War"));
 		descriptors.Touch(new SimulationDescriptor("IsWarDefender", "War"));
-		Game game = new Game();
-		game.AddEmpire(DiplomacyTests.NewEmpire(0));
-		game.AddEmpire(DiplomacyTests.NewEmpire(1));
+		Game game = DiplomacyTests.NewGame();
 		WarInstance war = new WarInstance(new GameEntityGUID(43UL));
 		war.AttackerGroup = new WarGroup(war, WarGroup.Role.Attacker);
 		war.DefenderGroup = new WarGroup(war, WarGroup.Role.Defender);
@@ -195,6 +187,15 @@ public class DiplomacyTests
 		OrderCreateWarInstance create = (OrderCreateWarInstance)serverOrders.Orders[0];
 		Assert.Equal(new int[] { 0, 1 }, new int[] { create.AttackerEmpireDescriptors[0].EmpireIndex, create.DefenderEmpireDescriptors[0].EmpireIndex });
 		Assert.Equal(war.GUID, ((OrderDestroyWarInstance)serverOrders.Orders[1]).WarInstanceGUID);
+	}
+
+	// A game of two empires.
+	private static Game NewGame()
+	{
+		Game game = new Game();
+		game.AddEmpire(DiplomacyTests.NewEmpire(0));
+		game.AddEmpire(DiplomacyTests.NewEmpire(1));
+		return game;
 	}
 
 	private static GameClient NewClient(Game game)
