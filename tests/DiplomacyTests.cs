@@ -49,7 +49,7 @@ public class DiplomacyTests
 	{
 		Databases.GetOrCreateDatabase<AllianceGuiElement>().Touch(new AllianceGuiElement { Name = "DiplomacyTestsAlliance", Title = "Pact" });
 		AllianceRepository alliances = new GameObject("DiplomacyTestsAlliances").AddComponent<AllianceRepository>();
-		DiplomacyTests.Run(alliances.BindServices(Services.ServiceContainer));
+		Steps.Run(alliances.BindServices(Services.ServiceContainer));
 		Services.AddService<Cyrotor.Unity.Event.IEventService>(new Cyrotor.Unity.Event.EventService());
 		Game game = new Game();
 		Empire[] empires = new Empire[] { DiplomacyTests.NewEmpire(0), DiplomacyTests.NewEmpire(1), DiplomacyTests.NewEmpire(2) };
@@ -60,35 +60,32 @@ public class DiplomacyTests
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateAlliance create = new OrderCreateAlliance(0) { GUID = new GameEntityGUID(500UL), AllianceGuiElementName = "DiplomacyTestsAlliance", EmpireIndices = new int[] { 0, 1 } };
 
-		DiplomacyTests.Run(processors[typeof(OrderCreateAlliance)].Process(create));
+		Steps.Run(processors[typeof(OrderCreateAlliance)].Process(create));
 
 		Alliance alliance = alliances.FindAllianceOf(empires[1]);
 		Assert.Same(alliance, alliances.FindAllianceOf(empires[0]));
 		Assert.Equal(2, alliance.EmpireCount);
 		Assert.Null(alliances.FindAllianceOf(empires[2]));
-		DiplomacyTests.Run(processors[typeof(OrderLeaveAlliance)].Process(new OrderLeaveAlliance(true, 1)));
+		Steps.Run(processors[typeof(OrderLeaveAlliance)].Process(new OrderLeaveAlliance(true, 1)));
 		Assert.Equal(0, alliances.AllianceCount);
 	}
 
 	[Fact]
 	public void TwoEmpiresHaveOneContractUnderWayUntilItIsRefused()
 	{
-		Game game = new Game();
-		Empire proposer = DiplomacyTests.NewEmpire(0);
-		Empire receiver = DiplomacyTests.NewEmpire(1);
-		game.AddEmpire(proposer);
-		game.AddEmpire(receiver);
+		Game game = DiplomacyTests.NewGame();
+		Empire proposer = game.Empires[0];
+		Empire receiver = game.Empires[1];
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsContracts").AddComponent<DiplomaticContractRepository>();
 		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
-		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
-		server.Game = game;
+		GameServer server = DiplomacyTests.NewServer(game);
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateDiplomaticContract first = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 		OrderCreateDiplomaticContract second = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 
 		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", first));
-		DiplomacyTests.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(first));
+		Steps.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(first));
 
 		DiplomaticContract contract;
 		Assert.True(contracts.TryGetActiveDiplomaticContract(proposer, receiver, out contract));
@@ -100,21 +97,18 @@ public class DiplomacyTests
 	[Fact]
 	public void SigningAContractPostsTheOrdersOfItsTermsThroughTheServer()
 	{
-		Game game = new Game();
-		Empire proposer = DiplomacyTests.NewEmpire(0);
-		Empire receiver = DiplomacyTests.NewEmpire(1);
-		game.AddEmpire(proposer);
-		game.AddEmpire(receiver);
+		Game game = DiplomacyTests.NewGame();
+		Empire proposer = game.Empires[0];
+		Empire receiver = game.Empires[1];
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsSignedContracts").AddComponent<DiplomaticContractRepository>();
 		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
 		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
-		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
-		server.Game = game;
+		GameServer server = DiplomacyTests.NewServer(game);
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 		OrderCreateDiplomaticContract create = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
 		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", create));
-		DiplomacyTests.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(create));
+		Steps.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(create));
 		DiplomaticContract contract;
 		contracts.TryGetValue(create.ContractGUID, out contract);
 		OrderChangeDiplomaticContractTermsCollection terms = new OrderChangeDiplomaticContractTermsCollection(0) { ContractGUID = contract.GUID };
@@ -124,7 +118,7 @@ public class DiplomacyTests
 			new DiplomaticTermChange(System.ComponentModel.CollectionChangeAction.Add, 0, new DiplomaticTermAlliance(proposer, receiver, DiplomaticTerm.ApplicationMethod.Symmetrical))
 		};
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", terms));
-		DiplomacyTests.Run(processors[typeof(OrderChangeDiplomaticContractTermsCollection)].Process(terms));
+		Steps.Run(processors[typeof(OrderChangeDiplomaticContractTermsCollection)].Process(terms));
 		OrderChangeDiplomaticContractState sign = new OrderChangeDiplomaticContractState(1) { ContractGUID = contract.GUID, DiplomaticContractNewState = DiplomaticContractState.Signed, OptionIndex = 0 };
 
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractStatePreprocessor", sign));
@@ -156,14 +150,12 @@ public class DiplomacyTests
 	[Fact]
 	public void PressureAddedBetweenTwoEmpiresIsReadByBothOfThem()
 	{
-		Game game = new Game();
-		Empire first = DiplomacyTests.NewEmpire(0);
-		Empire second = DiplomacyTests.NewEmpire(1);
-		game.AddEmpire(first);
-		game.AddEmpire(second);
+		Game game = DiplomacyTests.NewGame();
+		Empire first = game.Empires[0];
+		Empire second = game.Empires[1];
 		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
 
-		DiplomacyTests.Run(processors[typeof(OrderAddDiplomaticPressure)].Process(new OrderAddDiplomaticPressure(0, 1, 15f)));
+		Steps.Run(processors[typeof(OrderAddDiplomaticPressure)].Process(new OrderAddDiplomaticPressure(0, 1, 15f)));
 
 		Assert.Equal(15f, first.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticPressureValueTowardEmpire(second));
 		Assert.Equal(-15f, second.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticPressureValueTowardEmpire(first));
@@ -175,17 +167,14 @@ public class DiplomacyTests
 		Database<SimulationDescriptor> descriptors = Databases.GetOrCreateDatabase<SimulationDescriptor>();
 		descriptors.Touch(new SimulationDescriptor("IsWarAttacker", "War"));
 		descriptors.Touch(new SimulationDescriptor("IsWarDefender", "War"));
-		Game game = new Game();
-		game.AddEmpire(DiplomacyTests.NewEmpire(0));
-		game.AddEmpire(DiplomacyTests.NewEmpire(1));
+		Game game = DiplomacyTests.NewGame();
 		WarInstance war = new WarInstance(new GameEntityGUID(43UL));
 		war.AttackerGroup = new WarGroup(war, WarGroup.Role.Attacker);
 		war.DefenderGroup = new WarGroup(war, WarGroup.Role.Defender);
 		DiplomaticWarManager wars = new GameObject("DiplomacyTestsWars").AddComponent<DiplomaticWarManager>();
 		Services.AddService<IDiplomaticWarRepositoryService>(wars);
 		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
-		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
-		server.Game = game;
+		GameServer server = DiplomacyTests.NewServer(game);
 
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticRelationStatePreprocessor", new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true)));
 		war.AttackerGroup.OnOpponentEmpireAdded(war.DefenderGroup.AddEmpire(game.Empires[1]));
@@ -200,6 +189,15 @@ public class DiplomacyTests
 		Assert.Equal(war.GUID, ((OrderDestroyWarInstance)serverOrders.Orders[1]).WarInstanceGUID);
 	}
 
+	// A game of two empires.
+	private static Game NewGame()
+	{
+		Game game = new Game();
+		game.AddEmpire(DiplomacyTests.NewEmpire(0));
+		game.AddEmpire(DiplomacyTests.NewEmpire(1));
+		return game;
+	}
+
 	private static GameClient NewClient(Game game)
 	{
 		GameClient client = (GameClient)RuntimeHelpers.GetUninitializedObject(typeof(GameClient));
@@ -207,21 +205,16 @@ public class DiplomacyTests
 		return client;
 	}
 
+	private static GameServer NewServer(Game game)
+	{
+		GameServer server = (GameServer)RuntimeHelpers.GetUninitializedObject(typeof(GameServer));
+		server.Game = game;
+		return server;
+	}
+
 	private static bool Preprocess(GameServer server, string preprocessor, Cyrotor.Unity.Game.Orders.Order order)
 	{
 		return (bool)typeof(GameServer).GetMethod(preprocessor, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(server, new object[] { order });
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				DiplomacyTests.Run(inner);
-			}
-		}
 	}
 
 	private static Empire NewEmpire(int index)

@@ -38,9 +38,9 @@ public class EconomyJobTests
 		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
-		EconomyJobTests.Run(science.Initialize());
-		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyEngines"));
-		EconomyJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyHydroponics"));
+		Steps.Run(science.Initialize());
+		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyEngines"));
+		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TechnologyHydroponics"));
 
 		EconomyJobTests.EndTurn(empire);
 		EconomyJobTests.EndTurn(empire);
@@ -59,22 +59,23 @@ public class EconomyJobTests
 		Empire empire = EconomyJobTests.NewEmpireWithHomeSystem();
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
-		EconomyJobTests.Run(science.Initialize());
+		Steps.Run(science.Initialize());
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
-		EconomyJobTests.Run(industry.Initialize());
+		Steps.Run(industry.Initialize());
 		Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(new ConstructibleElement { Name = "EconomyJobTestsYard", Category = "EconomyJobTests", Costs = new ICost[] { new ConstructionCost("SystemProduction", 40f, false, false) } });
-		HomeSystem homeSystem = new HomeSystem(new GameEntityGUID(1901UL), empire);
+		// The construction context: the home system, which stocks its production.
+		OrderJobTests.Context homeSystem = new OrderJobTests.Context(new GameEntityGUID(1901UL), empire, empire.SimulationObject.Children[0]);
 		Services.GetService<IGameEntityRepositoryService>().Register(homeSystem);
 		industry.AddQueueTo(homeSystem);
 		OrderQueueResearch research = new OrderQueueResearch(0, "TechnologyHydroponics");
-		EconomyJobTests.Post(empire, research);
+		OrderJobTests.Post(empire, research);
 		OrderQueueConstruction construction = new OrderQueueConstruction(0, homeSystem.GUID, "EconomyJobTestsYard", homeSystem.GUID);
-		EconomyJobTests.Post(empire, construction);
+		OrderJobTests.Post(empire, construction);
 		float money = empire.GetPropertyValue("EmpireMoney");
 
-		EconomyJobTests.Post(empire, new OrderBuyoutTechnology(0, (ulong)research.ConstructionGameEntityGUID, "EmpireMoney"));
-		EconomyJobTests.Post(empire, new OrderBuyoutConstruction(0, homeSystem.GUID, construction.ConstructionGameEntityGUID, "EmpireMoney"));
+		OrderJobTests.Post(empire, new OrderBuyoutTechnology(0, (ulong)research.ConstructionGameEntityGUID, "EmpireMoney"));
+		OrderJobTests.Post(empire, new OrderBuyoutConstruction(0, homeSystem.GUID, construction.ConstructionGameEntityGUID, "EmpireMoney"));
 
 		Assert.True(science.IsResearched("TechnologyHydroponics"));
 		Assert.Equal(money - 25f - 40f, empire.GetPropertyValue("EmpireMoney"));
@@ -92,10 +93,10 @@ public class EconomyJobTests
 		float influence = empire.GetPropertyValue("EmpireEmpirePointStock");
 		OrderActivateLaw freeTrade = new OrderActivateLaw(0, "LawFreeTrade");
 
-		EconomyJobTests.Post(empire, freeTrade);
-		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+		OrderJobTests.Post(empire, freeTrade);
+		OrderJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
 		Assert.False(empire.PreprocessOrder(new OrderActivateLaw(0, "LawGrandProjects")));
-		EconomyJobTests.Post(empire, new OrderCancelLaw(0, freeTrade.LawGUID, true, false));
+		OrderJobTests.Post(empire, new OrderCancelLaw(0, freeTrade.LawGUID, true, false));
 
 		Assert.Equal("LawAcademies", Assert.Single(domesticAffairs.Senate.ActiveLaws).LawDefinition.Name.ToString());
 		Assert.Equal(money - 50f, empire.GetPropertyValue("EmpireMoney"));
@@ -114,13 +115,13 @@ public class EconomyJobTests
 		voters.PopulationsByAffinity.Add("AffinityTerrans", new PopulationStarSystem(senate, Databases.GetDatabase<PopulationDefinition>(false).GetValue("AffinityTerrans")));
 		CouncilElectionProcess process = new CouncilElectionProcess();
 
-		EconomyJobTests.Run(process.StartElectionProcess(domesticAffairs.Election, empire, empire, voters, senate, senate, senate, senate, domesticAffairs.Election));
-		EconomyJobTests.Post(empire, new OrderApplySenateElectionResult(0, process.ElectionResult));
+		Steps.Run(process.StartElectionProcess(domesticAffairs.Election, empire, empire, voters, senate, senate, senate, senate, domesticAffairs.Election));
+		OrderJobTests.Post(empire, new OrderApplySenateElectionResult(0, process.ElectionResult));
 
 		Assert.Equal(new[] { "PoliticsIndustrialist", "PoliticsScientist" }, senate.Senators.ConvertAll(senator => senator.Politics.Name.ToString()));
 		Assert.Equal(0.6f, senate.Senators[0].Support, 3);
 		Assert.Equal("PoliticsIndustrialist", senate.MainPoliticsName.ToString());
-		EconomyJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
+		OrderJobTests.Post(empire, new OrderActivateLaw(0, "LawAcademies"));
 	}
 
 	[Fact]
@@ -279,14 +280,7 @@ public class EconomyJobTests
 		{
 			Console.SetOut(log);
 			Console.SetError(log);
-			GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", turns.ToString() });
-			UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
-			UnityEngine.Application.isPlaying = true;
-			GameObject gameObject = new GameObject("EconomyJobTests");
-			EngineLoop loop = new EngineLoop(1f / 30f);
-			loop.AddRoot(gameObject);
-			gameObject.AddComponent<GameApplication>();
-			loop.AwakeNewBehaviours();
+			EngineLoop loop = EconomyJobTests.StartTheGame("EconomyJobTests", turns);
 			while (loop.FrameCount < 10000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
 			{
 				loop.RunFrame();
@@ -324,6 +318,20 @@ public class EconomyJobTests
 		Assert.True(Cyrotor.Unity.Framework.Application.IsQuitting, log.ToString());
 	}
 
+	// Boots the game on a new engine loop as the player's start does, for the given turns.
+	internal static EngineLoop StartTheGame(string name, int turns)
+	{
+		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-empires", "2", "-turns", turns.ToString() });
+		UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+		UnityEngine.Application.isPlaying = true;
+		GameObject gameObject = new GameObject(name);
+		EngineLoop loop = new EngineLoop(1f / 30f);
+		loop.AddRoot(gameObject);
+		gameObject.AddComponent<GameApplication>();
+		loop.AwakeNewBehaviours();
+		return loop;
+	}
+
 	private static Empire NewEmpireWithHomeSystem()
 	{
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
@@ -348,7 +356,7 @@ public class EconomyJobTests
 		empire.Refresh();
 		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(empire);
 		empire.AddAgency(treasury);
-		EconomyJobTests.Run(treasury.Initialize());
+		Steps.Run(treasury.Initialize());
 		return empire;
 	}
 
@@ -359,27 +367,8 @@ public class EconomyJobTests
 
 	private static void EndTurn(Empire empire)
 	{
-		EconomyJobTests.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
-		EconomyJobTests.Run(empire.DoPasses("GameClientState_Turn_End"));
-	}
-
-	// The server accepts the order, then the client applies it.
-	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
-	{
-		Assert.True(empire.PreprocessOrder(order));
-		EconomyJobTests.Run(empire.ProcessOrder(order));
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				EconomyJobTests.Run(inner);
-			}
-		}
+		Steps.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
+		Steps.Run(empire.DoPasses("GameClientState_Turn_End"));
 	}
 
 	// The populations of a star system that elect its council.
@@ -414,68 +403,6 @@ public class EconomyJobTests
 		public Council GetCouncil()
 		{
 			return null;
-		}
-	}
-
-	// The construction context: the home system, which stocks its production.
-	private class HomeSystem : IGameEntity, IConstructibleContext
-	{
-		public HomeSystem(GameEntityGUID guid, Empire empire)
-		{
-			this.GUID = guid;
-			this.Empire = empire;
-		}
-
-		public GameEntityGUID GUID { get; private set; }
-
-		public Empire Empire { get; private set; }
-
-		public StaticString[] ConstructibleCategories
-		{
-			get
-			{
-				return new StaticString[0];
-			}
-		}
-
-		public SimulationObject SimulationObject
-		{
-			get
-			{
-				return this.Empire.SimulationObject.Children[0];
-			}
-		}
-
-		public SimulationObject StockLocationSimulationObject
-		{
-			get
-			{
-				return this.SimulationObject;
-			}
-		}
-
-		public IGameEntity StockLocation
-		{
-			get
-			{
-				return this;
-			}
-		}
-
-		public float BuyoutCostModifier
-		{
-			get
-			{
-				return 0f;
-			}
-		}
-
-		public CostReduction[] CostReductions
-		{
-			get
-			{
-				return new CostReduction[0];
-			}
 		}
 	}
 }

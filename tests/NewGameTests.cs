@@ -44,7 +44,7 @@ public class NewGameTests
 		EntityActionDefinition definition = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
 		OrderEntityAction order = new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[0]));
 		Assert.True(empire.PreprocessOrder(order));
-		NewGameTests.Run(empire.ProcessOrder(order));
+		Steps.Run(empire.ProcessOrder(order));
 		Assert.False(empire.PreprocessOrder(new OrderEntityAction(empire.Index, definition, fleet, new EntityActionContext_Planet(node.Planets[node.Planets.Count - 1]))));
 		empire.GetAgency<DepartmentOfLabour>().TerminateEntityAction(empire.GetAgency<DepartmentOfLabour>().EntityActions[0]);
 		DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
@@ -100,36 +100,11 @@ public class NewGameTests
 
 	private static string Start(params string[] settings)
 	{
-		TextWriter output = Console.Out;
-		TextWriter error = Console.Error;
-		StringWriter log = new StringWriter();
 		List<string> args = new List<string>(settings);
 		args.AddRange(new string[] { "-empires", "2", "-turns", "1", "-frames", "5000" });
-		// The game's data is read afresh, not left over from the other tests' tables.
-		Databases.Clear();
-		try
-		{
-			Console.SetOut(log);
-			Console.SetError(log);
-			Assert.True(Program.Main(args.ToArray()) == 0, log.ToString());
-		}
-		finally
-		{
-			Console.SetOut(output);
-			Console.SetError(error);
-		}
-		return log.ToString();
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				NewGameTests.Run(inner);
-			}
-		}
+		int exitCode;
+		string log = StartTests.Run(out exitCode, args.ToArray());
+		Assert.True(exitCode == 0, log);
+		return log;
 	}
 }

@@ -44,7 +44,7 @@ public class OrderJobTests
 		Empire empire = OrderJobTests.NewEmpire();
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
-		Context context = new Context(new GameEntityGUID(801UL), empire);
+		Context context = new Context(new GameEntityGUID(801UL), empire, empire.SimulationObject);
 		Services.GetService<IGameEntityRepositoryService>().Register(context);
 		industry.AddQueueTo(context);
 		OrderQueueConstruction first = new OrderQueueConstruction(0, context.GUID, "OrderJobTestsFirst", context.GUID);
@@ -117,8 +117,8 @@ public class OrderJobTests
 		Empire empire = OrderJobTests.NewEmpireWithStock();
 		DepartmentOfIndustry industry = new DepartmentOfIndustry(empire);
 		empire.AddAgency(industry);
-		OrderJobTests.Run(industry.Initialize());
-		Context context = new Context(new GameEntityGUID(951UL), empire);
+		Steps.Run(industry.Initialize());
+		Context context = new Context(new GameEntityGUID(951UL), empire, empire.SimulationObject);
 		Services.GetService<IGameEntityRepositoryService>().Register(context);
 		industry.AddQueueTo(context);
 		OrderJobTests.Post(empire, new OrderQueueConstruction(0, context.GUID, "TurnPassTestsFirst", context.GUID));
@@ -147,7 +147,7 @@ public class OrderJobTests
 		Empire empire = OrderJobTests.NewEmpireWithStock();
 		DepartmentOfScience science = new DepartmentOfScience(empire);
 		empire.AddAgency(science);
-		OrderJobTests.Run(science.Initialize());
+		Steps.Run(science.Initialize());
 		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TurnPassTestsFirstTechnology"));
 		OrderJobTests.Post(empire, new OrderQueueResearch(0, "TurnPassTestsSecondTechnology"));
 
@@ -180,7 +180,7 @@ public class OrderJobTests
 		empire.AddDescriptor(stocks);
 		DepartmentOfTheTreasury treasury = new DepartmentOfTheTreasury(empire);
 		empire.AddAgency(treasury);
-		OrderJobTests.Run(treasury.Initialize());
+		Steps.Run(treasury.Initialize());
 		return empire;
 	}
 
@@ -188,7 +188,7 @@ public class OrderJobTests
 	{
 		empire.SetPropertyBaseValue("TurnPassTestsStock", stock);
 		empire.Refresh();
-		OrderJobTests.Run(empire.DoPasses("GameClientState_Turn_End"));
+		Steps.Run(empire.DoPasses("GameClientState_Turn_End"));
 	}
 
 	private static List<GameEvent> NewServices()
@@ -209,30 +209,20 @@ public class OrderJobTests
 	}
 
 	// The server accepts the order, then the client applies it.
-	private static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
+	internal static void Post(Empire empire, Cyrotor.Unity.Game.Order order)
 	{
 		Assert.True(empire.PreprocessOrder(order));
-		OrderJobTests.Run(empire.ProcessOrder(order));
+		Steps.Run(empire.ProcessOrder(order));
 	}
 
-	private static void Run(IEnumerator steps)
+	// A construction context whose simulation object pays for its production and stocks it.
+	internal class Context : IGameEntity, IConstructibleContext
 	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				OrderJobTests.Run(inner);
-			}
-		}
-	}
-
-	private class Context : IGameEntity, IConstructibleContext
-	{
-		public Context(GameEntityGUID guid, Empire empire)
+		public Context(GameEntityGUID guid, Empire empire, SimulationObject simulationObject)
 		{
 			this.GUID = guid;
 			this.Empire = empire;
+			this.SimulationObject = simulationObject;
 		}
 
 		public GameEntityGUID GUID { get; private set; }
@@ -247,19 +237,13 @@ public class OrderJobTests
 			}
 		}
 
-		public SimulationObject SimulationObject
-		{
-			get
-			{
-				return this.Empire.SimulationObject;
-			}
-		}
+		public SimulationObject SimulationObject { get; private set; }
 
 		public SimulationObject StockLocationSimulationObject
 		{
 			get
 			{
-				return this.Empire.SimulationObject;
+				return this.SimulationObject;
 			}
 		}
 
