@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Event;
@@ -46,6 +47,22 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		{
 			return this.empire != null && this.empire.SimulationObject != null && this.empire.GetTags().Contains(DepartmentOfDomesticAffairs.TechnologyGovernmentGameplayDescriptorName);
 		}
+	}
+
+	protected override IEnumerator OnInitialize()
+	{
+		IEnumerator enumerator = base.OnInitialize();
+		while (enumerator != null && enumerator.MoveNext())
+		{
+			yield return enumerator.Current;
+		}
+		base.Empire.RegisterPass("GameClientState_Turn_Begin", "UpdateActiveLaws", this.GameClientState_Turn_Begin_UpdateActiveLaws);
+	}
+
+	private IEnumerator GameClientState_Turn_Begin_UpdateActiveLaws(string context, string name)
+	{
+		this.Senate.ActiveLaws.ForEach(activeLaw => activeLaw.UpdateRemainingTurns(this.CurrentTurn));
+		yield break;
 	}
 
 	public Council AddCouncilTo<T>(T owner) where T : ICouncilOwner

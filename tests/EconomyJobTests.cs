@@ -154,7 +154,8 @@ public class EconomyJobTests
 
 		Assert.Equal("LawAcademies", Assert.Single(senate.ActiveLaws).LawDefinition.Name.ToString());
 		Assert.Equal(money[1] - 50f, money[2]);
-		Assert.Equal(influence[2] - 10f, influence[3]);
+		// Abrogated a turn after it was voted, the law had 4 of its 5 turns left, at 2 each.
+		Assert.Equal(influence[2] - 8f, influence[3]);
 	}
 
 	[Fact]
