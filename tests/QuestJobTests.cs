@@ -53,6 +53,11 @@ public class QuestJobTests
 		Assert.True(minigame.IsFinished);
 		Assert.Equal(1, minigame.GetTeam("TeamChallenger").Score);
 		Assert.Equal("TeamChallenger", minigame.Objectives[0].Winner.ToString());
+		// The player's notification of the result has its texts and icons (the notification window binds them).
+		GuiNotification secured = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationMinigameObjectiveSecured);
+		Assert.NotNull(secured);
+		secured.GetIcon(secured.NotificationItemIconSize);
+		Assert.NotEqual(string.Empty, secured.GetTitle());
 		Quest holdTheHill = null;
 		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
 		{
