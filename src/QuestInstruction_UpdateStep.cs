@@ -3,7 +3,7 @@ using Cyrotor;
 
 /// <summary>
 /// Tells the clients how a step of the quest stands: a step they don't have yet is added, a step
-/// that ended is finished with the state it ended in.
+/// that ended is finished with the state it ended in. The empires it lists take part in the quest.
 /// </summary>
 public class QuestInstruction_UpdateStep : QuestInstruction
 {
@@ -24,6 +24,7 @@ public class QuestInstruction_UpdateStep : QuestInstruction
 
 	public override void Execute(Quest quest)
 	{
+		quest.IsParticipantActive = true;
 		QuestStep step = quest.GetStepByName(this.StepName);
 		if (step == null)
 		{

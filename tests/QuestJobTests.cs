@@ -16,6 +16,8 @@ public class QuestJobTests
 		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
 		actions[2] = () => Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0]));
 		actions[3] = () => Harness.Post(new OrderActivateLaw(0, "LawFreeTrade"));
+		List<GuiNotification> notifications = null;
+		actions[4] = () => notifications = new List<GuiNotification>(Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications());
 		string log = Harness.Run(actions, 5);
 		Quest fleetCommand = null;
 		Quest modestTreasury = null;
@@ -37,6 +39,8 @@ public class QuestJobTests
 		// 200, less the law's 20, and the droplist's 100: over the other quest's ceiling of 250.
 		Assert.Equal(280f, Gui.PlayerEmpire.GetPropertyValue("EmpireMoney"));
 		Assert.Equal(QuestState.Failed, modestTreasury.State);
+		// The player is told of the failed quest and of the quests begun again at the next turn.
+		Assert.True(notifications.Exists(notification => notification is NotificationQuestCompleted && ((NotificationQuestCompleted)notification).Quest == modestTreasury) && notifications.Exists(notification => notification is NotificationQuestBegun), string.Join(", ", notifications));
 	}
 
 	[Fact]
