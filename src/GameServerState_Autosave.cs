@@ -34,7 +34,7 @@ public class GameServerState_Autosave : GameServerState<GameServerState_Autosave
 			return;
 		}
 		this.coroutine.Run();
-		if (this.coroutine.IsFinished)
+		if (this.coroutine != null && this.coroutine.IsFinished)
 		{
 			this.coroutine = null;
 			this.BeginNextTurn();
