@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using System.Runtime.CompilerServices;
@@ -34,7 +33,7 @@ public class BattleTests
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		Services.AddService<Cyrotor.Unity.Event.IEventService>(new Cyrotor.Unity.Event.EventService());
 		ServerGroundBattleRepository repository = new GameObject("BattleTestsGroundBattles").AddComponent<ServerGroundBattleRepository>();
-		BattleTests.Run(repository.BindServices(Services.ServiceContainer));
+		Steps.Run(repository.BindServices(Services.ServiceContainer));
 		ServerGroundBattle finished = BattleTests.NewBattle(77UL, 78UL, typeof(ServerGroundBattleState_Finished));
 		ServerGroundBattle waiting = BattleTests.NewBattle(90UL, 91UL, typeof(ServerGroundBattleState_WaitForNextTurn));
 		repository.Register(finished);
@@ -239,7 +238,7 @@ public class BattleTests
 	{
 		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
 		GroundBattleRepository repository = new GameObject("BattleTestsClientGroundBattles").AddComponent<GroundBattleRepository>();
-		BattleTests.Run(repository.BindServices(Services.ServiceContainer));
+		Steps.Run(repository.BindServices(Services.ServiceContainer));
 		GroundBattle finished = BattleTests.NewClientBattle(81UL, true);
 		GroundBattle ongoing = BattleTests.NewClientBattle(82UL, false);
 		repository.Register(finished);
@@ -325,7 +324,7 @@ public class BattleTests
 	{
 		RecordingGameInterface serverOrders = RecordingGameInterface.BindServerPlayerController();
 		PlayerRepository players = new GameObject("BattleTestsPlayers").AddComponent<PlayerRepository>();
-		BattleTests.Run(players.BindServices(Services.ServiceContainer));
+		Steps.Run(players.BindServices(Services.ServiceContainer));
 		Empire attacker = BattleTests.NewEmpire(0);
 		Empire defender = BattleTests.NewEmpire(1);
 		players.Register(new Player(attacker) { Type = PlayerType.Graphical });
@@ -372,18 +371,6 @@ public class BattleTests
 		battle.State = state;
 		battle.Load();
 		return battle;
-	}
-
-	private static void Run(IEnumerator steps)
-	{
-		while (steps.MoveNext())
-		{
-			IEnumerator inner = steps.Current as IEnumerator;
-			if (inner != null)
-			{
-				BattleTests.Run(inner);
-			}
-		}
 	}
 
 	// From now on the player answers the battle setup screen when it comes up, choosing the given
