@@ -183,6 +183,21 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 			}
 			this.diplomaticRelationsByEmpireIndex.Add(otherEmpire.Index, relation);
 			this.diplomaticRelations.Add(relation);
+			// The relation starts with the abilities its first state gives (a minor lets majors through its borders).
+			IDatabase<DiplomaticRelationState> states = Databases.GetDatabase<DiplomaticRelationState>(false);
+			DiplomaticRelationState state;
+			if (states != null && states.TryGetValue(unknown, out state) && state.DiplomaticAbilityChanges != null)
+			{
+				relation.State = state;
+				foreach (DiplomaticAbilityChange change in state.DiplomaticAbilityChanges)
+				{
+					DiplomaticAbilityDefinition definition = DepartmentOfForeignAffairs.GetDiplomaticAbilityDefinition(change.DiplomaticAbilityReference);
+					if (change.Operation == DiplomaticAbilityChange.AbilityOperation.Add && definition != null)
+					{
+						relation.AddAbility(new DiplomaticAbility(definition, 0));
+					}
+				}
+			}
 		}
 		return relation;
 	}

@@ -165,6 +165,36 @@ public class ShipTests
 	}
 
 	[Fact]
+	public void AScoutExploringTheDefaultGalaxyGoesThroughAMinorsHomeSystem()
+	{
+		List<bool> minorNodesVisited = new List<bool>();
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			Fleet scout = defense.Fleets.FirstOrDefault(fleet => fleet.Ships.Count == 1 && fleet.Ships[0].ShipDesign.Role.Name == "ShipRoleExplorer");
+			if (turn == 1)
+			{
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 1);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, defense.Fleets[0].NodePosition, designs));
+			}
+			else if (turn == 2)
+			{
+				EntityActionDefinition explore = EntityActionDefinition.GetEntityActionDefinition(new StaticString("AutoExploreFleetAction"));
+				EntityActionContext context = explore.BuildEntityActionContext(scout, new object[0]);
+				Assert.True(explore.CanBeExecuted(scout, context, new List<FailureInfo>()));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, explore, scout, context));
+			}
+			else if (turn > 2)
+			{
+				minorNodesVisited.Add(scout.SystemWhichInfluences != null && scout.SystemWhichInfluences.Empire is MinorEmpire);
+			}
+		});
+
+		Assert.Contains(true, minorNodesVisited);
+	}
+
+	[Fact]
 	public void AHeroMadeIntoAFleetAtTheHomeSystemIsThatFleetsHero()
 	{
 		Hero hero = null;
