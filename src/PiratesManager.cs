@@ -466,7 +466,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		}
 	}
 
-	// The free star system nearest the target empire's start: no empire's system stands on it and it is nobody's home.
+	// The free star system nearest the target empire's start: no empire's system stands on it and it is nobody's home or start.
 	private StarSystemNode FindLairNode(MajorEmpire targetEmpire)
 	{
 		IPositioningService positioningService = Services.GetService<IPositioningService>();
@@ -475,7 +475,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		StarSystemNode nearest = null;
 		foreach (StarSystemNode node in this.Game.Galaxy.StarSystemNodes)
 		{
-			if (node is SpecialNode || node.HomeSystemEmpireIndex != -1 || new List<ColonizedStarSystem>(colonizedStarSystemRepositoryService.GetValues(node.NodePosition)).Count > 0)
+			if (node is SpecialNode || node.HomeSystemEmpireIndex != -1 || Array.IndexOf(this.Game.Galaxy.StartingPositions, node.NodePosition) >= 0 || new List<ColonizedStarSystem>(colonizedStarSystemRepositoryService.GetValues(node.NodePosition)).Count > 0)
 			{
 				continue;
 			}

@@ -9,7 +9,7 @@ using Xunit;
 [Collection("Start")]
 public class PirateTests
 {
-	// Their countdown of three turns ends twice in eight turn ends: first a lair faces each major empire,
+	// Their countdown of three turns ends twice in eight turn ends: first a lair faces each major empire, off its start,
 	// then each lair launches a fleet; their power grows by five points a turn.
 	[Fact]
 	public void ThePiratesGainPowerSpawnALairByEachMajorEmpireAndThenItsFleets()
@@ -19,6 +19,7 @@ public class PirateTests
 		IPiratesManagementService pirates = Services.GetService<IPiratesManagementService>();
 		Assert.Equal(game.MajorEmpiresCount, pirates.Lairs.Count);
 		Assert.All(pirates.Lairs, lair => Assert.IsType<MajorEmpire>(game.Empires[lair.TargetEmpireIndex]));
+		Assert.All(pirates.Lairs, lair => Assert.DoesNotContain(lair.NodePosition, game.Galaxy.StartingPositions));
 		Assert.Equal(pirates.Lairs.Count, pirates.PirateEmpire.GetAgency<DepartmentOfDefense>().Fleets.Count);
 		Assert.Equal(5f * (game.Turn + 1), pirates.PowerPointsStock);
 		Assert.Equal(2, pirates.PowerLevel.PowerLevel);
