@@ -50,6 +50,7 @@ public class NewGameTests
 		DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
 		Assert.Same(node, interior.HomeSystemNode);
 		Assert.Equal(StarSystemState.Colony, interior.HomeSystem.State);
+		Assert.True(interior.HomeSystem.IsHomeSystem);
 		Assert.True(interior.HomeSystem.PopulationCount > 0);
 	}
 
