@@ -49,6 +49,7 @@ public partial class GameApplication
 		this.gameObject.AddComponent<GuiWrapperProvider>();
 		this.gameObject.AddComponent<InputOptionsManager>();
 		this.gameObject.AddComponent<GameplayOptionsManager>();
+		this.gameObject.AddComponent<GuiNotificationOptionsManager>();
 		Cyrotor.Unity.Framework.Application.PreferencesFilePath = System.IO.Path.Combine(GameApplication.UserDirectory, "Preferences.xml");
 		Cyrotor.Unity.Framework.Application.LoadPreferences();
 		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());

@@ -1685,7 +1685,7 @@ public class GuiNotificationOptionsManager : Manager, IGuiNotificationOptionsSer
         {
             this.autoPopupNotificationRebellionImminent = value;
             // The registry key here is the literal shown and is used as is.
-            this.SaveToRegistry("AutoPopupNotificationRebellionImminent ", this.autoPopupNotificationRebellionImminent);
+            this.SaveToRegistry("AutoPopupNotificationRebellionImminent", this.autoPopupNotificationRebellionImminent);
         }
     }
 
@@ -1699,7 +1699,7 @@ public class GuiNotificationOptionsManager : Manager, IGuiNotificationOptionsSer
         {
             this.autoPopupNotificationRebellionRogueFleetCreated = value;
             // The registry key here is the literal shown and is used as is.
-            this.SaveToRegistry("AutoPopupNotificationRebellionRogueFleetCreated ", this.autoPopupNotificationRebellionRogueFleetCreated);
+            this.SaveToRegistry("AutoPopupNotificationRebellionRogueFleetCreated", this.autoPopupNotificationRebellionRogueFleetCreated);
         }
     }
 
@@ -1713,7 +1713,7 @@ public class GuiNotificationOptionsManager : Manager, IGuiNotificationOptionsSer
         {
             this.autoPopupNotificationRootsColonized = value;
             // The registry key here is the literal shown and is used as is.
-            this.SaveToRegistry("AutoPopupNotificationRootsColonized ", this.autoPopupNotificationRootsColonized);
+            this.SaveToRegistry("AutoPopupNotificationRootsColonized", this.autoPopupNotificationRootsColonized);
         }
     }
 

@@ -1,16 +1,9 @@
-using Cyrotor;
-
 /// <summary>
-/// The chat panel shown during a game; it takes no input while no game is on.
+/// The chat panel shown during a game.
 /// </summary>
-public class InGameChatPanel : GuiPanel
+public class InGameChatPanel : ChatPanel
 {
 	public bool GameCreated { get; private set; }
-
-	public bool HandleInput(StaticString inputAction)
-	{
-		return false;
-	}
 
 	public void OnGameCreated()
 	{

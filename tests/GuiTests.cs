@@ -91,6 +91,41 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void ANotificationTypesAutoPopUpTurnedOffInItsWindowPopsUpNoMoreWhileAnotherTypeDoesAndStaysOffAtTheNextStart()
+	{
+		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
+		GameApplication.UserDirectory = userDirectory;
+		try
+		{
+			GuiTests.Start();
+			Cyrotor.Unity.Event.IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			TechnologyDefinition technology = Cyrotor.Unity.Framework.Databases.GetDatabase<TechnologyDefinition>(true).GetValue("TechnologyEngines");
+			eventService.Notify(new EventTechnologyUnlocked(Gui.PlayerEmpire, technology));
+			GuiNotification shown = Gui.GuiNotificationService.CurrentGuiNotification;
+			Assert.IsType<NotificationTechnologyUnlocked>(shown);
+			AgeControlToggle autoPopupToggle = (AgeControlToggle)typeof(NotificationWindow).GetProperty("AutoPopupToggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shown.NotificationWindow);
+			autoPopupToggle.Switch();
+			Gui.GuiNotificationService.ToggleGuiNotification(shown);
+			Assert.Null(Gui.GuiNotificationService.CurrentGuiNotification);
+			eventService.Notify(new EventTechnologyUnlocked(Gui.PlayerEmpire, technology));
+			Assert.Null(Gui.GuiNotificationService.CurrentGuiNotification);
+			eventService.Notify(new EventEmpireFreeSuperColonization(Gui.PlayerEmpire));
+			Assert.NotNull(Gui.GuiNotificationService.CurrentGuiNotification);
+			Cyrotor.Unity.Framework.Application.Quit();
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/Notifications/AutoPopupNotificationTechnologyUnlocked");
+			GuiTests.Start();
+			Assert.False(Gui.GuiNotificationSettingsService.GetAutoPopupStatus("NotificationTechnologyUnlocked"));
+			Assert.True(Gui.GuiNotificationSettingsService.GetAutoPopupStatus("NotificationEmpireFreeSuperColonization"));
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/Notifications/AutoPopupNotificationTechnologyUnlocked");
+			GameApplication.UserDirectory = null;
+			Directory.Delete(userDirectory, true);
+		}
+	}
+
+	[Fact]
 	public void WithTheLightingOptionOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
 	{
 		GuiTests.Start();
@@ -201,6 +236,31 @@ public class GuiTests
 		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientGlobal, received[0].Option);
 		Assert.Equal(player, received[0].Sender);
 		Assert.Equal(ChatMessageOption.ScopeNetwork | ChatMessageOption.RecipientAlliance, received[1].Option);
+	}
+
+	[Fact]
+	public void TwoLinesTypedInTheInGameChatWindowGoThroughTheServerAndAreShownThereAndAnEmptyOneIsDropped()
+	{
+		InGameChatWindow window = null;
+		List<string> shown = null;
+		GuiTests.Play((client, state) =>
+		{
+			if (client.Game.Turn == 2 && state is GameClientState_Turn_Main)
+			{
+				shown = window.InGameChatPanel.ChatLinesTable.Children.ConvertAll(child => child.GetComponent<ChatLine>().ChatMessage.Text);
+			}
+			else if (client.Game.Turn == 1 && state is GameClientState_Turn_Main)
+			{
+				window = Gui.GuiService.GetWindow<InGameChatWindow>(true);
+				Gui.GuiService.ShowWindow(window);
+				foreach (string line in new string[] { "hello", "  ", "again" })
+				{
+					window.InGameChatPanel.ChatTextField.ReplaceInputText(line);
+					window.InGameChatPanel.SendMessage("OnTextFieldValidateCb");
+				}
+			}
+		});
+		Assert.Equal(new string[] { "hello", "again" }, shown);
 	}
 
 	[Fact]
