@@ -306,7 +306,7 @@ public class GuiTests
 			{
 				Gui.GuiNotificationService.PlayerEmpireNotificationsCollectionChanged += onListed;
 				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
-				Gui.GuiNotificationService.ToggleGuiNotification(offer, false);
+				Gui.GuiNotificationService.ShowGuiNotification(offer);
 				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
 				window.SendMessage("OnHeroDoubleClickCb", window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>()[0]);
 			}
