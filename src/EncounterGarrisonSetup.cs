@@ -38,7 +38,7 @@ public class EncounterGarrisonSetup : IEncounterGarrisonRequestedData
 	{
 		get
 		{
-			return this.InvolvedInEncounter && this.Garrison != null && this.ShipSetups.Count == this.Garrison.ShipsCount;
+			return this.InvolvedInEncounter && this.Garrison != null && this.ShipSetups.Count == this.Garrison.ShipsIncludingHeroCount;
 		}
 	}
 
@@ -143,9 +143,9 @@ public class EncounterGarrisonSetup : IEncounterGarrisonRequestedData
 		this.ShipSetups.Clear();
 		if (garrison != null)
 		{
-			for (int i = 0; i < garrison.Ships.Count; i++)
+			foreach (Ship ship in garrison.ShipsIncludingHero)
 			{
-				this.ShipSetups.Add(new EncounterShipSetup(garrison.Ships[i]));
+				this.ShipSetups.Add(new EncounterShipSetup(ship));
 			}
 		}
 	}

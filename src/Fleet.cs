@@ -566,6 +566,12 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		}
 		this.BindHeroSimulation(hero);
 		this.AssignedHero = hero;
+		base.HeroShip = hero.HeroShip;
+		if (hero.HeroShip != null)
+		{
+			hero.HeroShip.SetGarrison(this);
+		}
+		this.Refresh(false);
 	}
 
 	public void UnassignHero(Hero hero)
@@ -576,6 +582,12 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		}
 		this.UnbindHeroSimulation(hero);
 		this.AssignedHero = null;
+		if (hero.HeroShip != null && base.HeroShip == hero.HeroShip)
+		{
+			base.HeroShip = null;
+			hero.HeroShip.SetGarrison(null);
+		}
+		this.Refresh(false);
 	}
 
 	/// <summary>

@@ -16,6 +16,8 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 {
 	private readonly List<Ship> ships = new List<Ship>();
 
+	private HeroShip heroShip;
+
 	private ReadOnlyCollection<Ship> readOnlyShips;
 
 	private Empire displayedEmpire;
@@ -118,7 +120,26 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 
 	public virtual NodePosition NodePosition { get; set; }
 
-	public HeroShip HeroShip { get; set; }
+	// The hero's ship is a child of the garrison's simulation, as its other ships are.
+	public HeroShip HeroShip
+	{
+		get
+		{
+			return this.heroShip;
+		}
+		set
+		{
+			if (this.heroShip != null)
+			{
+				this.RemoveChild(this.heroShip);
+			}
+			this.heroShip = value;
+			if (value != null)
+			{
+				this.AddChild(value);
+			}
+		}
+	}
 
 	public bool IsLocked { get; set; }
 
