@@ -18,6 +18,8 @@ public partial class DepartmentOfEducation
 {
 	private readonly Dictionary<int, int> preparedCardIndexByGaugeIndex = new Dictionary<int, int>();
 
+	private readonly Dictionary<int, HeroChoice> heroChoiceByGaugeIndex = new Dictionary<int, HeroChoice>();
+
 	private Academy CurrentAcademy
 	{
 		get
@@ -323,6 +325,17 @@ public partial class DepartmentOfEducation
 			});
 			return false;
 		}
+		else if (!this.heroChoiceByGaugeIndex.ContainsKey(order.GaugeIndex) || System.Array.IndexOf(this.heroChoiceByGaugeIndex[order.GaugeIndex].HeroDefinitionReferences, heroDefinition.Name) < 0)
+		{
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Hero unlock gauge #{2} offers no hero '{3}'", new object[]
+			{
+				this.empire,
+				order.GetType(),
+				order.GaugeIndex,
+				order.HeroDefinitionName
+			});
+			return false;
+		}
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		if (gameEntityRepositoryService == null)
 		{
@@ -369,6 +382,7 @@ public partial class DepartmentOfEducation
 		else
 		{
 			this.preparedCardIndexByGaugeIndex.Remove(order.GaugeIndex);
+			this.heroChoiceByGaugeIndex.Remove(order.GaugeIndex);
 			this.NotifyHeroRecruited(new HeroRecruitedEventArgs(this.empire.Index, order.GaugeIndex, hero));
 		}
 		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();

@@ -100,6 +100,7 @@ public partial class DepartmentOfEducation
 			}
 		}
 		HeroChoice choice = new HeroChoice(System.Array.IndexOf(this.HeroUnlockGauges, gauge), heroNames.ToArray());
+		this.heroChoiceByGaugeIndex[choice.GaugeIndex] = choice;
 		Cyrotor.Unity.Event.IEventService eventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
 		if (eventService != null)
 		{
