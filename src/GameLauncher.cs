@@ -120,6 +120,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
 		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");
+		GameLauncher.LoadDatabase<HeroSkillDefinition>("HeroSkills.xml");
+		GameLauncher.LoadDatabase<HeroSkillTreeDefinition>("HeroSkillTrees.xml");
 		GameLauncher.LoadDatabase<DiplomaticAbilityDefinition>("DiplomaticAbilities.xml");
 		GameLauncher.LoadDatabase<DiplomaticRelationState>("DiplomaticRelationStates.xml");
 		GameLauncher.LoadDatabase<EncounterPlayDefinition>("EncounterPlays.xml");

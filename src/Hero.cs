@@ -401,11 +401,39 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		{
 			skill = new HeroSkill(definition, level);
 			this.unlockedSkills.Add(skill);
+			this.ApplySkillLevel(null, skill.CurrentLevel);
 			this.NotifySkillsUpdated(CollectionChangeAction.Add, skill);
 			return;
 		}
+		HeroSkillDefinition.HeroSkillLevelDefinition previousLevel = skill.CurrentLevel;
 		skill.Level = level;
+		this.ApplySkillLevel(previousLevel, skill.CurrentLevel);
 		this.NotifySkillsUpdated(CollectionChangeAction.Refresh, skill);
+	}
+
+	// The level's descriptors replace the previous level's on the hero and on its ship.
+	private void ApplySkillLevel(HeroSkillDefinition.HeroSkillLevelDefinition previousLevel, HeroSkillDefinition.HeroSkillLevelDefinition level)
+	{
+		for (int i = 0; previousLevel != null && i < previousLevel.HeroDescriptors.Length; i++)
+		{
+			this.RemoveDescriptor(previousLevel.HeroDescriptors[i]);
+		}
+		for (int i = 0; previousLevel != null && this.HeroShip != null && i < previousLevel.ShipDescriptors.Length; i++)
+		{
+			this.HeroShip.RemoveDescriptor(previousLevel.ShipDescriptors[i]);
+		}
+		for (int i = 0; level != null && i < level.HeroDescriptors.Length; i++)
+		{
+			this.AddDescriptor(level.HeroDescriptors[i], true);
+		}
+		for (int i = 0; level != null && this.HeroShip != null && i < level.ShipDescriptors.Length; i++)
+		{
+			this.HeroShip.AddDescriptor(level.ShipDescriptors[i], true);
+		}
+		if (this.HeroShip != null)
+		{
+			this.HeroShip.Refresh(false);
+		}
 	}
 
 	/// <summary>

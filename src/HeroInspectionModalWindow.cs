@@ -9,6 +9,8 @@ public class HeroInspectionModalWindow : GuiModalWindow
 		SkillTree
 	}
 
+	public SkillTreeEditionPanel SkillTreeEditionPanel;
+
 	public Hero Hero { get; private set; }
 
 	public HeroHubMode CurrentHubMode { get; private set; }
@@ -17,10 +19,19 @@ public class HeroInspectionModalWindow : GuiModalWindow
 	{
 		this.Hero = hero;
 		this.CurrentHubMode = HeroHubMode.Overview;
+		this.SkillTreeEditionPanel.Bind(new GuiHero(hero));
 	}
 
 	public void SwitchHubMode(HeroHubMode hubMode, bool instant)
 	{
 		this.CurrentHubMode = hubMode;
+		if (hubMode == HeroHubMode.SkillTree)
+		{
+			this.SkillTreeEditionPanel.Show(instant);
+		}
+		else
+		{
+			this.SkillTreeEditionPanel.Hide(instant);
+		}
 	}
 }
