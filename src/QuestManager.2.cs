@@ -1423,7 +1423,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             for (int index = 0; index < empires.Length; index++)
             {
                 Empire empire = empires[index];
-                if (empire == null || empire.HasBeenEliminated || this.IsQuestRunning(questDefinition.Name, empire.Index) || this.IsExcludedBySubCategory(questDefinition, empire.Index))
+                if (empire == null || empire.HasBeenEliminated || this.WasQuestGiven(questDefinition.Name, empire.Index) || this.IsExcludedBySubCategory(questDefinition, empire.Index))
                 {
                     continue;
                 }
