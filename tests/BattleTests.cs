@@ -93,6 +93,39 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AFleetMadeOfAHeroAloneDestroysAnEnemyFleetWithTheHerosShip()
+	{
+		Fleet heroFleet = null;
+		Fleet attacked = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				attacked = ((Game)Services.GetService<IGameService>().Game).Empires[1].GetAgency<DepartmentOfDefense>().Fleets[0];
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				player.PostOrder(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+				BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 2)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromHero(0, attacked.NodePosition, empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0]));
+			}
+			else if (turn == 3)
+			{
+				heroFleet = new List<Fleet>(empire.GetAgency<DepartmentOfDefense>().Fleets).Find(fleet => fleet.AssignedHero != null);
+				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, heroFleet, attack.BuildEntityActionContext(heroFleet, attacked)));
+			}
+		});
+
+		Assert.Equal(0, heroFleet.ShipsCount);
+		Assert.Same(heroFleet.AssignedHero.HeroShip, heroFleet.HeroShip);
+		Assert.Empty(attacked.Ships);
+	}
+
+	[Fact]
 	public void ThePlayChosenOnTheBattleSetupScreenIsThePlayItsGroupFightsWith()
 	{
 		Fleet scouts;

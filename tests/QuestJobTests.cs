@@ -21,15 +21,17 @@ public class QuestJobTests
 		string log = Harness.Run(actions, 5);
 		Quest fleetCommand = null;
 		Quest modestTreasury = null;
+		int modestTreasuries = 0;
 		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
 		{
 			if (quest.QuestDefinition.Name == "QuestFleetCommand" && fleetCommand == null)
 			{
 				fleetCommand = quest;
 			}
-			if (quest.QuestDefinition.Name == "QuestModestTreasury" && modestTreasury == null)
+			if (quest.QuestDefinition.Name == "QuestModestTreasury")
 			{
-				modestTreasury = quest;
+				modestTreasury = modestTreasury ?? quest;
+				modestTreasuries++;
 			}
 		}
 		Assert.True(fleetCommand != null && modestTreasury != null, log);
@@ -39,8 +41,9 @@ public class QuestJobTests
 		// 200, less the law's 20, and the droplist's 100: over the other quest's ceiling of 250.
 		Assert.Equal(280f, Gui.PlayerEmpire.GetPropertyValue("EmpireMoney"));
 		Assert.Equal(QuestState.Failed, modestTreasury.State);
-		// The player is told of the failed quest and of the quests begun again at the next turn.
-		Assert.True(notifications.Exists(notification => notification is NotificationQuestCompleted && ((NotificationQuestCompleted)notification).Quest == modestTreasury) && notifications.Exists(notification => notification is NotificationQuestBegun), string.Join(", ", notifications));
+		// The player is told of the failed quest, which the following turns don't begin again.
+		Assert.True(notifications.Exists(notification => notification is NotificationQuestCompleted && ((NotificationQuestCompleted)notification).Quest == modestTreasury), string.Join(", ", notifications));
+		Assert.Equal(1, modestTreasuries);
 	}
 
 	[Fact]

@@ -195,12 +195,13 @@ public class ShipTests
 	}
 
 	[Fact]
-	public void AHeroMadeIntoAFleetAtTheHomeSystemIsThatFleetsHero()
+	public void AHeroMadeIntoAFleetAtTheHomeSystemIsThatFleetsHeroAndExploresWithItsShip()
 	{
 		Hero hero = null;
 		Fleet heroFleet = null;
 		NodePosition home = NodePosition.Invalid;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		NodePosition explored = NodePosition.Invalid;
+		EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 			if (turn == 1)
@@ -217,11 +218,19 @@ public class ShipTests
 			else if (turn == 3)
 			{
 				heroFleet = defense.Fleets.SingleOrDefault(fleet => fleet.AssignedHero == hero);
+				Assert.Equal(home, heroFleet.NodePosition);
+				EntityActionDefinition explore = EntityActionDefinition.GetEntityActionDefinition(new StaticString("AutoExploreFleetAction"));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, explore, heroFleet, explore.BuildEntityActionContext(heroFleet, new object[0])));
+			}
+			else if (turn == 4)
+			{
+				explored = heroFleet.NodePosition;
 			}
 		});
 
-		Assert.NotNull(heroFleet);
-		Assert.Equal(home, heroFleet.NodePosition);
+		Assert.Same(hero.HeroShip, heroFleet.HeroShip);
+		Assert.Equal(0, heroFleet.ShipsCount);
+		Assert.NotEqual(home, explored);
 	}
 
 	[Fact]
