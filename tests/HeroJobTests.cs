@@ -52,7 +52,7 @@ public class HeroJobTests
 		actions[1] = () =>
 		{
 			GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment && ((NotificationHeroRecruitment)candidate).Choice.GaugeIndex == 0);
-			Gui.GuiNotificationService.ToggleGuiNotification(offer, false);
+			Gui.GuiNotificationService.ShowGuiNotification(offer);
 			HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
 			HeroDetailedCard card = Array.Find(window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>(), candidate => candidate.GuiHero != null && candidate.GuiHero.Name == "HeroPilotVesper");
 			card.SendMessage("OnSelectCB", card.gameObject);
