@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 
 public partial class DepartmentOfForeignAffairs
@@ -12,6 +13,45 @@ public partial class DepartmentOfForeignAffairs
 		{
 			this.empire.RegisterPass("GameClientState_Turn_End", "UpdateMinorRelationsSimulation", this.GameClientState_Turn_End_UpdateMinorRelationsSimulation);
 		}
+	}
+
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		IEventService eventService = Services.GetService<IEventService>();
+		if (this.empire is MajorEmpire && eventService != null)
+		{
+			eventService.EventRaised += this.EventService_EventRaised;
+		}
+	}
+
+	protected override void OnRelease()
+	{
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.EventRaised -= this.EventService_EventRaised;
+		}
+		base.OnRelease();
+	}
+
+	/// <summary>
+	/// A major empire whose vision reaches another major's fleet or system meets it: both leave
+	/// Unknown for cold war.
+	/// </summary>
+	private void EventService_EventRaised(object sender, EventRaisedEventArgs e)
+	{
+		EventEmpireSeen seen = e.RaisedEvent as EventEmpireSeen;
+		MajorEmpire other = (seen != null && seen.EmpireWhoSaw == this.empire) ? seen.EmpireWhoHasBeenSeen as MajorEmpire : null;
+		DiplomaticRelation relation = this.GetDiplomaticRelation(other);
+		if (relation == null || relation.State == null || relation.State.Name != DiplomaticRelationState.Names.Major.Unknown)
+		{
+			return;
+		}
+		this.SetDiplomaticRelationState(other, DiplomaticRelationState.Names.Major.ColdWar, true);
+		other.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(this.empire, DiplomaticRelationState.Names.Major.ColdWar, true);
+		((IEventService)sender).Notify(new EventMajorEmpireMet(this.empire, other, seen.Witness));
+		((IEventService)sender).Notify(new EventMajorEmpireMet(other, this.empire, seen.Witness));
 	}
 
 	/// <summary>

@@ -159,9 +159,10 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		return (empires != null && otherEmpireIndex >= 0 && otherEmpireIndex < empires.Length) ? this.GetDiplomaticRelation(empires[otherEmpireIndex]) : null;
 	}
 
+	// The empire holds a relation with itself as well: the contextual diplomacy reads one for every pair of majors.
 	public DiplomaticRelation GetDiplomaticRelation(Empire otherEmpire)
 	{
-		if (otherEmpire == null || otherEmpire == this.empire)
+		if (otherEmpire == null)
 		{
 			return null;
 		}

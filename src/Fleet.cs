@@ -56,6 +56,7 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		// A new fleet is docking until it stands on its node (SetPosition).
 		this.IsDocking = true;
 		this.Visibility = new EntityVisibility(Fleet.GetEmpiresCount());
+		this.Visibility.OnLayerChanged += this.Visibility_OnLayerChanged;
 		this.VisionActive = true;
 		this.VisibilityActive = true;
 		this.PrivateerName = string.Empty;
@@ -622,6 +623,16 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 	{
 		this.VisibilityDirty = true;
 		this.VisionAndFogOfWarDirty = true;
+	}
+
+	// Another major empire that comes to see a major's fleet sees that empire, as it does through its systems.
+	private void Visibility_OnLayerChanged(object sender, EntityVisibilityLayerChangedEventArgs e)
+	{
+		IEventService eventService = Services.GetService<IEventService>();
+		if (this.Empire is MajorEmpire && e.MajorEmpire != this.Empire && e.Layer >= EntityVisibility.Layer.Visible && e.PreviousLayer < EntityVisibility.Layer.Visible && eventService != null)
+		{
+			eventService.Notify(new EventEmpireSeen(e.MajorEmpire, this.Empire, this, this));
+		}
 	}
 
 	public void MarkAsDestroyed()
