@@ -33,12 +33,13 @@ public class DiplomaticTerm
 	public DiplomaticTermDefinition Definition { get; set; }
 
 	/// <summary>
-	/// The term fits the option when the definition's prerequisites that carry one of the flags hold for the
-	/// proposing empire and the option does not hold the term already.
+	/// The term fits the option when the relation between the two empires allows it, the definition's
+	/// prerequisites that carry one of the flags hold for the proposing empire and the option does not hold
+	/// the term already.
 	/// </summary>
 	public bool CanApplyTerm(DiplomaticContract contract, DiplomaticOption option, params string[] flags)
 	{
-		if (contract == null || option == null || option.Terms.Contains(this))
+		if (contract == null || option == null || option.Terms.Contains(this) || !this.IsAllowedByRelation())
 		{
 			return false;
 		}
@@ -58,6 +59,24 @@ public class DiplomaticTerm
 			}
 
 			if (!prerequisite.Check(prerequisiteContext))
+			{
+				return false;
+			}
+		}
+
+		return true;
+	}
+
+	public bool IsAllowedByRelation()
+	{
+		if (this.Definition == null || this.Definition.DiplomacyPrerequisites == null)
+		{
+			return true;
+		}
+
+		foreach (EmpireDiplomaticRelationPrerequisite prerequisite in this.Definition.DiplomacyPrerequisites)
+		{
+			if (!prerequisite.Check(this.EmpireWhichProposes, this.EmpireWhichReceives))
 			{
 				return false;
 			}

@@ -66,8 +66,8 @@ public class NegotiationModalWindow : GuiModalWindow
 	}
 
 	/// <summary>
-	/// One term per diplomatic term definition the two empires may use; a resource term is offered
-	/// both as a gift and as a demand.
+	/// One term per diplomatic term definition the two empires may use in their relation; a resource
+	/// term is offered both as a gift and as a demand.
 	/// </summary>
 	public static List<GuiDiplomaticTerm> CreateAvailableTerms(Empire empireWhichProposes, Empire empireWhichReceives)
 	{
@@ -99,7 +99,10 @@ public class NegotiationModalWindow : GuiModalWindow
 			{
 				term.Definition = definition;
 				term.DiplomaticCosts = definition.DiplomaticCosts;
-				terms.Add(new GuiDiplomaticTerm(term));
+				if (term.IsAllowedByRelation())
+				{
+					terms.Add(new GuiDiplomaticTerm(term));
+				}
 			}
 		}
 		return terms;
