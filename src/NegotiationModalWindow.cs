@@ -9,7 +9,8 @@ using UnityEngine;
 /// <summary>
 /// The window where two empires negotiate a diplomatic contract; a term may be picked beforehand.
 /// The watching empire builds a contract of one option with the inspected empire, adds the terms it
-/// selects and proposes it; a contract the inspected empire proposed is accepted or refused here.
+/// selects and proposes it; a contract the inspected empire proposed is accepted or refused here. At war,
+/// a truce is forced from here.
 /// </summary>
 public class NegotiationModalWindow : GuiModalWindow
 {
@@ -165,6 +166,23 @@ public class NegotiationModalWindow : GuiModalWindow
 	private void OnRefuseCb(GameObject obj = null)
 	{
 		this.AnswerProposal(DiplomaticContractState.Refused);
+	}
+
+	// At war, the watching empire forces a truce on the inspected one; the server computes the tributes.
+	private void OnForceTruceCb(GameObject obj = null)
+	{
+		Empire watchingEmpire = this.WatchingGuiEmpire.Empire;
+		Empire inspectedEmpire = this.InspectedGuiEmpire.Empire;
+		WarInstance warInstance;
+		if (!watchingEmpire.GetAgency<DepartmentOfForeignAffairs>().CanForceTruce(inspectedEmpire, null) || !Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(watchingEmpire, inspectedEmpire, out warInstance))
+		{
+			return;
+		}
+		OrderProposeForceTruce order = new OrderProposeForceTruce(watchingEmpire.Index);
+		order.WarInstanteGUID = warInstance.GUID;
+		order.EmpireIndexWhichInitiates = watchingEmpire.Index;
+		order.EmpireIndexWhichReceives = inspectedEmpire.Index;
+		this.PostOrder(order);
 	}
 
 	private void AnswerProposal(DiplomaticContractState newState)

@@ -36,9 +36,22 @@ public class WarInstance : IGameEntity, IDisposable
 
 	public int Duration { get; set; }
 
-	public WarGroup WinnerWarGroup { get; set; }
+	// The side with the higher war exhaust wins (the defenders on a tie), as a forced truce counts it.
+	public WarGroup WinnerWarGroup
+	{
+		get
+		{
+			return (this.AttackerGroup != null && this.DefenderGroup != null && this.AttackerGroup.WarExhaust > this.DefenderGroup.WarExhaust) ? this.AttackerGroup : this.DefenderGroup;
+		}
+	}
 
-	public WarGroup LooserWarGroup { get; set; }
+	public WarGroup LooserWarGroup
+	{
+		get
+		{
+			return (this.WinnerWarGroup == this.DefenderGroup) ? this.AttackerGroup : this.DefenderGroup;
+		}
+	}
 
 	public ForceTruce ForceTruce { get; set; }
 
@@ -204,8 +217,6 @@ public class WarInstance : IGameEntity, IDisposable
 	{
 		this.AttackerGroup = null;
 		this.DefenderGroup = null;
-		this.WinnerWarGroup = null;
-		this.LooserWarGroup = null;
 		this.ForceTruce = null;
 	}
 
