@@ -148,8 +148,37 @@ public class DiplomacyTests
 	}
 
 	[Fact]
+	public void AlliesAreOfferedNoWarAndTheServerRefusesOneUntilTheyLeaveTheirAlliance()
+	{
+		Databases.GetOrCreateDatabase<Cyrotor.Unity.Gui.GuiElement>();
+		Database<ForeignAffairsConstructibleElement> definitions = Databases.GetOrCreateDatabase<ForeignAffairsConstructibleElement>();
+		definitions.LoadXmlFile(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "DiplomaticTerms.xml"), typeof(DiplomaticTermDefinition), typeof(DiplomaticTermResourceExchangeDefinition));
+		Game game = DiplomacyTests.NewGame();
+		Services.AddService<IGameEntityRepositoryService>(new GameEntityRepositoryService());
+		DiplomaticContractRepository contracts = new GameObject("DiplomacyTestsAlliedContracts").AddComponent<DiplomaticContractRepository>();
+		Services.AddService<IDiplomaticContractRepositoryService>(contracts);
+		GameServer server = DiplomacyTests.NewServer(game);
+		Dictionary<System.Type, OrderProcessorInfo> processors = OrderProcessorInfo.Collect(DiplomacyTests.NewClient(game));
+		OrderCreateDiplomaticContract create = new OrderCreateDiplomaticContract(0) { EmpireWhichInitiatedIndex = 0, EmpireWhichReceivesIndex = 1, Options = new DiplomaticOption[] { new DiplomaticOption() } };
+		Assert.True(DiplomacyTests.Preprocess(server, "CreateDiplomaticContractPreprocessor", create));
+		Steps.Run(processors[typeof(OrderCreateDiplomaticContract)].Process(create));
+		game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(game.Empires[1], DiplomaticRelationState.Names.Major.Alliance, false);
+
+		List<GuiDiplomaticTerm> offered = NegotiationModalWindow.CreateAvailableTerms(game.Empires[0], game.Empires[1]);
+		DiplomaticTermDeclareWar war = new DiplomaticTermDeclareWar(game.Empires[0], game.Empires[1], DiplomaticTerm.ApplicationMethod.Symmetrical) { Definition = (DiplomaticTermDefinition)definitions.GetValue("DeclareWar") };
+		OrderChangeDiplomaticContractTermsCollection declare = new OrderChangeDiplomaticContractTermsCollection(0) { ContractGUID = create.ContractGUID, DiplomaticTermChanges = new List<DiplomaticTermChange> { new DiplomaticTermChange(System.ComponentModel.CollectionChangeAction.Add, 0, war) } };
+
+		Assert.Contains(offered, term => term.Name == "MoneyExchange");
+		Assert.DoesNotContain(offered, term => term.Name == "DeclareWar" || term.Name == "AskAlliance");
+		Assert.False(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", declare));
+		game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(game.Empires[1], DiplomaticRelationState.Names.Major.ColdWar, false);
+		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", declare));
+	}
+
+	[Fact]
 	public void PressureAddedBetweenTwoEmpiresIsReadByBothOfThem()
 	{
+		Databases.GetOrCreateDatabase<SimulationDescriptor>();
 		Game game = DiplomacyTests.NewGame();
 		Empire first = game.Empires[0];
 		Empire second = game.Empires[1];
