@@ -15,7 +15,7 @@ public class ElectionActionDefinition : DatatableElement, IPrerequisiteProvider,
 		this.Costs = new ICost[0];
 		this.CostReductions = new CostReduction[0];
 		this.CurrentStocks = new IStock[0];
-		this.BuyoutCostModifier = 1f;
+		this.BuyoutCostModifier = 0f;
 	}
 
 	public StaticString Category { get; set; }

@@ -11,7 +11,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 {
 	public EncounterPlayDefinition()
 	{
-		this.BuyoutCostModifier = 1f;
+		this.BuyoutCostModifier = 0f;
 		this.CostReductions = new CostReduction[0];
 		this.CurrentStocks = new IStock[0];
 		this.Flotillas = new EncounterFlotillaDefinition[0];

@@ -61,9 +61,9 @@ public class TechnologyDefinition : ScienceConstructibleElement
 		}
 	}
 
-	[DefaultValue(float.PositiveInfinity)]
+	[DefaultValue(0f)]
 	[XmlAttribute("BuyoutCostModifier")]
-	public float BuyoutCostModifier { get; set; } = float.PositiveInfinity;
+	public float BuyoutCostModifier { get; set; }
 
 	[XmlElement(Type = typeof(CostReduction), ElementName = "CostReduction")]
 	public CostReduction[] CostReductions { get; set; }
