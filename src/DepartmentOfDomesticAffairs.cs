@@ -62,6 +62,10 @@ public partial class DepartmentOfDomesticAffairs : Agency
 	private IEnumerator GameClientState_Turn_Begin_UpdateActiveLaws(string context, string name)
 	{
 		this.Senate.ActiveLaws.ForEach(activeLaw => activeLaw.UpdateRemainingTurns(this.CurrentTurn));
+		foreach (ActiveLaw activeLaw in this.Senate.ActiveLaws.FindAll(activeLaw => activeLaw.Duration > 0 && activeLaw.RemainingTurns == 0))
+		{
+			this.Senate.RemoveActiveLaw(activeLaw);
+		}
 		yield break;
 	}
 
