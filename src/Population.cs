@@ -61,10 +61,22 @@ public abstract class Population : SimulationObjectWrapper
 
 	public SimulationObjectWrapper ParentObject { get; private set; }
 
+	// A star system's population counts the units of its affinity on the system's planets.
 	public int Count
 	{
 		get
 		{
+			ColonizedStarSystem starSystem = this.ParentObject as ColonizedStarSystem;
+			if (this is PopulationStarSystem && starSystem != null)
+			{
+				int count = 0;
+				foreach (ColonizedPlanet planet in starSystem.PlanetsColonized)
+				{
+					Population population = planet.GetPopulationByAffinity(this.Affinity);
+					count += (population != null) ? population.Count : 0;
+				}
+				return count;
+			}
 			return (int)this.GetPropertyValue(SimulationProperties.Population.PopulationCount);
 		}
 	}

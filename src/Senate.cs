@@ -16,6 +16,8 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 
 	public static readonly StaticString ReadOnlyGovernmentDictatorshipCommon = new StaticString("GovernmentDictatorshipCommon");
 
+	public static readonly StaticString ClassSenate = new StaticString("ClassSenate");
+
 	public static readonly StaticString LawCancellationCostProperty = new StaticString("LawCancellationCost");
 
 	public static readonly StaticString FailureLawAlreadyActive = new StaticString("LawFailureAlreadyActive");
@@ -40,6 +42,12 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 
 	public Senate() : base(new StaticString("Senate"))
 	{
+		SimulationDescriptor classDescriptor;
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		if (database != null && database.TryGetValue(Senate.ClassSenate, out classDescriptor))
+		{
+			this.AddDescriptor(classDescriptor, false);
+		}
 	}
 
 	public event EventHandler<GovernmentChangeEventArgs> OnGovernmentChanged;

@@ -217,31 +217,69 @@ public class EconomyJobTests
 	}
 
 	// The registry's probability formula reads the system's rebellion value: at its top the roll at
-	// the turn's end always calls the rebellion.
+	// the turn's end always calls the rebellion. The home system is unhappy from turn 5 (6 people).
 	[Fact]
 	public void AColonyAtTheTopOfItsRebellionRollsARebellionAtTheTurnsEnd()
 	{
 		bool shouldTriggerRebellion = false;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		EconomyJobTests.Play(7, (turn, empire) =>
 		{
 			if (turn == 1)
 			{
-				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
-				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+				EconomyJobTests.SuperColonize(empire);
 			}
-			else if (turn == 2)
+			else if (turn == 5)
 			{
 				empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.RebellionValue = 100f;
 			}
-			else if (turn == 3)
+			else if (turn == 6)
 			{
 				shouldTriggerRebellion = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.ShouldTriggerRebellion;
 			}
 		});
 
 		Assert.True(shouldTriggerRebellion);
+	}
+
+	[Fact]
+	public void ALawExpiresAtTheEndOfItsTurnsAndMayBeVotedAgain()
+	{
+		List<int> activeLaws = new List<int>();
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+			activeLaws.Add(senate.ActiveLaws.Count);
+			if (turn == 1 || turn == 6)
+			{
+				EconomyJobTests.VoteFromTheLawsWindow("LawAcademies");
+			}
+		});
+
+		// Voted at turn 1 for 5 turns, the law is in force from turn 2 to turn 5.
+		Assert.Equal(new[] { 0, 0, 1, 1, 1, 1, 0, 1 }, activeLaws);
+	}
+
+	[Fact]
+	public void TheHomeSystemsPopulationGrowsUntilItIsUnhappyAndItsRebellionRises()
+	{
+		List<int> population = new List<int>();
+		List<float> rebellion = new List<float>();
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			if (homeSystem != null)
+			{
+				population.Add(Assert.Single(homeSystem.PopulationsByAffinity.Values).Count);
+				rebellion.Add(homeSystem.RebellionValue);
+			}
+		});
+
+		Assert.Equal(new[] { 4, 5, 5, 6, 6, 7 }, population);
+		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 10f, 20f }, rebellion);
 	}
 
 	// The user picks a law's card in the laws window and validates.
@@ -260,6 +298,15 @@ public class EconomyJobTests
 		LawCard lawCard = lawCardsTable.GetChildren<LawCard>(true).Find(card => card.GuiLaw != null && card.GuiLaw.Name == lawName);
 		lawCard.Toggle.State = true;
 		lawCard.gameObject.SendMessage("OnSwitchCb", null);
+	}
+
+	// The mothership founds the home system on the first planet of its node.
+	internal static void SuperColonize(Empire empire)
+	{
+		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+		StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
+		EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
 	}
 
 	internal static void PostAsThePlayer(Cyrotor.Unity.Game.Order order)
