@@ -255,12 +255,14 @@ public partial class DepartmentOfScience : Agency
 			if (technology != null && technology.Descriptors != null)
 			{
 				// The research object carries what was researched: technology prerequisites and the
-				// stages' technology counts read it.
+				// stages' technology counts read it. The empire holds the effects, which reach its
+				// star systems and fleets.
 				foreach (SimulationDescriptor descriptor in technology.Descriptors)
 				{
 					if (descriptor != null)
 					{
 						this.ResearchSimulationObjectWrapper.AddDescriptor(descriptor, true);
+						this.empire.AddDescriptor(descriptor, true);
 					}
 				}
 				this.ResearchSimulationObjectWrapper.Refresh(silent);

@@ -241,6 +241,33 @@ public class EconomyJobTests
 		Assert.True(shouldTriggerRebellion);
 	}
 
+	// Engines give the ships 2 more movement (the mothership, in the home system's hangar);
+	// hydroponics give the star systems 25 more growth.
+	[Fact]
+	public void TwoResearchedTechnologiesGiveTheirEffectsToTheEmpiresShipsAndSystems()
+	{
+		List<float> movement = new List<float>();
+		List<float> growth = new List<float>();
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyHydroponics"));
+			}
+			else if (turn > 1)
+			{
+				Hangar hangar = Assert.Single(empire.GetAgency<DepartmentOfDefense>().HangarsByGameEntityGUID.Values);
+				movement.Add(Assert.Single(hangar.Ships).GetPropertyValue("MaximumMovement"));
+				growth.Add(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.GetPropertyValue("NetSystemGrowth"));
+			}
+		});
+
+		Assert.Equal(new[] { 4f, 6f, 6f }, movement);
+		Assert.Equal(new[] { 25f, 25f, 50f }, growth);
+	}
+
 	[Fact]
 	public void ALawExpiresAtTheEndOfItsTurnsAndMayBeVotedAgain()
 	{
