@@ -241,6 +241,34 @@ public class EconomyJobTests
 		Assert.True(shouldTriggerRebellion);
 	}
 
+	// The home planet's colony draws 5 dust and 5 science a turn from the planet's reserves (of 10,
+	// refilled by 2) while they hold 5 or more, for the empire's money and research.
+	[Fact]
+	public void AColonyDrawsAPlanetsReserveForItsEmpireAndTheReserveRefills()
+	{
+		List<float> dust = new List<float>();
+		List<float> science = new List<float>();
+		List<float> money = new List<float>();
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn > 1)
+			{
+				Planet homePlanet = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node.Planets[0];
+				dust.Add(homePlanet.GetPropertyValue("PlanetDustReserve"));
+				science.Add(homePlanet.GetPropertyValue("PlanetScienceReserve"));
+				money.Add(empire.GetPropertyValue("EmpireMoney"));
+			}
+		});
+
+		Assert.Equal(new[] { 10f, 7f, 4f, 6f }, dust);
+		Assert.Equal(new[] { 10f, 7f, 4f, 6f }, science);
+		Assert.Equal(new[] { 20f, 20f, 15f }, new[] { money[1] - money[0], money[2] - money[1], money[3] - money[2] });
+	}
+
 	// Engines give the ships 2 more movement (the mothership, in the home system's hangar);
 	// hydroponics give the star systems 25 more growth.
 	[Fact]
