@@ -103,6 +103,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PoliticsDefinition>("Politics.xml");
 		GameLauncher.LoadDatabase<ElectionActionDefinition>("ElectionActions.xml");
 		GameLauncher.LoadDatabase<PlanetColonizationConstructibleElement>("PlanetColonizationConstructibles.xml");
+		GameLauncher.LoadDatabase<PlanetImprovementDefinition>("PlanetImprovements.xml");
 		GameLauncher.LoadDatabase<LevelUpRuleDefinition>("LevelUpRules.xml");
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
@@ -144,6 +145,11 @@ public static class GameLauncher
 		foreach (TechnologyDefinition technology in Databases.GetDatabase<TechnologyDefinition>(false))
 		{
 			Databases.GetDatabase<ScienceConstructibleElement>(false).Touch(technology);
+		}
+		// The planet improvements are what the industry lists and builds.
+		foreach (PlanetImprovementDefinition planetImprovement in Databases.GetDatabase<PlanetImprovementDefinition>(false))
+		{
+			Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(planetImprovement);
 		}
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.

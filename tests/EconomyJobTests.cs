@@ -241,6 +241,61 @@ public class EconomyJobTests
 		Assert.True(shouldTriggerRebellion);
 	}
 
+	// The dust mine yields 10 money and the laboratory 10 research from the planets they are built
+	// on; the orbital elevator's 1000 production can't be bought out with the empire's money.
+	[Fact]
+	public void TwoBuildingsQueuedFromThePlanetsPanelAreBuiltAndYieldAndAnUnaffordableOneIsNotBoughtOut()
+	{
+		List<string> improvements = new List<string>();
+		List<float> yields = new List<float>();
+		Ticket buyout = null;
+		float money = 0f;
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			if (turn < 2)
+			{
+				return;
+			}
+			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			List<Planet> planets = homeSystem.Node.Planets;
+			ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(homeSystem);
+			if (turn == 2)
+			{
+				EconomyJobTests.BuildFromThePlanetsPanel(planets[0], "PlanetImprovementDustMine");
+				EconomyJobTests.PostAsThePlayer(new OrderQueuePlanetColonizationConstruction(empire.Index, homeSystem.GUID, planets[1].GetColonizationConstructible(empire, null).Name, planets[1].GUID));
+			}
+			else if (turn == 3)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, Assert.Single(queue.PendingConstructions).GUID, "EmpireMoney", false));
+			}
+			else if (turn == 4)
+			{
+				EconomyJobTests.BuildFromThePlanetsPanel(planets[1], "PlanetImprovementLaboratory");
+				EconomyJobTests.BuildFromThePlanetsPanel(planets[0], "PlanetImprovementOrbitalElevator");
+			}
+			else if (turn == 5)
+			{
+				money = empire.GetPropertyValue("EmpireMoney");
+				buyout = HackingJobTests.Post(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, Assert.Single(queue.PendingConstructions).GUID, "EmpireMoney", false));
+				Assert.Equal(money, empire.GetPropertyValue("EmpireMoney"));
+				improvements.AddRange(planets.FindAll(planet => planet.ColonizedPlanet != null).ConvertAll(planet => string.Join(",", System.Linq.Enumerable.Select(planet.ColonizedPlanet.PlanetImprovements, improvement => improvement.PlanetImprovementDefinition.Name.ToString()))));
+				yields.Add(planets[0].ColonizedPlanet.PlanetImprovements[0].GetPropertyValue("NetEmpireMoney"));
+				yields.Add(planets[1].ColonizedPlanet.PlanetImprovements[0].GetPropertyValue("NetEmpireResearch"));
+				yields.Add(empire.GetPropertyValue("NetEmpireMoney"));
+				yields.Add(empire.GetPropertyValue("NetEmpireResearch"));
+			}
+		});
+
+		Assert.Equal(new[] { "PlanetImprovementDustMine", "PlanetImprovementLaboratory" }, improvements);
+		// The empire's own 15 money and 20 research, a building's 10 and the two colonies' draws of 5.
+		Assert.Equal(new[] { 10f, 10f, 35f, 40f }, yields);
+		Assert.Equal(PostOrderResponse.PreprocessError, buyout.PostOrderResponse);
+	}
+
 	// The home planet's colony draws 5 dust and 5 science a turn from the planet's reserves (of 10,
 	// refilled by 2) while they hold 5 or more, for the empire's money and research.
 	[Fact]
@@ -353,6 +408,20 @@ public class EconomyJobTests
 		LawCard lawCard = lawCardsTable.GetChildren<LawCard>(true).Find(card => card.GuiLaw != null && card.GuiLaw.Name == lawName);
 		lawCard.Toggle.State = true;
 		lawCard.gameObject.SendMessage("OnSwitchCb", null);
+	}
+
+	// The user picks a building in a planet's construction panel, which the planet labels' window
+	// shows; the panel tells the window to close.
+	private static void BuildFromThePlanetsPanel(Planet planet, string name)
+	{
+		PlanetConstructiblePanel panel = new GameObject("PlanetConstructiblePanel").AddComponent<PlanetConstructiblePanel>();
+		GuiPrefab.Fill(panel);
+		panel.Client = new GameObject("PlanetLabelsWindow_SystemManagement");
+		panel.BindPlanet(planet, PlanetConstructiblePanel.ConstructionMode.Improvements);
+		panel.RefreshNow();
+		StarSystemConstructibleItem item = panel.ConstructibleTable.GetChildren<StarSystemConstructibleItem>(true).Find(candidate => candidate.GuiConstructible.Name == name);
+		item.gameObject.SendMessage("OnClickCb", null);
+		panel.UnbindPlanet();
 	}
 
 	// The mothership founds the home system on the first planet of its node.
