@@ -217,31 +217,179 @@ public class EconomyJobTests
 	}
 
 	// The registry's probability formula reads the system's rebellion value: at its top the roll at
-	// the turn's end always calls the rebellion.
+	// the turn's end always calls the rebellion. The home system is unhappy from turn 5 (6 people).
 	[Fact]
 	public void AColonyAtTheTopOfItsRebellionRollsARebellionAtTheTurnsEnd()
 	{
 		bool shouldTriggerRebellion = false;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		EconomyJobTests.Play(7, (turn, empire) =>
 		{
 			if (turn == 1)
 			{
-				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
-				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+				EconomyJobTests.SuperColonize(empire);
 			}
-			else if (turn == 2)
+			else if (turn == 5)
 			{
 				empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.RebellionValue = 100f;
 			}
-			else if (turn == 3)
+			else if (turn == 6)
 			{
 				shouldTriggerRebellion = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.ShouldTriggerRebellion;
 			}
 		});
 
 		Assert.True(shouldTriggerRebellion);
+	}
+
+	// The dust mine yields 10 money and the laboratory 10 research from the planets they are built
+	// on; the orbital elevator's 1000 production can't be bought out with the empire's money.
+	[Fact]
+	public void TwoBuildingsQueuedFromThePlanetsPanelAreBuiltAndYieldAndAnUnaffordableOneIsNotBoughtOut()
+	{
+		List<string> improvements = new List<string>();
+		List<float> yields = new List<float>();
+		Ticket buyout = null;
+		float money = 0f;
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			if (turn < 2)
+			{
+				return;
+			}
+			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			List<Planet> planets = homeSystem.Node.Planets;
+			ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(homeSystem);
+			if (turn == 2)
+			{
+				EconomyJobTests.BuildFromThePlanetsPanel(planets[0], "PlanetImprovementDustMine");
+				EconomyJobTests.PostAsThePlayer(new OrderQueuePlanetColonizationConstruction(empire.Index, homeSystem.GUID, planets[1].GetColonizationConstructible(empire, null).Name, planets[1].GUID));
+			}
+			else if (turn == 3)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, Assert.Single(queue.PendingConstructions).GUID, "EmpireMoney", false));
+			}
+			else if (turn == 4)
+			{
+				EconomyJobTests.BuildFromThePlanetsPanel(planets[1], "PlanetImprovementLaboratory");
+				EconomyJobTests.BuildFromThePlanetsPanel(planets[0], "PlanetImprovementOrbitalElevator");
+			}
+			else if (turn == 5)
+			{
+				money = empire.GetPropertyValue("EmpireMoney");
+				buyout = HackingJobTests.Post(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, Assert.Single(queue.PendingConstructions).GUID, "EmpireMoney", false));
+				Assert.Equal(money, empire.GetPropertyValue("EmpireMoney"));
+				improvements.AddRange(planets.FindAll(planet => planet.ColonizedPlanet != null).ConvertAll(planet => string.Join(",", System.Linq.Enumerable.Select(planet.ColonizedPlanet.PlanetImprovements, improvement => improvement.PlanetImprovementDefinition.Name.ToString()))));
+				yields.Add(planets[0].ColonizedPlanet.PlanetImprovements[0].GetPropertyValue("NetEmpireMoney"));
+				yields.Add(planets[1].ColonizedPlanet.PlanetImprovements[0].GetPropertyValue("NetEmpireResearch"));
+				yields.Add(empire.GetPropertyValue("NetEmpireMoney"));
+				yields.Add(empire.GetPropertyValue("NetEmpireResearch"));
+			}
+		});
+
+		Assert.Equal(new[] { "PlanetImprovementDustMine", "PlanetImprovementLaboratory" }, improvements);
+		// The empire's own 15 money and 20 research, a building's 10 and the two colonies' draws of 5.
+		Assert.Equal(new[] { 10f, 10f, 35f, 40f }, yields);
+		Assert.Equal(PostOrderResponse.PreprocessError, buyout.PostOrderResponse);
+	}
+
+	// The home planet's colony draws 5 dust and 5 science a turn from the planet's reserves (of 10,
+	// refilled by 2) while they hold 5 or more, for the empire's money and research.
+	[Fact]
+	public void AColonyDrawsAPlanetsReserveForItsEmpireAndTheReserveRefills()
+	{
+		List<float> dust = new List<float>();
+		List<float> science = new List<float>();
+		List<float> money = new List<float>();
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn > 1)
+			{
+				Planet homePlanet = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node.Planets[0];
+				dust.Add(homePlanet.GetPropertyValue("PlanetDustReserve"));
+				science.Add(homePlanet.GetPropertyValue("PlanetScienceReserve"));
+				money.Add(empire.GetPropertyValue("EmpireMoney"));
+			}
+		});
+
+		Assert.Equal(new[] { 10f, 7f, 4f, 6f }, dust);
+		Assert.Equal(new[] { 10f, 7f, 4f, 6f }, science);
+		Assert.Equal(new[] { 20f, 20f, 15f }, new[] { money[1] - money[0], money[2] - money[1], money[3] - money[2] });
+	}
+
+	// Engines give the ships 2 more movement (the mothership, in the home system's hangar);
+	// hydroponics give the star systems 25 more growth.
+	[Fact]
+	public void TwoResearchedTechnologiesGiveTheirEffectsToTheEmpiresShipsAndSystems()
+	{
+		List<float> movement = new List<float>();
+		List<float> growth = new List<float>();
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyHydroponics"));
+			}
+			else if (turn > 1)
+			{
+				Hangar hangar = Assert.Single(empire.GetAgency<DepartmentOfDefense>().HangarsByGameEntityGUID.Values);
+				movement.Add(Assert.Single(hangar.Ships).GetPropertyValue("MaximumMovement"));
+				growth.Add(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.GetPropertyValue("NetSystemGrowth"));
+			}
+		});
+
+		Assert.Equal(new[] { 4f, 6f, 6f }, movement);
+		Assert.Equal(new[] { 25f, 25f, 50f }, growth);
+	}
+
+	[Fact]
+	public void ALawExpiresAtTheEndOfItsTurnsAndMayBeVotedAgain()
+	{
+		List<int> activeLaws = new List<int>();
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+			activeLaws.Add(senate.ActiveLaws.Count);
+			if (turn == 1 || turn == 6)
+			{
+				EconomyJobTests.VoteFromTheLawsWindow("LawAcademies");
+			}
+		});
+
+		// Voted at turn 1 for 5 turns, the law is in force from turn 2 to turn 5.
+		Assert.Equal(new[] { 0, 0, 1, 1, 1, 1, 0, 1 }, activeLaws);
+	}
+
+	[Fact]
+	public void TheHomeSystemsPopulationGrowsUntilItIsUnhappyAndItsRebellionRises()
+	{
+		List<int> population = new List<int>();
+		List<float> rebellion = new List<float>();
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			if (homeSystem != null)
+			{
+				population.Add(Assert.Single(homeSystem.PopulationsByAffinity.Values).Count);
+				rebellion.Add(homeSystem.RebellionValue);
+			}
+		});
+
+		Assert.Equal(new[] { 4, 5, 5, 6, 6, 7 }, population);
+		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 10f, 20f }, rebellion);
 	}
 
 	// The user picks a law's card in the laws window and validates.
@@ -260,6 +408,29 @@ public class EconomyJobTests
 		LawCard lawCard = lawCardsTable.GetChildren<LawCard>(true).Find(card => card.GuiLaw != null && card.GuiLaw.Name == lawName);
 		lawCard.Toggle.State = true;
 		lawCard.gameObject.SendMessage("OnSwitchCb", null);
+	}
+
+	// The user picks a building in a planet's construction panel, which the planet labels' window
+	// shows; the panel tells the window to close.
+	private static void BuildFromThePlanetsPanel(Planet planet, string name)
+	{
+		PlanetConstructiblePanel panel = new GameObject("PlanetConstructiblePanel").AddComponent<PlanetConstructiblePanel>();
+		GuiPrefab.Fill(panel);
+		panel.Client = new GameObject("PlanetLabelsWindow_SystemManagement");
+		panel.BindPlanet(planet, PlanetConstructiblePanel.ConstructionMode.Improvements);
+		panel.RefreshNow();
+		StarSystemConstructibleItem item = panel.ConstructibleTable.GetChildren<StarSystemConstructibleItem>(true).Find(candidate => candidate.GuiConstructible.Name == name);
+		item.gameObject.SendMessage("OnClickCb", null);
+		panel.UnbindPlanet();
+	}
+
+	// The mothership founds the home system on the first planet of its node.
+	internal static void SuperColonize(Empire empire)
+	{
+		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+		StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
+		EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
 	}
 
 	internal static void PostAsThePlayer(Cyrotor.Unity.Game.Order order)
