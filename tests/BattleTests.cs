@@ -106,6 +106,17 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void APlayChosenInTheAdvancedPlayWindowIsThePlayItsGroupFightsTheBattleWith()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts("EncounterPlayDefense", out scouts, out enemy, true);
+
+		Assert.Equal("EncounterPlayDefense", user.ServerEncounter.BattleSimulation.Groups[user.GroupIndex].PlayDefinition.Name.ToString());
+		Assert.Empty(enemy.Ships);
+	}
+
+	[Fact]
 	public void APlayThatCountersTheEnemysGivesItsGroupsShipsItsStatusBonusForThePhaseItsDataNames()
 	{
 		Fleet scouts;
@@ -132,7 +143,7 @@ public class BattleTests
 
 	// The player's fleet of three scouts attacks the other empire's first fleet at war; the player
 	// answers the battle setup screen, choosing the given play (or keeping the setup's).
-	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy)
+	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy, bool advanced = false)
 	{
 		Fleet attacking = null;
 		Fleet attacked = null;
@@ -149,7 +160,7 @@ public class BattleTests
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
-				user = BattleTests.AnswerTheBattleSetupScreen(play);
+				user = BattleTests.AnswerTheBattleSetupScreen(play, advanced);
 			}
 			else if (turn == 2)
 			{
@@ -375,10 +386,11 @@ public class BattleTests
 
 	// From now on the player answers the battle setup screen when it comes up, choosing the given
 	// play (or keeping the setup's); the battle waits for the player's answer.
-	internal static BattleSetupScreenUser AnswerTheBattleSetupScreen(string play)
+	internal static BattleSetupScreenUser AnswerTheBattleSetupScreen(string play, bool advanced = false)
 	{
 		BattleSetupScreenUser user = ((MonoBehaviour)Gui.GuiService).gameObject.AddComponent<BattleSetupScreenUser>();
 		user.Play = play;
+		user.Advanced = advanced;
 		return user;
 	}
 
@@ -387,6 +399,8 @@ public class BattleTests
 	internal class BattleSetupScreenUser : MonoBehaviour
 	{
 		public string Play;
+
+		public bool Advanced;
 
 		public int GroupIndex;
 
@@ -404,12 +418,25 @@ public class BattleTests
 
 			NotificationBattleSetup notification = (NotificationBattleSetup)window.GuiNotification;
 			EncounterGroup group = notification.GetEncounter().Groups[notification.LeftEmpireGroupIndex];
-			for (int i = 0; this.Play != null && group.Setup.PlayDefinition.Name != this.Play && i < group.AvailablePlays.Count; i++)
+			if (this.Advanced)
 			{
-				window.gameObject.SendMessage("OnNextPlayCb", null);
+				// The advanced play button opens the window with a card for each play: the wanted one is chosen there.
+				window.gameObject.SendMessage("OnAdvancedPlayCb", null);
+				AdvancedEncounterPlayModalWindow advanced = Gui.GuiService.GetWindow<AdvancedEncounterPlayModalWindow>(false);
+				BattlePlayCard card = advanced.PlayCardsTable.GetChildren<BattlePlayCard>().Find(each => each.GuiBattlePlaySlot.Name == this.Play);
+				advanced.gameObject.SendMessage("OnSelectPlayCb", card.gameObject);
+				advanced.gameObject.SendMessage("OnStartBattleCb", null);
+			}
+			else
+			{
+				for (int i = 0; this.Play != null && group.Setup.PlayDefinition.Name != this.Play && i < group.AvailablePlays.Count; i++)
+				{
+					window.gameObject.SendMessage("OnNextPlayCb", null);
+				}
+
+				window.gameObject.SendMessage("OnStartBattleCb", null);
 			}
 
-			window.gameObject.SendMessage("OnStartBattleCb", null);
 			this.GroupIndex = group.Index;
 			Services.GetService<IServerEncounterRepositoryService>().TryGetValue(notification.EncounterGUID, out this.ServerEncounter);
 		}
