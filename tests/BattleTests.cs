@@ -287,7 +287,8 @@ public class BattleTests
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
 				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
-				designs.Add(new StaticString("ShipDesignTroopship"), 2);
+				// Four of them (80 manpower) outnumber the system's 40 defenders.
+				designs.Add(new StaticString("ShipDesignTroopship"), 4);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
 			}
@@ -310,6 +311,96 @@ public class BattleTests
 		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
 		// The surviving troops are back on board.
 		Assert.True(troopships.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+	}
+
+	[Fact]
+	public void AMajorDeclaresWarOnAMinorFromItsDiplomacyWindowThenCapturesItsHomeSystem()
+	{
+		MinorEmpire minor;
+		NodePosition home;
+		float manpowerAfterBattle;
+		Game game = BattleTests.InvadeAMinorsHomeSystem(4, out minor, out home, out manpowerAfterBattle);
+
+		Assert.Equal(DiplomaticRelationState.Names.Minor.Integrated, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(minor).State.Name);
+		Assert.Contains(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(home));
+	}
+
+	[Fact]
+	public void AnInvasionWithFewerTroopsThanTheSystemsManpowerIsRepelledAndTheDefendersRefill()
+	{
+		MinorEmpire minor;
+		NodePosition home;
+		float manpowerAfterBattle;
+		Game game = BattleTests.InvadeAMinorsHomeSystem(1, out minor, out home, out manpowerAfterBattle);
+
+		ColonizedStarSystem system = Assert.Single(minor.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems);
+		Assert.Equal(home, system.NodePosition);
+		Assert.Equal(DiplomaticRelationState.Names.Minor.War, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(minor).State.Name);
+		// The defenders lost some of their 40 men and got them back from the minor's manpower.
+		Assert.InRange(manpowerAfterBattle, 1f, 39f);
+		Assert.Equal(40f, system.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
+	}
+
+	// The player settles its home, sends troopships to a minor's home system, declares war on the
+	// minor with the button of its diplomacy window, then invades the system.
+	private static Game InvadeAMinorsHomeSystem(int troopshipCount, out MinorEmpire minor, out NodePosition home, out float manpowerAfterBattle)
+	{
+		Game game = null;
+		float manpower = -1f;
+		MinorEmpire target = null;
+		NodePosition position = default(NodePosition);
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			game = (Game)Services.GetService<IGameService>().Game;
+			Cyrotor.Unity.Event.IEventService events = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			if (turn == 0)
+			{
+				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+			}
+			else if (turn == 1)
+			{
+				target = (MinorEmpire)Array.Find(game.Empires, each => each is MinorEmpire);
+				position = target.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition;
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignTroopship"), troopshipCount);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, position, designs));
+			}
+			else if (turn == 2)
+			{
+				// The troopships have met the minor: its window offers war.
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
+				window.Bind(target, game.Galaxy.GetGameNode(position));
+				Gui.GuiService.ShowWindow(window, false);
+				window.RefreshNow();
+				EmpireActionButtonMinorDiplomacy war = window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction");
+				Assert.True(war.Button.Enable);
+				war.gameObject.SendMessage("OnClickCb", null);
+			}
+			else if (turn == 3)
+			{
+				ColonizedStarSystem system = target.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				events.EventRaised += BattleTests.ChooseAsThePlayer;
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(system.Empire.Index, groundBattle, system, groundBattle.BuildEntityActionContext(system, troopships)));
+			}
+			else if (turn == 4 && target.GetAgency<DepartmentOfTheInterior>().HomeSystem != null)
+			{
+				manpower = target.GetAgency<DepartmentOfTheInterior>().HomeSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+			}
+			else if (turn == 5)
+			{
+				events.EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+		minor = target;
+		home = position;
+		manpowerAfterBattle = manpower;
+		return game;
 	}
 
 	// The player's setup notification starts the battle with its selected strategy; the outcome
