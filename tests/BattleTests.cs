@@ -139,6 +139,17 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void APlayChosenInTheAdvancedPlayWindowIsThePlayItsGroupFightsTheBattleWith()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts("EncounterPlayDefense", out scouts, out enemy, true);
+
+		Assert.Equal("EncounterPlayDefense", user.ServerEncounter.BattleSimulation.Groups[user.GroupIndex].PlayDefinition.Name.ToString());
+		Assert.Empty(enemy.Ships);
+	}
+
+	[Fact]
 	public void APlayThatCountersTheEnemysGivesItsGroupsShipsItsStatusBonusForThePhaseItsDataNames()
 	{
 		Fleet scouts;
@@ -165,7 +176,7 @@ public class BattleTests
 
 	// The player's fleet of three scouts attacks the other empire's first fleet at war; the player
 	// answers the battle setup screen, choosing the given play (or keeping the setup's).
-	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy)
+	private static BattleSetupScreenUser AttackAnEnemyFleetWithScouts(string play, out Fleet scouts, out Fleet enemy, bool advanced = false)
 	{
 		Fleet attacking = null;
 		Fleet attacked = null;
@@ -182,7 +193,7 @@ public class BattleTests
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
-				user = BattleTests.AnswerTheBattleSetupScreen(play);
+				user = BattleTests.AnswerTheBattleSetupScreen(play, advanced);
 			}
 			else if (turn == 2)
 			{
@@ -309,7 +320,8 @@ public class BattleTests
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
 				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
-				designs.Add(new StaticString("ShipDesignTroopship"), 2);
+				// Four of them (80 manpower) outnumber the system's 40 defenders.
+				designs.Add(new StaticString("ShipDesignTroopship"), 4);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
 			}
@@ -332,6 +344,96 @@ public class BattleTests
 		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
 		// The surviving troops are back on board.
 		Assert.True(troopships.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+	}
+
+	[Fact]
+	public void AMajorDeclaresWarOnAMinorFromItsDiplomacyWindowThenCapturesItsHomeSystem()
+	{
+		MinorEmpire minor;
+		NodePosition home;
+		float manpowerAfterBattle;
+		Game game = BattleTests.InvadeAMinorsHomeSystem(4, out minor, out home, out manpowerAfterBattle);
+
+		Assert.Equal(DiplomaticRelationState.Names.Minor.Integrated, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(minor).State.Name);
+		Assert.Contains(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(home));
+	}
+
+	[Fact]
+	public void AnInvasionWithFewerTroopsThanTheSystemsManpowerIsRepelledAndTheDefendersRefill()
+	{
+		MinorEmpire minor;
+		NodePosition home;
+		float manpowerAfterBattle;
+		Game game = BattleTests.InvadeAMinorsHomeSystem(1, out minor, out home, out manpowerAfterBattle);
+
+		ColonizedStarSystem system = Assert.Single(minor.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems);
+		Assert.Equal(home, system.NodePosition);
+		Assert.Equal(DiplomaticRelationState.Names.Minor.War, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(minor).State.Name);
+		// The defenders lost some of their 40 men and got them back from the minor's manpower.
+		Assert.InRange(manpowerAfterBattle, 1f, 39f);
+		Assert.Equal(40f, system.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
+	}
+
+	// The player settles its home, sends troopships to a minor's home system, declares war on the
+	// minor with the button of its diplomacy window, then invades the system.
+	private static Game InvadeAMinorsHomeSystem(int troopshipCount, out MinorEmpire minor, out NodePosition home, out float manpowerAfterBattle)
+	{
+		Game game = null;
+		float manpower = -1f;
+		MinorEmpire target = null;
+		NodePosition position = default(NodePosition);
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			game = (Game)Services.GetService<IGameService>().Game;
+			Cyrotor.Unity.Event.IEventService events = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			if (turn == 0)
+			{
+				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
+				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+			}
+			else if (turn == 1)
+			{
+				target = (MinorEmpire)Array.Find(game.Empires, each => each is MinorEmpire);
+				position = target.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition;
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignTroopship"), troopshipCount);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, position, designs));
+			}
+			else if (turn == 2)
+			{
+				// The troopships have met the minor: its window offers war.
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
+				window.Bind(target, game.Galaxy.GetGameNode(position));
+				Gui.GuiService.ShowWindow(window, false);
+				window.RefreshNow();
+				EmpireActionButtonMinorDiplomacy war = window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction");
+				Assert.True(war.Button.Enable);
+				war.gameObject.SendMessage("OnClickCb", null);
+			}
+			else if (turn == 3)
+			{
+				ColonizedStarSystem system = target.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				events.EventRaised += BattleTests.ChooseAsThePlayer;
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(system.Empire.Index, groundBattle, system, groundBattle.BuildEntityActionContext(system, troopships)));
+			}
+			else if (turn == 4 && target.GetAgency<DepartmentOfTheInterior>().HomeSystem != null)
+			{
+				manpower = target.GetAgency<DepartmentOfTheInterior>().HomeSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+			}
+			else if (turn == 5)
+			{
+				events.EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+		minor = target;
+		home = position;
+		manpowerAfterBattle = manpower;
+		return game;
 	}
 
 	// The player's setup notification starts the battle with its selected strategy; the outcome
@@ -408,10 +510,11 @@ public class BattleTests
 
 	// From now on the player answers the battle setup screen when it comes up, choosing the given
 	// play (or keeping the setup's); the battle waits for the player's answer.
-	internal static BattleSetupScreenUser AnswerTheBattleSetupScreen(string play)
+	internal static BattleSetupScreenUser AnswerTheBattleSetupScreen(string play, bool advanced = false)
 	{
 		BattleSetupScreenUser user = ((MonoBehaviour)Gui.GuiService).gameObject.AddComponent<BattleSetupScreenUser>();
 		user.Play = play;
+		user.Advanced = advanced;
 		return user;
 	}
 
@@ -420,6 +523,8 @@ public class BattleTests
 	internal class BattleSetupScreenUser : MonoBehaviour
 	{
 		public string Play;
+
+		public bool Advanced;
 
 		public int GroupIndex;
 
@@ -437,12 +542,25 @@ public class BattleTests
 
 			NotificationBattleSetup notification = (NotificationBattleSetup)window.GuiNotification;
 			EncounterGroup group = notification.GetEncounter().Groups[notification.LeftEmpireGroupIndex];
-			for (int i = 0; this.Play != null && group.Setup.PlayDefinition.Name != this.Play && i < group.AvailablePlays.Count; i++)
+			if (this.Advanced)
 			{
-				window.gameObject.SendMessage("OnNextPlayCb", null);
+				// The advanced play button opens the window with a card for each play: the wanted one is chosen there.
+				window.gameObject.SendMessage("OnAdvancedPlayCb", null);
+				AdvancedEncounterPlayModalWindow advanced = Gui.GuiService.GetWindow<AdvancedEncounterPlayModalWindow>(false);
+				BattlePlayCard card = advanced.PlayCardsTable.GetChildren<BattlePlayCard>().Find(each => each.GuiBattlePlaySlot.Name == this.Play);
+				advanced.gameObject.SendMessage("OnSelectPlayCb", card.gameObject);
+				advanced.gameObject.SendMessage("OnStartBattleCb", null);
+			}
+			else
+			{
+				for (int i = 0; this.Play != null && group.Setup.PlayDefinition.Name != this.Play && i < group.AvailablePlays.Count; i++)
+				{
+					window.gameObject.SendMessage("OnNextPlayCb", null);
+				}
+
+				window.gameObject.SendMessage("OnStartBattleCb", null);
 			}
 
-			window.gameObject.SendMessage("OnStartBattleCb", null);
 			this.GroupIndex = group.Index;
 			Services.GetService<IServerEncounterRepositoryService>().TryGetValue(notification.EncounterGUID, out this.ServerEncounter);
 		}
