@@ -145,6 +145,7 @@ public abstract class Population : SimulationObjectWrapper
 	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
+		this.PopulationDefinition = (PopulationDefinition)serializer.SerializeElement("PopulationReference", new DatabaseElementSerializer<PopulationDefinition>(this.PopulationDefinition, Databases.GetDatabase<PopulationDefinition>(false)));
 	}
 
 	public void Bind(SimulationObjectWrapper parentObject, bool refresh)
