@@ -264,6 +264,13 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	public string UserName { get; set; }
 
+	// The name the player gave the fleet is kept with the garrison's.
+	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.UserName = serializer.SerializeAttribute<string>("UserName", this.UserName);
+	}
+
 	// A name the player gave the fleet wins over the generated one.
 	public override string LocalizedName
 	{
