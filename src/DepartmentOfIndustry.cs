@@ -54,6 +54,17 @@ public partial class DepartmentOfIndustry : Agency
 		this.RegisterPasses();
 	}
 
+	// Each context's queue comes back with the empire; the constructions it held are not kept.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		List<GameEntityGUID> contextGUIDs = serializer.SerializeElement<GameEntityGUID>("ConstructionQueues", new List<GameEntityGUID>(this.constructionQueues.Keys), "Context");
+		for (int index = 0; serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && index < contextGUIDs.Count; index++)
+		{
+			this.constructionQueues[contextGUIDs[index]] = new ConstructionQueue();
+		}
+	}
+
 	public void AddConstructionChangeEventHandler<T>(ConstructionChangeEventHandler handler) where T : IConstructible
 	{
 		ConstructionChangeEventHandler handlers;

@@ -10,7 +10,8 @@ using ICSharpCode.SharpZipLib.GZip;
 using Path = System.IO.Path;
 
 /// <summary>
-/// Saves the game (its title and turn, the lobby it was made in, the empires, the star systems and the colonized ones,
+/// Saves the game (its title and turn, the lobby it was made in, the empires, the star systems, the colonized ones,
+/// the ship designs and the pirates' launched fleets,
 /// each written through its own serialization members) to a GZip archive of XML, and loads a save:
 /// a lobby like the saved one is opened and launched, and the saved state is read into the game
 /// being made.
@@ -25,7 +26,7 @@ public class GameSerializationService : IGameSerializationService
 
 	/// <summary>
 	/// Reads the save being loaded, if any, into the game being launched: its turn, empires (their
-	/// fleets among them), star systems and colonized star systems. False when there is none.
+	/// fleets among them), star systems, ship designs, pirate fleets and colonized star systems. False when there is none.
 	/// </summary>
 	public static bool ReadPendingGame(Game game)
 	{
@@ -64,7 +65,9 @@ public class GameSerializationService : IGameSerializationService
 			}
 			XmlTreeSerializer.Read<GameNode>(nodeElement.Element("Node"), gameNode);
 		}
-		// The colonized star systems (their planets and populations), registered when the repository loads.
+		// The ship designs, and the colonized star systems (their planets and populations), registered when the repositories load.
+		XmlTreeSerializer.Read<ShipDesignRepository>(gameElement.Element("ShipDesignRepository"), Services.GetService<IShipDesignRepositoryService>() as ShipDesignRepository);
+		XmlTreeSerializer.Read<PiratesManager>(gameElement.Element("PiratesManager"), Services.GetService<IPiratesManagementService>() as PiratesManager);
 		ColonizedStarSystemRepository colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>() as ColonizedStarSystemRepository;
 		XElement colonizedStarSystemsElement = gameElement.Element("ColonizedStarSystemRepository");
 		if (colonizedStarSystemRepository != null && colonizedStarSystemsElement != null)
@@ -104,6 +107,8 @@ public class GameSerializationService : IGameSerializationService
 			{
 				gameElement.Add(XmlTreeSerializer.Write<ColonizedStarSystemRepository>("ColonizedStarSystemRepository", colonizedStarSystemRepository));
 			}
+			gameElement.Add(XmlTreeSerializer.Write<ShipDesignRepository>("ShipDesignRepository", Services.GetService<IShipDesignRepositoryService>() as ShipDesignRepository));
+			gameElement.Add(XmlTreeSerializer.Write<PiratesManager>("PiratesManager", Services.GetService<IPiratesManagementService>() as PiratesManager));
 			save.Add(gameElement);
 			using (FileStream stream = File.Create(path))
 			{

@@ -225,8 +225,18 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
+	// The ships read from a save load (they find their design again) and are found by GUID.
 	public virtual void Load()
 	{
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Ship ship in this.ships)
+		{
+			if (!gameEntityRepositoryService.Contains(ship.GUID))
+			{
+				ship.Load();
+				gameEntityRepositoryService.Register(ship);
+			}
+		}
 		this.Refresh(true);
 	}
 

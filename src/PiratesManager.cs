@@ -98,6 +98,11 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		base.UnbindServices(serviceContainer);
 	}
 
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		serializer.SerializeElement<PirateFleetData>("FleetDatas", this.fleetDatas, "FleetData");
+	}
+
 	public override IEnumerator LoadGame(Game game)
 	{
 		yield return base.LoadGame(game);
@@ -119,7 +124,11 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		}
 		this.SelectedPowerLevelDefinition = this.PowerLevel;
 		this.lairs.Clear();
-		this.fleetDatas.Clear();
+		// The fleets a save brought back find their fleet and lairs again.
+		foreach (PirateFleetData fleetData in this.fleetDatas)
+		{
+			fleetData.LoadGame(game);
+		}
 		if (this.PirateEmpire == null)
 		{
 			yield break;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
@@ -8,7 +9,7 @@ using Cyrotor.Unity.Simulation;
 /// A ship design an empire builds from: its model and revision, its names, its role, and how many
 /// ships use it.
 /// </summary>
-public class ShipDesign : ConstructibleElement, IGameEntity
+public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 {
 	public const uint ModelInvalid = 0u;
 
@@ -19,6 +20,10 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 
 	// The medals the design's ships won in battles.
 	private readonly List<MedalDefinition> medals = new List<MedalDefinition>();
+
+	private ShipDesign() : this(GameEntityGUID.Zero, ShipDesign.ModelInvalid, 0u)
+	{
+	}
 
 	public ShipDesign(GameEntityGUID guid, uint model, uint revision) : this(guid, model, revision, revision)
 	{
@@ -318,6 +323,57 @@ public class ShipDesign : ConstructibleElement, IGameEntity
 		if (this.Ship != null && this.Ship.ShipDesign != this)
 		{
 			this.Ship = null;
+		}
+	}
+
+	// The design's identity, empire, names and flags, and its hull, role and modules by name; its
+	// usage is counted again as its ships load.
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.Model = serializer.SerializeAttribute<uint>("Model", this.Model);
+		this.Revision = serializer.SerializeAttribute<uint>("Revision", this.Revision);
+		this.DisplayedRevision = serializer.SerializeAttribute<uint>("DisplayedRevision", this.DisplayedRevision);
+		this.Name = serializer.SerializeAttribute<StaticString>("Name", this.Name);
+		this.DefaultName = serializer.SerializeAttribute<string>("DefaultName", this.DefaultName);
+		this.UserName = serializer.SerializeAttribute<string>("UserName", this.UserName);
+		this.CustomSkinName = serializer.SerializeAttribute<string>("CustomSkinName", this.CustomSkinName);
+		this.Hidden = serializer.SerializeAttribute<bool>("Hidden", this.Hidden);
+		this.Editable = serializer.SerializeAttribute<bool>("Editable", this.Editable);
+		this.IsUnique = serializer.SerializeAttribute<bool>("IsUnique", this.IsUnique);
+		this.BuildAsFleet = serializer.SerializeAttribute<bool>("BuildAsFleet", this.BuildAsFleet);
+		StaticString hullName = serializer.SerializeAttribute<StaticString>("Hull", this.HullGuiElementName);
+		StaticString roleName = serializer.SerializeAttribute<StaticString>("Role", (this.Role != null) ? this.Role.Name : StaticString.Empty);
+		int empireIndex = serializer.SerializeAttribute<int>("EmpireIndex", (this.Empire != null) ? this.Empire.Index : -1);
+		if (serializer.Mode == Serializer.SerializationMode.Read)
+		{
+			HullDefinition hull;
+			ShipRoleDefinition role;
+			Databases.GetDatabase<HullDefinition>(false).TryGetValue(hullName, out hull);
+			Databases.GetDatabase<ShipRoleDefinition>(false).TryGetValue(roleName, out role);
+			this.SetHull(hull);
+			this.SetRole(role, false);
+			// A design made after the load takes a model of its own.
+			ShipDesign.NextModel = System.Math.Max(ShipDesign.NextModel, this.Model + 1u);
+		}
+		IGameService gameService = Services.GetService<IGameService>();
+		if (serializer.Mode == Serializer.SerializationMode.Read && empireIndex >= 0 && gameService != null && gameService.Game != null)
+		{
+			this.Empire = ((Game)gameService.Game).Empires[empireIndex];
+		}
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		List<StaticString> moduleNames = new List<StaticString>();
+		for (int i = 0; this.Layout != null && i < this.Layout.Slots.Count; i++)
+		{
+			moduleNames.Add((this.Layout.Slots[i].ModuleDefinition != null) ? this.Layout.Slots[i].ModuleDefinition.Name : StaticString.Empty);
+		}
+		moduleNames = serializer.SerializeElement<StaticString>("Modules", moduleNames, "Module");
+		if (serializer.Mode == Serializer.SerializationMode.Read && this.Hull != null)
+		{
+			this.SetLayout(this.Hull, this.Role, moduleNames.ToArray());
 		}
 	}
 

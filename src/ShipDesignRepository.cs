@@ -3,7 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
+using Cyrotor.IO;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
 
 /// <summary>
 /// The ship designs of the game, found by GUID or by design name.
@@ -24,6 +27,24 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService
 	{
 		serviceContainer.RemoveService<IShipDesignRepositoryService>();
 		base.UnbindServices(serviceContainer);
+	}
+
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		serializer.SerializeElement<ShipDesign>("ShipDesigns", this.shipDesigns, "ShipDesign");
+	}
+
+	// The saved designs are found by GUID like the other game entities, and built by name.
+	public override IEnumerator Load(Archive archive)
+	{
+		yield return base.Load(archive);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		IConstructibleRepositoryService constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
+		foreach (ShipDesign shipDesign in this.shipDesigns)
+		{
+			gameEntityRepositoryService.Register(shipDesign);
+			constructibleRepositoryService.Register(shipDesign);
+		}
 	}
 
 	public void Register(ShipDesign shipDesign)
