@@ -195,9 +195,18 @@ public partial class GameApplication
 		// The server leaves first: it hears no more of the game, which the client releases.
 		gameServer.Dispose();
 		gameClient.Dispose();
+		// The game's AI goes with it: the next game loads its own.
+		Services.GetService<Cyrotor.Unity.AI.IAILoaderService>().UnloadCurrentAI();
 		UnityEngine.Transform gameObjectTransform = this.transform.Find("Game");
 		if (gameObjectTransform != null)
 		{
+			// The game's ancillaries let go of the services they bound and the events they hear.
+			foreach (GameAncillary ancillary in gameObjectTransform.GetComponents<GameAncillary>())
+			{
+				ancillary.PreRelease();
+				ancillary.UnbindServices(Services.ServiceContainer);
+				ancillary.Release();
+			}
 			UnityEngine.Object.Destroy(gameObjectTransform.gameObject);
 		}
 		this.sessionService.CloseSession();
