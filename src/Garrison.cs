@@ -33,12 +33,13 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		this.NodePosition = NodePosition.Invalid;
 	}
 
-	// The garrison's GUID, name, node and empire, and its ships; read back, the empire is the game's of that index.
+	// The garrison's GUID, names, node and empire, and its ships; read back, the empire is the game's of that index.
 	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeAttributes(serializer, versionProvider);
 		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
 		this.Name = serializer.SerializeAttribute<string>("Name", this.Name);
+		this.localizedName = serializer.SerializeAttribute<string>("LocalizedName", this.localizedName);
 		this.NodePosition = new NodePosition(serializer.SerializeAttribute<int>("NodePosition", this.NodePosition.NodeIndex));
 		int empireIndex = serializer.SerializeAttribute<int>("EmpireIndex", (this.Empire != null) ? this.Empire.Index : -1);
 		IGameService gameService = Services.GetService<IGameService>();
