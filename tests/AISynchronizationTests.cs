@@ -55,6 +55,24 @@ public class AISynchronizationTests
 	}
 
 	[Fact]
+	public void TheAIsRequestForAnEmpireOfAGameAnswersItsValuesAndTheEntitiesItPointsAtByGUID()
+	{
+		string answer = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				answer = AISynchronizationTests.Request(new SynchronizationJob { SafeStreamHolderRepository = new AIStreamHolderController(), JsonRepository = new JsonController() }, "/empires/1");
+			}
+		});
+
+		Newtonsoft.Json.Linq.JToken empire = Assert.Single(Newtonsoft.Json.Linq.JArray.Parse(answer));
+		Assert.Equal("Empire#1", (string)empire["Name"]);
+		Assert.Equal(1, (int)empire["Index"]);
+		Assert.Equal((ulong)empire["GUID"], (ulong)empire["StockLocation"]);
+	}
+
+	[Fact]
 	public void TheLoadedAIHandsItsSynchronizationToTheGameAndGetsTheEmpiresAndTheirTerms()
 	{
 		GameEntityRepositoryService repository = new GameEntityRepositoryService();
@@ -115,7 +133,7 @@ public class AISynchronizationTests
 
 	private static string Request(SynchronizationJob job, string uri)
 	{
-		RestRequestMessage message = new RestRequestMessage { Segments = new[] { uri.Substring(1) }, Uri = uri };
+		RestRequestMessage message = new RestRequestMessage { Segments = uri.Substring(1).Split('/'), Uri = uri };
 		job.Execute(new MessageHolder<GameStateSyncMessage>(message, new Sender()));
 		return message.ContentStream.ReadToEnd();
 	}

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Session;
@@ -82,6 +85,81 @@ public class SaveLoadTests
 	}
 
 	[Fact]
+	public void AQuickLoadedGamePlaysOnWithItsDesignsPopulationsElectionsAndFleetNames()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		TextWriter output = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		Databases.Clear();
+		EngineLoop loop = EconomyJobTests.StartTheGame("SaveLoadTests", 6);
+		GameClient savingClient = null;
+		GameClient loadedClient = null;
+		bool renamed = false;
+		string saved = null;
+		string loaded = null;
+		try
+		{
+			while (loop.FrameCount < 5000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
+			{
+				loop.RunFrame();
+				ISessionService sessionService = Services.GetService<ISessionService>();
+				GameClient client = (sessionService != null && sessionService.Session != null) ? sessionService.Session.GameClient as GameClient : null;
+				if (client == null || !(client.CurrentState is GameClientState_Turn_Main) || client == loadedClient || (client == savingClient && client.Game.Turn == 1))
+				{
+					continue;
+				}
+				Empire empire = client.Game.Empires[0];
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				if (savingClient == null)
+				{
+					// The mothership founds the home system and two scouts are launched, as the fleet action and the fleets screen post them.
+					savingClient = client;
+					Fleet fleet = defense.Fleets[0];
+					StarSystemNode node = (StarSystemNode)client.Game.Galaxy.GetGameNode(fleet.NodePosition);
+					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
+					EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, fleet.NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", 2 } }));
+				}
+				else if (client == savingClient && !renamed)
+				{
+					// The scouts' fleet is renamed as the fleet panel does; once it is, the game is quick saved and quick loaded.
+					EconomyJobTests.PostAsThePlayer(new OrderRenameFleet(empire.Index, defense.Fleets.Single().GUID, "Vanguard"));
+					renamed = true;
+				}
+				else if (client == savingClient && saved == null && defense.Fleets.Single().UserName == "Vanguard")
+				{
+					saved = SaveLoadTests.DescribeDesignsAndPopulations(client.Game);
+					Gui.GuiService.DoQuickSave();
+					Gui.GuiService.DoQuickLoad();
+				}
+				else if (client != savingClient)
+				{
+					loadedClient = client;
+					loaded = SaveLoadTests.DescribeDesignsAndPopulations(client.Game);
+					ShipDesign scout = defense.AvailableShipDesigns.Single(design => design.DefaultName == "ShipDesignScout");
+					ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+					EconomyJobTests.PostAsThePlayer(new OrderQueueConstruction(empire.Index, home.GUID, scout.Name, home.GUID));
+				}
+			}
+		}
+		finally
+		{
+			Console.SetOut(output);
+		}
+		string text = log.ToString();
+		Assert.True(loadedClient != null, text);
+		Assert.Contains("fleets Vanguard:2", saved);
+		Assert.Matches("AffinitySophons:AffinitySophons", saved);
+		Assert.Equal(saved, loaded);
+		// The scout is built in the home system's hangar from the loaded design; both empires vote each turn.
+		DepartmentOfDefense loadedDefense = loadedClient.Game.Empires[0].GetAgency<DepartmentOfDefense>();
+		Assert.Contains(loadedDefense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships), ship => ship.ShipDesign != null && ship.ShipDesign.DefaultName == "ShipDesignScout");
+		int elections = text.IndexOf("[client] turn 5: GameClientState_Turn_Elections");
+		Assert.Equal(2, Regex.Matches(text.Substring(elections, text.IndexOf("[client] turn 5: GameClientState_Turn_ElectionsFinished") - elections), "Using default action").Count);
+		Assert.DoesNotContain("Exception", text);
+	}
+
+	[Fact]
 	public void EachTurnsEndIsAutosavedAndTheSeriesKeepsAsManySavesAsTheOptionsAllow()
 	{
 		string userDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
@@ -102,6 +180,21 @@ public class SaveLoadTests
 		Assert.False(File.Exists(Path.Combine(directory, "AutoSave 2.sav")));
 		Assert.True(File.Exists(Path.Combine(directory, "AutoSave 3.sav")));
 		Directory.Delete(userDirectory, true);
+	}
+
+	// Each empire's ship designs and fleets with their names, and the definitions of its planets' populations.
+	private static string DescribeDesignsAndPopulations(Game game)
+	{
+		string text = string.Empty;
+		foreach (Empire empire in game.Empires)
+		{
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+			text += "; " + empire.Name + " designs " + string.Join(",", defense.AvailableShipDesigns.Select(design => design.GUID + design.DefaultName + design.Hull.Name + ":" + design.BuildModuleList().Count));
+			text += " fleets " + string.Join(",", defense.Fleets.Select(fleet => fleet.LocalizedName + ":" + fleet.ShipsCount));
+			text += " populations " + string.Join(",", interior.ColonizedStarSystems.SelectMany(system => system.PlanetsColonized).SelectMany(planet => planet.PopulationsByAffinity.Values).Select(population => population.Affinity + ":" + population.PopulationDefinition.Name));
+		}
+		return text;
 	}
 
 	// The turn; each empire's faction, fleets (node and ships), stocks, researches, home system and colonized systems (node, owner, state, planets and their population); each star system's planets.
