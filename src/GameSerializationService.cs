@@ -50,6 +50,12 @@ public class GameSerializationService : IGameSerializationService
 		{
 			Empire empire = game.Empires[(int)empireElement.Attribute("Index")];
 			XmlTreeSerializer.Read<Empire>(empireElement.Element("Empire"), empire);
+			// The nodes find the fleets docked at them by GUID as the galaxy loads.
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			for (int index = 0; departmentOfDefense != null && index < departmentOfDefense.Fleets.Count; index++)
+			{
+				Services.GetService<IGameEntityRepositoryService>().Register(departmentOfDefense.Fleets[index]);
+			}
 		}
 		foreach (XElement nodeElement in gameElement.Elements("Node"))
 		{
