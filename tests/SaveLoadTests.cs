@@ -148,7 +148,7 @@ public class SaveLoadTests
 		}
 		string text = log.ToString();
 		Assert.True(loadedClient != null, text);
-		Assert.Contains("fleets Vanguard:2", saved);
+		Assert.Contains("fleets Vanguard:2 docked", saved);
 		Assert.Matches("AffinitySophons:AffinitySophons", saved);
 		Assert.Equal(saved, loaded);
 		// The scout is built in the home system's hangar from the loaded design; both empires vote each turn.
@@ -156,6 +156,33 @@ public class SaveLoadTests
 		Assert.Contains(loadedDefense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships), ship => ship.ShipDesign != null && ship.ShipDesign.DefaultName == "ShipDesignScout");
 		int elections = text.IndexOf("[client] turn 5: GameClientState_Turn_Elections");
 		Assert.Equal(2, Regex.Matches(text.Substring(elections, text.IndexOf("[client] turn 5: GameClientState_Turn_ElectionsFinished") - elections), "Using default action").Count);
+		Assert.DoesNotContain("Exception", text);
+	}
+
+	[Fact]
+	public void TheGalaxyGenerationTestPlaysItsGamesInOneProcessEachWithItsOwnAIAndNotifications()
+	{
+		int exitCode;
+		string text;
+		try
+		{
+			text = StartTests.Run(out exitCode, "-executetest", "RunGalaxyGenerationTest", "-frames", "100000");
+		}
+		finally
+		{
+			// The test's game settings (its slots' factions) stay out of the other tests' games.
+			Cyrotor.Unity.Framework.Application.Registry.Clear();
+		}
+
+		Assert.True(exitCode == 0, text);
+		Assert.Contains("TestResult=Success", text);
+		Assert.Equal(17, Regex.Matches(text, "New game launched").Count);
+		// Each game loads its own AI, which synchronizes with it; the notification manager of a closed game hears nothing more.
+		for (int index = 0; index < 17; index++)
+		{
+			Assert.Contains("AI" + index + " synchronized: /empires", text);
+		}
+		Assert.DoesNotContain("already an AI loaded", text);
 		Assert.DoesNotContain("Exception", text);
 	}
 
@@ -182,7 +209,7 @@ public class SaveLoadTests
 		Directory.Delete(userDirectory, true);
 	}
 
-	// Each empire's ship designs and fleets with their names, and the definitions of its planets' populations.
+	// Each empire's ship designs and fleets with their names and docking, and the definitions of its planets' populations.
 	private static string DescribeDesignsAndPopulations(Game game)
 	{
 		string text = string.Empty;
@@ -191,7 +218,7 @@ public class SaveLoadTests
 			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 			DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
 			text += "; " + empire.Name + " designs " + string.Join(",", defense.AvailableShipDesigns.Select(design => design.GUID + design.DefaultName + design.Hull.Name + ":" + design.BuildModuleList().Count));
-			text += " fleets " + string.Join(",", defense.Fleets.Select(fleet => fleet.LocalizedName + ":" + fleet.ShipsCount));
+			text += " fleets " + string.Join(",", defense.Fleets.Select(fleet => fleet.LocalizedName + ":" + fleet.ShipsCount + (game.Galaxy.GetGameNode(fleet.NodePosition).DockedEntities.Contains(fleet) ? " docked" : string.Empty)));
 			text += " populations " + string.Join(",", interior.ColonizedStarSystems.SelectMany(system => system.PlanetsColonized).SelectMany(planet => planet.PopulationsByAffinity.Values).Select(population => population.Affinity + ":" + population.PopulationDefinition.Name));
 		}
 		return text;
