@@ -355,11 +355,11 @@ public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 			this.SetRole(role, false);
 			// A design made after the load takes a model of its own.
 			ShipDesign.NextModel = System.Math.Max(ShipDesign.NextModel, this.Model + 1u);
-		}
-		IGameService gameService = Services.GetService<IGameService>();
-		if (serializer.Mode == Serializer.SerializationMode.Read && empireIndex >= 0 && gameService != null && gameService.Game != null)
-		{
-			this.Empire = ((Game)gameService.Game).Empires[empireIndex];
+			IGameService gameService = Services.GetService<IGameService>();
+			if (empireIndex >= 0 && gameService != null && gameService.Game != null)
+			{
+				this.Empire = ((Game)gameService.Game).Empires[empireIndex];
+			}
 		}
 	}
 
