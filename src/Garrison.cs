@@ -35,12 +35,13 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		this.NodePosition = NodePosition.Invalid;
 	}
 
-	// The garrison's GUID, name, node and empire, and its ships; read back, the empire is the game's of that index.
+	// The garrison's GUID, names, node and empire, and its ships; read back, the empire is the game's of that index.
 	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeAttributes(serializer, versionProvider);
 		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
 		this.Name = serializer.SerializeAttribute<string>("Name", this.Name);
+		this.localizedName = serializer.SerializeAttribute<string>("LocalizedName", this.localizedName);
 		this.NodePosition = new NodePosition(serializer.SerializeAttribute<int>("NodePosition", this.NodePosition.NodeIndex));
 		int empireIndex = serializer.SerializeAttribute<int>("EmpireIndex", (this.Empire != null) ? this.Empire.Index : -1);
 		IGameService gameService = Services.GetService<IGameService>();
@@ -246,8 +247,18 @@ public class Garrison : SimulationObjectWrapper, IGameEntity
 		}
 	}
 
+	// The ships read from a save load (they find their design again) and are found by GUID.
 	public virtual void Load()
 	{
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Ship ship in this.ships)
+		{
+			if (!gameEntityRepositoryService.Contains(ship.GUID))
+			{
+				ship.Load();
+				gameEntityRepositoryService.Register(ship);
+			}
+		}
 		this.Refresh(true);
 	}
 
