@@ -112,6 +112,13 @@ public partial class GameApplication
 		{
 			this.endTurnService.TryToEndTurn();
 		}
+		// Nobody sits at the screen to leave a game that has ended: the game quits.
+		IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
+		if (gameClient.CurrentState is GameClientState_Turn_Main && victoryManagementService != null && victoryManagementService.HasAlreadyWon && string.IsNullOrEmpty(GameApplication.CommandLineArguments.ExecuteTest) && !Cyrotor.Unity.Framework.Application.IsQuitting)
+		{
+			Diagnostics.Log("The game has ended: quitting.");
+			Cyrotor.Unity.Framework.Application.Quit();
+		}
 		int turnsToPlay = GameApplication.CommandLineArguments.Turns;
 		if (turnsToPlay > 0 && this.turnsPlayed >= turnsToPlay && !Cyrotor.Unity.Framework.Application.IsQuitting)
 		{

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// Deals with the game-ending conditions the server found.
@@ -34,8 +36,17 @@ public class GameClientState_DealWithGameEndingConditions : GameClientState<Game
 		}
 	}
 
+	/// <summary>
+	/// Once an empire has won, the game has ended: its listeners are told, and the victory service
+	/// lets no turn end after it.
+	/// </summary>
 	private IEnumerator RunAsync()
 	{
+		IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
+		if (victoryManagementService != null && victoryManagementService.HasAlreadyWon)
+		{
+			Services.GetService<IEventService>().Notify(new EventGameEnded());
+		}
 		yield break;
 	}
 

@@ -56,10 +56,12 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 	{
 		yield return base.BindServices(serviceContainer);
 		serviceContainer.AddService<IVictoryManagementService>(this);
+		Services.GetService<IEndTurnService>().RegisterValidator(this.EndTurnValidator);
 	}
 
 	public override void UnbindServices(IServiceContainer serviceContainer)
 	{
+		Services.GetService<IEndTurnService>().UnregisterValidator(this.EndTurnValidator);
 		serviceContainer.RemoveService<IVictoryManagementService>();
 		base.UnbindServices(serviceContainer);
 	}
@@ -68,6 +70,8 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 	{
 		yield return base.LoadGame(game);
 		this.game = game;
+		this.AchievedVictory = null;
+		this.HasAlreadyWon = false;
 		this.victoryConditions.Clear();
 		IDatabase<VictoryConditionDefinition> database = Databases.GetDatabase<VictoryConditionDefinition>(false);
 		if (database != null)
@@ -159,6 +163,12 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 	public float GetPropertyValue(StaticString propertyName)
 	{
 		return 0f;
+	}
+
+	// Once the game has a winner, no turn ends.
+	private bool EndTurnValidator(bool force)
+	{
+		return !this.HasAlreadyWon;
 	}
 
 	public void ForceRiseVictory(VictoryConditionDefinition victoryCondition, Empire empire)

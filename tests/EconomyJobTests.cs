@@ -268,8 +268,8 @@ public class EconomyJobTests
 	}
 
 	// Starts a new game as the player does and plays the given turns; act runs as each turn's main
-	// phase begins, with the player's empire.
-	internal static void Play(int turns, Action<int, Empire> act)
+	// phase begins, with the player's empire. Returns the game's log.
+	internal static string Play(int turns, Action<int, Empire> act)
 	{
 		TextWriter output = Console.Out;
 		TextWriter error = Console.Error;
@@ -317,6 +317,7 @@ public class EconomyJobTests
 			throw new Xunit.Sdk.XunitException(failure.ToString());
 		}
 		Assert.True(Cyrotor.Unity.Framework.Application.IsQuitting, log.ToString());
+		return log.ToString();
 	}
 
 	// Boots the game on a new engine loop as the player's start does, for the given turns.
