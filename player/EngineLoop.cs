@@ -18,6 +18,8 @@ public class EngineLoop
 
 	private readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
+	private readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+
 	// What each running coroutine is inside (nested routines it yielded) and what it waits for.
 	private readonly Dictionary<Coroutine, CoroutineFrame> frames = new Dictionary<Coroutine, CoroutineFrame>();
 
@@ -142,17 +144,32 @@ public class EngineLoop
 		}
 	}
 
+	// The list is kept from frame to frame: thousands of behaviours would otherwise take new large
+	// arrays each frame, which the collector leaves piling up.
 	private List<MonoBehaviour> ActiveBehaviours()
 	{
-		List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		this.behaviours.Clear();
 		foreach (GameObject root in this.roots)
 		{
 			if (root != null && root.activeInHierarchy)
 			{
-				behaviours.AddRange(root.GetComponentsInChildren<MonoBehaviour>(false));
+				EngineLoop.CollectBehaviours(root, this.behaviours);
 			}
 		}
-		return behaviours;
+		return this.behaviours;
+	}
+
+	private static void CollectBehaviours(GameObject gameObject, List<MonoBehaviour> behaviours)
+	{
+		if (!gameObject.activeSelf)
+		{
+			return;
+		}
+		behaviours.AddRange(gameObject.GetComponents<MonoBehaviour>());
+		for (int index = 0; index < gameObject.transform.childCount; index++)
+		{
+			EngineLoop.CollectBehaviours(gameObject.transform.GetChild(index).gameObject, behaviours);
+		}
 	}
 
 	private void StepCoroutines(MonoBehaviour behaviour)
