@@ -17,6 +17,26 @@ public class EndOfGameTests
 		Assert.DoesNotContain("Game ended:", text);
 	}
 
+	// The complex test's twelve empires play on past their first turns: no victory cuts them short.
+	[Fact]
+	public void TheComplexTestPlaysPastItsFirstTurns()
+	{
+		int exitCode;
+		string text;
+		try
+		{
+			text = StartTests.Run(out exitCode, "-executetest", "RunComplexTest", "-frames", "1500");
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Clear();
+		}
+
+		Assert.Contains("Turn 4 has started", text);
+		Assert.DoesNotContain("has achieved victory", text);
+		Assert.DoesNotContain("Game ended:", text);
+	}
+
 	[Fact]
 	public void AnEmpireWithAColonyScoresMoreThanOneWithNone()
 	{
