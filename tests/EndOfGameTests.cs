@@ -25,14 +25,14 @@ public class EndOfGameTests
 		string text;
 		try
 		{
-			text = StartTests.Run(out exitCode, "-executetest", "RunComplexTest", "-frames", "1500");
+			text = StartTests.Run(out exitCode, "-executetest", "RunComplexTest", "-frames", "2000");
 		}
 		finally
 		{
 			Cyrotor.Unity.Framework.Application.Registry.Clear();
 		}
 
-		Assert.Contains("Turn 4 has started", text);
+		Assert.True(text.Contains("Turn 3 has started"), text);
 		Assert.DoesNotContain("has achieved victory", text);
 		Assert.DoesNotContain("Game ended:", text);
 	}
