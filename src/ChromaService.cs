@@ -6,8 +6,8 @@ using Corale.Colore.Core;
 using Corale.Colore.Razer.Keyboard;
 
 /// <summary>
-/// Keyboard lighting, when the player turned it on and the lighting SDK is there: the colour
-/// recorded for each key binding is sent to the keyboard when its keys are updated.
+/// Keyboard lighting when the lighting SDK is there: the colour recorded for each key binding is
+/// sent to the keyboard when its keys are updated, while the player has the lighting turned on.
 /// </summary>
 public class ChromaService : IChromaService
 {
@@ -21,8 +21,7 @@ public class ChromaService : IChromaService
 	{
 		get
 		{
-			IGuiOptionsService guiOptionsService = Services.GetService<IGuiOptionsService>();
-			return guiOptionsService != null && guiOptionsService.EnableRazerChroma && Chroma.SdkAvailable;
+			return Chroma.SdkAvailable;
 		}
 	}
 
@@ -63,7 +62,8 @@ public class ChromaService : IChromaService
 
 	public void UpdateChromaKeyboardKeys()
 	{
-		if (!this.SdkAvailable)
+		IGuiOptionsService guiOptionsService = Services.GetService<IGuiOptionsService>();
+		if (!this.SdkAvailable || guiOptionsService == null || !guiOptionsService.EnableRazerChroma)
 		{
 			return;
 		}

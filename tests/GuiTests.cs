@@ -54,6 +54,25 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheStarSystemScreenAskedForAnotherEmpiresSystemOpensWithNoColonyBoundAndCloses()
+	{
+		StarSystemNode other = null;
+		StarSystemScreen starSystemScreen = null;
+		EconomyJobTests.Play(1, (turn, empire) =>
+		{
+			other = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<StarSystemNode>(((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes), node => node.HomeSystemEmpireIndex > empire.Index);
+			starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(other.GUID);
+			Assert.True(starSystemScreen.Shown);
+			Assert.Same(other, starSystemScreen.StarSystemNode);
+			Assert.Null(starSystemScreen.ColonizedStarSystem);
+			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+			Assert.False(starSystemScreen.Shown);
+		});
+		Assert.NotNull(other);
+	}
+
+	[Fact]
 	public void AnUnlockedTechnologyIsListedInThePlayersNotifications()
 	{
 		GuiTests.Start();
@@ -91,7 +110,7 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void WithTheLightingOptionOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
+	public void WithTheLightingOptionTurnedOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
 	{
 		GuiTests.Start();
 		IGuiOptionsService guiOptionsService = Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>();
@@ -100,8 +119,12 @@ public class GuiTests
 		Corale.Colore.Core.Keyboard keyboard = Corale.Colore.Core.Chroma.Instance.Keyboard;
 		try
 		{
+			// Turned on in the game that started with it off, the lighting follows the default colour's changes.
+			Assert.False(guiOptionsService.EnableRazerChroma);
 			guiOptionsService.EnableRazerChroma = true;
 			keyboard.Clear();
+			Gui.ChromaService.UpdateDefaultChromaColor(new Corale.Colore.Core.Color((byte)1, (byte)2, (byte)3), true);
+			Assert.Equal(3, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Blue);
 			toggle.Toggle.Switch();
 			Assert.True(toggle.Screen.Shown);
 			Assert.Equal(255, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Green);
@@ -248,6 +271,8 @@ public class GuiTests
 				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
 				Gui.GuiNotificationService.ToggleGuiNotification(offer, false);
 				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
+				// The shown window lists its cards at the next frame's update.
+				window.RefreshNow();
 				window.SendMessage("OnHeroDoubleClickCb", window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>()[0]);
 			}
 		});

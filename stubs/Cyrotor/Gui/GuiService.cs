@@ -125,7 +125,7 @@ namespace Cyrotor.Unity.Gui
 
 		public void HideWindow(GuiWindow window, bool instant = false, bool notify = true)
 		{
-			if (window != null && window.Shown)
+			if (window != null && (window.Shown || window.Showing))
 			{
 				window.Hide(instant);
 			}

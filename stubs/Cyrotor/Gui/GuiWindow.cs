@@ -102,10 +102,17 @@ namespace Cyrotor.Unity.Gui
 			this.LoadWindow();
 			this.Showing = true;
 			this.AgeTransform.Visible = true;
+			this.Hiding = false;
 			this.OnBeginShow(instant);
-			this.Shown = true;
-			this.RefreshNow();
 			this.Showing = false;
+			if (this.Hiding)
+			{
+				// Hidden by its own show step (a screen with nothing to show).
+				this.Hiding = false;
+				return;
+			}
+
+			this.Shown = true;
 			this.OnEndShow();
 		}
 
@@ -115,7 +122,7 @@ namespace Cyrotor.Unity.Gui
 			this.OnBeginHide(instant);
 			this.Shown = false;
 			this.AgeTransform.Visible = false;
-			this.Hiding = false;
+			this.Hiding = this.Showing;
 			this.OnEndHide();
 		}
 
