@@ -165,7 +165,7 @@ public static class GameLauncher
 		foreach (Faction faction in factions)
 		{
 			MajorFaction majorFaction = faction as MajorFaction;
-			if (majorFaction != null && !majorFaction.IsHidden)
+			if (majorFaction != null && !majorFaction.IsHidden && GameLauncher.IsFactionAllowed(majorFaction))
 			{
 				majorFactions.Add(majorFaction);
 			}
@@ -193,6 +193,11 @@ public static class GameLauncher
 			if (!StaticString.IsNullOrEmpty(factionName))
 			{
 				faction = factions.GetValue(factionName, null) as MajorFaction;
+			}
+			if (faction != null && !GameLauncher.IsFactionAllowed(faction))
+			{
+				faction = majorFactions[index % majorFactions.Count];
+				Diagnostics.LogWarning("Slot {0}: the faction '{1}' is refused: its downloadable content is not shared; the slot plays {2}.", index, factionName, faction.Name);
 			}
 			if (faction == null)
 			{
@@ -335,6 +340,14 @@ public static class GameLauncher
 				AiExecutionMode = slot.IsHuman ? Cyrotor.AI.Common.AIPlayerExecutionMode.NOT_ACTIVATED : Cyrotor.AI.Common.AIPlayerExecutionMode.ARTIFICIAL_INTELLIGENCE
 			});
 		}
+	}
+
+	// A faction that a downloadable content restricts is played only when the content is shared.
+	private static bool IsFactionAllowed(Faction faction)
+	{
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+		bool allowed;
+		return downloadableContentService == null || !downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.Faction, faction.Name, out allowed) || allowed;
 	}
 
 	// The factions, each also in the table of its kind (major or minor).

@@ -34,6 +34,26 @@ public class NewGameTests
 	}
 
 	[Fact]
+	public void AFactionWhoseDownloadableContentIsNotOwnedIsRefusedToTheSlotThatChoseIt()
+	{
+		string path = GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction";
+		Cyrotor.Unity.Framework.Application.Registry.SetValue(path, "FactionUmbralChoir");
+		string log;
+		try
+		{
+			log = NewGameTests.Start("-galaxysize", "Tiny");
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove(path);
+		}
+
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		Assert.Contains("the faction 'FactionUmbralChoir' is refused", log);
+		Assert.All(game.EnumerableMajorEmpires, empire => Assert.NotEqual("FactionUmbralChoir", empire.Faction.Name.ToString()));
+	}
+
+	[Fact]
 	public void TheMothershipsSuperColonizationFoundsTheHomeSystemAndNoSecondOneWhereNoPlanetIsFree()
 	{
 		NewGameTests.Start("-galaxysize", "Tiny");
