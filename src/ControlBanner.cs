@@ -8,7 +8,7 @@ using UnityEngine;
 public class ControlBanner : GuiPanel
 {
 	// The screens the banner toggles, in its order.
-	private static readonly Type[] ScreenTypes = new Type[] { typeof(EmpireScreen), typeof(SenateScreen), typeof(EconomyScreen), typeof(TechnologyScreen), typeof(AcademyScreen), typeof(DiplomacyScreen), typeof(NarrativeScreen) };
+	private static readonly Type[] ScreenTypes = new Type[] { typeof(EmpireScreen), typeof(SenateScreen), typeof(EconomyScreen), typeof(TechnologyScreen), typeof(MilitaryScreen), typeof(NarrativeScreen), typeof(AcademyScreen), typeof(DiplomacyScreen) };
 
 	public AgeTransform TogglesTable;
 

@@ -644,6 +644,7 @@ public static class TestAutomationCatalog
 
         // Start marks for the frame count and generation-0 collections, so the later figures are
         // differences over the sampling window.
+        counter = new HighPerformanceCounter();
         int numFrames = Time.frameCount;
         int numGarbageCollections = System.GC.CollectionCount(0);
         DateTime beforeTurn = DateTime.Now;

@@ -28,7 +28,7 @@ public class GuiTests
 			Assert.True(Gui.GuiGameWindowService.GameReady);
 			Assert.Same(empire, Gui.PlayerEmpire);
 			shown.Clear();
-			GuiWindow[] screens = { Gui.GuiService.GetWindow<EconomyScreen>(true), Gui.GuiService.GetWindow<EmpireScreen>(true), Gui.GuiService.GetWindow<SenateScreen>(true), Gui.GuiService.GetWindow<NarrativeScreen>(true), Gui.GuiService.GetWindow<AcademyScreen>(true), Gui.GuiService.GetWindow<TechnologyScreen>(true), Gui.GuiService.GetWindow<DiplomacyScreen>(true), Gui.GuiService.GetWindow<FleetsScreen>(true) };
+			GuiWindow[] screens = { Gui.GuiService.GetWindow<EconomyScreen>(true), Gui.GuiService.GetWindow<EmpireScreen>(true), Gui.GuiService.GetWindow<SenateScreen>(true), Gui.GuiService.GetWindow<NarrativeScreen>(true), Gui.GuiService.GetWindow<AcademyScreen>(true), Gui.GuiService.GetWindow<TechnologyScreen>(true), Gui.GuiService.GetWindow<MilitaryScreen>(true), Gui.GuiService.GetWindow<DiplomacyScreen>(true), Gui.GuiService.GetWindow<FleetsScreen>(true) };
 			foreach (GuiWindow screen in screens)
 			{
 				Gui.GuiService.ShowWindow(screen);
@@ -50,7 +50,7 @@ public class GuiTests
 			Assert.False(starSystemScreen.Shown);
 		});
 		// The fleets screen lists the garrisons selected on the galaxy and hides itself when none is: the game's rule.
-		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,DiplomacyScreen", string.Join(",", shown));
+		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,MilitaryScreen,DiplomacyScreen", string.Join(",", shown));
 	}
 
 	[Fact]
