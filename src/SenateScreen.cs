@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Gui;
 
@@ -11,6 +12,8 @@ public class SenateScreen : GuiScreen
 
 	public SenatorsPanel SenatorsPanel;
 
+	public ActiveLawsPanel ActiveLawsPanel;
+
 	public void HighlightPolitics(string politicsName)
 	{
 		if (this.SenatorsPanel != null)
@@ -22,6 +25,47 @@ public class SenateScreen : GuiScreen
 	public void UnhighlightPolitics()
 	{
 		this.HighlightPolitics(null);
+	}
+
+	protected override IEnumerator Load()
+	{
+		yield return base.Load();
+		this.SenatorsPanel.Load();
+		this.ActiveLawsPanel.Load();
+	}
+
+	protected override void Unload()
+	{
+		this.ActiveLawsPanel.Unload();
+		this.SenatorsPanel.Unload();
+		base.Unload();
+	}
+
+	// Both panels show the senate of the player's empire.
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		Senate senate = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+		this.SenatorsPanel.Bind(senate);
+		this.SenatorsPanel.Show(instant);
+		this.ActiveLawsPanel.Bind(senate);
+		this.ActiveLawsPanel.Show(instant);
+	}
+
+	protected override void OnBeginHide(bool instant)
+	{
+		this.ActiveLawsPanel.Hide(instant);
+		this.ActiveLawsPanel.Unbind();
+		this.SenatorsPanel.Hide(instant);
+		this.SenatorsPanel.Unbind();
+		base.OnBeginHide(instant);
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		this.SenatorsPanel.RefreshNow();
+		this.ActiveLawsPanel.RefreshNow();
 	}
 
 	/// <summary>

@@ -54,6 +54,45 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void EachControlBannerToggleOpensItsScreenWithItsPanelsAndClosesItTheMilitaryOneOnceUnlocked()
+	{
+		List<string> opened = new List<string>();
+		EconomyJobTests.Play(1, (turn, empire) =>
+		{
+			ControlBanner banner = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner;
+			foreach (ControlBannerToggle toggle in banner.Toggles)
+			{
+				toggle.Toggle.Switch();
+				if (toggle.Screen.Shown)
+				{
+					opened.Add(toggle.Screen.GetType().Name);
+					if (toggle.Screen is SenateScreen)
+					{
+						Assert.True(((SenateScreen)toggle.Screen).SenatorsPanel.Shown && ((SenateScreen)toggle.Screen).ActiveLawsPanel.Shown);
+					}
+					else if (toggle.Screen is NarrativeScreen)
+					{
+						Assert.Equal(((NarrativeScreen)toggle.Screen).SelectedQuest != null, ((NarrativeScreen)toggle.Screen).SelectedQuestPanel.Shown);
+					}
+				}
+
+				toggle.Toggle.Switch();
+				Assert.False(toggle.Screen.Shown);
+			}
+
+			Assert.DoesNotContain("MilitaryScreen", opened);
+			empire.SetPropertyBaseValue(SimulationProperties.Empire.MilitaryScreenGameplayUnlocked, 1f);
+			empire.Refresh(false);
+			banner.Toggles[4].Toggle.Switch();
+			Assert.True(banner.Toggles[4].Screen.Shown);
+			Assert.Same(empire, ((MilitaryScreen)banner.Toggles[4].Screen).MilitaryJuggernautStatusSidePanel.MajorEmpire);
+			banner.Toggles[4].Toggle.Switch();
+		});
+		// The technology, academy and diplomacy screens wait for a home system, heroes and a met empire.
+		Assert.Equal("EmpireScreen,SenateScreen,EconomyScreen,NarrativeScreen", string.Join(",", opened));
+	}
+
+	[Fact]
 	public void TheStarSystemScreenAskedForAnotherEmpiresSystemOpensWithNoColonyBoundAndCloses()
 	{
 		StarSystemNode other = null;
