@@ -6,4 +6,10 @@ public class GameClientState_GameLaunchedAndReady : GameClientState<GameClientSt
 	public GameClientState_GameLaunchedAndReady(GameClient gameClient) : base(gameClient)
 	{
 	}
+
+	public override void Begin(params object[] parameters)
+	{
+		base.Begin(parameters);
+		Gui.GuiService.HideWindow<LoadingWindow>(false);
+	}
 }

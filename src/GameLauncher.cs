@@ -77,7 +77,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(LoadingWindowGuiElement));
+		GameLauncher.LoadDatabase<LoadingTipGuiElement>("LoadingTips.xml");
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -116,6 +117,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.Palette>("Palettes.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.PaletteChroma>("PaletteChromas.xml");
+		// The loading window shows from here until the client has the game launched and ready.
+		Gui.GuiService.ShowWindow<LoadingWindow>(true);
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");

@@ -93,6 +93,27 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
+	{
+		List<string> loadingStates = new List<string>();
+		Corale.Colore.Core.Color expected = new Corale.Colore.Core.Color((byte)0, (byte)0, (byte)0);
+		GuiTests.Play((client, state) =>
+		{
+			if (Gui.GuiGameWindowService != null && Gui.GuiGameWindowService.IsInLoadingWindow && !loadingStates.Contains(state.GetType().Name))
+			{
+				loadingStates.Add(state.GetType().Name);
+				Cyrotor.Unity.Session.LobbySlot slot = ((Cyrotor.Unity.Session.ILobbySlotProvider)client.Session)[0];
+				expected = new List<Corale.Colore.Core.Color>(Gui.GetVisibleEmpireChromaColors())[slot.ColorIndex];
+			}
+		});
+		LoadingWindow loadingWindow = Gui.GuiService.GetWindow<LoadingWindow>(false);
+		Assert.Contains("GameClientState_GameLaunched", loadingStates);
+		Assert.False(loadingWindow.Shown);
+		Assert.StartsWith("%LoadingTip", loadingWindow.TipLabel.Text);
+		Assert.Equal(expected, Gui.ChromaService.DefaultChromaColor);
+	}
+
+	[Fact]
 	public void TheStarSystemScreenAskedForAnotherEmpiresSystemOpensWithNoColonyBoundAndCloses()
 	{
 		StarSystemNode other = null;

@@ -8,7 +8,7 @@ using Cyrotor.Unity.Runtime;
 
 namespace Cyrotor.Unity.Session
 {
-	public class Session : ILobbySlotProvider
+	public class Session : ILobbySlotController
 	{
 		private readonly Dictionary<string, string> lobbyData = new Dictionary<string, string>();
 		private readonly List<LobbySlot> slots = new List<LobbySlot>();
