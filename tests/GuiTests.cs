@@ -72,7 +72,9 @@ public class GuiTests
 					}
 					else if (toggle.Screen is NarrativeScreen)
 					{
-						Assert.Equal(((NarrativeScreen)toggle.Screen).SelectedQuest != null, ((NarrativeScreen)toggle.Screen).SelectedQuestPanel.Shown);
+						// The player's first quest is shown in the selected quest panel.
+						Assert.Equal(empire.Index, ((NarrativeScreen)toggle.Screen).SelectedQuest.EmpireIndex);
+						Assert.True(((NarrativeScreen)toggle.Screen).SelectedQuestPanel.Shown);
 					}
 				}
 
