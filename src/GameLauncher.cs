@@ -77,7 +77,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement));
+		GameLauncher.LoadDatabase<LoadingTipGuiElement>("LoadingTips.xml");
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
 		GameLauncher.LoadDatabase<ContextualDiplomaticTermDefinition>("ContextualDiplomaticTerms.xml");
@@ -117,6 +118,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.Palette>("Palettes.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.PaletteChroma>("PaletteChromas.xml");
+		// The loading window shows from here until the client has the game launched and ready.
+		Gui.GuiService.ShowWindow<LoadingWindow>(true);
 		GameLauncher.LoadDatabase<VictoryConditionDefinition>("VictoryConditions.xml");
 		GameLauncher.LoadDatabase<GalaxyGeneratorWeightTableDefinition>("GalaxyGeneratorWeightTables.xml");
 		GameLauncher.LoadDatabase<PopulationAspirationDefinition>("PopulationAspirations.xml");
@@ -173,7 +176,7 @@ public static class GameLauncher
 		foreach (Faction faction in factions)
 		{
 			MajorFaction majorFaction = faction as MajorFaction;
-			if (majorFaction != null && !majorFaction.IsHidden)
+			if (majorFaction != null && !majorFaction.IsHidden && GameLauncher.IsFactionAllowed(majorFaction))
 			{
 				majorFactions.Add(majorFaction);
 			}
@@ -201,6 +204,11 @@ public static class GameLauncher
 			if (!StaticString.IsNullOrEmpty(factionName))
 			{
 				faction = factions.GetValue(factionName, null) as MajorFaction;
+			}
+			if (faction != null && !GameLauncher.IsFactionAllowed(faction))
+			{
+				faction = majorFactions[index % majorFactions.Count];
+				Diagnostics.LogWarning("Slot {0}: the faction '{1}' is refused: its downloadable content is not shared; the slot plays {2}.", index, factionName, faction.Name);
 			}
 			if (faction == null)
 			{
@@ -343,6 +351,14 @@ public static class GameLauncher
 				AiExecutionMode = slot.IsHuman ? Cyrotor.AI.Common.AIPlayerExecutionMode.NOT_ACTIVATED : Cyrotor.AI.Common.AIPlayerExecutionMode.ARTIFICIAL_INTELLIGENCE
 			});
 		}
+	}
+
+	// A faction that a downloadable content restricts is played only when the content is shared.
+	private static bool IsFactionAllowed(Faction faction)
+	{
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+		bool allowed;
+		return downloadableContentService == null || !downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.Faction, faction.Name, out allowed) || allowed;
 	}
 
 	// The factions, each also in the table of its kind (major or minor).

@@ -28,7 +28,7 @@ public class GuiTests
 			Assert.True(Gui.GuiGameWindowService.GameReady);
 			Assert.Same(empire, Gui.PlayerEmpire);
 			shown.Clear();
-			GuiWindow[] screens = { Gui.GuiService.GetWindow<EconomyScreen>(true), Gui.GuiService.GetWindow<EmpireScreen>(true), Gui.GuiService.GetWindow<SenateScreen>(true), Gui.GuiService.GetWindow<NarrativeScreen>(true), Gui.GuiService.GetWindow<AcademyScreen>(true), Gui.GuiService.GetWindow<TechnologyScreen>(true), Gui.GuiService.GetWindow<DiplomacyScreen>(true), Gui.GuiService.GetWindow<FleetsScreen>(true) };
+			GuiWindow[] screens = { Gui.GuiService.GetWindow<EconomyScreen>(true), Gui.GuiService.GetWindow<EmpireScreen>(true), Gui.GuiService.GetWindow<SenateScreen>(true), Gui.GuiService.GetWindow<NarrativeScreen>(true), Gui.GuiService.GetWindow<AcademyScreen>(true), Gui.GuiService.GetWindow<TechnologyScreen>(true), Gui.GuiService.GetWindow<MilitaryScreen>(true), Gui.GuiService.GetWindow<DiplomacyScreen>(true), Gui.GuiService.GetWindow<FleetsScreen>(true) };
 			foreach (GuiWindow screen in screens)
 			{
 				Gui.GuiService.ShowWindow(screen);
@@ -50,7 +50,88 @@ public class GuiTests
 			Assert.False(starSystemScreen.Shown);
 		});
 		// The fleets screen lists the garrisons selected on the galaxy and hides itself when none is: the game's rule.
-		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,DiplomacyScreen", string.Join(",", shown));
+		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,MilitaryScreen,DiplomacyScreen", string.Join(",", shown));
+	}
+
+	[Fact]
+	public void EachControlBannerToggleOpensItsScreenWithItsPanelsAndClosesItTheMilitaryOneOnceUnlocked()
+	{
+		List<string> opened = new List<string>();
+		EconomyJobTests.Play(1, (turn, empire) =>
+		{
+			ControlBanner banner = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner;
+			foreach (ControlBannerToggle toggle in banner.Toggles)
+			{
+				toggle.Toggle.Switch();
+				if (toggle.Screen.Shown)
+				{
+					opened.Add(toggle.Screen.GetType().Name);
+					if (toggle.Screen is SenateScreen)
+					{
+						Assert.True(((SenateScreen)toggle.Screen).SenatorsPanel.Shown && ((SenateScreen)toggle.Screen).ActiveLawsPanel.Shown);
+					}
+					else if (toggle.Screen is NarrativeScreen)
+					{
+						// The player's first quest is shown in the selected quest panel.
+						Assert.Equal(empire.Index, ((NarrativeScreen)toggle.Screen).SelectedQuest.EmpireIndex);
+						Assert.True(((NarrativeScreen)toggle.Screen).SelectedQuestPanel.Shown);
+					}
+				}
+
+				toggle.Toggle.Switch();
+				Assert.False(toggle.Screen.Shown);
+			}
+
+			Assert.DoesNotContain("MilitaryScreen", opened);
+			empire.SetPropertyBaseValue(SimulationProperties.Empire.MilitaryScreenGameplayUnlocked, 1f);
+			empire.Refresh(false);
+			banner.Toggles[4].Toggle.Switch();
+			Assert.True(banner.Toggles[4].Screen.Shown);
+			Assert.Same(empire, ((MilitaryScreen)banner.Toggles[4].Screen).MilitaryJuggernautStatusSidePanel.MajorEmpire);
+			banner.Toggles[4].Toggle.Switch();
+		});
+		// The technology, academy and diplomacy screens wait for a home system, heroes and a met empire.
+		Assert.Equal("EmpireScreen,SenateScreen,EconomyScreen,NarrativeScreen", string.Join(",", opened));
+	}
+
+	[Fact]
+	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
+	{
+		List<string> loadingStates = new List<string>();
+		Corale.Colore.Core.Color expected = new Corale.Colore.Core.Color((byte)0, (byte)0, (byte)0);
+		GuiTests.Play((client, state) =>
+		{
+			if (Gui.GuiGameWindowService != null && Gui.GuiGameWindowService.IsInLoadingWindow && !loadingStates.Contains(state.GetType().Name))
+			{
+				loadingStates.Add(state.GetType().Name);
+				Cyrotor.Unity.Session.LobbySlot slot = ((Cyrotor.Unity.Session.ILobbySlotProvider)client.Session)[0];
+				expected = new List<Corale.Colore.Core.Color>(Gui.GetVisibleEmpireChromaColors())[slot.ColorIndex];
+			}
+		});
+		LoadingWindow loadingWindow = Gui.GuiService.GetWindow<LoadingWindow>(false);
+		Assert.Contains("GameClientState_GameLaunched", loadingStates);
+		Assert.False(loadingWindow.Shown);
+		Assert.StartsWith("%LoadingTip", loadingWindow.TipLabel.Text);
+		Assert.Equal(expected, Gui.ChromaService.DefaultChromaColor);
+	}
+
+	[Fact]
+	public void TheStarSystemScreenAskedForAnotherEmpiresSystemOpensWithNoColonyBoundAndCloses()
+	{
+		StarSystemNode other = null;
+		StarSystemScreen starSystemScreen = null;
+		EconomyJobTests.Play(1, (turn, empire) =>
+		{
+			other = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<StarSystemNode>(((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes), node => node.HomeSystemEmpireIndex > empire.Index);
+			starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(other.GUID);
+			Assert.True(starSystemScreen.Shown);
+			Assert.Same(other, starSystemScreen.StarSystemNode);
+			Assert.Null(starSystemScreen.ColonizedStarSystem);
+			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+			Assert.False(starSystemScreen.Shown);
+		});
+		Assert.NotNull(other);
 	}
 
 	[Fact]
@@ -126,7 +207,7 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void WithTheLightingOptionOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
+	public void WithTheLightingOptionTurnedOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
 	{
 		GuiTests.Start();
 		IGuiOptionsService guiOptionsService = Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>();
@@ -135,8 +216,12 @@ public class GuiTests
 		Corale.Colore.Core.Keyboard keyboard = Corale.Colore.Core.Chroma.Instance.Keyboard;
 		try
 		{
+			// Turned on in the game that started with it off, the lighting follows the default colour's changes.
+			Assert.False(guiOptionsService.EnableRazerChroma);
 			guiOptionsService.EnableRazerChroma = true;
 			keyboard.Clear();
+			Gui.ChromaService.UpdateDefaultChromaColor(new Corale.Colore.Core.Color((byte)1, (byte)2, (byte)3), true);
+			Assert.Equal(3, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Blue);
 			toggle.Toggle.Switch();
 			Assert.True(toggle.Screen.Shown);
 			Assert.Equal(255, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Green);
@@ -308,6 +393,8 @@ public class GuiTests
 				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
 				Gui.GuiNotificationService.ShowGuiNotification(offer);
 				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
+				// The shown window lists its cards at the next frame's update.
+				window.RefreshNow();
 				window.SendMessage("OnHeroDoubleClickCb", window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>()[0]);
 			}
 		});
