@@ -111,7 +111,12 @@ namespace Cyrotor.Unity.Gui
 
 		public void ShowWindow(GuiWindow window, bool instant = false)
 		{
-			if (window != null)
+			if (window != null && window.Shown)
+			{
+				// A window already shown is refreshed in place, not shown a second time.
+				window.RefreshNow();
+			}
+			else if (window != null)
 			{
 				this.AddWindow(window);
 				window.Show(instant);
