@@ -70,6 +70,7 @@ public abstract class EntityAction
 	{
 		if (this.State == EntityActionState.None)
 		{
+			this.ClientPayCosts();
 			this.ClientInitialize();
 			this.State = EntityActionState.Initialized;
 		}
@@ -255,6 +256,21 @@ public abstract class EntityAction
 
 	protected virtual void ClientInitialize()
 	{
+	}
+
+	// The costs the server computed leave the initiator's stock as the action starts.
+	private void ClientPayCosts()
+	{
+		ICostResolutionContext costResolutionContext = this.Initiator as ICostResolutionContext;
+		if (costResolutionContext == null)
+		{
+			return;
+		}
+		DepartmentOfTheTreasury departmentOfTheTreasury = costResolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
+		for (int i = 0; i < this.computedCosts.Length; i++)
+		{
+			departmentOfTheTreasury.TryTransferResources(costResolutionContext.StockLocationSimulationObject, this.computedCosts[i].ResourceName, -this.computedCosts[i].Value);
+		}
 	}
 
 	protected virtual void ClientStart()

@@ -37,11 +37,11 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 	public XmlNamedReference TemporaryEffectReference { get; set; }
 
 	/// <summary>
-	/// Given to the pirates, the amount leaves the empire; bought, it comes in.
+	/// Given to the pirates, the amount comes into their treasury; bought, into the empire's. What it costs is the action's costs.
 	/// </summary>
 	public float GetAmount(Empire empire, PirateEmpire pirateEmpire)
 	{
-		return this.GiveToPirate ? -this.Amount : this.Amount;
+		return this.Amount;
 	}
 
 	public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)

@@ -82,13 +82,13 @@ public class PirateTests
 	}
 
 	// The pirate diplomacy window lists the support the pirates are offered; the order its item posts
-	// is processed and takes its fifty credits from the player's empire alone.
+	// is processed: its fifty credits go from the player's empire to the pirates.
 	[Fact]
-	public void SupportFromThePirateDiplomacyWindowTakesTheEmpiresMoney()
+	public void SupportFromThePirateDiplomacyWindowMovesTheEmpiresMoneyToThePirates()
 	{
 		Ticket ticket = null;
-		float[] before = new float[2];
-		float[] after = new float[2];
+		float[] before = new float[3];
+		float[] after = new float[3];
 		HackingJobTests.Play(3, false, turn =>
 		{
 			Game game = (Game)Game.GetGame();
@@ -101,16 +101,20 @@ public class PirateTests
 				PirateDiplomaticActionDefinition support = item.PirateDiplomaticActionDefinition;
 				before[0] = empire.GetPropertyValue("EmpireMoney");
 				before[1] = game.Empires[1].GetPropertyValue("EmpireMoney");
+				before[2] = window.PirateEmpire.GetPropertyValue("EmpireMoney") + window.PirateEmpire.GetPropertyValue("NetEmpireMoney");
 				ticket = HackingJobTests.Post(new OrderEntityAction(empire.Index, support, empire, support.BuildEntityActionContext(empire, new object[] { window.PirateEmpire })));
 			}
 			else if (turn == 2)
 			{
 				after[0] = empire.GetPropertyValue("EmpireMoney");
 				after[1] = game.Empires[1].GetPropertyValue("EmpireMoney");
+				after[2] = Services.GetService<IPiratesManagementService>().PirateEmpire.GetPropertyValue("EmpireMoney");
 			}
 		});
 		Assert.Equal(PostOrderResponse.Processed, ticket.PostOrderResponse);
+		// The other major empire earned what the player did, less the support; the pirates earned their income and the support.
 		Assert.Equal(after[1] - before[1] - 50f, after[0] - before[0]);
+		Assert.Equal(50f, after[2] - before[2]);
 	}
 
 	private static string Start(int turns)
