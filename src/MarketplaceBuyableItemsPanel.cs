@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
 
@@ -34,6 +35,30 @@ public class MarketplaceBuyableItemsPanel : GuiPanel
 	public void RefreshInteraction()
 	{
 		this.AgeTransform.Enable = this.MarketplacePanel != null && this.MarketplacePanel.AllowInteraction;
+	}
+
+	// One section a market section name, listing the tradables of its subcategories.
+	protected override void Refresh()
+	{
+		base.Refresh();
+		this.AvailableGuiTradableSections.Clear();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		if (this.InspectedGuiEmpire == null || tradingManagementService == null)
+		{
+			return;
+		}
+		foreach (TradableCategory tradableCategory in tradingManagementService.TradableCategories)
+		{
+			foreach (TradableSubCategory tradableSubCategory in tradableCategory.TradableSubCategories)
+			{
+				if (!this.AvailableGuiTradableSections.Exists(section => section.Name == tradableSubCategory.Definition.SectionName))
+				{
+					GuiBuyableSection guiBuyableSection = new GuiBuyableSection(tradableCategory, tradableSubCategory.Definition.SectionName);
+					guiBuyableSection.RefreshGuiTradables();
+					this.AvailableGuiTradableSections.Add(guiBuyableSection);
+				}
+			}
+		}
 	}
 
 	private void OnSelectTradableCb(GuiBuyable guiBuyable)

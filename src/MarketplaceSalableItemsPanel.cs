@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
 
@@ -16,6 +17,8 @@ public class MarketplaceSalableItemsPanel : GuiPanel
 	public MarketplacePanel MarketplacePanel { get; private set; }
 
 	public GuiEmpire InspectedGuiEmpire { get; private set; }
+
+	public List<IGuiTradableSection> AvailableGuiTradableSections { get; } = new List<IGuiTradableSection>();
 
 	public void Bind(MarketplacePanel marketplacePanel, GuiEmpire inspectedGuiEmpire)
 	{
@@ -33,6 +36,30 @@ public class MarketplaceSalableItemsPanel : GuiPanel
 	public void RefreshInteraction()
 	{
 		this.AgeTransform.Enable = this.MarketplacePanel != null && this.MarketplacePanel.AllowInteraction;
+	}
+
+	// One section a market section name, listing the player's resources of the section's type.
+	protected override void Refresh()
+	{
+		base.Refresh();
+		this.AvailableGuiTradableSections.Clear();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		if (this.InspectedGuiEmpire == null || tradingManagementService == null)
+		{
+			return;
+		}
+		foreach (TradableCategory tradableCategory in tradingManagementService.TradableCategories)
+		{
+			foreach (TradableSubCategory tradableSubCategory in tradableCategory.TradableSubCategories)
+			{
+				if (!this.AvailableGuiTradableSections.Exists(section => section.Name == tradableSubCategory.Definition.SectionName))
+				{
+					GuiSalableSection guiSalableSection = new GuiSalableSection(tradableCategory, tradableSubCategory.Definition.SectionName);
+					guiSalableSection.RefreshGuiTradables();
+					this.AvailableGuiTradableSections.Add(guiSalableSection);
+				}
+			}
+		}
 	}
 
 	private void OnSelectTradableCb(IGuiTradable guiTradable)
