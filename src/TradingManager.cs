@@ -368,14 +368,11 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		return 0f;
 	}
 
+	// A ship is worth the base value its role's tradable definition gives it.
 	public float GetTradableShipValue(Ship ship)
 	{
-		Tradable tradable;
-		if (ship != null && ship.ShipDesign != null && this.TryGetTradableByDefinitionName(ship.ShipDesign.Name, out tradable))
-		{
-			return tradable.Value;
-		}
-		return 0f;
+		TradableShipDefinition definition = (ship != null && ship.ShipDesign != null && ship.ShipDesign.Role != null) ? TradableShipDefinition.GetTradableDefinition(ship.ShipDesign.Role) : null;
+		return (definition != null) ? definition.GetTradableBaseValue(ship) : 0f;
 	}
 
 	public float GetTradableShipsValue(List<Ship> ship)
@@ -388,19 +385,17 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		return value;
 	}
 
+	// A hero is worth the base value its class's tradable definition gives it.
 	public float GetTradableHeroValue(Hero hero)
 	{
-		return (hero != null) ? this.GetTradableHeroValue(hero.Definition) : 0f;
+		TradableHeroDefinition definition = (hero != null) ? TradableHeroDefinition.GetTradableDefinition(hero.Definition) : null;
+		return (definition != null) ? definition.GetTradableBaseValue(hero) : 0f;
 	}
 
 	public float GetTradableHeroValue(HeroDefinition heroDefinition)
 	{
-		Tradable tradable;
-		if (heroDefinition != null && this.TryGetTradableByDefinitionName(heroDefinition.Name, out tradable))
-		{
-			return tradable.Value;
-		}
-		return 0f;
+		TradableHeroDefinition definition = (heroDefinition != null) ? TradableHeroDefinition.GetTradableDefinition(heroDefinition) : null;
+		return (definition != null) ? definition.GetTradableBaseValue(heroDefinition) : 0f;
 	}
 
 	public bool TryConsumeAndAllocateTradable(ulong uid, int quantity, Empire empire, GameEntityGUID generatedGUID, NodePosition nodePosition)

@@ -65,6 +65,57 @@ public class TradeJobTests
 		Assert.Contains("OrderBuyoutTradable preprocessor failed: Cannot afford", log);
 	}
 
+	// A scout sold from the fleets screen and a hero from the academy screen (its sell button, confirmed)
+	// leave the player for the market's ship and hero categories, and the player is paid their prices.
+	[Fact]
+	public void AShipSoldFromTheFleetsScreenAndAHeroFromTheAcademyGoToTheMarketForTheirPrices()
+	{
+		float[] money = new float[2];
+		float prices = 0f;
+		Ship scout = null;
+		Hero hero = null;
+		string log = HackingJobTests.Play(4, false, turn =>
+		{
+			Empire empire = (Empire)Game.GetGame().Empires[0];
+			ITradingManagementService market = Services.GetService<ITradingManagementService>();
+			if (turn == 1)
+			{
+				HackingJobTests.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+				Dictionary<Cyrotor.StaticString, int> designs = new Dictionary<Cyrotor.StaticString, int>();
+				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 2);
+				HackingJobTests.Post(new OrderCreateFleetFromShipDesignName(0, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
+			}
+			else if (turn == 2)
+			{
+				scout = empire.GetAgency<DepartmentOfDefense>().Fleets[1].Ships.First();
+				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
+				money[0] = empire.GetPropertyValue("EmpireMoney") + empire.GetPropertyValue("NetEmpireMoney");
+				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, market.GetTradableShipValue(scout) + market.GetTradableHeroValue(hero));
+				Gui.GuiService.GetWindow<FleetsScreen>(true).SellShips(new List<Ship> { scout });
+				AcademyScreen academy = Gui.GuiService.GetWindow<AcademyScreen>(true);
+				Gui.GuiService.ShowWindow(academy);
+				Assert.Same(hero, academy.SelectedHero);
+				Assert.True(academy.HeroSellButton.Enable);
+				TradeJobTests.Click(academy, "OnSellCb");
+				TradeJobTests.Click(academy, "OnConfirmSell", null, new MessageBoxResultEventArgs(MessageBoxResult.Ok));
+			}
+			else if (turn == 3)
+			{
+				money[1] = empire.GetPropertyValue("EmpireMoney");
+			}
+		});
+
+		Game game = Game.GetGame();
+		ITradingManagementService finished = Services.GetService<ITradingManagementService>();
+		Assert.True(scout != null && hero != null, log);
+		Assert.DoesNotContain(scout, game.Empires[0].GetAgency<DepartmentOfDefense>().Fleets.SelectMany(fleet => fleet.Ships));
+		Assert.Empty(game.Empires[0].GetAgency<DepartmentOfEducation>().ActiveHeroes);
+		Assert.Single(finished.GetTradablesByCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName));
+		Assert.Single(finished.GetTradablesByCategory(TradableHeroDefinition.ReadOnlyTradableCategoryDefinitionName));
+		Assert.True(prices > 0f, log);
+		Assert.Equal(prices, money[1] - money[0], 3);
+	}
+
 	private static IGuiTradable Lot(MarketplaceBuyableItemsPanel panel, string name)
 	{
 		return panel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).First(tradable => ((GuiBuyable)tradable).Tradable.GetReferenceName() == name);
