@@ -131,6 +131,23 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		this.Interrupt();
 	}
 
+	protected override void ClientStart()
+	{
+		base.ClientStart();
+		this.TargetNode.ActivePirateMark = this;
+		Services.GetService<IPiratesManagementService>().SetActivePirateMark(this.Empire.Index, this);
+	}
+
+	protected override void ClientFinalize()
+	{
+		base.ClientFinalize();
+		if (this.TargetNode.ActivePirateMark == this)
+		{
+			this.TargetNode.ActivePirateMark = null;
+		}
+		Services.GetService<IPiratesManagementService>().SetActivePirateMark(this.Empire.Index, null);
+	}
+
 	public override void ClientEndTurn()
 	{
 		base.ClientEndTurn();

@@ -32,6 +32,9 @@ public interface IPiratesManagementService : IService
 	// The pirate mark the empire has running, null when none.
 	AttackSystemPirateDiplomaticAction GetActivePirateMark(int empireIndex);
 
+	// Sets the empire's running pirate mark; null when it ends.
+	void SetActivePirateMark(int empireIndex, AttackSystemPirateDiplomaticAction mark);
+
 	void TransferRelationPoints(Empire empire, float relationPoints);
 
 	void NotifyLairInvaded(Empire newOwnerEmpire);

@@ -179,6 +179,22 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 		return mark;
 	}
 
+	public void SetActivePirateMark(int empireIndex, AttackSystemPirateDiplomaticAction mark)
+	{
+		if (mark != null)
+		{
+			this.marksByEmpire[empireIndex] = mark;
+		}
+		else
+		{
+			this.marksByEmpire.Remove(empireIndex);
+		}
+		if (this.MarksByEmpireCollectionChanged != null)
+		{
+			this.MarksByEmpireCollectionChanged(this, new CollectionChangeEventArgs((mark != null) ? CollectionChangeAction.Add : CollectionChangeAction.Remove, mark));
+		}
+	}
+
 	public void TransferRelationPoints(Empire empire, float relationPoints)
 	{
 		float points;
@@ -222,6 +238,29 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 			return;
 		}
 		this.PirateEmpire.SetPropertyBaseValue(SimulationProperties.PirateEmpire.PowerPointsStock, this.PowerPointsStock + this.PirateEmpire.GetPropertyValue(PiratesManager.PowerPointsPerTurn));
+		// A mark gets a pirate fleet of the designs the pirates spawn against its target while it has none, and ends with its last turn.
+		Dictionary<StaticString, int> shipAmountsByName;
+		StaticString[] descriptorNames;
+		int shipCount;
+		foreach (AttackSystemPirateDiplomaticAction mark in this.marksByEmpire.Values)
+		{
+			if (mark.RemainingTurns <= 1)
+			{
+				serverPlayerController.PostOrder(new OrderTerminateAttackSystemPirateDiplomaticAction(mark.Empire.Index, mark.Id));
+			}
+			else if (mark.ContenderCount == 0 && mark.State == EntityActionState.Main && this.TryGetEstimatedSpawn(this.PirateReinforcementsStock, out shipAmountsByName, out descriptorNames, out shipCount))
+			{
+				DepartmentOfDefense departmentOfDefense = this.PirateEmpire.GetAgency<DepartmentOfDefense>();
+				foreach (StaticString shipDesignName in shipAmountsByName.Keys)
+				{
+					if (DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, shipDesignName) == null)
+					{
+						departmentOfDefense.ServerAddShipDesign(shipDesignName);
+					}
+				}
+				serverPlayerController.PostOrder(new OrderSpawnPirateFleetForAttack(mark.Empire.Index, mark.Id, mark.TargetNode.NodePosition));
+			}
+		}
 		int turnsBeforeFleetSpawn = this.TurnsBeforeFleetSpawn - 1;
 		if (turnsBeforeFleetSpawn <= 0)
 		{

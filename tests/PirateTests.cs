@@ -97,7 +97,7 @@ public class PirateTests
 			{
 				PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
 				window.Bind(Services.GetService<IPiratesManagementService>().PirateEmpire);
-				PirateDiplomacyActionItem item = Assert.Single(window.ActionsTable.GetChildren<PirateDiplomacyActionItem>());
+				PirateDiplomacyActionItem item = window.ActionsTable.GetChildren<PirateDiplomacyActionItem>().Single(candidate => candidate.EntityActionDefinitionName == TransferResourcesPirateDiplomaticAction.SupportActionDefinitionReference);
 				PirateDiplomaticActionDefinition support = item.PirateDiplomaticActionDefinition;
 				before[0] = empire.GetPropertyValue("EmpireMoney");
 				before[1] = game.Empires[1].GetPropertyValue("EmpireMoney");
@@ -115,6 +115,45 @@ public class PirateTests
 		// The other major empire earned what the player did, less the support; the pirates earned their income and the support.
 		Assert.Equal(after[1] - before[1] - 50f, after[0] - before[0]);
 		Assert.Equal(50f, after[2] - before[2]);
+	}
+
+	// A pirate mark, as the mark cursor posts it on a minor empire's home system, costs the player a
+	// hundred credits and sends a pirate fleet against that system; a second mark is refused while it runs.
+	[Fact]
+	public void APirateMarkOnAForeignSystemSendsAPirateFleetAgainstIt()
+	{
+		bool offered = false;
+		bool offeredAgain = true;
+		float[] money = new float[2];
+		List<Fleet> attackers = new List<Fleet>();
+		MinorEmpire target = null;
+		string log = HackingJobTests.Play(4, false, turn =>
+		{
+			Game game = (Game)Game.GetGame();
+			Empire empire = game.Empires[0];
+			EntityActionDefinition mark = EntityActionDefinition.GetEntityActionDefinition(AttackSystemPirateDiplomaticAction.ActionDefinitionReference);
+			target = game.EnumerableMinorEmpires.First();
+			StarSystemNode node = target.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+			EntityActionContext context = mark.BuildEntityActionContext(empire, new object[] { node });
+			if (turn == 1)
+			{
+				offered = mark.CanBeExecuted(empire, context, null, null);
+				money[0] = empire.GetPropertyValue("EmpireMoney");
+				HackingJobTests.Post(new OrderEntityAction(empire.Index, mark, empire, context));
+			}
+			else if (turn == 3)
+			{
+				offeredAgain = mark.CanBeExecuted(empire, mark.BuildEntityActionContext(empire, new object[] { game.EnumerableMinorEmpires.Last().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node }), null, null);
+				money[1] = empire.GetPropertyValue("EmpireMoney");
+				attackers.AddRange(Services.GetService<IPiratesManagementService>().GetFleetsForAttack(target, node));
+			}
+		});
+
+		Assert.True(offered, log);
+		Assert.False(offeredAgain);
+		Assert.Equal(100f, money[0] - money[1]);
+		Assert.NotEmpty(attackers);
+		Assert.All(attackers, fleet => Assert.Same(Services.GetService<IPiratesManagementService>().PirateEmpire, fleet.Empire));
 	}
 
 	private static string Start(int turns)
