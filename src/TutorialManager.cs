@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using Cyrotor;
 
 /// <summary>
-/// The tutorial keys the screens hold while the player sees what they name. A key added twice stays
-/// active until it is removed twice, and tutorial keys with a count read how often it is held.
+/// The tutorial keys the screens hold while the player sees what they name. A key is held once: a
+/// window shown again while shown adds nothing, and one removal releases it.
 /// </summary>
 public class TutorialManager : ITutorialManagementService
 {
@@ -22,8 +22,11 @@ public class TutorialManager : ITutorialManagementService
 
 	public void AddKey(StaticString key)
 	{
-		this.activeKeys.Add(key);
-		this.OnKeyCollectionUpdated();
+		if (!this.activeKeys.Contains(key))
+		{
+			this.activeKeys.Add(key);
+			this.OnKeyCollectionUpdated();
+		}
 	}
 
 	public bool RemoveKey(StaticString key)

@@ -111,12 +111,7 @@ namespace Cyrotor.Unity.Gui
 
 		public void ShowWindow(GuiWindow window, bool instant = false)
 		{
-			if (window != null && window.Shown)
-			{
-				// A window already shown is refreshed in place, not shown a second time.
-				window.RefreshNow();
-			}
-			else if (window != null)
+			if (window != null)
 			{
 				this.AddWindow(window);
 				window.Show(instant);
