@@ -77,7 +77,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement));
 		GameLauncher.LoadDatabase<LoadingTipGuiElement>("LoadingTips.xml");
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
@@ -96,7 +96,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition), typeof(AttackSystemPirateDiplomaticActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -113,7 +113,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<AllianceGuiElement>("AllianceGuiElements.xml");
 		GameLauncher.LoadDatabase<TradableSubCategoryDefinition>("TradableSubCategories.xml");
 		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
-		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition));
+		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition), typeof(TradableShipDefinition), typeof(TradableHeroDefinition));
 		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.Palette>("Palettes.xml");

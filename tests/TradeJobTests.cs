@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Cyrotor.Unity.Framework;
+using Xunit;
+
+[Collection("Start")]
+public class TradeJobTests
+{
+	// The economy screen's marketplace tab lists the market's lots: two strategic resources bought
+	// from the buy panel are sold back, one of each, from the sell panel; a purchase beyond the
+	// player's money is refused.
+	[Fact]
+	public void TheMarketPanelsListTheLotsBuyAndSellThemAndRefuseWhatThePlayerCannotAfford()
+	{
+		List<string> listed = new List<string>();
+		float[] strategic = new float[4];
+		float[] research = new float[2];
+		string log = HackingJobTests.Play(4, false, turn =>
+		{
+			Empire empire = (Empire)Game.GetGame().Empires[0];
+			EconomyScreen screen = Gui.GuiService.GetWindow<EconomyScreen>(true);
+			screen.CurrentTabName = EconomyScreen.TabName.Marketplace;
+			Gui.GuiService.ShowWindow(screen);
+			MarketplaceBuyableItemsPanel buyPanel = screen.MarketplacePanel.BuyableItemsPanel;
+			MarketplaceSalableItemsPanel sellPanel = screen.MarketplacePanel.SalableItemsPanel;
+			if (turn == 1)
+			{
+				listed.AddRange(buyPanel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).Select(tradable => ((GuiBuyable)tradable).Tradable.GetReferenceName().ToString()));
+				foreach (string name in new string[] { "Strategic1", "Strategic2" })
+				{
+					TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, name));
+					TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, name));
+				}
+				TradeJobTests.Click(buyPanel, "OnBuyCb", new object[] { null });
+			}
+			else if (turn == 2)
+			{
+				strategic[0] = empire.GetPropertyValue("EmpireStrategic1Stock");
+				strategic[1] = empire.GetPropertyValue("EmpireStrategic2Stock");
+				research[0] = empire.GetPropertyValue("EmpireResearchStock");
+				foreach (IGuiTradable tradable in sellPanel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).Where(tradable => tradable.Quantity > 0).ToList())
+				{
+					TradeJobTests.Click(sellPanel, "OnSelectTradableCb", tradable);
+				}
+				TradeJobTests.Click(sellPanel, "OnSellCb", new object[] { null });
+				// All the research (about 96 credits), then the eight left of the second (about 95): the player can't pay for both.
+				for (int click = 0; click < 28; click++)
+				{
+					TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, click < 20 ? "EmpireResearch" : "Strategic2"));
+				}
+				TradeJobTests.Click(buyPanel, "OnBuyCb", new object[] { null });
+			}
+			else if (turn == 3)
+			{
+				strategic[2] = empire.GetPropertyValue("EmpireStrategic1Stock");
+				strategic[3] = empire.GetPropertyValue("EmpireStrategic2Stock");
+				research[1] = empire.GetPropertyValue("EmpireResearchStock");
+			}
+		});
+
+		Assert.True(listed.Contains("Strategic1") && listed.Contains("Strategic2") && listed.Contains("EmpireResearch"), log);
+		Assert.Equal(new float[] { 2f, 2f, 1f, 1f }, strategic);
+		Assert.Equal(research[0] + 20f, research[1]);
+		Assert.Contains("OrderBuyoutTradable preprocessor failed: Cannot afford", log);
+	}
+
+	// A scout sold from the fleets screen and a hero from the academy screen (its sell button, confirmed)
+	// leave the player for the market's ship and hero categories, and the player is paid their prices.
+	[Fact]
+	public void AShipSoldFromTheFleetsScreenAndAHeroFromTheAcademyGoToTheMarketForTheirPrices()
+	{
+		float[] money = new float[2];
+		float prices = 0f;
+		Ship scout = null;
+		Hero hero = null;
+		string log = HackingJobTests.Play(4, false, turn =>
+		{
+			Empire empire = (Empire)Game.GetGame().Empires[0];
+			ITradingManagementService market = Services.GetService<ITradingManagementService>();
+			if (turn == 1)
+			{
+				HackingJobTests.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+				Dictionary<Cyrotor.StaticString, int> designs = new Dictionary<Cyrotor.StaticString, int>();
+				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 2);
+				HackingJobTests.Post(new OrderCreateFleetFromShipDesignName(0, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
+			}
+			else if (turn == 2)
+			{
+				scout = empire.GetAgency<DepartmentOfDefense>().Fleets[1].Ships.First();
+				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
+				money[0] = empire.GetPropertyValue("EmpireMoney") + empire.GetPropertyValue("NetEmpireMoney");
+				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, market.GetTradableShipValue(scout) + market.GetTradableHeroValue(hero));
+				Gui.GuiService.GetWindow<FleetsScreen>(true).SellShips(new List<Ship> { scout });
+				AcademyScreen academy = Gui.GuiService.GetWindow<AcademyScreen>(true);
+				Gui.GuiService.ShowWindow(academy);
+				Assert.Same(hero, academy.SelectedHero);
+				Assert.True(academy.HeroSellButton.Enable);
+				TradeJobTests.Click(academy, "OnSellCb");
+				TradeJobTests.Click(academy, "OnConfirmSell", null, new MessageBoxResultEventArgs(MessageBoxResult.Ok));
+			}
+			else if (turn == 3)
+			{
+				money[1] = empire.GetPropertyValue("EmpireMoney");
+			}
+		});
+
+		Game game = Game.GetGame();
+		ITradingManagementService finished = Services.GetService<ITradingManagementService>();
+		Assert.True(scout != null && hero != null, log);
+		Assert.DoesNotContain(scout, game.Empires[0].GetAgency<DepartmentOfDefense>().Fleets.SelectMany(fleet => fleet.Ships));
+		Assert.Empty(game.Empires[0].GetAgency<DepartmentOfEducation>().ActiveHeroes);
+		Assert.Single(finished.GetTradablesByCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName));
+		Assert.Single(finished.GetTradablesByCategory(TradableHeroDefinition.ReadOnlyTradableCategoryDefinitionName));
+		Assert.True(prices > 0f, log);
+		Assert.Equal(prices, money[1] - money[0], 3);
+	}
+
+	private static IGuiTradable Lot(MarketplaceBuyableItemsPanel panel, string name)
+	{
+		return panel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).First(tradable => ((GuiBuyable)tradable).Tradable.GetReferenceName() == name);
+	}
+
+	private static void Click(object panel, string handler, params object[] arguments)
+	{
+		panel.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, arguments);
+	}
+}
