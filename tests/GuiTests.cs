@@ -184,6 +184,8 @@ public class GuiTests
 			eventService.Notify(new EventTechnologyUnlocked(Gui.PlayerEmpire, technology));
 			GuiNotification shown = Gui.GuiNotificationService.CurrentGuiNotification;
 			Assert.IsType<NotificationTechnologyUnlocked>(shown);
+			// The shown window is refreshed at the next frame's update.
+			shown.NotificationWindow.RefreshNow();
 			AgeControlToggle autoPopupToggle = (AgeControlToggle)typeof(NotificationWindow).GetProperty("AutoPopupToggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shown.NotificationWindow);
 			autoPopupToggle.Switch();
 			Gui.GuiNotificationService.ToggleGuiNotification(shown);

@@ -54,6 +54,8 @@ public class HeroJobTests
 			GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment && ((NotificationHeroRecruitment)candidate).Choice.GaugeIndex == 0);
 			Gui.GuiNotificationService.ShowGuiNotification(offer);
 			HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
+			// The shown window lists its cards at the next frame's update.
+			window.RefreshNow();
 			HeroDetailedCard card = Array.Find(window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>(), candidate => candidate.GuiHero != null && candidate.GuiHero.Name == "HeroPilotVesper");
 			card.SendMessage("OnSelectCB", card.gameObject);
 			Assert.Equal("HeroPilotVesper", window.SelectedHeroDefinitionName.ToString());
