@@ -1063,8 +1063,12 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 			// the list.
 			if ((!force && guiNotification.SoftEndTurnBlocker && !guiNotification.AlreadyRead) || guiNotification.HardEndTurnBlocker)
 			{
-				// The first blocker found in priority order is shown, and end turn is refused.
-				ShowGuiNotification(guiNotification);
+				// The first blocker found in priority order is shown, and end turn is refused. One
+				// already shown in its window is not shown again each time end turn is asked.
+				if (guiNotification.NotificationWindow == null || !guiNotification.NotificationWindow.Shown || !guiNotification.NotificationWindow.IsBoundTo(guiNotification))
+				{
+					ShowGuiNotification(guiNotification);
+				}
 				return false;
 			}
 		}
