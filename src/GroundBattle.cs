@@ -800,6 +800,11 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 		{
 			this.OnViewerDisplayRequested(this, new GroundBattleViewerDisplayRequestedEventArgs());
 		}
+		else
+		{
+			// No viewer shows the battle (an engine scene): it is over at once, as when the player doesn't watch.
+			this.OnBattleFinished();
+		}
 	}
 
 	public void OnBattleFinished()
