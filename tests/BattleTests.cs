@@ -438,7 +438,7 @@ public class BattleTests
 
 	// The player's setup notification starts the battle with its selected strategy; the outcome
 	// selection window validates the capture.
-	private static void ChooseAsThePlayer(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
+	internal static void ChooseAsThePlayer(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
 	{
 		EventGroundBattleSetup setup = e.RaisedEvent as EventGroundBattleSetup;
 		if (setup != null && setup.Empire == Gui.PlayerEmpire)
