@@ -570,8 +570,9 @@ public static class GameLauncher
 	}
 
 	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
-	// traits unlock its starting ship designs, the mothership design among them gives the ships. An
-	// empire of a saved game, with its fleets or its home system, starts with nothing more.
+	// traits unlock its starting ship designs, the mothership design among them gives the motherships
+	// and each other one a ship (the super-colonizer that founds the home system). An empire of a
+	// saved game, with its fleets or its home system, starts with nothing more.
 	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
 	{
 		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
@@ -582,6 +583,7 @@ public static class GameLauncher
 			{
 				continue;
 			}
+			List<ShipDesign> startingShipDesigns = new List<ShipDesign>();
 			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
 			{
 				for (int index = 0; factionTrait.UnlockedAbstractShipDesigns != null && index < factionTrait.UnlockedAbstractShipDesigns.Length; index++)
@@ -591,7 +593,7 @@ public static class GameLauncher
 					{
 						shipDesignName = factionTrait.UnlockedAbstractShipDesigns[index];
 					}
-					departmentOfDefense.ServerAddShipDesign(shipDesignName);
+					startingShipDesigns.Add(departmentOfDefense.ServerAddShipDesign(shipDesignName));
 				}
 			}
 			ShipDesign mothershipDesign = Mothership.GetLatestMothershipShipDesign(empire);
@@ -604,6 +606,10 @@ public static class GameLauncher
 			for (int index = 0; index < mothershipCount; index++)
 			{
 				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), mothershipDesign, fleet);
+			}
+			foreach (ShipDesign shipDesign in startingShipDesigns.FindAll(design => !design.IsMothershipDesign))
+			{
+				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), shipDesign, fleet);
 			}
 		}
 	}

@@ -299,7 +299,7 @@ public class BattleTests
 		ColonizedStarSystem target = null;
 		Fleet troopships = null;
 		Game game = null;
-		EconomyJobTests.Play(5, (turn, empire) =>
+		string log = EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			game = (Game)Services.GetService<IGameService>().Game;
 			Empire other = game.Empires[1];
@@ -344,6 +344,9 @@ public class BattleTests
 		Assert.DoesNotContain(game.Empires[1].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(target.NodePosition));
 		// The surviving troops are back on board.
 		Assert.True(troopships.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+		// Only the super-colonizer was in the captured home system's hangar: the defender's mothership stays in its fleet.
+		Assert.Contains(game.Empires[1].GetAgency<DepartmentOfDefense>().Fleets, fleet => Mothership.FleetContainsMothership(fleet) && !Mothership.GetMothershipInFleet(fleet).IsMarkedForWreckage);
+		Assert.DoesNotContain("OrderWreckMothership", log);
 	}
 
 	[Fact]

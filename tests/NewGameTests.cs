@@ -23,7 +23,7 @@ public class NewGameTests
 		{
 			Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
 			Assert.Equal(game.Galaxy.StartingPositions[empire.Index], fleet.NodePosition);
-			Assert.IsType<Mothership>(Assert.Single(fleet.Ships));
+			Assert.Collection(fleet.Ships, ship => Assert.IsType<Mothership>(ship), ship => Assert.True(ship.IsSuperColonizer));
 		}
 		foreach (MinorEmpire empire in game.EnumerableMinorEmpires)
 		{

@@ -123,10 +123,10 @@ public class SaveLoadTests
 				else if (client == savingClient && !renamed)
 				{
 					// The scouts' fleet is renamed as the fleet panel does; once it is, the game is quick saved and quick loaded.
-					EconomyJobTests.PostAsThePlayer(new OrderRenameFleet(empire.Index, defense.Fleets.Single().GUID, "Vanguard"));
+					EconomyJobTests.PostAsThePlayer(new OrderRenameFleet(empire.Index, defense.Fleets.Last().GUID, "Vanguard"));
 					renamed = true;
 				}
-				else if (client == savingClient && saved == null && defense.Fleets.Single().UserName == "Vanguard")
+				else if (client == savingClient && saved == null && defense.Fleets.Last().UserName == "Vanguard")
 				{
 					saved = SaveLoadTests.DescribeDesignsAndPopulations(client.Game);
 					Gui.GuiService.DoQuickSave();
@@ -148,7 +148,7 @@ public class SaveLoadTests
 		}
 		string text = log.ToString();
 		Assert.True(loadedClient != null, text);
-		Assert.Contains("fleets Vanguard:2 docked", saved);
+		Assert.Contains("Vanguard:2 docked", saved);
 		Assert.Matches("AffinitySophons:AffinitySophons", saved);
 		Assert.Equal(saved, loaded);
 		// The scout is built in the home system's hangar from the loaded design; both empires vote each turn.
