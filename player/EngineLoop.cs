@@ -20,6 +20,13 @@ public class EngineLoop
 
 	private readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 
+	private readonly List<MonoBehaviour> components = new List<MonoBehaviour>();
+
+	private readonly List<Coroutine> stepping = new List<Coroutine>();
+
+	// The magic methods found on each behaviour type, by name (null where the type has none).
+	private readonly Dictionary<Type, Dictionary<string, MethodInfo>> magicMethods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
+
 	// What each running coroutine is inside (nested routines it yielded) and what it waits for.
 	private readonly Dictionary<Coroutine, CoroutineFrame> frames = new Dictionary<Coroutine, CoroutineFrame>();
 
@@ -66,7 +73,7 @@ public class EngineLoop
 		{
 			if (this.awoken.Add(behaviour))
 			{
-				EngineLoop.Invoke(behaviour, "Awake");
+				this.Invoke(behaviour, "Awake");
 			}
 		}
 	}
@@ -90,7 +97,7 @@ public class EngineLoop
 		{
 			if (this.started.Add(behaviour))
 			{
-				object result = EngineLoop.Invoke(behaviour, "Start");
+				object result = this.Invoke(behaviour, "Start");
 				IEnumerator routine = result as IEnumerator;
 				if (routine != null)
 				{
@@ -107,7 +114,7 @@ public class EngineLoop
 		{
 			if (behaviour.isActiveAndEnabled)
 			{
-				EngineLoop.Invoke(behaviour, "Update");
+				this.Invoke(behaviour, "Update");
 			}
 		}
 		if (this.CanStepCoroutines)
@@ -121,14 +128,26 @@ public class EngineLoop
 		{
 			if (behaviour.isActiveAndEnabled)
 			{
-				EngineLoop.Invoke(behaviour, "LateUpdate");
+				this.Invoke(behaviour, "LateUpdate");
 			}
 		}
 	}
 
-	private static object Invoke(MonoBehaviour behaviour, string methodName)
+	private object Invoke(MonoBehaviour behaviour, string methodName)
 	{
-		MethodInfo method = behaviour.GetType().GetMethod(methodName, EngineLoop.MagicMethodFlags, null, Type.EmptyTypes, null);
+		Type type = behaviour.GetType();
+		Dictionary<string, MethodInfo> methods;
+		if (!this.magicMethods.TryGetValue(type, out methods))
+		{
+			methods = new Dictionary<string, MethodInfo>();
+			this.magicMethods.Add(type, methods);
+		}
+		MethodInfo method;
+		if (!methods.TryGetValue(methodName, out method))
+		{
+			method = type.GetMethod(methodName, EngineLoop.MagicMethodFlags, null, Type.EmptyTypes, null);
+			methods.Add(methodName, method);
+		}
 		if (method == null)
 		{
 			return null;
@@ -153,22 +172,23 @@ public class EngineLoop
 		{
 			if (root != null && root.activeInHierarchy)
 			{
-				EngineLoop.CollectBehaviours(root, this.behaviours);
+				this.CollectBehaviours(root);
 			}
 		}
 		return this.behaviours;
 	}
 
-	private static void CollectBehaviours(GameObject gameObject, List<MonoBehaviour> behaviours)
+	private void CollectBehaviours(GameObject gameObject)
 	{
 		if (!gameObject.activeSelf)
 		{
 			return;
 		}
-		behaviours.AddRange(gameObject.GetComponents<MonoBehaviour>());
+		gameObject.GetComponents(this.components);
+		this.behaviours.AddRange(this.components);
 		for (int index = 0; index < gameObject.transform.childCount; index++)
 		{
-			EngineLoop.CollectBehaviours(gameObject.transform.GetChild(index).gameObject, behaviours);
+			this.CollectBehaviours(gameObject.transform.GetChild(index).gameObject);
 		}
 	}
 
@@ -180,9 +200,12 @@ public class EngineLoop
 			return;
 		}
 		// Coroutines started during this step wait for the next frame, as in the engine.
-		Coroutine[] coroutines = new Coroutine[kept.Count];
-		kept.CopyTo(coroutines, 0);
-		foreach (Coroutine coroutine in coroutines)
+		this.stepping.Clear();
+		for (int index = 0; index < kept.Count; index++)
+		{
+			this.stepping.Add((Coroutine)kept[index]);
+		}
+		foreach (Coroutine coroutine in this.stepping)
 		{
 			if (kept.Contains(coroutine))
 			{

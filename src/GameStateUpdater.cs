@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Cyrotor.Unity.Game;
 
 /// <summary>
@@ -18,9 +19,10 @@ public static class GameStateUpdater
 			{
 				continue;
 			}
-			foreach (Agency agency in empires[index].Agencies)
+			IReadOnlyList<Cyrotor.Unity.Game.Agency> agencies = empires[index].Agencies;
+			for (int agencyIndex = 0; agencyIndex < agencies.Count; agencyIndex++)
 			{
-				IGameStateUpdatable<T> updatable = agency as IGameStateUpdatable<T>;
+				IGameStateUpdatable<T> updatable = agencies[agencyIndex] as IGameStateUpdatable<T>;
 				if (updatable != null)
 				{
 					updatable.Update(gameInterface);

@@ -8,6 +8,7 @@ public class AgeTransform : MonoBehaviour
 	private bool enable = true;
 	private Rect position;
 	private AgeTooltip ageTooltip;
+	private List<AgeTransform> children;
 
 	public delegate void RefreshTableItem<T>(AgeTransform tableItem, T data, int index);
 
@@ -211,21 +212,26 @@ public class AgeTransform : MonoBehaviour
 		}
 	}
 
+	// The same list while the children stay as they are (screens read it each frame); a new one once
+	// they change, so a list a caller holds still shows the children it was taken with.
 	public List<AgeTransform> Children
 	{
 		get
 		{
-			List<AgeTransform> children = new List<AgeTransform>();
-			for (int index = 0; index < this.transform.childCount; index++)
+			if (this.children == null || !this.ChildrenAreListed())
 			{
-				AgeTransform child = this.transform.GetChild(index).GetComponent<AgeTransform>();
-				if (child != null)
+				this.children = new List<AgeTransform>();
+				for (int index = 0; index < this.transform.childCount; index++)
 				{
-					children.Add(child);
+					AgeTransform child = this.transform.GetChild(index).GetComponent<AgeTransform>();
+					if (child != null)
+					{
+						this.children.Add(child);
+					}
 				}
 			}
 
-			return children;
+			return this.children;
 		}
 	}
 
@@ -599,5 +605,25 @@ public class AgeTransform : MonoBehaviour
 		{
 			children[index].transform.SetSiblingIndex(index);
 		}
+	}
+
+	private bool ChildrenAreListed()
+	{
+		int listed = 0;
+		for (int index = 0; index < this.transform.childCount; index++)
+		{
+			AgeTransform child = this.transform.GetChild(index).GetComponent<AgeTransform>();
+			if (child != null)
+			{
+				if (listed >= this.children.Count || this.children[listed] != child)
+				{
+					return false;
+				}
+
+				listed++;
+			}
+		}
+
+		return listed == this.children.Count;
 	}
 }

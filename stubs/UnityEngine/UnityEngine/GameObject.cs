@@ -115,6 +115,12 @@ namespace UnityEngine
 			return result.ToArray();
 		}
 
+		public void GetComponents<T>(List<T> results)
+		{
+			results.Clear();
+			this.CollectComponents(results);
+		}
+
 		public T GetComponentInChildren<T>()
 		{
 			return this.GetComponentInChildren<T>(false);

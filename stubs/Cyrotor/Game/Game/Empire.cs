@@ -33,7 +33,7 @@ namespace Cyrotor.Unity.Game
 			}
 		}
 
-		public IEnumerable<Agency> Agencies
+		public IReadOnlyList<Agency> Agencies
 		{
 			get
 			{
