@@ -1,3 +1,4 @@
+using System;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -20,7 +21,12 @@ public abstract class GameServerState : FiniteState
 		{
 			// Clients report their state by assembly-qualified name; only the type name is compared.
 			string clientState = gameClientConnection.GameClientState;
-			if (string.IsNullOrEmpty(clientState) || clientState.Split(',')[0].Trim() != stateName)
+			if (string.IsNullOrEmpty(clientState))
+			{
+				return false;
+			}
+			int comma = clientState.IndexOf(',');
+			if (!clientState.AsSpan(0, (comma < 0) ? clientState.Length : comma).Trim().SequenceEqual(stateName.AsSpan()))
 			{
 				return false;
 			}
