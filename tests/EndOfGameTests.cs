@@ -25,7 +25,7 @@ public class EndOfGameTests
 		string text;
 		try
 		{
-			text = StartTests.Run(out exitCode, "-executetest", "RunComplexTest", "-frames", "2000");
+			text = StartTests.Run(out exitCode, "-executetest", "RunComplexTest", "-frames", "6000");
 		}
 		finally
 		{

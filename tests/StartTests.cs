@@ -56,7 +56,7 @@ public class StartTests
 		string text;
 		try
 		{
-			text = StartTests.Run(out exitCode, "-executetest", "RunQuickTest", "-frames", "8000");
+			text = StartTests.Run(out exitCode, "-executetest", "RunQuickTest", "-frames", "30000");
 		}
 		finally
 		{
