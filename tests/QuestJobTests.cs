@@ -53,7 +53,7 @@ public class QuestJobTests
 		actions[1] = () => Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
 		actions[2] = () => Harness.Post(new OrderAssignHero(0, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0]));
 		Minigame minigame = null;
-		actions[3] = () => minigame = Services.GetService<IMinigamesManagementService>().ActiveMinigames.Find(candidate => candidate.GetTeam("TeamChallenger").Empires.Contains(Gui.PlayerEmpire));
+		actions[3] = () => minigame = Services.GetService<IMinigamesManagementService>().ActiveMinigames.Find(candidate => candidate.GetTeam("MetaplotTeamA").Empires.Contains(Gui.PlayerEmpire));
 		string secured = null;
 		actions[4] = () =>
 		{
@@ -64,11 +64,11 @@ public class QuestJobTests
 		string log = Harness.Run(actions, 6);
 		Assert.True(minigame != null, log);
 		// The player's notification opens on the minigame and the team that secured its objective.
-		Assert.Equal("%NotificationMinigameObjectiveSecuredMinigameHoldTheHillTeamChallengerTitle", secured);
+		Assert.Equal("%NotificationMinigameObjectiveSecuredMinigameHoldTheHillMetaplotTeamATitle", secured);
 		// The hero's fleet scores 50 a turn on the objective: won at the second turn's end.
 		Assert.True(minigame.IsFinished);
-		Assert.Equal(1, minigame.GetTeam("TeamChallenger").Score);
-		Assert.Equal("TeamChallenger", minigame.Objectives[0].Winner.ToString());
+		Assert.Equal(1, minigame.GetTeam("MetaplotTeamA").Score);
+		Assert.Equal("MetaplotTeamA", minigame.Objectives[0].Winner.ToString());
 		Quest holdTheHill = null;
 		foreach (Quest quest in Services.GetService<IQuestRepositoryService>().AsEnumerable(0))
 		{
