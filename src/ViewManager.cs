@@ -7,15 +7,27 @@ using UnityEngine;
 /// <summary>
 /// The game's view manager: it registers the view service. While a game is on, the current view is
 /// the galaxy view; the scan view is switched on and off over it, and each switch is told to the
-/// listeners of ScanViewSwitched.
+/// listeners of ScanViewSwitched. Its camera (which draws nothing) looks through the controller of the
+/// galaxy view's current level.
 /// </summary>
-public class ViewManager : Manager, IViewService
+public class ViewManager : Manager, IViewService, ICameraService
 {
 	public event EventHandler<ScanViewSwitchedEventArgs> ScanViewSwitched;
 
 	public MonoBehaviour CurrentView { get; private set; }
 
 	public bool InScanViewMode { get; private set; }
+
+	public Camera Camera { get; private set; }
+
+	public ICameraController CameraController
+	{
+		get
+		{
+			GalaxyView galaxyView = this.CurrentView as GalaxyView;
+			return (galaxyView != null && galaxyView.GalaxyViewLevelCurrent != null) ? galaxyView.GalaxyViewLevelCurrent.CameraController : null;
+		}
+	}
 
 	// The scan view is shown over the galaxy view, once a change of its view level is over.
 	public bool CanToggleScanView
@@ -32,6 +44,10 @@ public class ViewManager : Manager, IViewService
 		yield return base.BindServices();
 		Services.AddService<IViewService>(this);
 		Services.AddService<Cyrotor.Unity.View.IViewService>(this);
+		GameObject cameraObject = new GameObject("Camera");
+		cameraObject.transform.parent = this.transform;
+		this.Camera = cameraObject.AddComponent<Camera>();
+		Services.AddService<ICameraService>(this);
 		yield return base.BindService<IGameService>(delegate(IGameService service)
 		{
 			service.GameChange += this.GameService_GameChange;

@@ -12,6 +12,7 @@ public class GuiTests
 	public void AfterTheStartTheScreensOpenAndCloseThroughTheGuiServiceForThePlayersEmpire()
 	{
 		List<string> shown = new List<string>();
+		int ran = 0;
 		StarSystemNode node = null;
 		EconomyJobTests.Play(2, (turn, empire) =>
 		{
@@ -132,6 +133,41 @@ public class GuiTests
 			Assert.False(starSystemScreen.Shown);
 		});
 		Assert.NotNull(other);
+	}
+
+	[Fact]
+	public void WhileAGameIsOnTheGalaxyLabelsAreBoundToEveryStarSystemAndStandOverThoseThePlayerKnows()
+	{
+		List<string> known = new List<string>();
+		List<string> shown = new List<string>();
+		// The player's fleets have looked around once the first turn is over.
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			known.Clear();
+			shown.Clear();
+			StarSystemLabelsWindow window = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false);
+			Assert.True(window.Shown);
+			Assert.Same(empire, window.LookingEmpire);
+			StarSystemLabel[] labels = window.GetComponentsInChildren<StarSystemLabel>();
+			GameNode[] nodes = ((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes;
+			Assert.Equal(nodes.Length, labels.Length);
+			foreach (GameNode node in nodes)
+			{
+				StarSystemLabel label = Array.Find(labels, candidate => candidate.GameNode == node);
+				Assert.NotNull(label);
+				if (node.Exploration[empire] >= EntityExploration.State.Identified)
+				{
+					known.Add(node.Name.ToString());
+				}
+
+				if (label.Shown)
+				{
+					shown.Add(node.Name.ToString());
+				}
+			}
+		});
+		Assert.NotEmpty(known);
+		Assert.Equal(known, shown);
 	}
 
 	[Fact]

@@ -96,7 +96,12 @@ namespace Cyrotor.Unity.Gui
 					{
 						if (!Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
 						{
-							gameObject.AddComponent(readType);
+							Component read = gameObject.AddComponent(readType);
+							if (readType.Assembly == type.Assembly && read is MonoBehaviour)
+							{
+								GuiPrefab.Fill(read, path);
+								GuiPrefab.FillLayers(read, type);
+							}
 						}
 					}
 
@@ -259,6 +264,35 @@ namespace Cyrotor.Unity.Gui
 			}
 
 			return readTypes;
+		}
+
+		// A widget's list of layer names that its owner declares as a table of that name holds those
+		// layers, and each of its value lists one blank value a layer.
+		private static void FillLayers(Component widget, Type owner)
+		{
+			foreach (FieldInfo names in widget.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				Type table = owner.GetNestedType(names.Name);
+				if (table == null || names.FieldType != typeof(List<string>))
+				{
+					continue;
+				}
+
+				List<string> layers = new List<string>();
+				foreach (FieldInfo layer in table.GetFields(BindingFlags.Static | BindingFlags.Public))
+				{
+					layers.Add(layer.GetValue(null).ToString());
+				}
+
+				names.SetValue(widget, layers);
+				foreach (FieldInfo values in widget.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+				{
+					if (values.FieldType == typeof(List<float>))
+					{
+						values.SetValue(widget, new List<float>(new float[layers.Count]));
+					}
+				}
+			}
 		}
 
 		private static bool IsPrefabField(FieldInfo field)
