@@ -1,7 +1,82 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Cyrotor.Unity.Framework;
+
 /// <summary>
-/// Keeps the game's statistics as snapshots, one per turn, named after TurnSnapshotId and the turn number.
+/// Keeps the game's statistics as snapshots, one per turn, named after TurnSnapshotId and the turn number,
+/// and the end-game summaries saved during the game.
 /// </summary>
-public static class GameStatisticsManager
+public class GameStatisticsManager : GameAncillary, IGameStatisticsManagementService
 {
 	public const string TurnSnapshotId = "Turn{0}";
+
+	private List<EndGameSummary> endGameSummaries = new List<EndGameSummary>();
+
+	public event EventHandler<CollectionChangeEventArgs> EndGameSummariesCollectionChange;
+
+	public event EventHandler FinishedLoadingEndGameSummaries;
+
+	public Snapshot Snapshot { get; private set; } = new Snapshot("Game");
+
+	public override IEnumerator BindServices(IServiceContainer serviceContainer)
+	{
+		yield return base.BindServices(serviceContainer);
+		serviceContainer.AddService<IGameStatisticsManagementService>(this);
+	}
+
+	public override void UnbindServices(IServiceContainer serviceContainer)
+	{
+		serviceContainer.RemoveService<IGameStatisticsManagementService>();
+		base.UnbindServices(serviceContainer);
+	}
+
+	// The summaries are announced from the next frame, once the caller has subscribed to the events.
+	public void LoadEndGameSummaries()
+	{
+		this.StartCoroutine(this.AnnounceEndGameSummaries());
+	}
+
+	public void SaveEndGameSummary(EndGameSummary endGameSummary)
+	{
+		this.endGameSummaries.Add(endGameSummary);
+		if (this.EndGameSummariesCollectionChange != null)
+		{
+			this.EndGameSummariesCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, endGameSummary));
+		}
+	}
+
+	// The current turn's snapshot records each major empire's figures as they stand.
+	public Snapshot TakeSnapshot(int turn)
+	{
+		Snapshot turnSnapshot = this.Snapshot.GetOrCreateSnapshot(string.Format(GameStatisticsManager.TurnSnapshotId, turn));
+		Game game = this.Game;
+		if (game != null && turn == game.Turn)
+		{
+			foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
+			{
+				Snapshot empireSnapshot = turnSnapshot.GetOrCreateSnapshot(empire.Name);
+				empireSnapshot.Write(GuiEndGameSummary.VictoryScore, empire.GetPropertyValue(SimulationProperties.Empire.EmpireGlobalScore));
+				empireSnapshot.Write(SimulationProperties.Empire.KnownSystemCount, empire.GetPropertyValue(SimulationProperties.Empire.KnownSystemCount));
+			}
+		}
+		return turnSnapshot;
+	}
+
+	private IEnumerator AnnounceEndGameSummaries()
+	{
+		yield return null;
+		foreach (EndGameSummary endGameSummary in this.endGameSummaries)
+		{
+			if (this.EndGameSummariesCollectionChange != null)
+			{
+				this.EndGameSummariesCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, endGameSummary));
+			}
+		}
+		if (this.FinishedLoadingEndGameSummaries != null)
+		{
+			this.FinishedLoadingEndGameSummaries(this, EventArgs.Empty);
+		}
+	}
 }

@@ -26,6 +26,14 @@ public class OfflineEmpire : ISerializable
 		this.IsPlayer = majorEmpire == Gui.PlayerEmpire;
 		this.IsEliminated = majorEmpire.HasBeenEliminated;
 		this.CanUseHonor = majorEmpire.GetPropertyValue(SimulationProperties.Empire.CanUseHonor) > 0f;
+		foreach (VictoryCondition victoryCondition in majorEmpire.VictoryConditions)
+		{
+			if (victoryCondition.Achieved)
+			{
+				this.WonVictories.Add(victoryCondition.VictoryConditionDefinitionName);
+			}
+			this.VictoryStatusTable[victoryCondition.VictoryConditionDefinitionName] = new OfflineEmpire.VictoryStatus { Score = victoryCondition.Score, Rank = victoryCondition.Rank };
+		}
 	}
 
 	public enum TriviaType

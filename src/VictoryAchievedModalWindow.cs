@@ -9,6 +9,8 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 
 	public AgePrimitiveLabel VictoryDescription;
 
+	private EndGameSummary endGameSummary;
+
 	public StaticString VictoryType { get; private set; }
 
 	public void Bind(StaticString victoryType)
@@ -23,5 +25,22 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 		{
 			this.VictoryDescription.Text = Gui.GetLocalizedDescription(victoryType);
 		}
+	}
+
+	protected override void OnGameReleasing()
+	{
+		base.OnGameReleasing();
+		this.endGameSummary = null;
+	}
+
+	// The game has ended: its summary is built once and the score screen shows it.
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		if (this.endGameSummary == null)
+		{
+			this.endGameSummary = new EndGameSummary(Gui.Game);
+		}
+		Gui.GuiService.GetWindow<VictoryScreen>(true).Bind(this.endGameSummary);
 	}
 }

@@ -127,8 +127,19 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 		this.victoriesRaisedThisTurn.Clear();
 	}
 
+	// The score victory's score is the empire's global score; the empires are ranked by it, the first 0.
 	public void ClientRefreshEmpireRanks()
 	{
+		List<MajorEmpire> empires = new List<MajorEmpire>(this.Game.EnumerableMajorEmpires);
+		foreach (MajorEmpire empire in empires)
+		{
+			empire.GetVictoryCondition(GuiEndGameSummary.VictoryScore).Score = empire.GetPropertyValue(SimulationProperties.Empire.EmpireGlobalScore);
+		}
+		empires.Sort((first, second) => second.VictoryCompareTo(first, GuiEndGameSummary.VictoryScore));
+		for (int rank = 0; rank < empires.Count; rank++)
+		{
+			empires[rank].SetVictoryConditionRank(GuiEndGameSummary.VictoryScore, rank);
+		}
 		if (this.EmpireRanksUpdated != null)
 		{
 			this.EmpireRanksUpdated(this, EventArgs.Empty);

@@ -82,6 +82,27 @@ public class EndOfGameTests
 		Assert.DoesNotContain("[server] turn " + victoryTurn + ": GameServerState_Turn_Ended", text);
 	}
 
+	// After its victory the player's end-game summary holds the winner alone and its score.
+	[Fact]
+	public void AfterAVictoryThePlayersEndGameSummaryShowsTheWinner()
+	{
+		EndGameSummary summary = null;
+		string text = EconomyJobTests.Play(10, (turn, empire) =>
+		{
+			if (summary == null && ((MajorEmpire)empire).HasAchievedAnyVictory())
+			{
+				summary = Gui.GuiService.GetWindow<VictoryScreen>(false).EndGameSummary;
+			}
+			EndOfGameTests.Colonize(turn, empire);
+		});
+
+		Assert.True(summary != null, text);
+		GuiEndGameSummary guiSummary = new GuiEndGameSummary(summary);
+		Assert.Equal("VictoryScore", summary.AchievedVictory.Name.ToString());
+		Assert.Equal(new[] { guiSummary.PlayerEmpire }, guiSummary.WinnerEmpires);
+		Assert.True(guiSummary.ScoreVictoryStatus.Score >= 30f, guiSummary.ScoreDescription);
+	}
+
 	// The player settles its home system with the mothership, then colonizes the system's other
 	// planets, buying one out each turn: each colonized planet adds to the score.
 	private static void Colonize(int turn, Empire empire)
