@@ -132,6 +132,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<EncounterArenaDefinition>("EncounterArenas.xml");
 		GameLauncher.LoadDatabase<GroundBattleStrategyDefinition>("GroundBattleStrategies.xml");
 		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
+		GameLauncher.LoadDatabase<ScoreProviderListDefinition>("ScoreProviderLists.xml");
 		GameLauncher.LoadDatabase<RemainsDefinition>("Remains.xml", typeof(GroundBattleRemainsDefinition), typeof(EncounterRemainsDefinition), typeof(MinorFactionRemainsDefinition));
 		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
 		GameLauncher.LoadDatabase<PiratePowerLevelDefinition>("PiratePowerLevels.xml");

@@ -208,6 +208,20 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AfterASpaceBattleBothEmpiresGetItsReportAndThePlayersReportWindowShowsBothGroups()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts(null, out scouts, out enemy);
+
+		Assert.Equal(new[] { 0, 1 }, user.ReportedEmpires.ToArray());
+		Assert.NotNull(user.ReportWindow);
+		Assert.Equal(0, user.ReportWindow.LeftBattleGroupReportPanel.EncounterGroup.Leader.Empire.Index);
+		Assert.Single(user.ReportWindow.LeftBattleGroupReportPanel.BattleFlotillasPanel.GuiFlotillas);
+		Assert.Equal(1, user.ReportWindow.RightBattleGroupReportPanel.EncounterGroup.Leader.Empire.Index);
+	}
+
+	[Fact]
 	public void ScoutsAttackingAnUnarmedFleetAtItsDefendedSystemAreDamagedByTheCitadel()
 	{
 		ColonizedStarSystem system = null;
@@ -533,10 +547,20 @@ public class BattleTests
 
 		public ServerEncounter ServerEncounter;
 
+		public List<int> ReportedEmpires = new List<int>();
+
+		public BattleReportNotificationWindow ReportWindow;
+
 		private int framesShown;
 
 		private void Update()
 		{
+			BattleReportNotificationWindow report = Gui.GuiService.GetWindow<BattleReportNotificationWindow>(false);
+			if (this.ReportWindow == null && report != null && report.Shown)
+			{
+				this.ReportWindow = report;
+			}
+
 			Prophet.BattleSetupNotificationWindow window = Gui.GuiService.GetWindow<Prophet.BattleSetupNotificationWindow>(false);
 			if (this.ServerEncounter != null || window == null || !window.Shown || ++this.framesShown < 30)
 			{
@@ -566,6 +590,13 @@ public class BattleTests
 
 			this.GroupIndex = group.Index;
 			Services.GetService<IServerEncounterRepositoryService>().TryGetValue(notification.EncounterGUID, out this.ServerEncounter);
+			Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += (sender, e) =>
+			{
+				if (e.RaisedEvent is EventBattleReport)
+				{
+					this.ReportedEmpires.Add(((EventBattleReport)e.RaisedEvent).Empire.Index);
+				}
+			};
 		}
 	}
 }
