@@ -391,9 +391,32 @@ public class BattleTests
 		Assert.Equal(40f, system.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
 	}
 
+	[Fact]
+	public void AfterAGroundBattleItsReportWindowOpenedFromItsNotificationIsTitledWithThePlayersResult()
+	{
+		string title = null;
+		MinorEmpire minor;
+		NodePosition home;
+		float manpowerAfterBattle;
+		BattleTests.InvadeAMinorsHomeSystem(4, out minor, out home, out manpowerAfterBattle, (sender, e) =>
+		{
+			EventGroundBattleReport report = e.RaisedEvent as EventGroundBattleReport;
+			if (report != null && report.Empire == Gui.PlayerEmpire)
+			{
+				// The player clicks the report's notification; the window is refreshed at the next frame's update.
+				GuiNotification notification = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationGroundBattleReport);
+				Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				notification.NotificationWindow.RefreshNow();
+				title = ((GroundBattleReportNotificationWindow)notification.NotificationWindow).BattleTitle.Text;
+			}
+		});
+
+		Assert.Matches("^%EndBattleStatus(Minor|Major|Decisive)VictoryTitle$", title);
+	}
+
 	// The player settles its home, sends troopships to a minor's home system, declares war on the
 	// minor with the button of its diplomacy window, then invades the system.
-	private static Game InvadeAMinorsHomeSystem(int troopshipCount, out MinorEmpire minor, out NodePosition home, out float manpowerAfterBattle)
+	private static Game InvadeAMinorsHomeSystem(int troopshipCount, out MinorEmpire minor, out NodePosition home, out float manpowerAfterBattle, EventHandler<Cyrotor.Unity.Event.EventRaisedEventArgs> alsoAtTheBattle = null)
 	{
 		Game game = null;
 		float manpower = -1f;
@@ -436,6 +459,7 @@ public class BattleTests
 				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
 				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				events.EventRaised += BattleTests.ChooseAsThePlayer;
+				events.EventRaised += alsoAtTheBattle;
 				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(system.Empire.Index, groundBattle, system, groundBattle.BuildEntityActionContext(system, troopships)));
 			}
 			else if (turn == 4 && target.GetAgency<DepartmentOfTheInterior>().HomeSystem != null)
@@ -445,6 +469,7 @@ public class BattleTests
 			else if (turn == 5)
 			{
 				events.EventRaised -= BattleTests.ChooseAsThePlayer;
+				events.EventRaised -= alsoAtTheBattle;
 			}
 		});
 		minor = target;
