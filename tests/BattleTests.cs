@@ -392,6 +392,27 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void TheEmpiresManpowerGrowsByItsSystemsIncomeEachTurnAndAnEnrollmentAddsItsGain()
+	{
+		List<float> manpower = new List<float>();
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			manpower.Add(empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock));
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 2)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderEnroll(empire.Index));
+			}
+		});
+
+		// The home system yields 10 a turn; the enrollment gives 20 and twice the 10 growth it takes from the home system.
+		Assert.Equal(new[] { 50f, 60f, 70f, 120f }, manpower);
+	}
+
+	[Fact]
 	public void AfterAGroundBattleItsReportWindowOpenedFromItsNotificationIsTitledWithThePlayersResult()
 	{
 		string title = null;
