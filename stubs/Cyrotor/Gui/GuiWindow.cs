@@ -103,6 +103,7 @@ namespace Cyrotor.Unity.Gui
 			this.Showing = true;
 			this.AgeTransform.Visible = true;
 			this.Hiding = false;
+			this.Shown = true;
 			this.OnBeginShow(instant);
 			this.Showing = false;
 			if (this.Hiding)
@@ -112,7 +113,6 @@ namespace Cyrotor.Unity.Gui
 				return;
 			}
 
-			this.Shown = true;
 			this.OnEndShow();
 		}
 
