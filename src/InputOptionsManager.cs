@@ -20,6 +20,7 @@ public class InputOptionsManager : Manager, IInputOptionsService
 		{ "SenateScreen", "F2" },
 		{ "EconomyScreen", "F3" },
 		{ "TechnologyScreen", "F4" },
+		{ "MilitaryScreen", "F8" },
 		{ "AcademyScreen", "F5" },
 		{ "DiplomacyScreen", "F6" },
 		{ "NarrativeScreen", "F7" }

@@ -96,6 +96,45 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheResearchedMilitaryTechnologyUnlocksTheMilitaryScreensToggleWhichOpensItAndLightsItsKey()
+	{
+		List<bool> enabled = new List<bool>();
+		bool opened = false;
+		bool lit = false;
+		try
+		{
+			EconomyJobTests.Play(3, (turn, empire) =>
+			{
+				ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[4];
+				Assert.IsType<MilitaryScreen>(toggle.Screen);
+				toggle.Refresh();
+				enabled.Add(toggle.AgeTransform.Enable);
+				if (turn == 0)
+				{
+					EconomyJobTests.SuperColonize(empire);
+					EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+					Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>().EnableRazerChroma = true;
+				}
+				else if (turn == 2)
+				{
+					Corale.Colore.Core.Chroma.Instance.Keyboard.Clear();
+					toggle.Toggle.Switch();
+					opened = toggle.Screen.Shown;
+					lit = Corale.Colore.Core.Chroma.Instance.Keyboard[Corale.Colore.Razer.Keyboard.Key.F8].Green == 255;
+					toggle.Toggle.Switch();
+				}
+			});
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableRazerChroma");
+		}
+		Assert.Equal(new[] { false, false, true }, enabled);
+		Assert.True(opened);
+		Assert.True(lit);
+	}
+
+	[Fact]
 	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
 	{
 		List<string> loadingStates = new List<string>();
