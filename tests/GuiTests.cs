@@ -135,6 +135,18 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void EachControlBannerTogglesTooltipShowsItsScreensTitleDescriptionAndShortcut()
+	{
+		GuiTests.Start();
+		foreach (ControlBannerToggle toggle in Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles)
+		{
+			toggle.Refresh();
+			string name = toggle.Screen.GetType().Name;
+			Assert.StartsWith("%" + name + "Title\n%" + name + "Description\n%InputBindingsShortcutTitle", toggle.AgeTransform.AgeTooltip.Content);
+		}
+	}
+
+	[Fact]
 	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
 	{
 		List<string> loadingStates = new List<string>();
