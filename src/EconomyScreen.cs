@@ -1,6 +1,6 @@
 using System.Collections;
 
-// The game's economy screen, with tabs: the marketplace tab shows the marketplace panel.
+// The game's economy screen, with tabs; the marketplace panel shows whichever tab it opens on.
 public class EconomyScreen : GuiScreen
 {
 	public MarketplacePanel MarketplacePanel;
@@ -28,10 +28,7 @@ public class EconomyScreen : GuiScreen
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
-		if (this.CurrentTabName == EconomyScreen.TabName.Marketplace)
-		{
-			this.MarketplacePanel.Show(instant);
-		}
+		this.MarketplacePanel.Show(instant);
 	}
 
 	protected override void OnEndHide()

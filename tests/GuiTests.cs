@@ -147,6 +147,36 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheEconomyScreenOpenedFromTheBannerListsTheMarketsLots()
+	{
+		List<string> listed = new List<string>();
+		// The market's lots are listed once the first turn is over.
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn != 1)
+			{
+				return;
+			}
+
+			ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[2];
+			toggle.Toggle.Switch();
+			MarketplacePanel marketplacePanel = ((EconomyScreen)toggle.Screen).MarketplacePanel;
+			Assert.True(marketplacePanel.Shown);
+			foreach (IGuiTradableSection section in marketplacePanel.BuyableItemsPanel.AvailableGuiTradableSections)
+			{
+				foreach (IGuiTradable tradable in section.GuiTradables)
+				{
+					listed.Add(((GuiBuyable)tradable).Tradable.GetReferenceName().ToString());
+				}
+			}
+			toggle.Toggle.Switch();
+			Assert.False(marketplacePanel.Shown);
+		});
+		Assert.Contains("Strategic1", listed);
+		Assert.Contains("EmpireResearch", listed);
+	}
+
+	[Fact]
 	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
 	{
 		List<string> loadingStates = new List<string>();
