@@ -76,9 +76,9 @@ public class GoToFleetActionDefinition : FleetActionDefinition
         GameNode gameNode = positioningService.GetGameNode(fleet.Position.NextValidNodePosition);
         Game.AssertNotNull(gameNode);
 
-        // The GUID is passed as a ulong-compatible parameter, so BuildEntityActionContext takes
-        // its entity-lookup branch and paths to this node.
-        return BuildEntityActionContext(fleet, gameNode.GUID);  
+        // The GUID is passed as a ulong, so BuildEntityActionContext takes its entity-lookup branch
+        // and paths to this node.
+        return BuildEntityActionContext(fleet, (ulong)gameNode.GUID);  
     }
 
     public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)

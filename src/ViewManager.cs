@@ -5,7 +5,8 @@ using Cyrotor.Unity.Game;
 using UnityEngine;
 
 /// <summary>
-/// The game's view manager: it registers the view service. While a game is on, the current view is
+/// The game's view manager: it registers the view service and the repository of the docking slots
+/// the galaxy view shows. While a game is on, the current view is
 /// the galaxy view; the scan view is switched on and off over it, and each switch is told to the
 /// listeners of ScanViewSwitched. Its camera (which draws nothing) looks through the controller of the
 /// galaxy view's current level.
@@ -44,6 +45,7 @@ public class ViewManager : Manager, IViewService, ICameraService
 		yield return base.BindServices();
 		Services.AddService<IViewService>(this);
 		Services.AddService<Cyrotor.Unity.View.IViewService>(this);
+		Services.AddService<IVisibleDockingSlotRepositoryService>(new VisibleDockingSlotRepositoryService());
 		GameObject cameraObject = new GameObject("Camera");
 		cameraObject.transform.parent = this.transform;
 		this.Camera = cameraObject.AddComponent<Camera>();

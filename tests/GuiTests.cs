@@ -177,6 +177,40 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void AFleetLeftWithMovesIsIdleAndTheEndTurnWindowsNextIdleFleetButtonSelectsIt()
+	{
+		Fleet idle = null;
+		string log = EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn != 1)
+			{
+				return;
+			}
+
+			idle = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+			Assert.True(window.NextIdleFleetButton.Enable);
+			Assert.Equal("1", window.IdleFleetsCountLabel.Text);
+			// The fleet clicked on the galaxy is listed by the fleets screen, then unselected there.
+			UnityEngine.GameObject fleetObject = new UnityEngine.GameObject("GalaxyGarrison");
+			GalaxyGarrison galaxyGarrison = fleetObject.AddComponent<GalaxyGarrison>();
+			GuiPrefab.Awake(fleetObject.AddComponent<GalaxyGarrisonCursorTarget>());
+			Cyrotor.Coroutine.StartCoroutine(galaxyGarrison.Ignite(idle)).RunUntilIsFinished();
+			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+			cursorService.Select(galaxyGarrison.CursorTarget);
+			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), galaxyGarrison);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(true);
+			Gui.GuiService.ShowWindow(screen);
+			screen.UnselectGarrison(idle);
+			window.SendMessage("OnNextIdleFleetCb", null);
+			Assert.Equal(new Garrison[] { idle }, screen.SelectedGarrisons);
+			Gui.GuiService.HideWindow(screen);
+		});
+		Assert.NotNull(idle);
+		Assert.DoesNotContain("did not allow the function to build the requested context", log);
+	}
+
+	[Fact]
 	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
 	{
 		List<string> loadingStates = new List<string>();
