@@ -211,6 +211,12 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			Diagnostics.LogWarning("No star system node {0} to manage.", starSystemNodeGUID);
 			return;
 		}
+		// A screen showing another system is hidden at once, which unbinds it, and shown again on the new one.
+		StarSystemScreen starSystemScreen = this.guiManager.GetWindow<StarSystemScreen>(false);
+		if (starSystemScreen != null && starSystemScreen.Shown && starSystemScreen.StarSystemNode != starSystemNode)
+		{
+			this.guiManager.HideWindow(starSystemScreen, true);
+		}
 		this.FocusedGameNode = starSystemNode;
 		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.SystemManagementLayer);
 		this.guiManager.ShowWindow<StarSystemScreen>(false);

@@ -211,6 +211,32 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheStarSystemScreenAskedForASecondSystemWhileShownShowsThatSystem()
+	{
+		StarSystemNode other = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+			other = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<StarSystemNode>(((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes), node => node != home);
+			StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.GUID);
+			Assert.Same(home, starSystemScreen.StarSystemNode);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(other.GUID);
+			Assert.True(starSystemScreen.Shown);
+			Assert.Same(other, starSystemScreen.StarSystemNode);
+			Assert.Null(starSystemScreen.ColonizedStarSystem);
+			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+		});
+		Assert.NotNull(other);
+	}
+
+	[Fact]
 	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
 	{
 		List<string> loadingStates = new List<string>();
