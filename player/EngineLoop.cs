@@ -110,6 +110,11 @@ public class EngineLoop
 				}
 			}
 		}
+		// The frame in which the game asked to quit is its last: nothing more runs in it.
+		if (Cyrotor.Unity.Framework.Application.IsQuitting)
+		{
+			return;
+		}
 		foreach (MonoBehaviour behaviour in behaviours)
 		{
 			if (behaviour.isActiveAndEnabled)

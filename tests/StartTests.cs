@@ -47,6 +47,7 @@ public class StartTests
 		Assert.Contains("Can't retrieve test method: NoSuchTest", text);
 		Assert.Contains("TestResult=Error", text);
 		Assert.DoesNotContain("New game:", text);
+		Assert.DoesNotContain("Exception", text);
 	}
 
 	[Fact]
