@@ -177,6 +177,10 @@ public class SaveLoadTests
 		Assert.True(exitCode == 0, text);
 		Assert.Contains("TestResult=Success", text);
 		Assert.Equal(17, Regex.Matches(text, "New game launched").Count);
+		// Each size the scenarios ask for is made.
+		Assert.DoesNotContain("Unknown galaxy size", text);
+		Assert.Contains("Galaxy size 'Colossal': 10 star system(s) an empire.", text);
+		Assert.Contains("Galaxy size 'Gigantic': 12 star system(s) an empire.", text);
 		// Each game loads its own AI, which synchronizes with it; the notification manager of a closed game hears nothing more.
 		for (int index = 0; index < 17; index++)
 		{
