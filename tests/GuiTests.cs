@@ -101,6 +101,9 @@ public class GuiTests
 		List<bool> enabled = new List<bool>();
 		bool opened = false;
 		bool lit = false;
+		// The lighting option turned on is saved with the options of a user folder of the test's own.
+		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
+		GameApplication.UserDirectory = userDirectory;
 		try
 		{
 			EconomyJobTests.Play(3, (turn, empire) =>
@@ -128,6 +131,8 @@ public class GuiTests
 		finally
 		{
 			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableRazerChroma");
+			GameApplication.UserDirectory = null;
+			Directory.Delete(userDirectory, true);
 		}
 		Assert.Equal(new[] { false, false, true }, enabled);
 		Assert.True(opened);
