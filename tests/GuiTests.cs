@@ -102,6 +102,7 @@ public class GuiTests
 		bool opened = false;
 		bool lit = false;
 		// The lighting option turned on is saved with the options of a user folder of the test's own.
+		string previousUserDirectory = GameApplication.UserDirectory;
 		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
 		GameApplication.UserDirectory = userDirectory;
 		try
@@ -131,7 +132,7 @@ public class GuiTests
 		finally
 		{
 			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableRazerChroma");
-			GameApplication.UserDirectory = null;
+			GameApplication.UserDirectory = previousUserDirectory;
 			Directory.Delete(userDirectory, true);
 		}
 		Assert.Equal(new[] { false, false, true }, enabled);
