@@ -96,6 +96,153 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheResearchedMilitaryTechnologyUnlocksTheMilitaryScreensToggleWhichOpensItAndLightsItsKey()
+	{
+		List<bool> enabled = new List<bool>();
+		bool opened = false;
+		bool lit = false;
+		// The lighting option turned on is saved with the options of a user folder of the test's own.
+		string previousUserDirectory = GameApplication.UserDirectory;
+		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
+		GameApplication.UserDirectory = userDirectory;
+		try
+		{
+			EconomyJobTests.Play(3, (turn, empire) =>
+			{
+				ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[4];
+				Assert.IsType<MilitaryScreen>(toggle.Screen);
+				toggle.Refresh();
+				enabled.Add(toggle.AgeTransform.Enable);
+				if (turn == 0)
+				{
+					EconomyJobTests.SuperColonize(empire);
+					EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+					Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>().EnableRazerChroma = true;
+				}
+				else if (turn == 2)
+				{
+					Corale.Colore.Core.Chroma.Instance.Keyboard.Clear();
+					toggle.Toggle.Switch();
+					opened = toggle.Screen.Shown;
+					lit = Corale.Colore.Core.Chroma.Instance.Keyboard[Corale.Colore.Razer.Keyboard.Key.F8].Green == 255;
+					toggle.Toggle.Switch();
+				}
+			});
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableRazerChroma");
+			GameApplication.UserDirectory = previousUserDirectory;
+			Directory.Delete(userDirectory, true);
+		}
+		Assert.Equal(new[] { false, false, true }, enabled);
+		Assert.True(opened);
+		Assert.True(lit);
+	}
+
+	[Fact]
+	public void EachControlBannerTogglesTooltipShowsItsScreensTitleDescriptionAndShortcut()
+	{
+		GuiTests.Start();
+		foreach (ControlBannerToggle toggle in Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles)
+		{
+			toggle.Refresh();
+			string name = toggle.Screen.GetType().Name;
+			Assert.StartsWith("%" + name + "Title\n%" + name + "Description\n%InputBindingsShortcutTitle", toggle.AgeTransform.AgeTooltip.Content);
+		}
+	}
+
+	[Fact]
+	public void TheEconomyScreenOpenedFromTheBannerListsTheMarketsLots()
+	{
+		List<string> listed = new List<string>();
+		// The market's lots are listed once the first turn is over.
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn != 1)
+			{
+				return;
+			}
+
+			ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[2];
+			toggle.Toggle.Switch();
+			MarketplacePanel marketplacePanel = ((EconomyScreen)toggle.Screen).MarketplacePanel;
+			Assert.True(marketplacePanel.Shown);
+			foreach (IGuiTradableSection section in marketplacePanel.BuyableItemsPanel.AvailableGuiTradableSections)
+			{
+				foreach (IGuiTradable tradable in section.GuiTradables)
+				{
+					listed.Add(((GuiBuyable)tradable).Tradable.GetReferenceName().ToString());
+				}
+			}
+			toggle.Toggle.Switch();
+			Assert.False(marketplacePanel.Shown);
+		});
+		Assert.Contains("Strategic1", listed);
+		Assert.Contains("EmpireResearch", listed);
+	}
+
+	[Fact]
+	public void AFleetLeftWithMovesIsIdleAndTheEndTurnWindowsNextIdleFleetButtonSelectsIt()
+	{
+		Fleet idle = null;
+		string log = EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn != 1)
+			{
+				return;
+			}
+
+			idle = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+			Assert.True(window.NextIdleFleetButton.Enable);
+			Assert.Equal("1", window.IdleFleetsCountLabel.Text);
+			// The fleet clicked on the galaxy is listed by the fleets screen, then unselected there.
+			UnityEngine.GameObject fleetObject = new UnityEngine.GameObject("GalaxyGarrison");
+			GalaxyGarrison galaxyGarrison = fleetObject.AddComponent<GalaxyGarrison>();
+			GuiPrefab.Awake(fleetObject.AddComponent<GalaxyGarrisonCursorTarget>());
+			Cyrotor.Coroutine.StartCoroutine(galaxyGarrison.Ignite(idle)).RunUntilIsFinished();
+			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+			cursorService.Select(galaxyGarrison.CursorTarget);
+			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), galaxyGarrison);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(true);
+			Gui.GuiService.ShowWindow(screen);
+			screen.UnselectGarrison(idle);
+			window.SendMessage("OnNextIdleFleetCb", null);
+			Assert.Equal(new Garrison[] { idle }, screen.SelectedGarrisons);
+			Gui.GuiService.HideWindow(screen);
+		});
+		Assert.NotNull(idle);
+		Assert.DoesNotContain("did not allow the function to build the requested context", log);
+	}
+
+	[Fact]
+	public void TheStarSystemScreenAskedForASecondSystemWhileShownShowsThatSystem()
+	{
+		StarSystemNode other = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+			other = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<StarSystemNode>(((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes), node => node != home);
+			StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.GUID);
+			Assert.Same(home, starSystemScreen.StarSystemNode);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(other.GUID);
+			Assert.True(starSystemScreen.Shown);
+			Assert.Same(other, starSystemScreen.StarSystemNode);
+			Assert.Null(starSystemScreen.ColonizedStarSystem);
+			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+		});
+		Assert.NotNull(other);
+	}
+
+	[Fact]
 	public void TheLoadingWindowShowsWhileTheGameLaunchesWithATipAndSetsTheKeyboardsDefaultColourFromThePalette()
 	{
 		List<string> loadingStates = new List<string>();
