@@ -49,6 +49,7 @@ public class LawDefinition : ConstructibleElement
 	[XmlAttribute("Politics")]
 	public string PoliticsName { get; set; }
 
+	[XmlElement(Type = typeof(LawEffectSimulation), ElementName = "LawEffectSimulation")]
 	public LawEffect[] LawEffects { get; set; }
 
 	public bool IsForced { get; set; }

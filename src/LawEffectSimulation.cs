@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 
@@ -7,14 +8,21 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class LawEffectSimulation : LawEffect, IDescriptorEffectProvider
 {
-	public LawEffectSimulation()
-	{
-		this.SimulationDescriptors = new SimulationDescriptor[0];
-	}
+	private SimulationDescriptor[] simulationDescriptors;
 
 	public StaticString DefaultClass { get; set; }
 
-	public SimulationDescriptor[] SimulationDescriptors { get; set; }
+	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
+
+	[XmlIgnore]
+	public SimulationDescriptor[] SimulationDescriptors
+	{
+		get
+		{
+			return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SimulationDescriptorReferences, ref this.simulationDescriptors);
+		}
+	}
 
 	public IEnumerable<SimulationDescriptor> GetDescriptors()
 	{

@@ -355,6 +355,7 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 	{
 		this.ActiveLaws.Add(activeLaw);
 		this.AddChild(activeLaw);
+		this.ApplyLawEffects(activeLaw, true);
 		this.NotifyActiveLawCollectionChanged(CollectionChangeAction.Add, activeLaw);
 	}
 
@@ -365,8 +366,40 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 			return false;
 		}
 		this.RemoveChild(activeLaw);
+		this.ApplyLawEffects(activeLaw, false);
 		this.NotifyActiveLawCollectionChanged(CollectionChangeAction.Remove, activeLaw);
 		return true;
+	}
+
+	/// <summary>
+	/// A law's effects are the empire's while the law is in force, as a technology's are once researched.
+	/// </summary>
+	private void ApplyLawEffects(ActiveLaw activeLaw, bool inForce)
+	{
+		if (this.Empire == null || activeLaw.LawDefinition == null)
+		{
+			return;
+		}
+		foreach (LawEffect lawEffect in activeLaw.LawDefinition.LawEffects)
+		{
+			IDescriptorEffectProvider descriptorEffectProvider = lawEffect as IDescriptorEffectProvider;
+			if (descriptorEffectProvider == null)
+			{
+				continue;
+			}
+			foreach (SimulationDescriptor descriptor in descriptorEffectProvider.GetDescriptors())
+			{
+				if (inForce)
+				{
+					this.Empire.AddDescriptor(descriptor, true);
+				}
+				else
+				{
+					this.Empire.RemoveDescriptor(descriptor);
+				}
+			}
+		}
+		this.Empire.Refresh(true);
 	}
 
 	public void SetGovernment(ActiveGovernment government)

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -157,6 +158,49 @@ public class EconomyJobTests
 		Assert.Equal(money[1] - 50f, money[2]);
 		// Abrogated a turn after it was voted, the law had 4 of its 5 turns left, at 2 each.
 		Assert.Equal(influence[2] - 8f, influence[3]);
+	}
+
+	// Free trade gives each colonized system 10 money and the academies 10 research while in force
+	// (the system's own yield beside its planets' draws): voted at turn 2, free trade is abrogated at
+	// turn 4 and the academies expire after their 5 turns.
+	[Fact]
+	public void TwoVotedLawsGiveTheirEffectsToTheEmpireUntilAbrogatedOrExpired()
+	{
+		List<float> money = new List<float>();
+		List<float> research = new List<float>();
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			if (homeSystem == null)
+			{
+				return;
+			}
+			money.Add(homeSystem.GetPropertyValue("NetEmpireMoney") - homeSystem.Node.Planets.ConvertAll(planet => planet.GetPropertyValue("NetEmpireMoney")).Sum());
+			research.Add(homeSystem.GetPropertyValue("NetEmpireResearch") - homeSystem.Node.Planets.ConvertAll(planet => planet.GetPropertyValue("NetEmpireResearch")).Sum());
+			if (turn == 2)
+			{
+				EconomyJobTests.VoteFromTheLawsWindow("LawFreeTrade");
+				EconomyJobTests.VoteFromTheLawsWindow("LawAcademies");
+			}
+			else if (turn == 4)
+			{
+				GameObject gameObject = new GameObject("ActiveLawsPanel");
+				ActiveLawsPanel panel = gameObject.AddComponent<ActiveLawsPanel>();
+				GuiPrefab.Fill(panel);
+				panel.Bind(empire.GetAgency<DepartmentOfDomesticAffairs>().Senate);
+				panel.RefreshNow();
+				EconomyJobTests.Pick(panel.LawCardsTable, "LawFreeTrade");
+				gameObject.SendMessage("OnAbrogateCb", null);
+			}
+		});
+
+		Assert.Equal(new[] { 15f, 25f, 25f, 15f, 15f, 15f }, money);
+		Assert.Equal(new[] { 20f, 30f, 30f, 30f, 30f, 20f }, research);
 	}
 
 	[Fact]
