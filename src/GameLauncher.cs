@@ -134,6 +134,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<WarPointsRewardDefinition>("WarPointsRewards.xml");
 		GameLauncher.LoadDatabase<RemainsDefinition>("Remains.xml", typeof(GroundBattleRemainsDefinition), typeof(EncounterRemainsDefinition), typeof(MinorFactionRemainsDefinition));
 		GameLauncher.LoadDatabase<GroundBattleOutcomeDefinition>("GroundBattleOutcomes.xml", typeof(GroundBattleOutcomeCaptureDefinition), typeof(GroundBattleOutcomeRazeDefinition));
+		GameLauncher.LoadDatabase<FleetMissionDefinition>("FleetMissions.xml");
 		GameLauncher.LoadDatabase<PiratePowerLevelDefinition>("PiratePowerLevels.xml");
 		GameLauncher.LoadDatabase<TemporaryEffectDefinition>("TemporaryEffects.xml", typeof(TemporaryEffectMinorRelationDefinition));
 		GameLauncher.LoadDatabase<HeroDefinition>("Heroes.xml");

@@ -1198,7 +1198,7 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         // this design added.
         this.descriptorsGivenByShipDesign.Clear();
         this.ShipDesign = shipDesign;
-        // The first ship built from a design is the one the design reads its values from.
+        // A design without a ship of its own reads its values from the first ship built from it.
         shipDesign.Ship = shipDesign.Ship ?? this;
         if (increasingUsage)
         {

@@ -98,7 +98,7 @@ public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 		}
 	}
 
-	// The ship the design was built into, kept to read the design's values from.
+	// The ship the design reads its values from: its own until one is built from it.
 	public Ship Ship { get; set; }
 
 	public static readonly StaticString ShipLevelUpRuleName = new StaticString("ShipLevelUpRule");
@@ -193,6 +193,18 @@ public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 			CostHelper.AddCosts(moduleDefinition.Costs, ref costs);
 		}
 		this.Costs = costs.ToArray();
+		if (this.Ship == null)
+		{
+			// Until a ship is built from it, the design reads its values from a ship of its own
+			// that no garrison holds but the empire's phantom garrison.
+			Ship ship = new Ship(this.GUID);
+			foreach (SimulationDescriptor descriptor in this.GetDescriptorsToApplyOnShip())
+			{
+				ship.AddDescriptor(descriptor, true);
+			}
+			ship.Refresh(true);
+			this.Ship = ship;
+		}
 	}
 
 	/// <summary>
@@ -222,6 +234,7 @@ public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 		this.IsUnique = definition.Unique;
 		this.BuildAsFleet = definition.BuildAsFleet;
 		this.UnlockPrerequisites = definition.UnlockPrerequisites ?? new Prerequisite[0];
+		this.Descriptors = definition.Descriptors;
 		HullDefinition hull = definition.GetHullDefinition();
 		ShipRoleDefinition role = null;
 		IDatabase<ShipRoleDefinition> roleDatabase = Databases.GetDatabase<ShipRoleDefinition>(false);

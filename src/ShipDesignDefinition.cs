@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 
 /// <summary>
@@ -10,6 +11,8 @@ using Cyrotor.Unity.Xml;
 public class ShipDesignDefinition : DatatableElement
 {
 	private HullDefinition hullDefinition;
+
+	private SimulationDescriptor[] descriptors;
 
 	[XmlElement("HullReference")]
 	public XmlNamedReference HullReference { get; set; }
@@ -52,6 +55,21 @@ public class ShipDesignDefinition : DatatableElement
 	[XmlArrayItem("InterpreterPrerequisite", typeof(InterpreterPrerequisite))]
 	[XmlArrayItem("TechnologyPrerequisite", typeof(TechnologyPrerequisite))]
 	public Prerequisite[] UnlockPrerequisites { get; set; }
+
+	/// <summary>
+	/// The design's own descriptors, which its ships carry beside their hull's and role's.
+	/// </summary>
+	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
+
+	[XmlIgnore]
+	public SimulationDescriptor[] Descriptors
+	{
+		get
+		{
+			return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SimulationDescriptorReferences, ref this.descriptors);
+		}
+	}
 
 	/// <summary>
 	/// Null when the design names no hull or the hull is not in the database.

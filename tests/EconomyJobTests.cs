@@ -285,6 +285,37 @@ public class EconomyJobTests
 		Assert.True(shouldTriggerRebellion);
 	}
 
+	// The home system is unhappy from turn 5; brought near the top of its rebellion there, it warns
+	// once as it passes the imminent threshold, then rebels: a quarter of its 6 people leave and come
+	// back as the pirates' rogue fleet at the system, a scout for each (20 military power a rebel),
+	// of which the player is told.
+	[Fact]
+	public void AnUnhappySystemWarnsOnceThenRebelsAndARogueFleetStandsAtIt()
+	{
+		List<string> notifications = new List<string>();
+		ColonizedStarSystem homeSystem = null;
+		Fleet rogueFleet = null;
+		string log = EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 5)
+			{
+				homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				homeSystem.RebellionValue = 80f;
+			}
+			notifications.AddRange(Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().ConvertAll(notification => notification.GetType().Name).FindAll(name => name.StartsWith("NotificationRebellion")));
+			PirateEmpire pirates = ((Game)Services.GetService<IGameService>().Game).EnumerablePirateEmpires.First();
+			rogueFleet = pirates.GetAgency<DepartmentOfDefense>().Fleets.FirstOrDefault(fleet => homeSystem != null && fleet.NodePosition == homeSystem.NodePosition);
+		});
+
+		Assert.Equal(new[] { "NotificationRebellionImminent", "NotificationRebellionRogueFleetCreated" }, notifications);
+		Assert.Equal(2, rogueFleet.Ships.Count);
+		Assert.DoesNotContain("Exception", log);
+	}
+
 	// The dust mine yields 10 money and the laboratory 10 research from the planets they are built
 	// on; the orbital elevator's 1000 production can't be bought out with the empire's money.
 	[Fact]
