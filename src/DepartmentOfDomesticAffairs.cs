@@ -69,6 +69,37 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		yield break;
 	}
 
+	// The laws in force; read back, each is in force again (its effects come back with it) for the turns it had left.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		List<DepartmentOfDomesticAffairs.SavedLaw> laws = serializer.SerializeElement<DepartmentOfDomesticAffairs.SavedLaw>("ActiveLaws", this.Senate.ActiveLaws.ConvertAll(activeLaw => new DepartmentOfDomesticAffairs.SavedLaw
+		{
+			GUID = activeLaw.GUID,
+			Law = activeLaw.LawDefinition.Name,
+			BeginTurn = activeLaw.BeginTurn,
+			Duration = activeLaw.Duration,
+			RemainingTurns = activeLaw.RemainingTurns,
+			IsForced = activeLaw.IsForced
+		}), "Law");
+		IDatabase<LawDefinition> database = Databases.GetDatabase<LawDefinition>(false);
+		if (serializer.Mode != Cyrotor.Serialization.Serializer.SerializationMode.Read || laws == null || database == null)
+		{
+			return;
+		}
+		foreach (DepartmentOfDomesticAffairs.SavedLaw savedLaw in laws)
+		{
+			LawDefinition lawDefinition;
+			if (database.TryGetValue(savedLaw.Law, out lawDefinition))
+			{
+				ActiveLaw activeLaw = new ActiveLaw(savedLaw.GUID, lawDefinition, savedLaw.BeginTurn, savedLaw.Duration);
+				activeLaw.IsForced = savedLaw.IsForced;
+				activeLaw.RemainingTurns = savedLaw.RemainingTurns;
+				this.Senate.AddActiveLaw(activeLaw);
+			}
+		}
+	}
+
 	public Council AddCouncilTo<T>(T owner) where T : ICouncilOwner
 	{
 		Council council;
@@ -147,5 +178,20 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		{
 			population.RemoveDescriptor(this.populationEventModifiers[index]);
 		}
+	}
+
+	private class SavedLaw
+	{
+		public GameEntityGUID GUID;
+
+		public string Law;
+
+		public int BeginTurn;
+
+		public int Duration;
+
+		public int RemainingTurns;
+
+		public bool IsForced;
 	}
 }

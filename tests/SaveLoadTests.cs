@@ -85,7 +85,7 @@ public class SaveLoadTests
 	}
 
 	[Fact]
-	public void AQuickLoadedGamePlaysOnWithItsDesignsPopulationsElectionsAndFleetNames()
+	public void AQuickLoadedGamePlaysOnWithItsDesignsPopulationsElectionsLawsAndFleetNames()
 	{
 		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
 		TextWriter output = Console.Out;
@@ -98,6 +98,7 @@ public class SaveLoadTests
 		bool renamed = false;
 		string saved = null;
 		string loaded = null;
+		string loadedLaws = null;
 		try
 		{
 			while (loop.FrameCount < 5000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
@@ -122,8 +123,9 @@ public class SaveLoadTests
 				}
 				else if (client == savingClient && !renamed)
 				{
-					// The scouts' fleet is renamed as the fleet panel does; once it is, the game is quick saved and quick loaded.
+					// The scouts' fleet is renamed as the fleet panel does and a law is voted as the laws window does; once the fleet is renamed, the game is quick saved and quick loaded.
 					EconomyJobTests.PostAsThePlayer(new OrderRenameFleet(empire.Index, defense.Fleets.Last().GUID, "Vanguard"));
+					EconomyJobTests.PostAsThePlayer(new OrderActivateLaw(empire.Index, "LawAcademies"));
 					renamed = true;
 				}
 				else if (client == savingClient && saved == null && defense.Fleets.Last().UserName == "Vanguard")
@@ -136,6 +138,7 @@ public class SaveLoadTests
 				{
 					loadedClient = client;
 					loaded = SaveLoadTests.DescribeDesignsAndPopulations(client.Game);
+					loadedLaws = string.Join(",", empire.GetAgency<DepartmentOfDomesticAffairs>().Senate.ActiveLaws.ConvertAll(activeLaw => activeLaw.LawDefinition.Name.ToString()));
 					ShipDesign scout = defense.AvailableShipDesigns.Single(design => design.DefaultName == "ShipDesignScout");
 					ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 					EconomyJobTests.PostAsThePlayer(new OrderQueueConstruction(empire.Index, home.GUID, scout.Name, home.GUID));
@@ -154,6 +157,8 @@ public class SaveLoadTests
 		// The scout is built in the home system's hangar from the loaded design; both empires vote each turn.
 		DepartmentOfDefense loadedDefense = loadedClient.Game.Empires[0].GetAgency<DepartmentOfDefense>();
 		Assert.Contains(loadedDefense.HangarsByGameEntityGUID.Values.SelectMany(hangar => hangar.Ships), ship => ship.ShipDesign != null && ship.ShipDesign.DefaultName == "ShipDesignScout");
+		// The voted law is in force again in the loaded game.
+		Assert.Equal("LawAcademies", loadedLaws);
 		int elections = text.IndexOf("[client] turn 5: GameClientState_Turn_Elections");
 		Assert.Equal(2, Regex.Matches(text.Substring(elections, text.IndexOf("[client] turn 5: GameClientState_Turn_ElectionsFinished") - elections), "Using default action").Count);
 		Assert.DoesNotContain("Exception", text);
