@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
@@ -159,6 +160,49 @@ public class EconomyJobTests
 		Assert.Equal(influence[2] - 8f, influence[3]);
 	}
 
+	// Free trade gives each colonized system 10 money and the academies 10 research while in force
+	// (the system's own yield beside its planets' draws): voted at turn 2, free trade is abrogated at
+	// turn 4 and the academies expire after their 5 turns.
+	[Fact]
+	public void TwoVotedLawsGiveTheirEffectsToTheEmpireUntilAbrogatedOrExpired()
+	{
+		List<float> money = new List<float>();
+		List<float> research = new List<float>();
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			if (homeSystem == null)
+			{
+				return;
+			}
+			money.Add(homeSystem.GetPropertyValue("NetEmpireMoney") - homeSystem.Node.Planets.ConvertAll(planet => planet.GetPropertyValue("NetEmpireMoney")).Sum());
+			research.Add(homeSystem.GetPropertyValue("NetEmpireResearch") - homeSystem.Node.Planets.ConvertAll(planet => planet.GetPropertyValue("NetEmpireResearch")).Sum());
+			if (turn == 2)
+			{
+				EconomyJobTests.VoteFromTheLawsWindow("LawFreeTrade");
+				EconomyJobTests.VoteFromTheLawsWindow("LawAcademies");
+			}
+			else if (turn == 4)
+			{
+				GameObject gameObject = new GameObject("ActiveLawsPanel");
+				ActiveLawsPanel panel = gameObject.AddComponent<ActiveLawsPanel>();
+				GuiPrefab.Fill(panel);
+				panel.Bind(empire.GetAgency<DepartmentOfDomesticAffairs>().Senate);
+				panel.RefreshNow();
+				EconomyJobTests.Pick(panel.LawCardsTable, "LawFreeTrade");
+				gameObject.SendMessage("OnAbrogateCb", null);
+			}
+		});
+
+		Assert.Equal(new[] { 15f, 25f, 25f, 15f, 15f, 15f }, money);
+		Assert.Equal(new[] { 20f, 30f, 30f, 30f, 30f, 20f }, research);
+	}
+
 	[Fact]
 	public void AColonizationQueuedInTheHomeSystemIsBuiltFromItsProductionAndAnotherIsBoughtOut()
 	{
@@ -239,6 +283,37 @@ public class EconomyJobTests
 		});
 
 		Assert.True(shouldTriggerRebellion);
+	}
+
+	// The home system is unhappy from turn 5; brought near the top of its rebellion there, it warns
+	// once as it passes the imminent threshold, then rebels: a quarter of its 6 people leave and come
+	// back as the pirates' rogue fleet at the system, a scout for each (20 military power a rebel),
+	// of which the player is told.
+	[Fact]
+	public void AnUnhappySystemWarnsOnceThenRebelsAndARogueFleetStandsAtIt()
+	{
+		List<string> notifications = new List<string>();
+		ColonizedStarSystem homeSystem = null;
+		Fleet rogueFleet = null;
+		string log = EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 5)
+			{
+				homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				homeSystem.RebellionValue = 80f;
+			}
+			notifications.AddRange(Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().ConvertAll(notification => notification.GetType().Name).FindAll(name => name.StartsWith("NotificationRebellion")));
+			PirateEmpire pirates = ((Game)Services.GetService<IGameService>().Game).EnumerablePirateEmpires.First();
+			rogueFleet = pirates.GetAgency<DepartmentOfDefense>().Fleets.FirstOrDefault(fleet => homeSystem != null && fleet.NodePosition == homeSystem.NodePosition);
+		});
+
+		Assert.Equal(new[] { "NotificationRebellionImminent", "NotificationRebellionRogueFleetCreated" }, notifications);
+		Assert.Equal(2, rogueFleet.Ships.Count);
+		Assert.DoesNotContain("Exception", log);
 	}
 
 	// The dust mine yields 10 money and the laboratory 10 research from the planets they are built
