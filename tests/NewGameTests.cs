@@ -91,9 +91,9 @@ public class NewGameTests
 	[Fact]
 	public void AnUnknownGalaxySizeIsReportedAndTheDefaultSizeIsPlayed()
 	{
-		string log = NewGameTests.Start("-galaxysize", "Gigantic");
+		string log = NewGameTests.Start("-galaxysize", "Boundless");
 		Game game = (Game)Services.GetService<IGameService>().Game;
-		Assert.Contains("Unknown galaxy size 'Gigantic'", log);
+		Assert.Contains("Unknown galaxy size 'Boundless'", log);
 		Assert.Equal(2 * 4 + 2, game.Galaxy.GameNodes.Length);
 	}
 
