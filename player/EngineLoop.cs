@@ -84,6 +84,7 @@ public class EngineLoop
 	/// </summary>
 	public void RunFrame()
 	{
+		bool quitAsked = Cyrotor.Unity.Framework.Application.IsQuitting;
 		this.FrameCount++;
 		Time.frameCount = this.FrameCount;
 		Time.deltaTime = this.DeltaTime * Time.timeScale;
@@ -111,7 +112,7 @@ public class EngineLoop
 			}
 		}
 		// The frame in which the game asked to quit is its last: nothing more runs in it.
-		if (Cyrotor.Unity.Framework.Application.IsQuitting)
+		if (!quitAsked && Cyrotor.Unity.Framework.Application.IsQuitting)
 		{
 			return;
 		}
