@@ -1202,8 +1202,8 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 	}
 
 	/// <summary>
-	/// The empires whose closed borders this fleet crosses anyway (its own, and the ones that opened
-	/// their borders to it).
+	/// The empires whose closed borders this fleet crosses anyway: its own (the borders opened to its
+	/// empire, by a relation's OpenBorders ability as at war, are the pathfinding's to check).
 	/// </summary>
 	public long GetPathfindingIgnoredClosedBordersBits()
 	{
