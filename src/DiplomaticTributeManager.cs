@@ -70,6 +70,37 @@ public class DiplomaticTributeManager : GameAncillary, IDiplomaticTributeService
 		}
 	}
 
+	// Each turn end every tribute is paid and has a turn less to run; the truce between two empires
+	// ends in cold war with the last tribute between them.
+	public void ClientEndTurn()
+	{
+		for (int index = this.diplomaticTributes.Count - 1; index >= 0; index--)
+		{
+			DiplomaticTribute diplomaticTribute = this.diplomaticTributes[index];
+			Empire provider = diplomaticTribute.EmpireWhichProvides;
+			Empire receiver = diplomaticTribute.EmpireWhichReceives;
+			if (provider.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(provider.SimulationObject, diplomaticTribute.ResourceName, -diplomaticTribute.ResourceAmountPerTurn))
+			{
+				receiver.GetAgency<DepartmentOfTheTreasury>().TryTransferResources(receiver.SimulationObject, diplomaticTribute.ResourceName, diplomaticTribute.ResourceAmountPerTurn);
+			}
+			if (--diplomaticTribute.RemainingDuration > 0)
+			{
+				continue;
+			}
+			this.diplomaticTributes.RemoveAt(index);
+			if (this.OnTributeCollectionChange != null)
+			{
+				this.OnTributeCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Remove, diplomaticTribute));
+			}
+			DepartmentOfForeignAffairs providerForeignAffairs = provider.GetAgency<DepartmentOfForeignAffairs>();
+			if (this.GetCurrentStatusDuration(provider, receiver) < 0 && providerForeignAffairs.GetDiplomaticRelation(receiver).State.Name == DiplomaticRelationState.Names.Major.Truce)
+			{
+				providerForeignAffairs.SetDiplomaticRelationState(receiver, DiplomaticRelationState.Names.Major.ColdWar, true);
+				receiver.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(provider, DiplomaticRelationState.Names.Major.ColdWar, true);
+			}
+		}
+	}
+
 	protected override void Releasing()
 	{
 		this.diplomaticTributes.Clear();

@@ -58,6 +58,12 @@ public class GameClientState_Turn_End : GameClientState<GameClientState_Turn_End
 		{
 			diplomaticWarRepositoryControl.OnClientEndTurn();
 		}
+		// The forced truces' tributes are paid.
+		IDiplomaticTributeService diplomaticTributeService = Services.GetService<IDiplomaticTributeService>();
+		if (diplomaticTributeService != null)
+		{
+			diplomaticTributeService.ClientEndTurn();
+		}
 		// The marketplace closes its turn: the prices take in what was bought and sold.
 		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
 		if (tradingManagementService != null)

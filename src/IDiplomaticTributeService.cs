@@ -15,4 +15,6 @@ public interface IDiplomaticTributeService : IService
 	int GetCurrentStatusDuration(Empire empire, Empire otherEmpire);
 
 	IEnumerable<DiplomaticTribute> EnumerateDiplomaticTributes(Func<DiplomaticTribute, bool> match);
+
+	void ClientEndTurn();
 }

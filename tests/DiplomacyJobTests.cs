@@ -9,10 +9,15 @@ using Xunit;
 public class DiplomacyJobTests
 {
 	[Fact]
-	public void TwoMajorsMeetWhenTheySeeEachOtherThenAWarDeclaredOnTheScreenAndFoughtOnTheGroundEndsInATruce()
+	public void TwoMajorsMeetThenAtWarTroopshipsPathIntoTheirTerritoryAndInvadeAndTheForcedTrucesTributesArePaidUntilItEnds()
 	{
 		List<string> steps = new List<string>();
-		EconomyJobTests.Play(9, (turn, us) =>
+		ColonizedStarSystem home = null;
+		Fleet troopships = null;
+		string state = null;
+		float tributePerTurn = 0f;
+		Dictionary<int, float> theirMoney = new Dictionary<int, float>();
+		EconomyJobTests.Play(13, (turn, us) =>
 		{
 			Game game = (Game)Services.GetService<IGameService>().Game;
 			Empire them = game.Empires[1];
@@ -26,8 +31,10 @@ public class DiplomacyJobTests
 			}
 
 			DiplomaticRelation relation = us.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(them);
-			Fleet ours = us.GetAgency<DepartmentOfDefense>().Fleets[0];
-			ColonizedStarSystem home = them.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			DepartmentOfDefense defense = us.GetAgency<DepartmentOfDefense>();
+			Fleet ours = defense.Fleets[0];
+			home = home ?? them.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+			theirMoney[turn] = them.GetPropertyValue("EmpireMoney");
 			WarInstance war;
 			Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(us, them, out war);
 			NegotiationModalWindow window = DiplomacyJobTests.ClickTheirSector(them);
@@ -45,25 +52,41 @@ public class DiplomacyJobTests
 			Assert.NotNull(window);
 			Assert.NotNull(Gui.GuiWrapperProviderService.GetGuiEmpire(them).GuiFaction.AffinityVisualGuiElement);
 			List<string> terms = window.AvailableTerms.ConvertAll(term => term.Name.ToString());
-			steps.Add(relation.State.Name + ":" + string.Join(",", terms));
-			if (relation.State.Name == DiplomaticRelationState.Names.Major.ColdWar)
+			if (state != relation.State.Name + ":" + string.Join(",", terms))
+			{
+				state = relation.State.Name + ":" + string.Join(",", terms);
+				steps.Add(state);
+			}
+			if (relation.State.Name == DiplomaticRelationState.Names.Major.ColdWar && war == null && troopships == null)
 			{
 				Assert.Equal(DiplomaticRelationState.Names.Major.ColdWar, them.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(us).State.Name);
 				window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
 				window.SendMessage("OnProposeCb");
-				// Troopships over their home, as the battle tests bring them (their 60 men outnumber its 40 defenders).
+			}
+			else if (war != null && defense.Fleets.Count == 1)
+			{
+				// Troopships beside the player's fleet, at the edge of their territory (their 60 men outnumber its 40 defenders).
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignTroopship"), 3);
-				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(us.Index, home.NodePosition, designs));
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(us.Index, ours.Position.NextValidNodePosition, designs));
+			}
+			else if (war != null && troopships == null)
+			{
+				// At war their borders let the troopships in: the path a click on their home gives.
+				troopships = defense.Fleets[defense.Fleets.Count - 1];
+				GalaxyPath path = Services.GetService<IPathfindingService>().FindPath(troopships, troopships.Position.NextValidNodePosition, home.NodePosition, new PathfindingRequestSettings(troopships, PathfindingFlags.Default));
+				Assert.NotNull(path);
+				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(us.Index, goTo, troopships, goTo.BuildEntityActionContext(troopships, new object[] { path })));
 			}
 			else if (war != null && war.GetWarGroup(us.Index).WarExhaust == war.GetWarGroup(them.Index).WarExhaust)
 			{
-				// No battle yet: the server refuses a truce, and the troopships invade their home as the fleet's ground battle button does.
+				// No battle yet: the server refuses a truce, and the troopships over their home invade it as the fleet's ground battle button does.
+				Assert.Equal(home.NodePosition, troopships.NodePosition);
 				window.SendMessage("OnForceTruceCb");
-				DepartmentOfDefense defense = us.GetAgency<DepartmentOfDefense>();
 				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(them.Index, groundBattle, home, groundBattle.BuildEntityActionContext(home, defense.Fleets[defense.Fleets.Count - 1])));
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(them.Index, groundBattle, home, groundBattle.BuildEntityActionContext(home, troopships)));
 			}
 			else if (war != null && war.ForceTruce == null)
 			{
@@ -77,11 +100,26 @@ public class DiplomacyJobTests
 				// The other empire's answer, which is the AI's to make.
 				QuestJobTests.Harness.Post(new OrderAnswerForceTruce(war, ForceTruce.State.Accepted));
 			}
+			else if (relation.State.Name == DiplomaticRelationState.Names.Major.Truce)
+			{
+				// Each turn end, the tribute moved from their treasury (their home captured, they earn nothing).
+				DiplomaticTribute tribute = Assert.Single(Services.GetService<IDiplomaticTributeService>().EnumerateDiplomaticTributes(null));
+				Assert.Same(them, tribute.EmpireWhichProvides);
+				tributePerTurn = tribute.ResourceAmountPerTurn;
+				steps.Add("paid:" + (theirMoney[turn - 1] - theirMoney[turn] == tributePerTurn) + ":" + tribute.RemainingDuration + " turns left");
+			}
+			else if (tributePerTurn > 0f)
+			{
+				// The last turn's tribute ended the truce.
+				Assert.Empty(Services.GetService<IDiplomaticTributeService>().EnumerateDiplomaticTributes(null));
+				steps.Add("paid:" + (theirMoney[turn - 1] - theirMoney[turn] == tributePerTurn));
+				tributePerTurn = -1f;
+			}
 
 			Gui.GuiService.HideWindow(window);
 		});
 
-		Assert.Equal(new string[] { "DiplomaticRelationStateColdWar:DeclareWar,AskAlliance,MoneyExchange,MoneyExchange", "DiplomaticRelationStateWar:MoneyExchange,MoneyExchange", "DiplomaticRelationStateWar:MoneyExchange,MoneyExchange", "exhaust:True", "DiplomaticRelationStateWar:MoneyExchange,MoneyExchange", "DiplomaticRelationStateTruce:DeclareWar,AskAlliance,MoneyExchange,MoneyExchange" }, steps.GetRange(0, 6).ToArray());
+		Assert.Equal(new string[] { "DiplomaticRelationStateColdWar:DeclareWar,AskAlliance,MoneyExchange,MoneyExchange", "DiplomaticRelationStateWar:MoneyExchange,MoneyExchange", "exhaust:True", "DiplomaticRelationStateTruce:DeclareWar,AskAlliance,MoneyExchange,MoneyExchange", "paid:True:2 turns left", "paid:True:1 turns left", "DiplomaticRelationStateColdWar:DeclareWar,AskAlliance,MoneyExchange,MoneyExchange", "paid:True" }, steps.ToArray());
 	}
 
 	// Clicks the other empire's sector of the diplomacy screen; the negotiation window when it opens.
