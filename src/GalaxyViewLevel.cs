@@ -19,7 +19,7 @@ public class GalaxyViewLevel : MonoBehaviour
 	{
 		get
 		{
-			return null;
+			return this.GetComponent<ICameraController>();
 		}
 	}
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// The game's view manager: it registers the view service. While a game is on, the current view is
-/// the galaxy view; the scan view is switched on and off over it, and each switch is told to the
+/// the galaxy view, seen from a plain level; the scan view is switched on and off over it, and each switch is told to the
 /// listeners of ScanViewSwitched. Its camera (which draws nothing) looks through the controller of the
 /// galaxy view's current level.
 /// </summary>
@@ -84,7 +84,14 @@ public class ViewManager : Manager, IViewService, ICameraService
 		{
 			GameObject galaxyViewObject = new GameObject("GalaxyView");
 			galaxyViewObject.transform.parent = this.transform;
-			this.CurrentView = galaxyViewObject.AddComponent<GalaxyView>();
+			GalaxyView galaxyView = galaxyViewObject.AddComponent<GalaxyView>();
+			this.CurrentView = galaxyView;
+			// The galaxy is seen from a plain level with the galaxy camera controller.
+			GameObject galaxyViewLevelObject = new GameObject("GalaxyViewLevel");
+			galaxyViewLevelObject.transform.parent = galaxyViewObject.transform;
+			galaxyViewLevelObject.AddComponent<GalaxyViewCameraController>();
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel>();
+			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Xunit;
@@ -154,6 +155,48 @@ public class PirateTests
 		Assert.Equal(100f, money[0] - money[1]);
 		Assert.NotEmpty(attackers);
 		Assert.All(attackers, fleet => Assert.Same(Services.GetService<IPiratesManagementService>().PirateEmpire, fleet.Empire));
+	}
+
+	// The mark item of the game overlay's pirate mark panel turns the cursor into the mark cursor,
+	// and a click with it on a minor empire's home system places the mark there for a hundred credits.
+	[Fact]
+	public void ThePirateMarkIsPlacedThroughItsCursorFromThePanel()
+	{
+		Type cursorAfterPanelClick = null;
+		float[] money = new float[2];
+		StarSystemNode node = null;
+		string log = HackingJobTests.Play(3, false, turn =>
+		{
+			Game game = (Game)Game.GetGame();
+			Empire empire = game.Empires[0];
+			Cyrotor.Unity.View.ICursorService cursors = Services.GetService<Cyrotor.Unity.View.ICursorService>();
+			if (turn == 1 || turn == 2)
+			{
+				money[turn - 1] = empire.GetPropertyValue("EmpireMoney");
+			}
+			if (turn == 1)
+			{
+				Gui.GuiService.GetWindow<GameOverlayWindow>(true).PirateMarkPanel.SendMessage("OnClickPirateMarkCb");
+				cursorAfterPanelClick = cursors.CurrentCursor.GetType();
+				// The galaxy view, an engine scene, shows the system with a star system object and its cursor target.
+				node = game.EnumerableMinorEmpires.First().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+				UnityEngine.GameObject systemObject = new UnityEngine.GameObject("GalaxyStarSystem");
+				typeof(GalaxyNode).GetProperty("Node").SetValue(systemObject.AddComponent<GalaxyStarSystem>(), node);
+				GalaxyStarSystemCursorTarget target = systemObject.AddComponent<GalaxyStarSystemCursorTarget>();
+				typeof(GalaxyStarSystemCursorTarget).GetField("selectorGameObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, new UnityEngine.GameObject("Selector"));
+				Cyrotor.Unity.Gui.GuiPrefab.Awake(target);
+				// The left click on the system, as the engine hands it to the cursor.
+				MethodInfo click = typeof(EntityActionCursor).GetMethod("OnCursorClick", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(Cyrotor.Unity.View.MouseButton), typeof(Cyrotor.Unity.View.CursorTarget[]) }, null);
+				click.Invoke(cursors.CurrentCursor, new object[] { Cyrotor.Unity.View.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[] { target } });
+			}
+		});
+
+		Assert.Equal(typeof(PirateMarkCursor), cursorAfterPanelClick);
+		Empire player = ((Game)Game.GetGame()).Empires[0];
+		AttackSystemPirateDiplomaticAction mark = Services.GetService<IPiratesManagementService>().GetActivePirateMark(player.Index);
+		Assert.True(mark != null, log);
+		Assert.Same(node, ((EntityActionContext_StarSystemNode)mark.Context).StarSystemNode);
+		Assert.Equal(100f, money[0] - money[1]);
 	}
 
 	private static string Start(int turns)
