@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -65,10 +66,11 @@ public class DiplomacyJobTests
 			}
 			else if (war != null && defense.Fleets.Count == 1)
 			{
-				// Troopships beside the player's fleet, at the edge of their territory (their 60 men outnumber its 40 defenders).
+				// Troopships next to their home, on a node of their territory or of nobody's (their 60 men outnumber its 40 defenders).
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignTroopship"), 3);
-				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(us.Index, ours.Position.NextValidNodePosition, designs));
+				GameNode edge = home.Node.Links.Select(link => link.ExtremityPosition1 == home.NodePosition ? link.ExtremityNode2 : link.ExtremityNode1).First(node => node.SystemWhichInfluences == null || node.SystemWhichInfluences.Empire == them);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(us.Index, edge.NodePosition, designs));
 			}
 			else if (war != null && troopships == null)
 			{
