@@ -991,9 +991,15 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
             population.Bind(this, true);
         }
 
+        // The improvements are found by GUID again, as they were once built.
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         for (int i = 0; i < this.planetImprovements.Count; i++)
         {
             this.InternalAddPlanetaryImprovement(this.planetImprovements[i]);
+            if (!gameEntityRepositoryService.Contains(this.planetImprovements[i].GUID))
+            {
+                gameEntityRepositoryService.Register(this.planetImprovements[i]);
+            }
         }
 
         for (int i = 0; i < this.colonizedResourceDeposits.Count; i++)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
@@ -11,6 +12,10 @@ public abstract class Improvement : SimulationObjectWrapper, IGameEntity
 	protected Improvement(GameEntityGUID guid, StaticString name) : base(name)
 	{
 		this.GUID = guid;
+	}
+
+	protected Improvement()
+	{
 	}
 
 	public GameEntityGUID GUID { get; private set; }
@@ -33,6 +38,13 @@ public abstract class Improvement : SimulationObjectWrapper, IGameEntity
 		{
 			return null;
 		}
+	}
+
+	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.IsEternal = serializer.SerializeAttribute<bool>("IsEternal", this.IsEternal);
 	}
 
 	public StaticString DefaultClass

@@ -1,4 +1,6 @@
 using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
 /// <summary>
@@ -11,6 +13,10 @@ public class PlanetImprovement : Improvement
 		this.PlanetImprovementDefinition = planetImprovementDefinition;
 	}
 
+	protected PlanetImprovement()
+	{
+	}
+
 	public PlanetImprovementDefinition PlanetImprovementDefinition { get; private set; }
 
 	public override IConstructible Constructible
@@ -19,5 +25,12 @@ public class PlanetImprovement : Improvement
 		{
 			return this.PlanetImprovementDefinition;
 		}
+	}
+
+	// The definition is written by name and found again in its database on read.
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.PlanetImprovementDefinition = (PlanetImprovementDefinition)serializer.SerializeElement<DatabaseElementSerializer<PlanetImprovementDefinition>>("Definition", new DatabaseElementSerializer<PlanetImprovementDefinition>(this.PlanetImprovementDefinition, Databases.GetDatabase<PlanetImprovementDefinition>(false)));
 	}
 }
