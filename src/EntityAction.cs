@@ -9,13 +9,16 @@ using Cyrotor.Unity.Game;
 /// drives it through ClientExecute: initialize, start, then update while Main; once terminating
 /// (cancelled or terminated) it runs ClientTerminate and ClientFinalize and ends Finalized.
 /// </summary>
-public abstract class EntityAction
+public abstract class EntityAction : ISerializable
 {
 	/// <summary>
 	/// The definition's costs with the initiator's bonuses, fixed by the server when the action
 	/// starts; subclasses may add to them.
 	/// </summary>
 	protected EntityActionComputedCost[] computedCosts = new EntityActionComputedCost[0];
+
+	// The initiator read from a save, found again by Load.
+	private GameEntityGUID initiatorGUID;
 
 	protected EntityAction(ulong entityActionID, EntityActionDefinition definition, IEntityActionInitiator initiator, EntityActionContext context)
 	{
@@ -151,7 +154,13 @@ public abstract class EntityAction
 
 	public virtual bool Load()
 	{
-		return this.Definition != null && this.Initiator != null;
+		IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		IEntityActionInitiator initiator;
+		if (this.Initiator == null && gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue<IEntityActionInitiator>(this.initiatorGUID, out initiator))
+		{
+			this.Initiator = initiator;
+		}
+		return this.Definition != null && this.Initiator != null && (this.Context == null || this.Context.Load());
 	}
 
 	public virtual void Release()
@@ -240,12 +249,24 @@ public abstract class EntityAction
 		}
 	}
 
+	// The definition is written by name and the initiator by GUID; both are found again on read and by Load.
 	public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
 	{
+		this.Id = serializer.SerializeAttribute<ulong>("ID", this.Id);
+		this.State = serializer.SerializeAttribute<EntityActionState>("State", this.State);
+		this.HasTurnBegun = serializer.SerializeAttribute<bool>("HasTurnBegun", this.HasTurnBegun);
+		this.IsCancelled = serializer.SerializeAttribute<bool>("IsCancelled", this.IsCancelled);
+		string definitionName = serializer.SerializeAttribute<string>("Definition", (this.Definition != null) ? this.Definition.Name.ToString() : null);
+		if (serializer.Mode == Serializer.SerializationMode.Read && !string.IsNullOrEmpty(definitionName))
+		{
+			this.Definition = EntityActionDefinition.GetEntityActionDefinition(definitionName);
+		}
+		this.initiatorGUID = serializer.SerializeAttribute<GameEntityGUID>("InitiatorGUID", (this.Initiator != null) ? this.Initiator.GUID : this.initiatorGUID);
 	}
 
 	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
+		this.Context = serializer.SerializeElement<EntityActionContext>("Context", this.Context);
 		this.computedCosts = serializer.SerializeElement<EntityActionComputedCost>("ComputedCosts", this.computedCosts) ?? new EntityActionComputedCost[0];
 	}
 

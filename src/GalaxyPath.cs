@@ -1,10 +1,11 @@
 using System.IO;
+using Cyrotor.Serialization;
 
 /// <summary>
 /// A path found through the galaxy: its nodes from start to destination, its cost, and what it was
 /// searched with.
 /// </summary>
-public class GalaxyPath
+public class GalaxyPath : ISerializable
 {
 	public GalaxyPath()
 	{
@@ -91,6 +92,19 @@ public class GalaxyPath
 		}
 		writer.Write(this.PathCost);
 		writer.Write(this.UsesPortals);
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.PathCost = serializer.SerializeAttribute<float>("PathCost", this.PathCost);
+		this.UsesPortals = serializer.SerializeAttribute<bool>("UsesPortals", this.UsesPortals);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.PathPositions = serializer.SerializeElement<NodePosition>("PathPositions", this.PathPositions) ?? new NodePosition[0];
+		this.Settings = serializer.SerializeElement<PathfindingRequestSettings>("Settings", this.Settings);
+		this.Data = serializer.SerializeElement<PathfindingData>("Data", this.Data);
 	}
 
 	public void Deserialize(BinaryReader reader)
