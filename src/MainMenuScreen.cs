@@ -19,12 +19,26 @@ public class MainMenuScreen : GuiScreen
 	public bool AutoStart { get; private set; }
 
 	/// <summary>
-	/// The save the game serialization service holds last (null when none).
+	/// The save last written to the save folder, by this process or an earlier one (null when none).
 	/// </summary>
 	public static GameSaveDescriptor GetLastSave()
 	{
 		IGameSerializationService service = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
-		return (service != null) ? service.GameSaveDescriptor : null;
+		if (service == null)
+		{
+			return null;
+		}
+		System.IO.FileInfo[] saves = new System.IO.DirectoryInfo(GameApplication.CurrentGameSaveDirectory).GetFiles("*" + GameSerializationService.SaveFileExtension);
+		System.Array.Sort(saves, (left, right) => right.LastWriteTimeUtc.CompareTo(left.LastWriteTimeUtc));
+		foreach (System.IO.FileInfo save in saves)
+		{
+			GameSaveDescriptor gameSaveDescriptor = service.RetrieveGameSaveDescriptor(save.Name);
+			if (gameSaveDescriptor != null)
+			{
+				return gameSaveDescriptor;
+			}
+		}
+		return null;
 	}
 
 	/// <summary>
