@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -103,6 +104,47 @@ public partial class DepartmentOfEducation : Agency
 		}
 		this.empire.RemoveChild(hero);
 		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
+	}
+
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<Hero>("Heroes", this.activeHeroes, "Hero");
+	}
+
+	// The saved heroes come back under their empire, their ships on their designs, as recruited.
+	protected override IEnumerator OnLoad()
+	{
+		yield return base.OnLoad();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Hero hero in this.activeHeroes)
+		{
+			hero.Empire = this.empire;
+			if (hero.HeroShip != null)
+			{
+				hero.HeroShip.Load();
+			}
+			hero.Load();
+			gameEntityRepositoryService.Register(hero);
+			this.empire.AddChild(hero);
+		}
+	}
+
+	// Once the fleets and star systems are loaded, each hero takes its role again.
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Hero hero in this.activeHeroes)
+		{
+			IHeroAssignation assignation;
+			if (hero.AssignationGUID.IsValid && gameEntityRepositoryService.TryGetValue<IHeroAssignation>(hero.AssignationGUID, out assignation))
+			{
+				assignation.AssignHero(hero);
+				assignation.BindHeroSimulation(hero);
+				hero.SetRole(new HeroRole(assignation), true);
+			}
+		}
 	}
 
 	public void NotifyHeroRecruited(HeroRecruitedEventArgs e)

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 
@@ -20,6 +21,9 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 
 	private bool injured;
 
+	// What the hero was assigned to when it was saved; its empire assigns it again once the game is loaded.
+	private GameEntityGUID assignationGUID;
+
 	public Hero(HeroDefinition heroDefinition, GameEntityGUID guid, HeroShip heroShip, int level, int instanceNumber) : base(new StaticString("Hero#" + guid))
 	{
 		this.Definition = heroDefinition;
@@ -31,6 +35,10 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 			heroShip.Hero = this;
 		}
 		this.SetPropertyBaseValue(SimulationProperties.Hero.Level, (float)level);
+	}
+
+	protected Hero()
+	{
 	}
 
 	public event EventHandler OnAssigned;
@@ -227,6 +235,14 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 		this.NotifyEvent(new EventHeroRecovered(this.Empire, this));
 	}
 
+	public GameEntityGUID AssignationGUID
+	{
+		get
+		{
+			return this.assignationGUID;
+		}
+	}
+
 	public void Load()
 	{
 		if (this.HeroShip != null)
@@ -234,6 +250,26 @@ public class Hero : SimulationObjectWrapper, IGameEntity
 			this.HeroShip.Hero = this;
 		}
 		this.Refresh(true);
+	}
+
+	/// <summary>
+	/// The hero is written with its ship and its unlocked skills; its definition by name.
+	/// </summary>
+	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.InstanceNumber = serializer.SerializeAttribute<int>("InstanceNumber", this.InstanceNumber);
+		this.injured = serializer.SerializeAttribute<bool>("Injured", this.injured);
+		this.assignationGUID = serializer.SerializeAttribute<GameEntityGUID>("AssignationGUID", (this.Role != null && this.Role.Assignation != null) ? this.Role.Assignation.GUID : GameEntityGUID.Zero);
+	}
+
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.Definition = (HeroDefinition)serializer.SerializeElement<DatabaseElementSerializer<HeroDefinition>>("Definition", new DatabaseElementSerializer<HeroDefinition>(this.Definition, Databases.GetDatabase<HeroDefinition>(false)));
+		this.HeroShip = serializer.SerializeElement<HeroShip>("HeroShip", this.HeroShip);
+		serializer.SerializeElement<HeroSkill>("UnlockedSkills", this.unlockedSkills, "HeroSkill");
 	}
 
 	// Raises the level as long as the experience reached the next level's requirement.
