@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
@@ -9,7 +10,7 @@ using Cyrotor.Unity.Simulation;
 /// <summary>
 /// A quest given to an empire: its definition, its steps and where it stands.
 /// </summary>
-public class Quest : IGameEntity
+public class Quest : IGameEntity, ISerializable
 {
 	private readonly List<QuestStep> steps = new List<QuestStep>();
 
@@ -31,6 +32,11 @@ public class Quest : IGameEntity
 		this.Visible = questDefinition != null && !questDefinition.Hidden;
 		this.EmpireIndex = -1;
 		this.TurnWhenCompleted = -1;
+	}
+
+	private Quest()
+	{
+		this.StringVariables = new Dictionary<string, string>();
 	}
 
 	public event EventHandler QuestUpdated;
@@ -266,6 +272,28 @@ public class Quest : IGameEntity
 	public string Localize(string key)
 	{
 		return Gui.Localize(key);
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.GuiElementName = serializer.SerializeAttribute<StaticString>("GuiElementName", this.GuiElementName);
+		this.QuestInstanceID = serializer.SerializeAttribute<ulong>("QuestInstanceID", this.QuestInstanceID);
+		this.ContextGUID = serializer.SerializeAttribute<GameEntityGUID>("ContextGUID", this.ContextGUID);
+		this.EmpireIndex = serializer.SerializeAttribute<int>("EmpireIndex", this.EmpireIndex);
+		this.State = serializer.SerializeAttribute<QuestState>("State", this.State);
+		this.TurnWhenStarted = serializer.SerializeAttribute<int>("TurnWhenStarted", this.TurnWhenStarted);
+		this.TurnWhenCompleted = serializer.SerializeAttribute<int>("TurnWhenCompleted", this.TurnWhenCompleted);
+		this.Visible = serializer.SerializeAttribute<bool>("Visible", this.Visible);
+		this.IsParticipantActive = serializer.SerializeAttribute<bool>("IsParticipantActive", this.IsParticipantActive);
+	}
+
+	// The definition is written by name; a quest whose definition is gone reads back without one.
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.QuestDefinition = (QuestDefinition)serializer.SerializeElement<DatabaseElementSerializer<QuestDefinition>>("QuestDefinition", new DatabaseElementSerializer<QuestDefinition>(this.QuestDefinition, Databases.GetDatabase<QuestDefinition>(false)));
+		serializer.SerializeElement<QuestStep>("Steps", this.steps, "Step");
+		serializer.SerializeElement<string, string>("StringVariables", this.StringVariables);
 	}
 
 	public void Load()

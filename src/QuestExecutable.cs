@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 
 /// <summary>
@@ -8,13 +10,16 @@ using Cyrotor.Unity.Game.Orders;
 /// after step on the game events. The orders, instructions and triggers it gathers are sent by
 /// the quest manager after each run.
 /// </summary>
-public class QuestExecutable : IQuestExecutionContext, IQuestInitializationContext
+public class QuestExecutable : IQuestExecutionContext, IQuestInitializationContext, ISerializable
 {
 	private readonly Dictionary<StaticString, QuestVariable> variables = new Dictionary<StaticString, QuestVariable>();
 
 	public static readonly StaticString EmpireVariableName = new StaticString("Empire");
 
 	private int currentStepIndex;
+
+	// Read from a save: its trees go on from where they stood.
+	private bool isSaved;
 
 	public QuestExecutable(ulong questInstanceID, QuestDefinition questDefinition, Empire[] participants, GameEntityGUID[] questGUIDs, int empireCount)
 	{
@@ -36,6 +41,14 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 		this.Orders = new List<Cyrotor.Unity.Game.Orders.Order>();
 		this.Instructions = new List<QuestInstruction>();
 		this.Triggers = new List<QuestQuestTrigger>();
+	}
+
+	private QuestExecutable()
+	{
+		this.Orders = new List<Cyrotor.Unity.Game.Orders.Order>();
+		this.Instructions = new List<QuestInstruction>();
+		this.Triggers = new List<QuestQuestTrigger>();
+		this.isSaved = true;
 	}
 
 	public ulong QuestInstanceID { get; private set; }
@@ -115,10 +128,58 @@ public class QuestExecutable : IQuestExecutionContext, IQuestInitializationConte
 			{
 				return false;
 			}
-			this.Steps[index].Reset();
+			if (!this.isSaved)
+			{
+				this.Steps[index].Reset();
+			}
 		}
-		this.AddStepInstruction(QuestState.InProgress);
+		if (!this.isSaved)
+		{
+			this.AddStepInstruction(QuestState.InProgress);
+		}
 		return true;
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.QuestInstanceID = serializer.SerializeAttribute<ulong>("QuestInstanceID", this.QuestInstanceID);
+		this.currentStepIndex = serializer.SerializeAttribute<int>("CurrentStepIndex", this.currentStepIndex);
+		this.IsCompleted = serializer.SerializeAttribute<bool>("IsCompleted", this.IsCompleted);
+	}
+
+	/// <summary>
+	/// The definition is written by name, the empires taking part by index, each step with its
+	/// trees as they stand, and the variables that hold plain values (the others are bound again by Load).
+	/// </summary>
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.QuestDefinition = (QuestDefinition)serializer.SerializeElement<DatabaseElementSerializer<QuestDefinition>>("QuestDefinition", new DatabaseElementSerializer<QuestDefinition>(this.QuestDefinition, Databases.GetDatabase<QuestDefinition>(false)));
+		int[] participantIndexes = serializer.SerializeElement<int>("Participants", (this.Participants != null) ? System.Array.ConvertAll(this.Participants, empire => empire.Index) : null);
+		this.Quests = serializer.SerializeElement<GameEntityGUID>("Quests", this.Quests);
+		this.States = serializer.SerializeElement<QuestState>("States", this.States);
+		this.Steps = serializer.SerializeElement<QuestStepExecutable>("Steps", this.Steps);
+		Dictionary<StaticString, object> values = new Dictionary<StaticString, object>();
+		foreach (KeyValuePair<StaticString, QuestVariable> pair in this.variables)
+		{
+			if (pair.Value.Object is System.IConvertible || pair.Value.Object is StaticString || pair.Value.Object is GameEntityGUID)
+			{
+				values[pair.Key] = pair.Value.Object;
+			}
+		}
+		values = serializer.SerializeElement<StaticString, object>("Variables", values);
+		if (serializer.Mode == Serializer.SerializationMode.Read)
+		{
+			foreach (KeyValuePair<StaticString, object> pair in values)
+			{
+				this.RetrieveQuestVariableByName(pair.Key).Object = pair.Value;
+			}
+			Game game = Services.GetService<IGameService>().Game as Game;
+			this.Participants = System.Array.ConvertAll(participantIndexes, index => (Empire)game.Empires[index]);
+			for (int index = 0; this.QuestDefinition != null && index < this.Steps.Length; index++)
+			{
+				this.Steps[index].Load(this.QuestDefinition);
+			}
+		}
 	}
 
 	/// <summary>

@@ -1122,6 +1122,29 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         serviceContainer.AddService<IQuestRepositoryService>(this);
     }
 
+    /// <summary>
+    /// The quests given, the running copies the host executes, the effects and their contexts, and
+    /// the triggering probabilities of the sub-categories.
+    /// </summary>
+    public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+    {
+        base.SerializeElements(serializer, versionProvider);
+        serializer.SerializeElement<ulong, Quest>("Quests", this.quests);
+        serializer.SerializeElement<ulong, QuestExecutable>("QuestExecutables", this.questExecutables);
+        serializer.SerializeElement<ulong, QuestEffect>("QuestEffects", this.questEffects);
+        serializer.SerializeElement<ulong, GameEntityGUID>("QuestEffectContexts", this.questEffectContexts);
+        Dictionary<StaticString, List<float>> probabilities = this.subCategoryTriggeringProbabilities.ToDictionary(pair => pair.Key, pair => new List<float>(pair.Value));
+        probabilities = serializer.SerializeElement<StaticString, List<float>>("SubCategoryTriggeringProbabilities", probabilities);
+        if (serializer.Mode == Serializer.SerializationMode.Read)
+        {
+            this.subCategoryTriggeringProbabilities.Clear();
+            foreach (KeyValuePair<StaticString, List<float>> pair in probabilities)
+            {
+                this.subCategoryTriggeringProbabilities[pair.Key] = pair.Value.ToArray();
+            }
+        }
+    }
+
     public override void UnbindServices(IServiceContainer serviceContainer)
     {
         serviceContainer.RemoveService<IQuestRepositoryService>();

@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
 
 /// <summary>
 /// The running state of one step of a quest: where it is and which objective set was chosen.
 /// </summary>
-public class QuestStep
+public class QuestStep : ISerializable
 {
 	public QuestStep(StaticString name)
 	{
@@ -13,6 +14,10 @@ public class QuestStep
 		this.ChosenObjectiveSetIndex = -1;
 		this.ActionLog = new List<QuestActionDescription>();
 		this.State = QuestState.InProgress;
+	}
+
+	private QuestStep() : this(StaticString.Empty)
+	{
 	}
 
 	public StaticString Name { get; private set; }
@@ -106,4 +111,17 @@ public class QuestStep
 	}
 
 	public bool ForcedChoice { get; set; }
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.Name = serializer.SerializeAttribute<StaticString>("Name", this.Name);
+		this.StepState = serializer.SerializeAttribute<QuestStepState>("StepState", this.StepState);
+		this.ChosenObjectiveSetIndex = serializer.SerializeAttribute<int>("ChosenObjectiveSetIndex", this.ChosenObjectiveSetIndex);
+		this.State = serializer.SerializeAttribute<QuestState>("State", this.State);
+		this.ForcedChoice = serializer.SerializeAttribute<bool>("ForcedChoice", this.ForcedChoice);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
 }

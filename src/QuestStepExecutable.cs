@@ -1,12 +1,15 @@
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 
 /// <summary>
 /// The server's running copy of one step of a quest: which objective set each empire chose and
 /// the objectives it waits for.
 /// </summary>
-public class QuestStepExecutable
+public class QuestStepExecutable : ISerializable
 {
+	private StaticString savedName;
+
 	public QuestStepExecutable(QuestStepDefinition stepDefinition, int empireCount)
 	{
 		this.StepDefinition = stepDefinition;
@@ -20,6 +23,10 @@ public class QuestStepExecutable
 		{
 			this.ChoiceData = new QuestStepExecutable.ChoiceExecutionData(empireCount);
 		}
+	}
+
+	private QuestStepExecutable()
+	{
 	}
 
 	public QuestStepDefinition StepDefinition { get; private set; }
@@ -66,6 +73,28 @@ public class QuestStepExecutable
 		return this.ExecutionTrees[objectiveSetIndex].Execute(context, e);
 	}
 
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.savedName = serializer.SerializeAttribute<StaticString>("Name", (this.StepDefinition != null) ? this.StepDefinition.Name : this.savedName);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.ExecutionTrees = serializer.SerializeElement<QuestExecutionTreeNode>("ExecutionTrees", this.ExecutionTrees);
+		int[] chosenObjectiveSetIndexes = serializer.SerializeElement<int>("ChosenObjectiveSetIndexes", (this.ChoiceData != null) ? this.ChoiceData.ChosenObjectiveSetIndexes : null);
+		if (serializer.Mode == Serializer.SerializationMode.Read && chosenObjectiveSetIndexes != null)
+		{
+			this.ChoiceData = new QuestStepExecutable.ChoiceExecutionData(0);
+			this.ChoiceData.ChosenObjectiveSetIndexes = chosenObjectiveSetIndexes;
+		}
+	}
+
+	// A step read from a save finds its definition again in the quest's.
+	public void Load(QuestDefinition questDefinition)
+	{
+		this.StepDefinition = System.Array.Find(questDefinition.Steps ?? new QuestStepDefinition[0], step => step.Name == this.savedName);
+	}
+
 	public void Reset()
 	{
 		for (int index = 0; index < this.ExecutionTrees.Length; index++)
@@ -89,7 +118,7 @@ public class QuestStepExecutable
 		}
 
 		// The objective set each empire chose, by empire index (-1 while not chosen).
-		public int[] ChosenObjectiveSetIndexes { get; private set; }
+		public int[] ChosenObjectiveSetIndexes { get; set; }
 
 		// The first choice made, or -1.
 		public int GetChosenObjectiveSetIndex()
