@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -207,6 +208,90 @@ public class SaveLoadTests
 		Assert.False(File.Exists(Path.Combine(directory, "AutoSave 2.sav")));
 		Assert.True(File.Exists(Path.Combine(directory, "AutoSave 3.sav")));
 		Directory.Delete(userDirectory, true);
+	}
+
+	[Fact]
+	public void AGamePlayedTenTurnsIsLoadedInANewStartFromTheLastSaveWithWhatItBuiltRecruitedAndBeganAndPlaysOn()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Empire empire = null;
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		// As the fleet action, the fleets screen and the hero notifications post them: the home system is founded, a scout launched, two heroes recruited.
+		actions[1] = () =>
+		{
+			empire = Gui.PlayerEmpire;
+			EconomyJobTests.SuperColonize(empire);
+			QuestJobTests.Harness.Post(new OrderCreateFleetFromShipDesignName(empire.Index, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", 1 } }));
+			QuestJobTests.Harness.Post(new OrderRecruitHero(empire.Index, "HeroPilotAurora", 0));
+			QuestJobTests.Harness.Post(new OrderRecruitHero(empire.Index, "HeroAdministratorKell", 1));
+		};
+		// The pilot commands the first fleet and learns a skill; a mine is built on the home planet; then a law completes the fleet command quest.
+		actions[2] = () =>
+		{
+			Hero pilot = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
+			ColonizedPlanet planet = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.PlanetsColonized[0];
+			QuestJobTests.Harness.Post(new OrderAssignHero(empire.Index, pilot, empire.GetAgency<DepartmentOfDefense>().Fleets[0]));
+			QuestJobTests.Harness.Post(new OrderUnlockHeroSkill(empire.Index, pilot, Databases.GetDatabase<HeroSkillDefinition>(false).GetValue("HeroSkillQuickLearner"), 0));
+			QuestJobTests.Harness.Post(new OrderQueueConstruction(empire.Index, planet.GUID, "PlanetImprovementDustMine", planet.GUID));
+		};
+		actions[3] = () => QuestJobTests.Harness.Post(new OrderActivateLaw(empire.Index, "LawFreeTrade"));
+		actions[9] = () =>
+		{
+			Fleet scout = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
+			EntityActionDefinition explore = EntityActionDefinition.GetEntityActionDefinition(new StaticString("AutoExploreFleetAction"));
+			QuestJobTests.Harness.Post(new OrderEntityAction(empire.Index, explore, scout, explore.BuildEntityActionContext(scout, new object[0])));
+		};
+		string saved = null;
+		actions[10] = () =>
+		{
+			saved = SaveLoadTests.DescribeWhatThePlayerBuiltRecruitedAndBegan(Gui.PlayerEmpire);
+			Gui.GuiService.DoQuickSave();
+			Cyrotor.Unity.Framework.Application.Quit();
+		};
+		string log = QuestJobTests.Harness.Run(actions, 11);
+		Assert.True(saved != null, log);
+		// A new start of the game, which knows no save of its own, loads the last save from the save folder.
+		Databases.Clear();
+		string lastSave = null;
+		List<string> loaded = new List<string>();
+		actions.Clear();
+		actions[0] = () =>
+		{
+			lastSave = MainMenuScreen.GetLastSave().SourceFileName;
+			IEnumerator loading = Services.GetService<ITestAutomationService>().LoadLastSave();
+			while (loading.MoveNext())
+			{
+			}
+		};
+		for (int turn = 10; turn <= 12; turn++)
+		{
+			actions[turn] = () => loaded.Add(SaveLoadTests.DescribeWhatThePlayerBuiltRecruitedAndBegan(Gui.PlayerEmpire));
+		}
+		log = QuestJobTests.Harness.Run(actions, 4);
+		Assert.True(loaded.Count == 3, log);
+		Assert.Equal(Path.Combine(GameApplication.CurrentGameSaveDirectory, "QuickSave.sav"), lastSave);
+		Assert.Contains("PlanetImprovementDustMine", saved);
+		Assert.Matches("heroes [0-9]+HeroPilotAurora skills HeroSkillQuickLearner@0 role [0-9]+,[0-9]+HeroAdministratorKell skills  role -", saved);
+		Assert.Contains("QuestFleetCommand:Completed", saved);
+		Assert.Matches("actions AutoExploreFleetAction#[0-9]+:Main@[0-9]+ ", saved);
+		Assert.Equal(saved, loaded[0]);
+		// The game plays on: the scout explores on, and the completed quest is not begun again.
+		Assert.NotEqual(Regex.Match(loaded[0], "scout@[0-9]+").Value, Regex.Match(loaded[2], "scout@[0-9]+").Value);
+		Assert.Single(Regex.Matches(loaded[2], "QuestFleetCommand"));
+		Assert.DoesNotContain("failed to load", log);
+	}
+
+	// The player's planet improvements, heroes (skills and role), quests, entity actions and scout.
+	private static string DescribeWhatThePlayerBuiltRecruitedAndBegan(Empire empire)
+	{
+		ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+		string text = "improvements " + string.Join(",", home.PlanetsColonized.SelectMany(planet => planet.PlanetImprovements).Select(improvement => improvement.GUID + improvement.PlanetImprovementDefinition.Name));
+		text += " heroes " + string.Join(",", empire.GetAgency<DepartmentOfEducation>().ActiveHeroes.Select(hero => hero.GUID + hero.Definition.Name + " skills " + string.Join("/", hero.UnlockedSkills.Select(skill => skill.Definition.Name + "@" + skill.Level)) + " role " + ((hero.Role != null) ? hero.Role.Assignation.GUID.ToString() : "-")));
+		text += " quests " + string.Join(",", Services.GetService<IQuestRepositoryService>().AsEnumerable(empire.Index).Select(quest => quest.QuestDefinition.Name + ":" + quest.State));
+		text += " actions " + string.Join(",", empire.GetAgency<DepartmentOfLabour>().GetEntityActionsByType<EntityAction>().Select(action => action.GetType().Name + "#" + action.Id + ":" + action.State + "@" + action.Initiator.GUID));
+		Fleet scout = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
+		return text + " scout@" + scout.NodePosition.NodeIndex;
 	}
 
 	// Each empire's ship designs and fleets with their names and docking, and the definitions of its planets' populations.
