@@ -74,7 +74,10 @@ public class GameSerializationService : IGameSerializationService
 		// The ship designs, and the colonized star systems (their planets and populations), registered when the repositories load.
 		XmlTreeSerializer.Read<ShipDesignRepository>(gameElement.Element("ShipDesignRepository"), Services.GetService<IShipDesignRepositoryService>() as ShipDesignRepository);
 		XmlTreeSerializer.Read<PiratesManager>(gameElement.Element("PiratesManager"), Services.GetService<IPiratesManagementService>() as PiratesManager);
-		XmlTreeSerializer.Read<QuestManager>(gameElement.Element("QuestManager"), Services.GetService<IQuestManagementService>() as QuestManager);
+		if (gameElement.Element("QuestManager") != null)
+		{
+			XmlTreeSerializer.Read<QuestManager>(gameElement.Element("QuestManager"), Services.GetService<IQuestManagementService>() as QuestManager);
+		}
 		ColonizedStarSystemRepository colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>() as ColonizedStarSystemRepository;
 		XElement colonizedStarSystemsElement = gameElement.Element("ColonizedStarSystemRepository");
 		if (colonizedStarSystemRepository != null && colonizedStarSystemsElement != null)
