@@ -59,6 +59,32 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		base.Empire.RegisterPass("GameClientState_Turn_Begin", "UpdateActiveLaws", this.GameClientState_Turn_Begin_UpdateActiveLaws);
 	}
 
+	// Each council is saved under its owner's GUID; the owner is found again once the game's entities are loaded.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<GameEntityGUID, Council>("Councils", this.councilsByOwner);
+	}
+
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (GameEntityGUID ownerGUID in new List<GameEntityGUID>(this.councilsByOwner.Keys))
+		{
+			IGameEntity owner;
+			if (this.councilsByOwner[ownerGUID].Owner == null && gameEntityRepositoryService.TryGetValue(ownerGUID, out owner) && owner is ICouncilOwner)
+			{
+				this.councilsByOwner[ownerGUID].OnLoad((ICouncilOwner)owner);
+			}
+			else if (this.councilsByOwner[ownerGUID].Owner == null)
+			{
+				Diagnostics.LogError("The council of #{0} found no owner.", new object[] { ownerGUID });
+				this.councilsByOwner.Remove(ownerGUID);
+			}
+		}
+	}
+
 	private IEnumerator GameClientState_Turn_Begin_UpdateActiveLaws(string context, string name)
 	{
 		this.Senate.ActiveLaws.ForEach(activeLaw => activeLaw.UpdateRemainingTurns(this.CurrentTurn));

@@ -102,6 +102,7 @@ public class PopulationActivePolitics : ISerializable
 	{
 		DatabaseElementSerializer<PoliticsDefinition> databaseElementSerializer = new DatabaseElementSerializer<PoliticsDefinition>(this.Politics, Databases.GetDatabase<PoliticsDefinition>(false));
 		this.Politics = (PoliticsDefinition)serializer.SerializeElement<DatabaseElementSerializer<PoliticsDefinition>>("Politics", databaseElementSerializer);
+		serializer.SerializeElement<StaticString, PopulationActivePolitics.ScoreModifier>("ScoreModifiers", this.scoreModifiers);
 	}
 
 	private void NotifyScoreChanged()
