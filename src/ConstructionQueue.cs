@@ -2,11 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using Cyrotor.Serialization;
 
 /// <summary>
 /// The constructions waiting for a context, first in first out; listeners hear every change.
 /// </summary>
-public class ConstructionQueue
+public class ConstructionQueue : ISerializable
 {
 	private readonly List<Construction> pendingConstructions = new List<Construction>();
 
@@ -100,6 +101,16 @@ public class ConstructionQueue
 	{
 		this.pendingConstructions.Clear();
 		this.OnCollectionChanged(CollectionChangeAction.Refresh, null);
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+
+	// The constructions find their element and context again with their OnLoadGame.
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		serializer.SerializeElement<Construction>("PendingConstructions", this.pendingConstructions, "Construction");
 	}
 
 	private void OnCollectionChanged(CollectionChangeAction action, Construction construction)

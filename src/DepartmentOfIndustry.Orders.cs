@@ -377,7 +377,7 @@ public partial class DepartmentOfIndustry
 		return construction;
 	}
 
-	private static ConstructibleElement FindConstructibleElement(StaticString name)
+	internal static ConstructibleElement FindConstructibleElement(StaticString name)
 	{
 		if (StaticString.IsNullOrEmpty(name))
 		{
@@ -404,7 +404,7 @@ public partial class DepartmentOfIndustry
 		return null;
 	}
 
-	private static PlanetColonizationConstructibleElement FindPlanetColonizationConstructible(StaticString name)
+	internal static PlanetColonizationConstructibleElement FindPlanetColonizationConstructible(StaticString name)
 	{
 		PlanetColonizationConstructibleElement constructibleElement;
 		IDatabase<PlanetColonizationConstructibleElement> database = Databases.GetDatabase<PlanetColonizationConstructibleElement>(false);
@@ -415,7 +415,7 @@ public partial class DepartmentOfIndustry
 		return DepartmentOfIndustry.FindConstructibleElement(name) as PlanetColonizationConstructibleElement;
 	}
 
-	private static PlanetCuriosityExpeditionDefinition FindExpeditionDefinition(Curiosity curiosity, StaticString name)
+	internal static PlanetCuriosityExpeditionDefinition FindExpeditionDefinition(Curiosity curiosity, StaticString name)
 	{
 		if (curiosity.CuriosityDefinition == null || curiosity.CuriosityDefinition.PlanetCuriosityExpeditionDefinitions == null)
 		{

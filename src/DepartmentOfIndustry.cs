@@ -54,14 +54,29 @@ public partial class DepartmentOfIndustry : Agency
 		this.RegisterPasses();
 	}
 
-	// Each context's queue comes back with the empire; the constructions it held are not kept.
+	// Each context's queue comes back with the empire, with its pending constructions.
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
-		List<GameEntityGUID> contextGUIDs = serializer.SerializeElement<GameEntityGUID>("ConstructionQueues", new List<GameEntityGUID>(this.constructionQueues.Keys), "Context");
-		for (int index = 0; serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && index < contextGUIDs.Count; index++)
+		serializer.SerializeElement<GameEntityGUID, ConstructionQueue>("ConstructionQueues", this.constructionQueues);
+	}
+
+	// A loaded construction whose element or context is gone is dropped.
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		foreach (ConstructionQueue constructionQueue in this.constructionQueues.Values)
 		{
-			this.constructionQueues[contextGUIDs[index]] = new ConstructionQueue();
+			foreach (Construction construction in new List<Construction>(constructionQueue.PendingConstructions))
+			{
+				construction.OnLoad();
+				construction.OnLoadGame((Game)game);
+				if (construction.ConstructibleElement == null || construction.ConstructionContext == null)
+				{
+					Diagnostics.LogError("Construction #{0} of {1} failed to load.", new object[] { construction.GUID, this.empire });
+					constructionQueue.Remove(construction);
+				}
+			}
 		}
 	}
 

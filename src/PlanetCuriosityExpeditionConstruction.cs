@@ -10,6 +10,10 @@ public class PlanetCuriosityExpeditionConstruction : Construction
 	{
 	}
 
+	protected PlanetCuriosityExpeditionConstruction()
+	{
+	}
+
 	public PlanetCuriosityExpeditionContext PlanetCuriosityExpeditionContext
 	{
 		get
