@@ -11,7 +11,7 @@ using Path = System.IO.Path;
 
 /// <summary>
 /// Saves the game (its title and turn, the lobby it was made in, the empires, the star systems, the colonized ones,
-/// the ship designs and the pirates' launched fleets,
+/// the ship designs, the pirates' launched fleets and the victory won,
 /// each written through its own serialization members) to a GZip archive of XML, and loads a save:
 /// a lobby like the saved one is opened and launched, and the saved state is read into the game
 /// being made.
@@ -74,6 +74,10 @@ public class GameSerializationService : IGameSerializationService
 		// The ship designs, and the colonized star systems (their planets and populations), registered when the repositories load.
 		XmlTreeSerializer.Read<ShipDesignRepository>(gameElement.Element("ShipDesignRepository"), Services.GetService<IShipDesignRepositoryService>() as ShipDesignRepository);
 		XmlTreeSerializer.Read<PiratesManager>(gameElement.Element("PiratesManager"), Services.GetService<IPiratesManagementService>() as PiratesManager);
+		if (gameElement.Element("VictoryManager") != null)
+		{
+			XmlTreeSerializer.Read<VictoryManager>(gameElement.Element("VictoryManager"), Services.GetService<IVictoryManagementService>() as VictoryManager);
+		}
 		ColonizedStarSystemRepository colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>() as ColonizedStarSystemRepository;
 		XElement colonizedStarSystemsElement = gameElement.Element("ColonizedStarSystemRepository");
 		if (colonizedStarSystemRepository != null && colonizedStarSystemsElement != null)
@@ -115,6 +119,7 @@ public class GameSerializationService : IGameSerializationService
 			}
 			gameElement.Add(XmlTreeSerializer.Write<ShipDesignRepository>("ShipDesignRepository", Services.GetService<IShipDesignRepositoryService>() as ShipDesignRepository));
 			gameElement.Add(XmlTreeSerializer.Write<PiratesManager>("PiratesManager", Services.GetService<IPiratesManagementService>() as PiratesManager));
+			gameElement.Add(XmlTreeSerializer.Write<VictoryManager>("VictoryManager", Services.GetService<IVictoryManagementService>() as VictoryManager));
 			save.Add(gameElement);
 			using (FileStream stream = File.Create(path))
 			{

@@ -20,6 +20,8 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 
 	private Game game;
 
+	private StaticString achievedVictoryName;
+
 	public event EventHandler<VictoryConditionRaisedEventArgs> VictoryConditionRaised;
 
 	public event EventHandler<EventArgs> EmpireRanksUpdated;
@@ -70,14 +72,20 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 	{
 		yield return base.LoadGame(game);
 		this.game = game;
-		this.AchievedVictory = null;
-		this.HasAlreadyWon = false;
 		this.victoryConditions.Clear();
 		IDatabase<VictoryConditionDefinition> database = Databases.GetDatabase<VictoryConditionDefinition>(false);
 		if (database != null)
 		{
 			this.victoryConditions.AddRange(database.GetValues());
 		}
+		// A loaded game that was won stays won.
+		this.AchievedVictory = this.victoryConditions.Find(definition => definition.Name == this.achievedVictoryName);
+	}
+
+	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		this.HasAlreadyWon = serializer.SerializeAttribute<bool>("HasAlreadyWon", this.HasAlreadyWon);
+		this.achievedVictoryName = serializer.SerializeAttribute<StaticString>("AchievedVictory", (this.AchievedVictory != null) ? this.AchievedVictory.Name : StaticString.Empty);
 	}
 
 	/// <summary>
