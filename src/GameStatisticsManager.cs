@@ -2,11 +2,16 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using System.Xml.Linq;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
+using Path = System.IO.Path;
 
 /// <summary>
 /// Keeps the game's statistics as snapshots, one per turn, named after TurnSnapshotId and the turn number,
-/// and the end-game summaries saved during the game.
+/// and the end-game summaries: each is saved to a file of its own in the user's statistics folder, and the
+/// summaries of the games played before are read back from there.
 /// </summary>
 public class GameStatisticsManager : GameAncillary, IGameStatisticsManagementService
 {
@@ -19,6 +24,14 @@ public class GameStatisticsManager : GameAncillary, IGameStatisticsManagementSer
 	public event EventHandler FinishedLoadingEndGameSummaries;
 
 	public Snapshot Snapshot { get; private set; } = new Snapshot("Game");
+
+	private static string EndGameSummariesDirectory
+	{
+		get
+		{
+			return Path.Combine(GameApplication.UserDirectory, "Statistics");
+		}
+	}
 
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
@@ -41,6 +54,8 @@ public class GameStatisticsManager : GameAncillary, IGameStatisticsManagementSer
 	public void SaveEndGameSummary(EndGameSummary endGameSummary)
 	{
 		this.endGameSummaries.Add(endGameSummary);
+		Directory.CreateDirectory(GameStatisticsManager.EndGameSummariesDirectory);
+		XmlTreeSerializer.Write<EndGameSummary>("EndGameSummary", endGameSummary).Save(Path.Combine(GameStatisticsManager.EndGameSummariesDirectory, endGameSummary.Name + ".xml"));
 		if (this.EndGameSummariesCollectionChange != null)
 		{
 			this.EndGameSummariesCollectionChange(this, new CollectionChangeEventArgs(CollectionChangeAction.Add, endGameSummary));
@@ -67,6 +82,15 @@ public class GameStatisticsManager : GameAncillary, IGameStatisticsManagementSer
 	private IEnumerator AnnounceEndGameSummaries()
 	{
 		yield return null;
+		string[] paths = Directory.Exists(GameStatisticsManager.EndGameSummariesDirectory) ? Directory.GetFiles(GameStatisticsManager.EndGameSummariesDirectory, "*.xml") : new string[0];
+		Array.Sort(paths);
+		foreach (string path in paths)
+		{
+			if (!this.endGameSummaries.Exists(endGameSummary => endGameSummary.Name + ".xml" == Path.GetFileName(path)))
+			{
+				this.endGameSummaries.Add(XmlTreeSerializer.Read<EndGameSummary>(XElement.Load(path)));
+			}
+		}
 		foreach (EndGameSummary endGameSummary in this.endGameSummaries)
 		{
 			if (this.EndGameSummariesCollectionChange != null)
