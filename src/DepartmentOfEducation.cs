@@ -105,6 +105,19 @@ public partial class DepartmentOfEducation : Agency
 		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
 	}
 
+	// The gauges' points, and the offers of filled gauges still waiting for the player's choice.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		List<float> points = serializer.SerializeElement<float>("HeroUnlockGaugePoints", new List<float>(System.Array.ConvertAll(this.HeroUnlockGauges, gauge => gauge.Points)), "Points");
+		for (int index = 0; serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && index < points.Count && index < this.HeroUnlockGauges.Length; index++)
+		{
+			this.HeroUnlockGauges[index].Points = points[index];
+		}
+		serializer.SerializeElement<int, HeroChoice>("HeroChoices", this.heroChoiceByGaugeIndex);
+		serializer.SerializeElement<int, int>("PreparedHeroCards", this.preparedCardIndexByGaugeIndex);
+	}
+
 	public void NotifyHeroRecruited(HeroRecruitedEventArgs e)
 	{
 		if (this.HeroRecruited != null)
