@@ -326,7 +326,7 @@ public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 		}
 	}
 
-	// The design's identity, empire, names and flags, and its hull, role and modules by name; its
+	// The design's identity, empire, names and flags, and its hull, role, modules and medals by name; its
 	// usage is counted again as its ships load.
 	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
 	{
@@ -374,6 +374,16 @@ public class ShipDesign : ConstructibleElement, IGameEntity, ISerializable
 		if (serializer.Mode == Serializer.SerializationMode.Read && this.Hull != null)
 		{
 			this.SetLayout(this.Hull, this.Role, moduleNames.ToArray());
+		}
+		List<StaticString> medalNames = serializer.SerializeElement<StaticString>("Medals", this.medals.ConvertAll(medal => medal.Name), "Medal");
+		IDatabase<MedalDefinition> medalDatabase = Databases.GetDatabase<MedalDefinition>(false);
+		MedalDefinition medalDefinition;
+		for (int i = 0; serializer.Mode == Serializer.SerializationMode.Read && medalDatabase != null && i < medalNames.Count; i++)
+		{
+			if (medalDatabase.TryGetValue(medalNames[i], out medalDefinition))
+			{
+				this.medals.Add(medalDefinition);
+			}
 		}
 	}
 
