@@ -20,6 +20,9 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 
 	private readonly List<GameEntityGUID> missionGUIDs = new List<GameEntityGUID>();
 
+	// The contenders read from a save, found again by Load.
+	private List<GameEntityGUID> contenderGUIDs;
+
 	public AttackSystemPirateDiplomaticAction(ulong entityActionID, PirateDiplomaticActionDefinition definition, Empire empire, EntityActionContext_StarSystemNode context, int duration) : base(entityActionID, definition, empire, context)
 	{
 		this.RemainingTurns = duration;
@@ -156,6 +159,48 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		{
 			this.RemainingTurns--;
 		}
+	}
+
+	public override bool Load()
+	{
+		if (!base.Load())
+		{
+			return false;
+		}
+		// A loaded mark finds its fleets again and marks its target as it did when it started.
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		List<GameEntityGUID> missionGUIDs = new List<GameEntityGUID>(this.missionGUIDs);
+		this.missionGUIDs.Clear();
+		for (int index = 0; this.contenderGUIDs != null && index < this.contenderGUIDs.Count && index < missionGUIDs.Count; index++)
+		{
+			IGameEntity fleet;
+			if (gameEntityRepositoryService.TryGetValue(this.contenderGUIDs[index], out fleet) && fleet is Fleet)
+			{
+				this.ClientAddContender((Fleet)fleet, missionGUIDs[index]);
+			}
+		}
+		this.contenderGUIDs = null;
+		if (this.State == EntityActionState.Main && this.TargetNode != null)
+		{
+			this.TargetNode.ActivePirateMark = this;
+			Services.GetService<IPiratesManagementService>().SetActivePirateMark(this.Empire.Index, this);
+		}
+		return true;
+	}
+
+	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.RemainingTurns = serializer.SerializeAttribute<int>("RemainingTurns", this.RemainingTurns);
+		this.HasBeenInterrupted = serializer.SerializeAttribute<bool>("HasBeenInterrupted", this.HasBeenInterrupted);
+		this.BountyPaid = serializer.SerializeAttribute<bool>("BountyPaid", this.BountyPaid);
+	}
+
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.contenderGUIDs = serializer.SerializeElement<GameEntityGUID>("Contenders", this.contenders.ConvertAll(fleet => fleet.GUID), "GUID");
+		serializer.SerializeElement<GameEntityGUID>("MissionGUIDs", this.missionGUIDs, "GUID");
 	}
 
 	public override void Serialize(BinaryWriter writer)
