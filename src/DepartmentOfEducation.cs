@@ -106,10 +106,18 @@ public partial class DepartmentOfEducation : Agency
 		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
 	}
 
+	// The heroes, the gauges' points, and the offers of filled gauges still waiting for the player's choice.
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
 		serializer.SerializeElement<Hero>("Heroes", this.activeHeroes, "Hero");
+		List<float> points = serializer.SerializeElement<float>("HeroUnlockGaugePoints", new List<float>(System.Array.ConvertAll(this.HeroUnlockGauges, gauge => gauge.Points)), "Points");
+		for (int index = 0; serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && index < points.Count && index < this.HeroUnlockGauges.Length; index++)
+		{
+			this.HeroUnlockGauges[index].Points = points[index];
+		}
+		serializer.SerializeElement<int, HeroChoice>("HeroChoices", this.heroChoiceByGaugeIndex);
+		serializer.SerializeElement<int, int>("PreparedHeroCards", this.preparedCardIndexByGaugeIndex);
 	}
 
 	// The saved heroes come back under their empire, their ships on their designs, as recruited.
