@@ -211,7 +211,7 @@ public class SaveLoadTests
 	}
 
 	[Fact]
-	public void AGamePlayedTenTurnsIsLoadedInANewStartFromTheLastSaveWithWhatItBuiltRecruitedAndBeganAndPlaysOn()
+	public void AGamePlayedTenTurnsIsLoadedInANewStartFromTheLastSaveWithWhatItBuiltRecruitedAndBeganAndPlaysOnElectingItsCouncils()
 	{
 		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
 		Databases.Clear();
@@ -236,8 +236,14 @@ public class SaveLoadTests
 			QuestJobTests.Harness.Post(new OrderQueueConstruction(empire.Index, planet.GUID, "PlanetImprovementDustMine", planet.GUID));
 		};
 		actions[3] = () => QuestJobTests.Harness.Post(new OrderActivateLaw(empire.Index, "LawFreeTrade"));
+		// The scout is sent exploring, an orbital elevator is queued on the home planet, and a pirate mark is put on a minor empire's home system, as the mark cursor posts it.
 		actions[9] = () =>
 		{
+			ColonizedPlanet planet = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.PlanetsColonized[0];
+			QuestJobTests.Harness.Post(new OrderQueueConstruction(empire.Index, planet.GUID, "PlanetImprovementOrbitalElevator", planet.GUID));
+			EntityActionDefinition mark = EntityActionDefinition.GetEntityActionDefinition(AttackSystemPirateDiplomaticAction.ActionDefinitionReference);
+			StarSystemNode node = ((Game)Services.GetService<IGameService>().Game).EnumerableMinorEmpires.First().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+			QuestJobTests.Harness.Post(new OrderEntityAction(empire.Index, mark, empire, mark.BuildEntityActionContext(empire, new object[] { node })));
 			Fleet scout = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
 			EntityActionDefinition explore = EntityActionDefinition.GetEntityActionDefinition(new StaticString("AutoExploreFleetAction"));
 			QuestJobTests.Harness.Post(new OrderEntityAction(empire.Index, explore, scout, explore.BuildEntityActionContext(scout, new object[0])));
@@ -274,15 +280,20 @@ public class SaveLoadTests
 		Assert.Contains("PlanetImprovementDustMine", saved);
 		Assert.Matches("heroes [0-9]+HeroPilotAurora skills HeroSkillQuickLearner@0 role [0-9]+,[0-9]+HeroAdministratorKell skills  role -", saved);
 		Assert.Contains("QuestFleetCommand:Completed", saved);
-		Assert.Matches("actions AutoExploreFleetAction#[0-9]+:Main@[0-9]+ ", saved);
+		Assert.Matches("AutoExploreFleetAction#[0-9]+:Main@[0-9]+", saved);
+		Assert.Matches("AttackSystemPirateDiplomaticAction#[0-9]+:Main@[0-9]+", saved);
+		Assert.Matches("pending [0-9]+PlanetImprovementOrbitalElevator:[0-9.]+ mark on [0-9]+ for 4 turns councils [0-9:,]*[0-9]+:[1-9]", saved);
 		Assert.Equal(saved, loaded[0]);
-		// The game plays on: the scout explores on, and the completed quest is not begun again.
+		// The game plays on: the scout explores on, the elevator is built on, the mark runs on, the completed quest is not begun again and the councils are elected again.
 		Assert.NotEqual(Regex.Match(loaded[0], "scout@[0-9]+").Value, Regex.Match(loaded[2], "scout@[0-9]+").Value);
+		Assert.True(int.Parse(Regex.Match(loaded[2], "OrbitalElevator:([0-9]+)").Groups[1].Value) > int.Parse(Regex.Match(loaded[0], "OrbitalElevator:([0-9]+)").Groups[1].Value), loaded[2]);
+		Assert.Contains("for 2 turns", loaded[2]);
 		Assert.Single(Regex.Matches(loaded[2], "QuestFleetCommand"));
+		Assert.Contains("Process 'OrderApplyCouncilsElectionResult'", log.Substring(log.IndexOf("read: turn 10")));
 		Assert.DoesNotContain("failed to load", log);
 	}
 
-	// The player's planet improvements, heroes (skills and role), quests, entity actions and scout.
+	// The player's planet improvements, heroes (skills and role), quests, entity actions, pending constructions, pirate mark, councils and scout.
 	private static string DescribeWhatThePlayerBuiltRecruitedAndBegan(Empire empire)
 	{
 		ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
@@ -290,6 +301,10 @@ public class SaveLoadTests
 		text += " heroes " + string.Join(",", empire.GetAgency<DepartmentOfEducation>().ActiveHeroes.Select(hero => hero.GUID + hero.Definition.Name + " skills " + string.Join("/", hero.UnlockedSkills.Select(skill => skill.Definition.Name + "@" + skill.Level)) + " role " + ((hero.Role != null) ? hero.Role.Assignation.GUID.ToString() : "-")));
 		text += " quests " + string.Join(",", Services.GetService<IQuestRepositoryService>().AsEnumerable(empire.Index).Select(quest => quest.QuestDefinition.Name + ":" + quest.State));
 		text += " actions " + string.Join(",", empire.GetAgency<DepartmentOfLabour>().GetEntityActionsByType<EntityAction>().Select(action => action.GetType().Name + "#" + action.Id + ":" + action.State + "@" + action.Initiator.GUID));
+		text += " pending " + string.Join(",", empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(home).PendingConstructions.Select(construction => construction.GUID + construction.ConstructibleElement.Name + ":" + construction.CurrentStocks.Sum(stock => stock.Stock)));
+		AttackSystemPirateDiplomaticAction mark = Services.GetService<IPiratesManagementService>().GetActivePirateMark(empire.Index);
+		text += " mark " + ((mark != null && mark.TargetNode.ActivePirateMark == mark) ? "on " + mark.TargetNode.NodePosition.NodeIndex + " for " + mark.RemainingTurns + " turns" : "-");
+		text += " councils " + string.Join(",", empire.GetAgency<DepartmentOfDomesticAffairs>().Councils.Select(council => council.Owner.GUID + ":" + council.representatives.Count));
 		Fleet scout = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
 		return text + " scout@" + scout.NodePosition.NodeIndex;
 	}
