@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -103,6 +104,55 @@ public partial class DepartmentOfEducation : Agency
 		}
 		this.empire.RemoveChild(hero);
 		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
+	}
+
+	// The heroes, the gauges' points, and the offers of filled gauges still waiting for the player's choice.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<Hero>("Heroes", this.activeHeroes, "Hero");
+		List<float> points = serializer.SerializeElement<float>("HeroUnlockGaugePoints", new List<float>(System.Array.ConvertAll(this.HeroUnlockGauges, gauge => gauge.Points)), "Points");
+		for (int index = 0; serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && index < points.Count && index < this.HeroUnlockGauges.Length; index++)
+		{
+			this.HeroUnlockGauges[index].Points = points[index];
+		}
+		serializer.SerializeElement<int, HeroChoice>("HeroChoices", this.heroChoiceByGaugeIndex);
+		serializer.SerializeElement<int, int>("PreparedHeroCards", this.preparedCardIndexByGaugeIndex);
+	}
+
+	// The saved heroes come back under their empire, their ships on their designs, as recruited.
+	protected override IEnumerator OnLoad()
+	{
+		yield return base.OnLoad();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Hero hero in this.activeHeroes)
+		{
+			hero.Empire = this.empire;
+			if (hero.HeroShip != null)
+			{
+				hero.HeroShip.Load();
+			}
+			hero.Load();
+			gameEntityRepositoryService.Register(hero);
+			this.empire.AddChild(hero);
+		}
+	}
+
+	// Once the fleets and star systems are loaded, each hero takes its role again.
+	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
+	{
+		yield return base.OnLoadGame(game);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Hero hero in this.activeHeroes)
+		{
+			IHeroAssignation assignation;
+			if (hero.AssignationGUID.IsValid && gameEntityRepositoryService.TryGetValue<IHeroAssignation>(hero.AssignationGUID, out assignation))
+			{
+				assignation.AssignHero(hero);
+				assignation.BindHeroSimulation(hero);
+				hero.SetRole(new HeroRole(assignation), true);
+			}
+		}
 	}
 
 	public void NotifyHeroRecruited(HeroRecruitedEventArgs e)
