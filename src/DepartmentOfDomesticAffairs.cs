@@ -60,12 +60,6 @@ public partial class DepartmentOfDomesticAffairs : Agency
 	}
 
 	// Each council is saved under its owner's GUID; the owner is found again once the game's entities are loaded.
-	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
-	{
-		base.SerializeElements(serializer, versionProvider);
-		serializer.SerializeElement<GameEntityGUID, Council>("Councils", this.councilsByOwner);
-	}
-
 	protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
 	{
 		yield return base.OnLoadGame(game);
@@ -95,10 +89,11 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		yield break;
 	}
 
-	// The laws in force; read back, each is in force again (its effects come back with it) for the turns it had left.
+	// The councils, and the laws in force; read back, each is in force again (its effects come back with it) for the turns it had left.
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<GameEntityGUID, Council>("Councils", this.councilsByOwner);
 		List<DepartmentOfDomesticAffairs.SavedLaw> laws = serializer.SerializeElement<DepartmentOfDomesticAffairs.SavedLaw>("ActiveLaws", this.Senate.ActiveLaws.ConvertAll(activeLaw => new DepartmentOfDomesticAffairs.SavedLaw
 		{
 			GUID = activeLaw.GUID,
