@@ -22,6 +22,12 @@ public class VictoryConditionDefinition : DatatableElement, IPrerequisiteProvide
 		}
 	}
 
+	/// <summary>
+	/// The formula of an empire's progress toward the victory, from 0 to 1, read on the empire.
+	/// </summary>
+	[XmlElement("Progress")]
+	public string ProgressFormula { get; set; }
+
 	[XmlElement("VisibleEmpirePerformanceTracker")]
 	public XmlNamedReference[] VisibleEmpirePerformanceTrackerReferences { get; set; }
 
