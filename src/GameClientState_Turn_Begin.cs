@@ -50,6 +50,17 @@ public class GameClientState_Turn_Begin : GameClientState<GameClientState_Turn_B
 		{
 			hackingService.ClientBeginTurn();
 		}
+		// The turn's figures are recorded for the statistics, and the empires nearing a victory are told.
+		IGameStatisticsManagementService gameStatisticsManagementService = Services.GetService<IGameStatisticsManagementService>();
+		if (gameStatisticsManagementService != null)
+		{
+			gameStatisticsManagementService.TakeSnapshot(base.GameClient.Game.Turn);
+		}
+		IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
+		if (victoryManagementService != null)
+		{
+			victoryManagementService.ClientBeginTurn();
+		}
 	}
 
 	// A failing pass is logged and the state still moves on, so the turn never stalls on it.

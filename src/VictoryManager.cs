@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -13,6 +14,8 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 	public static readonly StaticString ConstructibleSubCategoryVictoryWonder = "SubCategoryVictoryWonder";
 
 	public static readonly StaticString TurnContextName = "Turn";
+
+	public static readonly float ImminentProgress = 0.75f;
 
 	private readonly List<VictoryConditionDefinition> victoryConditions = new List<VictoryConditionDefinition>();
 
@@ -118,8 +121,38 @@ public class VictoryManager : GameAncillary, IVictoryManagementService
 		}
 	}
 
+	// An empire's progress toward each victory is measured as a turn begins; an empire whose progress
+	// reaches ImminentProgress raises the victory-imminent event once.
 	public void ClientCheckForAlerts()
 	{
+		if (this.Game == null)
+		{
+			return;
+		}
+		IEventService eventService = Services.GetService<IEventService>();
+		foreach (MajorEmpire majorEmpire in this.Game.EnumerableMajorEmpires)
+		{
+			if (majorEmpire.HasBeenEliminated)
+			{
+				continue;
+			}
+			PrerequisiteContext context = new PrerequisiteContext(majorEmpire.SimulationObject);
+			foreach (VictoryConditionDefinition victoryConditionDefinition in this.VictoryConditionsEnabledThisGame)
+			{
+				VictoryCondition victoryCondition = majorEmpire.GetVictoryCondition(victoryConditionDefinition.Name);
+				if (string.IsNullOrEmpty(victoryConditionDefinition.ProgressFormula) || victoryCondition.Achieved)
+				{
+					continue;
+				}
+				float previousProgress = victoryCondition.Progress;
+				object[] tokens = Interpreter.TokenizeToReversePolishNotation(victoryConditionDefinition.ProgressFormula);
+				victoryCondition.Progress = UnityEngine.Mathf.Clamp01(Interpreter.ToFloat(Interpreter.Execute(tokens, context.InterpreterContext)));
+				if (previousProgress < VictoryManager.ImminentProgress && victoryCondition.Progress >= VictoryManager.ImminentProgress && eventService != null)
+				{
+					eventService.Notify(new EventEmpireVictoryImminent(majorEmpire, victoryCondition));
+				}
+			}
+		}
 	}
 
 	public void ServerDiscardAllVictoryConditionsRaisedThisTurn()
