@@ -39,6 +39,14 @@ public class EmpireEliminatedNotificationWindow : SimpleDescriptionNotificationW
 
     #region Methods
 
+    public override void BindControls()
+    {
+        base.BindControls();
+        AgeControlButton scoreScreenButton = this.ScoreScreenButton.GetComponent<AgeControlButton>();
+        scoreScreenButton.OnActivateObject = base.gameObject;
+        scoreScreenButton.OnActivateMethod = "OnScoreScreenCb";
+    }
+
     /// <summary>
     /// While the player is eliminated, all input is swallowed so the window cannot be closed except
     /// through the score screen.

@@ -70,6 +70,12 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
+					if (fieldType == typeof(GameObject) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
+					{
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path).gameObject);
+						continue;
+					}
+
 					if (fieldType == typeof(GameObject))
 					{
 						GameObject blank = new GameObject(field.Name);
