@@ -60,10 +60,29 @@ namespace UnityEngine
 			this.coroutines.Clear();
 		}
 
+		// The engine copies a script's serialized fields only: the collections a copy's private
+		// fields hold are new ones, as the script's initializers make them, not the original's.
 		internal override Component CloneComponent()
 		{
 			MonoBehaviour copy = (MonoBehaviour)base.CloneComponent();
 			copy.coroutines = new List<Coroutine>();
+			MonoBehaviour fresh = null;
+			for (Type type = this.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.FieldType.IsArray || !typeof(ICollection).IsAssignableFrom(field.FieldType) || field.IsDefined(typeof(SerializeFieldAttribute), false) || field.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
+					{
+						continue;
+					}
+					fresh = fresh ?? (MonoBehaviour)Activator.CreateInstance(this.GetType(), true);
+					object value = field.GetValue(fresh);
+					if (value != null)
+					{
+						field.SetValue(copy, value);
+					}
+				}
+			}
 			return copy;
 		}
 
