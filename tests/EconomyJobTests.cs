@@ -412,7 +412,7 @@ public class EconomyJobTests
 
 	// The user picks a building in a planet's construction panel, which the planet labels' window
 	// shows; the panel tells the window to close.
-	private static void BuildFromThePlanetsPanel(Planet planet, string name)
+	internal static void BuildFromThePlanetsPanel(Planet planet, string name)
 	{
 		PlanetConstructiblePanel panel = new GameObject("PlanetConstructiblePanel").AddComponent<PlanetConstructiblePanel>();
 		GuiPrefab.Fill(panel);

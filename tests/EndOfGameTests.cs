@@ -57,12 +57,12 @@ public class EndOfGameTests
 	}
 
 	[Fact]
-	public void AnEmpireReachingTheVictoryScoreWinsAloneEveryPlayerSeesItAndNoTurnIsPlayedAfterIt()
+	public void AnEmpireBuildingTheVictoryWonderWinsAloneEveryPlayerSeesItAndNoTurnIsPlayedAfterIt()
 	{
 		int victoryTurn = -1;
 		bool otherEmpireWon = true;
 		VictoryAchievedModalWindow window = null;
-		string text = EconomyJobTests.Play(10, (turn, empire) =>
+		string text = EconomyJobTests.Play(6, (turn, empire) =>
 		{
 			if (victoryTurn < 0 && ((MajorEmpire)empire).HasAchievedAnyVictory())
 			{
@@ -70,42 +70,74 @@ public class EndOfGameTests
 				otherEmpireWon = ((MajorEmpire)((Game)Services.GetService<IGameService>().Game).Empires[1]).HasAchievedAnyVictory();
 				window = Gui.GuiService.GetWindow<VictoryAchievedModalWindow>(false);
 			}
-			EndOfGameTests.Colonize(turn, empire);
+			EndOfGameTests.BuildTheVictoryWonder(turn, empire);
 		});
 
 		Assert.True(victoryTurn > 2, text);
 		Assert.False(otherEmpireWon);
 		Assert.True(window.Visible);
-		Assert.Equal("VictoryScore", window.VictoryType.ToString());
-		Assert.Contains("Achievement unlocked: WIN_SCORE_VICTORY.", text);
+		Assert.Equal("VictoryWonder", window.VictoryType.ToString());
+		Assert.Contains("Achievement unlocked: WIN_WONDER_VICTORY.", text);
 		Assert.Contains("The game has ended: quitting.", text);
 		Assert.DoesNotContain("[server] turn " + victoryTurn + ": GameServerState_Turn_Ended", text);
 	}
 
-	// After its victory the player's end-game summary holds the winner alone and its score.
+	// After its victory the player's end-game summary holds the winner alone; the victory screen
+	// shows it with the scores and a graph step for each turn played.
 	[Fact]
-	public void AfterAVictoryThePlayersEndGameSummaryShowsTheWinner()
+	public void AfterAVictoryTheVictoryScreenShowsTheWinnerTheScoresAndAGraphStepATurn()
 	{
 		EndGameSummary summary = null;
-		string text = EconomyJobTests.Play(10, (turn, empire) =>
+		VictoryScreen screen = null;
+		string text = EconomyJobTests.Play(6, (turn, empire) =>
 		{
 			if (summary == null && ((MajorEmpire)empire).HasAchievedAnyVictory())
 			{
-				summary = Gui.GuiService.GetWindow<VictoryScreen>(false).EndGameSummary;
+				screen = Gui.GuiService.GetWindow<VictoryScreen>(false);
+				summary = screen.EndGameSummary;
 			}
-			EndOfGameTests.Colonize(turn, empire);
+			EndOfGameTests.BuildTheVictoryWonder(turn, empire);
 		});
 
 		Assert.True(summary != null, text);
 		GuiEndGameSummary guiSummary = new GuiEndGameSummary(summary);
-		Assert.Equal("VictoryScore", summary.AchievedVictory.Name.ToString());
+		Assert.Equal("VictoryWonder", summary.AchievedVictory.Name.ToString());
 		Assert.Equal(new[] { guiSummary.PlayerEmpire }, guiSummary.WinnerEmpires);
-		Assert.True(guiSummary.ScoreVictoryStatus.Score >= 30f, guiSummary.ScoreDescription);
+		Assert.True(screen.Visible && screen.ScoresPanel.AgeTransform.Visible);
+		VictoryScreenEmpireToggle[] toggles = screen.ScoresPanel.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true).FindAll(toggle => toggle.AgeTransform.Visible).ToArray();
+		Assert.Equal(new[] { true, false }, System.Array.ConvertAll(toggles, toggle => toggle.WinnerIcon.Visible));
+		Assert.True(screen.ScoresPanel.Graphs.HistorySection.Visible);
+		List<VictoryScreenGraph> graphs = screen.ScoresPanel.Graphs.GraphsGroup.GetChildren<VictoryScreenGraph>(true);
+		Assert.Equal(summary.TurnNb, graphs[0].Polyline.Points.Length);
+		// The player's score rises from 0 once its home system is settled; the other empire's stays flat.
+		Assert.True(graphs[0].Polyline.Points[0].y > graphs[0].Polyline.Points[summary.TurnNb - 1].y, text);
+		Assert.Equal(graphs[1].Polyline.Points[0].y, graphs[1].Polyline.Points[summary.TurnNb - 1].y);
+	}
+
+	// The player settles its home system, builds the victory wonder from the planets panel and
+	// completes it at once as the construction line's god mode does.
+	private static void BuildTheVictoryWonder(int turn, Empire empire)
+	{
+		if (turn == 1)
+		{
+			EconomyJobTests.SuperColonize(empire);
+			return;
+		}
+		ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+		ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(homeSystem);
+		if (turn == 2)
+		{
+			EconomyJobTests.BuildFromThePlanetsPanel(homeSystem.Node.Planets[0], "PlanetImprovementVictoryWonder");
+		}
+		else if (turn == 3)
+		{
+			EconomyJobTests.PostAsThePlayer(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, queue.PendingConstructions[0].GUID, "EmpireMoney", true));
+		}
 	}
 
 	// The player settles its home system with the mothership, then colonizes the system's other
 	// planets, buying one out each turn: each colonized planet adds to the score.
-	private static void Colonize(int turn, Empire empire)
+	internal static void Colonize(int turn, Empire empire)
 	{
 		if (turn == 1)
 		{

@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Xunit;
@@ -49,5 +51,104 @@ public class VictoryTests
 		{
 			database.Clear();
 		}
+	}
+
+	// As a turn begins the empire whose progress toward a victory reaches three quarters of it is
+	// told once; an empire short of it is not.
+	[Fact]
+	public void AnEmpireNearingAVictoryRaisesTheVictoryImminentEventOnce()
+	{
+		GameEntityRepositoryService repository = new GameEntityRepositoryService();
+		Services.AddService<IGameEntityRepositoryService>(repository);
+		EventService eventService = new EventService();
+		Services.AddService<IEventService>(eventService);
+		Database<VictoryConditionDefinition> database = Databases.GetOrCreateDatabase<VictoryConditionDefinition>();
+		database.Clear();
+		database.LoadXml(new StringReader("<Datatable><VictoryConditionDefinition Name=\"VictoryBuilt\"><InterpreterPrerequisite>$(Built) &gt;= 4</InterpreterPrerequisite><Progress>$(Built) / 4</Progress></VictoryConditionDefinition></Datatable>"));
+		try
+		{
+			Game game = new Game();
+			MajorEmpire nearing = new MajorEmpire(repository.GenerateGUID(), "Empire0", new MajorFaction { Name = "Faction" }, 0);
+			game.AddEmpire(nearing);
+			MajorEmpire behind = new MajorEmpire(repository.GenerateGUID(), "Empire1", new MajorFaction { Name = "Faction" }, 1);
+			game.AddEmpire(behind);
+			VictoryManager victoryManager = new UnityEngine.GameObject("Victory").AddComponent<VictoryManager>();
+			Steps.Run(victoryManager.LoadGame(game));
+			List<EventEmpireVictoryImminent> raised = new List<EventEmpireVictoryImminent>();
+			eventService.EventRaised += (sender, e) =>
+			{
+				if (e.RaisedEvent is EventEmpireVictoryImminent)
+				{
+					raised.Add((EventEmpireVictoryImminent)e.RaisedEvent);
+				}
+			};
+			nearing.SimulationObject.SetPropertyBaseValue("Built", 2f);
+			behind.SimulationObject.SetPropertyBaseValue("Built", 1f);
+			victoryManager.ClientBeginTurn();
+			Assert.Empty(raised);
+
+			nearing.SimulationObject.SetPropertyBaseValue("Built", 3f);
+			victoryManager.ClientBeginTurn();
+			victoryManager.ClientBeginTurn();
+
+			EventEmpireVictoryImminent imminent = Assert.Single(raised);
+			Assert.Same(nearing, imminent.Empire);
+			Assert.Equal("VictoryBuilt", imminent.VictoryType.ToString());
+			Assert.Equal(0.75f, imminent.VictoryCondition.Progress);
+		}
+		finally
+		{
+			database.Clear();
+			Services.RemoveService<IEventService>();
+		}
+	}
+
+	// A player that settles its home system and colonizes its other planets is far from the score
+	// victory (most of the galaxy): it has not won and plays on.
+	[Fact]
+	public void AnEmpireHoldingItsWholeHomeSystemHasNotWonAndPlaysOn()
+	{
+		float score = 0f;
+		bool won = false;
+		string text = EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			score = empire.GetPropertyValue("EmpireGlobalScore");
+			won |= ((MajorEmpire)empire).HasAchievedAnyVictory();
+			EndOfGameTests.Colonize(turn, empire);
+		});
+
+		Assert.True(score >= 30f, text);
+		Assert.False(won);
+		Assert.Contains("[server] turn 7: GameServerState_Turn_Ended", text);
+	}
+
+	// Each turn begun is recorded for the statistics: a snapshot a turn with each major empire's score.
+	[Fact]
+	public void EachTurnBegunRecordsTheEmpiresScoresForTheStatistics()
+	{
+		List<string> recorded = new List<string>();
+		string text = EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 3)
+			{
+				Snapshot gameSnapshot = Services.GetService<IGameStatisticsManagementService>().Snapshot;
+				for (int past = 1; past <= turn; past++)
+				{
+					Snapshot turnSnapshot;
+					Snapshot empireSnapshot;
+					float score;
+					if (gameSnapshot.TryGetSnapshot("Turn" + past, out turnSnapshot) && turnSnapshot.TryGetSnapshot(empire.Name, out empireSnapshot) && empireSnapshot.TryRead("VictoryScore", out score))
+					{
+						recorded.Add(past + ":" + score);
+					}
+				}
+			}
+		});
+
+		Assert.True(new[] { "1:0", "2:10", "3:10" }.SequenceEqual(recorded), text + string.Join(",", recorded));
 	}
 }
