@@ -151,4 +151,35 @@ public class VictoryTests
 
 		Assert.True(new[] { "1:0", "2:10", "3:10" }.SequenceEqual(recorded), text + string.Join(",", recorded));
 	}
+
+	// On the notification of its empire's elimination the player presses the score screen button:
+	// the victory screen shows the game's summary with its scores.
+	[Fact]
+	public void TheEliminatedPlayersScoreScreenButtonOpensTheVictoryScreen()
+	{
+		VictoryScreen screen = null;
+		bool scoresShown = false;
+		string text = EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				Services.GetService<IEventService>().Notify(new EventEmpireEliminated(empire));
+			}
+			else if (turn == 2 && screen == null)
+			{
+				GuiNotificationManager notifications = (GuiNotificationManager)Gui.GuiNotificationService;
+				notifications.ShowGuiNotification(notifications.GetNotification<NotificationEmpireEliminated>());
+				EmpireEliminatedNotificationWindow window = Gui.GuiService.GetWindow<EmpireEliminatedNotificationWindow>(false);
+				window.ScoreScreenButton.GetComponent<AgeControlButton>().Activate();
+				screen = Gui.GuiService.GetWindow<VictoryScreen>(false);
+				scoresShown = screen.Visible && screen.ScoresPanel.AgeTransform.Visible;
+				// The game has ended for the player, who leaves.
+				Cyrotor.Unity.Framework.Application.Quit();
+			}
+		});
+
+		Assert.True(scoresShown, text);
+		Assert.True(screen.EndGameSummary.GameInProgress);
+		Assert.Equal(screen.EndGameSummary.PlayerEmpire.Name, screen.ScoresPanel.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true)[0].Empire.Name);
+	}
 }
