@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Game;
 
 /// <summary>
 /// A running contextual diplomatic exchange between two empires: the term it is on, whose turn it
-/// is to answer, and the context (a system, a fleet, ...) it is about.
+/// is to answer, and the context (a system, a fleet, ...) it is about. Saved with the empires'
+/// indices and the terms' names; LoadGame finds them again.
 /// </summary>
-public class ContextualDiplomaticExchange : IGameEntity
+public class ContextualDiplomaticExchange : IGameEntity, ISerializable
 {
 	public const string EmpireWithChoiceToken = "$EmpireWithChoice";
 
@@ -16,6 +18,10 @@ public class ContextualDiplomaticExchange : IGameEntity
 	public const string ContextToken = "$Context";
 
 	private IGameEntity context;
+
+	private int firstEmpireIndex = -1;
+
+	private int secondEmpireIndex = -1;
 
 	public ContextualDiplomaticExchange(GameEntityGUID guid, Empire firstEmpire, Empire secondEmpire, IGameEntity context, ContextualDiplomaticTermDefinition definition, string moodMessageOverride, Dictionary<StaticString, ContextualDiplomaticTermDynamicEffectContext> dynamicEffectContexts)
 	{
@@ -29,6 +35,11 @@ public class ContextualDiplomaticExchange : IGameEntity
 		this.FirstTermName = (definition != null) ? definition.Name : StaticString.Empty;
 		this.FirstEmpireIsActive = false;
 		this.CurrentTermDefinition = definition;
+	}
+
+	private ContextualDiplomaticExchange()
+	{
+		this.DynamicEffectContexts = new Dictionary<StaticString, ContextualDiplomaticTermDynamicEffectContext>();
 	}
 
 	public event EventHandler Released;
@@ -171,6 +182,11 @@ public class ContextualDiplomaticExchange : IGameEntity
 	/// </summary>
 	public void LoadGame(Game game)
 	{
+		if (this.FirstEmpire == null && this.firstEmpireIndex >= 0)
+		{
+			this.FirstEmpire = game.Empires[this.firstEmpireIndex];
+			this.SecondEmpire = game.Empires[this.secondEmpireIndex];
+		}
 		if (this.context != null || !this.ContextGUID.IsValid)
 		{
 			return;
@@ -194,5 +210,25 @@ public class ContextualDiplomaticExchange : IGameEntity
 		{
 			this.Released(this, EventArgs.Empty);
 		}
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.firstEmpireIndex = serializer.SerializeAttribute<int>("FirstEmpire", this.FirstEmpireIndex);
+		this.secondEmpireIndex = serializer.SerializeAttribute<int>("SecondEmpire", this.SecondEmpireIndex);
+		this.ContextGUID = serializer.SerializeAttribute<GameEntityGUID>("ContextGUID", this.ContextGUID);
+		this.FirstEmpireIsActive = serializer.SerializeAttribute<bool>("FirstEmpireIsActive", this.FirstEmpireIsActive);
+		this.MoodMessageOverride = serializer.SerializeAttribute<string>("MoodMessageOverride", this.MoodMessageOverride);
+		this.FirstTermName = serializer.SerializeAttribute<StaticString>("FirstTermName", this.FirstTermName);
+		this.LastTermName = serializer.SerializeAttribute<StaticString>("LastTermName", this.LastTermName);
+		this.LastChoiceName = serializer.SerializeAttribute<StaticString>("LastChoiceName", this.LastChoiceName);
+		this.LastChoiceWasPositive = serializer.SerializeAttribute<bool>("LastChoiceWasPositive", this.LastChoiceWasPositive);
+		this.SelectedChoiceName = serializer.SerializeAttribute<StaticString>("SelectedChoiceName", this.SelectedChoiceName);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.CurrentTermDefinition = serializer.SerializeElement<DatabaseElementSerializer<ContextualDiplomaticTermDefinition>>("CurrentTermDefinition", new DatabaseElementSerializer<ContextualDiplomaticTermDefinition>(this.CurrentTermDefinition, Cyrotor.Unity.Framework.Databases.GetDatabase<ContextualDiplomaticTermDefinition>(false)));
 	}
 }

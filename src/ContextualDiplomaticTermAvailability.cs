@@ -6,6 +6,10 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public class ContextualDiplomaticTermAvailability
 {
+	private ContextualDiplomaticTermAvailability()
+	{
+	}
+
 	public ContextualDiplomaticTermAvailability(StaticString termName, int firstEmpireIndex, int secondEmpireIndex, GameEntityGUID contextGUID)
 	{
 		this.TermName = termName;

@@ -6,6 +6,10 @@ using Cyrotor.Unity.Game;
 /// </summary>
 public class ContextualDiplomaticTermCooldown
 {
+	private ContextualDiplomaticTermCooldown()
+	{
+	}
+
 	public ContextualDiplomaticTermCooldown(StaticString termName, int firstEmpireIndex, int secondEmpireIndex, GameEntityGUID contextGUID, int remainingTurns)
 	{
 		this.TermName = termName;

@@ -557,6 +557,23 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		}
 	}
 
+	// The relations toward each empire with their states and abilities, and a minor's relation points; read back, each relation finds its empires again.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<int, DiplomaticRelation>("DiplomaticRelations", this.diplomaticRelationsByEmpireIndex);
+		serializer.SerializeElement<int, float>("MinorRelationPoints", this.minorRelationPoints);
+		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read)
+		{
+			this.diplomaticRelations.Clear();
+			foreach (KeyValuePair<int, DiplomaticRelation> pair in this.diplomaticRelationsByEmpireIndex)
+			{
+				pair.Value.LoadGame(this.empire, this.GetEmpireByIndex(pair.Key));
+				this.diplomaticRelations.Add(pair.Value);
+			}
+		}
+	}
+
 	private static DiplomaticAbilityDefinition GetDiplomaticAbilityDefinition(StaticString abilityName)
 	{
 		IDatabase<DiplomaticAbilityDefinition> database = Databases.GetDatabase<DiplomaticAbilityDefinition>(false);

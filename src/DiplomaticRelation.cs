@@ -2,20 +2,26 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// How one empire stands toward another: the state, the abilities the state grants and the
-/// relation points.
+/// relation points. Saved with the state's name; LoadGame finds the empires again.
 /// </summary>
-public class DiplomaticRelation
+public class DiplomaticRelation : ISerializable
 {
 	private readonly List<DiplomaticAbility> diplomaticAbilities = new List<DiplomaticAbility>();
 
-	public DiplomaticRelation(Empire ownerEmpire, Empire otherEmpire, DiplomaticRelationState state)
+	public DiplomaticRelation(Empire ownerEmpire, Empire otherEmpire, DiplomaticRelationState state) : this()
 	{
 		this.OwnerEmpire = ownerEmpire;
 		this.OtherEmpire = otherEmpire;
 		this.State = state;
+	}
+
+	protected DiplomaticRelation()
+	{
 		this.DiplomaticAbilities = this.diplomaticAbilities.AsReadOnly();
 		this.AttitudeAnnotations = new string[0];
 	}
@@ -97,5 +103,28 @@ public class DiplomaticRelation
 			this.diplomaticAbilities.Remove(diplomaticAbility);
 		}
 		return diplomaticAbility;
+	}
+
+	public void LoadGame(Empire ownerEmpire, Empire otherEmpire)
+	{
+		this.OwnerEmpire = ownerEmpire;
+		this.OtherEmpire = otherEmpire;
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		string stateName = serializer.SerializeAttribute<string>("State", (this.State != null) ? this.State.Name.ToString() : null);
+		if (serializer.Mode == Serializer.SerializationMode.Read && stateName != null)
+		{
+			IDatabase<DiplomaticRelationState> states = Databases.GetDatabase<DiplomaticRelationState>(false);
+			DiplomaticRelationState state;
+			this.State = (states != null && states.TryGetValue(stateName, out state)) ? state : new DiplomaticRelationState(stateName);
+		}
+		this.RelationPoints = serializer.SerializeAttribute<float>("RelationPoints", this.RelationPoints);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		serializer.SerializeElement<DiplomaticAbility>("DiplomaticAbilities", this.diplomaticAbilities, "DiplomaticAbility");
 	}
 }

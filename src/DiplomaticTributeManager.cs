@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -99,6 +100,19 @@ public class DiplomaticTributeManager : GameAncillary, IDiplomaticTributeService
 				receiver.GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(provider, DiplomaticRelationState.Names.Major.ColdWar, true);
 			}
 		}
+	}
+
+	// The tributes still running, with the turns they have left; once loaded they find their empires again.
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<DiplomaticTribute>("DiplomaticTributes", this.diplomaticTributes, "DiplomaticTribute");
+	}
+
+	public override IEnumerator LoadGame(Game game)
+	{
+		yield return base.LoadGame(game);
+		this.diplomaticTributes.ForEach(diplomaticTribute => diplomaticTribute.LoadGame(game));
 	}
 
 	protected override void Releasing()

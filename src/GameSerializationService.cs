@@ -11,7 +11,8 @@ using Path = System.IO.Path;
 
 /// <summary>
 /// Saves the game (its title and turn, the lobby it was made in, the empires, the star systems, the colonized ones,
-/// the ship designs, the pirates' launched fleets, the quests and the victory won,
+/// the ship designs, the pirates' launched fleets, the quests, the victory won, the wars, tributes,
+/// contextual diplomacy and minigames,
 /// each written through its own serialization members) to a GZip archive of XML, and loads a save:
 /// a lobby like the saved one is opened and launched, and the saved state is read into the game
 /// being made.
@@ -26,7 +27,7 @@ public class GameSerializationService : IGameSerializationService
 
 	/// <summary>
 	/// Reads the save being loaded, if any, into the game being launched: its turn, empires (their
-	/// fleets among them), star systems, ship designs, pirate fleets, quests and colonized star systems. False when there is none.
+	/// fleets among them, their diplomacy), star systems, ship designs, pirate fleets, quests, wars, tributes, minigames and colonized star systems. False when there is none.
 	/// </summary>
 	public static bool ReadPendingGame(Game game)
 	{
@@ -82,6 +83,14 @@ public class GameSerializationService : IGameSerializationService
 		{
 			XmlTreeSerializer.Read<VictoryManager>(gameElement.Element("VictoryManager"), Services.GetService<IVictoryManagementService>() as VictoryManager);
 		}
+		// The wars and their truces, the tributes, the contextual diplomacy and the minigames running, when the save holds them.
+		foreach (GameAncillary ancillary in GameSerializationService.GetDiplomacyAndMinigames())
+		{
+			if (gameElement.Element(ancillary.GetType().Name) != null)
+			{
+				XmlTreeSerializer.Read<GameAncillary>(gameElement.Element(ancillary.GetType().Name), ancillary);
+			}
+		}
 		ColonizedStarSystemRepository colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>() as ColonizedStarSystemRepository;
 		XElement colonizedStarSystemsElement = gameElement.Element("ColonizedStarSystemRepository");
 		if (colonizedStarSystemRepository != null && colonizedStarSystemsElement != null)
@@ -125,6 +134,10 @@ public class GameSerializationService : IGameSerializationService
 			gameElement.Add(XmlTreeSerializer.Write<PiratesManager>("PiratesManager", Services.GetService<IPiratesManagementService>() as PiratesManager));
 			gameElement.Add(XmlTreeSerializer.Write<QuestManager>("QuestManager", Services.GetService<IQuestManagementService>() as QuestManager));
 			gameElement.Add(XmlTreeSerializer.Write<VictoryManager>("VictoryManager", Services.GetService<IVictoryManagementService>() as VictoryManager));
+			foreach (GameAncillary ancillary in GameSerializationService.GetDiplomacyAndMinigames())
+			{
+				gameElement.Add(XmlTreeSerializer.Write<GameAncillary>(ancillary.GetType().Name, ancillary));
+			}
 			save.Add(gameElement);
 			using (FileStream stream = File.Create(path))
 			{
@@ -254,6 +267,11 @@ public class GameSerializationService : IGameSerializationService
 		}
 		Cyrotor.Unity.Options.OptionTypeSliderAttribute option = (Cyrotor.Unity.Options.OptionTypeSliderAttribute)Attribute.GetCustomAttribute(typeof(IGameplayOptionsService).GetProperty("AutosavesMax"), typeof(Cyrotor.Unity.Options.OptionTypeSliderAttribute));
 		return Math.Max(1, (int)option.Default);
+	}
+
+	private static GameAncillary[] GetDiplomacyAndMinigames()
+	{
+		return new GameAncillary[] { Services.GetService<IDiplomaticWarRepositoryService>() as GameAncillary, Services.GetService<IDiplomaticTributeService>() as GameAncillary, Services.GetService<IContextualDiplomacyService>() as GameAncillary, Services.GetService<IMinigamesManagementService>() as GameAncillary };
 	}
 
 	private static string GetSavePath(string directory, string fileName)

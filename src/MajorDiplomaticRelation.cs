@@ -11,6 +11,11 @@ public class MajorDiplomaticRelation : DiplomaticRelation
 		this.AvailableContextualTerms = new List<MajorDiplomaticRelation.ContextualTermWithContext>();
 	}
 
+	private MajorDiplomaticRelation()
+	{
+		this.AvailableContextualTerms = new List<MajorDiplomaticRelation.ContextualTermWithContext>();
+	}
+
 	public int DirtyFlag { get; set; }
 
 	public List<MajorDiplomaticRelation.ContextualTermWithContext> AvailableContextualTerms { get; private set; }

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 
@@ -32,6 +33,26 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService
 	{
 		serviceContainer.RemoveService<IMinigamesManagementService>();
 		base.UnbindServices(serviceContainer);
+	}
+
+	// The minigames running, each with its teams and objectives.
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<Minigame>("ActiveMinigames", this.activeMinigames, "Minigame");
+	}
+
+	// Loaded minigames are found by GUID again, and the empires' fleets join their teams as when they started.
+	public override IEnumerator LoadGame(Game game)
+	{
+		yield return base.LoadGame(game);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		foreach (Minigame minigame in this.activeMinigames)
+		{
+			gameEntityRepositoryService.Register(minigame);
+			minigame.LoadGame(game);
+			this.OnMinigamesUpdated(minigame);
+		}
 	}
 
 	public Minigame GetMinigameByGUID(GameEntityGUID minigameGUID)

@@ -7,4 +7,8 @@ public class MinorDiplomaticRelation : DiplomaticRelation
 	public MinorDiplomaticRelation(Empire ownerEmpire, Empire otherEmpire, DiplomaticRelationState state) : base(ownerEmpire, otherEmpire, state)
 	{
 	}
+
+	private MinorDiplomaticRelation()
+	{
+	}
 }

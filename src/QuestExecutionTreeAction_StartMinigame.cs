@@ -29,6 +29,15 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeNode
 		this.started = serializer.SerializeAttribute<bool>("Started", this.started);
 	}
 
+	// The arguments are saved by their variables' names; Initialize binds them again once loaded.
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.DefinitionName = serializer.SerializeElement<QuestInputArgument>("DefinitionName", this.DefinitionName);
+		this.TeamName = serializer.SerializeElement<QuestInputArgument>("TeamName", this.TeamName);
+		this.MinigameGUID = serializer.SerializeElement<QuestOutputArgument>("MinigameGUID", this.MinigameGUID);
+	}
+
 	public override bool Initialize(IQuestInitializationContext context)
 	{
 		if (!base.Initialize(context) || this.DefinitionName == null || this.TeamName == null || this.MinigameGUID == null)

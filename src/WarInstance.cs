@@ -1,13 +1,15 @@
 using System;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;
 
 /// <summary>
-/// A war between two groups of empires, with how long it has lasted.
+/// A war between two groups of empires, with how long it has lasted and the forced truce under
+/// way; saved with its groups, LoadGame finds their empires again.
 /// </summary>
-public class WarInstance : IGameEntity, IDisposable
+public class WarInstance : IGameEntity, IDisposable, ISerializable
 {
 	public const float WarExhaustTrendCap = 10f;
 
@@ -26,6 +28,10 @@ public class WarInstance : IGameEntity, IDisposable
 		this.GUID = guid;
 		this.AttackerGroup = new WarGroup(this, WarGroup.Role.Attacker);
 		this.DefenderGroup = new WarGroup(this, WarGroup.Role.Defender);
+	}
+
+	private WarInstance()
+	{
 	}
 
 	public GameEntityGUID GUID { get; private set; }
@@ -211,6 +217,25 @@ public class WarInstance : IGameEntity, IDisposable
 
 	public void LoadGame(Game game)
 	{
+		this.AttackerGroup.LoadGame(game, this);
+		this.DefenderGroup.LoadGame(game, this);
+		if (this.ForceTruce != null)
+		{
+			this.ForceTruce.LoadGame(game, this);
+		}
+	}
+
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.Duration = serializer.SerializeAttribute<int>("Duration", this.Duration);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.AttackerGroup = serializer.SerializeElement<WarGroup>("AttackerGroup", this.AttackerGroup);
+		this.DefenderGroup = serializer.SerializeElement<WarGroup>("DefenderGroup", this.DefenderGroup);
+		this.ForceTruce = serializer.SerializeElement<ForceTruce>("ForceTruce", this.ForceTruce);
 	}
 
 	public void Dispose()

@@ -125,7 +125,7 @@ public class DiplomacyJobTests
 	}
 
 	// Clicks the other empire's sector of the diplomacy screen; the negotiation window when it opens.
-	private static NegotiationModalWindow ClickTheirSector(Empire them)
+	internal static NegotiationModalWindow ClickTheirSector(Empire them)
 	{
 		DiplomacyScreen screen = Gui.GuiService.GetWindow<DiplomacyScreen>(true);
 		Gui.GuiService.ShowWindow(screen);

@@ -88,7 +88,7 @@ public class QuestJobTests
 		}
 
 		// Runs the game's start for the turns; at the main phase of a turn, the turn's action runs.
-		public static string Run(Dictionary<int, Action> actions, int turns)
+		public static string Run(Dictionary<int, Action> actions, int turns, int empires = 2)
 		{
 			IEndTurnService endTurnService = null;
 			EventHandler<GameClientStateChangeEventArgs> stateChange = (sender, e) =>
@@ -116,7 +116,7 @@ public class QuestJobTests
 			{
 				Services.ServiceAdded += serviceAdded;
 				Console.SetOut(log);
-				Program.Main(new string[] { "-empires", "2", "-turns", turns.ToString(), "-frames", "8000" });
+				Program.Main(new string[] { "-empires", empires.ToString(), "-turns", turns.ToString(), "-frames", "8000" });
 			}
 			finally
 			{

@@ -302,6 +302,121 @@ public class SaveLoadTests
 		Assert.DoesNotContain("failed to load", log);
 	}
 
+	[Fact]
+	public void AGameSavedAtWarAlliedUnderAForcedTruceAndHoldingAHillIsLoadedInANewStartWithItsDiplomacyAndMinigameAndPlaysOnAsTheGameNotSaved()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		string saved = null;
+		int savedTurn = -1;
+		Action<int> step = turn =>
+		{
+			Empire us = Gui.PlayerEmpire;
+			Game game = (Game)Services.GetService<IGameService>().Game;
+			Empire them = game.Empires[3];
+			WarInstance war;
+			Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(us, them, out war);
+			if (turn == 1)
+			{
+				// The three AI empires meet the player (cold war, as a sight of each other gives), then the AI's moves: the fourth empire settles its home, the second declares war on the player, the third allies with it as a signed alliance posts, and the fourth declares war too; the player recruits a hero.
+				for (int index = 1; index < 4; index++)
+				{
+					QuestJobTests.Harness.Post(new OrderChangeDiplomaticRelationState(index, 0, DiplomaticRelationState.Names.Major.ColdWar, true));
+				}
+				EconomyJobTests.SuperColonize(them);
+				QuestJobTests.Harness.Post(new OrderChangeDiplomaticRelationState(1, 0, DiplomaticRelationState.Names.Major.War, true));
+				QuestJobTests.Harness.Post(new OrderChangeDiplomaticRelationState(2, 0, DiplomaticRelationState.Names.Major.Alliance, true));
+				QuestJobTests.Harness.Post(new OrderChangeDiplomaticRelationState(3, 0, DiplomaticRelationState.Names.Major.War, true));
+				QuestJobTests.Harness.Post(new OrderRecruitHero(us.Index, "HeroPilotAurora", 0));
+			}
+			else if (turn == 2)
+			{
+				// Troopships over their home (80 men outnumber its 40 defenders).
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int> { { new StaticString("ShipDesignTroopship"), 4 } };
+				QuestJobTests.Harness.Post(new OrderCreateFleetFromShipDesignName(us.Index, them.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, designs));
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
+			}
+			else if (turn == 4)
+			{
+				// The troopships' ground battle button invades their home.
+				Fleet troopships = us.GetAgency<DepartmentOfDefense>().Fleets.Last();
+				ColonizedStarSystem home = them.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				QuestJobTests.Harness.Post(new OrderEntityAction(them.Index, groundBattle, home, groundBattle.BuildEntityActionContext(home, troopships)));
+			}
+			else if (war != null && war.ForceTruce == null && war.GetWarGroup(us.Index).WarExhaust != war.GetWarGroup(them.Index).WarExhaust)
+			{
+				// The battle's war points have set the war exhausts apart: the negotiation window forces a truce.
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised -= BattleTests.ChooseAsThePlayer;
+				NegotiationModalWindow window = DiplomacyJobTests.ClickTheirSector(them);
+				window.SendMessage("OnForceTruceCb");
+				Gui.GuiService.HideWindow(window);
+			}
+			else if (war != null && war.ForceTruce != null)
+			{
+				// The AI accepts; the player's hero takes command of the fleet on the hill.
+				QuestJobTests.Harness.Post(new OrderAnswerForceTruce(war, ForceTruce.State.Accepted));
+				QuestJobTests.Harness.Post(new OrderAssignHero(us.Index, us.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], us.GetAgency<DepartmentOfDefense>().Fleets[0]));
+			}
+			else if (savedTurn < 0 && us.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(them).State.Name == DiplomaticRelationState.Names.Major.Truce)
+			{
+				savedTurn = turn;
+				saved = SaveLoadTests.DescribeDiplomacyAndMinigames(us);
+				Gui.GuiService.DoQuickSave();
+				Cyrotor.Unity.Framework.Application.Quit();
+			}
+		};
+		for (int turn = 1; turn < 16; turn++)
+		{
+			int current = turn;
+			actions[turn] = () => step(current);
+		}
+		string log = QuestJobTests.Harness.Run(actions, 16, 4);
+		Assert.True(saved != null, log);
+		// A new start of the game loads the last save and plays on.
+		Databases.Clear();
+		Dictionary<int, string> loaded = new Dictionary<int, string>();
+		Dictionary<int, float> theirMoney = new Dictionary<int, float>();
+		actions.Clear();
+		actions[0] = () => Steps.Run(Services.GetService<ITestAutomationService>().LoadLastSave());
+		for (int turn = savedTurn; turn <= savedTurn + 2; turn++)
+		{
+			actions[turn] = () =>
+			{
+				Game game = (Game)Services.GetService<IGameService>().Game;
+				loaded[game.Turn] = SaveLoadTests.DescribeDiplomacyAndMinigames(Gui.PlayerEmpire);
+				theirMoney[game.Turn] = game.Empires[3].GetPropertyValue("EmpireMoney");
+				if (loaded.Count == 3)
+				{
+					Cyrotor.Unity.Framework.Application.Quit();
+				}
+			};
+		}
+		log = QuestJobTests.Harness.Run(actions, 4, 4);
+		Assert.True(loaded.Count == 3, log);
+		Assert.Matches("^DiplomaticRelationStateWar/DiplomaticRelationStateWar [^,]*War[^,]*,DiplomaticRelationStateAlliance/DiplomaticRelationStateAlliance [^,]*Alliance[^,]*,DiplomaticRelationStateTruce/DiplomaticRelationStateTruce [^ ]* wars 1>0 tributes 3>0:[0-9.]+x2 minigames [1-9] quest InProgress$", saved);
+		Assert.Equal(saved, loaded[savedTurn]);
+		// As in the game not saved: the fourth empire pays the tributes left, the truce ends in cold war with the last, and the hero's fleet wins the hill at the saved turn's end.
+		float tribute = float.Parse(Regex.Match(saved, "3>0:([0-9.]+)x").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+		Assert.Equal(tribute, theirMoney[savedTurn] - theirMoney[savedTurn + 1]);
+		Assert.Equal(tribute, theirMoney[savedTurn + 1] - theirMoney[savedTurn + 2]);
+		Assert.Matches("Truce .* wars 1>0 tributes 3>0:[0-9.]+x1 minigames [0-9] quest Completed$", loaded[savedTurn + 1]);
+		Assert.Matches("Alliance[^,]*,DiplomaticRelationStateColdWar/DiplomaticRelationStateColdWar [^ ]* wars 1>0 tributes  minigames", loaded[savedTurn + 2]);
+		Assert.DoesNotContain("Exception", log);
+	}
+
+	// The player's relations with the three other majors (and theirs toward it) with its abilities, the wars (attacker>defender), the tributes (provider>receiver:amount x turns left), the minigames and the player's hill quest.
+	private static string DescribeDiplomacyAndMinigames(Empire us)
+	{
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		string text = string.Join(",", game.Empires.Skip(1).Take(3).Select(them => us.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(them).State.Name + "/" + them.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(us).State.Name + " " + string.Join("/", us.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(them).DiplomaticAbilities.Select(ability => ability.Name))));
+		text += " wars " + string.Join(",", Services.GetService<IDiplomaticWarRepositoryService>().Select(war => war.AttackerGroup.WarEmpires[0].EmpireIndex + ">" + war.DefenderGroup.WarEmpires[0].EmpireIndex));
+		text += " tributes " + string.Join(",", Services.GetService<IDiplomaticTributeService>().EnumerateDiplomaticTributes(null).Select(tribute => tribute.EmpireWhichProvides.Index + ">" + tribute.EmpireWhichReceives.Index + ":" + tribute.ResourceAmountPerTurn + "x" + tribute.RemainingDuration));
+		text += " minigames " + Services.GetService<IMinigamesManagementService>().ActiveMinigames.Count;
+		return text + " quest " + string.Join(",", Services.GetService<IQuestRepositoryService>().AsEnumerable(us.Index).Where(quest => quest.QuestDefinition.Name == "QuestHoldTheHill").Select(quest => quest.State));
+	}
+
 	// The player's planet improvements, heroes (skills and role), quests, entity actions, pending constructions, pirate mark, councils and scout.
 	private static string DescribeWhatThePlayerBuiltRecruitedAndBegan(Empire empire)
 	{
