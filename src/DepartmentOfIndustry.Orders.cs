@@ -34,11 +34,18 @@ public partial class DepartmentOfIndustry
 			this.LogPreprocessorFailure(order, "Could not retrieve constructible context #{2}", order.TargetGUID);
 			return false;
 		}
+		// What a context's queue holds is no longer available to it (GetAvailableConstructibles).
+		ConstructionQueue targetQueue = this.GetConstructionQueue(target.GUID);
+		if (targetQueue != null && targetQueue.Get(constructibleElement) != null)
+		{
+			this.LogPreprocessorFailure(order, "'{2}' is already queued for #{3}", order.ConstructibleElementName, order.TargetGUID);
+			return false;
+		}
 		return this.ReserveConstructionGUIDs(order, constructibleElement, guid => order.ConstructionGameEntityGUID = guid, guids => order.AdditionalGUIDs = guids);
 	}
 
 	/// <summary>
-	/// A construction of the same category already pending on the same target is replaced (the
+	/// A construction of the same category already pending on the same planet is replaced (the
 	/// panel that posts the order asks the player to confirm that).
 	/// </summary>
 	private IEnumerator QueueConstructionProcessor(OrderQueueConstruction order)
@@ -54,7 +61,7 @@ public partial class DepartmentOfIndustry
 		List<Construction> replacedConstructions = new List<Construction>();
 		foreach (Construction construction in constructionQueue.PendingConstructions)
 		{
-			if (construction.ConstructionContext != null && construction.ConstructionContext.GUID == target.GUID && construction.ConstructibleElement != null && construction.ConstructibleElement.Category == constructibleElement.Category)
+			if (target is ColonizedPlanet && construction.ConstructionContext != null && construction.ConstructionContext.GUID == target.GUID && construction.ConstructibleElement != null && construction.ConstructibleElement.Category == constructibleElement.Category)
 			{
 				replacedConstructions.Add(construction);
 			}

@@ -212,16 +212,27 @@ public partial class DepartmentOfIndustry : Agency
 	public IEnumerable<IConstructible> GetConstructibles(IGameEntity context, StaticString[] categories, params string[] flags)
 	{
 		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
-		if (database == null)
+		if (database != null)
 		{
-			yield break;
-		}
-		foreach (ConstructibleElement constructibleElement in database.GetValues())
-		{
-			IConstructible constructible = constructibleElement as IConstructible;
-			if (constructible != null && DepartmentOfIndustry.IsInCategories(constructibleElement, categories))
+			foreach (ConstructibleElement constructibleElement in database.GetValues())
 			{
-				yield return constructible;
+				IConstructible constructible = constructibleElement as IConstructible;
+				if (constructible != null && DepartmentOfIndustry.IsInCategories(constructibleElement, categories))
+				{
+					yield return constructible;
+				}
+			}
+		}
+		// A star system also builds the ships of the empire's designs.
+		DepartmentOfDefense departmentOfDefense = this.empire.GetAgency<DepartmentOfDefense>();
+		if (context is ColonizedStarSystem && departmentOfDefense != null)
+		{
+			foreach (ShipDesign shipDesign in departmentOfDefense.AvailableShipDesigns)
+			{
+				if (!shipDesign.Hidden && DepartmentOfIndustry.IsInCategories(shipDesign, categories))
+				{
+					yield return shipDesign;
+				}
 			}
 		}
 	}

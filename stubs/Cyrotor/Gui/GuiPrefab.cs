@@ -63,7 +63,12 @@ namespace Cyrotor.Unity.Gui
 						for (int index = 0; index < widgets.Length; index++)
 						{
 							GameObject widgetObject = GuiPrefab.CreateWidgetObject(field.Name, component);
-							widgets.SetValue((elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(elementType), index);
+							Component arrayWidget = (elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(elementType);
+							widgets.SetValue(arrayWidget, index);
+							if (arrayWidget is MonoBehaviour)
+							{
+								GuiPrefab.Fill(arrayWidget, path);
+							}
 						}
 
 						field.SetValue(component, widgets);
