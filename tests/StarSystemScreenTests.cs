@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+using Xunit;
+
+[Collection("Start")]
+public class StarSystemScreenTests
+{
+	[Fact]
+	public void TwoShipDesignsAreQueuedFromTheHomeSystemsListAndASecondClickOnAQueuedOneIsRefused()
+	{
+		List<string> listed = new List<string>();
+		List<string> queued = null;
+		EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			if (turn == 1)
+			{
+				listed.AddRange(StarSystemScreenTests.Items(screen).Select(item => ((ShipDesign)item.GuiConstructible.Constructible).DefaultName));
+				// The mothership's item is clicked again before the list follows the queue.
+				StarSystemConstructibleItem mothership = StarSystemScreenTests.Click(screen, "ShipDesignMothership");
+				StarSystemScreenTests.Click(screen, "ShipDesignSuperColonizer");
+				mothership.gameObject.SendMessage("OnClickCb", null);
+			}
+			else if (turn == 2 && queued == null)
+			{
+				queued = StarSystemScreenTests.Lines(screen).Select(line => ((ShipDesign)line.Construction.ConstructibleElement).DefaultName).ToList();
+				Assert.Empty(StarSystemScreenTests.Items(screen));
+			}
+		});
+		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignSuperColonizer" }, listed);
+		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignSuperColonizer" }, queued);
+	}
+
+	[Fact]
+	public void InTheQueueTheSecondLineIsDraggedAheadAndBoughtOutAndTheFirstCancelled()
+	{
+		List<string> queueStates = new List<string>();
+		bool emptied = false;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			if (turn == 1)
+			{
+				StarSystemScreenTests.Click(screen, "ShipDesignMothership");
+				StarSystemScreenTests.Click(screen, "ShipDesignSuperColonizer");
+			}
+			else if (turn == 2)
+			{
+				ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(screen.ColonizedStarSystem);
+				queue.CollectionChanged += (sender, e) => queueStates.Add(string.Join(",", queue.PendingConstructions.Select(construction => ((ShipDesign)construction.ConstructibleElement).DefaultName + (construction.IsAlreadyBoughtOut ? " bought" : string.Empty))));
+				List<ConstructionLine> lines = StarSystemScreenTests.Lines(screen);
+				Assert.Equal(2, lines.Count);
+				Assert.True(lines[1].BuyoutButtons[0].AgeTransform.Enable);
+				lines[1].gameObject.SendMessage("OnDragStartedCb", null);
+				lines[1].gameObject.SendMessage("OnDragMovedCb", new Vector2(0f, -40f));
+				lines[1].gameObject.SendMessage("OnDragCompletedCb", null);
+				lines[1].gameObject.SendMessage("OnBuyoutCb", null);
+				lines[0].gameObject.SendMessage("OnCancelCb", null);
+			}
+			else if (turn == 3)
+			{
+				emptied = StarSystemScreenTests.Lines(screen).Count == 0;
+			}
+		});
+		// Moved ahead, the mothership cancelled, and the bought out colonizer built at the turn's end.
+		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignSuperColonizer,ShipDesignMothership", "ShipDesignSuperColonizer bought", string.Empty }, queueStates);
+		Assert.True(emptied);
+	}
+
+	[Fact]
+	public void AShipBuiltInTheHomeSystemIsMadeIntoAFleetFromTheHangar()
+	{
+		Ship built = null;
+		Fleet fleet = null;
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			StarSystemHangarPanel hangarPanel = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0];
+			List<ShipItem> shipItems = hangarPanel.ShipTable.GetChildren<ShipItem>(false);
+			if (turn == 1)
+			{
+				StarSystemScreenTests.Click(screen, "ShipDesignSuperColonizer");
+			}
+			else if (built == null && shipItems.Count == 2)
+			{
+				ShipItem shipItem = shipItems[1];
+				built = shipItem.GuiShip.Ship;
+				shipItem.SelectionToggle.State = true;
+				shipItem.gameObject.SendMessage("OnSwitchCb", null);
+				Assert.True(hangarPanel.CreateFleetButton.AgeTransform.Enable);
+				hangarPanel.gameObject.SendMessage("OnCreateFleetCb", null);
+			}
+			else if (built != null && fleet == null)
+			{
+				Assert.DoesNotContain(shipItems, shipItem => shipItem.GuiShip.Ship == built);
+				fleet = empire.GetAgency<DepartmentOfDefense>().Fleets.FirstOrDefault(candidate => candidate.Ships.Contains(built));
+			}
+		});
+		Assert.NotNull(fleet);
+		Assert.Equal(1, fleet.ShipsCount);
+	}
+
+	// The user opens the home system from its label on the galaxy.
+	private static StarSystemScreen OpenTheHomeSystem(Empire empire)
+	{
+		StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0].Node;
+		StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == home);
+		label.gameObject.SendMessage("OnRequestManagementView", null);
+		StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+		Assert.True(screen.Shown);
+		return screen;
+	}
+
+	private static List<StarSystemConstructibleItem> Items(StarSystemScreen screen)
+	{
+		return screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false);
+	}
+
+	private static StarSystemConstructibleItem Click(StarSystemScreen screen, string designName)
+	{
+		StarSystemConstructibleItem item = StarSystemScreenTests.Items(screen).First(candidate => ((ShipDesign)candidate.GuiConstructible.Constructible).DefaultName == designName);
+		Assert.True(item.AgeTransform.Enable);
+		item.gameObject.SendMessage("OnClickCb", null);
+		return item;
+	}
+
+	private static List<ConstructionLine> Lines(StarSystemScreen screen)
+	{
+		return screen.GetComponentsInChildren<StarSystemQueuePanel>(true)[0].ConstructionTable.GetChildren<ConstructionLine>(false);
+	}
+}
