@@ -211,18 +211,6 @@ public partial class DepartmentOfIndustry : Agency
 
 	public IEnumerable<IConstructible> GetConstructibles(IGameEntity context, StaticString[] categories, params string[] flags)
 	{
-		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
-		if (database != null)
-		{
-			foreach (ConstructibleElement constructibleElement in database.GetValues())
-			{
-				IConstructible constructible = constructibleElement as IConstructible;
-				if (constructible != null && DepartmentOfIndustry.IsInCategories(constructibleElement, categories))
-				{
-					yield return constructible;
-				}
-			}
-		}
 		// A star system also builds the ships of the empire's designs.
 		DepartmentOfDefense departmentOfDefense = this.empire.GetAgency<DepartmentOfDefense>();
 		if (context is ColonizedStarSystem && departmentOfDefense != null)
@@ -233,6 +221,19 @@ public partial class DepartmentOfIndustry : Agency
 				{
 					yield return shipDesign;
 				}
+			}
+		}
+		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
+		if (database == null)
+		{
+			yield break;
+		}
+		foreach (ConstructibleElement constructibleElement in database.GetValues())
+		{
+			IConstructible constructible = constructibleElement as IConstructible;
+			if (constructible != null && DepartmentOfIndustry.IsInCategories(constructibleElement, categories))
+			{
+				yield return constructible;
 			}
 		}
 	}
