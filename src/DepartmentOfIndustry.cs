@@ -211,6 +211,18 @@ public partial class DepartmentOfIndustry : Agency
 
 	public IEnumerable<IConstructible> GetConstructibles(IGameEntity context, StaticString[] categories, params string[] flags)
 	{
+		// A star system also builds the ships of the empire's designs.
+		DepartmentOfDefense departmentOfDefense = this.empire.GetAgency<DepartmentOfDefense>();
+		if (context is ColonizedStarSystem && departmentOfDefense != null)
+		{
+			foreach (ShipDesign shipDesign in departmentOfDefense.AvailableShipDesigns)
+			{
+				if (!shipDesign.Hidden && DepartmentOfIndustry.IsInCategories(shipDesign, categories))
+				{
+					yield return shipDesign;
+				}
+			}
+		}
 		IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
 		if (database == null)
 		{
