@@ -21,6 +21,8 @@ public class ElectionActionToggle : GuiBehaviour
 		this.ElectionActionDefinition = electionActionDefinition;
 		this.Empire = empire;
 		this.client = client;
+		this.Toggle.OnSwitchObject = base.gameObject;
+		this.Toggle.OnSwitchMethod = "OnToggleCb";
 		if (this.Icon != null)
 		{
 			this.Icon.Image = Gui.GetTexture(electionActionDefinition.Name, Gui.ImageSize.Small, null);

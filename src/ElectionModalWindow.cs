@@ -164,6 +164,7 @@ public class ElectionModalWindow : GuiModalWindow, IInputHandler
 	protected override System.Collections.IEnumerator Load()
 	{
 		yield return base.Load();
+		NextStepButton.OnActivateMethod = "OnNextStepCb";
 		for (int i = 0; i < ElectionPanels.Length; i++)
 		{
 			ElectionPanels[i].Load();

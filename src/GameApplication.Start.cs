@@ -54,7 +54,9 @@ public partial class GameApplication
 		Cyrotor.Unity.Framework.Application.LoadPreferences();
 		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());
 		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService());
-		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(new Cyrotor.Unity.Audio.AudioService());
+		Cyrotor.Unity.Audio.AudioService audioService = new Cyrotor.Unity.Audio.AudioService();
+		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(audioService);
+		Services.AddService<Cyrotor.Unity.Audio.IAudioModulesService>(audioService);
 		this.sessionService = new SessionService();
 		this.endTurnService = new EndTurnService();
 		this.endTurnService.EndTurnValidated += (sender, e) => this.turnEnded = this.endTurnService.Turn;
@@ -105,6 +107,12 @@ public partial class GameApplication
 		{
 			this.CloseSession(session, gameServer, gameClient);
 			return;
+		}
+		// Nobody sits at the screen to go through the election window: its step is validated as it stands.
+		ElectionModalWindow electionModalWindow = Gui.GuiService.GetWindow<ElectionModalWindow>(false);
+		if (electionModalWindow != null && electionModalWindow.Shown)
+		{
+			electionModalWindow.NextStepButton.Activate();
 		}
 		gameServer.Update();
 		gameClient.Update();

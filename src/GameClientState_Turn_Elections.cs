@@ -37,9 +37,9 @@ public class GameClientState_Turn_Elections : GameClientState<GameClientState_Tu
 	}
 
 	/// <summary>
-	/// The election of the empire played here: headless, since the console has nobody at the screen
-	/// to go through the election window, so the turn goes on once the senate is seated. The other
-	/// major empires hold theirs headless for the AI, with the queued or the default action.
+	/// The election of the empire played here is interactive: the player goes through the election
+	/// window. The other major empires hold theirs headless for the AI, with the queued or the default
+	/// action.
 	/// </summary>
 	private IEnumerator RunAsync()
 	{
@@ -56,7 +56,7 @@ public class GameClientState_Turn_Elections : GameClientState<GameClientState_Tu
 			Election election = departmentOfDomesticAffairs.Election;
 			election.SetPlayerController(empire.PlayerControllers.Client);
 			election.SetElectionProcesses(new CouncilElectionProcess(), new SenateElectionProcess());
-			election.ChangeMode((empire == playerEmpire) ? Election.ElectionMode.Headless : Election.ElectionMode.HeadlessAI);
+			election.ChangeMode((empire == playerEmpire) ? Election.ElectionMode.Interactive : Election.ElectionMode.HeadlessAI);
 			yield return election.Run();
 		}
 	}

@@ -105,6 +105,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ElectionActionDefinition>("ElectionActions.xml");
 		GameLauncher.LoadDatabase<PlanetColonizationConstructibleElement>("PlanetColonizationConstructibles.xml");
 		GameLauncher.LoadDatabase<PlanetImprovementDefinition>("PlanetImprovements.xml");
+		GameLauncher.LoadDatabase<IndustryConstructibleElement>("PlanetImprovements.xml", typeof(PlanetImprovementDefinition));
 		GameLauncher.LoadDatabase<LevelUpRuleDefinition>("LevelUpRules.xml");
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");

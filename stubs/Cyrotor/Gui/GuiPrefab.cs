@@ -57,13 +57,16 @@ namespace Cyrotor.Unity.Gui
 					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
 					{
 						// A widget array holds a few blank widgets (one a quadrant, a slot...), the count no code relies on.
+						// A game's widget type that others of the game derive stands for them: the array holds one of each.
 						Type elementType = fieldType.GetElementType();
 						bool blankWidgets = !elementType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(elementType) && elementType != typeof(Transform) && !path.Contains(elementType);
-						Array widgets = Array.CreateInstance(elementType, blankWidgets ? 4 : 0);
+						List<Type> widgetTypes = (elementType.Assembly == typeof(GuiPrefab).Assembly) ? new List<Type>() : new List<Type>(Array.FindAll(elementType.Assembly.GetTypes(), derived => derived.IsSubclassOf(elementType) && !derived.IsAbstract));
+						Array widgets = Array.CreateInstance(elementType, blankWidgets ? ((widgetTypes.Count > 0) ? widgetTypes.Count : 4) : 0);
 						for (int index = 0; index < widgets.Length; index++)
 						{
 							GameObject widgetObject = GuiPrefab.CreateWidgetObject(field.Name, component);
-							widgets.SetValue((elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(elementType), index);
+							Type widgetType = (widgetTypes.Count > 0) ? widgetTypes[index] : elementType;
+							widgets.SetValue((elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(widgetType), index);
 						}
 
 						field.SetValue(component, widgets);
