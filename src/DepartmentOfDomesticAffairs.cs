@@ -57,6 +57,17 @@ public partial class DepartmentOfDomesticAffairs : Agency
 			yield return enumerator.Current;
 		}
 		base.Empire.RegisterPass("GameClientState_Turn_Begin", "UpdateActiveLaws", this.GameClientState_Turn_Begin_UpdateActiveLaws);
+		// The senate starts with the first government and the first politics of the data, until its first election.
+		IDatabase<GovernmentDefinition> governments = Databases.GetDatabase<GovernmentDefinition>(false);
+		if (governments != null && governments.Count > 0)
+		{
+			this.Senate.SetGovernment(new ActiveGovernment(governments.GetValues()[0], null, 0));
+		}
+		IDatabase<PoliticsDefinition> politics = Databases.GetDatabase<PoliticsDefinition>(false);
+		if (politics != null && politics.Count > 0)
+		{
+			this.Senate.MainPolitics = politics.GetValues()[0];
+		}
 	}
 
 	// Each council is saved under its owner's GUID; the owner is found again once the game's entities are loaded.

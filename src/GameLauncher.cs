@@ -103,6 +103,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<PlanetReserveDefinition>("PlanetReserves.xml");
 		GameLauncher.LoadDatabase<PoliticsDefinition>("Politics.xml");
 		GameLauncher.LoadDatabase<ElectionActionDefinition>("ElectionActions.xml");
+		GameLauncher.LoadDatabase<GovernmentDefinition>("Governments.xml");
 		GameLauncher.LoadDatabase<PlanetColonizationConstructibleElement>("PlanetColonizationConstructibles.xml");
 		GameLauncher.LoadDatabase<PlanetImprovementDefinition>("PlanetImprovements.xml");
 		GameLauncher.LoadDatabase<IndustryConstructibleElement>("PlanetImprovements.xml", typeof(PlanetImprovementDefinition));

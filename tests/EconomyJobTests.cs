@@ -260,6 +260,49 @@ public class EconomyJobTests
 		}
 	}
 
+	// The player's election window: at the first election Next is pressed with nothing picked, at the
+	// second the player picks the action that isn't the default and a politics that isn't the main one.
+	[Fact]
+	public void ThePlayerPicksTheElectionActionAndThePoliticsItFavoursInTheElectionWindow()
+	{
+		List<string> applied = new List<string>();
+		int elections = 0;
+		Databases.Clear();
+		EngineLoop loop = EconomyJobTests.StartTheGame("ElectionTests", 3);
+		try
+		{
+			while (loop.FrameCount < 10000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
+			{
+				loop.RunFrame();
+				ElectionModalWindow window = (Gui.GuiService != null) ? Gui.GuiService.GetWindow<ElectionModalWindow>(false) : null;
+				ElectionBeforePanel panel = (window != null && window.Shown) ? window.ElectionPanels.OfType<ElectionBeforePanel>().First() : null;
+				if (panel == null || !panel.Shown || Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>().Election.CurrentElectionProcessingState != Election.ElectionProcessingState.SelectingElectionAction)
+				{
+					continue;
+				}
+				if (elections++ == 1)
+				{
+					panel.ElectionActionsTable.GetChildren<ElectionActionToggle>(true).First(item => item.ElectionActionDefinition.Name == "ElectionActionAbstain").Toggle.Switch();
+					panel.PoliticsTable.GetChildren<AgeControlToggle>(true).First(toggle => ((PoliticsDefinition)toggle.OnSwitchData).Name == "PoliticsScientist").Switch();
+				}
+				window.NextStepButton.Activate();
+				while (Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>().Election.CurrentElectionProcessingState == Election.ElectionProcessingState.SelectingElectionAction)
+				{
+					loop.RunFrame();
+				}
+				// The server's empire holds what the order applied.
+				ElectionActionInfo info = ((GameServer)Services.GetService<ISessionService>().Session.GameServer).Game.Empires[0].GetAgency<DepartmentOfDomesticAffairs>().Election.ElectionActionInfo;
+				applied.Add(info.SelectedAction.Name + " " + info.SelectedPolitics.Name);
+			}
+		}
+		finally
+		{
+			UnityEngine.Application.isPlaying = false;
+		}
+
+		Assert.Equal(new string[] { "ElectionActionCampaign PoliticsNeutral", "ElectionActionAbstain PoliticsScientist" }, applied.Take(2));
+	}
+
 	// The registry's probability formula reads the system's rebellion value: at its top the roll at
 	// the turn's end always calls the rebellion. The home system is unhappy from turn 5 (6 people).
 	[Fact]

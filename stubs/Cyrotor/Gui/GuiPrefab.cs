@@ -65,8 +65,15 @@ namespace Cyrotor.Unity.Gui
 						for (int index = 0; index < widgets.Length; index++)
 						{
 							GameObject widgetObject = GuiPrefab.CreateWidgetObject(field.Name, component);
-							Type widgetType = (widgetTypes.Count > 0) ? widgetTypes[index] : elementType;
-							widgets.SetValue((elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(widgetType), index);
+							if (widgetTypes.Count > 0)
+							{
+								Component panel = widgetObject.AddComponent(widgetTypes[index]);
+								GuiPrefab.Fill(panel, path);
+								widgets.SetValue(panel, index);
+								continue;
+							}
+
+							widgets.SetValue((elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(elementType), index);
 						}
 
 						field.SetValue(component, widgets);
@@ -174,8 +181,12 @@ namespace Cyrotor.Unity.Gui
 			}
 			else if (itemType == null)
 			{
-				// An item with no code of its own is an icon.
+				// An item with no code of its own is an icon, a toggle where its name says so.
 				gameObject.AddComponent<AgePrimitiveImage>();
+				if (itemName.EndsWith("Toggle", StringComparison.Ordinal))
+				{
+					gameObject.AddComponent<AgeControlToggle>();
+				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
 					if (!path.Contains(readType))
@@ -212,7 +223,7 @@ namespace Cyrotor.Unity.Gui
 			return gameObject;
 		}
 
-		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()"): the prefab's widget holds them.
+		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
 		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field)
 		{
 			foreach (MethodInfo method in field.DeclaringType.GetMethods(GuiPrefab.FieldFlags))
@@ -229,7 +240,7 @@ namespace Cyrotor.Unity.Gui
 
 					// The framework's widget accessors ("Field.AgeControl") look up their component too.
 					MethodInfo called = (MethodInfo)field.Module.ResolveMethod(BitConverter.ToInt32(code, index + 6));
-					Type readType = (called.Name == "GetComponent" && called.IsGenericMethod) ? called.GetGenericArguments()[0] : ((called.IsSpecialName && called.Name.StartsWith("get_", StringComparison.Ordinal) && called.DeclaringType.Assembly == typeof(GuiPrefab).Assembly) ? called.ReturnType : null);
+					Type readType = ((called.Name == "GetComponent" || called.Name == "GetComponentInChildren") && called.IsGenericMethod) ? called.GetGenericArguments()[0] : ((called.IsSpecialName && called.Name.StartsWith("get_", StringComparison.Ordinal) && called.DeclaringType.Assembly == typeof(GuiPrefab).Assembly) ? called.ReturnType : null);
 					if (readType != null && typeof(Component).IsAssignableFrom(readType) && !readType.IsAbstract)
 					{
 						yield return readType;
