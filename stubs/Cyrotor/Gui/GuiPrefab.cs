@@ -57,13 +57,16 @@ namespace Cyrotor.Unity.Gui
 					if (fieldType.IsArray && typeof(Component).IsAssignableFrom(fieldType.GetElementType()))
 					{
 						// A widget array holds a few blank widgets (one a quadrant, a slot...), the count no code relies on.
+						// A game's widget type that others of the game derive stands for them: the array holds one of each.
 						Type elementType = fieldType.GetElementType();
 						bool blankWidgets = !elementType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(elementType) && elementType != typeof(Transform) && !path.Contains(elementType);
-						Array widgets = Array.CreateInstance(elementType, blankWidgets ? 4 : 0);
+						List<Type> widgetTypes = (elementType.Assembly == typeof(GuiPrefab).Assembly) ? new List<Type>() : new List<Type>(Array.FindAll(elementType.Assembly.GetTypes(), derived => derived.IsSubclassOf(elementType) && !derived.IsAbstract));
+						Array widgets = Array.CreateInstance(elementType, blankWidgets ? ((widgetTypes.Count > 0) ? widgetTypes.Count : 4) : 0);
 						for (int index = 0; index < widgets.Length; index++)
 						{
 							GameObject widgetObject = GuiPrefab.CreateWidgetObject(field.Name, component);
-							Component arrayWidget = (elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(elementType);
+							Type widgetType = (widgetTypes.Count > 0) ? widgetTypes[index] : elementType;
+							Component arrayWidget = (elementType == typeof(AgeTransform)) ? widgetObject.GetComponent<AgeTransform>() : widgetObject.AddComponent(widgetType);
 							widgets.SetValue(arrayWidget, index);
 							if (arrayWidget is MonoBehaviour)
 							{
@@ -176,8 +179,12 @@ namespace Cyrotor.Unity.Gui
 			}
 			else if (itemType == null)
 			{
-				// An item with no code of its own is an icon.
+				// An item with no code of its own is an icon, a toggle where its name says so.
 				gameObject.AddComponent<AgePrimitiveImage>();
+				if (itemName.EndsWith("Toggle", StringComparison.Ordinal))
+				{
+					gameObject.AddComponent<AgeControlToggle>();
+				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
 					if (!path.Contains(readType))
@@ -214,7 +221,7 @@ namespace Cyrotor.Unity.Gui
 			return gameObject;
 		}
 
-		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()"): the prefab's widget holds them.
+		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
 		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field)
 		{
 			foreach (MethodInfo method in field.DeclaringType.GetMethods(GuiPrefab.FieldFlags))
@@ -231,7 +238,7 @@ namespace Cyrotor.Unity.Gui
 
 					// The framework's widget accessors ("Field.AgeControl") look up their component too.
 					MethodInfo called = (MethodInfo)field.Module.ResolveMethod(BitConverter.ToInt32(code, index + 6));
-					Type readType = (called.Name == "GetComponent" && called.IsGenericMethod) ? called.GetGenericArguments()[0] : ((called.IsSpecialName && called.Name.StartsWith("get_", StringComparison.Ordinal) && called.DeclaringType.Assembly == typeof(GuiPrefab).Assembly) ? called.ReturnType : null);
+					Type readType = ((called.Name == "GetComponent" || called.Name == "GetComponentInChildren") && called.IsGenericMethod) ? called.GetGenericArguments()[0] : ((called.IsSpecialName && called.Name.StartsWith("get_", StringComparison.Ordinal) && called.DeclaringType.Assembly == typeof(GuiPrefab).Assembly) ? called.ReturnType : null);
 					if (readType != null && typeof(Component).IsAssignableFrom(readType) && !readType.IsAbstract)
 					{
 						yield return readType;
