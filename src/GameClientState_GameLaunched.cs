@@ -10,6 +10,12 @@ public class GameClientState_GameLaunched : GameClientState<GameClientState_Game
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
+		// The game is made and its windows are loaded (the frame after its creation): its load has ended.
+		Cyrotor.Unity.Game.GameService gameService = Services.GetService<IGameService>() as Cyrotor.Unity.Game.GameService;
+		if (gameService != null && base.GameClient.Game != null)
+		{
+			gameService.EndLoad(base.GameClient.Game);
+		}
 		base.GameClient.PostStateChange(typeof(GameClientState_GameLaunchedAndReady));
 	}
 }

@@ -252,7 +252,7 @@ public class GuiManager : Manager, IGuiService, IGuiOptionsService
 	public void ShowMessage(string message, MessageBoxType type, MessageBoxResultEventArgs.EventHandler eventHandler, string title = "%MessageBoxConfirmationTitle", string validateTitle = "%MessageBoxValidateTitle", string cancelTitle = "%MessageBoxCancelTitle", string alternativeTitle = null)
 	{
 		Diagnostics.Log("[Gui] {0}: {1}", Gui.Localize(title), Gui.Localize(message));
-		this.ShowWindow<MessageBoxWindow>(false);
+		this.ShowMessageBox(message, type, 0, eventHandler, title, validateTitle, cancelTitle);
 	}
 
 	public void ShowMessageWithTimeout(string message, MessageBoxType type, int timeoutDuration, MessageBoxResultEventArgs.EventHandler eventHandler, string title = "%MessageBoxConfirmationTitle", string validateTitle = "%MessageBoxValidateTitle", string cancelTitle = "%MessageBoxCancelTitle")

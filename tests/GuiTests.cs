@@ -91,8 +91,8 @@ public class GuiTests
 			Assert.Same(empire, ((MilitaryScreen)banner.Toggles[4].Screen).MilitaryJuggernautStatusSidePanel.MajorEmpire);
 			banner.Toggles[4].Toggle.Switch();
 		});
-		// The technology, academy and diplomacy screens wait for a home system, heroes and a met empire.
-		Assert.Equal("EmpireScreen,SenateScreen,EconomyScreen,NarrativeScreen", string.Join(",", opened));
+		// The technology and diplomacy screens wait for a home system and a met empire; the academy opens with the hero gauges.
+		Assert.Equal("EmpireScreen,SenateScreen,EconomyScreen,NarrativeScreen,AcademyScreen", string.Join(",", opened));
 	}
 
 	[Fact]

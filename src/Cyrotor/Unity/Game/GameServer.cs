@@ -178,8 +178,9 @@
                     }
                     break;
 
-                // The game is only allocated: the server takes it when it is created.
+                // The game is only allocated, or loaded: the server takes it when it is created.
                 case GameChangeAction.GameAllocated:
+                case GameChangeAction.LoadEnd:
                     break;
 
                 // Any other game-change action throws.

@@ -49,6 +49,14 @@ namespace Cyrotor.Unity.Game
 			}
 		}
 
+		/// <summary>
+		/// Reports the load of the current game as ended.
+		/// </summary>
+		public void EndLoad(Game game)
+		{
+			this.OnGameChange(GameChangeAction.LoadEnd, game);
+		}
+
 		private void OnGameChange(GameChangeAction action, Game game)
 		{
 			if (this.GameChange != null)
