@@ -35,6 +35,66 @@ public class MenuTests
 		Assert.Equal(new int[] { 0, 1, 1, 0 }, heroes.GetRange(heroes.Count - 4, 4).ToArray());
 	}
 
+	// The end-turn window's game menu button opens the in-game menu: its save item saves the game, its load
+	// item loads that last save, which plays on at the saved turn, and its quit item quits.
+	[Fact]
+	public void TheInGameMenuSavesLoadsTheLastSaveAndQuits()
+	{
+		GameApplication.UserDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "MenuTests-" + System.Guid.NewGuid().ToString("N"));
+		System.IO.TextWriter output = System.Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetOut(log);
+		Cyrotor.Unity.Framework.Databases.Clear();
+		EngineLoop loop = EconomyJobTests.StartTheGame("MenuTests", 20);
+		GameClient savingClient = null;
+		GameClient loadedClient = null;
+		string saved = null;
+		try
+		{
+			while (loop.FrameCount < 5000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
+			{
+				loop.RunFrame();
+				Cyrotor.Unity.Session.ISessionService sessionService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
+				GameClient client = (sessionService != null && sessionService.Session != null) ? sessionService.Session.GameClient as GameClient : null;
+				if (client == null || !(client.CurrentState is GameClientState_Turn_Main) || client.Game.Turn < 2 || client == loadedClient)
+				{
+					continue;
+				}
+				if (savingClient == null)
+				{
+					savingClient = client;
+					MenuTests.OpenTheGameMenu().SaveItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+					saved = MainMenuScreen.GetLastSave().SourceFileName;
+					MenuTests.OpenTheGameMenu().LoadItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+				}
+				else if (client != savingClient)
+				{
+					loadedClient = client;
+					Assert.Equal(2, client.Game.Turn);
+					MenuTests.OpenTheGameMenu().QuitItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+				}
+			}
+		}
+		finally
+		{
+			System.Console.SetOut(output);
+		}
+		Assert.True(loadedClient != null, log.ToString());
+		Assert.EndsWith("QuickSave.sav", saved);
+		Assert.Contains("read: turn 2.", log.ToString());
+		Assert.True(Cyrotor.Unity.Framework.Application.IsQuitting);
+	}
+
+	private static GameMenuModalWindow OpenTheGameMenu()
+	{
+		EndTurnWindow endTurnWindow = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+		Assert.True(endTurnWindow.Shown);
+		endTurnWindow.GetType().GetMethod("OnGameMenuCb", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(endTurnWindow, new object[] { endTurnWindow.GameMenuButton.gameObject });
+		GameMenuModalWindow menu = Gui.GuiService.GetWindow<GameMenuModalWindow>(false);
+		Assert.True(menu.Shown);
+		return menu;
+	}
+
 	private static void Click(object window, string handler)
 	{
 		window.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { });
