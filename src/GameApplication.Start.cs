@@ -131,7 +131,7 @@ public partial class GameApplication
 	/// <summary>
 	/// Shows the main menu. The command line's new game settings are the user's settings; with
 	/// nobody at the screen and no test to play, the menu opens a single player lobby that starts
-	/// by itself.
+	/// by itself, or its continue entry loads the last save when the command line says so.
 	/// </summary>
 	private void OpenMainMenu()
 	{
@@ -146,7 +146,11 @@ public partial class GameApplication
 		}
 		MainMenuScreen mainMenuScreen = Gui.GuiService.GetWindow<MainMenuScreen>(true);
 		Gui.GuiService.ShowWindow(mainMenuScreen);
-		if (string.IsNullOrEmpty(settings.ExecuteTest))
+		if (string.IsNullOrEmpty(settings.ExecuteTest) && settings.Continue)
+		{
+			mainMenuScreen.GetEntryButton(MainMenuScreen.ContinueEntry).Activate();
+		}
+		else if (string.IsNullOrEmpty(settings.ExecuteTest))
 		{
 			mainMenuScreen.OpenLobbyAndWatchSessionOpening(SessionMode.Single, true);
 		}

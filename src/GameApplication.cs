@@ -94,6 +94,9 @@ public partial class GameApplication : Cyrotor.Unity.Framework.Application
 				case "disableai":
 					this.DisableAI = true;
 					break;
+				case "continue":
+					this.Continue = true;
+					break;
 				case "executetest":
 					if (index + 1 < arguments.Length)
 					{
@@ -129,6 +132,9 @@ public partial class GameApplication : Cyrotor.Unity.Framework.Application
 		public bool NoVideo { get; private set; }
 
 		public bool DisableAI { get; private set; }
+
+		// The main menu's continue entry is picked instead of the new game.
+		public bool Continue { get; private set; }
 
 		public string ExecuteTest { get; private set; }
 

@@ -77,7 +77,6 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<QuestTriggeringProbabilityDefinition>("QuestTriggeringProbabilities.xml");
 		GameLauncher.LoadDatabase<TutorialDefinition>("Tutorials.xml");
 		GameLauncher.LoadDatabase<QuestDefinition>("Quests.xml");
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement));
 		GameLauncher.LoadDatabase<LoadingTipGuiElement>("LoadingTips.xml");
 		GameLauncher.LoadDatabase<PopulationDefinition>("Populations.xml");
 		GameLauncher.LoadDatabase<TraitorBonusThresholdDefinition>("TraitorBonusThresholds.xml");
@@ -410,6 +409,8 @@ public static class GameLauncher
 		// The lobby's slots are given their factions among the major ones.
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
+		// The main menu reads its entries before any game.
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement));
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}

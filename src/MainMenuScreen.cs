@@ -2,14 +2,23 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 
 /// <summary>
-/// The main menu screen; it shows the game version and opens the lobby of a new game.
+/// The main menu screen; it shows the game version and a button for each entry of its data: a new
+/// game's lobby, the last save, the journal, the downloadable contents, quitting.
 /// </summary>
 public class MainMenuScreen : GuiScreen
 {
+	public const string NewGameEntry = "NewGame";
+
+	public const string ContinueEntry = "Continue";
+
 	// The local user's ID when Steam does not run.
 	public static readonly Cyrotor.Interop.Steamworks.SteamID LocalSteamID = new Cyrotor.Interop.Steamworks.SteamID(1uL);
 
 	public GameVersionInfoItem GameVersionInfoItem;
+
+	public AgeTransform EntriesTable;
+
+	public UnityEngine.Transform GameMenuItemPrefab;
 
 	/// <summary>
 	/// The lobby asked for last, and whether its session starts by itself once open.
@@ -39,6 +48,82 @@ public class MainMenuScreen : GuiScreen
 			}
 		}
 		return null;
+	}
+
+	/// <summary>
+	/// The button the screen made for the entry of that name (null when the data has no such entry).
+	/// </summary>
+	public AgeControlButton GetEntryButton(string entryName)
+	{
+		foreach (GameMenuItem item in this.EntriesTable.GetComponentsInChildren<GameMenuItem>())
+		{
+			AgeControlButton button = item.ButtonAgeTransform.GetComponent<AgeControlButton>();
+			if (button != null && item.AgeTransform.Visible && (string)button.OnActivateDataObject == entryName)
+			{
+				return button;
+			}
+		}
+		return null;
+	}
+
+	protected override System.Collections.IEnumerator Load()
+	{
+		yield return base.Load();
+		MainMenuScreenGuiElement.MainMenuEntry[] entries = ((MainMenuScreenGuiElement)this.WindowGuiElement).Entries;
+		this.EntriesTable.ReserveChildren(entries.Length, this.GameMenuItemPrefab, "Entry");
+		this.EntriesTable.RefreshChildrenArray<MainMenuScreenGuiElement.MainMenuEntry>(entries, this.RefreshEntry);
+	}
+
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		AgeControlButton continueButton = this.GetEntryButton(MainMenuScreen.ContinueEntry);
+		if (continueButton != null)
+		{
+			continueButton.AgeTransform.Enable = MainMenuScreen.GetLastSave() != null;
+		}
+	}
+
+	private void RefreshEntry(AgeTransform tableItem, MainMenuScreenGuiElement.MainMenuEntry entry, int index)
+	{
+		GameMenuItem item = tableItem.GetComponent<GameMenuItem>();
+		AgeControlButton button = item.ButtonAgeTransform.GetComponent<AgeControlButton>() ?? item.ButtonAgeTransform.gameObject.AddComponent<AgeControlButton>();
+		button.OnActivateObject = this.gameObject;
+		button.OnActivateMethod = "OnEntryCb";
+		button.OnActivateDataObject = entry.Name;
+		button.AgeTransform.Enable = entry.Enabled;
+		item.LabelLeft.Text = Gui.Localize("%MainMenu" + entry.Name + "Title");
+		item.ShowLeftLabel();
+	}
+
+	private void OnEntryCb(UnityEngine.GameObject control)
+	{
+		string entryName = (string)control.GetComponent<AgeControlButton>().OnActivateDataObject;
+		switch (entryName)
+		{
+		case MainMenuScreen.NewGameEntry:
+			this.OpenLobbyAndWatchSessionOpening(SessionMode.Single, false);
+			break;
+		case MainMenuScreen.ContinueEntry:
+			GameSaveDescriptor gameSaveDescriptor = MainMenuScreen.GetLastSave();
+			if (gameSaveDescriptor == null)
+			{
+				Diagnostics.LogWarning("There is no save to continue.");
+				return;
+			}
+			Services.GetService<IGameSerializationService>().LoadGame(gameSaveDescriptor);
+			break;
+		case "Journal":
+			Gui.GuiService.HideWindow(this);
+			Gui.GuiService.ShowWindow<JournalModalWindow>();
+			break;
+		case "DLC":
+			Gui.GuiService.ShowWindow<DLCModalWindow>();
+			break;
+		case "Quit":
+			Cyrotor.Unity.Framework.Application.Quit();
+			break;
+		}
 	}
 
 	/// <summary>

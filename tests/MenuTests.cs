@@ -85,6 +85,23 @@ public class MenuTests
 		Assert.True(Cyrotor.Unity.Framework.Application.IsQuitting);
 	}
 
+	// A new process told to continue picks the main menu's continue entry, the button the menu made from its
+	// data: it loads the last save, the one the previous process wrote at its first turn's end, and plays on from it.
+	[Fact]
+	public void ANewProcessToldToContinueLoadsTheLastSaveThroughTheMainMenuAndPlaysOn()
+	{
+		GameApplication.UserDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "MenuTests-" + System.Guid.NewGuid().ToString("N"));
+		int exitCode;
+		string first = StartTests.Run(out exitCode, "-turns", "2");
+		Assert.True(exitCode == 0, first);
+		string continued = StartTests.Run(out exitCode, "-continue", "-turns", "2");
+		Assert.True(exitCode == 0, continued);
+		Assert.Contains("Loading the saved game 'AutoSave 1'", continued);
+		Assert.Contains("read: turn 1.", continued);
+		Assert.Contains("[client] turn 2: GameClientState_Turn_Main", continued);
+		Assert.Contains("2 turns played: quitting.", continued);
+	}
+
 	private static GameMenuModalWindow OpenTheGameMenu()
 	{
 		EndTurnWindow endTurnWindow = Gui.GuiService.GetWindow<EndTurnWindow>(false);
