@@ -66,17 +66,13 @@ public class MainMenuScreen : GuiScreen
 		return null;
 	}
 
-	protected override System.Collections.IEnumerator Load()
-	{
-		yield return base.Load();
-		MainMenuScreenGuiElement.MainMenuEntry[] entries = ((MainMenuScreenGuiElement)this.WindowGuiElement).Entries;
-		this.EntriesTable.ReserveChildren(entries.Length, this.GameMenuItemPrefab, "Entry");
-		this.EntriesTable.RefreshChildrenArray<MainMenuScreenGuiElement.MainMenuEntry>(entries, this.RefreshEntry);
-	}
-
+	// The entries are read as the menu shows: a test of the catalog loads the window before the data.
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
+		MainMenuScreenGuiElement.MainMenuEntry[] entries = ((MainMenuScreenGuiElement)this.WindowGuiElement).Entries;
+		this.EntriesTable.ReserveChildren(entries.Length, this.GameMenuItemPrefab, "Entry");
+		this.EntriesTable.RefreshChildrenArray<MainMenuScreenGuiElement.MainMenuEntry>(entries, this.RefreshEntry);
 		AgeControlButton continueButton = this.GetEntryButton(MainMenuScreen.ContinueEntry);
 		if (continueButton != null)
 		{
