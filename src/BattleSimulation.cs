@@ -136,6 +136,74 @@ public class BattleSimulation : IEncounterReportInstructionsContainer
 		return this.CurrentPhaseReport;
 	}
 
+	/// <summary>
+	/// Ends the battle in the current report: each attacking or defending group gets the status that the change in
+	/// its share of the groups' power gives (its surviving ships against those it began with), as a battle resolved
+	/// without being played does, and a group that gains the battle won.
+	/// </summary>
+	public void ReportBattleEnd(Encounter encounter)
+	{
+		float[] before = new float[this.Groups.Length];
+		float[] after = new float[this.Groups.Length];
+		float totalBefore = 0f;
+		float totalAfter = 0f;
+		for (int i = 0; i < this.Groups.Length; i++)
+		{
+			if (this.Groups[i] == null || (encounter.Groups[i].Role != EncounterGroupRole.Attacker && encounter.Groups[i].Role != EncounterGroupRole.Defender))
+			{
+				continue;
+			}
+
+			foreach (Ship ship in encounter.Groups[i].GetInitialSetupShips())
+			{
+				before[i] += ship.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
+			}
+
+			foreach (BattleSimulationShip ship in this.Groups[i].GetActiveShips())
+			{
+				after[i] += (ship.Status == EncounterEntityStatus.Alive) ? ship.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower) : 0f;
+			}
+
+			totalBefore += before[i];
+			totalAfter += after[i];
+		}
+
+		for (int i = 0; i < this.Groups.Length; i++)
+		{
+			if (this.Groups[i] == null || (encounter.Groups[i].Role != EncounterGroupRole.Attacker && encounter.Groups[i].Role != EncounterGroupRole.Defender))
+			{
+				continue;
+			}
+
+			float share = (totalAfter > 0f) ? after[i] / totalAfter : 0f;
+			float change = share - ((totalBefore > 0f) ? before[i] / totalBefore : 0f);
+			StaticString status;
+			if (encounter.Groups[i].Leader.EncounterMode == EncounterMode.Retreat)
+			{
+				status = OrderApplySimplifiedEncounter.EndBattleStatusRetreatDescriptorName;
+			}
+			else if (share <= 0f)
+			{
+				status = Mathf.Approximately(change, 0f) ? OrderApplySimplifiedEncounter.EndBattleStatusCarnageDescriptorName : OrderApplySimplifiedEncounter.EndBattleStatusDecisiveDefeatDescriptorName;
+			}
+			else if (Mathf.Abs(change) < 0.05f)
+			{
+				status = OrderApplySimplifiedEncounter.EndBattleStatusDrawDescriptorName;
+			}
+			else if (change > 0f)
+			{
+				status = (change < 0.2f) ? OrderApplySimplifiedEncounter.EndBattleStatusMinorVictoryDescriptorName : OrderApplySimplifiedEncounter.EndBattleStatusMajorVictoryDescriptorName;
+				this.AddInstruction(new EncounterReportInstruction_EmpireReward(this.CurrentTime, new EncounterEmpireReward_Resource(this.Groups[i].EncounterEntityGUID, SimulationProperties.Empire.EmpireBattleWon, 1f)));
+			}
+			else
+			{
+				status = (change >= -0.2f) ? OrderApplySimplifiedEncounter.EndBattleStatusMinorDefeatDescriptorName : OrderApplySimplifiedEncounter.EndBattleStatusMajorDefeatDescriptorName;
+			}
+
+			this.AddInstruction(new EncounterReportInstruction_Descriptor(this.CurrentTime, this.Groups[i].EncounterEntityGUID, status, EncounterReportInstruction_Descriptor.ActionType.Add));
+		}
+	}
+
 	public uint GenerateActionId()
 	{
 		return this.nextActionId++;

@@ -41,6 +41,11 @@ public class ServerEncounterState_RunBattlePhase : ServerEncounterState
 			simulation.Update();
 		}
 
+		if (controller.PhaseIndex + 1 >= controller.PhaseCount)
+		{
+			simulation.ReportBattleEnd(encounter);
+		}
+
 		this.ServerEncounter.PostOrder(new OrderSendEncounterPhaseReport(this.ServerEncounter.EncounterGUID, simulation.EndPhase()));
 		this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_StartBattlePhase));
 	}

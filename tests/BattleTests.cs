@@ -222,6 +222,20 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AWonSpaceBattlesReportShowsItsVictoryAndTheWinnerCountsTheBattleWon()
+	{
+		Fleet scouts;
+		Fleet enemy;
+		BattleSetupScreenUser user = BattleTests.AttackAnEnemyFleetWithScouts(null, out scouts, out enemy);
+
+		Assert.Empty(enemy.Ships);
+		Assert.Equal("%EndBattleStatusMajorVictoryTitle", user.ReportWindow.BattleTitle.Text);
+		Empire[] empires = ((Game)Services.GetService<IGameService>().Game).Empires;
+		Assert.Equal(1f, empires[0].GetPropertyValue(SimulationProperties.Empire.EmpireBattleWonStock));
+		Assert.Equal(0f, empires[1].GetPropertyValue(SimulationProperties.Empire.EmpireBattleWonStock));
+	}
+
+	[Fact]
 	public void ScoutsAttackingAnUnarmedFleetAtItsDefendedSystemAreDamagedByTheCitadel()
 	{
 		ColonizedStarSystem system = null;
