@@ -25,6 +25,14 @@ public class EncounterPlayDeckController : IDisposable, ISerializable
 
 	public EncounterPlayDeck Deck { get; private set; }
 
+	public List<EncounterPlayDefinition> AvailablePlays
+	{
+		get
+		{
+			return this.availablePlays;
+		}
+	}
+
 	public void RegisterPlay(EncounterPlayDefinition play)
 	{
 		if (play == null)

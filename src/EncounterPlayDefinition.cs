@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
@@ -49,6 +50,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 
 	public SimulationDescriptor[] ModifiersAgainstEnemyPlay { get; set; }
 
+	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
 	public Prerequisite[] Prerequisites { get; set; }
 
 	public EncounterPlayStatusModifierDefinition[] StatusModifiers { get; set; }

@@ -159,6 +159,11 @@ public static class GameLauncher
 		{
 			Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(planetImprovement);
 		}
+		// The battle plays are unlocks: a technology that their prerequisite names gives them to the empire's deck.
+		foreach (EncounterPlayDefinition play in Databases.GetDatabase<EncounterPlayDefinition>(false))
+		{
+			Databases.GetOrCreateDatabase<UnlockDatatableElement>().Touch(play);
+		}
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
 		Databases.GetOrCreateDatabase<MinorFaction>();

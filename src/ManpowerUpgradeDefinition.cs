@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
@@ -12,9 +13,10 @@ public class ManpowerUpgradeDefinition : DatatableElement, IPrerequisiteProvider
 	public ManpowerUpgradeDefinition()
 	{
 		this.Costs = new ICost[0];
-		this.Descriptors = new SimulationDescriptor[0];
 		this.Prerequisites = new Prerequisite[0];
 	}
+
+	private SimulationDescriptor[] descriptors;
 
 	public enum State
 	{
@@ -24,9 +26,20 @@ public class ManpowerUpgradeDefinition : DatatableElement, IPrerequisiteProvider
 		Unlocked
 	}
 
+	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	public ICost[] Costs { get; set; }
 
-	public SimulationDescriptor[] Descriptors { get; set; }
+	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
+
+	[XmlIgnore]
+	public SimulationDescriptor[] Descriptors
+	{
+		get
+		{
+			return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SimulationDescriptorReferences, ref this.descriptors);
+		}
+	}
 
 	public Prerequisite[] Prerequisites { get; set; }
 

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// The military screen of the player's empire, opened from the control banner once the empire's
 /// military gameplay is unlocked; its side panel tells the empire's juggernauts against their
-/// maximum.
+/// maximum; its ground troops button opens the window where the empire's troops are managed.
 /// </summary>
 public class MilitaryScreen : GuiScreen, IGameplayLockedScreen
 {
@@ -49,6 +49,11 @@ public class MilitaryScreen : GuiScreen, IGameplayLockedScreen
 		this.MilitaryJuggernautStatusSidePanel.Bind(Gui.PlayerEmpire);
 		this.sidePanelsWindow.ShowSidePanel(this.MilitaryJuggernautStatusSidePanel);
 		this.sidePanelsWindow.RefreshVisibleSidePanelsNow();
+	}
+
+	private void OnGroundTroopsCb(GameObject obj = null)
+	{
+		Gui.GuiService.ShowWindow<GroundTroopManagementModalWindow>(false);
 	}
 
 	protected override void OnBeginHide(bool instant)

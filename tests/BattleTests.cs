@@ -378,6 +378,55 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AnEvenInvasionOfAMajorsHomeEndsWithinAFewTurns()
+	{
+		int finishedTurn = -1;
+		EconomyJobTests.Play(9, (turn, empire) =>
+		{
+			Game game = (Game)Services.GetService<IGameService>().Game;
+			Empire other = game.Empires[1];
+			Cyrotor.Unity.Event.IEventService events = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				EconomyJobTests.SuperColonize(other);
+			}
+			else if (turn == 1)
+			{
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				// Two of them (40 manpower) against the home system's 40 defenders.
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignTroopship"), 2);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, other.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, designs));
+			}
+			else if (turn == 3)
+			{
+				ColonizedStarSystem target = other.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
+				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
+				events.EventRaised += BattleTests.ChooseAsThePlayer;
+				events.EventRaised += (sender, e) =>
+				{
+					if (e.RaisedEvent is EventGroundBattleFinished && finishedTurn < 0)
+					{
+						finishedTurn = game.Turn;
+					}
+				};
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+			}
+			else if (turn == 8)
+			{
+				events.EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+
+		Assert.InRange(finishedTurn, 3, 7);
+	}
+
+	[Fact]
 	public void AMajorDeclaresWarOnAMinorFromItsDiplomacyWindowThenCapturesItsHomeSystem()
 	{
 		MinorEmpire minor;
@@ -447,6 +496,84 @@ public class BattleTests
 		});
 
 		Assert.Matches("^%EndBattleStatus(Minor|Major|Decisive)VictoryTitle$", title);
+	}
+
+	[Fact]
+	public void TheTroopWindowOpenedFromTheMilitaryScreenSpreadsTheManpowerOverTwoTroopTypesAndBuysAnUpgrade()
+	{
+		Empire player = null;
+		float money = 0f;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			player = empire;
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+			}
+			else if (turn == 2)
+			{
+				ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[4];
+				toggle.Toggle.Switch();
+				toggle.Screen.gameObject.SendMessage("OnGroundTroopsCb", null);
+				GroundTroopManagementModalWindow window = Gui.GuiService.GetWindow<GroundTroopManagementModalWindow>(false);
+				window.TankRepartiter.gameObject.SendMessage("OnPlusButtonCb", null);
+				GroundTroopUpgrade upgrade = Assert.Single(window.InfantryUpgrades.GetComponentsInChildren<GroundTroopUpgrade>());
+				upgrade.Toggle.State = true;
+				upgrade.gameObject.SendMessage("OnToggledCb", null);
+				money = empire.GetPropertyValue(SimulationProperties.Empire.EmpireMoney);
+				window.gameObject.SendMessage("OnValidateCb", null);
+			}
+		});
+
+		DepartmentOfDefense defense = player.GetAgency<DepartmentOfDefense>();
+		Assert.Equal(new[] { 1f, 1f, 0f }, new[] { defense.GetTroopWeight(GroundBattleTroopType.Infantry), defense.GetTroopWeight(GroundBattleTroopType.Tank), defense.GetTroopWeight(GroundBattleTroopType.Plane) });
+		Assert.Equal(7f, defense.GetTroopHealth(GroundBattleTroopType.Infantry));
+		// The tank's share costs 20 and the upgrade 50, out of the turn's income.
+		Assert.True(player.GetPropertyValue(SimulationProperties.Empire.EmpireMoney) < money);
+	}
+
+	[Fact]
+	public void ThePlayDeckWindowOpenedFromTheNewSlotsNotificationBindsAHeldPlayToTheFreeSlotAndUnbindsIt()
+	{
+		List<string> thirdSlot = new List<string>();
+		PlayCardDeckModalWindow window = null;
+		EconomyJobTests.Play(7, (turn, empire) =>
+		{
+			EncounterPlayDeckSlot slot = empire.GetAgency<DepartmentOfDefense>().PlayDeck.Slots[2];
+			string state = slot.State + ":" + ((slot.Play != null) ? slot.Play.Name.ToString() : string.Empty);
+			if (thirdSlot.Count == 0 || thirdSlot[thirdSlot.Count - 1] != state)
+			{
+				thirdSlot.Add(state);
+			}
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
+				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+			}
+			else if (window == null)
+			{
+				GuiNotification notification = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationPlayDeckNewSlot);
+				if (notification != null)
+				{
+					Gui.GuiNotificationService.ToggleGuiNotification(notification);
+					notification.NotificationWindow.gameObject.SendMessage("OnOpenDeckPanelCb", null);
+					window = Gui.GuiService.GetWindow<PlayCardDeckModalWindow>(false);
+					window.RefreshNow();
+					BattlePlayCard held = Assert.Single(window.PlayCardsTable.GetChildren<BattlePlayCard>(), card => card.Selectable);
+					window.gameObject.SendMessage("OnSelectPlayCb", held.gameObject);
+				}
+			}
+			else if (slot.Play != null)
+			{
+				window.RefreshNow();
+				window.gameObject.SendMessage("OnSelectDeckSlotCb", window.DeckSlotsTable.GetChildren<BattlePlayCard>()[2].gameObject);
+			}
+		});
+
+		// The research of the engines gives three plays to a deck of two slots; the doctrine's gives a third slot.
+		Assert.Equal(new[] { "Locked:", "Available:", "Filled:EncounterPlayRush", "Available:" }, thirdSlot);
 	}
 
 	// The player settles its home, sends troopships to a minor's home system, declares war on the

@@ -329,6 +329,28 @@ public class GuiTests
 	}
 
 	[Fact]
+	public void TheSuperColonizersReturnToServiceAtTheEndOfTheFirstTurnIsToldByARoleNotification()
+	{
+		string description = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += (sender, e) =>
+				{
+					if (e.RaisedEvent is EventShipLockedInGarrisonRecovered && description == null)
+					{
+						description = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationShipLockedReactivated).GetDescription();
+					}
+				};
+			}
+		});
+
+		Assert.Equal("%NotificationShipLockedReactivatedShipRoleSuperColonizerDescription", description);
+	}
+
+	[Fact]
 	public void AGuiOptionAndAGameplayOptionChangedAreStillSetAtTheNextStart()
 	{
 		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
