@@ -66,9 +66,9 @@ public class DiplomacyJobTests
 			}
 			else if (war != null && defense.Fleets.Count == 1)
 			{
-				// Troopships next to their home, on a node of their territory or of nobody's (their 60 men outnumber its 40 defenders).
+				// Troopships next to their home, on a node of their territory or of nobody's (their 80 men outnumber its 40 defenders, with men left to land once the first wave has fallen).
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
-				designs.Add(new StaticString("ShipDesignTroopship"), 3);
+				designs.Add(new StaticString("ShipDesignTroopship"), 4);
 				GameNode edge = home.Node.Links.Select(link => link.ExtremityPosition1 == home.NodePosition ? link.ExtremityNode2 : link.ExtremityNode1).First(node => node.SystemWhichInfluences == null || node.SystemWhichInfluences.Empire == them);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(us.Index, edge.NodePosition, designs));
 			}
