@@ -332,8 +332,8 @@ public class SaveLoadTests
 			}
 			else if (turn == 2)
 			{
-				// Troopships over their home (80 men outnumber its 40 defenders).
-				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int> { { new StaticString("ShipDesignTroopship"), 4 } };
+				// Troopships over their home (120 men outnumber its 40 defenders, with men left to land once the first waves have fallen).
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int> { { new StaticString("ShipDesignTroopship"), 6 } };
 				QuestJobTests.Harness.Post(new OrderCreateFleetFromShipDesignName(us.Index, them.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, designs));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
 			}
