@@ -1652,6 +1652,11 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
             this.RefreshGarrisonSelection();
             this.Dirty = true;
         }
+        else if (e.SelectedCursorTargets.Count > 0 && this.selectedGalaxyGarrisonContainers.Count > 0)
+        {
+            // A docking slot, fleet or hangar selected on the galaxy opens the screen on its garrisons.
+            Gui.GuiService.ShowWindow(this);
+        }
     }
 
     private void Cursor_Click(object sender, CursorTargetMouseEventArgs e)

@@ -21,6 +21,10 @@ public class ViewManager : Manager, IViewService, ICameraService
 
 	public Camera Camera { get; private set; }
 
+	private GalaxyEntityFactory galaxyEntityFactory;
+
+	private bool galaxyEntitiesPending;
+
 	public ICameraController CameraController
 	{
 		get
@@ -46,6 +50,14 @@ public class ViewManager : Manager, IViewService, ICameraService
 		Services.AddService<IViewService>(this);
 		Services.AddService<Cyrotor.Unity.View.IViewService>(this);
 		Services.AddService<IVisibleDockingSlotRepositoryService>(new VisibleDockingSlotRepositoryService());
+		// The galaxy's own entities: their objects, the visible fleets and hangars, and the renderers' stand-ins they use.
+		this.galaxyEntityFactory = new GalaxyEntityFactory();
+		Services.AddService<IGalaxyEntityFactoryService>(this.galaxyEntityFactory);
+		Services.AddService<IGalaxyEntityMappingService>(new GalaxyEntityMappingService());
+		Services.AddService<IVisibleGalaxyFleetRepositoryService>(new VisibleGalaxyFleetRepositoryService());
+		Services.AddService<IVisibleGalaxyHangarRepositoryService>(new VisibleGalaxyHangarRepositoryService());
+		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), 5);
+		Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(new CameraPreRenderHookHandler { Loaded = true }, 0);
 		GameObject cameraObject = new GameObject("Camera");
 		cameraObject.transform.parent = this.transform;
 		this.Camera = cameraObject.AddComponent<Camera>();
@@ -80,6 +92,18 @@ public class ViewManager : Manager, IViewService, ICameraService
 		}
 	}
 
+	// The frame after a game is created, once its player is known, the galaxy shows its entities and is seen from the overview.
+	private void Update()
+	{
+		GalaxyView galaxyView = this.CurrentView as GalaxyView;
+		if (this.galaxyEntitiesPending && galaxyView != null)
+		{
+			this.galaxyEntitiesPending = false;
+			this.galaxyEntityFactory.Load(galaxyView.transform);
+			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
+		}
+	}
+
 	private void GameService_GameChange(object sender, GameChangeEventArgs e)
 	{
 		if (e.Action == GameChangeAction.GameCreated && this.CurrentView == null)
@@ -92,12 +116,14 @@ public class ViewManager : Manager, IViewService, ICameraService
 			GameObject galaxyViewLevelObject = new GameObject("GalaxyViewLevel");
 			galaxyViewLevelObject.transform.parent = galaxyViewObject.transform;
 			galaxyViewLevelObject.AddComponent<GalaxyViewCameraController>();
-			galaxyViewLevelObject.AddComponent<GalaxyViewLevel>();
-			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_GalaxyOverview>();
+			this.galaxyEntitiesPending = true;
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
 		{
 			this.ForceScanViewStatus(false);
+			this.galaxyEntitiesPending = false;
+			this.galaxyEntityFactory.Unload();
 			UnityEngine.Object.Destroy(this.CurrentView.gameObject);
 			this.CurrentView = null;
 		}

@@ -1,0 +1,181 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
+
+/// <summary>
+/// Makes the galaxy object of each game entity the galaxy view shows (a node with its docking
+/// controller, a fleet, a hangar), ignites it, and follows the entity repository: an entity added
+/// gets its object, an entity removed loses it. The objects draw nothing (the renderers are
+/// stand-ins); their controllers, docking slots and cursor targets run.
+/// </summary>
+public class GalaxyEntityFactory : IGalaxyEntityFactoryService
+{
+	private readonly Dictionary<GameEntityGUID, GameObject> gameObjects = new Dictionary<GameEntityGUID, GameObject>();
+
+	private Transform parent;
+
+	private IGameEntityRepositoryService gameEntityRepositoryService;
+
+	public bool TryGetValue(GameEntityGUID guid, out GameObject gameObject)
+	{
+		return this.gameObjects.TryGetValue(guid, out gameObject);
+	}
+
+	/// <summary>
+	/// The nodes first (the fleets and hangars find their node's object), then the hangars (the
+	/// docking slots find theirs), then the fleets.
+	/// </summary>
+	public void Load(Transform parent)
+	{
+		this.parent = parent;
+		// The docking slots' prefabs, art that is not here: blank placeholders holding the slot's cursor target.
+		foreach (string path in new string[] { "Prefabs/Game/Dock/DockingSlotWithHangar", "Prefabs/Game/Dock/DockingSlot" })
+		{
+			if (Resources.Load(path) == null)
+			{
+				GameObject prefab = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+				GalaxyEntityFactory.FillPlaceholders(prefab.AddComponent<DockingSlotCursorTarget>());
+				Resources.Add(path, prefab);
+			}
+		}
+
+		this.gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		List<IGameEntity> gameEntities = new List<IGameEntity>(this.gameEntityRepositoryService.GameEntities);
+		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is GameNode))
+		{
+			this.Create(gameEntity);
+		}
+
+		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is Hangar))
+		{
+			this.Create(gameEntity);
+		}
+
+		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is Fleet))
+		{
+			this.Create(gameEntity);
+		}
+
+		this.gameEntityRepositoryService.GameEntityRepositoryChange += this.GameEntityRepositoryService_GameEntityRepositoryChange;
+	}
+
+	public void Unload()
+	{
+		if (this.gameEntityRepositoryService != null)
+		{
+			this.gameEntityRepositoryService.GameEntityRepositoryChange -= this.GameEntityRepositoryService_GameEntityRepositoryChange;
+			this.gameEntityRepositoryService = null;
+		}
+
+		foreach (GameEntityGUID guid in new List<GameEntityGUID>(this.gameObjects.Keys))
+		{
+			this.Destroy(guid);
+		}
+	}
+
+	private void Create(IGameEntity gameEntity)
+	{
+		Type galaxyEntityType = null;
+		Type cursorTargetType = null;
+		if (gameEntity is SpecialNode)
+		{
+			galaxyEntityType = typeof(GalaxySpecialNode);
+			cursorTargetType = typeof(GalaxySpecialNodeCursorTarget);
+		}
+		else if (gameEntity is StarSystemNode)
+		{
+			galaxyEntityType = typeof(GalaxyStarSystem);
+			cursorTargetType = typeof(GalaxyStarSystemCursorTarget);
+		}
+		else if (gameEntity is GameNode)
+		{
+			galaxyEntityType = typeof(GalaxyNode);
+		}
+		else if (gameEntity is Fleet)
+		{
+			galaxyEntityType = typeof(GalaxyFleet);
+			cursorTargetType = typeof(GalaxyFleetCursorTarget);
+		}
+		else if (gameEntity is Hangar)
+		{
+			galaxyEntityType = typeof(GalaxyHangar);
+			cursorTargetType = typeof(GalaxyHangarCursorTarget);
+		}
+
+		if (galaxyEntityType == null || this.gameObjects.ContainsKey(gameEntity.GUID))
+		{
+			return;
+		}
+
+		GameObject gameObject = new GameObject(galaxyEntityType.Name + "_" + gameEntity.GUID);
+		gameObject.transform.parent = this.parent;
+		GalaxyEntity galaxyEntity = (GalaxyEntity)gameObject.AddComponent(galaxyEntityType);
+		GalaxyEntityFactory.FillPlaceholders(galaxyEntity);
+		if (cursorTargetType != null)
+		{
+			GalaxyEntityFactory.FillPlaceholders(gameObject.AddComponent(cursorTargetType));
+		}
+
+		this.gameObjects.Add(gameEntity.GUID, gameObject);
+		Cyrotor.Coroutine.StartCoroutine(galaxyEntity.Ignite(gameEntity)).RunUntilIsFinished();
+	}
+
+	// The fields a prefab fills: an object or a component gets a blank child holding it, a prefab (art
+	// that is not here) a blank object out of the scene.
+	private static void FillPlaceholders(Component component)
+	{
+		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+		{
+			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				Type fieldType = field.FieldType;
+				bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute), true);
+				if (!serialized || field.GetValue(component) != null || (fieldType != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract)))
+				{
+					continue;
+				}
+
+				GameObject gameObject = new GameObject(field.Name);
+				if (!field.Name.EndsWith("Prefab", StringComparison.Ordinal))
+				{
+					gameObject.transform.parent = component.transform;
+				}
+
+				field.SetValue(component, (fieldType == typeof(GameObject)) ? (object)gameObject : ((fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType)));
+			}
+		}
+	}
+
+	private void Destroy(GameEntityGUID guid)
+	{
+		GameObject gameObject;
+		if (this.gameObjects.TryGetValue(guid, out gameObject))
+		{
+			this.gameObjects.Remove(guid);
+			GalaxyEntity galaxyEntity = gameObject.GetComponent<GalaxyEntity>();
+			if (galaxyEntity != null && galaxyEntity.GameEntity != null)
+			{
+				galaxyEntity.Release(GalaxyEntity.UnbindType.Destroy);
+			}
+
+			UnityEngine.Object.Destroy(gameObject);
+		}
+	}
+
+	private void GameEntityRepositoryService_GameEntityRepositoryChange(object sender, GameEntityRepositoryChangeEventArgs e)
+	{
+		IGameEntity gameEntity;
+		if (e.Action == GameEntityRepositoryChangeAction.Add && this.gameEntityRepositoryService.TryGetValue(e.GUID, out gameEntity))
+		{
+			this.Create(gameEntity);
+		}
+		else if (e.Action == GameEntityRepositoryChangeAction.Remove)
+		{
+			this.Destroy(e.GUID);
+		}
+	}
+}

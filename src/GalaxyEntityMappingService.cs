@@ -1,0 +1,26 @@
+// Stand-in for the mapping of the game's entities to their art: no art is here, so an entity has no prefab and an object asked for by class is a blank placeholder.
+using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+using UnityEngine;
+
+public class GalaxyEntityMappingService : IGalaxyEntityMappingService
+{
+	public string LastInstanciedObjectAssetName { get; private set; }
+
+	public GameObject Instantiate(string className, SimulationObject simulationObject, InterpreterContext context)
+	{
+		this.LastInstanciedObjectAssetName = className;
+		return new GameObject(className);
+	}
+
+	public GameObject GetPrefab(IGameEntity gameEntity, string className, InterpreterContext context = null)
+	{
+		return null;
+	}
+
+	public void FillAssetPath(IGameEntity gameEntity, string className, InterpreterContext context, List<string> assetPaths)
+	{
+	}
+}
