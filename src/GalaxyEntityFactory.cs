@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
 using UnityEngine;
 
 /// <summary>
@@ -26,8 +27,8 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 	}
 
 	/// <summary>
-	/// The nodes first (the fleets and hangars find their node's object), then the hangars (the
-	/// docking slots find theirs), then the fleets.
+	/// The planets first (their star systems find them), the nodes (the fleets and hangars find
+	/// their node's object), then the hangars (the docking slots find theirs), then the fleets.
 	/// </summary>
 	public void Load(Transform parent)
 	{
@@ -45,6 +46,11 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 
 		this.gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		List<IGameEntity> gameEntities = new List<IGameEntity>(this.gameEntityRepositoryService.GameEntities);
+		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is Planet))
+		{
+			this.Create(gameEntity);
+		}
+
 		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is GameNode))
 		{
 			this.Create(gameEntity);
@@ -95,6 +101,11 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 		{
 			galaxyEntityType = typeof(GalaxyNode);
 		}
+		else if (gameEntity is Planet)
+		{
+			galaxyEntityType = typeof(GalaxyPlanet);
+			cursorTargetType = typeof(GalaxyPlanetCursorTarget);
+		}
 		else if (gameEntity is Fleet)
 		{
 			galaxyEntityType = typeof(GalaxyFleet);
@@ -117,15 +128,19 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 		GalaxyEntityFactory.FillPlaceholders(galaxyEntity);
 		if (cursorTargetType != null)
 		{
-			GalaxyEntityFactory.FillPlaceholders(gameObject.AddComponent(cursorTargetType));
+			Component cursorTarget = gameObject.AddComponent(cursorTargetType);
+			GalaxyEntityFactory.FillPlaceholders(cursorTarget);
+			GuiPrefab.Awake(cursorTarget);
 		}
+
+		GuiPrefab.Awake(galaxyEntity);
 
 		this.gameObjects.Add(gameEntity.GUID, gameObject);
 		Cyrotor.Coroutine.StartCoroutine(galaxyEntity.Ignite(gameEntity)).RunUntilIsFinished();
 	}
 
 	// The fields a prefab fills: an object or a component gets a blank child holding it, a prefab (art
-	// that is not here) a blank object out of the scene.
+	// that is not here) a blank object out of the scene with its circle.
 	private static void FillPlaceholders(Component component)
 	{
 		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
@@ -134,7 +149,7 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 			{
 				Type fieldType = field.FieldType;
 				bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute), true);
-				if (!serialized || field.GetValue(component) != null || (fieldType != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract)))
+				if (!serialized || field.GetValue(component) != null || (!fieldType.IsAssignableFrom(typeof(GameObject)) && (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract)))
 				{
 					continue;
 				}
@@ -144,8 +159,13 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 				{
 					gameObject.transform.parent = component.transform;
 				}
+				else
+				{
+					// The galaxy's feedback prefabs (orbits, docking and guard circles) draw a circle.
+					gameObject.AddComponent<CircleRenderer>();
+				}
 
-				field.SetValue(component, (fieldType == typeof(GameObject)) ? (object)gameObject : ((fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType)));
+				field.SetValue(component, fieldType.IsAssignableFrom(typeof(GameObject)) ? (object)gameObject : ((fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType)));
 			}
 		}
 	}

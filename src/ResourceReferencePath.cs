@@ -1,4 +1,4 @@
-// Stand-in for the framework's asset reference: a resource path resolved through the engine's Resources.
+// Stand-in for the framework's asset reference: a resource path resolved through the engine's Resources; a missing prefab is a blank placeholder.
 using System;
 
 [Serializable]
@@ -13,10 +13,12 @@ public struct ResourceReferencePath
 
 	public T Resolve<T>() where T : UnityEngine.Object
 	{
-		if (string.IsNullOrEmpty(this.Path))
+		T asset = string.IsNullOrEmpty(this.Path) ? null : UnityEngine.Resources.Load<T>(this.Path);
+		// No art is here: a prefab missing from the build is a blank placeholder.
+		if (asset == null && typeof(T) == typeof(UnityEngine.GameObject))
 		{
-			return null;
+			asset = new UnityEngine.GameObject(this.Path ?? "Placeholder") as T;
 		}
-		return UnityEngine.Resources.Load<T>(this.Path);
+		return asset;
 	}
 }

@@ -56,7 +56,10 @@ public class ViewManager : Manager, IViewService, ICameraService
 		Services.AddService<IGalaxyEntityMappingService>(new GalaxyEntityMappingService());
 		Services.AddService<IVisibleGalaxyFleetRepositoryService>(new VisibleGalaxyFleetRepositoryService());
 		Services.AddService<IVisibleGalaxyHangarRepositoryService>(new VisibleGalaxyHangarRepositoryService());
+		Services.AddService<ICurvedLineRendererService>(new CurvedLineRendererService());
+		Services.AddService<ILineRendererService>(new LineRendererService());
 		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), 5);
+		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), (int)ViewTechniqueServiceID.StarSystem);
 		Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(new CameraPreRenderHookHandler { Loaded = true }, 0);
 		GameObject cameraObject = new GameObject("Camera");
 		cameraObject.transform.parent = this.transform;
