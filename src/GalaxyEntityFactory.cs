@@ -124,6 +124,8 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 
 		GameObject gameObject = new GameObject(galaxyEntityType.Name + "_" + gameEntity.GUID);
 		gameObject.transform.parent = this.parent;
+		// A hangar stays hidden until it shows itself, holding ships, and registers as visible.
+		gameObject.SetActive(!(gameEntity is Hangar));
 		GalaxyEntity galaxyEntity = (GalaxyEntity)gameObject.AddComponent(galaxyEntityType);
 		GalaxyEntityFactory.FillPlaceholders(galaxyEntity);
 		if (cursorTargetType != null)
