@@ -143,7 +143,7 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 
 	// The fields a prefab fills: an object or a component gets a blank child holding it, a prefab (art
 	// that is not here) a blank object out of the scene with its circle.
-	private static void FillPlaceholders(Component component)
+	public static void FillPlaceholders(Component component)
 	{
 		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
 		{

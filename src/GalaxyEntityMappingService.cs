@@ -1,4 +1,5 @@
-// Stand-in for the mapping of the game's entities to their art: no art is here, so an entity has no prefab and an object asked for by class is a blank placeholder.
+// Stand-in for the mapping of the game's entities to their art: no art is here, so an entity has no prefab and an object asked for by class is a blank placeholder holding the game's components its callers use.
+using System;
 using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -7,12 +8,25 @@ using UnityEngine;
 
 public class GalaxyEntityMappingService : IGalaxyEntityMappingService
 {
+	private static readonly Dictionary<string, Type> ComponentTypes = new Dictionary<string, Type>
+	{
+		{ "ClassWreckedMothership", typeof(WreckedMothershipCursorTarget) },
+		{ "VictoryWonderFeedback", typeof(GalaxyWonderVictoryFeedback) }
+	};
+
 	public string LastInstanciedObjectAssetName { get; private set; }
 
 	public GameObject Instantiate(string className, SimulationObject simulationObject, InterpreterContext context)
 	{
 		this.LastInstanciedObjectAssetName = className;
-		return new GameObject(className);
+		GameObject gameObject = new GameObject(className);
+		Type componentType;
+		if (className != null && GalaxyEntityMappingService.ComponentTypes.TryGetValue(className, out componentType))
+		{
+			GalaxyEntityFactory.FillPlaceholders(gameObject.AddComponent(componentType));
+		}
+
+		return gameObject;
 	}
 
 	public GameObject GetPrefab(IGameEntity gameEntity, string className, InterpreterContext context = null)

@@ -25,6 +25,8 @@ public class ViewManager : Manager, IViewService, ICameraService
 
 	private bool galaxyEntitiesPending;
 
+	private PathRenderer pathRenderer;
+
 	public ICameraController CameraController
 	{
 		get
@@ -61,6 +63,12 @@ public class ViewManager : Manager, IViewService, ICameraService
 		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), 5);
 		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), (int)ViewTechniqueServiceID.StarSystem);
 		Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(new CameraPreRenderHookHandler { Loaded = true }, 0);
+		// The galaxy view technique's path renderer computes the fleets' trajectories (it draws nothing).
+		GameObject pathRendererObject = new GameObject("PathRenderer");
+		pathRendererObject.transform.parent = this.transform;
+		this.pathRenderer = pathRendererObject.AddComponent<PathRenderer>();
+		GalaxyEntityFactory.FillPlaceholders(this.pathRenderer);
+		yield return this.pathRenderer.BindServices(Services.ServiceContainer);
 		GameObject cameraObject = new GameObject("Camera");
 		cameraObject.transform.parent = this.transform;
 		this.Camera = cameraObject.AddComponent<Camera>();
@@ -102,6 +110,11 @@ public class ViewManager : Manager, IViewService, ICameraService
 		if (this.galaxyEntitiesPending && galaxyView != null)
 		{
 			this.galaxyEntitiesPending = false;
+			if (!this.pathRenderer.Loaded)
+			{
+				this.StartCoroutine(this.pathRenderer.Load());
+			}
+
 			this.galaxyEntityFactory.Load(galaxyView.transform);
 			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
 		}

@@ -183,37 +183,60 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void AFleetLeftWithMovesIsIdleAndTheEndTurnWindowsNextIdleFleetButtonSelectsIt()
+	public void AFleetLeftWithMovesIsIdleAndTheEndTurnWindowsNextIdleFleetButtonSelectsItsDockingSlotAndOpensTheFleetsScreenOnItsShips()
 	{
 		Fleet idle = null;
-		string log = EconomyJobTests.Play(2, (turn, empire) =>
+		Cyrotor.Unity.View.CursorService cursorService = null;
+		string log = EconomyJobTests.Play(3, (turn, empire) =>
 		{
-			if (turn != 1)
+			if (turn == 1)
 			{
+				idle = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+				Assert.True(window.NextIdleFleetButton.Enable);
+				Assert.Equal("1", window.IdleFleetsCountLabel.Text);
+				cursorService = (Cyrotor.Unity.View.CursorService)Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+				window.SendMessage("OnNextIdleFleetCb", null);
+			}
+			else if (turn == 2)
+			{
+				// Once the galaxy is seen from its overview, the fleet's docking slot is selected and the fleets screen lists the fleet with its ships.
+				DockingSlotCursorTarget dockingSlot = (DockingSlotCursorTarget)cursorService.SelectedTarget;
+				Assert.Same(idle, dockingSlot.GalaxyFleets[0].Fleet);
+				FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+				Assert.True(screen.Shown);
+				Assert.Equal(new Garrison[] { idle }, screen.SelectedGarrisons);
+				Assert.True(idle.ShipsCount > 0);
+				Gui.GuiService.HideWindow(screen);
+			}
+		});
+		Assert.NotNull(cursorService);
+		Assert.DoesNotContain("did not allow the function to build the requested context", log);
+	}
+
+	[Fact]
+	public void TheHomeSystemsDockingSlotWithItsHangarSelectedOnTheGalaxyOpensTheFleetsScreenOnTheHangarAndItsShips()
+	{
+		Hangar hangar = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
 				return;
 			}
 
-			idle = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-			EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
-			Assert.True(window.NextIdleFleetButton.Enable);
-			Assert.Equal("1", window.IdleFleetsCountLabel.Text);
-			// The fleet clicked on the galaxy is listed by the fleets screen, then unselected there.
-			UnityEngine.GameObject fleetObject = new UnityEngine.GameObject("GalaxyGarrison");
-			GalaxyGarrison galaxyGarrison = fleetObject.AddComponent<GalaxyGarrison>();
-			GuiPrefab.Awake(fleetObject.AddComponent<GalaxyGarrisonCursorTarget>());
-			Cyrotor.Coroutine.StartCoroutine(galaxyGarrison.Ignite(idle)).RunUntilIsFinished();
-			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
-			cursorService.Select(galaxyGarrison.CursorTarget);
-			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), galaxyGarrison);
-			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(true);
-			Gui.GuiService.ShowWindow(screen);
-			screen.UnselectGarrison(idle);
-			window.SendMessage("OnNextIdleFleetCb", null);
-			Assert.Equal(new Garrison[] { idle }, screen.SelectedGarrisons);
+			hangar = empire.GetAgency<DepartmentOfDefense>().GetHangar(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node.NodePosition);
+			DockingSlotCursorTarget dockingSlot = Cyrotor.Unity.Framework.Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithHangar(hangar);
+			// As a click on the slot does.
+			Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(dockingSlot);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+			Assert.True(screen.Shown);
+			Assert.Contains(hangar, screen.Garrisons);
+			Assert.True(hangar.ShipsCount > 0);
 			Gui.GuiService.HideWindow(screen);
 		});
-		Assert.NotNull(idle);
-		Assert.DoesNotContain("did not allow the function to build the requested context", log);
+		Assert.NotNull(hangar);
 	}
 
 	[Fact]
@@ -544,11 +567,10 @@ public class GuiTests
 			}
 
 			Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-			// The galaxy view, an engine scene, shows the fleet with a garrison object and its cursor target.
-			UnityEngine.GameObject fleetObject = new UnityEngine.GameObject("GalaxyGarrison");
-			GalaxyGarrison galaxyGarrison = fleetObject.AddComponent<GalaxyGarrison>();
-			GuiPrefab.Awake(fleetObject.AddComponent<GalaxyGarrisonCursorTarget>());
-			Cyrotor.Coroutine.StartCoroutine(galaxyGarrison.Ignite(fleet)).RunUntilIsFinished();
+			// The galaxy view shows the fleet with its galaxy object and cursor target.
+			UnityEngine.GameObject fleetObject;
+			Assert.True(Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(fleet.GUID, out fleetObject));
+			GalaxyGarrison galaxyGarrison = fleetObject.GetComponent<GalaxyFleet>();
 			// As the fleet's label does when clicked.
 			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
 			cursorService.Select(galaxyGarrison.CursorTarget);
