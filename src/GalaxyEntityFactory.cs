@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
@@ -8,8 +7,8 @@ using Cyrotor.Unity.Gui;
 using UnityEngine;
 
 /// <summary>
-/// Makes the galaxy object of each game entity the galaxy view shows (a node with its docking
-/// controller, a fleet, a hangar), ignites it, and follows the entity repository: an entity added
+/// Makes the galaxy object of each game entity the galaxy view shows (a planet, a node with its
+/// docking controller, a hangar, a fleet), ignites it, and follows the entity repository: an entity added
 /// gets its object, an entity removed loses it. The objects draw nothing (the renderers are
 /// stand-ins); their controllers, docking slots and cursor targets run.
 /// </summary>

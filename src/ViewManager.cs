@@ -5,9 +5,9 @@ using Cyrotor.Unity.Game;
 using UnityEngine;
 
 /// <summary>
-/// The game's view manager: it registers the view service and the repository of the docking slots
-/// the galaxy view shows. While a game is on, the current view is
-/// the galaxy view, seen from a plain level; the scan view is switched on and off over it, and each switch is told to the
+/// The game's view manager: it registers the view service, the repository of the docking slots
+/// the galaxy view shows and the factory of the galaxy's entities. While a game is on, the current view is
+/// the galaxy view, seen from the overview level; the scan view is switched on and off over it, and each switch is told to the
 /// listeners of ScanViewSwitched. Its camera (which draws nothing) looks through the controller of the
 /// galaxy view's current level.
 /// </summary>
