@@ -21,8 +21,10 @@ public class GalaxyEntityMappingService : IGalaxyEntityMappingService
 		this.LastInstanciedObjectAssetName = className;
 		GameObject gameObject = new GameObject(className);
 		Type componentType;
-		if (className != null && GalaxyEntityMappingService.ComponentTypes.TryGetValue(className, out componentType))
+		if (className != null && (GalaxyEntityMappingService.ComponentTypes.TryGetValue(className, out componentType) || className.EndsWith("Module", StringComparison.Ordinal) || className.EndsWith("Probe", StringComparison.Ordinal)))
 		{
+			// A fleet's module (colonization, probes) flies to its target with its mesh and feedback.
+			componentType = componentType ?? typeof(GalaxyFleetActionModule);
 			GalaxyEntityFactory.FillPlaceholders(gameObject.AddComponent(componentType));
 		}
 

@@ -149,6 +149,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<EncounterSequenceDefinition>("EncounterSequences.xml");
 		GameLauncher.LoadDatabase<EncounterFlotillaMatchDefinition>("EncounterFlotillaMatches.xml");
 		GameLauncher.LoadDatabase<ResourceDepositDefinition>("ResourceDeposits.xml");
+		// The flights of a fleet's modules (colonization, probes) to their targets on the galaxy.
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Framework.AnimationCurve>("AnimationCurves.xml");
 		// The technologies are science elements too: the research screen's wrappers and the hacking of technologies read them there.
 		foreach (TechnologyDefinition technology in Databases.GetDatabase<TechnologyDefinition>(false))
 		{
