@@ -5,9 +5,9 @@ using Cyrotor.Unity.Game;
 using UnityEngine;
 
 /// <summary>
-/// The game's view manager: it registers the view service and the repository of the docking slots
-/// the galaxy view shows. While a game is on, the current view is
-/// the galaxy view, seen from a plain level; the scan view is switched on and off over it, and each switch is told to the
+/// The game's view manager: it registers the view service, the repository of the docking slots
+/// the galaxy view shows and the factory of the galaxy's entities. While a game is on, the current view is
+/// the galaxy view, seen from the overview level; the scan view is switched on and off over it, and each switch is told to the
 /// listeners of ScanViewSwitched. Its camera (which draws nothing) looks through the controller of the
 /// galaxy view's current level.
 /// </summary>
@@ -20,6 +20,12 @@ public class ViewManager : Manager, IViewService, ICameraService
 	public bool InScanViewMode { get; private set; }
 
 	public Camera Camera { get; private set; }
+
+	private GalaxyEntityFactory galaxyEntityFactory;
+
+	private bool galaxyEntitiesPending;
+
+	private PathRenderer pathRenderer;
 
 	public ICameraController CameraController
 	{
@@ -46,6 +52,23 @@ public class ViewManager : Manager, IViewService, ICameraService
 		Services.AddService<IViewService>(this);
 		Services.AddService<Cyrotor.Unity.View.IViewService>(this);
 		Services.AddService<IVisibleDockingSlotRepositoryService>(new VisibleDockingSlotRepositoryService());
+		// The galaxy's own entities: their objects, the visible fleets and hangars, and the renderers' stand-ins they use.
+		this.galaxyEntityFactory = new GalaxyEntityFactory();
+		Services.AddService<IGalaxyEntityFactoryService>(this.galaxyEntityFactory);
+		Services.AddService<IGalaxyEntityMappingService>(new GalaxyEntityMappingService());
+		Services.AddService<IVisibleGalaxyFleetRepositoryService>(new VisibleGalaxyFleetRepositoryService());
+		Services.AddService<IVisibleGalaxyHangarRepositoryService>(new VisibleGalaxyHangarRepositoryService());
+		Services.AddService<ICurvedLineRendererService>(new CurvedLineRendererService());
+		Services.AddService<ILineRendererService>(new LineRendererService());
+		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), 5);
+		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), (int)ViewTechniqueServiceID.StarSystem);
+		Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(new CameraPreRenderHookHandler { Loaded = true }, 0);
+		// The galaxy view technique's path renderer computes the fleets' trajectories (it draws nothing).
+		GameObject pathRendererObject = new GameObject("PathRenderer");
+		pathRendererObject.transform.parent = this.transform;
+		this.pathRenderer = pathRendererObject.AddComponent<PathRenderer>();
+		GalaxyEntityFactory.FillPlaceholders(this.pathRenderer);
+		yield return this.pathRenderer.BindServices(Services.ServiceContainer);
 		GameObject cameraObject = new GameObject("Camera");
 		cameraObject.transform.parent = this.transform;
 		this.Camera = cameraObject.AddComponent<Camera>();
@@ -80,6 +103,23 @@ public class ViewManager : Manager, IViewService, ICameraService
 		}
 	}
 
+	// The frame after a game is created, once its player is known, the galaxy shows its entities and is seen from the overview.
+	private void Update()
+	{
+		GalaxyView galaxyView = this.CurrentView as GalaxyView;
+		if (this.galaxyEntitiesPending && galaxyView != null)
+		{
+			this.galaxyEntitiesPending = false;
+			if (!this.pathRenderer.Loaded)
+			{
+				this.StartCoroutine(this.pathRenderer.Load());
+			}
+
+			this.galaxyEntityFactory.Load(galaxyView.transform);
+			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
+		}
+	}
+
 	private void GameService_GameChange(object sender, GameChangeEventArgs e)
 	{
 		if (e.Action == GameChangeAction.GameCreated && this.CurrentView == null)
@@ -92,12 +132,14 @@ public class ViewManager : Manager, IViewService, ICameraService
 			GameObject galaxyViewLevelObject = new GameObject("GalaxyViewLevel");
 			galaxyViewLevelObject.transform.parent = galaxyViewObject.transform;
 			galaxyViewLevelObject.AddComponent<GalaxyViewCameraController>();
-			galaxyViewLevelObject.AddComponent<GalaxyViewLevel>();
-			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_GalaxyOverview>();
+			this.galaxyEntitiesPending = true;
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
 		{
 			this.ForceScanViewStatus(false);
+			this.galaxyEntitiesPending = false;
+			this.galaxyEntityFactory.Unload();
 			UnityEngine.Object.Destroy(this.CurrentView.gameObject);
 			this.CurrentView = null;
 		}
