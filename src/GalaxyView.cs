@@ -102,5 +102,9 @@ public class GalaxyView : MonoBehaviour
 		this.StartCoroutine(next.ActivateAsync(true, parameters));
 		next.Focus(true);
 		this.GalaxyViewLevelTransitionCurrent.End();
+		if (Gui.GuiGameWindowServiceAvailable)
+		{
+			Gui.GuiGameWindowService.SetGalaxyViewLevel(next, 0f);
+		}
 	}
 }

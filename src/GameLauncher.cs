@@ -96,7 +96,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition), typeof(AttackSystemPirateDiplomaticActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition), typeof(AttackSystemPirateDiplomaticActionDefinition), typeof(ExpeditionFleetActionDefinition), typeof(DestroyPlanetFleetActionDefinition), typeof(LaunchMiningProbeFleetActionDefinition), typeof(InitiateTerraformationEmpireActionFleetActionDefinition), typeof(InitiateRestorationEmpireActionFleetActionDefinition), typeof(InitiateAnomalyReductionEmpireActionFleetActionDefinition), typeof(DecolonizeStarSystemActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -158,6 +158,7 @@ public static class GameLauncher
 		foreach (PlanetImprovementDefinition planetImprovement in Databases.GetDatabase<PlanetImprovementDefinition>(false))
 		{
 			Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(planetImprovement);
+			Databases.GetOrCreateDatabase<IndustryConstructibleElement>().Touch(planetImprovement);
 		}
 		// The runtime's content is loaded: its listeners (the GUI wrappers provider) build on it; the
 		// tables they read that the data doesn't fill stand empty.
@@ -165,6 +166,7 @@ public static class GameLauncher
 		Databases.GetOrCreateDatabase<FactionTrait>();
 		Databases.GetOrCreateDatabase<GovernmentDefinition>();
 		Databases.GetOrCreateDatabase<AnomalyDefinition>();
+		Databases.GetOrCreateDatabase<AnomalyReductionDefinition>();
 		Databases.GetOrCreateDatabase<EncounterPlayDefinition>();
 		Databases.GetOrCreateDatabase<EmpireImprovementDefinition>();
 		Databases.GetOrCreateDatabase<ScienceConstructibleElement>();

@@ -13,7 +13,7 @@ using UnityEngine;
 public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 {
 	// The windows of the game window, shown while a game is on.
-	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow), typeof(StarSystemLabelsWindow) };
+	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow), typeof(StarSystemLabelsWindow), typeof(InGameChatWindow) };
 
 	private readonly GuiManager guiManager;
 
@@ -28,6 +28,8 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 	private bool notificationAutoPopupDisabled;
 
 	private bool gameCreated;
+
+	private StarSystemNode levelStarSystemNode;
 
 	public GuiGameWindowService(GuiManager guiManager)
 	{
@@ -183,10 +185,25 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.notificationAutoPopupDisabled = true;
 	}
 
+	// The windows of a view level: a star system's level shows its planet labels (managed where the player has a
+	// colony there, seen from orbit elsewhere), the discovery level its focused planet's label.
 	public void SetGalaxyViewLevel(GalaxyViewLevel galaxyViewLevel, float transitionDuration)
 	{
 		this.CurrentGalaxyViewLevel = galaxyViewLevel;
 		this.notificationAutoPopupDisabled = false;
+		if (!this.GuiWindowsLoaded)
+		{
+			return;
+		}
+		StarSystemNode starSystemNode = (galaxyViewLevel is IStarSystemGalaxyViewLevel) ? this.FocusedStarSystemNode : null;
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		ColonizedStarSystem colonizedStarSystem = null;
+		bool managed = starSystemNode != null && colonizedStarSystemRepositoryService != null && colonizedStarSystemRepositoryService.TryGetValue(this.PlayerEmpire, starSystemNode.NodePosition, out colonizedStarSystem);
+		bool systemChanged = starSystemNode != this.levelStarSystemNode;
+		this.levelStarSystemNode = starSystemNode;
+		this.ShowLevelWindow<PlanetLabelsWindow_SystemManagement>(managed, systemChanged);
+		this.ShowLevelWindow<PlanetLabelsWindow_SystemOrbital>(starSystemNode != null && !managed, systemChanged);
+		this.ShowLevelWindow<PlanetLabelsWindow_SystemDiscovery>(galaxyViewLevel is GalaxyViewLevel_SystemDiscovery, false);
 	}
 
 	public void RequestGalaxyOverviewViewLevel(IGameEntityWithGalaxyPosition entityToFocus)
@@ -195,6 +212,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
 		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer);
+		this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
 	}
 
 	public void RequestGalaxyOverviewViewLevel(Vector3 transformToFocusOn)
@@ -220,6 +238,10 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.FocusedGameNode = starSystemNode;
 		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.SystemManagementLayer);
 		this.guiManager.ShowWindow<StarSystemScreen>(false);
+		IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+		GameObject galaxyEntity;
+		GalaxyStarSystem galaxyStarSystem = (galaxyEntityFactoryService != null && galaxyEntityFactoryService.TryGetValue(starSystemNodeGUID, out galaxyEntity)) ? galaxyEntity.GetComponent<GalaxyStarSystem>() : null;
+		this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), galaxyStarSystem);
 	}
 
 	// A quest's location is pointed at on the galaxy view, which is not drawn here.
@@ -372,6 +394,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.PlayerEmpire = null;
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
+		this.levelStarSystemNode = null;
 	}
 
 	private void BindToGame(Cyrotor.Unity.Gui.GuiWindow window)
@@ -393,6 +416,33 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			{
 				this.LayerDescriptorChanged(this, new LayerDescriptorChangedEventArgs(layerDescriptor));
 			}
+		}
+	}
+
+	private void RequestGalaxyViewLevelChange(Type galaxyViewLevelType, params object[] parameters)
+	{
+		GalaxyView galaxyView = (this.viewService != null) ? this.viewService.CurrentView as GalaxyView : null;
+		if (galaxyView != null)
+		{
+			galaxyView.RequestGalaxyViewLevelChange(galaxyViewLevelType, parameters);
+		}
+	}
+
+	// A window left shown on another star system is hidden at once and shown again on the focused one.
+	private void ShowLevelWindow<T>(bool show, bool systemChanged) where T : Cyrotor.Unity.Gui.GuiWindow
+	{
+		T window = this.guiManager.GetWindow<T>(show);
+		if (window == null)
+		{
+			return;
+		}
+		if (window.Shown && (!show || systemChanged))
+		{
+			this.guiManager.HideWindow(window, true);
+		}
+		if (show && !window.Shown)
+		{
+			this.Try(typeof(T).Name, () => this.guiManager.ShowWindow(window, false));
 		}
 	}
 

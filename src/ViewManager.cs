@@ -93,6 +93,10 @@ public class ViewManager : Manager, IViewService, ICameraService
 			galaxyViewLevelObject.transform.parent = galaxyViewObject.transform;
 			galaxyViewLevelObject.AddComponent<GalaxyViewCameraController>();
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel>();
+			// The levels of a star system, of a planet and of a system's discovery come after it.
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_SystemManagement>();
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_PlanetOverview>();
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_SystemDiscovery>();
 			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)

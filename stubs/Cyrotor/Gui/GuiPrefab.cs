@@ -72,7 +72,7 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType == typeof(GameObject) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path).gameObject);
+						field.SetValue(component, GuiPrefab.CreatePrefab(GuiPrefab.ItemName(field, component), field.DeclaringType, path).gameObject);
 						continue;
 					}
 
@@ -91,7 +91,7 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path));
+						field.SetValue(component, GuiPrefab.CreatePrefab(GuiPrefab.ItemName(field, component), field.DeclaringType, path));
 						continue;
 					}
 
@@ -150,6 +150,26 @@ namespace Cyrotor.Unity.Gui
 			{
 				awake.Invoke(component, null);
 			}
+		}
+
+		// The item of a prefab field ("XPrefab"): in a window of a kind of the field's window
+		// (PlanetLabelsWindow_SystemManagement), an abstract X is the item of that kind (PlanetLabel_SystemManagement).
+		private static string ItemName(FieldInfo field, Component component)
+		{
+			string itemName = field.Name.Substring(0, field.Name.Length - "Prefab".Length);
+			string ownerName = component.GetType().Name;
+			Assembly assembly = field.DeclaringType.Assembly;
+			Type itemType = assembly.GetType(itemName);
+			if (itemType != null && itemType.IsAbstract && ownerName.StartsWith(field.DeclaringType.Name, StringComparison.Ordinal))
+			{
+				Type kindType = assembly.GetType(itemName + ownerName.Substring(field.DeclaringType.Name.Length));
+				if (kindType != null && itemType.IsAssignableFrom(kindType))
+				{
+					return kindType.Name;
+				}
+			}
+
+			return itemName;
 		}
 
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
