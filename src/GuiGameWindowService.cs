@@ -196,6 +196,10 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			return;
 		}
 		StarSystemNode starSystemNode = (galaxyViewLevel is IStarSystemGalaxyViewLevel) ? this.FocusedStarSystemNode : null;
+		if (!(galaxyViewLevel is IStarSystemGalaxyViewLevel))
+		{
+			this.guiManager.HideWindow<StarSystemScreen>(false);
+		}
 		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		ColonizedStarSystem colonizedStarSystem = null;
 		bool managed = starSystemNode != null && colonizedStarSystemRepositoryService != null && colonizedStarSystemRepositoryService.TryGetValue(this.PlayerEmpire, starSystemNode.NodePosition, out colonizedStarSystem);
@@ -212,7 +216,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
 		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer);
-		this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
+		this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
 	}
 
 	public void RequestGalaxyOverviewViewLevel(Vector3 transformToFocusOn)
