@@ -2,5 +2,5 @@
 public enum ViewTechniqueServiceID
 {
 	None,
-	StarSystem = 3,
+	StarSystem = 5,
 }

@@ -111,6 +111,7 @@ namespace Cyrotor.Unity.View
 			this.ReportSelection();
 		}
 
+		// A view level leaving puts its cursor away; the listeners hear of the next level's cursor.
 		public void ResetCursorToNull()
 		{
 			if (this.CurrentCursor != null)
@@ -118,12 +119,7 @@ namespace Cyrotor.Unity.View
 				this.CurrentCursor.Activate(false);
 			}
 
-			Cursor previous = this.CurrentCursor;
 			this.CurrentCursor = null;
-			if (previous != null && this.CursorChanged != null)
-			{
-				this.CursorChanged(this, new CursorChangeEventArgs(previous, null));
-			}
 		}
 
 		private void ReportSelection()
