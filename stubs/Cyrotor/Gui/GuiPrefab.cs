@@ -72,7 +72,7 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType == typeof(GameObject) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(GuiPrefab.ItemName(field, component), field.DeclaringType, path).gameObject);
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path, component.GetType()).gameObject);
 						continue;
 					}
 
@@ -91,7 +91,7 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(GuiPrefab.ItemName(field, component), field.DeclaringType, path));
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path, component.GetType()));
 						continue;
 					}
 
@@ -152,37 +152,31 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
-		// The item of a prefab field ("XPrefab"): in a window of a kind of the field's window
-		// (PlanetLabelsWindow_SystemManagement), an abstract X is the item of that kind (PlanetLabel_SystemManagement).
-		private static string ItemName(FieldInfo field, Component component)
+		// In a kind of the field's owner (PlanetLabelsWindow_SystemManagement, PlanetPopulationEnumeratorRadial),
+		// an item is the item of that kind (PlanetLabel_SystemManagement, PlanetPopulationMarkerRadial) when there is one.
+		private static Type KindOf(Type itemType, Type owner, Type kind)
 		{
-			string itemName = field.Name.Substring(0, field.Name.Length - "Prefab".Length);
-			string ownerName = component.GetType().Name;
-			Assembly assembly = field.DeclaringType.Assembly;
-			Type itemType = assembly.GetType(itemName);
-			if (itemType != null && itemType.IsAbstract && ownerName.StartsWith(field.DeclaringType.Name, StringComparison.Ordinal))
+			int index = kind.Name.IndexOf(owner.Name, StringComparison.Ordinal);
+			if (itemType == null || kind == owner || index < 0)
 			{
-				Type kindType = assembly.GetType(itemName + ownerName.Substring(field.DeclaringType.Name.Length));
-				if (kindType != null && itemType.IsAssignableFrom(kindType))
-				{
-					return kindType.Name;
-				}
+				return itemType;
 			}
 
-			return itemName;
+			Type kindType = owner.Assembly.GetType(kind.Name.Substring(0, index) + itemType.Name + kind.Name.Substring(index + owner.Name.Length));
+			return (kindType != null && itemType.IsAssignableFrom(kindType)) ? kindType : itemType;
 		}
 
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
 		// or XItem when there is one, else the game's components its owner's code reads from items;
 		// it stays out of the scene, its copies go in.
-		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path)
+		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind)
 		{
 			Assembly assembly = owner.Assembly;
 			GameObject gameObject = new GameObject(itemName);
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
 			gameObject.AddComponent<AgeModifierSet>();
-			Type itemType = assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item");
+			Type itemType = GuiPrefab.KindOf(assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item"), owner, kind);
 			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
 			{
 				Component item = gameObject.AddComponent(itemType);
@@ -197,7 +191,7 @@ namespace Cyrotor.Unity.Gui
 				{
 					if (!path.Contains(readType))
 					{
-						Component item = gameObject.AddComponent(readType);
+						Component item = gameObject.AddComponent(GuiPrefab.KindOf(readType, owner, kind));
 						GuiPrefab.Fill(item, path);
 						GuiPrefab.Awake(item);
 					}
@@ -246,6 +240,11 @@ namespace Cyrotor.Unity.Gui
 
 					// The framework's widget accessors ("Field.AgeControl") look up their component too.
 					MethodInfo called = (MethodInfo)field.Module.ResolveMethod(BitConverter.ToInt32(code, index + 6));
+					// Through the widget's object ("Field.gameObject.GetComponent<T>()").
+					if (called.Name == "get_gameObject" && index + 15 <= code.Length && code[index + 10] == 0x6F)
+					{
+						called = (MethodInfo)field.Module.ResolveMethod(BitConverter.ToInt32(code, index + 11));
+					}
 					Type readType = (called.Name == "GetComponent" && called.IsGenericMethod) ? called.GetGenericArguments()[0] : ((called.IsSpecialName && called.Name.StartsWith("get_", StringComparison.Ordinal) && called.DeclaringType.Assembly == typeof(GuiPrefab).Assembly) ? called.ReturnType : null);
 					if (readType != null && typeof(Component).IsAssignableFrom(readType) && !readType.IsAbstract)
 					{
@@ -255,7 +254,7 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
-		// The game's own components the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()").
+		// The game's own components the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()") or makes ("InstantiateChild<T>()").
 		private static IEnumerable<Type> ItemTypesReadBy(Type owner)
 		{
 			List<Type> readTypes = new List<Type>();
@@ -281,7 +280,7 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
-					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren") ? called.GetGenericArguments()[0] : null;
+					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren" || called.Name == "InstantiateChild") ? called.GetGenericArguments()[0] : null;
 					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !readType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
 					{
 						readTypes.Add(readType);
