@@ -216,7 +216,10 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
 		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer);
-		this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
+		if (!(this.CurrentGalaxyViewLevel is GalaxyViewLevel_GalaxyOverview))
+		{
+			this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
+		}
 	}
 
 	public void RequestGalaxyOverviewViewLevel(Vector3 transformToFocusOn)
