@@ -95,7 +95,7 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<ShipDesignLayoutDefinition>("ShipDesignLayouts.xml");
 		GameLauncher.LoadDatabase<ModuleDefinition>("Modules.xml");
 		GameLauncher.LoadDatabase<ShipDesignDefinition>("ShipDesigns.xml");
-		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition), typeof(AttackSystemPirateDiplomaticActionDefinition));
+		GameLauncher.LoadDatabase<EntityActionDefinition>("EntityActions.xml", typeof(GoToFleetActionDefinition), typeof(MoveToFleetActionDefinition), typeof(AutoExploreFleetActionDefinition), typeof(ColonizeFleetActionDefinition), typeof(SuperColonizeFleetActionDefinition), typeof(DecolonizeGhostActionDefinition), typeof(AttackFleetActionDefinition), typeof(GroundBattleStarSystemActionDefinition), typeof(SiegeStarSystemActionDefinition), typeof(LockInGarrisonShipActionDefinition), typeof(SpecializeJuggernautCitadelShipActionDefinition), typeof(EmpireDiplomaticActionDefinition), typeof(TransferResourcesPirateDiplomaticActionDefinition), typeof(AttackSystemPirateDiplomaticActionDefinition), typeof(ExpeditionFleetActionDefinition), typeof(DestroyPlanetFleetActionDefinition), typeof(LaunchMiningProbeFleetActionDefinition), typeof(InitiateTerraformationEmpireActionFleetActionDefinition), typeof(InitiateRestorationEmpireActionFleetActionDefinition), typeof(InitiateAnomalyReductionEmpireActionFleetActionDefinition), typeof(DecolonizeStarSystemActionDefinition));
 		GameLauncher.LoadDatabase<TechnologyDefinition>("Technologies.xml");
 		GameLauncher.LoadDatabase<LawDefinition>("Laws.xml");
 		GameLauncher.LoadDatabase<ResourceConverterDefinition>("ResourceConverters.xml");
@@ -105,7 +105,6 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<GovernmentDefinition>("Governments.xml");
 		GameLauncher.LoadDatabase<PlanetColonizationConstructibleElement>("PlanetColonizationConstructibles.xml");
 		GameLauncher.LoadDatabase<PlanetImprovementDefinition>("PlanetImprovements.xml");
-		GameLauncher.LoadDatabase<IndustryConstructibleElement>("PlanetImprovements.xml", typeof(PlanetImprovementDefinition));
 		GameLauncher.LoadDatabase<LevelUpRuleDefinition>("LevelUpRules.xml");
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
@@ -161,6 +160,7 @@ public static class GameLauncher
 		foreach (PlanetImprovementDefinition planetImprovement in Databases.GetDatabase<PlanetImprovementDefinition>(false))
 		{
 			Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(planetImprovement);
+			Databases.GetOrCreateDatabase<IndustryConstructibleElement>().Touch(planetImprovement);
 		}
 		// The battle plays are unlocks: a technology that their prerequisite names gives them to the empire's deck.
 		foreach (EncounterPlayDefinition play in Databases.GetDatabase<EncounterPlayDefinition>(false))
@@ -173,6 +173,7 @@ public static class GameLauncher
 		Databases.GetOrCreateDatabase<FactionTrait>();
 		Databases.GetOrCreateDatabase<GovernmentDefinition>();
 		Databases.GetOrCreateDatabase<AnomalyDefinition>();
+		Databases.GetOrCreateDatabase<AnomalyReductionDefinition>();
 		Databases.GetOrCreateDatabase<EncounterPlayDefinition>();
 		Databases.GetOrCreateDatabase<EmpireImprovementDefinition>();
 		Databases.GetOrCreateDatabase<ScienceConstructibleElement>();
@@ -419,7 +420,7 @@ public static class GameLauncher
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		// The main menu reads its entries before any game.
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement));
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}

@@ -133,6 +133,10 @@ public class ViewManager : Manager, IViewService, ICameraService
 			galaxyViewLevelObject.transform.parent = galaxyViewObject.transform;
 			galaxyViewLevelObject.AddComponent<GalaxyViewCameraController>();
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_GalaxyOverview>();
+			// The levels of a star system, of a planet and of a system's discovery.
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_SystemManagement>();
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_PlanetOverview>();
+			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_SystemDiscovery>();
 			this.galaxyEntitiesPending = true;
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
