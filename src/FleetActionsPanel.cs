@@ -1,6 +1,90 @@
+using System;
+using UnityEngine;
+
 /// <summary>
-/// The fleets screen's panel of actions the selected fleets can take.
+/// The fleets screen's panel of actions the selected fleets can take: one item a fleet action
+/// button of the screen's GUI data, with the button or toggle named after that action.
 /// </summary>
 public class FleetActionsPanel : GuiPanel
 {
+	public AgeTransform FleetActionsTable;
+
+	public Transform FleetActionItemPrefab;
+
+	private Fleet fleet;
+
+	public override void Load()
+	{
+		base.Load();
+		foreach (FleetsScreenGuiElement.FleetActionButton button in FleetsScreen.FleetsScreenGuiElement.FleetActionButtons)
+		{
+			// AttackFleetAction has FleetActionButtonAttack, GroundBattleStarSystemAction FleetActionButtonGroundBattle.
+			string action = button.XmlSerializableActionDefinitionName.Replace("FleetAction", string.Empty).Replace("StarSystemAction", string.Empty);
+			Type control = Type.GetType("FleetActionButton" + action) ?? Type.GetType("FleetActionToggle" + action);
+			if (control != null && typeof(FleetActionControl).IsAssignableFrom(control))
+			{
+				GameObject item = this.FleetActionsTable.InstantiateChild(this.FleetActionItemPrefab, button.XmlSerializableActionDefinitionName).gameObject;
+				item.AddComponent<GuiHighlightBaseTarget>().BaseName = "FleetsScreen_{0}";
+				((FleetActionControl)item.AddComponent(control)).Load(button.ActionDefinitionName);
+			}
+		}
+	}
+
+	public override void Unload()
+	{
+		this.Bind(null);
+		foreach (FleetActionControl control in this.FleetActionsTable.GetChildren<FleetActionControl>(true))
+		{
+			control.Unload();
+		}
+
+		this.FleetActionsTable.DestroyAllChildren();
+		base.Unload();
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		FleetsScreen screen = base.GetComponentInParent<FleetsScreen>();
+		this.Bind((screen.SelectedGarrisons.Count > 0) ? (screen.SelectedGarrisons[0] as Fleet) : null);
+		foreach (FleetActionControl control in this.FleetActionsTable.GetChildren<FleetActionControl>(true))
+		{
+			if (this.fleet != null)
+			{
+				control.Refresh();
+				control.PostRefresh();
+			}
+		}
+	}
+
+	protected override void OnBeginHide(bool instant)
+	{
+		this.Bind(null);
+		base.OnBeginHide(instant);
+	}
+
+	private void Bind(Fleet fleet)
+	{
+		if (fleet == this.fleet)
+		{
+			return;
+		}
+
+		foreach (FleetActionControl control in this.FleetActionsTable.GetChildren<FleetActionControl>(true))
+		{
+			if (this.fleet != null)
+			{
+				control.Unbind();
+			}
+
+			if (fleet != null)
+			{
+				control.Bind(fleet, Gui.PlayerEmpire);
+			}
+
+			control.AgeTransform.Visible = fleet != null;
+		}
+
+		this.fleet = fleet;
+	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -20,6 +21,20 @@ public class GarrisonPanel : GuiPanel
 		this.GuiGarrison = new GuiGarrison(garrison);
 		this.Client = client;
 		this.Dirty = true;
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		if (this.GuiGarrison == null)
+		{
+			return;
+		}
+
+		List<Ship> ships = new List<Ship>(this.ShowHeroShip ? this.GuiGarrison.Garrison.ShipsIncludingHero : this.GuiGarrison.Garrison.Ships);
+		this.ShipTable.ReserveChildren(ships.Count, this.ShipItemPrefab, "ShipItem");
+		this.ShipTable.RefreshChildrenIList<Ship>(ships, (tableItem, ship, index) => tableItem.GetComponent<ShipItem>().Bind(new GuiShip(ship), this.Client));
+		this.ShipTable.ArrangeChildren(false);
 	}
 
 	public void Unbind()

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A wrecked mothership in the node's label window, with the fleet that could reclaim it.
+/// A wrecked mothership in the node's label window, with the fleet that could reclaim it; its
+/// click asks the window to reclaim it.
 /// </summary>
 public class WreckedMothershipItem : GuiBehaviour
 {
@@ -37,6 +38,14 @@ public class WreckedMothershipItem : GuiBehaviour
 		if (this.InProgressGroup != null)
 		{
 			this.InProgressGroup.Visible = this.WreckedMothership.IsInProgress;
+		}
+	}
+
+	private void OnReclaimCb(GameObject obj = null)
+	{
+		if (this.Client != null && this.WreckedMothership != null)
+		{
+			this.Client.SendMessage("OnReclaimMothership", this.WreckedMothership);
 		}
 	}
 }
