@@ -40,7 +40,7 @@ public class FleetsManagementPanel : GuiPanel
 		this.HoveredGarrison = null;
 		foreach (FleetLine line in this.FleetLinesTable.GetChildren<FleetLine>(false))
 		{
-			if (line.GuiGarrison != null && line.AgeTransform.GetGlobalPosition().Contains(AgeManager.Instance.Cursor) && line.CanAcceptAdditionnalShips(this.DraggedShips))
+			if (line.GuiGarrison != null && line.AgeTransform.GetGlobalPosition().Contains(AgeManager.Instance.Cursor))
 			{
 				this.HoveredGarrison = line.GuiGarrison.Garrison;
 			}
@@ -53,9 +53,10 @@ public class FleetsManagementPanel : GuiPanel
 	{
 		base.Refresh();
 		FleetsScreen screen = base.GetComponentInParent<FleetsScreen>();
+		List<Garrison> garrisons = screen.Garrisons.FindAll(garrison => !(garrison is Fleet) || !((Fleet)garrison).IsDestroyed);
 		this.UnbindLines();
-		this.FleetLinesTable.ReserveChildren(screen.Garrisons.Count, this.FleetLinePrefab, "FleetLine");
-		this.FleetLinesTable.RefreshChildrenIList<Garrison>(screen.Garrisons, (tableItem, garrison, index) =>
+		this.FleetLinesTable.ReserveChildren(garrisons.Count, this.FleetLinePrefab, "FleetLine");
+		this.FleetLinesTable.RefreshChildrenIList<Garrison>(garrisons, (tableItem, garrison, index) =>
 		{
 			FleetLine line = tableItem.GetComponent<FleetLine>();
 			line.Bind(garrison, base.gameObject, false);
