@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+using Xunit;
+
+// The fleets screen opened on a fleet clicked on the galaxy: its actions, its fleet list and ship
+// items, the attack's target window and the ship designer.
+[Collection("Databases")]
+public class FleetsScreenTests
+{
+	[Fact]
+	public void AnEnemyFleetIsAttackedFromTheAttackButtonAndTheLineChosenInItsTargetWindow()
+	{
+		List<string> lines = new List<string>();
+		BattleTests.BattleSetupScreenUser user = null;
+		EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			Game game = (Game)Services.GetService<IGameService>().Game;
+			MinorEmpire minor = (MinorEmpire)game.Empires.First(each => each is MinorEmpire);
+			NodePosition home = minor.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition;
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				// The other major at war has a fleet at the minor's home, where the player's scouts are; the minor gets one once at war.
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				foreach (int index in new int[] { 0, 1 })
+				{
+					EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(index, home, new Dictionary<StaticString, int> { { "ShipDesignScout", (index == 0) ? 3 : 1 } }));
+				}
+
+				user = BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 2)
+			{
+				// The scouts have met the minor: its window offers war.
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
+				window.Bind(minor, game.Galaxy.GetGameNode(home));
+				Gui.GuiService.ShowWindow(window, false);
+				window.RefreshNow();
+				EmpireActionButtonMinorDiplomacy war = window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction");
+				Assert.True(war.Button.Enable);
+				war.gameObject.SendMessage("OnClickCb", null);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(minor.Index, home, new Dictionary<StaticString, int> { { "ShipDesignScout", 1 } }));
+			}
+			else if (turn == 3)
+			{
+				FleetsScreen screen = FleetsScreenTests.OpenTheFleetsScreen(empire.GetAgency<DepartmentOfDefense>().Fleets.Last());
+				FleetActionControl attack = FleetsScreenTests.Action<FleetActionButtonAttack>(screen);
+				Assert.True(attack.GetComponent<FleetActionItem>().IsEnabled);
+				attack.SendMessage("OnClickCb", null);
+				TargetSelectionModalWindow window = Gui.GuiService.GetWindow<TargetSelectionModalWindow>(false);
+				Assert.True(window.Shown);
+				List<TargetFleetLine> targets = window.TargetFleetLinesTable.GetChildren<TargetFleetLine>(false);
+				lines.AddRange(targets.Select(line => line.GuiGarrison.Empire.Name.ToString()));
+				window.SendMessage("OnTargetFleetLineCb", targets.Find(line => line.GuiGarrison.Empire.Index == 1).gameObject);
+				Assert.False(window.Shown);
+			}
+		});
+
+		Assert.Equal(new string[] { "Empire#1", "Minor#2" }, lines.OrderBy(name => name).ToArray());
+		Assert.Equal(new int[] { 0, 1 }, user.ReportedEmpires.OrderBy(index => index).ToArray());
+	}
+
+	[Fact]
+	public void AScoutIsSetToExploreFromItsAutoExploreToggle()
+	{
+		Fleet scout = null;
+		List<EntityAction> actions = new List<EntityAction>();
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				FleetsScreenTests.CreateFleets(empire, 1);
+			}
+			else if (turn == 2)
+			{
+				scout = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
+				FleetActionControl toggle = FleetsScreenTests.Action<FleetActionToggleAutoExplore>(FleetsScreenTests.OpenTheFleetsScreen(scout));
+				Assert.True(toggle.GetComponent<FleetActionItem>().IsEnabled);
+				toggle.SendMessage("OnToggleCb", null);
+			}
+			else if (turn == 3)
+			{
+				actions.AddRange(empire.GetAgency<DepartmentOfLabour>().EntityActions);
+			}
+		});
+
+		Assert.Contains(actions, action => action is AutoExploreFleetAction && action.Initiator == scout);
+	}
+
+	[Fact]
+	public void ShipsDroppedOnAnotherFleetsLineJoinThatFleet()
+	{
+		List<Fleet> fleets = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				FleetsScreenTests.CreateFleets(empire, 2, 2);
+			}
+			else if (turn == 2)
+			{
+				fleets = empire.GetAgency<DepartmentOfDefense>().Fleets.Skip(1).ToList();
+				FleetsScreenTests.DropShips(fleets[0], fleets[1]);
+			}
+		});
+
+		Assert.True(fleets[0].IsDestroyed);
+		Assert.Equal(4, fleets[1].Ships.Count);
+	}
+
+	[Fact]
+	public void ShipsDroppedOnAFleetWithoutRoomForTheirCommandPointsStayInTheirFleet()
+	{
+		List<Fleet> fleets = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				FleetsScreenTests.CreateFleets(empire, 3, 2);
+			}
+			else if (turn == 2)
+			{
+				fleets = empire.GetAgency<DepartmentOfDefense>().Fleets.Skip(1).ToList();
+				// Five ships of a command point each are more than a fleet's four.
+				FleetsScreenTests.DropShips(fleets[0], fleets[1]);
+			}
+		});
+
+		Assert.Equal(new int[] { 3, 2 }, fleets.Select(fleet => fleet.Ships.Count).ToArray());
+	}
+
+	[Fact]
+	public void AShipItemOpensTheDesignerWhereAColonizerDesignIsMadeFromItsShip()
+	{
+		ShipDesign made = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				FleetsScreenTests.CreateFleets(empire, 1);
+			}
+			else if (turn == 2)
+			{
+				FleetsScreen screen = FleetsScreenTests.OpenTheFleetsScreen(empire.GetAgency<DepartmentOfDefense>().Fleets.Last());
+				ShipItem item = FleetsScreenTests.ShipItems(screen)[0];
+				item.SendMessage("OnDoubleClickCb", item.gameObject);
+				ShipDesignModalWindow designer = Gui.GuiService.GetWindow<ShipDesignModalWindow>(false);
+				Assert.True(designer.Shown);
+				Assert.True(designer.ShipDesignEditionPanel.SelectRole(designer.ShipDesignEditionPanel.GetAvailableRoles().Find(role => role.Name == "ShipRoleColonizer")));
+				designer.ShipDesignEditionPanel.UserName = "Settler";
+				designer.OnValidateCB();
+			}
+			else if (turn == 3)
+			{
+				made = empire.GetAgency<DepartmentOfDefense>().AvailableShipDesigns.Find(design => design.UserName == "Settler");
+			}
+		});
+
+		Assert.Equal("ShipRoleColonizer", made.Role.Name.ToString());
+		Assert.Equal("HullSmall", made.Hull.Name.ToString());
+	}
+
+	// As a click on the fleet's docking slot, which the galaxy view shows.
+	private static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
+	{
+		DockingSlotCursorTarget slot = Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet);
+		Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(slot);
+		FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+		Assert.True(screen.Shown);
+		screen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == fleet).SendMessage("OnToggleCb", null);
+		Assert.Equal(new Garrison[] { fleet }, screen.SelectedGarrisons);
+		return screen;
+	}
+
+	private static FleetActionControl Action<T>(FleetsScreen screen) where T : FleetActionControl
+	{
+		return screen.FleetActionsPanel.FleetActionsTable.GetChildren<T>(true)[0];
+	}
+
+	private static List<ShipItem> ShipItems(FleetsScreen screen)
+	{
+		return screen.ShipsManagementPanel.GarrisonPanelsTable.GetChildren<GarrisonPanel>(false)[0].ShipTable.GetChildren<ShipItem>(false);
+	}
+
+	// Fleets of scouts, of the given sizes, at the player's home.
+	private static void CreateFleets(Empire empire, params int[] sizes)
+	{
+		foreach (int size in sizes)
+		{
+			EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", size } }));
+		}
+	}
+
+	// The player drags the first fleet's selected ships and drops them on the other's line.
+	private static void DropShips(Fleet from, Fleet to)
+	{
+		FleetsScreen screen = FleetsScreenTests.OpenTheFleetsScreen(from);
+		ShipItem item = FleetsScreenTests.ShipItems(screen)[0];
+		Assert.True(item.SelectionToggle.State);
+		item.SendMessage("OnDragStartedCb", null);
+		// Where the screen's layout puts the list and the line under the cursor.
+		screen.FleetsManagementPanel.FleetLinesScrollView.AgeTransform.Width = 300f;
+		screen.FleetsManagementPanel.FleetLinesScrollView.AgeTransform.Height = 200f;
+		FleetLine line = screen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(each => each.GuiGarrison.Garrison == to);
+		line.AgeTransform.Y = 30f;
+		line.AgeTransform.Width = 300f;
+		AgeManager.Instance.AgeCursor.ScreenPoint = new Vector2(10f, 40f);
+		item.SendMessage("OnDragCompletedCb", null);
+	}
+}
