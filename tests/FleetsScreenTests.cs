@@ -75,6 +75,7 @@ public class FleetsScreenTests
 	{
 		Fleet scout = null;
 		List<EntityAction> actions = new List<EntityAction>();
+		bool left = false;
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			if (turn == 1)
@@ -91,10 +92,12 @@ public class FleetsScreenTests
 			else if (turn == 3)
 			{
 				actions.AddRange(empire.GetAgency<DepartmentOfLabour>().EntityActions);
+				left = scout.NodePosition != empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition;
 			}
 		});
 
-		Assert.Contains(actions, action => action is AutoExploreFleetAction && action.Initiator == scout);
+		Assert.Contains(actions, action => action is AutoExploreFleetAction && action.Initiator.GUID == scout.GUID);
+		Assert.True(left);
 	}
 
 	[Fact]
@@ -179,6 +182,8 @@ public class FleetsScreenTests
 		Assert.True(screen.Shown);
 		screen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == fleet).SendMessage("OnToggleCb", null);
 		Assert.Equal(new Garrison[] { fleet }, screen.SelectedGarrisons);
+		// The screen refreshes its panels at the next frame's update.
+		screen.RefreshNow();
 		return screen;
 	}
 
