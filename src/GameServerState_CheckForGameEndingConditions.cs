@@ -5,7 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Messaging;
 
 /// <summary>
-/// Checks, once orders are settled, whether the game ends; otherwise the next turn is saved and begins.
+/// Checks, once orders are settled, which empires are eliminated and whether the game ends; otherwise the next turn is saved and begins.
 /// </summary>
 public class GameServerState_CheckForGameEndingConditions : GameServerState<GameServerState_CheckForGameEndingConditions>
 {
@@ -56,6 +56,24 @@ public class GameServerState_CheckForGameEndingConditions : GameServerState<Game
 			yield break;
 		}
 		PlayerController serverPlayerController = playerControllerRepositoryControl.GetPlayerControllerById("server");
+		// A major empire left with no colonized star system and no fleet is marked, then eliminated.
+		List<int> eliminatedEmpireIndexes = new List<int>();
+		foreach (MajorEmpire majorEmpire in base.GameServer.Game.EnumerableNonEliminatedMajorEmpires)
+		{
+			if (majorEmpire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems.Count == 0 && majorEmpire.GetAgency<DepartmentOfDefense>().Fleets.Count == 0)
+			{
+				eliminatedEmpireIndexes.Add(majorEmpire.Index);
+				serverPlayerController.PostOrder(new OrderMarkEmpireForElimination(majorEmpire.Index));
+			}
+		}
+		foreach (int eliminatedEmpireIndex in eliminatedEmpireIndexes)
+		{
+			serverPlayerController.PostOrder(new OrderEliminateEmpire(eliminatedEmpireIndex));
+		}
+		while (base.GameServer.HasPendingOrders || !base.VerifyGameClientOrderProcessingSynchronization(false))
+		{
+			yield return null;
+		}
 		Dictionary<string, List<int>> victoriousEmpiresPerVictoryConditionName = new Dictionary<string, List<int>>();
 		victoryManagementService.ServerCheckForVictoryConditions(serverPlayerController, base.GameServer.Game.Turn, victoriousEmpiresPerVictoryConditionName);
 		if (victoriousEmpiresPerVictoryConditionName.Count == 0)
