@@ -94,10 +94,16 @@ public class ViewManager : Manager, IViewService, ICameraService
 			galaxyViewLevelObject.AddComponent<GalaxyViewCameraController>();
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel>();
 			galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel));
+			// Its technique draws nothing; its ancillaries hold the primitives and the hacking operations' renderers.
+			galaxyViewObject.AddComponent<GalaxyViewPrimitivesRenderer>();
+			galaxyViewObject.AddComponent<HackingOperationRenderer>();
+			galaxyView.CurrentGalaxyViewTechnique = galaxyViewObject.AddComponent<GalaxyViewTechnique>();
+			galaxyView.CurrentGalaxyViewTechnique.StartCoroutine(galaxyView.CurrentGalaxyViewTechnique.Load());
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
 		{
 			this.ForceScanViewStatus(false);
+			((GalaxyView)this.CurrentView).CurrentGalaxyViewTechnique.Unload();
 			UnityEngine.Object.Destroy(this.CurrentView.gameObject);
 			this.CurrentView = null;
 		}
