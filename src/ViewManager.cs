@@ -138,12 +138,18 @@ public class ViewManager : Manager, IViewService, ICameraService
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_PlanetOverview>();
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_SystemDiscovery>();
 			this.galaxyEntitiesPending = true;
+			// Its technique draws nothing; its ancillaries hold the primitives and the hacking operations' renderers.
+			galaxyViewObject.AddComponent<GalaxyViewPrimitivesRenderer>();
+			galaxyViewObject.AddComponent<HackingOperationRenderer>();
+			galaxyView.CurrentGalaxyViewTechnique = galaxyViewObject.AddComponent<GalaxyViewTechnique>();
+			galaxyView.CurrentGalaxyViewTechnique.StartCoroutine(galaxyView.CurrentGalaxyViewTechnique.Load());
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
 		{
 			this.ForceScanViewStatus(false);
 			this.galaxyEntitiesPending = false;
 			this.galaxyEntityFactory.Unload();
+			((GalaxyView)this.CurrentView).CurrentGalaxyViewTechnique.Unload();
 			UnityEngine.Object.Destroy(this.CurrentView.gameObject);
 			this.CurrentView = null;
 		}
