@@ -127,6 +127,7 @@ public class SiegeStarSystemAction : StarSystemAction, ISerializable
 	protected override void ClientInitialize()
 	{
 		base.ClientInitialize();
+		base.ColonizedStarSystem.AddDescriptor(Databases.GetDatabase<SimulationDescriptor>(false).GetValue(SiegeStarSystemActionDefinition.BesiegedSystemTag), false);
 		base.ColonizedStarSystem.NotifyStarSystemSiegeStateChanged();
 		IEventService service = Services.GetService<IEventService>();
 		service.Notify(new EventSystemBesieged(base.ColonizedStarSystem.Empire, base.Initiator.GetEmpire(), base.ColonizedStarSystem));
@@ -138,6 +139,7 @@ public class SiegeStarSystemAction : StarSystemAction, ISerializable
 		{
 			// Clears the siege power so the system does not stay besieged after the action ends.
 			base.ColonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.OrbitingSiegePower, 0f);
+			base.ColonizedStarSystem.RemoveDescriptorByName(SiegeStarSystemActionDefinition.BesiegedSystemTag);
 			base.ColonizedStarSystem.Refresh(false);
 		}
 		base.ClientFinalize();

@@ -71,6 +71,45 @@ public class FleetsScreenTests
 	}
 
 	[Fact]
+	public void TroopshipsAtWarWithAMinorInvadeItsHomeFromTheGroundBattleButton()
+	{
+		MinorEmpire minor = null;
+		NodePosition home = default(NodePosition);
+		Game game = null;
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			game = (Game)Services.GetService<IGameService>().Game;
+			minor = (MinorEmpire)game.Empires.First(each => each is MinorEmpire);
+			home = minor.GetAgency<DepartmentOfTheInterior>().HomeSystem?.NodePosition ?? home;
+			if (turn == 1)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, home, new Dictionary<StaticString, int> { { "ShipDesignTroopship", 4 } }));
+			}
+			else if (turn == 2)
+			{
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
+				window.Bind(minor, game.Galaxy.GetGameNode(home));
+				Gui.GuiService.ShowWindow(window, false);
+				window.RefreshNow();
+				window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction").gameObject.SendMessage("OnClickCb", null);
+			}
+			else if (turn == 3)
+			{
+				FleetActionControl invade = FleetsScreenTests.Action<FleetActionButtonGroundBattle>(FleetsScreenTests.OpenTheFleetsScreen(empire.GetAgency<DepartmentOfDefense>().Fleets.Last()));
+				Assert.True(invade.GetComponent<FleetActionItem>().IsEnabled);
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
+				invade.SendMessage("OnClickCb", null);
+			}
+			else if (turn == 5)
+			{
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised -= BattleTests.ChooseAsThePlayer;
+			}
+		});
+
+		Assert.Contains(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(home));
+	}
+
+	[Fact]
 	public void AScoutIsSetToExploreFromItsAutoExploreToggle()
 	{
 		Fleet scout = null;
