@@ -432,7 +432,7 @@ public class BattleTests
 		MinorEmpire minor;
 		NodePosition home;
 		float manpowerAfterBattle;
-		Game game = BattleTests.InvadeAMinorsHomeSystem(4, out minor, out home, out manpowerAfterBattle);
+		Game game = BattleTests.InvadeAMinorsHomeSystem(4, 6, out minor, out home, out manpowerAfterBattle);
 
 		Assert.Equal(DiplomaticRelationState.Names.Minor.Integrated, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(minor).State.Name);
 		Assert.Contains(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(home));
@@ -444,12 +444,12 @@ public class BattleTests
 		MinorEmpire minor;
 		NodePosition home;
 		float manpowerAfterBattle;
-		Game game = BattleTests.InvadeAMinorsHomeSystem(1, out minor, out home, out manpowerAfterBattle);
+		Game game = BattleTests.InvadeAMinorsHomeSystem(1, 9, out minor, out home, out manpowerAfterBattle);
 
 		ColonizedStarSystem system = Assert.Single(minor.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems);
 		Assert.Equal(home, system.NodePosition);
 		Assert.Equal(DiplomaticRelationState.Names.Minor.War, game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(minor).State.Name);
-		// The defenders lost some of their 40 men and got them back from the minor's manpower.
+		// The defenders lost some of their 40 men and got them back from the minor's manpower, 10 a turn.
 		Assert.InRange(manpowerAfterBattle, 1f, 39f);
 		Assert.Equal(40f, system.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
 	}
@@ -482,7 +482,7 @@ public class BattleTests
 		MinorEmpire minor;
 		NodePosition home;
 		float manpowerAfterBattle;
-		BattleTests.InvadeAMinorsHomeSystem(4, out minor, out home, out manpowerAfterBattle, (sender, e) =>
+		BattleTests.InvadeAMinorsHomeSystem(4, 6, out minor, out home, out manpowerAfterBattle, (sender, e) =>
 		{
 			EventGroundBattleReport report = e.RaisedEvent as EventGroundBattleReport;
 			if (report != null && report.Empire == Gui.PlayerEmpire)
@@ -578,13 +578,13 @@ public class BattleTests
 
 	// The player settles its home, sends troopships to a minor's home system, declares war on the
 	// minor with the button of its diplomacy window, then invades the system.
-	private static Game InvadeAMinorsHomeSystem(int troopshipCount, out MinorEmpire minor, out NodePosition home, out float manpowerAfterBattle, EventHandler<Cyrotor.Unity.Event.EventRaisedEventArgs> alsoAtTheBattle = null)
+	private static Game InvadeAMinorsHomeSystem(int troopshipCount, int turns, out MinorEmpire minor, out NodePosition home, out float manpowerAfterBattle, EventHandler<Cyrotor.Unity.Event.EventRaisedEventArgs> alsoAtTheBattle = null)
 	{
 		Game game = null;
 		float manpower = -1f;
 		MinorEmpire target = null;
 		NodePosition position = default(NodePosition);
-		EconomyJobTests.Play(6, (turn, empire) =>
+		EconomyJobTests.Play(turns, (turn, empire) =>
 		{
 			game = (Game)Services.GetService<IGameService>().Game;
 			Cyrotor.Unity.Event.IEventService events = Services.GetService<Cyrotor.Unity.Event.IEventService>();
