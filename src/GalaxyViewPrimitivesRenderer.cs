@@ -125,20 +125,24 @@ public class GalaxyViewPrimitivesRenderer : GalaxyViewTechniqueAncillary, ILineR
 
 	public void ChangeColorSlot(int slotIndex, Color color, float speed)
 	{
-		this.colorSlots[slotIndex] = color;
+		this.ChangeColorSlot(slotIndex, color, 0f, speed);
 	}
 
 	public void ChangeColorSlot(int slotIndex, Color color, float delay, float speed)
 	{
-		this.colorSlots[slotIndex] = color;
+		if (slotIndex > 0 && slotIndex < this.colorSlots.Count)
+		{
+			this.colorSlots[slotIndex] = color;
+		}
 	}
 
 	public void FreeColorSlot(int slotIndex)
 	{
 	}
 
+	// The predefined slot (white, opaque) is shared.
 	public int GetPredefinedColorSlotIndex(PredefinedGPUColor predefinedColor)
 	{
-		return (int)predefinedColor;
+		return 0;
 	}
 }

@@ -52,17 +52,12 @@ public class ViewManager : Manager, IViewService, ICameraService
 		Services.AddService<IViewService>(this);
 		Services.AddService<Cyrotor.Unity.View.IViewService>(this);
 		Services.AddService<IVisibleDockingSlotRepositoryService>(new VisibleDockingSlotRepositoryService());
-		// The galaxy's own entities: their objects, the visible fleets and hangars, and the renderers' stand-ins they use.
+		// The galaxy's own entities: their objects, the visible fleets and hangars (the renderers they use are the galaxy view technique's).
 		this.galaxyEntityFactory = new GalaxyEntityFactory();
 		Services.AddService<IGalaxyEntityFactoryService>(this.galaxyEntityFactory);
 		Services.AddService<IGalaxyEntityMappingService>(new GalaxyEntityMappingService());
 		Services.AddService<IVisibleGalaxyFleetRepositoryService>(new VisibleGalaxyFleetRepositoryService());
 		Services.AddService<IVisibleGalaxyHangarRepositoryService>(new VisibleGalaxyHangarRepositoryService());
-		Services.AddService<ICurvedLineRendererService>(new CurvedLineRendererService());
-		Services.AddService<ILineRendererService>(new LineRendererService());
-		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), 5);
-		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(new GPUColorEvolutionService(), (int)ViewTechniqueServiceID.StarSystem);
-		Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(new CameraPreRenderHookHandler { Loaded = true }, 0);
 		// The galaxy view technique's path renderer computes the fleets' trajectories (it draws nothing).
 		GameObject pathRendererObject = new GameObject("PathRenderer");
 		pathRendererObject.transform.parent = this.transform;
@@ -142,7 +137,7 @@ public class ViewManager : Manager, IViewService, ICameraService
 			galaxyViewObject.AddComponent<GalaxyViewPrimitivesRenderer>();
 			galaxyViewObject.AddComponent<HackingOperationRenderer>();
 			galaxyView.CurrentGalaxyViewTechnique = galaxyViewObject.AddComponent<GalaxyViewTechnique>();
-			galaxyView.CurrentGalaxyViewTechnique.StartCoroutine(galaxyView.CurrentGalaxyViewTechnique.Load());
+			Cyrotor.Coroutine.StartCoroutine(galaxyView.CurrentGalaxyViewTechnique.Load()).RunUntilIsFinished();
 		}
 		else if (e.Action == GameChangeAction.Releasing && this.CurrentView != null)
 		{
