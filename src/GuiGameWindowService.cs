@@ -186,7 +186,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 	}
 
 	// The windows of a view level: a star system's level shows its planet labels (managed where the player has a
-	// colony there, seen from orbit elsewhere), the discovery level its focused planet's label.
+	// colony there, seen from orbit elsewhere) and its wrecked motherships, the discovery level its focused planet's label.
 	public void SetGalaxyViewLevel(GalaxyViewLevel galaxyViewLevel, float transitionDuration)
 	{
 		this.CurrentGalaxyViewLevel = galaxyViewLevel;
@@ -208,6 +208,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.ShowLevelWindow<PlanetLabelsWindow_SystemManagement>(managed, systemChanged);
 		this.ShowLevelWindow<PlanetLabelsWindow_SystemOrbital>(starSystemNode != null && !managed, systemChanged);
 		this.ShowLevelWindow<PlanetLabelsWindow_SystemDiscovery>(galaxyViewLevel is GalaxyViewLevel_SystemDiscovery, false);
+		this.ShowLevelWindow<WreckedMothershipLabelWindow>(starSystemNode != null, systemChanged);
 	}
 
 	public void RequestGalaxyOverviewViewLevel(IGameEntityWithGalaxyPosition entityToFocus)

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Xunit;
 
@@ -69,13 +71,60 @@ public class PlanetLabelsTests
 		Assert.True(shown);
 	}
 
+	// The other empire's mothership, sunk by the player's scouts where it stands, lies in its system as a
+	// wreck: the system's level, opened from its galaxy label, shows the wreck's window listing it.
+	[Fact]
+	public void AnEnemyMothershipSunkInItsSystemIsListedByTheWreckWindowOfTheSystemsLevel()
+	{
+		Fleet attacked = null;
+		string theirs = null;
+		List<string> listed = new List<string>();
+		EconomyJobTests.Play(5, (turn, us) =>
+		{
+			Empire them = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			if (turn == 1)
+			{
+				attacked = them.GetAgency<DepartmentOfDefense>().Fleets[0];
+				theirs = them.Name;
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 3);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+				BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 2)
+			{
+				Fleet attacking = us.GetAgency<DepartmentOfDefense>().Fleets[1];
+				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
+			}
+			else if (turn == 3)
+			{
+				PlanetLabelsTests.OpenSystem(((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(attacked.NodePosition));
+			}
+			else if (turn == 4)
+			{
+				WreckedMothershipLabelWindow window = Gui.GuiService.GetWindow<WreckedMothershipLabelWindow>(false);
+				Assert.True(window.Shown);
+				listed.AddRange(window.CuriositiesTable.GetChildren<WreckedMothershipItem>(false).Select(item => item.WreckedMothership.Mothership.Empire.Name.ToString()));
+			}
+		});
+		Assert.Equal(new[] { theirs }, listed);
+	}
+
 	// The user clicks the home system's label on the galaxy: its level shows the planet labels.
 	private static PlanetLabelsWindow_SystemManagement OpenHomeSystem(Empire empire)
 	{
-		GameNode home = empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0].Node;
-		StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == home);
-		label.SendMessage("OnRequestManagementView", null);
+		PlanetLabelsTests.OpenSystem(empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0].Node);
 		return Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false);
+	}
+
+	private static void OpenSystem(GameNode node)
+	{
+		StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == node);
+		label.SendMessage("OnRequestManagementView", null);
 	}
 
 	private static List<PlanetLabel_SystemManagement> Labels(PlanetLabelsWindow_SystemManagement window)

@@ -174,7 +174,7 @@ namespace Cyrotor.Unity.Gui
 			return (kindType != null && itemType.IsAssignableFrom(kindType)) ? kindType : itemType;
 		}
 
-		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
+		// An item prefab (a field named after its item, "XPrefab") holds its item, the component named X
 		// or XItem when there is one, else the game's components its owner's code reads from items;
 		// it stays out of the scene, its copies go in.
 		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind)
@@ -184,7 +184,9 @@ namespace Cyrotor.Unity.Gui
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
 			gameObject.AddComponent<AgeModifierSet>();
-			Type itemType = GuiPrefab.KindOf(assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item"), owner, kind);
+			// A type named X that is no component (a game entity such as Curiosity) is not the item.
+			Type namedType = assembly.GetType(itemName);
+			Type itemType = GuiPrefab.KindOf((namedType != null && typeof(Component).IsAssignableFrom(namedType)) ? namedType : assembly.GetType(itemName + "Item"), owner, kind);
 			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
 			{
 				Component item = gameObject.AddComponent(itemType);
