@@ -8,11 +8,12 @@ using UnityEngine;
 
 /// <summary>
 /// Makes the galaxy object of each game entity the galaxy view shows (a planet, a node with its
-/// docking controller, a hangar, a fleet), ignites it, and follows the entity repository: an entity added
+/// docking controller, a hangar, a fleet, a probe, an obliterator's projectile), ignites it, and follows the entity repository: an entity added
 /// gets its object, an entity removed loses it. The objects draw nothing (the renderers are
-/// stand-ins); their controllers, docking slots and cursor targets run.
+/// stand-ins); their controllers, docking slots and cursor targets run. It is also the culling
+/// service: the camera draws nothing and sees the whole galaxy, so every active object is in view.
 /// </summary>
-public class GalaxyEntityFactory : IGalaxyEntityFactoryService
+public class GalaxyEntityFactory : IGalaxyEntityFactoryService, IGalaxyEntityCullingService
 {
 	private readonly Dictionary<GameEntityGUID, GameObject> gameObjects = new Dictionary<GameEntityGUID, GameObject>();
 
@@ -23,6 +24,25 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 	public bool TryGetValue(GameEntityGUID guid, out GameObject gameObject)
 	{
 		return this.gameObjects.TryGetValue(guid, out gameObject);
+	}
+
+	public bool TryGetVisibleEntities<T>(out List<IGalaxyEntityWithCulling> visibleEntities) where T : IGalaxyEntityWithCulling
+	{
+		visibleEntities = new List<IGalaxyEntityWithCulling>();
+		foreach (GameObject gameObject in this.gameObjects.Values)
+		{
+			T galaxyEntity = gameObject.GetComponent<T>();
+			if (galaxyEntity != null)
+			{
+				galaxyEntity.Visible = gameObject.activeInHierarchy;
+				if (galaxyEntity.Visible)
+				{
+					visibleEntities.Add(galaxyEntity);
+				}
+			}
+		}
+
+		return visibleEntities.Count > 0;
 	}
 
 	/// <summary>
@@ -60,7 +80,7 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 			this.Create(gameEntity);
 		}
 
-		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is Fleet))
+		foreach (IGameEntity gameEntity in gameEntities.FindAll(entity => entity is Fleet || entity is Probe || entity is ObliteratorProjectile))
 		{
 			this.Create(gameEntity);
 		}
@@ -114,6 +134,14 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 		{
 			galaxyEntityType = typeof(GalaxyHangar);
 			cursorTargetType = typeof(GalaxyHangarCursorTarget);
+		}
+		else if (gameEntity is Probe)
+		{
+			galaxyEntityType = typeof(GalaxyProbe);
+		}
+		else if (gameEntity is ObliteratorProjectile)
+		{
+			galaxyEntityType = typeof(GalaxyObliteratorProjectile);
 		}
 
 		if (galaxyEntityType == null || this.gameObjects.ContainsKey(gameEntity.GUID))

@@ -13,7 +13,7 @@ using UnityEngine;
 public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 {
 	// The windows of the game window, shown while a game is on.
-	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow), typeof(StarSystemLabelsWindow), typeof(InGameChatWindow) };
+	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow), typeof(StarSystemLabelsWindow), typeof(InGameChatWindow), typeof(ProbeLabelsWindow), typeof(ObliteratorProjectileLabelsWindow) };
 
 	private readonly GuiManager guiManager;
 

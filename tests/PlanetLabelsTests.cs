@@ -114,6 +114,31 @@ public class PlanetLabelsTests
 		Assert.Equal(new[] { theirs }, listed);
 	}
 
+	// A probe launched by the player's mothership flies off with its label on the galaxy, which tells the
+	// turns it has left.
+	[Fact]
+	public void AProbeLaunchedByTheMothershipShowsItsLabelWithItsTurnsLeft()
+	{
+		List<string> shown = new List<string>();
+		EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				// The fleet's launch button posts this action with the direction picked on the galaxy.
+				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				EntityActionDefinition launch = EntityActionDefinition.GetEntityActionDefinition(LaunchProbeFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, launch, fleet, launch.BuildEntityActionContext(fleet, new UnityEngine.Vector3(1f, 0f, 0f))));
+			}
+			else if (turn == 2)
+			{
+				Probe probe = empire.GetAgency<DepartmentOfDefense>().Probes.Single();
+				ProbeLabelsWindow window = Gui.GuiService.GetWindow<ProbeLabelsWindow>(false);
+				shown.AddRange(window.LabelsContainer.GetComponentsInChildren<ProbeLabel>().Where(label => label.Shown).Select(label => (label.Entity == probe) + ":" + label.DurationLabel.Text));
+			}
+		});
+		Assert.Equal(new[] { "True:2[turn]" }, shown);
+	}
+
 	// The user clicks the home system's label on the galaxy: its level shows the planet labels.
 	private static PlanetLabelsWindow_SystemManagement OpenHomeSystem(Empire empire)
 	{

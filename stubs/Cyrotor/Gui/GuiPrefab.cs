@@ -165,12 +165,21 @@ namespace Cyrotor.Unity.Gui
 		private static Type KindOf(Type itemType, Type owner, Type kind)
 		{
 			int index = kind.Name.IndexOf(owner.Name, StringComparison.Ordinal);
-			if (itemType == null || kind == owner || index < 0)
+			// Or the owner and its kind end alike, and the item's name starts as the owner's does
+			// (VisibleEntityLabelsWindow and ProbeLabelsWindow: VisibleEntityLabel and ProbeLabel).
+			int common = 0;
+			while (common < owner.Name.Length && common < kind.Name.Length && owner.Name[owner.Name.Length - 1 - common] == kind.Name[kind.Name.Length - 1 - common])
+			{
+				common++;
+			}
+
+			string ownerStart = owner.Name.Substring(0, owner.Name.Length - common);
+			if (itemType == null || kind == owner || (index < 0 && (common == 0 || !itemType.Name.StartsWith(ownerStart, StringComparison.Ordinal))))
 			{
 				return itemType;
 			}
 
-			Type kindType = owner.Assembly.GetType(kind.Name.Substring(0, index) + itemType.Name + kind.Name.Substring(index + owner.Name.Length));
+			Type kindType = owner.Assembly.GetType((index >= 0) ? kind.Name.Substring(0, index) + itemType.Name + kind.Name.Substring(index + owner.Name.Length) : kind.Name.Substring(0, kind.Name.Length - common) + itemType.Name.Substring(ownerStart.Length));
 			return (kindType != null && itemType.IsAssignableFrom(kindType)) ? kindType : itemType;
 		}
 
@@ -203,13 +212,19 @@ namespace Cyrotor.Unity.Gui
 				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
-					if (!path.Contains(readType))
+					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract)
 					{
 						Component item = gameObject.AddComponent(GuiPrefab.KindOf(readType, owner, kind));
 						GuiPrefab.Fill(item, path);
 						GuiPrefab.Awake(item);
 					}
 				}
+			}
+
+			// A panel's prefab is kept hidden: its owner shows each copy it places.
+			if (gameObject.GetComponent<GuiPanel>() != null)
+			{
+				gameObject.GetComponent<AgeTransform>().Visible = false;
 			}
 
 			return gameObject.transform;
@@ -295,7 +310,7 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren" || called.Name == "InstantiateChild") ? called.GetGenericArguments()[0] : null;
-					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !readType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
+					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
 					{
 						readTypes.Add(readType);
 					}
