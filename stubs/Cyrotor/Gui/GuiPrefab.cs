@@ -165,16 +165,25 @@ namespace Cyrotor.Unity.Gui
 		private static Type KindOf(Type itemType, Type owner, Type kind)
 		{
 			int index = kind.Name.IndexOf(owner.Name, StringComparison.Ordinal);
-			if (itemType == null || kind == owner || index < 0)
+			// Or the owner and its kind end alike, and the item's name starts as the owner's does
+			// (VisibleEntityLabelsWindow and ProbeLabelsWindow: VisibleEntityLabel and ProbeLabel).
+			int common = 0;
+			while (common < owner.Name.Length && common < kind.Name.Length && owner.Name[owner.Name.Length - 1 - common] == kind.Name[kind.Name.Length - 1 - common])
+			{
+				common++;
+			}
+
+			string ownerStart = owner.Name.Substring(0, owner.Name.Length - common);
+			if (itemType == null || kind == owner || (index < 0 && (common == 0 || !itemType.Name.StartsWith(ownerStart, StringComparison.Ordinal))))
 			{
 				return itemType;
 			}
 
-			Type kindType = owner.Assembly.GetType(kind.Name.Substring(0, index) + itemType.Name + kind.Name.Substring(index + owner.Name.Length));
+			Type kindType = owner.Assembly.GetType((index >= 0) ? kind.Name.Substring(0, index) + itemType.Name + kind.Name.Substring(index + owner.Name.Length) : kind.Name.Substring(0, kind.Name.Length - common) + itemType.Name.Substring(ownerStart.Length));
 			return (kindType != null && itemType.IsAssignableFrom(kindType)) ? kindType : itemType;
 		}
 
-		// An item prefab (a field named after its item, "XPrefab") holds its item, the type named X
+		// An item prefab (a field named after its item, "XPrefab") holds its item, the component named X
 		// or XItem when there is one, else the game's components its owner's code reads from items;
 		// it stays out of the scene, its copies go in.
 		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind)
@@ -184,7 +193,9 @@ namespace Cyrotor.Unity.Gui
 			gameObject.AddComponent<AgeTransform>();
 			gameObject.AddComponent<AgeTooltip>();
 			gameObject.AddComponent<AgeModifierSet>();
-			Type itemType = GuiPrefab.KindOf(assembly.GetType(itemName) ?? assembly.GetType(itemName + "Item"), owner, kind);
+			// A type named X that is no component (a game entity such as Curiosity) is not the item.
+			Type namedType = assembly.GetType(itemName);
+			Type itemType = GuiPrefab.KindOf((namedType != null && typeof(Component).IsAssignableFrom(namedType)) ? namedType : assembly.GetType(itemName + "Item"), owner, kind);
 			if (itemType != null && typeof(MonoBehaviour).IsAssignableFrom(itemType) && !itemType.IsAbstract && !path.Contains(itemType))
 			{
 				Component item = gameObject.AddComponent(itemType);
@@ -201,13 +212,19 @@ namespace Cyrotor.Unity.Gui
 				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
-					if (!path.Contains(readType))
+					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract)
 					{
 						Component item = gameObject.AddComponent(GuiPrefab.KindOf(readType, owner, kind));
 						GuiPrefab.Fill(item, path);
 						GuiPrefab.Awake(item);
 					}
 				}
+			}
+
+			// A panel's prefab is kept hidden: its owner shows each copy it places.
+			if (gameObject.GetComponent<GuiPanel>() != null)
+			{
+				gameObject.GetComponent<AgeTransform>().Visible = false;
 			}
 
 			return gameObject.transform;
@@ -293,7 +310,7 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren" || called.Name == "InstantiateChild") ? called.GetGenericArguments()[0] : null;
-					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !readType.IsAbstract && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
+					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
 					{
 						readTypes.Add(readType);
 					}
