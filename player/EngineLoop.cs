@@ -5,12 +5,14 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// The engine's frame loop: calls the magic methods (Awake, Start, Update, LateUpdate) of the
+/// The engine's frame loop: calls the magic methods (Awake, Start, Update, LateUpdate, OnApplicationQuit) of the
 /// MonoBehaviours of active GameObjects by name, and steps the coroutines each MonoBehaviour keeps.
 /// </summary>
 public class EngineLoop
 {
 	private const BindingFlags MagicMethodFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+	private static EngineLoop current;
 
 	private readonly List<GameObject> roots = new List<GameObject>();
 
@@ -39,6 +41,13 @@ public class EngineLoop
 	public EngineLoop(float deltaTime)
 	{
 		this.DeltaTime = deltaTime;
+		// One engine runs in a process: a loop started after another (a host's games one after the
+		// other) ends the earlier one, which quits as at its process's end.
+		if (EngineLoop.current != null)
+		{
+			EngineLoop.current.Quit();
+		}
+		EngineLoop.current = this;
 	}
 
 	public float DeltaTime { get; private set; }
@@ -136,6 +145,15 @@ public class EngineLoop
 			{
 				this.Invoke(behaviour, "LateUpdate");
 			}
+		}
+	}
+
+	// OnApplicationQuit on the active behaviours, as the engine does before its process ends.
+	private void Quit()
+	{
+		foreach (MonoBehaviour behaviour in this.ActiveBehaviours())
+		{
+			this.Invoke(behaviour, "OnApplicationQuit");
 		}
 	}
 

@@ -120,6 +120,12 @@ public class ViewManager : Manager, IViewService, ICameraService
 		}
 	}
 
+	// The engine destroys the scene when the application quits: the galaxy goes as when its game is released.
+	private void OnApplicationQuit()
+	{
+		this.GameService_GameChange(this, new GameChangeEventArgs(GameChangeAction.Releasing, null));
+	}
+
 	private void GameService_GameChange(object sender, GameChangeEventArgs e)
 	{
 		if (e.Action == GameChangeAction.GameCreated && this.CurrentView == null)
