@@ -127,6 +127,22 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 		gameObject.SetActive(!(gameEntity is Hangar));
 		GalaxyEntity galaxyEntity = (GalaxyEntity)gameObject.AddComponent(galaxyEntityType);
 		GalaxyEntityFactory.FillPlaceholders(galaxyEntity);
+		GalaxyStarSystem galaxyStarSystem = galaxyEntity as GalaxyStarSystem;
+		if (galaxyStarSystem != null)
+		{
+			// A star system's prefab holds its vision (0), influence (1) and metaplot influence (3) disks, and its guard circle the citadel's.
+			foreach (int managerIndex in new int[] { 0, 1, 3 })
+			{
+				GameObject disk = new GameObject("Disk" + managerIndex);
+				disk.transform.parent = gameObject.transform;
+				disk.AddComponent<DiskRenderer>().ManagerIndex = managerIndex;
+			}
+
+			GameObject citadelGuard = new GameObject("CitadelGuard");
+			citadelGuard.transform.parent = galaxyStarSystem.GuardFeedbackPrefab.transform;
+			citadelGuard.AddComponent<CircleRenderer>();
+		}
+
 		if (cursorTargetType != null)
 		{
 			Component cursorTarget = gameObject.AddComponent(cursorTargetType);
@@ -141,7 +157,7 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 	}
 
 	// The fields a prefab fills: an object or a component gets a blank child holding it, a prefab (art
-	// that is not here) a blank object out of the scene with its circle.
+	// that is not here) a blank object out of the scene with its circle and its mesh.
 	public static void FillPlaceholders(Component component)
 	{
 		for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
@@ -162,8 +178,9 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 				}
 				else
 				{
-					// The galaxy's feedback prefabs (orbits, docking and guard circles) draw a circle.
+					// The galaxy's feedback prefabs (orbits, docking and guard circles) draw a circle, the others (a path's portal) a mesh.
 					gameObject.AddComponent<CircleRenderer>();
+					gameObject.AddComponent<MeshRenderer>().material = new Material();
 				}
 
 				field.SetValue(component, fieldType.IsAssignableFrom(typeof(GameObject)) ? (object)gameObject : ((fieldType == typeof(Transform)) ? gameObject.transform : gameObject.AddComponent(fieldType)));

@@ -1,4 +1,4 @@
-// Stand-in for the mapping of the game's entities to their art: no art is here, so an entity has no prefab and an object asked for by class is a blank placeholder holding the game's components its callers use.
+// Stand-in for the mapping of the game's entities to their art: no art is here, so an entity has no prefab but a fleet's body (a blank placeholder holding its mesh), and an object asked for by class is a blank placeholder holding the game's components its callers use.
 using System;
 using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
@@ -13,6 +13,8 @@ public class GalaxyEntityMappingService : IGalaxyEntityMappingService
 		{ "ClassWreckedMothership", typeof(WreckedMothershipCursorTarget) },
 		{ "VictoryWonderFeedback", typeof(GalaxyWonderVictoryFeedback) }
 	};
+
+	private GameObject fleetBodyPrefab;
 
 	public string LastInstanciedObjectAssetName { get; private set; }
 
@@ -33,6 +35,21 @@ public class GalaxyEntityMappingService : IGalaxyEntityMappingService
 
 	public GameObject GetPrefab(IGameEntity gameEntity, string className, InterpreterContext context = null)
 	{
+		// A fleet's body is a blank placeholder holding the mesh that the fleet docks by.
+		if (className == "ClassGarrisonFleet.Body")
+		{
+			if (this.fleetBodyPrefab == null)
+			{
+				this.fleetBodyPrefab = new GameObject(className);
+				GameObject mesh = new GameObject("Mesh");
+				mesh.transform.parent = this.fleetBodyPrefab.transform;
+				mesh.AddComponent<DashedMeshRenderer>();
+			}
+
+			this.LastInstanciedObjectAssetName = className;
+			return this.fleetBodyPrefab;
+		}
+
 		return null;
 	}
 

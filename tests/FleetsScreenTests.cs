@@ -115,6 +115,8 @@ public class FleetsScreenTests
 		Fleet scout = null;
 		List<EntityAction> actions = new List<EntityAction>();
 		bool left = false;
+		GameNode node = null;
+		GameNode slotNode = null;
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			if (turn == 1)
@@ -132,18 +134,22 @@ public class FleetsScreenTests
 			{
 				actions.AddRange(empire.GetAgency<DepartmentOfLabour>().EntityActions);
 				left = scout.NodePosition != empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition;
+				// Its docking slot on the galaxy is the one of the node it reached.
+				slotNode = Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(scout).GetComponentInParent<GalaxyNode>().Node;
+				node = scout.GetGameNode();
 			}
 		});
 
 		Assert.Contains(actions, action => action is AutoExploreFleetAction && action.Initiator.GUID == scout.GUID);
 		Assert.True(left);
+		Assert.Same(node, slotNode);
 	}
 
 	[Fact]
 	public void ShipsDroppedOnAnotherFleetsLineJoinThatFleet()
 	{
 		List<Fleet> fleets = null;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		string log = EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			if (turn == 1)
 			{
@@ -158,6 +164,9 @@ public class FleetsScreenTests
 
 		Assert.True(fleets[0].IsDestroyed);
 		Assert.Equal(4, fleets[1].Ships.Count);
+		// The galaxy's objects, its star systems' and the emptied fleet's docking slot among them, log no fault.
+		Assert.DoesNotContain("Exception", log);
+		Assert.DoesNotContain("Assertion failed", log);
 	}
 
 	[Fact]
