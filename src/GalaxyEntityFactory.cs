@@ -177,10 +177,13 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 		if (this.gameObjects.TryGetValue(guid, out gameObject))
 		{
 			this.gameObjects.Remove(guid);
-			GalaxyEntity galaxyEntity = gameObject.GetComponent<GalaxyEntity>();
-			if (galaxyEntity != null && galaxyEntity.GameEntity != null)
+			// The entities shown under it (a node's hangars and docked fleets) are destroyed with it.
+			foreach (GalaxyEntity galaxyEntity in gameObject.GetComponentsInChildren<GalaxyEntity>(true))
 			{
-				galaxyEntity.Release(GalaxyEntity.UnbindType.Destroy);
+				if (galaxyEntity.GameEntity != null)
+				{
+					galaxyEntity.Release(GalaxyEntity.UnbindType.Destroy);
+				}
 			}
 
 			UnityEngine.Object.Destroy(gameObject);
