@@ -42,10 +42,12 @@ public class EngineLoop
 	{
 		this.DeltaTime = deltaTime;
 		// One engine runs in a process: a loop started after another (a host's games one after the
-		// other) ends the earlier one, which quits as at its process's end.
+		// other) ends the earlier one, which quits as at its process's end, and gives back what its
+		// game held before the next game begins, as the engine does when it changes scenes.
 		if (EngineLoop.current != null)
 		{
 			EngineLoop.current.Quit();
+			GC.Collect();
 		}
 		EngineLoop.current = this;
 	}
