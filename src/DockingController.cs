@@ -29,8 +29,6 @@ public class DockingController<TEntity, TGalaxyEntity> : MonoBehaviour, IDocking
 		}
 
 		this.dockedGalaxyEntities.Clear();
-		// The released view lets go of its dock, so that it holds no finished game.
-		this.Dock = null;
 	}
 
 	public virtual void DockGalaxyEntity(TGalaxyEntity entity)
