@@ -12,7 +12,7 @@ using UnityEngine;
 /// gets its object, an entity removed loses it. The objects draw nothing (the renderers are
 /// stand-ins); their controllers, docking slots and cursor targets run.
 /// </summary>
-public class GalaxyEntityFactory : IGalaxyEntityFactoryService
+public class GalaxyEntityFactory : IGalaxyEntityFactoryService, IGalaxyPositioningService
 {
 	private readonly Dictionary<GameEntityGUID, GameObject> gameObjects = new Dictionary<GameEntityGUID, GameObject>();
 
@@ -23,6 +23,14 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService
 	public bool TryGetValue(GameEntityGUID guid, out GameObject gameObject)
 	{
 		return this.gameObjects.TryGetValue(guid, out gameObject);
+	}
+
+	// The galaxy object of the node at a position (the scan view's node labels find their cursor target there).
+	public T GetGalaxyEntity<T>(NodePosition nodePosition) where T : GalaxyEntity
+	{
+		GameNode gameNode = Services.GetService<IPositioningService>().GetGameNode(nodePosition);
+		GameObject gameObject;
+		return (gameNode != null && this.gameObjects.TryGetValue(gameNode.GUID, out gameObject)) ? gameObject.GetComponent<T>() : null;
 	}
 
 	/// <summary>

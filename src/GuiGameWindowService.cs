@@ -488,8 +488,11 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		}
 	}
 
+	// The scan view shows its overlay (banners, hacking dashboard) and its node labels.
 	private void ViewService_ScanViewSwitched(object sender, ScanViewSwitchedEventArgs e)
 	{
+		this.ShowLevelWindow<ScanNodeLabelsWindow>(e.InScanViewMode, false);
+		this.ShowLevelWindow<ScanOverlayWindow>(e.InScanViewMode, false);
 		if (this.ScanViewSwitched != null)
 		{
 			this.ScanViewSwitched(this, e);

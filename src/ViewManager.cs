@@ -55,6 +55,7 @@ public class ViewManager : Manager, IViewService, ICameraService
 		// The galaxy's own entities: their objects, the visible fleets and hangars, and the renderers' stand-ins they use.
 		this.galaxyEntityFactory = new GalaxyEntityFactory();
 		Services.AddService<IGalaxyEntityFactoryService>(this.galaxyEntityFactory);
+		Services.AddService<IGalaxyPositioningService>(this.galaxyEntityFactory);
 		Services.AddService<IGalaxyEntityMappingService>(new GalaxyEntityMappingService());
 		Services.AddService<IVisibleGalaxyFleetRepositoryService>(new VisibleGalaxyFleetRepositoryService());
 		Services.AddService<IVisibleGalaxyHangarRepositoryService>(new VisibleGalaxyHangarRepositoryService());

@@ -20,6 +20,28 @@ namespace Cyrotor.Unity.Gui
 		public static void Fill(Component component)
 		{
 			GuiPrefab.Fill(component, new List<Type>());
+			// A panel's field of the type of another of the window's panels is that panel: the prefab holds it once.
+			Dictionary<Type, Component> panels = new Dictionary<Type, Component>();
+			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				Component panel = field.GetValue(component) as Component;
+				if (panel != null && panel.GetType().Assembly == component.GetType().Assembly)
+				{
+					panels[field.FieldType] = panels.ContainsKey(field.FieldType) ? null : panel;
+				}
+			}
+
+			foreach (Component panel in panels.Values)
+			{
+				foreach (FieldInfo field in (panel != null) ? panel.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public) : new FieldInfo[0])
+				{
+					Component sibling;
+					if (panels.TryGetValue(field.FieldType, out sibling) && sibling != null && sibling != panel)
+					{
+						field.SetValue(panel, sibling);
+					}
+				}
+			}
 		}
 
 		private static void Fill(Component component, List<Type> path)
@@ -122,6 +144,7 @@ namespace Cyrotor.Unity.Gui
 					if (widget is MonoBehaviour)
 					{
 						GuiPrefab.Fill(widget, path);
+						GuiPrefab.FillLayers(widget, type);
 					}
 				}
 
@@ -238,7 +261,14 @@ namespace Cyrotor.Unity.Gui
 		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
 		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field)
 		{
-			foreach (MethodInfo method in field.DeclaringType.GetMethods(GuiPrefab.FieldFlags))
+			// An iterator's or a lambda's code stands in a class nested in the owner.
+			List<MethodInfo> methods = new List<MethodInfo>(field.DeclaringType.GetMethods(GuiPrefab.FieldFlags));
+			foreach (Type nested in field.DeclaringType.GetNestedTypes(BindingFlags.NonPublic))
+			{
+				methods.AddRange(nested.GetMethods(GuiPrefab.FieldFlags));
+			}
+
+			foreach (MethodInfo method in methods)
 			{
 				MethodBody body = method.GetMethodBody();
 				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
@@ -303,13 +333,13 @@ namespace Cyrotor.Unity.Gui
 			return readTypes;
 		}
 
-		// A widget's list of layer names that its owner declares as a table of that name holds those
-		// layers, and each of its value lists one blank value a layer.
+		// A widget's list of layer names that its owner declares as a table of that name (else the
+		// game's table of that name) holds those layers, and each of its value lists one blank value a layer.
 		private static void FillLayers(Component widget, Type owner)
 		{
 			foreach (FieldInfo names in widget.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
-				Type table = owner.GetNestedType(names.Name);
+				Type table = (names.FieldType != typeof(List<string>)) ? null : (owner.GetNestedType(names.Name) ?? Array.Find(owner.Assembly.GetTypes(), nested => nested.IsNested && nested.Name == names.Name));
 				if (table == null || names.FieldType != typeof(List<string>))
 				{
 					continue;

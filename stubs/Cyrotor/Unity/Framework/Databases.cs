@@ -49,6 +49,18 @@ namespace Cyrotor.Unity.Framework
 			return (Database<T>)database;
 		}
 
+		// The database a service of type IDatabase<T> stands for, if there is one.
+		internal static object Find(Type serviceType)
+		{
+			object database = null;
+			if (serviceType.IsGenericType && serviceType.GetGenericTypeDefinition() == typeof(IDatabase<>))
+			{
+				Databases.All.TryGetValue(serviceType.GetGenericArguments()[0], out database);
+			}
+
+			return database;
+		}
+
 		public static void RemoveDatabase<T>()
 		{
 			Databases.All.Remove(typeof(T));

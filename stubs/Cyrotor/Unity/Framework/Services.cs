@@ -26,7 +26,8 @@ namespace Cyrotor.Unity.Framework
 
 		public static T GetService<T>() where T : class
 		{
-			return Services.Container.GetService<T>();
+			// A database of definitions is served as its interface too.
+			return Services.Container.GetService<T>() ?? (T)Databases.Find(typeof(T));
 		}
 
 		public static Cyrotor.WeakReference<T> GetServiceWeakRef<T>() where T : class
