@@ -53,7 +53,7 @@ public partial class GameApplication
 		Cyrotor.Unity.Framework.Application.PreferencesFilePath = System.IO.Path.Combine(GameApplication.UserDirectory, "Preferences.xml");
 		Cyrotor.Unity.Framework.Application.LoadPreferences();
 		Services.AddService<Cyrotor.Unity.Localization.ILocalizationService>(new Cyrotor.Unity.Localization.LocalizationService());
-		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService());
+		Services.AddService<Cyrotor.Unity.View.ICursorService>(new Cyrotor.Unity.View.CursorService { Parent = this.transform });
 		Cyrotor.Unity.Audio.AudioService audioService = new Cyrotor.Unity.Audio.AudioService();
 		Services.AddService<Cyrotor.Unity.Audio.IAudioService>(audioService);
 		Services.AddService<Cyrotor.Unity.Audio.IAudioModulesService>(audioService);

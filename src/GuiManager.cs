@@ -162,6 +162,11 @@ public class GuiManager : Manager, IGuiService, IGuiOptionsService
 	{
 		yield return base.BindServices();
 		this.windows.Parent = this.transform;
+		// The hacking operation prompt's duration component, art that is not here: a blank placeholder holding the component.
+		GameObject validation = new GameObject("HackingOperationValidationComponent");
+		validation.AddComponent<AgeTransform>();
+		GuiPrefab.Fill(validation.AddComponent<HackingOperationValidationComponent>());
+		Resources.Add("Prefabs/Gui/HackingOperationValidationComponent", validation);
 		Services.AddService<IGuiService>(this);
 		Services.AddService<Cyrotor.Unity.Gui.IGuiService>(this);
 		Services.AddService<IGuiOptionsService>(this);

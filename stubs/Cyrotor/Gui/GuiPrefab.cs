@@ -119,9 +119,11 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
-					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
+					// A table's model ("XModel") is its item prefab too.
+					string suffix = field.Name.EndsWith("Model", StringComparison.Ordinal) ? "Model" : "Prefab";
+					if (fieldType == typeof(Transform) && field.Name.EndsWith(suffix, StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path, component.GetType()));
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - suffix.Length), field.DeclaringType, path, component.GetType()));
 						continue;
 					}
 
@@ -207,7 +209,7 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the component named X
-		// or XItem when there is one, else the game's components its owner's code reads from items;
+		// or XItem when there is one, else the game's components and the drawn widgets its owner's code reads from items;
 		// it stays out of the scene, its copies go in.
 		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind)
 		{
@@ -235,7 +237,7 @@ namespace Cyrotor.Unity.Gui
 				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
-					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract)
+					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract && !Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
 					{
 						Component item = gameObject.AddComponent(GuiPrefab.KindOf(readType, owner, kind));
 						GuiPrefab.Fill(item, path);
@@ -313,7 +315,7 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
-		// The game's own components the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()") or makes ("InstantiateChild<T>()").
+		// The game's own components and drawn widgets (AgePrimitive) the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()") or makes ("InstantiateChild<T>()").
 		private static IEnumerable<Type> ItemTypesReadBy(Type owner)
 		{
 			List<Type> readTypes = new List<Type>();
@@ -340,7 +342,7 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren" || called.Name == "InstantiateChild") ? called.GetGenericArguments()[0] : null;
-					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
+					if (readType != null && (readType.Assembly == owner.Assembly || typeof(AgePrimitive).IsAssignableFrom(readType)) && typeof(MonoBehaviour).IsAssignableFrom(readType) && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
 					{
 						readTypes.Add(readType);
 					}

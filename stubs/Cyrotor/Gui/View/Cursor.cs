@@ -42,6 +42,7 @@ namespace Cyrotor.Unity.View
 		public void Activate(bool activate, params object[] parameters)
 		{
 			this.Active = activate;
+			this.enabled = activate;
 			this.OnCursorActivate(activate, parameters);
 		}
 

@@ -16,6 +16,9 @@ namespace Cyrotor.Unity.View
 
 		public Cursor CurrentCursor { get; private set; }
 
+		// The scene object the cursors' holder goes under, so that the engine runs the active cursor's frames.
+		public Transform Parent { get; set; }
+
 		public CursorTarget SelectedTarget
 		{
 			get
@@ -45,6 +48,7 @@ namespace Cyrotor.Unity.View
 				if (this.holder == null)
 				{
 					this.holder = new GameObject("Cursors");
+					this.holder.transform.parent = this.Parent;
 				}
 
 				cursor = (Cursor)this.holder.AddComponent(cursorType);
