@@ -13,7 +13,7 @@ using UnityEngine;
 /// stand-ins); their controllers, docking slots and cursor targets run. It is also the culling
 /// service: the camera draws nothing and sees the whole galaxy, so every active object is in view.
 /// </summary>
-public class GalaxyEntityFactory : IGalaxyEntityFactoryService, IGalaxyEntityCullingService
+public class GalaxyEntityFactory : IGalaxyEntityFactoryService, IGalaxyEntityCullingService, IGalaxyPositioningService
 {
 	private readonly Dictionary<GameEntityGUID, GameObject> gameObjects = new Dictionary<GameEntityGUID, GameObject>();
 
@@ -43,6 +43,14 @@ public class GalaxyEntityFactory : IGalaxyEntityFactoryService, IGalaxyEntityCul
 		}
 
 		return visibleEntities.Count > 0;
+	}
+
+	// The galaxy object of the node at a position (the scan view's node labels find their cursor target there).
+	public T GetGalaxyEntity<T>(NodePosition nodePosition) where T : GalaxyEntity
+	{
+		GameNode gameNode = Services.GetService<IPositioningService>().GetGameNode(nodePosition);
+		GameObject gameObject;
+		return (gameNode != null && this.gameObjects.TryGetValue(gameNode.GUID, out gameObject)) ? gameObject.GetComponent<T>() : null;
 	}
 
 	/// <summary>

@@ -56,6 +56,7 @@ public class ViewManager : Manager, IViewService, ICameraService
 		this.galaxyEntityFactory = new GalaxyEntityFactory();
 		Services.AddService<IGalaxyEntityFactoryService>(this.galaxyEntityFactory);
 		Services.AddService<IGalaxyEntityCullingService>(this.galaxyEntityFactory);
+		Services.AddService<IGalaxyPositioningService>(this.galaxyEntityFactory);
 		Services.AddService<IGalaxyEntityMappingService>(new GalaxyEntityMappingService());
 		Services.AddService<IVisibleGalaxyFleetRepositoryService>(new VisibleGalaxyFleetRepositoryService());
 		Services.AddService<IVisibleGalaxyHangarRepositoryService>(new VisibleGalaxyHangarRepositoryService());

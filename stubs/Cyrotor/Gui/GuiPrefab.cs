@@ -20,6 +20,28 @@ namespace Cyrotor.Unity.Gui
 		public static void Fill(Component component)
 		{
 			GuiPrefab.Fill(component, new List<Type>());
+			// A panel's field of the type of another of the window's panels is that panel: the prefab holds it once.
+			Dictionary<Type, Component> panels = new Dictionary<Type, Component>();
+			foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				Component panel = field.GetValue(component) as Component;
+				if (panel != null && panel.GetType().Assembly == component.GetType().Assembly)
+				{
+					panels[field.FieldType] = panels.ContainsKey(field.FieldType) ? null : panel;
+				}
+			}
+
+			foreach (Component panel in panels.Values)
+			{
+				foreach (FieldInfo field in (panel != null) ? panel.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public) : new FieldInfo[0])
+				{
+					Component sibling;
+					if (panels.TryGetValue(field.FieldType, out sibling) && sibling != null && sibling != panel)
+					{
+						field.SetValue(panel, sibling);
+					}
+				}
+			}
 		}
 
 		private static void Fill(Component component, List<Type> path)
@@ -97,9 +119,11 @@ namespace Cyrotor.Unity.Gui
 						continue;
 					}
 
-					if (fieldType == typeof(Transform) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
+					// A table's model ("XModel") is its item prefab too.
+					string suffix = field.Name.EndsWith("Model", StringComparison.Ordinal) ? "Model" : "Prefab";
+					if (fieldType == typeof(Transform) && field.Name.EndsWith(suffix, StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path, component.GetType()));
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - suffix.Length), field.DeclaringType, path, component.GetType()));
 						continue;
 					}
 
@@ -122,6 +146,7 @@ namespace Cyrotor.Unity.Gui
 					if (widget is MonoBehaviour)
 					{
 						GuiPrefab.Fill(widget, path);
+						GuiPrefab.FillLayers(widget, type);
 					}
 				}
 
@@ -184,7 +209,7 @@ namespace Cyrotor.Unity.Gui
 		}
 
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the component named X
-		// or XItem when there is one, else the game's components its owner's code reads from items;
+		// or XItem when there is one, else the game's components and the drawn widgets its owner's code reads from items;
 		// it stays out of the scene, its copies go in.
 		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind)
 		{
@@ -212,7 +237,7 @@ namespace Cyrotor.Unity.Gui
 				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
-					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract)
+					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract && !Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
 					{
 						Component item = gameObject.AddComponent(GuiPrefab.KindOf(readType, owner, kind));
 						GuiPrefab.Fill(item, path);
@@ -255,7 +280,14 @@ namespace Cyrotor.Unity.Gui
 		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
 		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field)
 		{
-			foreach (MethodInfo method in field.DeclaringType.GetMethods(GuiPrefab.FieldFlags))
+			// An iterator's or a lambda's code stands in a class nested in the owner.
+			List<MethodInfo> methods = new List<MethodInfo>(field.DeclaringType.GetMethods(GuiPrefab.FieldFlags));
+			foreach (Type nested in field.DeclaringType.GetNestedTypes(BindingFlags.NonPublic))
+			{
+				methods.AddRange(nested.GetMethods(GuiPrefab.FieldFlags));
+			}
+
+			foreach (MethodInfo method in methods)
 			{
 				MethodBody body = method.GetMethodBody();
 				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
@@ -283,7 +315,7 @@ namespace Cyrotor.Unity.Gui
 			}
 		}
 
-		// The game's own components the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()") or makes ("InstantiateChild<T>()").
+		// The game's own components and drawn widgets (AgePrimitive) the owner's code looks up ("GetComponent<T>()", "GetComponentsInChildren<T>()") or makes ("InstantiateChild<T>()").
 		private static IEnumerable<Type> ItemTypesReadBy(Type owner)
 		{
 			List<Type> readTypes = new List<Type>();
@@ -310,7 +342,7 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					Type readType = (called.Name == "GetComponent" || called.Name == "GetComponentsInChildren" || called.Name == "InstantiateChild") ? called.GetGenericArguments()[0] : null;
-					if (readType != null && readType.Assembly == owner.Assembly && typeof(MonoBehaviour).IsAssignableFrom(readType) && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
+					if (readType != null && (readType.Assembly == owner.Assembly || typeof(AgePrimitive).IsAssignableFrom(readType)) && typeof(MonoBehaviour).IsAssignableFrom(readType) && !typeof(GuiWindow).IsAssignableFrom(readType) && !readTypes.Contains(readType))
 					{
 						readTypes.Add(readType);
 					}
@@ -320,13 +352,13 @@ namespace Cyrotor.Unity.Gui
 			return readTypes;
 		}
 
-		// A widget's list of layer names that its owner declares as a table of that name holds those
-		// layers, and each of its value lists one blank value a layer.
+		// A widget's list of layer names that its owner declares as a table of that name (else the
+		// game's table of that name) holds those layers, and each of its value lists one blank value a layer.
 		private static void FillLayers(Component widget, Type owner)
 		{
 			foreach (FieldInfo names in widget.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
 			{
-				Type table = owner.GetNestedType(names.Name);
+				Type table = (names.FieldType != typeof(List<string>)) ? null : (owner.GetNestedType(names.Name) ?? Array.Find(owner.Assembly.GetTypes(), nested => nested.IsNested && nested.Name == names.Name));
 				if (table == null || names.FieldType != typeof(List<string>))
 				{
 					continue;
