@@ -107,9 +107,17 @@ public class GuiTests
 		GameApplication.UserDirectory = userDirectory;
 		try
 		{
-			EconomyJobTests.Play(3, (turn, empire) =>
+			EconomyJobTests.Play(4, (turn, empire) =>
 			{
 				ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[4];
+				if (turn == 3)
+				{
+					// The banner lit the key as it refreshed, in the frames after the screen opened.
+					lit = Corale.Colore.Core.Chroma.Instance.Keyboard[Corale.Colore.Razer.Keyboard.Key.F8].Green == 255;
+					toggle.Toggle.Switch();
+					return;
+				}
+
 				Assert.IsType<MilitaryScreen>(toggle.Screen);
 				toggle.Refresh();
 				enabled.Add(toggle.AgeTransform.Enable);
@@ -124,8 +132,6 @@ public class GuiTests
 					Corale.Colore.Core.Chroma.Instance.Keyboard.Clear();
 					toggle.Toggle.Switch();
 					opened = toggle.Screen.Shown;
-					lit = Corale.Colore.Core.Chroma.Instance.Keyboard[Corale.Colore.Razer.Keyboard.Key.F8].Green == 255;
-					toggle.Toggle.Switch();
 				}
 			});
 		}
@@ -439,34 +445,59 @@ public class GuiTests
 	[Fact]
 	public void WithTheLightingOptionTurnedOnAControlBannerToggleLightsItsScreensKeyAndWithItOffNothingIsSent()
 	{
-		GuiTests.Start();
-		IGuiOptionsService guiOptionsService = Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>();
-		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[2];
-		Assert.IsType<EconomyScreen>(toggle.Screen);
+		IGuiOptionsService guiOptionsService = null;
 		Corale.Colore.Core.Keyboard keyboard = Corale.Colore.Core.Chroma.Instance.Keyboard;
+		List<bool> shown = new List<bool>();
+		int blue = 0;
+		bool lit = false;
+		bool sent = true;
+		// The lighting option turned on is saved with the options of a user folder of the test's own.
+		string previousUserDirectory = GameApplication.UserDirectory;
+		string userDirectory = Path.Combine(Path.GetTempPath(), "GuiTests" + Guid.NewGuid().ToString("N"));
+		GameApplication.UserDirectory = userDirectory;
 		try
 		{
-			// Turned on in the game that started with it off, the lighting follows the default colour's changes.
-			Assert.False(guiOptionsService.EnableRazerChroma);
-			guiOptionsService.EnableRazerChroma = true;
-			keyboard.Clear();
-			Gui.ChromaService.UpdateDefaultChromaColor(new Corale.Colore.Core.Color((byte)1, (byte)2, (byte)3), true);
-			Assert.Equal(3, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Blue);
-			toggle.Toggle.Switch();
-			Assert.True(toggle.Screen.Shown);
-			Assert.Equal(255, keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Green);
-			toggle.Toggle.Switch();
-			guiOptionsService.EnableRazerChroma = false;
-			keyboard.Clear();
-			toggle.Toggle.Switch();
-			Assert.True(toggle.Screen.Shown);
-			Assert.False(keyboard.IsSet(Corale.Colore.Razer.Keyboard.Key.F3));
+			// The banner refreshes its toggles, and with them the keys, in the frames after a screen opens.
+			EconomyJobTests.Play(3, (turn, empire) =>
+			{
+				guiOptionsService = Cyrotor.Unity.Framework.Services.GetService<IGuiOptionsService>();
+				ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[2];
+				Assert.IsType<EconomyScreen>(toggle.Screen);
+				if (turn == 0)
+				{
+					// Turned on in the game that started with it off, the lighting follows the default colour's changes.
+					Assert.False(guiOptionsService.EnableRazerChroma);
+					guiOptionsService.EnableRazerChroma = true;
+					keyboard.Clear();
+					Gui.ChromaService.UpdateDefaultChromaColor(new Corale.Colore.Core.Color((byte)1, (byte)2, (byte)3), true);
+					blue = keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Blue;
+				}
+				else if (turn == 1)
+				{
+					lit = keyboard[Corale.Colore.Razer.Keyboard.Key.F3].Green == 255;
+					toggle.Toggle.Switch();
+					guiOptionsService.EnableRazerChroma = false;
+					keyboard.Clear();
+				}
+				else
+				{
+					sent = keyboard.IsSet(Corale.Colore.Razer.Keyboard.Key.F3);
+				}
+
+				toggle.Toggle.Switch();
+				shown.Add(toggle.Screen.Shown);
+			});
 		}
 		finally
 		{
 			Cyrotor.Unity.Framework.Application.Registry.Remove("UserOptions/EnableRazerChroma");
-			Gui.GuiService.HideWindow(toggle.Screen);
+			GameApplication.UserDirectory = previousUserDirectory;
+			Directory.Delete(userDirectory, true);
 		}
+		Assert.Equal(3, blue);
+		Assert.Equal(new[] { true, true, false }, shown);
+		Assert.True(lit);
+		Assert.False(sent);
 	}
 
 	[Fact]

@@ -14,10 +14,6 @@ public class GuiPanel : GuiBehaviour
 		set
 		{
 			this.protectedDirty = value;
-			if (value && this.Shown)
-			{
-				this.RefreshNow();
-			}
 		}
 	}
 
