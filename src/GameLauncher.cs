@@ -585,8 +585,8 @@ public static class GameLauncher
 
 	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
 	// traits unlock its starting ship designs, the mothership design among them gives the motherships
-	// and each other one a ship (the super-colonizer that founds the home system). An empire of a
-	// saved game, with its fleets or its home system, starts with nothing more.
+	// and the super-colonizer design a ship (the one that founds the home system); the others are only
+	// built. An empire of a saved game, with its fleets or its home system, starts with nothing more.
 	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
 	{
 		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
@@ -621,7 +621,7 @@ public static class GameLauncher
 			{
 				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), mothershipDesign, fleet);
 			}
-			foreach (ShipDesign shipDesign in startingShipDesigns.FindAll(design => !design.IsMothershipDesign))
+			foreach (ShipDesign shipDesign in startingShipDesigns.FindAll(design => design.Ship.IsSuperColonizer))
 			{
 				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), shipDesign, fleet);
 			}

@@ -34,10 +34,10 @@ public class StarSystemScreenTests
 			else if (turn == 2 && queued == null)
 			{
 				queued = StarSystemScreenTests.Lines(screen).Select(line => ((ShipDesign)line.Construction.ConstructibleElement).DefaultName).ToList();
-				Assert.Empty(StarSystemScreenTests.Items(screen));
+				Assert.Equal(new[] { "ShipDesignScout", "ShipDesignColonizer", "ShipDesignTroopship" }, StarSystemScreenTests.Items(screen).Select(item => ((ShipDesign)item.GuiConstructible.Constructible).DefaultName));
 			}
 		});
-		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignSuperColonizer" }, listed);
+		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignSuperColonizer", "ShipDesignScout", "ShipDesignColonizer", "ShipDesignTroopship" }, listed);
 		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignSuperColonizer" }, queued);
 	}
 
@@ -120,6 +120,33 @@ public class StarSystemScreenTests
 		});
 		Assert.NotNull(fleet);
 		Assert.Equal(1, fleet.ShipsCount);
+	}
+
+	[Fact]
+	public void AScoutAndATroopshipQueuedFromTheHomeSystemsListAreBuiltIntoItsHangar()
+	{
+		List<string> hangar = null;
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			if (turn == 1)
+			{
+				StarSystemScreenTests.Click(screen, "ShipDesignScout");
+				StarSystemScreenTests.Click(screen, "ShipDesignTroopship");
+			}
+			else if (hangar == null && StarSystemScreenTests.Lines(screen).Count == 0)
+			{
+				StarSystemHangarPanel hangarPanel = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0];
+				hangar = hangarPanel.ShipTable.GetChildren<ShipItem>(false).Select(item => item.GuiShip.Ship.ShipDesign.DefaultName).ToList();
+			}
+		});
+		Assert.Equal(new[] { "ShipDesignSuperColonizer", "ShipDesignScout", "ShipDesignTroopship" }, hangar);
 	}
 
 	// The user opens the home system from its label on the galaxy.
