@@ -2,10 +2,13 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the items that show one slot of a ship design: it keeps the slot, where it is drawn and for whom.
+/// A double click asks the client to empty the slot; a module dragged onto it is dropped in its slot.
 /// </summary>
-public class ShipDesignBaseSlotItem : GuiBehaviour
+public class ShipDesignBaseSlotItem : GuiBehaviour, IDragDropTarget
 {
 	public AgeTooltip SlotTooltip;
+
+	private Rect globalPosition;
 
 	public GuiSlot GuiSlot { get; private set; }
 
@@ -27,5 +30,27 @@ public class ShipDesignBaseSlotItem : GuiBehaviour
 		this.Context = context;
 		this.Width = width;
 		this.CategoryFilter = categoryFilter;
+	}
+
+	private void OnDoubleClickCb(GameObject obj = null)
+	{
+		if (this.Client != null)
+		{
+			this.Client.SendMessage("OnSlotItemUnequip", this);
+		}
+	}
+
+	void IDragDropTarget.OnDragDropStarted()
+	{
+		this.globalPosition = this.AgeTransform.GetGlobalPosition();
+	}
+
+	void IDragDropTarget.OnDragDropUpdated(out bool isHovered)
+	{
+		isHovered = this.globalPosition.Contains(AgeManager.Instance.Cursor);
+	}
+
+	void IDragDropTarget.OnDragDropCancelled()
+	{
 	}
 }

@@ -1,13 +1,33 @@
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using UnityEngine;
 
 /// <summary>
 /// The panel where a ship design is edited; its slot items filter the modules by category. It
-/// keeps the chosen hull, role, module of each slot of the hull's layout and name.
+/// keeps the chosen hull, role, module of each slot of the hull's layout and name, and shows the
+/// slots, the modules they take and the cost. A module double-clicked goes into the first free slot
+/// that takes it (with none, it is refused), one dragged into the slot it is dropped on; a slot
+/// double-clicked is emptied.
 /// </summary>
-public class ShipDesignEditionPanel : GuiPanel
+public class ShipDesignEditionPanel : GuiPanel, IDragDropClient
 {
+	public AgeTransform SlotsTable;
+
+	public Transform ShipDesignOverviewSlotItemPrefab;
+
+	public AgeTransform ModulesTable;
+
+	public Transform ShipDesignModuleItemPrefab;
+
+	public AgeTransform CostsTable;
+
+	public Transform ShipDesignResourceItemPrefab;
+
+	// The layout's slots as the slot items show them, on a ship of the bare hull.
+	private List<GuiSlot> guiSlots;
+
 	public enum ModuleCategoryFilter
 	{
 		All
@@ -105,6 +125,39 @@ public class ShipDesignEditionPanel : GuiPanel
 	}
 
 	/// <summary>
+	/// The modules that a slot of the layout accepts.
+	/// </summary>
+	public List<ModuleDefinition> GetAvailableModules()
+	{
+		List<ModuleDefinition> modules = new List<ModuleDefinition>();
+		for (int i = 0; this.Layout != null && i < this.Layout.Slots.Count; i++)
+		{
+			modules.AddRange(this.GetAvailableModules(i).FindAll(module => !modules.Contains(module)));
+		}
+		return modules;
+	}
+
+	/// <summary>
+	/// The hull's costs and those of the modules in its slots, one a resource.
+	/// </summary>
+	public List<ICost> GetCosts()
+	{
+		List<ICost> costs = new List<ICost>();
+		if (this.Hull != null)
+		{
+			CostHelper.AddCosts(this.Hull.Costs, ref costs);
+		}
+		for (int i = 0; this.Layout != null && i < this.Layout.Slots.Count; i++)
+		{
+			if (this.Layout.Slots[i].ModuleDefinition != null)
+			{
+				CostHelper.AddCosts(this.Layout.Slots[i].ModuleDefinition.Costs, ref costs);
+			}
+		}
+		return costs;
+	}
+
+	/// <summary>
 	/// A new hull empties the slots and takes the hull's first role.
 	/// </summary>
 	public void SelectHull(HullDefinition hull)
@@ -112,6 +165,11 @@ public class ShipDesignEditionPanel : GuiPanel
 		this.Hull = hull;
 		this.Layout = null;
 		this.Role = null;
+		if (this.guiSlots != null)
+		{
+			this.guiSlots.ForEach(guiSlot => guiSlot.Reset());
+			this.guiSlots = null;
+		}
 		if (hull != null)
 		{
 			IDatabase<ShipDesignLayoutDefinition> database = Databases.GetDatabase<ShipDesignLayoutDefinition>(false);
@@ -167,5 +225,89 @@ public class ShipDesignEditionPanel : GuiPanel
 			names[i] = (module != null) ? module.Name : StaticString.Empty;
 		}
 		return names;
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		Empire empire = Gui.PlayerEmpire;
+		if (this.guiSlots == null && this.Layout != null)
+		{
+			ShipDesign hullDesign = new ShipDesign(GameEntityGUID.Zero, ShipDesign.ModelInvalid, 0u);
+			hullDesign.SetHull(this.Hull);
+			Ship ship = new Ship(GameEntityGUID.Zero);
+			ship.BindShipDesign(hullDesign, false);
+			this.guiSlots = this.Layout.Slots.ConvertAll(slot => new GuiSlot(ship, slot));
+		}
+		this.SlotsTable.ReserveChildren((this.guiSlots != null) ? this.guiSlots.Count : 0, this.ShipDesignOverviewSlotItemPrefab, "SlotItem");
+		this.SlotsTable.RefreshChildrenIList<GuiSlot>(this.guiSlots, (item, guiSlot, index) => item.GetComponent<ShipDesignOverviewSlotItem>().Bind(guiSlot, new Vector2(item.X, item.Y), empire, this.gameObject));
+		foreach (ShipDesignModuleItem moduleItem in this.ModulesTable.GetChildren<ShipDesignModuleItem>(true))
+		{
+			if (moduleItem.GuiEditionModule != null)
+			{
+				moduleItem.Unbind();
+			}
+		}
+		List<GuiEditionModule> modules = this.GetAvailableModules().ConvertAll(module => new GuiEditionModule(module));
+		this.ModulesTable.ReserveChildren(modules.Count, this.ShipDesignModuleItemPrefab, "ModuleItem");
+		this.ModulesTable.RefreshChildrenIList<GuiEditionModule>(modules, (item, module, index) => item.GetComponent<ShipDesignModuleItem>().Bind(module, this.gameObject, empire));
+		List<ICost> costs = this.GetCosts();
+		this.CostsTable.ReserveChildren(costs.Count, this.ShipDesignResourceItemPrefab, "ResourceItem");
+		this.CostsTable.RefreshChildrenIList<ICost>(costs, (item, cost, index) => item.GetComponent<ShipDesignResourceItem>().RefreshCost(cost.ResourceName, cost.GetValue(null), empire));
+		this.SlotsTable.ArrangeChildren(false);
+		this.ModulesTable.ArrangeChildren(false);
+		this.CostsTable.ArrangeChildren(false);
+	}
+
+	private void OnModuleAutoEquip(ModuleDefinition module)
+	{
+		this.SelectModule((this.Layout != null) ? this.Layout.Slots.FindIndex(slot => slot.ModuleDefinition == null && slot.Definition.CanModuleBeBound(module, null)) : -1, module);
+	}
+
+	private void OnModuleItemDragStarted(ShipDesignModuleItem moduleItem)
+	{
+		List<IDragDropTarget> targets = this.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false).ConvertAll(slotItem => (IDragDropTarget)slotItem);
+		Gui.GuiService.GetWindow<DragDropWindow>().StartDragDrop(this, moduleItem, targets, moduleItem.ModuleDefinition);
+		this.HighlightSlots(moduleItem.ModuleDefinition);
+	}
+
+	private void OnModuleItemMouseEnter(ShipDesignModuleItem moduleItem)
+	{
+		this.HighlightSlots(moduleItem.ModuleDefinition);
+	}
+
+	private void OnModuleItemMouseLeave(ShipDesignModuleItem moduleItem)
+	{
+		this.HighlightSlots(null);
+	}
+
+	private void OnSlotItemUnequip(ShipDesignBaseSlotItem slotItem)
+	{
+		this.SelectModule(this.Layout.Slots.IndexOf(slotItem.GuiSlot.Slot), null);
+	}
+
+	// The slot items of the slots that don't take the module are disabled.
+	private void HighlightSlots(ModuleDefinition module)
+	{
+		foreach (ShipDesignOverviewSlotItem slotItem in this.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false))
+		{
+			slotItem.AgeTransform.Enable = module == null || slotItem.GuiSlot.Slot.Definition.CanModuleBeBound(module, null);
+		}
+	}
+
+	void IDragDropClient.ApplyDrop(IDragDropTarget dragDropTarget)
+	{
+		ShipDesignBaseSlotItem slotItem = dragDropTarget as ShipDesignBaseSlotItem;
+		ModuleDefinition module = Gui.GuiService.GetWindow<DragDropWindow>().DragContext as ModuleDefinition;
+		if (slotItem != null && module != null)
+		{
+			this.SelectModule(this.Layout.Slots.IndexOf(slotItem.GuiSlot.Slot), module);
+		}
+		this.HighlightSlots(null);
+	}
+
+	void IDragDropClient.OnDragDropCancelled()
+	{
+		this.HighlightSlots(null);
 	}
 }

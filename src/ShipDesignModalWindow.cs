@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using UnityEngine;
@@ -12,11 +13,18 @@ public class ShipDesignModalWindow : GuiModalWindow
 {
 	public static readonly StaticString ReadOnlyLocalization = "%ShipDesignReadOnly";
 
+	public AgeControlTextField NameTextField;
+
+	public AgeControlButton ValidateButton;
+
+	public AgeControlButton DeleteButton;
+
+	// Its slot, module and cost items show the design being edited.
+	public ShipDesignEditionPanel ShipDesignEditionPanel;
+
 	public GuiShipDesign GuiShipDesign { get; private set; }
 
 	public bool CanBeEdited { get; private set; }
-
-	public ShipDesignEditionPanel ShipDesignEditionPanel { get; set; }
 
 	public void Bind(GuiShipDesign guiShipDesign, bool canBeEdited)
 	{
@@ -28,6 +36,37 @@ public class ShipDesignModalWindow : GuiModalWindow
 		}
 		this.ShipDesignEditionPanel.Bind((guiShipDesign != null) ? guiShipDesign.ShipDesign : null);
 		this.Dirty = true;
+	}
+
+	protected override IEnumerator Load()
+	{
+		yield return base.Load();
+		this.NameTextField.OnValidateObject = base.gameObject;
+		this.NameTextField.OnValidateMethod = "OnNameValidateCB";
+		this.ValidateButton.OnActivateObject = base.gameObject;
+		this.ValidateButton.OnActivateMethod = "OnValidateCB";
+		this.DeleteButton.OnActivateObject = base.gameObject;
+		this.DeleteButton.OnActivateMethod = "OnDeleteCB";
+	}
+
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		this.NameTextField.ReplaceInputText(this.ShipDesignEditionPanel.UserName ?? ((this.GuiShipDesign != null) ? this.GuiShipDesign.Title : string.Empty));
+		this.ValidateButton.AgeTransform.Enable = this.CanBeEdited;
+		this.DeleteButton.AgeTransform.Enable = this.CanBeEdited && this.GuiShipDesign != null;
+		this.ShipDesignEditionPanel.Show(instant);
+	}
+
+	protected override void OnEndHide()
+	{
+		this.ShipDesignEditionPanel.Hide(false);
+		base.OnEndHide();
+	}
+
+	private void OnNameValidateCB(GameObject obj = null)
+	{
+		this.ShipDesignEditionPanel.UserName = this.NameTextField.Label.Text;
 	}
 
 	public void OnValidateCB(GameObject obj = null)

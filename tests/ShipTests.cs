@@ -4,6 +4,7 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Xunit;
@@ -257,6 +258,59 @@ public class ShipTests
 		});
 
 		Assert.Contains("Lancer", hangarShips);
+	}
+
+	[Fact]
+	public void AHangarShipItemOpensTheDesignerWhereAModuleGoesInAFreeSlotAndTheNextRevisionIsOfferedAtHome()
+	{
+		List<string> costs = new List<string>();
+		List<string> offered = new List<string>();
+		ShipDesign lancer = null;
+		EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			if (turn == 1)
+			{
+				ShipItem shipItem = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0].ShipTable.GetChildren<ShipItem>(false)[0];
+				shipItem.SendMessage("OnDoubleClickCb", shipItem.gameObject);
+				ShipDesignModalWindow designer = Gui.GuiService.GetWindow<ShipDesignModalWindow>(false);
+				ShipDesignEditionPanel panel = designer.ShipDesignEditionPanel;
+				List<ShipDesignOverviewSlotItem> slots = panel.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false);
+				List<ShipDesignModuleItem> modules = panel.ModulesTable.GetChildren<ShipDesignModuleItem>(false);
+				Assert.Equal(new[] { "ModuleDefenseArmor", "ModuleSupportEngine" }, slots.Select(slot => slot.GuiSlot.Slot.ModuleDefinition.Name.ToString()));
+				Assert.Equal(new[] { "ModuleWeaponLaser", "ModuleDefenseArmor", "ModuleSupportEngine" }, modules.Select(module => module.ModuleDefinition.Name.ToString()));
+				costs.Add(panel.CostsTable.GetChildren<ShipDesignResourceItem>(false).Single().StockLabel.Text);
+				slots.ForEach(slot => slot.SendMessage("OnDoubleClickCb", null));
+				modules[0].SendMessage("OnDoubleClickCb", null);
+				// The only free slot left takes support modules alone.
+				modules[1].SendMessage("OnDoubleClickCb", null);
+				// The panel refreshes at the next frame's update.
+				panel.RefreshNow();
+				Assert.Equal(new[] { "ModuleWeaponLaser", null }, panel.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false).Select(slot => (slot.GuiSlot.Slot.ModuleDefinition != null) ? slot.GuiSlot.Slot.ModuleDefinition.Name.ToString() : null));
+				costs.Add(panel.CostsTable.GetChildren<ShipDesignResourceItem>(false).Single().StockLabel.Text);
+				designer.NameTextField.ReplaceInputText("Lancer");
+				designer.NameTextField.OnValidateObject.SendMessage(designer.NameTextField.OnValidateMethod, null);
+				designer.ValidateButton.Activate();
+			}
+			else if (turn == 2)
+			{
+				List<ShipDesign> designs = screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false).Select(item => (ShipDesign)item.GuiConstructible.Constructible).ToList();
+				offered.AddRange(designs.Select(design => design.LocalizedName));
+				lancer = designs.Last();
+			}
+		});
+
+		Assert.Equal(new[] { "33", "30" }, costs);
+		Assert.Equal(new[] { "ShipDesignMothership", "Lancer" }, offered);
+		Assert.Equal(1u, lancer.Revision);
+		Assert.Equal("ShipDesignSuperColonizer", lancer.DefaultName);
+		Assert.Equal(new[] { "ModuleWeaponLaser" }, lancer.BuildModuleList().Select(module => module.Name.ToString()));
 	}
 
 	// Super-colonizes the home system with the starting fleet, and designs a small laser ship in the

@@ -123,7 +123,7 @@ public class StarSystemScreenTests
 	}
 
 	// The user opens the home system from its label on the galaxy.
-	private static StarSystemScreen OpenTheHomeSystem(Empire empire)
+	internal static StarSystemScreen OpenTheHomeSystem(Empire empire)
 	{
 		StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0].Node;
 		StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == home);
