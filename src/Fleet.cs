@@ -1159,7 +1159,7 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 			failureInfo = new FailureInfo(new StaticString("FleetCannotReceiveHero"));
 			return false;
 		}
-		return this.AssignedHero == null || this.AssignedHero == hero;
+		return this.AssignedHero == null || this.AssignedHero == hero || this.CanBeUnassignedFrom(out failureInfo);
 	}
 
 	public bool CanBeUnassignedFrom(out FailureInfo failureInfo)

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using UnityEngine;
 
 /// <summary>
 /// Lets the player pick one fleet, among RestrictedFleets when set: the caller says which fleets
@@ -6,6 +8,12 @@ using System.Collections.ObjectModel;
 /// </summary>
 public class FleetSelectionModalWindow : GuiModalWindow
 {
+	public AgeTransform TargetFleetLinesTable;
+
+	public Transform TargetFleetLinePrefab;
+
+	private readonly List<Fleet> fleets = new List<Fleet>();
+
 	public delegate void SelectionDelegate(Fleet fleet);
 
 	public delegate bool ValidityTestDelegate(Fleet fleet, out FailureInfo failureInfo);
@@ -49,5 +57,32 @@ public class FleetSelectionModalWindow : GuiModalWindow
 		this.RestrictedFleets = null;
 		this.Hero = null;
 		Gui.GuiService.HideWindow(this, false, true);
+	}
+
+	// The player's fleets, or the restricted ones: an invalid fleet's line is disabled and tells why.
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		this.fleets.Clear();
+		this.fleets.AddRange(this.RestrictedFleets ?? Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets);
+		this.TargetFleetLinesTable.ReserveChildren(this.fleets.Count, this.TargetFleetLinePrefab, "TargetFleetLine");
+		this.TargetFleetLinesTable.RefreshChildrenIList<Fleet>(this.fleets, this.BindFleetLine);
+	}
+
+	private void BindFleetLine(AgeTransform tableItem, Fleet fleet, int index)
+	{
+		TargetFleetLine line = tableItem.GetComponent<TargetFleetLine>();
+		line.Bind(new GuiGarrison(fleet));
+		FailureInfo failureInfo;
+		tableItem.Enable = this.IsValid(fleet, out failureInfo);
+		if (!tableItem.Enable && line.Tooltip != null)
+		{
+			line.Tooltip.Content = Gui.FormatFailureInfo(fleet.LocalizedName, failureInfo, Gui.Rounding.None);
+		}
+	}
+
+	private void OnTargetFleetLineCb(GameObject obj)
+	{
+		this.SelectFleet(obj.GetComponent<TargetFleetLine>().GuiGarrison.Garrison as Fleet);
 	}
 }

@@ -123,7 +123,7 @@ public abstract class PlanetLabel : GuiPanel
                 if (this.privateColonizedPlanet.ColonizedStarSystem != null)
                 {
                     this.privateColonizedPlanet.ColonizedStarSystem.Refreshed -= this.colonizedStarSystemRefreshedHook;
-                    this.privateColonizedPlanet.ColonizedStarSystem.AssignedHeroChanged -= this.colonizedStarSystemAssignedHeroChangedHook;
+                    this.privateColonizedPlanet.ColonizedStarSystem.AssignedHeroChanged -= this.ColonizedStarSystemAssignedHeroChanged;
                 }
             }
 
@@ -135,7 +135,7 @@ public abstract class PlanetLabel : GuiPanel
                 if (this.privateColonizedPlanet.ColonizedStarSystem != null)
                 {
                     this.privateColonizedPlanet.ColonizedStarSystem.Refreshed += this.colonizedStarSystemRefreshedHook;
-                    this.privateColonizedPlanet.ColonizedStarSystem.AssignedHeroChanged += this.colonizedStarSystemAssignedHeroChangedHook;
+                    this.privateColonizedPlanet.ColonizedStarSystem.AssignedHeroChanged += this.ColonizedStarSystemAssignedHeroChanged;
                 }
             }
         }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// Lets the player pick one of the empire's star systems for a purpose (hero assignation, fleet
@@ -7,6 +9,10 @@ using System;
 /// </summary>
 public class SystemSelectionModalWindow : GuiModalWindow
 {
+	public AgeTransform SystemSelectionLinesTable;
+
+	public Transform SystemSelectionLinePrefab;
+
 	public delegate bool ValidityCheck(ColonizedStarSystem starSystem, out string failureDescription);
 
 	public event Action OnCanceled;
@@ -53,5 +59,26 @@ public class SystemSelectionModalWindow : GuiModalWindow
 		}
 
 		Gui.GuiService.HideWindow(this, false, true);
+	}
+
+	// The player's colonized systems: an invalid system's line is disabled and tells why.
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		List<ColonizedStarSystem> starSystems = new List<ColonizedStarSystem>(Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems);
+		this.SystemSelectionLinesTable.ReserveChildren(starSystems.Count, this.SystemSelectionLinePrefab, "SystemSelectionLine");
+		this.SystemSelectionLinesTable.RefreshChildrenIList<ColonizedStarSystem>(starSystems, this.BindSystemSelectionLine);
+	}
+
+	private void BindSystemSelectionLine(AgeTransform tableItem, ColonizedStarSystem starSystem, int index)
+	{
+		string failureDescription;
+		bool valid = this.IsValid(starSystem, out failureDescription);
+		tableItem.GetComponent<SystemSelectionLine>().Bind(starSystem, valid, failureDescription);
+	}
+
+	private void OnSystemSelectionLineCb(GameObject obj)
+	{
+		this.Select(obj.GetComponent<SystemSelectionLine>().ColonizedStarSystem);
 	}
 }

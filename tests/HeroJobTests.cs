@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -87,5 +88,132 @@ public class HeroJobTests
 		Assert.Equal(0, hero.GetSkillLevel(Databases.GetDatabase<HeroSkillDefinition>(false).GetValue("HeroSkillQuickLearner")));
 		// The pilot's 40 experience a turn, and the skill's 20.
 		Assert.Equal(60f, hero.GetPropertyValue(SimulationProperties.Hero.ExperiencePerTurn));
+	}
+
+	// The academy's windows after the home level's planet labels were shown: a pilot picked in the fleet
+	// window commands the fleet, an administrator picked in the system window governs the home system, and
+	// the home planet's label shows its governor.
+	[Fact]
+	public void HeroesPickedInTheAcademysWindowsCommandAFleetAndGovernTheHomeSystemWhoseLabelsWereShown()
+	{
+		Hero governor = null;
+		PlanetLabel homeLabel = null;
+		string log = EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				HeroJobTests.FoundTheHomeSystemAndRecruitTwoHeroes(empire);
+			}
+			else if (turn == 2)
+			{
+				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node);
+				label.SendMessage("OnRequestManagementView", null);
+				homeLabel = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false).PlanetLabelsContainer.GetChildren<PlanetLabel_SystemManagement>(true).First(candidate => candidate.Shown && candidate.ColonizedPlanet != null);
+				HeroJobTests.Academy("HeroPilotAurora").SendMessage("OnAssignToFleetCb", null);
+				HeroJobTests.PickFleet(empire.GetAgency<DepartmentOfDefense>().Fleets[0]);
+				HeroJobTests.Academy("HeroAdministratorKell").SendMessage("OnAssignToSystemCb", null);
+				HeroJobTests.PickSystem(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem);
+			}
+			else if (turn == 3)
+			{
+				governor = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.AssignedHero;
+				Assert.Same(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem, governor.Role.Assignation);
+				Hero pilot = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes.First(hero => hero.Definition.Name == "HeroPilotAurora");
+				Assert.Same(empire.GetAgency<DepartmentOfDefense>().Fleets[0], pilot.Role.Assignation);
+			}
+		});
+		Assert.True(governor != null && governor.Definition.Name == "HeroAdministratorKell", log);
+		Assert.Same(governor, homeLabel.AssignedHero);
+		Assert.DoesNotContain("[Exception]", log);
+	}
+
+	// A fleet that the academy's test refuses (locked, as a frozen node's bubble locks its fleets) is
+	// disabled and can't be picked; a hero picked for a fleet that has one asks the replace question, and
+	// a fleet is made from a hero at the home system picked in the system window.
+	[Fact]
+	public void TheFleetWindowRefusesALockedFleetAndAsksBeforeReplacingAFleetsHeroAndAFleetIsMadeFromAHero()
+	{
+		bool lockedLineEnabled = true;
+		bool askedForTheLockedFleet = true;
+		bool askedForTheReplacement = false;
+		Fleet fleet = null;
+		Empire player = null;
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			player = empire;
+			fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			MessageBoxNonBlockingWindow box = Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(true);
+			if (turn == 1)
+			{
+				HeroJobTests.FoundTheHomeSystemAndRecruitTwoHeroes(empire);
+			}
+			else if (turn == 2)
+			{
+				fleet.IsLocked = true;
+				HeroJobTests.Academy("HeroPilotAurora").SendMessage("OnAssignToFleetCb", null);
+				lockedLineEnabled = HeroJobTests.PickFleet(fleet).AgeTransform.Enable;
+				askedForTheLockedFleet = box.Shown;
+				fleet.IsLocked = false;
+				HeroJobTests.Academy("HeroPilotAurora").SendMessage("OnAssignToFleetCb", null);
+				HeroJobTests.PickFleet(fleet);
+				HeroJobTests.Academy("HeroAdministratorKell").SendMessage("OnCreateFleetCb", null);
+				HeroJobTests.PickSystem(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem);
+			}
+			else if (turn == 3)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderRecruitHero(empire.Index, "HeroPilotVesper", 0));
+			}
+			else if (turn == 4)
+			{
+				HeroJobTests.Academy("HeroPilotVesper").SendMessage("OnAssignToFleetCb", null);
+				HeroJobTests.PickFleet(fleet);
+				askedForTheReplacement = box.Shown;
+				box.GetType().GetMethod("OnValidateCb", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(box, new object[0]);
+			}
+		});
+		Assert.False(lockedLineEnabled);
+		Assert.False(askedForTheLockedFleet);
+		Assert.True(askedForTheReplacement);
+		Assert.Equal("HeroPilotVesper", fleet.AssignedHero.Definition.Name.ToString());
+		Fleet heroFleet = player.GetAgency<DepartmentOfDefense>().Fleets.Single(candidate => candidate.AssignedHero != null && candidate.AssignedHero.Definition.Name == "HeroAdministratorKell");
+		Assert.Equal(player.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, heroFleet.NodePosition);
+	}
+
+	private static void FoundTheHomeSystemAndRecruitTwoHeroes(Empire empire)
+	{
+		EconomyJobTests.SuperColonize(empire);
+		EconomyJobTests.PostAsThePlayer(new OrderRecruitHero(empire.Index, "HeroPilotAurora", 0));
+		EconomyJobTests.PostAsThePlayer(new OrderRecruitHero(empire.Index, "HeroAdministratorKell", 1));
+	}
+
+	// The control banner opens the academy, which lists its heroes at the next frame's refresh, and the
+	// hero's card is clicked.
+	private static AcademyScreen Academy(string heroName)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is AcademyScreen);
+		if (!toggle.Screen.Shown)
+		{
+			toggle.Toggle.Switch();
+		}
+		AcademyScreen academy = (AcademyScreen)toggle.Screen;
+		academy.RefreshNow();
+		academy.SendMessage("OnHeroCardCb", academy.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>().First(card => card.GuiHero != null && card.GuiHero.Name == heroName));
+		// The screen selects the clicked card's hero at the next frame's refresh.
+		academy.RefreshNow();
+		return academy;
+	}
+
+	private static TargetFleetLine PickFleet(Fleet fleet)
+	{
+		FleetSelectionModalWindow window = Gui.GuiService.GetWindow<FleetSelectionModalWindow>(false);
+		TargetFleetLine line = window.TargetFleetLinesTable.GetChildren<TargetFleetLine>(false).First(candidate => candidate.GuiGarrison.Garrison == fleet);
+		window.SendMessage("OnTargetFleetLineCb", line.gameObject);
+		return line;
+	}
+
+	private static void PickSystem(ColonizedStarSystem starSystem)
+	{
+		SystemSelectionModalWindow window = Gui.GuiService.GetWindow<SystemSelectionModalWindow>(false);
+		window.SendMessage("OnSystemSelectionLineCb", window.SystemSelectionLinesTable.GetChildren<SystemSelectionLine>(false).First(line => line.ColonizedStarSystem == starSystem).gameObject);
 	}
 }
