@@ -307,7 +307,7 @@ public class ShipTests
 		});
 
 		Assert.Equal(new[] { "33", "30" }, costs);
-		Assert.Equal(new[] { "ShipDesignMothership", "Lancer" }, offered);
+		Assert.Equal(new[] { "ShipDesignMothership", "ShipDesignScout", "ShipDesignColonizer", "ShipDesignTroopship", "Lancer" }, offered);
 		Assert.Equal(1u, lancer.Revision);
 		Assert.Equal("ShipDesignSuperColonizer", lancer.DefaultName);
 		Assert.Equal(new[] { "ModuleWeaponLaser" }, lancer.BuildModuleList().Select(module => module.Name.ToString()));
