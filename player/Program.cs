@@ -135,12 +135,13 @@ public static class Program
 
 	private static void PrintUsage()
 	{
-		Console.WriteLine("usage: player [-galaxysize NAME] [-empires N] [-turns N] [-frames N] [-executetest NAME] [-continue]");
+		Console.WriteLine("usage: player [-galaxysize NAME] [-empires N] [-turns N] [-frames N] [-executetest NAME] [-continue] [-mainmenu]");
 		Console.WriteLine("  -galaxysize NAME  size of the new galaxy (a galaxy size of the game's data; default Small)");
 		Console.WriteLine("  -empires N        number of empires in the new game (default 2)");
 		Console.WriteLine("  -turns N          turns to play before the game quits (default 2)");
 		Console.WriteLine("  -frames N         most frames to run (default " + Program.DefaultFrameLimit + ")");
 		Console.WriteLine("  -executetest NAME runs the test NAME of the game's catalog (e.g. RunQuickTest) and quits with its result");
 		Console.WriteLine("  -continue         loads the last save through the main menu's continue entry instead of a new game");
+		Console.WriteLine("  -mainmenu         the main menu waits for a user at the screen instead of starting a new game by itself");
 	}
 }

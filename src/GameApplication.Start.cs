@@ -138,7 +138,7 @@ public partial class GameApplication
 
 	/// <summary>
 	/// Shows the main menu. The command line's new game settings are the user's settings; with
-	/// nobody at the screen and no test to play, the menu opens a single player lobby that starts
+	/// nobody at the screen (no -mainmenu) and no test to play, the menu opens a single player lobby that starts
 	/// by itself, or its continue entry loads the last save when the command line says so.
 	/// </summary>
 	private void OpenMainMenu()
@@ -158,7 +158,7 @@ public partial class GameApplication
 		{
 			mainMenuScreen.GetEntryButton(MainMenuScreen.ContinueEntry).Activate();
 		}
-		else if (string.IsNullOrEmpty(settings.ExecuteTest))
+		else if (string.IsNullOrEmpty(settings.ExecuteTest) && !settings.MainMenu)
 		{
 			mainMenuScreen.OpenLobbyAndWatchSessionOpening(SessionMode.Single, true);
 		}

@@ -71,7 +71,7 @@ public partial class GameApplication : Cyrotor.Unity.Framework.Application
 	}
 
 	/// <summary>
-	/// The switches given on the command line: -nov(ideo), -disableai, -executetest NAME, and the new
+	/// The switches given on the command line: -nov(ideo), -disableai, -executetest NAME, -mainmenu, and the new
 	/// game's settings -galaxysize NAME, -empires N, -turns N (turns to play before quitting).
 	/// </summary>
 	public class CommandLine
@@ -96,6 +96,9 @@ public partial class GameApplication : Cyrotor.Unity.Framework.Application
 					break;
 				case "continue":
 					this.Continue = true;
+					break;
+				case "mainmenu":
+					this.MainMenu = true;
 					break;
 				case "executetest":
 					if (index + 1 < arguments.Length)
@@ -135,6 +138,9 @@ public partial class GameApplication : Cyrotor.Unity.Framework.Application
 
 		// The main menu's continue entry is picked instead of the new game.
 		public bool Continue { get; private set; }
+
+		// Somebody sits at the screen: the main menu waits for its entries to be picked.
+		public bool MainMenu { get; private set; }
 
 		public string ExecuteTest { get; private set; }
 

@@ -420,7 +420,7 @@ public static class GameLauncher
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		// The main menu reads its entries before any game.
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement), typeof(ContextualPromptGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement), typeof(ContextualPromptGuiElement), typeof(NewGameScreenGuiElement));
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}

@@ -1,15 +1,54 @@
 // The game's screen to set up a new game; it works on the session being set up.
 using System;
+using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
+using UnityEngine;
 
-public class NewGameScreen : GuiScreen
+/// <summary>
+/// Shows the categories of its GUI data, a control an entry for the game setting of its name; a
+/// setting changed there goes onto the lobby's data, with the settings it constrains corrected, and
+/// the launch button makes the local player ready.
+/// </summary>
+public class NewGameScreen : GuiScreen, ISettingObserver
 {
 	public static readonly StaticString CompetitorCountRegistryPath = new StaticString("GameSettings/Game/CompetitorCount");
 
 	public static readonly StaticString GalaxySizeRegistryPath = new StaticString("GameSettings/Galaxy/GalaxySize");
 
+	public AgeTransform CategoriesTable;
+
+	public Transform NewGameCategoryItemPrefab;
+
+	public AgeControlButton LaunchButton;
+
 	public Session Session { get; set; }
+
+	public bool CanModifyGameSettings(GameSettingDefinition setting)
+	{
+		GameSettingManager gameSettingManager = (GameSettingManager)Services.GetService<IGameSettingService>();
+		return this.Session != null && this.Session.IsHosting && !this.Session.LocalPlayerReady && gameSettingManager.IsSettingEnabled(setting);
+	}
+
+	public void OnSettingModified(GameSettingDefinition modifiedSetting, GameSettingDefinition.ItemDefinition selectedSettingItem)
+	{
+		this.OnEditableSettingModified(modifiedSetting, selectedSettingItem.Name);
+	}
+
+	public void OnEditableSettingModified(GameSettingDefinition modifiedSetting, string editedValue)
+	{
+		GameSettingManager gameSettingManager = (GameSettingManager)Services.GetService<IGameSettingService>();
+		this.Session.SetLobbyData(modifiedSetting.LobbyDataName, editedValue);
+		foreach (KeyValuePair<GameSettingDefinition, GameSettingDefinition.ItemDefinition> correction in new List<KeyValuePair<GameSettingDefinition, GameSettingDefinition.ItemDefinition>>(gameSettingManager.GetCorrectedSettingsItemsIfConstrainedBySetting(modifiedSetting)))
+		{
+			this.Session.SetLobbyData(correction.Key.LobbyDataName, correction.Value.Name);
+		}
+		this.SeatCompetitors(gameSettingManager, Databases.GetDatabase<GameSettingDefinition>(false));
+		foreach (NewGameSettingItem item in this.CategoriesTable.GetComponentsInChildren<NewGameSettingItem>())
+		{
+			item.RefreshContent();
+		}
+	}
 
 	protected override void OnBeginShow(bool instant)
 	{
@@ -18,6 +57,22 @@ public class NewGameScreen : GuiScreen
 		{
 			this.SetUpLobby();
 		}
+		NewGameScreenGuiElement.Category[] categories = ((NewGameScreenGuiElement)this.WindowGuiElement).Categories;
+		this.CategoriesTable.ReserveChildren(categories.Length, this.NewGameCategoryItemPrefab, "Category");
+		this.CategoriesTable.RefreshChildrenArray(categories, this.RefreshCategory);
+		this.LaunchButton.OnActivateObject = this.gameObject;
+		this.LaunchButton.OnActivateMethod = "OnLaunchCb";
+	}
+
+	private void RefreshCategory(AgeTransform tableItem, NewGameScreenGuiElement.Category category, int index)
+	{
+		tableItem.GetComponent<NewGameCategoryItem>().Bind(category, this, this.Session != null && this.Session.GameClient != null);
+	}
+
+	// As the test automation's start does, the launch toggles the local player's readiness; a ready lobby is launched.
+	private void OnLaunchCb(GameObject control)
+	{
+		this.Session.LocalPlayerReady = !this.Session.LocalPlayerReady;
 	}
 
 	/// <summary>
@@ -44,12 +99,22 @@ public class NewGameScreen : GuiScreen
 		{
 			this.Session.SetLobbyData(LobbyData.WorldSettings.GalaxySize, galaxySize);
 		}
+		this.SeatCompetitors(gameSettingManager, settings);
+	}
+
+	// One slot a competitor of the count setting: the first for the local player, the others for the AI.
+	private void SeatCompetitors(GameSettingManager gameSettingManager, IDatabase<GameSettingDefinition> settings)
+	{
 		int competitorCount;
 		if (!int.TryParse(this.GetSettingValue(NewGameScreen.CompetitorCountRegistryPath, gameSettingManager, settings), out competitorCount))
 		{
 			competitorCount = 1;
 		}
-		for (int index = 0; index < Math.Max(1, competitorCount); index++)
+		while (this.Session.Count > Math.Max(1, competitorCount))
+		{
+			this.Session.RemoveSlot(this.Session[this.Session.Count - 1]);
+		}
+		for (int index = this.Session.Count; index < Math.Max(1, competitorCount); index++)
 		{
 			// The slot's faction is read before the slot exists, so that it comes from the settings.
 			StaticString factionName = (gameSettingManager != null) ? gameSettingManager.GetCompetitorFactionName(index) : null;

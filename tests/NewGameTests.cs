@@ -119,6 +119,61 @@ public class NewGameTests
 		}
 	}
 
+	// The main menu's new game entry opens the new-game screen: a Tiny galaxy and three empires picked on its
+	// controls are played once its launch button is pressed; a second launch, with the controls left as they
+	// show (the command line's settings), plays those.
+	[Fact]
+	public void TheSettingsPickedOnTheNewGameScreenOpenedFromTheMainMenuArePlayedOnceLaunched()
+	{
+		Assert.Equal(new int[] { 3, 3 * 2 + 2 }, NewGameTests.LaunchFromTheMainMenu("Tiny", "3"));
+		Assert.Equal(new int[] { 2, 2 * 3 + 2 }, NewGameTests.LaunchFromTheMainMenu(null, null));
+	}
+
+	// The majors and the star systems of the game launched from the new-game screen with those picks.
+	private static int[] LaunchFromTheMainMenu(string galaxySize, string competitorCount)
+	{
+		Databases.Clear();
+		GameApplication.UserDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "StartTests");
+		GameApplication.CommandLineArguments = new GameApplication.CommandLine(new string[] { "-mainmenu", "-galaxysize", "Small", "-empires", "2", "-turns", "1" });
+		UnityEngine.Application.streamingAssetsPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+		UnityEngine.Application.isPlaying = true;
+		UnityEngine.GameObject gameObject = new UnityEngine.GameObject("NewGameTests");
+		EngineLoop loop = new EngineLoop(1f / 30f);
+		loop.AddRoot(gameObject);
+		gameObject.AddComponent<GameApplication>();
+		loop.AwakeNewBehaviours();
+		NewGameScreen screen = null;
+		try
+		{
+			while (loop.FrameCount < 5000 && !Cyrotor.Unity.Framework.Application.IsQuitting)
+			{
+				loop.RunFrame();
+				MainMenuScreen menu = (Gui.GuiService != null) ? Gui.GuiService.GetWindow<MainMenuScreen>(false) : null;
+				if (screen == null && menu != null && menu.Shown)
+				{
+					menu.GetEntryButton(MainMenuScreen.NewGameEntry).Activate();
+					screen = Gui.GuiService.GetWindow<NewGameScreen>(false);
+					Assert.True(screen.Shown);
+					foreach (NewGameSettingItem item in screen.CategoriesTable.GetComponentsInChildren<NewGameSettingItem>())
+					{
+						string picked = (item.Setting.Name == "GalaxySize") ? galaxySize : ((item.Setting.Name == "CompetitorCount") ? competitorCount : null);
+						if (picked != null)
+						{
+							item.Droplist.SelectItem(Array.FindIndex(item.Setting.ItemDefinitions, definition => definition.Name == picked));
+						}
+					}
+					screen.LaunchButton.Activate();
+				}
+			}
+		}
+		finally
+		{
+			UnityEngine.Application.isPlaying = false;
+		}
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		return new int[] { game.MajorEmpiresCount, game.Galaxy.GameNodes.Length };
+	}
+
 	private static string Start(params string[] settings)
 	{
 		List<string> args = new List<string>(settings);

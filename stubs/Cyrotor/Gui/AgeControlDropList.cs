@@ -1,4 +1,4 @@
-// Stand-in for the framework's GUI: a drop list keeps the state set on it.
+// Stand-in for the framework's GUI: a drop list keeps the state set on it and calls its method when an item is selected.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,6 +6,18 @@ public class AgeControlDropList : AgeControl
 {
 
 	public int SelectedItem { get; set; }
+
+	public string[] ItemTable { get; set; }
+
+	public GameObject OnSelectObject { get; set; }
+
+	public string OnSelectMethod { get; set; }
+
+	public void SelectItem(int index)
+	{
+		this.SelectedItem = index;
+		this.InvokeCallback(this.OnSelectObject, this.OnSelectMethod);
+	}
 
 	public List<Texture2D> Icons { get; private set; } = new List<Texture2D>();
 

@@ -67,6 +67,11 @@ namespace Cyrotor.Unity.Session
 			return slot;
 		}
 
+		public void RemoveSlot(LobbySlot slot)
+		{
+			this.slots.Remove(slot);
+		}
+
 		public LobbySlot GetBySteamID(SteamID steamID)
 		{
 			foreach (LobbySlot slot in this.slots)
