@@ -3,18 +3,25 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Game;
 
 /// <summary>
 /// Empires allied together, in the order they joined. Players may rename the alliance.
 /// </summary>
-public class Alliance : IGameEntity, IEnumerable<AllianceEmpire>
+public class Alliance : IGameEntity, IEnumerable<AllianceEmpire>, ISerializable
 {
 	public const int DefaultMaxEmpireCount = 4;
 
 	private readonly List<AllianceEmpire> allianceEmpires = new List<AllianceEmpire>();
 
 	private string userLocalizedName;
+
+	// For the serializer, which reads the GUID.
+	private Alliance()
+		: this(GameEntityGUID.Zero, null)
+	{
+	}
 
 	public Alliance(GameEntityGUID guid, string defaultLocalizedName)
 	{
@@ -131,6 +138,20 @@ public class Alliance : IGameEntity, IEnumerable<AllianceEmpire>
 		this.allianceEmpires.Remove(allianceEmpire);
 		this.NotifyEmpireCollectionChange(CollectionChangeAction.Remove, allianceEmpire);
 		return true;
+	}
+
+	// The alliance's GUID, names and size, and its members in the order they joined.
+	public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.DefaultLocalizedName = serializer.SerializeAttribute<string>("DefaultLocalizedName", this.DefaultLocalizedName);
+		this.userLocalizedName = serializer.SerializeAttribute<string>("UserLocalizedName", this.userLocalizedName);
+		this.MaxEmpireCount = serializer.SerializeAttribute<int>("MaxEmpireCount", this.MaxEmpireCount);
+	}
+
+	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		serializer.SerializeElement<AllianceEmpire>("AllianceEmpires", this.allianceEmpires, "AllianceEmpire");
 	}
 
 	public IEnumerator<AllianceEmpire> GetEnumerator()

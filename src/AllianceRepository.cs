@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
+using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
@@ -56,6 +57,14 @@ public class AllianceRepository : GameAncillary, IAllianceRepositoryService
 	{
 		serviceContainer.RemoveService<IAllianceRepositoryService>();
 		base.UnbindServices(serviceContainer);
+	}
+
+	// The alliances, and the GUI element that names each.
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<Alliance>("Alliances", this.alliances, "Alliance");
+		serializer.SerializeElement<GameEntityGUID, StaticString>("AllianceGuiElementNames", this.allianceGuiElementNames);
 	}
 
 	public Alliance FindAllianceOf(Cyrotor.Unity.Game.Empire empire)

@@ -265,11 +265,19 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 
 	public string UserName { get; set; }
 
-	// The name the player gave the fleet is kept with the garrison's.
+	// The name the player gave the fleet and its docking are kept with the garrison's.
 	public override void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeAttributes(serializer, versionProvider);
 		this.UserName = serializer.SerializeAttribute<string>("UserName", this.UserName);
+		this.IsDocking = serializer.SerializeAttribute<bool>("IsDocking", this.IsDocking);
+	}
+
+	// What each empire sees of the fleet is kept with its ships.
+	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		serializer.SerializeElement<EntityVisibility>("Visibility", this.Visibility);
 	}
 
 	// A name the player gave the fleet wins over the generated one.
@@ -634,6 +642,7 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 			this.AddDescriptor(classDescriptor, false);
 		}
 		base.Load();
+		this.Position.SetNodePosition(base.NodePosition);
 		this.Visibility.Load(this);
 		this.VisibilityDirty = true;
 	}

@@ -16,6 +16,12 @@ public class GameClientState_GameLaunched : GameClientState<GameClientState_Game
 		{
 			gameService.EndLoad(base.GameClient.Game);
 		}
+		// The nodes of a loaded game go to the systems that influence them, as at each visibility update.
+		IInfluenceService influenceService = Services.GetService<IInfluenceService>();
+		if (influenceService != null)
+		{
+			influenceService.UpdateInfluence();
+		}
 		base.GameClient.PostStateChange(typeof(GameClientState_GameLaunchedAndReady));
 	}
 }

@@ -83,7 +83,7 @@ public class GameSerializationService : IGameSerializationService
 		{
 			XmlTreeSerializer.Read<VictoryManager>(gameElement.Element("VictoryManager"), Services.GetService<IVictoryManagementService>() as VictoryManager);
 		}
-		// The wars and their truces, the tributes, the contextual diplomacy and the minigames running, when the save holds them.
+		// The wars and their truces, the tributes, the contextual diplomacy, the minigames running and the alliances, when the save holds them.
 		foreach (GameAncillary ancillary in GameSerializationService.GetDiplomacyAndMinigames())
 		{
 			if (gameElement.Element(ancillary.GetType().Name) != null)
@@ -271,7 +271,7 @@ public class GameSerializationService : IGameSerializationService
 
 	private static GameAncillary[] GetDiplomacyAndMinigames()
 	{
-		return new GameAncillary[] { Services.GetService<IDiplomaticWarRepositoryService>() as GameAncillary, Services.GetService<IDiplomaticTributeService>() as GameAncillary, Services.GetService<IContextualDiplomacyService>() as GameAncillary, Services.GetService<IMinigamesManagementService>() as GameAncillary };
+		return new GameAncillary[] { Services.GetService<IDiplomaticWarRepositoryService>() as GameAncillary, Services.GetService<IDiplomaticTributeService>() as GameAncillary, Services.GetService<IContextualDiplomacyService>() as GameAncillary, Services.GetService<IMinigamesManagementService>() as GameAncillary, Services.GetService<IAllianceRepositoryService>() as GameAncillary };
 	}
 
 	private static string GetSavePath(string directory, string fileName)

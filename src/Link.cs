@@ -86,6 +86,13 @@ public class Link : IExplorableEntity
 		this.ExtremityNode1.Exploration.OnStateChanged += this.ExtremityExploration_OnStateChanged;
 		this.ExtremityNode2.Exploration.OnStateChanged -= this.ExtremityExploration_OnStateChanged;
 		this.ExtremityNode2.Exploration.OnStateChanged += this.ExtremityExploration_OnStateChanged;
+		// The extremities of a loaded game were read before the link heard them.
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = (gameService != null) ? (gameService.Game as Game) : null;
+		for (int index = 0; game != null && index < game.Empires.Length; index++)
+		{
+			this.RefreshExplorationState(game.Empires[index]);
+		}
 	}
 
 	public void Release()
