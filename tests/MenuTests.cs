@@ -102,7 +102,7 @@ public class MenuTests
 		Assert.Contains("2 turns played: quitting.", continued);
 	}
 
-	private static GameMenuModalWindow OpenTheGameMenu()
+	internal static GameMenuModalWindow OpenTheGameMenu()
 	{
 		EndTurnWindow endTurnWindow = Gui.GuiService.GetWindow<EndTurnWindow>(false);
 		Assert.True(endTurnWindow.Shown);

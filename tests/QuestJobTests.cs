@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using Xunit;
 
@@ -87,8 +88,8 @@ public class QuestJobTests
 			Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(order);
 		}
 
-		// Runs the game's start for the turns; at the main phase of a turn, the turn's action runs.
-		public static string Run(Dictionary<int, Action> actions, int turns, int empires = 2)
+		// Runs the game's start for the turns, with the further arguments; at the main phase of a turn, the turn's action runs.
+		public static string Run(Dictionary<int, Action> actions, int turns, int empires = 2, params string[] arguments)
 		{
 			IEndTurnService endTurnService = null;
 			EventHandler<GameClientStateChangeEventArgs> stateChange = (sender, e) =>
@@ -116,7 +117,7 @@ public class QuestJobTests
 			{
 				Services.ServiceAdded += serviceAdded;
 				Console.SetOut(log);
-				Program.Main(new string[] { "-empires", empires.ToString(), "-turns", turns.ToString(), "-frames", "8000" });
+				Program.Main(new string[] { "-empires", empires.ToString(), "-turns", turns.ToString(), "-frames", "8000" }.Concat(arguments).ToArray());
 			}
 			finally
 			{

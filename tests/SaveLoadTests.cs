@@ -406,6 +406,129 @@ public class SaveLoadTests
 		Assert.DoesNotContain("Exception", log);
 	}
 
+	[Fact]
+	public void AGameSavedWithFleetsAtTwoNodesAndAnAllianceIsContinuedWithEachFleetAtItsNodeMovedByTheFleetCursorAndTheAllianceLeftFromItsPanel()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		string saved = null;
+		int savedTurn = -1;
+		NegotiationModalWindow negotiation = null;
+		// The fleets screen opened from the starting fleet's docking slot: one of its two ships dragged out of the fleet list's lines makes a second fleet.
+		actions[1] = () =>
+		{
+			Fleet fleet = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet));
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+			screen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false)[0].SendMessage("OnToggleCb", null);
+			screen.RefreshNow();
+			List<ShipItem> items = screen.ShipsManagementPanel.GarrisonPanelsTable.GetChildren<GarrisonPanel>(false)[0].ShipTable.GetChildren<ShipItem>(false);
+			items[1].SendMessage("OnSwitchCb", null);
+			items[0].SendMessage("OnDragStartedCb", null);
+			screen.FleetsManagementPanel.FleetLinesScrollView.AgeTransform.Width = 300f;
+			screen.FleetsManagementPanel.FleetLinesScrollView.AgeTransform.Height = 200f;
+			AgeManager.Instance.AgeCursor.ScreenPoint = new Vector2(10f, 150f);
+			items[0].SendMessage("OnDragCompletedCb", null);
+			Gui.GuiService.HideWindow(screen);
+		};
+		// The new fleet goes toward the other major until they meet; the negotiation window proposes an alliance, which the other major signs; then the game is saved from the in-game menu.
+		Action step = () =>
+		{
+			Empire us = Gui.PlayerEmpire;
+			Empire them = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			Fleet fleet = us.GetAgency<DepartmentOfDefense>().Fleets.Last();
+			StaticString relation = us.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(them).State.Name;
+			if (relation == DiplomaticRelationState.Names.Major.Unknown)
+			{
+				GameNode node = fleet.GetGameNode();
+				GalaxyPosition theirs = them.GetAgency<DepartmentOfDefense>().Fleets[0].GalaxyPosition;
+				SaveLoadTests.MoveWithTheFleetCursor(fleet, node.Links.Select(link => (link.ExtremityNode1 == node) ? link.ExtremityNode2 : link.ExtremityNode1).OrderBy(next => GalaxyPosition.Distance(next.GalaxyPosition, theirs)).First());
+			}
+			else if (negotiation == null)
+			{
+				negotiation = DiplomacyJobTests.ClickTheirSector(them);
+				negotiation.SendMessage("OnSelectTerm", negotiation.AvailableTerms.Find(term => term.Name == "AskAlliance"));
+				negotiation.SendMessage("OnProposeCb");
+			}
+			else if (relation != DiplomaticRelationState.Names.Major.Alliance)
+			{
+				// The other major's answer, which is the AI's to make.
+				Gui.GuiService.HideWindow(negotiation);
+				QuestJobTests.Harness.Post(new OrderChangeDiplomaticContractState(them.Index) { ContractGUID = negotiation.Contract.GUID, DiplomaticContractNewState = DiplomaticContractState.Signed, OptionIndex = 0 });
+			}
+			else if (saved == null)
+			{
+				saved = SaveLoadTests.DescribeFleetsSightAndAlliance(us);
+				savedTurn = ((Game)Services.GetService<IGameService>().Game).Turn;
+				MenuTests.OpenTheGameMenu().SaveItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+				MenuTests.OpenTheGameMenu().QuitItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+			}
+		};
+		for (int turn = 2; turn < 10; turn++)
+		{
+			actions[turn] = step;
+		}
+		string log = QuestJobTests.Harness.Run(actions, 10, 2, "-galaxysize", "Tiny");
+		Assert.True(saved != null, log);
+		// A new start told to continue loads that save; the fleet is sent to the other major's node by the fleet cursor and the alliance is left from its side panel.
+		Databases.Clear();
+		string loaded = null;
+		string panel = null;
+		string after = null;
+		GameNode goal = null;
+		actions.Clear();
+		actions[savedTurn] = () =>
+		{
+			Empire us = Gui.PlayerEmpire;
+			loaded = SaveLoadTests.DescribeFleetsSightAndAlliance(us);
+			goal = ((Game)Services.GetService<IGameService>().Game).Empires[1].GetAgency<DepartmentOfDefense>().Fleets[0].GetGameNode();
+			SaveLoadTests.MoveWithTheFleetCursor(us.GetAgency<DepartmentOfDefense>().Fleets.Last(), goal);
+			DiplomacyScreen screen = Gui.GuiService.GetWindow<DiplomacyScreen>(true);
+			Gui.GuiService.ShowWindow(screen);
+			screen.RefreshNow();
+			DiplomacyAllianceSidePanel sidePanel = Gui.GuiService.GetWindow<SidePanelsWindow>(true).GetComponentsInChildren<DiplomacyAllianceSidePanel>(true)[0];
+			panel = sidePanel.Shown + " " + sidePanel.AllianceNameLabel.Text;
+			sidePanel.SendMessage("OnLeaveAllianceCb");
+			Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false).SendMessage("OnValidateCb");
+			Gui.GuiService.HideWindow(screen);
+		};
+		actions[savedTurn + 1] = () => after = SaveLoadTests.DescribeFleetsSightAndAlliance(Gui.PlayerEmpire);
+		log = QuestJobTests.Harness.Run(actions, 2, 2, "-galaxysize", "Tiny", "-continue");
+		Assert.True(after != null, log);
+		Assert.Matches("^fleets [0-9]+@([0-9]+) docked,[0-9]+@(?!\\1)[0-9]+ docked seen [^ ]*Unknown[^ ]* lanes [^ ]*Revealed[^ ]* alliance [0-9]+:[^:]+:0/1$", saved);
+		Assert.Equal(saved, loaded);
+		Assert.DoesNotContain("Error", log.Substring(log.IndexOf("read: turn")));
+		Assert.Equal("True " + Regex.Match(saved, "alliance [0-9]+:([^:]+)").Groups[1].Value, panel);
+		Assert.Matches("@" + goal.NodePosition.NodeIndex + " docked seen .* alliance -$", after);
+	}
+
+	// As a click on the fleet's docking slot, then the fleet cursor's right click on the node.
+	private static void MoveWithTheFleetCursor(Fleet fleet, GameNode node)
+	{
+		Cyrotor.Unity.View.ICursorService cursors = Services.GetService<Cyrotor.Unity.View.ICursorService>();
+		cursors.Select(Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet));
+		GameObject nodeObject;
+		Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(node.GUID, out nodeObject);
+		object[] click = new object[] { Cyrotor.Unity.View.MouseButton.Right, new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() } };
+		foreach (string handler in new string[] { "OnCursorDown", "OnCursorUp" })
+		{
+			typeof(GalaxyGarrisonCursor).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(cursors.CurrentCursor, click);
+		}
+		Gui.GuiService.HideWindow(Gui.GuiService.GetWindow<FleetsScreen>(false));
+	}
+
+	// The player's fleets (node, docked there), the nodes it sees (visibility, exploration and the empire whose system influences it), the lanes it has explored and its alliance (GUID, name, members).
+	private static string DescribeFleetsSightAndAlliance(Empire us)
+	{
+		Game game = (Game)Services.GetService<IGameService>().Game;
+		string text = "fleets " + string.Join(",", us.GetAgency<DepartmentOfDefense>().Fleets.Select(fleet => fleet.GUID + "@" + fleet.Position.NodePosition.NodeIndex + (game.Galaxy.GetGameNode(fleet.NodePosition).DockedEntities.Contains(fleet) ? " docked" : string.Empty)));
+		text += " seen " + string.Join(",", game.Galaxy.GameNodes.Select(node => node.Visibility.GetLayer(us) + ":" + node.Exploration[us] + ":" + ((node.SystemWhichInfluences != null) ? node.SystemWhichInfluences.Empire.Index : -1)));
+		text += " lanes " + string.Join(",", game.Galaxy.Links.Select(link => link.Exploration[us]));
+		Alliance alliance = Services.GetService<IAllianceRepositoryService>().FindAllianceOf(us);
+		return text + " alliance " + ((alliance != null) ? alliance.GUID + ":" + alliance.LocalizedName + ":" + string.Join("/", alliance.Select(member => member.Empire.Index)) : "-");
+	}
+
 	// The player's relations with the three other majors (and theirs toward it) with its abilities, the wars (attacker>defender), the tributes (provider>receiver:amount x turns left), the minigames and the player's hill quest.
 	private static string DescribeDiplomacyAndMinigames(Empire us)
 	{
