@@ -89,7 +89,7 @@ public class Link : IExplorableEntity
 		// The extremities of a loaded game were read before the link heard them.
 		IGameService gameService = Services.GetService<IGameService>();
 		Game game = (gameService != null) ? (gameService.Game as Game) : null;
-		for (int index = 0; game != null && index < game.Empires.Length; index++)
+		for (int index = 0; game != null && index < game.Empires.Length && index < galaxy.EmpireCount; index++)
 		{
 			this.RefreshExplorationState(game.Empires[index]);
 		}
