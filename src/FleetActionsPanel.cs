@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The fleets screen's panel of actions the selected fleets can take: one item a fleet action
-/// button of the screen's GUI data, with the button or toggle named after that action.
+/// button of the screen's GUI data, with the button or toggle that its data names.
 /// </summary>
 public class FleetActionsPanel : GuiPanel
 {
@@ -18,9 +18,7 @@ public class FleetActionsPanel : GuiPanel
 		base.Load();
 		foreach (FleetsScreenGuiElement.FleetActionButton button in FleetsScreen.FleetsScreenGuiElement.FleetActionButtons)
 		{
-			// AttackFleetAction has FleetActionButtonAttack, GroundBattleStarSystemAction FleetActionButtonGroundBattle.
-			string action = button.XmlSerializableActionDefinitionName.Replace("FleetAction", string.Empty).Replace("StarSystemAction", string.Empty);
-			Type control = Type.GetType("FleetActionButton" + action) ?? Type.GetType("FleetActionToggle" + action);
+			Type control = (button.Control != null) ? Type.GetType(button.Control) : null;
 			if (control != null && typeof(FleetActionControl).IsAssignableFrom(control))
 			{
 				GameObject item = this.FleetActionsTable.InstantiateChild(this.FleetActionItemPrefab, button.XmlSerializableActionDefinitionName).gameObject;

@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Gui;
 
 /// <summary>
-/// GUI data of the fleets screen: the fleet action buttons it shows, each naming its action.
+/// GUI data of the fleets screen: the fleet action buttons it shows, each naming its action and its control.
 /// </summary>
 public class FleetsScreenGuiElement : GuiElement
 {
@@ -27,5 +27,12 @@ public class FleetsScreenGuiElement : GuiElement
 				this.ActionDefinitionName = value;
 			}
 		}
+
+		/// <summary>
+		/// The button or toggle class that shows the action on the fleets screen; none for an action
+		/// that is only considered for idle fleets.
+		/// </summary>
+		[XmlAttribute("Control")]
+		public string Control { get; set; }
 	}
 }

@@ -1,13 +1,28 @@
+// Stand-in for the galaxy view technique's probe-launch preview renderer: keeps its instances and draws nothing.
+using System.Collections;
 using System.Collections.Generic;
+using Cyrotor.Unity.Framework;
 using UnityEngine;
 
 /// <summary>
 /// Draws the probe-launch preview: one instance per cursor, from the launching fleet to the picked
 /// point, with the probe's vision radius, lifetime and speed.
 /// </summary>
-public class ProbeLaunchingRenderer : MonoBehaviour
+public class ProbeLaunchingRenderer : GalaxyViewTechniqueAncillary
 {
 	private readonly List<ProbeLaunchingRenderer.ProbeLaunchingInstance> instances = new List<ProbeLaunchingRenderer.ProbeLaunchingInstance>();
+
+	public override IEnumerator BindServices(IServiceContainer serviceContainer)
+	{
+		yield return base.BindServices(serviceContainer);
+		serviceContainer.AddService<ProbeLaunchingRenderer>(this);
+	}
+
+	public override void UnbindServices(IServiceContainer serviceContainer)
+	{
+		serviceContainer.RemoveService<ProbeLaunchingRenderer>();
+		base.UnbindServices(serviceContainer);
+	}
 
 	public IList<ProbeLaunchingRenderer.ProbeLaunchingInstance> Instances
 	{

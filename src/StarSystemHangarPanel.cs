@@ -109,7 +109,15 @@ public class StarSystemHangarPanel : GuiPanel
 
 	private void OnSellCb(GameObject obj = null)
 	{
-		this.GuiGarrisonsHandler.SellShips(this.GetSelectedShips());
+		Gui.GuiService.ShowMessage("%ShipsManagementSellConfirmDescription", MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnSellConfirmation), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
+	}
+
+	private void OnSellConfirmation(object sender, MessageBoxResultEventArgs e)
+	{
+		if (e.Result == MessageBoxResult.Ok)
+		{
+			this.GuiGarrisonsHandler.SellShips(this.GetSelectedShips());
+		}
 	}
 
 	private void OnDragStarted(ShipItem shipItem)

@@ -141,9 +141,10 @@ public class ViewManager : Manager, IViewService, ICameraService
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_PlanetOverview>();
 			galaxyViewLevelObject.AddComponent<GalaxyViewLevel_SystemDiscovery>();
 			this.galaxyEntitiesPending = true;
-			// Its technique draws nothing; its ancillaries hold the primitives and the hacking operations' renderers.
+			// Its technique draws nothing; its ancillaries hold the primitives', the hacking operations' and the probe launch's renderers.
 			galaxyViewObject.AddComponent<GalaxyViewPrimitivesRenderer>();
 			galaxyViewObject.AddComponent<HackingOperationRenderer>();
+			galaxyViewObject.AddComponent<ProbeLaunchingRenderer>();
 			galaxyView.CurrentGalaxyViewTechnique = galaxyViewObject.AddComponent<GalaxyViewTechnique>();
 			Cyrotor.Coroutine.StartCoroutine(galaxyView.CurrentGalaxyViewTechnique.Load()).RunUntilIsFinished();
 		}

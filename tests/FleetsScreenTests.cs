@@ -145,6 +145,32 @@ public class FleetsScreenTests
 		Assert.Same(node, slotNode);
 	}
 
+	// The mothership's probe launch button turns the galaxy cursor into the launch's; a click toward the
+	// nearest star system the player doesn't see sends a probe that reveals it on its way.
+	[Fact]
+	public void AProbeLaunchedFromTheLaunchButtonRevealsTheSystemItWasAimedAt()
+	{
+		Empire player = null;
+		GameNode target = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				player = empire;
+				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+				FleetActionControl launch = FleetsScreenTests.Action<FleetActionButtonInitiateLaunchProbe>(FleetsScreenTests.OpenTheFleetsScreen(mothership));
+				Assert.True(launch.GetComponent<FleetActionItem>().IsEnabled);
+				launch.SendMessage("OnClickCb", null);
+				target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.Where(node => node.Visibility.GetLayer(empire) == EntityVisibility.Layer.Unknown).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, mothership.GalaxyPosition)).First();
+				// The galaxy camera draws nothing: the screen is the galaxy's plane.
+				Input.mousePosition = new Vector3(target.GalaxyPosition.X, target.GalaxyPosition.Y, 0f);
+				HackingJobTests.Call(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor as ProbeLaunchingCursor, "OnCursorClick", Cyrotor.Unity.View.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[0]);
+			}
+		});
+
+		Assert.Equal(EntityExploration.State.Revealed, target.Exploration.GetState(player));
+	}
+
 	[Fact]
 	public void ShipsDroppedOnAnotherFleetsLineJoinThatFleet()
 	{

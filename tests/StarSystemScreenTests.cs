@@ -92,6 +92,8 @@ public class StarSystemScreenTests
 		{
 			if (turn == 0)
 			{
+				// Until a normal game unlocks the scout (the issue on ships), the test unlocks it.
+				EconomyJobTests.PostAsThePlayer(new OrderUnlockShipDesign(empire.Index, "ShipDesignScout"));
 				EconomyJobTests.SuperColonize(empire);
 				return;
 			}
@@ -120,6 +122,46 @@ public class StarSystemScreenTests
 		});
 		Assert.NotNull(fleet);
 		Assert.Equal(1, fleet.ShipsCount);
+	}
+
+	// The hangar's sell button asks its question in the message box: Cancel keeps the ship, Ok sells it.
+	[Fact]
+	public void AShipSoldFromTheHangarIsSoldOnOkAndNotOnCancel()
+	{
+		List<bool> inTheHangar = new List<bool>();
+		int asked = 0;
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				// Until a normal game unlocks the scout (the issue on ships), the test unlocks it.
+				EconomyJobTests.PostAsThePlayer(new OrderUnlockShipDesign(empire.Index, "ShipDesignScout"));
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			StarSystemHangarPanel hangarPanel = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0];
+			ShipItem built = hangarPanel.ShipTable.GetChildren<ShipItem>(false).Find(shipItem => shipItem.GuiShip.Ship.ShipDesign.DefaultName == "ShipDesignScout");
+			if (turn == 1)
+			{
+				StarSystemScreenTests.Click(screen, "ShipDesignScout");
+			}
+			else if ((built != null || asked > 0) && inTheHangar.Count < 3)
+			{
+				inTheHangar.Add(built != null);
+				if (built != null)
+				{
+					built.SelectionToggle.State = true;
+					built.gameObject.SendMessage("OnSwitchCb", null);
+					hangarPanel.gameObject.SendMessage("OnSellCb", null);
+					MessageBoxNonBlockingWindow box = Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false);
+					Assert.True(box.Shown);
+					HackingJobTests.Call(box, (++asked == 1) ? "OnCancelCb" : "OnValidateCb");
+				}
+			}
+		});
+		Assert.Equal(new[] { true, true, false }, inTheHangar);
 	}
 
 	// The user opens the home system from its label on the galaxy.
