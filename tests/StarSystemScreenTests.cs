@@ -92,8 +92,6 @@ public class StarSystemScreenTests
 		{
 			if (turn == 0)
 			{
-				// Until a normal game unlocks the scout (the issue on ships), the test unlocks it.
-				EconomyJobTests.PostAsThePlayer(new OrderUnlockShipDesign(empire.Index, "ShipDesignScout"));
 				EconomyJobTests.SuperColonize(empire);
 				return;
 			}
