@@ -149,6 +149,44 @@ public class StarSystemScreenTests
 		Assert.Equal(new[] { "ShipDesignSuperColonizer", "ShipDesignScout", "ShipDesignTroopship" }, hangar);
 	}
 
+	// The hangar's sell button asks its question in the message box: Cancel keeps the ship, Ok sells it.
+	[Fact]
+	public void AShipSoldFromTheHangarIsSoldOnOkAndNotOnCancel()
+	{
+		List<bool> inTheHangar = new List<bool>();
+		int asked = 0;
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			StarSystemHangarPanel hangarPanel = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0];
+			ShipItem built = hangarPanel.ShipTable.GetChildren<ShipItem>(false).Find(shipItem => shipItem.GuiShip.Ship.ShipDesign.DefaultName == "ShipDesignScout");
+			if (turn == 1)
+			{
+				StarSystemScreenTests.Click(screen, "ShipDesignScout");
+			}
+			else if ((built != null || asked > 0) && inTheHangar.Count < 3)
+			{
+				inTheHangar.Add(built != null);
+				if (built != null)
+				{
+					built.SelectionToggle.State = true;
+					built.gameObject.SendMessage("OnSwitchCb", null);
+					hangarPanel.gameObject.SendMessage("OnSellCb", null);
+					MessageBoxNonBlockingWindow box = Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false);
+					Assert.True(box.Shown);
+					HackingJobTests.Call(box, (++asked == 1) ? "OnCancelCb" : "OnValidateCb");
+				}
+			}
+		});
+		Assert.Equal(new[] { true, true, false }, inTheHangar);
+	}
+
 	// The user opens the home system from its label on the galaxy.
 	internal static StarSystemScreen OpenTheHomeSystem(Empire empire)
 	{
