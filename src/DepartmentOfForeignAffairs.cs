@@ -169,7 +169,8 @@ public partial class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagem
 		DiplomaticRelation relation;
 		if (!this.diplomaticRelationsByEmpireIndex.TryGetValue(otherEmpire.Index, out relation))
 		{
-			StaticString unknown = (otherEmpire is MinorEmpire || this.empire is MinorEmpire) ? DiplomaticRelationState.Names.Minor.Unknown : DiplomaticRelationState.Names.Major.Unknown;
+			// The pirates are at war with every empire from the start.
+			StaticString unknown = (otherEmpire is PirateEmpire || this.empire is PirateEmpire) ? DiplomaticRelationState.Names.Minor.War : ((otherEmpire is MinorEmpire || this.empire is MinorEmpire) ? DiplomaticRelationState.Names.Minor.Unknown : DiplomaticRelationState.Names.Major.Unknown);
 			if (this.empire is MinorEmpire)
 			{
 				relation = new MinorDiplomaticRelation(this.empire, otherEmpire, new DiplomaticRelationState(unknown));

@@ -954,6 +954,10 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
         {
             this.playerControllerRepositoryService.ActivePlayerControllerChange -= this.PlayerControllerRepositoryService_ActivePlayerControllerChange;
         }
+        if (Services.GetService<IEndTurnService>() != null)
+        {
+            Services.GetService<IEndTurnService>().GameClientStateChange -= this.IEndTurnService_GameClientStateChange;
+        }
         this.galaxy = null;
         this.empires = null;
         this.majorEmpires = null;
@@ -1610,12 +1614,10 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
 
     private void IEndTurnService_GameClientStateChange(object sender, GameClientStateChangeEventArgs e)
     {
-        // The handler runs once. At the first turn's main phase it unsubscribes, requests a full
-        // refresh and allows orders to be sent: the refresh's event docks the new fleets then.
+        // At each turn's main phase it requests a full refresh and allows orders to be sent: the
+        // refresh's event docks the fleets made since the last one (the start's, a turn end's).
         if (e.GameClientStateType == typeof(GameClientState_Turn_Main))
         {
-            var endTurnService = Services.GetService<IEndTurnService>();
-            endTurnService.GameClientStateChange -= this.IEndTurnService_GameClientStateChange;
             this.NeedRefreshBits = ~0L;
             this.canSendOrder = true;
         }

@@ -109,6 +109,101 @@ public class FleetsScreenTests
 		Assert.Contains(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(home));
 	}
 
+	// The pirates' fleet raised at the player's home docks there at the next turn's main phase, and is attacked from the
+	// attack button; the player answers the battle's setup window, and the report shows its victory.
+	[Fact]
+	public void APirateFleetRaisedAtTheHomeIsAttackedFromTheAttackButtonAndItsBattleWon()
+	{
+		Fleet pirates = null;
+		BattleTests.BattleSetupScreenUser user = null;
+		FleetsScreenTests.PlayInATinyGalaxy(20, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				FleetsScreenTests.CreateFleets(empire, 3);
+			}
+			else if (user == null)
+			{
+				Fleet scouts = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
+				FleetsScreen screen = FleetsScreenTests.OpenTheFleetsScreen(scouts);
+				FleetActionControl attack = FleetsScreenTests.Action<FleetActionButtonAttack>(screen);
+				if (!attack.GetComponent<FleetActionItem>().IsEnabled)
+				{
+					Gui.GuiService.HideWindow(screen);
+					return;
+				}
+				pirates = ((Game)Services.GetService<IGameService>().Game).Empires.OfType<PirateEmpire>().Single().GetAgency<DepartmentOfDefense>().Fleets.Single(fleet => fleet.NodePosition.Equals(scouts.NodePosition));
+				user = BattleTests.AnswerTheBattleSetupScreen(null);
+				attack.SendMessage("OnClickCb", null);
+			}
+		});
+
+		Assert.Empty(pirates.Ships);
+		Assert.Equal("%EndBattleStatusMajorVictoryTitle", user.ReportWindow.BattleTitle.Text);
+		Empire[] empires = ((Game)Services.GetService<IGameService>().Game).Empires;
+		Assert.Equal(1f, empires[0].GetPropertyValue(SimulationProperties.Empire.EmpireBattleWonStock));
+	}
+
+	// War is declared from the minor's diplomacy window, opened from its home system's label; then troopships at the
+	// player's home, moved by the fleet cursor, go through the minor's territory to its home and invade it.
+	[Fact]
+	public void TroopshipsSentIntoAMinorsTerritoryAfterWarWasDeclaredOnItInvadeFromTheGroundBattleButton()
+	{
+		GameNode home = null;
+		DepartmentOfTheInterior interior = null;
+		bool invaded = false;
+		string log = FleetsScreenTests.PlayInATinyGalaxy(9, (turn, empire) =>
+		{
+			Game game = (Game)Services.GetService<IGameService>().Game;
+			home = home ?? game.EnumerableMinorEmpires.First().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			interior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				// A scout at the minor's home meets it; the troopships wait at the player's home.
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, home.NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", 1 } }));
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, defense.Fleets[0].NodePosition, new Dictionary<StaticString, int> { { "ShipDesignTroopship", 4 } }));
+			}
+			else if (turn == 2)
+			{
+				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == home);
+				HackingJobTests.Call(label, "OnClickDiplomacyButton", (object)null);
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(false);
+				window.RefreshNow();
+				window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction").gameObject.SendMessage("OnClickCb", null);
+			}
+			else if (turn == 3)
+			{
+				// The player drags the selected fleet's path to the minor's home with the move button.
+				FleetsScreenTests.OpenTheFleetsScreen(defense.Fleets.Last());
+				UnityEngine.GameObject node;
+				Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(home.GUID, out node);
+				Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { node.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
+				object cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
+				HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
+				HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
+			}
+			else if (!invaded && defense.Fleets.Last().NodePosition.Equals(home.NodePosition))
+			{
+				invaded = true;
+				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
+				FleetsScreenTests.Action<FleetActionButtonGroundBattle>(FleetsScreenTests.OpenTheFleetsScreen(defense.Fleets.Last())).SendMessage("OnClickCb", null);
+			}
+		});
+
+		Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised -= BattleTests.ChooseAsThePlayer;
+		Assert.True(invaded, log);
+		Assert.True(interior.ColonizedStarSystems.Any(each => each.NodePosition.Equals(home.NodePosition)), log);
+	}
+
 	[Fact]
 	public void AScoutIsSetToExploreFromItsAutoExploreToggle()
 	{
@@ -219,6 +314,24 @@ public class FleetsScreenTests
 
 		Assert.Equal("ShipRoleColonizer", made.Role.Name.ToString());
 		Assert.Equal("HullSmall", made.Hull.Name.ToString());
+	}
+
+	private static string PlayInATinyGalaxy(int turns, System.Action<int, Empire> act)
+	{
+		string galaxySize = Cyrotor.Unity.Framework.Application.Registry.GetValue(NewGameScreen.GalaxySizeRegistryPath);
+		Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, "Tiny");
+		try
+		{
+			return EconomyJobTests.Play(turns, act);
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove(NewGameScreen.GalaxySizeRegistryPath);
+			if (galaxySize != null)
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, galaxySize);
+			}
+		}
 	}
 
 	// As a click on the fleet's docking slot, which the galaxy view shows.
