@@ -109,10 +109,11 @@ public class FleetsScreenTests
 		Assert.Contains(game.Empires[0].GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, system => system.NodePosition.Equals(home));
 	}
 
-	// The pirates' fleet raised at the player's home docks there at the next turn's main phase, and is attacked from the
-	// attack button; the player answers the battle's setup window, and the report shows its victory.
+	// The pirates' fleet raised by the home system's rebellion docks there at the next turn's main phase, and is attacked
+	// from the attack button (the pirates' alone: no target window); the player answers the battle's setup window, and the
+	// report shows its victory.
 	[Fact]
-	public void APirateFleetRaisedAtTheHomeIsAttackedFromTheAttackButtonAndItsBattleWon()
+	public void ARebellionsPirateFleetAtTheHomeIsAttackedFromTheAttackButtonAndItsBattleWon()
 	{
 		Fleet pirates = null;
 		BattleTests.BattleSetupScreenUser user = null;
