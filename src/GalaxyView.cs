@@ -62,14 +62,19 @@ public class GalaxyView : MonoBehaviour
 		View.LogWarning("No galaxy view level of type {0}.", galaxyViewLevelType);
 	}
 
+	// A selected star system is focused: the view goes to its level, with its windows.
 	public void SelectGameNode(GameNode gameNode)
 	{
 		this.SelectedGameNode = gameNode;
+		if (gameNode is StarSystemNode && Gui.GuiGameWindowServiceAvailable)
+		{
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(gameNode.GUID);
+		}
 	}
 
 	public void ZoomInOnNode(GameNode gameNode)
 	{
-		this.SelectGameNode(gameNode);
+		this.SelectedGameNode = gameNode;
 		this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), true, gameNode);
 	}
 

@@ -70,6 +70,7 @@ public abstract class PlanetLabelsWindow : GuiWindow, IOngoingFleetActionProvide
 				this.privateStarSystemNode.OnDockedEntitiesCollectionChanged -= this.starSystemNodeOnDockedEntitiesCollectionChangedHook;
 				this.privateStarSystemNode.DefinitionApplied -= this.starSystemNodeDefinitionAppliedHook;
 				this.privateStarSystemNode.OnPlanetsVisibilityChanged -= this.starSystemNodePlanetsVisibilityChangedHook;
+				this.privateStarSystemNode.Visibility.OnLayerChanged -= this.StarSystemNodeVisibilityLayerChanged;
 			}
 			this.privateStarSystemNode = value;
 			if (this.privateStarSystemNode != null)
@@ -79,6 +80,7 @@ public abstract class PlanetLabelsWindow : GuiWindow, IOngoingFleetActionProvide
 				this.privateStarSystemNode.OnDockedEntitiesCollectionChanged += this.starSystemNodeOnDockedEntitiesCollectionChangedHook;
 				this.privateStarSystemNode.DefinitionApplied += this.starSystemNodeDefinitionAppliedHook;
 				this.privateStarSystemNode.OnPlanetsVisibilityChanged += this.starSystemNodePlanetsVisibilityChangedHook;
+				this.privateStarSystemNode.Visibility.OnLayerChanged += this.StarSystemNodeVisibilityLayerChanged;
 			}
 		}
 	}
@@ -441,5 +443,14 @@ public abstract class PlanetLabelsWindow : GuiWindow, IOngoingFleetActionProvide
 		this.HideAllLabels(true);
 		this.ShowLabelsAccordingToVisibility();
 		base.Dirty = true;
+	}
+
+	// The labels show once the player's view of the node reaches the layer they need, and hide below it.
+	private void StarSystemNodeVisibilityLayerChanged(object sender, EntityVisibilityLayerChangedEventArgs e)
+	{
+		if (e.MajorEmpire == Gui.PlayerEmpire && (e.Layer >= EntityVisibility.Layer.Exposed) != (e.PreviousLayer >= EntityVisibility.Layer.Exposed))
+		{
+			this.StarSystemNodePlanetsVisibilityChanged(sender, null);
+		}
 	}
 }

@@ -1483,9 +1483,12 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
                     shareVisionToEmpire |= gameEntityWithVision.Empire == ((IEmpireProvider)visibleEntity).Empire;
                 }
 
-                // A system exposes its own node to its empire; no later viewer lowers that.
+                // A system exposes its own node to its empire, and so does a fleet in orbit there; no
+                // later viewer lowers that.
                 ColonizedStarSystem viewingSystem = gameEntityWithVision as ColonizedStarSystem;
-                EntityVisibility.Layer layer = (viewingSystem != null && viewingSystem.Node == visibleEntity) ? EntityVisibility.Layer.Exposed : EntityVisibility.Layer.Visible;
+                Fleet viewingFleet = gameEntityWithVision as Fleet;
+                bool exposed = (viewingSystem != null && viewingSystem.Node == visibleEntity) || (viewingFleet != null && viewingFleet.Position.IsInOrbit && visibleEntity is GameNode && ((GameNode)visibleEntity).NodePosition == viewingFleet.Position.NodePosition);
+                EntityVisibility.Layer layer = exposed ? EntityVisibility.Layer.Exposed : EntityVisibility.Layer.Visible;
                 if (entityVisibility.ServerGetLayer(empire) > layer)
                 {
                     layer = entityVisibility.ServerGetLayer(empire);

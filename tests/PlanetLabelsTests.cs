@@ -63,6 +63,80 @@ public class PlanetLabelsTests
 		Assert.NotNull(free.ColonizedPlanet);
 	}
 
+	// From a new game: the next-idle-fleet button opens the fleets screen on the mothership's fleet, whose
+	// super-colonize button takes the view to the home system's level, where a planet label founds the
+	// home system; that level then shows its managed labels. The super colonizer, made a fleet from the
+	// home hangar and sent by the fleet cursor to the nearest free system, settles it from its own label.
+	[Fact]
+	public void TheHomeSystemAndThenAFreeSystemAreSettledFromTheFleetsScreenAndTheSystemsOrbitalLabels()
+	{
+		List<string> steps = new List<string>();
+		Fleet settler = null;
+		StarSystemNode home = null;
+		StarSystemNode target = null;
+		int stage = 0;
+		EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+			if (turn == 1 || (stage == 4 && settler.NodePosition == target.NodePosition) || (stage == 5 && !fleetsScreen.SelectedGarrisons.Contains(settler)))
+			{
+				if (stage == 4)
+				{
+					steps.Add(target + " reached:" + PlanetLabelsTests.OrbitalLabels().Count);
+				}
+				Gui.GuiService.GetWindow<EndTurnWindow>(false).SendMessage("OnNextIdleFleetCb", null);
+				stage = (turn == 1) ? 1 : 5;
+			}
+			else if (stage == 1 || stage == 5)
+			{
+				fleetsScreen.RefreshNow();
+				fleetsScreen.FleetActionsPanel.FleetActionsTable.GetChildren<FleetActionButtonSuperColonize>(true)[0].SendMessage("OnClickCb", null);
+				List<PlanetLabel_SystemOrbital> labels = PlanetLabelsTests.OrbitalLabels();
+				steps.Add(Gui.GuiGameWindowService.FocusedStarSystemNode + ":" + labels.Count);
+				labels.Find(label => label.ColonizeButton.AgeTransform.Enable).SendMessage("OnColonizePlanetCb", null);
+				stage++;
+			}
+			else if (stage == 2)
+			{
+				home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+				steps.Add(home + ":" + PlanetLabelsTests.Labels(Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false)).Count);
+				PlanetLabelsTests.OpenSystem(home);
+				StarSystemHangarPanel hangarPanel = Gui.GuiService.GetWindow<StarSystemScreen>(false).GetComponentsInChildren<StarSystemHangarPanel>(true)[0];
+				ShipItem item = hangarPanel.ShipTable.GetChildren<ShipItem>(false).Find(candidate => candidate.GuiShip.Ship.ShipDesign.DefaultName == "ShipDesignSuperColonizer");
+				item.SelectionToggle.State = true;
+				item.SendMessage("OnSwitchCb", null);
+				hangarPanel.SendMessage("OnCreateFleetCb", null);
+				stage = 3;
+			}
+			else if (stage == 3 && PlanetLabelsTests.DockingSlot(empire.GetAgency<DepartmentOfDefense>().Fleets.Last()) != null)
+			{
+				// With the new fleet's docking slot selected, a right click on the nearest system without a colony.
+				settler = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
+				target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.OfType<StarSystemNode>().Where(node => node.Planets.Count > 0 && !Services.GetService<IColonizedStarSystemRepositoryService>().GetValues(node.NodePosition).Any()).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, settler.GalaxyPosition)).First();
+				Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(PlanetLabelsTests.DockingSlot(settler));
+				fleetsScreen.RefreshNow();
+				fleetsScreen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == settler).SendMessage("OnToggleCb", null);
+				UnityEngine.GameObject nodeObject;
+				Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(target.GUID, out nodeObject);
+				Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
+				Cyrotor.Unity.View.Cursor cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
+				HackingJobTests.Call(cursor, "OnCursorEnter", (object)targets);
+				HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
+				HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
+				// The target's level, opened from its galaxy label before the fleet is in orbit there, shows its labels once it is.
+				PlanetLabelsTests.OpenSystem(target);
+				steps.Add(target + " seen:" + PlanetLabelsTests.OrbitalLabels().Count);
+				stage = 4;
+			}
+			else if (stage == 6)
+			{
+				steps.Add(string.Join(",", empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems.Select(system => system.Node.ToString())));
+				stage = 7;
+			}
+		});
+		Assert.Equal(new[] { home + ":" + home.Planets.Count, home + ":" + home.Planets.Count, target + " seen:0", target + " reached:" + target.Planets.Count, target + ":" + target.Planets.Count, home + "," + target }, steps);
+	}
+
 	[Fact]
 	public void TheInGameChatWindowIsThereInAGame()
 	{
@@ -150,6 +224,16 @@ public class PlanetLabelsTests
 	{
 		StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == node);
 		label.SendMessage("OnRequestManagementView", null);
+	}
+
+	private static List<PlanetLabel_SystemOrbital> OrbitalLabels()
+	{
+		return Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemOrbital>(false).PlanetLabelsContainer.GetChildren<PlanetLabel_SystemOrbital>(true).FindAll(label => label.Shown);
+	}
+
+	private static DockingSlotCursorTarget DockingSlot(Fleet fleet)
+	{
+		return Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet);
 	}
 
 	private static List<PlanetLabel_SystemManagement> Labels(PlanetLabelsWindow_SystemManagement window)

@@ -20,7 +20,8 @@ public class VisibilityTests
 		foreach (GameNode node in game.Galaxy.GameNodes)
 		{
 			bool inReach = GalaxyPosition.Distance(ours.GalaxyPosition, node.GalaxyPosition) - node.VisibilityRadius < ours.VisionRange;
-			Assert.Equal(inReach ? EntityVisibility.Layer.Visible : EntityVisibility.Layer.Unknown, node.Visibility.GetLayer(us));
+			// The node its mothership orbits is exposed to it.
+			Assert.Equal(node.NodePosition == ours.NodePosition ? EntityVisibility.Layer.Exposed : inReach ? EntityVisibility.Layer.Visible : EntityVisibility.Layer.Unknown, node.Visibility.GetLayer(us));
 			Assert.Equal(inReach, node.Exploration.GetState(us) >= EntityExploration.State.Revealed);
 		}
 		Assert.True(GalaxyPosition.Distance(ours.GalaxyPosition, theirs.GalaxyPosition) > ours.VisionRange);
