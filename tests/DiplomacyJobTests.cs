@@ -127,13 +127,28 @@ public class DiplomacyJobTests
 	// Clicks the other empire's sector of the diplomacy screen; the negotiation window when it opens.
 	internal static NegotiationModalWindow ClickTheirSector(Empire them)
 	{
-		DiplomacyScreen screen = Gui.GuiService.GetWindow<DiplomacyScreen>(true);
-		Gui.GuiService.ShowWindow(screen);
+		DiplomacyScreen screen = DiplomacyJobTests.ToggleTheDiplomacyScreen();
+		if (!screen.Shown)
+		{
+			// The banner keeps the screen closed until a major empire is met.
+			return null;
+		}
 		EmpireSector sector = screen.EmpireSectorsContainer.GetChildren<EmpireSector>(true).Find(candidate => candidate.InspectedGuiEmpire.Empire == them);
 		sector.SendMessage("OnClickSectorCb");
 		NegotiationModalWindow window = Gui.GuiService.GetWindow<NegotiationModalWindow>(false);
-		Gui.GuiService.HideWindow(screen);
+		if (screen.Shown)
+		{
+			DiplomacyJobTests.ToggleTheDiplomacyScreen();
+		}
 		return (window != null && window.Shown) ? window : null;
+	}
+
+	// The user opens, or closes, the diplomacy screen with its control banner toggle.
+	internal static DiplomacyScreen ToggleTheDiplomacyScreen()
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is DiplomacyScreen);
+		toggle.Toggle.Switch();
+		return (DiplomacyScreen)toggle.Screen;
 	}
 
 	// Sends the fleet to the node it may reach that is nearest to the target, as a click on the galaxy does.

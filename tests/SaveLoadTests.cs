@@ -484,14 +484,13 @@ public class SaveLoadTests
 			loaded = SaveLoadTests.DescribeFleetsSightAndAlliance(us);
 			goal = ((Game)Services.GetService<IGameService>().Game).Empires[1].GetAgency<DepartmentOfDefense>().Fleets[0].GetGameNode();
 			SaveLoadTests.MoveWithTheFleetCursor(us.GetAgency<DepartmentOfDefense>().Fleets.Last(), goal);
-			DiplomacyScreen screen = Gui.GuiService.GetWindow<DiplomacyScreen>(true);
-			Gui.GuiService.ShowWindow(screen);
+			DiplomacyScreen screen = DiplomacyJobTests.ToggleTheDiplomacyScreen();
 			screen.RefreshNow();
 			DiplomacyAllianceSidePanel sidePanel = Gui.GuiService.GetWindow<SidePanelsWindow>(true).GetComponentsInChildren<DiplomacyAllianceSidePanel>(true)[0];
 			panel = sidePanel.Shown + " " + sidePanel.AllianceNameLabel.Text;
 			sidePanel.SendMessage("OnLeaveAllianceCb");
 			Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false).SendMessage("OnValidateCb");
-			Gui.GuiService.HideWindow(screen);
+			DiplomacyJobTests.ToggleTheDiplomacyScreen();
 		};
 		actions[savedTurn + 1] = () => after = SaveLoadTests.DescribeFleetsSightAndAlliance(Gui.PlayerEmpire);
 		log = QuestJobTests.Harness.Run(actions, 2, 2, "-galaxysize", "Tiny", "-continue");
