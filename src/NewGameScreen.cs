@@ -7,8 +7,8 @@ using UnityEngine;
 
 /// <summary>
 /// Shows the categories of its GUI data, a control an entry for the game setting of its name; a
-/// setting changed there goes onto the lobby's data, with the settings it constrains corrected, and
-/// the launch button makes the local player ready.
+/// setting changed there goes onto the lobby's data, with the settings it constrains corrected; the
+/// faction droplist picks the local player's faction, and the launch button makes the local player ready.
 /// </summary>
 public class NewGameScreen : GuiScreen, ISettingObserver
 {
@@ -21,6 +21,10 @@ public class NewGameScreen : GuiScreen, ISettingObserver
 	public Transform NewGameCategoryItemPrefab;
 
 	public AgeControlButton LaunchButton;
+
+	public AgeControlDropList FactionDroplist;
+
+	private List<MajorFaction> factions = new List<MajorFaction>();
 
 	public Session Session { get; set; }
 
@@ -62,6 +66,36 @@ public class NewGameScreen : GuiScreen, ISettingObserver
 		this.CategoriesTable.RefreshChildrenArray(categories, this.RefreshCategory);
 		this.LaunchButton.OnActivateObject = this.gameObject;
 		this.LaunchButton.OnActivateMethod = "OnLaunchCb";
+		this.RefreshFactions();
+	}
+
+	// The local player's faction is picked among the major factions that the downloadable contents allow.
+	private void RefreshFactions()
+	{
+		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
+		this.factions.Clear();
+		foreach (MajorFaction faction in Databases.GetDatabase<MajorFaction>(false))
+		{
+			bool allowed;
+			if (!faction.IsHidden && (downloadableContentService == null || !downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.Faction, faction.Name, out allowed) || allowed))
+			{
+				this.factions.Add(faction);
+			}
+		}
+		this.FactionDroplist.ItemTable = this.factions.ConvertAll(faction => faction.LocalizedName).ToArray();
+		this.FactionDroplist.SelectedItem = (this.Session != null && this.Session.Count > 0) ? this.factions.FindIndex(faction => faction.Name == this.Session[0].FactionName) : -1;
+		this.FactionDroplist.OnSelectObject = this.gameObject;
+		this.FactionDroplist.OnSelectMethod = "OnSelectFactionCb";
+	}
+
+	// The picked faction is the local player's slot's, until the player is ready.
+	private void OnSelectFactionCb(GameObject control)
+	{
+		if (this.Session != null && this.Session.Count > 0 && !this.Session.LocalPlayerReady && this.FactionDroplist.SelectedItem >= 0)
+		{
+			this.Session[0].FactionName = this.factions[this.FactionDroplist.SelectedItem].Name;
+		}
+		this.RefreshFactions();
 	}
 
 	private void RefreshCategory(AgeTransform tableItem, NewGameScreenGuiElement.Category category, int index)

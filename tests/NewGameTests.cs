@@ -125,12 +125,20 @@ public class NewGameTests
 	[Fact]
 	public void TheSettingsPickedOnTheNewGameScreenOpenedFromTheMainMenuArePlayedOnceLaunched()
 	{
-		Assert.Equal(new int[] { 3, 3 * 2 + 2 }, NewGameTests.LaunchFromTheMainMenu("Tiny", "3"));
-		Assert.Equal(new int[] { 2, 2 * 3 + 2 }, NewGameTests.LaunchFromTheMainMenu(null, null));
+		Assert.Equal(new int[] { 3, 3 * 2 + 2 }, NewGameTests.LaunchFromTheMainMenu("Tiny", "3", null));
+		Assert.Equal(new int[] { 2, 2 * 3 + 2 }, NewGameTests.LaunchFromTheMainMenu(null, null, null));
+	}
+
+	// The faction picked on the new-game screen's faction droplist is the local player's, the first empire's.
+	[Fact]
+	public void TheFactionPickedOnTheNewGameScreenIsPlayedByTheLocalPlayer()
+	{
+		NewGameTests.LaunchFromTheMainMenu("Tiny", null, "FactionTerrans");
+		Assert.Equal("FactionTerrans", ((Game)Services.GetService<IGameService>().Game).Empires[0].Faction.Name.ToString());
 	}
 
 	// The majors and the star systems of the game launched from the new-game screen with those picks.
-	private static int[] LaunchFromTheMainMenu(string galaxySize, string competitorCount)
+	private static int[] LaunchFromTheMainMenu(string galaxySize, string competitorCount, string faction)
 	{
 		Databases.Clear();
 		GameApplication.UserDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "StartTests");
@@ -161,6 +169,10 @@ public class NewGameTests
 						{
 							item.Droplist.SelectItem(Array.FindIndex(item.Setting.ItemDefinitions, definition => definition.Name == picked));
 						}
+					}
+					if (faction != null)
+					{
+						screen.FactionDroplist.SelectItem(Array.IndexOf(screen.FactionDroplist.ItemTable, Databases.GetDatabase<MajorFaction>().GetValue(faction).LocalizedName));
 					}
 					screen.LaunchButton.Activate();
 				}
