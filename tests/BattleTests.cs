@@ -487,11 +487,11 @@ public class BattleTests
 			EventGroundBattleReport report = e.RaisedEvent as EventGroundBattleReport;
 			if (report != null && report.Empire == Gui.PlayerEmpire)
 			{
-				// The player clicks the report's notification; the window is refreshed at the next frame's update.
-				GuiNotification notification = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationGroundBattleReport);
-				Gui.GuiNotificationService.ToggleGuiNotification(notification);
-				notification.NotificationWindow.RefreshNow();
-				title = ((GroundBattleReportNotificationWindow)notification.NotificationWindow).BattleTitle.Text;
+				// The report's window opens as the setup's closes, or the player clicks its notification; the window is
+				// refreshed at the next frame's update.
+				GroundBattleReportNotificationWindow window = (GroundBattleReportNotificationWindow)BattleTests.OpenTheNotificationWindow<NotificationGroundBattleReport>(each => true);
+				window.RefreshNow();
+				title = window.BattleTitle.Text;
 			}
 		});
 
@@ -606,9 +606,9 @@ public class BattleTests
 			else if (turn == 2)
 			{
 				// The troopships have met the minor: its window offers war.
-				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
-				window.Bind(target, game.Galaxy.GetGameNode(position));
-				Gui.GuiService.ShowWindow(window, false);
+				StarSystemLabel label = Array.Find(Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>(), candidate => candidate.GameNode == game.Galaxy.GetGameNode(position));
+				HackingJobTests.Call(label, "OnClickDiplomacyButton", (object)null);
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(false);
 				window.RefreshNow();
 				EmpireActionButtonMinorDiplomacy war = window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction");
 				Assert.True(war.Button.Enable);
@@ -640,22 +640,34 @@ public class BattleTests
 		return game;
 	}
 
-	// The player's setup notification starts the battle with its selected strategy; the outcome
+	// The player's setup notification window starts the battle with its selected strategy; the outcome
 	// selection window validates the capture.
 	internal static void ChooseAsThePlayer(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
 	{
 		EventGroundBattleSetup setup = e.RaisedEvent as EventGroundBattleSetup;
 		if (setup != null && setup.Empire == Gui.PlayerEmpire)
 		{
-			GuiNotificationManager notifications = (GuiNotificationManager)Services.GetService<IGuiNotificationService>();
-			GuiNotification notification = notifications.GetPlayerEmpireGuiNotifications().Find(each => each is NotificationGroundBattleSetup && ((NotificationGroundBattleSetup)each).GroundBattle == setup.GroundBattle);
-			((NotificationGroundBattleSetup)notification).StartBattle();
+			BattleTests.OpenTheNotificationWindow<NotificationGroundBattleSetup>(each => each.GroundBattle == setup.GroundBattle).gameObject.SendMessage("OnStartBattleCb", null);
 		}
 		EventGroundBattleOutcomeSelection selection = e.RaisedEvent as EventGroundBattleOutcomeSelection;
 		if (selection != null && selection.Empire == Gui.PlayerEmpire)
 		{
-			EconomyJobTests.PostAsThePlayer(new OrderSelectGroundBattleOutcome(Gui.PlayerEmpire.Index, selection.GroundBattle.GUID, new StaticString("GroundBattleOutcomeCapture"), true));
+			// The player double-clicks the capture's card.
+			GroundBattleOutcomeSelectionNotificationWindow window = (GroundBattleOutcomeSelectionNotificationWindow)BattleTests.OpenTheNotificationWindow<NotificationGroundBattleOutcomeSelection>(each => each.GroundBattle == selection.GroundBattle);
+			window.RefreshNow();
+			Array.Find(window.OutcomesTable.GetComponentsInChildren<GroundBattleOutcomeItem>(), item => item.GroundBattleOutcomeDefinition.Name == "GroundBattleOutcomeCapture").gameObject.SendMessage("OnDoubleClickCb", null);
 		}
+	}
+
+	// The player clicks the notification, unless its window shows it already.
+	private static NotificationWindow OpenTheNotificationWindow<T>(Predicate<T> match) where T : GuiNotification
+	{
+		GuiNotification notification = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(each => each is T && match((T)each));
+		if (!notification.NotificationWindow.Visible || notification.NotificationWindow.GuiNotification != notification)
+		{
+			Gui.GuiNotificationService.ToggleGuiNotification(notification);
+		}
+		return notification.NotificationWindow;
 	}
 
 	[Fact]

@@ -42,9 +42,9 @@ public class FleetsScreenTests
 			else if (turn == 2)
 			{
 				// The scouts have met the minor: its window offers war.
-				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
-				window.Bind(minor, game.Galaxy.GetGameNode(home));
-				Gui.GuiService.ShowWindow(window, false);
+				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == game.Galaxy.GetGameNode(home));
+				HackingJobTests.Call(label, "OnClickDiplomacyButton", (object)null);
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(false);
 				window.RefreshNow();
 				EmpireActionButtonMinorDiplomacy war = window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction");
 				Assert.True(war.Button.Enable);
@@ -87,9 +87,9 @@ public class FleetsScreenTests
 			}
 			else if (turn == 2)
 			{
-				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
-				window.Bind(minor, game.Galaxy.GetGameNode(home));
-				Gui.GuiService.ShowWindow(window, false);
+				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == game.Galaxy.GetGameNode(home));
+				HackingJobTests.Call(label, "OnClickDiplomacyButton", (object)null);
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(false);
 				window.RefreshNow();
 				window.ActionsTable.GetChildren<EmpireActionButtonMinorDiplomacy>().Find(button => button.name == "DeclareWarMinorEmpireAction").gameObject.SendMessage("OnClickCb", null);
 			}
