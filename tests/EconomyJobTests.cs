@@ -510,15 +510,19 @@ public class EconomyJobTests
 		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 10f, 20f }, rebellion);
 	}
 
-	// The user picks a law's card in the laws window and validates.
+	// The user opens the senate screen from the control banner, its active laws panel's manage button
+	// opens the laws window, where the user picks a law's card and validates; the screen is closed again.
 	private static void VoteFromTheLawsWindow(string lawName)
 	{
-		Gui.GuiService.ShowWindow<LawsManagementModalWindow>(false);
-		LawsManagementModalWindow window = Gui.GuiService.GetWindow<LawsManagementModalWindow>(true);
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is SenateScreen);
+		toggle.Toggle.Switch();
+		((SenateScreen)toggle.Screen).ActiveLawsPanel.SendMessage("OnManageLawsCb", null);
+		LawsManagementModalWindow window = Gui.GuiService.GetWindow<LawsManagementModalWindow>(false);
 		window.RefreshNow();
 		EconomyJobTests.Pick(window.LawCardsTable, lawName);
 		Assert.True(window.ValidateButton.Enable);
 		window.gameObject.SendMessage("OnValidateCb", null);
+		toggle.Toggle.Switch();
 	}
 
 	private static void Pick(AgeTransform lawCardsTable, string lawName)

@@ -75,10 +75,16 @@ public class HeroJobTests
 		actions[2] = () =>
 		{
 			hero = Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
-			HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
-			window.Bind(hero);
-			Gui.GuiService.ShowWindow(window, false);
-			window.SwitchHubMode(HeroInspectionModalWindow.HeroHubMode.SkillTree, true);
+			// The recruited hero's notification item opens its window, whose inspect button opens the
+			// inspection on the skill tree while the hero has a skill point to spend.
+			NotificationItemsWindow items = Gui.GuiService.GetWindow<NotificationItemsWindow>(false);
+			items.RefreshNow();
+			items.NotificationItemsTable.GetChildren<NotificationItem>(true).First(item => item.GuiNotification is NotificationHeroRecruited).SendMessage("OnToggleCb", null);
+			HeroUpdateNotificationWindow notificationWindow = Gui.GuiService.GetWindow<HeroUpdateNotificationWindow>(false);
+			// The shown window reads its notification at the next frame's update.
+			notificationWindow.RefreshNow();
+			notificationWindow.OnInspectCb();
+			HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(false);
 			SkillTreeEditionPanel panel = window.SkillTreeEditionPanel;
 			panel.SendMessage("OnSkillCb", panel.GuiHeroSkills.Find(skill => skill.HeroSkillDefinition.Name == "HeroSkillQuickLearner"));
 		};

@@ -19,9 +19,7 @@ public class TradeJobTests
 		string log = HackingJobTests.Play(4, false, turn =>
 		{
 			Empire empire = (Empire)Game.GetGame().Empires[0];
-			EconomyScreen screen = Gui.GuiService.GetWindow<EconomyScreen>(true);
-			screen.CurrentTabName = EconomyScreen.TabName.Marketplace;
-			Gui.GuiService.ShowWindow(screen);
+			EconomyScreen screen = TradeJobTests.Open<EconomyScreen>();
 			MarketplaceBuyableItemsPanel buyPanel = screen.MarketplacePanel.BuyableItemsPanel;
 			MarketplaceSalableItemsPanel sellPanel = screen.MarketplacePanel.SalableItemsPanel;
 			if (turn == 1)
@@ -92,8 +90,7 @@ public class TradeJobTests
 				money[0] = empire.GetPropertyValue("EmpireMoney") + empire.GetPropertyValue("NetEmpireMoney");
 				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, market.GetTradableShipValue(scout) + market.GetTradableHeroValue(hero));
 				Gui.GuiService.GetWindow<FleetsScreen>(true).SellShips(new List<Ship> { scout });
-				AcademyScreen academy = Gui.GuiService.GetWindow<AcademyScreen>(true);
-				Gui.GuiService.ShowWindow(academy);
+				AcademyScreen academy = TradeJobTests.Open<AcademyScreen>();
 				Assert.Same(hero, academy.SelectedHero);
 				Assert.True(academy.HeroSellButton.Enable);
 				TradeJobTests.Click(academy, "OnSellCb");
@@ -114,6 +111,17 @@ public class TradeJobTests
 		Assert.Single(finished.GetTradablesByCategory(TradableHeroDefinition.ReadOnlyTradableCategoryDefinitionName));
 		Assert.True(prices > 0f, log);
 		Assert.Equal(prices, money[1] - money[0], 3);
+	}
+
+	// The control banner's toggle opens the screen.
+	private static T Open<T>() where T : GuiScreen
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is T);
+		if (!toggle.Screen.Shown)
+		{
+			toggle.Toggle.Switch();
+		}
+		return (T)toggle.Screen;
 	}
 
 	private static IGuiTradable Lot(MarketplaceBuyableItemsPanel panel, string name)
