@@ -9,7 +9,7 @@ using Xunit;
 public class GuiTests
 {
 	[Fact]
-	public void AfterTheStartTheScreensOpenAndCloseThroughTheGuiServiceForThePlayersEmpire()
+	public void AfterTheStartTheScreensOpenAndCloseThroughTheBannerAndTheHomeLabelForThePlayersEmpire()
 	{
 		List<string> shown = new List<string>();
 		int ran = 0;
@@ -29,29 +29,28 @@ public class GuiTests
 			Assert.True(Gui.GuiGameWindowService.GameReady);
 			Assert.Same(empire, Gui.PlayerEmpire);
 			shown.Clear();
-			GuiWindow[] screens = { Gui.GuiService.GetWindow<EconomyScreen>(true), Gui.GuiService.GetWindow<EmpireScreen>(true), Gui.GuiService.GetWindow<SenateScreen>(true), Gui.GuiService.GetWindow<NarrativeScreen>(true), Gui.GuiService.GetWindow<AcademyScreen>(true), Gui.GuiService.GetWindow<TechnologyScreen>(true), Gui.GuiService.GetWindow<MilitaryScreen>(true), Gui.GuiService.GetWindow<DiplomacyScreen>(true), Gui.GuiService.GetWindow<FleetsScreen>(true) };
-			foreach (GuiWindow screen in screens)
+			foreach (ControlBannerToggle toggle in Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles)
 			{
-				Gui.GuiService.ShowWindow(screen);
-				if (screen.Shown)
+				toggle.Toggle.Switch();
+				if (toggle.Screen.Shown)
 				{
-					shown.Add(screen.GetType().Name);
+					shown.Add(toggle.Screen.GetType().Name);
 				}
 
-				Gui.GuiService.HideWindow(screen);
-				Assert.False(screen.Shown);
+				toggle.Toggle.Switch();
+				Assert.False(toggle.Screen.Shown);
 			}
 
-			StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
-			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(node.GUID);
+			// The home system's label opens its screen, whose title's close button goes back to the galaxy.
+			StarSystemScreen starSystemScreen = GuiTests.OpenFromItsLabel(node);
 			Assert.True(starSystemScreen.Shown);
 			Assert.Same(node, starSystemScreen.StarSystemNode);
 			Assert.Same(empire, starSystemScreen.ColonizedStarSystem.Empire);
-			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+			starSystemScreen.SendMessage("OnTitleCloseCb", null);
 			Assert.False(starSystemScreen.Shown);
 		});
-		// The fleets screen lists the garrisons selected on the galaxy and hides itself when none is: the game's rule.
-		Assert.Equal("EconomyScreen,EmpireScreen,SenateScreen,NarrativeScreen,AcademyScreen,TechnologyScreen,MilitaryScreen,DiplomacyScreen", string.Join(",", shown));
+		// With the home system founded, the technology screen opens too; the military and diplomacy screens wait for their unlock and a met empire.
+		Assert.Equal("EmpireScreen,SenateScreen,EconomyScreen,TechnologyScreen,NarrativeScreen,AcademyScreen", string.Join(",", shown));
 	}
 
 	[Fact]
@@ -258,15 +257,14 @@ public class GuiTests
 			}
 
 			StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
-			other = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<StarSystemNode>(((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes), node => node != home);
-			StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
-			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.GUID);
+			other = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<StarSystemNode>(((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GameNodes), node => node != home && GuiTests.Label(node).Shown);
+			StarSystemScreen starSystemScreen = GuiTests.OpenFromItsLabel(home);
 			Assert.Same(home, starSystemScreen.StarSystemNode);
-			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(other.GUID);
+			GuiTests.OpenFromItsLabel(other);
 			Assert.True(starSystemScreen.Shown);
 			Assert.Same(other, starSystemScreen.StarSystemNode);
 			Assert.Null(starSystemScreen.ColonizedStarSystem);
-			Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel((IGameEntityWithGalaxyPosition)null);
+			starSystemScreen.SendMessage("OnTitleCloseCb", null);
 		});
 		Assert.NotNull(other);
 	}
@@ -597,8 +595,9 @@ public class GuiTests
 			}
 			else if (client.Game.Turn == 1 && state is GameClientState_Turn_Main)
 			{
-				window = Gui.GuiService.GetWindow<InGameChatWindow>(true);
-				Gui.GuiService.ShowWindow(window);
+				// The chat window is one of the game's windows, shown from the game's start.
+				window = Gui.GuiService.GetWindow<InGameChatWindow>(false);
+				Assert.True(window.Shown);
 				foreach (string line in new string[] { "hello", "  ", "again" })
 				{
 					window.InGameChatPanel.ChatTextField.ReplaceInputText(line);
@@ -628,13 +627,14 @@ public class GuiTests
 			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
 			cursorService.Select(galaxyGarrison.CursorTarget);
 			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), galaxyGarrison);
-			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(true);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
 			IGuiSelectedGarrisonsRepositoryService selection = Cyrotor.Unity.Framework.Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
-			Gui.GuiService.ShowWindow(screen);
 			Assert.True(screen.Shown);
 			Assert.Equal(new Garrison[] { fleet }, screen.Garrisons);
 			Assert.Equal(new Garrison[] { fleet }, selection.Garrisons);
-			Gui.GuiService.HideWindow(screen);
+			// A click beside the fleet selects nothing, and the screen closes at its next refresh.
+			cursorService.Select(null);
+			screen.RefreshNow();
 			Assert.False(screen.Shown);
 			Assert.Empty(selection.Garrisons);
 		});
@@ -674,17 +674,38 @@ public class GuiTests
 		{
 			if (turn == 0)
 			{
+				// The banner opens the technology screen once the home system is founded.
+				EconomyJobTests.SuperColonize(empire);
 				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyShields"));
 				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
 				return;
 			}
 
-			TechnologyScreen screen = Gui.GuiService.GetWindow<TechnologyScreen>(true);
+			ControlBannerToggle toggle = System.Linq.Enumerable.First(Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles, candidate => candidate.Screen is TechnologyScreen);
+			toggle.Toggle.Switch();
+			TechnologyScreen screen = (TechnologyScreen)toggle.Screen;
+			Assert.True(screen.Shown);
 			listed = screen.TechnologyItemByGuiTechnology.Count;
 			queued = screen.GuiTechnologiesQueue.ConvertAll(technology => technology.Name.ToString());
+			toggle.Toggle.Switch();
 		});
 		Assert.Equal(Cyrotor.Unity.Framework.Databases.GetDatabase<TechnologyDefinition>(false).GetValues().Length, listed);
 		Assert.Equal(new string[] { "TechnologyEngines" }, queued);
+	}
+
+	// The galaxy's label of the node, which stands over it once the player knows it.
+	private static StarSystemLabel Label(StarSystemNode node)
+	{
+		return System.Linq.Enumerable.First(Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>(), candidate => candidate.GameNode == node);
+	}
+
+	// The user clicks the system's label on the galaxy, which opens the system's screen.
+	private static StarSystemScreen OpenFromItsLabel(StarSystemNode node)
+	{
+		StarSystemLabel label = GuiTests.Label(node);
+		Assert.True(label.Shown);
+		label.SendMessage("OnRequestManagementView", null);
+		return Gui.GuiService.GetWindow<StarSystemScreen>(false);
 	}
 
 	// Plays three turns from the start, telling the action each state the client enters; true when the game quit.
