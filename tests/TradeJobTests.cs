@@ -80,7 +80,7 @@ public class TradeJobTests
 			{
 				HackingJobTests.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
 				Dictionary<Cyrotor.StaticString, int> designs = new Dictionary<Cyrotor.StaticString, int>();
-				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 2);
+				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 1);
 				HackingJobTests.Post(new OrderCreateFleetFromShipDesignName(0, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
 			}
 			else if (turn == 2)
@@ -89,7 +89,15 @@ public class TradeJobTests
 				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
 				money[0] = empire.GetPropertyValue("EmpireMoney") + empire.GetPropertyValue("NetEmpireMoney");
 				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, market.GetTradableShipValue(scout) + market.GetTradableHeroValue(hero));
-				Gui.GuiService.GetWindow<FleetsScreen>(true).SellShips(new List<Ship> { scout });
+				// A click on the scout's docking slot opens the fleets screen, whose fleet line selects its ship; its sell button asks first.
+				Fleet scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
+				Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(scouts));
+				FleetsScreen fleets = Gui.GuiService.GetWindow<FleetsScreen>(false);
+				Assert.True(fleets.Shown);
+				fleets.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == scouts).SendMessage("OnToggleCb", null);
+				fleets.RefreshNow();
+				fleets.ShipsManagementPanel.SendMessage("OnSellCb", null);
+				TradeJobTests.Click(Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false), "OnValidateCb");
 				AcademyScreen academy = TradeJobTests.Open<AcademyScreen>();
 				Assert.Same(hero, academy.SelectedHero);
 				Assert.True(academy.HeroSellButton.Enable);
