@@ -420,7 +420,7 @@ public class GuiTests
 			shown.NotificationWindow.RefreshNow();
 			AgeControlToggle autoPopupToggle = (AgeControlToggle)typeof(NotificationWindow).GetProperty("AutoPopupToggle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(shown.NotificationWindow);
 			autoPopupToggle.Switch();
-			Gui.GuiNotificationService.ToggleGuiNotification(shown);
+			shown.NotificationWindow.SendMessage("OnMinimizeCb", null);
 			Assert.Null(Gui.GuiNotificationService.CurrentGuiNotification);
 			eventService.Notify(new EventTechnologyUnlocked(Gui.PlayerEmpire, technology));
 			Assert.Null(Gui.GuiNotificationService.CurrentGuiNotification);
@@ -650,11 +650,7 @@ public class GuiTests
 			if (turn == 1)
 			{
 				Gui.GuiNotificationService.PlayerEmpireNotificationsCollectionChanged += onListed;
-				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
-				Gui.GuiNotificationService.ShowGuiNotification(offer);
-				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
-				// The shown window lists its cards at the next frame's update.
-				window.RefreshNow();
+				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)HeroJobTests.OpenFromItsItem(candidate => candidate is NotificationHeroRecruitment).NotificationWindow;
 				window.SendMessage("OnHeroDoubleClickCb", window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>()[0]);
 			}
 		});

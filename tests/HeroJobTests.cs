@@ -52,11 +52,8 @@ public class HeroJobTests
 		int preparedCard = -1;
 		actions[1] = () =>
 		{
-			GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment && ((NotificationHeroRecruitment)candidate).Choice.GaugeIndex == 0);
-			Gui.GuiNotificationService.ShowGuiNotification(offer);
+			GuiNotification offer = HeroJobTests.OpenFromItsItem(candidate => candidate is NotificationHeroRecruitment && ((NotificationHeroRecruitment)candidate).Choice.GaugeIndex == 0);
 			HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)offer.NotificationWindow;
-			// The shown window lists its cards at the next frame's update.
-			window.RefreshNow();
 			HeroDetailedCard card = Array.Find(window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>(), candidate => candidate.GuiHero != null && candidate.GuiHero.Name == "HeroPilotVesper");
 			card.SendMessage("OnSelectCB", card.gameObject);
 			Assert.Equal("HeroPilotVesper", window.SelectedHeroDefinitionName.ToString());
@@ -75,15 +72,9 @@ public class HeroJobTests
 		actions[2] = () =>
 		{
 			hero = Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
-			// The recruited hero's notification item opens its window, whose inspect button opens the
-			// inspection on the skill tree while the hero has a skill point to spend.
-			NotificationItemsWindow items = Gui.GuiService.GetWindow<NotificationItemsWindow>(false);
-			items.RefreshNow();
-			items.NotificationItemsTable.GetChildren<NotificationItem>(true).First(item => item.GuiNotification is NotificationHeroRecruited).SendMessage("OnToggleCb", null);
-			HeroUpdateNotificationWindow notificationWindow = Gui.GuiService.GetWindow<HeroUpdateNotificationWindow>(false);
-			// The shown window reads its notification at the next frame's update.
-			notificationWindow.RefreshNow();
-			notificationWindow.OnInspectCb();
+			// The recruited hero's notification window's inspect button opens the inspection on the
+			// skill tree while the hero has a skill point to spend.
+			((HeroUpdateNotificationWindow)HeroJobTests.OpenFromItsItem(candidate => candidate is NotificationHeroRecruited).NotificationWindow).OnInspectCb();
 			HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(false);
 			SkillTreeEditionPanel panel = window.SkillTreeEditionPanel;
 			panel.SendMessage("OnSkillCb", panel.GuiHeroSkills.Find(skill => skill.HeroSkillDefinition.Name == "HeroSkillQuickLearner"));
@@ -183,6 +174,22 @@ public class HeroJobTests
 		Assert.Equal("HeroPilotVesper", fleet.AssignedHero.Definition.Name.ToString());
 		Fleet heroFleet = player.GetAgency<DepartmentOfDefense>().Fleets.Single(candidate => candidate.AssignedHero != null && candidate.AssignedHero.Definition.Name == "HeroAdministratorKell");
 		Assert.Equal(player.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, heroFleet.NodePosition);
+	}
+
+	// The notification's window, which the game popped up or its item in the game's notification list
+	// opens; the list and the window are refreshed at the next frame's update.
+	internal static GuiNotification OpenFromItsItem(Predicate<GuiNotification> match)
+	{
+		NotificationItemsWindow items = Gui.GuiService.GetWindow<NotificationItemsWindow>(false);
+		items.RefreshNow();
+		NotificationItem item = items.NotificationItemsTable.GetChildren<NotificationItem>(true).First(candidate => match(candidate.GuiNotification));
+		if (item.GuiNotification != Gui.GuiNotificationService.CurrentGuiNotification)
+		{
+			item.SendMessage("OnToggleCb", null);
+		}
+		Assert.Same(item.GuiNotification, Gui.GuiNotificationService.CurrentGuiNotification);
+		item.GuiNotification.NotificationWindow.RefreshNow();
+		return item.GuiNotification;
 	}
 
 	private static void FoundTheHomeSystemAndRecruitTwoHeroes(Empire empire)
