@@ -212,7 +212,7 @@ public class GuiTests
 				Assert.True(screen.Shown);
 				Assert.Equal(new Garrison[] { idle }, screen.SelectedGarrisons);
 				Assert.True(idle.ShipsCount > 0);
-				Gui.GuiService.HideWindow(screen);
+				cursorService.Select(null);
 			}
 		});
 		Assert.NotNull(cursorService);
@@ -239,7 +239,7 @@ public class GuiTests
 			Assert.True(screen.Shown);
 			Assert.Contains(hangar, screen.Garrisons);
 			Assert.True(hangar.ShipsCount > 0);
-			Gui.GuiService.HideWindow(screen);
+			Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(null);
 		});
 		Assert.NotNull(hangar);
 	}
