@@ -518,6 +518,7 @@ public class EconomyJobTests
 		toggle.Toggle.Switch();
 		((SenateScreen)toggle.Screen).ActiveLawsPanel.SendMessage("OnManageLawsCb", null);
 		LawsManagementModalWindow window = Gui.GuiService.GetWindow<LawsManagementModalWindow>(false);
+		Assert.True(window.Shown);
 		window.RefreshNow();
 		EconomyJobTests.Pick(window.LawCardsTable, lawName);
 		Assert.True(window.ValidateButton.Enable);

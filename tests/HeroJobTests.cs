@@ -68,6 +68,7 @@ public class HeroJobTests
 	{
 		Dictionary<int, Action> actions = new Dictionary<int, Action>();
 		Hero hero = null;
+		bool inspected = false;
 		actions[1] = () => QuestJobTests.Harness.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
 		actions[2] = () =>
 		{
@@ -76,11 +77,13 @@ public class HeroJobTests
 			// skill tree while the hero has a skill point to spend.
 			((HeroUpdateNotificationWindow)HeroJobTests.OpenFromItsItem(candidate => candidate is NotificationHeroRecruited).NotificationWindow).OnInspectCb();
 			HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(false);
+			inspected = window.Shown && window.CurrentHubMode == HeroInspectionModalWindow.HeroHubMode.SkillTree;
 			SkillTreeEditionPanel panel = window.SkillTreeEditionPanel;
 			panel.SendMessage("OnSkillCb", panel.GuiHeroSkills.Find(skill => skill.HeroSkillDefinition.Name == "HeroSkillQuickLearner"));
 		};
 		string log = QuestJobTests.Harness.Run(actions, 4);
 		Assert.True(hero != null, log);
+		Assert.True(inspected);
 		Assert.Equal(1, hero.SpentSkillPoints);
 		Assert.Equal(0, hero.GetSkillLevel(Databases.GetDatabase<HeroSkillDefinition>(false).GetValue("HeroSkillQuickLearner")));
 		// The pilot's 40 experience a turn, and the skill's 20.

@@ -129,6 +129,7 @@ public class TradeJobTests
 		{
 			toggle.Toggle.Switch();
 		}
+		Assert.True(toggle.Screen.Shown);
 		return (T)toggle.Screen;
 	}
 
