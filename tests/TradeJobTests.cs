@@ -19,9 +19,7 @@ public class TradeJobTests
 		string log = HackingJobTests.Play(4, false, turn =>
 		{
 			Empire empire = (Empire)Game.GetGame().Empires[0];
-			EconomyScreen screen = Gui.GuiService.GetWindow<EconomyScreen>(true);
-			screen.CurrentTabName = EconomyScreen.TabName.Marketplace;
-			Gui.GuiService.ShowWindow(screen);
+			EconomyScreen screen = TradeJobTests.Open<EconomyScreen>();
 			MarketplaceBuyableItemsPanel buyPanel = screen.MarketplacePanel.BuyableItemsPanel;
 			MarketplaceSalableItemsPanel sellPanel = screen.MarketplacePanel.SalableItemsPanel;
 			if (turn == 1)
@@ -82,7 +80,7 @@ public class TradeJobTests
 			{
 				HackingJobTests.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
 				Dictionary<Cyrotor.StaticString, int> designs = new Dictionary<Cyrotor.StaticString, int>();
-				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 2);
+				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 1);
 				HackingJobTests.Post(new OrderCreateFleetFromShipDesignName(0, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
 			}
 			else if (turn == 2)
@@ -91,9 +89,16 @@ public class TradeJobTests
 				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
 				money[0] = empire.GetPropertyValue("EmpireMoney") + empire.GetPropertyValue("NetEmpireMoney");
 				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, market.GetTradableShipValue(scout) + market.GetTradableHeroValue(hero));
-				Gui.GuiService.GetWindow<FleetsScreen>(true).SellShips(new List<Ship> { scout });
-				AcademyScreen academy = Gui.GuiService.GetWindow<AcademyScreen>(true);
-				Gui.GuiService.ShowWindow(academy);
+				// A click on the scout's docking slot opens the fleets screen, whose fleet line selects its ship; its sell button asks first.
+				Fleet scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
+				Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(scouts));
+				FleetsScreen fleets = Gui.GuiService.GetWindow<FleetsScreen>(false);
+				Assert.True(fleets.Shown);
+				fleets.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == scouts).SendMessage("OnToggleCb", null);
+				fleets.RefreshNow();
+				fleets.ShipsManagementPanel.SendMessage("OnSellCb", null);
+				TradeJobTests.Click(Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false), "OnValidateCb");
+				AcademyScreen academy = TradeJobTests.Open<AcademyScreen>();
 				Assert.Same(hero, academy.SelectedHero);
 				Assert.True(academy.HeroSellButton.Enable);
 				TradeJobTests.Click(academy, "OnSellCb");
@@ -114,6 +119,18 @@ public class TradeJobTests
 		Assert.Single(finished.GetTradablesByCategory(TradableHeroDefinition.ReadOnlyTradableCategoryDefinitionName));
 		Assert.True(prices > 0f, log);
 		Assert.Equal(prices, money[1] - money[0], 3);
+	}
+
+	// The control banner's toggle opens the screen.
+	private static T Open<T>() where T : GuiScreen
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is T);
+		if (!toggle.Screen.Shown)
+		{
+			toggle.Toggle.Switch();
+		}
+		Assert.True(toggle.Screen.Shown);
+		return (T)toggle.Screen;
 	}
 
 	private static IGuiTradable Lot(MarketplaceBuyableItemsPanel panel, string name)
