@@ -315,7 +315,7 @@ public static class GameLauncher
 		yield return GameLauncher.RunAll("LoadGame", ancillaries, ancillary => ancillary.LoadGame(game));
 		if (!savedGameRead)
 		{
-			GameLauncher.SettleMinorEmpires(game);
+			GameLauncher.SettleHomeSystems(game);
 			GameLauncher.CreateStartingFleets(game, gameEntityRepositoryService);
 		}
 		if (gameService != null)
@@ -552,19 +552,24 @@ public static class GameLauncher
 		}
 	}
 
-	// The minor empires found their home systems on their starting star systems, as a made galaxy
-	// holds them (a saved game already holds them).
-	private static void SettleMinorEmpires(Game game)
+	// The minor empires, and the major empires whose faction has no super colonizer to found theirs,
+	// found their home systems on their starting star systems, as a made galaxy holds them (a saved
+	// game already holds them).
+	private static void SettleHomeSystems(Game game)
 	{
-		foreach (MinorEmpire minorEmpire in game.EnumerableMinorEmpires)
+		foreach (Empire empire in game.Empires)
 		{
-			StarSystemNode starSystemNode = game.Galaxy.GetGameNode(game.Galaxy.StartingPositions[minorEmpire.Index]) as StarSystemNode;
-			if (starSystemNode == null || starSystemNode.Planets.Count == 0)
+			if (empire.HasSuperColonizer || !(empire is MinorEmpire || empire is MajorEmpire))
 			{
-				Diagnostics.LogWarning("{0} has no star system with a planet to live on.", minorEmpire.Name);
 				continue;
 			}
-			DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+			StarSystemNode starSystemNode = game.Galaxy.GetGameNode(game.Galaxy.StartingPositions[empire.Index]) as StarSystemNode;
+			if (starSystemNode == null || starSystemNode.Planets.Count == 0)
+			{
+				Diagnostics.LogWarning("{0} has no star system with a planet to live on.", empire.Name);
+				continue;
+			}
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
 			if (departmentOfTheInterior.HomeSystemNode != null)
 			{
 				continue;
@@ -575,10 +580,10 @@ public static class GameLauncher
 			GameEntityGUID hangarGUID;
 			GameEntityGUID propagandaGUID;
 			departmentOfTheInterior.GetOrGenerateGUIDsForColonization(planet, StarSystemState.Colony, out colonizedStarSystemGUID, out colonizedPlanetGUID, out hangarGUID, out propagandaGUID);
-			starSystemNode.HomeSystemEmpireIndex = minorEmpire.Index;
+			starSystemNode.HomeSystemEmpireIndex = empire.Index;
 			if (!departmentOfTheInterior.ColonizeHome(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, ColonizationContext.None))
 			{
-				Diagnostics.LogWarning("{0} could not found its home system on {1}.", minorEmpire.Name, starSystemNode.Name);
+				Diagnostics.LogWarning("{0} could not found its home system on {1}.", empire.Name, starSystemNode.Name);
 			}
 		}
 	}
@@ -586,17 +591,13 @@ public static class GameLauncher
 	// Each major empire starts with its motherships in a fleet at its starting position: its faction's
 	// traits unlock its starting ship designs, the mothership design among them gives the motherships
 	// and the super-colonizer design a ship (the one that founds the home system); the others are only
-	// built. An empire of a saved game, with its fleets or its home system, starts with nothing more.
+	// built. An empire that founded its home system at the start starts with its designs alone.
 	private static void CreateStartingFleets(Game game, GameEntityRepositoryService gameEntityRepositoryService)
 	{
 		int mothershipCount = Mothership.GetStartingNumberOfMotherships(game.Galaxy);
 		foreach (MajorEmpire empire in game.EnumerableMajorEmpires)
 		{
 			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
-			if (departmentOfDefense.Fleets.Count > 0 || empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode != null)
-			{
-				continue;
-			}
 			List<ShipDesign> startingShipDesigns = new List<ShipDesign>();
 			foreach (FactionTrait factionTrait in empire.Faction.EnumerableTraits())
 			{
@@ -609,6 +610,10 @@ public static class GameLauncher
 					}
 					startingShipDesigns.Add(departmentOfDefense.ServerAddShipDesign(shipDesignName));
 				}
+			}
+			if (departmentOfDefense.Fleets.Count > 0 || empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode != null)
+			{
+				continue;
 			}
 			ShipDesign mothershipDesign = Mothership.GetLatestMothershipShipDesign(empire);
 			if (mothershipDesign == null)

@@ -137,6 +137,78 @@ public class PlanetLabelsTests
 		Assert.Equal(new[] { home + ":" + home.Planets.Count, home + ":" + home.Planets.Count, target + " seen:0", target + " reached:" + target.Planets.Count, target + ":" + target.Planets.Count, home + "," + target }, steps);
 	}
 
+	// The player's stored faction has no super colonizer: its home is founded at the start. A colonizer
+	// queued from the home list, made a fleet from the hangar and sent by the fleet cursor to the nearest
+	// free system, settles a planet there from the colonize button of that system's orbital label.
+	[Fact]
+	public void AColonizerBuiltAtTheHomeSettlesAFreeSystemFromItsOrbitalLabel()
+	{
+		List<string> steps = new List<string>();
+		Fleet settler = null;
+		StarSystemNode home = null;
+		StarSystemNode target = null;
+		Cyrotor.Unity.Framework.Application.Registry.SetValue(GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction", "FactionMajorUnitedEmpire");
+		Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, "Small");
+		try
+		{
+			EconomyJobTests.Play(6, (turn, empire) =>
+			{
+				StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+				StarSystemHangarPanel hangarPanel = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0];
+				ShipItem built = hangarPanel.ShipTable.GetChildren<ShipItem>(false).Find(item => item.GuiShip.Ship.ShipDesign.DefaultName == "ShipDesignColonizer");
+				if (turn == 1)
+				{
+					home = screen.ColonizedStarSystem.Node;
+					steps.Add(empire.Faction.Name + ":" + empire.GetAgency<DepartmentOfDefense>().Fleets.Count);
+					screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false).Find(item => ((ShipDesign)item.GuiConstructible.Constructible).DefaultName == "ShipDesignColonizer").SendMessage("OnClickCb", null);
+				}
+				else if (built != null)
+				{
+					built.SelectionToggle.State = true;
+					built.SendMessage("OnSwitchCb", null);
+					hangarPanel.SendMessage("OnCreateFleetCb", null);
+				}
+				else if (target == null && empire.GetAgency<DepartmentOfDefense>().Fleets.Count == 1 && PlanetLabelsTests.DockingSlot(empire.GetAgency<DepartmentOfDefense>().Fleets[0]) != null)
+				{
+					settler = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+					target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.OfType<StarSystemNode>().Where(node => node.Planets.Count > 0 && !Services.GetService<IColonizedStarSystemRepositoryService>().GetValues(node.NodePosition).Any()).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, settler.GalaxyPosition)).First();
+					Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(PlanetLabelsTests.DockingSlot(settler));
+					FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+					fleetsScreen.RefreshNow();
+					fleetsScreen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == settler).SendMessage("OnToggleCb", null);
+					UnityEngine.GameObject nodeObject;
+					Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(target.GUID, out nodeObject);
+					Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
+					Cyrotor.Unity.View.Cursor cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
+					HackingJobTests.Call(cursor, "OnCursorEnter", (object)targets);
+					HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
+					HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
+					PlanetLabelsTests.OpenSystem(target);
+					steps.Add(target + " seen:" + PlanetLabelsTests.OrbitalLabels().Count);
+				}
+				else if (target != null && settler.NodePosition == target.NodePosition && !settler.IsDestroyed)
+				{
+					PlanetLabelsTests.OpenSystem(target);
+					// The labels refresh at the next frame's update.
+					List<PlanetLabel_SystemOrbital> labels = PlanetLabelsTests.OrbitalLabels();
+					labels.ForEach(label => label.RefreshNow());
+					steps.Add(target + " reached:" + labels.Count(label => label.ColonizeButton.AgeTransform.Enable));
+					labels.Find(label => label.ColonizeButton.AgeTransform.Enable).SendMessage("OnColonizePlanetCb", null);
+				}
+				else if (target != null && steps.Count == 3)
+				{
+					steps.Add(string.Join(",", empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems.Select(system => system.Node.ToString())));
+				}
+			});
+		}
+		finally
+		{
+			Cyrotor.Unity.Framework.Application.Registry.Remove(GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction");
+			Cyrotor.Unity.Framework.Application.Registry.Remove(NewGameScreen.GalaxySizeRegistryPath);
+		}
+		Assert.Equal(new[] { "FactionMajorUnitedEmpire:0", target + " seen:0", target + " reached:" + target.Planets.Count, home + "," + target }, steps);
+	}
+
 	[Fact]
 	public void TheInGameChatWindowIsThereInAGame()
 	{

@@ -130,7 +130,7 @@ namespace Cyrotor.Unity.Gui
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
 					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
 					field.SetValue(component, widget);
-					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field))
+					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field, (path.Count > 1) ? path[path.Count - 2] : null))
 					{
 						if (!Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
 						{
@@ -277,14 +277,19 @@ namespace Cyrotor.Unity.Gui
 			return gameObject;
 		}
 
-		// The components the owner's code reads from the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
-		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field)
+		// The components the owner's code, or that of the widget holding the owner ("Widget.Field.GetComponent<T>()"), reads from
+		// the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
+		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field, Type holder)
 		{
 			// An iterator's or a lambda's code stands in a class nested in the owner.
-			List<MethodInfo> methods = new List<MethodInfo>(field.DeclaringType.GetMethods(GuiPrefab.FieldFlags));
-			foreach (Type nested in field.DeclaringType.GetNestedTypes(BindingFlags.NonPublic))
+			List<MethodInfo> methods = new List<MethodInfo>();
+			foreach (Type reader in (holder != null) ? new Type[] { field.DeclaringType, holder } : new Type[] { field.DeclaringType })
 			{
-				methods.AddRange(nested.GetMethods(GuiPrefab.FieldFlags));
+				methods.AddRange(reader.GetMethods(GuiPrefab.FieldFlags));
+				foreach (Type nested in reader.GetNestedTypes(BindingFlags.NonPublic))
+				{
+					methods.AddRange(nested.GetMethods(GuiPrefab.FieldFlags));
+				}
 			}
 
 			foreach (MethodInfo method in methods)
