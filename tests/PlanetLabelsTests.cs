@@ -147,6 +147,7 @@ public class PlanetLabelsTests
 		Fleet settler = null;
 		StarSystemNode home = null;
 		StarSystemNode target = null;
+		string galaxySize = Cyrotor.Unity.Framework.Application.Registry.GetValue(NewGameScreen.GalaxySizeRegistryPath);
 		Cyrotor.Unity.Framework.Application.Registry.SetValue(GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction", "FactionMajorUnitedEmpire");
 		Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, "Small");
 		try
@@ -205,6 +206,10 @@ public class PlanetLabelsTests
 		{
 			Cyrotor.Unity.Framework.Application.Registry.Remove(GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction");
 			Cyrotor.Unity.Framework.Application.Registry.Remove(NewGameScreen.GalaxySizeRegistryPath);
+			if (galaxySize != null)
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(NewGameScreen.GalaxySizeRegistryPath, galaxySize);
+			}
 		}
 		Assert.Equal(new[] { "FactionMajorUnitedEmpire:0", target + " seen:0", target + " reached:" + target.Planets.Count, home + "," + target }, steps);
 	}
