@@ -366,7 +366,7 @@ public static class GameLauncher
 	}
 
 	// A faction that a downloadable content restricts is played only when the content is shared.
-	private static bool IsFactionAllowed(Faction faction)
+	internal static bool IsFactionAllowed(Faction faction)
 	{
 		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 		bool allowed;

@@ -72,12 +72,10 @@ public class NewGameScreen : GuiScreen, ISettingObserver
 	// The local player's faction is picked among the major factions that the downloadable contents allow.
 	private void RefreshFactions()
 	{
-		IDownloadableContentService downloadableContentService = Services.GetService<IDownloadableContentService>();
 		this.factions.Clear();
 		foreach (MajorFaction faction in Databases.GetDatabase<MajorFaction>(false))
 		{
-			bool allowed;
-			if (!faction.IsHidden && (downloadableContentService == null || !downloadableContentService.TryCheckAgainstRestrictions(DownloadableContentRestrictionCategory.Faction, faction.Name, out allowed) || allowed))
+			if (!faction.IsHidden && GameLauncher.IsFactionAllowed(faction))
 			{
 				this.factions.Add(faction);
 			}
