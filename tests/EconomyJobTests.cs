@@ -143,14 +143,7 @@ public class EconomyJobTests
 			}
 			else if (turn == 2)
 			{
-				GameObject gameObject = new GameObject("ActiveLawsPanel");
-				ActiveLawsPanel panel = gameObject.AddComponent<ActiveLawsPanel>();
-				GuiPrefab.Fill(panel);
-				panel.Bind(senate);
-				panel.RefreshNow();
-				EconomyJobTests.Pick(panel.LawCardsTable, "LawFreeTrade");
-				Assert.True(panel.AbrogateButton.Enable);
-				gameObject.SendMessage("OnAbrogateCb", null);
+				EconomyJobTests.AbrogateFromTheActiveLawsPanel("LawFreeTrade");
 			}
 		});
 
@@ -189,13 +182,7 @@ public class EconomyJobTests
 			}
 			else if (turn == 4)
 			{
-				GameObject gameObject = new GameObject("ActiveLawsPanel");
-				ActiveLawsPanel panel = gameObject.AddComponent<ActiveLawsPanel>();
-				GuiPrefab.Fill(panel);
-				panel.Bind(empire.GetAgency<DepartmentOfDomesticAffairs>().Senate);
-				panel.RefreshNow();
-				EconomyJobTests.Pick(panel.LawCardsTable, "LawFreeTrade");
-				gameObject.SendMessage("OnAbrogateCb", null);
+				EconomyJobTests.AbrogateFromTheActiveLawsPanel("LawFreeTrade");
 			}
 		});
 
@@ -228,20 +215,18 @@ public class EconomyJobTests
 				return;
 			}
 			production[turn] = homeSystem.GetPropertyValue("SystemProductionStock");
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
 			if (turn == 2)
 			{
 				planets.AddRange(homeSystem.Node.Planets.FindAll(planet => !planet.IsColonized).GetRange(0, 2));
-				foreach (Planet planet in planets)
-				{
-					EconomyJobTests.PostAsThePlayer(new OrderQueuePlanetColonizationConstruction(empire.Index, homeSystem.GUID, planet.GetColonizationConstructible(empire, null).Name, planet.GUID));
-				}
+				planets.ForEach(planet => EconomyJobTests.ColonizeFromItsLabel(planet));
 			}
 			else if (turn == 3)
 			{
 				ConstructionQueue queue = industry.GetConstructionQueue(homeSystem);
 				Assert.Equal(production[2] + homeSystem.GetPropertyValue("NetSystemProduction"), queue.PendingConstructions[0].CurrentStocks[0].Stock);
 				Assert.False(planets[0].IsColonized);
-				EconomyJobTests.PostAsThePlayer(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, queue.PendingConstructions[1].GUID, "EmpireMoney", false));
+				EconomyJobTests.QueueLines(screen)[1].SendMessage("OnBuyoutCb", null);
 			}
 		});
 
@@ -366,9 +351,8 @@ public class EconomyJobTests
 	{
 		List<string> improvements = new List<string>();
 		List<float> yields = new List<float>();
-		Ticket buyout = null;
 		float money = 0f;
-		EconomyJobTests.Play(6, (turn, empire) =>
+		string log = EconomyJobTests.Play(6, (turn, empire) =>
 		{
 			if (turn == 1)
 			{
@@ -380,15 +364,15 @@ public class EconomyJobTests
 			}
 			ColonizedStarSystem homeSystem = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 			List<Planet> planets = homeSystem.Node.Planets;
-			ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(homeSystem);
 			if (turn == 2)
 			{
 				EconomyJobTests.BuildFromThePlanetsPanel(planets[0], "PlanetImprovementDustMine");
-				EconomyJobTests.PostAsThePlayer(new OrderQueuePlanetColonizationConstruction(empire.Index, homeSystem.GUID, planets[1].GetColonizationConstructible(empire, null).Name, planets[1].GUID));
+				StarSystemScreenTests.OpenTheHomeSystem(empire);
+				EconomyJobTests.ColonizeFromItsLabel(planets[1]);
 			}
 			else if (turn == 3)
 			{
-				EconomyJobTests.PostAsThePlayer(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, Assert.Single(queue.PendingConstructions).GUID, "EmpireMoney", false));
+				Assert.Single(EconomyJobTests.QueueLines(StarSystemScreenTests.OpenTheHomeSystem(empire))).SendMessage("OnBuyoutCb", null);
 			}
 			else if (turn == 4)
 			{
@@ -398,7 +382,9 @@ public class EconomyJobTests
 			else if (turn == 5)
 			{
 				money = empire.GetPropertyValue("EmpireMoney");
-				buyout = HackingJobTests.Post(new OrderBuyoutConstruction(empire.Index, homeSystem.GUID, Assert.Single(queue.PendingConstructions).GUID, "EmpireMoney", false));
+				ConstructionLine line = Assert.Single(EconomyJobTests.QueueLines(StarSystemScreenTests.OpenTheHomeSystem(empire)));
+				Assert.False(line.BuyoutButtons[0].AgeTransform.Enable);
+				line.SendMessage("OnBuyoutCb", null);
 				Assert.Equal(money, empire.GetPropertyValue("EmpireMoney"));
 				improvements.AddRange(planets.FindAll(planet => planet.ColonizedPlanet != null).ConvertAll(planet => string.Join(",", System.Linq.Enumerable.Select(planet.ColonizedPlanet.PlanetImprovements, improvement => improvement.PlanetImprovementDefinition.Name.ToString()))));
 				yields.Add(planets[0].ColonizedPlanet.PlanetImprovements[0].GetPropertyValue("NetEmpireMoney"));
@@ -411,7 +397,7 @@ public class EconomyJobTests
 		Assert.Equal(new[] { "PlanetImprovementDustMine", "PlanetImprovementLaboratory" }, improvements);
 		// The empire's own 15 money and 20 research, a building's 10 and the two colonies' draws of 5.
 		Assert.Equal(new[] { 10f, 10f, 35f, 40f }, yields);
-		Assert.Equal(PostOrderResponse.PreprocessError, buyout.PostOrderResponse);
+		Assert.Contains("preprocessor failed: Cannot buy out construction", log);
 	}
 
 	// The home planet's colony draws 5 dust and 5 science a turn from the planet's reserves (of 10,
@@ -454,8 +440,7 @@ public class EconomyJobTests
 			if (turn == 1)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyHydroponics"));
+				EconomyJobTests.ResearchFromTheTechnologyScreen("TechnologyEngines", "TechnologyHydroponics");
 			}
 			else if (turn > 1)
 			{
@@ -660,6 +645,47 @@ public class EconomyJobTests
 	{
 		Steps.Run(empire.DoPasses("GameClientState_Turn_ResourcesCollection"));
 		Steps.Run(empire.DoPasses("GameClientState_Turn_End"));
+	}
+
+	// The user opens the senate screen from the control banner, picks a law's card in its active laws
+	// panel and presses the abrogate button; the screen is closed again.
+	private static void AbrogateFromTheActiveLawsPanel(string lawName)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is SenateScreen);
+		toggle.Toggle.Switch();
+		ActiveLawsPanel panel = ((SenateScreen)toggle.Screen).ActiveLawsPanel;
+		EconomyJobTests.Pick(panel.LawCardsTable, lawName);
+		Assert.True(panel.AbrogateButton.Enable);
+		panel.SendMessage("OnAbrogateCb", null);
+		toggle.Toggle.Switch();
+	}
+
+	// The user opens the technology screen from the control banner and picks the technologies' items
+	// in turn; the screen is closed again.
+	private static void ResearchFromTheTechnologyScreen(params string[] names)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
+		toggle.Toggle.Switch();
+		foreach (string name in names)
+		{
+			TechnologyItem2 item = ((TechnologyScreen)toggle.Screen).TechnologyItemByGuiTechnology.Values.First(candidate => candidate.GuiTechnology.Name == name);
+			item.Toggle.State = true;
+			item.SendMessage("OnToggleCb", null);
+		}
+		toggle.Toggle.Switch();
+	}
+
+	// The user clicks the colonize button of the planet's label on its star system's level.
+	private static void ColonizeFromItsLabel(Planet planet)
+	{
+		PlanetLabelsWindow_SystemManagement window = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false);
+		window.PlanetLabelsContainer.GetChildren<PlanetLabel_SystemManagement>(true).First(label => label.Shown && label.Planet == planet).SendMessage("OnColonizeCb", null);
+	}
+
+	// The lines of the construction queue panel on the star system screen.
+	private static List<ConstructionLine> QueueLines(StarSystemScreen screen)
+	{
+		return screen.GetComponentsInChildren<StarSystemQueuePanel>(true)[0].ConstructionTable.GetChildren<ConstructionLine>(false);
 	}
 
 	// The populations of a star system that elect its council.
