@@ -16,8 +16,6 @@ public class EngineLoop
 
 	private readonly List<GameObject> roots = new List<GameObject>();
 
-	private readonly HashSet<MonoBehaviour> awoken = new HashSet<MonoBehaviour>();
-
 	private readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
 	private readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -33,6 +31,9 @@ public class EngineLoop
 	private readonly Dictionary<Coroutine, CoroutineFrame> frames = new Dictionary<Coroutine, CoroutineFrame>();
 
 	private readonly HashSet<Coroutine> finishedCoroutines = new HashSet<Coroutine>();
+
+	// Set by the engine stand-in for a copy's scripts, which wake within Instantiate.
+	private readonly FieldInfo awokenField = typeof(MonoBehaviour).GetField("awoken", BindingFlags.Instance | BindingFlags.NonPublic);
 
 	private readonly FieldInfo coroutinesField = typeof(MonoBehaviour).GetField("coroutines", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -82,8 +83,9 @@ public class EngineLoop
 	{
 		foreach (MonoBehaviour behaviour in this.ActiveBehaviours())
 		{
-			if (this.awoken.Add(behaviour))
+			if (!(bool)this.awokenField.GetValue(behaviour))
 			{
+				this.awokenField.SetValue(behaviour, true);
 				this.Invoke(behaviour, "Awake");
 			}
 		}

@@ -528,18 +528,14 @@ public class EconomyJobTests
 		lawCard.gameObject.SendMessage("OnSwitchCb", null);
 	}
 
-	// The user picks a building in a planet's construction panel, which the planet labels' window
-	// shows; the panel tells the window to close.
+	// The user opens the planet's system from its galaxy label, presses the planet label's build button
+	// and picks a building in the construction panel it shows; the panel tells the window to close.
 	internal static void BuildFromThePlanetsPanel(Planet planet, string name)
 	{
-		PlanetConstructiblePanel panel = new GameObject("PlanetConstructiblePanel").AddComponent<PlanetConstructiblePanel>();
-		GuiPrefab.Fill(panel);
-		panel.Client = new GameObject("PlanetLabelsWindow_SystemManagement");
-		panel.BindPlanet(planet, PlanetConstructiblePanel.ConstructionMode.Improvements);
-		panel.RefreshNow();
-		StarSystemConstructibleItem item = panel.ConstructibleTable.GetChildren<StarSystemConstructibleItem>(true).Find(candidate => candidate.GuiConstructible.Name == name);
-		item.gameObject.SendMessage("OnClickCb", null);
-		panel.UnbindPlanet();
+		Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(label => label.GameNode == planet.StarSystemNode).SendMessage("OnRequestManagementView", null);
+		PlanetLabelsWindow_SystemManagement window = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false);
+		window.PlanetLabelsContainer.GetChildren<PlanetLabel_SystemManagement>(true).Find(label => label.Shown && label.Planet == planet).SendMessage("OnBuildInfrastructureCb", null);
+		window.ConstructiblePanel.ConstructibleTable.GetChildren<StarSystemConstructibleItem>(true).Find(candidate => candidate.GuiConstructible.Name == name).SendMessage("OnClickCb", null);
 	}
 
 	// The mothership founds the home system on the first planet of its node.

@@ -10,6 +10,9 @@ namespace UnityEngine
 	{
 		private List<Coroutine> coroutines = new List<Coroutine>();
 
+		// Set once Awake has run: at Instantiate for a copy's scripts, else by the engine's frame loop.
+		private bool awoken;
+
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return this.Keep(new Coroutine(routine, null));
@@ -60,30 +63,84 @@ namespace UnityEngine
 			this.coroutines.Clear();
 		}
 
-		// The engine copies a script's serialized fields only: the collections a copy's private
-		// fields hold are new ones, as the script's initializers make them, not the original's.
+		// The engine copies a script's serialized fields only: the others hold what the script's initializers
+		// give them. The stand-ins' own fields hold the framework's serialized state, their private collections aside.
 		internal override Component CloneComponent()
 		{
 			MonoBehaviour copy = (MonoBehaviour)base.CloneComponent();
 			copy.coroutines = new List<Coroutine>();
+			copy.awoken = false;
 			MonoBehaviour fresh = null;
 			for (Type type = this.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
 			{
-				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				bool standIn = type.Assembly == typeof(MonoBehaviour).Assembly || type.Assembly.GetName().Name == "Cyrotor";
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (field.FieldType.IsArray || !typeof(ICollection).IsAssignableFrom(field.FieldType) || field.IsDefined(typeof(SerializeFieldAttribute), false) || field.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
+					bool privateCollection = !field.IsPublic && !field.FieldType.IsArray && typeof(ICollection).IsAssignableFrom(field.FieldType) && !field.IsDefined(typeof(SerializeFieldAttribute), false) && !field.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false);
+					if (standIn ? !privateCollection : MonoBehaviour.IsSerialized(field))
 					{
 						continue;
 					}
 					fresh = fresh ?? (MonoBehaviour)Activator.CreateInstance(this.GetType(), true);
 					object value = field.GetValue(fresh);
-					if (value != null)
+					if (value != null || !standIn)
 					{
 						field.SetValue(copy, value);
 					}
 				}
 			}
 			return copy;
+		}
+
+		// A public or [SerializeField] field of a type the engine serializes: a value, a serializable class,
+		// an engine object, or an array or list of those; never a delegate.
+		private static bool IsSerialized(FieldInfo field)
+		{
+			Type type = field.FieldType;
+			bool collection = typeof(ICollection).IsAssignableFrom(type) && !type.IsArray && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>));
+			return (field.IsPublic || field.IsDefined(typeof(SerializeFieldAttribute), false)) && !field.IsInitOnly && !field.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(type) && !collection && (type.IsValueType || type.IsSerializable || typeof(Object).IsAssignableFrom(type));
+		}
+
+		// Awake, then OnEnable, of the scripts of an active object and of its children that have not awoken,
+		// as the engine does when it places a copy.
+		internal static void Wake(GameObject gameObject)
+		{
+			if (!gameObject.activeInHierarchy)
+			{
+				return;
+			}
+			foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
+			{
+				if (behaviour && !behaviour.awoken)
+				{
+					behaviour.awoken = true;
+					behaviour.Call("Awake");
+					if (behaviour.isActiveAndEnabled)
+					{
+						behaviour.Call("OnEnable");
+					}
+				}
+			}
+			foreach (Transform child in gameObject.transform.GetChildrenCopy())
+			{
+				MonoBehaviour.Wake(child.gameObject);
+			}
+		}
+
+		private void Call(string methodName)
+		{
+			MethodInfo method = this.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+			try
+			{
+				if (method != null)
+				{
+					method.Invoke(this, null);
+				}
+			}
+			catch (TargetInvocationException exception)
+			{
+				Debug.LogError(string.Format("{0}.{1}: {2}", this.GetType().Name, methodName, exception.InnerException));
+			}
 		}
 
 		private Coroutine Keep(Coroutine coroutine)

@@ -64,11 +64,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			if (original == null)
-			{
-				throw new ArgumentException("The Object you want to instantiate is null.");
-			}
-			return original.CloneObject();
+			return Object.Instantiate(original, null, false);
 		}
 
 		public static Object Instantiate(Object original, Transform parent)
@@ -78,13 +74,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
 		{
-			Object copy = Object.Instantiate(original);
-			Transform transform = Object.TransformOf(copy);
-			if (transform != null && parent != null)
-			{
-				transform.SetParent(parent, worldPositionStays);
-			}
-			return copy;
+			return Object.Place(original, parent, worldPositionStays, null, Quaternion.identity);
 		}
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
@@ -94,18 +84,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
 		{
-			Object copy = Object.Instantiate(original);
-			Transform transform = Object.TransformOf(copy);
-			if (transform != null)
-			{
-				if (parent != null)
-				{
-					transform.SetParent(parent, false);
-				}
-				transform.position = position;
-				transform.rotation = rotation;
-			}
-			return copy;
+			return Object.Place(original, parent, false, position, rotation);
 		}
 
 		public static void Destroy(Object obj)
@@ -193,6 +172,31 @@ namespace UnityEngine
 		private static bool IsNullOrDestroyed(Object obj)
 		{
 			return object.ReferenceEquals(obj, null) || obj.destroyed;
+		}
+
+		// The copy is placed, then its scripts wake, as the engine does within Instantiate.
+		private static Object Place(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion rotation)
+		{
+			if (original == null)
+			{
+				throw new ArgumentException("The Object you want to instantiate is null.");
+			}
+			Object copy = original.CloneObject();
+			Transform transform = Object.TransformOf(copy);
+			if (transform != null)
+			{
+				if (parent != null)
+				{
+					transform.SetParent(parent, worldPositionStays);
+				}
+				if (position.HasValue)
+				{
+					transform.position = position.Value;
+					transform.rotation = rotation;
+				}
+				MonoBehaviour.Wake(transform.gameObject);
+			}
+			return copy;
 		}
 
 		private static Transform TransformOf(Object obj)
