@@ -333,13 +333,8 @@ public class BattleTests
 			Empire other = game.Empires[1];
 			if (turn == 0)
 			{
-				foreach (Empire colonizer in new Empire[] { empire, other })
-				{
-					Fleet mothership = colonizer.GetAgency<DepartmentOfDefense>().Fleets[0];
-					StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
-					EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(colonizer.Index, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
-				}
+				EconomyJobTests.SuperColonize(empire);
+				EconomyJobTests.SuperColonize(other);
 			}
 			else if (turn == 1)
 			{
@@ -590,10 +585,7 @@ public class BattleTests
 			Cyrotor.Unity.Event.IEventService events = Services.GetService<Cyrotor.Unity.Event.IEventService>();
 			if (turn == 0)
 			{
-				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-				StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition);
-				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				EconomyJobTests.SuperColonize(empire);
 			}
 			else if (turn == 1)
 			{

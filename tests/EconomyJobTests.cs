@@ -221,10 +221,7 @@ public class EconomyJobTests
 			}
 			if (turn == 1)
 			{
-				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-				StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
-				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+				EconomyJobTests.SuperColonize(empire);
 				return;
 			}
 			production[turn] = homeSystem.GetPropertyValue("SystemProductionStock");
@@ -542,13 +539,60 @@ public class EconomyJobTests
 		panel.UnbindPlanet();
 	}
 
-	// The mothership founds the home system on the first planet of its node.
+	// The mothership founds the home system on the first planet of its node. The player does it through
+	// the windows, in frames of the turn that it ends once done: the end-turn window's next-idle-fleet
+	// button opens the fleets screen on the fleet, whose super-colonize button takes the view to the
+	// node's level, where the planet's label founds it. An AI empire's founding is the AI's move: the
+	// order is posted for it.
 	internal static void SuperColonize(Empire empire)
 	{
 		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
 		StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
-		EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+		if (empire != Gui.PlayerEmpire)
+		{
+			EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
+			EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+			return;
+		}
+		Func<bool, bool> founding = silent => false;
+		Services.GetService<IEndTurnService>().RegisterValidator(founding);
+		EndTurnWindow endTurnWindow = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+		endTurnWindow.StartCoroutine(EconomyJobTests.SuperColonizeFromTheFleetsScreen(endTurnWindow, fleet, node, founding));
+	}
+
+	private static IEnumerator SuperColonizeFromTheFleetsScreen(EndTurnWindow endTurnWindow, Fleet fleet, StarSystemNode node, Func<bool, bool> founding)
+	{
+		FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+		IVisibleDockingSlotRepositoryService dockingSlots = Services.GetService<IVisibleDockingSlotRepositoryService>();
+		Cyrotor.Unity.View.ICursorService cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>();
+		if (endTurnWindow.NextIdleFleetButton.Enable)
+		{
+			endTurnWindow.SendMessage("OnNextIdleFleetCb", null);
+		}
+		else
+		{
+			// At the game's first turn the mothership is still docking, which leaves the button without an idle
+			// fleet: once its docking slot shows, the user clicks it.
+			while (dockingSlots.GetDockingSlotWithFleet(fleet) == null)
+			{
+				yield return null;
+			}
+			cursor.Select(dockingSlots.GetDockingSlotWithFleet(fleet));
+		}
+		while (!fleetsScreen.SelectedGarrisons.Contains(fleet))
+		{
+			yield return null;
+		}
+		fleetsScreen.RefreshNow();
+		fleetsScreen.FleetActionsPanel.FleetActionsTable.GetChildren<FleetActionButtonSuperColonize>(true)[0].SendMessage("OnClickCb", null);
+		List<PlanetLabel_SystemOrbital> labels = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemOrbital>(false).PlanetLabelsContainer.GetChildren<PlanetLabel_SystemOrbital>(true);
+		labels.Find(label => label.Shown && label.Planet == node.Planets[0]).SendMessage("OnColonizePlanetCb", null);
+		// The system screen's close button takes the view back to the galaxy, where the fleets screen still
+		// shows the mothership: a click on its docking slot and then away from it closes that screen.
+		Gui.GuiService.GetWindow<StarSystemScreen>(false).SendMessage("OnTitleCloseCb", null);
+		cursor.Select(dockingSlots.GetDockingSlotWithFleet(fleet));
+		cursor.Select(null);
+		Services.GetService<IEndTurnService>().UnregisterValidator(founding);
 	}
 
 	internal static void PostAsThePlayer(Cyrotor.Unity.Game.Order order)

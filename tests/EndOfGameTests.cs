@@ -141,10 +141,7 @@ public class EndOfGameTests
 	{
 		if (turn == 1)
 		{
-			Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-			StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
-			EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-			EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
+			EconomyJobTests.SuperColonize(empire);
 		}
 		else if (turn >= 2)
 		{
