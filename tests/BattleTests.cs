@@ -97,15 +97,16 @@ public class BattleTests
 	{
 		Fleet heroFleet = null;
 		Fleet attacked = null;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			if (turn == 1)
 			{
 				attacked = ((Game)Services.GetService<IGameService>().Game).Empires[1].GetAgency<DepartmentOfDefense>().Fleets[0];
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
-				player.PostOrder(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+				// The player double-clicks the pilot's card in the window of the recruitment's notification.
+				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
+				Gui.GuiNotificationService.ToggleGuiNotification(offer);
+				offer.NotificationWindow.RefreshNow();
+				Array.Find(((HeroRecruitmentNotificationWindow)offer.NotificationWindow).HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>(), card => card.GuiHero.Name == "HeroPilotAurora").SendMessage("OnDoubleClickCB", null);
 				BattleTests.AnswerTheBattleSetupScreen(null);
 			}
 			else if (turn == 2)
@@ -114,9 +115,14 @@ public class BattleTests
 			}
 			else if (turn == 3)
 			{
+				// The hero's fleet has met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(((Game)Services.GetService<IGameService>().Game).Empires[1]);
+			}
+			else if (turn == 4)
+			{
 				heroFleet = new List<Fleet>(empire.GetAgency<DepartmentOfDefense>().Fleets).Find(fleet => fleet.AssignedHero != null);
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, heroFleet, attack.BuildEntityActionContext(heroFleet, attacked)));
+				BattleTests.Press<FleetActionButtonAttack>(heroFleet);
 			}
 		});
 
@@ -184,22 +190,24 @@ public class BattleTests
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
-			if (turn == 1)
+			if (turn == 0)
 			{
 				attacked = other.GetAgency<DepartmentOfDefense>().Fleets[0];
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+			}
+			else if (turn == 1)
+			{
+				// The scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
 				user = BattleTests.AnswerTheBattleSetupScreen(play, advanced);
 			}
 			else if (turn == 2)
 			{
 				attacking = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
+				BattleTests.Press<FleetActionButtonAttack>(attacking);
 			}
 		});
 		scouts = attacking;
@@ -286,6 +294,23 @@ public class BattleTests
 		Assert.Empty(guard.Ships);
 		Assert.Equal(3, scouts.Ships.Count);
 		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
+	// The player declares war on a major empire it has met, from its sector of the diplomacy screen.
+	internal static void DeclareWar(Empire them)
+	{
+		NegotiationModalWindow window = DiplomacyJobTests.ClickTheirSector(them);
+		window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
+		window.SendMessage("OnProposeCb");
+		Gui.GuiService.HideWindow(window);
+	}
+
+	// The player selects the fleet on the galaxy and presses the action's button on the fleets screen.
+	internal static void Press<T>(Fleet fleet) where T : FleetActionControl
+	{
+		FleetActionControl button = FleetsScreenTests.Action<T>(FleetsScreenTests.OpenTheFleetsScreen(fleet));
+		Assert.True(button.GetComponent<FleetActionItem>().IsEnabled);
+		button.SendMessage("OnClickCb", null);
 	}
 
 	private static void Load<T>(string fileName)

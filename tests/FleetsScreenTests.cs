@@ -362,7 +362,7 @@ public class FleetsScreenTests
 	}
 
 	// As a click on the fleet's docking slot, which the galaxy view shows.
-	private static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
+	internal static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
 	{
 		DockingSlotCursorTarget slot = Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet);
 		Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(slot);
@@ -375,7 +375,7 @@ public class FleetsScreenTests
 		return screen;
 	}
 
-	private static FleetActionControl Action<T>(FleetsScreen screen) where T : FleetActionControl
+	internal static FleetActionControl Action<T>(FleetsScreen screen) where T : FleetActionControl
 	{
 		return screen.FleetActionsPanel.FleetActionsTable.GetChildren<T>(true)[0];
 	}
