@@ -264,9 +264,6 @@ public class BattleTests
 				colonizer.Add(new StaticString("ShipDesignColonizer"), 1);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				BattleTests.AnswerTheBattleSetupScreen(null);
 			}
 			else if (turn == 2)
@@ -282,12 +279,17 @@ public class BattleTests
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, system.NodePosition, designs));
 			}
+			else if (turn == 3)
+			{
+				// The scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
+			}
 			else if (turn == 4)
 			{
 				Assert.NotNull(system.Citadel);
 				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, guard)));
+				BattleTests.Press<FleetActionButtonAttack>(scouts);
 			}
 		});
 
@@ -371,20 +373,22 @@ public class BattleTests
 				target = other.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				// Four of them (80 manpower) outnumber the system's 40 defenders.
 				designs.Add(new StaticString("ShipDesignTroopship"), 4);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
 			}
+			else if (turn == 2)
+			{
+				// The troopships have met the other empire.
+				BattleTests.DeclareWar(other);
+			}
 			else if (turn == 3)
 			{
-				// The fleet's ground battle button posts this action on the system.
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 				troopships = defense.Fleets[defense.Fleets.Count - 1];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(troopships);
 			}
 			else if (turn == 4)
 			{
@@ -420,18 +424,19 @@ public class BattleTests
 			{
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				// Two of them (40 manpower) against the home system's 40 defenders.
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignTroopship"), 2);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, other.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, designs));
 			}
+			else if (turn == 2)
+			{
+				// The troopships have met the other empire.
+				BattleTests.DeclareWar(other);
+			}
 			else if (turn == 3)
 			{
-				ColonizedStarSystem target = other.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				events.EventRaised += BattleTests.ChooseAsThePlayer;
 				events.EventRaised += (sender, e) =>
 				{
@@ -440,7 +445,7 @@ public class BattleTests
 						finishedTurn = game.Turn;
 					}
 				};
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(defense.Fleets[defense.Fleets.Count - 1]);
 			}
 			else if (turn == 8)
 			{
@@ -641,13 +646,10 @@ public class BattleTests
 			}
 			else if (turn == 3)
 			{
-				ColonizedStarSystem system = target.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				events.EventRaised += BattleTests.ChooseAsThePlayer;
 				events.EventRaised += alsoAtTheBattle;
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(system.Empire.Index, groundBattle, system, groundBattle.BuildEntityActionContext(system, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(defense.Fleets[defense.Fleets.Count - 1]);
 			}
 			else if (turn == 4 && target.GetAgency<DepartmentOfTheInterior>().HomeSystem != null)
 			{

@@ -78,17 +78,15 @@ public class DiplomacyJobTests
 				troopships = defense.Fleets[defense.Fleets.Count - 1];
 				GalaxyPath path = Services.GetService<IPathfindingService>().FindPath(troopships, troopships.Position.NextValidNodePosition, home.NodePosition, new PathfindingRequestSettings(troopships, PathfindingFlags.Default));
 				Assert.NotNull(path);
-				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(us.Index, goTo, troopships, goTo.BuildEntityActionContext(troopships, new object[] { path })));
+				DiplomacyJobTests.MoveWithTheFleetCursor(troopships, home.Node);
 			}
 			else if (war != null && war.GetWarGroup(us.Index).WarExhaust == war.GetWarGroup(them.Index).WarExhaust)
 			{
-				// No battle yet: the server refuses a truce, and the troopships over their home invade it as the fleet's ground battle button does.
+				// No battle yet: the server refuses a truce, and the troopships over their home invade it from the fleet's ground battle button.
 				Assert.Equal(home.NodePosition, troopships.NodePosition);
 				window.SendMessage("OnForceTruceCb");
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(them.Index, groundBattle, home, groundBattle.BuildEntityActionContext(home, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(troopships);
 			}
 			else if (war != null && war.ForceTruce == null)
 			{
@@ -151,11 +149,11 @@ public class DiplomacyJobTests
 		return (DiplomacyScreen)toggle.Screen;
 	}
 
-	// Sends the fleet to the node it may reach that is nearest to the target, as a click on the galaxy does.
+	// Sends the fleet to the node it may reach that is nearest to the target, with the fleet cursor.
 	private static void MoveToward(Fleet fleet, GalaxyPosition target)
 	{
 		IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
-		GalaxyPath best = null;
+		GameNode best = null;
 		float bestDistance = float.MaxValue;
 		foreach (GameNode node in ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes)
 		{
@@ -163,12 +161,23 @@ public class DiplomacyJobTests
 			float distance = GalaxyPosition.Distance(node.GalaxyPosition, target);
 			if (path != null && distance < bestDistance)
 			{
-				best = path;
+				best = node;
 				bestDistance = distance;
 			}
 		}
 
-		EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
-		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(fleet.Empire.Index, goTo, fleet, goTo.BuildEntityActionContext(fleet, new object[] { best })));
+		DiplomacyJobTests.MoveWithTheFleetCursor(fleet, best);
+	}
+
+	// The player selects the fleet on the galaxy and right-clicks the node with the fleet cursor.
+	private static void MoveWithTheFleetCursor(Fleet fleet, GameNode node)
+	{
+		FleetsScreenTests.OpenTheFleetsScreen(fleet);
+		UnityEngine.GameObject nodeObject;
+		Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(node.GUID, out nodeObject);
+		Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
+		object cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
+		HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
+		HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
 	}
 }

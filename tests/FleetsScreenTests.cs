@@ -368,6 +368,8 @@ public class FleetsScreenTests
 		Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(slot);
 		FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
 		Assert.True(screen.Shown);
+		// A screen already shown lists the slot's fleets at the next frame's update.
+		screen.RefreshNow();
 		screen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == fleet).SendMessage("OnToggleCb", null);
 		Assert.Equal(new Garrison[] { fleet }, screen.SelectedGarrisons);
 		// The screen refreshes its panels at the next frame's update.
