@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using System.Runtime.CompilerServices;
 using Cyrotor.Unity.Framework;
@@ -539,7 +540,7 @@ public class BattleTests
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+				BattleTests.QueueResearch("TechnologyMilitaryDoctrine");
 			}
 			else if (turn == 2)
 			{
@@ -579,8 +580,7 @@ public class BattleTests
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+				BattleTests.QueueResearch("TechnologyEngines", "TechnologyMilitaryDoctrine");
 			}
 			else if (window == null)
 			{
@@ -665,6 +665,20 @@ public class BattleTests
 		home = position;
 		manpowerAfterBattle = manpower;
 		return game;
+	}
+
+	// The player opens the technology screen with its control banner toggle, clicks the technologies' items, and closes it.
+	private static void QueueResearch(params string[] names)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
+		toggle.Toggle.Switch();
+		foreach (string name in names)
+		{
+			TechnologyItem2 item = new List<TechnologyItem2>(((TechnologyScreen)toggle.Screen).TechnologyItemByGuiTechnology.Values).Find(each => each.GuiTechnology.Name == name);
+			item.Toggle.State = true;
+			item.SendMessage("OnToggleCb", null);
+		}
+		toggle.Toggle.Switch();
 	}
 
 	// The player's setup notification starts the battle with its selected strategy; the outcome
