@@ -316,6 +316,20 @@ public class BattleTests
 		button.SendMessage("OnClickCb", null);
 	}
 
+	// The player opens the technology screen with its control banner toggle, clicks the technologies' items, and closes it.
+	private static void QueueResearch(params string[] names)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
+		toggle.Toggle.Switch();
+		foreach (string name in names)
+		{
+			TechnologyItem2 item = new List<TechnologyItem2>(((TechnologyScreen)toggle.Screen).TechnologyItemByGuiTechnology.Values).Find(each => each.GuiTechnology.Name == name);
+			item.Toggle.State = true;
+			item.SendMessage("OnToggleCb", null);
+		}
+		toggle.Toggle.Switch();
+	}
+
 	private static void Load<T>(string fileName)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
@@ -665,20 +679,6 @@ public class BattleTests
 		home = position;
 		manpowerAfterBattle = manpower;
 		return game;
-	}
-
-	// The player opens the technology screen with its control banner toggle, clicks the technologies' items, and closes it.
-	private static void QueueResearch(params string[] names)
-	{
-		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
-		toggle.Toggle.Switch();
-		foreach (string name in names)
-		{
-			TechnologyItem2 item = new List<TechnologyItem2>(((TechnologyScreen)toggle.Screen).TechnologyItemByGuiTechnology.Values).Find(each => each.GuiTechnology.Name == name);
-			item.Toggle.State = true;
-			item.SendMessage("OnToggleCb", null);
-		}
-		toggle.Toggle.Switch();
 	}
 
 	// The player's setup notification starts the battle with its selected strategy; the outcome
