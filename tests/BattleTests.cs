@@ -303,6 +303,7 @@ public class BattleTests
 	internal static void DeclareWar(Empire them)
 	{
 		NegotiationModalWindow window = DiplomacyJobTests.ClickTheirSector(them);
+		Assert.NotNull(window);
 		window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
 		window.SendMessage("OnProposeCb");
 		Gui.GuiService.HideWindow(window);
