@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using System.Runtime.CompilerServices;
 using Cyrotor.Unity.Framework;
@@ -97,15 +98,16 @@ public class BattleTests
 	{
 		Fleet heroFleet = null;
 		Fleet attacked = null;
-		EconomyJobTests.Play(4, (turn, empire) =>
+		EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			if (turn == 1)
 			{
 				attacked = ((Game)Services.GetService<IGameService>().Game).Empires[1].GetAgency<DepartmentOfDefense>().Fleets[0];
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
-				player.PostOrder(new OrderRecruitHero(0, "HeroPilotAurora", 0));
+				// The player double-clicks the pilot's card in the window of the recruitment's notification.
+				GuiNotification offer = Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationHeroRecruitment);
+				Gui.GuiNotificationService.ToggleGuiNotification(offer);
+				offer.NotificationWindow.RefreshNow();
+				Array.Find(((HeroRecruitmentNotificationWindow)offer.NotificationWindow).HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>(), card => card.GuiHero.Name == "HeroPilotAurora").SendMessage("OnDoubleClickCB", null);
 				BattleTests.AnswerTheBattleSetupScreen(null);
 			}
 			else if (turn == 2)
@@ -114,9 +116,14 @@ public class BattleTests
 			}
 			else if (turn == 3)
 			{
+				// The hero's fleet has met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(((Game)Services.GetService<IGameService>().Game).Empires[1]);
+			}
+			else if (turn == 4)
+			{
 				heroFleet = new List<Fleet>(empire.GetAgency<DepartmentOfDefense>().Fleets).Find(fleet => fleet.AssignedHero != null);
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, heroFleet, attack.BuildEntityActionContext(heroFleet, attacked)));
+				BattleTests.Press<FleetActionButtonAttack>(heroFleet);
 			}
 		});
 
@@ -184,22 +191,24 @@ public class BattleTests
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
-			if (turn == 1)
+			if (turn == 0)
 			{
 				attacked = other.GetAgency<DepartmentOfDefense>().Fleets[0];
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+			}
+			else if (turn == 1)
+			{
+				// The scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
 				user = BattleTests.AnswerTheBattleSetupScreen(play, advanced);
 			}
 			else if (turn == 2)
 			{
 				attacking = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
+				BattleTests.Press<FleetActionButtonAttack>(attacking);
 			}
 		});
 		scouts = attacking;
@@ -256,9 +265,6 @@ public class BattleTests
 				colonizer.Add(new StaticString("ShipDesignColonizer"), 1);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(1, node.NodePosition, colonizer));
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				BattleTests.AnswerTheBattleSetupScreen(null);
 			}
 			else if (turn == 2)
@@ -274,18 +280,55 @@ public class BattleTests
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, system.NodePosition, designs));
 			}
+			else if (turn == 3)
+			{
+				// The scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
+			}
 			else if (turn == 4)
 			{
 				Assert.NotNull(system.Citadel);
 				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, scouts, attack.BuildEntityActionContext(scouts, guard)));
+				BattleTests.Press<FleetActionButtonAttack>(scouts);
 			}
 		});
 
 		Assert.Empty(guard.Ships);
 		Assert.Equal(3, scouts.Ships.Count);
 		Assert.Contains(scouts.Ships, ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth));
+	}
+
+	// The player declares war on a major empire it has met, from its sector of the diplomacy screen.
+	internal static void DeclareWar(Empire them)
+	{
+		NegotiationModalWindow window = DiplomacyJobTests.ClickTheirSector(them);
+		Assert.NotNull(window);
+		window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
+		window.SendMessage("OnProposeCb");
+		Gui.GuiService.HideWindow(window);
+	}
+
+	// The player selects the fleet on the galaxy and presses the action's button on the fleets screen.
+	internal static void Press<T>(Fleet fleet) where T : FleetActionControl
+	{
+		FleetActionControl button = FleetsScreenTests.Action<T>(FleetsScreenTests.OpenTheFleetsScreen(fleet));
+		Assert.True(button.GetComponent<FleetActionItem>().IsEnabled);
+		button.SendMessage("OnClickCb", null);
+	}
+
+	// The player opens the technology screen with its control banner toggle, clicks the technologies' items, and closes it.
+	private static void QueueResearch(params string[] names)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
+		toggle.Toggle.Switch();
+		foreach (string name in names)
+		{
+			TechnologyItem2 item = new List<TechnologyItem2>(((TechnologyScreen)toggle.Screen).TechnologyItemByGuiTechnology.Values).Find(each => each.GuiTechnology.Name == name);
+			item.Toggle.State = true;
+			item.SendMessage("OnToggleCb", null);
+		}
+		toggle.Toggle.Switch();
 	}
 
 	private static void Load<T>(string fileName)
@@ -341,20 +384,22 @@ public class BattleTests
 				target = other.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				// Four of them (80 manpower) outnumber the system's 40 defenders.
 				designs.Add(new StaticString("ShipDesignTroopship"), 4);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, target.NodePosition, designs));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
 			}
+			else if (turn == 2)
+			{
+				// The troopships have met the other empire.
+				BattleTests.DeclareWar(other);
+			}
 			else if (turn == 3)
 			{
-				// The fleet's ground battle button posts this action on the system.
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 				troopships = defense.Fleets[defense.Fleets.Count - 1];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(troopships);
 			}
 			else if (turn == 4)
 			{
@@ -390,18 +435,19 @@ public class BattleTests
 			{
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				// Two of them (40 manpower) against the home system's 40 defenders.
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignTroopship"), 2);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, other.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, designs));
 			}
+			else if (turn == 2)
+			{
+				// The troopships have met the other empire.
+				BattleTests.DeclareWar(other);
+			}
 			else if (turn == 3)
 			{
-				ColonizedStarSystem target = other.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				events.EventRaised += BattleTests.ChooseAsThePlayer;
 				events.EventRaised += (sender, e) =>
 				{
@@ -410,7 +456,7 @@ public class BattleTests
 						finishedTurn = game.Turn;
 					}
 				};
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, target, groundBattle.BuildEntityActionContext(target, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(defense.Fleets[defense.Fleets.Count - 1]);
 			}
 			else if (turn == 8)
 			{
@@ -504,7 +550,7 @@ public class BattleTests
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+				BattleTests.QueueResearch("TechnologyMilitaryDoctrine");
 			}
 			else if (turn == 2)
 			{
@@ -544,8 +590,7 @@ public class BattleTests
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyEngines"));
-				EconomyJobTests.PostAsThePlayer(new OrderQueueResearch(empire.Index, "TechnologyMilitaryDoctrine"));
+				BattleTests.QueueResearch("TechnologyEngines", "TechnologyMilitaryDoctrine");
 			}
 			else if (window == null)
 			{
@@ -608,13 +653,10 @@ public class BattleTests
 			}
 			else if (turn == 3)
 			{
-				ColonizedStarSystem system = target.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				Fleet troopships = defense.Fleets[defense.Fleets.Count - 1];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
 				events.EventRaised += BattleTests.ChooseAsThePlayer;
 				events.EventRaised += alsoAtTheBattle;
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(system.Empire.Index, groundBattle, system, groundBattle.BuildEntityActionContext(system, troopships)));
+				BattleTests.Press<FleetActionButtonGroundBattle>(defense.Fleets[defense.Fleets.Count - 1]);
 			}
 			else if (turn == 4 && target.GetAgency<DepartmentOfTheInterior>().HomeSystem != null)
 			{

@@ -362,12 +362,14 @@ public class FleetsScreenTests
 	}
 
 	// As a click on the fleet's docking slot, which the galaxy view shows.
-	private static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
+	internal static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
 	{
 		DockingSlotCursorTarget slot = Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet);
 		Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(slot);
 		FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
 		Assert.True(screen.Shown);
+		// A screen already shown lists the slot's fleets at the next frame's update.
+		screen.RefreshNow();
 		screen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == fleet).SendMessage("OnToggleCb", null);
 		Assert.Equal(new Garrison[] { fleet }, screen.SelectedGarrisons);
 		// The screen refreshes its panels at the next frame's update.
@@ -375,7 +377,7 @@ public class FleetsScreenTests
 		return screen;
 	}
 
-	private static FleetActionControl Action<T>(FleetsScreen screen) where T : FleetActionControl
+	internal static FleetActionControl Action<T>(FleetsScreen screen) where T : FleetActionControl
 	{
 		return screen.FleetActionsPanel.FleetActionsTable.GetChildren<T>(true)[0];
 	}
