@@ -28,10 +28,9 @@ public class FleetsScreenTests
 			}
 			else if (turn == 1)
 			{
-				// The other major at war has a fleet at the minor's home, where the player's scouts are; the minor gets one once at war.
+				// The other major has a fleet at the minor's home, where the player's scouts are; the minor gets one once at war.
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				foreach (int index in new int[] { 0, 1 })
 				{
 					EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(index, home, new Dictionary<StaticString, int> { { "ShipDesignScout", (index == 0) ? 3 : 1 } }));
@@ -41,7 +40,8 @@ public class FleetsScreenTests
 			}
 			else if (turn == 2)
 			{
-				// The scouts have met the minor: its window offers war.
+				// The scouts have met the other major and the minor: the player declares war on both.
+				BattleTests.DeclareWar(game.Empires[1]);
 				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == game.Galaxy.GetGameNode(home));
 				HackingJobTests.Call(label, "OnClickDiplomacyButton", (object)null);
 				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(false);

@@ -233,16 +233,19 @@ public class PlanetLabelsTests
 		EconomyJobTests.Play(5, (turn, us) =>
 		{
 			Empire them = ((Game)Services.GetService<IGameService>().Game).Empires[1];
-			if (turn == 1)
+			if (turn == 0)
 			{
 				attacked = them.GetAgency<DepartmentOfDefense>().Fleets[0];
 				theirs = them.Name;
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+			}
+			else if (turn == 1)
+			{
+				// The scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(them);
 				BattleTests.AnswerTheBattleSetupScreen(null);
 			}
 			else if (turn == 2)

@@ -37,13 +37,17 @@ public class WarEndTests
 			{
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignTroopship"), 4);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, them.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0].NodePosition, designs));
 				Services.GetService<Cyrotor.Unity.Event.IEventService>().EventRaised += BattleTests.ChooseAsThePlayer;
 			}
 			else if (turn == 2)
+			{
+				// The troopships have met the other empire.
+				BattleTests.DeclareWar(them);
+			}
+			else if (turn == 3)
 			{
 				DepartmentOfDefense defense = us.GetAgency<DepartmentOfDefense>();
 				ColonizedStarSystem home = them.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
@@ -102,16 +106,19 @@ public class WarEndTests
 		{
 			them = ((Game)Services.GetService<IGameService>().Game).Empires[1];
 			lastTurn = turn;
-			if (turn == 1)
+			if (turn == 0)
 			{
 				// They have not settled: their mothership's fleet is all they hold.
 				attacked = them.GetAgency<DepartmentOfDefense>().Fleets[0];
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
-				player.PostOrder(new OrderChangeDiplomaticRelationState(0, 1, DiplomaticRelationState.Names.Major.War, true));
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 3);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacked.NodePosition, designs));
+			}
+			else if (turn == 1)
+			{
+				// The scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(them);
 				BattleTests.AnswerTheBattleSetupScreen(null);
 			}
 			else if (turn == 2)
