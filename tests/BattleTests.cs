@@ -317,20 +317,6 @@ public class BattleTests
 		button.SendMessage("OnClickCb", null);
 	}
 
-	// The player opens the technology screen with its control banner toggle, clicks the technologies' items, and closes it.
-	private static void QueueResearch(params string[] names)
-	{
-		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
-		toggle.Toggle.Switch();
-		foreach (string name in names)
-		{
-			TechnologyItem2 item = new List<TechnologyItem2>(((TechnologyScreen)toggle.Screen).TechnologyItemByGuiTechnology.Values).Find(each => each.GuiTechnology.Name == name);
-			item.Toggle.State = true;
-			item.SendMessage("OnToggleCb", null);
-		}
-		toggle.Toggle.Switch();
-	}
-
 	private static void Load<T>(string fileName)
 	{
 		Database<T> database = Databases.GetOrCreateDatabase<T>();
@@ -550,7 +536,7 @@ public class BattleTests
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				BattleTests.QueueResearch("TechnologyMilitaryDoctrine");
+				EconomyJobTests.ResearchFromTheTechnologyScreen("TechnologyMilitaryDoctrine");
 			}
 			else if (turn == 2)
 			{
@@ -590,7 +576,7 @@ public class BattleTests
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
-				BattleTests.QueueResearch("TechnologyEngines", "TechnologyMilitaryDoctrine");
+				EconomyJobTests.ResearchFromTheTechnologyScreen("TechnologyEngines", "TechnologyMilitaryDoctrine");
 			}
 			else if (window == null)
 			{

@@ -707,7 +707,7 @@ public class EconomyJobTests
 
 	// The user opens the technology screen from the control banner and picks the technologies' items
 	// in turn; the screen is closed again.
-	private static void ResearchFromTheTechnologyScreen(params string[] names)
+	internal static void ResearchFromTheTechnologyScreen(params string[] names)
 	{
 		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is TechnologyScreen);
 		toggle.Toggle.Switch();

@@ -251,8 +251,7 @@ public class PlanetLabelsTests
 			else if (turn == 2)
 			{
 				Fleet attacking = us.GetAgency<DepartmentOfDefense>().Fleets[1];
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
+				BattleTests.Press<FleetActionButtonAttack>(attacking);
 			}
 			else if (turn == 3)
 			{

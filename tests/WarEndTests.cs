@@ -50,9 +50,7 @@ public class WarEndTests
 			else if (turn == 3)
 			{
 				DepartmentOfDefense defense = us.GetAgency<DepartmentOfDefense>();
-				ColonizedStarSystem home = them.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems[0];
-				EntityActionDefinition groundBattle = EntityActionDefinition.GetEntityActionDefinition(new StaticString("GroundBattleStarSystemAction"));
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, groundBattle, home, groundBattle.BuildEntityActionContext(home, defense.Fleets[defense.Fleets.Count - 1])));
+				BattleTests.Press<FleetActionButtonGroundBattle>(defense.Fleets[defense.Fleets.Count - 1]);
 			}
 			else if (turn == 4 || turn == 6)
 			{
@@ -124,8 +122,7 @@ public class WarEndTests
 			else if (turn == 2)
 			{
 				Fleet attacking = us.GetAgency<DepartmentOfDefense>().Fleets[1];
-				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(0, attack, attacking, attack.BuildEntityActionContext(attacking, attacked)));
+				BattleTests.Press<FleetActionButtonAttack>(attacking);
 			}
 			else if (turn == 3)
 			{
