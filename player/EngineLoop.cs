@@ -51,6 +51,8 @@ public class EngineLoop
 			GC.Collect();
 		}
 		EngineLoop.current = this;
+		// The engine runs a started coroutine up to its first yield within StartCoroutine.
+		typeof(MonoBehaviour).GetField("firstStep", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Action<MonoBehaviour, Coroutine>(this.StepCoroutine));
 	}
 
 	public float DeltaTime { get; private set; }
@@ -115,12 +117,7 @@ public class EngineLoop
 				IEnumerator routine = result as IEnumerator;
 				if (routine != null)
 				{
-					// A Start coroutine runs up to its first yield at once, as in the engine.
-					Coroutine coroutine = behaviour.StartCoroutine(routine);
-					if (this.CanStepCoroutines)
-					{
-						this.StepCoroutine(behaviour, coroutine);
-					}
+					behaviour.StartCoroutine(routine);
 				}
 			}
 		}
@@ -227,7 +224,7 @@ public class EngineLoop
 		{
 			return;
 		}
-		// Coroutines started during this step wait for the next frame, as in the engine.
+		// Coroutines started during this step, their first step run, go on in the next frame, as in the engine.
 		this.stepping.Clear();
 		for (int index = 0; index < kept.Count; index++)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: MonoBehaviour, a script component; started coroutines are kept (the engine loop steps them).
+// Stand-in for the Unity engine: MonoBehaviour, a script component; a started coroutine runs up to its first yield at once, then is kept (the engine loop steps it).
 namespace UnityEngine
 {
 	using System;
@@ -12,6 +12,9 @@ namespace UnityEngine
 
 		// Set once Awake has run: at Instantiate for a copy's scripts, else by the engine's frame loop.
 		private bool awoken;
+
+		// Set by the engine's frame loop: steps a coroutine started on an active object within StartCoroutine.
+		private static Action<MonoBehaviour, Coroutine> firstStep;
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
@@ -146,6 +149,10 @@ namespace UnityEngine
 		private Coroutine Keep(Coroutine coroutine)
 		{
 			this.coroutines.Add(coroutine);
+			if (MonoBehaviour.firstStep != null && this.gameObject.activeInHierarchy)
+			{
+				MonoBehaviour.firstStep(this, coroutine);
+			}
 			return coroutine;
 		}
 	}
