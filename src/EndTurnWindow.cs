@@ -1797,7 +1797,8 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 	private void EventService_EventRaised(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs e)
 	{
 		EventGarrisonCompositionChanged garrisonEvent = e.RaisedEvent as EventGarrisonCompositionChanged;
-		if (garrisonEvent != null && garrisonEvent.Empire == PlayerEmpire && !garrisonEvent.Discreet)
+		EventFleetDocked dockedEvent = e.RaisedEvent as EventFleetDocked;
+		if ((garrisonEvent != null && garrisonEvent.Empire == PlayerEmpire && !garrisonEvent.Discreet) || (dockedEvent != null && dockedEvent.Empire == PlayerEmpire))
 		{
 			Dirty = true;
 			UpdateIdleFleetsCollectionAndButton();

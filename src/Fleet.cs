@@ -883,6 +883,7 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		this.Position.SetNodePosition(position);
 		// The fleet stands in its node's orbit: it leaves the one it was docked at.
 		GameNode orbit = this.GetGameNode();
+		this.IsDocking = false;
 		if (previousOrbit != null && previousOrbit != orbit)
 		{
 			previousOrbit.UndockEntity(this);
@@ -891,7 +892,6 @@ public class Fleet : Garrison, IVisibleEntity, IGameEntityWithVision, IEntityAct
 		{
 			orbit.DockEntity(this, !silent);
 		}
-		this.IsDocking = false;
 		this.VisibilityDirty = true;
 		this.VisionAndFogOfWarDirty = true;
 		if (!silent)

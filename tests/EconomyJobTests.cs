@@ -551,20 +551,13 @@ public class EconomyJobTests
 		FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(false);
 		IVisibleDockingSlotRepositoryService dockingSlots = Services.GetService<IVisibleDockingSlotRepositoryService>();
 		Cyrotor.Unity.View.ICursorService cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>();
-		if (endTurnWindow.NextIdleFleetButton.Enable)
+		// At the game's first turn the mothership is still docking: the button wakes once it has docked, and the
+		// user presses it once the fleet shows in its docking slot.
+		while (!endTurnWindow.NextIdleFleetButton.Enable || dockingSlots.GetDockingSlotWithFleet(fleet) == null)
 		{
-			endTurnWindow.SendMessage("OnNextIdleFleetCb", null);
+			yield return null;
 		}
-		else
-		{
-			// At the game's first turn the mothership is still docking, which leaves the button without an idle
-			// fleet: once its docking slot shows, the user clicks it.
-			while (dockingSlots.GetDockingSlotWithFleet(fleet) == null)
-			{
-				yield return null;
-			}
-			cursor.Select(dockingSlots.GetDockingSlotWithFleet(fleet));
-		}
+		endTurnWindow.SendMessage("OnNextIdleFleetCb", null);
 		while (!fleetsScreen.SelectedGarrisons.Contains(fleet))
 		{
 			yield return null;

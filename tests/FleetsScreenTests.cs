@@ -410,4 +410,49 @@ public class FleetsScreenTests
 		AgeManager.Instance.AgeCursor.ScreenPoint = new Vector2(10f, 40f);
 		item.SendMessage("OnDragCompletedCb", null);
 	}
+
+	// At a new game's first turn the mothership's fleet docks within the turn: the end-turn window's
+	// next-idle-fleet button, pressed before that to no effect, then opens the fleets screen on it.
+	[Fact]
+	public void AtTheFirstTurnTheNextIdleFleetButtonOpensTheFleetsScreenOnTheMothershipsFleetOnceItHasDocked()
+	{
+		List<string> steps = new List<string>();
+		EconomyJobTests.Play(1, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(false);
+				System.Func<bool, bool> docking = silent => false;
+				Services.GetService<IEndTurnService>().RegisterValidator(docking);
+				window.StartCoroutine(FleetsScreenTests.PressTheNextIdleFleetButton(window, empire.GetAgency<DepartmentOfDefense>().Fleets[0], docking, steps));
+			}
+		});
+
+		Assert.Equal(new string[] { "docking, disabled, screen shown False", "docked, enabled", "screen shown True on the mothership's fleet True" }, steps);
+	}
+
+	private static System.Collections.IEnumerator PressTheNextIdleFleetButton(EndTurnWindow window, Fleet fleet, System.Func<bool, bool> docking, List<string> steps)
+	{
+		FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+		window.SendMessage("OnNextIdleFleetCb", null);
+		steps.Add((fleet.IsDocking ? "docking" : "docked") + ", " + (window.NextIdleFleetButton.Enable ? "enabled" : "disabled") + ", screen shown " + (screen != null && screen.Shown));
+		for (int frame = 0; frame < 300 && !window.NextIdleFleetButton.Enable; frame++)
+		{
+			yield return null;
+		}
+		steps.Add((fleet.IsDocking ? "docking" : "docked") + ", " + (window.NextIdleFleetButton.Enable ? "enabled" : "disabled"));
+		// The user presses it once the fleet shows in its docking slot on the galaxy.
+		for (int frame = 0; frame < 300 && Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet) == null; frame++)
+		{
+			yield return null;
+		}
+		window.SendMessage("OnNextIdleFleetCb", null);
+		screen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+		for (int frame = 0; frame < 60 && !screen.SelectedGarrisons.Contains(fleet); frame++)
+		{
+			yield return null;
+		}
+		steps.Add("screen shown " + screen.Shown + " on the mothership's fleet " + screen.SelectedGarrisons.Contains(fleet));
+		Services.GetService<IEndTurnService>().UnregisterValidator(docking);
+	}
 }
