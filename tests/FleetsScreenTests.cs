@@ -362,7 +362,7 @@ public class FleetsScreenTests
 	}
 
 	// As a click on the fleet's docking slot, which the galaxy view shows.
-	private static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
+	internal static FleetsScreen OpenTheFleetsScreen(Fleet fleet)
 	{
 		DockingSlotCursorTarget slot = Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(fleet);
 		Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(slot);
@@ -380,7 +380,7 @@ public class FleetsScreenTests
 		return screen.FleetActionsPanel.FleetActionsTable.GetChildren<T>(true)[0];
 	}
 
-	private static List<ShipItem> ShipItems(FleetsScreen screen)
+	internal static List<ShipItem> ShipItems(FleetsScreen screen)
 	{
 		return screen.ShipsManagementPanel.GarrisonPanelsTable.GetChildren<GarrisonPanel>(false)[0].ShipTable.GetChildren<ShipItem>(false);
 	}

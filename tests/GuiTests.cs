@@ -21,8 +21,7 @@ public class GuiTests
 				// The screens open on a game past its start: the mothership super-colonizes the first system.
 				Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
 				node = (StarSystemNode)((Game)Cyrotor.Unity.Framework.Services.GetService<IGameService>().Game).Galaxy.GetGameNode(mothership.NodePosition);
-				EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, mothership, new EntityActionContext_Planet(node.Planets[0])));
+				EconomyJobTests.SuperColonize(empire);
 				return;
 			}
 

@@ -53,9 +53,7 @@ public class PirateTests
 			Empire empire = game.Empires[0];
 			if (turn == 1)
 			{
-				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-				StarSystemNode node = (StarSystemNode)game.Galaxy.GetGameNode(fleet.NodePosition);
-				HackingJobTests.Post(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
+				EconomyJobTests.SuperColonize(empire);
 				// The major's vision reaches the last minor's home system (where the galaxy puts it depends on the tests run before).
 				StarSystemNode home = game.EnumerableMinorEmpires.Last().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
 				home.SetPlanetsVisibility(true, empire);

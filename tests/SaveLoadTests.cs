@@ -48,12 +48,10 @@ public class SaveLoadTests
 			IGameSerializationService service = Services.GetService<IGameSerializationService>();
 			if (!founded)
 			{
-				// As the fleet action button and the technology screen post them: empire 0's mothership founds its home system, two researches are queued.
+				// Empire 0's mothership founds its home system through the game's windows; two researches are queued as the technology screen posts them.
 				Empire empire = client.Game.Empires[0];
-				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-				StarSystemNode node = (StarSystemNode)client.Game.Galaxy.GetGameNode(fleet.NodePosition);
+				EconomyJobTests.SuperColonize(empire);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				player.PostOrder(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
 				player.PostOrder(new OrderQueueResearch(empire.Index, "TechnologyShields"));
 				player.PostOrder(new OrderQueueResearch(empire.Index, "TechnologyHydroponics"));
 				founded = true;
@@ -115,12 +113,11 @@ public class SaveLoadTests
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 				if (savingClient == null)
 				{
-					// The mothership founds the home system and two scouts are launched, as the fleet action and the fleets screen post them.
+					// The mothership founds the home system through the game's windows and two scouts are launched as the fleets screen posts them.
 					savingClient = client;
-					Fleet fleet = defense.Fleets[0];
-					StarSystemNode node = (StarSystemNode)client.Game.Galaxy.GetGameNode(fleet.NodePosition);
-					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference), fleet, new EntityActionContext_Planet(node.Planets[0])));
-					EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, fleet.NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", 2 } }));
+					NodePosition home = defense.Fleets[0].NodePosition;
+					EconomyJobTests.SuperColonize(empire);
+					EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, home, new Dictionary<StaticString, int> { { "ShipDesignScout", 2 } }));
 				}
 				else if (client == savingClient && !renamed)
 				{

@@ -139,19 +139,24 @@ public class ShipTests
 		EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-			if (turn == 1)
+			if (turn == 0)
 			{
-				window = ShipTests.SuperColonizeAndDesignALancer(empire);
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				window = ShipTests.DesignALancer(empire);
 				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
 				designs.Add(new StaticString("ShipDesignScout"), 2);
 				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(empire.Index, defense.Fleets[0].NodePosition, designs));
 			}
 			else if (turn == 2)
 			{
-				ships.AddRange(defense.Fleets.Single(fleet => fleet.Ships.Count == 2).Ships);
-				window.Bind(new GuiShipDesign(ships[0].ShipDesign), true);
-				window.ShipDesignEditionPanel.UserName = "Scout Mk2";
-				window.OnValidateCB();
+				Fleet scouts = defense.Fleets.Single(fleet => fleet.Ships.Count == 2);
+				ships.AddRange(scouts.Ships);
+				ShipItem item = FleetsScreenTests.ShipItems(FleetsScreenTests.OpenTheFleetsScreen(scouts))[0];
+				item.SendMessage("OnDoubleClickCb", item.gameObject);
+				ShipTests.NameAndValidate(window, "Scout Mk2");
 			}
 			else if (turn == 3)
 			{
@@ -205,9 +210,13 @@ public class ShipTests
 		EconomyJobTests.Play(5, (turn, empire) =>
 		{
 			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-			if (turn == 1)
+			if (turn == 0)
 			{
-				ShipTests.SuperColonizeAndDesignALancer(empire);
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				ShipTests.DesignALancer(empire);
 				EconomyJobTests.PostAsThePlayer(new OrderRecruitHero(empire.Index, "HeroPilotAurora", 0));
 			}
 			else if (turn == 2)
@@ -242,9 +251,13 @@ public class ShipTests
 		EconomyJobTests.Play(9, (turn, empire) =>
 		{
 			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-			if (turn == 1)
+			if (turn == 0)
 			{
-				ShipTests.SuperColonizeAndDesignALancer(empire);
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				ShipTests.DesignALancer(empire);
 			}
 			else if (turn == 2)
 			{
@@ -313,22 +326,30 @@ public class ShipTests
 		Assert.Equal(new[] { "ModuleWeaponLaser" }, lancer.BuildModuleList().Select(module => module.Name.ToString()));
 	}
 
-	// Super-colonizes the home system with the starting fleet, and designs a small laser ship in the
-	// design window as the user does.
-	private static ShipDesignModalWindow SuperColonizeAndDesignALancer(Empire empire)
+	// The user opens the designer from the founded home system's hangar on a super-colonizer (of the small
+	// hull), makes it a laser battleship named Lancer and closes the system screen.
+	private static ShipDesignModalWindow DesignALancer(Empire empire)
 	{
-		Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-		StarSystemNode node = (StarSystemNode)((Game)Services.GetService<IGameService>().Game).Galaxy.GetGameNode(fleet.NodePosition);
-		EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-		EconomyJobTests.PostAsThePlayer(new OrderEntityAction(empire.Index, superColonize, fleet, new EntityActionContext_Planet(node.Planets[0])));
-		ShipDesignModalWindow window = new GameObject("ShipTestsDesignWindow").AddComponent<ShipDesignModalWindow>();
-		window.Bind(null, true);
-		window.ShipDesignEditionPanel.SelectHull(Databases.GetDatabase<HullDefinition>(false).GetValue("HullSmall"));
-		window.ShipDesignEditionPanel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleBattleship"));
-		window.ShipDesignEditionPanel.SelectModule(0, Databases.GetDatabase<ModuleDefinition>(false).GetValue("ModuleWeaponLaser"));
-		window.ShipDesignEditionPanel.UserName = "Lancer";
-		window.OnValidateCB();
+		StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+		ShipItem shipItem = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0].ShipTable.GetChildren<ShipItem>(false)[0];
+		shipItem.SendMessage("OnDoubleClickCb", shipItem.gameObject);
+		ShipDesignModalWindow window = Gui.GuiService.GetWindow<ShipDesignModalWindow>(false);
+		ShipDesignEditionPanel panel = window.ShipDesignEditionPanel;
+		Assert.Equal("HullSmall", panel.Hull.Name.ToString());
+		Assert.True(panel.SelectRole(panel.GetAvailableRoles().Find(role => role.Name == "ShipRoleBattleship")));
+		panel.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false).ForEach(slot => slot.SendMessage("OnDoubleClickCb", null));
+		panel.ModulesTable.GetChildren<ShipDesignModuleItem>(false).Find(module => module.ModuleDefinition.Name == "ModuleWeaponLaser").SendMessage("OnDoubleClickCb", null);
+		ShipTests.NameAndValidate(window, "Lancer");
+		screen.SendMessage("OnTitleCloseCb", null);
 		return window;
+	}
+
+	// The user types the design's name in the designer's name field and presses its validate button.
+	private static void NameAndValidate(ShipDesignModalWindow window, string name)
+	{
+		window.NameTextField.ReplaceInputText(name);
+		window.NameTextField.OnValidateObject.SendMessage(window.NameTextField.OnValidateMethod, null);
+		window.ValidateButton.Activate();
 	}
 
 	private static void LoadShipData()

@@ -26,12 +26,8 @@ public class WarEndTests
 			Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(us, them, out war);
 			if (turn == 0)
 			{
-				foreach (Empire colonizer in new Empire[] { us, them })
-				{
-					Fleet mothership = colonizer.GetAgency<DepartmentOfDefense>().Fleets[0];
-					EntityActionDefinition superColonize = EntityActionDefinition.GetEntityActionDefinition(SuperColonizeFleetAction.ActionDefinitionReference);
-					EconomyJobTests.PostAsThePlayer(new OrderEntityAction(colonizer.Index, superColonize, mothership, new EntityActionContext_Planet(((StarSystemNode)game.Galaxy.GetGameNode(mothership.NodePosition)).Planets[0])));
-				}
+				EconomyJobTests.SuperColonize(us);
+				EconomyJobTests.SuperColonize(them);
 			}
 			else if (turn == 1)
 			{
