@@ -382,7 +382,7 @@ public class FleetsScreenTests
 		return screen.FleetActionsPanel.FleetActionsTable.GetChildren<T>(true)[0];
 	}
 
-	private static List<ShipItem> ShipItems(FleetsScreen screen)
+	internal static List<ShipItem> ShipItems(FleetsScreen screen)
 	{
 		return screen.ShipsManagementPanel.GarrisonPanelsTable.GetChildren<GarrisonPanel>(false)[0].ShipTable.GetChildren<ShipItem>(false);
 	}
