@@ -170,7 +170,7 @@ public class DiplomacyJobTests
 	}
 
 	// The player selects the fleet on the galaxy and right-clicks the node with the fleet cursor.
-	private static void MoveWithTheFleetCursor(Fleet fleet, GameNode node)
+	internal static void MoveWithTheFleetCursor(Fleet fleet, GameNode node)
 	{
 		FleetsScreenTests.OpenTheFleetsScreen(fleet);
 		UnityEngine.GameObject nodeObject;

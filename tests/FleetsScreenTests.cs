@@ -184,13 +184,7 @@ public class FleetsScreenTests
 			else if (turn == 3)
 			{
 				// The player drags the selected fleet's path to the minor's home with the move button.
-				FleetsScreenTests.OpenTheFleetsScreen(defense.Fleets.Last());
-				UnityEngine.GameObject node;
-				Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(home.GUID, out node);
-				Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { node.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
-				object cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
-				HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
-				HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
+				DiplomacyJobTests.MoveWithTheFleetCursor(defense.Fleets.Last(), home);
 			}
 			else if (!invaded && defense.Fleets.Last().NodePosition.Equals(home.NodePosition))
 			{

@@ -110,21 +110,9 @@ public class PlanetLabelsTests
 			}
 			else if (stage == 3 && PlanetLabelsTests.DockingSlot(empire.GetAgency<DepartmentOfDefense>().Fleets.Last()) != null)
 			{
-				// With the new fleet's docking slot selected, a right click on the nearest system without a colony.
 				settler = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
-				target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.OfType<StarSystemNode>().Where(node => node.Planets.Count > 0 && !Services.GetService<IColonizedStarSystemRepositoryService>().GetValues(node.NodePosition).Any()).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, settler.GalaxyPosition)).First();
-				Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(PlanetLabelsTests.DockingSlot(settler));
-				fleetsScreen.RefreshNow();
-				fleetsScreen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == settler).SendMessage("OnToggleCb", null);
-				UnityEngine.GameObject nodeObject;
-				Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(target.GUID, out nodeObject);
-				Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
-				Cyrotor.Unity.View.Cursor cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
-				HackingJobTests.Call(cursor, "OnCursorEnter", (object)targets);
-				HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
-				HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
 				// The target's level, opened from its galaxy label before the fleet is in orbit there, shows its labels once it is.
-				PlanetLabelsTests.OpenSystem(target);
+				target = PlanetLabelsTests.SendToTheNearestFreeSystem(settler);
 				steps.Add(target + " seen:" + PlanetLabelsTests.OrbitalLabels().Count);
 				stage = 4;
 			}
@@ -172,19 +160,7 @@ public class PlanetLabelsTests
 				else if (target == null && empire.GetAgency<DepartmentOfDefense>().Fleets.Count == 1 && PlanetLabelsTests.DockingSlot(empire.GetAgency<DepartmentOfDefense>().Fleets[0]) != null)
 				{
 					settler = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
-					target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.OfType<StarSystemNode>().Where(node => node.Planets.Count > 0 && !Services.GetService<IColonizedStarSystemRepositoryService>().GetValues(node.NodePosition).Any()).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, settler.GalaxyPosition)).First();
-					Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(PlanetLabelsTests.DockingSlot(settler));
-					FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(false);
-					fleetsScreen.RefreshNow();
-					fleetsScreen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == settler).SendMessage("OnToggleCb", null);
-					UnityEngine.GameObject nodeObject;
-					Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(target.GUID, out nodeObject);
-					Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
-					Cyrotor.Unity.View.Cursor cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
-					HackingJobTests.Call(cursor, "OnCursorEnter", (object)targets);
-					HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
-					HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
-					PlanetLabelsTests.OpenSystem(target);
+					target = PlanetLabelsTests.SendToTheNearestFreeSystem(settler);
 					steps.Add(target + " seen:" + PlanetLabelsTests.OrbitalLabels().Count);
 				}
 				else if (target != null && settler.NodePosition == target.NodePosition && !settler.IsDestroyed)
@@ -303,6 +279,26 @@ public class PlanetLabelsTests
 	{
 		StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode == node);
 		label.SendMessage("OnRequestManagementView", null);
+	}
+
+	// With the fleet's docking slot selected, a right click on the nearest system without a colony; the
+	// target's level is then opened from its galaxy label.
+	private static StarSystemNode SendToTheNearestFreeSystem(Fleet settler)
+	{
+		StarSystemNode target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.OfType<StarSystemNode>().Where(node => node.Planets.Count > 0 && !Services.GetService<IColonizedStarSystemRepositoryService>().GetValues(node.NodePosition).Any()).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, settler.GalaxyPosition)).First();
+		Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(PlanetLabelsTests.DockingSlot(settler));
+		FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(false);
+		fleetsScreen.RefreshNow();
+		fleetsScreen.FleetsManagementPanel.FleetLinesTable.GetChildren<FleetLine>(false).Find(line => line.GuiGarrison.Garrison == settler).SendMessage("OnToggleCb", null);
+		UnityEngine.GameObject nodeObject;
+		Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(target.GUID, out nodeObject);
+		Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { nodeObject.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
+		Cyrotor.Unity.View.Cursor cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
+		HackingJobTests.Call(cursor, "OnCursorEnter", (object)targets);
+		HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
+		HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
+		PlanetLabelsTests.OpenSystem(target);
+		return target;
 	}
 
 	private static List<PlanetLabel_SystemOrbital> OrbitalLabels()
