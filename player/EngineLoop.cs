@@ -18,6 +18,8 @@ public class EngineLoop
 
 	private readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
+	private readonly HashSet<MonoBehaviour> awake = new HashSet<MonoBehaviour>();
+
 	private readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 
 	private readonly List<MonoBehaviour> components = new List<MonoBehaviour>();
@@ -85,7 +87,8 @@ public class EngineLoop
 	{
 		foreach (MonoBehaviour behaviour in this.ActiveBehaviours())
 		{
-			if (!(bool)this.awokenField.GetValue(behaviour))
+			// The behaviours already seen awake are kept aside: reading the stand-in's flag boxes it.
+			if (this.awake.Add(behaviour) && !(bool)this.awokenField.GetValue(behaviour))
 			{
 				this.awokenField.SetValue(behaviour, true);
 				this.Invoke(behaviour, "Awake");

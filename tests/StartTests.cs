@@ -67,7 +67,9 @@ public class StartTests
 
 		Assert.True(exitCode == 0, text);
 		Assert.Contains("Checking in game screens", text);
-		Assert.Contains("TestResult=", text);
+		// The scenario ran to its end: only the framerate, a figure of the machine, may fail it.
+		Assert.DoesNotContain("Too many garbage collections", text);
+		Assert.True(text.Contains("TestResult=Success") || text.Contains("Framerate is too low"), text);
 		Assert.DoesNotContain("The window TechnologyScreen failed", text);
 		TechnologyScreen technologyScreen = Gui.GuiService.GetWindow<TechnologyScreen>(false);
 		Assert.True(technologyScreen.Loaded);
