@@ -199,6 +199,8 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		if (!(galaxyViewLevel is IStarSystemGalaxyViewLevel))
 		{
 			this.guiManager.HideWindow<StarSystemScreen>(false);
+			this.FocusedGameNode = null;
+			this.FocusedPlanet = null;
 		}
 		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		ColonizedStarSystem colonizedStarSystem = null;

@@ -261,6 +261,35 @@ public class FleetsScreenTests
 		Assert.Equal(EntityExploration.State.Revealed, target.Exploration.GetState(player));
 	}
 
+	// The home is founded from the system screen, closed with its title's close button (SuperColonize): the
+	// mothership's mining probe button then opens the system screen again.
+	[Fact]
+	public void AfterTheSystemScreensCloseButtonTheMiningProbeButtonOpensTheSystem()
+	{
+		bool enabled = false;
+		StarSystemNode shown = null;
+		Fleet mothership = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 1)
+			{
+				FleetActionControl mining = FleetsScreenTests.Action<FleetActionButtonLaunchMiningProbe>(FleetsScreenTests.OpenTheFleetsScreen(mothership));
+				enabled = mining.GetComponent<FleetActionItem>().IsEnabled;
+				mining.SendMessage("OnClickCb", null);
+				StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>(false);
+				shown = screen.Shown ? screen.StarSystemNode : null;
+			}
+		});
+
+		Assert.True(enabled);
+		Assert.True(shown != null && shown.NodePosition.Equals(mothership.NodePosition));
+	}
+
 	[Fact]
 	public void ShipsDroppedOnAnotherFleetsLineJoinThatFleet()
 	{
