@@ -499,6 +499,54 @@ public class SaveLoadTests
 		Assert.Matches("@" + goal.NodePosition.NodeIndex + " docked seen .* alliance -$", after);
 	}
 
+	// A probe sent from the mothership's launch button toward the nearest unknown system is flying when the in-game
+	// menu saves the game; the menu's load plays on with the probe, which reaches that system.
+	[Fact]
+	public void AGameSavedWhileAProbeFliesLoadsAndTheProbeReachesTheSystemItWasSentTo()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		GameNode target = null;
+		List<string> probes = new List<string>();
+		actions[1] = () =>
+		{
+			Empire empire = Gui.PlayerEmpire;
+			Fleet mothership = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			FleetsScreenTests.Action<FleetActionButtonInitiateLaunchProbe>(FleetsScreenTests.OpenTheFleetsScreen(mothership)).SendMessage("OnClickCb", null);
+			target = ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes.Where(node => node.Visibility.GetLayer(empire) == EntityVisibility.Layer.Unknown).OrderBy(node => GalaxyPosition.Distance(node.GalaxyPosition, mothership.GalaxyPosition)).First();
+			Input.mousePosition = new Vector3(target.GalaxyPosition.X, target.GalaxyPosition.Y, 0f);
+			HackingJobTests.Call(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor as ProbeLaunchingCursor, "OnCursorClick", Cyrotor.Unity.View.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[0]);
+			Gui.GuiService.GetWindow<EndTurnWindow>(false).StartCoroutine(SaveLoadTests.SaveAndLoadWhileTheProbeFlies(empire, probes));
+		};
+		actions[3] = () =>
+		{
+			Empire empire = Gui.PlayerEmpire;
+			probes.Add(string.Join(",", empire.GetAgency<DepartmentOfDefense>().Probes.Select(probe => probe.GUID.ToString())) + " " + ((Game)Services.GetService<IGameService>().Game).Galaxy.GameNodes[target.NodePosition.NodeIndex].Exploration.GetState(empire));
+		};
+		string log = QuestJobTests.Harness.Run(actions, 3);
+		Assert.True(probes.Count == 2, log);
+		Assert.Matches("^[0-9]+ moving MoveToProbeAction:Main$", probes[0]);
+		Assert.Equal(probes[0].Split(' ')[0] + " Revealed", probes[1]);
+		Assert.DoesNotContain("Exception", log);
+	}
+
+	// The turn waits while the probe flies; once it has left the mothership, the in-game menu saves the game and loads it.
+	private static IEnumerator SaveAndLoadWhileTheProbeFlies(Empire empire, List<string> probes)
+	{
+		DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+		Func<bool, bool> flying = silent => false;
+		Services.GetService<IEndTurnService>().RegisterValidator(flying);
+		while (defense.Probes.Count == 0 || defense.Probes[0].GalaxyPosition == defense.Fleets[0].GalaxyPosition)
+		{
+			yield return null;
+		}
+		probes.Add(defense.Probes[0].GUID + " " + (defense.Probes[0].IsMoving ? "moving " : string.Empty) + string.Join(",", empire.GetAgency<DepartmentOfLabour>().GetEntityActionsByType<MoveToProbeAction>().Select(action => action.GetType().Name + ":" + action.State)));
+		Services.GetService<IEndTurnService>().UnregisterValidator(flying);
+		MenuTests.OpenTheGameMenu().SaveItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+		MenuTests.OpenTheGameMenu().LoadItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+	}
+
 	// As a click on the fleet's docking slot, then the fleet cursor's right click on the node.
 	private static void MoveWithTheFleetCursor(Fleet fleet, GameNode node)
 	{

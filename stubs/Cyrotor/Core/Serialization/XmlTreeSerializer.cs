@@ -249,7 +249,13 @@ namespace Cyrotor.Serialization
 				return Convert.ToString(conversion.Invoke(null, new[] { value }), CultureInfo.InvariantCulture);
 			}
 
-			return value.ToString();
+			if (value is Type)
+			{
+				return ((Type)value).AssemblyQualifiedName;
+			}
+
+			// Any other value (a struct such as a GalaxyPosition) is written as its element's XML.
+			return new XmlTreeSerializer(null, SerializationMode.Write, 0u).WriteValue(XmlTreeSerializer.ValueName, value, declaredType).ToString(SaveOptions.DisableFormatting);
 		}
 
 		private static object FromText(string text, Type type)
@@ -288,7 +294,12 @@ namespace Cyrotor.Serialization
 				return conversion.Invoke(null, new[] { primitive });
 			}
 
-			throw new NotSupportedException("Cannot read a " + type.Name + " from text.");
+			if (underlying == typeof(Type))
+			{
+				return Type.GetType(text, true);
+			}
+
+			return new XmlTreeSerializer(null, SerializationMode.Read, 0u).ReadValue(XElement.Parse(text), type, null);
 		}
 
 		private XElement WriteValue(string name, object value, Type declaredType)
