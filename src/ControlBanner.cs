@@ -16,6 +16,8 @@ public class ControlBanner : GuiPanel
 
 	private readonly List<ControlBannerToggle> toggles = new List<ControlBannerToggle>();
 
+	private IEndTurnService endTurnService;
+
 	public Empire InspectedEmpire { get; private set; }
 
 	public IList<ControlBannerToggle> Toggles
@@ -55,11 +57,16 @@ public class ControlBanner : GuiPanel
 	public void BindInspectedEmpire(Empire empire)
 	{
 		this.InspectedEmpire = empire;
+		this.InspectedEmpire.Refreshed += this.InspectedEmpire_Refreshed;
 		this.Dirty = true;
 	}
 
 	public void UnbindInspectedEmpire()
 	{
+		if (this.InspectedEmpire != null)
+		{
+			this.InspectedEmpire.Refreshed -= this.InspectedEmpire_Refreshed;
+		}
 		this.InspectedEmpire = null;
 	}
 
@@ -76,6 +83,23 @@ public class ControlBanner : GuiPanel
 		this.Dirty = true;
 	}
 
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		this.endTurnService = Services.GetService<IEndTurnService>();
+		this.endTurnService.GameClientStateChange += this.EndTurnService_GameClientStateChange;
+	}
+
+	protected override void OnEndHide()
+	{
+		if (this.endTurnService != null)
+		{
+			this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
+			this.endTurnService = null;
+		}
+		base.OnEndHide();
+	}
+
 	protected override void Refresh()
 	{
 		base.Refresh();
@@ -87,5 +111,19 @@ public class ControlBanner : GuiPanel
 		{
 			toggle.Refresh();
 		}
+	}
+
+	// The toggles' locks read the turn's state and the inspected empire's: the home founded, a technology researched.
+	private void EndTurnService_GameClientStateChange(object sender, GameClientStateChangeEventArgs e)
+	{
+		if (e.GameClientStateType == typeof(GameClientState_Turn_Main))
+		{
+			this.Dirty = true;
+		}
+	}
+
+	private void InspectedEmpire_Refreshed(object sender)
+	{
+		this.Dirty = true;
 	}
 }

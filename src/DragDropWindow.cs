@@ -36,16 +36,21 @@ public class DragDropWindow : GuiWindow
 		}
 	}
 
-	public void Drop(IDragDropTarget target)
+	// The dragged item released drops on the target under the cursor, if any; the drag then ends as a
+	// cancelled one does, the targets and the client putting back what the drag changed.
+	public void Drop()
 	{
-		IDragDropClient client = this.Client;
-		this.Client = null;
-		this.DraggedItem = null;
-		this.targets.Clear();
-		if (client != null)
+		IDragDropTarget target = this.targets.Find(each =>
 		{
-			client.ApplyDrop(target);
+			bool isHovered;
+			each.OnDragDropUpdated(out isHovered);
+			return isHovered;
+		});
+		if (target != null && this.Client != null)
+		{
+			this.Client.ApplyDrop(target);
 		}
+		this.CancelDragDrop();
 	}
 
 	public void CancelDragDrop()

@@ -213,6 +213,17 @@ public class PopulationEnumerator : GuiPanel
         this.Dirty = true;
     }
 
+    private void OnPopulationMarkerDragCompleted(PopulationMarker populationMarker)
+    {
+        if (!DragInfo.DragInProgress || DragInfo.SourcePopulationOwner != this.populationOwner)
+        {
+            return;
+        }
+        DragInfo.DragInProgress = false;
+        Gui.GuiService.GetWindow<DragDropWindow>().Drop();
+        this.Dirty = true;
+    }
+
     private void OnPopulationMarkerMouseEnter(PopulationMarker populationMarker)
     {
         if ((this.populationOwner != null) && (this.populationOwner.Empire != Gui.PlayerEmpire))

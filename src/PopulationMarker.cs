@@ -149,6 +149,15 @@ public class PopulationMarker : GuiBehaviour
         }
     }
 
+    // The marker may be emptied while its population is dragged; its release still ends the drag.
+    private void OnDragCompletedCb(UnityEngine.GameObject obj = null)
+    {
+        if (this.parent != null)
+        {
+            this.parent.SendMessage("OnPopulationMarkerDragCompleted", this);
+        }
+    }
+
     private void OnMouseEnterCb(UnityEngine.GameObject obj = null)
     {
         if ((this.GuiPopulation != null) && (this.parent != null))

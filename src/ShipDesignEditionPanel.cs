@@ -84,25 +84,6 @@ public class ShipDesignEditionPanel : GuiPanel, IDragDropClient
 		return hulls;
 	}
 
-	public List<ShipRoleDefinition> GetAvailableRoles()
-	{
-		List<ShipRoleDefinition> roles = new List<ShipRoleDefinition>();
-		IDatabase<ShipRoleDefinition> database = Databases.GetDatabase<ShipRoleDefinition>(false);
-		if (this.Hull == null || this.Hull.RoleReferences == null || database == null)
-		{
-			return roles;
-		}
-		for (int i = 0; i < this.Hull.RoleReferences.Length; i++)
-		{
-			ShipRoleDefinition role;
-			if (database.TryGetValue(this.Hull.RoleReferences[i].Name, out role))
-			{
-				roles.Add(role);
-			}
-		}
-		return roles;
-	}
-
 	/// <summary>
 	/// The modules that the slot accepts.
 	/// </summary>
@@ -183,17 +164,6 @@ public class ShipDesignEditionPanel : GuiPanel, IDragDropClient
 		this.Dirty = true;
 	}
 
-	public bool SelectRole(ShipRoleDefinition role)
-	{
-		if (role == null || !this.GetAvailableRoles().Contains(role))
-		{
-			return false;
-		}
-		this.Role = role;
-		this.Dirty = true;
-		return true;
-	}
-
 	/// <summary>
 	/// Puts the module in the slot when the slot accepts it; null empties the slot.
 	/// </summary>
@@ -269,6 +239,11 @@ public class ShipDesignEditionPanel : GuiPanel, IDragDropClient
 		List<IDragDropTarget> targets = this.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false).ConvertAll(slotItem => (IDragDropTarget)slotItem);
 		Gui.GuiService.GetWindow<DragDropWindow>().StartDragDrop(this, moduleItem, targets, moduleItem.ModuleDefinition);
 		this.HighlightSlots(moduleItem.ModuleDefinition);
+	}
+
+	private void OnModuleItemDragCompleted(ShipDesignModuleItem moduleItem)
+	{
+		Gui.GuiService.GetWindow<DragDropWindow>().Drop();
 	}
 
 	private void OnModuleItemMouseEnter(ShipDesignModuleItem moduleItem)

@@ -76,6 +76,7 @@ public class ShipDesignModalWindow : GuiModalWindow
 		{
 			return;
 		}
+		this.OnNameValidateCB();
 		ShipDesign shipDesign = (this.GuiShipDesign != null) ? this.GuiShipDesign.ShipDesign : null;
 		PlayerController playerController = Gui.GetActivePlayerController();
 		OrderCreateShipDesign order = new OrderCreateShipDesign(playerController.Empire.Index, panel.Hull.Name, panel.Role.Name, panel.GetModuleNames(), (shipDesign != null) ? shipDesign.Model : ShipDesign.ModelInvalid);

@@ -74,6 +74,14 @@ public class ShipDesignModuleItem : GuiBehaviour
         }
     }
 
+    private void OnDragCompletedCb(GameObject obj = null)
+    {
+        if (this.client != null)
+        {
+            this.client.SendMessage("OnModuleItemDragCompleted", this);
+        }
+    }
+
     private void OnMouseEnterCb(GameObject obj = null)
     {
         if (this.client != null)

@@ -307,7 +307,7 @@ public class FleetsScreenTests
 	}
 
 	[Fact]
-	public void AShipItemOpensTheDesignerWhereAColonizerDesignIsMadeFromItsShip()
+	public void AShipItemOpensTheDesignerWhereADesignIsMadeFromItsShipUnderTheTypedName()
 	{
 		ShipDesign made = null;
 		EconomyJobTests.Play(4, (turn, empire) =>
@@ -323,9 +323,9 @@ public class FleetsScreenTests
 				item.SendMessage("OnDoubleClickCb", item.gameObject);
 				ShipDesignModalWindow designer = Gui.GuiService.GetWindow<ShipDesignModalWindow>(false);
 				Assert.True(designer.Shown);
-				Assert.True(designer.ShipDesignEditionPanel.SelectRole(designer.ShipDesignEditionPanel.GetAvailableRoles().Find(role => role.Name == "ShipRoleColonizer")));
-				designer.ShipDesignEditionPanel.UserName = "Settler";
-				designer.OnValidateCB();
+				// The name is typed in its field, with no Enter before the validate button.
+				designer.NameTextField.ReplaceInputText("Settler");
+				designer.ValidateButton.Activate();
 			}
 			else if (turn == 3)
 			{
@@ -333,7 +333,7 @@ public class FleetsScreenTests
 			}
 		});
 
-		Assert.Equal("ShipRoleColonizer", made.Role.Name.ToString());
+		Assert.Equal("ShipRoleExplorer", made.Role.Name.ToString());
 		Assert.Equal("HullSmall", made.Hull.Name.ToString());
 	}
 

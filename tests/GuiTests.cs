@@ -94,7 +94,7 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void TheResearchedMilitaryTechnologyUnlocksTheMilitaryScreensToggleWhichOpensItAndLightsItsKey()
+	public void TheFoundedHomeAndTheResearchedMilitaryTechnologyUnlockTheirTogglesAndTheMilitaryOneOpensItsScreenAndLightsItsKey()
 	{
 		List<bool> enabled = new List<bool>();
 		bool opened = false;
@@ -117,7 +117,8 @@ public class GuiTests
 				}
 
 				Assert.IsType<MilitaryScreen>(toggle.Screen);
-				toggle.Refresh();
+				// The banner refreshes its toggles itself, with no click: the technology one once the home is founded.
+				enabled.Add(Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles[3].AgeTransform.Enable);
 				enabled.Add(toggle.AgeTransform.Enable);
 				if (turn == 0)
 				{
@@ -139,7 +140,7 @@ public class GuiTests
 			GameApplication.UserDirectory = previousUserDirectory;
 			Directory.Delete(userDirectory, true);
 		}
-		Assert.Equal(new[] { false, false, true }, enabled);
+		Assert.Equal(new[] { false, false, true, false, true, true }, enabled);
 		Assert.True(opened);
 		Assert.True(lit);
 	}

@@ -25,8 +25,6 @@ public class ShipTests
 		ModuleDefinition engine = Databases.GetDatabase<ModuleDefinition>(false).GetValue("ModuleSupportEngine");
 
 		Assert.Equal("ShipRoleBattleship", panel.Role.Name.ToString());
-		Assert.True(panel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleColonizer")));
-		Assert.False(panel.SelectRole(Databases.GetDatabase<ShipRoleDefinition>(false).GetValue("ShipRoleMothership")));
 		Assert.True(panel.SelectModule(0, laser));
 		Assert.False(panel.SelectModule(1, laser));
 		Assert.True(panel.SelectModule(1, engine));
@@ -326,8 +324,44 @@ public class ShipTests
 		Assert.Equal(new[] { "ModuleWeaponLaser" }, lancer.BuildModuleList().Select(module => module.Name.ToString()));
 	}
 
+	[Fact]
+	public void AModuleDraggedInTheDesignerOntoAFreeSlotThatTakesItIsPlacedWhenReleasedOverIt()
+	{
+		List<string> slotted = new List<string>();
+		bool dragging = true;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			ShipItem shipItem = screen.GetComponentsInChildren<StarSystemHangarPanel>(true)[0].ShipTable.GetChildren<ShipItem>(false)[0];
+			shipItem.SendMessage("OnDoubleClickCb", shipItem.gameObject);
+			ShipDesignEditionPanel panel = Gui.GuiService.GetWindow<ShipDesignModalWindow>(false).ShipDesignEditionPanel;
+			List<ShipDesignOverviewSlotItem> slots = panel.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false);
+			slots[0].SendMessage("OnDoubleClickCb", null);
+			panel.RefreshNow();
+			// Where the designer's layout draws the two slots; the laser is released over the first.
+			slots[0].AgeTransform.Position = new Rect(0f, 0f, 20f, 20f);
+			slots[1].AgeTransform.Position = new Rect(0f, 30f, 20f, 20f);
+			ShipDesignModuleItem laser = panel.ModulesTable.GetChildren<ShipDesignModuleItem>(false).Find(module => module.ModuleDefinition.Name == "ModuleWeaponLaser");
+			laser.SendMessage("OnDragStartedCb", null);
+			AgeManager.Instance.AgeCursor.ScreenPoint = slots[0].AgeTransform.GetGlobalPosition().center;
+			laser.SendMessage("OnDragCompletedCb", null);
+			dragging = Gui.GuiService.GetWindow<DragDropWindow>(false).IsDragDropInProgress;
+			panel.RefreshNow();
+			slotted.AddRange(panel.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false).Select(slot => (slot.GuiSlot.Slot.ModuleDefinition != null) ? slot.GuiSlot.Slot.ModuleDefinition.Name.ToString() : null));
+		});
+
+		Assert.False(dragging);
+		Assert.Equal(new[] { "ModuleWeaponLaser", "ModuleSupportEngine" }, slotted);
+	}
+
 	// The user opens the designer from the founded home system's hangar on a super-colonizer (of the small
-	// hull), makes it a laser battleship named Lancer and closes the system screen.
+	// hull), makes it a laser ship named Lancer and closes the system screen.
 	private static ShipDesignModalWindow DesignALancer(Empire empire)
 	{
 		StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
@@ -336,7 +370,6 @@ public class ShipTests
 		ShipDesignModalWindow window = Gui.GuiService.GetWindow<ShipDesignModalWindow>(false);
 		ShipDesignEditionPanel panel = window.ShipDesignEditionPanel;
 		Assert.Equal("HullSmall", panel.Hull.Name.ToString());
-		Assert.True(panel.SelectRole(panel.GetAvailableRoles().Find(role => role.Name == "ShipRoleBattleship")));
 		panel.SlotsTable.GetChildren<ShipDesignOverviewSlotItem>(false).ForEach(slot => slot.SendMessage("OnDoubleClickCb", null));
 		panel.ModulesTable.GetChildren<ShipDesignModuleItem>(false).Find(module => module.ModuleDefinition.Name == "ModuleWeaponLaser").SendMessage("OnDoubleClickCb", null);
 		ShipTests.NameAndValidate(window, "Lancer");
