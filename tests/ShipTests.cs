@@ -34,7 +34,7 @@ public class ShipTests
 		design.SetLayout(panel.Hull, panel.Role, panel.GetModuleNames());
 		Assert.True(design.IsValid);
 		Assert.Equal(2, design.BuildModuleList().Count);
-		Assert.Contains(design.GetDescriptorsToApplyOnShip(), descriptor => descriptor.Name == "ShipRoleColonizer");
+		Assert.Contains(design.GetDescriptorsToApplyOnShip(), descriptor => descriptor.Name == "ShipRoleBattleship");
 		ConstructionCost cost = Assert.IsType<ConstructionCost>(Assert.Single(design.Costs));
 		Assert.Equal("SystemProduction", cost.ResourceName.ToString());
 		Assert.Equal(35f, cost.Value);
