@@ -102,6 +102,9 @@ public partial class DepartmentOfEducation : Agency
 		{
 			return;
 		}
+		// A hero who leaves the empire leaves its fleet or system first.
+		this.LeaveAssignation(hero);
+		hero.SetRole(null, true);
 		this.empire.RemoveChild(hero);
 		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
 	}

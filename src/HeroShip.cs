@@ -14,4 +14,17 @@ public class HeroShip : Ship
 	}
 
 	public Hero Hero { get; set; }
+
+	// Out of any garrison, the ship is its hero's empire's.
+	public override Empire Empire
+	{
+		get
+		{
+			if (base.Empire != null)
+			{
+				return base.Empire;
+			}
+			return (this.Hero != null) ? this.Hero.Empire : null;
+		}
+	}
 }

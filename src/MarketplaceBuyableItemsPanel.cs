@@ -72,9 +72,12 @@ public class MarketplaceBuyableItemsPanel : GuiPanel
 	private void OnBuyCb(GameObject obj = null)
 	{
 		Empire empire = this.InspectedGuiEmpire.Empire;
+		// What is bought arrives at the empire's home system, where a bought ship's fleet is made.
+		StarSystemNode homeSystemNode = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
+		NodePosition nodePosition = (homeSystemNode != null) ? homeSystemNode.NodePosition : NodePosition.Invalid;
 		foreach (KeyValuePair<ulong, int> selection in this.selectedQuantities)
 		{
-			empire.PlayerControllers.Client.PostOrder(new OrderBuyoutTradable(empire.Index, selection.Key, selection.Value, DepartmentOfTheTreasury.Resources.EmpireMoney));
+			empire.PlayerControllers.Client.PostOrder(new OrderBuyoutTradable(empire.Index, selection.Key, selection.Value, DepartmentOfTheTreasury.Resources.EmpireMoney, nodePosition));
 		}
 		this.selectedQuantities.Clear();
 		this.Dirty = true;

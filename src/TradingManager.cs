@@ -419,7 +419,7 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		{
 			foreach (TradableCategory tradableCategory in this.tradableCategories)
 			{
-				if (tradableCategory.RemoveTradable(tradable))
+				if (tradableCategory.Definition == tradable.Category && tradableCategory.RemoveTradable(tradable))
 				{
 					break;
 				}
