@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using UnityEngine;
 
 /// <summary>
@@ -12,6 +13,8 @@ public class FleetActionsPanel : GuiPanel
 	public Transform FleetActionItemPrefab;
 
 	private Fleet fleet;
+
+	private DepartmentOfDefense departmentOfDefense;
 
 	public override void Load()
 	{
@@ -68,6 +71,12 @@ public class FleetActionsPanel : GuiPanel
 			return;
 		}
 
+		if (this.departmentOfDefense != null)
+		{
+			this.departmentOfDefense.FleetsCollectionChange -= this.DepartmentOfDefense_FleetsCollectionChange;
+			this.departmentOfDefense = null;
+		}
+
 		foreach (FleetActionControl control in this.FleetActionsTable.GetChildren<FleetActionControl>(true))
 		{
 			if (this.fleet != null)
@@ -84,5 +93,19 @@ public class FleetActionsPanel : GuiPanel
 		}
 
 		this.fleet = fleet;
+		if (fleet != null && fleet.Empire != null)
+		{
+			this.departmentOfDefense = fleet.Empire.GetAgency<DepartmentOfDefense>();
+			this.departmentOfDefense.FleetsCollectionChange += this.DepartmentOfDefense_FleetsCollectionChange;
+		}
+	}
+
+	// A fleet merged away or destroyed leaves its buttons at once: they listen to the systems around it.
+	private void DepartmentOfDefense_FleetsCollectionChange(object sender, CollectionChangeEventArgs e)
+	{
+		if (e.Action == CollectionChangeAction.Remove && e.Element == this.fleet)
+		{
+			this.Bind(null);
+		}
 	}
 }
