@@ -179,6 +179,42 @@ public class HeroJobTests
 		Assert.Equal(player.GetAgency<DepartmentOfTheInterior>().HomeSystem.NodePosition, heroFleet.NodePosition);
 	}
 
+	// A pilot put at the head of a fleet from the academy and then sold from it (its sell button, confirmed)
+	// leaves that fleet.
+	[Fact]
+	public void AHeroSoldFromTheAcademyLeavesTheFleetItCommanded()
+	{
+		Hero pilot = null;
+		Fleet fleet = null;
+		bool commanded = false;
+		string log = EconomyJobTests.Play(5, (turn, empire) =>
+		{
+			fleet = empire.GetAgency<DepartmentOfDefense>().Fleets[0];
+			if (turn == 1)
+			{
+				HeroJobTests.FoundTheHomeSystemAndRecruitTwoHeroes(empire);
+			}
+			else if (turn == 2)
+			{
+				HeroJobTests.Academy("HeroPilotAurora").SendMessage("OnAssignToFleetCb", null);
+				HeroJobTests.PickFleet(fleet);
+			}
+			else if (turn == 3)
+			{
+				pilot = fleet.AssignedHero;
+				commanded = pilot != null && pilot.Definition.Name == "HeroPilotAurora";
+				AcademyScreen academy = HeroJobTests.Academy("HeroPilotAurora");
+				HackingJobTests.Call(academy, "OnSellCb");
+				HackingJobTests.Call(academy, "OnConfirmSell", null, new MessageBoxResultEventArgs(MessageBoxResult.Ok));
+			}
+		});
+		Assert.True(commanded, log);
+		Assert.DoesNotContain(pilot, Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes);
+		Assert.Null(fleet.AssignedHero);
+		Assert.Null(fleet.HeroShip);
+		Assert.Null(pilot.Role);
+	}
+
 	// The notification's window, which the game popped up or its item in the game's notification list
 	// opens; the list and the window are refreshed at the next frame's update.
 	internal static GuiNotification OpenFromItsItem(Predicate<GuiNotification> match)

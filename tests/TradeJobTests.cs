@@ -121,6 +121,50 @@ public class TradeJobTests
 		Assert.Equal(prices, money[1] - money[0], 3);
 	}
 
+	// A scout sold from the fleets screen is bought back from the economy screen's market: it comes as a
+	// mercenary in a new fleet of the player's at the home system, and its lot leaves the market.
+	[Fact]
+	public void AShipLotBoughtFromTheMarketArrivesInANewFleetAtTheHomeSystem()
+	{
+		Ship scout = null;
+		Fleet bought = null;
+		NodePosition home = NodePosition.Invalid;
+		string log = HackingJobTests.Play(5, false, turn =>
+		{
+			Empire empire = (Empire)Game.GetGame().Empires[0];
+			DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				HackingJobTests.Post(new OrderCreateFleetFromShipDesignName(0, defense.Fleets[0].NodePosition, new Dictionary<Cyrotor.StaticString, int> { { "ShipDesignScout", 1 } }));
+			}
+			else if (turn == 2)
+			{
+				scout = defense.Fleets.Last().Ships.First();
+				FleetsScreenTests.OpenTheFleetsScreen(defense.Fleets.Last()).ShipsManagementPanel.SendMessage("OnSellCb", null);
+				TradeJobTests.Click(Gui.GuiService.GetWindow<MessageBoxNonBlockingWindow>(false), "OnValidateCb");
+			}
+			else if (turn == 3)
+			{
+				MarketplaceBuyableItemsPanel buyPanel = TradeJobTests.Open<EconomyScreen>().MarketplacePanel.BuyableItemsPanel;
+				TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, "ShipDesignScout"));
+				TradeJobTests.Click(buyPanel, "OnBuyCb", new object[] { null });
+			}
+			else if (turn == 4)
+			{
+				home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode.NodePosition;
+				bought = defense.Fleets.FirstOrDefault(fleet => fleet.Ships.Contains(scout));
+			}
+		});
+
+		Assert.True(bought != null, log);
+		Assert.True(bought.GUID.IsValid);
+		Assert.Equal(home, bought.NodePosition);
+		Assert.Same(Game.GetGame().Empires[0], scout.Empire);
+		Assert.True(scout.IsMercenary);
+		Assert.Empty(Services.GetService<ITradingManagementService>().GetTradablesByCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName));
+	}
+
 	// The control banner's toggle opens the screen.
 	private static T Open<T>() where T : GuiScreen
 	{
