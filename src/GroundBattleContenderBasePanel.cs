@@ -41,7 +41,7 @@ public class GroundBattleContenderBasePanel : GuiPanel
 
 	public GroundBattle GroundBattle { get; private set; }
 
-	public StaticString SelectedPlayName { get; set; }
+	public StaticString SelectedPlayName { get; set; } = StaticString.Empty;
 
 	/// <summary>
 	/// Throws if no battle is bound.

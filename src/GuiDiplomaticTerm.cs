@@ -2,8 +2,8 @@ using Cyrotor;
 using UnityEngine;
 
 /// <summary>
-/// Wraps a diplomatic term of a contract for the term lines. Such terms carry no amount; their cost
-/// is what the proposing empire pays under the term's diplomatic costs.
+/// Wraps a diplomatic term of a contract for the term lines. A resource exchange carries its amount, out
+/// of the giving empire's stock; the cost is what the proposing empire pays under the term's diplomatic costs.
 /// </summary>
 public class GuiDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 {
@@ -33,11 +33,19 @@ public class GuiDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 		}
 	}
 
+	public override string Category
+	{
+		get
+		{
+			return this.IsQuantified ? GuiDiplomaticTerm.TermCategoryResource : base.Category;
+		}
+	}
+
 	public bool IsQuantified
 	{
 		get
 		{
-			return false;
+			return this.Term is DiplomaticTermResourceExchangeDemand;
 		}
 	}
 
@@ -45,7 +53,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 	{
 		get
 		{
-			return 0f;
+			return this.IsQuantified ? ((DiplomaticTermResourceExchangeDemand)this.Term).Amount : 0f;
 		}
 	}
 
@@ -53,7 +61,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 	{
 		get
 		{
-			return 0f;
+			return this.IsQuantified ? this.Giver.GetPropertyValue(((DiplomaticTermResourceExchangeDemand)this.Term).ResourceName) : 0f;
 		}
 	}
 
@@ -61,7 +69,17 @@ public class GuiDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 	{
 		get
 		{
-			return 0f;
+			Empire taker = (this.Giver == this.Term.EmpireWhichProposes) ? this.Term.EmpireWhichReceives : this.Term.EmpireWhichProposes;
+			return this.IsQuantified ? taker.GetPropertyValue(((DiplomaticTermResourceExchangeDemand)this.Term).ResourceName) : 0f;
+		}
+	}
+
+	// The empire that gives the resource: the receiving one when the term asks for it.
+	private Empire Giver
+	{
+		get
+		{
+			return (this.Term.Application == DiplomaticTerm.ApplicationMethod.ReceiverOnly) ? this.Term.EmpireWhichReceives : this.Term.EmpireWhichProposes;
 		}
 	}
 

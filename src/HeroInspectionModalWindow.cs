@@ -1,5 +1,5 @@
 /// <summary>
-/// Modal window inspecting one hero, on its overview or its skill tree.
+/// Modal window inspecting one hero, on its overview (its card, skill tree and ship design) or its skill tree.
 /// </summary>
 public class HeroInspectionModalWindow : GuiModalWindow
 {
@@ -11,6 +11,8 @@ public class HeroInspectionModalWindow : GuiModalWindow
 
 	public SkillTreeEditionPanel SkillTreeEditionPanel;
 
+	public HeroOverviewPanel HeroOverviewPanel;
+
 	public Hero Hero { get; private set; }
 
 	public HeroHubMode CurrentHubMode { get; private set; }
@@ -19,7 +21,9 @@ public class HeroInspectionModalWindow : GuiModalWindow
 	{
 		this.Hero = hero;
 		this.CurrentHubMode = HeroHubMode.Overview;
-		this.SkillTreeEditionPanel.Bind(new GuiHero(hero));
+		GuiHero guiHero = new GuiHero(hero);
+		this.SkillTreeEditionPanel.Bind(guiHero);
+		this.HeroOverviewPanel.Bind(guiHero, new GuiShipDesign(guiHero.ShipDesign), false, false);
 	}
 
 	public void SwitchHubMode(HeroHubMode hubMode, bool instant)
@@ -27,11 +31,26 @@ public class HeroInspectionModalWindow : GuiModalWindow
 		this.CurrentHubMode = hubMode;
 		if (hubMode == HeroHubMode.SkillTree)
 		{
+			this.HeroOverviewPanel.Hide(instant);
 			this.SkillTreeEditionPanel.Show(instant);
 		}
 		else
 		{
 			this.SkillTreeEditionPanel.Hide(instant);
+			this.HeroOverviewPanel.Show(instant);
 		}
+	}
+
+	protected override void OnBeginShow(bool instant)
+	{
+		base.OnBeginShow(instant);
+		this.SwitchHubMode(this.CurrentHubMode, true);
+	}
+
+	protected override void OnEndHide()
+	{
+		base.OnEndHide();
+		this.HeroOverviewPanel.Hide(true);
+		this.HeroOverviewPanel.Unbind();
 	}
 }

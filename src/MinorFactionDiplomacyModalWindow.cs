@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 
 /// <summary>
-/// The window where the player deals with a minor empire, opened on one of its nodes.
+/// The window where the player deals with a minor empire, opened on one of its nodes. It lists the
+/// temporary effects on the minor's relation with the player's empire.
 /// </summary>
 public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 {
@@ -17,6 +19,10 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 	public AgeTransform ActionsTable;
 
 	public Transform ActionButtonPrefab;
+
+	public AgeTransform ModifiersTable;
+
+	public Transform MinorRelationModifierLinePrefab;
 
 	public MinorEmpire MinorEmpire { get; private set; }
 
@@ -55,6 +61,15 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		{
 			button.RefreshContent();
 		}
+		SimulationObjectWrapper relation = this.MinorEmpire.GetAgency<DepartmentOfForeignAffairs>().GetMinorRelationSimulationWrapper(Gui.PlayerEmpire);
+		List<TemporaryEffect> effects = new List<TemporaryEffect>(this.MinorEmpire.GetAgency<DepartmentOfDevelopment>().ActiveTemporaryEffects).FindAll((TemporaryEffect effect) => effect.Context == relation);
+		this.ModifiersTable.ReserveChildren(effects.Count, this.MinorRelationModifierLinePrefab, "MinorRelationModifierLine");
+		this.ModifiersTable.RefreshChildrenIList(effects, this.RefreshModifierLine);
+	}
+
+	private void RefreshModifierLine(AgeTransform tableItem, TemporaryEffect temporaryEffect, int index)
+	{
+		tableItem.GetComponent<MinorRelationModifierLine>().Refresh(temporaryEffect, Gui.PlayerEmpire);
 	}
 
 	private void OnEntityActionStartedCb(EmpireActionButtonMinorDiplomacy button)

@@ -10,7 +10,8 @@ using UnityEngine;
 /// The window where two empires negotiate a diplomatic contract; a term may be picked beforehand.
 /// The watching empire builds a contract of one option with the inspected empire, adds the terms it
 /// selects and proposes it; a contract the inspected empire proposed is accepted or refused here. At war,
-/// a truce is forced from here.
+/// a truce is forced from here. Its terms are listed as term lines, those of the contract as contribution
+/// term lines whose quantity the user may change.
 /// </summary>
 public class NegotiationModalWindow : GuiModalWindow
 {
@@ -18,8 +19,16 @@ public class NegotiationModalWindow : GuiModalWindow
 
 	public AgeTooltipAnchorMode CustomTooltipAnchorMode;
 
-	// Terms selected before the server has created the contract; they are added once it exists.
-	private readonly List<DiplomaticTerm> pendingTerms = new List<DiplomaticTerm>();
+	public AgeTransform AvailableTermsTable;
+
+	public Transform TermLinePrefab;
+
+	public AgeTransform ContractTermsTable;
+
+	public Transform ContributionTermLinePrefab;
+
+	// Term changes made before the server has created the contract; they are posted once it exists.
+	private readonly List<DiplomaticTermChange> pendingTerms = new List<DiplomaticTermChange>();
 
 	private int ordersInProgress;
 
@@ -67,8 +76,8 @@ public class NegotiationModalWindow : GuiModalWindow
 	}
 
 	/// <summary>
-	/// One term per diplomatic term definition the two empires may use in their relation; a resource
-	/// term is offered both as a gift and as a demand.
+	/// One term per diplomatic term definition; a resource term is offered both as a gift and as a
+	/// demand. A term the relation of the two empires doesn't allow carries it as its failure.
 	/// </summary>
 	public static List<GuiDiplomaticTerm> CreateAvailableTerms(Empire empireWhichProposes, Empire empireWhichReceives)
 	{
@@ -100,10 +109,7 @@ public class NegotiationModalWindow : GuiModalWindow
 			{
 				term.Definition = definition;
 				term.DiplomaticCosts = definition.DiplomaticCosts;
-				if (term.IsAllowedByRelation())
-				{
-					terms.Add(new GuiDiplomaticTerm(term));
-				}
+				terms.Add(new GuiDiplomaticTerm(term, term.IsAllowedByRelation() ? null : Gui.Localize("%NegotiationModalWindowTermNotAllowedByRelation", Gui.GetLocalizedTitle(empireWhichProposes.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(empireWhichReceives).State.Name, false))));
 			}
 		}
 		return terms;
@@ -139,21 +145,54 @@ public class NegotiationModalWindow : GuiModalWindow
 				this.OnSelectTerm(term);
 			}
 		}
+		this.RefreshNow();
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		this.AvailableTermsTable.ReserveChildren(this.AvailableTerms.Count, this.TermLinePrefab, "TermLine");
+		this.AvailableTermsTable.RefreshChildrenIList(this.AvailableTerms, this.RefreshTermLine);
+		List<GuiDiplomaticTerm> contractTerms = (this.Contract != null && this.Contract.Options.Count > 0) ? this.Contract.Options[0].Terms.ConvertAll((DiplomaticTerm term) => new GuiDiplomaticTerm(term)) : new List<GuiDiplomaticTerm>();
+		this.ContractTermsTable.ReserveChildren(contractTerms.Count, this.ContributionTermLinePrefab, "ContributionTermLine");
+		this.ContractTermsTable.RefreshChildrenIList(contractTerms, this.RefreshTermLine);
+	}
+
+	private void RefreshTermLine(AgeTransform tableItem, GuiDiplomaticTerm guiTerm, int index)
+	{
+		tableItem.GetComponent<TermLine>().Bind(base.gameObject, guiTerm, false);
 	}
 
 	private void OnSelectTerm(IGuiDiplomaticTerm guiTerm)
 	{
 		GuiDiplomaticTerm guiDiplomaticTerm = guiTerm as GuiDiplomaticTerm;
-		if (guiDiplomaticTerm == null)
+		if (guiDiplomaticTerm == null || !string.IsNullOrEmpty(guiDiplomaticTerm.FailureInfos))
 		{
 			return;
 		}
-		this.pendingTerms.Add(guiDiplomaticTerm.Term.Clone());
+		this.pendingTerms.Add(new DiplomaticTermChange(CollectionChangeAction.Add, 0, guiDiplomaticTerm.Term.Clone()));
 		this.PostPendingTerms();
 	}
 
+	// A contract's resource term takes the line's quantity: it is replaced by one of that amount.
+	private void OnChangeTermLineQuantity(ContributionTermLine line)
+	{
+		DiplomaticTermResourceExchangeDemand term = ((GuiDiplomaticTerm)line.GuiTerm).Term as DiplomaticTermResourceExchangeDemand;
+		if (term == null || term.Amount == line.CurrentQuantity)
+		{
+			return;
+		}
+		DiplomaticTermResourceExchangeDemand changedTerm = (DiplomaticTermResourceExchangeDemand)term.Clone();
+		changedTerm.Amount = line.CurrentQuantity;
+		this.pendingTerms.Add(new DiplomaticTermChange(CollectionChangeAction.Remove, 0, term));
+		this.pendingTerms.Add(new DiplomaticTermChange(CollectionChangeAction.Add, 0, changedTerm));
+		this.PostPendingTerms();
+	}
+
+	// The contract's lines are bound anew first: a quantity the user has just changed goes with the proposal.
 	private void OnProposeCb(GameObject obj = null)
 	{
+		this.RefreshNow();
 		this.proposalRequested = true;
 		this.PostProposal();
 	}
@@ -203,7 +242,7 @@ public class NegotiationModalWindow : GuiModalWindow
 		OrderChangeDiplomaticContractTermsCollection order = new OrderChangeDiplomaticContractTermsCollection(this.WatchingGuiEmpire.Empire.Index);
 		order.ContractGUID = this.Contract.GUID;
 		order.SimulateTermsApplicationOnPreprocessor = true;
-		order.DiplomaticTermChanges = this.pendingTerms.ConvertAll((DiplomaticTerm term) => new DiplomaticTermChange(CollectionChangeAction.Add, 0, term));
+		order.DiplomaticTermChanges = new List<DiplomaticTermChange>(this.pendingTerms);
 		this.pendingTerms.Clear();
 		this.PostOrder(order);
 	}

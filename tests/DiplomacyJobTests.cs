@@ -52,7 +52,7 @@ public class DiplomacyJobTests
 
 			Assert.NotNull(window);
 			Assert.NotNull(Gui.GuiWrapperProviderService.GetGuiEmpire(them).GuiFaction.AffinityVisualGuiElement);
-			List<string> terms = window.AvailableTerms.ConvertAll(term => term.Name.ToString());
+			List<string> terms = window.AvailableTerms.FindAll(term => string.IsNullOrEmpty(term.FailureInfos)).ConvertAll(term => term.Name.ToString());
 			if (state != relation.State.Name + ":" + string.Join(",", terms))
 			{
 				state = relation.State.Name + ":" + string.Join(",", terms);
@@ -150,7 +150,7 @@ public class DiplomacyJobTests
 	}
 
 	// Sends the fleet to the node it may reach that is nearest to the target, with the fleet cursor.
-	private static void MoveToward(Fleet fleet, GalaxyPosition target)
+	internal static void MoveToward(Fleet fleet, GalaxyPosition target)
 	{
 		IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
 		GameNode best = null;

@@ -169,7 +169,7 @@ public class DiplomacyTests
 		OrderChangeDiplomaticContractTermsCollection declare = new OrderChangeDiplomaticContractTermsCollection(0) { ContractGUID = create.ContractGUID, DiplomaticTermChanges = new List<DiplomaticTermChange> { new DiplomaticTermChange(System.ComponentModel.CollectionChangeAction.Add, 0, war) } };
 
 		Assert.Contains(offered, term => term.Name == "MoneyExchange");
-		Assert.DoesNotContain(offered, term => term.Name == "DeclareWar" || term.Name == "AskAlliance");
+		Assert.DoesNotContain(offered, term => (term.Name == "DeclareWar" || term.Name == "AskAlliance") && string.IsNullOrEmpty(term.FailureInfos));
 		Assert.False(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", declare));
 		game.Empires[0].GetAgency<DepartmentOfForeignAffairs>().SetDiplomaticRelationState(game.Empires[1], DiplomaticRelationState.Names.Major.ColdWar, false);
 		Assert.True(DiplomacyTests.Preprocess(server, "ChangeDiplomaticContractTermsCollectionPreprocessor", declare));

@@ -128,7 +128,7 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
-					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
+					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(GuiPrefab.PanelOf(fieldType, field.DeclaringType, component.GetType())));
 					field.SetValue(component, widget);
 					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field, (path.Count > 1) ? path[path.Count - 2] : null))
 					{
@@ -206,6 +206,21 @@ namespace Cyrotor.Unity.Gui
 
 			Type kindType = owner.Assembly.GetType((index >= 0) ? kind.Name.Substring(0, index) + itemType.Name + kind.Name.Substring(index + owner.Name.Length) : kind.Name.Substring(0, kind.Name.Length - common) + itemType.Name.Substring(ownerStart.Length));
 			return (kindType != null && itemType.IsAssignableFrom(kindType)) ? kindType : itemType;
+		}
+
+		// In a kind of the field's owner, a game's panel that others derive is the one named with the word the kind adds to the owner's
+		// name (GroundBattleSetupNotificationWindow's GroundBattleContenderBasePanel is GroundBattleContenderSetupPanel).
+		private static Type PanelOf(Type fieldType, Type owner, Type kind)
+		{
+			int start = 0;
+			while (start < owner.Name.Length && start < kind.Name.Length && owner.Name[start] == kind.Name[start])
+			{
+				start++;
+			}
+
+			string word = (kind.Name.Length > owner.Name.Length && kind.Name.EndsWith(owner.Name.Substring(start), StringComparison.Ordinal)) ? kind.Name.Substring(start, kind.Name.Length - owner.Name.Length) : null;
+			Type panelType = (word == null || !typeof(GuiPanel).IsAssignableFrom(fieldType)) ? null : Array.Find(fieldType.Assembly.GetTypes(), derived => derived.IsSubclassOf(fieldType) && !derived.IsAbstract && derived.Name.Contains(word));
+			return panelType ?? fieldType;
 		}
 
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the component named X
