@@ -304,7 +304,7 @@ public class BattleTests
 	{
 		NegotiationModalWindow window = DiplomacyJobTests.ClickTheirSector(them);
 		Assert.NotNull(window);
-		window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
+		window.AvailableTermsTable.GetChildren<TermLine>(false).Find(line => line.GuiTerm.Name == "DeclareWar").SendMessage("OnSelectTermCb", null);
 		window.SendMessage("OnProposeCb");
 		Gui.GuiService.HideWindow(window);
 	}

@@ -61,7 +61,7 @@ public class DiplomacyJobTests
 			if (relation.State.Name == DiplomaticRelationState.Names.Major.ColdWar && war == null && troopships == null)
 			{
 				Assert.Equal(DiplomaticRelationState.Names.Major.ColdWar, them.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(us).State.Name);
-				window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
+				window.AvailableTermsTable.GetChildren<TermLine>(false).Find(line => line.GuiTerm.Name == "DeclareWar").SendMessage("OnSelectTermCb", null);
 				window.SendMessage("OnProposeCb");
 			}
 			else if (war != null && defense.Fleets.Count == 1)

@@ -445,7 +445,7 @@ public class SaveLoadTests
 			else if (negotiation == null)
 			{
 				negotiation = DiplomacyJobTests.ClickTheirSector(them);
-				negotiation.SendMessage("OnSelectTerm", negotiation.AvailableTerms.Find(term => term.Name == "AskAlliance"));
+				negotiation.AvailableTermsTable.GetChildren<TermLine>(false).Find(line => line.GuiTerm.Name == "AskAlliance").SendMessage("OnSelectTermCb", null);
 				negotiation.SendMessage("OnProposeCb");
 			}
 			else if (relation != DiplomaticRelationState.Names.Major.Alliance)
