@@ -52,7 +52,7 @@ public class DiplomacyJobTests
 
 			Assert.NotNull(window);
 			Assert.NotNull(Gui.GuiWrapperProviderService.GetGuiEmpire(them).GuiFaction.AffinityVisualGuiElement);
-			List<string> terms = window.AvailableTerms.ConvertAll(term => term.Name.ToString());
+			List<string> terms = window.AvailableTerms.FindAll(term => string.IsNullOrEmpty(term.FailureInfos)).ConvertAll(term => term.Name.ToString());
 			if (state != relation.State.Name + ":" + string.Join(",", terms))
 			{
 				state = relation.State.Name + ":" + string.Join(",", terms);
@@ -61,7 +61,7 @@ public class DiplomacyJobTests
 			if (relation.State.Name == DiplomaticRelationState.Names.Major.ColdWar && war == null && troopships == null)
 			{
 				Assert.Equal(DiplomaticRelationState.Names.Major.ColdWar, them.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(us).State.Name);
-				window.SendMessage("OnSelectTerm", window.AvailableTerms.Find(term => term.Name == "DeclareWar"));
+				window.AvailableTermsTable.GetChildren<TermLine>(false).Find(line => line.GuiTerm.Name == "DeclareWar").SendMessage("OnSelectTermCb", null);
 				window.SendMessage("OnProposeCb");
 			}
 			else if (war != null && defense.Fleets.Count == 1)
@@ -150,7 +150,7 @@ public class DiplomacyJobTests
 	}
 
 	// Sends the fleet to the node it may reach that is nearest to the target, with the fleet cursor.
-	private static void MoveToward(Fleet fleet, GalaxyPosition target)
+	internal static void MoveToward(Fleet fleet, GalaxyPosition target)
 	{
 		IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
 		GameNode best = null;
