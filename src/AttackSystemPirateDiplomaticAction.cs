@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
+using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 
@@ -149,6 +150,12 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 			this.TargetNode.ActivePirateMark = null;
 		}
 		Services.GetService<IPiratesManagementService>().SetActivePirateMark(this.Empire.Index, null);
+		// The marking empire gets the mission's report: ended, interrupted or its bounty paid.
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
+		{
+			eventService.Notify(new EventPirateMissionReport(this.Empire, this.TargetNode, this));
+		}
 	}
 
 	public override void ClientEndTurn()

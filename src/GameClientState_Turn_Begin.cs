@@ -3,7 +3,7 @@ using System.Collections;
 using Cyrotor;
 
 /// <summary>
-/// Runs every empire's turn-begin passes, then opens the main phase.
+/// Runs every empire's turn-begin passes, then dispatches the turn-begin events.
 /// </summary>
 public class GameClientState_Turn_Begin : GameClientState<GameClientState_Turn_Begin>
 {
@@ -30,7 +30,8 @@ public class GameClientState_Turn_Begin : GameClientState<GameClientState_Turn_B
 		if (this.coroutine.IsFinished)
 		{
 			this.coroutine = null;
-			base.GameClient.PostStateChange(typeof(GameClientState_Turn_Main));
+			// A new game's first turn opens with each empire's introduction; every turn goes on to its begin events.
+			base.GameClient.PostStateChange((base.GameClient.Game != null && base.GameClient.Game.Turn == 0) ? typeof(GameClientState_Introduction) : typeof(GameClientState_Turn_BeginEventDispatch));
 		}
 	}
 

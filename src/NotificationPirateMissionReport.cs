@@ -65,18 +65,21 @@ public class NotificationPirateMissionReport : NotificationOnGameNode
 		AttackSystemPirateDiplomaticAction pirateAction = eventPirateMissionReport.PirateAction;
 		if (pirateAction != null)
 		{
-			if (pirateAction.HasBeenInterrupted)
-			{
-				this.InterruptionCause = CauseInterrupted;
-			}
-			else if (pirateAction.BountyPaid)
+			// A paid bounty interrupts the mark too: it is told as paid.
+			if (pirateAction.BountyPaid)
 			{
 				this.InterruptionCause = CauseBountyPaid;
+			}
+			else if (pirateAction.HasBeenInterrupted)
+			{
+				this.InterruptionCause = CauseInterrupted;
 			}
 			else
 			{
 				this.InterruptionCause = CauseEnded;
 			}
+			AttackSystemPirateDiplomaticActionDefinition definition = pirateAction.Definition as AttackSystemPirateDiplomaticActionDefinition;
+			this.TurnsSpentBlockading = (definition != null) ? definition.Duration - pirateAction.RemainingTurns : 0;
 		}
 		return true;
 	}

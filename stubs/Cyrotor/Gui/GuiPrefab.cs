@@ -130,7 +130,7 @@ namespace Cyrotor.Unity.Gui
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
 					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
 					field.SetValue(component, widget);
-					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field, (path.Count > 1) ? path[path.Count - 2] : null))
+					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field, field.MetadataToken, (path.Count > 1) ? path[path.Count - 2] : null))
 					{
 						if (!Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
 						{
@@ -163,6 +163,14 @@ namespace Cyrotor.Unity.Gui
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(property.Name, component);
 					Component widget = (propertyType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(propertyType);
 					property.SetValue(component, widget);
+					// Read through the getter, by the class that declares it or by the component's own ("Property.GetComponent<T>()").
+					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(property, property.GetGetMethod(true).MetadataToken, component.GetType()))
+					{
+						if (!Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
+						{
+							gameObject.AddComponent(readType);
+						}
+					}
 					if (widget is MonoBehaviour && !path.Contains(propertyType))
 					{
 						GuiPrefab.Fill(widget, path);
@@ -279,7 +287,8 @@ namespace Cyrotor.Unity.Gui
 
 		// The components the owner's code, or that of the widget holding the owner ("Widget.Field.GetComponent<T>()"), reads from
 		// the field's widget ("Field.GetComponent<T>()", "Field.GetComponentInChildren<T>()"): the prefab's widget holds them.
-		private static IEnumerable<Type> ComponentTypesReadFrom(FieldInfo field, Type holder)
+		// A property's widget is read through its getter's call.
+		private static IEnumerable<Type> ComponentTypesReadFrom(MemberInfo field, int token, Type holder)
 		{
 			// An iterator's or a lambda's code stands in a class nested in the owner.
 			List<MethodInfo> methods = new List<MethodInfo>();
@@ -298,8 +307,8 @@ namespace Cyrotor.Unity.Gui
 				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
 				for (int index = 0; index + 10 <= code.Length; index++)
 				{
-					// ldfld <field> followed by callvirt <method>.
-					if (code[index] != 0x7B || BitConverter.ToInt32(code, index + 1) != field.MetadataToken || code[index + 5] != 0x6F)
+					// ldfld <field> (or call <getter>) followed by callvirt <method>.
+					if ((code[index] != 0x7B && code[index] != 0x28 && code[index] != 0x6F) || BitConverter.ToInt32(code, index + 1) != token || code[index + 5] != 0x6F)
 					{
 						continue;
 					}
