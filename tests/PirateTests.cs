@@ -167,25 +167,14 @@ public class PirateTests
 		{
 			Game game = (Game)Game.GetGame();
 			Empire empire = game.Empires[0];
-			Cyrotor.Unity.View.ICursorService cursors = Services.GetService<Cyrotor.Unity.View.ICursorService>();
 			if (turn == 1 || turn == 2)
 			{
 				money[turn - 1] = empire.GetPropertyValue("EmpireMoney");
 			}
 			if (turn == 1)
 			{
-				Gui.GuiService.GetWindow<GameOverlayWindow>(true).PirateMarkPanel.SendMessage("OnClickPirateMarkCb");
-				cursorAfterPanelClick = cursors.CurrentCursor.GetType();
-				// The galaxy view, an engine scene, shows the system with a star system object and its cursor target.
 				node = game.EnumerableMinorEmpires.First().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
-				UnityEngine.GameObject systemObject = new UnityEngine.GameObject("GalaxyStarSystem");
-				typeof(GalaxyNode).GetProperty("Node").SetValue(systemObject.AddComponent<GalaxyStarSystem>(), node);
-				GalaxyStarSystemCursorTarget target = systemObject.AddComponent<GalaxyStarSystemCursorTarget>();
-				typeof(GalaxyStarSystemCursorTarget).GetField("selectorGameObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, new UnityEngine.GameObject("Selector"));
-				Cyrotor.Unity.Gui.GuiPrefab.Awake(target);
-				// The left click on the system, as the engine hands it to the cursor.
-				MethodInfo click = typeof(EntityActionCursor).GetMethod("OnCursorClick", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(Cyrotor.Unity.View.MouseButton), typeof(Cyrotor.Unity.View.CursorTarget[]) }, null);
-				click.Invoke(cursors.CurrentCursor, new object[] { Cyrotor.Unity.View.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[] { target } });
+				cursorAfterPanelClick = PirateTests.PlaceTheMarkFromThePanel(node);
 			}
 		});
 
@@ -195,6 +184,45 @@ public class PirateTests
 		Assert.True(mark != null, log);
 		Assert.Same(node, ((EntityActionContext_StarSystemNode)mark.Context).StarSystemNode);
 		Assert.Equal(100f, money[0] - money[1]);
+	}
+
+	// A mark placed from the panel runs its turns, then its report pops up for the player: the mark ended.
+	[Fact]
+	public void APirateMarkPlacedFromThePanelEndsWithItsReport()
+	{
+		string cause = null;
+		string log = HackingJobTests.Play(7, false, turn =>
+		{
+			if (turn == 1)
+			{
+				PirateTests.PlaceTheMarkFromThePanel(((Game)Game.GetGame()).EnumerableMinorEmpires.First().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node);
+			}
+			PirateMissionReportNotificationWindow window = Gui.GuiService.GetWindow<PirateMissionReportNotificationWindow>(false);
+			if (window != null && window.Shown)
+			{
+				cause = window.CauseLabel.Text;
+			}
+		});
+
+		Assert.True(cause == "%NotificationPirateMissionReportCauseEndedTitle", log);
+	}
+
+	// The mark item of the game overlay's pirate mark panel gives the mark cursor (returned), and a left click with it on the system places the mark.
+	private static Type PlaceTheMarkFromThePanel(StarSystemNode node)
+	{
+		Cyrotor.Unity.View.ICursorService cursors = Services.GetService<Cyrotor.Unity.View.ICursorService>();
+		Gui.GuiService.GetWindow<GameOverlayWindow>(true).PirateMarkPanel.SendMessage("OnClickPirateMarkCb");
+		Type cursorAfterPanelClick = cursors.CurrentCursor.GetType();
+		// The galaxy view, an engine scene, shows the system with a star system object and its cursor target.
+		UnityEngine.GameObject systemObject = new UnityEngine.GameObject("GalaxyStarSystem");
+		typeof(GalaxyNode).GetProperty("Node").SetValue(systemObject.AddComponent<GalaxyStarSystem>(), node);
+		GalaxyStarSystemCursorTarget target = systemObject.AddComponent<GalaxyStarSystemCursorTarget>();
+		typeof(GalaxyStarSystemCursorTarget).GetField("selectorGameObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, new UnityEngine.GameObject("Selector"));
+		Cyrotor.Unity.Gui.GuiPrefab.Awake(target);
+		// The left click on the system, as the engine hands it to the cursor.
+		MethodInfo click = typeof(EntityActionCursor).GetMethod("OnCursorClick", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(Cyrotor.Unity.View.MouseButton), typeof(Cyrotor.Unity.View.CursorTarget[]) }, null);
+		click.Invoke(cursors.CurrentCursor, new object[] { Cyrotor.Unity.View.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[] { target } });
+		return cursorAfterPanelClick;
 	}
 
 	private static string Start(int turns)
