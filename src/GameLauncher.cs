@@ -115,6 +115,9 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<TradableCategoryDefinition>("TradableCategories.xml");
 		GameLauncher.LoadDatabase<TradableDefinition>("Tradables.xml", typeof(TradableResourceDefinition), typeof(TradableShipDefinition), typeof(TradableHeroDefinition));
 		GameLauncher.LoadDatabase<GuiResourcePropertySet>("GuiResourcePropertySets.xml");
+		// The planet scan view's base stats of each planet type; no planet tag modifies them.
+		GameLauncher.LoadDatabase<GuiPlanetTypeBaseStats>("GuiPlanetTypeBaseStats.xml");
+		Databases.GetOrCreateDatabase<GuiPlanetStatsModifier>();
 		GameLauncher.LoadDatabase<PropertyFilteringRuleDefinition>("PropertyFilteringRules.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.Palette>("Palettes.xml");
 		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.PaletteChroma>("PaletteChromas.xml");
@@ -420,7 +423,7 @@ public static class GameLauncher
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		// The main menu reads its entries before any game.
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement), typeof(ContextualPromptGuiElement), typeof(NewGameScreenGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement), typeof(ContextualPromptGuiElement), typeof(NewGameScreenGuiElement), typeof(ScanViewWindowGuiElement), typeof(StarSystemOverviewScanViewGuiElement), typeof(PlanetScanViewWindowGuiElement));
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}

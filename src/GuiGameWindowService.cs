@@ -13,7 +13,19 @@ using UnityEngine;
 public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 {
 	// The windows of the game window, shown while a game is on.
-	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow), typeof(StarSystemLabelsWindow), typeof(InGameChatWindow), typeof(ProbeLabelsWindow), typeof(ObliteratorProjectileLabelsWindow) };
+	private static readonly Type[] GameWindowTypes = new Type[] { typeof(GameOverlayWindow), typeof(EndTurnWindow), typeof(NotificationItemsWindow), typeof(StarSystemLabelsWindow), typeof(InGameChatWindow), typeof(ProbeLabelsWindow), typeof(ObliteratorProjectileLabelsWindow), typeof(FleetLabelsWindow), typeof(HangarLabelsWindow) };
+
+	// The galaxy's scan view window of each layer (the system's levels have their own).
+	private static readonly Dictionary<StaticString, Type> GalaxyScanViewWindowTypes = new Dictionary<StaticString, Type>
+	{
+		{ StarSystemLabel.LayerDescriptorNames.PaintingLayer, typeof(DiplomacyScanViewWindow) },
+		{ StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer, typeof(DiplomacyScanViewWindow) },
+		{ StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer, typeof(TradeScanViewWindow) },
+		{ StarSystemLabel.LayerDescriptorNames.ConstellationLayer, typeof(TradeScanViewWindow) },
+		{ StarSystemLabel.LayerDescriptorNames.SystemsLayer, typeof(EconomyScanViewWindow) },
+		{ StarSystemLabel.LayerDescriptorNames.SystemLayer, typeof(StarSystemOverviewScanViewWindow) },
+		{ StarSystemLabel.LayerDescriptorNames.SystemOverviewLayer, typeof(StarSystemOverviewScanViewWindow) }
+	};
 
 	private readonly GuiManager guiManager;
 
@@ -30,6 +42,12 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 	private bool gameCreated;
 
 	private StarSystemNode levelStarSystemNode;
+
+	private Planet focusedPlanet;
+
+	private Planet levelPlanet;
+
+	private Type levelScanViewWindowType;
 
 	public GuiGameWindowService(GuiManager guiManager)
 	{
@@ -59,7 +77,25 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		}
 	}
 
-	public Planet FocusedPlanet { get; set; }
+	// A planet focused at the planet level (Next, Previous) takes the view to that planet's level.
+	public Planet FocusedPlanet
+	{
+		get
+		{
+			return this.focusedPlanet;
+		}
+		set
+		{
+			this.focusedPlanet = value;
+			GalaxyViewLevel_PlanetOverview planetLevel = this.CurrentGalaxyViewLevel as GalaxyViewLevel_PlanetOverview;
+			IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+			GameObject galaxyPlanet;
+			if (value != null && planetLevel != null && planetLevel.GalaxyPlanet != null && planetLevel.GalaxyPlanet.Planet != value && galaxyEntityFactoryService != null && galaxyEntityFactoryService.TryGetValue(value.GUID, out galaxyPlanet))
+			{
+				this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_PlanetOverview), galaxyPlanet.GetComponent<AbstractGalaxyPlanet>());
+			}
+		}
+	}
 
 	public GalaxyViewLevel CurrentGalaxyViewLevel { get; private set; }
 
@@ -186,7 +222,8 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 	}
 
 	// The windows of a view level: a star system's level shows its planet labels (managed where the player has a
-	// colony there, seen from orbit elsewhere) and its wrecked motherships, the discovery level its focused planet's label.
+	// colony there, seen from orbit elsewhere) and its wrecked motherships, the discovery level its focused planet's label,
+	// the planet level its planet's screen; each has its scan view window.
 	public void SetGalaxyViewLevel(GalaxyViewLevel galaxyViewLevel, float transitionDuration)
 	{
 		this.CurrentGalaxyViewLevel = galaxyViewLevel;
@@ -209,6 +246,25 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.ShowLevelWindow<PlanetLabelsWindow_SystemOrbital>(starSystemNode != null && !managed, systemChanged);
 		this.ShowLevelWindow<PlanetLabelsWindow_SystemDiscovery>(galaxyViewLevel is GalaxyViewLevel_SystemDiscovery, false);
 		this.ShowLevelWindow<WreckedMothershipLabelWindow>(starSystemNode != null, systemChanged);
+		GalaxyViewLevel_PlanetOverview planetLevel = galaxyViewLevel as GalaxyViewLevel_PlanetOverview;
+		Planet planet = (planetLevel != null && planetLevel.GalaxyPlanet != null) ? planetLevel.GalaxyPlanet.Planet : null;
+		if (planet != null)
+		{
+			this.focusedPlanet = planet;
+			this.guiManager.HideWindow<StarSystemScreen>(false);
+			this.guiManager.GetWindow<PlanetScreen>(true).Planet = planet;
+			this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.PlanetOverviewLayer);
+		}
+		else if (galaxyViewLevel is GalaxyViewLevel_SystemManagement)
+		{
+			this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.SystemManagementLayer);
+		}
+		bool planetChanged = planet != this.levelPlanet;
+		this.levelPlanet = planet;
+		this.ShowLevelWindow<PlanetScreen>(planet != null, planetChanged);
+		this.levelScanViewWindowType = (planet != null) ? typeof(PlanetScanViewWindow) : ((starSystemNode == null) ? null : (managed ? typeof(StarSystemManagementScanViewWindow) : typeof(StarSystemOrbitalScanViewWindow)));
+		this.ShowScanViewWindows(systemChanged || planetChanged);
+		this.RefreshTopTitle();
 	}
 
 	public void RequestGalaxyOverviewViewLevel(IGameEntityWithGalaxyPosition entityToFocus)
@@ -403,6 +459,8 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
 		this.levelStarSystemNode = null;
+		this.levelPlanet = null;
+		this.levelScanViewWindowType = null;
 	}
 
 	private void BindToGame(Cyrotor.Unity.Gui.GuiWindow window)
@@ -424,6 +482,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			{
 				this.LayerDescriptorChanged(this, new LayerDescriptorChangedEventArgs(layerDescriptor));
 			}
+			this.ShowScanViewWindows(false);
 		}
 	}
 
@@ -451,6 +510,44 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		if (show && !window.Shown)
 		{
 			this.Try(typeof(T).Name, () => this.guiManager.ShowWindow(window, false));
+		}
+	}
+
+	// The scan view shows the window of the galaxy's current layer, or that of the star system's level.
+	private void ShowScanViewWindows(bool bindingChanged)
+	{
+		Type shown = null;
+		if (this.IsInGalaxyScanView)
+		{
+			GuiGameWindowService.GalaxyScanViewWindowTypes.TryGetValue(this.LayerDescriptorCurrent, out shown);
+		}
+		else if (this.IsInScanView)
+		{
+			shown = this.levelScanViewWindowType;
+		}
+		this.ShowLevelWindow<DiplomacyScanViewWindow>(shown == typeof(DiplomacyScanViewWindow), bindingChanged);
+		this.ShowLevelWindow<TradeScanViewWindow>(shown == typeof(TradeScanViewWindow), bindingChanged);
+		this.ShowLevelWindow<EconomyScanViewWindow>(shown == typeof(EconomyScanViewWindow), bindingChanged);
+		this.ShowLevelWindow<StarSystemOverviewScanViewWindow>(shown == typeof(StarSystemOverviewScanViewWindow), bindingChanged);
+		this.ShowLevelWindow<StarSystemManagementScanViewWindow>(shown == typeof(StarSystemManagementScanViewWindow), bindingChanged);
+		this.ShowLevelWindow<StarSystemOrbitalScanViewWindow>(shown == typeof(StarSystemOrbitalScanViewWindow), bindingChanged);
+		this.ShowLevelWindow<PlanetScanViewWindow>(shown == typeof(PlanetScanViewWindow), bindingChanged);
+	}
+
+	// The overlay's title tells the view's level (a system's, a planet's, the galaxy's) while no other screen is over it.
+	private void RefreshTopTitle()
+	{
+		GameOverlayWindow gameOverlayWindow = this.guiManager.GetWindow<GameOverlayWindow>(false);
+		foreach (Cyrotor.Unity.Gui.GuiWindow window in this.guiManager.Windows)
+		{
+			if (window is GuiScreen && window.Shown && !(window is StarSystemScreen) && !(window is PlanetScreen))
+			{
+				return;
+			}
+		}
+		if (gameOverlayWindow != null && gameOverlayWindow.GameReady)
+		{
+			this.Try(typeof(GameOverlayWindow).Name, () => gameOverlayWindow.UpdateTopTitle(null));
 		}
 	}
 
@@ -487,13 +584,19 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		{
 			this.ScreenVisibilityChanged(this, EventArgs.Empty);
 		}
+		if (sender is GuiScreen)
+		{
+			this.RefreshTopTitle();
+		}
 	}
 
-	// The scan view shows its overlay (banners, hacking dashboard) and its node labels.
+	// The scan view shows its overlay (banners, hacking dashboard), its node labels and the window of its layer or level.
 	private void ViewService_ScanViewSwitched(object sender, ScanViewSwitchedEventArgs e)
 	{
 		this.ShowLevelWindow<ScanNodeLabelsWindow>(e.InScanViewMode, false);
 		this.ShowLevelWindow<ScanOverlayWindow>(e.InScanViewMode, false);
+		this.ShowScanViewWindows(false);
+		this.RefreshTopTitle();
 		if (this.ScanViewSwitched != null)
 		{
 			this.ScanViewSwitched(this, e);

@@ -130,6 +130,13 @@ namespace Cyrotor.Unity.Gui
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
 					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(fieldType));
 					field.SetValue(component, widget);
+					if (widget is AgePrimitiveCurve)
+					{
+						// A prefab's curve is drawn between its two ends.
+						((AgePrimitiveCurve)widget).AddPoint(new AgePrimitiveCurve.CurvePoint());
+						((AgePrimitiveCurve)widget).AddPoint(new AgePrimitiveCurve.CurvePoint());
+					}
+
 					foreach (Type readType in GuiPrefab.ComponentTypesReadFrom(field, (path.Count > 1) ? path[path.Count - 2] : null))
 					{
 						if (!Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
@@ -226,6 +233,19 @@ namespace Cyrotor.Unity.Gui
 				Component item = gameObject.AddComponent(itemType);
 				GuiPrefab.Fill(item, path);
 				GuiPrefab.Awake(item);
+			}
+			else if (itemType != null && itemType.IsAbstract)
+			{
+				// An abstract item is the kind of it that its owner's code reads from the copies.
+				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
+				{
+					if (itemType.IsAssignableFrom(readType) && !readType.IsAbstract && !path.Contains(readType) && !Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
+					{
+						Component item = gameObject.AddComponent(readType);
+						GuiPrefab.Fill(item, path);
+						GuiPrefab.Awake(item);
+					}
+				}
 			}
 			else if (itemType == null)
 			{
@@ -324,7 +344,14 @@ namespace Cyrotor.Unity.Gui
 		private static IEnumerable<Type> ItemTypesReadBy(Type owner)
 		{
 			List<Type> readTypes = new List<Type>();
-			foreach (MethodInfo method in owner.GetMethods(GuiPrefab.FieldFlags))
+			// An iterator's or a lambda's code stands in a class nested in the owner.
+			List<MethodInfo> methods = new List<MethodInfo>(owner.GetMethods(GuiPrefab.FieldFlags));
+			foreach (Type nested in owner.GetNestedTypes(BindingFlags.NonPublic))
+			{
+				methods.AddRange(nested.GetMethods(GuiPrefab.FieldFlags));
+			}
+
+			foreach (MethodInfo method in methods)
 			{
 				MethodBody body = method.GetMethodBody();
 				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
