@@ -5,7 +5,7 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// The engine's frame loop: calls the magic methods (Awake, Start, Update, LateUpdate, OnApplicationQuit) of the
+/// The engine's frame loop: calls the magic methods (Awake, Start, FixedUpdate, Update, LateUpdate, OnApplicationQuit) of the
 /// MonoBehaviours of active GameObjects by name, and steps the coroutines each MonoBehaviour keeps.
 /// </summary>
 public class EngineLoop
@@ -125,6 +125,14 @@ public class EngineLoop
 		if (!quitAsked && Cyrotor.Unity.Framework.Application.IsQuitting)
 		{
 			return;
+		}
+		// One physics step a frame.
+		foreach (MonoBehaviour behaviour in behaviours)
+		{
+			if (behaviour.isActiveAndEnabled)
+			{
+				this.Invoke(behaviour, "FixedUpdate");
+			}
 		}
 		foreach (MonoBehaviour behaviour in behaviours)
 		{
