@@ -581,6 +581,8 @@ public partial class DepartmentOfDomesticAffairs
 		GovernmentDefinition nextGovernmentDefinition = this.GetGovernmentDefinition(order.NextGovernmentDefinitionName);
 		int remainingTurns = (nextGovernmentDefinition != null) ? (int)governmentDefinition.ComputeDuration(senate, nextGovernmentDefinition) : 0;
 		senate.SetGovernment(new ActiveGovernment(governmentDefinition, nextGovernmentDefinition, remainingTurns));
+		// The government changes once in a term between elections at most.
+		senate.GovernmentChangeCooldown = (int)senate.GetPropertyValue(SimulationProperties.Senate.TurnsBetweenElections);
 		if (governmentDefinition.Tags.Contains(GovernmentDefinition.Tag.Anarchy))
 		{
 			this.NotifyEvent(new EventAnarchyStarted(this.empire));

@@ -19,6 +19,8 @@ public partial class DepartmentOfDomesticAffairs : Agency
 
 	private readonly List<SimulationDescriptor> populationEventModifiers = new List<SimulationDescriptor>();
 
+	private int governmentUpdateTurn = -1;
+
 	public DepartmentOfDomesticAffairs(Empire empire)
 		: base(empire)
 	{
@@ -57,6 +59,7 @@ public partial class DepartmentOfDomesticAffairs : Agency
 			yield return enumerator.Current;
 		}
 		base.Empire.RegisterPass("GameClientState_Turn_Begin", "UpdateActiveLaws", this.GameClientState_Turn_Begin_UpdateActiveLaws);
+		base.Empire.RegisterPass("GameClientState_Turn_Begin", "UpdateGovernment", this.GameClientState_Turn_Begin_UpdateGovernment);
 		// The senate starts with the first government and the first politics of the data, until its first election.
 		IDatabase<GovernmentDefinition> governments = Databases.GetDatabase<GovernmentDefinition>(false);
 		if (governments != null && governments.Count > 0)
@@ -100,11 +103,41 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		yield break;
 	}
 
-	// The councils, and the laws in force; read back, each is in force again (its effects come back with it) for the turns it had left.
+	// Once a turn: a game loaded at a turn goes through that turn's beginning again.
+	private IEnumerator GameClientState_Turn_Begin_UpdateGovernment(string context, string name)
+	{
+		if (this.CurrentTurn <= this.governmentUpdateTurn)
+		{
+			yield break;
+		}
+		this.governmentUpdateTurn = this.CurrentTurn;
+		if (this.Senate.UpdateGovernment())
+		{
+			this.NotifyEvent(new EventGovernmentStarted(this.empire, this.Senate.Government));
+		}
+		yield break;
+	}
+
+	// The councils, the government (an anarchy with the turns it had left and the government it leads to) and the laws in force; read back, each is in force again (its effects come back with it) for the turns it had left.
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
 		serializer.SerializeElement<GameEntityGUID, Council>("Councils", this.councilsByOwner);
+		DepartmentOfDomesticAffairs.SavedGovernment government = serializer.SerializeElement<DepartmentOfDomesticAffairs.SavedGovernment>("Government", new DepartmentOfDomesticAffairs.SavedGovernment
+		{
+			Government = (this.Senate.Government != null) ? this.Senate.Government.Definition.Name.ToString() : string.Empty,
+			NextGovernment = (this.Senate.Government != null && this.Senate.Government.NextGovernmentDefinition != null) ? this.Senate.Government.NextGovernmentDefinition.Name.ToString() : string.Empty,
+			RemainingTurns = (this.Senate.Government != null) ? this.Senate.Government.RemainingTurns : 0,
+			Cooldown = this.Senate.GovernmentChangeCooldown,
+			UpdateTurn = this.governmentUpdateTurn
+		});
+		GovernmentDefinition governmentDefinition = (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read && government != null) ? this.GetGovernmentDefinition(government.Government) : null;
+		if (governmentDefinition != null)
+		{
+			this.Senate.SetGovernment(new ActiveGovernment(governmentDefinition, this.GetGovernmentDefinition(government.NextGovernment), government.RemainingTurns));
+			this.Senate.GovernmentChangeCooldown = government.Cooldown;
+			this.governmentUpdateTurn = government.UpdateTurn;
+		}
 		List<DepartmentOfDomesticAffairs.SavedLaw> laws = serializer.SerializeElement<DepartmentOfDomesticAffairs.SavedLaw>("ActiveLaws", this.Senate.ActiveLaws.ConvertAll(activeLaw => new DepartmentOfDomesticAffairs.SavedLaw
 		{
 			GUID = activeLaw.GUID,
@@ -210,6 +243,19 @@ public partial class DepartmentOfDomesticAffairs : Agency
 		{
 			population.RemoveDescriptor(this.populationEventModifiers[index]);
 		}
+	}
+
+	private class SavedGovernment
+	{
+		public string Government;
+
+		public string NextGovernment;
+
+		public int RemainingTurns;
+
+		public int Cooldown;
+
+		public int UpdateTurn;
 	}
 
 	private class SavedLaw

@@ -387,6 +387,11 @@ public static class GameLauncher
 				if (faction is MajorFaction)
 				{
 					Databases.GetOrCreateDatabase<MajorFaction>().Touch((MajorFaction)faction);
+					// Its affinity and traits are the faction traits the GUI describes.
+					foreach (FactionTrait trait in new List<FactionTrait>(faction.EnumerableTraits()) { faction.Affinity })
+					{
+						Databases.GetOrCreateDatabase<FactionTrait>().Touch(trait);
+					}
 				}
 				else if (faction is MinorFaction)
 				{
@@ -420,7 +425,7 @@ public static class GameLauncher
 		GameLauncher.LoadFactions();
 		GameLauncher.LoadDatabase<GameSettingDefinition>(GameLauncher.GameSettingsFileName);
 		// The main menu reads its entries before any game.
-		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement), typeof(ContextualPromptGuiElement), typeof(NewGameScreenGuiElement));
+		GameLauncher.LoadDatabase<Cyrotor.Unity.Gui.GuiElement>("GuiElements.xml", typeof(FleetsScreenGuiElement), typeof(EmpireActionGuiElement), typeof(TechnologyScreenGuiElement), typeof(Cyrotor.Unity.Gui.ExtendedGuiElement), typeof(TechnologyGuiElement2), typeof(GroundBattleOutcomeGuiElement), typeof(AffinityGuiElement), typeof(LoadingWindowGuiElement), typeof(PoliticsGuiElement), typeof(GovernmentGuiElement), typeof(TradableSectionGuiElement), typeof(VictoryScreenGuiElement), typeof(MainMenuScreenGuiElement), typeof(FidsiParametersGuiElement), typeof(ContextualPromptGuiElement), typeof(NewGameScreenGuiElement));
 		Databases.GetOrCreateDatabase<GameSettingRestrictionDefinition>();
 		runtimeService.ChangeRuntime(RuntimeChangeAction.Start, new Cyrotor.Unity.Runtime.Runtime());
 	}

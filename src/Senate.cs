@@ -413,6 +413,24 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 	}
 
 	/// <summary>
+	/// A turn passes: the cooldown on government changes counts down, and so do an anarchy's turns;
+	/// once they are over, the government that follows it starts. True when it did.
+	/// </summary>
+	public bool UpdateGovernment()
+	{
+		if (this.GovernmentChangeCooldown > 0)
+		{
+			this.GovernmentChangeCooldown--;
+		}
+		if (this.Government == null || this.Government.RemainingTurns <= 0 || --this.Government.RemainingTurns > 0 || this.Government.NextGovernmentDefinition == null)
+		{
+			return false;
+		}
+		this.SetGovernment(new ActiveGovernment(this.Government.NextGovernmentDefinition, null, 0));
+		return true;
+	}
+
+	/// <summary>
 	/// A rebellion throws the senate into the anarchy of its government, coming back to the same one.
 	/// </summary>
 	public void ServerTriggerRebellion()

@@ -1,10 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Gui;
+using UnityEngine;
 
 /// <summary>
-/// The senate screen: the senators panel, the laws, and the support thresholds (in percent of the
-/// support gauge) from which a politics reaches each support level above the first.
+/// The senate screen: the senators panel, the laws, the government and support history side panels,
+/// and the support thresholds (in percent of the support gauge) from which a politics reaches each
+/// support level above the first.
 /// </summary>
 public class SenateScreen : GuiScreen
 {
@@ -13,6 +15,14 @@ public class SenateScreen : GuiScreen
 	public SenatorsPanel SenatorsPanel;
 
 	public ActiveLawsPanel ActiveLawsPanel;
+
+	public Transform GovernmentTypeSidePanelPrefab;
+
+	public Transform SupportHistorySidePanelPrefab;
+
+	public GovernmentTypeSidePanel GovernmentTypeSidePanel { get; private set; }
+
+	public SupportHistorySidePanel SupportHistorySidePanel { get; private set; }
 
 	public void HighlightPolitics(string politicsName)
 	{
@@ -32,16 +42,20 @@ public class SenateScreen : GuiScreen
 		yield return base.Load();
 		this.SenatorsPanel.Load();
 		this.ActiveLawsPanel.Load();
+		this.GovernmentTypeSidePanel = this.sidePanelsWindow.AddSidePanel<GovernmentTypeSidePanel>(this.GovernmentTypeSidePanelPrefab);
+		this.SupportHistorySidePanel = this.sidePanelsWindow.AddSidePanel<SupportHistorySidePanel>(this.SupportHistorySidePanelPrefab);
 	}
 
 	protected override void Unload()
 	{
+		this.sidePanelsWindow.RemoveSidePanel(this.SupportHistorySidePanel);
+		this.sidePanelsWindow.RemoveSidePanel(this.GovernmentTypeSidePanel);
 		this.ActiveLawsPanel.Unload();
 		this.SenatorsPanel.Unload();
 		base.Unload();
 	}
 
-	// Both panels show the senate of the player's empire.
+	// The panels show the senate of the player's empire.
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
@@ -50,10 +64,19 @@ public class SenateScreen : GuiScreen
 		this.SenatorsPanel.Show(instant);
 		this.ActiveLawsPanel.Bind(senate);
 		this.ActiveLawsPanel.Show(instant);
+		this.GovernmentTypeSidePanel.Bind(senate);
+		this.sidePanelsWindow.ShowSidePanel(this.GovernmentTypeSidePanel);
+		this.SupportHistorySidePanel.Bind(senate);
+		this.sidePanelsWindow.ShowSidePanel(this.SupportHistorySidePanel);
+		this.sidePanelsWindow.RefreshVisibleSidePanelsNow();
 	}
 
 	protected override void OnBeginHide(bool instant)
 	{
+		this.sidePanelsWindow.HideSidePanel(this.SupportHistorySidePanel);
+		this.SupportHistorySidePanel.Unbind();
+		this.sidePanelsWindow.HideSidePanel(this.GovernmentTypeSidePanel);
+		this.GovernmentTypeSidePanel.Unbind();
 		this.ActiveLawsPanel.Hide(instant);
 		this.ActiveLawsPanel.Unbind();
 		this.SenatorsPanel.Hide(instant);

@@ -470,6 +470,36 @@ public class EconomyJobTests
 	}
 
 	[Fact]
+	public void TheGovernmentChangedFromTheSenateScreenGoesThroughItsAnarchyAndThenCoolsDown()
+	{
+		List<string> governments = new List<string>();
+		List<string> refusals = new List<string>();
+		EconomyJobTests.Play(6, (turn, empire) =>
+		{
+			DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+			governments.Add(domesticAffairs.Senate.Government.Definition.Name.ToString());
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				refusals.Add(EconomyJobTests.ChangeGovernmentFromTheSenateScreen("GovernmentDictatorship"));
+				EconomyJobTests.ResearchFromTheTechnologyScreen("TechnologyDefinitionEmpireDevelopment6");
+			}
+			else if (domesticAffairs.GovernmentGameplayUnlocked && governments.Count(name => name == "GovernmentAnarchy") == 0 && refusals.Count == 1)
+			{
+				refusals.Add(EconomyJobTests.ChangeGovernmentFromTheSenateScreen("GovernmentDictatorship"));
+			}
+			else if (governments[governments.Count - 1] == "GovernmentDictatorship" && refusals.Count == 2)
+			{
+				refusals.Add(EconomyJobTests.ChangeGovernmentFromTheSenateScreen("GovernmentRepublic"));
+			}
+		});
+
+		Assert.Equal(new[] { "FailureTechnology", null, "GovernmentChangeCooldown" }, refusals.Select(refusal => (refusal == null) ? null : new[] { "FailureTechnology", "GovernmentChangeCooldown" }.First(flag => refusal.Contains(flag))));
+		// Validated at turn 2, the two turns' anarchy ends as turn 4 begins.
+		Assert.Equal(new[] { "GovernmentRepublic", "GovernmentRepublic", "GovernmentRepublic", "GovernmentAnarchy", "GovernmentDictatorship", "GovernmentDictatorship" }, governments);
+	}
+
+	[Fact]
 	public void TheHomeSystemsPopulationGrowsUntilItIsUnhappyAndItsRebellionRises()
 	{
 		List<int> population = new List<int>();
@@ -490,6 +520,23 @@ public class EconomyJobTests
 
 		Assert.Equal(new[] { 4, 5, 5, 6, 6, 7 }, population);
 		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 10f, 20f }, rebellion);
+	}
+
+	// The user opens the senate screen from the control banner, its government panel's change button opens
+	// the government window, where the user picks a government's card and validates when the button lets
+	// them: null then, else the button's tooltip (the reason).
+	private static string ChangeGovernmentFromTheSenateScreen(string governmentName)
+	{
+		ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>(false).ControlBanner.Toggles.First(candidate => candidate.Screen is SenateScreen);
+		toggle.Toggle.Switch();
+		((SenateScreen)toggle.Screen).GovernmentTypeSidePanel.SendMessage("OnChangeGovernmentCb", null);
+		GovernmentModalWindow window = Gui.GuiService.GetWindow<GovernmentModalWindow>(false);
+		Assert.True(window.Shown);
+		window.AvailableGovernmentsTable.GetComponentsInChildren<GovernmentItem>().First(item => item.GuiGovernment.Name == governmentName).SendMessage("OnClickCb", null);
+		string refusal = window.ValidateButton.Enable ? null : window.ValidateButton.AgeTooltip.Content;
+		window.gameObject.SendMessage(window.ValidateButton.Enable ? "OnValidateCb" : "OnCancelCb", null);
+		toggle.Toggle.Switch();
+		return refusal;
 	}
 
 	// The user opens the senate screen from the control banner, its active laws panel's manage button

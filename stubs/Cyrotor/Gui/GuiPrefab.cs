@@ -324,14 +324,15 @@ namespace Cyrotor.Unity.Gui
 		private static IEnumerable<Type> ItemTypesReadBy(Type owner)
 		{
 			List<Type> readTypes = new List<Type>();
-			foreach (MethodInfo method in owner.GetMethods(GuiPrefab.FieldFlags))
+			List<MethodBase> methods = new List<MethodBase>(owner.GetMethods(GuiPrefab.FieldFlags));
+			for (int methodIndex = 0; methodIndex < methods.Count; methodIndex++)
 			{
-				MethodBody body = method.GetMethodBody();
+				MethodBody body = methods[methodIndex].GetMethodBody();
 				byte[] code = (body != null) ? body.GetILAsByteArray() : new byte[0];
 				for (int index = 0; index + 5 <= code.Length; index++)
 				{
-					// call or callvirt <generic method instance>.
-					if ((code[index] != 0x28 && code[index] != 0x6F) || code[index + 4] != 0x2B)
+					// call or callvirt <generic method instance>, or call <method> (a shared refresher given the item first).
+					if ((code[index] != 0x28 && code[index] != 0x6F) || (code[index + 4] != 0x2B && (code[index] != 0x28 || code[index + 4] != 0x06)))
 					{
 						continue;
 					}
@@ -343,6 +344,17 @@ namespace Cyrotor.Unity.Gui
 					}
 					catch (ArgumentException)
 					{
+						continue;
+					}
+
+					if (code[index + 4] == 0x06)
+					{
+						ParameterInfo[] parameters = called.GetParameters();
+						if (called.IsStatic && parameters.Length > 0 && parameters[0].ParameterType == typeof(AgeTransform) && !methods.Contains(called))
+						{
+							methods.Add(called);
+						}
+
 						continue;
 					}
 

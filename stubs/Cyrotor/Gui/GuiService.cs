@@ -67,6 +67,7 @@ namespace Cyrotor.Unity.Gui
 			GameObject gameObject = new GameObject(typeof(T).Name);
 			gameObject.transform.parent = this.Parent;
 			gameObject.AddComponent<AgeTransform>();
+			gameObject.AddComponent<AgeTooltip>();
 			T created = gameObject.AddComponent<T>();
 			created.AgeTransform.Visible = false;
 			GuiPrefab.Fill(created);

@@ -262,7 +262,7 @@ namespace Cyrotor.Unity.Framework
 		private static bool IsText(Type type)
 		{
 			type = Nullable.GetUnderlyingType(type) ?? type;
-			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(StaticString) || type == typeof(decimal);
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(StaticString) || type == typeof(decimal) || type == typeof(Tags);
 		}
 
 		private static object ReadText(Type type, string text)
@@ -277,6 +277,11 @@ namespace Cyrotor.Unity.Framework
 			if (type == typeof(StaticString))
 			{
 				return new StaticString(text);
+			}
+
+			if (type == typeof(Tags))
+			{
+				return new Tags(text.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries));
 			}
 
 			if (type.IsEnum)
