@@ -484,7 +484,7 @@ public class EconomyJobTests
 				refusals.Add(EconomyJobTests.ChangeGovernmentFromTheSenateScreen("GovernmentDictatorship"));
 				EconomyJobTests.ResearchFromTheTechnologyScreen("TechnologyDefinitionEmpireDevelopment6");
 			}
-			else if (domesticAffairs.GovernmentGameplayUnlocked && governments.Count(name => name == "GovernmentAnarchy") == 0 && refusals.Count == 1)
+			else if (domesticAffairs.GovernmentGameplayUnlocked && refusals.Count == 1)
 			{
 				refusals.Add(EconomyJobTests.ChangeGovernmentFromTheSenateScreen("GovernmentDictatorship"));
 			}
@@ -494,7 +494,11 @@ public class EconomyJobTests
 			}
 		});
 
-		Assert.Equal(new[] { "FailureTechnology", null, "GovernmentChangeCooldown" }, refusals.Select(refusal => (refusal == null) ? null : new[] { "FailureTechnology", "GovernmentChangeCooldown" }.First(flag => refusal.Contains(flag))));
+		// Refused before the technology, validated, then refused during the cooldown.
+		Assert.Equal(3, refusals.Count);
+		Assert.Contains("FailureTechnology", refusals[0]);
+		Assert.Null(refusals[1]);
+		Assert.Contains("GovernmentChangeCooldown", refusals[2]);
 		// Validated at turn 2, the two turns' anarchy ends as turn 4 begins.
 		Assert.Equal(new[] { "GovernmentRepublic", "GovernmentRepublic", "GovernmentRepublic", "GovernmentAnarchy", "GovernmentDictatorship", "GovernmentDictatorship" }, governments);
 	}
