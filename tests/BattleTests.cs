@@ -503,14 +503,30 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void AfterAGroundBattleItsReportWindowOpenedFromItsNotificationIsTitledWithThePlayersResult()
+	public void AfterAGroundBattleItsReportWindowOpenedFromItsNotificationIsTitledWithThePlayersResultAndShowsThePickedStrategysManpowerLimit()
 	{
 		string title = null;
+		string manpower = null;
+		List<string> setupManpower = new List<string>();
 		MinorEmpire minor;
 		NodePosition home;
 		float manpowerAfterBattle;
 		BattleTests.InvadeAMinorsHomeSystem(4, 6, out minor, out home, out manpowerAfterBattle, (sender, e) =>
 		{
+			EventGroundBattleSetup setup = e.RaisedEvent as EventGroundBattleSetup;
+			if (setup != null && setup.Empire == Gui.PlayerEmpire)
+			{
+				// The player picks the siege's card, then the assault's, before the battle starts.
+				GroundBattleSetupNotificationWindow window = (GroundBattleSetupNotificationWindow)BattleTests.OpenTheNotificationWindow<NotificationGroundBattleSetup>(each => each.GroundBattle == setup.GroundBattle);
+				List<GroundBattlePlayCard> cards = window.GroundBattlePlayCardAccordionSlider.CardTable.GetChildren<GroundBattlePlayCard>(true);
+				foreach (string play in new[] { "GroundBattleStrategySiege", "GroundBattleStrategyAssault" })
+				{
+					cards.Find(card => card.PlayName == play).SendMessage("OnToggleCb", null);
+					window.RefreshNow();
+					setupManpower.Add(window.LeftContenderPanel.ManpowerValueLabel.Text);
+				}
+			}
+
 			EventGroundBattleReport report = e.RaisedEvent as EventGroundBattleReport;
 			if (report != null && report.Empire == Gui.PlayerEmpire)
 			{
@@ -519,10 +535,14 @@ public class BattleTests
 				GroundBattleReportNotificationWindow window = (GroundBattleReportNotificationWindow)BattleTests.OpenTheNotificationWindow<NotificationGroundBattleReport>(each => true);
 				window.RefreshNow();
 				title = window.BattleTitle.Text;
+				manpower = window.LeftContenderPanel.ManpowerValueLabel.Text;
 			}
 		});
 
 		Assert.Matches("^%EndBattleStatus(Minor|Major|Decisive)VictoryTitle$", title);
+		// The assault raises the attackers' limit of 50 by 10 (the siege keeps it): 60 of their 80 land.
+		Assert.Equal(new[] { "50/50 [manPower]", "60/" + Gui.ColorizeText("60[positiveImpactWhite]", Gui.ColorPositiveGreen) + " [manPower]" }, setupManpower);
+		Assert.EndsWith("/60 [manPower]", manpower);
 	}
 
 	[Fact]
@@ -640,8 +660,8 @@ public class BattleTests
 			else if (turn == 3)
 			{
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				events.EventRaised += BattleTests.ChooseAsThePlayer;
 				events.EventRaised += alsoAtTheBattle;
+				events.EventRaised += BattleTests.ChooseAsThePlayer;
 				BattleTests.Press<FleetActionButtonGroundBattle>(defense.Fleets[defense.Fleets.Count - 1]);
 			}
 			else if (turn == 4 && target.GetAgency<DepartmentOfTheInterior>().HomeSystem != null)

@@ -102,7 +102,7 @@ namespace Cyrotor.Unity.Gui
 
 					if (fieldType == typeof(GameObject) && field.Name.EndsWith("Prefab", StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path, component.GetType()).gameObject);
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - "Prefab".Length), field.DeclaringType, path, component.GetType(), component.name).gameObject);
 						continue;
 					}
 
@@ -123,7 +123,7 @@ namespace Cyrotor.Unity.Gui
 					string suffix = field.Name.EndsWith("Model", StringComparison.Ordinal) ? "Model" : "Prefab";
 					if (fieldType == typeof(Transform) && field.Name.EndsWith(suffix, StringComparison.Ordinal))
 					{
-						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - suffix.Length), field.DeclaringType, path, component.GetType()));
+						field.SetValue(component, GuiPrefab.CreatePrefab(field.Name.Substring(0, field.Name.Length - suffix.Length), field.DeclaringType, path, component.GetType(), component.name));
 						continue;
 					}
 
@@ -241,7 +241,7 @@ namespace Cyrotor.Unity.Gui
 		// An item prefab (a field named after its item, "XPrefab") holds its item, the component named X
 		// or XItem when there is one, else the game's components and the drawn widgets its owner's code reads from items;
 		// it stays out of the scene, its copies go in.
-		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind)
+		private static Transform CreatePrefab(string itemName, Type owner, List<Type> path, Type kind, string ownerName)
 		{
 			Assembly assembly = owner.Assembly;
 			GameObject gameObject = new GameObject(itemName);
@@ -280,9 +280,11 @@ namespace Cyrotor.Unity.Gui
 				}
 				foreach (Type readType in GuiPrefab.ItemTypesReadBy(owner))
 				{
-					if (!path.Contains(readType) && !GuiPrefab.KindOf(readType, owner, kind).IsAbstract && !Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
+					// Or the kind of it that the owner's object is named for (a GroundBattlePlayCardAccordionSlider holds GroundBattlePlayCards).
+					Type itemKind = Array.Find(assembly.GetTypes(), derived => derived.IsSubclassOf(readType) && !derived.IsAbstract && ownerName == derived.Name + owner.Name) ?? GuiPrefab.KindOf(readType, owner, kind);
+					if (!path.Contains(readType) && !itemKind.IsAbstract && !Array.Exists(gameObject.GetComponents<Component>(), held => readType.IsInstanceOfType(held)))
 					{
-						Component item = gameObject.AddComponent(GuiPrefab.KindOf(readType, owner, kind));
+						Component item = gameObject.AddComponent(itemKind);
 						GuiPrefab.Fill(item, path);
 						GuiPrefab.Awake(item);
 					}
