@@ -26,4 +26,13 @@ public class PlanetScreen : GuiScreen
 		Gui.GuiGameWindowService.FocusedPlanet = planets[next];
 		return true;
 	}
+
+	// The title's close button goes back to the level of the planet's system.
+	private void OnTitleCloseCb(UnityEngine.GameObject obj = null)
+	{
+		if (this.Planet != null)
+		{
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(this.Planet.StarSystemNode.GUID);
+		}
+	}
 }

@@ -187,6 +187,43 @@ public class StarSystemScreenTests
 		Assert.Equal(new[] { true, true, false }, inTheHangar);
 	}
 
+	// A left click on a planet at the home system's level, passed on by the cursor under the mouse, opens the planet
+	// level, whose scan window shows the planet's figures within its type's bounds; the title's close goes back.
+	[Fact]
+	public void APlanetClickedAtTheHomeSystemsLevelShowsItsTypesFiguresAndItsCloseButtonGoesBack()
+	{
+		List<string> types = new List<string>();
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			StarSystemScreen screen = StarSystemScreenTests.OpenTheHomeSystem(empire);
+			GameOverlayWindow overlay = Gui.GuiService.GetWindow<GameOverlayWindow>(false);
+			foreach (Planet planet in screen.StarSystemNode.Planets)
+			{
+				GameObject planetObject;
+				Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(planet.GUID, out planetObject);
+				Cyrotor.Unity.View.CursorTarget[] targets = { planetObject.GetComponent<GalaxyPlanetCursorTarget>() };
+				HackingJobTests.Call(Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor, "OnCursorClick", Cyrotor.Unity.View.MouseButton.Left, targets);
+				overlay.SendMessage("OnTitleScanCb", null);
+				PlanetScanViewWindow window = Gui.GuiService.GetWindow<PlanetScanViewWindow>(false);
+				GuiPlanetTypeBaseStats.Stat radius = Cyrotor.Unity.Framework.Databases.GetDatabase<GuiPlanetTypeBaseStats>(false).GetValue(planet.Type).Stats[0];
+				string shown = window.PlanetStatsCategoryItemsTableLeft.GetChildren<PlanetStatsCategoryItem>(false)[0].EntriesLabel.Text;
+				Assert.Equal(planet, window.Planet);
+				Assert.InRange(float.Parse(shown.Split(' ')[1]), radius.Min, radius.Max);
+				types.Add(planet.Type);
+				overlay.SendMessage("OnTitleScanCb", null);
+				overlay.TopTitlePanel.CloseButton.OnActivateObject.SendMessage("OnTitleCloseCb", null);
+				Assert.True(screen.Shown && !Gui.GuiService.GetWindow<PlanetScreen>(false).Shown);
+			}
+		});
+		Assert.True(types.Distinct().Count() > 1);
+	}
+
 	// The user opens the home system from its label on the galaxy.
 	internal static StarSystemScreen OpenTheHomeSystem(Empire empire)
 	{

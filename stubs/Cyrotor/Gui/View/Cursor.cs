@@ -1,4 +1,4 @@
-// Stand-in for the framework's view: a cursor mode activated by the cursor service; clicks and hovers are passed in by the caller.
+// Stand-in for the framework's view: a cursor mode activated by the cursor service; clicks and hovers are passed in by the caller, and a click on to the targets under the cursor.
 namespace Cyrotor.Unity.View
 {
 	using UnityEngine;
@@ -72,7 +72,7 @@ namespace Cyrotor.Unity.View
 		{
 		}
 
-		// A click reports the targets under the cursor, then selects those that accept selection.
+		// A click reports the targets under the cursor, selects those that accept selection, then is passed to each target.
 		protected virtual void OnCursorClick(MouseButton mouseButton, params CursorTarget[] cursorTargets)
 		{
 			if (this.Click != null)
@@ -91,6 +91,16 @@ namespace Cyrotor.Unity.View
 				}
 			}
 			this.ReportSelection(cursorTargets, selected);
+			if (cursorTargets != null)
+			{
+				foreach (CursorTarget cursorTarget in cursorTargets)
+				{
+					if (cursorTarget != null)
+					{
+						cursorTarget.OnCursorClick(mouseButton);
+					}
+				}
+			}
 		}
 
 		internal void ReportSelection(CursorTarget[] cursorTargets, System.Collections.Generic.List<CursorTarget> selected)

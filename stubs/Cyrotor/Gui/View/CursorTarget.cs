@@ -107,7 +107,7 @@ namespace Cyrotor.Unity.View
 		{
 		}
 
-		protected virtual void OnCursorClick(MouseButton mouseButton)
+		protected internal virtual void OnCursorClick(MouseButton mouseButton)
 		{
 		}
 
