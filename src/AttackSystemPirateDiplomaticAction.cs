@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
@@ -20,6 +21,9 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 	private readonly List<Fleet> contenders = new List<Fleet>();
 
 	private readonly List<GameEntityGUID> missionGUIDs = new List<GameEntityGUID>();
+
+	// What the contenders leeched at the target, by resource.
+	private Dictionary<StaticString, float> leechedResources = new Dictionary<StaticString, float>();
 
 	// The contenders read from a save, found again by Load.
 	private List<GameEntityGUID> contenderGUIDs;
@@ -52,6 +56,19 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		get
 		{
 			return this.contenders;
+		}
+	}
+
+	// The ships of the other side that the contenders' battles at the target destroyed, and those they left damaged.
+	public int DestroyedShipsCount { get; private set; }
+
+	public int DamagedShipsCount { get; private set; }
+
+	public Dictionary<StaticString, float> LeechedResources
+	{
+		get
+		{
+			return this.leechedResources;
 		}
 	}
 
@@ -124,6 +141,67 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		}
 		this.contenders.Add(fleet);
 		this.missionGUIDs.Add(missionGUID);
+	}
+
+	/// <summary>
+	/// The marks running against the empires' targets.
+	/// </summary>
+	public static IEnumerable<AttackSystemPirateDiplomaticAction> GetActiveMarks()
+	{
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		Game game = Game.GetGame() as Game;
+		for (int index = 0; piratesManagementService != null && game != null && index < game.Empires.Length; index++)
+		{
+			AttackSystemPirateDiplomaticAction mark = piratesManagementService.GetActivePirateMark(index);
+			if (mark != null)
+			{
+				yield return mark;
+			}
+		}
+	}
+
+	/// <summary>
+	/// A battle reported at the target where a contender fought: the opposing ships destroyed and damaged count.
+	/// </summary>
+	public void ClientCountEncounter(Encounter encounter)
+	{
+		if (encounter.Orbit == null || this.TargetNode == null || encounter.Orbit.NodePosition != this.TargetNode.NodePosition)
+		{
+			return;
+		}
+		foreach (EncounterGroup group in encounter.Groups)
+		{
+			EncounterGroup enemyGroup = encounter.GetEnemyGroup(group.Index);
+			if (enemyGroup == null || !group.Contenders.Exists(contender => Array.Exists(contender.Garrisons, garrison => this.contenders.Contains(garrison.Garrison as Fleet))))
+			{
+				continue;
+			}
+			foreach (EncounterShip encounterShip in enemyGroup.GetNonHeroEncounterShips())
+			{
+				if (encounterShip.Status == EncounterEntityStatus.Destroyed)
+				{
+					this.DestroyedShipsCount++;
+				}
+				else if (encounterShip.GetPropertyValue(SimulationProperties.Ship.Health) < encounterShip.GetPropertyValue(SimulationProperties.Ship.MaximumHealth))
+				{
+					this.DamagedShipsCount++;
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A contender took resources from the target.
+	/// </summary>
+	public void ClientCountLeech(Fleet fleet, StaticString resourceName, float amount)
+	{
+		if (!this.contenders.Contains(fleet) || this.TargetNode == null || fleet.NodePosition != this.TargetNode.NodePosition)
+		{
+			return;
+		}
+		float leeched;
+		this.leechedResources.TryGetValue(resourceName, out leeched);
+		this.leechedResources[resourceName] = leeched + amount;
 	}
 
 	/// <summary>
@@ -201,6 +279,8 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		this.RemainingTurns = serializer.SerializeAttribute<int>("RemainingTurns", this.RemainingTurns);
 		this.HasBeenInterrupted = serializer.SerializeAttribute<bool>("HasBeenInterrupted", this.HasBeenInterrupted);
 		this.BountyPaid = serializer.SerializeAttribute<bool>("BountyPaid", this.BountyPaid);
+		this.DestroyedShipsCount = serializer.SerializeAttribute<int>("DestroyedShipsCount", this.DestroyedShipsCount);
+		this.DamagedShipsCount = serializer.SerializeAttribute<int>("DamagedShipsCount", this.DamagedShipsCount);
 	}
 
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
@@ -208,6 +288,7 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		base.SerializeElements(serializer, versionProvider);
 		this.contenderGUIDs = serializer.SerializeElement<GameEntityGUID>("Contenders", this.contenders.ConvertAll(fleet => fleet.GUID), "GUID");
 		serializer.SerializeElement<GameEntityGUID>("MissionGUIDs", this.missionGUIDs, "GUID");
+		this.leechedResources = serializer.SerializeElement<StaticString, float>("LeechedResources", this.leechedResources);
 	}
 
 	public override void Serialize(BinaryWriter writer)
@@ -216,6 +297,8 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		writer.Write(this.RemainingTurns);
 		writer.Write(this.HasBeenInterrupted);
 		writer.Write(this.BountyPaid);
+		writer.Write(this.DestroyedShipsCount);
+		writer.Write(this.DamagedShipsCount);
 	}
 
 	public override void Deserialize(BinaryReader reader)
@@ -224,6 +307,8 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
 		this.RemainingTurns = reader.ReadInt32();
 		this.HasBeenInterrupted = reader.ReadBoolean();
 		this.BountyPaid = reader.ReadBoolean();
+		this.DestroyedShipsCount = reader.ReadInt32();
+		this.DamagedShipsCount = reader.ReadInt32();
 	}
 
 	private void Interrupt()

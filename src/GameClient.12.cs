@@ -259,6 +259,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				service2.Notify(new EventBattleLost(item7.Empire, encounter));
 			}
 		}
+		foreach (AttackSystemPirateDiplomaticAction pirateMark in AttackSystemPirateDiplomaticAction.GetActiveMarks())
+		{
+			pirateMark.ClientCountEncounter(encounter);
+		}
 		foreach (EncounterContender contender in enumerable)
 		{
 			EventBattleEnded gameEvent = new EventBattleEnded(contender.Empire, encounter);

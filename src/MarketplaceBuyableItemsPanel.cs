@@ -13,6 +13,14 @@ public class MarketplaceBuyableItemsPanel : GuiPanel
 	// The quantity picked of each tradable, by its UID.
 	private readonly Dictionary<ulong, int> selectedQuantities = new Dictionary<ulong, int>();
 
+	// The lines' table: a line is its lot's toggle, with no cells of its own.
+	private readonly TableGuiElement tradableLinesTable = new TableGuiElement();
+
+	// The table of the lots, a line each.
+	public AgeTransform TradablesTable;
+
+	public Transform TradableLinePrefab;
+
 	public MarketplacePanel MarketplacePanel { get; private set; }
 
 	public GuiEmpire InspectedGuiEmpire { get; private set; }
@@ -59,6 +67,21 @@ public class MarketplaceBuyableItemsPanel : GuiPanel
 				}
 			}
 		}
+		List<IGuiTradable> guiTradables = new List<IGuiTradable>();
+		this.AvailableGuiTradableSections.ForEach(section => guiTradables.AddRange(section.GuiTradables));
+		this.TradablesTable.ReserveChildren(guiTradables.Count, this.TradableLinePrefab, "TradableLine");
+		this.TradablesTable.RefreshChildrenIList<IGuiTradable>(guiTradables, this.RefreshTradableLine);
+	}
+
+	private void RefreshTradableLine(AgeTransform tableItem, IGuiTradable guiTradable, int index)
+	{
+		tableItem.GetComponent<GuiTableLineBuyable>().Bind(guiTradable, this.tradableLinesTable, this.gameObject, this.gameObject);
+	}
+
+	// A click on a lot's line picks its tradable.
+	private void OnLineSelection(GuiTableLine line)
+	{
+		this.OnSelectTradableCb(((ITradableItem)line).GuiTradable as GuiBuyable);
 	}
 
 	private void OnSelectTradableCb(GuiBuyable guiBuyable)

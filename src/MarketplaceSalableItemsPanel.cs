@@ -14,6 +14,14 @@ public class MarketplaceSalableItemsPanel : GuiPanel
 	// The quantity picked of each resource, by its name.
 	private readonly Dictionary<StaticString, int> selectedQuantities = new Dictionary<StaticString, int>();
 
+	// The lines' table: a line is its lot's toggle, with no cells of its own.
+	private readonly TableGuiElement tradableLinesTable = new TableGuiElement();
+
+	// The table of the lots, a line each.
+	public AgeTransform TradablesTable;
+
+	public Transform TradableLinePrefab;
+
 	public MarketplacePanel MarketplacePanel { get; private set; }
 
 	public GuiEmpire InspectedGuiEmpire { get; private set; }
@@ -60,6 +68,21 @@ public class MarketplaceSalableItemsPanel : GuiPanel
 				}
 			}
 		}
+		List<IGuiTradable> guiTradables = new List<IGuiTradable>();
+		this.AvailableGuiTradableSections.ForEach(section => guiTradables.AddRange(section.GuiTradables));
+		this.TradablesTable.ReserveChildren(guiTradables.Count, this.TradableLinePrefab, "TradableLine");
+		this.TradablesTable.RefreshChildrenIList<IGuiTradable>(guiTradables, this.RefreshTradableLine);
+	}
+
+	private void RefreshTradableLine(AgeTransform tableItem, IGuiTradable guiTradable, int index)
+	{
+		tableItem.GetComponent<GuiTableLineBuyable>().Bind(guiTradable, this.tradableLinesTable, this.gameObject, this.gameObject);
+	}
+
+	// A click on a lot's line picks its tradable.
+	private void OnLineSelection(GuiTableLine line)
+	{
+		this.OnSelectTradableCb(((ITradableItem)line).GuiTradable);
 	}
 
 	private void OnSelectTradableCb(IGuiTradable guiTradable)

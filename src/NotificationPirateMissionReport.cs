@@ -80,6 +80,9 @@ public class NotificationPirateMissionReport : NotificationOnGameNode
 			}
 			AttackSystemPirateDiplomaticActionDefinition definition = pirateAction.Definition as AttackSystemPirateDiplomaticActionDefinition;
 			this.TurnsSpentBlockading = (definition != null) ? definition.Duration - pirateAction.RemainingTurns : 0;
+			this.DestroyedShipsCount = pirateAction.DestroyedShipsCount;
+			this.DamagedShipsCount = pirateAction.DamagedShipsCount;
+			this.rawLeechedResources = new Dictionary<StaticString, float>(pirateAction.LeechedResources);
 		}
 		return true;
 	}

@@ -207,6 +207,40 @@ public class PirateTests
 		Assert.True(cause == "%NotificationPirateMissionReportCauseEndedTitle", log);
 	}
 
+	// The player's scouts at a marked system attack the mark's pirate fleet: the report of the ended mark counts
+	// the player's ships the pirates destroyed and damaged there.
+	[Fact]
+	public void APirateMarksReportCountsTheShipsItsFleetsDestroyedAndDamagedAtTheTarget()
+	{
+		Fleet scouts = null;
+		NotificationPirateMissionReport report = null;
+		string log = EconomyJobTests.Play(8, (turn, empire) =>
+		{
+			StarSystemNode node = ((Game)Game.GetGame()).EnumerableMinorEmpires.First().GetAgency<DepartmentOfTheInterior>().HomeSystem.Node;
+			if (turn == 1)
+			{
+				PirateTests.PlaceTheMarkFromThePanel(node);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, node.NodePosition, new Dictionary<Cyrotor.StaticString, int> { { "ShipDesignScout", 3 } }));
+				BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 3)
+			{
+				scouts = empire.GetAgency<DepartmentOfDefense>().Fleets.Last();
+				BattleTests.Press<FleetActionButtonAttack>(scouts);
+			}
+			PirateMissionReportNotificationWindow window = Gui.GuiService.GetWindow<PirateMissionReportNotificationWindow>(false);
+			if (window != null && window.Shown)
+			{
+				report = (NotificationPirateMissionReport)Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Find(candidate => candidate is NotificationPirateMissionReport);
+			}
+		});
+
+		Assert.True(report != null, log);
+		Assert.Equal(3 - scouts.Ships.Count, report.DestroyedShipsCount);
+		Assert.Equal(scouts.Ships.Count(ship => ship.GetPropertyValue(SimulationProperties.Ship.Health) < ship.GetPropertyValue(SimulationProperties.Ship.MaximumHealth)), report.DamagedShipsCount);
+		Assert.True(report.DestroyedShipsCount + report.DamagedShipsCount > 0, log);
+	}
+
 	// The mark item of the game overlay's pirate mark panel gives the mark cursor (returned), and a left click with it on the system places the mark.
 	private static Type PlaceTheMarkFromThePanel(StarSystemNode node)
 	{

@@ -27,8 +27,8 @@ public class TradeJobTests
 				listed.AddRange(buyPanel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).Select(tradable => ((GuiBuyable)tradable).Tradable.GetReferenceName().ToString()));
 				foreach (string name in new string[] { "Strategic1", "Strategic2" })
 				{
-					TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, name));
-					TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, name));
+					TradeJobTests.Line(buyPanel.TradablesTable, name).Toggle.Switch();
+					TradeJobTests.Line(buyPanel.TradablesTable, name).Toggle.Switch();
 				}
 				TradeJobTests.Click(buyPanel, "OnBuyCb", new object[] { null });
 			}
@@ -37,15 +37,15 @@ public class TradeJobTests
 				strategic[0] = empire.GetPropertyValue("EmpireStrategic1Stock");
 				strategic[1] = empire.GetPropertyValue("EmpireStrategic2Stock");
 				research[0] = empire.GetPropertyValue("EmpireResearchStock");
-				foreach (IGuiTradable tradable in sellPanel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).Where(tradable => tradable.Quantity > 0).ToList())
+				foreach (GuiTableLineBuyable line in sellPanel.TradablesTable.GetChildren<GuiTableLineBuyable>(false).Where(line => line.GuiTradable.Quantity > 0))
 				{
-					TradeJobTests.Click(sellPanel, "OnSelectTradableCb", tradable);
+					line.Toggle.Switch();
 				}
 				TradeJobTests.Click(sellPanel, "OnSellCb", new object[] { null });
 				// All the research (about 96 credits), then the eight left of the second (about 95): the player can't pay for both.
 				for (int click = 0; click < 28; click++)
 				{
-					TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, click < 20 ? "EmpireResearch" : "Strategic2"));
+					TradeJobTests.Line(buyPanel.TradablesTable, click < 20 ? "EmpireResearch" : "Strategic2").Toggle.Switch();
 				}
 				TradeJobTests.Click(buyPanel, "OnBuyCb", new object[] { null });
 			}
@@ -63,14 +63,14 @@ public class TradeJobTests
 		Assert.Contains("OrderBuyoutTradable preprocessor failed: Cannot afford", log);
 	}
 
-	// A scout sold from the fleets screen and a hero from the academy screen (its sell button, confirmed)
-	// leave the player for the market's ship and hero categories, and the player is paid their prices.
+	// A fleet of a scout and a colonizer sold from the fleets screen and a hero from the academy screen (its sell
+	// button, confirmed) leave the player for the market's ship and hero categories, and the player is paid their prices.
 	[Fact]
 	public void AShipSoldFromTheFleetsScreenAndAHeroFromTheAcademyGoToTheMarketForTheirPrices()
 	{
 		float[] money = new float[2];
 		float prices = 0f;
-		Ship scout = null;
+		List<Ship> ships = new List<Ship>();
 		Hero hero = null;
 		string log = HackingJobTests.Play(4, false, turn =>
 		{
@@ -81,14 +81,15 @@ public class TradeJobTests
 				HackingJobTests.Post(new OrderRecruitHero(0, "HeroPilotAurora", 0));
 				Dictionary<Cyrotor.StaticString, int> designs = new Dictionary<Cyrotor.StaticString, int>();
 				designs.Add(new Cyrotor.StaticString("ShipDesignScout"), 1);
+				designs.Add(new Cyrotor.StaticString("ShipDesignColonizer"), 1);
 				HackingJobTests.Post(new OrderCreateFleetFromShipDesignName(0, empire.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
 			}
 			else if (turn == 2)
 			{
-				scout = empire.GetAgency<DepartmentOfDefense>().Fleets[1].Ships.First();
+				ships.AddRange(empire.GetAgency<DepartmentOfDefense>().Fleets[1].Ships);
 				hero = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0];
 				money[0] = empire.GetPropertyValue("EmpireMoney") + empire.GetPropertyValue("NetEmpireMoney");
-				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, market.GetTradableShipValue(scout) + market.GetTradableHeroValue(hero));
+				prices = market.GetTradablePrice(TradableTransactionType.Sellout, "EmpireMoney", empire, ships.Sum(ship => market.GetTradableShipValue(ship)) + market.GetTradableHeroValue(hero));
 				// A click on the scout's docking slot opens the fleets screen, whose fleet line selects its ship; its sell button asks first.
 				Fleet scouts = empire.GetAgency<DepartmentOfDefense>().Fleets[1];
 				Services.GetService<Cyrotor.Unity.View.ICursorService>().Select(Services.GetService<IVisibleDockingSlotRepositoryService>().GetDockingSlotWithFleet(scouts));
@@ -112,10 +113,10 @@ public class TradeJobTests
 
 		Game game = Game.GetGame();
 		ITradingManagementService finished = Services.GetService<ITradingManagementService>();
-		Assert.True(scout != null && hero != null, log);
-		Assert.DoesNotContain(scout, game.Empires[0].GetAgency<DepartmentOfDefense>().Fleets.SelectMany(fleet => fleet.Ships));
+		Assert.True(ships.Count == 2 && hero != null, log);
+		Assert.Empty(game.Empires[0].GetAgency<DepartmentOfDefense>().Fleets.SelectMany(fleet => fleet.Ships).Intersect(ships));
 		Assert.Empty(game.Empires[0].GetAgency<DepartmentOfEducation>().ActiveHeroes);
-		Assert.Single(finished.GetTradablesByCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName));
+		Assert.Equal(2, finished.GetTradablesByCategory(TradableShipDefinition.ReadOnlyTradableCategoryDefinitionName).Count());
 		Assert.Single(finished.GetTradablesByCategory(TradableHeroDefinition.ReadOnlyTradableCategoryDefinitionName));
 		Assert.True(prices > 0f, log);
 		Assert.Equal(prices, money[1] - money[0], 3);
@@ -147,7 +148,7 @@ public class TradeJobTests
 			else if (turn == 3)
 			{
 				MarketplaceBuyableItemsPanel buyPanel = TradeJobTests.Open<EconomyScreen>().MarketplacePanel.BuyableItemsPanel;
-				TradeJobTests.Click(buyPanel, "OnSelectTradableCb", TradeJobTests.Lot(buyPanel, "ShipDesignScout"));
+				TradeJobTests.Line(buyPanel.TradablesTable, "ShipDesignScout").Toggle.Switch();
 				TradeJobTests.Click(buyPanel, "OnBuyCb", new object[] { null });
 			}
 			else if (turn == 4)
@@ -177,9 +178,10 @@ public class TradeJobTests
 		return (T)toggle.Screen;
 	}
 
-	private static IGuiTradable Lot(MarketplaceBuyableItemsPanel panel, string name)
+	// The buy list's line of a lot.
+	private static GuiTableLineBuyable Line(AgeTransform table, string name)
 	{
-		return panel.AvailableGuiTradableSections.SelectMany(section => section.GuiTradables).First(tradable => ((GuiBuyable)tradable).Tradable.GetReferenceName() == name);
+		return table.GetChildren<GuiTableLineBuyable>(false).First(line => ((GuiBuyable)line.GuiTradable).Tradable.GetReferenceName() == name);
 	}
 
 	private static void Click(object panel, string handler, params object[] arguments)

@@ -86,6 +86,10 @@ namespace Cyrotor.Unity.Simulation.Advanced
                         continue;
                     }
                     fleetTreasury.TryTransferResources(ship.SimulationObject, resourceName, amount);
+                    foreach (AttackSystemPirateDiplomaticAction pirateMark in AttackSystemPirateDiplomaticAction.GetActiveMarks())
+                    {
+                        pirateMark.ClientCountLeech(this.Fleet, resourceName, amount);
+                    }
                     if (!colonizedStarSystem.LeechedResources.Contains(resourceName))
                     {
                         colonizedStarSystem.LeechedResources.Add(resourceName);
