@@ -2,16 +2,16 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Camera controller of the galaxy overview: zoom steps over the galaxy plane (y = 0) and a target
-/// point the camera looks at.
+/// Camera controller of the galaxy overview: zoom steps over the galaxy plane (y = 0), from the farthest
+/// to the closest, each with its layer, stepped by the mouse wheel, and a target point the camera looks at.
 /// </summary>
 public class GalaxyViewCameraController : MonoBehaviour, ICameraController
 {
 	[SerializeField]
-	private string[] layerDescriptorNamesByZoomIndex = new string[0];
+	private string[] layerDescriptorNamesByZoomIndex = new string[] { "GalaxyMapLayer", "InformativeGalaxyLayer", "ConstellationLayer", "SystemsLayer", "SystemOverviewLayer" };
 
 	[SerializeField]
-	private float[] zoomStepDistances = new float[] { 20f, 60f, 150f };
+	private float[] zoomStepDistances = new float[] { 400f, 250f, 150f, 60f, 20f };
 
 	[SerializeField]
 	private float pitch = 60f;
@@ -59,6 +59,16 @@ public class GalaxyViewCameraController : MonoBehaviour, ICameraController
 		get
 		{
 			return this.dragRadiusScaleFactor;
+		}
+	}
+
+	// The wheel turned forward zooms in by a step, backward out.
+	private void Update()
+	{
+		float wheel = Input.mouseScrollDelta.y;
+		if (wheel != 0f)
+		{
+			this.SetZoomStep(this.ZoomStepCurrent + ((wheel > 0f) ? 1 : -1), false);
 		}
 	}
 

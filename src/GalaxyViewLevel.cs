@@ -96,17 +96,28 @@ public class GalaxyViewLevel : MonoBehaviour
 		this.IsActive = false;
 	}
 
+	// The level's layer, where it names one, becomes the layer service's.
 	protected void ApplyLayer()
 	{
 		this.AppliedLayerName = this.AssociatedLayerName;
+		ILayerService layerService = Services.GetService<ILayerService>();
+		if (layerService != null && !string.IsNullOrEmpty(this.AppliedLayerName))
+		{
+			layerService.ChangeLayerDescriptor(new StaticString(this.AppliedLayerName));
+		}
 	}
 
 	protected virtual void Awake()
 	{
 	}
 
+	// A focused level whose layer changes (the overview's zoom step) applies it.
 	protected virtual void Update()
 	{
+		if (this.IsFocused && this.AssociatedLayerName != this.AppliedLayerName)
+		{
+			this.ApplyLayer();
+		}
 	}
 
 	protected virtual void GalaxyView_GalaxyViewTechniqueChange(object sender, GalaxyViewTechniqueChangeEventArgs e)

@@ -238,7 +238,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 			this.guiManager.HideWindow<StarSystemScreen>(false);
 			this.FocusedGameNode = null;
 			this.FocusedPlanet = null;
-			if (this.levelStarSystemNode != null)
+			if (this.levelStarSystemNode != null && string.IsNullOrEmpty(galaxyViewLevel.AssociatedLayerName))
 			{
 				this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer);
 			}
@@ -278,7 +278,6 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		this.guiManager.HideWindow<StarSystemScreen>(false);
 		this.FocusedGameNode = null;
 		this.FocusedPlanet = null;
-		this.ChangeLayerDescriptor(StarSystemLabel.LayerDescriptorNames.GalaxyMapLayer);
 		if (!(this.CurrentGalaxyViewLevel is GalaxyViewLevel_GalaxyOverview))
 		{
 			this.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview));
@@ -479,7 +478,7 @@ public class GuiGameWindowService : IGuiGameWindowService, ILayerService
 		window.SendMessage("OnPlayerEmpireChanged", this.PlayerEmpire, SendMessageOptions.DontRequireReceiver);
 	}
 
-	private void ChangeLayerDescriptor(StaticString layerDescriptor)
+	public void ChangeLayerDescriptor(StaticString layerDescriptor)
 	{
 		if (this.LayerDescriptorCurrent != layerDescriptor)
 		{

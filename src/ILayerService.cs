@@ -10,4 +10,6 @@ public interface ILayerService : IService
 	event System.EventHandler<LayerDescriptorChangedEventArgs> LayerDescriptorChanged;
 
 	StaticString LayerDescriptorCurrent { get; }
+
+	void ChangeLayerDescriptor(StaticString layerDescriptor);
 }

@@ -52,6 +52,32 @@ public class ScanViewTests
 		Assert.Equal(new[] { "DiplomacyScanViewWindow", "StarSystemManagementScanViewWindow", "PlanetScreen:" + planets[0].Name + ":%GameOverlayPlanetViewTitle", "PlanetScanViewWindow,PlanetScreen:" + planets[0].Name + ":" + planets[0].Type, "PlanetScanViewWindow,PlanetScreen:" + planets[1].Name + ":" + planets[1].Name, "StarSystemManagementScanViewWindow", "" }, steps);
 	}
 
+	// The mouse wheel steps the galaxy's zoom, in to the closest step and back out by one: each step shows its
+	// layer and, the scan view on, that layer's window.
+	[Fact]
+	public void TheWheelStepsTheGalaxysZoomThroughItsLayersAndTheScanViewShowsEachLayersWindow()
+	{
+		List<string> steps = new List<string>();
+		int wheel = 0;
+		HackingJobTests.Play(2, false, turn =>
+		{
+			if (turn == 1)
+			{
+				Gui.GuiService.GetWindow<GameOverlayWindow>(false).SendMessage("OnTitleScanCb", null);
+				wheel = 1;
+			}
+		}, () =>
+		{
+			if (wheel == 0 || wheel > 6)
+			{
+				return;
+			}
+			steps.Add(Services.GetService<ILayerService>().LayerDescriptorCurrent + ":" + string.Join(",", ((GuiManager)Gui.GuiService).Windows.Where(window => window.Shown && window.GetType().Name.EndsWith("ScanViewWindow")).Select(window => window.GetType().Name)));
+			UnityEngine.Input.mouseScrollDelta = new UnityEngine.Vector2(0f, (wheel++ < 5) ? 1f : -1f);
+		});
+		Assert.Equal(new[] { "GalaxyMapLayer:DiplomacyScanViewWindow", "InformativeGalaxyLayer:TradeScanViewWindow", "ConstellationLayer:TradeScanViewWindow", "SystemsLayer:EconomyScanViewWindow", "SystemOverviewLayer:StarSystemOverviewScanViewWindow", "SystemsLayer:EconomyScanViewWindow" }, steps);
+	}
+
 	private static string Shown()
 	{
 		System.Type[] windowTypes = { typeof(DiplomacyScanViewWindow), typeof(StarSystemManagementScanViewWindow), typeof(PlanetScanViewWindow), typeof(PlanetScreen) };

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input keeps the keys and mouse buttons held this frame and the mouse position, as plain settable state.
+// Stand-in for the Unity engine: Input keeps the keys and mouse buttons held this frame, the mouse position and the wheel's turn, as plain settable state.
 namespace UnityEngine
 {
 	using System.Collections.Generic;
@@ -9,11 +9,27 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> pressedKeys = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> releasedKeys = new HashSet<KeyCode>();
 		private static readonly HashSet<int> pressedMouseButtons = new HashSet<int>();
+		private static Vector2 scrollDelta;
+		private static int scrollFrame;
 
 		public static Vector3 mousePosition
 		{
 			get;
 			set;
+		}
+
+		// A turn of the wheel is read in the next frame only, as the engine reports it for one frame.
+		public static Vector2 mouseScrollDelta
+		{
+			get
+			{
+				return (Time.frameCount == Input.scrollFrame) ? Input.scrollDelta : Vector2.zero;
+			}
+			set
+			{
+				Input.scrollDelta = value;
+				Input.scrollFrame = Time.frameCount + 1;
+			}
 		}
 
 		public static bool GetKey(KeyCode key)
