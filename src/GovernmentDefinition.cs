@@ -1,12 +1,18 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
 
 /// <summary>
-/// A government an empire's senate can adopt; the anarchy government bridges two governments.
+/// A government an empire's senate can adopt, with the descriptors it gives while it rules; the anarchy
+/// government bridges two governments.
 /// </summary>
-public class GovernmentDefinition : ConstructibleElement
+public class GovernmentDefinition : ConstructibleElement, IDescriptorEffectProvider
 {
 	public static readonly StaticString RequiredHappinessProperty = new StaticString("GovernmentRequiredHappiness");
+
+	private SimulationDescriptor[] descriptors;
 
 	public GovernmentDefinition()
 	{
@@ -23,6 +29,9 @@ public class GovernmentDefinition : ConstructibleElement
 
 	public StaticString AnarchyGovernmentName { get; set; }
 
+	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
+
 	public GovernmentDefinition AnarchyGovernmentDefinition
 	{
 		get
@@ -35,6 +44,11 @@ public class GovernmentDefinition : ConstructibleElement
 			}
 			return null;
 		}
+	}
+
+	public override IEnumerable<SimulationDescriptor> GetDescriptors()
+	{
+		return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.SimulationDescriptorReferences, ref this.descriptors);
 	}
 
 	/// <summary>

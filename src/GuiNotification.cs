@@ -17,7 +17,7 @@ public abstract class GuiNotification : ISerializable
 
 	protected GuiNotification()
 	{
-		this.TurnsBeforeAutoDismiss = -1;
+		this.TurnsBeforeAutoDismiss = 1;
 		this.CanBeDelayed = true;
 	}
 

@@ -9,6 +9,8 @@ public class NotificationAnarchyStarted : GuiNotification
 	{
 		this.NotificationWindow = Gui.GuiService.GetWindow<InformationNotificationWindow>(true);
 		Gui.AssertNotNull(this.NotificationWindow);
+		// A change's anarchy starts as its turn ends: the notification lives on through the next turn.
+		this.AddLifeIfTurnIsPending();
 	}
 
 	public override bool Bind(GameEvent gameEvent)

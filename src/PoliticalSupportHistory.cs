@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 /// <summary>
-/// The senate's support records, oldest first, keeping at most the last MaxRecordCount turns.
+/// The senate's support records of the current election cycle, oldest first; a new cycle starts its own history.
 /// </summary>
 public class PoliticalSupportHistory
 {
-	public const int MaxRecordCount = 20;
-
 	private readonly List<PoliticalSupportHistoryRecord> records = new List<PoliticalSupportHistoryRecord>();
 
 	public PoliticalSupportHistory()
@@ -17,12 +15,12 @@ public class PoliticalSupportHistory
 
 	public ReadOnlyCollection<PoliticalSupportHistoryRecord> Records { get; private set; }
 
-	public void AddRecord(PoliticalSupportHistoryRecord record)
+	public void AddRecord(PoliticalSupportHistoryRecord record, int turnsBetweenElections)
 	{
-		this.records.Add(record);
-		if (this.records.Count > PoliticalSupportHistory.MaxRecordCount)
+		if (this.records.Count >= turnsBetweenElections)
 		{
-			this.records.RemoveAt(0);
+			this.records.Clear();
 		}
+		this.records.Add(record);
 	}
 }

@@ -324,7 +324,7 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 	}
 
 	/// <summary>
-	/// Records the support of each senator for this turn.
+	/// Records the support of each senator for this turn, in the history of the election cycle.
 	/// </summary>
 	public void RecordPoliticalSupport(int turn)
 	{
@@ -333,7 +333,7 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 		{
 			record.SetSupport(senator.Politics.Name, senator.Support);
 		}
-		this.PoliticalSupportHistory.AddRecord(record);
+		this.PoliticalSupportHistory.AddRecord(record, (int)this.GetPropertyValue(SimulationProperties.Senate.TurnsBetweenElections));
 	}
 
 	public float GetPoliticsExperience(PoliticsDefinition politics)
@@ -408,8 +408,35 @@ public class Senate : SimulationObjectWrapper, ICostResolutionContext, IElection
 		{
 			this.HasChangedGovernment = true;
 		}
+		this.ApplyGovernmentDescriptors(this.Government, false);
 		this.Government = government;
+		this.ApplyGovernmentDescriptors(this.Government, true);
 		this.OnGovernmentChange();
+	}
+
+	/// <summary>
+	/// While a government rules, its descriptors are the senate's (its tags) and the empire's (its effects).
+	/// </summary>
+	private void ApplyGovernmentDescriptors(ActiveGovernment government, bool inForce)
+	{
+		if (government == null || government.Definition == null)
+		{
+			return;
+		}
+		foreach (SimulationDescriptor descriptor in government.Definition.GetDescriptors())
+		{
+			if (inForce)
+			{
+				this.AddDescriptor(descriptor, false);
+				this.Empire.AddDescriptor(descriptor, true);
+			}
+			else
+			{
+				this.RemoveDescriptor(descriptor);
+				this.Empire.RemoveDescriptor(descriptor);
+			}
+		}
+		this.Empire.Refresh(true);
 	}
 
 	/// <summary>

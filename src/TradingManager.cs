@@ -240,8 +240,10 @@ public class TradingManager : GameAncillary, ITradingManagementService
 		}
 	}
 
+	// The dust inflation follows the dust the major empires made this turn.
 	public void ServerTurnEnded(PlayerController serverPlayerController)
 	{
+		serverPlayerController.PostOrder(new OrderUpdateDustInflation());
 	}
 
 	// Closes the turn of the marketplace on each client: categories, advertisements and events age by one turn.
