@@ -1,5 +1,7 @@
 // The game's window that carries a dragged item (population, ghost population) from its client to its drop targets.
 using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Unity.Input;
 
 public class DragDropWindow : GuiWindow
 {
@@ -53,9 +55,21 @@ public class DragDropWindow : GuiWindow
 		this.CancelDragDrop();
 	}
 
+	// Exit cancels the drag in progress; the screens hand their input here during a drag.
+	public override bool HandleInput(StaticString inputAction)
+	{
+		if (inputAction == InputAction.Exit && this.IsDragDropInProgress)
+		{
+			this.CancelDragDrop();
+			return true;
+		}
+		return base.HandleInput(inputAction);
+	}
+
 	public void CancelDragDrop()
 	{
 		IDragDropClient client = this.Client;
+		PopulationEnumerator.DragInfo.DragInProgress = false;
 		for (int i = 0; i < this.targets.Count; i++)
 		{
 			this.targets[i].OnDragDropCancelled();

@@ -493,6 +493,13 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
 
     public override void Release(GalaxyEntity.UnbindType unbindType)
     {
+        // A fleet released while its label is shown lets the label go first.
+        if (this.IsLabelVisible)
+        {
+            this.IsLabelVisible = false;
+            Services.GetService<IVisibleGalaxyFleetRepositoryService>().Unregister(this);
+        }
+
         // Setting Fleet to null removes every fleet event handler before the services are dropped.
         this.Fleet = null;
 

@@ -219,7 +219,6 @@ public class PopulationEnumerator : GuiPanel
         {
             return;
         }
-        DragInfo.DragInProgress = false;
         Gui.GuiService.GetWindow<DragDropWindow>().Drop();
         this.Dirty = true;
     }
