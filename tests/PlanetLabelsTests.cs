@@ -190,6 +190,37 @@ public class PlanetLabelsTests
 		Assert.Equal(new[] { "FactionMajorUnitedEmpire:0", target + " seen:0", target + " reached:" + target.Planets.Count, home + "," + target }, steps);
 	}
 
+	// A population marker of the home planet is grabbed and the next-idle-fleet button pressed during the
+	// drag: the system screen hides and cancels it, and the level opened again shows the population to grab.
+	[Fact]
+	public void APopulationDragCancelledByTheSystemScreenHidingLeavesTheMarkersToGrab()
+	{
+		List<int> populated = new List<int>();
+		EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			if (turn == 1)
+			{
+				EconomyJobTests.SuperColonize(empire);
+			}
+			else if (turn == 2)
+			{
+				PlanetLabelsTests.PopulatedMarkers(empire)[0].SendMessage("OnDragStartedCb", null);
+				Gui.GuiService.GetWindow<EndTurnWindow>(false).SendMessage("OnNextIdleFleetCb", null);
+				populated.Add(PlanetLabelsTests.PopulatedMarkers(empire).Count);
+				populated.Add(PlanetLabelsTests.Labels(Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false)).First(label => label.ColonizedPlanet != null).ColonizedPlanet.PopulationCount);
+			}
+		});
+		Assert.True(populated[0] > 0 && populated[0] == populated[1]);
+	}
+
+	// The home system's level is opened from its galaxy label; the home planet's label shows its markers.
+	private static List<PopulationMarker> PopulatedMarkers(Empire empire)
+	{
+		PopulationEnumerator enumerator = PlanetLabelsTests.Labels(PlanetLabelsTests.OpenHomeSystem(empire)).First(label => label.ColonizedPlanet != null).PlanetPopulationEnumeratorSimple;
+		enumerator.RefreshNow();
+		return enumerator.PopMarkersContainer.GetChildren<PopulationMarker>(true).FindAll(marker => marker.AgeTransform.Visible && marker.GuiPopulation != null);
+	}
+
 	[Fact]
 	public void TheInGameChatWindowIsThereInAGame()
 	{
