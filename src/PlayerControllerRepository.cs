@@ -46,8 +46,11 @@ public class PlayerControllerRepository : GameAncillary, IPlayerControllerReposi
 			PlayerController playerController = new PlayerController(empire.Name.ToString(), empire);
 			playerController.Bind(gameClient);
 			this.playerControllers[playerController.Id] = playerController;
-			// The empire posts its server-side orders through the server controller, its own through its controller.
-			empire.PlayerControllers.Server = serverPlayerController;
+			// The empire posts its server-side orders through a server controller of its own (the server's
+			// for that empire, which its server-side actions read the empire from), its own through its controller.
+			PlayerController empireServerPlayerController = new PlayerController(PlayerControllerRepository.ServerId, empire);
+			empireServerPlayerController.Bind(gameServer);
+			empire.PlayerControllers.Server = empireServerPlayerController;
 			empire.PlayerControllers.Client = playerController;
 		}
 	}

@@ -149,14 +149,15 @@ public class PopulationEnumerator : GuiPanel
                 this.guiPopulations.Add(item);
             }
         }
-        // Remaining slots up to the maximum are filled with null entries for empty markers,
-        // reduced by any quantity dragged from this owner.
+        // Remaining slots are filled with null entries for empty markers, reduced by any
+        // quantity dragged from this owner.
         int num3 = this.populationCount;
         if (DragInfo.DragInProgress && (DragInfo.SourcePopulationOwner == this.populationOwner))
         {
             num3 -= DragInfo.Quantity;
         }
-        for (int j = num3; j < this.populationMaxCount; j++)
+        // Slots beyond the maximum, up to the base maximum, are the locked ones.
+        for (int j = num3; j < Mathf.Max(this.populationMaxCount, this.populationBaseMaxCount); j++)
         {
             this.guiPopulations.Add(null);
         }

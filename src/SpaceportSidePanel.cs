@@ -182,7 +182,7 @@ public class SpaceportSidePanel : SidePanel, IDragDropTarget, IDragDropClient
         }
 
         //  refresh the tooltips on the pop slots, because they're dependent on the size of the spaceport
-        int childrenCount = this.SpaceportPopulationEnumerator.AgeTransform.Children.Count;
+        int childrenCount = this.SpaceportPopulationEnumerator.PopMarkersContainer.Children.Count;
         // Stays 0 when the system is at max level or the next level gives no parseable capacity,
         // and 0 is what the locked-slot text then shows.
         int spaceportCapacity = 0;
@@ -216,7 +216,7 @@ public class SpaceportSidePanel : SidePanel, IDragDropTarget, IDragDropClient
 
         for (int i = 0; i < childrenCount; ++i)
         {
-            PopulationMarker populationMarker = this.SpaceportPopulationEnumerator.AgeTransform.Children[i].GetComponent<PopulationMarker>();
+            PopulationMarker populationMarker = this.SpaceportPopulationEnumerator.PopMarkersContainer.Children[i].GetComponent<PopulationMarker>();
             AgeTooltip tooltip = populationMarker.AgeTransform.AgeTooltip;
             // Anchored to the whole panel rather than the slot, so all slot tooltips open in one
             // place.

@@ -128,7 +128,8 @@ namespace Cyrotor.Unity.Gui
 					}
 
 					GameObject gameObject = GuiPrefab.CreateWidgetObject(field.Name, component);
-					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : gameObject.AddComponent(GuiPrefab.PanelOf(fieldType, field.DeclaringType, component.GetType())));
+					// A modifier set field is the widget's own set, with its items.
+					Component widget = (fieldType == typeof(Transform)) ? gameObject.transform : ((fieldType == typeof(AgeTransform)) ? gameObject.GetComponent<AgeTransform>() : (fieldType == typeof(AgeModifierSet)) ? gameObject.GetComponent<AgeModifierSet>() : gameObject.AddComponent(GuiPrefab.PanelOf(fieldType, field.DeclaringType, component.GetType())));
 					field.SetValue(component, widget);
 					if (widget is AgePrimitiveCurve)
 					{
