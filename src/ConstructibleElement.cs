@@ -53,6 +53,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, ICat
 	/// </summary>
 	public SimulationDescriptor[] DescriptorsInQueue { get; set; }
 
+	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	public Prerequisite[] Prerequisites { get; set; }
 
 	public MetaPrerequisite[] MetaPrerequisites { get; set; }

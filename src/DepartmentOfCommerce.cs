@@ -2548,7 +2548,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			simulationObjectWrapper.AddChild(tradingCompany);
 			GameEntityRepositoryService.Target.Register(tradingCompany);
 			TradingCompanyRepositoryService.Target.Register(tradingCompany);
-			tradingCompany.Load();
+			tradingCompany.Load(this);
 		}
 		Game spaceGame = game as Game;
 		IEnumerator<MajorEmpire> enumerator = spaceGame.EnumerableMajorEmpires.GetEnumerator();

@@ -105,6 +105,8 @@ public static class GameLauncher
 		GameLauncher.LoadDatabase<GovernmentDefinition>("Governments.xml");
 		GameLauncher.LoadDatabase<PlanetColonizationConstructibleElement>("PlanetColonizationConstructibles.xml");
 		GameLauncher.LoadDatabase<PlanetImprovementDefinition>("PlanetImprovements.xml");
+		GameLauncher.LoadDatabase<StarSystemImprovementDefinition>("StarSystemImprovements.xml", typeof(TradeCompanyHeadquartersStarSystemImprovementDefinition), typeof(TradeCompanySubsidiaryStarSystemImprovementDefinition));
+		GameLauncher.LoadDatabase<TradingCompanyDefinition>("TradingCompanies.xml");
 		GameLauncher.LoadDatabase<LevelUpRuleDefinition>("LevelUpRules.xml");
 		GameLauncher.LoadDatabase<RankPatternDefinition>("RankPatterns.xml");
 		GameLauncher.LoadDatabase<PropagatedPlanetDescriptorDefinition>("PropagatedPlanetDescriptors.xml");
@@ -164,6 +166,12 @@ public static class GameLauncher
 		{
 			Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(planetImprovement);
 			Databases.GetOrCreateDatabase<IndustryConstructibleElement>().Touch(planetImprovement);
+		}
+		// So are the star system improvements, which the system screen lists.
+		foreach (StarSystemImprovementDefinition starSystemImprovement in Databases.GetDatabase<StarSystemImprovementDefinition>(false))
+		{
+			Databases.GetOrCreateDatabase<ConstructibleElement>().Touch(starSystemImprovement);
+			Databases.GetOrCreateDatabase<IndustryConstructibleElement>().Touch(starSystemImprovement);
 		}
 		// The battle plays are unlocks: a technology that their prerequisite names gives them to the empire's deck.
 		foreach (EncounterPlayDefinition play in Databases.GetDatabase<EncounterPlayDefinition>(false))

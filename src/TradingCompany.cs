@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
@@ -8,7 +10,13 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class TradingCompany : SimulationObjectWrapper, IGameEntity
 {
+	public static readonly StaticString ClassTradingCompany = new StaticString("ClassTradingCompany");
+
 	private string userName;
+
+	private string tradingCompanyDefinitionName;
+
+	private GameEntityGUID headquartersGUID;
 
 	public TradingCompany(int ownedByEmpireIndex, GameEntityGUID guid, TradingCompanyDefinition tradingCompanyDefinition, TradingCompanyStructure headquarters) : base(new StaticString("TradingCompany#" + guid))
 	{
@@ -16,8 +24,13 @@ public class TradingCompany : SimulationObjectWrapper, IGameEntity
 		this.GUID = guid;
 		this.TradingCompanyDefinition = tradingCompanyDefinition;
 		this.Headquarters = headquarters;
-		this.HeadquartersNodePosition = NodePosition.Invalid;
-		this.Level = 1;
+		this.TradingRoutes = new List<TradingRoute>();
+		this.ExternalTradingRoutes = new List<TradingRoute>();
+	}
+
+	// A saved company is read into this one, then Load finds what it names.
+	private TradingCompany()
+	{
 		this.TradingRoutes = new List<TradingRoute>();
 		this.ExternalTradingRoutes = new List<TradingRoute>();
 	}
@@ -40,7 +53,13 @@ public class TradingCompany : SimulationObjectWrapper, IGameEntity
 
 	public Empire Empire { get; private set; }
 
-	public NodePosition HeadquartersNodePosition { get; set; }
+	public NodePosition HeadquartersNodePosition
+	{
+		get
+		{
+			return (this.Headquarters != null) ? this.Headquarters.NodePosition : NodePosition.Invalid;
+		}
+	}
 
 	public int Level { get; set; }
 
@@ -87,12 +106,53 @@ public class TradingCompany : SimulationObjectWrapper, IGameEntity
 	public void Initialize(DepartmentOfCommerce departmentOfCommerce, int majorEmpiresCount)
 	{
 		this.Empire = departmentOfCommerce.Empire as Empire;
+		this.AddDescriptor(Databases.GetDatabase<SimulationDescriptor>(false).GetValue(TradingCompany.ClassTradingCompany), false);
 		this.IncomeDirty = true;
 	}
 
-	public void Load()
+	/// <summary>
+	/// A loaded company finds its definition, its headquarters among the department's and its routes' structures.
+	/// </summary>
+	public void Load(DepartmentOfCommerce departmentOfCommerce)
 	{
+		this.Empire = departmentOfCommerce.Empire as Empire;
+		this.TradingCompanyDefinition = Databases.GetDatabase<TradingCompanyDefinition>(false).GetValue(this.tradingCompanyDefinitionName);
+		foreach (TradingCompanyStructure headquarters in departmentOfCommerce.EnumerableTradingCompanyHeadQuarters)
+		{
+			if (headquarters.GUID == this.headquartersGUID)
+			{
+				this.Headquarters = headquarters;
+			}
+		}
+		foreach (TradingRoute tradingRoute in this.EnumerableTradingRoutes)
+		{
+			tradingRoute.Load(this);
+		}
 		this.IncomeDirty = true;
+	}
+
+	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+		this.GUID = serializer.SerializeAttribute<GameEntityGUID>("GUID", this.GUID);
+		this.OwnedByEmpireIndex = serializer.SerializeAttribute<int>("OwnedByEmpireIndex", this.OwnedByEmpireIndex);
+		this.tradingCompanyDefinitionName = serializer.SerializeAttribute<string>("TradingCompanyDefinitionName", (this.TradingCompanyDefinition != null) ? this.TradingCompanyDefinition.Name.ToString() : this.tradingCompanyDefinitionName);
+		this.headquartersGUID = serializer.SerializeAttribute<GameEntityGUID>("HeadquartersGUID", (this.Headquarters != null) ? this.Headquarters.GUID : this.headquartersGUID);
+		this.userName = serializer.SerializeAttribute<string>("UserName", this.userName ?? string.Empty);
+		this.IsLost = serializer.SerializeAttribute<bool>("IsLost", this.IsLost);
+		this.IsDisabled = serializer.SerializeAttribute<bool>("IsDisabled", this.IsDisabled);
+		this.TurnsBeforeDestruction = serializer.SerializeAttribute<int>("TurnsBeforeDestruction", this.TurnsBeforeDestruction);
+		this.Level = serializer.SerializeAttribute<int>("Level", this.Level);
+		this.Experience = serializer.SerializeAttribute<float>("Experience", this.Experience);
+		this.ExperienceThreshold = serializer.SerializeAttribute<float>("ExperienceThreshold", this.ExperienceThreshold);
+		this.PreviousExperienceThreshold = serializer.SerializeAttribute<float>("PreviousExperienceThreshold", this.PreviousExperienceThreshold);
+	}
+
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.TradingRoutes = serializer.SerializeElement("TradingRoutes", this.TradingRoutes);
+		this.ExternalTradingRoutes = serializer.SerializeElement("ExternalTradingRoutes", this.ExternalTradingRoutes);
 	}
 
 	public string LocalizedName

@@ -1,5 +1,5 @@
 // Stand-in for the Cyrotor framework: reads formulas (numbers, + - * / % ^, comparisons, && || !,
-// parentheses, min/max/abs/floor/ceil/round/sqrt/pow, names from the context) into reverse Polish
+// parentheses, min/max/abs/floor/ceil/round/sqrt/pow, names from the context, or read through a simulation path as "../Name") into reverse Polish
 // tokens and runs them.
 using System;
 using System.Collections.Generic;
@@ -335,6 +335,18 @@ namespace Cyrotor.Unity.Framework
 				if (propertyName == null)
 				{
 					throw new InvalidOperationException("A simulation object is not a number; read one of its properties.");
+				}
+
+				// A property read through a simulation path, such as "../Name": on the first object the path reaches.
+				int slash = propertyName.LastIndexOf('/');
+				if (slash >= 0)
+				{
+					simulationObject = new SimulationPath(propertyName.Substring(0, slash)).GetFirstValidatedObject(simulationObject);
+					propertyName = propertyName.Substring(slash + 1);
+					if (simulationObject == null)
+					{
+						return 0f;
+					}
 				}
 
 				return simulationObject.GetPropertyValue(new StaticString(propertyName));
