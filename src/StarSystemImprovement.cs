@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 
@@ -13,6 +15,10 @@ public class StarSystemImprovement : Improvement
 	public StarSystemImprovement(GameEntityGUID guid, StarSystemImprovementDefinition starSystemImprovementDefinition) : base(guid, new StaticString("StarSystemImprovement#" + guid))
 	{
 		this.StarSystemImprovementDefinition = starSystemImprovementDefinition;
+	}
+
+	protected StarSystemImprovement()
+	{
 	}
 
 	public StarSystemImprovementDefinition StarSystemImprovementDefinition { get; private set; }
@@ -39,6 +45,13 @@ public class StarSystemImprovement : Improvement
 		{
 			return this.GetPropertyValue(StarSystemImprovement.MoneyUpkeepProperty);
 		}
+	}
+
+	// The definition is written by name and found again in its database on read.
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.StarSystemImprovementDefinition = (StarSystemImprovementDefinition)serializer.SerializeElement<DatabaseElementSerializer<StarSystemImprovementDefinition>>("Definition", new DatabaseElementSerializer<StarSystemImprovementDefinition>(this.StarSystemImprovementDefinition, Databases.GetDatabase<StarSystemImprovementDefinition>(false)));
 	}
 
 	public IEnumerable<EncounterEntityDefinition> GetEncounterEntities()

@@ -311,7 +311,7 @@ public class ShipTests
 			}
 			else if (turn == 2)
 			{
-				List<ShipDesign> designs = screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false).Select(item => (ShipDesign)item.GuiConstructible.Constructible).ToList();
+				List<ShipDesign> designs = screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false).Select(item => item.GuiConstructible.Constructible).OfType<ShipDesign>().ToList();
 				offered.AddRange(designs.Select(design => design.LocalizedName));
 				lancer = designs.Last();
 			}

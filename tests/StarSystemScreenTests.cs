@@ -198,9 +198,10 @@ public class StarSystemScreenTests
 		return screen;
 	}
 
+	// The list's ship designs.
 	private static List<StarSystemConstructibleItem> Items(StarSystemScreen screen)
 	{
-		return screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false);
+		return screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false).FindAll(item => item.GuiConstructible.Constructible is ShipDesign);
 	}
 
 	private static StarSystemConstructibleItem Click(StarSystemScreen screen, string designName)
