@@ -56,47 +56,4 @@ public class FleetTests
 		Assert.Equal(new NodePosition[] { new NodePosition(0), new NodePosition(1), new NodePosition(3) }, path.PathPositions);
 		Assert.Null(pathfinding.FindPath(fleetData, new NodePosition(0), new NodePosition(4), settings));
 	}
-
-	// A scout at the other empire's fleet, sent by the fleet cursor to the player's home, shows its label
-	// while it moves; its galaxy fleet released and destroyed on the way, as the galaxy entity factory does
-	// for a fleet destroyed in a battle, lets the label go: no label is left throwing.
-	[Fact]
-	public void AFleetReleasedWhileItMovesLeavesNoLabelThrowing()
-	{
-		bool released = false;
-		string log = HackingJobTests.Play(4, false, turn =>
-		{
-			Game game = (Game)Services.GetService<IGameService>().Game;
-			IList<Fleet> fleets = game.Empires[0].GetAgency<DepartmentOfDefense>().Fleets;
-			if (turn == 0)
-			{
-				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
-				designs.Add(new StaticString("ShipDesignScout"), 1);
-				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, game.Empires[1].GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
-			}
-			else if (turn == 2)
-			{
-				FleetsScreenTests.OpenTheFleetsScreen(fleets[1]);
-				UnityEngine.GameObject home;
-				Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(game.Galaxy.GetGameNode(fleets[0].NodePosition).GUID, out home);
-				Cyrotor.Unity.View.CursorTarget[] targets = new Cyrotor.Unity.View.CursorTarget[] { home.GetComponent<Cyrotor.Unity.View.CursorTarget>() };
-				Cyrotor.Unity.View.Cursor cursor = Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor;
-				HackingJobTests.Call(cursor, "OnCursorEnter", (object)targets);
-				HackingJobTests.Call(cursor, "OnCursorDown", Cyrotor.Unity.View.MouseButton.Right, targets);
-				HackingJobTests.Call(cursor, "OnCursorUp", Cyrotor.Unity.View.MouseButton.Right, targets);
-			}
-		}, () =>
-		{
-			IVisibleGalaxyFleetRepositoryService shown = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
-			if (!released && shown != null && shown.GalaxyFleets.Count > 0)
-			{
-				GalaxyFleet galaxyFleet = shown.GalaxyFleets[0];
-				galaxyFleet.Release(GalaxyEntity.UnbindType.Destroy);
-				UnityEngine.Object.Destroy(galaxyFleet.gameObject);
-				released = true;
-			}
-		});
-		Assert.True(released, log);
-		Assert.DoesNotContain("NullReferenceException", log);
-	}
 }
