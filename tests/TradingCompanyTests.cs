@@ -8,9 +8,10 @@ using Xunit;
 [Collection("Start")]
 public class TradingCompanyTests
 {
-	// The player queues a headquarters from the home system's list, and founds a second system beside
-	// home with the hangar's super colonizer; there the headquarters is refused for the maximum, and the
-	// subsidiary queued makes a route whose income goes into the money each turn.
+	// The player queues a headquarters from the home system's list, where a subsidiary is then refused
+	// for the headquarters, and founds a second system beside home with the hangar's super colonizer;
+	// there the headquarters is refused for the maximum, and the subsidiary queued makes a route whose
+	// income goes into the money each turn.
 	[Fact]
 	public void AHeadquartersFoundsACompanyWhoseRouteToASubsidiaryBringsMoneyEachTurn()
 	{
@@ -18,6 +19,7 @@ public class TradingCompanyTests
 		StarSystemNode target = null;
 		List<string> companyLines = null;
 		List<string> refusal = null;
+		List<string> homeRefusal = null;
 		List<float> moneyGains = new List<float>();
 		List<float> netIncomes = new List<float>();
 		float routeIncome = 0f;
@@ -47,6 +49,9 @@ public class TradingCompanyTests
 			if (turn == 2)
 			{
 				companyLines = TradingCompanyTests.CompanyLines();
+				StarSystemScreen home = StarSystemScreenTests.OpenTheHomeSystem(empire);
+				homeRefusal = TradingCompanyTests.Refusal(home, "StarSystemImprovementTradingCompanySubsidiary");
+				home.SendMessage("OnTitleCloseCb", null);
 			}
 			Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets.FirstOrDefault(candidate => candidate.Ships.Contains(superColonizer));
 			if (fleet != null && turn >= 3)
@@ -66,9 +71,7 @@ public class TradingCompanyTests
 			else if (interior.ColonizedStarSystems.Count == 2 && refusal == null)
 			{
 				StarSystemScreen screen = TradingCompanyTests.Open(interior.ColonizedStarSystems[1]);
-				StarSystemConstructibleItem headquarters = TradingCompanyTests.Item(screen, "StarSystemImprovementTradingCompanyHeadquarters");
-				refusal = headquarters.FailureInfosProvider.FailureInfos.Select(failure => failure.Flag.ToString()).ToList();
-				Assert.False(headquarters.AgeTransform.Enable);
+				refusal = TradingCompanyTests.Refusal(screen, "StarSystemImprovementTradingCompanyHeadquarters");
 				TradingCompanyTests.Click(screen, "StarSystemImprovementTradingCompanySubsidiary");
 				screen.SendMessage("OnTitleCloseCb", null);
 			}
@@ -87,6 +90,7 @@ public class TradingCompanyTests
 		});
 		Assert.Equal(1, companyLines.Count);
 		Assert.Contains("MaximumNumberOfTradingCompanyHeadquartersReached", refusal);
+		Assert.Contains("InvalidColonizedStarSystemWithTradingCompanyHeadquarters", homeRefusal);
 		Assert.True(routeIncome > 0f);
 		Assert.NotEmpty(moneyGains);
 		Assert.Equal(netIncomes.Take(moneyGains.Count), moneyGains);
@@ -118,6 +122,14 @@ public class TradingCompanyTests
 	private static StarSystemConstructibleItem Item(StarSystemScreen screen, string name)
 	{
 		return screen.GetComponentsInChildren<StarSystemConstructiblePanel>(true)[0].ConstructibleTable.GetChildren<StarSystemConstructibleItem>(false).First(candidate => candidate.GuiConstructible.Name == name);
+	}
+
+	// The item is shown disabled, with its reasons.
+	private static List<string> Refusal(StarSystemScreen screen, string name)
+	{
+		StarSystemConstructibleItem item = TradingCompanyTests.Item(screen, name);
+		Assert.False(item.AgeTransform.Enable);
+		return item.FailureInfosProvider.FailureInfos.Select(failure => failure.Flag.ToString()).ToList();
 	}
 
 	private static void Click(StarSystemScreen screen, string name)
