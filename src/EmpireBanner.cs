@@ -21,26 +21,27 @@ public class EmpireBanner : GuiPanel
 	/// </summary>
 	public static void RefreshEmpireMoneyLabel(GuiSimulationProperty netProperty, AgePrimitiveLabel label, Empire empire, bool showNet, bool highlight, bool compact = false)
 	{
-		EmpireBanner.RefreshStockLabel(netProperty, label, empire, SimulationProperties.Empire.EmpireMoney, showNet, highlight, compact);
+		EmpireBanner.RefreshStockLabel(netProperty, label, empire, DepartmentOfTheTreasury.Resources.EmpireMoney, showNet, highlight, compact);
 	}
 
 	public static void RefreshEmpireManpowerLabel(GuiSimulationProperty netProperty, AgePrimitiveLabel label, Empire empire, bool showNet, bool highlight, bool compact = false)
 	{
-		EmpireBanner.RefreshStockLabel(netProperty, label, empire, SimulationProperties.Empire.EmpireManpower, showNet, highlight, compact);
+		EmpireBanner.RefreshStockLabel(netProperty, label, empire, DepartmentOfTheTreasury.Resources.EmpireManpower, showNet, highlight, compact);
 	}
 
 	public static void RefreshEmpirePointLabel(GuiSimulationProperty netProperty, AgePrimitiveLabel label, Empire empire, bool showNet)
 	{
-		EmpireBanner.RefreshStockLabel(netProperty, label, empire, SimulationProperties.Empire.EmpireEmpirePoint, showNet, false, false);
+		EmpireBanner.RefreshStockLabel(netProperty, label, empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, showNet, false, false);
 	}
 
-	private static void RefreshStockLabel(GuiSimulationProperty netProperty, AgePrimitiveLabel label, Empire empire, StaticString stockProperty, bool showNet, bool highlight, bool compact)
+	private static void RefreshStockLabel(GuiSimulationProperty netProperty, AgePrimitiveLabel label, Empire empire, StaticString resourceName, bool showNet, bool highlight, bool compact)
 	{
 		if (label == null || empire == null)
 		{
 			return;
 		}
-		float stock = empire.GetPropertyValue(stockProperty);
+		float stock;
+		empire.GetAgency<DepartmentOfTheTreasury>().TryGetResourceStockValue(empire.SimulationObject, resourceName, out stock, true);
 		string text = compact ? UnityEngine.Mathf.Floor(stock).ToString() : stock.ToString("0");
 		if (showNet && netProperty != null)
 		{

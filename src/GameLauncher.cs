@@ -640,11 +640,11 @@ public static class GameLauncher
 			Fleet fleet = departmentOfDefense.CreateFleet(gameEntityRepositoryService.GenerateGUID(), game.Galaxy.StartingPositions[empire.Index]);
 			for (int index = 0; index < mothershipCount; index++)
 			{
-				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), mothershipDesign, fleet);
+				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), mothershipDesign, fleet).ComputeIndustryCost(empire);
 			}
 			foreach (ShipDesign shipDesign in startingShipDesigns.FindAll(design => design.Ship.IsSuperColonizer))
 			{
-				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), shipDesign, fleet);
+				departmentOfDefense.CreateShipInGarrison(gameEntityRepositoryService.GenerateGUID(), shipDesign, fleet).ComputeIndustryCost(empire);
 			}
 		}
 	}
