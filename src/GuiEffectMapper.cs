@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using Cyrotor.Unity.Gui.SimulationEffect;
+using UnityEngine;
 
 /// <summary>
-/// Lists effect descriptions as lines in a table; the lines are kept, nothing is drawn.
+/// Lists effect descriptions as lines in a table, one label line per effect.
 /// </summary>
 public class GuiEffectMapper : GuiBehaviour
 {
 	public AgeTransform EffectLinesTable;
+
+	public Transform EffectLinePrefab;
 
 	private readonly List<EffectDescription> effects = new List<EffectDescription>();
 
@@ -38,11 +41,21 @@ public class GuiEffectMapper : GuiBehaviour
 		{
 			this.effects.AddRange(effectDescriptions);
 		}
+
+		this.EffectLinesTable.ReserveChildren(this.effects.Count, this.EffectLinePrefab, "EffectLine");
+		this.EffectLinesTable.RefreshChildrenIList(this.effects, this.RefreshEffectLine);
+		this.EffectLinesTable.ArrangeChildren(false);
 	}
 
 	public void UnloadEffects()
 	{
 		this.effects.Clear();
+		this.EffectLinesTable.ReserveChildren(0, this.EffectLinePrefab, "EffectLine");
+	}
+
+	private void RefreshEffectLine(AgeTransform tableItem, EffectDescription effect, int index)
+	{
+		tableItem.GetComponent<AgePrimitiveLabel>().Text = effect.ToString();
 	}
 
 	private static bool AreSame(EffectDescription left, EffectDescription right)

@@ -34,6 +34,7 @@ public class SenateTests
 	public void AGovernmentsEffectsAreTheEmpiresWhileItRulesAndItsAnarchyIsNotified()
 	{
 		List<string> governments = new List<string>();
+		List<string> effectLines = new List<string>();
 		List<float> manpower = new List<float>();
 		List<bool> dictatorshipTags = new List<bool>();
 		List<bool> anarchyNotified = new List<bool>();
@@ -45,6 +46,9 @@ public class SenateTests
 			manpower.Add(empire.GetPropertyValue("NetEmpireManpower"));
 			dictatorshipTags.Add(senate.GetTags().Contains(Senate.ReadOnlyGovernmentDictatorshipCommon));
 			anarchyNotified.Add(Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Any(notification => notification is NotificationAnarchyStarted));
+			AgeTransform linesTable = SenateTests.SwitchSenateScreen().GovernmentTypeSidePanel.PanelFeatureEffects.EffectMapper.EffectLinesTable;
+			effectLines.Add(string.Join(" | ", linesTable.GetChildren<AgePrimitiveLabel>(false).Select(line => line.Text)));
+			SenateTests.SwitchSenateScreen();
 			if (turn == 0)
 			{
 				EconomyJobTests.SuperColonize(empire);
@@ -62,6 +66,8 @@ public class SenateTests
 		Assert.Equal(new[] { 0f, 10f, 10f, 10f, 20f, 20f }, manpower);
 		Assert.Equal(new[] { false, false, false, false, true, true }, dictatorshipTags);
 		Assert.Equal(new[] { false, false, false, true, false, false }, anarchyNotified);
+		// The senate screen's government panel shows the ruling government's effect, a line each.
+		Assert.Equal(new[] { "+5 [prestigeColored]", "+5 [prestigeColored]", "+5 [prestigeColored]", "-5 [prestigeColored]", "+10 [manPower]", "+10 [manPower]" }, effectLines);
 	}
 
 	// The user switches the senate screen on or off by its toggle on the control banner.
