@@ -11,7 +11,7 @@ using Path = System.IO.Path;
 
 /// <summary>
 /// Saves the game (its title and turn, the lobby it was made in, the empires, the star systems, the colonized ones,
-/// the ship designs, the pirates' launched fleets, the quests, the victory won, the wars, tributes,
+/// the ship designs, the pirates' launched fleets, the quests, the victory won, the notifications, the wars, tributes,
 /// contextual diplomacy and minigames,
 /// each written through its own serialization members) to a GZip archive of XML, and loads a save:
 /// a lobby like the saved one is opened and launched, and the saved state is read into the game
@@ -27,7 +27,7 @@ public class GameSerializationService : IGameSerializationService
 
 	/// <summary>
 	/// Reads the save being loaded, if any, into the game being launched: its turn, empires (their
-	/// fleets among them, their diplomacy), star systems, ship designs, pirate fleets, quests, wars, tributes, minigames and colonized star systems. False when there is none.
+	/// fleets among them, their diplomacy), star systems, ship designs, pirate fleets, quests, notifications, wars, tributes, minigames and colonized star systems. False when there is none.
 	/// </summary>
 	public static bool ReadPendingGame(Game game)
 	{
@@ -83,6 +83,10 @@ public class GameSerializationService : IGameSerializationService
 		{
 			XmlTreeSerializer.Read<VictoryManager>(gameElement.Element("VictoryManager"), Services.GetService<IVictoryManagementService>() as VictoryManager);
 		}
+		if (gameElement.Element("GuiNotificationManager") != null)
+		{
+			XmlTreeSerializer.Read<GuiNotificationManager>(gameElement.Element("GuiNotificationManager"), Services.GetService<IGuiNotificationService>() as GuiNotificationManager);
+		}
 		// The wars and their truces, the tributes, the contextual diplomacy, the minigames running and the alliances, when the save holds them.
 		foreach (GameAncillary ancillary in GameSerializationService.GetDiplomacyAndMinigames())
 		{
@@ -134,6 +138,7 @@ public class GameSerializationService : IGameSerializationService
 			gameElement.Add(XmlTreeSerializer.Write<PiratesManager>("PiratesManager", Services.GetService<IPiratesManagementService>() as PiratesManager));
 			gameElement.Add(XmlTreeSerializer.Write<QuestManager>("QuestManager", Services.GetService<IQuestManagementService>() as QuestManager));
 			gameElement.Add(XmlTreeSerializer.Write<VictoryManager>("VictoryManager", Services.GetService<IVictoryManagementService>() as VictoryManager));
+			gameElement.Add(XmlTreeSerializer.Write<GuiNotificationManager>("GuiNotificationManager", Services.GetService<IGuiNotificationService>() as GuiNotificationManager));
 			foreach (GameAncillary ancillary in GameSerializationService.GetDiplomacyAndMinigames())
 			{
 				gameElement.Add(XmlTreeSerializer.Write<GameAncillary>(ancillary.GetType().Name, ancillary));

@@ -19,6 +19,9 @@ public abstract class GuiNotification : ISerializable
 	{
 		this.TurnsBeforeAutoDismiss = 1;
 		this.CanBeDelayed = true;
+		// A notification read from a save is bound to no event: its look and components are its type's.
+		this.guiElement = Gui.GetExtendedGuiElement(this.GetType().ToString());
+		this.RegisterComponents();
 	}
 
 	public static class SoundTag
@@ -138,10 +141,6 @@ public abstract class GuiNotification : ISerializable
 	public virtual bool Bind(GameEvent gameEvent)
 	{
 		this.RaisedEvent = gameEvent;
-		if (this.guiElement == null)
-		{
-			this.guiElement = Gui.GetExtendedGuiElement(this.GetType().ToString());
-		}
 		if (gameEvent == null)
 		{
 			return false;

@@ -531,6 +531,73 @@ public class SaveLoadTests
 		Assert.DoesNotContain("Exception", log);
 	}
 
+	// At turn 1 the administrator's offer is taken, the administrator commands the first fleet and a law is voted: the fleet
+	// command quest's notification is listed beside the pilots' offer when the in-game menu saves and loads the game. The
+	// loaded game lists them, each opens, and the pilots' offer recruits through its window.
+	[Fact]
+	public void AGameSavedWithAHeroOfferAndAQuestsNotificationListedLoadsThemAndTheOfferRecruitsThroughItsWindow()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		List<string> listed = new List<string>();
+		List<bool> opened = new List<bool>();
+		string heroes = null;
+		actions[1] = () =>
+		{
+			QuestJobTests.Harness.Post(new OrderRecruitHero(0, "HeroAdministratorKell", 1));
+			Gui.GuiService.GetWindow<EndTurnWindow>(false).StartCoroutine(SaveLoadTests.CompleteTheFleetCommandThenSaveAndLoad(Gui.PlayerEmpire, listed));
+			actions[1] = () =>
+			{
+				listed.Add(SaveLoadTests.ListTheNotifications());
+				foreach (GuiNotification notification in Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().ToArray())
+				{
+					opened.Add(HeroJobTests.OpenFromItsItem(candidate => candidate == notification).NotificationWindow.Shown);
+				}
+				HeroRecruitmentNotificationWindow window = (HeroRecruitmentNotificationWindow)HeroJobTests.OpenFromItsItem(candidate => candidate is NotificationHeroRecruitment).NotificationWindow;
+				HeroDetailedCard card = window.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>().First(candidate => candidate.GuiHero != null && candidate.GuiHero.Name == "HeroPilotVesper");
+				card.SendMessage("OnSelectCB", card.gameObject);
+				window.ValidateButton.Activate();
+			};
+		};
+		actions[2] = () => heroes = string.Join(",", Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().ActiveHeroes.Select(hero => hero.Definition.Name));
+		string log = QuestJobTests.Harness.Run(actions, 3);
+		Assert.True(heroes != null && listed.Count == 2, log);
+		Assert.Matches("NotificationHeroRecruitment [^,]*:HeroPilotAurora/HeroPilotVesper,NotificationHeroRecruited %NotificationHeroRecruitedTitle:,NotificationDeedCompleted [^,]*:QuestFleetCommand", listed[0]);
+		Assert.Equal(listed[0], listed[1]);
+		Assert.All(opened, Assert.True);
+		Assert.Equal("HeroAdministratorKell,HeroPilotVesper", heroes);
+	}
+
+	// The turn waits until the quest's notification is listed; then the in-game menu saves the game and loads it.
+	private static IEnumerator CompleteTheFleetCommandThenSaveAndLoad(Empire empire, List<string> listed)
+	{
+		Func<bool, bool> waiting = silent => false;
+		Services.GetService<IEndTurnService>().RegisterValidator(waiting);
+		while (empire.GetAgency<DepartmentOfEducation>().ActiveHeroes.Count == 0)
+		{
+			yield return null;
+		}
+		QuestJobTests.Harness.Post(new OrderAssignHero(empire.Index, empire.GetAgency<DepartmentOfEducation>().ActiveHeroes[0], empire.GetAgency<DepartmentOfDefense>().Fleets[0]));
+		QuestJobTests.Harness.Post(new OrderActivateLaw(empire.Index, "LawFreeTrade"));
+		while (!Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Exists(notification => notification is NotificationDeedCompleted))
+		{
+			yield return null;
+		}
+		Services.GetService<IEndTurnService>().UnregisterValidator(waiting);
+		listed.Add(SaveLoadTests.ListTheNotifications());
+		MenuTests.OpenTheGameMenu().SaveItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+		MenuTests.OpenTheGameMenu().LoadItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+	}
+
+	// The notifications the game's list shows: each one's type and title, and the heroes it offers or the quest it tells of.
+	private static string ListTheNotifications()
+	{
+		NotificationItemsWindow items = Gui.GuiService.GetWindow<NotificationItemsWindow>(false);
+		items.RefreshNow();
+		return string.Join(",", items.NotificationItemsTable.GetChildren<NotificationItem>(true).Where(item => item.AgeTransform.Visible).Select(item => item.GuiNotification.GetType().Name + " " + item.GuiNotification.GetTitle() + ":" + ((item.GuiNotification is NotificationHeroRecruitment) ? string.Join("/", ((NotificationHeroRecruitment)item.GuiNotification).Choice.HeroDefinitionReferences) : (item.GuiNotification is NotificationQuest) ? ((NotificationQuest)item.GuiNotification).Quest.QuestDefinition.Name.ToString() : string.Empty)));
+	}
+
 	// The turn waits while the probe flies; once it has left the mothership, the in-game menu saves the game and loads it.
 	private static IEnumerator SaveAndLoadWhileTheProbeFlies(Empire empire, List<string> probes)
 	{
