@@ -65,8 +65,14 @@ public partial class DepartmentOfEducation
 		return threshold * (1f + this.empire.GetPropertyValue(DepartmentOfEducation.HeroUnlockThresholdModifier));
 	}
 
+	// Once a turn: a game loaded at a turn goes through that turn's beginning again.
 	private IEnumerator GameServerState_Turn_Begin_FillHeroUnlockGauges(string context, string name)
 	{
+		if (this.Game.Turn <= this.heroUnlockGaugeFillTurn)
+		{
+			yield break;
+		}
+		this.heroUnlockGaugeFillTurn = this.Game.Turn;
 		float points = Runtime.Registry.GetValue<float>(new StaticString(DepartmentOfEducation.RegistryPath + "HeroUnlockGaugePointsPerTurn"), 0f);
 		if (points <= 0f || this.empire.PlayerControllers.Server == null)
 		{

@@ -16,6 +16,8 @@ public partial class DepartmentOfEducation : Agency
 
 	private ReadOnlyCollection<Hero> readOnlyActiveHeroes;
 
+	private int heroUnlockGaugeFillTurn = -1;
+
 	public DepartmentOfEducation(Empire empire)
 		: base(empire)
 	{
@@ -109,7 +111,7 @@ public partial class DepartmentOfEducation : Agency
 		this.OnActiveHeroesCollectionChange(CollectionChangeAction.Remove, hero);
 	}
 
-	// The heroes, the gauges' points, and the offers of filled gauges still waiting for the player's choice.
+	// The heroes, the gauges' points and the turn they were last filled, and the offers of filled gauges still waiting for the player's choice.
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
@@ -119,6 +121,7 @@ public partial class DepartmentOfEducation : Agency
 		{
 			this.HeroUnlockGauges[index].Points = points[index];
 		}
+		this.heroUnlockGaugeFillTurn = serializer.SerializeElement<int>("HeroUnlockGaugeFillTurn", this.heroUnlockGaugeFillTurn);
 		serializer.SerializeElement<int, HeroChoice>("HeroChoices", this.heroChoiceByGaugeIndex);
 		serializer.SerializeElement<int, int>("PreparedHeroCards", this.preparedCardIndexByGaugeIndex);
 	}

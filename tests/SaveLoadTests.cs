@@ -569,6 +569,29 @@ public class SaveLoadTests
 		Assert.Equal("HeroAdministratorKell,HeroPilotVesper", heroes);
 	}
 
+	// At turn 2 the hero gauges hold a turn's points and list no offer when the in-game menu saves the game and loads it:
+	// the loaded game goes through turn 2's beginning again, and its gauges and listed offers are still the saved ones.
+	[Fact]
+	public void AGameSavedAtTurnTwoLoadsWithTheHeroGaugesPointsAndOffersItHad()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		List<string> gauges = new List<string>();
+		Action describe = () => gauges.Add(string.Join("/", Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>().HeroUnlockGauges.Select(gauge => gauge.Points)) + " offers " + string.Join(",", SaveLoadTests.ListTheNotifications().Split(',').Where(item => item.StartsWith("NotificationHeroRecruitment"))));
+		actions[2] = () =>
+		{
+			describe();
+			actions[2] = describe;
+			MenuTests.OpenTheGameMenu().SaveItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+			MenuTests.OpenTheGameMenu().LoadItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+		};
+		string log = QuestJobTests.Harness.Run(actions, 3);
+		Assert.True(gauges.Count == 2, log);
+		Assert.Equal("20/20 offers ", gauges[0]);
+		Assert.Equal(gauges[0], gauges[1]);
+	}
+
 	// The turn waits until the quest's notification is listed; then the in-game menu saves the game and loads it.
 	private static IEnumerator CompleteTheFleetCommandThenSaveAndLoad(Empire empire, List<string> listed)
 	{
