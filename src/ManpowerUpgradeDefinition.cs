@@ -8,7 +8,7 @@ using Cyrotor.Unity.Simulation;
 /// One rank of a ground troop type's upgrade chain: what it costs, what it needs, and the
 /// descriptors the empire gets once it is bought.
 /// </summary>
-public class ManpowerUpgradeDefinition : DatatableElement, IPrerequisiteProvider
+public class ManpowerUpgradeDefinition : DatatableElement, IPrerequisiteProvider, IDescriptorEffectProvider
 {
 	public ManpowerUpgradeDefinition()
 	{
@@ -42,6 +42,20 @@ public class ManpowerUpgradeDefinition : DatatableElement, IPrerequisiteProvider
 	}
 
 	public Prerequisite[] Prerequisites { get; set; }
+
+	[XmlIgnore]
+	public StaticString DefaultClass
+	{
+		get
+		{
+			return Empire.SimulationObjectClass;
+		}
+	}
+
+	public IEnumerable<SimulationDescriptor> GetDescriptors()
+	{
+		return this.Descriptors;
+	}
 
 	/// <summary>
 	/// An upgrade is unlocked once the empire holds every one of its descriptors.

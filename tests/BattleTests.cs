@@ -550,6 +550,7 @@ public class BattleTests
 	{
 		Empire player = null;
 		float money = 0f;
+		string[] effectLines = null;
 		EconomyJobTests.Play(4, (turn, empire) =>
 		{
 			player = empire;
@@ -566,6 +567,7 @@ public class BattleTests
 				GroundTroopManagementModalWindow window = Gui.GuiService.GetWindow<GroundTroopManagementModalWindow>(false);
 				window.TankRepartiter.gameObject.SendMessage("OnPlusButtonCb", null);
 				GroundTroopUpgrade upgrade = Assert.Single(window.InfantryUpgrades.GetComponentsInChildren<GroundTroopUpgrade>());
+				effectLines = upgrade.Effects.EffectMapper.EffectLinesTable.GetChildren<AgePrimitiveLabel>(false).Select(line => line.Text).ToArray();
 				upgrade.Toggle.State = true;
 				upgrade.gameObject.SendMessage("OnToggledCb", null);
 				money = empire.GetPropertyValue(SimulationProperties.Empire.EmpireMoney);
@@ -575,6 +577,7 @@ public class BattleTests
 
 		DepartmentOfDefense defense = player.GetAgency<DepartmentOfDefense>();
 		Assert.Equal(new[] { 1f, 1f, 0f }, new[] { defense.GetTroopWeight(GroundBattleTroopType.Infantry), defense.GetTroopWeight(GroundBattleTroopType.Tank), defense.GetTroopWeight(GroundBattleTroopType.Plane) });
+		Assert.Equal(new[] { "+2 [defensiveMilitaryPower]" }, effectLines);
 		Assert.Equal(7f, defense.GetTroopHealth(GroundBattleTroopType.Infantry));
 		// The tank's share costs 20 and the upgrade 50, out of the turn's income.
 		Assert.True(player.GetPropertyValue(SimulationProperties.Empire.EmpireMoney) < money);
