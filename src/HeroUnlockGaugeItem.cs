@@ -1,7 +1,13 @@
+using Cyrotor.Unity.Gui;
+
 // The game's gauge item of one hero unlock on the hero unlock side panel.
 public class HeroUnlockGaugeItem : GuiBehaviour
 {
 	public AgeTransform Separator;
+
+	public AgePrimitiveLabel NameLabel;
+
+	public AgePrimitiveLabel PointsLabel;
 
 	public HeroUnlockGauge Gauge { get; private set; }
 
@@ -15,7 +21,10 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 		this.Gauge = null;
 	}
 
+	// The gauge's hero class, and its points against the threshold of the panel's department.
 	public void Refresh()
 	{
+		this.NameLabel.Text = Gui.GetTitle(this.Gauge.ResourceName);
+		this.PointsLabel.Text = this.Gauge.Points + "/" + base.GetComponentInParent<HeroUnlockSidePanel>().DepartmentOfEducation.GetHeroUnlockGaugeThreshold();
 	}
 }
