@@ -71,6 +71,8 @@ public partial class DepartmentOfEducation
 		}
 		gauge.Points += order.Points;
 		this.CheckHeroUnlockGauge(gauge);
+		// The empire's refresh tells its panels, the academy's gauges among them, that the points changed.
+		this.empire.Refresh(false);
 	}
 
 	private bool AssignHeroPreprocessor(OrderAssignHero order)

@@ -92,12 +92,13 @@ public class HeroJobTests
 
 	// The academy's windows after the home level's planet labels were shown: a pilot picked in the fleet
 	// window commands the fleet, an administrator picked in the system window governs the home system, and
-	// the home planet's label shows its governor; the academy's hero unlock panel reads its gauges.
+	// the home planet's label shows its governor; the academy's hero unlock panel, left open, reads its gauges at each turn.
 	[Fact]
 	public void HeroesPickedInTheAcademysWindowsCommandAFleetAndGovernTheHomeSystemWhoseLabelsWereShown()
 	{
 		Hero governor = null;
 		PlanetLabel homeLabel = null;
+		HeroUnlockGaugeItem pilotsRow = null;
 		string pilotsGauge = null;
 		string log = EconomyJobTests.Play(4, (turn, empire) =>
 		{
@@ -111,8 +112,8 @@ public class HeroJobTests
 				label.SendMessage("OnRequestManagementView", null);
 				homeLabel = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>(false).PlanetLabelsContainer.GetChildren<PlanetLabel_SystemManagement>(true).First(candidate => candidate.Shown && candidate.ColonizedPlanet != null);
 				HeroJobTests.Academy("HeroPilotAurora").SendMessage("OnAssignToFleetCb", null);
-				HeroUnlockGaugeItem gaugeRow = Gui.GuiService.GetWindow<SidePanelsWindow>(true).GetComponentsInChildren<HeroUnlockGaugeItem>()[0];
-				pilotsGauge = gaugeRow.NameLabel.Text + " " + gaugeRow.PointsLabel.Text;
+				pilotsRow = Gui.GuiService.GetWindow<SidePanelsWindow>(true).GetComponentsInChildren<HeroUnlockGaugeItem>()[0];
+				pilotsGauge = pilotsRow.NameLabel.Text + " " + pilotsRow.PointsLabel.Text;
 				HeroJobTests.PickFleet(empire.GetAgency<DepartmentOfDefense>().Fleets[0]);
 				HeroJobTests.Academy("HeroAdministratorKell").SendMessage("OnAssignToSystemCb", null);
 				HeroJobTests.PickSystem(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem);
@@ -120,6 +121,7 @@ public class HeroJobTests
 			else if (turn == 3)
 			{
 				governor = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem.AssignedHero;
+				pilotsGauge += ", " + pilotsRow.PointsLabel.Text;
 				Assert.Same(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem, governor.Role.Assignation);
 				Hero pilot = empire.GetAgency<DepartmentOfEducation>().ActiveHeroes.First(hero => hero.Definition.Name == "HeroPilotAurora");
 				Assert.Same(empire.GetAgency<DepartmentOfDefense>().Fleets[0], pilot.Role.Assignation);
@@ -127,7 +129,7 @@ public class HeroJobTests
 		});
 		Assert.True(governor != null && governor.Definition.Name == "HeroAdministratorKell", log);
 		Assert.Same(governor, homeLabel.AssignedHero);
-		Assert.Equal("%HeroClassPilotTitle 20/40", pilotsGauge);
+		Assert.Equal("%HeroClassPilotTitle 20/40, 0/40", pilotsGauge);
 		Assert.DoesNotContain("[Exception]", log);
 	}
 
