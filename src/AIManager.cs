@@ -82,9 +82,9 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 		"Crew",
 		"DefenseMatrix",
 		"EnergyEnhancer",
+		"FleetEngine",
 		"Engine",
 		"Exploration",
-		"FleetEngine",
 		"FlotillaRepair",
 		"FlotillaShield",
 		"Jammer",
@@ -1370,7 +1370,12 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 		}
 		LoadAI(gameService.Game as Game);
 		// LoadAI only creates an AI when the session has a game server. In every other case
-		// currentAI is still null here.
+		// currentAI stays null, so the reload ends here.
+		if (currentAI == null)
+		{
+			IsAICurrentlyReloading = false;
+			return;
+		}
 		while (currentAI.CurrentState != AIState.Running)
 		{
 			System.Threading.Thread.Sleep(100);
