@@ -601,6 +601,13 @@ using Random = UnityEngine.Random;
         if (order.DestinationFleetGUID == GameEntityGUID.Zero) {
             order.DestinationFleetGUID = ((destinationFleet != null) ? destinationFleet.GUID : mergedFleets[0].GUID);
         }
+        if (destinationFleet == null) {
+            Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: the destination fleet is not among the fleets to merge.", new object[] {
+                this.empire,
+                order.GetType()
+            });
+            return false;
+        }
         // The summed command points of all listed fleets, the destination's own included, must fit
         // the destination's maximum. Fleets of 3, 4 and 2 points fail against a maximum of 8.
         if (totalCommandPoints > (float)destinationFleet.MaximumCommandPoints) {
