@@ -181,7 +181,7 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 
         // Same planet and visibility test as GetAvailableContext, repeated because contexts can
         // also come from BuildEntityActionContext.
-        if (targetContext.StarSystemNode.Planets.Count == 0 || !targetContext.StarSystemNode.PlanetsVisibility[fleet.Empire.Index])
+        if (targetContext.StarSystemNode == null || targetContext.StarSystemNode.Planets.Count == 0 || !targetContext.StarSystemNode.PlanetsVisibility[fleet.Empire.Index])
         {
             FailureInfo.Add(FailureFlags.FleetNotInOrbit, failureInfos);
             return false;
