@@ -324,6 +324,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 			Game.AssertNotNull(this.reachedNode);
 			this.reachedNode.OnDockedEntitiesCollectionChanged += this.GameNode_OnDockedEntitiesCollectionChanged;
 			Game.AssertNotNull(this.DestinationSystem);
+			this.DestinationSystem.Refreshed -= DestinationSystem_Refreshed;
 			this.DestinationSystem.Refreshed += DestinationSystem_Refreshed;
 		}
 	}
