@@ -291,7 +291,7 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 			float num2 = (float)((count % 2 == 0) ? (count / 2) : (count / 2 + 1));
 			num += num2 * 32f;
 		}
-		float num3 = this.ViewportNormalizedSize * this.MinRadius;
+		float num3 = this.ViewportNormalizedSize * 0.5f * this.MinRadius;
 		float num4 = 57.29578f * num / num3;
 		float num5 = this.CenterAngle - 0.5f * num4;
 		float num6 = this.CenterAngle + 0.5f * num4;

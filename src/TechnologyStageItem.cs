@@ -200,7 +200,7 @@ public class TechnologyStageItem : BaseTechnologyStageItem
 			component.UnlockSubcategory.MaxAngle = 360f;
 			// Icons are placed halfway between the inner edge and the first arc.
 			float ratio = 0.5f * (MinRadius + Arcs[0].Radius);
-			float num = ViewportNormalizedSize * MinRadius;
+			float num = ViewportNormalizedSize * 0.5f * MinRadius;
 			// This is an angular width in degrees that shrinks as the inner radius grows.
 			// 1375.0988 is 24 times 180/pi, so it equals the degrees of an arc 24 units long at
 			// radius num.
