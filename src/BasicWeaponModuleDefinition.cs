@@ -79,8 +79,11 @@ public class BasicWeaponModuleDefinition : BasicModuleDefinition, IWeaponTargetS
 
   public bool IsTargetValid(IBattleSimulationTarget target)
   {
-    // Unlike the other methods, there is no null guard here. Every criterion must accept the
+    // No criteria means any target is valid. Every criterion must accept the
     // target.
+    if (this.TargetSortingCriteria == null)
+      return true;
+
     for (int i = 0; i < this.TargetSortingCriteria.Length; i++)
     {
       if (!this.TargetSortingCriteria[i].IsTargetValid(target))
