@@ -95,8 +95,9 @@ public class Citadel : SimulationObjectWrapper, ISerializable, IGameEntity
         if (this.Modules != null && this.Modules.Length > 0)
         {
             // Each slot is rebuilt from the current definition, and the deserialized module
-            // objects are replaced. The loop runs over ModuleDefinitions.Length, so a saved array
-            // shorter than the definition's list throws.
+            // objects are replaced. The array is sized to ModuleDefinitions.Length, so a saved
+            // array of another length is rebuilt to match the definition's list.
+            this.Modules = new BasicModule[this.Definition.ModuleDefinitions.Length];
             for (int i = 0; i < this.Definition.ModuleDefinitions.Length; i++)
             {
                 this.Modules[i] = new BasicModule(this.Definition.ModuleDefinitions[i], i);
