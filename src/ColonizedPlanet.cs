@@ -370,14 +370,14 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
     /// <summary>
     /// Returns the number that did not fit. Full planets reject everything without creating a
     /// population. For example a max of 10, a current count of 8 and a request of 5 adds 2 and
-    /// returns 3. If capacity is already negative, the else branch adds the whole request.
+    /// returns 3. If capacity is already negative, the whole request is rejected as well.
     /// </summary>
     public int AddPopulation(StaticString affinity, int populationToAddCount)
     {
         int maxPopulation = this.MaxPopulation;
         int populationCount = this.PopulationCount;
         int populationCapacity = maxPopulation - populationCount;
-        if (populationCapacity == 0)
+        if (populationCapacity <= 0)
         {
             return populationToAddCount;
         }
@@ -385,7 +385,7 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
         int populationRejected = populationToAddCount;
         // Reuses the existing population of this affinity or creates one. An affinity missing from
         // the database yields null and the whole request is returned as rejected. In that case
-        // CreatePopulation has already stored a null entry under the affinity.
+        // CreatePopulation stores no entry under the affinity.
         PopulationPlanet population = this.CreatePopulation(affinity);
         if (population != null)
         {
@@ -748,7 +748,10 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
         if (!this.populationsByAffinity.ContainsKey(affinity))
         {
             populationPlanet = this.CreateNewPopulation(affinity);
-            this.populationsByAffinity.Add(affinity, populationPlanet);
+            if (populationPlanet != null)
+            {
+                this.populationsByAffinity.Add(affinity, populationPlanet);
+            }
         }
         else
         {
