@@ -967,11 +967,10 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         // The ratio divides by zero when the two limits are equal.
         float num3 = (propertyValue - num) / (num2 - num);
         int count2 = this.PlanetsColonized.Count;
-        for (int i = 0; i < count2; i++)
+        for (int i = 0; i < count2 && count > 0; i++)
         {
-            // The count limit is decremented across all planets, but the break only leaves the
-            // inner loop. Once the limit reaches zero, each later planet still kills at most one
-            // more traitor before breaking.
+            // The count limit is decremented across all planets. Once the limit reaches zero,
+            // no later planet kills another traitor.
             while (this.PlanetsColonized[i].KillTraitorOfEmpire(empire))
             {
                 count--;
