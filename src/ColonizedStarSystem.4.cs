@@ -1012,11 +1012,9 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 {
                     this.outpostMigrationSourceGUID
                 });
-                // Returning when the migration source is missing also skips every later restore
-                // step in this method, not only the migration one.
-                return;
+                // A missing migration source skips only the migration restore step.
             }
-            if (this.needToCreateOutpostMigrationFlux)
+            else if (this.needToCreateOutpostMigrationFlux)
             {
                 this.SetColonyWhichProvidesGrowthViaMigration(colonizedStarSystem);
             }
