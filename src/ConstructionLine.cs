@@ -266,7 +266,7 @@ public class ConstructionLine : GuiBehaviour
 					bool flag2 = turnOffset < 2147483647;
 					if (turnOffset < 2147483647)
 					{
-						turnOffset += deltaTurns;
+						turnOffset = ((long)turnOffset + deltaTurns >= 2147483647L) ? 2147483647 : turnOffset + deltaTurns;
 					}
 					// A construction is never shown finishing in fewer than one turn. For example,
 					// an offset of 3 plus a delta of 0 shows 3, and a total of 0 shows 1.
