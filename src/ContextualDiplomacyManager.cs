@@ -971,7 +971,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
         // Each handler is attached right after its service is bound, since the field is only set
         // once the bind completes. This service is published last, after all its dependencies are
         // in place.
-        yield return base.BindServices();
+        yield return base.BindServices(serviceContainer);
 
         yield return this.BindService<IGameEntityRepositoryService>(service => this.gameEntityRepositoryService = service);
         yield return this.BindService<IEventService>(service => this.eventService = service);
@@ -1262,6 +1262,10 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
                 {
                     continue;
                 }
+            }
+            else
+            {
+                continue;
             }
 
             this.CancelExchange(exchange);
