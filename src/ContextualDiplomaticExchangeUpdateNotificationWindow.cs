@@ -250,7 +250,7 @@ public class ContextualDiplomaticExchangeUpdateNotificationWindow
         // Validation is offered only while the exchange still sits on the term this notification
         // was raised for; otherwise only dismissal is possible.
         this.ValidateButton.Visible = !StaticString.IsNullOrEmpty( Exchange.CurrentTermName) && Exchange.CurrentTermName == this.NotificationContextualDiplomaticExchangeUpdated.CurrentTermName;
-        this.ValidateButton.Enable = true;
+        this.ValidateButton.Enable = !this.ChoiceGroup.Visible || !StaticString.IsNullOrEmpty( this.selectedChoice);
         this.DismissButton.Visible = !this.ValidateButton.Visible;
         this.DismissButton.Enable = true;
     }
