@@ -45,7 +45,7 @@ public class CuriosityEffectDefinition_ShipExperience : CuriosityEffectDefinitio
 
         // Fallbacks is null when none were given; PostDeserialization only logs that case, it does
         // not fill the array.
-        for (int i = 0; i < Fallbacks.Length; i++)
+        for (int i = 0; Fallbacks != null && i < Fallbacks.Length; i++)
         {
             CuriosityEffectInfo info = Fallbacks[i].Apply(empire, curiosity, applicationSeed, effectIndex);
             if (info != null)
