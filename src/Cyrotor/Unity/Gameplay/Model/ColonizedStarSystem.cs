@@ -603,7 +603,7 @@
             }
 
             var start_empire_dfa = start.Empire.GetAgency<DepartmentOfForeignAffairs>();
-            if (departmentOfDomesticAffairs != null)
+            if (start_empire_dfa != null)
             {
                 SimulationObjectWrapper diplomaticEmpireSimulationObject = start_empire_dfa.GetDiplomaticEmpireSimulationObject(this.empire.Index);
                 if (diplomaticEmpireSimulationObject != null)
