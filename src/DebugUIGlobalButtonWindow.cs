@@ -72,8 +72,8 @@ public class DebugUIGlobalButtonWindow : GuiWindow, IInputHandler
             DoSwitchToEmpireAction(11);
             return true;
         }
-        // Every action is reported as handled, including ones that are not switch hotkeys.
-        return true;
+        // Actions that are not switch hotkeys are left for other handlers.
+        return false;
     }
 
     private void DoSwitchToEmpireAction(int empireIndex)
