@@ -2080,9 +2080,12 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			Diagnostics.AssertNotNull(tradingCompany);
 			// A disabled or lost company has its income emptied once and is then skipped; the
 			// Count check avoids clearing an already empty income every pass.
-			if ((tradingCompany.IsDisabled || tradingCompany.IsLost) && tradingCompany.ResourceIncome.Count > 0)
+			if (tradingCompany.IsDisabled || tradingCompany.IsLost)
 			{
-				tradingCompany.ResourceIncome.ClearItems();
+				if (tradingCompany.ResourceIncome.Count > 0)
+				{
+					tradingCompany.ResourceIncome.ClearItems();
+				}
 				continue;
 			}
 			tradingCompany.IncomeDirty |= UpdateTradingCompanyRoutes(tradingCompany.TradingRoutes);
