@@ -298,7 +298,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				order.GetType(),
 				ship.Name,
-				(list != null) ? list[0].Flag.ToString() : "Unknown error"
+				(list != null && list.Count > 0) ? list[0].Flag.ToString() : "Unknown error"
 			});
 			return false;
 		}
@@ -363,7 +363,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 							{
 								order.GetType(),
 								ship.Name,
-								(failureInfos != null) ? failureInfos[0].Flag.ToString() : "Unknown error"
+								(failureInfos != null && failureInfos.Count > 0) ? failureInfos[0].Flag.ToString() : "Unknown error"
 							});
 						}
 						else
