@@ -296,7 +296,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             if (propertyValue > propertyValue2)
             {
                 ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, propertyValue2);
-                agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, propertyValue - propertyValue2);
+                if (agency != null)
+                {
+                    agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, propertyValue - propertyValue2);
+                }
             }
             ship.Refresh(true);
             // Each garrison is collected once, so a fleet with several retrofitted ships is
@@ -446,13 +449,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             // Crew is summed before the ship is destroyed, since the ship's properties are read
             // here.
             num += ship3.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-            // This indexes by the garrison's GUID without a null check. A ship with no garrison
-            // was not counted above, so it would fail here.
-            dictionary[ship3.Garrison.GUID]--;
+            // A ship with no garrison was not counted above, so it is skipped here.
+            if (ship3.Garrison != null)
+            {
+                dictionary[ship3.Garrison.GUID]--;
+            }
             // The final argument to DestroyShip is true for every ship except the last one removed
             // from its garrison. For a garrison losing 3 ships, the first two pass true and the
             // third passes false.
-            bool flag = dictionary[ship3.Garrison.GUID] == 0;
+            bool flag = ship3.Garrison == null || dictionary[ship3.Garrison.GUID] == 0;
             eventService.Notify(new EventShipScrapped(this.empire, ship3));
             this.DestroyShip(ship3, true, true, true, -1, !flag);
         }
