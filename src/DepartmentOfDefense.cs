@@ -138,7 +138,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider,
     public void AddBattleAction(BattleActionDefinition battleActionDefinition)
     {
         // Keeps each definition at most once. Two laws granting the same action add it only once,
-        // and removing either law removes it for both.
+        // and it stays until both laws are removed.
         if (!battleActions.Contains(battleActionDefinition))
         {
             battleActions.Add(battleActionDefinition);
@@ -172,7 +172,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider,
         {
             foreach (var battleActionDefinition in activeLaw.LawDefinition.GetBattleActions())
             {
-                RemoveBattleAction(battleActionDefinition);
+                // The removed law has left ActiveLaws; another law may still grant the action.
+                if (!this.senate.ActiveLaws.Exists(law => System.Linq.Enumerable.Contains(law.LawDefinition.GetBattleActions(), battleActionDefinition)))
+                {
+                    RemoveBattleAction(battleActionDefinition);
+                }
             }
         }
     }
