@@ -106,7 +106,10 @@ public class DepartmentOfDevelopment : Agency
 		}
 		// The game speed multiplier scales the definition's duration, as in GetDuration.
 		TemporaryEffect temporaryEffect = definition.CreateTemporaryEffect(context, this.empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier), parameters);
-		this.StartTemporaryEffect(temporaryEffect);
+		if (temporaryEffect != null)
+		{
+			this.StartTemporaryEffect(temporaryEffect);
+		}
 		return temporaryEffect;
 	}
 
