@@ -159,6 +159,7 @@ public class DepartmentOfIntelligence : Agency
                 if (propertyValue > 0f)
                 {
                     Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack {3}'s fleets because of Contextual diplomacy.", new object[] { this.empire, order.GetType(), this.empire, detectionProbe.Empire });
+                    return false;
                 }
             }
         }
