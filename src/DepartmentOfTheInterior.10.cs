@@ -548,13 +548,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
             StaticString targetAffinity = null;
 
-            // Scans the running totals to find the first affinity whose total reaches the draw.
+            // Scans the running totals to find the first affinity whose total exceeds the draw.
             foreach (KeyValuePair<StaticString, int> pair in viablePopulationPlanetsByPopulationAffinity)
             {
-                // Uses >= rather than >, so a draw equal to a running total picks that affinity;
-                // with totals 2 and 5, draws 0, 1 and 2 all pick the first. Walking the pairs
+                // Uses > rather than >=, so a draw equal to a running total picks the next affinity;
+                // with totals 2 and 5, draws 0 and 1 pick the first. Walking the pairs
                 // assumes the dictionary enumerates in insertion order.
-                if (pair.Value >= index2)
+                if (pair.Value > index2)
                 {
                     targetAffinity = pair.Key;
                     break;
