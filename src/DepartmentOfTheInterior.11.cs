@@ -191,7 +191,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 ColonizedStarSystem colonizedStarSystem4 = this.starSystems[i];
                 if (colonizedStarSystem4 != colonizedStarSystem)
                 {
-                    OrderSwapColonizedStarSystemOwner order2 = new OrderSwapColonizedStarSystemOwner(this.empire.Index, colonizedStarSystem, empire, displayedEmpire,
+                    OrderSwapColonizedStarSystemOwner order2 = new OrderSwapColonizedStarSystemOwner(this.empire.Index, colonizedStarSystem4, empire, displayedEmpire,
                         true,
                         false,
                         false,
