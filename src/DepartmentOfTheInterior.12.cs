@@ -359,12 +359,12 @@ public partial class DepartmentOfTheInterior : Agency, IRebellionProvider, IRepo
 
 			// Select the affinity for rebel
 			var affinityPopulationToRemove = new Dictionary<StaticString, int>();
-			for (int i = 0; i < populationToRemove; i++)
+			for (int i = 0; i < populationToRemove && affinityList.Count > 0; i++)
 			{
 				// Each pick removes one entry from affinityList, so no single population unit is
 				// chosen twice. A weighted draw: an affinity with 3 non-invincible units is three
 				// times as likely as one with 1. If populationToRemove exceeds the list size,
-				// Random.Range(0, 0) returns 0 and affinityList[0] throws.
+				// the loop stops once the list is empty.
 				int affinity = UnityEngine.Random.Range(0, affinityList.Count);
 				var affinityString = affinityList[affinity];
 				if (affinityPopulationToRemove.ContainsKey(affinityString))
@@ -500,7 +500,7 @@ public partial class DepartmentOfTheInterior : Agency, IRebellionProvider, IRepo
 				if (shipDesigns.Count == 0)
 				{
 					Game.LogError("Failed to find ship design to create rebellious pirate fleet on " + starSystem.LocalizedName);
-					return false;
+					return true;
 				}
 
 				// Spawn the fleet
