@@ -60,9 +60,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		global::DepartmentOfDevelopment agency = base.empire.GetAgency<global::DepartmentOfDevelopment>();
 		if (agency != null)
 		{
-			// This ends effects named "ColonyEBoost", while OnSystemTurnedToColony starts
-			// "ColonyHappinessBoost" and "ColonyExpansionBoost".
-			agency.EndTemporaryEffectsAffectingTarget("ColonyEBoost", colonizedStarSystem.SimulationObject, false);
+			// This ends the "ColonyHappinessBoost" and "ColonyExpansionBoost" effects that
+			// OnSystemTurnedToColony starts.
+			agency.EndTemporaryEffectsAffectingTarget("ColonyHappinessBoost", colonizedStarSystem.SimulationObject, false);
+			agency.EndTemporaryEffectsAffectingTarget("ColonyExpansionBoost", colonizedStarSystem.SimulationObject, false);
 		}
 	}
 
