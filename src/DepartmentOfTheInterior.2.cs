@@ -123,9 +123,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		this.colonizedStarSystemRepository.Target.Unregister(colonizedStarSystem);
 		this.gameEntityRepository.Target.Unregister(colonizedStarSystem);
 		colonizedStarSystem.Node.NotifyColonizationChanged();
-		// The node is told its orbit entities changed, passing Add even though the system is being
+		// The node is told its orbit entities changed, passing Remove since the system is being
 		// removed.
-		colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem);
+		colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Remove, colonizedStarSystem);
 		colonizedStarSystem.Release();
 		colonizedStarSystem.Dispose();
 		this.empire.Refresh(false);
