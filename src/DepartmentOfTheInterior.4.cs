@@ -3,12 +3,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     public void NotifyNodeExplorationStateChange(GameNode node, bool silent = false)
     {
         EntityExploration.State state = EntityExploration.State.Unrevealed;
-        if (nodeExplorationStates.ContainsKey(node))
+        if (nodeExplorationStates != null && nodeExplorationStates.ContainsKey(node))
         {
             state = nodeExplorationStates[node];
         }
-        // The previous state is read before the null guard below, so the ContainsKey call above
-        // runs before nodeExplorationStates is checked for null.
+        // The previous state is read before the null guard below, so the read above checks
+        // nodeExplorationStates for null itself.
         EntityExploration.State state2 = node.Exploration.GetState((Cyrotor.Unity.Game.Empire)this.empire);
         // Nodes flagged IgnoreForGalaxyDiscovery are never counted, so they never move the
         // discovery percentage or trigger a milestone.
