@@ -155,12 +155,13 @@ public partial class DepartmentOfTheInterior : Agency, IRepositoryService<SpaceR
         ColonizedStarSystem bestBlockadedSystem = null;
         float bestBlockadedValue = float.MinValue;
 
-        // This one failure list is filled by every CanEmigrateToOutpost call in the loop and never
-        // cleared, so the flag test below sees failures recorded for earlier colonies too.
+        // This one failure list is cleared before every CanEmigrateToOutpost call in the loop, so
+        // the flag test below sees only the failures recorded for the current colony.
         var alreadyDiscoveredStarSystems = new List<FailureInfo>();
         for (int i = 0; i < this.ColonizedStarSystems.Count; i++)
         {
             ColonizedStarSystem colonizedStarSystem = this.ColonizedStarSystems[i];
+            alreadyDiscoveredStarSystems.Clear();
             if (!colonizedStarSystem.CanEmigrateToOutpost(gameNode, base.Empire, alreadyDiscoveredStarSystems))
             {
                 continue;
