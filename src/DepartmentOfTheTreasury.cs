@@ -1360,7 +1360,7 @@ public class DepartmentOfTheTreasury : Agency
                 if (propertyValue2 > 0f)
                 {
                     Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack {3}'s fleets because of Contextual diplomacy.", empire, order.GetType(), empire, value2.Empire);
-                    continue;
+                    return false;
                 }
             }
 
@@ -1376,7 +1376,8 @@ public class DepartmentOfTheTreasury : Agency
                 float propertyValue3 = value2.GetPropertyValue(propertyName) * propertyValue;
                 if (propertyValue3 > 0f)
                 {
-                    order.Gains[staticString] = propertyValue3;
+                    order.Gains.TryGetValue(staticString, out var previousGain);
+                    order.Gains[staticString] = previousGain + propertyValue3;
                 }
             }
         }
@@ -1572,7 +1573,25 @@ public class DepartmentOfTheTreasury : Agency
             return false;
         }
 
-        Recipe recipe2 = BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
+        RecipeSlot recipeSlot = (order.SlotIndex >= 0 && order.SlotIndex < availableRecipeSlots.Count && availableRecipeSlots[order.SlotIndex].Recipe == recipe) ? availableRecipeSlots[order.SlotIndex] : null;
+        Recipe recipe2;
+        if (recipeSlot != null)
+        {
+            recipeSlot.Recipe = null;
+        }
+
+        try
+        {
+            recipe2 = BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
+        }
+        finally
+        {
+            if (recipeSlot != null)
+            {
+                recipeSlot.Recipe = recipe;
+            }
+        }
+
         if (recipe2 == null || recipe2.Validity != RecipeValidityState.Valid)
         {
             Game.LogWarning("The Recipe creation failed: the recipe is not valid!");
@@ -2276,7 +2295,7 @@ public class DepartmentOfTheTreasury : Agency
             SimulationObject[] locations = locationDefinition.LocationPath.GetValidatedObjects(base.Empire);
             if (locations == null || locations.Length == 0)
             {
-                yield break;
+                continue;
             }
 
             for (int i = 0; i < locations.Length; i++)
