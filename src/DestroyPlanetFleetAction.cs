@@ -82,7 +82,7 @@ public class DestroyPlanetFleetAction : FleetAction
 			base.Fleet.SimulationObject.RemoveDescriptor(item);
 		}
 		IEndTurnService service = Services.GetService<IEndTurnService>();
-		if (service != null)
+		if (service != null && base.Fleet != null)
 		{
 			// Only the first ship holding a charged destruction weapon has its charge refreshed
 			// for this turn; the rest keep theirs.
@@ -181,7 +181,10 @@ public class DestroyPlanetFleetAction : FleetAction
 						IViewService service5 = Services.GetService<IViewService>();
 						Game.AssertNotNull(service5);
 						GalaxyView galaxyView = service5.CurrentView as GalaxyView;
-						galaxyView.PlayPlanetDestruction(component, ship);
+						if (galaxyView != null)
+						{
+							galaxyView.PlayPlanetDestruction(component, ship);
+						}
 						// Keeps notification popups from covering the cutscene until the galaxy
 						// view level changes.
 						Gui.GuiGameWindowService.DisableNotificationAutoPopupUntilNextGalaxyViewLevelChange();
