@@ -510,8 +510,11 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 					MaterialSetData materialData = this.DefaultHologramMaterials;
 					if (metaplotMode)
 					{
-						var teamName = this.minigamesManagementService.ActiveMinigames[0].GetTeam(CenterGuiEmpire.Empire).Name;
-						materialData = this.RetrieveMetaplotData(teamName);
+						MinigameTeam centerTeam = this.minigamesManagementService.ActiveMinigames[0].GetTeam(CenterGuiEmpire.Empire);
+						if (centerTeam != null)
+						{
+							materialData = this.RetrieveMetaplotData(centerTeam.Name);
+						}
 					}
 					Game.AssertNotNull(materialData);
 
