@@ -337,9 +337,10 @@ public class Droplist : DatatableElement, ICategoryProvider
 
         // Verifies if the fallback chain has no cyclic.
         Droplist fallback = this.GetFallback();
-        // The check only catches a chain that loops back to this list. A loop between other lists
-        // further down the chain would never end here.
-        while (fallback != null)
+        // The check only reports a chain that loops back to this list. A loop between other lists
+        // further down the chain stops the walk without a report here.
+        HashSet<Droplist> visited = new HashSet<Droplist>();
+        while (fallback != null && visited.Add(fallback))
         {
             if (fallback == this)
             {
