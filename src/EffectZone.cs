@@ -123,7 +123,7 @@ public class EffectZone : ISerializable
         Game.AssertNotNull(service);
         IGameEntity gameEntity;
         // A provider that cannot be found is only logged, so Provider ends up null and the radius
-        // read below will throw.
+        // read below is skipped.
         if (!service.TryGetValue(this.providerGUID, out gameEntity))
         {
             Game.LogError("Could not find Entity#{0} in the repository", new object[]
@@ -171,8 +171,11 @@ public class EffectZone : ISerializable
             }
         }
         // The radius is read again from the provider's current simulation state, which replaces
-        // any saved cachedRadius.
-        this.cachedRadius = this.Provider.SimulationObject.GetPropertyValue(this.RadiusPropertyName);
+        // any saved cachedRadius when the definition and provider are available.
+        if (this.Definition != null && this.Provider != null && this.Provider.SimulationObject != null)
+        {
+            this.cachedRadius = this.Provider.SimulationObject.GetPropertyValue(this.RadiusPropertyName);
+        }
         if (this.ServerTargets.Count == 0 && this.serverTargetGUIDs != null && this.serverTargetGUIDs.Length > 0)
         {
             for (int i = 0; i < this.serverTargetGUIDs.Length; i++)
