@@ -317,6 +317,10 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
     private void OnMinorFactionQuestChecked(object sender, TicketRaisedEventArgs args)
     {
         //check if a new quest is available then refresh contextual button the post player decision will be properly updated
+        if (this.client == null)
+        {
+            return;
+        }
         OrderCheckIfMinorQuestAvailable orderCheckIfQuestAvailable = args.Order as OrderCheckIfMinorQuestAvailable;
         bool oldFlag = this.forceDisable;
         // Any failure, missing order or "no quest" answer disables the button; the client
