@@ -59,7 +59,7 @@ public class EmpireLocalActionToggleGuard : EmpireLocalActionToggle
         {
             return;
         }
-        TerraformPlanetEmpireLocalAction empireLocalAction = this.GetEntityAction() as TerraformPlanetEmpireLocalAction;
+        GuardEmpireLocalAction empireLocalAction = this.GetEntityAction() as GuardEmpireLocalAction;
         if (empireLocalAction == null || empireLocalAction.Context_InitiatedAction == null)
         {
             return;
