@@ -1101,6 +1101,10 @@ public class Encounter : IHonorGainProvider, IGameEntity, IDisposable, IGalaxyEn
         string result = string.Empty;
         for (int i = 0; i < this.Groups.Length; i++)
         {
+            if (this.Groups[i].Leader == null)
+            {
+                continue;
+            }
             if (string.IsNullOrEmpty(result) == false)
             {
                 result += " and ";
