@@ -92,7 +92,7 @@ public class EncounterFormationSlot : IDisposable
 
 	public bool CanWelcomeShipSize(Cyrotor.StaticString shipSize)
 	{
-		if (this.IsUsed)
+		if (this.IsUsed || this.SubstitutionSlots != null)
 		{
 			return false;
 		}
