@@ -1371,8 +1371,8 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 			}
 			return;
 		}
-		// With no overtime or last-player timer running there is no countdown to warn about.
-		if (currentTimerType == GameTimerType.None)
+		// With no common, overtime or last-player timer running there is no countdown to warn about.
+		if (currentTimerType == GameTimerType.None && !CommonTimerArc.AgeTransform.Visible)
 		{
 			return;
 		}
