@@ -31,7 +31,7 @@ public class EntityActionContext_EmpireWithRelation : EntityActionContext_IGameE
 		get
 		{
 			// The relation wrapper is fetched lazily and cached. Changing the empires through
-			// SetValues does not clear the cache.
+			// SetValues clears the cache.
 			if (this.minorRelationSimulation == null)
 			{
 				DepartmentOfForeignAffairs agency = this.MinorEmpire.GetAgency<DepartmentOfForeignAffairs>();
@@ -46,6 +46,7 @@ public class EntityActionContext_EmpireWithRelation : EntityActionContext_IGameE
 	{
 		this.MajorEmpire = majorEmpire;
 		this.MinorEmpire = minor;
+		this.minorRelationSimulation = null;
 		// Setting IGameEntity also refreshes the base GUID, so both binary and save forms follow
 		// the new minor empire.
 		this.IGameEntity = minor;
