@@ -408,10 +408,11 @@ using Cyrotor.Unity.Simulation;
             {
                 bool result = false;
                 PrerequisiteContext prerequisiteContext = this.SetupPrerequisiteContext(empire);
-                // The lock covers the whole check, because the context returned is the shared
-                // static one that other callers reset.
+                // The lock covers the setup and the whole check, because the context returned is
+                // the shared static one that other callers reset.
                 lock (prerequisiteContext)
                 {
+                    prerequisiteContext = this.SetupPrerequisiteContext(empire);
                     result = this.CheckPrerequisites(prerequisiteContext, this.Prerequisites, failureInfos, flag);
                 }
                 return result;

@@ -206,6 +206,7 @@ public class HonorActionDefinition : EmpireActionDefinition
         // Every prerequisite check against this context runs inside the lock.
         lock (prerequisiteContext)
         {
+            prerequisiteContext = this.SetupPrerequisiteContext(simulationTarget);
             for (int i = 0; i < this.PrerequisitesOnTarget.Length; i++)
             {
                 Prerequisite prerequisite = this.PrerequisitesOnTarget[i];
