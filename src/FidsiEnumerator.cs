@@ -18,16 +18,16 @@ public class FidsiCircularEnumerator : FidsiEnumerator
     {
         // The base pass fills in the list values and hides unused children before the chart is
         // laid out. Only the first refresh after a load skips the value animation.
-        base.Refresh(location);
+        base.Refresh(location, valueMultiplier);
         // The sweep is signed. The default of 0 to -180 gives a negative sweep, so arcs run
         // clockwise from StartAngle.
         float num = this.EndAngle - this.StartAngle;
         float num2 = 0f;
-        // The chart covers every property in the list, including any past the displayed count.
-        float[] array = new float[this.fidsiProperties.Count];
+        // The chart covers only the displayed properties.
+        float[] array = new float[this.DisplayedProperties];
         float num3 = -1f;
         float num4 = 0f;
-        for (int i = 0; i < this.fidsiProperties.Count; i++)
+        for (int i = 0; i < this.DisplayedProperties; i++)
         {
             // A missing property asserts here. Its value is still read and counted toward the
             // total.
@@ -44,7 +44,7 @@ public class FidsiCircularEnumerator : FidsiEnumerator
         // sweep. With the defaults (sweep -180, minimum 30) and values summing to 60, the floor is
         // 60 * 30 / 180 = 10.
         float num5 = num2 * this.MinSectorAngle / Mathf.Abs(num);
-        for (int j = 0; j < this.fidsiProperties.Count; j++)
+        for (int j = 0; j < this.DisplayedProperties; j++)
         {
             // Values under the floor are raised to it and the total grows with them, so later
             // shares come from the padded total. Padding happens once, so a padded sector can
@@ -57,14 +57,14 @@ public class FidsiCircularEnumerator : FidsiEnumerator
             }
         }
         float num7 = this.StartAngle;
-        for (int k = 0; k < this.fidsiProperties.Count; k++)
+        for (int k = 0; k < this.DisplayedProperties; k++)
         {
             FidsiCircularDuplet component = FidsiGroup.Children[k].GetComponent<FidsiCircularDuplet>();
             Game.AssertNotNull(component);
             // When the total is zero or negative, every sector gets an equal share of the sweep.
             // Otherwise the share is proportional; with a sweep of -180, a value of 10 out of 60
             // gives -30 degrees.
-            float num8 = (num2 <= 0f) ? (num / (float)this.fidsiProperties.Count) : (array[k] / num2 * num);
+            float num8 = (num2 <= 0f) ? (num / (float)this.DisplayedProperties) : (array[k] / num2 * num);
             // A negative sweep runs the arc backwards, so min and max are swapped to keep MinAngle
             // below MaxAngle.
             component.Arc.MinAngle = ((num8 <= 0f) ? (num7 + num8) : num7);
