@@ -529,11 +529,12 @@ public class FleetActionButtonAttack : FleetActionButton
 	}
 
 	/// <summary>
-	/// Docked fleet changes only rebuild the target lists; no refresh is triggered here.
+	/// Docked fleet changes rebuild the target lists and refresh the button.
 	/// </summary>
 	private void WatchedOrbit_OnDockedEntitiesCollectionChanged(object sender, System.ComponentModel.CollectionChangeEventArgs e)
 	{
 		this.RefreshTargets();
+		this.Refresh();
 	}
 
 	private void WatchedOrbit_OnMiningProbesCollectionChanged(object sender, System.ComponentModel.CollectionChangeEventArgs e)

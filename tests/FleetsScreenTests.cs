@@ -70,6 +70,40 @@ public class FleetsScreenTests
 		Assert.Equal(new int[] { 0, 1 }, user.ReportedEmpires.OrderBy(index => index).ToArray());
 	}
 
+	// The attack button, shown on scouts at the player's home, wakes once an enemy fleet docks there.
+	[Fact]
+	public void TheAttackButtonShownOnAFleetWakesWhenAnEnemyFleetDocksAtItsOrbit()
+	{
+		List<bool> enabled = new List<bool>();
+		string log = EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			if (turn == 0)
+			{
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, other.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", 1 } }));
+				FleetsScreenTests.CreateFleets(empire, 1);
+			}
+			else if (turn == 1)
+			{
+				// The first scouts have met the other empire.
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
+			}
+			else if (turn == 2)
+			{
+				GameNode home = empire.GetAgency<DepartmentOfDefense>().Fleets[0].GetGameNode();
+				Fleet scouts = empire.GetAgency<DepartmentOfDefense>().Fleets.Last(fleet => fleet.GetGameNode() == home);
+				FleetActionItem attack = FleetsScreenTests.Action<FleetActionButtonAttack>(FleetsScreenTests.OpenTheFleetsScreen(scouts)).GetComponent<FleetActionItem>();
+				enabled.Add(attack.IsEnabled);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(other.Index, home.NodePosition, new Dictionary<StaticString, int> { { "ShipDesignScout", 1 } }));
+				Gui.GuiService.GetWindow<EndTurnWindow>(false).StartCoroutine(FleetsScreenTests.WaitForAnEnemyToDock(home, other, attack, enabled));
+			}
+		});
+
+		Assert.True(enabled.Count == 2, log);
+		Assert.Equal(new bool[] { false, true }, enabled.ToArray());
+	}
+
 	[Fact]
 	public void TroopshipsAtWarWithAMinorInvadeItsHomeFromTheGroundBattleButton()
 	{
@@ -408,6 +442,19 @@ public class FleetsScreenTests
 	internal static List<ShipItem> ShipItems(FleetsScreen screen)
 	{
 		return screen.ShipsManagementPanel.GarrisonPanelsTable.GetChildren<GarrisonPanel>(false)[0].ShipTable.GetChildren<ShipItem>(false);
+	}
+
+	// The turn waits until the enemy fleet has docked at the node; the button is then read as it shows.
+	private static System.Collections.IEnumerator WaitForAnEnemyToDock(GameNode node, Empire enemy, FleetActionItem attack, List<bool> enabled)
+	{
+		System.Func<bool, bool> docking = silent => false;
+		Services.GetService<IEndTurnService>().RegisterValidator(docking);
+		while (!node.DockedEntities.Any(fleet => fleet.Empire == enemy))
+		{
+			yield return null;
+		}
+		enabled.Add(attack.IsEnabled);
+		Services.GetService<IEndTurnService>().UnregisterValidator(docking);
 	}
 
 	// Fleets of scouts, of the given sizes, at the player's home.
