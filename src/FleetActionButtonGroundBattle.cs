@@ -203,7 +203,7 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 	}
 
 	/// <summary>
-	/// Handlers are removed only on cancel, and this method is the only place that removes them.
+	/// Handlers are removed on cancel or selection, and this method is the only place that removes them.
 	/// </summary>
 	private void OnSelectionWindowClosed()
 	{
@@ -213,6 +213,7 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 
 	private void OnTargetSelected(ColonizedStarSystem selectedSystem)
 	{
+		OnSelectionWindowClosed();
 		EntityActionContext entityActionContext = base.EntityActionDefinition.BuildEntityActionContext(selectedSystem, base.Fleet);
 		Order order = new OrderEntityAction(selectedSystem.Empire.Index, base.EntityActionDefinition, selectedSystem, entityActionContext);
 		Gui.GetActivePlayerController().PostOrder(order);
