@@ -75,7 +75,10 @@ public abstract class FleetActionControl : GuiBehaviour
 
 	public virtual void Unload()
 	{
-		highlightTarget.Unregister();
+		if (highlightTarget != null)
+		{
+			highlightTarget.Unregister();
+		}
 		EntityActionDefinition = null;
 	}
 
