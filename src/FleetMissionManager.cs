@@ -36,7 +36,7 @@ public class FleetMissionManager : GameAncillary, IFleetMissionManagementService
 		FleetMission fleetMission = GetFleetMission(fleetGUID);
 		if (fleetMission != null && fleetMission.GUID != fleetMissionGUID)
 		{
-			fleetMission.UnassignFleet(fleetGUID);
+			UnassignFleet(fleetGUID, fleetMission);
 		}
 		if (fleetMissions.TryGetValue((ulong)fleetMissionGUID, out FleetMission value))
 		{
