@@ -158,7 +158,7 @@ public class GalaxyEncounterArena : GalaxyEncounterEntity
             this.arenaBackgroundController = this.arenaBackgroundGameObject.GetComponent<GalaxyEncounterArenaBackgroundController>();
             if (this.arenaBackgroundController != null)
             {
-                if (repository != null)
+                if (repository != null && this.encounterArena != null)
                 {
                     // Orbit may be null here; InitBackgroundFromOrbit returns early in that case.
                     this.arenaBackgroundController.InitBackgroundFromOrbit(this.encounterArena.Orbit, encounter);
