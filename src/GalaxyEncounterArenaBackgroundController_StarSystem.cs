@@ -164,10 +164,10 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                                 {
                                     // This config will allow us to normalize size (because planet size is a text only descriptor).
                                     int hash = orbitStarSystem.GalaxyPosition.GetHashCode();
-                                    // A negative hash gives a negative remainder, so the factor
-                                    // ranges over about -1..1. Example: hash 300 gives 44/255 =
+                                    // The low byte of the hash keeps the factor within 0..1.
+                                    // Example: hash 300 gives 44/255 =
                                     // 0.173, so the radius is 3000*0.827 + 9000*0.173, about 4035.
-                                    float hashNormalized = (hash % 256) / (float)(255.0f);
+                                    float hashNormalized = (hash & 0xFF) / (float)(255.0f);
 
                                     float planetRadius = (planetConfiguration.MinPlanetRadius * (1.0f - hashNormalized)) + (planetConfiguration.MaxPlanetRadius * hashNormalized);
 
