@@ -42,9 +42,9 @@ public class GalaxyEncounterEffectArea : GalaxyEncounterEntity
 		if (visualGameObject != null)
 		{
 			visualGameObject.transform.parent = base.transform;
-			// This sets the world position, not the local one, so the visual is placed at the
-			// world origin whatever this object's position is.
-			visualGameObject.transform.position = Vector3.zero;
+			// This sets the local position, so the visual is placed at this object's
+			// position whatever it is in the world.
+			visualGameObject.transform.localPosition = Vector3.zero;
 			visualGameObject.transform.localRotation = Quaternion.identity;
 		}
 		yield return base.BuildAlterationController();
