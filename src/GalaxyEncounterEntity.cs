@@ -318,8 +318,8 @@ public abstract class GalaxyEncounterEntity : Cyrotor.Unity.Framework.Behaviour,
 	{
 		if (this.EncounterEntity != null)
 		{
-			// The list passed in is ignored; filtering always uses SubEntitiesList.
-			this.EncounterEntity.GetFilteredSubEntities(this.SubEntitiesList, filterDefinition, referenceEntity, ref result);
+			// Filtering uses the list passed in.
+			this.EncounterEntity.GetFilteredSubEntities(subEntities, filterDefinition, referenceEntity, ref result);
 		}
 	}
 
