@@ -119,7 +119,7 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 
         public void RecordDamages(double time, float damagesValue)
         {
-            this.totalDamageDone = damagesValue;
+            this.totalDamageDone += damagesValue;
             this.DamagesRecorder.RecordValue(time, damagesValue);
         }
 
@@ -544,6 +544,7 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
             return;
         }
 
+        this.sectionsToDestroyCount = 0;
         // Sections already destroyed or being destroyed are not counted, so they take no share of
         // the delay.
         for (int i = 0; i < this.sections.Count; i++)
@@ -801,7 +802,10 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
     {
         List<string> assetPaths = new List<string>();
         mappingService.FillAssetPath(this.encounterShip.Ship, "EncounterShipScanViewIcon", context, assetPaths);
-        Debug.Log(assetPaths[0]);
+        if (assetPaths.Count > 0)
+        {
+            Debug.Log(assetPaths[0]);
+        }
 
         GameObject scanViewIconPrefab = mappingService.GetPrefab(this.encounterShip.Ship, "EncounterShipScanViewIcon", context);
         if (scanViewIconPrefab != null)
