@@ -336,8 +336,8 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
         int mask65536 = 255 * 256; // 255 * (256 * 256 / 256)
         Color32 color = new Color32((byte)(this.extremityColorSlotIndex & mask256), (byte)((this.extremityColorSlotIndex & mask65536) >> 8), (byte)(this.internalColorSlotIndex & mask256), (byte)((this.internalColorSlotIndex & mask65536) >> 8));
 
-        // Node views are looked up only while the start view is missing, and then kept.
-        if (galaxyNodeStart == null)
+        // Node views are looked up while either view is missing, and then kept.
+        if (galaxyNodeStart == null || galaxyNodeEnd == null)
         {
             IGalaxyEntityFactoryService galaxyEntityFactory = Services.GetService<IGalaxyEntityFactoryService>();
             GameObject skinObject = null;
