@@ -80,6 +80,8 @@ public class GalaxyMiningProbe : GalaxyEntity, IGalaxyEntityWithCulling, ICompar
         galaxyPlanet = guiEntity as GalaxyPlanet;
         View.AssertNotNull(galaxyPlanet);
         
+        this.RefreshVisibility();
+
         // Snaps to the planet right away instead of waiting for the first frame.
         this.Update();
     }
