@@ -24,13 +24,13 @@ public class GalaxyObliteratorProjectile : GalaxyEntity, IGalaxyEntityWithCullin
     public Transform Transform { get; private set; }
 
     /// <summary>
-    /// Reported as static with a small fixed radius for culling.
+    /// Reported as non-static with a small fixed radius for culling.
     /// </summary>
     bool IGalaxyEntityWithCulling.Static
     {
         get
         {
-            return true;
+            return false;
         }
     }
 
