@@ -596,6 +596,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
                 pirateLairsAnchor.transform.rotation = Quaternion.Euler(0f, -25f, 0f);
                 pirateLairsAnchor.transform.SetParent(OrbitTransform, false);
                 pirateLairsObject = UnityEngine.Object.Instantiate(pirateLairsPrefab, pirateLairsAnchor.transform, false);
+                pirateLairsSpawned = true;
 
                 UpdatePirateLairsPosition(OrbitDistance);
 
@@ -1034,6 +1035,10 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
                 }
 
                 UpdateAnomalyGameObjectState();
+            }
+            else
+            {
+                DestroyAnomalyGameObjects();
             }
 
             planetAnomalyDescriptorNames.Clear();
@@ -2069,6 +2074,9 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             // The citadel anchor sat under the destroyed model, so the reference is dropped and
             // UpdateCitadel builds a new one.
             galaxyPlanetCitadel = null;
+
+            // Station anchors were also children of the destroyed model.
+            orbitalStations.Clear();
         }
     }
 
