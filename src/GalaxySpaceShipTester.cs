@@ -746,7 +746,9 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     public IEnumerator Start()
     {
         IHxFxSystem fxSystem = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(this.rendererContextIndex);
-        if (fxSystem != null)
+        this.gpuGlobalTimeManager = Cyrotor.Unity.Graphics.Services.GetService<GPUGlobalTimeManager>(0);
+        this.shipInvisbilityRenderer = Cyrotor.Unity.Graphics.Services.GetService<ShipInvisibilityRenderer>(this.rendererContextIndex);
+        if (fxSystem != null && this.gpuGlobalTimeManager != null && this.shipInvisbilityRenderer != null)
         {
             this.Load(fxSystem);
         }
