@@ -88,9 +88,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			return;
 		}
 		Log("Disconnecting...", new object[0]);
-		// Cancelling the ticket drops the state back to ConnectedToServer; from there neither the
-		// P2P close below nor the move to DisconnectedFromServer runs, so the posted state stays
-		// ConnectedToServer.
+		// Cancelling the ticket drops the state back to ConnectedToServer, from which the P2P close
+		// below and the move to DisconnectedFromServer follow.
+		bool authTicketCancelled = false;
 		if (this.GameClientConnectionState == GameClientConnectionState.AuthenticatingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticatedToServer)
 		{
 			if (this.authTicketHandle != 0U)
@@ -103,9 +103,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				steamUser.CancelAuthTicket(this.authTicketHandle);
 				this.authTicketHandle = 0U;
 				this.GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
+				authTicketCancelled = true;
 			}
 		}
-		if (this.GameClientConnectionState == GameClientConnectionState.UnConnected || this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticationHasFailed)
+		if (authTicketCancelled || this.GameClientConnectionState == GameClientConnectionState.UnConnected || this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticationHasFailed)
 		{
 			if (this.SteamIDServer != null && this.SteamIDServer.IsValid)
 			{
