@@ -380,7 +380,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				// The costs are paid in order, and the first unaffordable one stops the response.
 				// Costs already transferred before it are not returned, and the exchange is not
 				// answered.
-				if (!agency.TryTransferResources(empire, resourceName, stock))
+				if (!agency.TryTransferResources(empire, resourceName, 0f - stock))
 				{
 					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}.", base.GetType(), order.GetType(), stock, resourceName);
 					yield break;
