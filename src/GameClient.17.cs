@@ -422,7 +422,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 	}
 
 	/// <summary>
-	/// The dump name is the current game turn padded to three digits plus "TurnEnded". For example,
+	/// The dump name is the requested turn padded to three digits plus "TurnEnded". For example,
 	/// turn 7 gives "007TurnEnded". Any exception, including an empty dump path, is logged and
 	/// answered with a failure message instead of a response.
 	/// </summary>
@@ -432,7 +432,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			IGameDiagnosticsService service = Cyrotor.Unity.Framework.Services.GetService<IGameDiagnosticsService>();
 			Network.Assert(service != null);
-			string filePath = service.RetrieveDumpPath(string.Format("{0:D3}{1}", this.Game.Turn, "TurnEnded"));
+			string filePath = service.RetrieveDumpPath(string.Format("{0:D3}{1}", turn, "TurnEnded"));
 			if(string.IsNullOrEmpty(filePath))
 			{
 				throw new FileNotFoundException();
