@@ -80,7 +80,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				service2.Notify(e);
 			}
 			VictoryAchievedModalWindow window = Gui.GuiService.GetWindow<VictoryAchievedModalWindow>(true);
-			window.Bind(order.VictoryTypes[Gui.PlayerEmpire.Index]);
+			int playerPosition = Array.IndexOf(order.EmpireIndexes, Gui.PlayerEmpire.Index);
+			window.Bind(order.VictoryTypes[Math.Max(playerPosition, 0)]);
 			Gui.GuiService.ShowWindow(window, false);
 			IPrismGameService service3 = Services.GetService<IPrismGameService>();
 			global::Game.AssertNotNull(service3);
