@@ -336,9 +336,11 @@ public class GameOverlayWindow : GuiWindow
 		ControlBanner.Hide();
 		EmpireBanner.Hide();
 		StrategicsBanner.Hide();
+		LifeforceStatusPanel.Hide();
 		TimeBubbleStockPanel.Hide();
 		GoldenAgePanel.Hide();
 		PirateMarkPanel.Hide();
+		HonorManagementPanel.Hide();
 		base.OnBeginHide(instant);
 	}
 
