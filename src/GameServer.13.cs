@@ -213,7 +213,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         for (int i = 0; i < order.Costs.Length; i++)
         {
             StaticString resourceName = order.Costs[i].ResourceName;
-            float totalAmount = order.Costs[i].Stock;
+            float totalAmount = -order.Costs[i].Stock;
             // Each resource is checked on its own against the payer's stock. On failure the amount
             // is logged negated, since the check reports a shortfall through the ref value.
             if (!agency.IsTransferOfResourcePossible(empireThatCanPay, resourceName, ref totalAmount))
