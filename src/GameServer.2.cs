@@ -108,9 +108,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         {
             path = Path.Combine(GameApplication.DumpFilesDirectory, string.Format("DesyncReport.{0:D3}.{1}", this.Game.Turn, this.dumpGuid.ToString()));
         }
-        // Directory.GetFiles throws if the folder does not exist yet, which is the case when the
-        // very first save failed before File.Create.
-        string[] files = Directory.GetFiles(path);
+        // The folder does not exist yet when the very first save failed before File.Create, so it
+        // then counts as holding no files.
+        string[] files = Directory.Exists(path) ? Directory.GetFiles(path) : new string[0];
         // The merge tool opens only when exactly two dumps are present, i.e. once, when the second
         // one arrives; later dumps do not reopen it.
         if (files.Length == 2)
