@@ -226,8 +226,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		// SelectArena receives null when the orbit entity is not a GameNode.
 		GameNode orbit = gameEntity3 as GameNode;
+		if (orbit == null)
+		{
+			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The orbit game entity is not a game node ({0})", new object[]
+			{
+				gameEntity3.GetType()
+			});
+			return false;
+		}
 		EncounterArenaDefinition encounterArenaDefinition = SelectArena(orbit);
 		if (encounterArenaDefinition == null)
 		{

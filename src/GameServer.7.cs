@@ -145,6 +145,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         }
 
         GameNode orbit = (orbitGameEntity as GameNode);
+        if (orbit == null)
+        {
+            Diagnostics.LogWarning("The orbit game entity is not a game node ({0})", new object[]
+            {
+                orbitGameEntity.GetType()
+            });
+
+            return false;
+        }
+
         EncounterArenaDefinition selectedArenaDefinition = this.SelectArena(orbit);
         if (selectedArenaDefinition == null)
         {
