@@ -28,9 +28,14 @@ public class GameServerState_Turn_End : GameServerState<GameServerState_Turn_End
 		base.Run();
 		// Run is called every frame; once the coroutine finishes, clients are told to prepare
 		// resource collection and the server moves to the bailiff phase.
-		coroutine.Run();
-		if (coroutine.IsFinished)
+		if (coroutine == null)
 		{
+			return;
+		}
+		coroutine.Run();
+		if (coroutine != null && coroutine.IsFinished)
+		{
+			coroutine = null;
 			Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_Turn_PreResourceCollection));
 			GameServer.SendMessageToClients(ref message, true);
 			GameServer.PostStateChange(typeof(GameServerState_Turn_Bailiff));
@@ -92,6 +97,7 @@ public class GameServerState_Turn_End : GameServerState<GameServerState_Turn_End
 			GetType()
 		});
 		Game.LogException(e.Exception);
+		coroutine = null;
 		Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_Turn_PreResourceCollection));
 		GameServer.SendMessageToClients(ref message, true);
 		GameServer.PostStateChange(typeof(GameServerState_Turn_Bailiff));
