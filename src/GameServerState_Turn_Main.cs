@@ -49,7 +49,10 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
 		// the transition happens.
 		if (base.VerifyGameClientStateSynchronization<GameClientState_Turn_Finished>())
 		{
-			this.aiService.Target.AskToFinishTheTurn();
+			if (this.aiService.IsAlive)
+			{
+				this.aiService.Target.AskToFinishTheTurn();
+			}
 			if (base.VerifyGameClientOrderProcessingSynchronization(false) && this.VerifyIfAIIsReadyToEndTheTurn())
 			{
 				base.GameServer.PostStateChange(typeof(GameServerState_Turn_Finished), new object[0]);
