@@ -242,7 +242,7 @@ public class GarrisonsLabelButton : GuiBehaviour
                 }
             }
 
-            if ((!isPlayerEmpire || (exploreIconActive && colonyIconActive)))
+            if (exploreIconActive && colonyIconActive)
             {
                 if (destructionModuleActive)
                 {
