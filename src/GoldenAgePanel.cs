@@ -515,6 +515,10 @@ public class GoldenAgePanel : GuiPanel
 	{
 		EventShipLockedInGarrison eventShipLockInGarrison = e.RaisedEvent as EventShipLockedInGarrison;
 		EventShipLockedInGarrisonRecovered eventRecovered = e.RaisedEvent as EventShipLockedInGarrisonRecovered;
+		if (DepartmentOfTheInterior == null)
+		{
+			return;
+		}
 		if (eventShipLockInGarrison != null && eventShipLockInGarrison.Ship.IsSuperColonizer)
 		{
 			// Events for other empires' super colonizers are ignored. The early return also skips
