@@ -158,7 +158,7 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 		};
 		// Keeps, for each side, the highest ship HonorGainMultiplier. Index 0 is used when a
 		// docked fleet belongs to the attacker's empire and 1 when it belongs to the defender's,
-		// but the ships read are always the attacking fleet's.
+		// and the ships read are that docked fleet's.
 		for (int dockedIndex = 0; dockedIndex < DefenderColonizedStarSystem.Node.DockedEntities.Count; dockedIndex++)
 		{
 			Fleet fleet = DefenderColonizedStarSystem.Node.DockedEntities[dockedIndex];
@@ -173,9 +173,9 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 			}
 			if (opponentIndex >= 0)
 			{
-				for (int i = 0; i < attackerFleet.Ships.Count; i++)
+				for (int i = 0; i < fleet.Ships.Count; i++)
 				{
-					Ship ship = attackerFleet.Ships[i];
+					Ship ship = fleet.Ships[i];
 					float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.HonorGainMultiplier);
 					if (propertyValue > HonorGainMultipliers[opponentIndex])
 					{
