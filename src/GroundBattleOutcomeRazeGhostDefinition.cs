@@ -169,9 +169,8 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 			num2 = Math.Min(Mathf.RoundToInt(ExecuteFormula(maximumPopulationCaptureFormulaTokens, interpreterContext)), groundBattle.DefenderColonizedStarSystem.PopulationCount);
 			if (num2 > 0)
 			{
-				// The minimum is not clamped against the maximum; Random.Next expects min <= max +
-				// 1, so the formulas must keep the minimum at or below the clamped maximum.
-				num = Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext));
+				// The minimum is clamped to the maximum, since Random.Next expects min <= max + 1.
+				num = Math.Min(Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext)), num2);
 				Game game = Game.GetGame();
 				Game.AssertNotNull(game);
 				// Seeding from the battle GUID plus the turn makes the roll repeatable for the
@@ -251,7 +250,7 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 			num2 = Math.Min(Mathf.RoundToInt(ExecuteFormula(maximumPopulationCaptureFormulaTokens, interpreterContext)), groundBattle.DefenderColonizedStarSystem.PopulationCount);
 			if (num2 > 0)
 			{
-				num = Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext));
+				num = Math.Min(Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext)), num2);
 				bool flag = false;
 				for (int i = 0; i < PopulationTransformations.Length; i++)
 				{
