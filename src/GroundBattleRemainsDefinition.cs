@@ -85,7 +85,7 @@ public class GroundBattleRemainsDefinition : RemainsDefinition
         else if(groundBattle.GetAttackerResult() == GroundBattleResult.DecisiveVictory)
             groundBattleRemainsLocalizationParameters[4] = "%GroundBattleRemainsAttackerVictory";
             else
-            groundBattleRemainsLocalizationParameters[4] = "%GroundBattleRemainsAttackerVictory";
+            groundBattleRemainsLocalizationParameters[4] = "%GroundBattleRemainsDefenderVictory";
 
         // Both empires are notified; the order is posted through the attacker's server controller.
         int[] notificationEmpireIndices = { groundBattle.AttackerEmpire.Index, groundBattle.DefenderEmpire.Index };
