@@ -565,7 +565,7 @@ public class GroundBattleSpawnReport : ISerializable
 							string staticString = names2[num26];
 							float num27 = groundBattleSpawnReport.OpponentTroopTypeWeights[num16][num26] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[num16];
 							float num28 = num24 * num27;
-							float propertyValue18 = empire.GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
+							float propertyValue18 = array3[num16].GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
 							int num29 = Mathf.FloorToInt(num28 / propertyValue18);
 							array5[num26] = num29;
 						}
