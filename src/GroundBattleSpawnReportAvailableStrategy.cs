@@ -30,10 +30,11 @@ public class GroundBattleSpawnReportAvailableStrategy : ISerializable
 	public void Pack(BinaryWriter writer)
 	{
 		writer.Write(this.Name);
-		// Pack assumes FailureFlags is non-null and throws otherwise, even though IsEnabled
-		// accepts null. After Unpack the array is always non-null, possibly empty.
-		writer.Write(this.FailureFlags.Length);
-		for (int i = 0; i < this.FailureFlags.Length; i++)
+		// Pack writes a null FailureFlags as an empty array, as IsEnabled treats null as empty.
+		// After Unpack the array is always non-null, possibly empty.
+		int count = (this.FailureFlags == null) ? 0 : this.FailureFlags.Length;
+		writer.Write(count);
+		for (int i = 0; i < count; i++)
 		{
 			writer.Write(this.FailureFlags[i]);
 		}
