@@ -1065,6 +1065,7 @@ public class GroundBattleViewer : MonoBehaviour
 		StopAllCoroutines();
 
 		this.battleReport = battleReport;
+		this.currentRoundIndex = 0;
 		this.LocalOpponent = localOpponent;
 
 		this.Scale = 1f;
