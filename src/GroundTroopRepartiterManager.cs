@@ -149,8 +149,9 @@ public class GroundTroopRepartiterManager
       // covered after two lines, and the others are left unchanged.
       for (int index = 0; index < this.compensatorList.Count && (double) num != 0.0; ++index)
       {
-        this.ApplyDelta(this.compensatorList[index], compensationDelta);
-        num -= compensationDelta;
+        float step = (double) num < 0.0 ? Mathf.Max(compensationDelta, num) : Mathf.Min(compensationDelta, num);
+        this.ApplyDelta(this.compensatorList[index], step);
+        num -= step;
       }
       this.compensatorList.Clear();
     }
