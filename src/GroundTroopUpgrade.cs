@@ -205,9 +205,9 @@ public class GroundTroopUpgrade : GroundTroopParametrer
 
   private void FillCosts(ICost[] costs)
   {
-    // The table is rebuilt only when the count differs. The count is read from CostGroup's
-    // children, while the items are reserved under CostTable.
-    if (costs.Length != this.CostGroup.Children.Count)
+    // The table is rebuilt only when the count differs. The count is read from CostTable's
+    // children, where the items are reserved.
+    if (costs.Length != this.CostTable.Children.Count)
     {
       this.CostTable.DestroyAllChildren();
       this.CostTable.ReserveChildren(costs.Length, this.ResourceItemPrefab.transform, "Item");
