@@ -1057,8 +1057,12 @@ public static class Gui
 							AgeTooltip ageTooltip = button.AgeTooltip;
 							if (ageTooltip != null)
 							{
-								// Unlike the list overload this appends the click text every call.
-								ageTooltip.Content = ageTooltip.Content + "\n" + Localize("%MissingTechnologyClickDescription");
+								// Like the list overload this appends the click text only once.
+								string missingTechnologyClickDescription = Localize("%MissingTechnologyClickDescription");
+								if (!ageTooltip.Content.Contains(missingTechnologyClickDescription))
+								{
+									ageTooltip.Content = ageTooltip.Content + "\n" + missingTechnologyClickDescription;
+								}
 							}
 						}
 						break;
