@@ -759,8 +759,8 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 				Gui.AssertNotNull (this.playerControllerRepositeryService);
 			}
 			
-			// This reads ShipData.Ship without a null check, unlike the checks in other members.
-			return (this.playerControllerRepositeryService.ActivePlayerController.Empire == this.ShipData.Ship.Empire);
+			// A missing ship is never counted as owned by the player.
+			return this.ShipData.Ship != null && (this.playerControllerRepositeryService.ActivePlayerController.Empire == this.ShipData.Ship.Empire);
 		}
     }
 
