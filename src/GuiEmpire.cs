@@ -484,11 +484,11 @@ public class GuiEmpire : GuiWrapper, IPropertyFilterProvider
     bool areKnown = false;
     // The flag shows only if the empire is known both to the viewer and, unless the viewer is the
     // local player, to the local player too. This stops another empire's view from revealing more
-    // than the player has met. A null viewer is treated as known by IsKnownByLookingPlayer, but
-    // empireLooking.Index is then read here.
+    // than the player has met. A null viewer is treated as known by IsKnownByLookingPlayer, so it
+    // then depends on the local player's knowledge.
     if (this.GuiFaction != null && GuiEmpire.IsKnownByLookingPlayer(this.Empire, empireLooking))
     {
-      if (empireLooking.Index == Gui.PlayerEmpire.Index || GuiEmpire.IsKnownByLookingPlayer(this.Empire, Gui.PlayerEmpire))
+      if ((empireLooking != null && empireLooking.Index == Gui.PlayerEmpire.Index) || GuiEmpire.IsKnownByLookingPlayer(this.Empire, Gui.PlayerEmpire))
       {
         areKnown = true;
       }
