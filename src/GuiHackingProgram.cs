@@ -87,9 +87,9 @@ public class GuiHackingProgram : GuiUnlock, IHackingProgramCostsProvider, IDurat
 			{
 				localize = string.Concat(localize, Gui.Localize("%HackingProgramPreAllocatedDescription"));
 			}
-			// Previews always offer the cancel hint, since there is no program yet that could
-			// refuse cancelling.
-			if (this.Program == null || this.Program.CanBeCancelled(null))
+			// Previews offer no cancel hint, since there is no program yet that could be
+			// cancelled.
+			if (this.Program != null && this.Program.CanBeCancelled(null))
 			{
 				if (!string.IsNullOrEmpty(localize))
 				{
