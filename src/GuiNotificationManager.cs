@@ -1002,6 +1002,10 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		{
 			// An event with no empire is recorded once for every empire, so each empire gets its
 			// own notification instance.
+			if (this.guiNotificationsByEmpireIndex == null || this.scanGuiNotificationsByEmpireIndex == null)
+			{
+				return;
+			}
 			for (int i = 0; i < Gui.Game.Empires.Length; i++)
 			{
 				Empire empire = Gui.Game.Empires[i];
