@@ -270,10 +270,13 @@ public class GuiPlanet : GuiWrapper, IDescriptorEffectProvider, IDescriptorEffec
 			// The same dictionary is cleared and refilled on every read, so a caller holding an
 			// earlier result sees it change.
 			this.privateMiningValuesBySymbol.Clear();
+			if (!this.IsMining)
+			{
+				return this.privateMiningValuesBySymbol;
+			}
 			for (int i = 0; i < this.Planet.ResourceDeposits.Count; i++)
 			{
 				GuiResourceDeposit guiResourceDeposit = new GuiResourceDeposit(this.Planet.ResourceDeposits[i]);
-				// This assumes a mining probe is present; check IsMining before reading it.
 				if (guiResourceDeposit.CanBeExploited(this.Planet.MiningProbe.Empire, null))
 				{
 					float propertyValue = this.Planet.MiningProbe.GetPropertyValue("Net" + guiResourceDeposit.Definition.XmlSerializableRelatedResourceDefinitionReference);
