@@ -104,22 +104,22 @@ public class GuiTableCellSystemPolicy : GuiTableCell
 		base.Unbind();
 	}
 	/// <summary>
-	/// Rebuilds the name list without prerequisite filtering, so the sort index can differ from the
+	/// Builds a separate name list without prerequisite filtering, so the sort index can differ from the
 	/// drop-down order of an empire lacking some supervisors.
 	/// </summary>
 	public override void SetComparable(object data)
 	{
 		GuiColonizedStarSystem colony = data as GuiColonizedStarSystem;
 
-		this.itemNames.Clear();
-		this.itemNames.Add(StaticString.Empty);
+		List<StaticString> sortNames = new List<StaticString>();
+		sortNames.Add(StaticString.Empty);
 		IDatabase<SystemSupervisorDefinition> databaseSupervisor = Databases.GetDatabase<SystemSupervisorDefinition>(false);
 		foreach (SystemSupervisorDefinition supervisorDefinition in databaseSupervisor.GetValues())
 		{
 			GuiElement itemElement = Gui.GetGuiElement(supervisorDefinition.Name);
 			if (itemElement != null)
 			{
-				this.itemNames.Add(supervisorDefinition.Name);
+				sortNames.Add(supervisorDefinition.Name);
 			}
 		}
 
@@ -129,7 +129,7 @@ public class GuiTableCellSystemPolicy : GuiTableCell
 			{
 				// Yields -1 when the supervisor has no gui element, sorting such systems before
 				// "none".
-				this.Comparable = this.itemNames.IndexOf(colony.ColonizedStarSystem.Supervisor.Definition.Name);
+				this.Comparable = sortNames.IndexOf(colony.ColonizedStarSystem.Supervisor.Definition.Name);
 			}
 			else
 			{
