@@ -33,7 +33,11 @@ public class GuiTechnologyLink2 : GuiWrapper
 	{
 		get
 		{
-			// This throws if the element is missing or not an ExtendedGuiElement.
+			// Falls back to white if the element is missing or not an ExtendedGuiElement.
+			if (this.extendedGuiElement == null)
+			{
+				return Color.white;
+			}
 			return this.extendedGuiElement.Color;
 		}
 	}
