@@ -45,8 +45,8 @@ public class GuiTimeBubble : GuiWrapper, IDescriptorEffectProvider, ILocationPro
 
 	public Empire Empire
 	{
-		// Throws when built from a definition alone, since TimeBubble is then null.
-		get { return this.TimeBubble.Empire; }
+		// Null when built from a definition alone, since TimeBubble is then null.
+		get { return this.TimeBubble != null ? this.TimeBubble.Empire : null; }
 	}
 
 	public bool IsActive

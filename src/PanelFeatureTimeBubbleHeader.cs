@@ -32,7 +32,7 @@ public class PanelFeatureTimeBubbleHeader : GuiPanelFeature
 		this.TitleLabel.AutoTruncate = (this.TitleLabel.TextLines.Count > 2);
 		this.TitleLabel.AgeTransform.PercentBottom = 100f;
 		IEmpireProvider empireProvider = this.target as IEmpireProvider;
-		if (empireProvider != null)
+		if (empireProvider != null && empireProvider.Empire != null)
 		{
 			GuiEmpire guiEmpire = new GuiEmpire(empireProvider.Empire);
 			this.CreatedByLabel.Text = Gui.Localize("%PanealFeatureTimeBubbleCreatedByTitle") + " " + GuiEmpire.Colorize(empireProvider.Empire, guiEmpire.LocalizedName);
