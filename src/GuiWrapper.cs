@@ -170,13 +170,14 @@ public abstract class GuiWrapper : ITitleProvider, IGuiCategoryProvider, IDescri
     }
 
     /// <summary>
-    /// Rebinding replaces the element but keeps any title, description, symbol or alt title already
+    /// Rebinding replaces the element and clears any title, description, symbol or alt title already
     /// cached from the previous element.
     /// </summary>
     public void Bind(string wrappedObjectName)
     {
         this.name = wrappedObjectName;
         this.guiElement = Gui.GetGuiElement(this.name);
+        this.title = this.description = this.symbolString = this.altTitle = null;
 
         // A missing element warns only in subclasses that enforce it; otherwise the text getters
         // quietly return empty strings.
