@@ -951,6 +951,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
         }
         this.guiModules.Clear();
         this.guiModulesContainer.Dispose();
+        this.guiModulesContainer = null;
         this.guiJuggernautSpecializations.Clear();
         this.guiHackingPrograms.Clear();
     }
@@ -1311,7 +1312,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
         this.guiHulls.Clear();
         this.guiModules.Clear();
         this.guiUnlocks.Clear();
-        // The container is created only once and then reused by later loads.
+        // The container is created when missing and is reused until Unload disposes it.
         if (this.guiModulesContainer == null)
         {
             this.guiModulesContainer = new SimulationObject("GuiModules");
