@@ -97,9 +97,11 @@ public class HackingBeacon : SimulationObjectWrapper, IGameEntity, INodePosition
     }
 
     protected override void Dispose(bool disposing) {
-        // The beacon is removed from its node before the base dispose runs. This needs GameNode to
-        // have been set by LoadGame.
-        this.GameNode.RemoveHackingBeacon(this);
+        // The beacon is removed from its node before the base dispose runs. This is done only when
+        // GameNode has been set by LoadGame.
+        if (this.GameNode != null) {
+            this.GameNode.RemoveHackingBeacon(this);
+        }
         this.GameNode = null;
         this.Empire = null;
 
