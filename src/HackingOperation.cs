@@ -1523,6 +1523,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             }
 
             this.BuildPath(newPositions);
+            this.currentStepIndex = 0;
             for (int m = 0; m < this.Steps.Length; m++)
             {
                 this.Steps[m].LoadGame(game);
