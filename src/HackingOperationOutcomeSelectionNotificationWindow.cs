@@ -112,9 +112,13 @@ public class HackingOperationOutcomeSelectionNotificationWindow : NotificationWi
 		// The handler has to be removed in OnEndHide; hackingOperation is kept so it can be
 		// unsubscribed from the same instance.
 		this.hackingOperation.OnBlockingOperationFinalized += this.HackingOperation_OnTracingOperationFinalized;
-		// BindOutcomes may hide the window when nothing is available, yet execution continues into
-		// UpdateParameterMenu, which indexes the filtered list.
+		// BindOutcomes may hide the window when nothing is available; showing then stops here,
+		// before UpdateParameterMenu, which indexes the filtered list.
 		this.BindOutcomes();
+		if (this.filteredGuiOutcomes.Count == 0)
+		{
+			return;
+		}
 		this.UpdateParameterMenu(false, true);
 		base.OnBeginShow(instant);
 		for (int i = 0; i < this.outcomeItems.Count; i++)
@@ -203,7 +207,7 @@ public class HackingOperationOutcomeSelectionNotificationWindow : NotificationWi
 				// The outcome recorded on the operation must match the ring's current selection,
 				// so validation waits until the selection order has been processed. If nothing is
 				// recorded yet, selectedOutcome is null here.
-				this.ValidateButton.Enable = (selectedOutcome.IsValid(null, this.failureInfos) && selectedOutcome.Name == this.SelectedGuiOutcome.Name);
+				this.ValidateButton.Enable = (selectedOutcome != null && selectedOutcome.IsValid(null, this.failureInfos) && selectedOutcome.Name == this.SelectedGuiOutcome.Name);
 				this.ValidateButton.AgeTooltip.Content = Gui.FormatFailureInfos("%NotificationValidateDescription", this.failureInfos, Gui.Rounding.None);
 			}
 		}
