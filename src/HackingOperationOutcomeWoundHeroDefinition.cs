@@ -50,12 +50,12 @@ public class HackingOperationOutcomeWoundHeroDefinition : HackingOperationOutcom
     {
         ColonizedStarSystem colonyOnTargetNode = hackingOperation.GetColonyOnTargetNode();
         Game.AssertNotNull(colonyOnTargetNode);
-        // The hero may have left since the check passed; this assert is the only guard before
-        // Injure.
-        Game.AssertNotNull(colonyOnTargetNode.AssignedHero);
-
+        // The hero may have left since the check passed; only a present hero is injured.
         // The hero is injured before the base effects run.
-        colonyOnTargetNode.AssignedHero.Injure();
+        if (colonyOnTargetNode.AssignedHero != null)
+        {
+            colonyOnTargetNode.AssignedHero.Injure();
+        }
 
         base.ClientApplyEffects(hackingOperation, parameter);
     }
