@@ -214,7 +214,7 @@ public class HackingOperationRenderer : GalaxyViewTechniqueAncillary, IHackingOp
 	        int warnIndex = 0;
 	        int warnLoopWarning = 100;
 	        var serviceType = typeof (ICircleRendererService);
-	        while (this.circleRendererService == null)
+	        while (this.circleRendererService == null || this.circleRendererService.Loaded == false)
 	        {
 	            this.circleRendererService = Cyrotor.Unity.Graphics.Services.GetService<ICircleRendererService>();
 	            // A circle renderer that exists but is not Loaded counts as not ready. The loop
@@ -974,7 +974,7 @@ public class HackingOperationRenderer : GalaxyViewTechniqueAncillary, IHackingOp
 
         // Only the player's own operations trigger a rebuild; other empires' changes are ignored
         // here.
-        if (operation.EmpireIndex == this.playerEmpire.Index)
+        if (this.playerEmpire != null && operation.EmpireIndex == this.playerEmpire.Index)
         {
             this.RefreshLines();
         }
@@ -986,7 +986,7 @@ public class HackingOperationRenderer : GalaxyViewTechniqueAncillary, IHackingOp
         View.AssertNotNull(operation);
 
         // only refresh the lines if the changes applies to the player
-        if (operation.EmpireIndex == this.playerEmpire.Index)
+        if (this.playerEmpire != null && operation.EmpireIndex == this.playerEmpire.Index)
         {
             this.RefreshLines();
         }
@@ -998,7 +998,7 @@ public class HackingOperationRenderer : GalaxyViewTechniqueAncillary, IHackingOp
         View.AssertNotNull(viewer);
 
         // only refresh the lines if the changes applies to the player
-        if (viewer.EmpireIndex == this.playerEmpire.Index)
+        if (this.playerEmpire != null && viewer.EmpireIndex == this.playerEmpire.Index)
         {
             this.RefreshLines();
         }
