@@ -35,8 +35,8 @@ public class HackingProgramLine : GuiBehaviour
     public void Refresh(Empire initiator)
     {
         this.failureInfos.Clear();
-        // The failure list has just been cleared, so this check runs on an empty list and the line
-        // stays visible.
+        bool isValid = this.guiProgram.IsValid(initiator, this.failureInfos);
+        // The line is hidden when the validity check reports a discard failure.
         this.AgeTransform.Visible = !FailureInfo.ContainsFlag(ConstructionFlags.Discard, this.failureInfos);
         if (!this.AgeTransform.Visible)
         {
@@ -44,7 +44,7 @@ public class HackingProgramLine : GuiBehaviour
         }
         // A disabled button reveals the hint button, which is formatted from the same failure
         // infos.
-        this.Button.Enable = this.guiProgram.IsValid(initiator, this.failureInfos);
+        this.Button.Enable = isValid;
         this.AgeTransform.AgeTooltip.Context = Gui.PlayerEmpire;
         this.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(this.failureInfos, Gui.Rounding.None);
         this.HintButton.AgeTransform.Visible = !this.Button.Enable;
