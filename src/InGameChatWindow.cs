@@ -29,11 +29,12 @@ public class InGameChatWindow : GuiWindow, IInputHandler
 	}
 
 	/// <summary>
-	/// Only unloads the panel; base.Unload is not called here.
+	/// Unloads the panel, then the base window.
 	/// </summary>
 	protected override void Unload()
 	{
 		InGameChatPanel.Unload();
+		base.Unload();
 	}
 
 	protected override IEnumerator OnGameCreated()
