@@ -106,7 +106,7 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
             // together. For example, fleets scoring 12 and 8 add 12.
             highestScore = Math.Max(highestScore, score);
         }
-        if (team != null && highestScore > 0)
+        if (team != null && highestScore > 0 && StaticString.IsNullOrEmpty(this.Winner))
         {
             Game.Assert(scoreByTeam.ContainsKey(team.Name));
             float value = scoreByTeam[team.Name];
