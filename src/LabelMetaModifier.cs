@@ -556,8 +556,8 @@ public class LabelMetaModifier : GuiBehaviour
     /// <summary>
     /// Multiplies the stored targets of each enabled channel by the scale and rounds to whole
     /// values. For example, with a scale of 1.5, 10 becomes 15, and 7 becomes 10.5, which rounds to
-    /// 10 because Mathf.Round sends .5 to the even neighbour. Alphas and arc values are not
-    /// touched.
+    /// 10 because Mathf.Round sends .5 to the even neighbour. Alphas, arc values and percent
+    /// anchors are not touched.
     /// </summary>
     private void OnApplyHighDefinition(float scale)
     {
@@ -594,15 +594,7 @@ public class LabelMetaModifier : GuiBehaviour
                     TargetPositionsHeight[index] = Mathf.Round(scale * TargetPositionsHeight[index]);
                 }
             }
-            // Percent anchors go through the same multiply and round as pixel values. For example,
-            // 0.5 at scale 2 becomes 1.
-            if (hasChangingLeftPercent)
-            {
-                for (int index = 0; index < TargetAnchorsLeftPercent.Count; ++index)
-                {
-                    TargetAnchorsLeftPercent[index] = Mathf.Round(scale * TargetAnchorsLeftPercent[index]);
-                }
-            }
+            // Percent anchors are fractions of the parent, so they keep their authored values.
             if (hasChangingLeftMargin)
             {
                 for (int index = 0; index < TargetAnchorsLeftMargin.Count; ++index)
@@ -615,13 +607,6 @@ public class LabelMetaModifier : GuiBehaviour
                 for (int index = 0; index < TargetAnchorsLeftOffset.Count; ++index)
                 {
                     TargetAnchorsLeftOffset[index] = Mathf.Round(scale * TargetAnchorsLeftOffset[index]);
-                }
-            }
-            if (hasChangingRightPercent)
-            {
-                for (int index = 0; index < TargetAnchorsRightPercent.Count; ++index)
-                {
-                    TargetAnchorsRightPercent[index] = Mathf.Round(scale * TargetAnchorsRightPercent[index]);
                 }
             }
             if (hasChangingRightMargin)
@@ -638,13 +623,6 @@ public class LabelMetaModifier : GuiBehaviour
                     TargetAnchorsRightOffset[index] = Mathf.Round(scale * TargetAnchorsRightOffset[index]);
                 }
             }
-            if (hasChangingTopPercent)
-            {
-                for (int index = 0; index < TargetAnchorsTopPercent.Count; ++index)
-                {
-                    TargetAnchorsTopPercent[index] = Mathf.Round(scale * TargetAnchorsTopPercent[index]);
-                }
-            }
             if (hasChangingTopMargin)
             {
                 for (int index = 0; index < TargetAnchorsTopMargin.Count; ++index)
@@ -657,13 +635,6 @@ public class LabelMetaModifier : GuiBehaviour
                 for (int index = 0; index < TargetAnchorsTopOffset.Count; ++index)
                 {
                     TargetAnchorsTopOffset[index] = Mathf.Round(scale * TargetAnchorsTopOffset[index]);
-                }
-            }
-            if (hasChangingBottomPercent)
-            {
-                for (int index = 0; index < TargetAnchorsBottomPercent.Count; ++index)
-                {
-                    TargetAnchorsBottomPercent[index] = Mathf.Round(scale * TargetAnchorsBottomPercent[index]);
                 }
             }
             if (hasChangingBottomMargin)
