@@ -49,6 +49,7 @@ public class LockInGarrisonShipAction : ShipAction
 		// Turns scale with game speed and round up, e.g. 3 turns at multiplier 1.5 gives 5.
 		// Without an empire the multiplier is 1.
 		this.remainingTurns = Mathf.CeilToInt((float)definition.RequestedTurnsCount * num);
+		this.lockInGarrisonActionDefinition = definition;
 	}
 
 	protected LockInGarrisonShipAction()
