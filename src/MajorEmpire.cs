@@ -23,6 +23,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     private static List<StaticString> watchedLuxuries = new List<StaticString>();
 
     private float previousHappinessValue;
+    private bool refreshingHappinessStatus;
     private Galaxy galaxy;
     private Dictionary<StaticString, VictoryCondition> victoryConditions = new Dictionary<StaticString, VictoryCondition>();
 
@@ -95,7 +96,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // The status is recomputed when the value has moved since the last status evaluation, or
         // when this refresh itself changed it. The second test catches a change made by
         // base.Refresh even if previousHappinessValue is stale.
-        if(System.Math.Abs(hpv - previousHappinessValue) > float.Epsilon || System.Math.Abs(prev - hpv) > float.Epsilon)
+        if(!refreshingHappinessStatus && (System.Math.Abs(hpv - previousHappinessValue) > float.Epsilon || System.Math.Abs(prev - hpv) > float.Epsilon))
         {
             RefreshHappinessStatus();
             DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
@@ -163,7 +164,15 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             SetHappinessStatus(happinessStatusDefinition);
         }
-        Refresh(false);
+        refreshingHappinessStatus = true;
+        try
+        {
+            Refresh(false);
+        }
+        finally
+        {
+            refreshingHappinessStatus = false;
+        }
     }
 
     /// <summary>
