@@ -349,7 +349,7 @@ public class MinorEmpire : Empire
 	{
 		Game.AssertNotNull(game);
 
-		for (int i = 0; i < this.empiresWithBonus.Count; i++)
+		for (int i = this.empiresWithBonus.Count - 1; i >= 0; i--)
 		{
 			// Indexes are positions in game.Empires, so they only stay valid while empire order is
 			// the same between save and load.
