@@ -669,6 +669,10 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			agency.UpdatePopulationCollectionBonuses(affinity, 0, false);
 		}
+		if (num < 0)
+		{
+			return toRemoveCount + num;
+		}
 		return toRemoveCount - num;
 	}
 
@@ -738,6 +742,14 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		if (populationCount > 0)
 		{
 			int maximumPopulationCountOnShip = this.MaximumPopulationCountOnShip;
+			foreach (KeyValuePair<StaticString, Population> keyValuePair in this.populationsByAffinity)
+			{
+				if (!object.ReferenceEquals(keyValuePair.Value, populationMothership))
+				{
+					maximumPopulationCountOnShip -= keyValuePair.Value.Count;
+				}
+			}
+			maximumPopulationCountOnShip = Math.Max(0, maximumPopulationCountOnShip);
 			if (populationMothership != null)
 			{
 				if (populationCount > maximumPopulationCountOnShip)
