@@ -136,9 +136,9 @@ public class MoveToProbeAction : EntityAction, ISerializable
         this.Probe.UpdateMove(this.Context_GalaxyPosition.Position);
         this.Probe.OnStopMove();
 
-        // Post-decrement: the value is compared before it drops, so a probe with a lifetime of 2
-        // survives two arrivals and is destroyed on the third.
-        if (this.Probe.RemainingLifetime-- <= 0)
+        // Pre-decrement: the value drops before it is compared, so a probe with a lifetime of 2
+        // survives one arrival and is destroyed on the second.
+        if (--this.Probe.RemainingLifetime <= 0)
         {
             IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
             // Visibility is refreshed before the probe is removed.
