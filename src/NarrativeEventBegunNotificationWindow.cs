@@ -77,8 +77,8 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 				// two always reach the game in that order.
 				OrderValidateQuestChoice validateQuestChoice = new OrderValidateQuestChoice(this.NotificationNarrativeEventBegun.Empire.Index, this.Quest, currentStep.Name);
 				Gui.GetActivePlayerController().PostOrder(validateQuestChoice, out ticket, OnTicketRaised);
-				// Choices are locked while validation is pending and unlocked again once it
-				// succeeds.
+				// Choices are locked while validation is pending and unlocked again once its
+				// result comes back.
 				this.ChoiceTable.Enable = false;
 
 				this.NotificationNarrativeEventBegun.ChoiceState = NotificationNarrativeEventBegun.ChoiceProcessingState.Chosen;
@@ -120,6 +120,8 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 			else
 			{
 				this.NotificationNarrativeEventBegun.ChoiceState = NotificationNarrativeEventBegun.ChoiceProcessingState.NotChosen;
+				this.ChoiceTable.Enable = true;
+				RefreshButtons();
 			}
 		}
 	}
