@@ -169,12 +169,12 @@ public class NotificationBattleReport : GuiNotification
         }
 
         // Shadows the field; it holds the opposing leader's displayed empire, and the last
-        // matching Invader or Defender group wins.
+        // matching Attacker or Defender group wins.
         Empire empire = null;
         EncounterGarrison mainGarrison = null;
         for (var i = 0; i < this.Encounter.Groups.Length; i++)
         {
-            if (this.Encounter.Groups[i].Role == EncounterGroupRole.Invader || this.Encounter.Groups[i].Role == EncounterGroupRole.Defender)
+            if (this.Encounter.Groups[i].Role == EncounterGroupRole.Attacker || this.Encounter.Groups[i].Role == EncounterGroupRole.Defender)
             {
                 if (this.Encounter.Groups[i].Leader.Empire != Gui.PlayerEmpire)
                 {
@@ -183,8 +183,12 @@ public class NotificationBattleReport : GuiNotification
                 }
             }
         }
+        // mainGarrison stays null when no Attacker or Defender group is led by another empire.
+        if (mainGarrison == null)
+        {
+            return "Unknown opponent in encounter " + this.Encounter.GUID;
+        }
         GuiEmpire guiEmpire = new GuiEmpire(empire);
-        // mainGarrison stays null when no Invader or Defender group is led by another empire.
         return Gui.Localize(this.guiElement.Title, guiEmpire.GetLeaderAndFaction(mainGarrison.GarrisonGUID, Gui.PlayerEmpire, false, true), Gui.HighlightText(orbit.LocalizedName));
     }
 

@@ -230,6 +230,44 @@ public class BattleTests
 		Assert.Equal(1, user.ReportWindow.RightBattleGroupReportPanel.EncounterGroup.Leader.Empire.Index);
 	}
 
+	// The other empire's fleet attacks the player's scouts: the player's battle setup and report windows
+	// are titled with the attacker, as when the player attacks.
+	[Fact]
+	public void WhenTheOtherEmpireAttacksThePlayersScoutsTheBattleWindowsAreTitledWithTheAttacker()
+	{
+		BattleSetupScreenUser user = null;
+		Fleet attacking = null;
+		EconomyJobTests.Play(4, (turn, empire) =>
+		{
+			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			if (turn == 0)
+			{
+				attacking = other.GetAgency<DepartmentOfDefense>().Fleets[0];
+				Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+				designs.Add(new StaticString("ShipDesignScout"), 3);
+				EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, attacking.NodePosition, designs));
+			}
+			else if (turn == 1)
+			{
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
+				user = BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 2)
+			{
+				// The other empire orders its fleet to attack the scouts, as its AI would.
+				EntityActionDefinition attack = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				EconomyJobTests.PostAsThePlayer(new OrderEntityAction(1, attack, attacking, attack.GetAvailableContext(attacking, new List<FailureInfo>())));
+			}
+		});
+
+		// The player's scouts are the defending group; the titles are their windows' localized ones.
+		System.Reflection.PropertyInfo title = typeof(NotificationWindow).GetProperty("NotificationTitle", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		Assert.Equal(1, user.GroupIndex);
+		Assert.Equal("%NotificationBattleSetupTitle", ((AgePrimitiveLabel)title.GetValue(Gui.GuiService.GetWindow<Prophet.BattleSetupNotificationWindow>(false))).Text);
+		Assert.Equal("%NotificationBattleReportTitle", ((AgePrimitiveLabel)title.GetValue(user.ReportWindow)).Text);
+	}
+
 	[Fact]
 	public void AWonSpaceBattlesReportShowsItsVictoryAndTheWinnerCountsTheBattleWon()
 	{
