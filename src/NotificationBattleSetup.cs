@@ -168,7 +168,7 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
         EncounterGarrisonSetup mainGarrisonSetup = null;
         for (var i = 0; i < encounter.Groups.Length; i++)
         {
-            if (encounter.Groups[i].Role == EncounterGroupRole.Invader || encounter.Groups[i].Role == EncounterGroupRole.Defender)
+            if (encounter.Groups[i].Role == EncounterGroupRole.Attacker || encounter.Groups[i].Role == EncounterGroupRole.Defender)
             {
                 if (encounter.Groups[i].Leader.Empire != Gui.PlayerEmpire)
                 {
@@ -297,6 +297,8 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
             var orderSubmitSetup = new OrderSubmitEncounterGroupSetup(encounter.GUID, group.Index, group.Setup, false);
             empire.PlayerControllers.Client.PostOrder(orderSubmitSetup);
         }
+
+        this.hasStartedBattle = true;
     }
 
     private void Encounter_StateChanged(object sender, EncounterStateChangedEventArgs e)
