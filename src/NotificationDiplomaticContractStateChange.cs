@@ -23,7 +23,7 @@ public class NotificationDiplomaticContractStateChange : GuiNotification
 	/// While the contract is still Proposed the player must answer it, so it stays on screen until
 	/// the turn finishes and sets CanForceDismiss.
 	/// </summary>
-	public override bool IsDismissible { get { return this.CanForceDismiss || this.DiplomaticContract.State != DiplomaticContractState.Proposed; } }
+	public override bool IsDismissible { get { return this.CanForceDismiss || this.DiplomaticContract == null || this.DiplomaticContract.State != DiplomaticContractState.Proposed; } }
 	public DiplomaticContract DiplomaticContract
 	{
 		get
@@ -230,7 +230,7 @@ public class NotificationDiplomaticContractStateChange : GuiNotification
 	}
 	public override UnityEngine.Texture2D GetImage()
 	{
-		if (this.MyEmpire != null)
+		if (this.MyEmpire != null && this.DiplomaticContract != null)
 		{
 			GuiFaction guiFaction = null;
 			DiplomaticContract.PropositionMethod propositionMethod = this.DiplomaticContract.GetPropositionMethod();
@@ -270,7 +270,7 @@ public class NotificationDiplomaticContractStateChange : GuiNotification
 	}
 	public override string GetTitle()
 	{
-		if (this.MyEmpire != null)
+		if (this.MyEmpire != null && this.DiplomaticContract != null)
 		{
 			return this.GetLocalizedNotificationText("Title");
 		}
@@ -281,7 +281,7 @@ public class NotificationDiplomaticContractStateChange : GuiNotification
 	}
 	public override string GetDescription()
 	{
-		if (this.MyEmpire != null)
+		if (this.MyEmpire != null && this.DiplomaticContract != null)
 		{
 			return this.GetLocalizedNotificationText("Description");
 		}

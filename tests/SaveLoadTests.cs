@@ -569,6 +569,60 @@ public class SaveLoadTests
 		Assert.Equal("HeroAdministratorKell,HeroPilotVesper", heroes);
 	}
 
+	// At turn 2 the negotiation window proposes an alliance to the other major, which signs it at turn 3; with the signature's
+	// notification listed, the in-game menu saves the game and loads it. The loaded game's notification opens and is dismissed.
+	[Fact]
+	public void AGameSavedWithAnAlliancesSignatureNotificationListedLoadsItAndItOpensAndIsDismissed()
+	{
+		GameApplication.UserDirectory = Path.Combine(Path.GetTempPath(), "SaveLoadTests-" + Guid.NewGuid().ToString("N"));
+		Databases.Clear();
+		Dictionary<int, Action> actions = new Dictionary<int, Action>();
+		NegotiationModalWindow negotiation = null;
+		List<string> listed = new List<string>();
+		actions[1] = () => QuestJobTests.Harness.Post(new OrderChangeDiplomaticRelationState(1, 0, DiplomaticRelationState.Names.Major.ColdWar, true));
+		actions[2] = () =>
+		{
+			negotiation = DiplomacyJobTests.ClickTheirSector(((Game)Services.GetService<IGameService>().Game).Empires[1]);
+			negotiation.AvailableTermsTable.GetChildren<TermLine>(false).Find(line => line.GuiTerm.Name == "AskAlliance").SendMessage("OnSelectTermCb", null);
+			negotiation.SendMessage("OnProposeCb");
+			Gui.GuiService.HideWindow(negotiation);
+		};
+		actions[3] = () =>
+		{
+			// The other major's answer, which is the AI's to make.
+			QuestJobTests.Harness.Post(new OrderChangeDiplomaticContractState(1) { ContractGUID = negotiation.Contract.GUID, DiplomaticContractNewState = DiplomaticContractState.Signed, OptionIndex = 0 });
+			Gui.GuiService.GetWindow<EndTurnWindow>(false).StartCoroutine(SaveLoadTests.SaveAndLoadOnceListed<NotificationDiplomaticContractStateChange>(listed));
+			actions[3] = () =>
+			{
+				GuiNotification notification = HeroJobTests.OpenFromItsItem(candidate => candidate is NotificationDiplomaticContractStateChange);
+				listed.Add(notification.GetType().Name + " " + notification.NotificationWindow.Shown);
+				notification.NotificationWindow.SendMessage("OnDismissCb", null);
+				listed.Add(SaveLoadTests.ListTheNotifications());
+			};
+		};
+		string log = QuestJobTests.Harness.Run(actions, 4);
+		Assert.True(listed.Count == 3, log);
+		Assert.Contains("NotificationDiplomaticContractStateChange", listed[0]);
+		Assert.Equal("NotificationDiplomaticContractStateChange True", listed[1]);
+		Assert.DoesNotContain("NotificationDiplomaticContractStateChange", listed[2]);
+		Assert.DoesNotContain("Exception", log);
+	}
+
+	// The turn waits until a notification of the type is listed; then the in-game menu saves the game and loads it.
+	private static IEnumerator SaveAndLoadOnceListed<T>(List<string> listed) where T : GuiNotification
+	{
+		Func<bool, bool> waiting = silent => false;
+		Services.GetService<IEndTurnService>().RegisterValidator(waiting);
+		while (!Gui.GuiNotificationService.GetPlayerEmpireGuiNotifications().Exists(notification => notification is T))
+		{
+			yield return null;
+		}
+		Services.GetService<IEndTurnService>().UnregisterValidator(waiting);
+		listed.Add(SaveLoadTests.ListTheNotifications());
+		MenuTests.OpenTheGameMenu().SaveItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+		MenuTests.OpenTheGameMenu().LoadItem.ButtonAgeTransform.GetComponent<AgeControlButton>().Activate();
+	}
+
 	// At turn 2 the hero gauges hold a turn's points and list no offer when the in-game menu saves the game and loads it:
 	// the loaded game goes through turn 2's beginning again, and its gauges and listed offers are still the saved ones.
 	[Fact]
