@@ -72,7 +72,7 @@ public class NotificationFleetActionReady : NotificationOnFleet
     
     public override string GetDescription()
     {
-        return Gui.Localize(this.SpecificGuiElement.Description, Gui.HighlightText(this.Fleet.LocalizedName));
+        return Gui.Localize(this.SpecificGuiElement.Description, Gui.HighlightText(this.Fleet != null ? this.Fleet.LocalizedName : string.Empty));
     }
 
     public override Texture2D GetImage()
