@@ -222,7 +222,7 @@ public class NotificationForceTruceAnswered : GuiNotification
         {
             return Gui.Localize("%NotificationForceTruceAnsweredDescriptionRefused", new object[]
             {
-                DepartmentOfTheTreasury.GetForceTruceRefusalCost(this.privateEmpireWhichAnswered)
+                DepartmentOfTheTreasury.GetForceTruceRefusalCost(this.EmpireWhichAnswered)
             });
         }
         Gui.LogError("State '{0}' not handled.", new object[]
