@@ -26,7 +26,10 @@ public class NotificationHeroLeftUnassigned : NotificationHeroUpdate
 	public override void Unload()
 	{
 		// This override does not call base.Unload.
-		base.GuiHero.Hero.OnAssigned -= new EventHandler(Hero_OnAssigned);
+		if (base.GuiHero != null)
+		{
+			base.GuiHero.Hero.OnAssigned -= new EventHandler(Hero_OnAssigned);
+		}
 	}
 
 	public override string GetDescription()

@@ -67,9 +67,20 @@ public class NotificationHeroUpdate : GuiNotification
 		return true;
 	}
 
+	public override bool Load()
+	{
+		// A hero no longer found after loading fails the load, so the notification is removed.
+		return GuiHero != null && base.Load();
+	}
+
 	public override Texture2D GetImage()
 	{
-		return GuiHero.GetImage(Gui.ImageSize.Mood);
+		GuiHero hero = GuiHero;
+		if (hero == null)
+		{
+			return null;
+		}
+		return hero.GetImage(Gui.ImageSize.Mood);
 	}
 
 	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
