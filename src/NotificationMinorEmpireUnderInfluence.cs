@@ -31,8 +31,13 @@ public class NotificationMinorEmpireUnderInfluence : NotificationMinorEmpireWith
 		}
 		// The minor empire is set up first, then the owner.
 		this.InitializeMinorEmpire(eventMinorEmpireUnderInfluence.MinorEmpire);
-		// An influencer that is not a MajorEmpire becomes null here; Bind still returns true.
-		this.InitializeOwnerEmpire(eventMinorEmpireUnderInfluence.Empire as MajorEmpire);
+		// An influencer that is not a MajorEmpire cannot be the owner; Bind then returns false.
+		MajorEmpire influencer = eventMinorEmpireUnderInfluence.Empire as MajorEmpire;
+		if (influencer == null)
+		{
+			return false;
+		}
+		this.InitializeOwnerEmpire(influencer);
 		return true;
 	}
 	public override string GetTitle()
