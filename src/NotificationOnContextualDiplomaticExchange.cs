@@ -73,6 +73,7 @@ public class NotificationOnContextualDiplomaticExchange : GuiNotification
                 {
                     return null;
                 }
+                exchange.Released += ContextualDiplomaticExchange_Released;
             }
             return exchange;
         }
