@@ -45,7 +45,8 @@ public class OrderSelectGroundBattleOutcome : Order
 		GroundBattle groundBattle;
 		if (!service.TryGetValue(groundBattleGUID, out groundBattle))
 		{
-			// If the battle is not found, OutcomeName stays unset and Validate stays false.
+			// If the battle is not found, the raw keyword is used as the outcome name and Validate stays false.
+			this.OutcomeName = outcomeType;
 			return;
 		}
 		IDatabase<GroundBattleOutcomeDefinition> database = Databases.GetDatabase<GroundBattleOutcomeDefinition>(false);
