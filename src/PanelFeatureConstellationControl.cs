@@ -42,6 +42,8 @@ public class PanelFeatureConstellationControl : GuiPanelFeature
 			SimulationDescriptor[] colonyBonusSimulationDescriptors = guiConstellation.ConstellationStatus.ColonyBonusSimulationDescriptors;
 			if (colonyBonusSimulationDescriptors.Length > 0)
 			{
+				ConstellationBonusLabel.Visible = true;
+				ConstellationEffectMapper.AgeTransform.Visible = true;
 				ConstellationEffectMapper.LoadEffects(guiConstellation.ConstellationStatus.GetEffectsDescription());
 				// Bonus lines use the label colour when the constellation has an owner and the
 				// non-interactive colour otherwise.
