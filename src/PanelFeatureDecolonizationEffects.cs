@@ -17,13 +17,13 @@ public class PanelFeatureDecolonizationEffects : GuiPanelFeature
 		ColonizedStarSystem colonizedStarSystem = context as ColonizedStarSystem;
 		if (colonizedStarSystem == null)
 		{
-			FailAndHide("Expected ColonizedStarSystem as Context. Got {0}", context.GetType());
+			FailAndHide("Expected ColonizedStarSystem as Context. Got {0}", (context != null) ? context.GetType() : null);
 			return;
 		}
 		IDecolonizationEffectsProvider decolonizationEffectsProvider = target as IDecolonizationEffectsProvider;
 		if (decolonizationEffectsProvider == null)
 		{
-			FailAndHide("Expected IDecolonizationEffectsProvider as Context. Got {0}", target.GetType());
+			FailAndHide("Expected IDecolonizationEffectsProvider as Context. Got {0}", (target != null) ? target.GetType() : null);
 			return;
 		}
 		string result = string.Empty;
