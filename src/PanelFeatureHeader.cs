@@ -172,7 +172,7 @@ public class PanelFeatureHeader : GuiPanelFeature
                         this.LargeImage.TintColor = global::UnityEngine.Color.white;
                     }
                 }
-                else if (smallTexture != Texture2D.whiteTexture && this.ShowImage)
+                else if (smallTexture != null && smallTexture != Texture2D.whiteTexture && this.ShowImage)
                 {
                     this.LargeImageGroup.Visible = false;
                     this.SmallImageGroup.Visible = true;
