@@ -64,8 +64,8 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
                             {
                                 this.categoryLine += string.Format(" ({0}{1}#REVERT#)", AgeUtils.ColorToHexaKey(extendedGuiElement.Color), Gui.Localize(extendedGuiElement.Title));
                             }
-                            // The arc is optional for the subcategory colour, but the aesthetics
-                            // override below uses it without checking.
+                            // The arc is optional for the subcategory colour and the aesthetics
+                            // override below.
                             if (this.SubcategoryArc != null)
                             {
                                 this.SubcategoryArc.TintColor = color;
@@ -75,7 +75,10 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
                     IUnlockAestheticsProvider unlockAestheticsProvider = target as IUnlockAestheticsProvider;
                     if (unlockAestheticsProvider != null)
                     {
-                        this.SubcategoryArc.TintColor = unlockAestheticsProvider.SubCategoryColor;
+                        if (this.SubcategoryArc != null)
+                        {
+                            this.SubcategoryArc.TintColor = unlockAestheticsProvider.SubCategoryColor;
+                        }
                         this.CategoryIcon.Texture = unlockAestheticsProvider.CategoryIcon;
                         this.CategoryIcon.TintColor = unlockAestheticsProvider.CategoryColor;
                     }
