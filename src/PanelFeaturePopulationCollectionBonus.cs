@@ -16,8 +16,8 @@ public class PanelFeaturePopulationCollectionBonus : GuiPanelFeature
 		IPopulationCollectionBonusProvider populationCollectionBonusProvider = target as IPopulationCollectionBonusProvider;
 		if (populationCollectionBonusProvider == null)
 		{
-			// A null target fails here on GetType.
-			FailAndHide("PanelFeaturePopulationCollectionBonus expects target of type IPopulationCollectionBonusProvider. Got {0}", target.GetType());
+			// A null target is reported without a type.
+			FailAndHide("PanelFeaturePopulationCollectionBonus expects target of type IPopulationCollectionBonusProvider. Got {0}", (target != null) ? target.GetType() : null);
 			return;
 		}
 		PopulationCollectionBonusTrait.Item[] thresholdItems = populationCollectionBonusProvider.ThresholdItems;
