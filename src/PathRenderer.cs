@@ -309,7 +309,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
     public void ClearPathDataAndRenderPath(Movement movement, GalaxyPath path, PathfindingRendererData overrideData, Empire otherEmpire = null)
     {
         ClearPathData();
-        RenderPath(movement, path, overrideData);
+        RenderPath(movement, path, overrideData, otherEmpire);
     }
 
     public override System.Collections.IEnumerator Load()
