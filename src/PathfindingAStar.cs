@@ -1162,6 +1162,7 @@ public class PathfindingAStar
                         continue;
                     }
 
+                    bool flag3 = node6.State == Node.NodeEvaluationState.Open;
                     node6.State = Node.NodeEvaluationState.Open;
                     node6.Previous = node3;
                     node6.Method = transitionCost2.Method;
@@ -1185,9 +1186,15 @@ public class PathfindingAStar
                     }
 
                     node6.PathfindingRequestId = pathfindingRequestId;
-                    // Always adds, even for a node already open, so the heap can hold duplicate
-                    // entries. The closed check after each pop discards the extra entries.
-                    openSet.Add(node6);
+                    // A node already in the heap is re-sorted in place rather than added twice.
+                    if (flag3)
+                    {
+                        openSet.AddOnce(node6);
+                    }
+                    else
+                    {
+                        openSet.Add(node6);
+                    }
                 }
             }
         }
