@@ -224,9 +224,9 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 {
                     if ((settings.Flags & PathfindingFlags.IgnoreVision) != PathfindingFlags.IgnoreVision)
                     {
-                        // An unexplored start node blocks everything. This index is taken without
-                        // the negative-index guard used below.
-                        if ((byte)gameNode.Exploration[pathfindingData.EmpireIndex] == 0)
+                        // An unexplored start node blocks everything. A negative index counts as
+                        // revealed, as below.
+                        if (pathfindingData.EmpireIndex >= 0 && (byte)gameNode.Exploration[pathfindingData.EmpireIndex] == 0)
                         {
                             return PathfindingManager.InfiniteTransitionCost;
                         }
