@@ -1089,6 +1089,7 @@ public class PlanetCard : GuiBehaviour
 		// The colonized planet is re-read from the planet itself on both colonized and
 		// ghost-colonized changes, and the card is then redrawn.
 		this.ColonizedPlanet = this.guiPlanet.Planet.ColonizedPlanet;
+		this.PlayerGhostColonizedPlanet = this.Planet.GhostColonizedPlanet != null && this.Planet.GhostColonizedPlanet.Empire == Gui.PlayerEmpire ? this.Planet.GhostColonizedPlanet : null;
 		this.Refresh();
 	}
 
