@@ -932,8 +932,8 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
 
     private void RefreshColonizeButton()
     {
-        // failureInfos is shared with RefreshReduceAnomalyButton, which runs next and reuses this
-        // list without clearing it first.
+        // failureInfos is shared with RefreshReduceAnomalyButton, which runs next and clears this
+        // list before reusing it.
         this.failureInfos.Clear();
         this.ColonizeButton.AgeTransform.AgeTooltip.ReleaseData();
 
@@ -1029,6 +1029,7 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
 
     private void RefreshReduceAnomalyButton()
     {
+        this.failureInfos.Clear();
         // The button is hidden unless the planet is colonized and carries at least one reducible
         // anomaly.
         if (!this.Planet.IsColonized || this.Planet.Anomalies.Count == 0 || !this.Planet.HasAnyReduceableAnomaly())
@@ -1900,8 +1901,8 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
         this.GhostGroup.ArrangeChildren();
         Rect lastChildGlobalPosition = this.GhostGroup.GetGlobalPosition();
         // The hover rectangle spans the whole label's width but starts at the ghost group's top.
-        // Its height is given the same y value as its top, not the group's height.
-        this.ghostPanelGlobalPosition = new Rect(this.globalPosition.x, lastChildGlobalPosition.y, this.globalPosition.width, lastChildGlobalPosition.y);
+        // Its height is the group's height.
+        this.ghostPanelGlobalPosition = new Rect(this.globalPosition.x, lastChildGlobalPosition.y, this.globalPosition.width, lastChildGlobalPosition.height);
     }
 
     /// <summary>
