@@ -202,8 +202,11 @@ public class PlanetScanViewWindow : GuiScanViewWindow
             planetStatsCategoryItem.Refresh(category, this);
         }
 
-        // Re-arranges the left table for every item, including items of the right table.
-        this.PlanetStatsCategoryItemsTableLeft.ArrangeChildren(false);
+        // Re-arranges the table that holds the item.
+        var table = tableItem.transform.parent == this.PlanetStatsCategoryItemsTableRight.transform
+            ? this.PlanetStatsCategoryItemsTableRight
+            : this.PlanetStatsCategoryItemsTableLeft;
+        table.ArrangeChildren(false);
     }
 
     private void RefreshRemainsItem(AgeTransform tableItem, Remains remains, int index)
