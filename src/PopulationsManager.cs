@@ -216,7 +216,7 @@ public class PopulationsManager : GameAncillary, IPopulationsManagementService, 
     {
         int index = input;
         Gui.Assert(input < this.uniqueIdsPool.Length);
-        if (input < this.uniqueIdsPool.Length)
+        if (input >= 0 && input < this.uniqueIdsPool.Length)
         {
             // The probe stops after one full cycle back to the input. When every slot is taken,
             // the input slot itself is returned and shared.
