@@ -75,18 +75,17 @@ public class Probe : SimulationObjectWrapper, IVisibleMovableGameEntityWithVisio
 	{
 		get
 		{
-			return base.GetPropertyValue(SimulationProperties.StarSystem.VisionRange);
+			return base.GetPropertyValue(SimulationProperties.Probe.VisionRange);
 		}
 	}
 	/// <summary>
-	/// The getter reads the star-system vision range property while the setter writes the probe
-	/// one; the two are separate properties.
+	/// The getter and the setter both use the probe vision range property.
 	/// </summary>
 	float IVisionEntityController.VisionRange
 	{
 		get
 		{
-			return base.GetPropertyValue(SimulationProperties.StarSystem.VisionRange);
+			return base.GetPropertyValue(SimulationProperties.Probe.VisionRange);
 		}
 		set
 		{
