@@ -80,6 +80,7 @@ public class QuestExecutionTreeCondition_HasPopulationDiversity : QuestExecution
         if (!this.MinimumAmount.TryGetValue(out minimumAmount))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum amount !", context.QuestDefinition.Name, this.GetType().ToString());
+            return QuestExecutionState.Failure;
         }
 
         if (empire != null)
