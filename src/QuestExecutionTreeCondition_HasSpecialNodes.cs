@@ -184,7 +184,7 @@ public class QuestExecutionTreeCondition_HasSpecialNodes : QuestExecutionTreeCon
 
             // An empty systemType means no filter by type. The name is compared by value against
             // the string.
-            if (!StaticString.IsNullOrEmpty(systemType) && !specialNode.SpecialNodeDefinition.Name.Equals((object)systemType))
+            if (!StaticString.IsNullOrEmpty(systemType) && !string.Equals(specialNode.SpecialNodeDefinition.Name.ToString(), systemType))
             {
                 continue;
             }
