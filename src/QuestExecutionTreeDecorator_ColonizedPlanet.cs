@@ -218,6 +218,12 @@ public class QuestExecutionTreeDecorator_ColonizedPlanet : QuestExecutionTreeDec
 
         return QuestExecutionState.Success;
     }
+
+    public override void Reset()
+    {
+        base.Reset();
+        this.colonizationCount = 0;
+    }
     #endregion;
 
 }

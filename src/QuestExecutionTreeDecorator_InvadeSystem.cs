@@ -331,4 +331,10 @@ public class QuestExecutionTreeDecorator_InvadeSystem : QuestExecutionTreeDecora
 		}
 		return QuestExecutionState.Success;
 	}
+
+	public override void Reset()
+	{
+		base.Reset();
+		this.invasionsCount = 0;
+	}
 }
