@@ -325,9 +325,9 @@ public class QuestExecutionTreeDecorator_InvadeSystem : QuestExecutionTreeDecora
 		}
 		if (OutputVictimEmpire != null && OutputVictimEmpire.IsValid)
 		{
-			// This stores e.Empire, the event's empire, which the attacker filter above compares
-			// against, not the defender empire that the victim filter uses.
-			OutputVictimEmpire.OutputVariable.Object = e.Empire;
+			// This stores the defender empire, the same empire that the victim filter above compares
+			// against.
+			OutputVictimEmpire.OutputVariable.Object = e.GroundBattle.DefenderEmpire;
 		}
 		return QuestExecutionState.Success;
 	}
