@@ -153,8 +153,7 @@ public class QuestExecutionTreeDecorator_MinorFactionRelation : QuestExecutionTr
 			if (this.RelationState != null)
 			{
 				string relationStateName = null;
-				// If the lookup fails, relationStateName stays null and the Equals call below
-				// dereferences it.
+				// If the lookup fails, the error is logged and the node keeps waiting.
 				if (!this.RelationState.TryGetValue<string>(out relationStateName))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target relation state type !", new object[]
@@ -162,6 +161,7 @@ public class QuestExecutionTreeDecorator_MinorFactionRelation : QuestExecutionTr
 						context.QuestDefinition.Name,
 						base.GetType().ToString()
 					});
+					return QuestExecutionState.Running;
 				}
 				if (!relationStateName.Equals(minorDiplomaticRelation.State.Name))
 				{
