@@ -110,7 +110,7 @@ public class QuestExecutionTreeDecorator_NodeHacked : QuestExecutionTreeDecorato
 		if (this.TargetNodes != null)
 		{
 			IEnumerable<GameNode> enumerable;
-			// If the lookup fails, enumerable may still be null when the foreach below runs.
+			// If the lookup fails, the event is ignored and the decorator keeps running.
 			if (!this.TargetNodes.TryGetEnumerableValue<GameNode>(out enumerable))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Nodes !", new object[]
@@ -118,6 +118,7 @@ public class QuestExecutionTreeDecorator_NodeHacked : QuestExecutionTreeDecorato
 					context.QuestDefinition.Name,
 					base.GetType().ToString()
 				});
+				return QuestExecutionState.Running;
 			}
 			bool found = false;
 			foreach (GameNode targetNode in enumerable)
