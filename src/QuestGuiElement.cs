@@ -244,8 +244,8 @@ public class QuestGuiElement : GuiElement
 	}
 
 	/// <summary>
-	/// Returns null when the step is missing or the index is out of range. A matching step must
-	/// have a non-null ObjectivesSets array, because its Length is read.
+	/// Returns null when the step is missing, has no ObjectivesSets array, or the index is out of
+	/// range.
 	/// </summary>
 	public QuestGuiElement.ObjectiveSetGuiElement GetObjectiveSetGuiElement(StaticString stepName, int objectiveSetIndex)
 	{
@@ -257,7 +257,7 @@ public class QuestGuiElement : GuiElement
 				if (stepName.Equals(stepGuiElement.Name))
 				{
 					// Valid indices run from 0 to Length-1; for 2 sets, only 0 and 1 pass.
-					if (objectiveSetIndex >= 0 && objectiveSetIndex < stepGuiElement.ObjectivesSets.Length)
+					if (stepGuiElement.ObjectivesSets != null && objectiveSetIndex >= 0 && objectiveSetIndex < stepGuiElement.ObjectivesSets.Length)
 					{
 						return stepGuiElement.ObjectivesSets[objectiveSetIndex];
 					}
@@ -268,8 +268,8 @@ public class QuestGuiElement : GuiElement
 	}
 
 	/// <summary>
-	/// Searches every step and set and returns the first objective with that name. Each set must
-	/// have a non-null Objectives array.
+	/// Searches every step and set and returns the first objective with that name. Sets with no
+	/// Objectives array are skipped.
 	/// </summary>
 	public QuestGuiElement.ObjectiveGuiElement GetObjectiveGuiElementByName(StaticString objectiveName)
 	{
@@ -283,7 +283,7 @@ public class QuestGuiElement : GuiElement
 					for (int j = 0; j < stepGuiElement.ObjectivesSets.Length; j++)
 					{
 						QuestGuiElement.ObjectiveSetGuiElement objectiveSetGuiElement = stepGuiElement.ObjectivesSets[j];
-						for (int k = 0; k < objectiveSetGuiElement.Objectives.Length; k++)
+						for (int k = 0; objectiveSetGuiElement.Objectives != null && k < objectiveSetGuiElement.Objectives.Length; k++)
 						{
 							QuestGuiElement.ObjectiveGuiElement objectiveGuiElement = objectiveSetGuiElement.Objectives[k];
 							if (objectiveGuiElement.Name.Equals(objectiveName))
