@@ -683,9 +683,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		for (int indexLink = 0; indexLink < starSystem.Links.Count; indexLink++)
 		{
 			Link link = starSystem.Links[indexLink];
-			if (link.ExtremityNode1 == starSystem && !(link.ExtremityNode2 is SpecialNode))
+			if (link.ExtremityNode1 == starSystem)
 			{
-				if (this.questManagementService.Target.IsQuestTargetFree(new QuestTargetEntity
+				if (!(link.ExtremityNode2 is SpecialNode) && this.questManagementService.Target.IsQuestTargetFree(new QuestTargetEntity
 				{
 					GUID = link.ExtremityNode2.GUID
 				}))
