@@ -376,6 +376,15 @@ public class ScanNodeLabel : GuiBehaviour
 		}
 		this.planetCircleItems.Clear();
 		this.filteredColonizedStarSystems.Clear();
+		for (int i = 0; i < this.colonizedStarSystems.Count; i++)
+		{
+			this.colonizedStarSystems[i].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+			this.colonizedStarSystems[i].DescriptorCollectionChanged -= this.ColonizedStarSystem_DescriptorCollectionChanged;
+			this.colonizedStarSystems[i].OnVisibilityLayerChanged -= this.ColonizedStarSystem_OnVisibilityLayerChanged;
+			this.colonizedStarSystems[i].TraitorCollectionChange -= this.ColonizedStarSystem_TraitorCollectionChange;
+		}
+		this.colonizedStarSystems.Clear();
+		this.MainColonizedStarSystem = null;
 		this.galaxyPositioningService = null;
 		this.CursorService = null;
 		this.GameNode = null;
