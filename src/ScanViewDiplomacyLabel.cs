@@ -145,6 +145,12 @@ public class ScanViewDiplomacyLabel : GuiPanel
 	public void UnbindGameNode()
 	{
 		this.fightingEmpires.Clear();
+		this.MainColonizedStarSystem = null;
+		for (int i = 0; i < this.colonizedStarSystems.Count; i++)
+		{
+			this.colonizedStarSystems[i].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+		}
+		this.colonizedStarSystems.Clear();
 		this.GameNode = null;
 		base.Hide();
 		this.Dirty = false;
