@@ -138,7 +138,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		this.UpdateSystemRankHistory(turnCount, starSystem);
 		// The rank line needs the system to have been known for at least two turns before the
 		// current one.
-		this.GlobalRankHistogram.AgeTransform.Visible = this.systemDiscoveryTurn < (turnCount - 1);
+		this.GlobalRankHistogram.AgeTransform.Visible = this.systemDiscoveryTurn >= 0 && this.systemDiscoveryTurn < (turnCount - 1);
 
 		if (this.GlobalRankHistogram.AgeTransform.Visible)
 		{
@@ -189,7 +189,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		this.systemRankHistory.Clear();
 		this.systemDiscoveryTurn = this.FindDiscoveryTurn(turnCount, starSystem);
 
-		for (int i = this.systemDiscoveryTurn; i < turnCount; i++)
+		for (int i = this.systemDiscoveryTurn; i >= 0 && i < turnCount; i++)
 		{
 			Snapshot snapshot = this.GameStatsManager.TakeSnapshot(i);
 			Snapshot starSystemSnapshot;
