@@ -308,14 +308,14 @@ public class ServerEncounterState_RunSimpleBattle : ServerEncounterState
 		float attackerPercentageOfManpowerDamageDelivered = 0f;
 		if (attackerClaimWeaponsCount > 0f)
 		{
-			attackerPercentageOfManpowerDamageDelivered = Mathf.Max(attackerClaimWeaponsCount - (defenderPointDefenseWeaponsCount - (attackerSquadronCount + attackerMissilesWeaponsCount)), 0f) / attackerClaimWeaponsCount;
+			attackerPercentageOfManpowerDamageDelivered = Mathf.Max(attackerClaimWeaponsCount - Mathf.Max(defenderPointDefenseWeaponsCount - (attackerSquadronCount + attackerMissilesWeaponsCount), 0f), 0f) / attackerClaimWeaponsCount;
 		}
 
 		// Compute DefenderPercentageOfManpowerDamageDelivered
 		float defenderPercentageOfManpowerDamageDelivered = 0f;
 		if (defenderClaimWeaponsCount > 0f)
 		{
-			defenderPercentageOfManpowerDamageDelivered = Mathf.Max(defenderClaimWeaponsCount - (attackerPointDefenseWeaponsCount - (defenderSquadronCount + defenderMissilesWeaponsCount)), 0f) / defenderClaimWeaponsCount;
+			defenderPercentageOfManpowerDamageDelivered = Mathf.Max(defenderClaimWeaponsCount - Mathf.Max(attackerPointDefenseWeaponsCount - (defenderSquadronCount + defenderMissilesWeaponsCount), 0f), 0f) / defenderClaimWeaponsCount;
 		}
 
 		// The 60 scales a per-second value to one resolution, and enemy crew defense can cut
