@@ -253,9 +253,9 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
             float levelUpExperience = this.NextLevelRequestedExperience;
             bool levelUp = false;
             // Several levels can be gained at once, and leftover experience carries over. For
-            // example, 250 experience against a requirement of 100 gives two levels and keeps 50.
-            // Every step subtracts the requirement read before the loop, and the loop stops early
-            // once the rule refuses the next level.
+            // example, 250 experience against a constant requirement of 100 gives two levels and
+            // keeps 50. Every step subtracts the requirement of the current level, re-read after
+            // each level gained, and the loop stops early once the rule refuses the next level.
             while (newExperience >= levelUpExperience && this.LevelUpRule.CanLevelUp(newLevel))
             {
                 levelUp = true;
@@ -266,6 +266,7 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
                 // chosen from the current Level.
                 this.Refresh(true);
                 this.UpdateRanks();
+                levelUpExperience = this.NextLevelRequestedExperience;
             }
             if (levelUp)
             {
