@@ -103,9 +103,9 @@ public class SiegeStarSystemActionDefinition : StarSystemActionDefinition
 		{
 			if (attackerFleet == null || attackerFleet.IsDestroyed)
 				continue;
-			// Visibility below 1 for the attacker's empire means the system does not see that
+			// Fleet visibility below 1 for the defending empire means the system does not see that
 			// fleet, so it cannot count as a contender.
-			if ((int)defendingSystem.Visibility[attackerFleet.Empire] < 1)
+			if ((int)attackerFleet.Visibility[defendingSystem.Empire] < 1)
 				continue;
 
 			return true;
