@@ -1524,6 +1524,15 @@ public class StarSystemLabel : GuiPanel
 		this.dockedFleets.Clear();
 		this.labeledGarrisons.Clear();
 		this.fightingEmpires.Clear();
+		this.MainColonizedStarSystem = null;
+		for (int k = 0; k < this.colonizedStarSystems.Count; k++)
+		{
+			this.colonizedStarSystems[k].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+			this.colonizedStarSystems[k].DescriptorCollectionChanged -= this.ColonizedStarSystem_DescriptorCollectionChanged;
+			this.colonizedStarSystems[k].OnVisibilityLayerChanged -= this.ColonizedStarSystem_OnVisibilityLayerChanged;
+		}
+		this.colonizedStarSystems.Clear();
+		this.CurrentGroundBattle = null;
 		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null)
 		{
 			if (Application.Version.Accessibility == Application.Versions.Accessibility.Disabled || Application.Version.Accessibility == Application.Versions.Accessibility.Versus)
