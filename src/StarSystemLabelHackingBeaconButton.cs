@@ -53,6 +53,7 @@ public class StarSystemLabelHackingBeaconButton : GuiBehaviour
 
         // CanBeExecuted fills failureInfos; the same list is handed to the beacon so its tooltip
         // can show why the button is disabled.
+        this.failureInfos.Clear();
         base.AgeTransform.Enable = this.GuiHackingBeacon.DisplacementActionDefinition.CanBeExecuted(departmentOfTheInterior.HomeSystem, this.EntityActionContext, this.failureInfos);
         this.GuiHackingBeacon.FailureInfos = this.failureInfos;
 
