@@ -140,7 +140,10 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 	protected override void Refresh()
 	{
 		base.Refresh();
-		this.RefreshTrading();
+		if (this.inspectedSystem != null)
+		{
+			this.RefreshTrading();
+		}
 	}
 
 	protected override void OnPlayerEmpireChanged(Empire playerEmpire)
