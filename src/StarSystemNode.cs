@@ -56,6 +56,7 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
     protected StarSystemNode()
     {
         this.Planets = new List<Planet>();
+        this.HomeSystemEmpireIndex = -1;
     }
 
     #region Events
@@ -748,12 +749,13 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
 
     public override void SetSystemWhichInfluences(ColonizedStarSystem systemWhichInfluences)
     {
+        var previousSystemWhichInfluences = SystemWhichInfluences;
         base.SetSystemWhichInfluences(systemWhichInfluences);
 
-        // This compares against the value base just set, so it returns only when the influence is
+        // This compares against the value held before base set it, so it returns only when the influence is
         // unchanged. The old influence descriptor is removed before the new one is added, so at
         // most one stays. With no match in the database, none is added.
-        if (SystemWhichInfluences == systemWhichInfluences)
+        if (previousSystemWhichInfluences == systemWhichInfluences)
             return;
 
         // Set simulation descriptor
