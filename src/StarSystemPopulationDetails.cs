@@ -64,6 +64,7 @@ public class StarSystemPopulationDetails : GuiBehaviour
         {
             current.Tooltip.ReleaseData();
         }
+        this.ColonizedStarSystem = null;
         this.TooltipAnchor = null;
     }
 
@@ -170,7 +171,7 @@ public class StarSystemPopulationDetails : GuiBehaviour
                 component.Tooltip.Target = guiPopulation;
                 component.Tooltip.Context = guiPopulation.EmpirePopulationSimulationObject;
                 component.Tooltip.Anchor = this.TooltipAnchor;
-                component.Tooltip.AnchorMode = ((this.TooltipAnchor == null) ? AgeTooltipAnchorMode.BottomCenter : AgeTooltipAnchorMode.Follow);
+                component.Tooltip.AnchorMode = ((this.TooltipAnchor == null) ? AgeTooltipAnchorMode.Follow : AgeTooltipAnchorMode.BottomCenter);
                 return;
             }
             // Rows past the display limit are hidden and their count is added to the "other"
