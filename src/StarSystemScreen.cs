@@ -120,7 +120,7 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 	/// </summary>
 	public static bool CycleStarSystemHelper(IViewService viewService, ColonizedStarSystem current, bool forward)
 	{
-		if (CanCycleStarSystem(viewService))
+		if (current != null && CanCycleStarSystem(viewService))
 		{
 			Empire empire = current.Empire;
 			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
@@ -695,7 +695,7 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 			return;
 		}
 		Hangar hangar = agency.GetHangar(colonizedStarSystem);
-		if (hangar == null)
+		if (hangar == null || this.SelectedGarrisons.Contains(hangar))
 		{
 			return;
 		}

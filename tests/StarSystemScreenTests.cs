@@ -224,6 +224,34 @@ public class StarSystemScreenTests
 		Assert.True(types.Distinct().Count() > 1);
 	}
 
+	// A system that holds no colony, opened from its label, has no system to move on from: the Next key leaves the
+	// screen on it.
+	[Fact]
+	public void TheNextKeyOnASystemOpenedWithoutAColonyLeavesTheScreenOnIt()
+	{
+		StarSystemNode opened = null;
+		StarSystemNode shown = null;
+		EconomyJobTests.Play(2, (turn, empire) =>
+		{
+			if (turn == 0)
+			{
+				EconomyJobTests.SuperColonize(empire);
+				return;
+			}
+
+			IColonizedStarSystemRepositoryService colonies = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+			StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>(false).GetComponentsInChildren<StarSystemLabel>().First(candidate => candidate.GameNode is StarSystemNode && !colonies.GetValues(candidate.GameNode.NodePosition).Any());
+			opened = (StarSystemNode)label.GameNode;
+			label.gameObject.SendMessage("OnRequestManagementView", null);
+			StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+			Assert.True(screen.Shown);
+			Assert.True(screen.HandleInput(Cyrotor.Unity.Input.InputAction.Next));
+			shown = screen.StarSystemNode;
+		});
+		Assert.NotNull(opened);
+		Assert.Equal(opened, shown);
+	}
+
 	// The user opens the home system from its label on the galaxy.
 	internal static StarSystemScreen OpenTheHomeSystem(Empire empire)
 	{
