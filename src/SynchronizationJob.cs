@@ -621,12 +621,15 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 			// Unbinding and disposing run after the catch so the temporary ship leaves the phantom
 			// garrison even when building the snapshot threw. If CreateShipDesign itself threw,
 			// shipDesign is still null here.
-			var obj2 = agency.PhantomGarrison;
-			lock (obj2)
+			if (shipDesign != null)
 			{
-				agency.UnbindShipFromPhantomGarrison(shipDesign.Ship, true);
+				var obj2 = agency.PhantomGarrison;
+				lock (obj2)
+				{
+					agency.UnbindShipFromPhantomGarrison(shipDesign.Ship, true);
+				}
+				shipDesign.Dispose();
 			}
-			shipDesign.Dispose();
 		}
 	}
 
