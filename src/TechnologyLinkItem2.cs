@@ -83,15 +83,15 @@ public class TechnologyLinkItem2 : GuiBehaviour
 			Line2.MaxRadius = minRadius - TechnologyBorderRadius;
 		}
 
-		// The four points trace the path in order: inner and outer end of Line1, then of Line2;
-		// the spark walks them one after the other.
+		// The four points trace the path in order: the technology end of Line1, its arc end,
+		// then the arc end and the far end of Line2; the spark walks them one after the other.
 		float[] angles = new float[4];
 		float[] radiuses = new float[4];
 
 		angles[0] = Line1.Angle;
-		radiuses[0] = Line1.MinRadius;
+		radiuses[0] = (minRadius != maxRadius) ? Line1.MinRadius : Line1.MaxRadius;
 		angles[1] = Line1.Angle;
-		radiuses[1] = Line1.MaxRadius;
+		radiuses[1] = (minRadius != maxRadius) ? Line1.MaxRadius : Line1.MinRadius;
 		angles[2] = Line2.Angle;
 		radiuses[2] = Line2.MinRadius;
 		angles[3] = Line2.Angle;
