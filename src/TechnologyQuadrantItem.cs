@@ -103,8 +103,11 @@ public class TechnologyQuadrantItem : GuiBehaviour
 		// keep indices 0..n-1, which RegisterTechnology and Highlight rely on.
 		this.TechnologyStagesContainer.ReserveChildren(stageWrappers.Count, this.TechnologyStagePrefab, "Stage");
 		this.TechnologyStagesContainer.RefreshChildrenIList<GuiTechnologyStage>(stageWrappers, new AgeTransform.RefreshTableItem<GuiTechnologyStage>(this.BindStage));
-		// A sector with no victory stage passes null here, which BindVictoryStage does not handle.
-		this.BindVictoryStage(victoryStage);
+		// A sector with no victory stage gets no victory child.
+		if (victoryStage != null)
+		{
+			this.BindVictoryStage(victoryStage);
+		}
 
         // Icon and name on the background.
         this.CenterBackground.MaxRadius = 1f;
