@@ -595,6 +595,10 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		{
 			Construction construction = this.InspectedDepartmentOfScience.ResearchQueue.PendingConstructions[i];
 			GuiTechnology2 guiTechnology = Gui.GuiWrapperProviderService.GetGuiTechnology2(construction.ConstructibleElement.Name, false);
+			if (guiTechnology == null)
+			{
+				continue;
+			}
 			ScienceConstructibleElement.State technologyState = this.InspectedDepartmentOfScience.GetTechnologyState(guiTechnology.TechnologyDefinition);
 			if (technologyState != ScienceConstructibleElement.State.Researched)
 			{
