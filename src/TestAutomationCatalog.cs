@@ -337,6 +337,7 @@ public static class TestAutomationCatalog
             float minimumFramerate = 20;
             int maxGarbageCollections = 2;
 
+            if (checkPerformance)
             {
                 Jenkins.Log("Checking performance for {0} seconds, required framerate {1}FPS, max allowed garbage collections : {2}", samplingDuration.ToString("F0"), minimumFramerate.ToString("F0"), maxGarbageCollections);
                 yield return RunPerformanceTest(samplingDuration, minimumFramerate, maxGarbageCollections);
