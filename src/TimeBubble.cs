@@ -43,6 +43,7 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
 	/// </summary>
 	protected TimeBubble()
 	{
+		this.FogOfWarActive = true;
 	}
 
 	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
