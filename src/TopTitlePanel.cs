@@ -55,9 +55,9 @@ public class TopTitlePanel : GuiPanel
 			if (this.LayerService != null && this.LayerService.Target != null)
 			{
 				StaticString layerNameCurrent = this.LayerService.Target.LayerDescriptorCurrent;
-				// The indexer throws if the current layer name has no entry in the map, so every
-				// layer that can be current at setup needs an entry added in Load.
-				this.RefreshScanLabel(layerNameCurrent != null ? this.scanViewNamesByDescriptorName[this.LayerService.Target.LayerDescriptorCurrent].ConvertToString() : string.Empty);
+				// A current layer with no entry in the map gets an empty label at setup.
+				StaticString scanViewName;
+				this.RefreshScanLabel(layerNameCurrent != null && this.scanViewNamesByDescriptorName.TryGetValue(layerNameCurrent, out scanViewName) ? scanViewName.ConvertToString() : string.Empty);
 
 				if (layerNameCurrent == null)
 				{
