@@ -76,7 +76,12 @@ public class TroopCellDynamic : TroopCell
 			this.DamageCountLabel.Text = (this.DelayedDamage * -1f).ToString(0, true, false);
 			yield return new WaitForFixedUpdate();
 		}
-		// Cleared only when the loop ends, so a later ApplyDelayedDamage can start a new drain.
+		// Cleared when the loop ends or the cell is disabled, so a later ApplyDelayedDamage can start a new drain.
+		this.delayedDamageApplicationCoroutine = null;
+	}
+
+	private void OnDisable()
+	{
 		this.delayedDamageApplicationCoroutine = null;
 	}
 }
