@@ -117,13 +117,20 @@ public class VictoryScreenGraphSection : GuiBehaviour
 
 	public void HighlightEmpire(OfflineEmpire empire)
 	{
-		// Graphs are rebuilt before the figures because BindFigure adds each figure to every graph
-		// in graphsByEmpireIdx.
-		this.BindEmpireGraphs();
-		// The figure list depends on the empire, since statistics are filtered by its honor
-		// setting.
-		this.BindFigures(empire);
-		this.SetFigure(FigureSelector.CurrentSelection);
+		if (this.endGameSummary.TurnNb > 1)
+		{
+			// Graphs are rebuilt before the figures because BindFigure adds each figure to every graph
+			// in graphsByEmpireIdx.
+			this.BindEmpireGraphs();
+			// The figure list depends on the empire, since statistics are filtered by its honor
+			// setting.
+			this.BindFigures(empire);
+			int selection = this.FigureSelector.CurrentSelection;
+			this.FigureSelector.Unload();
+			this.FigureSelector.Load();
+			this.FigureSelector.CurrentSelection = (selection < this.toggles.Length) ? selection : 0;
+			this.SetFigure(this.FigureSelector.CurrentSelection);
+		}
 
 		for (int empireIdx = 0; empireIdx < this.graphsByEmpireIdx.Length; ++empireIdx)
 		{

@@ -182,4 +182,32 @@ public class VictoryTests
 		Assert.True(screen.EndGameSummary.GameInProgress);
 		Assert.Equal(screen.EndGameSummary.PlayerEmpire.Name, screen.ScoresPanel.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true)[0].Empire.Name);
 	}
+
+	// A player eliminated on the first turn opens the score screen from the notification at once:
+	// with a single turn played the screen shows its scores and says there is not enough data to graph.
+	[Fact]
+	public void TheScoreScreenOpenedOnTheFirstTurnShowsThereIsNotEnoughData()
+	{
+		VictoryScreen screen = null;
+		bool scoresShown = false;
+		string text = EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			if (turn == 1 && screen == null)
+			{
+				Services.GetService<IEventService>().Notify(new EventEmpireEliminated(empire));
+				GuiNotificationManager notifications = (GuiNotificationManager)Gui.GuiNotificationService;
+				notifications.ShowGuiNotification(notifications.GetNotification<NotificationEmpireEliminated>());
+				EmpireEliminatedNotificationWindow window = Gui.GuiService.GetWindow<EmpireEliminatedNotificationWindow>(false);
+				window.ScoreScreenButton.GetComponent<AgeControlButton>().Activate();
+				screen = Gui.GuiService.GetWindow<VictoryScreen>(false);
+				scoresShown = screen.Visible && screen.ScoresPanel.AgeTransform.Visible;
+				Cyrotor.Unity.Framework.Application.Quit();
+			}
+		});
+
+		Assert.True(scoresShown, text);
+		Assert.Equal(1, screen.EndGameSummary.TurnNb);
+		Assert.True(screen.ScoresPanel.Graphs.NotEnoughDataLabel.Visible);
+		Assert.Equal(screen.EndGameSummary.PlayerEmpire.Name, screen.ScoresPanel.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true)[0].Empire.Name);
+	}
 }
