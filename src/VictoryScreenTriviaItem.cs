@@ -37,11 +37,13 @@ public class VictoryScreenTriviaItem : GuiBehaviour
 		if (trivia.IsAnimated)
 		{
 			this.StillImage.AgeTransform.Visible = false;
+			this.AnimatedImage.AgeTransform.Visible = true;
 			this.AnimatedImage.Bind(trivia.Model);
 		}
 		else
 		{
 			this.AnimatedImage.AgeTransform.Visible = false;
+			this.StillImage.AgeTransform.Visible = true;
 			// Without an image, the still image keeps whatever it showed before.
 			if (null != trivia.Image)
 			{
