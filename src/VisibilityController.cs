@@ -141,7 +141,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IService,
         var v11 = distanceField[x + 1 + (y + 1) * VisibilityController.Resolution];
         float im0 = v00 + tx * (v10 - v00);
         float im1 = v01 + tx * (v11 - v01);
-        float i = im1 + ty * (im0 - im1);
+        float i = im0 + ty * (im1 - im0);
         // 128 is about where the field edge sits and each unit of distance moves the threshold by
         // 128/range. With a signed distance of 0 the threshold is 121.6, a little below the edge,
         // so points just inside the fog still count as explored. With a signed distance equal to
