@@ -1430,9 +1430,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 					{
 						if (operation.IsOtherActionDelayingOutcome || operation.IsTraceDelayingOutcome)
 						{
-							// These handlers may be attached on more than one begin turn for the
-							// same operation. Both are detached once the outcome is picked or the
-							// operation is finalized.
+							// These handlers are detached before being attached, so each is held
+							// at most once per operation. Both are detached once the outcome is
+							// picked or the operation is finalized.
+							operation.OnBlockingOperationFinalized -= new EventHandler(this.PVEOperation_OnBlockingOperationFinalized);
+							operation.OnFinalized -= new EventHandler(this.PVEOperation_OnFinalized);
 							operation.OnBlockingOperationFinalized += new EventHandler(this.PVEOperation_OnBlockingOperationFinalized);
 							operation.OnFinalized += new EventHandler(this.PVEOperation_OnFinalized);
 						}
@@ -2492,6 +2494,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 					}
 				}
 			}
+			yield return null;
 		}
 	}
 
