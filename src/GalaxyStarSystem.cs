@@ -340,10 +340,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             // Galaxy life is visible only in the management or planet views, or during a
             // transition into them, and never in the overview.
-            bool flag = this.inManagementViewOrInTransition || this.inPlanetViewOrInTransition;
-            if (this.galaxyLifeObject.activeSelf != flag)
+            bool isGalaxyLifeVisible = this.inManagementViewOrInTransition || this.inPlanetViewOrInTransition;
+            if (this.galaxyLifeObject.activeSelf != isGalaxyLifeVisible)
             {
-                this.galaxyLifeObject.SetActive(flag);
+                this.galaxyLifeObject.SetActive(isGalaxyLifeVisible);
             }
         }
     }
@@ -410,17 +410,17 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             this.UnloadGalaxyLifeShipsAndAnchor();
             return;
         }
-        int num = 0;
+        int totalPopulation = 0;
         int i = 0;
         while (i < this.colonizedStarSystems.Length)
         {
             ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
-            num += colonizedStarSystem.PopulationCount;
+            totalPopulation += colonizedStarSystem.PopulationCount;
             i++;
         }
         // A system whose colonies have zero total population shows no life at all, and the manager
         // is dropped.
-        if (num == 0)
+        if (totalPopulation == 0)
         {
             this.UnloadGalaxyLifeShipsAndAnchor();
             return;
@@ -441,7 +441,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             }
             // Ships are trimmed from the end until at most one per population point remains. No
             // ships are registered here, so the list only ever shrinks.
-            for (int k = this.registeredShips.Count - 1; k >= num; k--)
+            for (int k = this.registeredShips.Count - 1; k >= totalPopulation; k--)
             {
                 this.galaxyLifeRendererManager.UnregisterShipCommand(this.registeredShips[k]);
                 this.registeredShips.RemoveAt(k);
@@ -551,18 +551,18 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     protected void UpdateHonorFXState()
     {
-        bool flag = false;
+        bool showHonorFX = false;
         // The honor effect is shown only for the player's own inspected system, and only when it
         // has honor bonuses or the honor strategy is unlocked.
         if (this.inspectedColonizedStarSystem != null && this.inspectedColonizedStarSystem.Empire == Gui.PlayerEmpire && (this.inspectedColonizedStarSystem.HasHonorSystemBonuses || this.inspectedColonizedStarSystem.HonorStrategyUnlocked))
         {
-            flag = true;
+            showHonorFX = true;
         }
-        if (flag && this.honorFXObject == null)
+        if (showHonorFX && this.honorFXObject == null)
         {
             this.CreateOrRegenerateHonorFXIFN();
         }
-        else if (!flag && this.honorFXObject != null)
+        else if (!showHonorFX && this.honorFXObject != null)
         {
             this.DestroyHonorFXObject();
         }
@@ -633,13 +633,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         // The metaplot state is read from the tags of the first major empire only.
         Empire empire = game.EnumerableMajorEmpires.FirstOrDefault<MajorEmpire>();
         Tags tags = ((SimulationObjectWrapper)empire).SimulationObject.Tags;
-        bool flag = tags.Contains(metaplotLostBackTag);
-        bool flag2 = tags.Contains(metaplotLostNotBackTag);
-        bool flag3 = flag || flag2;
-        if (flag3)
+        bool isLostBack = tags.Contains(metaplotLostBackTag);
+        bool isLostNotBack = tags.Contains(metaplotLostNotBackTag);
+        bool isMetaplotLost = isLostBack || isLostNotBack;
+        if (isMetaplotLost)
         {
             // When both tags are present, LostBack wins.
-            return (!flag) ? GalaxyStarSystem.MetaplotState.LostNotBack : GalaxyStarSystem.MetaplotState.LostBack;
+            return (!isLostBack) ? GalaxyStarSystem.MetaplotState.LostNotBack : GalaxyStarSystem.MetaplotState.LostBack;
         }
         return GalaxyStarSystem.MetaplotState.Unfinished;
     }
@@ -658,8 +658,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 }
             }
         }
-        int num = this.galaxyPlanets.Length;
-        for (int i = 0; i < num; i++)
+        int planetCount = this.galaxyPlanets.Length;
+        for (int i = 0; i < planetCount; i++)
         {
             bool isPirateLairHolder = this.galaxyPlanets[i].Planet.IsPirateLairHolder;
             if (isPirateLairHolder)
@@ -687,32 +687,32 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
         case GalaxyStarSystem.PlanetsAlignmentType.Aligned:
         {
-            int num = 0;
-            while (num < this.Planets.Length)
+            int planetIndex = 0;
+            while (planetIndex < this.Planets.Length)
             {
-                this.Planets[num].StartAlignment(alignmentDuration);
-                num++;
+                this.Planets[planetIndex].StartAlignment(alignmentDuration);
+                planetIndex++;
             }
             break;
         }
         case GalaxyStarSystem.PlanetsAlignmentType.Spread:
         {
-            int num2 = 0;
-            while (num2 < this.Planets.Length)
+            int planetIndex = 0;
+            while (planetIndex < this.Planets.Length)
             {
-                this.Planets[num2].SpreadAlignment(alignmentDuration);
-                num2++;
+                this.Planets[planetIndex].SpreadAlignment(alignmentDuration);
+                planetIndex++;
             }
             break;
         }
         // Unaligned, and any other value, stops the alignment.
         default:
         {
-            int num3 = 0;
-            while (num3 < this.Planets.Length)
+            int planetIndex = 0;
+            while (planetIndex < this.Planets.Length)
             {
-                this.Planets[num3].StopAlignment(alignmentDuration);
-                num3++;
+                this.Planets[planetIndex].StopAlignment(alignmentDuration);
+                planetIndex++;
             }
             break;
         }
@@ -779,7 +779,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     private void UpdateDiplomaticScanView(IEnumerable<ColonizedStarSystem> colonizedStarSystems)
     {
-        int num = 0;
+        int usedLineCount = 0;
         GalaxyPosition galaxyPosition = base.Node.GalaxyPosition;
         EntityExploration.State state = EntityExploration.State.Revealed;
         DepartmentOfIntelligence departmentOfIntelligence = null;
@@ -810,9 +810,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystems)
             {
                 Vector3 b = Vector3.zero;
-                bool flag = false;
+                bool isHomeSystem = false;
                 MajorEmpire majorEmpire = colonizedStarSystem.Empire as MajorEmpire;
-                bool flag2 = empire == null || colonizedStarSystem.Visibility[empire] >= EntityVisibility.Layer.Visible;
+                bool isVisibleToEmpire = empire == null || colonizedStarSystem.Visibility[empire] >= EntityVisibility.Layer.Visible;
                 if (majorEmpire != null)
                 {
                     EmpirePosition empirePosition = departmentOfIntelligence.GetEmpirePosition(majorEmpire);
@@ -822,25 +822,25 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     if (homeSystem != null)
                     {
                         GalaxyPosition galaxyPosition2 = homeSystem.GalaxyPosition;
-                        flag = (galaxyPosition2.X == galaxyPosition.X && galaxyPosition2.Y == galaxyPosition.Y);
+                        isHomeSystem = (galaxyPosition2.X == galaxyPosition.X && galaxyPosition2.Y == galaxyPosition.Y);
                     }
                     // The home-system content is dropped when this is no longer that empire's
                     // home, or when the viewing empire changed, so it gets rebuilt for the current
                     // viewer.
-                    bool flag3 = this.contentForDiplomaticScanViewForHomeSystem != null && (!flag || this.contentForDiplomaticScanViewForHomeSystem.Empire.Index != empire.Index);
-                    if (flag3)
+                    bool mustClearHomeSystemContent = this.contentForDiplomaticScanViewForHomeSystem != null && (!isHomeSystem || this.contentForDiplomaticScanViewForHomeSystem.Empire.Index != empire.Index);
+                    if (mustClearHomeSystemContent)
                     {
                         this.contentForDiplomaticScanViewForHomeSystem.Clear();
                         this.contentForDiplomaticScanViewForHomeSystem = null;
                     }
                     // Home-system content is built only when this is the viewer's own home system
                     // and the system is visible to the viewer.
-                    bool flag4 = flag && flag2 && majorEmpire.EmpireIndex == empire.EmpireIndex;
-                    if (flag4)
+                    bool isViewerHomeSystem = isHomeSystem && isVisibleToEmpire && majorEmpire.EmpireIndex == empire.EmpireIndex;
+                    if (isViewerHomeSystem)
                     {
                         this.UpdateScanViewForHomeSystem(majorEmpire);
                     }
-                    if (flag2 && state >= EntityExploration.State.Revealed && majorEmpire == empire)
+                    if (isVisibleToEmpire && state >= EntityExploration.State.Revealed && majorEmpire == empire)
                     {
                         Vector3 position = base.transform.position;
                         Vector3 vector = b - position;
@@ -848,32 +848,32 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                         // which bends the link into an arc. The start and end weights of 0.33 and
                         // 0.25 make the curve asymmetric.
                         Vector3 v = new Vector3(-vector.z, vector.y, vector.x);
-                        int num2 = 255;
-                        int num3 = 65280;
+                        int lowByteMask = 255;
+                        int highByteMask = 65280;
                         // Same 16-bit packing as the feedback colors, but only StatusColorIndex is
                         // encoded, in r/g; b and a stay 0.
-                        Color32 color = new Color32((byte)(this.StatusColorIndex & num2), (byte)((this.StatusColorIndex & num3) >> 8), 0, 0);
+                        Color32 color = new Color32((byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8), 0, 0);
                         // Lines are pooled: new ones are created only when the count grows. Unused
                         // trailing lines are hidden after the loop rather than released.
-                        while (num >= this.diplomaticCurvedLineToRenders.Count)
+                        while (usedLineCount >= this.diplomaticCurvedLineToRenders.Count)
                         {
                             CurvedLineToRender curvedLineToRender = this.curvedLineRendererService.CreateLine(Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, 0f, Color.white, Color.white, GalaxyStarSystem.CurvedLineRendererMaterialIndex);
                             this.diplomaticCurvedLineToRenders.Add(curvedLineToRender);
                         }
-                        CurvedLineToRender curvedLineToRender2 = this.diplomaticCurvedLineToRenders[num];
+                        CurvedLineToRender curvedLineToRender2 = this.diplomaticCurvedLineToRenders[usedLineCount];
                         curvedLineToRender2.Init(position, v * GalaxyStarSystem.BezierLineStartWeight, b, v * GalaxyStarSystem.BezierLineEndWeight, 1f, color, Color.white, GalaxyStarSystem.CurvedLineRendererMaterialIndex);
                         // Lines that start on the empire's own home system are never shown; the
                         // home-system content draws the links there.
-                        if (!curvedLineToRender2.Visible && !flag)
+                        if (!curvedLineToRender2.Visible && !isHomeSystem)
                         {
                             this.curvedLineRendererService.ShowLine(curvedLineToRender2);
                         }
-                        num++;
+                        usedLineCount++;
                     }
                 }
             }
         }
-        for (int j = num; j < this.diplomaticCurvedLineToRenders.Count; j++)
+        for (int j = usedLineCount; j < this.diplomaticCurvedLineToRenders.Count; j++)
         {
             if (this.diplomaticCurvedLineToRenders[j].Visible)
             {
@@ -897,10 +897,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     protected override Color32 GetStatusColor()
     {
         Color32 statusColor = base.GetStatusColor();
-        bool flag = base.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Exposed;
+        bool isExposedToPlayer = base.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Exposed;
         // The blue channel is cleared only when the player owns the node and it is guarded; every
         // other case forces it to 255.
-        statusColor.b = ((!flag || !base.Node.IsGuarded) ? byte.MaxValue : (byte)0);
+        statusColor.b = ((!isExposedToPlayer || !base.Node.IsGuarded) ? byte.MaxValue : (byte)0);
         return statusColor;
     }
 
@@ -940,10 +940,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         Color32 color = Color.white;
         Color32 color2 = Color.white;
         Color32 color3 = Color.white;
-        bool flag = false;
+        bool slotRegistered = false;
         Empire playerEmpire = Gui.PlayerEmpire;
-        bool flag2 = base.Node.Visibility[playerEmpire] >= EntityVisibility.Layer.Exposed;
-        if (flag2)
+        bool isExposedToPlayer = base.Node.Visibility[playerEmpire] >= EntityVisibility.Layer.Exposed;
+        if (isExposedToPlayer)
         {
             for (int i = 0; i < this.colonizedStarSystems.Length; i++)
             {
@@ -959,8 +959,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                         colonizedStarSystem2 = colonizedStarSystem5;
                     }
                     Game.AssertNotNull(this.playerControllerRepository);
-                    bool flag3 = this.playerControllerRepository.ActivePlayerController.Empire.Index == colonizedStarSystem5.Empire.Index;
-                    if (flag3 && colonizedStarSystem5.HasPartialOwnership())
+                    bool isActivePlayerSystem = this.playerControllerRepository.ActivePlayerController.Empire.Index == colonizedStarSystem5.Empire.Index;
+                    if (isActivePlayerSystem && colonizedStarSystem5.HasPartialOwnership())
                     {
                         colonizedStarSystem4 = colonizedStarSystem5;
                         // Partial ownership outranks low manpower: the manpower candidate is
@@ -973,10 +973,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     // when colonizedStarSystem4 was set.
                     if (colonizedStarSystem4 == null)
                     {
-                        float num;
-                        float num2;
-                        this.ExtractManPowerProportion(colonizedStarSystem5, out num, out num2);
-                        if (num < 1f || num2 < 1f)
+                        float manPowerRatio;
+                        float nextTurnManPowerRatio;
+                        this.ExtractManPowerProportion(colonizedStarSystem5, out manPowerRatio, out nextTurnManPowerRatio);
+                        if (manPowerRatio < 1f || nextTurnManPowerRatio < 1f)
                         {
                             colonizedStarSystem3 = colonizedStarSystem5;
                         }
@@ -987,33 +987,33 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             {
                 if (this.manPowerAndGuardFeedbackFirstSlotIndex == -1)
                 {
-                    flag = true;
+                    slotRegistered = true;
                     this.manPowerAndGuardFeedbackFirstSlotIndex = this.colorEvolutionService.RegisterColorSlot(GalaxyStarSystem.DefaultGuardAndManPowerFeedbackColor);
                 }
                 if (this.siegeFeedbackFirstSlotIndex == -1)
                 {
-                    flag = true;
+                    slotRegistered = true;
                     this.siegeFeedbackFirstSlotIndex = this.colorEvolutionService.RegisterColorSlot(GalaxyStarSystem.DefaultSiegeFeedbackColor);
                 }
                 if (this.ownershipFeedbackFirstSlotIndex == -1)
                 {
-                    flag = true;
+                    slotRegistered = true;
                     this.ownershipFeedbackFirstSlotIndex = this.colorEvolutionService.RegisterColorSlot(GalaxyStarSystem.DefaultGuardAndManPowerFeedbackColor);
                 }
-                int num3 = 255;
-                int num4 = num3 << 8;
+                int lowByteMask = 255;
+                int highByteMask = lowByteMask << 8;
                 // Each color packs two 16-bit slot indices into four bytes: r/g hold the low and
                 // high byte of the feedback's color slot, and b/a hold the low and high byte of
                 // StatusColorIndex. Example: slot 300 becomes r=44 and g=1. Indices above 65535
                 // would lose their upper bits.
-                color = new Color32((byte)(this.manPowerAndGuardFeedbackFirstSlotIndex & num3), (byte)((this.manPowerAndGuardFeedbackFirstSlotIndex & num4) >> 8), (byte)(this.StatusColorIndex & num3), (byte)((this.StatusColorIndex & num4) >> 8));
-                color2 = new Color32((byte)(this.siegeFeedbackFirstSlotIndex & num3), (byte)((this.siegeFeedbackFirstSlotIndex & num4) >> 8), (byte)(this.StatusColorIndex & num3), (byte)((this.StatusColorIndex & num4) >> 8));
-                color3 = new Color32((byte)(this.ownershipFeedbackFirstSlotIndex & num3), (byte)((this.ownershipFeedbackFirstSlotIndex & num4) >> 8), (byte)(this.StatusColorIndex & num3), (byte)((this.StatusColorIndex & num4) >> 8));
+                color = new Color32((byte)(this.manPowerAndGuardFeedbackFirstSlotIndex & lowByteMask), (byte)((this.manPowerAndGuardFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
+                color2 = new Color32((byte)(this.siegeFeedbackFirstSlotIndex & lowByteMask), (byte)((this.siegeFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
+                color3 = new Color32((byte)(this.ownershipFeedbackFirstSlotIndex & lowByteMask), (byte)((this.ownershipFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
             }
         }
         // When a slot was registered in this same pass, its default color is left in place this
         // frame. The per-system colors are pushed on a later update, once the slots already exist.
-        if (!flag)
+        if (!slotRegistered)
         {
             this.UpdateSlotColor(colonizedStarSystem, colonizedStarSystem2, colonizedStarSystem3, colonizedStarSystem4);
         }
@@ -1029,7 +1029,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             UnityEngine.Object.Destroy(this.siegeFeedback, GalaxyNode.DefaultWaitingTimeForFadeOffAnimation);
             this.siegeFeedback = null;
         }
-        if (flag2 && (colonizedStarSystem3 != null || colonizedStarSystem != null))
+        if (isExposedToPlayer && (colonizedStarSystem3 != null || colonizedStarSystem != null))
         {
             if (this.ManPowerFeedbackPrefab != null)
             {
@@ -1042,7 +1042,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             UnityEngine.Object.DestroyImmediate(this.manPowerFeedback);
             this.manPowerFeedback = null;
         }
-        if (flag2 && colonizedStarSystem4 != null)
+        if (isExposedToPlayer && colonizedStarSystem4 != null)
         {
             if (this.ColonizationFeedbackPrefab != null)
             {
@@ -1114,9 +1114,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             {
                 colonizedStarSystem = colonizedStarSystemPartialOwnership;
             }
-            float num = 1f;
-            float num2 = 1f;
-            float num3 = 1f;
+            float manPowerRatio = 1f;
+            float nextTurnManPowerRatio = 1f;
+            float ownershipRatio = 1f;
             Vector3 vector = new Vector3(1f, 1f, 1f);
             if (colonizedStarSystem != null)
             {
@@ -1124,23 +1124,23 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 // one, even if the siege or guard system picked above is a different one. Hue and
                 // ownership still come from the picked system.
                 ColonizedStarSystem colonizedStarSystem2 = (colonizedStarSystemWithNotFullManPower != null) ? colonizedStarSystemWithNotFullManPower : colonizedStarSystem;
-                this.ExtractManPowerProportion(colonizedStarSystem2, out num, out num2);
-                num3 = colonizedStarSystem.GetOwnership();
+                this.ExtractManPowerProportion(colonizedStarSystem2, out manPowerRatio, out nextTurnManPowerRatio);
+                ownershipRatio = colonizedStarSystem.GetOwnership();
                 vector = this.Rgb2Hsv(colonizedStarSystem.Empire.Color);
             }
             if (this.manPowerAndGuardFeedbackFirstSlotIndex != -1 && this.colorEvolutionService.Loaded)
             {
-                this.colorEvolutionService.ChangeColorSlot(this.manPowerAndGuardFeedbackFirstSlotIndex, new UnityEngine.Color(num, num2, vector.x, vector.y), this.GuardAnimationSpeed);
+                this.colorEvolutionService.ChangeColorSlot(this.manPowerAndGuardFeedbackFirstSlotIndex, new UnityEngine.Color(manPowerRatio, nextTurnManPowerRatio, vector.x, vector.y), this.GuardAnimationSpeed);
             }
             if (this.siegeFeedbackFirstSlotIndex != -1 && this.colorEvolutionService.Loaded)
             {
                 // The b channel flags the siege itself, 1 when under siege and 0 otherwise, so the
                 // siege slot can show low manpower without an active siege.
-                this.colorEvolutionService.ChangeColorSlot(this.siegeFeedbackFirstSlotIndex, new UnityEngine.Color(num, num2, (float)((colonizedStarSystemUnderSiege == null) ? 0 : 1), 0f), this.SiegeAnimationSpeed);
+                this.colorEvolutionService.ChangeColorSlot(this.siegeFeedbackFirstSlotIndex, new UnityEngine.Color(manPowerRatio, nextTurnManPowerRatio, (float)((colonizedStarSystemUnderSiege == null) ? 0 : 1), 0f), this.SiegeAnimationSpeed);
             }
             if (this.ownershipFeedbackFirstSlotIndex != -1 && this.colorEvolutionService.Loaded)
             {
-                this.colorEvolutionService.ChangeColorSlot(this.ownershipFeedbackFirstSlotIndex, new UnityEngine.Color(num3, num3, vector.x, vector.y), this.GuardAnimationSpeed);
+                this.colorEvolutionService.ChangeColorSlot(this.ownershipFeedbackFirstSlotIndex, new UnityEngine.Color(ownershipRatio, ownershipRatio, vector.x, vector.y), this.GuardAnimationSpeed);
             }
         }
     }
@@ -1152,13 +1152,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         Vector4 a = new Vector4(0f, -0.33333334f, 0.6666667f, -1f);
         Vector4 b = Vector4.Lerp(new Vector4(c.b, c.g, a.w, a.z), new Vector4(c.g, c.b, a.x, a.y), (float)((c.b < c.g) ? 1 : 0));
         Vector4 b2 = Vector4.Lerp(new Vector4(b.x, b.y, b.w, c.r), new Vector4(c.r, b.y, b.z, b.x), (float)((b.x < c.r) ? 1 : 0));
-        float num = b2.x - Math.Min(b2.w, b2.y);
-        float num2 = 1E-10f;
+        float chroma = b2.x - Math.Min(b2.w, b2.y);
+        float epsilon = 1E-10f;
         // Converts RGB to HSV without branches: two lerps with 0/1 weights act as conditional
         // swaps that sort the channels, so b2.x ends up as the max. The 1E-10 terms keep the
         // divisions finite for black or grey input, where max equals min; hue and saturation then
         // come out as 0.
-        return new Vector3(Math.Abs(b2.z + (b2.w - b2.y) / (6f * num + num2)), num / (b2.x + num2), b2.x);
+        return new Vector3(Math.Abs(b2.z + (b2.w - b2.y) / (6f * chroma + epsilon)), chroma / (b2.x + epsilon), b2.x);
     }
 
     private void ExtractManPowerProportion(ColonizedStarSystem colonizedStarSystem, out float manPowerProportion, out float nextTurnManPowerProportion)
@@ -1170,12 +1170,12 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         manPowerProportion = ((propertyValue2 > 0f) ? (propertyValue / propertyValue2) : 0f);
         float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerLoss);
         float propertyValue4 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower);
-        float num = propertyValue4 - propertyValue3;
-        float num2 = Math.Max(0f, Math.Min(propertyValue2, propertyValue + num));
+        float netManPowerChange = propertyValue4 - propertyValue3;
+        float nextTurnManPowerStock = Math.Max(0f, Math.Min(propertyValue2, propertyValue + netManPowerChange));
         // Next-turn proportion: stock plus (net gain minus loss), clamped to [0, max], then
         // divided by max. Example: stock 40, max 100, net 10, loss 30 gives 40 - 20 = 20, so 0.2.
         // When max is 0 the clamp yields 0, so the division is skipped.
-        nextTurnManPowerProportion = ((num2 > 0f) ? (num2 / propertyValue2) : 0f);
+        nextTurnManPowerProportion = ((nextTurnManPowerStock > 0f) ? (nextTurnManPowerStock / propertyValue2) : 0f);
     }
 
     public override IEnumerator Ignite(IGameEntity gameEntity)
@@ -1281,10 +1281,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         // at each end. Example: min 1, max 5 and 3 planets give a step of 1, so the orbits sit at
         // 2, 3 and 4. The step divides by the node's full planet count, but only the fetched
         // planets are placed, so when fewer are fetched the outer orbit stays short of max.
-        float num = (this.maxOrbitDistance - this.minOrbitDistance) / (float)(this.StarSystemNode.Planets.Count + 1);
+        float orbitSpacing = (this.maxOrbitDistance - this.minOrbitDistance) / (float)(this.StarSystemNode.Planets.Count + 1);
         for (int i = 0; i < this.galaxyPlanets.Length; i++)
         {
-            this.galaxyPlanets[i].OrbitDistance = this.minOrbitDistance + num * (float)(i + 1);
+            this.galaxyPlanets[i].OrbitDistance = this.minOrbitDistance + orbitSpacing * (float)(i + 1);
             this.galaxyPlanets[i].InitialOrbitDistance = this.galaxyPlanets[i].OrbitDistance;
             this.galaxyPlanets[i].RefreshOrbit();
         }
@@ -1450,8 +1450,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     protected override void OnCullingVisibilityChange(bool visibilityNow)
     {
         base.OnCullingVisibilityChange(visibilityNow);
-        int num = (this.galaxyPlanets != null) ? this.galaxyPlanets.Length : 0;
-        for (int i = 0; i < num; i++)
+        int planetCount = (this.galaxyPlanets != null) ? this.galaxyPlanets.Length : 0;
+        for (int i = 0; i < planetCount; i++)
         {
             AbstractGalaxyPlanet abstractGalaxyPlanet = this.galaxyPlanets[i];
             abstractGalaxyPlanet.SetStarSystemCullingVisibility(visibilityNow);
@@ -1495,10 +1495,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             return;
         }
-        int num = 0;
-        while (num < this.colonizedStarSystems.Length)
+        int systemIndex = 0;
+        while (systemIndex < this.colonizedStarSystems.Length)
         {
-            ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[num];
+            ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[systemIndex];
             if (colonizedStarSystem.SimulationObject.Name == e.Location.Name)
             {
                 // Influence changes only queue a pre-render refresh, and only for the resource
@@ -1506,7 +1506,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 base.RegisterForPreRenderHook();
                 break;
             }
-            num++;
+            systemIndex++;
         }
     }
 
@@ -1613,17 +1613,17 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         this.UnbindColonizedStarSystems();
         View.Assert(this.colonizedStarSystems == null);
         IEnumerable<ColonizedStarSystem> values = this.colonizedStarSystemRepository.Target.GetValues(base.Node.NodePosition);
-        bool flag = false;
+        bool hasDockedMothership = false;
         if (values != null)
         {
-            int num = values.Count<ColonizedStarSystem>();
-            this.colonizedStarSystems = new ColonizedStarSystem[num];
-            if (num > 0)
+            int systemCount = values.Count<ColonizedStarSystem>();
+            this.colonizedStarSystems = new ColonizedStarSystem[systemCount];
+            if (systemCount > 0)
             {
-                int num2 = 0;
+                int systemIndex = 0;
                 foreach (ColonizedStarSystem colonizedStarSystem in values)
                 {
-                    this.colonizedStarSystems[num2] = colonizedStarSystem;
+                    this.colonizedStarSystems[systemIndex] = colonizedStarSystem;
                     colonizedStarSystem.Refreshed += this.ColonizedStarSystem_Refreshed;
                     colonizedStarSystem.OnStarSystemStateChanged += this.ColonizedStarSystem_OnStarSystemStateChanged;
                     colonizedStarSystem.OnSiegeStateChanged += this.ColonizedStarSystem_OnSiegeStateChanged;
@@ -1633,17 +1633,17 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     ExploitedStarSystem exploitedStarSystem = colonizedStarSystem as ExploitedStarSystem;
                     // Only the first exploited system's mothership is docked. When none exist the
                     // dock is cleared after the loop.
-                    if (!flag && exploitedStarSystem != null)
+                    if (!hasDockedMothership && exploitedStarSystem != null)
                     {
                         Game.Assert(exploitedStarSystem.Mothership.Garrison is Fleet);
                         this.FleetDockingController.AttachMothership(exploitedStarSystem.Mothership.Garrison as Fleet);
-                        flag = true;
+                        hasDockedMothership = true;
                     }
-                    num2++;
+                    systemIndex++;
                 }
             }
         }
-        if (!flag)
+        if (!hasDockedMothership)
         {
             this.FleetDockingController.DetachMothership();
         }
@@ -1951,7 +1951,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         if (this.metaplotFakeInfluenceRangeDiskRenderer != null)
         {
             Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
-            bool flag = this.StarSystemNode.SimulationObject.Tags.Contains(GalaxyStarSystem.MetaplotInProgressTag);
+            bool isMetaplotInProgress = this.StarSystemNode.SimulationObject.Tags.Contains(GalaxyStarSystem.MetaplotInProgressTag);
             if (base.Node.Visibility.IsInvisible(empire) || base.Node.Visibility.GetLayer(empire) < EntityVisibility.Layer.Visible)
             {
                 this.metaplotFakeInfluenceRangeDiskRenderer.Hidden = true;
@@ -1959,7 +1959,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             }
             // Draw runs only on a hidden-to-shown transition, because this method runs every frame
             // from Update.
-            if (flag && this.metaplotFakeInfluenceRangeDiskRenderer.Hidden)
+            if (isMetaplotInProgress && this.metaplotFakeInfluenceRangeDiskRenderer.Hidden)
             {
                 this.metaplotFakeInfluenceRangeDiskRenderer.Draw();
                 this.metaplotFakeInfluenceRangeDiskRenderer.Hidden = false;
@@ -1968,7 +1968,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     this.metaplotFakeInfluenceRangeDiskRenderer.enabled = true;
                 }
             }
-            else if (!flag && !this.metaplotFakeInfluenceRangeDiskRenderer.Hidden)
+            else if (!isMetaplotInProgress && !this.metaplotFakeInfluenceRangeDiskRenderer.Hidden)
             {
                 this.metaplotFakeInfluenceRangeDiskRenderer.Hidden = true;
             }
@@ -1979,9 +1979,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     {
         Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
         // Shields show when the node is revealed, or to the owner even when it is not revealed.
-        bool flag = base.Node.Visibility[empire] >= EntityVisibility.Layer.Visible || (this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.Empire == empire);
-        bool flag2 = flag && this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.HasObliteratorDefense;
-        if (flag2)
+        bool isShieldVisible = base.Node.Visibility[empire] >= EntityVisibility.Layer.Visible || (this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.Empire == empire);
+        bool showShield = isShieldVisible && this.activeColonizedStarSystem != null && this.activeColonizedStarSystem.HasObliteratorDefense;
+        if (showShield)
         {
             if (this.obliteratorShieldObject == null)
             {
@@ -2067,7 +2067,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     private void UpdateVictoryWonderFeedback()
     {
-        bool flag = false;
+        bool showVictoryWonderFeedback = false;
         if (this.colonizedStarSystems != null)
         {
             Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
@@ -2079,13 +2079,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 {
                     if (colonizedStarSystem.HasVictoryWonder || colonizedStarSystem.IsBuildingVictoryWonder)
                     {
-                        flag = true;
+                        showVictoryWonderFeedback = true;
                         break;
                     }
                 }
             }
         }
-        if (flag && this.victoryWonderFeedbackObject == null)
+        if (showVictoryWonderFeedback && this.victoryWonderFeedbackObject == null)
         {
             IGalaxyEntityMappingService service = Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityMappingService>();
             Game.AssertNotNull(service);
@@ -2094,7 +2094,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             this.victoryWonderFeedbackObject.transform.localPosition = UnityEngine.Vector3.zero;
             this.victoryWonderFeedbackObject.GetComponent<GalaxyWonderVictoryFeedback>().Init();
         }
-        else if (!flag && this.victoryWonderFeedbackObject != null)
+        else if (!showVictoryWonderFeedback && this.victoryWonderFeedbackObject != null)
         {
             this.victoryWonderFeedbackObject.GetComponent<GalaxyWonderVictoryFeedback>().Release();
             UnityEngine.Object.Destroy(this.victoryWonderFeedbackObject);
