@@ -432,15 +432,15 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		{
 			return 0;
 		}
-		int num = 0;
+		int nonTraceOperationCount = 0;
 		for (int i = 0; i < readOnlyCollection.Count; i++)
 		{
 			if (!readOnlyCollection[i].IsTraceOperation)
 			{
-				num++;
+				nonTraceOperationCount++;
 			}
 		}
-		return num;
+		return nonTraceOperationCount;
 	}
 
 	public IEnumerable<HackingOperation> GetHackingOperationsThroughNode(NodePosition nodePosition)
@@ -629,7 +629,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	/// <summary>
 	/// Moves every non-trace operation aimed at previousTarget to newTarget, which must sit on the
-	/// same node. Operations owned by the new target's empire are left alone. num is -1 when the
+	/// same node. Operations owned by the new target's empire are left alone. targetEmpireIndex is -1 when the
 	/// new target has no empire, so no owner is excluded.
 	/// </summary>
 	public void SwapOperationsTarget(IHackingOperationTarget previousTarget, IHackingOperationTarget newTarget)
@@ -641,10 +641,10 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		Game.AssertNotNull(service2);
 		GameNode gameNode = service2.GetGameNode(newTarget.NodePosition);
 		Game.AssertNotNull(gameNode);
-		int num = (newTarget as IEmpireProvider != null) ? ((IEmpireProvider)newTarget).Empire.Index : -1;
+		int targetEmpireIndex = (newTarget as IEmpireProvider != null) ? ((IEmpireProvider)newTarget).Empire.Index : -1;
 		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
 		{
-			if (current.Key != num)
+			if (current.Key != targetEmpireIndex)
 			{
 				for (int i = 0; i < current.Value.Count; i++)
 				{
@@ -754,7 +754,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	public int EstimateHackingOperationDuration(IHackingOperationStart start, NodePosition[] positions)
 	{
 		Empire empire = start.Empire;
-		float num = 0f;
+		float totalRequiredProgress = 0f;
 		for (int i = 1; i < positions.Length; i++)
 		{
 			GameNode gameNode = base.Game.Galaxy.GameNodes[(int)positions[i]];
@@ -781,16 +781,16 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				// int.MaxValue is returned.
 				return 2147483647;
 			}
-			num += this.cachedMoveStep.GetRequiredProgress(empire) / speedMultiplier;
+			totalRequiredProgress += this.cachedMoveStep.GetRequiredProgress(empire) / speedMultiplier;
 			speedMultiplier = this.cachedNodeStep.GetSpeedMultiplier(empire);
 			if (speedMultiplier <= 0f)
 			{
 				return 2147483647;
 			}
-			num += this.cachedNodeStep.GetRequiredProgress(empire) / speedMultiplier;
+			totalRequiredProgress += this.cachedNodeStep.GetRequiredProgress(empire) / speedMultiplier;
 		}
 		float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.NetHackingOperationProgress);
-		return (int)Math.Ceiling((double)(num / propertyValue));
+		return (int)Math.Ceiling((double)(totalRequiredProgress / propertyValue));
 	}
 
 	public void NotifyHackingOperationsCollectionRefreshed(HackingOperation operation)
@@ -1037,30 +1037,30 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	{
 		IDatabase<HackingProgramDefinition> database = Databases.GetDatabase<HackingProgramDefinition>(false);
 		Game.AssertNotNull(database);
-		List<OffenseHackingProgramDefinition> list = new List<OffenseHackingProgramDefinition>();
-		List<DefenseHackingProgramDefinition> list2 = new List<DefenseHackingProgramDefinition>();
+		List<OffenseHackingProgramDefinition> offensePrograms = new List<OffenseHackingProgramDefinition>();
+		List<DefenseHackingProgramDefinition> defensePrograms = new List<DefenseHackingProgramDefinition>();
 		foreach (HackingProgramDefinition current in database)
 		{
 			if (current.IsValidForMinorEmpire)
 			{
-				OffenseHackingProgramDefinition item = current as OffenseHackingProgramDefinition;
-				if (item != null)
+				OffenseHackingProgramDefinition offenseProgramDefinition = current as OffenseHackingProgramDefinition;
+				if (offenseProgramDefinition != null)
 				{
-					list.Add(item);
+					offensePrograms.Add(offenseProgramDefinition);
 				}
 				else
 				{
-					DefenseHackingProgramDefinition item2 = current as DefenseHackingProgramDefinition;
-					if (item2 != null)
+					DefenseHackingProgramDefinition defenseProgramDefinition = current as DefenseHackingProgramDefinition;
+					if (defenseProgramDefinition != null)
 					{
-						list2.Add(item2);
+						defensePrograms.Add(defenseProgramDefinition);
 					}
 				}
 			}
 		}
 		// At least one program of each kind is needed, or the dealing below would index an empty
 		// list.
-		if (list.Count < 1 || list2.Count < 1)
+		if (offensePrograms.Count < 1 || defensePrograms.Count < 1)
 		{
 			Data.LogError("There are not enough hacking programs suitable for minor empires", new object[0]);
 			return;
@@ -1070,53 +1070,53 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		// The shuffle is seeded only by the galaxy seed, so the deal is the same for a given
 		// galaxy.
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)base.Game.Galaxy.Seed);
-		list.Shuffle(random);
-		list2.Shuffle(random);
-		int num = 0;
-		int num2 = 0;
+		offensePrograms.Shuffle(random);
+		defensePrograms.Shuffle(random);
+		int offenseProgramIndex = 0;
+		int defenseProgramIndex = 0;
 		for (int j = 0; j < base.Game.Empires.Length; j++)
 		{
 			MinorEmpire minorEmpire = base.Game.Empires[j] as MinorEmpire;
 			if (minorEmpire != null)
 			{
 				SimulationDescriptor descriptor;
-				if (!database2.TryGetValue(list[num].UnlockDescriptorName, out descriptor))
+				if (!database2.TryGetValue(offensePrograms[offenseProgramIndex].UnlockDescriptorName, out descriptor))
 				{
 					Data.LogError("Could not retrieve {0} (referenced in {1} {2}) in the Descriptors database", new object[]
 					{
-						list[num].UnlockDescriptorName,
-						list[num].GetType(),
-						list[num].Name
+						offensePrograms[offenseProgramIndex].UnlockDescriptorName,
+						offensePrograms[offenseProgramIndex].GetType(),
+						offensePrograms[offenseProgramIndex].Name
 					});
 				}
-				minorEmpire.OffenseProgram = list[num].Name;
+				minorEmpire.OffenseProgram = offensePrograms[offenseProgramIndex].Name;
 				minorEmpire.AddDescriptor(descriptor, false);
-				if (num >= list.Count - 1)
+				if (offenseProgramIndex >= offensePrograms.Count - 1)
 				{
-					num = 0;
+					offenseProgramIndex = 0;
 				}
 				else
 				{
-					num++;
+					offenseProgramIndex++;
 				}
-				if (!database2.TryGetValue(list2[num2].UnlockDescriptorName, out descriptor))
+				if (!database2.TryGetValue(defensePrograms[defenseProgramIndex].UnlockDescriptorName, out descriptor))
 				{
 					Data.LogError("Could not retrieve {0} (referenced in {1} {2}) in the Descriptors database", new object[]
 					{
-						list2[num2].UnlockDescriptorName,
-						list2[num2].GetType(),
-						list2[num2].Name
+						defensePrograms[defenseProgramIndex].UnlockDescriptorName,
+						defensePrograms[defenseProgramIndex].GetType(),
+						defensePrograms[defenseProgramIndex].Name
 					});
 				}
-				minorEmpire.DefenseProgram = list2[num2].Name;
+				minorEmpire.DefenseProgram = defensePrograms[defenseProgramIndex].Name;
 				minorEmpire.AddDescriptor(descriptor, false);
-				if (num2 >= list2.Count - 1)
+				if (defenseProgramIndex >= defensePrograms.Count - 1)
 				{
-					num2 = 0;
+					defenseProgramIndex = 0;
 				}
 				else
 				{
-					num2++;
+					defenseProgramIndex++;
 				}
 				minorEmpire.Refresh(true);
 			}
@@ -1280,10 +1280,10 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		IPathfindingService service = Services.GetService<IPathfindingService>();
 		Game.AssertNotNull(service);
 		PathfindingRequestSettings settings = new PathfindingRequestSettings(PathfindingFlags.IgnoreVision | PathfindingFlags.IgnoreCloseBorder | PathfindingFlags.NoPortals | PathfindingFlags.IgnoreCitadels | PathfindingFlags.UseWormholeLength, 0L);
-		int num = 0;
-		while (num < this.targetCache.Count && this.startCache.Count > 0)
+		int targetIndex = 0;
+		while (targetIndex < this.targetCache.Count && this.startCache.Count > 0)
 		{
-			ColonizedStarSystem colonizedStarSystem2 = this.targetCache[num];
+			ColonizedStarSystem colonizedStarSystem2 = this.targetCache[targetIndex];
 			Empire empire = colonizedStarSystem2.Empire;
 			ColonizedStarSystem colonizedStarSystem3 = null;
 			GalaxyPath galaxyPath = null;
@@ -1301,8 +1301,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 						// The start's owner needs both the hack initiate ability and the known
 						// ability toward the target owner. A path must also exist under these
 						// settings.
-						bool flag = diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.MinorToMajorHackInitiate) && diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.IsKnown);
-						if (flag)
+						bool canHackTarget = diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.MinorToMajorHackInitiate) && diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.IsKnown);
+						if (canHackTarget)
 						{
 							PathfindingData data = new PathfindingData(colonizedStarSystem4.Empire);
 							galaxyPath = service.FindPath(data, colonizedStarSystem4.NodePosition, colonizedStarSystem2.NodePosition, settings);
@@ -1319,7 +1319,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			{
 				// Only an unmatched target moves the index forward. A matched target is removed
 				// from the list, so the same index then holds the next one.
-				num++;
+				targetIndex++;
 			}
 			else
 			{
@@ -1362,7 +1362,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				pirateLair.OffenseProgram = offenseProgram;
 				pirateLair.DefenseProgram = defenseProgram;
 			}
-			bool flag = false;
+			bool hasPirateProgram = false;
 			for (int j = 0; j < pirateLair.Node.HackingPrograms.Count; j++)
 			{
 				HackingProgram hackingProgram = pirateLair.Node.HackingPrograms[j];
@@ -1370,11 +1370,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				// the initiator must be that very minor empire.
 				if (hackingProgram.Initiator is PirateEmpire)
 				{
-					flag = true;
+					hasPirateProgram = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!hasPirateProgram)
 			{
 				OrderStartHackingProgram order = new OrderStartHackingProgram(pirateLair.Empire.GUID, pirateLair.DefenseProgram, pirateLair.GUID, null);
 				serverPlayerController.PostOrder(order);
@@ -1391,17 +1391,17 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				ColonizedStarSystem homeSystem = agency.HomeSystem;
 				if (homeSystem != null)
 				{
-					bool flag2 = false;
+					bool hasMinorEmpireProgram = false;
 					for (int l = 0; l < homeSystem.Node.HackingPrograms.Count; l++)
 					{
 						HackingProgram hackingProgram2 = homeSystem.Node.HackingPrograms[l];
 						if (hackingProgram2.Initiator == minorEmpire)
 						{
-							flag2 = true;
+							hasMinorEmpireProgram = true;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!hasMinorEmpireProgram)
 					{
 						OrderStartHackingProgram order2 = new OrderStartHackingProgram(minorEmpire.GUID, minorEmpire.DefenseProgram, homeSystem.GUID, null);
 						serverPlayerController.PostOrder(order2);
@@ -1524,8 +1524,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	/// </summary>
 	private void CancelMinorHackIfNecessary(DiplomaticRelationStateChangeEventArgs e)
 	{
-		bool flag = DepartmentOfForeignAffairs.HasDiplomaticAbility(e.Empire, e.EmpireWithWhichTheStatusChange, DiplomaticAbilityDefinition.Names.MinorToMajorHackInitiate);
-		if (!flag)
+		bool canInitiateHack = DepartmentOfForeignAffairs.HasDiplomaticAbility(e.Empire, e.EmpireWithWhichTheStatusChange, DiplomaticAbilityDefinition.Names.MinorToMajorHackInitiate);
+		if (!canInitiateHack)
 		{
 			List<HackingOperation> list = this.hackingOperationsByEmpireIndex[e.Empire.EmpireIndex];
 			for (int i = list.Count - 1; i > -1; i--)
@@ -1709,24 +1709,24 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		{
 			return this.traitorBonusThresholdDefinitions[this.traitorBonusThresholdDefinitions.Length - 1].Count;
 		}
-		int num = -1;
+		int thresholdIndex = -1;
 		for (int i = 0; i < this.traitorBonusThresholdDefinitions.Length; i++)
 		{
 			if (this.traitorBonusThresholdDefinitions[i].Count <= traitorsCount)
 			{
-				num = i;
+				thresholdIndex = i;
 				break;
 			}
 		}
-		if (num == -1)
+		if (thresholdIndex == -1)
 		{
-			num = this.traitorBonusThresholdDefinitions.Length - 1;
+			thresholdIndex = this.traitorBonusThresholdDefinitions.Length - 1;
 		}
-		else if (num > 0)
+		else if (thresholdIndex > 0)
 		{
-			num--;
+			thresholdIndex--;
 		}
-		TraitorBonusThresholdDefinition traitorBonusThresholdDefinition = this.traitorBonusThresholdDefinitions[num];
+		TraitorBonusThresholdDefinition traitorBonusThresholdDefinition = this.traitorBonusThresholdDefinitions[thresholdIndex];
 		return traitorBonusThresholdDefinition.Count;
 	}
 
@@ -1766,25 +1766,25 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(agency);
 		ColonizedStarSystem bestSystem = agency.BestSystem;
-		int num;
+		int convertedCount;
 		if (bestSystem != null)
 		{
-			num = Math.Min(bestSystem.GetPopulationCountByAffinity(staticString), count);
-			if (num > 0)
+			convertedCount = Math.Min(bestSystem.GetPopulationCountByAffinity(staticString), count);
+			if (convertedCount > 0)
 			{
-				agency.TransferPopulationOnStarSystem(bestSystem, staticString, -num, null, false, null);
-				agency.TransferPopulationOnStarSystem(bestSystem, staticString2, num, null, false, null);
+				agency.TransferPopulationOnStarSystem(bestSystem, staticString, -convertedCount, null, false, null);
+				agency.TransferPopulationOnStarSystem(bestSystem, staticString2, convertedCount, null, false, null);
 			}
 		}
 		else
 		{
-			num = 0;
+			convertedCount = 0;
 		}
-		int num2 = count - num;
-		if (num2 > 0)
+		int paidOutCount = count - convertedCount;
+		if (paidOutCount > 0)
 		{
 			this.resourcesGainCache.Clear();
-			agency.FillResourcesGainFromPopulationLoss(num2, this.resourcesGainCache);
+			agency.FillResourcesGainFromPopulationLoss(paidOutCount, this.resourcesGainCache);
 			DepartmentOfTheTreasury agency2 = empire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(agency2);
 			foreach (KeyValuePair<StaticString, float> current in this.resourcesGainCache)
@@ -1810,14 +1810,14 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				StaticString propertyName = this.traitorBonusProperties[j];
 				this.diplomacySimulationObjects[i].SetPropertyBaseValue(propertyName, 0f);
 			}
-			SimulationObjectWrapper[] array = this.relationSimulationObjectWrappers[i];
-			for (int k = 0; k < array.Length; k++)
+			SimulationObjectWrapper[] relationWrappers = this.relationSimulationObjectWrappers[i];
+			for (int k = 0; k < relationWrappers.Length; k++)
 			{
 				// The diagonal of the relation matrix is never filled (see LoadGame), so an
 				// empire's relation with itself is skipped.
 				if (i != k)
 				{
-					SimulationObjectWrapper simulationObjectWrapper = array[k];
+					SimulationObjectWrapper simulationObjectWrapper = relationWrappers[k];
 					simulationObjectWrapper.RemoveDescriptorByType(TraitorBonusThresholdDefinition.DescriptorType);
 					this.traitorGainsByEmpireIndex[i][k].Clear();
 				}
@@ -1828,8 +1828,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		{
 			DepartmentOfIntelligence departmentOfIntelligence = this.departmentsOfIntelligence[l];
 			SimulationObject simulationObject = this.diplomacySimulationObjects[l];
-			SimulationObjectWrapper[] array2 = this.relationSimulationObjectWrappers[l];
-			for (int m = 0; m < array2.Length; m++)
+			SimulationObjectWrapper[] relationWrappers = this.relationSimulationObjectWrappers[l];
+			for (int m = 0; m < relationWrappers.Length; m++)
 			{
 				if (l != m)
 				{
@@ -1854,9 +1854,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 							// [m][l], the object empire m holds about l, and the ratio properties
 							// are read from there.
 							SimulationObjectWrapper simulationObjectWrapper2 = this.relationSimulationObjectWrappers[m][l];
-							for (int num = 0; num < traitorBonusThresholdDefinition.Descriptors.Length; num++)
+							for (int descriptorIndex = 0; descriptorIndex < traitorBonusThresholdDefinition.Descriptors.Length; descriptorIndex++)
 							{
-								SimulationDescriptor simulationDescriptor = traitorBonusThresholdDefinition.Descriptors[num];
+								SimulationDescriptor simulationDescriptor = traitorBonusThresholdDefinition.Descriptors[descriptorIndex];
 								Data.Assert(simulationDescriptor.Type == TraitorBonusThresholdDefinition.DescriptorType, "{0} must be of type {1}", new object[]
 								{
 									simulationDescriptor.Name,
@@ -1866,31 +1866,31 @@ public class HackingManager : GameAncillary, IHackingService, IService
 							}
 							simulationObjectWrapper2.Refresh(true);
 							Empire empire = this.Game.Empires[m];
-							for (int num2 = 0; num2 < traitorBonusThresholdDefinition.TransferredResources.Length; num2++)
+							for (int resourceIndex = 0; resourceIndex < traitorBonusThresholdDefinition.TransferredResources.Length; resourceIndex++)
 							{
-								float propertyValue = simulationObjectWrapper2.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[num2].RatioPropertyName);
+								float propertyValue = simulationObjectWrapper2.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[resourceIndex].RatioPropertyName);
 								if (propertyValue > 0f)
 								{
-									float propertyValue2 = empire.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[num2].EmpirePropertyName);
+									float propertyValue2 = empire.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[resourceIndex].EmpirePropertyName);
 									if (propertyValue2 > 0f)
 									{
 										// The gain is the victim's empire property times the
 										// ratio. Example: a property of 200 with a ratio of 0.1
 										// gives 20, which l gains from m. Only positive values on
 										// both sides are recorded.
-										float num3 = propertyValue2 * propertyValue;
-										StaticString resourceName = traitorBonusThresholdDefinition.TransferredResources[num2].ResourceName;
-										this.traitorGainsByEmpireIndex[l][m][resourceName] = num3;
+										float traitorGain = propertyValue2 * propertyValue;
+										StaticString resourceName = traitorBonusThresholdDefinition.TransferredResources[resourceIndex].ResourceName;
+										this.traitorGainsByEmpireIndex[l][m][resourceName] = traitorGain;
 										if (!this.totalTraitorGains[l].ContainsKey(resourceName))
 										{
 											// The key is seeded with 0 first so the += below works
 											// the first time a resource is added.
 											this.totalTraitorGains[l][resourceName] = 0f;
 										}
-										this.totalTraitorGains[l][resourceName] += num3;
-										StaticString gainsPropertyName = traitorBonusThresholdDefinition.TransferredResources[num2].GainsPropertyName;
+										this.totalTraitorGains[l][resourceName] += traitorGain;
+										StaticString gainsPropertyName = traitorBonusThresholdDefinition.TransferredResources[resourceIndex].GainsPropertyName;
 										float propertyValue3 = simulationObject.GetPropertyValue(gainsPropertyName);
-										simulationObject.SetPropertyBaseValue(gainsPropertyName, propertyValue3 + num3);
+										simulationObject.SetPropertyBaseValue(gainsPropertyName, propertyValue3 + traitorGain);
 										// Each affected empire is collected once so it is
 										// refreshed only once after the loop.
 										if (!this.empireIndexCache.Contains(l))
@@ -1910,9 +1910,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				}
 			}
 		}
-		for (int num4 = 0; num4 < this.empireIndexCache.Count; num4++)
+		for (int cacheIndex = 0; cacheIndex < this.empireIndexCache.Count; cacheIndex++)
 		{
-			this.Game.Empires[this.empireIndexCache[num4]].Refresh(false);
+			this.Game.Empires[this.empireIndexCache[cacheIndex]].Refresh(false);
 		}
 		this.empireIndexCache.Clear();
 		if (this.TraitorsGainsRefreshed != null)
@@ -2193,22 +2193,22 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		this.totalTraitorGains = new Dictionary<StaticString, float>[majorEmpiresCount];
 		this.diplomacySimulationObjects = new SimulationObject[majorEmpiresCount];
 		this.departmentsOfIntelligence = new DepartmentOfIntelligence[majorEmpiresCount];
-		for (int num = 0; num < majorEmpiresCount; num++)
+		for (int majorEmpireIndex = 0; majorEmpireIndex < majorEmpiresCount; majorEmpireIndex++)
 		{
-			DepartmentOfForeignAffairs agency = game.Empires[num].GetAgency<DepartmentOfForeignAffairs>();
+			DepartmentOfForeignAffairs agency = game.Empires[majorEmpireIndex].GetAgency<DepartmentOfForeignAffairs>();
 			Game.AssertNotNull(agency);
-			this.diplomacySimulationObjects[num] = agency.DiplomacySimulationObject;
-			this.departmentsOfIntelligence[num] = game.Empires[num].GetAgency<DepartmentOfIntelligence>();
-			Game.AssertNotNull(this.departmentsOfIntelligence[num]);
-			this.relationSimulationObjectWrappers[num] = new SimulationObjectWrapper[majorEmpiresCount];
-			this.traitorGainsByEmpireIndex[num] = new Dictionary<StaticString, float>[majorEmpiresCount];
-			this.totalTraitorGains[num] = new Dictionary<StaticString, float>();
-			for (int num2 = 0; num2 < majorEmpiresCount; num2++)
+			this.diplomacySimulationObjects[majorEmpireIndex] = agency.DiplomacySimulationObject;
+			this.departmentsOfIntelligence[majorEmpireIndex] = game.Empires[majorEmpireIndex].GetAgency<DepartmentOfIntelligence>();
+			Game.AssertNotNull(this.departmentsOfIntelligence[majorEmpireIndex]);
+			this.relationSimulationObjectWrappers[majorEmpireIndex] = new SimulationObjectWrapper[majorEmpiresCount];
+			this.traitorGainsByEmpireIndex[majorEmpireIndex] = new Dictionary<StaticString, float>[majorEmpiresCount];
+			this.totalTraitorGains[majorEmpireIndex] = new Dictionary<StaticString, float>();
+			for (int otherMajorEmpireIndex = 0; otherMajorEmpireIndex < majorEmpiresCount; otherMajorEmpireIndex++)
 			{
-				if (num != num2)
+				if (majorEmpireIndex != otherMajorEmpireIndex)
 				{
-					this.relationSimulationObjectWrappers[num][num2] = agency.GetDiplomaticEmpireSimulationObject(num2);
-					this.traitorGainsByEmpireIndex[num][num2] = new Dictionary<StaticString, float>();
+					this.relationSimulationObjectWrappers[majorEmpireIndex][otherMajorEmpireIndex] = agency.GetDiplomaticEmpireSimulationObject(otherMajorEmpireIndex);
+					this.traitorGainsByEmpireIndex[majorEmpireIndex][otherMajorEmpireIndex] = new Dictionary<StaticString, float>();
 				}
 			}
 		}
@@ -2218,11 +2218,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		foreach (TraitorBonusThresholdDefinition current7 in database)
 		{
 			thresholds.Add(current7);
-			for (int num3 = 0; num3 < current7.TransferredResources.Length; num3++)
+			for (int resourceIndex = 0; resourceIndex < current7.TransferredResources.Length; resourceIndex++)
 			{
-				if (!this.traitorBonusProperties.Contains(current7.TransferredResources[num3].GainsPropertyName))
+				if (!this.traitorBonusProperties.Contains(current7.TransferredResources[resourceIndex].GainsPropertyName))
 				{
-					this.traitorBonusProperties.Add(current7.TransferredResources[num3].GainsPropertyName);
+					this.traitorBonusProperties.Add(current7.TransferredResources[resourceIndex].GainsPropertyName);
 				}
 			}
 		}
@@ -2232,9 +2232,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		this.traitorBonusThresholdDefinitions = thresholds.ToArray();
 		this.traitorsDirty = true;
 		this.registeredToForeignAffairs = new List<DepartmentOfForeignAffairs>();
-		for (int num4 = 0; num4 < base.Game.Empires.Length; num4++)
+		for (int gameEmpireIndex = 0; gameEmpireIndex < base.Game.Empires.Length; gameEmpireIndex++)
 		{
-			Empire empire = base.Game.Empires[num4];
+			Empire empire = base.Game.Empires[gameEmpireIndex];
 			// Only minor and pirate foreign affairs are watched. Their handlers are removed again
 			// in Releasing.
 			if (empire is MinorEmpire || empire is PirateEmpire)
@@ -2247,14 +2247,14 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		if (this.forbiddenSpecialCategories == null)
 		{
 			string value = Runtime.Registry.GetValue<string>(HackingManager.BeaconForbiddenSpecialNodeCategoriesRegistryKey, string.Empty);
-			string[] array = value.Split(new char[]
+			string[] categoryNames = value.Split(new char[]
 			{
 				';'
 			});
-			this.forbiddenSpecialCategories = new StaticString[array.Length];
-			for (int num5 = 0; num5 < array.Length; num5++)
+			this.forbiddenSpecialCategories = new StaticString[categoryNames.Length];
+			for (int categoryIndex = 0; categoryIndex < categoryNames.Length; categoryIndex++)
 			{
-				this.forbiddenSpecialCategories[num5] = new StaticString(array[num5]);
+				this.forbiddenSpecialCategories[categoryIndex] = new StaticString(categoryNames[categoryIndex]);
 			}
 		}
 	}
@@ -2630,9 +2630,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	{
 		this.traitorsDirty = true;
 		IEndTurnService service = Services.GetService<IEndTurnService>();
-		bool flag = this.clientCurrentTurn < service.Turn;
+		bool isNewTurn = this.clientCurrentTurn < service.Turn;
 		this.clientCurrentTurn = service.Turn;
-		if (flag)
+		if (isNewTurn)
 		{
 			foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
 			{
@@ -2654,7 +2654,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				hackingOperation.ClientBeginTurn();
 			}
 		}
-		if (flag)
+		if (isNewTurn)
 		{
 			foreach (KeyValuePair<int, List<HackingProgram>> current3 in this.hackingProgramsByEmpireIndex)
 			{
@@ -2810,9 +2810,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				}
 			}
 		}
-		for (int num = 0; num < game.EmpiresCount; num++)
+		for (int gameEmpireIndex = 0; gameEmpireIndex < game.EmpiresCount; gameEmpireIndex++)
 		{
-			game.Empires[num].SimulationObject.AddChild(this.hackingSimulationObjectsByEmpireIndex[num]);
+			game.Empires[gameEmpireIndex].SimulationObject.AddChild(this.hackingSimulationObjectsByEmpireIndex[gameEmpireIndex]);
 		}
 	}
 
