@@ -98,13 +98,13 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 		{
 			this.GuiTechnologyStage.Name
 		});
-		// num is the total marker count, used to centre the run of markers on the stage.
-		int num = 0;
+		// totalUnlockCount is the total marker count, used to centre the run of markers on the stage.
+		int totalUnlockCount = 0;
 		if (this.unlocksCountCache.Count >= 1)
 		{
 			for (int i = 0; i < this.unlocksCountCache.Count; i++)
 			{
-				num += this.unlocksCountCache[i];
+				totalUnlockCount += this.unlocksCountCache[i];
 				for (int j = 0; j < this.unlocksCountCache[i]; j++)
 				{
 					// Each marker starts as true; RefreshUnlockProgress later sets which ones are
@@ -113,15 +113,15 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 				}
 			}
 		}
-		// num2 is the inner radius in viewport units; the spread is a fixed arc length of 10 units
+		// innerRadius is the inner radius in viewport units; the spread is a fixed arc length of 10 units
 		// converted to degrees. Example: size 1000, inner radius 0.2 gives radius 100 and a spread
 		// of about 5.73 degrees.
-		float num2 = this.ViewportNormalizedSize * 0.5f * this.MinRadius;
-		this.angleSpread = 572.9578f / num2;
+		float innerRadius = this.ViewportNormalizedSize * 0.5f * this.MinRadius;
+		this.angleSpread = 572.9578f / innerRadius;
 		this.angle = this.CenterAngle;
-		// Shifts the start back by half the total spread so num markers sit symmetric around the
+		// Shifts the start back by half the total spread so totalUnlockCount markers sit symmetric around the
 		// centre angle; BindUnlockProgress advances angle for each.
-		this.angle -= 0.5f * this.angleSpread * (float)(num - 1);
+		this.angle -= 0.5f * this.angleSpread * (float)(totalUnlockCount - 1);
 		this.UnlockProgressContainer.StrictVisibility = true;
 		// Children must be reserved before RefreshChildrenIList so every entry has an item to
 		// bind.
@@ -163,18 +163,18 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 
 	public virtual void Refresh()
 	{
-		// flag is true while the stage technology is not yet researched.
-		bool flag = this.departmentOfScience.GetTechnologyState(this.GuiTechnologyStage.TechnologyStageDefinition.Name) != ScienceConstructibleElement.State.Researched;
+		// isStageLocked is true while the stage technology is not yet researched.
+		bool isStageLocked = this.departmentOfScience.GetTechnologyState(this.GuiTechnologyStage.TechnologyStageDefinition.Name) != ScienceConstructibleElement.State.Researched;
 		// On the first refresh the state is applied directly, so no lock animation plays for the
 		// initial value.
 		if (this.FirstRefresh)
 		{
-			this.Locked = flag;
+			this.Locked = isStageLocked;
 			this.FirstRefresh = false;
 			this.StageNameBackground.TintColor = ((!this.Locked) ? this.StageNameBackgroundUnlocked : this.StageNameBackgroundLocked);
 		}
 		// With no change the lock group is snapped to its locked or unlocked end state.
-		if (this.Locked == flag)
+		if (this.Locked == isStageLocked)
 		{
 			if (this.Locked)
 			{
@@ -190,8 +190,8 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 		{
 			// On a change the animation starts now and Locked flips only when the coroutine
 			// finishes.
-			this.LockGroup.StartAllModifiers(flag, true);
-			base.StartCoroutine(this.DefferedLockUnlock(flag));
+			this.LockGroup.StartAllModifiers(isStageLocked, true);
+			base.StartCoroutine(this.DefferedLockUnlock(isStageLocked));
 		}
 		this.StageTooltip.Context = Gui.PlayerEmpire;
 		for (int i = 0; i < this.technologyItems.Count; i++)
@@ -236,10 +236,10 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 	public float GetTechnologyAngle(TechnologyItem2 technologyItem)
 	{
 		// Uses the middle radius; 32 units per PositionX step, converted from radians to degrees.
-		float num = this.ViewportNormalizedSize * 0.25f * (this.MinRadius + this.MaxRadius);
-		float num2 = 32f * technologyItem.GuiTechnology.PositionX / num;
-		float num3 = num2 * 57.29578f;
-		return this.CenterAngle + num3;
+		float middleRadius = this.ViewportNormalizedSize * 0.25f * (this.MinRadius + this.MaxRadius);
+		float angleRadians = 32f * technologyItem.GuiTechnology.PositionX / middleRadius;
+		float angleDegrees = angleRadians * 57.29578f;
+		return this.CenterAngle + angleDegrees;
 	}
 
 	public void RegisterTechnology(TechnologyItem2 technologyItem)
@@ -258,15 +258,15 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 
 	public virtual void ComputeNormalizedTechnologyPosition(GuiTechnology2 guiTechnology, out float x, out float y)
 	{
-		float num = this.MaxRadius - this.MinRadius;
+		float ringDepth = this.MaxRadius - this.MinRadius;
 		// Radius is the middle of the ring plus one hundredth per PositionY step; the angle is
 		// measured clockwise from the top, so 90 minus CenterAngle.
-		float num2 = this.ViewportNormalizedSize * 0.5f * (this.MinRadius + 0.5f * num + (float)guiTechnology.PositionY * 0.01f);
-		float num3 = 32f * (float)guiTechnology.PositionX / num2;
-		float num4 = 0.017453292f * (90f - this.CenterAngle) - num3;
+		float positionRadius = this.ViewportNormalizedSize * 0.5f * (this.MinRadius + 0.5f * ringDepth + (float)guiTechnology.PositionY * 0.01f);
+		float angleOffset = 32f * (float)guiTechnology.PositionX / positionRadius;
+		float angleRadians = 0.017453292f * (90f - this.CenterAngle) - angleOffset;
 		// Y is subtracted because screen Y grows downward; positions are rounded to whole units.
-		x = Mathf.Round(this.ViewportNormalizedSize * 0.5f + num2 * Mathf.Cos(num4));
-		y = Mathf.Round(this.ViewportNormalizedSize * 0.5f - num2 * Mathf.Sin(num4));
+		x = Mathf.Round(this.ViewportNormalizedSize * 0.5f + positionRadius * Mathf.Cos(angleRadians));
+		y = Mathf.Round(this.ViewportNormalizedSize * 0.5f - positionRadius * Mathf.Sin(angleRadians));
 	}
 
 	protected override void Awake()
@@ -284,33 +284,33 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 	{
 		// Frame width is 24 units plus 32 for every pair of unlocks, an odd count rounding up.
 		// Example: 3 unlocks give 24 + 2 * 32 = 88 units.
-		float num = 24f;
+		float frameWidth = 24f;
 		int count = this.availableTechnologyGuiUnlocks.Count;
 		if (count > 0)
 		{
-			float num2 = (float)((count % 2 == 0) ? (count / 2) : (count / 2 + 1));
-			num += num2 * 32f;
+			float unlockPairCount = (float)((count % 2 == 0) ? (count / 2) : (count / 2 + 1));
+			frameWidth += unlockPairCount * 32f;
 		}
-		float num3 = this.ViewportNormalizedSize * 0.5f * this.MinRadius;
-		float num4 = 57.29578f * num / num3;
-		float num5 = this.CenterAngle - 0.5f * num4;
-		float num6 = this.CenterAngle + 0.5f * num4;
+		float innerRadius = this.ViewportNormalizedSize * 0.5f * this.MinRadius;
+		float frameAngleSpread = 57.29578f * frameWidth / innerRadius;
+		float frameMinAngle = this.CenterAngle - 0.5f * frameAngleSpread;
+		float frameMaxAngle = this.CenterAngle + 0.5f * frameAngleSpread;
 		float minRadius = this.MinRadius;
 		// The name band covers the inner sixth of the ring's depth.
-		float num7 = this.MinRadius + 0.16666667f * (this.MaxRadius - this.MinRadius);
+		float nameBandMaxRadius = this.MinRadius + 0.16666667f * (this.MaxRadius - this.MinRadius);
 		this.StageNameBackground.MinRadius = minRadius;
-		this.StageNameBackground.MaxRadius = num7;
-		this.StageNameBackground.MinAngle = num5;
-		this.StageNameBackground.MaxAngle = num6;
-		this.StageFrameTop.Radius = num7;
-		this.StageFrameTop.MinAngle = num5;
-		this.StageFrameTop.MaxAngle = num6;
+		this.StageNameBackground.MaxRadius = nameBandMaxRadius;
+		this.StageNameBackground.MinAngle = frameMinAngle;
+		this.StageNameBackground.MaxAngle = frameMaxAngle;
+		this.StageFrameTop.Radius = nameBandMaxRadius;
+		this.StageFrameTop.MinAngle = frameMinAngle;
+		this.StageFrameTop.MaxAngle = frameMaxAngle;
 		this.StageFrameLeft.MinRadius = minRadius;
-		this.StageFrameLeft.MaxRadius = num7;
-		this.StageFrameLeft.Angle = num5;
+		this.StageFrameLeft.MaxRadius = nameBandMaxRadius;
+		this.StageFrameLeft.Angle = frameMinAngle;
 		this.StageFrameRight.MinRadius = minRadius;
-		this.StageFrameRight.MaxRadius = num7;
-		this.StageFrameRight.Angle = num6;
+		this.StageFrameRight.MaxRadius = nameBandMaxRadius;
+		this.StageFrameRight.Angle = frameMaxAngle;
 		this.StageNumber.Text = this.GuiTechnologyStage.StageNumber.ToString();
 		float ratio = 0.5f * (this.StageFrameLeft.MinRadius + this.StageFrameLeft.MaxRadius);
 		this.observerStageNumber.Bind(this.GuiValueController);
@@ -414,37 +414,37 @@ public abstract class BaseTechnologyStageItem : GuiBehaviour
 
 	protected void ComputeNormalizedItemPosition(AgeTransform ageTransform, float mainAngle, float ratio, float itemWidth, float itemHeight)
 	{
-		float num = 0.5f * this.ViewportNormalizedSize;
-		float num2 = 0.5f * this.ViewportNormalizedSize * ratio;
-		float num3 = 0.017453292f * (90f - mainAngle);
+		float center = 0.5f * this.ViewportNormalizedSize;
+		float itemRadius = 0.5f * this.ViewportNormalizedSize * ratio;
+		float angleRadians = 0.017453292f * (90f - mainAngle);
 		GuiValueObserverMultiplier component = ageTransform.GetComponent<GuiValueObserverMultiplier>();
 		component.MultiplyX = true;
-		component.NormalizedX = num + num2 * Mathf.Cos(num3);
+		component.NormalizedX = center + itemRadius * Mathf.Cos(angleRadians);
 		component.MultiplyY = true;
-		component.NormalizedY = num - num2 * Mathf.Sin(num3);
+		component.NormalizedY = center - itemRadius * Mathf.Sin(angleRadians);
 		component.NormalizedX -= itemWidth * 0.5f;
 		component.NormalizedY -= itemHeight * 0.5f;
 	}
 
 	protected void ComputeLabelPosition(AgePrimitiveLabel label, float mainAngle, float ratio)
 	{
-		float num = 0.5f * this.ViewportNormalizedSize;
-		float num2 = 0.5f * this.ViewportNormalizedSize * ratio;
+		float center = 0.5f * this.ViewportNormalizedSize;
+		float labelRadius = 0.5f * this.ViewportNormalizedSize * ratio;
 		// Text width and ascender are divided by 4 to convert to normalized units.
-		float num3 = label.Font.ComputeTextWidth(label.Text, label.UsedSize, label.ForceCaps, false) / 4f;
-		float num4 = label.Font.Ascender(label.UsedSize) / 4f;
-		float num5 = 0.017453292f * (90f - mainAngle);
+		float textWidth = label.Font.ComputeTextWidth(label.Text, label.UsedSize, label.ForceCaps, false) / 4f;
+		float textHeight = label.Font.Ascender(label.UsedSize) / 4f;
+		float angleRadians = 0.017453292f * (90f - mainAngle);
 		GuiValueObserverMultiplier component = label.AgeTransform.GetComponent<GuiValueObserverMultiplier>();
 		component.MultiplyX = true;
-		component.NormalizedX = num + num2 * Mathf.Cos(num5);
+		component.NormalizedX = center + labelRadius * Mathf.Cos(angleRadians);
 		component.MultiplyY = true;
-		component.NormalizedY = num - num2 * Mathf.Sin(num5);
-		component.NormalizedX -= num3 * 0.5f;
-		component.NormalizedY -= num4 * 0.5f;
+		component.NormalizedY = center - labelRadius * Mathf.Sin(angleRadians);
+		component.NormalizedX -= textWidth * 0.5f;
+		component.NormalizedY -= textHeight * 0.5f;
 		component.MultiplyWidth = true;
-		component.NormalizedWidth = num3;
+		component.NormalizedWidth = textWidth;
 		component.MultiplyHeight = true;
-		component.NormalizedHeight = num4;
+		component.NormalizedHeight = textHeight;
 	}
 
 	protected void SetupSectorModifiers(AgePrimitiveSector sector)
