@@ -338,8 +338,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			return true;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool hasActiveShip = false;
+		bool hasUncapturableShip = false;
 		// With no explicit retreat, the group counts as retreated only if no ship is Active and at
 		// least one Deactivated ship cannot be captured after the encounter. A group with no
 		// ships, or with only destroyed or capturable ships, gives false.
@@ -347,8 +347,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			if (encounterShip.Status == EncounterEntityStatus.Active)
 			{
-				flag = true;
-				flag2 = true;
+				hasActiveShip = true;
+				hasUncapturableShip = true;
 				break;
 			}
 			if (encounterShip.Status != EncounterEntityStatus.Destroyed)
@@ -357,14 +357,14 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 				{
 					if (!encounterShip.Ship.CanBeCapturedAfterEncounter)
 					{
-						flag2 = true;
+						hasUncapturableShip = true;
 					}
 				}
 			}
 		}
-		// flag means an Active ship was found and always forces false. flag2 is also set in that
-		// case, so it is read only together with !flag.
-		return flag2 && !flag;
+		// hasActiveShip means an Active ship was found and always forces false. hasUncapturableShip is also set in that
+		// case, so it is read only together with !hasActiveShip.
+		return hasUncapturableShip && !hasActiveShip;
 	}
 
 	public void SetFinalSetup(EncounterGroupSetup setup)
@@ -398,17 +398,17 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		this.PlayDefinition = setup.PlayDefinition;
 		// One array holds both kinds of flotilla: main flotillas take slots 0..n-1 and
 		// reinforcements follow. For example, 3 main and 2 reinforcement setups fill slots 0-2 and
-		// 3-4. num runs across both loops to keep that layout.
+		// 3-4. flotillaSlot runs across both loops to keep that layout.
 		this.Flotillas = new EncounterFlotilla[setup.FlotillaSetups.Count + setup.ReinforcementFlotillaSetups.Count];
-		bool flag = false;
+		bool hasMainFlotillaShips = false;
 		for (int i = 0; i < this.Contenders.Count; i++)
 		{
 			EncounterContenderSetup contenderSetupByContenderIndex = setup.GetContenderSetupByContenderIndex(this.Contenders[i].Empire.Index);
 			this.Contenders[i].ParseSetup(contenderSetupByContenderIndex);
 		}
-		int num = 0;
+		int flotillaSlot = 0;
 		int count = setup.FlotillaSetups.Count;
-		int num2 = 0;
+		int effectiveFlotillasCount = 0;
 		// Flotillas are registered before their own ParseSetup, which is given the same
 		// repository. Each is added as a child of the group.
 		for (int j = 0; j < setup.FlotillaSetups.Count; j++)
@@ -416,23 +416,23 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			EncounterFlotilla encounterFlotilla = new EncounterFlotilla(encounterEntityRepository.GenerateEncounterEntityGUID(), setup.FlotillaSetups[j].FlotillaDefinition, j, this, false);
 			encounterEntityRepository.Register(encounterFlotilla);
 			encounterFlotilla.ParseSetup(setup.FlotillaSetups[j], encounterEntityRepository);
-			this.Flotillas[num] = encounterFlotilla;
+			this.Flotillas[flotillaSlot] = encounterFlotilla;
 			base.AddChild(encounterFlotilla);
-			// Only main flotillas with at least one ship set flag, so a group holding nothing but
+			// Only main flotillas with at least one ship set hasMainFlotillaShips, so a group holding nothing but
 			// reinforcement ships ends up Invalid.
 			if (encounterFlotilla.Ships.Length > 0)
 			{
-				num2++;
-				flag = true;
+				effectiveFlotillasCount++;
+				hasMainFlotillaShips = true;
 				for (int k = 0; k < encounterFlotilla.Ships.Length; k++)
 				{
 					this.AddShipInGarrison(encounterFlotilla.Ships[k]);
 				}
 			}
-			num++;
+			flotillaSlot++;
 		}
 		int count2 = setup.ReinforcementFlotillaSetups.Count;
-		int num3 = 0;
+		int effectiveReinforcementFlotillasCount = 0;
 		for (int l = 0; l < setup.ReinforcementFlotillaSetups.Count; l++)
 		{
 			EncounterFlotilla encounterFlotilla2 = new EncounterFlotilla(encounterEntityRepository.GenerateEncounterEntityGUID(), setup.ReinforcementFlotillaSetups[l].FlotillaDefinition, l, this, true);
@@ -441,17 +441,17 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			// Reinforcement flotillas take their spawn parameters from the chosen play, at the
 			// index the setup selected.
 			encounterFlotilla2.SetSpawnParametersDefinition(setup.PlayDefinition.GetReinforcementSpawnParameters(setup.ReinforcementSpawnParametersIndex));
-			this.Flotillas[num] = encounterFlotilla2;
+			this.Flotillas[flotillaSlot] = encounterFlotilla2;
 			base.AddChild(encounterFlotilla2);
 			if (encounterFlotilla2.Ships.Length > 0)
 			{
-				num3++;
+				effectiveReinforcementFlotillasCount++;
 				for (int m = 0; m < encounterFlotilla2.Ships.Length; m++)
 				{
 					this.AddShipInGarrison(encounterFlotilla2.Ships[m]);
 				}
 			}
-			num++;
+			flotillaSlot++;
 		}
 		// Unassigned ships, both main and reinforcement, are still handed to a contender garrison
 		// so that every ship has an owner.
@@ -461,9 +461,9 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			this.AddShipInGarrison(this.UnassignedShips[n]);
 		}
 		this.UnassignedReinforcementShips = setup.UnassignedReinforcementShipList.BuildInactiveEncounterShips();
-		for (int num4 = 0; num4 < this.UnassignedReinforcementShips.Length; num4++)
+		for (int reinforcementShipIndex = 0; reinforcementShipIndex < this.UnassignedReinforcementShips.Length; reinforcementShipIndex++)
 		{
-			this.AddShipInGarrison(this.UnassignedReinforcementShips[num4]);
+			this.AddShipInGarrison(this.UnassignedReinforcementShips[reinforcementShipIndex]);
 		}
 		StaticString checkOut = null;
 		StaticString checkOut2 = null;
@@ -484,7 +484,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		}
 		// The flotilla counts are written before the mode descriptors are added and before the
 		// Refresh below, so the refreshed properties see both.
-		this.SetFlotillasCount(count, num2, count2, num3);
+		this.SetFlotillasCount(count, effectiveFlotillasCount, count2, effectiveReinforcementFlotillasCount);
 		if (checkOut != null)
 		{
 			SimulationDescriptor descriptor = null;
@@ -506,7 +506,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			}
 		}
 		this.Refresh(false);
-		if (flag)
+		if (hasMainFlotillaShips)
 		{
 			this.GroupStatus = EncounterGroupStatus.Valid;
 		}
@@ -521,9 +521,9 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			DepartmentOfTheTreasury agency = this.Leader.Empire.GetAgency<DepartmentOfTheTreasury>();
 			if (agency != null)
 			{
-				for (int num5 = 0; num5 < this.PlayDefinition.Costs.Length; num5++)
+				for (int costIndex = 0; costIndex < this.PlayDefinition.Costs.Length; costIndex++)
 				{
-					agency.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[num5].ResourceName, -this.PlayDefinition.Costs[num5].GetValue(this.playPrerequisiteContext.InterpreterContext));
+					agency.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[costIndex].ResourceName, -this.PlayDefinition.Costs[costIndex].GetValue(this.playPrerequisiteContext.InterpreterContext));
 				}
 			}
 		}
@@ -531,11 +531,11 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			// The chosen distribution method is stored on every non-reinforcement garrison of the
 			// leader, and on the leader's DepartmentOfDefense as its last selection.
-			for (int num6 = 0; num6 < this.Leader.Garrisons.Length; num6++)
+			for (int garrisonIndex = 0; garrisonIndex < this.Leader.Garrisons.Length; garrisonIndex++)
 			{
-				if (!this.Leader.Garrisons[num6].Reinforcement)
+				if (!this.Leader.Garrisons[garrisonIndex].Reinforcement)
 				{
-					this.Leader.Garrisons[num6].Garrison.PreferredEncounterShipsDistributionMethod = setup.CurrentDistributionMethod;
+					this.Leader.Garrisons[garrisonIndex].Garrison.PreferredEncounterShipsDistributionMethod = setup.CurrentDistributionMethod;
 				}
 			}
 			DepartmentOfDefense agency2 = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
@@ -619,7 +619,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	/// </summary>
 	public EncounterPlayDefinition GetBestFullyAvailablePlay()
 	{
-		int num = -1;
+		int bestPlaySelectionsCount = -1;
 		EncounterPlayDefinition result = null;
 		for (int i = 0; i < this.availablePlays.Count; i++)
 		{
@@ -634,9 +634,9 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 						if (agency != null)
 						{
 							int playSelectionsCount = agency.GetPlaySelectionsCount(encounterPlayDefinition.Name);
-							if (playSelectionsCount > num)
+							if (playSelectionsCount > bestPlaySelectionsCount)
 							{
-								num = playSelectionsCount;
+								bestPlaySelectionsCount = playSelectionsCount;
 								result = encounterPlayDefinition;
 							}
 						}
@@ -677,8 +677,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 				for (int i = 0; i < this.availablePlays.Count; i++)
 				{
 					EncounterPlayDefinition encounterPlayDefinition = this.availablePlays[i];
-					float num = 0f;
-					float num2 = 0f;
+					float totalRangeEfficiency = 0f;
+					float shipCount = 0f;
 					this.aiSetup.SetPlay(encounterPlayDefinition, this);
 					for (int j = 0; j < this.aiSetup.FlotillaSetups.Count; j++)
 					{
@@ -688,11 +688,11 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 							EncounterShipSetup encounterShipSetup = encounterFlotillaSetup.ShipSetups[k];
 							dictionary.Clear();
 							encounterShipSetup.Ship.ComputeRangeEfficiencies(dictionary);
-							num += dictionary[encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName];
-							num2 += 1f;
+							totalRangeEfficiency += dictionary[encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName];
+							shipCount += 1f;
 						}
 					}
-					this.efficiencies.Add(num / num2);
+					this.efficiencies.Add(totalRangeEfficiency / shipCount);
 				}
 				result = this.efficiencies;
 			}
@@ -834,14 +834,14 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	/// </summary>
 	public ModuleDefinition GetBestDefense()
 	{
-		float num = 0f;
+		float bestScore = 0f;
 		ModuleDefinition result = null;
 		Dictionary<ModuleDefinition, float> dictionary = this.ComputeDefenseScores();
 		foreach (KeyValuePair<ModuleDefinition, float> keyValuePair in dictionary)
 		{
-			if (keyValuePair.Value > num)
+			if (keyValuePair.Value > bestScore)
 			{
-				num = keyValuePair.Value;
+				bestScore = keyValuePair.Value;
 				result = keyValuePair.Key;
 			}
 		}
@@ -1285,7 +1285,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float totalDamagePerSecond = 0f;
 		for (int i = 0; i < this.Flotillas.Length; i++)
 		{
 			EncounterFlotilla encounterFlotilla = this.Flotillas[i];
@@ -1301,13 +1301,13 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 						WeaponModuleDefinition weaponModuleDefinition = encounterModule.ModuleDefinition as WeaponModuleDefinition;
 						if (weaponModuleDefinition != null && weaponModuleDefinition.Type == weaponType)
 						{
-							num += encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Weapon.DamagePerSecond);
+							totalDamagePerSecond += encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Weapon.DamagePerSecond);
 						}
 					}
 				}
 			}
 		}
-		return num;
+		return totalDamagePerSecond;
 	}
 
 	private Dictionary<ModuleDefinition, float> ComputeDefenseScores()
