@@ -116,9 +116,9 @@ public class FleetLine : GuiBehaviour
 		this.client = client;
 		ICursorService service = Services.GetService<ICursorService>();
 		service.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
-		bool flag = GodGalaxyCursor.IsGuiInGodMode();
-		this.MovementPointsGroup.Enable = flag;
-		this.ActionPointIcon.AgeTransform.Enable = flag;
+		bool isGodMode = GodGalaxyCursor.IsGuiInGodMode();
+		this.MovementPointsGroup.Enable = isGodMode;
+		this.ActionPointIcon.AgeTransform.Enable = isGodMode;
 		AgeTransform component = client.GetComponent<AgeTransform>();
 		this.SystemIcon.AgeTransform.AgeTooltip.Anchor = component;
 		this.FleetIcon.AgeTransform.AgeTooltip.Anchor = component;
@@ -153,18 +153,18 @@ public class FleetLine : GuiBehaviour
 				}
 			}
 		}
-		string text;
+		string newTutorialKey;
 		if (garrison is Hangar)
 		{
-			text = string.Format("{0}_HangarLineItem", client.name);
+			newTutorialKey = string.Format("{0}_HangarLineItem", client.name);
 		}
 		else
 		{
-			text = string.Format("{0}_FleetLineItem", client.name);
+			newTutorialKey = string.Format("{0}_FleetLineItem", client.name);
 		}
 		// The tutorial key depends on the client name and on whether the garrison is a hangar. It
 		// is swapped only when it changes, and the old key is removed before the new one is added.
-		if (text != this.tutorialKey)
+		if (newTutorialKey != this.tutorialKey)
 		{
 			ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
 			Gui.AssertNotNull(service2);
@@ -172,7 +172,7 @@ public class FleetLine : GuiBehaviour
 			{
 				service2.RemoveKey(this.tutorialKey);
 			}
-			this.tutorialKey = text;
+			this.tutorialKey = newTutorialKey;
 			if (!string.IsNullOrEmpty(this.tutorialKey))
 			{
 				service2.AddKey(this.tutorialKey);
@@ -213,15 +213,15 @@ public class FleetLine : GuiBehaviour
 	/// </summary>
 	public bool CanAcceptAdditionnalShips(List<Ship> ships)
 	{
-		int num = 0;
+		int incomingShipCount = 0;
 		for (int i = 0; i < ships.Count; i++)
 		{
 			if (ships[i].Garrison != this.GuiGarrison.Garrison)
 			{
-				num++;
+				incomingShipCount++;
 			}
 		}
-		return this.GuiGarrison.Garrison.Ships.Count + num < 6;
+		return this.GuiGarrison.Garrison.Ships.Count + incomingShipCount < 6;
 	}
 
 	private void Refresh()
@@ -232,31 +232,31 @@ public class FleetLine : GuiBehaviour
 		{
 			return;
 		}
-		bool flag = this.GuiGarrison.Garrison is Hangar;
-		bool flag2 = false;
+		bool isHangar = this.GuiGarrison.Garrison is Hangar;
+		bool hasJuggernaut = false;
 		// Any juggernaut in the fleet makes the command point label show the value alone, without
 		// a maximum, just as for hangars.
 		for (int i = 0; i < this.GuiGarrison.Garrison.Ships.Count; i++)
 		{
 			if (this.GuiGarrison.Garrison.Ships[i].ShipDesign.Role.Name == ShipRoleDefinition.ShipRoleJuggernaut)
 			{
-				flag2 = true;
+				hasJuggernaut = true;
 				break;
 			}
 		}
-		this.BackgroundModifier.Template = (flag ? this.SystemTemplate : this.FleetTemplate);
+		this.BackgroundModifier.Template = (isHangar ? this.SystemTemplate : this.FleetTemplate);
 		// Hangar rows are 22 units tall and fleet rows 26, both scaled by the current UI upscale
 		// factor.
-		base.AgeTransform.Height = ((!flag) ? (26f * AgeUtils.CurrentUpscaleFactor()) : (22f * AgeUtils.CurrentUpscaleFactor()));
-		this.SystemIcon.Visible = flag;
-		this.SystemNameLabel.Visible = flag;
-		this.FleetIcon.Visible = !flag;
-		this.FleetNameLabel.Visible = !flag;
-		this.EmptyMovementsGroup.Visible = flag;
-		this.MovementPointsGroup.Visible = !flag;
-		this.CommandPointsIcon.AgeTransform.AgeTooltip.Content = ((!flag) ? "%FleetLineFleetCommandDescription" : "%FleetLineHangarCommandDescription");
-		this.HealthGaugeIcon.AgeTransform.AgeTooltip.Content = ((!flag) ? "%FleetLineFleetHealthDescription" : "%FleetLineHangarHealthDescription");
-		this.ActionPointIcon.Visible = !flag;
+		base.AgeTransform.Height = ((!isHangar) ? (26f * AgeUtils.CurrentUpscaleFactor()) : (22f * AgeUtils.CurrentUpscaleFactor()));
+		this.SystemIcon.Visible = isHangar;
+		this.SystemNameLabel.Visible = isHangar;
+		this.FleetIcon.Visible = !isHangar;
+		this.FleetNameLabel.Visible = !isHangar;
+		this.EmptyMovementsGroup.Visible = isHangar;
+		this.MovementPointsGroup.Visible = !isHangar;
+		this.CommandPointsIcon.AgeTransform.AgeTooltip.Content = ((!isHangar) ? "%FleetLineFleetCommandDescription" : "%FleetLineHangarCommandDescription");
+		this.HealthGaugeIcon.AgeTransform.AgeTooltip.Content = ((!isHangar) ? "%FleetLineFleetHealthDescription" : "%FleetLineHangarHealthDescription");
+		this.ActionPointIcon.Visible = !isHangar;
 		if (this.FleetIcon.Visible)
 		{
 			// The privateer icon is shown only to the empire that owns the fleet. Other viewers
@@ -274,7 +274,7 @@ public class FleetLine : GuiBehaviour
 				this.FleetIcon.Image = Gui.GetTexture(ShipRoleDefault, Gui.ImageSize.Small, null);
 			}
 		}
-		if (flag)
+		if (isHangar)
 		{
 			this.SystemNameLabel.Text = "%HangarTitle";
 			Hangar hangar = this.GuiGarrison.Garrison as Hangar;
@@ -292,7 +292,7 @@ public class FleetLine : GuiBehaviour
 			this.FleetNameLabel.Text = this.GuiGarrison.Title;
 			this.MovementPointsLabel.Text = this.GuiGarrison.MovementPoints.ToString(0, false, false) + "/" + this.GuiGarrison.MaximumMovementPoints.ToString(0, false, false);
 		}
-		if (flag || flag2)
+		if (isHangar || hasJuggernaut)
 		{
 			this.CommandPointsLabel.Text = this.GuiGarrison.CommandPoints.ToString();
 		}
@@ -302,13 +302,13 @@ public class FleetLine : GuiBehaviour
 		}
 		// Health is given as a percentage clamped to 0–100. A zero maximum counts as full health,
 		// which avoids dividing by zero.
-		float num = (this.GuiGarrison.MaximumHealth > 0f) ? Mathf.Clamp(100f * this.GuiGarrison.Health / this.GuiGarrison.MaximumHealth, 0f, 100f) : 100f;
-		this.HealthGaugeImage.AgeTransform.PercentTop = 100f - num;
+		float healthPercent = (this.GuiGarrison.MaximumHealth > 0f) ? Mathf.Clamp(100f * this.GuiGarrison.Health / this.GuiGarrison.MaximumHealth, 0f, 100f) : 100f;
+		this.HealthGaugeImage.AgeTransform.PercentTop = 100f - healthPercent;
 		// Dividing by 101 keeps the bucket in the range 0–4. For example, 100% gives
 		// floor(500/101) = 4, and 40% gives floor(200/101) = 1, which selects "ColorLife1".
-		int num2 = Mathf.FloorToInt(5f * num / 101f);
-		this.HealthGaugeImage.TintColor = Gui.GetColor(new StaticString("ColorLife" + num2), false);
-		if (!flag)
+		int healthColorIndex = Mathf.FloorToInt(5f * healthPercent / 101f);
+		this.HealthGaugeImage.TintColor = Gui.GetColor(new StaticString("ColorLife" + healthColorIndex), false);
+		if (!isHangar)
 		{
 			float propertyValue = this.GuiGarrison.Garrison.GetPropertyValue(SimulationProperties.Garrison.ActionPointStock);
 			if (propertyValue < 1f)
@@ -326,7 +326,7 @@ public class FleetLine : GuiBehaviour
 		// garrison keeps no stale honor text.
 		this.HonorIcon.Visible = false;
 		this.FleetTooltip.Content = string.Empty;
-		if (!flag && this.GuiGarrison.Empire.Index == Gui.PlayerEmpire.Index)
+		if (!isHangar && this.GuiGarrison.Empire.Index == Gui.PlayerEmpire.Index)
 		{
 			DepartmentOfLabour agency = this.GuiGarrison.Empire.GetAgency<DepartmentOfLabour>();
 			HonorAction[] entityActionsByType = agency.GetEntityActionsByType<HonorAction>();
@@ -350,8 +350,8 @@ public class FleetLine : GuiBehaviour
 		}
 		// The space between the name label and the honor icon. When the icon is hidden, the label
 		// widens into the icon's width and spacing as well.
-		float num3 = this.HonorIcon.AgeTransform.X - this.FleetNameLabel.AgeTransform.X - this.DetailsTable.HorizontalSpacing;
-		this.FleetNameLabel.AgeTransform.Width = ((!this.HonorIcon.Visible) ? (num3 + this.HonorIcon.AgeTransform.Width + this.DetailsTable.HorizontalSpacing) : num3);
+		float fleetNameWidth = this.HonorIcon.AgeTransform.X - this.FleetNameLabel.AgeTransform.X - this.DetailsTable.HorizontalSpacing;
+		this.FleetNameLabel.AgeTransform.Width = ((!this.HonorIcon.Visible) ? (fleetNameWidth + this.HonorIcon.AgeTransform.Width + this.DetailsTable.HorizontalSpacing) : fleetNameWidth);
 		this.DetailsTable.ArrangeChildren(false);
 	}
 
@@ -382,13 +382,13 @@ public class FleetLine : GuiBehaviour
 			{
 				// Otherwise health moves by 25% of the maximum, up with a plain click and down
 				// with Ctrl. It is capped at 1 here, but there is no lower bound.
-				float num = this.GuiGarrison.Health / this.GuiGarrison.MaximumHealth + 0.25f * ((!Input.IsControlKeyDown()) ? 1 : (-1));
-				if (num > 1f)
+				float newHealthRatio = this.GuiGarrison.Health / this.GuiGarrison.MaximumHealth + 0.25f * ((!Input.IsControlKeyDown()) ? 1 : (-1));
+				if (newHealthRatio > 1f)
 				{
-					num = 1f;
+					newHealthRatio = 1f;
 				}
 				OrderSetSimulationProperty orderSetSimulationProperty = new OrderSetSimulationProperty();
-				orderSetSimulationProperty.Add(this.GuiGarrison.GUID, SimulationProperties.Ship.Health, num);
+				orderSetSimulationProperty.Add(this.GuiGarrison.GUID, SimulationProperties.Ship.Health, newHealthRatio);
 				Gui.GetActivePlayerController().PostOrder(orderSetSimulationProperty);
 			}
 		}
@@ -470,8 +470,8 @@ public class FleetLine : GuiBehaviour
 	/// </summary>
 	private void CursorService_CursorChanged(object sender, CursorChangeEventArgs e)
 	{
-		bool flag = GodGalaxyCursor.IsGuiInGodMode();
-		this.MovementPointsGroup.Enable = flag;
-		this.ActionPointIcon.AgeTransform.Enable = flag;
+		bool isGodMode = GodGalaxyCursor.IsGuiInGodMode();
+		this.MovementPointsGroup.Enable = isGodMode;
+		this.ActionPointIcon.AgeTransform.Enable = isGodMode;
 	}
 }
