@@ -118,15 +118,15 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			return list[0];
 		}
-		float num = float.MinValue;
+		float highestAttachmentPriority = float.MinValue;
 		Mothership result = null;
 		for (int j = 0; j < list.Count; j++)
 		{
 			Mothership mothership2 = list[j];
 			float propertyValue = mothership2.GetPropertyValue(SimulationProperties.Mothership.AttachmentPriority);
-			if (propertyValue > num)
+			if (propertyValue > highestAttachmentPriority)
 			{
-				num = propertyValue;
+				highestAttachmentPriority = propertyValue;
 				result = mothership2;
 			}
 		}
@@ -213,15 +213,15 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		serializer.SerializeElement<StaticString, Population>("PopulationsByAffinity", this.populationsByAffinity, SerializationOption.UnitySerializable);
 		// The boolean flag is written first so that loading knows whether a queue element follows.
 		// A null queue writes only the flag.
-		bool flag = serializer.SerializeElement<bool>("HasConstructionQueue", this.constructionQueue != null);
-		if (flag)
+		bool hasConstructionQueue = serializer.SerializeElement<bool>("HasConstructionQueue", this.constructionQueue != null);
+		if (hasConstructionQueue)
 		{
 			this.constructionQueue = serializer.SerializeElement<ConstructionQueue>("ConstructionQueue", this.constructionQueue);
 		}
 		this.recipeImprovements = serializer.SerializeElement<RecipeImprovement>("RecipeImprovements", this.recipeImprovements);
 		this.InstanceIndex = serializer.SerializeElement<uint>("InstanceIndex", this.InstanceIndex);
-		bool flag2 = serializer.SerializeElement<bool>("HasACouncil", this.empirelessCouncil != null);
-		if (flag2)
+		bool hasCouncil = serializer.SerializeElement<bool>("HasACouncil", this.empirelessCouncil != null);
+		if (hasCouncil)
 		{
 			this.empirelessCouncil = serializer.SerializeElement<Council>("Council", this.empirelessCouncil);
 		}
@@ -398,16 +398,16 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 
 	public int GetTraitorsCount(Empire empire)
 	{
-		int num = 0;
+		int traitorsCount = 0;
 		for (int i = 0; i < this.traitorPopulations.Count; i++)
 		{
 			TraitorPopulation traitorPopulation = this.traitorPopulations[i];
 			if (traitorPopulation.Empires.Contains(empire))
 			{
-				num++;
+				traitorsCount++;
 			}
 		}
-		return num;
+		return traitorsCount;
 	}
 
 	public TraitorPopulation GetTraitorPopulation(GameEntityGUID guid)
@@ -613,12 +613,12 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 
 	public int AddPopulation(StaticString affinity, int toAddCount, bool updateGrowth = false)
 	{
-		bool flag = false;
+		bool isNewPopulation = false;
 		Population population = this.GetPopulationByAffinity(affinity);
 		if (population == null)
 		{
 			population = this.CreateMothershipPopulation(affinity);
-			flag = true;
+			isNewPopulation = true;
 			if (population == null)
 			{
 				Game.LogError("Cannot create population '{0}' on mother ship #{1}.", new object[]
@@ -634,8 +634,8 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		// overflow. This method returns the amount actually added; for example, a cap of 10, a
 		// current count of 8 and an add of 5 returns 2. If the population cannot be created, the
 		// whole request is returned as not added.
-		int num = this.SetPopulationCount(affinity, count + toAddCount, updateGrowth);
-		if (flag)
+		int overflowCount = this.SetPopulationCount(affinity, count + toAddCount, updateGrowth);
+		if (isNewPopulation)
 		{
 			PopulationStateHelper.ScanAllStatesAndRaiseEvents(this.Empire, (IGameEntity)this.ExploitedStarSystem ?? this, population);
 		}
@@ -644,7 +644,7 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			agency.UpdatePopulationCollectionBonuses(affinity, 0, false);
 		}
-		return toAddCount - num;
+		return toAddCount - overflowCount;
 	}
 
 	public int RemovePopulation(StaticString affinity, int toRemoveCount, bool updateGrowth = false)
@@ -805,13 +805,13 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 
 	private void UpdateGrowthAccordingToPopulationCount()
 	{
-		float num;
-		float num2;
-		this.Empire.GetAgency<DepartmentOfTheInterior>().GetGrowthLimits(this.PopulationCount, out num, out num2, this.GrowthFormula);
+		float minGrowth;
+		float maxGrowth;
+		this.Empire.GetAgency<DepartmentOfTheInterior>().GetGrowthLimits(this.PopulationCount, out minGrowth, out maxGrowth, this.GrowthFormula);
 		// The stock is set one percent of the way from the lower to the upper growth limit. For
 		// example, limits of 100 and 300 give 102.
-		float value = (num2 - num) / 100f;
-		base.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, num + value);
+		float value = (maxGrowth - minGrowth) / 100f;
+		base.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, minGrowth + value);
 	}
 
 	/// <summary>
@@ -1359,9 +1359,9 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			// Reclaiming undoes OnMothershipWrecked. The node count goes down by one and is pushed
 			// to the colonized systems on that node so they stay in agreement.
-			float num = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
-			num -= 1f;
-			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+			float wreckedMothershipCount = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
+			wreckedMothershipCount -= 1f;
+			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 			starSystemNode.Refresh(false);
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 			Game.AssertNotNull(service);
@@ -1370,7 +1370,7 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 			{
 				foreach (ColonizedStarSystem colonizedStarSystem in values)
 				{
-					colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+					colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 					colonizedStarSystem.Refresh(false);
 				}
 			}
@@ -1416,9 +1416,9 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		StarSystemNode starSystemNode = node as StarSystemNode;
 		if (starSystemNode != null)
 		{
-			float num = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
-			num += 1f;
-			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+			float wreckedMothershipCount = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
+			wreckedMothershipCount += 1f;
+			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 			starSystemNode.Refresh(false);
 			IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
 			Game.AssertNotNull(service2);
@@ -1427,7 +1427,7 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 			{
 				foreach (ColonizedStarSystem colonizedStarSystem in values)
 				{
-					colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+					colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 					colonizedStarSystem.Refresh(false);
 				}
 			}
