@@ -66,13 +66,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// A GrowthStock of zero with a real cost type means "use the full growth range": e.g.
 			// limits 20 and 50 give a cost of 30. The processor repeats this computation, so the
 			// two must stay in step.
-			float num = order.GrowthStock;
-			if (num == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.Free)
+			float growthCost = order.GrowthStock;
+			if (growthCost == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.Free)
 			{
-				float num2;
-				float num3;
-				colonizedStarSystem2.GetGrowthLimits(out num2, out num3);
-				num = num3 - num2;
+				float minGrowth;
+				float maxGrowth;
+				colonizedStarSystem2.GetGrowthLimits(out minGrowth, out maxGrowth);
+				growthCost = maxGrowth - minGrowth;
 			}
 			switch (order.CostType)
 			{
@@ -128,25 +128,25 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				break;
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemGrowth:
 				// Only affordability is checked; the growth is deducted in the processor.
-				if (colonizedStarSystem2.SystemGrowthStock < num)
+				if (colonizedStarSystem2.SystemGrowthStock < growthCost)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} SystemGrowth", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						num
+						growthCost
 					});
 					return false;
 				}
 				break;
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemMigrationGrowthAndPopulation:
-				if (colonizedStarSystem2.SystemMigrationGrowthStock < num)
+				if (colonizedStarSystem2.SystemMigrationGrowthStock < growthCost)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} SystemMigrationGrowth", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						num
+						growthCost
 					});
 					return false;
 				}
@@ -179,13 +179,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					});
 					return false;
 				}
-				if (colonizedStarSystem.OutpostMigrationFlux.SystemOutpostMigrationGrowthStock < num)
+				if (colonizedStarSystem.OutpostMigrationFlux.SystemOutpostMigrationGrowthStock < growthCost)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} SystemOutpostMigrationGrowthStock", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						num
+						growthCost
 					});
 					return false;
 				}
@@ -424,14 +424,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		Dictionary<StaticString, List<TraitorPopulation>> transferredTraitorsPopulations = new Dictionary<StaticString, List<TraitorPopulation>>();
 		if (originStarSystem != null)
 		{
-			float num = order.GrowthStock;
+			float growthCost = order.GrowthStock;
 			// Same full-range growth cost as in the preprocessor.
-			if (num == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.Free)
+			if (growthCost == 0f && order.CostType != OrderSendAutomatedShip.AutomatedShipCostType.Free)
 			{
-				float num2;
-				float num3;
-				originStarSystem.GetGrowthLimits(out num2, out num3);
-				num = num3 - num2;
+				float minGrowth;
+				float maxGrowth;
+				originStarSystem.GetGrowthLimits(out minGrowth, out maxGrowth);
+				growthCost = maxGrowth - minGrowth;
 			}
 			DepartmentOfTheInterior agency = originStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
 			switch (order.CostType)
@@ -447,8 +447,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 						// Negative count removes population; traitors removed with it are appended
 						// to that affinity's list. A failed removal is only logged and the ship
 						// still sails with the full requested count.
-						bool flag = agency.TransferPopulationOnStarSystem(originStarSystem, order.TransitingPopulation[i].Affinity, -order.TransitingPopulation[i].Count, null, false, transferredTraitorsPopulations[order.TransitingPopulation[i].Affinity]);
-						if (!flag)
+						bool populationRemoved = agency.TransferPopulationOnStarSystem(originStarSystem, order.TransitingPopulation[i].Affinity, -order.TransitingPopulation[i].Count, null, false, transferredTraitorsPopulations[order.TransitingPopulation[i].Affinity]);
+						if (!populationRemoved)
 						{
 							Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed to remove {2} on {3}", new object[]
 							{
@@ -484,20 +484,20 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemGrowth:
 			{
-				originStarSystem.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, -num, true);
+				originStarSystem.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, -growthCost, true);
 				break;
 			}
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemMigrationGrowthAndPopulation:
 			{
-				originStarSystem.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemMigrationGrowth, -num, true);
+				originStarSystem.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemMigrationGrowth, -growthCost, true);
 				if (order.TransitingPopulation.Length > 0)
 				{
 					for (int j = 0; j < order.TransitingPopulation.Length; j++)
 					{
 						populationCount += order.TransitingPopulation[j].Count;
 						transferredTraitorsPopulations[order.TransitingPopulation[j].Affinity] = new List<TraitorPopulation>();
-						bool flag2 = agency.TransferPopulationOnStarSystem(originStarSystem, order.TransitingPopulation[j].Affinity, -order.TransitingPopulation[j].Count, null, false, transferredTraitorsPopulations[order.TransitingPopulation[j].Affinity]);
-						if (!flag2)
+						bool populationRemoved = agency.TransferPopulationOnStarSystem(originStarSystem, order.TransitingPopulation[j].Affinity, -order.TransitingPopulation[j].Count, null, false, transferredTraitorsPopulations[order.TransitingPopulation[j].Affinity]);
+						if (!populationRemoved)
 						{
 							Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed to remove {2} on {3}", new object[]
 							{
@@ -516,7 +516,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				// Resets the request countdown so the destination does not immediately ask for
 				// another ship.
-				destinationStarSystem.OutpostMigrationFlux.SystemOutpostMigrationGrowthStock -= num;
+				destinationStarSystem.OutpostMigrationFlux.SystemOutpostMigrationGrowthStock -= growthCost;
 				destinationStarSystem.OutpostMigrationFlux.TurnsBeforeAutomatedShipRequest = destinationStarSystem.BaseTurnsBeforeAutomatedShipRequest;
 				break;
 			}
@@ -667,7 +667,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				return false;
 			}
 		}
-		float num = 0f;
+		float totalCommandPoints = 0f;
 		Fleet fleet = null;
 		for (int i = 0; i < order.ShipGUIDs.Count; i++)
 		{
@@ -717,7 +717,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// e.g. 3 incoming points plus 10 already there gives 13.
 			if (ship.Garrison != garrison)
 			{
-				num += ship.CommandPoints;
+				totalCommandPoints += ship.CommandPoints;
 			}
 			Fleet fleet2 = ship.Garrison as Fleet;
 			if (fleet2 != null)
@@ -763,7 +763,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (garrison != null)
 		{
-			num += garrison.CommandPoints;
+			totalCommandPoints += garrison.CommandPoints;
 		}
 		if (!order.IgnoreCommandPoints)
 		{
@@ -771,14 +771,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// other garrisons are exempt.
 			if (garrison is Fleet || order.MustCreateDestinationFleet)
 			{
-				if (num > (float)this.MaximumCommandPoints)
+				if (totalCommandPoints > (float)this.MaximumCommandPoints)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid MaximumCommandPoints (has {2}, needs {3})", new object[]
 					{
 						this.empire,
 						order.GetType(),
 						this.MaximumCommandPoints,
-						num
+						totalCommandPoints
 					});
 					return false;
 				}
