@@ -27,36 +27,36 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			yield break;
 		}
-		for (int num = 0; num < encounter.Groups.Length; num++)
+		for (int groupIndex = 0; groupIndex < encounter.Groups.Length; groupIndex++)
 		{
-			EncounterGroup encounterGroup = encounter.Groups[num];
-			foreach (EncounterShip item in encounterGroup.GetEncounterShips())
+			EncounterGroup encounterGroup = encounter.Groups[groupIndex];
+			foreach (EncounterShip encounterShip in encounterGroup.GetEncounterShips())
 			{
 				try
 				{
 					// A failure applying one ship's changes is logged and the loop goes on, so the
 					// rest of the report is still applied. Medals are still granted for that ship.
-					item.ApplySimulationChanges(item.Ship);
+					encounterShip.ApplySimulationChanges(encounterShip.Ship);
 				}
 				catch (Exception ex)
 				{
-					global::Game.LogError("Error when applying simulation changes on {0} of encounter#{1}", item.Name, encounter.GUID);
+					global::Game.LogError("Error when applying simulation changes on {0} of encounter#{1}", encounterShip.Name, encounter.GUID);
 					global::Game.LogException(ex);
 				}
-				item.ApplyMedals(item.Ship.ShipDesign);
+				encounterShip.ApplyMedals(encounterShip.Ship.ShipDesign);
 			}
 		}
 		// The state is set before rewards and fleet changes, and the replay time limit is cleared.
 		encounter.SetState(EncounterState.ReportValidated);
 		encounter.ReplayTimeLimit = 0.0;
 		IEnumerable<IEncounterEmpireRewardHolder> empireRewardHolders = encounter.GetEmpireRewardHolders();
-		foreach (IEncounterEmpireRewardHolder item2 in empireRewardHolders)
+		foreach (IEncounterEmpireRewardHolder rewardHolder in empireRewardHolders)
 		{
-			item2.ClientApplyRewards(encounter);
+			rewardHolder.ClientApplyRewards(encounter);
 		}
 		// Ships are collected for destruction first and destroyed only after the group's loop.
 		// Destroying while enumerating would change the garrisons being walked.
-		List<Ship> list = new List<Ship>();
+		List<Ship> shipsToDestroy = new List<Ship>();
 		// Number of destroyed ships per garrison GUID, used to detect the last loss in each
 		// garrison.
 		Dictionary<GameEntityGUID, int> dictionary = new Dictionary<GameEntityGUID, int>();
@@ -64,9 +64,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		Dictionary<int, List<Fleet>> dictionary2 = new Dictionary<int, List<Fleet>>();
 		if (order.FleetsToCreate != null)
 		{
-			for (int num2 = 0; num2 < order.FleetsToCreate.Count; num2++)
+			for (int fleetToCreateIndex = 0; fleetToCreateIndex < order.FleetsToCreate.Count; fleetToCreateIndex++)
 			{
-				OrderReportValidatedEncounter.GroupFleetsGUID groupFleetsGUID = order.FleetsToCreate[num2];
+				OrderReportValidatedEncounter.GroupFleetsGUID groupFleetsGUID = order.FleetsToCreate[fleetToCreateIndex];
 				// Group indices outside the encounter's groups are skipped rather than failing the
 				// whole order.
 				if (groupFleetsGUID.GroupIndex < 0 || groupFleetsGUID.GroupIndex >= encounter.Groups.Length)
@@ -92,16 +92,16 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 				for (int i = 0; i < groupFleetsGUID.FleetGUIDs.Count; i++)
 				{
-					Fleet item3 = agency.CreateFleet(groupFleetsGUID.FleetGUIDs[i], encounter.Orbit.NodePosition, false, null, false);
-					value.Add(item3);
+					Fleet newFleet = agency.CreateFleet(groupFleetsGUID.FleetGUIDs[i], encounter.Orbit.NodePosition, false, null, false);
+					value.Add(newFleet);
 				}
 			}
 		}
 		IEventService service2 = Services.GetService<IEventService>();
 		global::Game.AssertNotNull(service2);
-		for (int num3 = 0; num3 < encounter.Groups.Length; num3++)
+		for (int groupIndex = 0; groupIndex < encounter.Groups.Length; groupIndex++)
 		{
-			EncounterGroup encounterGroup3 = encounter.Groups[num3];
+			EncounterGroup encounterGroup3 = encounter.Groups[groupIndex];
 			DepartmentOfDefense agency2 = encounterGroup3.Leader.Empire.GetAgency<DepartmentOfDefense>();
 			EncounterContender opponentLeader = encounterGroup3.GetOpponentLeader();
 			EncounterGroup enemyGroup = encounter.GetEnemyGroup(encounterGroup3.Index);
@@ -110,32 +110,32 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			{
 				agency2.ValidatePlaySelectionAgainstEmpire(encounterGroup3.PlayDefinition.Name, opponentLeader.Empire.Index);
 			}
-			bool flag = false;
-			foreach (EncounterShip item4 in encounterGroup3.GetNonHeroEncounterShips())
+			bool hasCapturedShips = false;
+			foreach (EncounterShip encounterShip in encounterGroup3.GetNonHeroEncounterShips())
 			{
-				if (item4.Status == EncounterEntityStatus.Destroyed)
+				if (encounterShip.Status == EncounterEntityStatus.Destroyed)
 				{
-					if (item4.Ship == null || item4.Empire == null)
+					if (encounterShip.Ship == null || encounterShip.Empire == null)
 					{
 						continue;
 					}
-					list.Add(item4.Ship);
-					if (!dictionary.ContainsKey(item4.Ship.Garrison.GUID))
+					shipsToDestroy.Add(encounterShip.Ship);
+					if (!dictionary.ContainsKey(encounterShip.Ship.Garrison.GUID))
 					{
-						dictionary.Add(item4.Ship.Garrison.GUID, 0);
+						dictionary.Add(encounterShip.Ship.Garrison.GUID, 0);
 					}
-					dictionary[item4.Ship.Garrison.GUID]++;
+					dictionary[encounterShip.Ship.Garrison.GUID]++;
 				}
-				else if (item4.Status == EncounterEntityStatus.Deactivated)
+				else if (encounterShip.Status == EncounterEntityStatus.Deactivated)
 				{
-					if (item4.Ship == null || !item4.Ship.CanBeCapturedAfterEncounter)
+					if (encounterShip.Ship == null || !encounterShip.Ship.CanBeCapturedAfterEncounter)
 					{
 						continue;
 					}
 					if (enemyGroup != null)
 					{
 						List<Fleet> value2;
-						Fleet fleetForShip = ((!dictionary2.TryGetValue(enemyGroup.Index, out value2)) ? null : GetFleetForShip(value2, item4.Ship));
+						Fleet fleetForShip = ((!dictionary2.TryGetValue(enemyGroup.Index, out value2)) ? null : GetFleetForShip(value2, encounterShip.Ship));
 						if (fleetForShip == null)
 						{
 							// Captured ships are only moved into fleets the order asked to create
@@ -144,10 +144,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 							Encounter.LogWarning("There is no fleet to put captured ships");
 							continue;
 						}
-						Fleet fleet = item4.Ship.Garrison as Fleet;
+						Fleet fleet = encounterShip.Ship.Garrison as Fleet;
 						// The ship is removed before it is added to the capturing fleet, so it
 						// never sits in two garrisons at once.
-						item4.Ship.Garrison.RemoveShip(item4.Ship, true, false);
+						encounterShip.Ship.Garrison.RemoveShip(encounterShip.Ship, true, false);
 						// A fleet emptied by the capture is reported to its own empire's defense
 						// agency, not to the captor's.
 						if (fleet != null && fleet.IsEmpty)
@@ -158,39 +158,39 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 								agency3.OnFleetEmptied(fleet);
 							}
 						}
-						fleetForShip.AddShip(item4.Ship, false);
+						fleetForShip.AddShip(encounterShip.Ship, false);
 						// Action points the captured ship carries are taken back out of the ship's
 						// stock by the new owner's treasury. A negative amount is transferred, so
 						// a stock of 3 moves -3.
-						float propertyValue = item4.Ship.GetPropertyValue((StaticString)"ActionPointStock");
+						float propertyValue = encounterShip.Ship.GetPropertyValue((StaticString)"ActionPointStock");
 						if (propertyValue > 0f)
 						{
 							DepartmentOfTheTreasury agency4 = fleetForShip.Empire.GetAgency<DepartmentOfTheTreasury>();
 							if (agency4 != null)
 							{
-								agency4.TryTransferResources(item4.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, 0f - propertyValue);
+								agency4.TryTransferResources(encounterShip.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, 0f - propertyValue);
 							}
 						}
-						flag = true;
+						hasCapturedShips = true;
 					}
 				}
 				else
 				{
 					// The health the ship kept through the battle is its health after it.
-					item4.Ship.SetPropertyBaseValue(SimulationProperties.Ship.Health, item4.GetPropertyValue(SimulationProperties.Ship.Health));
-					item4.Ship.UpdateLevel();
-					item4.SetPropertyBaseValue(SimulationProperties.Ship.Experience, item4.Ship.Experience);
-					item4.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, item4.Ship.NextLevelRequestedExperience);
-					item4.Refresh(false);
+					encounterShip.Ship.SetPropertyBaseValue(SimulationProperties.Ship.Health, encounterShip.GetPropertyValue(SimulationProperties.Ship.Health));
+					encounterShip.Ship.UpdateLevel();
+					encounterShip.SetPropertyBaseValue(SimulationProperties.Ship.Experience, encounterShip.Ship.Experience);
+					encounterShip.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip.Ship.NextLevelRequestedExperience);
+					encounterShip.Refresh(false);
 				}
 			}
-			if (flag)
+			if (hasCapturedShips)
 			{
 				service2.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, encounterGroup3.Leader.Empire));
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < shipsToDestroy.Count; j++)
 			{
-				Ship ship = list[j];
+				Ship ship = shipsToDestroy[j];
 				// The per-garrison count tells DestroyShip whether this is the last destroyed ship
 				// of its garrison. Example: two lost ships from one fleet count 2; the first call
 				// sees 1 and passes true, the second sees 0 and passes false.
@@ -203,33 +203,33 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			}
 			// The destroyed list and garrison counts are per group, so both are cleared before the
 			// next group is processed.
-			list.Clear();
+			shipsToDestroy.Clear();
 			dictionary.Clear();
-			foreach (EncounterShip item5 in encounterGroup3.GetHeroEncounterShips())
+			foreach (EncounterShip heroEncounterShip in encounterGroup3.GetHeroEncounterShips())
 			{
 				// A resurrected hero whose garrison has no healthy regular ship left is unassigned
 				// from its role and injured. In every other case the hero keeps its role and gains
 				// its level and experience.
-				if (item5.Status == EncounterEntityStatus.Resurrected && item5.Ship.Garrison != null && item5.Ship.Garrison.ContainsNoHealthyRegularShips)
+				if (heroEncounterShip.Status == EncounterEntityStatus.Resurrected && heroEncounterShip.Ship.Garrison != null && heroEncounterShip.Ship.Garrison.ContainsNoHealthyRegularShips)
 				{
-					HeroShip heroShip = item5.Ship as HeroShip;
+					HeroShip heroShip = heroEncounterShip.Ship as HeroShip;
 					global::Game.AssertNotNull(heroShip);
 					heroShip.Hero.SetRole(null, false);
 					heroShip.Hero.Injure();
 				}
 				else
 				{
-					item5.Ship.UpdateLevel();
-					item5.SetPropertyBaseValue(SimulationProperties.Ship.Experience, item5.Ship.Experience);
-					item5.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, item5.Ship.NextLevelRequestedExperience);
-					item5.Refresh(false);
+					heroEncounterShip.Ship.UpdateLevel();
+					heroEncounterShip.SetPropertyBaseValue(SimulationProperties.Ship.Experience, heroEncounterShip.Ship.Experience);
+					heroEncounterShip.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, heroEncounterShip.Ship.NextLevelRequestedExperience);
+					heroEncounterShip.Refresh(false);
 				}
 			}
 		}
 		IEnumerable<EncounterContender> enumerable = encounter.GetContenders();
-		foreach (EncounterContender item6 in enumerable)
+		foreach (EncounterContender reportedContender in enumerable)
 		{
-			item6.SetState(EncounterContenderState.ReportValidated);
+			reportedContender.SetState(EncounterContenderState.ReportValidated);
 		}
 		encounter.Orbit.OnEncounterReported(base.Game.Turn);
 		encounter.ReplayEmpire = null;
@@ -244,19 +244,19 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			warExhaustDescentSaliency -= warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
 		}
-		foreach (EncounterContender item7 in enumerable)
+		foreach (EncounterContender reportedContender in enumerable)
 		{
-			global::Game.AssertNotNull(item7.Group);
+			global::Game.AssertNotNull(reportedContender.Group);
 			// A positive victory level counts as a win and a negative one as a loss. Zero raises
 			// neither event, but every contender still gets BattleEnded.
-			int num4 = item7.Group.VictoryLevel;
-			if (num4 > 0)
+			int victoryLevel = reportedContender.Group.VictoryLevel;
+			if (victoryLevel > 0)
 			{
-				service2.Notify(new EventBattleWon(item7.Empire, encounter));
+				service2.Notify(new EventBattleWon(reportedContender.Empire, encounter));
 			}
-			else if (num4 < 0)
+			else if (victoryLevel < 0)
 			{
-				service2.Notify(new EventBattleLost(item7.Empire, encounter));
+				service2.Notify(new EventBattleLost(reportedContender.Empire, encounter));
 			}
 		}
 		foreach (AttackSystemPirateDiplomaticAction pirateMark in AttackSystemPirateDiplomaticAction.GetActiveMarks())
@@ -314,10 +314,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			// Counter is the starting value and acts as the ceiling. Any lower tag from an
 			// opponent replaces it.
 			EncounterPlayStatusTags encounterPlayStatusTags = EncounterPlayStatusTags.Counter;
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
-			int num4 = 0;
+			int theoreticalCount = 0;
+			int reinforcementTheoreticalCount = 0;
+			int effectiveCount = 0;
+			int reinforcementEffectiveCount = 0;
 			for (int j = 0; j < encounter.Groups.Length; j++)
 			{
 				if (i == j || encounter.Groups[j].Role == EncounterGroupRole.Spectator || encounter.Groups[j].Role == EncounterGroupRole.Undefined || encounter.Groups[j].PlayDefinition == null)
@@ -333,23 +333,23 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				{
 					if (!encounter.Groups[j].Flotillas[k].Reinforcement)
 					{
-						num++;
+						theoreticalCount++;
 						if (encounter.Groups[j].Flotillas[k].Ships.Length > 0)
 						{
-							num3++;
+							effectiveCount++;
 						}
 					}
 					else
 					{
-						num2++;
+						reinforcementTheoreticalCount++;
 						if (encounter.Groups[j].Flotillas[k].Ships.Length > 0)
 						{
-							num4++;
+							reinforcementEffectiveCount++;
 						}
 					}
 				}
 			}
-			encounter.Groups[i].SetOpponentFlotillasCount(num, num3, num2, num4);
+			encounter.Groups[i].SetOpponentFlotillasCount(theoreticalCount, effectiveCount, reinforcementTheoreticalCount, reinforcementEffectiveCount);
 			encounter.Groups[i].SetPlayStatus(encounterPlayStatusTags);
 			encounter.Groups[i].SetIsReady(true);
 		}
@@ -372,11 +372,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			Empire empire = (exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.FirstEmpire : exchangeByGUID.SecondEmpire);
 			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 			global::Game.AssertNotNull(agency);
-			int num = 0;
-			while (num < order.Costs.Length)
+			int costIndex = 0;
+			while (costIndex < order.Costs.Length)
 			{
-				StaticString resourceName = order.Costs[num].ResourceName;
-				float stock = order.Costs[num].Stock;
+				StaticString resourceName = order.Costs[costIndex].ResourceName;
+				float stock = order.Costs[costIndex].Stock;
 				// The costs are paid in order, and the first unaffordable one stops the response.
 				// Costs already transferred before it are not returned, and the exchange is not
 				// answered.
@@ -385,7 +385,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}.", base.GetType(), order.GetType(), stock, resourceName);
 					yield break;
 				}
-				num++;
+				costIndex++;
 			}
 			service.RespondToExchange(order.GUID, order.ChoiceName);
 		}
