@@ -59,59 +59,59 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		float propertyValue2 = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
 		// Budget is this turn's projected stock, clamped so a negative net never takes manpower
 		// away from entities.
-		float num = Math.Max(0f, propertyValue + propertyValue2);
-		float num2 = 0f;
-		int num3 = 0;
+		float remainingBudget = Math.Max(0f, propertyValue + propertyValue2);
+		float totalDistributed = 0f;
+		int unsaturatedEntityCount = 0;
 		for (int m = 0; m < this.entitiesWithManpower.Count; m++)
 		{
 			DepartmentOfDefense.ManpowerRefillableEntity manpowerRefillableEntity = this.entitiesWithManpower[m];
 			if (manpowerRefillableEntity.ManpowerRefillRate < manpowerRefillableEntity.MaximumManpowerRefillRate)
 			{
-				num3++;
+				unsaturatedEntityCount++;
 			}
 		}
 		// Stop threshold for both the remaining budget and an entity's remaining gap. Residue
 		// below it is left undistributed.
-		float num4 = 0.001f;
+		float stopThreshold = 0.001f;
 		// Water-filling pass: each pass splits the remaining budget evenly over entities still
 		// below their cap, and whatever a capped entity cannot take stays in the budget for the
 		// next pass. For example, a budget of 9 over gaps of 1, 5 and 10 gives a share of 3, so
 		// the entities take 1, 3 and 3. The remaining 2 then splits 1 and 1, and all 9 is used.
-		while (num > num4 && num3 > 0)
+		while (remainingBudget > stopThreshold && unsaturatedEntityCount > 0)
 		{
-			float num5 = num;
-			if (num3 > 1)
+			float refillShare = remainingBudget;
+			if (unsaturatedEntityCount > 1)
 			{
-				// The share is fixed for the whole pass even though num3 drops inside it, so
+				// The share is fixed for the whole pass even though unsaturatedEntityCount drops inside it, so
 				// entities saturated mid-pass only free their leftover for the next pass.
-				num5 /= (float)num3;
+				refillShare /= (float)unsaturatedEntityCount;
 			}
 			for (int n = 0; n < this.entitiesWithManpower.Count; n++)
 			{
 				DepartmentOfDefense.ManpowerRefillableEntity manpowerRefillableEntity2 = this.entitiesWithManpower[n];
 				if (manpowerRefillableEntity2.ManpowerRefillRate < manpowerRefillableEntity2.MaximumManpowerRefillRate)
 				{
-					float num6 = manpowerRefillableEntity2.MaximumManpowerRefillRate - manpowerRefillableEntity2.ManpowerRefillRate;
-					float num7 = Math.Min(num5, num6);
-					manpowerRefillableEntity2.ManpowerRefillRate += num7;
+					float refillGap = manpowerRefillableEntity2.MaximumManpowerRefillRate - manpowerRefillableEntity2.ManpowerRefillRate;
+					float refillAmount = Math.Min(refillShare, refillGap);
+					manpowerRefillableEntity2.ManpowerRefillRate += refillAmount;
 					// A gap below the epsilon counts as full so float residue cannot keep an
 					// entity eligible and the loop spinning.
-					if (num6 - num7 < num4)
+					if (refillGap - refillAmount < stopThreshold)
 					{
-						num3--;
+						unsaturatedEntityCount--;
 					}
-					num -= num7;
-					num2 += num7;
+					remainingBudget -= refillAmount;
+					totalDistributed += refillAmount;
 				}
 			}
 		}
-		for (int num8 = 0; num8 < this.entitiesWithManpower.Count; num8++)
+		for (int entityIndex = 0; entityIndex < this.entitiesWithManpower.Count; entityIndex++)
 		{
-			this.entitiesWithManpower[num8].ApplyLocalManpowerRefillRate();
+			this.entitiesWithManpower[entityIndex].ApplyLocalManpowerRefillRate();
 		}
 		// Upkeep becomes exactly the total handed out, and the refresh lets the notification below
 		// read stock and net that include it.
-		base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerUpkeep, num2);
+		base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerUpkeep, totalDistributed);
 		base.Empire.Refresh(false);
 		this.NotifyLowManpower();
 		// The list is a reused field and must be empty before the next refresh collects entities.
@@ -127,13 +127,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
 		float propertyValue2 = base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
 		float propertyValue3 = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
-		float num = propertyValue + propertyValue3;
+		float projectedManpower = propertyValue + propertyValue3;
 		// Hysteresis: the event fires once when projected manpower drops below the low threshold.
 		// It re-arms only when the current stock, not the projection, rises above the second
 		// registry fraction, so values near the threshold do not fire every turn.
 		if (!this.lowManpowerNotified)
 		{
-			if (num < propertyValue2 * Runtime.Registry.GetValue<float>(DepartmentOfDefense.LowManpowerRelativeThresholdPath))
+			if (projectedManpower < propertyValue2 * Runtime.Registry.GetValue<float>(DepartmentOfDefense.LowManpowerRelativeThresholdPath))
 			{
 				IEventService service = Services.GetService<IEventService>();
 				if (service != null)
@@ -290,15 +290,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return false;
 		}
-		List<FailureInfo> list = new List<FailureInfo>();
-		List<RetrofitCost> list2;
-		if (!DepartmentOfDefense.CanRetrofitShip(base.Empire, ship, shipDesign, out list2, list))
+		List<FailureInfo> retrofitFailures = new List<FailureInfo>();
+		List<RetrofitCost> shipRetrofitCosts;
+		if (!DepartmentOfDefense.CanRetrofitShip(base.Empire, ship, shipDesign, out shipRetrofitCosts, retrofitFailures))
 		{
 			Game.LogWarning("{0} preprocessor failed: Impossible to retrofit {1}: '{2}'", new object[]
 			{
 				order.GetType(),
 				ship.Name,
-				(list != null && list.Count > 0) ? list[0].Flag.ToString() : "Unknown error"
+				(retrofitFailures != null && retrofitFailures.Count > 0) ? retrofitFailures[0].Flag.ToString() : "Unknown error"
 			});
 			return false;
 		}
@@ -377,8 +377,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 									// Costs are transferred as negative amounts. A failed transfer
 									// stops processing before the design is bound, but transfers
 									// already made in this loop stay applied.
-									float num = -retrofitCost.Value;
-									if (!departmentOfTheTreasury.TryTransferResources(base.Empire, retrofitCost.ResourceName, num))
+									float transferAmount = -retrofitCost.Value;
+									if (!departmentOfTheTreasury.TryTransferResources(base.Empire, retrofitCost.ResourceName, transferAmount))
 									{
 										Game.LogError("{0} processor failed because it could not transfer -{1} {2}.", new object[]
 										{
