@@ -155,8 +155,8 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 
 	public override void ServerApplyEffects(GroundBattle groundBattle, PlayerController serverPlayerController)
 	{
-		int num = 0;
-		int num2 = 0;
+		int minimumCapturedPopulation = 0;
+		int maximumCapturedPopulation = 0;
 		// The prerequisite context is shared by all outcome definitions, so binding, evaluating
 		// and clearing must stay inside one lock.
 		lock (GroundBattleOutcomeDefinition.PrerequisiteContext)
@@ -166,21 +166,21 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 			// The upper bound is clamped to the system's PopulationCount, so at most the present
 			// population is captured; e.g. a formula giving 7.6 rounds to 8, and with 5 population
 			// the maximum becomes 5.
-			num2 = Math.Min(Mathf.RoundToInt(ExecuteFormula(maximumPopulationCaptureFormulaTokens, interpreterContext)), groundBattle.DefenderColonizedStarSystem.PopulationCount);
-			if (num2 > 0)
+			maximumCapturedPopulation = Math.Min(Mathf.RoundToInt(ExecuteFormula(maximumPopulationCaptureFormulaTokens, interpreterContext)), groundBattle.DefenderColonizedStarSystem.PopulationCount);
+			if (maximumCapturedPopulation > 0)
 			{
 				// The minimum is clamped to the maximum, since Random.Next expects min <= max + 1.
-				num = Math.Min(Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext)), num2);
+				minimumCapturedPopulation = Math.Min(Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext)), maximumCapturedPopulation);
 				Game game = Game.GetGame();
 				Game.AssertNotNull(game);
 				// Seeding from the battle GUID plus the turn makes the roll repeatable for the
 				// same battle on the same turn.
 				Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)(ulong)groundBattle.GUID + game.Turn);
 				// The upper bound is exclusive, hence the +1 so the maximum itself can be rolled.
-				int num3 = random.Next(num, num2 + 1);
-				if (num3 > 0)
+				int capturedPopulation = random.Next(minimumCapturedPopulation, maximumCapturedPopulation + 1);
+				if (capturedPopulation > 0)
 				{
-					bool flag = false;
+					bool transformationApplied = false;
 					// Only the first transformation whose prerequisites the attacker meets is
 					// applied; order in the data sets priority.
 					for (int i = 0; i < PopulationTransformations.Length; i++)
@@ -191,20 +191,20 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 							for (int j = 0; j < populationTransformation.PopulationTransformationResources.Length; j++)
 							{
 								PopulationTransformationResource populationTransformationResource = populationTransformation.PopulationTransformationResources[j];
-								float num4 = ExecuteFormula(populationTransformationResource.FormulaTokens, interpreterContext);
+								float resourcePerPopulation = ExecuteFormula(populationTransformationResource.FormulaTokens, interpreterContext);
 								// Each resource formula gives an amount per captured population,
 								// scaled by the rolled count; e.g. 2.5 per pop with 4 captured
 								// transfers 10.
-								OrderTransferResource order = new OrderTransferResource(groundBattle.AttackerEmpire.Index, populationTransformationResource.ResourceName, num4 * (float)num3);
+								OrderTransferResource order = new OrderTransferResource(groundBattle.AttackerEmpire.Index, populationTransformationResource.ResourceName, resourcePerPopulation * (float)capturedPopulation);
 								serverPlayerController.PostOrder(order);
 							}
-							flag = true;
+							transformationApplied = true;
 							break;
 						}
 					}
 					// Population is shipped only when no transformation applied, and only if a
 					// destination system exists; otherwise it is lost.
-					if (!flag)
+					if (!transformationApplied)
 					{
 						ColonizedStarSystem populationLootDestination = GetPopulationLootDestination(groundBattle);
 						if (populationLootDestination != null)
@@ -219,7 +219,7 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 							}
 							TransitingPopulation[] fleetPopulations = new TransitingPopulation[1]
 							{
-								new TransitingPopulation(staticString, num3, ignoreUnmovable: false)
+								new TransitingPopulation(staticString, capturedPopulation, ignoreUnmovable: false)
 							};
 							OrderSendAutomatedShip order2 = new OrderSendAutomatedShip(groundBattle.AttackerEmpire.Index, groundBattle.DefenderColonizedStarSystemGUID, populationLootDestination.GUID, fleetPopulations, OrderSendAutomatedShip.AutomatedShipCostType.SystemPopulation);
 							serverPlayerController.PostOrder(order2);
@@ -238,39 +238,39 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 
 	public override string GetDescription(GroundBattle groundBattle)
 	{
-		string text = Gui.GetLocalizedDescription(Name);
-		int num = 0;
-		int num2 = 0;
+		string descriptionText = Gui.GetLocalizedDescription(Name);
+		int minimumCapturedPopulation = 0;
+		int maximumCapturedPopulation = 0;
 		lock (GroundBattleOutcomeDefinition.PrerequisiteContext)
 		{
 			InterpreterContext interpreterContext = GroundBattleOutcomeDefinition.PrerequisiteContext.InterpreterContext;
 			BindInterpreterContext(interpreterContext, groundBattle);
 			// Same range as ServerApplyEffects, so the description matches the possible outcome;
 			// no roll is made here.
-			num2 = Math.Min(Mathf.RoundToInt(ExecuteFormula(maximumPopulationCaptureFormulaTokens, interpreterContext)), groundBattle.DefenderColonizedStarSystem.PopulationCount);
-			if (num2 > 0)
+			maximumCapturedPopulation = Math.Min(Mathf.RoundToInt(ExecuteFormula(maximumPopulationCaptureFormulaTokens, interpreterContext)), groundBattle.DefenderColonizedStarSystem.PopulationCount);
+			if (maximumCapturedPopulation > 0)
 			{
-				num = Math.Min(Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext)), num2);
-				bool flag = false;
+				minimumCapturedPopulation = Math.Min(Mathf.RoundToInt(ExecuteFormula(minimumPopulationCaptureFormulaTokens, interpreterContext)), maximumCapturedPopulation);
+				bool transformationApplied = false;
 				for (int i = 0; i < PopulationTransformations.Length; i++)
 				{
 					PopulationTransformation populationTransformation = PopulationTransformations[i];
 					if (PrerequisiteHelper.CheckPrerequisites((SimulationObject)(SimulationObjectWrapper)groundBattle.AttackerEmpire, populationTransformation))
 					{
-						text += "\nReceive additional resources:";
+						descriptionText += "\nReceive additional resources:";
 						for (int j = 0; j < populationTransformation.PopulationTransformationResources.Length; j++)
 						{
 							PopulationTransformationResource populationTransformationResource = populationTransformation.PopulationTransformationResources[j];
 							float result = ExecuteFormula(populationTransformationResource.FormulaTokens, interpreterContext);
 							// Shows the range minimum times rate to maximum times rate, truncated
 							// to int; a non-breaking space keeps the number beside its symbol.
-							text += $" {(int)((float)num * result)}-{(int)((float)num2 * result)}\u00a0{Gui.GetSymbolString(populationTransformationResource.ResourceName, true, false)}";
+							descriptionText += $" {(int)((float)minimumCapturedPopulation * result)}-{(int)((float)maximumCapturedPopulation * result)}\u00a0{Gui.GetSymbolString(populationTransformationResource.ResourceName, true, false)}";
 						}
-						flag = true;
+						transformationApplied = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!transformationApplied)
 				{
 					ColonizedStarSystem populationLootDestination = GetPopulationLootDestination(groundBattle);
 					if (populationLootDestination != null)
@@ -281,7 +281,7 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 							staticString = item.Key;
 							break;
 						}
-						text += string.Format("\n{0:Minimum}-{1:Maximum} {2:PopulationIcon} will be sent to {3:SystemName}", num.ToString(), num2.ToString(), Gui.GetSymbolString(staticString, true, false), Gui.HighlightText(populationLootDestination.LocalizedName));
+						descriptionText += string.Format("\n{0:Minimum}-{1:Maximum} {2:PopulationIcon} will be sent to {3:SystemName}", minimumCapturedPopulation.ToString(), maximumCapturedPopulation.ToString(), Gui.GetSymbolString(staticString, true, false), Gui.HighlightText(populationLootDestination.LocalizedName));
 					}
 				}
 			}
@@ -290,30 +290,30 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 		string formattedLosses = GetFormattedLosses(groundBattle);
 		if (!string.IsNullOrEmpty(formattedLosses))
 		{
-			text = text + "\n" + formattedLosses;
+			descriptionText = descriptionText + "\n" + formattedLosses;
 		}
 		string formattedOwnershipLoss = GetFormattedOwnershipLoss(groundBattle);
 		if (!string.IsNullOrEmpty(formattedOwnershipLoss))
 		{
-			text = text + "\n" + formattedOwnershipLoss;
+			descriptionText = descriptionText + "\n" + formattedOwnershipLoss;
 		}
 		string formattedTemporaryEffect = GetFormattedTemporaryEffect(groundBattle);
 		if (!string.IsNullOrEmpty(formattedTemporaryEffect))
 		{
-			text = text + "\n" + formattedTemporaryEffect;
+			descriptionText = descriptionText + "\n" + formattedTemporaryEffect;
 		}
 		string formattedMovementLoss = GetFormattedMovementLoss(groundBattle);
 		if (!string.IsNullOrEmpty(formattedMovementLoss))
 		{
-			text = text + "\n" + formattedMovementLoss;
+			descriptionText = descriptionText + "\n" + formattedMovementLoss;
 		}
 		if (groundBattle.DefenderEmpire is MinorEmpire)
 		{
 			// The text comes from GroundBattleOutcomeRazeDefinition's key, not this class's field
 			// of the same name.
-			text = text + "\n" + Gui.Localize(GroundBattleOutcomeRazeDefinition.MinorRazeEffectsDescription);
+			descriptionText = descriptionText + "\n" + Gui.Localize(GroundBattleOutcomeRazeDefinition.MinorRazeEffectsDescription);
 		}
-		return text;
+		return descriptionText;
 	}
 
 	public override void PostDeserialization()
