@@ -263,19 +263,19 @@ public class TradingRoute : ISerializable
 	/// </summary>
 	public TradingRouteBlockadedNodeInfo FindBlockadeInfo(NodePosition node)
 	{
-		int num = -1;
-		int num2 = 0;
-		while (num2 < this.path.Length && num == -1)
+		int nodeIndex = -1;
+		int pathIndex = 0;
+		while (pathIndex < this.path.Length && nodeIndex == -1)
 		{
-			if (node == this.path[num2])
+			if (node == this.path[pathIndex])
 			{
-				num = num2;
+				nodeIndex = pathIndex;
 			}
-			num2++;
+			pathIndex++;
 		}
-		if (0 <= num && num < this.path.Length)
+		if (0 <= nodeIndex && nodeIndex < this.path.Length)
 		{
-			return this.Blockade[num];
+			return this.Blockade[nodeIndex];
 		}
 		return null;
 	}
@@ -289,17 +289,17 @@ public class TradingRoute : ISerializable
 		// Blockade is read here before the null check below, so a null Blockade fails on this
 		// line.
 		bool isBeingSoftBlockaded = this.Blockade.IsBeingSoftBlockaded;
-		bool[] array = new bool[this.Path.Length];
+		bool[] wasNodeSoftBlockaded = new bool[this.Path.Length];
 		if (this.Blockade != null)
 		{
 			for (int i = 0; i < this.Path.Length; i++)
 			{
-				array[i] = (this.Blockade[i] != null && this.Blockade[i].IsBeingSoftBlockaded);
+				wasNodeSoftBlockaded[i] = (this.Blockade[i] != null && this.Blockade[i].IsBeingSoftBlockaded);
 			}
 		}
 		else
 		{
-			Array.Clear(array, 0, array.Length);
+			Array.Clear(wasNodeSoftBlockaded, 0, wasNodeSoftBlockaded.Length);
 		}
 		this.Blockade.UpdateBlockade(owner, this);
 		// Nodes are only compared when the route-wide flag flips. A blockade moving between nodes
@@ -309,7 +309,7 @@ public class TradingRoute : ISerializable
 			for (int j = 0; j < this.Path.Length; j++)
 			{
 				bool isBeingSoftBlockaded2 = this.Blockade[j].IsBeingSoftBlockaded;
-				if (array[j] != isBeingSoftBlockaded2)
+				if (wasNodeSoftBlockaded[j] != isBeingSoftBlockaded2)
 				{
 					GameNode gameNode = this.PositioningService.GetGameNode(this.Path[j]);
 					EventOnGameNode gameEvent = null;
@@ -375,7 +375,7 @@ public class TradingRoute : ISerializable
 			return;
 		}
 		this.ComputeRawResourceIncome();
-		float num = 1f;
+		float incomeEfficiency = 1f;
 		if (this.Blockade.IsBeingSoftBlockaded)
 		{
 			TradingRouteBlockadedNodeInfo tradingRouteBlockadedNodeInfo = null;
@@ -391,7 +391,7 @@ public class TradingRoute : ISerializable
 			{
 				tradingRouteBlockadedNodeInfo.EffectiveSoftBlockadeLeechRatio = tradingRouteBlockadedNodeInfo.PotentialSoftBlockadeLeechRatio;
 				this.SetLeechedIncome(tradingRouteBlockadedNodeInfo.LostIncome, tradingRouteBlockadedNodeInfo.IsBeingSoftBlockadedByEmpireIndex, tradingRouteBlockadedNodeInfo.EffectiveSoftBlockadeLeechRatio);
-				num = 0f;
+				incomeEfficiency = 0f;
 			}
 			else
 			{
@@ -404,13 +404,13 @@ public class TradingRoute : ISerializable
 					{
 						// Capping at the remaining share means the leeched total never goes above
 						// the raw income.
-						float num2 = Math.Min(tradingRouteBlockadedNodeInfo.PotentialSoftBlockadeLeechRatio, num);
-						if (num2 > 0f)
+						float effectiveLeechRatio = Math.Min(tradingRouteBlockadedNodeInfo.PotentialSoftBlockadeLeechRatio, incomeEfficiency);
+						if (effectiveLeechRatio > 0f)
 						{
-							tradingRouteBlockadedNodeInfo.EffectiveSoftBlockadeLeechRatio = num2;
-							this.SetLeechedIncome(tradingRouteBlockadedNodeInfo.LostIncome, tradingRouteBlockadedNodeInfo.IsBeingSoftBlockadedByEmpireIndex, num2);
-							num -= num2;
-							if (num <= 0f)
+							tradingRouteBlockadedNodeInfo.EffectiveSoftBlockadeLeechRatio = effectiveLeechRatio;
+							this.SetLeechedIncome(tradingRouteBlockadedNodeInfo.LostIncome, tradingRouteBlockadedNodeInfo.IsBeingSoftBlockadedByEmpireIndex, effectiveLeechRatio);
+							incomeEfficiency -= effectiveLeechRatio;
+							if (incomeEfficiency <= 0f)
 							{
 								break;
 							}
@@ -419,8 +419,8 @@ public class TradingRoute : ISerializable
 				}
 			}
 		}
-		this.IncomeEfficiency = num;
-		this.ResourceIncome.Set(this.RawResourceIncome, num);
+		this.IncomeEfficiency = incomeEfficiency;
+		this.ResourceIncome.Set(this.RawResourceIncome, incomeEfficiency);
 	}
 
 	/// <summary>
