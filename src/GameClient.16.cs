@@ -79,8 +79,8 @@ public partial class GameClient : GameInterface, IGameClient
 			}
 		}
 		// If SteamIDServer or the message box is null, the message is silently not sent.
-		bool flag = this.SteamIDServer != null;
-		if (flag && this.MessageBox != null)
+		bool hasServerSteamID = this.SteamIDServer != null;
+		if (hasServerSteamID && this.MessageBox != null)
 		{
 			this.MessageBox.SendMessage(ref message, new SteamID[]
 			{
@@ -198,16 +198,16 @@ public partial class GameClient : GameInterface, IGameClient
 
 	protected override void Dispose(bool disposing)
 	{
-		bool flag = !this.disposed;
-		if (flag)
+		bool isNotDisposed = !this.disposed;
+		if (isNotDisposed)
 		{
-			bool flag2 = disposing;
-			if (flag2)
+			bool isDisposing = disposing;
+			if (isDisposing)
 			{
 				// Disconnect comes first, while services and events are still attached.
 				this.Disconnect(GameDisconnectionReason.ClientLeft, 0, null, null);
-				bool flag3 = this.clientService != null && this.clientService.IsAlive;
-				if (flag3)
+				bool hasClientService = this.clientService != null && this.clientService.IsAlive;
+				if (hasClientService)
 				{
 					this.clientService.Target.ClientP2PSessionRequest -= this.ISteamClientService_P2PSessionRequest;
 					this.clientService.Target.ClientP2PSessionConnectFail -= this.ISteamClientService_P2PSessionConnectFail;
@@ -215,8 +215,8 @@ public partial class GameClient : GameInterface, IGameClient
 					// were not set.
 					this.clientService = null;
 				}
-				bool flag4 = this.endTurnService != null && this.endTurnService.IsAlive;
-				if (flag4)
+				bool hasEndTurnService = this.endTurnService != null && this.endTurnService.IsAlive;
+				if (hasEndTurnService)
 				{
 					this.endTurnService.Target.EndTurnValidated -= this.EndTurnService_EndTurnValidated;
 					// A new delegate over the same method is used to unregister, which matches the
@@ -224,14 +224,14 @@ public partial class GameClient : GameInterface, IGameClient
 					this.endTurnService.Target.UnregisterCanExecuteValidator(new Func<bool>(this.CanExecuteEndTurn));
 					this.endTurnService = null;
 				}
-				bool flag5 = this.Session != null;
-				if (flag5)
+				bool hasSession = this.Session != null;
+				if (hasSession)
 				{
 					this.Session.LobbyDataChange -= this.Session_LobbyDatachange;
 				}
 				IGameService service = Services.GetService<IGameService>();
-				bool flag6 = service != null;
-				if (flag6)
+				bool hasGameService = service != null;
+				if (hasGameService)
 				{
 					service.ReleaseGame();
 				}
@@ -252,8 +252,8 @@ public partial class GameClient : GameInterface, IGameClient
 	{
 		if (this.orderProcessing == null)
 		{
-			bool flag = this.orderQueue.Count > 0;
-			if (flag)
+			bool hasQueuedOrder = this.orderQueue.Count > 0;
+			if (hasQueuedOrder)
 			{
 				Cyrotor.Unity.Game.Orders.Order order = this.orderQueue.Dequeue();
 				Game.AssertNotNull(order);
@@ -315,11 +315,11 @@ public partial class GameClient : GameInterface, IGameClient
 		}
 		// An order that throws is logged and cleared like a finished one, so a failing order never
 		// blocks the queue.
-		bool flag2 = this.orderProcessing != null;
-		if (flag2)
+		bool isProcessingOrder = this.orderProcessing != null;
+		if (isProcessingOrder)
 		{
-			bool flag3 = this.orderProcessing.LastException != null;
-			if (flag3)
+			bool hasOrderException = this.orderProcessing.LastException != null;
+			if (hasOrderException)
 			{
 				Diagnostics.LogError("The order processing has raised an exception. Exception: {0}.", new object[]
 				{
