@@ -48,13 +48,13 @@ namespace Cyrotor.Gui
 			// A negative bound means unbounded, so the band falls back to 0..100. Its span is
 			// capped at 100, which is also the full-width reference: a 20..60 band takes 40% of
 			// the width.
-			float num = (honorThresholdDefinition.MinValue >= 0f) ? honorThresholdDefinition.MinValue : 0f;
-			float num2 = ((honorThresholdDefinition.MaxValue >= 0f) ? honorThresholdDefinition.MaxValue : 100f);
-			float num3 = Mathf.Clamp(num2 - num, 0f, 100f);
-			float num4 = num3 / 100f;
-			this.AgeTransform.Width = width * num4;
+			float bandMin = (honorThresholdDefinition.MinValue >= 0f) ? honorThresholdDefinition.MinValue : 0f;
+			float bandMax = ((honorThresholdDefinition.MaxValue >= 0f) ? honorThresholdDefinition.MaxValue : 100f);
+			float bandSpan = Mathf.Clamp(bandMax - bandMin, 0f, 100f);
+			float widthRatio = bandSpan / 100f;
+			this.AgeTransform.Width = width * widthRatio;
 			// A zero-width band draws an empty gauge and hides its background.
-			if (num4 == 0f)
+			if (widthRatio == 0f)
 			{
 				base.Refresh(0f, 1f, 0f, 0f);
 				this.GaugeBackground.Visible = false;
@@ -64,26 +64,26 @@ namespace Cyrotor.Gui
 				float propertyValue = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
 				// Fill is the stock's position inside the band. For band 20..60 and stock 50 the
 				// fill is 30/40 = 0.75.
-				float num5 = Mathf.Clamp(propertyValue - num, 0f, num3);
-				float num6 = num5 / num3;
+				float stockInBand = Mathf.Clamp(propertyValue - bandMin, 0f, bandSpan);
+				float fillRatio = stockInBand / bandSpan;
 				float propertyValue2 = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.NetEmpireHonor);
-				float num7 = 0f;
-				float num8 = 0f;
-				float num9 = propertyValue + propertyValue2;
+				float previewChange = 0f;
+				float previewRatio = 0f;
+				float nextTurnStock = propertyValue + propertyValue2;
 				// Stock inside the band: the net change is clamped so the preview never goes below
 				// the band start or past its end. With stock 50, net +20 and band 20..60 the
 				// preview is +10, which is 0.25.
-				if (propertyValue >= num && propertyValue <= num2)
+				if (propertyValue >= bandMin && propertyValue <= bandMax)
 				{
-					num7 = Mathf.Clamp(propertyValue2, num5 * -1f, num3 - num5);
-					num8 = num7 / num3;
+					previewChange = Mathf.Clamp(propertyValue2, stockInBand * -1f, bandSpan - stockInBand);
+					previewRatio = previewChange / bandSpan;
 				}
-				else if (num9 >= num && num9 <= num2)
+				else if (nextTurnStock >= bandMin && nextTurnStock <= bandMax)
 				{
-					num7 = Mathf.Clamp(num2 - num9, 0f, num3) * -1f;
-					num8 = num7 / num3;
+					previewChange = Mathf.Clamp(bandMax - nextTurnStock, 0f, bandSpan) * -1f;
+					previewRatio = previewChange / bandSpan;
 				}
-				base.Refresh(0f, 1f, num6, num8);
+				base.Refresh(0f, 1f, fillRatio, previewRatio);
 				this.GaugeBackground.Visible = true;
 			}
 			this.GaugeGroup.AgeTooltip.Class = guiSimulationPropery.TooltipClass;
@@ -152,9 +152,9 @@ namespace Cyrotor.Gui
 				// The highlight shows while the player is holding the targeting cursor for this
 				// same action, matched by name.
 				this.ActiveActionAnimatedFeedback.Visible = (service.CurrentCursor is HonorActionCursor && ((HonorActionCursor)service.CurrentCursor).GuiHonorAction.Name == this.GuiHonorAction.Name);
-				bool flag = this.GuiHonorAction.EntityActionDefinition.CanBeExecuted(empire, this.failureInfos, null);
+				bool canExecuteAction = this.GuiHonorAction.EntityActionDefinition.CanBeExecuted(empire, this.failureInfos, null);
 				this.ActionButton.Visible = true;
-				this.ActionButton.Enable = flag;
+				this.ActionButton.Enable = canExecuteAction;
 				this.RemainingTurnsLabel.Visible = false;
 				AgeTransform ageTransform7 = this.RemainingTurnsLabel.AgeTransform;
 				ageTransform7.ResetAllModifiers(true, false, true);
