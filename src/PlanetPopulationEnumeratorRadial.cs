@@ -92,13 +92,13 @@ public class PlanetPopulationEnumeratorRadial : PlanetPopulationEnumerator
     private void RefreshOverpopulation()
     {
         // The arc is hidden for exploited systems, lost systems, and empires that can use honor.
-        bool flag = (this.ColonizedPlanet != null) && (this.ColonizedPlanet.ColonizedStarSystem is ExploitedStarSystem);
-        bool flag2 = (this.ColonizedPlanet != null) && (this.ColonizedPlanet.ColonizedStarSystem.State != StarSystemState.Lost);
+        bool isExploitedSystem = (this.ColonizedPlanet != null) && (this.ColonizedPlanet.ColonizedStarSystem is ExploitedStarSystem);
+        bool isSystemNotLost = (this.ColonizedPlanet != null) && (this.ColonizedPlanet.ColonizedStarSystem.State != StarSystemState.Lost);
         if (this.OverPopulationSector != null)
         {
             // Visibility alone guards the dereferences below, so the null check on ColonizedPlanet
             // here must stay.
-            this.OverPopulationSector.AgeTransform.Visible = ((this.ColonizedPlanet != null) && flag2) && (!flag && !this.ColonizedPlanet.Empire.CanUseHonor);
+            this.OverPopulationSector.AgeTransform.Visible = ((this.ColonizedPlanet != null) && isSystemNotLost) && (!isExploitedSystem && !this.ColonizedPlanet.Empire.CanUseHonor);
             if (this.OverPopulationIcon != null)
             {
                 this.OverPopulationIcon.AgeTransform.Visible = this.OverPopulationSector.AgeTransform.Visible;
@@ -124,32 +124,32 @@ public class PlanetPopulationEnumeratorRadial : PlanetPopulationEnumerator
                     // Fill fraction of the overpopulation band: with caps 8 and 10 and 9
                     // inhabitants it is 1/2, giving alpha (100 + 0.5*120)/255. It is clamped at
                     // zero, not capped at one.
-                    float num3 = maxPopulation - maxPopulationUnderOverPopulation;
-                    float num4 = this.ColonizedPlanet.PopulationCount - maxPopulationUnderOverPopulation;
+                    float overPopulationBandSize = maxPopulation - maxPopulationUnderOverPopulation;
+                    float overPopulationCount = this.ColonizedPlanet.PopulationCount - maxPopulationUnderOverPopulation;
                     // A band of zero width would divide by zero, so its fraction is taken as 0.
-                    float num5 = !Mathf.Approximately(num3, 0f) ? (((float)num4) / num3) : 0f;
-                    num5 = Mathf.Max(0f, num5);
-                    this.OverPopulationSector.AgeTransform.Alpha = (this.OverPopulationMinAlpha + (num5 * (this.OverPopulationMaxAlpha - this.OverPopulationMinAlpha))) / 255f;
+                    float overPopulationRatio = !Mathf.Approximately(overPopulationBandSize, 0f) ? (((float)overPopulationCount) / overPopulationBandSize) : 0f;
+                    overPopulationRatio = Mathf.Max(0f, overPopulationRatio);
+                    this.OverPopulationSector.AgeTransform.Alpha = (this.OverPopulationMinAlpha + (overPopulationRatio * (this.OverPopulationMaxAlpha - this.OverPopulationMinAlpha))) / 255f;
                     if (this.OverPopulationIcon != null)
                     {
                         // The icon is either at full or at minimum alpha, depending only on
                         // whether any overpopulation exists.
-                        this.OverPopulationIcon.AgeTransform.Alpha = ((num4 > float.Epsilon) ? this.OverPopulationMaxAlpha : this.OverPopulationMinAlpha) / 255f;
+                        this.OverPopulationIcon.AgeTransform.Alpha = ((overPopulationCount > float.Epsilon) ? this.OverPopulationMaxAlpha : this.OverPopulationMinAlpha) / 255f;
                         // Singular text only when the band is exactly one slot wide.
-                        StaticString str = (num3 == 1f) ? OverPopulationDesc : OverPopulationDescPlural;
-                        this.OverPopulationIcon.AgeTransform.AgeTooltip.Content = Gui.Localize(str);
+                        StaticString tooltipKey = (overPopulationBandSize == 1f) ? OverPopulationDesc : OverPopulationDescPlural;
+                        this.OverPopulationIcon.AgeTransform.AgeTooltip.Content = Gui.Localize(tooltipKey);
                         // Places the icon just past the arc's end, at the arc's mid radius, with
                         // radii scaled by half the sector height; the angle is negated and X and Y
                         // are swapped to match the sector's angle convention.
                         float angle = this.OverPopulationSector.MaxAngle + this.OverPopulationIconAngleDelta;
-                        float num9 = angle * 0.01745329f;
-                        float num10 = ((this.OverPopulationSector.AgeTransform.Height * 0.5f) * (this.OverPopulationSector.MinRadius + this.OverPopulationSector.MaxRadius)) * 0.5f;
-                        float num11 = num10 * Mathf.Cos(-num9);
-                        float num12 = num10 * Mathf.Sin(-num9);
-                        num11 -= this.OverPopulationSector.AgeTransform.Height * 0.5f;
-                        num12 -= this.OverPopulationSector.AgeTransform.Width * 0.5f;
-                        this.OverPopulationIcon.AgeTransform.X = -num12 - (this.OverPopulationIcon.AgeTransform.Width * 0.5f);
-                        this.OverPopulationIcon.AgeTransform.Y = -num11 - (this.OverPopulationIcon.AgeTransform.Height * 0.5f);
+                        float angleRadians = angle * 0.01745329f;
+                        float iconRadius = ((this.OverPopulationSector.AgeTransform.Height * 0.5f) * (this.OverPopulationSector.MinRadius + this.OverPopulationSector.MaxRadius)) * 0.5f;
+                        float iconOffsetY = iconRadius * Mathf.Cos(-angleRadians);
+                        float iconOffsetX = iconRadius * Mathf.Sin(-angleRadians);
+                        iconOffsetY -= this.OverPopulationSector.AgeTransform.Height * 0.5f;
+                        iconOffsetX -= this.OverPopulationSector.AgeTransform.Width * 0.5f;
+                        this.OverPopulationIcon.AgeTransform.X = -iconOffsetX - (this.OverPopulationIcon.AgeTransform.Width * 0.5f);
+                        this.OverPopulationIcon.AgeTransform.Y = -iconOffsetY - (this.OverPopulationIcon.AgeTransform.Height * 0.5f);
                         this.OverPopulationIcon.TintColor = this.overpopulationColor;
                     }
                 }
@@ -201,17 +201,17 @@ public class PlanetPopulationEnumeratorRadial : PlanetPopulationEnumerator
     /// </summary>
     protected AgePrimitiveLineRadial RetrievePopulationSeparator()
     {
-        AgePrimitiveLineRadial item;
+        AgePrimitiveLineRadial populationSeparator;
         if (this.populationSeparatorsPool.Count > 0)
         {
-            item = this.populationSeparatorsPool.Pop();
+            populationSeparator = this.populationSeparatorsPool.Pop();
         }
         else
         {
-            item = this.PopSeparatorContainer.InstantiateChild<AgePrimitiveLineRadial>(this.PopSeparatorPrefab, "PlanetPopulationSeparator");
+            populationSeparator = this.PopSeparatorContainer.InstantiateChild<AgePrimitiveLineRadial>(this.PopSeparatorPrefab, "PlanetPopulationSeparator");
         }
-        this.populationSeparators.Add(item);
-        return item;
+        this.populationSeparators.Add(populationSeparator);
+        return populationSeparator;
     }
 
     protected void ShowSeparatorAt(float angle)
