@@ -112,51 +112,51 @@ public class GroundTroopRepartiterManager
     // lines that remain. For example, -1 over 4 lines gives 0.25, which is raised to 0.5. If one
     // line rejects it, -1 over 3 gives 0.33, which is again raised to 0.5.
     float f = -delta;
-    float num = Mathf.Sign(f);
-    bool flag = false;
-    while (!flag && this.compensatorList.Count > 0)
+    float compensationSign = Mathf.Sign(f);
+    bool allCompensatorsAccept = false;
+    while (!allCompensatorsAccept && this.compensatorList.Count > 0)
     {
-      flag = true;
+      allCompensatorsAccept = true;
       compensationDelta = Mathf.Abs(f / (float) this.compensatorList.Count);
       compensationDelta = Mathf.Max(compensationDelta, this.minimalDelta);
-      compensationDelta *= num;
-      for (int index = this.compensatorList.Count - 1; index >= 0 && flag; --index)
+      compensationDelta *= compensationSign;
+      for (int index = this.compensatorList.Count - 1; index >= 0 && allCompensatorsAccept; --index)
       {
         GroundTroopRepartiter compensator = this.compensatorList[index];
         if (!compensator.CanApplyDelta(compensationDelta))
         {
           this.compensatorList.RemoveAt(index);
-          flag = false;
+          allCompensatorsAccept = false;
         }
       }
     }
     // Because of the minimalDelta floor, the lines can together absorb more than |delta|.
     // ApplyWeightChange then stops once the balance reaches zero.
-    float num1 = Mathf.Abs((float) this.compensatorList.Count * compensationDelta);
-    return num1 >= Mathf.Abs(delta);
+    float totalCompensation = Mathf.Abs((float) this.compensatorList.Count * compensationDelta);
+    return totalCompensation >= Mathf.Abs(delta);
   }
 
   private void ApplyWeightChange(GroundTroopRepartiter target, float delta)
   {
-    // num tracks how much is still to be compensated. If preparation fails, nothing is applied and
-    // num stays at -delta.
-    float num = -delta;
+    // remainingBalance tracks how much is still to be compensated. If preparation fails, nothing is applied and
+    // remainingBalance stays at -delta.
+    float remainingBalance = -delta;
     float compensationDelta;
     if (this.PrepareWeightChange(target, delta, out compensationDelta))
     {
       this.ApplyDelta(target, delta);
       // Compensators are applied only while a balance remains. With the 0.5 floor, a delta of 1 is
       // covered after two lines, and the others are left unchanged.
-      for (int index = 0; index < this.compensatorList.Count && (double) num != 0.0; ++index)
+      for (int index = 0; index < this.compensatorList.Count && (double) remainingBalance != 0.0; ++index)
       {
-        float step = (double) num < 0.0 ? Mathf.Max(compensationDelta, num) : Mathf.Min(compensationDelta, num);
+        float step = (double) remainingBalance < 0.0 ? Mathf.Max(compensationDelta, remainingBalance) : Mathf.Min(compensationDelta, remainingBalance);
         this.ApplyDelta(this.compensatorList[index], step);
-        num -= step;
+        remainingBalance -= step;
       }
       this.compensatorList.Clear();
     }
     this.RefreshForceDisable();
-    Gui.Assert((double) num == 0.0, "Weight not fully compensated ({0} balance)", (object) num);
+    Gui.Assert((double) remainingBalance == 0.0, "Weight not fully compensated ({0} balance)", (object) remainingBalance);
   }
 
   private void ApplyDelta(GroundTroopRepartiter repartiter, float delta)
