@@ -163,27 +163,27 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		Game.Assert(this.Fleets.Contains(fleet));
 		// The ships are copied into a new list first, because DestroyShip below removes ships from
 		// the fleet while the loop is still running.
-		List<Ship> list = null;
+		List<Ship> shipsToHeal = null;
 		if (includeHeroShip)
 		{
-			list = new List<Ship>(fleet.ShipsIncludingHero);
+			shipsToHeal = new List<Ship>(fleet.ShipsIncludingHero);
 		}
 		else
 		{
-			list = new List<Ship>(fleet.Ships);
+			shipsToHeal = new List<Ship>(fleet.Ships);
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < shipsToHeal.Count; i++)
 		{
-			Ship ship = list[i];
+			Ship ship = shipsToHeal[i];
 			Game.AssertNotNull<Ship>(ship);
 			ShipSection coreSection = ship.GetCoreSection();
 			Game.AssertNotNull<ShipSection>(coreSection);
 			// The new health is the current health plus the amount, passed as a ratio of maximum
 			// health. For example, 30 + 20 with a maximum of 100 resets to 0.5. A negative amount
 			// can damage the ship, and a ship that ends at zero health or below is destroyed.
-			float num = coreSection.GetPropertyValue(SimulationProperties.ShipSection.Health) + healthAmount;
+			float newHealth = coreSection.GetPropertyValue(SimulationProperties.ShipSection.Health) + healthAmount;
 			float propertyValue = coreSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
-			coreSection.ResetHealth(num / propertyValue);
+			coreSection.ResetHealth(newHealth / propertyValue);
 			ship.Refresh(false);
 			float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.Health);
 			if (propertyValue2 <= 0f)
@@ -232,10 +232,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			return;
 		}
 		// The fleet list is kept sorted by GUID so BinarySearch works. A negative result is the
-		// bitwise complement of the insertion index, so ~num below keeps the order. For example,
+		// bitwise complement of the insertion index, so ~searchResult below keeps the order. For example,
 		// -3 means insert at index 2.
-		int num = this.fleets.BinarySearch((Fleet match) => match.GUID.CompareTo(fleet.GUID));
-		if (num >= 0)
+		int searchResult = this.fleets.BinarySearch((Fleet match) => match.GUID.CompareTo(fleet.GUID));
+		if (searchResult >= 0)
 		{
 			Diagnostics.LogWarning("The fleet #{0} could not be added to the empire #{1} because it is already present in its list of fleets.", new object[]
 			{
@@ -246,7 +246,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// The sorted insertion must come before the owner is set and the collection-change event
 		// is raised, so listeners see a consistent list.
-		this.fleets.Insert(~num, fleet);
+		this.fleets.Insert(~searchResult, fleet);
 		fleet.Empire = this.empire;
 		this.empire.AddChild(fleet);
 		this.empire.Refresh(false);
@@ -355,13 +355,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// The outcome with the lowest Priority number among those valid for this battle wins. When
 		// two have equal priority, the one met first in database order is kept, because the test
 		// uses a strict less-than.
-		int num = int.MaxValue;
+		int bestPriority = int.MaxValue;
 		foreach (GroundBattleOutcomeDefinition groundBattleOutcomeDefinition2 in database)
 		{
-			if (groundBattleOutcomeDefinition2.Priority < num && groundBattleOutcomeDefinition2.IsValid(groundBattle, null))
+			if (groundBattleOutcomeDefinition2.Priority < bestPriority && groundBattleOutcomeDefinition2.IsValid(groundBattle, null))
 			{
 				groundBattleOutcomeDefinition = groundBattleOutcomeDefinition2;
-				num = groundBattleOutcomeDefinition2.Priority;
+				bestPriority = groundBattleOutcomeDefinition2.Priority;
 			}
 		}
 		Game.AssertNotNull<GroundBattleOutcomeDefinition>(groundBattleOutcomeDefinition);
@@ -423,13 +423,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		if (!groundBattleOutcomeDefinition.IsValid(groundBattle, null))
 		{
 			groundBattleOutcomeDefinition = null;
-			int num = int.MaxValue;
+			int bestPriority = int.MaxValue;
 			foreach (GroundBattleOutcomeDefinition groundBattleOutcomeDefinition2 in database)
 			{
-				if (groundBattleOutcomeDefinition2.Priority < num && groundBattleOutcomeDefinition2.IsValid(groundBattle, null))
+				if (groundBattleOutcomeDefinition2.Priority < bestPriority && groundBattleOutcomeDefinition2.IsValid(groundBattle, null))
 				{
 					groundBattleOutcomeDefinition = groundBattleOutcomeDefinition2;
-					num = groundBattleOutcomeDefinition2.Priority;
+					bestPriority = groundBattleOutcomeDefinition2.Priority;
 				}
 			}
 		}
@@ -580,9 +580,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// destruction and two discreet ones.
 			for (int shipIndex = hangar.Ships.Count - 1; shipIndex >= 0; shipIndex--)
 			{
-				bool flag = shipIndex == 0;
+				bool isLastShip = shipIndex == 0;
 				Ship ship = hangar.Ships[shipIndex];
-				bool discreet = !flag;
+				bool discreet = !isLastShip;
 				this.DestroyShip(ship, true, true, true, -1, discreet);
 			}
 			hangar.Empire = null;
