@@ -46,9 +46,9 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 		Game.AssertNotNull(agency);
 		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(agency2);
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
+		bool hasPrivateerFleet = false;
+		bool hasInvisibleFleet = false;
+		bool hasDetectedInvisibleFleet = false;
 		for (int i = 0; i < agency.Fleets.Count; i++)
 		{
 			Fleet fleet = agency.Fleets[i];
@@ -59,44 +59,44 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 				{
 					if (fleet.IsPrivateering)
 					{
-						flag = true;
+						hasPrivateerFleet = true;
 					}
 					else if (fleet.IsInvisible)
 					{
-						flag2 = true;
+						hasInvisibleFleet = true;
 						// An invisible fleet counts as detected when the other empire's visibility
 						// of it reaches Owned.
 						if (fleet.Visibility[otherEmpire] >= EntityVisibility.Layer.Exposed)
 						{
-							flag3 = true;
+							hasDetectedInvisibleFleet = true;
 						}
 					}
 				}
 			}
 		}
-		string text = AgeLocalizer.Instance.LocalizeString(effectDescription);
+		string effectDescriptionText = AgeLocalizer.Instance.LocalizeString(effectDescription);
 		// The player choosing sees every warning; the other side is told only about invisible
 		// fleets it has detected.
 		if (Gui.PlayerEmpire == empireWithChoice)
 		{
-			if (flag)
+			if (hasPrivateerFleet)
 			{
-				text = text + "\n\n" + AgeLocalizer.Instance.LocalizeString(effectPrivateer);
+				effectDescriptionText = effectDescriptionText + "\n\n" + AgeLocalizer.Instance.LocalizeString(effectPrivateer);
 			}
-			if (flag2)
+			if (hasInvisibleFleet)
 			{
-				text = text + "\n\n" + AgeLocalizer.Instance.LocalizeString(effectInvisible);
-				if (flag3)
+				effectDescriptionText = effectDescriptionText + "\n\n" + AgeLocalizer.Instance.LocalizeString(effectInvisible);
+				if (hasDetectedInvisibleFleet)
 				{
-					text = text + " " + AgeLocalizer.Instance.LocalizeString(effectDetectedInvisible);
+					effectDescriptionText = effectDescriptionText + " " + AgeLocalizer.Instance.LocalizeString(effectDetectedInvisible);
 				}
 			}
 		}
-		else if (flag3)
+		else if (hasDetectedInvisibleFleet)
 		{
-			text = text + "\n\n" + AgeLocalizer.Instance.LocalizeString(effectInvisible) + " " + AgeLocalizer.Instance.LocalizeString(effectDetectedInvisible);
+			effectDescriptionText = effectDescriptionText + "\n\n" + AgeLocalizer.Instance.LocalizeString(effectInvisible) + " " + AgeLocalizer.Instance.LocalizeString(effectDetectedInvisible);
 		}
-		effectDescriptions.Add(text);
+		effectDescriptions.Add(effectDescriptionText);
 	}
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
@@ -154,15 +154,15 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 					// search below runs only when the empire has no systems.
 					if (agency2.ColonizedStarSystems.Count > 0)
 					{
-						float num = float.MaxValue;
+						float nearestDistance = float.MaxValue;
 						for (int j = 0; j < agency2.ColonizedStarSystems.Count; j++)
 						{
 							ColonizedStarSystem colonizedStarSystem = agency2.ColonizedStarSystems[j];
-							float num2 = GalaxyPosition.Distance(fleet.GalaxyPosition, colonizedStarSystem.GalaxyPosition);
-							if (num2 < num)
+							float systemDistance = GalaxyPosition.Distance(fleet.GalaxyPosition, colonizedStarSystem.GalaxyPosition);
+							if (systemDistance < nearestDistance)
 							{
 								nextValidNodePosition = colonizedStarSystem.NodePosition;
-								num = num2;
+								nearestDistance = systemDistance;
 							}
 						}
 					}
