@@ -41,12 +41,12 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 			{
 				return this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
 			}
-			float num;
-			float num2;
+			float minGrowth;
+			float maxGrowth;
 			// Growth is shown relative to the lower limit, so stock 30 with limits 20 and 50 shows
 			// 10 of 30.
-			this.ColonizedStarSystem.GetGrowthLimits(out num, out num2);
-			return this.ColonizedStarSystem.SystemGrowthStock - num;
+			this.ColonizedStarSystem.GetGrowthLimits(out minGrowth, out maxGrowth);
+			return this.ColonizedStarSystem.SystemGrowthStock - minGrowth;
 		}
 	}
 
@@ -58,10 +58,10 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 			{
 				return this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
 			}
-			float num;
-			float num2;
-			this.ColonizedStarSystem.GetGrowthLimits(out num, out num2);
-			return num2 - num;
+			float minGrowth;
+			float maxGrowth;
+			this.ColonizedStarSystem.GetGrowthLimits(out minGrowth, out maxGrowth);
+			return maxGrowth - minGrowth;
 		}
 	}
 
@@ -73,22 +73,22 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 			{
 				return 0f;
 			}
-			float num;
+			float netGrowth;
 			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount > 0)
 			{
-				num = this.ColonizedStarSystem.NetSystemGrowth;
+				netGrowth = this.ColonizedStarSystem.NetSystemGrowth;
 			}
 			else
 			{
-				num = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+				netGrowth = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
 			}
 			// A full system that cannot create population on ghosts never shows positive growth;
 			// negative values still pass through.
 			if (this.ColonizedStarSystem.PopulationCount >= this.ColonizedStarSystem.MaximumPopulationCount && !this.ColonizedStarSystem.CanCreatePopulationOnGhosts())
 			{
-				num = Math.Min(num, 0f);
+				netGrowth = Math.Min(netGrowth, 0f);
 			}
-			return num;
+			return netGrowth;
 		}
 	}
 
