@@ -52,12 +52,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // notifies nothing, since the old ratio is no longer below 50.
             for (int i = 0; i < discoveryMilestones.Length; i++)
             {
-                int num = discoveryMilestones[i];
-                if (nodesExplorationProgressRatio < (float)num && nodesExplorationProgressRatio2 >= (float)num)
+                int milestonePercent = discoveryMilestones[i];
+                if (nodesExplorationProgressRatio < (float)milestonePercent && nodesExplorationProgressRatio2 >= (float)milestonePercent)
                 {
                     Cyrotor.Unity.Event.IEventService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
                     global::Game.AssertNotNull(service);
-                    service.Notify(new EventGalaxyDiscoveryMilestoneReached(this.empire, num));
+                    service.Notify(new EventGalaxyDiscoveryMilestoneReached(this.empire, milestonePercent));
                 }
             }
         }
@@ -453,14 +453,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // The diplomatic multiplier defaults to 1 when there is no foreign-affairs agency or no
         // diplomatic object. For example, a foe gain of 2 with a multiplier of 1.5 gives 3.
-        float num = 1f;
+        float conversionGainMultiplier = 1f;
         DepartmentOfForeignAffairs agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfForeignAffairs>();
         if (agency != null)
         {
             Cyrotor.Unity.Simulation.SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
             if (diplomaticEmpireSimulationObject != null)
             {
-                num = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.InfluenceConversionGainMultiplier);
+                conversionGainMultiplier = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.InfluenceConversionGainMultiplier);
             }
         }
         ColonizedStarSystem systemWhichInfluences = colonizedStarSystem.Node.SystemWhichInfluences;
@@ -480,17 +480,17 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 {
                     case ColonizedStarSystem.ColonizedInfluenceState.Owner:
                     case ColonizedStarSystem.ColonizedInfluenceState.OwnerFriend:
-                        return this.ComputeInfluenceConversionGain_Friend(colonizedStarSystem, systemWhichInfluences) * num;
+                        return this.ComputeInfluenceConversionGain_Friend(colonizedStarSystem, systemWhichInfluences) * conversionGainMultiplier;
                     case ColonizedStarSystem.ColonizedInfluenceState.None:
-                        return this.ComputeInfluenceConversionGain_Neutral(colonizedStarSystem, systemWhichInfluences) * num;
+                        return this.ComputeInfluenceConversionGain_Neutral(colonizedStarSystem, systemWhichInfluences) * conversionGainMultiplier;
                     case ColonizedStarSystem.ColonizedInfluenceState.OwnerFoe:
-                        return this.ComputeInfluenceConversionGain_Foe(colonizedStarSystem, systemWhichInfluences) * num;
+                        return this.ComputeInfluenceConversionGain_Foe(colonizedStarSystem, systemWhichInfluences) * conversionGainMultiplier;
                 }
             }
         }
         // This fallback also covers the case where a third empire, neither the owner nor
         // otherEmpire, holds the influence.
-        return this.ComputeInfluenceConversionGain_None(colonizedStarSystem) * num;
+        return this.ComputeInfluenceConversionGain_None(colonizedStarSystem) * conversionGainMultiplier;
     }
 
     public void GetPopulationConsumptionValues(ColonizedStarSystem colonizedStarSystem, ColonizedStarSystem systemWhichInfluences, out float lifeforceAmount, out Cyrotor.StaticString populationName)
@@ -631,12 +631,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     {
         System.Collections.Generic.Dictionary<GameEntityGUID, float> dictionary = new System.Collections.Generic.Dictionary<GameEntityGUID, float>();
         influenceCost = 0f;
-        float num = this.CalculateEnrollCosts(ref influenceCost, ref dictionary);
+        float enrollCost = this.CalculateEnrollCosts(ref influenceCost, ref dictionary);
         empireGrowthCost = 0f;
         foreach (System.Collections.Generic.KeyValuePair<GameEntityGUID, float> keyValuePair in dictionary)
         {
             empireGrowthCost += keyValuePair.Value;
         }
-        return num;
+        return enrollCost;
     }
 }
