@@ -205,30 +205,30 @@ public class DepartmentOfLabour : Agency, IGameStateUpdatable<GameServerState_Tu
 
     public T[] GetEntityActionsByEntityAndType<T>(IGameEntity entity) where T : EntityAction
     {
-        List<T> list = new List<T>();
+        List<T> matchingActions = new List<T>();
         for (int i = this.entityActions.Count - 1; i >= 0; i--)
         {
             EntityAction entityAction = this.entityActions[i];
             if (entityAction.Initiator == entity && entityAction is T)
             {
-                list.Add((T)entityAction);
+                matchingActions.Add((T)entityAction);
             }
         }
-        return list.ToArray();
+        return matchingActions.ToArray();
     }
 
     public T[] GetEntityActionsByType<T>() where T : EntityAction
     {
-        List<T> list = new List<T>();
+        List<T> matchingActions = new List<T>();
         for (int i = this.entityActions.Count - 1; i >= 0; i--)
         {
             EntityAction entityAction = this.entityActions[i];
             if (entityAction is T)
             {
-                list.Add((T)entityAction);
+                matchingActions.Add((T)entityAction);
             }
         }
-        return list.ToArray();
+        return matchingActions.ToArray();
     }
 
     public IEnumerable<T> GetEntityActionsType<T>() where T : EntityAction
@@ -1292,16 +1292,16 @@ public class DepartmentOfLabour : Agency, IGameStateUpdatable<GameServerState_Tu
                     continue;
                 }
 
-                bool flag = false;
+                bool hasMatchingFlag = false;
                 for (int k = 0; k < entityActionCancelFlag.Flags.Count; k++)
                 {
                     if (entityAction.Definition.Flags.Contains(entityActionCancelFlag.Flags[k]))
                     {
-                        flag = true;
+                        hasMatchingFlag = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!hasMatchingFlag)
                 {
                     continue;
                 }
@@ -1328,16 +1328,16 @@ public class DepartmentOfLabour : Agency, IGameStateUpdatable<GameServerState_Tu
             {
                 continue;
             }
-            bool flag = false;
+            bool hasMatchingFlag = false;
             for (int j = 0; j < cancelFlag.Flags.Count; j++)
             {
                 if (entityAction.Definition.Flags.Contains(cancelFlag.Flags[j]))
                 {
-                    flag = true;
+                    hasMatchingFlag = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!hasMatchingFlag)
             {
                 continue;
             }
