@@ -132,8 +132,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					{
 						GameClient.Log("Download game message has been responded to by server.");
 						string directoryPath = string.Empty;
-						string text = string.Empty;
-						string text2 = string.Empty;
+						string fileExtension = string.Empty;
+						string saveFileName = string.Empty;
 						ILocalizationService service2 = Cyrotor.Unity.Framework.Services.GetService<ILocalizationService>();
 						GameClientDownloadGameMessage.SaveType requestedSaveType = gameServerDownloadGameResponseMessage.RequestedSaveType;
 						if (requestedSaveType != GameClientDownloadGameMessage.SaveType.InitialGameState)
@@ -141,18 +141,18 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 							if (requestedSaveType == GameClientDownloadGameMessage.SaveType.LastAutoSave)
 							{
 								directoryPath = GameApplication.CurrentGameSaveDirectory;
-								text2 = "AutoSave";
-								text = ".sav";
+								saveFileName = "AutoSave";
+								fileExtension = ".sav";
 								// The returned number is appended to the name. For example, 3
 								// gives "AutoSave 3".
-								int num = service.ProcessIncremental(directoryPath, text2);
-								text2 = string.Format("{0} {1}", text2, num);
+								int autoSaveNumber = service.ProcessIncremental(directoryPath, saveFileName);
+								saveFileName = string.Format("{0} {1}", saveFileName, autoSaveNumber);
 							}
 							else if (requestedSaveType == GameClientDownloadGameMessage.SaveType.OnUserRequest)
 							{
 								directoryPath = GameApplication.CurrentGameSaveDirectory;
-								text2 = gameServerDownloadGameResponseMessage.Title;
-								text = ".sav";
+								saveFileName = gameServerDownloadGameResponseMessage.Title;
+								fileExtension = ".sav";
 							}
 							else
 							{
@@ -161,50 +161,50 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 									throw new ArgumentOutOfRangeException();
 								}
 								directoryPath = GameApplication.CurrentGameSaveDirectory;
-								text2 = gameServerDownloadGameResponseMessage.Title;
-								text = ".sav";
-								if (service2 != null && text2.StartsWith("%"))
+								saveFileName = gameServerDownloadGameResponseMessage.Title;
+								fileExtension = ".sav";
+								if (service2 != null && saveFileName.StartsWith("%"))
 								{
-									text2 = service2.Localize(text2, "Game ended at turn $Turn", null);
+									saveFileName = service2.Localize(saveFileName, "Game ended at turn $Turn", null);
 								}
 								// The turn fills {0} in the title. For example, "Game ended at
 								// turn {0}" at turn 120 gives "Game ended at turn 120".
-								text2 = string.Format(text2, this.Game.Turn.ToString());
+								saveFileName = string.Format(saveFileName, this.Game.Turn.ToString());
 							}
 						}
 						else
 						{
 							directoryPath = Cyrotor.Unity.Framework.Application.TempDirectory;
-							text2 = "%DownloadSaveFileName";
-							text = ".sav";
+							saveFileName = "%DownloadSaveFileName";
+							fileExtension = ".sav";
 						}
 						// Any name still starting with '%' is localized, with "QuickSave" as the
 						// fallback text. This covers the initial-state "%DownloadSaveFileName".
 						// Without a localization service the raw key becomes the file name.
-						if (service2 != null && text2.StartsWith("%"))
+						if (service2 != null && saveFileName.StartsWith("%"))
 						{
-							text2 = service2.Localize(text2, "QuickSave", null);
+							saveFileName = service2.Localize(saveFileName, "QuickSave", null);
 						}
-						string text3 = Path.Combine(directoryPath, text2) + text;
+						string saveFilePath = Path.Combine(directoryPath, saveFileName) + fileExtension;
 						// The title comes from the server message, so the combined path can point
 						// outside the save directory. Such a file is never written and the case
 						// ends here.
-						if (!GameClient.IsPathInsideDirectory(text3, directoryPath))
+						if (!GameClient.IsPathInsideDirectory(saveFilePath, directoryPath))
 						{
 							Network.LogError("Downloaded game file name '{0}' does not resolve inside the save directory.", new object[]
 							{
-								text2
+								saveFileName
 							});
 							break;
 						}
-						File.WriteAllBytes(text3, gameServerDownloadGameResponseMessage.Binary);
+						File.WriteAllBytes(saveFilePath, gameServerDownloadGameResponseMessage.Binary);
 						GameClient.Log("Game saved @ '{0}'", new object[]
 						{
-							text3
+							saveFilePath
 						});
 						// The descriptor is read back from the written file and becomes the
 						// service's current one.
-						GameSaveDescriptor gameSaveDescriptor = service.RetrieveGameSaveDescriptor(text3);
+						GameSaveDescriptor gameSaveDescriptor = service.RetrieveGameSaveDescriptor(saveFilePath);
 						service.GameSaveDescriptor = gameSaveDescriptor;
 					}
 				}
@@ -230,22 +230,22 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					// -1 means the empire index is unknown. The player repository is tried once
 					// the game is initialized, and the lobby slot index after that. Progress is
 					// recorded only when an index of 0 or more is found.
-					int num2 = -1;
+					int playerEmpireIndex = -1;
 					if (this.Game != null && this.Game.HasBeenInitialized)
 					{
 						this.ProcessPlayerUpdateMessage(gameServerPlayerUpdateMessage);
 						Player playerBySteamID = this.PayerRepository.Target.GetPlayerBySteamID(gameServerPlayerUpdateMessage.SteamIDUser);
-						num2 = ((playerBySteamID != null) ? playerBySteamID.Empire.Index : -1);
+						playerEmpireIndex = ((playerBySteamID != null) ? playerBySteamID.Empire.Index : -1);
 					}
-					if (num2 == -1)
+					if (playerEmpireIndex == -1)
 					{
 						LobbySlot bySteamID = this.Session.GetBySteamID(gameServerPlayerUpdateMessage.SteamIDUser);
 						if (bySteamID != null)
 						{
-							num2 = bySteamID.Index;
+							playerEmpireIndex = bySteamID.Index;
 							GameClient.Log("Empire index unset. Retrieved #{0} from lobby slot.", new object[]
 							{
-								num2
+								playerEmpireIndex
 							});
 						}
 						else
@@ -253,9 +253,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 							GameClient.LogWarning("Empire index unset. Could not be retrieved from lobbySlot.", new object[0]);
 						}
 					}
-					if (num2 >= 0)
+					if (playerEmpireIndex >= 0)
 					{
-						Cyrotor.Diagnostics.MultiplayerProgress.SetProgress(gameServerPlayerUpdateMessage.SteamIDUser, num2, gameServerPlayerUpdateMessage.AssemblyQualifiedName.TypeNameFromAssemblyQualifiedName());
+						Cyrotor.Diagnostics.MultiplayerProgress.SetProgress(gameServerPlayerUpdateMessage.SteamIDUser, playerEmpireIndex, gameServerPlayerUpdateMessage.AssemblyQualifiedName.TypeNameFromAssemblyQualifiedName());
 					}
 				}
 				break;
