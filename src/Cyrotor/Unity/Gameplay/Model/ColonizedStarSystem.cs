@@ -297,7 +297,7 @@
                 // Remaining decay work is one unit per population plus one per destructible
                 // improvement, plus one for a bound Citadel. Example: 4 populations, 3
                 // improvements, a Citadel and a rate of 2 give ceil(8 / 2) = 4 turns.
-                var num = (float)(this.PopulationCount + this.GetDestructibleImprovementsCount());
+                var remainingDecayWork = (float)(this.PopulationCount + this.GetDestructibleImprovementsCount());
                 var propertyValue = this.GetPropertyValue(SimulationProperties.StarSystem.LostSystemDecayRate);
                 // A rate of zero or less means decay never finishes, so int.MaxValue is returned
                 // instead of dividing by zero or by a negative number.
@@ -307,9 +307,9 @@
                 }
                 if (this.Citadel != null)
                 {
-                    num += 1f;
+                    remainingDecayWork += 1f;
                 }
-                return (int)Math.Ceiling((double)(num / propertyValue));
+                return (int)Math.Ceiling((double)(remainingDecayWork / propertyValue));
             }
         }
 
@@ -399,8 +399,8 @@
             }
             // The decay rate is rounded to a whole number of decay steps for this turn. A rate of
             // 2.6 gives 3 steps, and a rate below 0.5 gives none.
-            int num = (int)Math.Round((double)this.GetPropertyValue(SimulationProperties.StarSystem.LostSystemDecayRate));
-            for (int i = 0; i < num; i++)
+            int decayStepCount = (int)Math.Round((double)this.GetPropertyValue(SimulationProperties.StarSystem.LostSystemDecayRate));
+            for (int i = 0; i < decayStepCount; i++)
             {
                 // Steps alternate between improvements and populations, and the flag keeps its
                 // value across turns, so with one step per turn the two kinds are still taken in
@@ -610,10 +610,10 @@
                 {
                     // A positive cooldown, rounded up, blocks the hack, and the number of turns is
                     // reported with the failure. A diplomacy value of 0.2 still blocks for 1 turn.
-                    int num = (int)Math.Ceiling((double)diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeHackIsAllowed));
-                    if (num > 0)
+                    int turnsBeforeHackIsAllowed = (int)Math.Ceiling((double)diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeHackIsAllowed));
+                    if (turnsBeforeHackIsAllowed > 0)
                     {
-                        FailureInfo.Add(FailureFlags.CannotHackBecauseContextualDiplomacy, num, failureInfos);
+                        FailureInfo.Add(FailureFlags.CannotHackBecauseContextualDiplomacy, turnsBeforeHackIsAllowed, failureInfos);
                         return false;
                     }
                 }
@@ -845,9 +845,9 @@
 
         private float GetNextPopulationGrowthStock()
         {
-            float num;
+            float minimumGrowth;
             float result;
-            this.GetGrowthLimits(out num, out result);
+            this.GetGrowthLimits(out minimumGrowth, out result);
             return result;
         }
 
