@@ -59,14 +59,14 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
         {
             this.orderUpdateEffectZone = new OrderUpdateEffectZone();
         }
-        bool flag = false;
+        bool anyTargetDirty = false;
         // If any target moved or changed, every zone with a positive radius has to be checked
         // again, even zones that are not dirty themselves.
         for (int i = 0; i < this.effectZoneTargets.Count; i++)
         {
             if (this.effectZoneTargets[i].EffectZoneTargetDirty)
             {
-                flag = true;
+                anyTargetDirty = true;
                 break;
             }
         }
@@ -79,7 +79,7 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
                 float effectZoneRadius = effectZone.EffectZoneRadius;
                 if (effectZoneRadius > 0f)
                 {
-                    if (effectZone.EffectZoneDirty || flag)
+                    if (effectZone.EffectZoneDirty || anyTargetDirty)
                     {
                         for (int k = 0; k < this.effectZoneTargets.Count; k++)
                         {
@@ -88,16 +88,16 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
                             // dirty zone checks every target.
                             if (effectZoneTarget.EffectZoneTargetDirty || effectZone.EffectZoneDirty)
                             {
-                                float num = effectZoneProvider.GalaxyPosition.X - effectZoneTarget.GalaxyPosition.X;
-                                float num2 = effectZoneProvider.GalaxyPosition.Y - effectZoneTarget.GalaxyPosition.Y;
+                                float deltaX = effectZoneProvider.GalaxyPosition.X - effectZoneTarget.GalaxyPosition.X;
+                                float deltaY = effectZoneProvider.GalaxyPosition.Y - effectZoneTarget.GalaxyPosition.Y;
                                 // The squares are compared so no square root is needed. For
                                 // example, a distance of (3, 4) gives 25, which is inside a radius
                                 // of 5 (25).
-                                bool flag2 = num * num + num2 * num2 <= effectZoneRadius * effectZoneRadius;
-                                bool flag3 = effectZone.ServerTargets.Contains(effectZoneTarget);
-                                if (flag2)
+                                bool isInRange = deltaX * deltaX + deltaY * deltaY <= effectZoneRadius * effectZoneRadius;
+                                bool isAlreadyTarget = effectZone.ServerTargets.Contains(effectZoneTarget);
+                                if (isInRange)
                                 {
-                                    if (!flag3)
+                                    if (!isAlreadyTarget)
                                     {
                                         this.orderUpdateEffectZone.Operations.Add(new OrderUpdateEffectZone.EffectZoneOperation(effectZoneProvider.GUID, effectZoneTarget.GUID, OrderUpdateEffectZone.EffectZoneOperation.OperationType.AddToZone));
                                         // ServerTargets is updated straight away so that the same
@@ -118,7 +118,7 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
                                 }
                                 else
                                 {
-                                    if (flag3)
+                                    if (isAlreadyTarget)
                                     {
                                         this.orderUpdateEffectZone.Operations.Add(new OrderUpdateEffectZone.EffectZoneOperation(effectZoneProvider.GUID, effectZoneTarget.GUID, OrderUpdateEffectZone.EffectZoneOperation.OperationType.RemoveFromZone));
                                         effectZone.ServerTargets.Remove(effectZoneTarget);
