@@ -284,40 +284,40 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 		// ones, then the highlighted preview. The overcap scan below flags the providers whose
 		// running total crosses the maximum, so the entries that come last in this order are the
 		// ones reported.
-		List<IProcessingPowerAllocationProvider> list = new List<IProcessingPowerAllocationProvider>();
+		List<IProcessingPowerAllocationProvider> allocationProviders = new List<IProcessingPowerAllocationProvider>();
 		ReadOnlyCollection<HackingBeacon> empireHackingBeacons = this.hackingService.GetEmpireHackingBeacons(base.Empire);
-		foreach (HackingBeacon item in empireHackingBeacons)
+		foreach (HackingBeacon hackingBeacon in empireHackingBeacons)
 		{
-			list.Add(new GuiHackingBeacon(item));
+			allocationProviders.Add(new GuiHackingBeacon(hackingBeacon));
 		}
 		IEnumerable<HackingOperationBackdoor> empireBackdoors = this.hackingService.GetEmpireBackdoors(base.Empire);
-		foreach (HackingOperationBackdoor item2 in empireBackdoors)
+		foreach (HackingOperationBackdoor backdoor in empireBackdoors)
 		{
-			list.Add(new GuiHackingOperationBackdoor(item2));
+			allocationProviders.Add(new GuiHackingOperationBackdoor(backdoor));
 		}
 		ReadOnlyCollection<HackingProgram> empireHackingPrograms = this.hackingService.GetEmpireHackingPrograms(base.Empire);
 		for (int i = 0; i < empireHackingPrograms.Count; i++)
 		{
 			if (empireHackingPrograms[i].IsAllocated)
 			{
-				list.Add(new GuiHackingProgram(empireHackingPrograms[i]));
+				allocationProviders.Add(new GuiHackingProgram(empireHackingPrograms[i]));
 			}
 		}
 		for (int j = 0; j < empireHackingPrograms.Count; j++)
 		{
 			if (!empireHackingPrograms[j].IsAllocated)
 			{
-				list.Add(new GuiHackingProgram(empireHackingPrograms[j]));
+				allocationProviders.Add(new GuiHackingProgram(empireHackingPrograms[j]));
 			}
 		}
 		// The highlighted program is appended as a preview even if it is already in the list, so
 		// its cost counts toward the total.
 		if (this.HighlightedGuiProgram != null)
 		{
-			list.Add(this.HighlightedGuiProgram);
+			allocationProviders.Add(this.HighlightedGuiProgram);
 		}
-		this.AllocatedProcessingPowerCellTable.ReserveChildren(list.Count, this.AllocatedProcessingPowerCellPrefab, "AllocatedPowerCell");
-		this.AllocatedProcessingPowerCellTable.RefreshChildrenIList(list, new AgeTransform.RefreshTableItem<IProcessingPowerAllocationProvider>(this.RefreshAllocatedProcessingPowerCell));
+		this.AllocatedProcessingPowerCellTable.ReserveChildren(allocationProviders.Count, this.AllocatedProcessingPowerCellPrefab, "AllocatedPowerCell");
+		this.AllocatedProcessingPowerCellTable.RefreshChildrenIList(allocationProviders, new AgeTransform.RefreshTableItem<IProcessingPowerAllocationProvider>(this.RefreshAllocatedProcessingPowerCell));
 		this.AllocatedProcessingPowerCellTable.ArrangeChildren(false);
 		// Every visible cell gets the same solid white background texture after the table has been
 		// refreshed and arranged.
@@ -329,18 +329,18 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 				component.Background.Image = AgeManager.Instance.FindDynamicTexture("SolidColorWhiteE", false, false);
 			}
 		}
-		float num = 0f;
+		float runningAllocation = 0f;
 		this.overcappingAllocationProviders.Clear();
 		// Running sum in list order; once it passes the maximum, every later provider is counted
 		// as overcapping too. Example: max 10 with costs 4, 5, 3 flags only the third (running
 		// total 12).
-		for (int l = 0; l < list.Count; l++)
+		for (int l = 0; l < allocationProviders.Count; l++)
 		{
-			IProcessingPowerAllocationProvider item3 = list[l];
-			num += item3.ProcessingPowerAllocation;
-			if (num > this.processingPowerMaxValue)
+			IProcessingPowerAllocationProvider allocationProvider = allocationProviders[l];
+			runningAllocation += allocationProvider.ProcessingPowerAllocation;
+			if (runningAllocation > this.processingPowerMaxValue)
 			{
-				this.overcappingAllocationProviders.Add(item3);
+				this.overcappingAllocationProviders.Add(allocationProvider);
 			}
 		}
 		this.ProcessingPowerOvercapWarning.Visible = (this.overcappingAllocationProviders.Count > 0);
@@ -395,11 +395,11 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 		this.HackingOperationLinesTable.ArrangeChildren(false);
 		this.HackingOperationsGroup.ArrangeChildren(false);
 		// The count label shows only non-trace operations against the empire's maximum.
-		int num = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
+		int maximumOperationsCount = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
 		this.HackingOperationsLabel.Text = Gui.Localize("%HackingOperationsCountTitle", new object[]
 		{
 			Gui.HighlightText(this.hackingOperations.Count.ToString()),
-			Gui.HighlightText(num.ToString())
+			Gui.HighlightText(maximumOperationsCount.ToString())
 		});
 		// The trace group is shown only when it has lines, so an empty trace section takes no
 		// space.
@@ -441,10 +441,10 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 		{
 			return;
 		}
-		int num = Input.GetKey(KeyCode.LeftShift) ? -1 : 1;
-		float num2 = base.Empire.SimulationObject.GetPropertyBaseValue(SimulationProperties.Empire.EmpireProcessingPowerStock) + (float)(num * 10);
+		int stepSign = Input.GetKey(KeyCode.LeftShift) ? -1 : 1;
+		float newProcessingPowerStock = base.Empire.SimulationObject.GetPropertyBaseValue(SimulationProperties.Empire.EmpireProcessingPowerStock) + (float)(stepSign * 10);
 		OrderSetSimulationProperty orderSetSimulationProperty = new OrderSetSimulationProperty();
-		orderSetSimulationProperty.Add(Gui.PlayerEmpire.GUID, SimulationProperties.Empire.EmpireProcessingPowerStock, num2);
+		orderSetSimulationProperty.Add(Gui.PlayerEmpire.GUID, SimulationProperties.Empire.EmpireProcessingPowerStock, newProcessingPowerStock);
 		Gui.GetActivePlayerController().PostOrder(orderSetSimulationProperty, new EventHandler<TicketRaisedEventArgs>(this.OnTicketRaised));
 	}
 
