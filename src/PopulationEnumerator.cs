@@ -134,7 +134,7 @@ public class PopulationEnumerator : GuiPanel
         {
             // The group being dragged is shown minus the dragged quantity, so the source looks
             // already emptied.
-            int num = (DragInfo.DragInProgress && DragInfo.GuiPopulation.Population == population) ? (population.Count - DragInfo.Quantity) : population.Count;
+            int shownCount = (DragInfo.DragInProgress && DragInfo.GuiPopulation.Population == population) ? (population.Count - DragInfo.Quantity) : population.Count;
             PopulationEmpire empire = null;
             if (agency != null)
             {
@@ -143,21 +143,21 @@ public class PopulationEnumerator : GuiPanel
             }
             // One shared item per group; its repeated reference lets markers and separators detect
             // group boundaries.
-            GuiPopulation item = new GuiPopulation(population, empire, (this.populationOwner != null) ? this.populationOwner.Empire : null);
-            for (int i = 0; i < num; i++)
+            GuiPopulation groupGuiPopulation = new GuiPopulation(population, empire, (this.populationOwner != null) ? this.populationOwner.Empire : null);
+            for (int i = 0; i < shownCount; i++)
             {
-                this.guiPopulations.Add(item);
+                this.guiPopulations.Add(groupGuiPopulation);
             }
         }
         // Remaining slots are filled with null entries for empty markers, reduced by any
         // quantity dragged from this owner.
-        int num3 = this.populationCount;
+        int occupiedSlotCount = this.populationCount;
         if (DragInfo.DragInProgress && (DragInfo.SourcePopulationOwner == this.populationOwner))
         {
-            num3 -= DragInfo.Quantity;
+            occupiedSlotCount -= DragInfo.Quantity;
         }
         // Slots beyond the maximum, up to the base maximum, are the locked ones.
-        for (int j = num3; j < Mathf.Max(this.populationMaxCount, this.populationBaseMaxCount); j++)
+        for (int j = occupiedSlotCount; j < Mathf.Max(this.populationMaxCount, this.populationBaseMaxCount); j++)
         {
             this.guiPopulations.Add(null);
         }
@@ -278,20 +278,20 @@ public class PopulationEnumerator : GuiPanel
     /// </summary>
     protected virtual void ShowPopulationMarkers()
     {
-        int num = 1;
-        GuiPopulation item = null;
+        int markerRank = 1;
+        GuiPopulation previousGuiPopulation = null;
         for (int i = 0; i < this.guiPopulations.Count; i++)
         {
-            if (this.guiPopulations[i] != item)
+            if (this.guiPopulations[i] != previousGuiPopulation)
             {
-                item = this.guiPopulations[i];
-                num = (item != null) ? item.GetCount() : 1;
+                previousGuiPopulation = this.guiPopulations[i];
+                markerRank = (previousGuiPopulation != null) ? previousGuiPopulation.GetCount() : 1;
             }
             else
             {
-                num--;
+                markerRank--;
             }
-            PopulationMarker component = this.RetrievePopulationMarker(this.guiPopulations[i], num, i);
+            PopulationMarker component = this.RetrievePopulationMarker(this.guiPopulations[i], markerRank, i);
             // Sibling order follows slot order so that sorting the container keeps the list's
             // order.
             component.transform.SetSiblingIndex(i);
