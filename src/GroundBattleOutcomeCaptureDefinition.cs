@@ -41,14 +41,14 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
         // this node is in the Lost state. Otherwise the option is discarded.
         if (groundBattle.AttackerEmpire.HasGhostSystems && groundBattle.DefenderColonizedStarSystem.State != StarSystemState.Ghost)
         {
-            bool flag = false;
+            bool hasLostStarSystem = false;
             DepartmentOfTheInterior agency = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheInterior>();
             if (agency != null)
             {
                 starSystem = agency.GetStarSystem(groundBattle.DefenderColonizedStarSystem.NodePosition, true);
-                flag = starSystem != null && starSystem.State == StarSystemState.Lost;
+                hasLostStarSystem = starSystem != null && starSystem.State == StarSystemState.Lost;
             }
-            if (!flag)
+            if (!hasLostStarSystem)
             {
                 FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
                 return false;
@@ -93,18 +93,18 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
     /// </summary>
     public override void ServerApplyEffects(GroundBattle groundBattle, PlayerController serverPlayerController)
     {
-        List<StaticString> list = new List<StaticString>();
-        List<StaticString> list2 = new List<StaticString>();
+        List<StaticString> attackerSystemDescriptors = new List<StaticString>();
+        List<StaticString> defenderSystemDescriptors = new List<StaticString>();
         IDatabase<GroundBattleStrategyDefinition> database = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
         Game.AssertNotNull(database);
-        StaticString[] array = new StaticString[2]
+        StaticString[] strategyNames = new StaticString[2]
         {
             groundBattle.AttackerStrategy,
             groundBattle.DefenderStrategy
         };
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < strategyNames.Length; i++)
         {
-            StaticString strategyName = array[i];
+            StaticString strategyName = strategyNames[i];
             GroundBattleStrategyDefinition value;
             if (!database.TryGetValue(strategyName, out value))
             {
@@ -122,11 +122,11 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
                 {
                     if ((int)invasionEffect.Opponent == 0)
                     {
-                        list.Add(invasionEffect.EffectDescriptors[k].Name);
+                        attackerSystemDescriptors.Add(invasionEffect.EffectDescriptors[k].Name);
                     }
                     else
                     {
-                        list2.Add(invasionEffect.EffectDescriptors[k].Name);
+                        defenderSystemDescriptors.Add(invasionEffect.EffectDescriptors[k].Name);
                     }
                 }
             }
@@ -134,7 +134,7 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
 
         // The capture is done through an order so it runs in the ordered pipeline rather than
         // being applied directly here.
-        Order order = new OrderCaptureStarSystemWithGroundBattle(groundBattle.DefenderEmpire.Index, groundBattle.DefenderColonizedStarSystem, groundBattle.AttackerEmpire, groundBattle.DisplayedAttackerEmpire, list.ToArray(), list2.ToArray());
+        Order order = new OrderCaptureStarSystemWithGroundBattle(groundBattle.DefenderEmpire.Index, groundBattle.DefenderColonizedStarSystem, groundBattle.AttackerEmpire, groundBattle.DisplayedAttackerEmpire, attackerSystemDescriptors.ToArray(), defenderSystemDescriptors.ToArray());
         serverPlayerController.PostOrder(order);
     }
 
@@ -159,33 +159,33 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
     public override string GetDescription(GroundBattle groundBattle)
     {
         string localizedName = groundBattle.DefenderColonizedStarSystem.LocalizedName;
-        string text = Gui.Localize(Gui.GetDescription(Name), (object)localizedName);
+        string descriptionText = Gui.Localize(Gui.GetDescription(Name), (object)localizedName);
         string formattedLosses = GetFormattedLosses(groundBattle);
         if (!string.IsNullOrEmpty(formattedLosses))
         {
-            text = text + "\n" + formattedLosses;
+            descriptionText = descriptionText + "\n" + formattedLosses;
         }
         string formattedOwnershipLoss = GetFormattedOwnershipLoss(groundBattle);
         if (!string.IsNullOrEmpty(formattedOwnershipLoss))
         {
-            text = text + "\n" + formattedOwnershipLoss;
+            descriptionText = descriptionText + "\n" + formattedOwnershipLoss;
         }
         string formattedTemporaryEffect = GetFormattedTemporaryEffect(groundBattle);
         if (!string.IsNullOrEmpty(formattedTemporaryEffect))
         {
-            text = text + "\n" + formattedTemporaryEffect;
+            descriptionText = descriptionText + "\n" + formattedTemporaryEffect;
         }
         string formattedMovementLoss = GetFormattedMovementLoss(groundBattle);
         if (!string.IsNullOrEmpty(formattedMovementLoss))
         {
-            text = text + "\n" + formattedMovementLoss;
+            descriptionText = descriptionText + "\n" + formattedMovementLoss;
         }
         if (groundBattle.AttackerEmpire.KillForeignPopulationOnInvade)
         {
             ColonizedStarSystem defenderColonizedStarSystem = groundBattle.DefenderColonizedStarSystem;
             DepartmentOfTheInterior agency = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheInterior>();
             Game.AssertNotNull(agency);
-            int num = 0;
+            int killedPopulationCount = 0;
             // Counts foreign population that the attacker will kill. A population counts only if
             // its affinity is not already among the attacker's own populations and it is not
             // unmovable.
@@ -197,14 +197,14 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
                     StaticString affinity = value.Affinity;
                     if (!agency.PopulationsByAffinity.ContainsKey(affinity) && !value.IsUnmovable)
                     {
-                        num += value.Count;
+                        killedPopulationCount += value.Count;
                     }
                 }
             }
-            if (num > 0)
+            if (killedPopulationCount > 0)
             {
                 Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
-                agency.FillResourcesGainFromPopulationLoss(num, dictionary);
+                agency.FillResourcesGainFromPopulationLoss(killedPopulationCount, dictionary);
                 if (dictionary.Count > 0)
                 {
                     StringBuilder stringBuilder = new StringBuilder();
@@ -215,10 +215,10 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
                         // non-breaking space keeps each amount next to its symbol.
                         stringBuilder.AppendFormat(" {0}\u00A0{1}", Gui.FormatAmount(entry.Value, true, Gui.Rounding.Floor, false, entry.Value < 10f ? 1 : 0), Gui.GetSymbolString(entry.Key, true, false));
                     }
-                    text = text + "\n" + Gui.Localize("%GroundBattleOutcomeKillForeignPopulationResourcesGainDescription", (object)num, (object)stringBuilder);
+                    descriptionText = descriptionText + "\n" + Gui.Localize("%GroundBattleOutcomeKillForeignPopulationResourcesGainDescription", (object)killedPopulationCount, (object)stringBuilder);
                 }
             }
         }
-        return text;
+        return descriptionText;
     }
 }
