@@ -802,12 +802,12 @@ public class TechnologyItem2 : GuiBehaviour
             {
                 // This is the number of empires that already know the technology, shown against
                 // the major empire count.
-                int num = global::DepartmentOfScience.GetEmpiresTechnologyUnlocks(technologyDefinition.Name);
+                int knowingEmpiresCount = global::DepartmentOfScience.GetEmpiresTechnologyUnlocks(technologyDefinition.Name);
                 if (departmentOfScience.GetTechnologyState(technologyDefinition) == ScienceConstructibleElement.State.Researched)
                 {
                     Description = Gui.Localize("%PanelFeatureOmniscienceBonusShortDescription", new object[]
                     {
-                        num,
+                        knowingEmpiresCount,
                         Gui.Game.MajorEmpiresCount
                     });
                     this.Descriptor = null;
@@ -819,7 +819,7 @@ public class TechnologyItem2 : GuiBehaviour
                     {
                         Description = Gui.Localize("%PanelFeatureOmniscienceBonusNoneDescription", new object[]
                         {
-                            num,
+                            knowingEmpiresCount,
                             Gui.Game.MajorEmpiresCount
                         });
                         this.Descriptor = null;
@@ -829,7 +829,7 @@ public class TechnologyItem2 : GuiBehaviour
                         this.Descriptor = omniscienceDescriptor;
                         // With a descriptor and no empire knowing the technology, the monopoly
                         // text is used instead of the count text.
-                        if (num == 0)
+                        if (knowingEmpiresCount == 0)
                         {
                             Description = Gui.Localize("%PanelFeatureOmniscienceBonusMonopolyShortDescription");
                         }
@@ -837,7 +837,7 @@ public class TechnologyItem2 : GuiBehaviour
                         {
                             Description = Gui.Localize("%PanelFeatureOmniscienceBonusShortDescription", new object[]
                             {
-                                num,
+                                knowingEmpiresCount,
                                 Gui.Game.MajorEmpiresCount
                             });
                         }
