@@ -52,13 +52,13 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 		get
 		{
 			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
-			bool flag = agency.GetTechnologyState(this.TechnologyStageDefinition.Name) == ScienceConstructibleElement.State.Researched;
-			bool flag2 = this.TechnologyStageDefinition.IsResearched(Gui.PlayerEmpire);
-			bool flag3 = this.TechnologyStageDefinition.CheckUnlocks(agency.ResearchSimulationObjectWrapper);
+			bool isResearchedByState = agency.GetTechnologyState(this.TechnologyStageDefinition.Name) == ScienceConstructibleElement.State.Researched;
+			bool isStageResearched = this.TechnologyStageDefinition.IsResearched(Gui.PlayerEmpire);
+			bool unlocksSatisfied = this.TechnologyStageDefinition.CheckUnlocks(agency.ResearchSimulationObjectWrapper);
 			// Researched by state, yet the stage is neither researched nor satisfied by its
 			// unlocks: the text then names the advanced research law instead of the plain unlocked
 			// key.
-			if (flag && !flag3 && !flag2)
+			if (isResearchedByState && !unlocksSatisfied && !isStageResearched)
 			{
 				GuiLaw guiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(DepartmentOfScience.AdvancedResearchLaw);
 				return string.Format(Gui.Localize("%TechnologyStageUnlockedSpecialDescription"), guiLaw.Title);
@@ -66,7 +66,7 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 
 			// Returns a raw localization key, unlike the special case above, which is already
 			// localized.
-			return flag ? "%TechnologyStageUnlockedDescription" : "%TechnologyStageLockedDescription";
+			return isResearchedByState ? "%TechnologyStageUnlockedDescription" : "%TechnologyStageLockedDescription";
 		}
 	}
 
@@ -119,19 +119,19 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 		get
 		{
 			StaticString result = StaticString.Empty;
-			float num = 0f;
+			float highestPower = 0f;
 
 			// Picks the political event with the highest Power; ties keep the first one, and if no
 			// Power exceeds zero the result stays empty.
-			foreach (PopulationEventDefinition item in this.TechnologyStageDefinition.PopulationEventDefinitions)
+			foreach (PopulationEventDefinition populationEventDefinition in this.TechnologyStageDefinition.PopulationEventDefinitions)
 			{
-				PopulationPoliticalEventDefinition populationPoliticalEventDefinition = item as PopulationPoliticalEventDefinition;
+				PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
 				if (populationPoliticalEventDefinition == null)
 					continue;
 
-				if (populationPoliticalEventDefinition.Power > num)
+				if (populationPoliticalEventDefinition.Power > highestPower)
 				{
-					num = populationPoliticalEventDefinition.Power;
+					highestPower = populationPoliticalEventDefinition.Power;
 					result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
 				}
 			}
@@ -147,19 +147,19 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 
 	public override string GetFullTitle(AgePrimitiveLabel label, bool wordWrap = false)
 	{
-		string text;
+		string fullTitle;
 		// With wordWrap the full quadrant title is kept; otherwise it is cut to fit the label
 		// while the Roman stage suffix stays, e.g. stage 3 ends in " III".
 		if (wordWrap)
 		{
-			text = string.Format("{0} {1}", Gui.Localize("%" + this.TechnologyQuadrantDefinition.Name + "Title"), AgeUtils.ToRoman(this.StageNumber));
+			fullTitle = string.Format("{0} {1}", Gui.Localize("%" + this.TechnologyQuadrantDefinition.Name + "Title"), AgeUtils.ToRoman(this.StageNumber));
 		}
 		else
 		{
-			AgeUtils.TruncateStringWithSuffix(Gui.Localize("%" + this.TechnologyQuadrantDefinition.Name + "Title"), " " + AgeUtils.ToRoman(this.StageNumber), label, out text);
+			AgeUtils.TruncateStringWithSuffix(Gui.Localize("%" + this.TechnologyQuadrantDefinition.Name + "Title"), " " + AgeUtils.ToRoman(this.StageNumber), label, out fullTitle);
 		}
 
-		return text;
+		return fullTitle;
 	}
 
 	public Quest GetDeed(Empire empire)
@@ -169,13 +169,13 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 		DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
 		if (agency != null)
 		{
-			foreach (Quest item in agency.QuestJournal.GetQuestByCategory(QuestDefinition.CategoryDeed))
+			foreach (Quest deedQuest in agency.QuestJournal.GetQuestByCategory(QuestDefinition.CategoryDeed))
 			{
 				// Blocked deeds are skipped; the first remaining deed tagged with this stage name
 				// wins.
-				if (item.State != QuestState.Blocked && item.QuestDefinition.Tags.Contains(name))
+				if (deedQuest.State != QuestState.Blocked && deedQuest.QuestDefinition.Tags.Contains(name))
 				{
-					result = item;
+					result = deedQuest;
 					break;
 				}
 			}
