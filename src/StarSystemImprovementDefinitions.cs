@@ -95,7 +95,7 @@ public class PlanetTerraformationDefinition : IndustryConstructibleElement
 
 	public List<SimulationDescriptor> GetDescriptorsToRemoveFromPlanet(Planet planet)
 	{
-		List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+		List<SimulationDescriptor> descriptorsToRemove = new List<SimulationDescriptor>();
 		// Throws if RemovedTypes is null, so this relies on the data having at least one
 		// RemovedType element.
 		for (int i = 0; i < this.RemovedTypes.Length; i++)
@@ -109,13 +109,13 @@ public class PlanetTerraformationDefinition : IndustryConstructibleElement
 			{
 				// Deduplicates descriptors that match more than one removed type; the result is a
 				// fresh list the caller owns.
-				if (!list.Contains(this.descriptorWorkingList[j]))
+				if (!descriptorsToRemove.Contains(this.descriptorWorkingList[j]))
 				{
-					list.Add(this.descriptorWorkingList[j]);
+					descriptorsToRemove.Add(this.descriptorWorkingList[j]);
 				}
 			}
 		}
-		return list;
+		return descriptorsToRemove;
 	}
 
 	/// <summary>
@@ -402,7 +402,7 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 	{
 		get
 		{
-			float num = 0f;
+			float totalMoneyUpkeep = 0f;
 			StaticString systemMoneyUpkeep = SimulationProperties.StarSystem.SystemMoneyUpkeep;
 			for (int i = 0; i < this.Descriptors.Length; i++)
 			{
@@ -414,13 +414,13 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 					{
 						if (systemMoneyUpkeep.CompareHandleTo(simulationDescriptor.SimulationPropertyDescriptors[j].NameHandle) == 0)
 						{
-							num += simulationDescriptor.SimulationPropertyDescriptors[j].BaseValue;
+							totalMoneyUpkeep += simulationDescriptor.SimulationPropertyDescriptors[j].BaseValue;
 							break;
 						}
 					}
 				}
 			}
-			return num;
+			return totalMoneyUpkeep;
 		}
 	}
 
@@ -588,9 +588,9 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 		// "Any" takes every affinity the owner currently holds, in the owner's dictionary order.
 		if (populationName == StarSystemPopulationTransformImprovementDefinition.Any)
 		{
-			foreach (KeyValuePair<StaticString, Population> item in populationOwner.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, Population> populationEntry in populationOwner.PopulationsByAffinity)
 			{
-				populationAffinities.Add(item.Key);
+				populationAffinities.Add(populationEntry.Key);
 			}
 		}
 		else if (populationName == StarSystemPopulationTransformImprovementDefinition.PopulationMajor)
@@ -600,11 +600,11 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 		else if (populationName == StarSystemPopulationTransformImprovementDefinition.PopulationMinor)
 		{
 			// "Minor" is every held affinity except the empire faction's major one.
-			foreach (KeyValuePair<StaticString, Population> item2 in populationOwner.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, Population> populationEntry in populationOwner.PopulationsByAffinity)
 			{
-				if (item2.Key != (StaticString)empire.Faction.MajorPopulationAffinity.Affinity)
+				if (populationEntry.Key != (StaticString)empire.Faction.MajorPopulationAffinity.Affinity)
 				{
-					populationAffinities.Add(item2.Key);
+					populationAffinities.Add(populationEntry.Key);
 				}
 			}
 		}
@@ -616,11 +616,11 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 		{
 			// Any other name is matched as a tag on the owner's existing populations, so it can
 			// never name a population the owner lacks.
-			foreach (KeyValuePair<StaticString, Population> item3 in populationOwner.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, Population> populationEntry in populationOwner.PopulationsByAffinity)
 			{
-				if (item3.Value.GetTags().Contains(populationName))
+				if (populationEntry.Value.GetTags().Contains(populationName))
 				{
-					populationAffinities.Add(item3.Key);
+					populationAffinities.Add(populationEntry.Key);
 				}
 			}
 		}
@@ -666,7 +666,7 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 			Population population = null;
 			// Starts at float.MaxValue so the first population's score is always lower; the null
 			// check on population also forces the first pick.
-			float num = 3.40282347E+38f;
+			float lowestScore = 3.40282347E+38f;
 			foreach (Population current in populations)
 			{
 				float propertyValue = current.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
@@ -675,12 +675,12 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 				if (population == null || current.Count < population.Count)
 				{
 					population = current;
-					num = propertyValue;
+					lowestScore = propertyValue;
 				}
-				else if (current.Count == population.Count && propertyValue < num)
+				else if (current.Count == population.Count && propertyValue < lowestScore)
 				{
 					population = current;
-					num = propertyValue;
+					lowestScore = propertyValue;
 				}
 			}
 			return population;
