@@ -160,7 +160,7 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 			// The politics of the single strongest political event wins; ties keep the first, and
 			// powers of zero or less leave the result empty.
 			StaticString result = StaticString.Empty;
-			float num = 0f;
+			float highestPower = 0f;
 			foreach (PopulationEventDefinition populationEventDefinition in this.TechnologyDefinition.PopulationEventDefinitions)
 			{
 				PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
@@ -168,9 +168,9 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 				{
 					continue;
 				}
-				if (populationPoliticalEventDefinition.Power > num)
+				if (populationPoliticalEventDefinition.Power > highestPower)
 				{
-					num = populationPoliticalEventDefinition.Power;
+					highestPower = populationPoliticalEventDefinition.Power;
 					result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
 				}
 			}
@@ -282,10 +282,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		{
 			for (int i = 0; i < this.TechnologyDefinition.Prerequisites.Length; i++)
 			{
-				string item;
-				if (this.TryGetAffinityFlagFromPrerequisite(this.TechnologyDefinition.Prerequisites[i], out item))
+				string prerequisiteAffinityFlag;
+				if (this.TryGetAffinityFlagFromPrerequisite(this.TechnologyDefinition.Prerequisites[i], out prerequisiteAffinityFlag))
 				{
-					affinityNames.Add(item);
+					affinityNames.Add(prerequisiteAffinityFlag);
 				}
 			}
 		}
@@ -301,10 +301,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 					{
 						for (int k = 0; k < prerequisiteProvider.Prerequisites.Length; k++)
 						{
-							string item2;
-							if (this.TryGetAffinityFlagFromPrerequisite(prerequisiteProvider.Prerequisites[k], out item2))
+							string prerequisiteAffinityFlag;
+							if (this.TryGetAffinityFlagFromPrerequisite(prerequisiteProvider.Prerequisites[k], out prerequisiteAffinityFlag))
 							{
-								affinityNames.Add(item2);
+								affinityNames.Add(prerequisiteAffinityFlag);
 							}
 						}
 					}
@@ -322,10 +322,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		{
 			for (int i = 0; i < prerequisite.Flags.Length; i++)
 			{
-				string text = (string)prerequisite.Flags[i];
-				if (text.Contains(GuiTechnology2.affinityPrerequisitePrefix))
+				string prerequisiteFlag = (string)prerequisite.Flags[i];
+				if (prerequisiteFlag.Contains(GuiTechnology2.affinityPrerequisitePrefix))
 				{
-					affinityFlag = text;
+					affinityFlag = prerequisiteFlag;
 					return true;
 				}
 			}
@@ -382,10 +382,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 			if (this.categoryGuiSortingElement != null)
 			{
 				// Unlocks sort by category order from the sorter when it exists, then by name.
-				int num = this.categoryGuiSortingElement.Compare(x.Category, y.Category);
-				if (num != 0)
+				int categoryComparison = this.categoryGuiSortingElement.Compare(x.Category, y.Category);
+				if (categoryComparison != 0)
 				{
-					return num;
+					return categoryComparison;
 				}
 			}
 			return x.Name.CompareTo(y.Name);
