@@ -166,15 +166,15 @@ public class AuctionInstruction : ISerializable
 		auctionInstruction.ElementName = reader.ReadString();
 		auctionInstruction.LocationName = reader.ReadString();
 		auctionInstruction.Quantity = reader.ReadInt32();
-		int num = reader.ReadInt32();
-		auctionInstruction.SavedUpkeep = new ResourceAmount[num];
-		for (int i = 0; i < num; i++)
+		int resourceAmountCount = reader.ReadInt32();
+		auctionInstruction.SavedUpkeep = new ResourceAmount[resourceAmountCount];
+		for (int i = 0; i < resourceAmountCount; i++)
 		{
 			auctionInstruction.SavedUpkeep[i] = ResourceAmount.Unpack(reader);
 		}
-		num = reader.ReadInt32();
-		auctionInstruction.ImmediateGain = new ResourceAmount[num];
-		for (int i = 0; i < num; i++)
+		resourceAmountCount = reader.ReadInt32();
+		auctionInstruction.ImmediateGain = new ResourceAmount[resourceAmountCount];
+		for (int i = 0; i < resourceAmountCount; i++)
 		{
 			auctionInstruction.ImmediateGain[i] = ResourceAmount.Unpack(reader);
 		}
