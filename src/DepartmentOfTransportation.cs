@@ -174,18 +174,18 @@ public class DepartmentOfTransportation : Agency
 
     public int GetNumberOfMovableFleets()
     {
-      int num = 0;
+      int movableFleetCount = 0;
       for (int i = 0; i < this.departmentOfLabour.EntityActions.Count; i++)
       {
-        EntityAction item = this.departmentOfLabour.EntityActions[i];
-        GoToFleetAction goToFleetAction = item as GoToFleetAction;
+        EntityAction labourAction = this.departmentOfLabour.EntityActions[i];
+        GoToFleetAction goToFleetAction = labourAction as GoToFleetAction;
         // Counts only fleets whose go-to is locked and still able to move.
         if (goToFleetAction != null && goToFleetAction.Definition != null && goToFleetAction.IsAbleToMove && goToFleetAction.IsLocked)
         {
-          num++;
+          movableFleetCount++;
         }
       }
-      return num;
+      return movableFleetCount;
     }
 
     public void AddNodeToAutoExplorationIgnoreList(NodePosition nodePosition)
