@@ -24,21 +24,21 @@ public class EncounterPlayFlotillaCardContainer : EncounterPlayShipCardContainer
 		base.Bind(client, screen3D, encounterGroup, opposingEncounterGroup, mirrored, useSetup, customPlayDefinition, tutorialKeyPrefix);
 		// Capped at 3 because the position tables hold only three entries.
 		this.flotillaCount = Mathf.Min((!this.UseSetup) ? this.EncounterGroup.Flotillas.Length : this.EncounterGroup.Setup.FlotillaSetups.Count, 3);
-		List<EncounterPlayShipItem> list = new List<EncounterPlayShipItem>();
+		List<EncounterPlayShipItem> surplusShips = new List<EncounterPlayShipItem>();
 		// Surplus cards are disabled rather than destroyed so they can be reused; their ships are
-		// gathered into list, which is not read afterwards.
+		// gathered into surplusShips, which is not read afterwards.
 		if (this.shipCards.Count > this.flotillaCount)
 		{
 			for (int i = this.flotillaCount; i < this.shipCards.Count; i++)
 			{
-				list.AddRange(this.shipCards[i].AllShips);
+				surplusShips.AddRange(this.shipCards[i].AllShips);
 				this.EnableShipCardAt(i, false);
 			}
 		}
 		else if (this.shipCards.Count < this.flotillaCount)
 		{
-			int num = this.flotillaCount - this.shipCards.Count;
-			for (int j = 0; j < num; j++)
+			int missingCardCount = this.flotillaCount - this.shipCards.Count;
+			for (int j = 0; j < missingCardCount; j++)
 			{
 				this.AddShipCard();
 			}
@@ -103,12 +103,12 @@ public class EncounterPlayFlotillaCardContainer : EncounterPlayShipCardContainer
 	{
 		// Each card is one third of the container height and centered on its position fraction.
 		// For a height of 600, the middle card is 200 high with its top at 0.5*600-100 = 200.
-		float num = base.AgeTransform.Position.height / 3f;
-		float num2 = this.Mirrored ? EncounterPlayScreen3D.FlotillaPositionsMirrored[index] : EncounterPlayScreen3D.FlotillaPositions[index];
+		float cardHeight = base.AgeTransform.Position.height / 3f;
+		float positionFraction = this.Mirrored ? EncounterPlayScreen3D.FlotillaPositionsMirrored[index] : EncounterPlayScreen3D.FlotillaPositions[index];
 		flotillaCard3D.HideIfInvalid = this.HideInvalidFlotillas;
 		flotillaCard3D.FlotillaData = this.GetFlotillaDataAt(this.EncounterGroup, index);
 		flotillaCard3D.VisualFlotillaIndex = index + 1;
-		flotillaCard3D.AgeTransform.Position = new Rect(0f, num2 * base.AgeTransform.Position.height - 0.5f * num, base.AgeTransform.Width, num);
+		flotillaCard3D.AgeTransform.Position = new Rect(0f, positionFraction * base.AgeTransform.Position.height - 0.5f * cardHeight, base.AgeTransform.Width, cardHeight);
 		flotillaCard3D.ShowCommandPoints = (this.EncounterGroup.Encounter.State == EncounterState.Setup);
 		// The player's own empire uses its true identity; other leaders use the empire they
 		// display.
