@@ -202,17 +202,17 @@ public class EncounterPlayScreen3D : AgePrimitive
 	{
 		if (citadelFeedback != null && encounterGroup != null)
 		{
-			bool flag = false;
+			bool hasFiringCitadel = false;
 			// Any citadel able to fire in space battle shows the side's marker.
 			for (int i = 0; i < encounterGroup.Citadels.Count; i++)
 			{
 				if (encounterGroup.Citadels[i].Citadel.CanFireInSpaceBattle)
 				{
-					flag = true;
+					hasFiringCitadel = true;
 					break;
 				}
 			}
-			citadelFeedback.AgeTransform.Visible = flag;
+			citadelFeedback.AgeTransform.Visible = hasFiringCitadel;
 			if (citadelFeedback.AgeTransform.Visible)
 			{
 				citadelFeedback.TintColor = encounterGroup.Leader.Empire.Color;
@@ -223,16 +223,16 @@ public class EncounterPlayScreen3D : AgePrimitive
 					// margin. The right marker sits inside the top-right corner, also shifted left
 					// by its own width.
 					AgePrimitiveCurve.CurvePoint pointAt = component.GetPointAt((!left) ? 1 : 0);
-					float num = pointAt.Position.x;
+					float feedbackX = pointAt.Position.x;
 					if (left)
 					{
-						num += citadelFeedback.AgeTransform.PixelMarginBottom;
+						feedbackX += citadelFeedback.AgeTransform.PixelMarginBottom;
 					}
 					else
 					{
-						num -= citadelFeedback.AgeTransform.PixelMarginBottom + citadelFeedback.AgeTransform.Width;
+						feedbackX -= citadelFeedback.AgeTransform.PixelMarginBottom + citadelFeedback.AgeTransform.Width;
 					}
-					citadelFeedback.AgeTransform.X = num;
+					citadelFeedback.AgeTransform.X = feedbackX;
 				}
 			}
 		}
