@@ -335,25 +335,25 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // GUIDs needed per node: one for each planet plus one for each curiosity on that planet.
         // For example, two planets with 3 and 0 curiosities give 2 + 3 = 5. A definition with no
         // planets gives 0.
-        int num = 0;
+        int guidsPerNode = 0;
         if (starSystemNodeDefinition.PlanetDefinitions != null && starSystemNodeDefinition.PlanetDefinitions.Length > 0)
         {
             for (int j = 0; j < starSystemNodeDefinition.PlanetDefinitions.Length; j++)
             {
-                num++;
+                guidsPerNode++;
                 StarSystemNodeDefinition.PlanetDefinition planetDefinition = starSystemNodeDefinition.PlanetDefinitions[j];
                 if (planetDefinition.CuriosityDefinitions != null)
                 {
                     for (int k = 0; k < planetDefinition.CuriosityDefinitions.Length; k++)
                     {
-                        num++;
+                        guidsPerNode++;
                     }
                 }
             }
         }
         for (int l = 0; l < order.GUIDs.Length; l++)
         {
-            order.GUIDs[l] = service.GenerateGUID(num);
+            order.GUIDs[l] = service.GenerateGUID(guidsPerNode);
         }
         return true;
     }
