@@ -134,7 +134,7 @@ public class InitiateTerraformationEmpireActionFleetActionDefinition : InitiateP
         Game.AssertNotNull(gameNode);
         PlanetConstructionEmpireLocalActionDefinition planetConstructionEmpireLocalActionDefinition = EntityActionDefinition.GetEntityActionDefinition(EmpireLocalActionReference) as PlanetConstructionEmpireLocalActionDefinition;
         Game.AssertNotNull(planetConstructionEmpireLocalActionDefinition);
-        float num = 0f;
+        float totalNetProduction = 0f;
         for (int i = 0; i < gameNode.DockedEntities.Count; i++)
         {
             Fleet fleet2 = gameNode.DockedEntities[i];
@@ -142,22 +142,22 @@ public class InitiateTerraformationEmpireActionFleetActionDefinition : InitiateP
             {
                 if (fleet == fleet2)
                 {
-                    num += fleet2.GetPropertyValue(this.NetPropertyName);
+                    totalNetProduction += fleet2.GetPropertyValue(this.NetPropertyName);
                 }
                 else
                 {
-                    num += fleet2.GetPropertyValue(this.NetPropertyName) * planetConstructionEmpireLocalActionDefinition.SecondaryFleetProductionMultiplier;
+                    totalNetProduction += fleet2.GetPropertyValue(this.NetPropertyName) * planetConstructionEmpireLocalActionDefinition.SecondaryFleetProductionMultiplier;
                 }
             }
         }
-        if (num <= 0f)
+        if (totalNetProduction <= 0f)
         {
             // Zero or negative production means the work never completes, reported as
             // int.MaxValue.
             return 2147483647;
         }
         float productionCost = planetConstructionEmpireLocalActionDefinition.GetProductionCost(constructible, empire);
-        return (int)Math.Ceiling((double)(productionCost / num));
+        return (int)Math.Ceiling((double)(productionCost / totalNetProduction));
     }
 
     protected override bool CheckPlanet(Empire empire, Fleet fleet, Planet planet, List<FailureInfo> failureInfos)
