@@ -36,13 +36,13 @@ public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
 		NotificationIonWaveReport notificationIonWaveReport = this.GuiNotification as NotificationIonWaveReport;
 		Gui.AssertNotNull(notificationIonWaveReport);
 		this.ionWaveReports.Clear();
-		string text = string.Empty;
-		int num = 0;
+		string descriptionKey = string.Empty;
+		int damagedShipCount = 0;
 		// As instigator, every ion wave report at the same node is gathered and its damaged ships
 		// summed, e.g. 2 reports of 3 and 1 ships give 4.
 		if (notificationIonWaveReport.MyEmpireIndex == notificationIonWaveReport.InstigatorEmpireIndex)
 		{
-			text = "%NotificationIonWaveReportAllShipsDescription";
+			descriptionKey = "%NotificationIonWaveReportAllShipsDescription";
 			this.isVictim = false;
 			Empire empire = Gui.GuiWrapperProviderService.GetGuiEmpire(notificationIonWaveReport.InstigatorEmpireIndex).Empire;
 			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
@@ -53,7 +53,7 @@ public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
 				{
 					if (ionWaveReport.GameNode.GUID == notificationIonWaveReport.GameNode.GUID)
 					{
-						num += ionWaveReport.DamagedShips.Count;
+						damagedShipCount += ionWaveReport.DamagedShips.Count;
 						this.ionWaveReports.Add(ionWaveReport);
 					}
 				}
@@ -62,19 +62,19 @@ public class IonWaveReportNotificationWindow : DamageReportNotificationWindow
 		else
 		{
 			// As victim, only this notification's own report is shown.
-			IonWaveReport item = this.Report as IonWaveReport;
-			text = "%NotificationIonWaveReportShipsDescription";
+			IonWaveReport victimReport = this.Report as IonWaveReport;
+			descriptionKey = "%NotificationIonWaveReportShipsDescription";
 			this.isVictim = true;
-			num = item.DamagedShips.Count;
-			this.ionWaveReports.Add(item);
+			damagedShipCount = victimReport.DamagedShips.Count;
+			this.ionWaveReports.Add(victimReport);
 		}
 		this.ShipLinesTable.ReserveChildren(this.ionWaveReports.Count, this.ShipLineItemPrefab, "Item");
 		this.ShipLinesTable.RefreshChildrenIList<IonWaveReport>(this.ionWaveReports, new AgeTransform.RefreshTableItem<IonWaveReport>(this.RefreshShipLineItem));
 		this.ShipLinesTable.ArrangeChildren(false);
-		this.ShipsLabel.Text = Gui.Localize(text, new object[]
+		this.ShipsLabel.Text = Gui.Localize(descriptionKey, new object[]
 		{
-			num,
-			Gui.Localize((num != 1) ? "%ClassShipMultipleTitle" : "%ClassShipTitle")
+			damagedShipCount,
+			Gui.Localize((damagedShipCount != 1) ? "%ClassShipMultipleTitle" : "%ClassShipTitle")
 		});
 	}
 
