@@ -66,19 +66,19 @@ public class OrderSwapGovernment : Order
 		this.DefinitionName = reader.ReadString();
 		this.NextGovernmentDefinitionName = reader.ReadString();
 		this.Force = reader.ReadBoolean();
-		int num = reader.ReadInt32();
+		int resourceStockCount = reader.ReadInt32();
 		// Each stock needs at least five bytes: a one-byte string length prefix and a four-byte
 		// float. For example, 10 stocks require at least 50 remaining bytes.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num * 5L > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (resourceStockCount < 0 || (reader.BaseStream.CanSeek && (long)resourceStockCount * 5L > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid resource stock count.");
 		}
-		this.ResourceStocks = new ResourceStock[num];
+		this.ResourceStocks = new ResourceStock[resourceStockCount];
 		for (int i = 0; i < this.ResourceStocks.Length; i++)
 		{
 			string resourceName = reader.ReadString();
-			float num2 = reader.ReadSingle();
-			this.ResourceStocks[i] = new ResourceStock(resourceName, num2);
+			float stockValue = reader.ReadSingle();
+			this.ResourceStocks[i] = new ResourceStock(resourceName, stockValue);
 		}
 	}
 
