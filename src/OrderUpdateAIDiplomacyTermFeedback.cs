@@ -80,13 +80,13 @@ public class OrderUpdateAIDiplomacyTermFeedback : Cyrotor.Unity.Game.Orders.Orde
 	/// </summary>
 	private TermFeedback[] UnpackArray(BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
-		List<TermFeedback> list = new List<TermFeedback>();
-		for (int i = 0; i < num; i++)
+		int feedbackCount = reader.ReadInt32();
+		List<TermFeedback> unpackedFeedbacks = new List<TermFeedback>();
+		for (int i = 0; i < feedbackCount; i++)
 		{
-			list.Add(TermFeedback.Unpack(reader));
+			unpackedFeedbacks.Add(TermFeedback.Unpack(reader));
 		}
-		return list.ToArray();
+		return unpackedFeedbacks.ToArray();
 	}
 
 	/// <summary>
@@ -97,9 +97,9 @@ public class OrderUpdateAIDiplomacyTermFeedback : Cyrotor.Unity.Game.Orders.Orde
 	{
 		if (array != null)
 		{
-			int num = array.Length;
-			writer.Write(num);
-			for (int i = 0; i < num; i++)
+			int feedbackCount = array.Length;
+			writer.Write(feedbackCount);
+			for (int i = 0; i < feedbackCount; i++)
 			{
 				TermFeedback.Pack(array[i], writer);
 			}
