@@ -37,11 +37,11 @@ public class PanelFeatureDuration : GuiPanelFeature
 			return;
 		}
 		// A negative remaining-turn count means none is known and the total duration is used.
-		bool num = durationProvider.RemainingTurns >= 0;
-		RemainingTurnLabel.Text = Gui.Localize(num ? durationProvider.RemainingTurnsLocalizationKey : durationProvider.DurationLocalizationKey);
-		int num2 = num ? durationProvider.RemainingTurns : durationProvider.DurationTurns;
+		bool hasRemainingTurns = durationProvider.RemainingTurns >= 0;
+		RemainingTurnLabel.Text = Gui.Localize(hasRemainingTurns ? durationProvider.RemainingTurnsLocalizationKey : durationProvider.DurationLocalizationKey);
+		int shownTurns = hasRemainingTurns ? durationProvider.RemainingTurns : durationProvider.DurationTurns;
 		// E.g. 5 gives "5[turnColored]"; 1200 gives "[infinite][turnColored]".
-		DurationLabel.Text = $"{((num2 < 1000) ? num2.ToString() : "[infinite]")}[turnColored]";
+		DurationLabel.Text = $"{((shownTurns < 1000) ? shownTurns.ToString() : "[infinite]")}[turnColored]";
 		base.AgeTransform.ArrangeChildren(false);
 		Title.AgeTransform.CenterOnParentVertically();
 		base.AgeTransform.FitToLastVisibleChildVertically();
