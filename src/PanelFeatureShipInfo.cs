@@ -152,9 +152,9 @@ public class PanelFeatureShipInfo : GuiPanelFeature
 		// A maximum of zero or less hides the probe row, even if a current stock is reported.
 		if (shipInfoProvider.MaximumProbeStock > 0f)
 		{
-			string text = string.Format("{0}{1}{2}", shipInfoProvider.CurrentProbeStock.ToString(0, false, false), "/", shipInfoProvider.MaximumProbeStock.ToString(0, false, false));
+			string probeStockText = string.Format("{0}{1}{2}", shipInfoProvider.CurrentProbeStock.ToString(0, false, false), "/", shipInfoProvider.MaximumProbeStock.ToString(0, false, false));
 			this.ShipProbeGroup.Visible = true;
-			this.ShipProbeValue.Text = text;
+			this.ShipProbeValue.Text = probeStockText;
 		}
 		else
 		{
@@ -195,12 +195,12 @@ public class PanelFeatureShipInfo : GuiPanelFeature
 	{
 		// Kinetic plus missile forms one side of the offensive gauge and laser plus beam forms the
 		// other. The total is their sum, for example 30 + 10 gives 40, split 30/10.
-		float num = shipInfoProvider.KineticPower + shipInfoProvider.MissilePower;
-		float num2 = shipInfoProvider.LaserPower + shipInfoProvider.BeamPower;
-		float num3 = num + num2;
-		this.OffensiveBalanceGauge.Refresh(num3, num, num2);
-		float num4 = shipInfoProvider.PlatingAbsorption + shipInfoProvider.ShieldAbsorption;
+		float kineticMissilePower = shipInfoProvider.KineticPower + shipInfoProvider.MissilePower;
+		float laserBeamPower = shipInfoProvider.LaserPower + shipInfoProvider.BeamPower;
+		float totalOffensivePower = kineticMissilePower + laserBeamPower;
+		this.OffensiveBalanceGauge.Refresh(totalOffensivePower, kineticMissilePower, laserBeamPower);
+		float totalAbsorption = shipInfoProvider.PlatingAbsorption + shipInfoProvider.ShieldAbsorption;
 		// The defensive gauge splits plating against shield absorption out of their sum.
-		this.DefensiveBalanceGauge.Refresh(num4, shipInfoProvider.PlatingAbsorption, shipInfoProvider.ShieldAbsorption);
+		this.DefensiveBalanceGauge.Refresh(totalAbsorption, shipInfoProvider.PlatingAbsorption, shipInfoProvider.ShieldAbsorption);
 	}
 }
