@@ -350,10 +350,10 @@ public class PlanetConstructiblePanel : GuiPanel
 		// The panel height is title + 1 + table + 1. A 20 title and a 100 table give a height of
 		// 122.
 		this.PanelAnimator.Height = this.TitleGroup.Height + 1f + this.ConstructibleTable.Height + 1f;
-		AgeModifierItem item = this.PanelAnimator.AgeFirstModifierSet.ModifierItems[0];
+		AgeModifierItem heightModifier = this.PanelAnimator.AgeFirstModifierSet.ModifierItems[0];
 		// The first value of the first modifier is set to the new height so the show and hide
 		// animation slides the full panel.
-		item.SetValue(0, this.PanelAnimator.Height);
+		heightModifier.SetValue(0, this.PanelAnimator.Height);
 		base.AgeTransform.Height = this.PanelAnimator.Height;
 	}
 
@@ -403,7 +403,7 @@ public class PlanetConstructiblePanel : GuiPanel
 	{
 		if (this.ColonizedPlanet != null)
 		{
-			bool flag = false;
+			bool confirmationShown = false;
 			ConstructionQueue constructionQueue = this.ColonizedPlanet.Empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(this.ColonizedPlanet.ColonizedStarSystem);
 			foreach (Construction pendingConstruction in constructionQueue.PendingConstructions)
 			{
@@ -413,14 +413,14 @@ public class PlanetConstructiblePanel : GuiPanel
 				{
 					continue;
 				}
-				flag = true;
+				confirmationShown = true;
 				// Kept so the confirmation callback knows which item was picked, since the message
 				// box does not pass it along.
 				this.selectedConstructibleItem = constructibleItem;
 				Gui.GuiService.ShowMessage(Gui.Localize("%PlanetCancelConstructionConfirmation", new object[] { Gui.Localize(Gui.GetTitle(pendingConstruction.ConstructibleElement.Name)), Gui.Localize(constructibleItem.GuiConstructible.Title) }), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmCancelConstruction), "%MessageBoxConfirmationTitle", "%MessageBoxOkTitle", "%MessageBoxCancelTitle", null);
 				break;
 			}
-			if (!flag)
+			if (!confirmationShown)
 			{
 				PlayerController activePlayerController = Gui.GetActivePlayerController();
 				// The planet GUID is passed as both the construction location and its context.
