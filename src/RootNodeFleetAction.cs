@@ -102,14 +102,14 @@ public class RootNodeFleetAction : FleetAction
 		float propertyValue = base.Fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
 		// Example: value 0.7 plus 0.3 per turn gives 1.0, so the action terminates and
 		// ClientTerminate sets exactly 1 rather than writing the sum.
-		float num = this.gameNode.Roots.RootingValue + propertyValue;
-		if (num >= 1f)
+		float newRootingValue = this.gameNode.Roots.RootingValue + propertyValue;
+		if (newRootingValue >= 1f)
 		{
 			TerminateAction();
 		}
 		else
 		{
-			this.gameNode.Roots.SetRootingValue(num);
+			this.gameNode.Roots.SetRootingValue(newRootingValue);
 		}
 	}
 
