@@ -152,25 +152,25 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 		this.TitleLabel.Text = Gui.Localize(string.Format("%HackingDashboard{0}Title", this.ActiveMode.ToString()));
 		IHackingService service = Services.GetService<IHackingService>();
 		int empireRegularHackingOperationsCount = service.GetEmpireRegularHackingOperationsCount(base.Empire);
-		int num = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
-		string text = Gui.Localize("%HackingDashboardHackingOperationDescription");
+		int maximumOperationsCount = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
+		string operationToggleDescription = Gui.Localize("%HackingDashboardHackingOperationDescription");
 		this.failureInfosCache.Clear();
 		// One NoHomeSystem failure is shared by the operation toggle and both program toggles, and
 		// it takes priority over their other failures.
-		FailureInfo item = new FailureInfo(FailureFlags.NoHomeSystem);
+		FailureInfo noHomeSystemFailure = new FailureInfo(FailureFlags.NoHomeSystem);
 		if (!base.Empire.HasHomeSystem)
 		{
-			this.failureInfosCache.Add(item);
+			this.failureInfosCache.Add(noHomeSystemFailure);
 		}
-		else if (empireRegularHackingOperationsCount >= num)
+		else if (empireRegularHackingOperationsCount >= maximumOperationsCount)
 		{
 			this.failureInfosCache.Add(new FailureInfo(FailureFlags.HackingOperationCountCapped, new object[]
 			{
-				num
+				maximumOperationsCount
 			}));
 		}
 		this.HackingOperationModeToggle.Enable = (this.failureInfosCache.Count == 0);
-		this.HackingOperationModeToggle.AgeTooltip.Content = Gui.FormatFailureInfos(text, this.failureInfosCache, Gui.Rounding.None);
+		this.HackingOperationModeToggle.AgeTooltip.Content = Gui.FormatFailureInfos(operationToggleDescription, this.failureInfosCache, Gui.Rounding.None);
 		this.defensiveHackingPrograms.Clear();
 		this.offensiveHackingPrograms.Clear();
 		foreach (GuiHackingProgram current in Gui.GuiWrapperProviderService.GuiHackingPrograms)
@@ -198,7 +198,7 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 		this.failureInfosCache.Clear();
 		if (!base.Empire.HasHomeSystem)
 		{
-			this.failureInfosCache.Add(item);
+			this.failureInfosCache.Add(noHomeSystemFailure);
 		}
 		else if (this.offensiveHackingPrograms.Count == 0)
 		{
@@ -217,7 +217,7 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 		this.failureInfosCache.Clear();
 		if (!base.Empire.HasHomeSystem)
 		{
-			this.failureInfosCache.Add(item);
+			this.failureInfosCache.Add(noHomeSystemFailure);
 		}
 		else if (this.defensiveHackingPrograms.Count == 0)
 		{
@@ -271,11 +271,11 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 			{
 				menu.Hide(instant);
 			}
-			int num = 0;
+			int lineIndex = 0;
 			foreach (HackingProgramLine current in menu.AgeTransform.GetChildren<HackingProgramLine>(true))
 			{
 				// The increasing index is passed to each line's animation call.
-				current.Animate(show, num++);
+				current.Animate(show, lineIndex++);
 			}
 		}
 	}
