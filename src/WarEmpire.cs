@@ -218,16 +218,16 @@ public class WarEmpire : ISerializable
 		}
 		// Sources are scaled by the clamped share, e.g. 4 points receiving -10 applies -4, so each
 		// source gets 0.4 of its value.
-		float num = Math.Max(descriptor.WarPoints, -this.WarPoints);
-		float num2 = num / descriptor.WarPoints;
-		this.WarPoints += num;
+		float appliedWarPoints = Math.Max(descriptor.WarPoints, -this.WarPoints);
+		float appliedRatio = appliedWarPoints / descriptor.WarPoints;
+		this.WarPoints += appliedWarPoints;
 		foreach (KeyValuePair<StaticString, float> current in descriptor.WarPointsSources)
 		{
 			if (!this.warPointsSources.ContainsKey(current.Key))
 			{
 				this.warPointsSources[current.Key] = 0f;
 			}
-			this.warPointsSources[current.Key] += current.Value * num2;
+			this.warPointsSources[current.Key] += current.Value * appliedRatio;
 		}
 	}
 
