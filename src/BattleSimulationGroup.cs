@@ -563,7 +563,7 @@ public class BattleSimulationGroup : BattleSimulationEntity
     {
         // Set when some non-inactive flotilla has not yet finished being destroyed; completion
         // fires only when none remain, and inactive flotillas are ignored.
-        bool flag = false;
+        bool hasFlotillaBeingDestroyed = false;
         for (int flotillaIndex = 0; flotillaIndex < this.Flotillas.Length; flotillaIndex++)
         {
             if (this.Flotillas[flotillaIndex].Status == EncounterEntityStatus.Inactive)
@@ -573,12 +573,12 @@ public class BattleSimulationGroup : BattleSimulationEntity
 
             if (!this.Flotillas[flotillaIndex].HasBeenFullyDestroyed)
             {
-                flag = true;
+                hasFlotillaBeingDestroyed = true;
                 break;
             }
         }
 
-        if (!flag)
+        if (!hasFlotillaBeingDestroyed)
         {
             this.OnDestructionComplete(args.InstructionsContainer);
         }
