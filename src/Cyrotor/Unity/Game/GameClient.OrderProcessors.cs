@@ -286,8 +286,8 @@ using UnityEngine;
                                     // The counter is taken from the current property value and
                                     // written back as the base value plus one, then refreshed so
                                     // the new value shows right away. For example, 4 becomes 5.
-                                    Single num = empire.GetPropertyValue(SimulationProperties.Empire.DeedsAchieved);
-                                    empire.SetPropertyBaseValue(SimulationProperties.Empire.DeedsAchieved, num + 1f);
+                                    Single deedsAchieved = empire.GetPropertyValue(SimulationProperties.Empire.DeedsAchieved);
+                                    empire.SetPropertyBaseValue(SimulationProperties.Empire.DeedsAchieved, deedsAchieved + 1f);
                                     empire.Refresh(false);
                                 }
                             }
@@ -298,8 +298,8 @@ using UnityEngine;
                                 // are not counted in the empire statistics.
                                 if (!(completedQuest.QuestDefinition is TutorialDefinition) && !completedQuest.QuestDefinition.Hidden)
                                 {
-                                    Single num = empire.GetPropertyValue(SimulationProperties.Empire.QuestsCompleted);
-                                    empire.SetPropertyBaseValue(SimulationProperties.Empire.QuestsCompleted, num + 1f);
+                                    Single questsCompleted = empire.GetPropertyValue(SimulationProperties.Empire.QuestsCompleted);
+                                    empire.SetPropertyBaseValue(SimulationProperties.Empire.QuestsCompleted, questsCompleted + 1f);
                                     empire.Refresh(false);
                                 }
                             }
