@@ -21,13 +21,13 @@ public class EncounterPlayFlotillaCardContainerInteractive : EncounterPlayFlotil
 		{
 			EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive = this.shipCards[i] as EncounterPlayFlotillaCard3DInteractive;
 			Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive);
-			bool flag = encounterPlayFlotillaCard3DInteractive.CardRect.Contains(center);
-			bool flag2 = encounterPlayFlotillaCard3DInteractive.CanAddShipItem(shipItem);
-			if (flag)
+			bool isInsideCard = encounterPlayFlotillaCard3DInteractive.CardRect.Contains(center);
+			bool canAddShip = encounterPlayFlotillaCard3DInteractive.CanAddShipItem(shipItem);
+			if (isInsideCard)
 			{
 				EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive2 = shipItem.Card as EncounterPlayFlotillaCard3DInteractive;
 				Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive2);
-				if (flag2)
+				if (canAddShip)
 				{
 					// Removing before adding keeps a ship from being in two flotillas at once.
 					if (encounterPlayFlotillaCard3DInteractive2.RemoveShipItem(shipItem, true))
