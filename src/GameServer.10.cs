@@ -294,16 +294,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// The joining empire goes first, followed by current members. The array holds EmpireCount
 		// + 1 entries, which matches one slot per enumerated member plus the newcomer.
-		int[] array = new int[alliance.EmpireCount + 1];
-		int num = 0;
-		array[num++] = order.EmpireIndex;
+		int[] mergingEmpireIndices = new int[alliance.EmpireCount + 1];
+		int nextEmpireSlot = 0;
+		mergingEmpireIndices[nextEmpireSlot++] = order.EmpireIndex;
 		foreach (AllianceEmpire allianceEmpire in alliance)
 		{
-			array[num++] = allianceEmpire.Empire.Index;
+			mergingEmpireIndices[nextEmpireSlot++] = allianceEmpire.Empire.Index;
 		}
 		Queue<global::Cyrotor.Unity.Game.Orders.Order> queue = new Queue<global::Cyrotor.Unity.Game.Orders.Order>();
-		List<GameEntityGUID> list = new List<GameEntityGUID>();
-		if (!WarInstanceHelper.GenerateMergeWarsOrders(array, queue, list))
+		List<GameEntityGUID> warInstancesToDestroy = new List<GameEntityGUID>();
+		if (!WarInstanceHelper.GenerateMergeWarsOrders(mergingEmpireIndices, queue, warInstancesToDestroy))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Wars failed to merge", new object[]
 			{
@@ -314,7 +314,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// GUIDs of wars removed by the merge are stored on the order, so processing the order can
 		// act on them.
-		order.WarInstancesToDestroyGUIDs = list.ToArray();
+		order.WarInstancesToDestroyGUIDs = warInstancesToDestroy.ToArray();
 		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service2 as IPlayerControllerRepositoryControl;
 		// Generated orders are posted through the controller registered under the id "server", not
