@@ -112,8 +112,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         }
         // CanHack is told whether this is a trace, so trace operations may be judged by different
         // rules than regular ones.
-        bool flag = order.TracedOperationGUID.IsValid;
-        if (!hackingOperationStart.CanHack(hackingOperationTarget, true, flag, GameEntityGUID.Zero, null))
+        bool isTrace = order.TracedOperationGUID.IsValid;
+        if (!hackingOperationStart.CanHack(hackingOperationTarget, true, isTrace, GameEntityGUID.Zero, null))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot hack {2} from {3}", new object[]
             {
@@ -219,16 +219,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         }
         // CanBeLaunched fills this list with the reasons for refusal. The list is only used to
         // build the warning text.
-        List<FailureInfo> list = new List<FailureInfo>();
-        if (!hackingProgramDefinition.CanBeLaunched(empire, hackingProgramTarget, order.Context, true, list))
+        List<FailureInfo> launchFailureInfos = new List<FailureInfo>();
+        if (!hackingProgramDefinition.CanBeLaunched(empire, hackingProgramTarget, order.Context, true, launchFailureInfos))
         {
             StringBuilder stringBuilder = new StringBuilder();
             // This joins the failures with ", " and adds no separator after the last one. Example:
             // A, B, C.
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < launchFailureInfos.Count; i++)
             {
-                stringBuilder.Append(list[i]);
-                if (i < list.Count - 1)
+                stringBuilder.Append(launchFailureInfos[i]);
+                if (i < launchFailureInfos.Count - 1)
                 {
                     stringBuilder.Append(", ");
                 }
@@ -283,10 +283,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         float propertyValue = service.SimulationObject.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
         // Next(n) draws from 0 to n-1, so the duration ranges from MinimumDuration to
         // MaximumDuration - 1. Example: Min 5, Max 10 gives 5 to 9.
-        int num = marketplaceEventDefinition.MinimumDuration + random.Next(marketplaceEventDefinition.MaximumDuration - marketplaceEventDefinition.MinimumDuration);
+        int rolledDuration = marketplaceEventDefinition.MinimumDuration + random.Next(marketplaceEventDefinition.MaximumDuration - marketplaceEventDefinition.MinimumDuration);
         // The speed multiplier scales the rolled duration, and it is rounded up so a fraction
         // never shortens the event. Example: 7 turns at 1.5 gives 10.5, stored as 11.
-        order.Duration = (int)Math.Ceiling((double)((float)num * propertyValue));
+        order.Duration = (int)Math.Ceiling((double)((float)rolledDuration * propertyValue));
         return true;
     }
 
