@@ -55,22 +55,22 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		Game.Assert(order.EmpireIndex >= 0 && order.EmpireIndex < this.Game.Empires.Length, "Invalid EmpireIndex");
 		Empire empire = this.Game.Empires[order.EmpireIndex];
 		Game.AssertNotNull(empire);
-		float num;
-		List<FailureInfo> list = new List<FailureInfo>();
-		if (!activePirateMark.CanEmpireCancelMark(empire, out num, list))
+		float cancelCost;
+		List<FailureInfo> cancelFailureInfos = new List<FailureInfo>();
+		if (!activePirateMark.CanEmpireCancelMark(empire, out cancelCost, cancelFailureInfos))
 		{
 			Diagnostics.LogWarning(global::Cyrotor.Unity.Game.Orders.Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot cancel the mark: {3}", new object[]
 			{
 				base.GetType(),
 				order.GetType(),
 				empire,
-				Gui.FormatFailureInfos(list, Gui.Rounding.None)
+				Gui.FormatFailureInfos(cancelFailureInfos, Gui.Rounding.None)
 			});
 			return false;
 		}
 		// The cost comes out of CanEmpireCancelMark and is written back onto the order, so
 		// whatever runs the order afterwards charges exactly what was checked here.
-		order.Cost = num;
+		order.Cost = cancelCost;
 		return true;
 	}
 
