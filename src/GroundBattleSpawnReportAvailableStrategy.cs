@@ -42,9 +42,9 @@ public class GroundBattleSpawnReportAvailableStrategy : ISerializable
 	public void Unpack(BinaryReader reader)
 	{
 		this.Name = reader.ReadString();
-		int num = reader.ReadInt32();
-		this.FailureFlags = new StaticString[num];
-		for (int i = 0; i < num; i++)
+		int failureFlagCount = reader.ReadInt32();
+		this.FailureFlags = new StaticString[failureFlagCount];
+		for (int i = 0; i < failureFlagCount; i++)
 		{
 			this.FailureFlags[i] = reader.ReadString();
 		}
