@@ -244,23 +244,23 @@ public class HackingOperationOutcomeDefinition : DatatableElement, IPrerequisite
 
     public bool HasAnyValidParameters(HackingOperation operation, out bool hasAnyParameterAtAll)
     {
-        List<StaticString> list = parametersCache;
+        List<StaticString> availableParameters = parametersCache;
         hasAnyParameterAtAll = false;
-        lock (list)
+        lock (availableParameters)
         {
-            this.FillAvailableParameters(operation.Start.Empire, operation.GetColonyOrTarget(), list);
+            this.FillAvailableParameters(operation.Start.Empire, operation.GetColonyOrTarget(), availableParameters);
             bool found = false;
-            for (int index = 0; index < list.Count; ++index)
+            for (int index = 0; index < availableParameters.Count; ++index)
             {
                 // Set on the first entry, so an empty list leaves it false.
                 hasAnyParameterAtAll = true;
-                if (this.CheckParameter(operation, list[index], null))
+                if (this.CheckParameter(operation, availableParameters[index], null))
                 {
                     found = true;
                     break;
                 }
             }
-            list.Clear();
+            availableParameters.Clear();
             if (!found)
                 return false;
         }
@@ -269,22 +269,22 @@ public class HackingOperationOutcomeDefinition : DatatableElement, IPrerequisite
 
     public bool HasAnyValidParameters(Empire hackingEmpire, IHackingOperationTarget target, out bool hasAnyParameterAtAll)
     {
-        List<StaticString> list = parametersCache;
+        List<StaticString> availableParameters = parametersCache;
         hasAnyParameterAtAll = false;
-        lock (list)
+        lock (availableParameters)
         {
-            this.FillAvailableParameters(hackingEmpire, target, list);
+            this.FillAvailableParameters(hackingEmpire, target, availableParameters);
             bool found = false;
-            for (int index = 0; index < list.Count; ++index)
+            for (int index = 0; index < availableParameters.Count; ++index)
             {
                 hasAnyParameterAtAll = true;
-                if (this.CheckParameter(hackingEmpire, target, list[index], null))
+                if (this.CheckParameter(hackingEmpire, target, availableParameters[index], null))
                 {
                     found = true;
                     break;
                 }
             }
-            list.Clear();
+            availableParameters.Clear();
             if (!found)
                 return false;
         }
