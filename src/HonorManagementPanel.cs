@@ -166,9 +166,9 @@ public class HonorManagementPanel : GuiPanel
 		Gui.AssertNotNull(currentHonorThresholdSet);
 		// Honor actions are keyed by threshold name; if two actions share a threshold, the last
 		// one read from the database wins.
-		foreach (EntityActionDefinition item in database)
+		foreach (EntityActionDefinition actionDefinition in database)
 		{
-			if (item is HonorActionDefinition honorActionDefinition)
+			if (actionDefinition is HonorActionDefinition honorActionDefinition)
 			{
 				guiHonorActions[honorActionDefinition.HonorThresholdName] = new GuiHonorAction(honorActionDefinition, string.Empty);
 			}
@@ -217,9 +217,9 @@ public class HonorManagementPanel : GuiPanel
 			// Inner segments are inset by half the action button width minus two scaled pixels on
 			// the sides that touch a neighbour; the first and last get no outer margin, so the
 			// gauge stays flush with the table edges.
-			float num = component.ActionButton.AgeTransform.Width * 0.5f - 2f * AgeUtils.CurrentUpscaleFactor();
-			component.GaugeGroup.PixelMarginLeft = ((index > 0) ? num : 0f);
-			component.GaugeGroup.PixelMarginRight = ((index < CurrentHonorThresholdSetDefinition.HonorThresholdDefinitions.Length - 1) ? num : 0f);
+			float segmentMargin = component.ActionButton.AgeTransform.Width * 0.5f - 2f * AgeUtils.CurrentUpscaleFactor();
+			component.GaugeGroup.PixelMarginLeft = ((index > 0) ? segmentMargin : 0f);
+			component.GaugeGroup.PixelMarginRight = ((index < CurrentHonorThresholdSetDefinition.HonorThresholdDefinitions.Length - 1) ? segmentMargin : 0f);
 			component.ActionTooltip.Anchor = HonorActionTooltipAnchor;
 		}
 	}
