@@ -94,8 +94,8 @@ public class HxFxSystemTimeParameterEncounter : HxFxSystemAbstractTimeParameter
 		{
 			// Frozen time keeps currentTime fixed; the time factor is applied to the smoothed
 			// frame delta.
-			float num = (!this.Freezed) ? Time.smoothDeltaTime : 0f;
-			deltaTime = this.TimeFactor * num;
+			float frameDeltaTime = (!this.Freezed) ? Time.smoothDeltaTime : 0f;
+			deltaTime = this.TimeFactor * frameDeltaTime;
 			currentTime += (double)deltaTime;
 		}
 	}
