@@ -171,8 +171,8 @@ public class LaunchMiningProbeFleetActionDefinition : FleetActionWithFeedbackDef
             }
             else
             {
-                GuiEmpire item = new GuiEmpire(planet.MiningProbe.Empire);
-                FailureInfo.Add(FailureFlags.EmpireAlreadyHasAMiningProbeHere, item.GetLeaderAndFaction(empire, false, true), failureInfos);
+                GuiEmpire miningProbeOwner = new GuiEmpire(planet.MiningProbe.Empire);
+                FailureInfo.Add(FailureFlags.EmpireAlreadyHasAMiningProbeHere, miningProbeOwner.GetLeaderAndFaction(empire, false, true), failureInfos);
             }
             return false;
         }
