@@ -31,12 +31,12 @@ public class NotificationQuestBegun : NotificationQuest
 			// waiting for the user.
 			if (!CanForceDismiss && HasChoice && !IsMultiQuest)
 			{
-				bool flag = TurnsBeforeAutoDismiss <= 0;
+				bool isDismissible = TurnsBeforeAutoDismiss <= 0;
 				if (Quest != null)
 				{
-					flag = (flag || !Quest.IsWaitingForUserChoice());
+					isDismissible = (isDismissible || !Quest.IsWaitingForUserChoice());
 				}
-				return flag;
+				return isDismissible;
 			}
 			return true;
 		}
