@@ -61,16 +61,16 @@ public class OrderAchieveVictory : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(global::System.IO.BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int entryCount = reader.ReadInt32();
 		List<int> empireIndexes = new List<int>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < entryCount; i++)
 		{
 			empireIndexes.Add(reader.ReadInt32());
 		}
 		this.EmpireIndexes = empireIndexes.ToArray();
-		num = reader.ReadInt32();
+		entryCount = reader.ReadInt32();
 		List<StaticString> victoryTypes = new List<StaticString>();
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < entryCount; j++)
 		{
 			victoryTypes.Add(reader.ReadString());
 		}
