@@ -40,15 +40,15 @@ public class OrderApplyCouncilsElectionResult : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int electionResultCount = reader.ReadInt32();
 		// Unpack replaces the list with a fresh one instead of appending, so any earlier contents
 		// are dropped.
 		this.CouncilElectionResults = new List<OrderApplyCouncilsElectionResult.CouncilElectionResult>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < electionResultCount; i++)
 		{
-			OrderApplyCouncilsElectionResult.CouncilElectionResult item = new OrderApplyCouncilsElectionResult.CouncilElectionResult();
-			item.Unpack(reader);
-			this.CouncilElectionResults.Add(item);
+			OrderApplyCouncilsElectionResult.CouncilElectionResult councilElectionResult = new OrderApplyCouncilsElectionResult.CouncilElectionResult();
+			councilElectionResult.Unpack(reader);
+			this.CouncilElectionResults.Add(councilElectionResult);
 		}
 	}
 
