@@ -52,8 +52,8 @@ public class OrderInformEmpires : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = OrderInformEmpires.ReadElementCount(reader, 4);
-		this.EmpireIndexes = new int[num];
+		int empireCount = OrderInformEmpires.ReadElementCount(reader, 4);
+		this.EmpireIndexes = new int[empireCount];
 		for (int i = 0; i < this.EmpireIndexes.Length; i++)
 		{
 			this.EmpireIndexes[i] = reader.ReadInt32();
