@@ -39,14 +39,14 @@ public class OrderRegisterLesserName : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.Name = reader.ReadString();
-		int num = reader.ReadInt32();
+		int guidCount = reader.ReadInt32();
 		// A negative count is rejected before any allocation or read loop.
-		if (num < 0)
+		if (guidCount < 0)
 		{
 			throw new InvalidDataException("Negative GUID count.");
 		}
 		List<GameEntityGUID> guids = new List<GameEntityGUID>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < guidCount; i++)
 		{
 			guids.Add((GameEntityGUID)reader.ReadUInt64());
 		}
