@@ -62,15 +62,15 @@ public class OrderSetEncounterPhasesDuration : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.EncounterGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int phaseCount = reader.ReadInt32();
 		// Each duration is an 8-byte double, so a count larger than the remaining bytes allow is
 		// rejected before the array is allocated; negative counts are also refused.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num * 8L > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (phaseCount < 0 || (reader.BaseStream.CanSeek && (long)phaseCount * 8L > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid phases duration count.");
 		}
-		this.PhasesDuration = new double[num];
-		for (int i = 0; i < num; i++)
+		this.PhasesDuration = new double[phaseCount];
+		for (int i = 0; i < phaseCount; i++)
 		{
 			this.PhasesDuration[i] = reader.ReadDouble();
 		}
