@@ -100,14 +100,14 @@ public class OrderSwapColonizedStarSystemOwner : Order
 		this.NewColonizedStarSystemHangarGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.DestroyShips = reader.ReadBoolean();
 		this.KeepOriginGrowth = reader.ReadBoolean();
-		int num = reader.ReadInt32();
+		int fleetDescriptionCount = reader.ReadInt32();
 		// The same one-byte-per-entry lower bound guards against an oversized count; on
 		// non-seekable streams only the negative check applies.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (fleetDescriptionCount < 0 || (reader.BaseStream.CanSeek && (long)fleetDescriptionCount > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid fleet description count.");
 		}
-		this.FleetsFromHangar = new OrderCreateFleetsFromGarrison.FleetDescription[num];
+		this.FleetsFromHangar = new OrderCreateFleetsFromGarrison.FleetDescription[fleetDescriptionCount];
 		for (int i = 0; i < this.FleetsFromHangar.Length; i++)
 		{
 			this.FleetsFromHangar[i] = new OrderCreateFleetsFromGarrison.FleetDescription(reader);
