@@ -58,14 +58,14 @@ public class OrderTriggerPopulationEvent : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		this.EmpireIndex = reader.ReadInt32();
 		this.ContextGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int eventCount = reader.ReadInt32();
 		// The names are rebuilt into a fresh array, so a count of 0 gives an empty array, never
 		// null.
-		List<StaticString> list = new List<StaticString>();
-		for (int i = 0; i < num; i++)
+		List<StaticString> eventDefinitionNames = new List<StaticString>();
+		for (int i = 0; i < eventCount; i++)
 		{
-			list.Add(reader.ReadString());
+			eventDefinitionNames.Add(reader.ReadString());
 		}
-		this.PopulationEventDefinitions = list.ToArray();
+		this.PopulationEventDefinitions = eventDefinitionNames.ToArray();
 	}
 }
