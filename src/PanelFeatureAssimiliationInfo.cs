@@ -22,7 +22,7 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 			FailAndHide("Target '{0}' is not a IAssimilationInfoProvider.", this.target);
 			return;
 		}
-		string text = string.Empty;
+		string factionNames = string.Empty;
 		Dictionary<string, int> dictionary = new Dictionary<string, int>();
 		// Counts providers per localized faction name so duplicates collapse into one entry.
 		for (int i = 0; i < assimilationInfoProvider.TraitProviders.Length; i++)
@@ -37,29 +37,29 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 				dictionary[localizedName]++;
 			}
 		}
-		int num = 0;
+		int entryIndex = 0;
 		// Builds "A (2), B": a count only above one, with a comma after every entry but the last.
-		foreach (KeyValuePair<string, int> item in dictionary)
+		foreach (KeyValuePair<string, int> factionCount in dictionary)
 		{
-			text += item.Key;
-			if (item.Value > 1)
+			factionNames += factionCount.Key;
+			if (factionCount.Value > 1)
 			{
-				string text2 = text;
-				text = text2 + " (" + item.Value + ")";
+				string factionNamesSoFar = factionNames;
+				factionNames = factionNamesSoFar + " (" + factionCount.Value + ")";
 			}
-			if (num < dictionary.Count - 1)
+			if (entryIndex < dictionary.Count - 1)
 			{
-				text += ", ";
+				factionNames += ", ";
 			}
-			num++;
+			entryIndex++;
 		}
 		// No trait providers leaves the text empty and hides the section.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(factionNames))
 		{
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		InfoLabel.Text = text;
+		InfoLabel.Text = factionNames;
 		base.AgeTransform.FitToLastVisibleChildVertically();
 		base.AgeTransform.Height = UnityEngine.Mathf.Max(base.AgeTransform.Height, base.minimumHeight);
 	}
