@@ -36,13 +36,13 @@ public class PanelFeatureCuriosityGameplay : GuiPanelFeature
 		CuriosityTypeGuiElement curiosityTypeGuiElement = Gui.GetGuiElement(curiosity.CuriosityDefinition.DisplayedType) as CuriosityTypeGuiElement;
 		Gui.AssertNotNull(curiosityTypeGuiElement);
 		RewardsLabel.Text = Gui.Localize(curiosityTypeGuiElement.RewardsDescription);
-		int num = Mathf.RoundToInt(Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.ExpeditionPower));
-		string text = curiosity.CuriosityDefinition.Difficulty.ToString() + " (";
+		int expeditionPower = Mathf.RoundToInt(Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.ExpeditionPower));
+		string expeditionPowerText = curiosity.CuriosityDefinition.Difficulty.ToString() + " (";
 		// Power is coloured as an error when the player cannot search the curiosity, except for
 		// guardian curiosities; e.g. "3 (5)".
-		text = ((!curiosity.CanBeSearched(Gui.PlayerEmpire, null, null) && curiosity.CuriosityDefinition.DisplayedType != GuardiansManager.GuardianCuriosityType) ? (text + Gui.ColorizeText(num.ToString(), Gui.GetColor("Error"))) : (text + num));
-		text += ")";
-		ExpeditionPowerLabel.Text = text;
+		expeditionPowerText = ((!curiosity.CanBeSearched(Gui.PlayerEmpire, null, null) && curiosity.CuriosityDefinition.DisplayedType != GuardiansManager.GuardianCuriosityType) ? (expeditionPowerText + Gui.ColorizeText(expeditionPower.ToString(), Gui.GetColor("Error"))) : (expeditionPowerText + expeditionPower));
+		expeditionPowerText += ")";
+		ExpeditionPowerLabel.Text = expeditionPowerText;
 		string constructionCost = curiosityProvider.ConstructionCost;
 		ConstructionCostGroup.Visible = !string.IsNullOrEmpty(constructionCost);
 		if (ConstructionCostGroup.Visible)
