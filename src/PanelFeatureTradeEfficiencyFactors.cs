@@ -48,11 +48,11 @@ public class PanelFeatureTradeEfficiencyFactors : GuiPanelFeature
 		{
 			// The modifier becomes a signed percentage, e.g. 1.25 gives "+25" and 0.9 gives about
 			// "-10".
-			float num = (tradingRouteIncomeModifier - 1f) * 100f;
-			string text = ((num <= 0f) ? string.Empty : "+") + num;
+			float incomeModifierPercent = (tradingRouteIncomeModifier - 1f) * 100f;
+			string incomeModifierText = ((incomeModifierPercent <= 0f) ? string.Empty : "+") + incomeModifierPercent;
 			this.SystemImprovementsLabel.Text = Gui.Localize("%SystemManagementScanViewTradingRouteIncomeModifierTitle", new object[]
 			{
-				text
+				incomeModifierText
 			});
 			// The group takes the label's height so a multi-line label is not cut off.
 			this.SystemImprovementsGroup.Height = this.SystemImprovementsLabel.AgeTransform.Height;
