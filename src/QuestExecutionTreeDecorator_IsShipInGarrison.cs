@@ -65,16 +65,16 @@ public class QuestExecutionTreeDecorator_IsShipInGarrison : QuestExecutionTreeDe
 		// The membership test includes the hero ship. It runs only when both values resolved.
 		if (input != null && input2 != null)
 		{
-			bool flag = false;
-			foreach (Ship item in input.ShipsIncludingHero)
+			bool isShipInGarrison = false;
+			foreach (Ship garrisonShip in input.ShipsIncludingHero)
 			{
-				if (item == input2)
+				if (garrisonShip == input2)
 				{
-					flag = true;
+					isShipInGarrison = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!isShipInGarrison)
 			{
 				return QuestExecutionState.Failure;
 			}
