@@ -376,8 +376,8 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 	private void MarkLabelsCullingSafe()
 	{
 		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-		int num = this.GameNodes.Length;
-		for (int i = 0; i < num; i++)
+		int gameNodeCount = this.GameNodes.Length;
+		for (int i = 0; i < gameNodeCount; i++)
 		{
 			ScanNodeLabel scanNodeLabel = this.scanNodeLabels[i];
 			bool culledIn = false;
