@@ -185,7 +185,7 @@ public class SiegeStarSystemAction : StarSystemAction, ISerializable
 
 	private void RefreshEffects()
 	{
-		float num = 0f;
+		float totalSiegePower = 0f;
 		Game game = Game.GetGame();
 		Game.AssertNotNull(game);
 		// On the turn the system was invaded, contenders add nothing and siege power is written as
@@ -193,12 +193,12 @@ public class SiegeStarSystemAction : StarSystemAction, ISerializable
 		if (base.ColonizedStarSystem.GetLastInvasionTurn() != game.Turn)
 		{
 			IEnumerable<Fleet> contenders = SiegeStarSystemActionDefinition.GetContenders(base.ColonizedStarSystem);
-			foreach (Fleet item in contenders)
+			foreach (Fleet contenderFleet in contenders)
 			{
-				num += item.GetPropertyValue(SimulationProperties.Fleet.SiegePower);
+				totalSiegePower += contenderFleet.GetPropertyValue(SimulationProperties.Fleet.SiegePower);
 			}
 		}
-		base.ColonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.OrbitingSiegePower, num);
+		base.ColonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.OrbitingSiegePower, totalSiegePower);
 		base.ColonizedStarSystem.Refresh(false);
 		base.ColonizedStarSystem.NotifyStarSystemSiegeStateChanged();
 	}
