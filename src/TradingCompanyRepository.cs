@@ -99,8 +99,8 @@ public class TradingCompanyRepository : GameAncillary, IRepositoryService<Tradin
 	/// </summary>
 	void IRepositoryService<TradingCompany>.Unregister(TradingCompany tradingCompany)
 	{
-		bool flag = this.tradingCompanies.Remove(tradingCompany);
-		if (flag)
+		bool wasRemoved = this.tradingCompanies.Remove(tradingCompany);
+		if (wasRemoved)
 		{
 			this.OnTradingCompanyRepositoryChange(new TradingCompanyRepositoryChangeEventArgs(TradingCompanyRepositoryChangeAction.Remove, tradingCompany));
 		}
