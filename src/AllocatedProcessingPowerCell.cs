@@ -16,8 +16,8 @@ public class AllocatedProcessingPowerCell : GuiBehaviour
 		// The bar's share is the absolute allocation over the maximum, so negative allocations
 		// still draw; a maximum of zero or less gives zero width instead of dividing by it.
 		// Example: allocation -3 with maximum 12 fills a quarter of the container.
-		float num = (maxProcessingPower <= 0f) ? 0f : (Mathf.Abs(allocationProvider.ProcessingPowerAllocation) / maxProcessingPower);
-		base.AgeTransform.Width = container.Width * num;
+		float allocationRatio = (maxProcessingPower <= 0f) ? 0f : (Mathf.Abs(allocationProvider.ProcessingPowerAllocation) / maxProcessingPower);
+		base.AgeTransform.Width = container.Width * allocationRatio;
 		// A zero-width bar is hidden and left without tint, tooltip or animation setup.
 		if (base.AgeTransform.Width == 0f)
 		{
