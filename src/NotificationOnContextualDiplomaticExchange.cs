@@ -117,8 +117,8 @@ public class NotificationOnContextualDiplomaticExchange : GuiNotification
             {
                 IDatabase<ContextualDiplomaticTermDefinition> database = Databases.GetDatabase<ContextualDiplomaticTermDefinition>(false);
                 Game.AssertNotNull<IDatabase<ContextualDiplomaticTermDefinition>>(database);
-                ContextualDiplomaticTermDefinition item;
-                if (!database.TryGetValue(LastTermName, out item))
+                ContextualDiplomaticTermDefinition lastTermDefinition;
+                if (!database.TryGetValue(LastTermName, out lastTermDefinition))
                 {
                     Game.LogError("Could not retrieve ContextualDiplomaticTermDefinition '{0}'", new object[]
                     {
@@ -129,11 +129,11 @@ public class NotificationOnContextualDiplomaticExchange : GuiNotification
                 }
                 // If no choice matches LastChoiceName this stays null and the lookup runs again on
                 // the next read.
-                for (int i = 0; i < item.Choices.Length; i++)
+                for (int i = 0; i < lastTermDefinition.Choices.Length; i++)
                 {
-                    if (item.Choices[i].Name == LastChoiceName)
+                    if (lastTermDefinition.Choices[i].Name == LastChoiceName)
                     {
-                        lastChoice = item.Choices[i];
+                        lastChoice = lastTermDefinition.Choices[i];
                         break;
                     }
                 }
