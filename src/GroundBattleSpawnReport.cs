@@ -161,16 +161,16 @@ public class GroundBattleSpawnReport : ISerializable
 		{
 			return 0;
 		}
-		int num = 0;
+		int bestAdditionalUnits = 0;
 		foreach (KeyValuePair<StaticString, int[]> current in this.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies)
 		{
-			int num2 = current.Value[troopIndex];
-			if (num2 > num)
+			int additionalUnits = current.Value[troopIndex];
+			if (additionalUnits > bestAdditionalUnits)
 			{
-				num = num2;
+				bestAdditionalUnits = additionalUnits;
 			}
 		}
-		return num;
+		return bestAdditionalUnits;
 	}
 
 	/// <summary>
@@ -279,28 +279,28 @@ public class GroundBattleSpawnReport : ISerializable
 		}
 		groundBattleSpawnReport.ComputeTroopTypeWeights(attackerEmpire, defender);
 		Empire empire = defender.Empire;
-		int num = 0;
-		int num2 = 1;
+		int attackerIndex = 0;
+		int defenderIndex = 1;
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
-		SimulationObject[] array = new SimulationObject[GroundBattle.OpponentCount];
-		array[num] = attackerDisplayedEmpire.SimulationObject;
-		array[num2] = defender.Empire.SimulationObject;
+		SimulationObject[] opponentSimulationObjects = new SimulationObject[GroundBattle.OpponentCount];
+		opponentSimulationObjects[attackerIndex] = attackerDisplayedEmpire.SimulationObject;
+		opponentSimulationObjects[defenderIndex] = defender.Empire.SimulationObject;
 		groundBattleSpawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[GroundBattle.OpponentCount][];
 		IDatabase<GroundBattleStrategyDefinition> database = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
 		Game.AssertNotNull(database);
-		List<GroundBattleSpawnReportAvailableStrategy>[] array2 = new List<GroundBattleSpawnReportAvailableStrategy>[GroundBattle.OpponentCount];
-		for (int j = 0; j < array2.Length; j++)
+		List<GroundBattleSpawnReportAvailableStrategy>[] availableStrategiesByOpponent = new List<GroundBattleSpawnReportAvailableStrategy>[GroundBattle.OpponentCount];
+		for (int j = 0; j < availableStrategiesByOpponent.Length; j++)
 		{
-			array2[j] = new List<GroundBattleSpawnReportAvailableStrategy>();
+			availableStrategiesByOpponent[j] = new List<GroundBattleSpawnReportAvailableStrategy>();
 		}
 		GroundBattleStrategyDefinition[] values = database.GetValues();
 		List<StaticString> list = new List<StaticString>();
 		PrerequisiteContext prerequisiteContext = new PrerequisiteContext();
 		InterpreterContext interpreterContext = new InterpreterContext();
 		prerequisiteContext.InterpreterContext = interpreterContext;
-		interpreterContext.Register((StaticString)"AttackerEmpire", array[num]);
-		interpreterContext.Register((StaticString)"DefenderEmpire", array[num2]);
+		interpreterContext.Register((StaticString)"AttackerEmpire", opponentSimulationObjects[attackerIndex]);
+		interpreterContext.Register((StaticString)"DefenderEmpire", opponentSimulationObjects[defenderIndex]);
 		interpreterContext.Register((StaticString)"DefenderSystem", defender.SimulationObject);
 		// Only the first lost system of the attacker at this node is registered for prerequisite
 		// scripts.
@@ -317,8 +317,8 @@ public class GroundBattleSpawnReport : ISerializable
 			GroundBattleStrategyDefinition groundBattleStrategyDefinition = values[l];
 			// The strategy's Opponent value selects both whose simulation object is checked and
 			// which list receives it.
-			int num3 = (int)groundBattleStrategyDefinition.Opponent;
-			prerequisiteContext.SimulationObject = array[num3];
+			int strategyOpponentIndex = (int)groundBattleStrategyDefinition.Opponent;
+			prerequisiteContext.SimulationObject = opponentSimulationObjects[strategyOpponentIndex];
 			PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, groundBattleStrategyDefinition, ref list);
 			// Strategies flagged "Discard" are left out entirely. Other failures are kept as
 			// FailureFlags, so a listed strategy may still be unusable.
@@ -327,27 +327,27 @@ public class GroundBattleSpawnReport : ISerializable
 				GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy = new GroundBattleSpawnReportAvailableStrategy();
 				groundBattleSpawnReportAvailableStrategy.Name = groundBattleStrategyDefinition.Name;
 				groundBattleSpawnReportAvailableStrategy.FailureFlags = list.ToArray();
-				array2[num3].Add(groundBattleSpawnReportAvailableStrategy);
+				availableStrategiesByOpponent[strategyOpponentIndex].Add(groundBattleSpawnReportAvailableStrategy);
 			}
 			list.Clear();
 		}
-		for (int m = 0; m < array2.Length; m++)
+		for (int m = 0; m < availableStrategiesByOpponent.Length; m++)
 		{
-			groundBattleSpawnReport.AvailableStrategies[m] = array2[m].ToArray();
+			groundBattleSpawnReport.AvailableStrategies[m] = availableStrategiesByOpponent[m].ToArray();
 		}
-		float propertyValue = defender.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+		float systemManpowerStock = defender.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
 		// A caller-supplied defender total is kept as is. The system and citadel stocks are added
 		// only when it is zero or less.
-		if (totalManpower[num2] <= 0f)
+		if (totalManpower[defenderIndex] <= 0f)
 		{
-			totalManpower[num2] += propertyValue;
+			totalManpower[defenderIndex] += systemManpowerStock;
 			if (defender.Citadel != null)
 			{
-				float propertyValue2 = defender.Citadel.GetPropertyValue(SimulationProperties.Citadel.CitadelManpowerStock);
-				totalManpower[num2] += propertyValue2;
+				float citadelManpowerStock = defender.Citadel.GetPropertyValue(SimulationProperties.Citadel.CitadelManpowerStock);
+				totalManpower[defenderIndex] += citadelManpowerStock;
 			}
 		}
-		float num4 = 0f;
+		float attackerManpowerLimitFromFleets = 0f;
 		for (int n = 0; n < defender.Node.DockedEntities.Count; n++)
 		{
 			Fleet fleet = defender.Node.DockedEntities[n];
@@ -358,29 +358,29 @@ public class GroundBattleSpawnReport : ISerializable
 				// through AdditionalGroundBattleManpowerLimit.
 				if (fleet.Empire == attackerEmpire && fleet.DisplayedEmpire == attackerDisplayedEmpire)
 				{
-					float propertyValue3 = fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-					totalManpower[num] += propertyValue3;
+					float attackerFleetManpower = fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+					totalManpower[attackerIndex] += attackerFleetManpower;
 					if (additionalFleetManpower != null)
 					{
 						// additionalFleetManpower is an output the caller receives. It is
 						// accumulated, not reset, so it must start at zero.
-						additionalFleetManpower[num] += propertyValue3;
+						additionalFleetManpower[attackerIndex] += attackerFleetManpower;
 					}
-					num4 += fleet.GetPropertyValue(SimulationProperties.Fleet.AdditionalGroundBattleManpowerLimit);
+					attackerManpowerLimitFromFleets += fleet.GetPropertyValue(SimulationProperties.Fleet.AdditionalGroundBattleManpowerLimit);
 				}
 				else if (fleet.Empire == empire && fleet.DisplayedEmpire == empire)
 				{
-					float propertyValue4 = fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-					totalManpower[num2] += propertyValue4;
+					float defenderFleetManpower = fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+					totalManpower[defenderIndex] += defenderFleetManpower;
 					if (additionalFleetManpower != null)
 					{
-						additionalFleetManpower[num2] += propertyValue4;
+						additionalFleetManpower[defenderIndex] += defenderFleetManpower;
 					}
 				}
 			}
 		}
-		float num5 = 0f;
-		float num6 = 0f;
+		float attackerManpowerLimitFromGhosts = 0f;
+		float defenderManpowerLimitFromGhosts = 0f;
 		foreach (ColonizedStarSystem current2 in service.GetValues(defender.NodePosition))
 		{
 			if (!(current2 == defender))
@@ -391,39 +391,39 @@ public class GroundBattleSpawnReport : ISerializable
 					// adds only to the defender bonus.
 					if (DepartmentOfForeignAffairs.HasDiplomaticAbility(current2.Empire, defender.Empire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 					{
-						num6 += current2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
+						defenderManpowerLimitFromGhosts += current2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
 					}
 					else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(current2.Empire, attackerDisplayedEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 					{
-						num5 += current2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForAttackingAllies);
+						attackerManpowerLimitFromGhosts += current2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForAttackingAllies);
 					}
 				}
 			}
 		}
-		float propertyValue5 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire);
-		float propertyValue6 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets);
-		float propertyValue7 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts);
-		float propertyValue8 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts);
-		float propertyValue9 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership);
-		float propertyValue10 = attackerEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
-		float num7 = 0f;
+		float previousAttackerManpowerLimitFromEmpire = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire);
+		float previousAttackerManpowerLimitFromFleets = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets);
+		float previousAttackerManpowerLimitFromGhosts = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts);
+		float previousDefenderManpowerLimitFromGhosts = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts);
+		float previousAttackerOwnership = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership);
+		float attackerMaximumManpowerPerTurn = attackerEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
+		float attackerOwnership = 0f;
 		ColonizedStarSystem colonizedStarSystem;
 		if (service.TryGetValue(attackerEmpire, defender.NodePosition, out colonizedStarSystem) && colonizedStarSystem.State == StarSystemState.Lost)
 		{
-			num7 = colonizedStarSystem.GetOwnership();
+			attackerOwnership = colonizedStarSystem.GetOwnership();
 		}
 		// Deployment limit inputs are written as base values so the following refresh recomputes
 		// GroundBattleOpponentManpowerLimit for both sides. The previous values were saved above
 		// for the restore at the end.
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire, propertyValue10);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets, num4);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts, num5);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts, num6);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership, num7);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire, attackerMaximumManpowerPerTurn);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets, attackerManpowerLimitFromFleets);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts, attackerManpowerLimitFromGhosts);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts, defenderManpowerLimitFromGhosts);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership, attackerOwnership);
 		defender.Refresh(true);
 		string[] names = Enum.GetNames(typeof(GroundBattleOpponent));
-		string[] names2 = Enum.GetNames(typeof(GroundBattleTroopType));
-		Empire[] array3 = new Empire[]
+		string[] troopTypeNames = Enum.GetNames(typeof(GroundBattleTroopType));
+		Empire[] opponentEmpires = new Empire[]
 		{
 			attackerEmpire,
 			empire
@@ -441,36 +441,36 @@ public class GroundBattleSpawnReport : ISerializable
 			groundBattleSpawnReport.OpponentInitManPowers[num8] = Math.Min(totalManpower[num8], groundBattleSpawnReport.OpponentManPowerLimits[num8]);
 			groundBattleSpawnReport.OpponentTotalManPowers[num8] = totalManpower[num8];
 		}
-		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts[0] = num5;
-		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts[1] = num6;
+		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts[0] = attackerManpowerLimitFromGhosts;
+		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts[1] = defenderManpowerLimitFromGhosts;
 		groundBattleSpawnReport.OpponentTroopTypeInitCounts = new int[GroundBattle.OpponentCount][];
 		for (int num9 = 0; num9 < names.Length; num9++)
 		{
-			Empire empire2 = array3[num9];
-			float num10 = groundBattleSpawnReport.OpponentInitManPowers[num9];
-			float num11 = num10;
+			Empire opponentEmpire = opponentEmpires[num9];
+			float initManpower = groundBattleSpawnReport.OpponentInitManPowers[num9];
+			float manpowerToConvert = initManpower;
 			if (previousTurnManpowers != null)
 			{
 				// With a previous turn given, only the manpower added since then is converted to
 				// troops. The previous counts are then added back, so earlier flooring is never
 				// redone.
-				num11 -= previousTurnManpowers[num9];
+				manpowerToConvert -= previousTurnManpowers[num9];
 			}
-			groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9] = new int[names2.Length];
-			for (int num12 = 0; num12 < names2.Length; num12++)
+			groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9] = new int[troopTypeNames.Length];
+			for (int troopTypeIndex = 0; troopTypeIndex < troopTypeNames.Length; troopTypeIndex++)
 			{
-				string staticString = names2[num12];
+				string staticString = troopTypeNames[troopTypeIndex];
 				// Each type gets manpower in proportion to its weight, and the count is floored by
 				// that type's cost. Example: 100 manpower with weights 2, 1 and 1 gives infantry
 				// 50; at cost 10 that is 5 units. A zero total weight or a zero cost makes this
 				// division non-finite.
-				float num13 = groundBattleSpawnReport.OpponentTroopTypeWeights[num9][num12] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[num9];
-				float num14 = num11 * num13;
-				float propertyValue11 = empire2.GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
-				groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9][num12] = Mathf.FloorToInt(num14 / propertyValue11);
+				float troopTypeWeightShare = groundBattleSpawnReport.OpponentTroopTypeWeights[num9][troopTypeIndex] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[num9];
+				float troopTypeManpower = manpowerToConvert * troopTypeWeightShare;
+				float troopTypeManpowerCost = opponentEmpire.GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
+				groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9][troopTypeIndex] = Mathf.FloorToInt(troopTypeManpower / troopTypeManpowerCost);
 				if (previousTurntroopTypeCounts != null)
 				{
-					groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9][num12] += previousTurntroopTypeCounts[num9][num12];
+					groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9][troopTypeIndex] += previousTurntroopTypeCounts[num9][troopTypeIndex];
 				}
 			}
 		}
@@ -481,34 +481,34 @@ public class GroundBattleSpawnReport : ISerializable
 		{
 			groundBattleSpawnReport.OpponentAdditionalInitCounts[num15] = new GroundBattleSpawnReportAdditionalUnitCount();
 		}
-		List<SimulationDescriptor> list2 = new List<SimulationDescriptor>();
+		List<SimulationDescriptor> attackerStrategyDescriptors = new List<SimulationDescriptor>();
 		// Existing strategy descriptors are stashed and removed so that each candidate strategy is
 		// measured alone. They are re-added after the loop. Removing them after the loop instead
 		// would also erase the stashed ones.
-		defender.FillDescriptorListFromType(GroundBattle.AttackerStrategyDescriptorType, ref list2);
+		defender.FillDescriptorListFromType(GroundBattle.AttackerStrategyDescriptorType, ref attackerStrategyDescriptors);
 		defender.RemoveDescriptorByType(GroundBattle.AttackerStrategyDescriptorType);
-		List<SimulationDescriptor> list3 = new List<SimulationDescriptor>();
-		defender.FillDescriptorListFromType(GroundBattle.DefenderStrategyDescriptorType, ref list3);
+		List<SimulationDescriptor> defenderStrategyDescriptors = new List<SimulationDescriptor>();
+		defender.FillDescriptorListFromType(GroundBattle.DefenderStrategyDescriptorType, ref defenderStrategyDescriptors);
 		defender.RemoveDescriptorByType(GroundBattle.DefenderStrategyDescriptorType);
 		IDatabase<GroundBattleStrategyDefinition> database3 = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
 		Game.AssertNotNull(database3);
 		groundBattleSpawnReport.OpponentAdditionalInitManpower = new GroundBattleSpawnReportAdditionalManPower[GroundBattle.OpponentCount];
 		groundBattleSpawnReport.OpponentAdditionalMultipliers = new GroundBattleSpawnReportAdditionalMultiplier[GroundBattle.OpponentCount];
-		for (int num16 = 0; num16 < names.Length; num16++)
+		for (int sideIndex = 0; sideIndex < names.Length; sideIndex++)
 		{
 			// Index of the other side, used for bombardment properties.
-			int num17 = (num16 == 0) ? 1 : 0;
-			groundBattleSpawnReport.OpponentAdditionalInitManpower[num16] = new GroundBattleSpawnReportAdditionalManPower();
-			groundBattleSpawnReport.OpponentAdditionalMultipliers[num16] = new GroundBattleSpawnReportAdditionalMultiplier();
-			string propertyName = string.Format(SimulationProperties.StarSystem.GroundBattleOpponentTroopsMaxHealthMultiplier, names[num16]);
-			float propertyValue12 = defender.GetPropertyValue(propertyName);
-			groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].BaseHealthMultiplier = propertyValue12;
-			string propertyName2 = string.Format(SimulationProperties.StarSystem.GroundBattleOpponentTroopsDamageMultiplier, names[num16]);
-			float propertyValue13 = defender.GetPropertyValue(propertyName2);
-			groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].BaseDamageMultiplier = propertyValue13;
-			for (int num18 = 0; num18 < groundBattleSpawnReport.AvailableStrategies[num16].Length; num18++)
+			int otherSideIndex = (sideIndex == 0) ? 1 : 0;
+			groundBattleSpawnReport.OpponentAdditionalInitManpower[sideIndex] = new GroundBattleSpawnReportAdditionalManPower();
+			groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex] = new GroundBattleSpawnReportAdditionalMultiplier();
+			string healthMultiplierPropertyName = string.Format(SimulationProperties.StarSystem.GroundBattleOpponentTroopsMaxHealthMultiplier, names[sideIndex]);
+			float baseHealthMultiplier = defender.GetPropertyValue(healthMultiplierPropertyName);
+			groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].BaseHealthMultiplier = baseHealthMultiplier;
+			string damageMultiplierPropertyName = string.Format(SimulationProperties.StarSystem.GroundBattleOpponentTroopsDamageMultiplier, names[sideIndex]);
+			float baseDamageMultiplier = defender.GetPropertyValue(damageMultiplierPropertyName);
+			groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].BaseDamageMultiplier = baseDamageMultiplier;
+			for (int strategyIndex = 0; strategyIndex < groundBattleSpawnReport.AvailableStrategies[sideIndex].Length; strategyIndex++)
 			{
-				StaticString name = groundBattleSpawnReport.AvailableStrategies[num16][num18].Name;
+				StaticString name = groundBattleSpawnReport.AvailableStrategies[sideIndex][strategyIndex].Name;
 				GroundBattleStrategyDefinition groundBattleStrategyDefinition2 = null;
 				if (database3.TryGetValue(name, out groundBattleStrategyDefinition2))
 				{
@@ -521,85 +521,85 @@ public class GroundBattleSpawnReport : ISerializable
 						defender.AddDescriptor(groundBattleStrategyDefinition2.EffectDescriptors[num19], false);
 					}
 					defender.Refresh(true);
-					float num20 = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, names[num16]));
-					float num21 = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, names[num16]));
-					num20 += num21;
-					float num22 = Math.Min(num20, groundBattleSpawnReport.OpponentTotalManPowers[num16]);
-					int[] array4 = groundBattleSpawnReport.OpponentTroopTypeInitCounts[num16];
-					float num23 = groundBattleSpawnReport.OpponentInitManPowers[num16];
+					float manpowerLimit = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, names[sideIndex]));
+					float manpowerLimitBonus = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, names[sideIndex]));
+					manpowerLimit += manpowerLimitBonus;
+					float strategyInitManpower = Math.Min(manpowerLimit, groundBattleSpawnReport.OpponentTotalManPowers[sideIndex]);
+					int[] array4 = groundBattleSpawnReport.OpponentTroopTypeInitCounts[sideIndex];
+					float baseInitManpower = groundBattleSpawnReport.OpponentInitManPowers[sideIndex];
 					// This is the extra manpower the strategy brings: the higher limit, capped by
 					// total manpower, minus what already deploys. Example: total 120, base init
 					// 80, limit with the strategy 100, so 100 - 80 = 20 extra. The value can be
 					// negative if the strategy lowers the limit.
-					float num24 = num22 - num23;
-					if (num21 != 0f)
+					float additionalManpower = strategyInitManpower - baseInitManpower;
+					if (manpowerLimitBonus != 0f)
 					{
-						groundBattleSpawnReport.OpponentAdditionalInitManpower[num16].AdditionalManpowerLimitByStrategies.Add(name, num21);
+						groundBattleSpawnReport.OpponentAdditionalInitManpower[sideIndex].AdditionalManpowerLimitByStrategies.Add(name, manpowerLimitBonus);
 					}
 					// Only the defender converts population into manpower. The permanent
 					// conversion is taken first and the temporary one only from the population
 					// that is left. Example: population 10, permanent 4 at rate 2 gives +8,
 					// leaving 6. Temporary 8 is capped to 6, and at rate 1 that gives +6.
-					if (num16 == num2)
+					if (sideIndex == defenderIndex)
 					{
-						int num25 = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.Population);
-						float propertyValue14 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerPermanentConversionRate);
-						int propertyValue15 = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationPermanentConversionCount);
-						propertyValue15 = Math.Min(propertyValue15, num25);
-						num24 += (float)propertyValue15 * propertyValue14;
-						num25 -= propertyValue15;
-						float propertyValue16 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerTemporaryConversionRate);
-						int propertyValue17 = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationTemporaryConversionCount);
-						propertyValue17 = Math.Min(propertyValue17, num25);
-						num24 += (float)propertyValue17 * propertyValue16;
+						int remainingPopulation = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.Population);
+						float permanentConversionRate = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerPermanentConversionRate);
+						int permanentConversionCount = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationPermanentConversionCount);
+						permanentConversionCount = Math.Min(permanentConversionCount, remainingPopulation);
+						additionalManpower += (float)permanentConversionCount * permanentConversionRate;
+						remainingPopulation -= permanentConversionCount;
+						float temporaryConversionRate = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerTemporaryConversionRate);
+						int temporaryConversionCount = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationTemporaryConversionCount);
+						temporaryConversionCount = Math.Min(temporaryConversionCount, remainingPopulation);
+						additionalManpower += (float)temporaryConversionCount * temporaryConversionRate;
 					}
-					if (num24 != 0f)
+					if (additionalManpower != 0f)
 					{
-						groundBattleSpawnReport.OpponentAdditionalInitManpower[num16].AdditionalManpowerByStrategies.Add(name, num24);
+						groundBattleSpawnReport.OpponentAdditionalInitManpower[sideIndex].AdditionalManpowerByStrategies.Add(name, additionalManpower);
 						// The extra manpower is split by troop weight and floored per type, as for
 						// the initial counts. Strategies with zero extra manpower get no entry, so
 						// GetBestAdditionalUnits treats them as 0.
-						int[] array5 = new int[GroundBattle.TroopTypeCount];
-						for (int num26 = 0; num26 < names2.Length; num26++)
+						int[] additionalUnitCounts = new int[GroundBattle.TroopTypeCount];
+						for (int additionalTroopTypeIndex = 0; additionalTroopTypeIndex < troopTypeNames.Length; additionalTroopTypeIndex++)
 						{
-							string staticString = names2[num26];
-							float num27 = groundBattleSpawnReport.OpponentTroopTypeWeights[num16][num26] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[num16];
-							float num28 = num24 * num27;
-							float propertyValue18 = array3[num16].GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
-							int num29 = Mathf.FloorToInt(num28 / propertyValue18);
-							array5[num26] = num29;
+							string staticString = troopTypeNames[additionalTroopTypeIndex];
+							float additionalWeightShare = groundBattleSpawnReport.OpponentTroopTypeWeights[sideIndex][additionalTroopTypeIndex] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[sideIndex];
+							float additionalTroopTypeManpower = additionalManpower * additionalWeightShare;
+							float additionalTroopTypeManpowerCost = opponentEmpires[sideIndex].GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
+							int additionalUnitCount = Mathf.FloorToInt(additionalTroopTypeManpower / additionalTroopTypeManpowerCost);
+							additionalUnitCounts[additionalTroopTypeIndex] = additionalUnitCount;
 						}
-						groundBattleSpawnReport.OpponentAdditionalInitCounts[num16].AdditionalUnitsByStrategies.Add(name, array5);
+						groundBattleSpawnReport.OpponentAdditionalInitCounts[sideIndex].AdditionalUnitsByStrategies.Add(name, additionalUnitCounts);
 					}
-					float propertyValue19 = defender.GetPropertyValue(propertyName);
-					if (propertyValue19 != propertyValue12)
+					float strategyHealthMultiplier = defender.GetPropertyValue(healthMultiplierPropertyName);
+					if (strategyHealthMultiplier != baseHealthMultiplier)
 					{
-						groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].HealthMultiplierByStrategies.Add(name, propertyValue19);
+						groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].HealthMultiplierByStrategies.Add(name, strategyHealthMultiplier);
 					}
-					float propertyValue20 = defender.GetPropertyValue(propertyName2);
-					if (propertyValue20 != propertyValue13)
+					float strategyDamageMultiplier = defender.GetPropertyValue(damageMultiplierPropertyName);
+					if (strategyDamageMultiplier != baseDamageMultiplier)
 					{
-						groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].DamageMultiplierByStrategies.Add(name, propertyValue20);
+						groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].DamageMultiplierByStrategies.Add(name, strategyDamageMultiplier);
 					}
 					// Bombardment values are read from the other opponent's property names, since
 					// a side's strategy damages its opponent. A strategy is recorded only when its
 					// maximum damage is non-zero.
-					float propertyValue21 = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMin, names[num17]));
-					float propertyValue22 = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMax, names[num17]));
-					if (propertyValue22 != 0f)
+					float minimumBombardment = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMin, names[otherSideIndex]));
+					float maximumBombardment = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMax, names[otherSideIndex]));
+					if (maximumBombardment != 0f)
 					{
-						groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].MinimumBombardmentByStrategies.Add(name, propertyValue21);
-						groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].MaximumBombardmentByStrategies.Add(name, propertyValue22);
+						groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].MinimumBombardmentByStrategies.Add(name, minimumBombardment);
+						groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].MaximumBombardmentByStrategies.Add(name, maximumBombardment);
 					}
-					float propertyValue23 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentImprovementDestructionProbability);
-					if (propertyValue23 != 0f)
+					float improvementDestructionProbability = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentImprovementDestructionProbability);
+					if (improvementDestructionProbability != 0f)
 					{
-						groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].ImprovementsDestructionByStrategies.Add(name, propertyValue23);
+						groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].ImprovementsDestructionByStrategies.Add(name, improvementDestructionProbability);
 					}
-					float propertyValue24 = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentPopulationDestructionProbability);
-					if (propertyValue24 != 0f)
+					float populationDestructionProbability = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentPopulationDestructionProbability);
+					if (populationDestructionProbability != 0f)
 					{
-						groundBattleSpawnReport.OpponentAdditionalMultipliers[num16].PopulationDestructionByStrategies.Add(name, propertyValue24);
+						groundBattleSpawnReport.OpponentAdditionalMultipliers[sideIndex].PopulationDestructionByStrategies.Add(name, populationDestructionProbability);
 					}
 					// Both descriptor types are removed, not just this side's, so the next
 					// strategy starts from the same baseline.
@@ -608,27 +608,27 @@ public class GroundBattleSpawnReport : ISerializable
 				}
 			}
 		}
-		if (list2.Count > 0)
+		if (attackerStrategyDescriptors.Count > 0)
 		{
-			for (int num30 = 0; num30 < list2.Count; num30++)
+			for (int num30 = 0; num30 < attackerStrategyDescriptors.Count; num30++)
 			{
-				defender.AddDescriptor(list2[num30], false);
+				defender.AddDescriptor(attackerStrategyDescriptors[num30], false);
 			}
 		}
-		if (list3.Count > 0)
+		if (defenderStrategyDescriptors.Count > 0)
 		{
-			for (int num31 = 0; num31 < list3.Count; num31++)
+			for (int num31 = 0; num31 < defenderStrategyDescriptors.Count; num31++)
 			{
-				defender.AddDescriptor(list3[num31], false);
+				defender.AddDescriptor(defenderStrategyDescriptors[num31], false);
 			}
 		}
 		// These properties are restored to the values read before the base values were
 		// overwritten, and the refresh makes the system consistent again for other readers.
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire, propertyValue5);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets, propertyValue6);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts, propertyValue7);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts, propertyValue8);
-		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership, propertyValue9);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire, previousAttackerManpowerLimitFromEmpire);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets, previousAttackerManpowerLimitFromFleets);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts, previousAttackerManpowerLimitFromGhosts);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts, previousDefenderManpowerLimitFromGhosts);
+		defender.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership, previousAttackerOwnership);
 		defender.Refresh(true);
 		return groundBattleSpawnReport;
 	}
@@ -683,12 +683,12 @@ public class GroundBattleSpawnReport : ISerializable
 		}
 		for (int num6 = 0; num6 < GroundBattle.OpponentCount; num6++)
 		{
-			GroundBattleSpawnReportAvailableStrategy[] array = this.AvailableStrategies[num6];
+			GroundBattleSpawnReportAvailableStrategy[] availableStrategies = this.AvailableStrategies[num6];
 			// The strategy list is the only variable-length part, so its count is written first.
-			writer.Write(array.Length);
-			for (int num7 = 0; num7 < array.Length; num7++)
+			writer.Write(availableStrategies.Length);
+			for (int num7 = 0; num7 < availableStrategies.Length; num7++)
 			{
-				array[num7].Pack(writer);
+				availableStrategies[num7].Pack(writer);
 			}
 		}
 		for (int num8 = 0; num8 < GroundBattle.OpponentCount; num8++)
@@ -758,15 +758,15 @@ public class GroundBattleSpawnReport : ISerializable
 		this.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[GroundBattle.OpponentCount][];
 		for (int num6 = 0; num6 < GroundBattle.OpponentCount; num6++)
 		{
-			int num7 = reader.ReadInt32();
+			int strategyCount = reader.ReadInt32();
 			// A negative count means the stream is corrupt, so reading stops rather than
 			// continuing out of step.
-			if (num7 < 0)
+			if (strategyCount < 0)
 			{
 				throw new InvalidDataException("Invalid available strategy count.");
 			}
 			List<GroundBattleSpawnReportAvailableStrategy> list = new List<GroundBattleSpawnReportAvailableStrategy>();
-			for (int num8 = 0; num8 < num7; num8++)
+			for (int num8 = 0; num8 < strategyCount; num8++)
 			{
 				GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy = new GroundBattleSpawnReportAvailableStrategy();
 				groundBattleSpawnReportAvailableStrategy.Unpack(reader);
@@ -788,7 +788,7 @@ public class GroundBattleSpawnReport : ISerializable
 	public void ComputeTroopTypeWeights(Empire attackerEmpire, ColonizedStarSystem defender)
 	{
 		string[] names = Enum.GetNames(typeof(GroundBattleTroopType));
-		Empire[] array = new Empire[]
+		Empire[] opponentEmpires = new Empire[]
 		{
 			attackerEmpire,
 			defender.Empire
@@ -797,7 +797,7 @@ public class GroundBattleSpawnReport : ISerializable
 		this.OpponentTroopTypeTotalWeight = new float[GroundBattle.OpponentCount];
 		for (int i = 0; i < GroundBattle.OpponentCount; i++)
 		{
-			Empire empire = array[i];
+			Empire empire = opponentEmpires[i];
 			this.OpponentTroopTypeWeights[i] = new float[names.Length];
 			this.OpponentTroopTypeTotalWeight[i] = 0f;
 			for (int j = 0; j < names.Length; j++)
