@@ -469,15 +469,15 @@ public class StarSystemLabel : GuiPanel
 		{
 			this.PirateMarkGroup.Visible = true;
 			this.failureInfos.Clear();
-			float num;
-			bool flag = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out num, this.failureInfos);
+			float cancelCost;
+			bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out cancelCost, this.failureInfos);
 			string text = Gui.Localize("%StarSystemLabelPirateMarkDescription");
 			if (!Gui.PlayerEmpire.IsPirateHater)
 			{
 				text = text + "\n" + Gui.Localize("%StarSystemLabelPirateMarkBuyoutDescription");
 			}
 			this.PirateMarkBuyoutButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, this.failureInfos, Gui.Rounding.None);
-			this.PirateMarkBuyoutButton.Enable = flag;
+			this.PirateMarkBuyoutButton.Enable = canCancelMark;
 			// The extra hover area appears only when the first failure is unaffordability, so
 			// hovering it still previews the price.
 			this.PirateMarkBuyoutHoverArea.AgeTransform.Visible = (this.failureInfos.Count > 0 && this.failureInfos[0].Flag == FailureFlags.CannotAfford);
@@ -520,7 +520,7 @@ public class StarSystemLabel : GuiPanel
 		this.ContextualIconInvasion.Visible = false;
 		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility)
 		{
-			bool flag = false;
+			bool isAnySystemInvaded = false;
 			for (int i = 0; i < this.colonizedStarSystems.Count; i++)
 			{
 				ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
@@ -528,11 +528,11 @@ public class StarSystemLabel : GuiPanel
 				// icon.
 				if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] > EntityVisibility.Layer.Known && colonizedStarSystem.IsBeingInvaded)
 				{
-					flag = true;
+					isAnySystemInvaded = true;
 					break;
 				}
 			}
-			if (flag)
+			if (isAnySystemInvaded)
 			{
 				this.ContextualIconInvasion.Visible = true;
 				IGroundBattleRepositoryService service = Services.GetService<IGroundBattleRepositoryService>();
@@ -575,13 +575,13 @@ public class StarSystemLabel : GuiPanel
 		{
 			Game game = Gui.Game;
 			Gui.AssertNotNull(game);
-			int num = 0;
+			int visibleSystemCount = 0;
 			for (int i = 0; i < this.colonizedStarSystems.Count; i++)
 			{
 				ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
 				if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] > EntityVisibility.Layer.Known)
 				{
-					num++;
+					visibleSystemCount++;
 				}
 			}
 			string text = string.Empty;
@@ -603,13 +603,13 @@ public class StarSystemLabel : GuiPanel
 				}
 				// Stock and maximum are rounded, while net manpower is floored and capped at the
 				// stock, so the shown gain never exceeds what the stock holds.
-				int num2 = (int)UnityEngine.Mathf.Round(colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
-				int num3 = (int)UnityEngine.Mathf.Round(colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower));
-				int num4 = (int)Math.Floor((double)colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower));
+				int manpowerStock = (int)UnityEngine.Mathf.Round(colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
+				int maximumManpower = (int)UnityEngine.Mathf.Round(colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower));
+				int netManpower = (int)Math.Floor((double)colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower));
 				// For example, stock 10, maximum 20 and net 12.7 show as 10/20 with a gain of
 				// min(12, 10) = 10.
-				num4 = Math.Min(num4, num2);
-				float num5 = 0f;
+				netManpower = Math.Min(netManpower, manpowerStock);
+				float fleetManpowerTotal = 0f;
 				for (int k = 0; k < colonizedStarSystem2.Node.DockedEntities.Count; k++)
 				{
 					Fleet fleet = colonizedStarSystem2.Node.DockedEntities[k] as Fleet;
@@ -617,21 +617,21 @@ public class StarSystemLabel : GuiPanel
 					{
 						if (fleet.Empire == colonizedStarSystem2.Empire)
 						{
-							num5 += fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+							fleetManpowerTotal += fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
 						}
 					}
 				}
 				// The empire and system type are named only when more than one colonised system
 				// here is visible, so the player can tell them apart.
-				if (num > 1)
+				if (visibleSystemCount > 1)
 				{
 					GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(colonizedStarSystem2.Empire);
 					string str = Gui.Localize(string.Format("%StarSystemLabelSystemType{0}Title", colonizedStarSystem2.State));
 					text = text + Gui.Localize("%StarSystemLabelUnderSiegeDescriptionWithEmpireName", new object[]
 					{
-						num2,
-						num3,
-						num4,
+						manpowerStock,
+						maximumManpower,
+						netManpower,
 						guiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, false, true),
 						str
 					});
@@ -640,33 +640,33 @@ public class StarSystemLabel : GuiPanel
 				{
 					text += Gui.Localize("%StarSystemLabelUnderSiegeDescription", new object[]
 					{
-						num2,
-						num3,
-						num4
+						manpowerStock,
+						maximumManpower,
+						netManpower
 					});
 				}
-				int num6 = (int)num5;
-				if (num6 > 0)
+				int fleetManpower = (int)fleetManpowerTotal;
+				if (fleetManpower > 0)
 				{
 					text = text + "\n" + Gui.Localize("%StarSystemLabelUnderSiegeManpowerFromFleetsDescription", new object[]
 					{
-						num6
+						fleetManpower
 					});
 				}
 				if (colonizedStarSystem2.Citadel != null)
 				{
-					int num7 = (int)colonizedStarSystem2.Citadel.GetPropertyValue(SimulationProperties.Citadel.CitadelManpowerStock);
-					if (num7 > 0)
+					int citadelManpower = (int)colonizedStarSystem2.Citadel.GetPropertyValue(SimulationProperties.Citadel.CitadelManpowerStock);
+					if (citadelManpower > 0)
 					{
 						text = text + "\n" + Gui.Localize("%StarSystemLabelUnderSiegeWithCitadel", new object[]
 						{
-							num7
+							citadelManpower
 						});
 					}
 				}
 				// This sums the bonuses from visible ghost systems that lend deployment limit to
 				// the besieged system's empire.
-				float num8 = 0f;
+				float manpowerLimitBonusTotal = 0f;
 				for (int l = 0; l < this.colonizedStarSystems.Count; l++)
 				{
 					if (j != l)
@@ -676,17 +676,17 @@ public class StarSystemLabel : GuiPanel
 						{
 							if (DepartmentOfForeignAffairs.HasDiplomaticAbility(colonizedStarSystem3.Empire, colonizedStarSystem2.Empire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 							{
-								num8 += colonizedStarSystem3.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
+								manpowerLimitBonusTotal += colonizedStarSystem3.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
 							}
 						}
 					}
 				}
-				int num9 = (int)num8;
-				if (num9 > 0)
+				int manpowerLimitBonus = (int)manpowerLimitBonusTotal;
+				if (manpowerLimitBonus > 0)
 				{
 					text = text + "\n" + Gui.Localize("%StarSystemLabelUnderSiegeManpowerLimitBonusFromOtherSystemsDescription", new object[]
 					{
-						num9
+						manpowerLimitBonus
 					});
 				}
 				// An invasion this turn leaves the icon visible but disabled, with a failure note
@@ -729,8 +729,8 @@ public class StarSystemLabel : GuiPanel
 					float influenceConversionProgress = this.MainColonizedStarSystem.GetInfluenceConversionProgress(this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 					float influenceConversionGain = agency.GetInfluenceConversionGain(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 					string text;
-					float num = 0f;
-					string text2 = string.Empty;
+					float lifeforceAmount = 0f;
+					string populationSymbol = string.Empty;
 					if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire.CanRootSystems)
 					{
 						text = "%StarSystemLabelPacificConversionUnfallenDescription";
@@ -738,21 +738,21 @@ public class StarSystemLabel : GuiPanel
 					else if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire.HasMotherships)
 					{
 						Cyrotor.StaticString image;
-						agency.GetPopulationConsumptionValues(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences, out num, out image);
+						agency.GetPopulationConsumptionValues(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences, out lifeforceAmount, out image);
 						if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire == empire)
 						{
 							text = "%StarSystemLabelPacificConversionVampirilisDescription";
-							text2 = Gui.GetSymbolString(image, false, false);
+							populationSymbol = Gui.GetSymbolString(image, false, false);
 						}
 						else
 						{
 							if (this.MainColonizedStarSystem.Empire == empire)
 							{
-								text2 = Gui.GetSymbolString(image, false, false);
+								populationSymbol = Gui.GetSymbolString(image, false, false);
 							}
 							else
 							{
-								text2 = "[population]";
+								populationSymbol = "[population]";
 							}
 							text = "%StarSystemLabelPacificConversionVampirilisVictimDescription";
 						}
@@ -763,14 +763,14 @@ public class StarSystemLabel : GuiPanel
 					}
 					DepartmentOfTheTreasury agency2 = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
 					this.failureInfos.Clear();
-					float num2;
-					bool flag = agency2.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out num2, this.failureInfos);
+					float buyoutCost;
+					bool canBuyout = agency2.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, this.failureInfos);
 					this.PacificConversionButton.AgeTransform.AgeTooltip.Content = Gui.Localize(text, new object[]
 					{
 						influenceConversionProgress.ToString(0, true, false),
 						influenceConversionGain.ToString(0, true, true),
-						text2,
-						num.ToString(0, false, false)
+						populationSymbol,
+						lifeforceAmount.ToString(0, false, false)
 					});
 					// Only the converting empire may buy out; other viewers see the tooltip with
 					// the button disabled.
@@ -780,25 +780,25 @@ public class StarSystemLabel : GuiPanel
 					}
 					else
 					{
-						this.PacificConversionButton.Enable = flag;
+						this.PacificConversionButton.Enable = canBuyout;
 						// The buyout price is rounded up for display.
 						this.PacificConversionButton.AgeTransform.AgeTooltip.Content += "\n";
-						string text3 = Gui.Localize("%StarSystemLabelSystemBuyoutDescription", new object[]
+						string buyoutDescription = Gui.Localize("%StarSystemLabelSystemBuyoutDescription", new object[]
 						{
-							UnityEngine.Mathf.Ceil(num2)
+							UnityEngine.Mathf.Ceil(buyoutCost)
 						});
-						if (!flag)
+						if (!canBuyout)
 						{
 							if (this.failureInfos.Count > 0)
 							{
-								text3 = Gui.FormatFailureInfos(string.Empty, this.failureInfos, Gui.Rounding.None);
+								buyoutDescription = Gui.FormatFailureInfos(string.Empty, this.failureInfos, Gui.Rounding.None);
 							}
 							else
 							{
-								text3 = Gui.ColorizeText(text3, "#E73C3C#");
+								buyoutDescription = Gui.ColorizeText(buyoutDescription, "#E73C3C#");
 							}
 						}
-						this.PacificConversionButton.AgeTransform.AgeTooltip.Content += text3;
+						this.PacificConversionButton.AgeTransform.AgeTooltip.Content += buyoutDescription;
 					}
 					// Without the influence-capture ability the button is always disabled,
 					// overriding the buyout result above, and a war failure is appended.
@@ -833,7 +833,7 @@ public class StarSystemLabel : GuiPanel
 		this.ContextualIconJuggernautEffects.Visible = false;
 		if (this.VisibilityLayer >= EntityVisibility.Layer.Visible && this.PlanetsVisibility)
 		{
-			bool flag = false;
+			bool hasJuggernautEffects = false;
 			this.simulationEffectDescriptions.Clear();
 			// Each planet pass clears the descriptor list but appends to the effect list, so the
 			// effects from all sources add up.
@@ -851,7 +851,7 @@ public class StarSystemLabel : GuiPanel
 							this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, fleet, false, false, 0, 1f);
 							// The flag reflects only the last matching fleet, but visibility also
 							// requires at least one parsed effect.
-							flag = (this.simulationEffectDescriptions.Count > 0);
+							hasJuggernautEffects = (this.simulationEffectDescriptions.Count > 0);
 						}
 					}
 				}
@@ -868,7 +868,7 @@ public class StarSystemLabel : GuiPanel
 							this.simulationDescriptors.Clear();
 							this.simulationDescriptors.Add(fleet2.JuggernautFleetDepletionPlanetsEffect);
 							this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, fleet2, false, false, 0, 1f);
-							flag = (this.simulationEffectDescriptions.Count > 0);
+							hasJuggernautEffects = (this.simulationEffectDescriptions.Count > 0);
 						}
 					}
 				}
@@ -882,7 +882,7 @@ public class StarSystemLabel : GuiPanel
 					{
 						if (fleet3.HasBonusesFromOrbit)
 						{
-							flag = true;
+							hasJuggernautEffects = true;
 							this.simulationEffectParser.ParseSimulationDescriptors(this.SpecialNode.SpecialNodeDefinition.DockedFleetsSimulationDescriptors, ref this.simulationEffectDescriptions, null, SpecialNodeDefinition.DockedDescriptorsIgnoreContextTags, fleet3, false, false, 0, 1f);
 						}
 					}
@@ -890,14 +890,14 @@ public class StarSystemLabel : GuiPanel
 			}
 			if (this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.HasOrbitingFleetEffects)
 			{
-				flag = true;
+				hasJuggernautEffects = true;
 				this.simulationDescriptors.Clear();
 				this.MainColonizedStarSystem.FillDescriptorListFromType(SystemSupportModuleDefinition.DescriptorType, ref this.simulationDescriptors);
 				this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, null, true, false, 0, 1f);
 			}
 			// The icon shows only when some source matched and parsing produced at least one
 			// effect.
-			this.ContextualIconJuggernautEffects.Visible = (flag && this.simulationEffectDescriptions.Count > 0);
+			this.ContextualIconJuggernautEffects.Visible = (hasJuggernautEffects && this.simulationEffectDescriptions.Count > 0);
 			if (this.ContextualIconJuggernautEffects.Visible)
 			{
 				this.stringBuilder.Length = 0;
@@ -1011,18 +1011,18 @@ public class StarSystemLabel : GuiPanel
 			}
 			else
 			{
-				bool flag = false;
+				bool hasOwnGhostSystem = false;
 				for (int i = 0; i < this.colonizedStarSystems.Count; i++)
 				{
 					ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
 					if (colonizedStarSystem.State == StarSystemState.Ghost && colonizedStarSystem.Empire == Gui.PlayerEmpire)
 					{
-						flag = true;
+						hasOwnGhostSystem = true;
 						break;
 					}
 				}
-				bool flag2 = this.MainColonizedStarSystem.HasTraitors(Gui.PlayerEmpire);
-				if (flag || flag2)
+				bool hasTraitors = this.MainColonizedStarSystem.HasTraitors(Gui.PlayerEmpire);
+				if (hasOwnGhostSystem || hasTraitors)
 				{
 					this.ContextualIconBlackout.Visible = true;
 					this.ContextualIconBlackoutAnimation.ResetModifiers(false, true);
@@ -1408,8 +1408,8 @@ public class StarSystemLabel : GuiPanel
 			{
 				for (int i = 0; i < this.GameNode.FleetPortalEmpireIndexes.Count; i++)
 				{
-					int num = this.GameNode.FleetPortalEmpireIndexes[i];
-					if (num == playerEmpire.Index || ((DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, num, DiplomaticAbilityDefinition.Names.SharePortals) && playerEmpire.CanUsePortals) || DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, num, DiplomaticAbilityDefinition.Names.SharePortalsEvenWithoutTrait)))
+					int portalEmpireIndex = this.GameNode.FleetPortalEmpireIndexes[i];
+					if (portalEmpireIndex == playerEmpire.Index || ((DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, portalEmpireIndex, DiplomaticAbilityDefinition.Names.SharePortals) && playerEmpire.CanUsePortals) || DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, portalEmpireIndex, DiplomaticAbilityDefinition.Names.SharePortalsEvenWithoutTrait)))
 					{
 						return true;
 					}
@@ -1443,8 +1443,8 @@ public class StarSystemLabel : GuiPanel
 			Empire playerEmpire = Gui.PlayerEmpire;
 			for (int i = 0; i < this.GameNode.FleetPortalEmpireIndexes.Count; i++)
 			{
-				int num = this.GameNode.FleetPortalEmpireIndexes[i];
-				if (num == playerEmpire.Index || ((DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, num, DiplomaticAbilityDefinition.Names.SharePortals) && playerEmpire.CanUsePortals) || DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, num, DiplomaticAbilityDefinition.Names.SharePortalsEvenWithoutTrait)))
+				int portalEmpireIndex = this.GameNode.FleetPortalEmpireIndexes[i];
+				if (portalEmpireIndex == playerEmpire.Index || ((DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, portalEmpireIndex, DiplomaticAbilityDefinition.Names.SharePortals) && playerEmpire.CanUsePortals) || DepartmentOfForeignAffairs.HasDiplomaticAbility(playerEmpire, portalEmpireIndex, DiplomaticAbilityDefinition.Names.SharePortalsEvenWithoutTrait)))
 				{
 					return true;
 				}
@@ -1617,22 +1617,22 @@ public class StarSystemLabel : GuiPanel
 		Vector3 galaxyPosition = this.GameNode.GalaxyPosition;
 		// Depth is measured along the camera's forward axis, not as straight-line distance, so
 		// labels at the screen edge scale the same as those in the centre.
-		float num = Vector3.Dot(camera.transform.forward, galaxyPosition - camera.transform.position);
+		float cameraDepth = Vector3.Dot(camera.transform.forward, galaxyPosition - camera.transform.position);
 		StarSystemLabelsWindow parent = this.Parent;
 		// The pole height grows as the camera approaches: the factor divided by the depth along
 		// the camera's forward axis, but never below RealMaximumPoleHeight, since Mathf.Max keeps
 		// the larger value. A depth of zero or less gives infinity or a negative value before the
 		// floor applies.
-		this.StarPole.PixelOffsetBottom = Mathf.Max(parent.RealStarPoleBottomOffsetFactor / num, parent.RealMaximumPoleHeight);
+		this.StarPole.PixelOffsetBottom = Mathf.Max(parent.RealStarPoleBottomOffsetFactor / cameraDepth, parent.RealMaximumPoleHeight);
 		Vector3 vector = camera.WorldToScreenPoint(galaxyPosition);
-		float num2 = parent.RealLabelHeightFactor / num;
+		float labelHeight = parent.RealLabelHeightFactor / cameraDepth;
 		Rect position = base.AgeTransform.Position;
 		position.x = vector.x - position.width * 0.5f;
 		// The screen point has its origin at the bottom left, while GUI rects start at the top
 		// left, so the y value is flipped against Screen.height. The label is then raised by its
 		// own height so that its bottom edge sits on the star.
-		position.y = (float)Screen.height - vector.y - num2;
-		position.height = num2;
+		position.y = (float)Screen.height - vector.y - labelHeight;
+		position.height = labelHeight;
 		// The rect is rounded to whole pixels so the label text does not blur or jitter as the
 		// camera moves.
 		Rect position2 = position;
@@ -1846,15 +1846,15 @@ public class StarSystemLabel : GuiPanel
 		// The label width is the text width plus the label's margins and offsets, clamped to the
 		// window's minimum and maximum. Half of it, as a negative value, centres the group on the
 		// star.
-		float num = this.StarSystemNameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.StarSystemNameLabel.UsedSize, this.StarSystemNameLabel.ForceCaps, false) + this.StarSystemNameLabel.AgeTransform.PixelMarginLeft + this.StarSystemNameLabel.AgeTransform.PixelMarginRight + this.StarSystemNameLabel.AgeTransform.PixelOffsetLeft + this.StarSystemNameLabel.AgeTransform.PixelOffsetRight;
-		num = Mathf.Clamp(num, this.Parent.RealMinimumLabelWidth, this.Parent.RealMaximumLabelWidth);
+		float labelWidth = this.StarSystemNameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.StarSystemNameLabel.UsedSize, this.StarSystemNameLabel.ForceCaps, false) + this.StarSystemNameLabel.AgeTransform.PixelMarginLeft + this.StarSystemNameLabel.AgeTransform.PixelMarginRight + this.StarSystemNameLabel.AgeTransform.PixelOffsetLeft + this.StarSystemNameLabel.AgeTransform.PixelOffsetRight;
+		labelWidth = Mathf.Clamp(labelWidth, this.Parent.RealMinimumLabelWidth, this.Parent.RealMaximumLabelWidth);
 		// Only the informative-galaxy and constellation layers have their width set from the name;
 		// the other layers keep their authored widths.
-		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = num;
-		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = num;
-		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = num * -0.5f;
-		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = num * -0.5f;
-		this.StarSystemNameLabel.AgeTransform.Width = num;
+		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth;
+		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth;
+		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth * -0.5f;
+		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth * -0.5f;
+		this.StarSystemNameLabel.AgeTransform.Width = labelWidth;
 	}
 
 
@@ -1959,10 +1959,10 @@ public class StarSystemLabel : GuiPanel
 	/// </summary>
 	private void RefreshHackingInformations()
 	{
-		bool flag = false;
+		bool wasButtonVisible = false;
 		if (this.hackingBeaconButton != null)
 		{
-			flag = this.hackingBeaconButton.AgeTransform.Visible;
+			wasButtonVisible = this.hackingBeaconButton.AgeTransform.Visible;
 			this.hackingBeaconButton.AgeTransform.Visible = false;
 		}
 		HackingBeacon hackingBeacon = this.GameNode.GetHackingBeacon(Gui.PlayerEmpire);
@@ -1970,7 +1970,7 @@ public class StarSystemLabel : GuiPanel
 		// hidden in that case.
 		if ((this.MainColonizedStarSystem != null && this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility) || hackingBeacon == null)
 		{
-			if (flag)
+			if (wasButtonVisible)
 			{
 				this.dirtyModifierTargets = true;
 				this.dirtyMetaModifiers = true;
@@ -1980,7 +1980,7 @@ public class StarSystemLabel : GuiPanel
 		DepartmentOfTheInterior agency = hackingBeacon.Empire.GetAgency<DepartmentOfTheInterior>();
 		if (agency == null || agency.HomeSystem == null)
 		{
-			if (flag)
+			if (wasButtonVisible)
 			{
 				this.dirtyModifierTargets = true;
 				this.dirtyMetaModifiers = true;
@@ -1998,7 +1998,7 @@ public class StarSystemLabel : GuiPanel
 		}
 		this.hackingBeaconButton.AgeTransform.Visible = true;
 		this.hackingBeaconButton.Refresh(guiHackingBeacon);
-		if (!flag)
+		if (!wasButtonVisible)
 		{
 			this.dirtyModifierTargets = true;
 			this.dirtyMetaModifiers = true;
@@ -2083,10 +2083,10 @@ public class StarSystemLabel : GuiPanel
 			}
 			else if ((this.PirateMarkBuyoutButton.Hovered || this.PirateMarkBuyoutHoverArea.Hovered) && this.StarSystemNode.ActivePirateMark != null && this.PlanetsVisibility)
 			{
-				float num;
-				bool flag = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out num, null);
-				string text = Gui.FormatAmount(Mathf.Ceil(num), true, false, false);
-				if (!flag)
+				float cancelCost;
+				bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out cancelCost, null);
+				string text = Gui.FormatAmount(Mathf.Ceil(cancelCost), true, false, false);
+				if (!canCancelMark)
 				{
 					text = "#E73C3C#" + text + "#REVERT#";
 				}
@@ -2228,14 +2228,14 @@ public class StarSystemLabel : GuiPanel
 					{
 						this.QueuedConstructionGroup.AgeTooltip.Context = construction.ConstructionContext;
 					}
-					int num;
-					float num2;
-					float num3;
-					bool flag;
+					int worstNumberOfTurn;
+					float worstStock;
+					float worstCost;
+					bool checkPrerequisites;
 					List<IStock> list = new List<IStock>();
 					// Only the turn count is used from the remaining-turns query.
-					DepartmentOfTheTreasury.GetRemainingTurns(this.MainColonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, list, out num, out num2, out num3, out flag, ConstructionFlags.PrerequisiteAsArray);
-					this.ConstructionTurnsLabel.Text = ConstructionLine.FormatNumberOfTurns(num);
+					DepartmentOfTheTreasury.GetRemainingTurns(this.MainColonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, list, out worstNumberOfTurn, out worstStock, out worstCost, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
+					this.ConstructionTurnsLabel.Text = ConstructionLine.FormatNumberOfTurns(worstNumberOfTurn);
 					this.ConstructionTurnsLabel.AgeTransform.X = this.ConstructionImage.AgeTransform.Width + (this.SubConstructionGroup.Width - this.ConstructionImage.AgeTransform.Width) * 0.5f - this.ConstructionTurnsLabel.AgeTransform.Width * 0.5f;
 					this.ConstructionTurnsLabel.AgeTransform.Y = this.QueuedConstructionGroup.Height * 0.5f - this.ConstructionTurnsLabel.AgeTransform.Height * 0.5f;
 				}
@@ -2315,9 +2315,9 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshRebellion()
 	{
-		bool flag = this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire.Index == Gui.PlayerEmpire.Index;
-		this.RebellionGroup.RebellionStatusGroup.Visible = flag;
-		if (flag)
+		bool isPlayerSystem = this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire.Index == Gui.PlayerEmpire.Index;
+		this.RebellionGroup.RebellionStatusGroup.Visible = isPlayerSystem;
+		if (isPlayerSystem)
 		{
 			this.RebellionGroup.Refresh(this.MainColonizedStarSystem);
 		}
@@ -2433,8 +2433,8 @@ public class StarSystemLabel : GuiPanel
 				this.DepositsMainLine.Visible = true;
 				// The first items fill the main row; any overflow goes to the secondary row, and
 				// anything beyond both rows is dropped.
-				int num = Mathf.Min(this.mainDepositItems.Length, list.Count);
-				for (int m = 0; m < num; m++)
+				int mainItemCount = Mathf.Min(this.mainDepositItems.Length, list.Count);
+				for (int m = 0; m < mainItemCount; m++)
 				{
 					GuiResourceDepositGroup guiResourceDepositGroup;
 					if (this.MainColonizedStarSystem != null)
@@ -2456,8 +2456,8 @@ public class StarSystemLabel : GuiPanel
 			if (list.Count > this.mainDepositItems.Length)
 			{
 				this.DepositsSecondaryLine.Visible = true;
-				int num2 = Mathf.Min(this.secondaryDepositItems.Length, list.Count - this.mainDepositItems.Length);
-				for (int n = 0; n < num2; n++)
+				int secondaryItemCount = Mathf.Min(this.secondaryDepositItems.Length, list.Count - this.mainDepositItems.Length);
+				for (int n = 0; n < secondaryItemCount; n++)
 				{
 					GuiResourceDepositGroup guiResourceDepositGroup2;
 					if (this.MainColonizedStarSystem != null)
@@ -2573,7 +2573,7 @@ public class StarSystemLabel : GuiPanel
 					int turnsUntilDecayIsOver = decayingSystem.TurnsUntilDecayIsOver;
 					int populationCount = decayingSystem.PopulationCount;
 					int destructibleImprovementsCount = decayingSystem.GetDestructibleImprovementsCount();
-					bool flag = decayingSystem.Citadel != null;
+					bool hasCitadel = decayingSystem.Citadel != null;
 					Empire empireWhoCausedDecay = decayingSystem.EmpireWhoCausedDecay;
 					Empire displayedEmpireWhoCausedDecay = decayingSystem.DisplayedEmpireWhoCausedDecay;
 					if (empireWhoCausedDecay != null && displayedEmpireWhoCausedDecay != null && empireWhoCausedDecay != displayedEmpireWhoCausedDecay)
@@ -2625,7 +2625,7 @@ public class StarSystemLabel : GuiPanel
 							destructibleImprovementsCount
 						});
 					}
-					if (flag)
+					if (hasCitadel)
 					{
 						AgeTooltip ageTooltip = this.DecayingSystemGroup.AgeTooltip;
 						ageTooltip.Content = ageTooltip.Content + "\n" + Gui.Localize("%StarSystemLabelDecayingSystemCitadelDescription");
@@ -2860,7 +2860,7 @@ public class StarSystemLabel : GuiPanel
 					this.MinorRelationGauge.AgeTransform.Visible = true;
 					// War and Brainwashed states draw a fixed arc of 75 with no trend offset. Only
 					// the other known states use the points and the trend.
-					float num = 75f;
+					float gaugeValue = 75f;
 					float angleOffset = 0f;
 					if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.War)
 					{
@@ -2875,13 +2875,13 @@ public class StarSystemLabel : GuiPanel
 						this.MinorRelationGauge.MainGauge.TintColor = Gui.GetColor((Cyrotor.StaticString)MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
 						// Relation points are clamped to 0..100 and mapped onto 25..75 of the
 						// gauge's 0..100 range. For example, 60 points gives 60/2 + 25 = 55.
-						num = Mathf.Clamp(minorRelationPoints, 0f, 100f) / 2f + 25f;
+						gaugeValue = Mathf.Clamp(minorRelationPoints, 0f, 100f) / 2f + 25f;
 						// The trend arc is half the trend, clamped so that the value plus the
-						// offset stays within 0..75. For example, with num = 55 and a trend of
+						// offset stays within 0..75. For example, with gaugeValue = 55 and a trend of
 						// +60, the offset becomes min(30, 20) = 20.
-						angleOffset = Mathf.Clamp(minorRelationTrend / 2f, -num, 75f - num);
+						angleOffset = Mathf.Clamp(minorRelationTrend / 2f, -gaugeValue, 75f - gaugeValue);
 					}
-					this.MinorRelationGauge.Refresh(0f, 100f, num, angleOffset);
+					this.MinorRelationGauge.Refresh(0f, 100f, gaugeValue, angleOffset);
 				}
 				this.DiplomacyButton.AgeTooltip.Content = Gui.Localize("%StarSystemLabelMinorFactionDescription");
 				this.DiplomacyButton.AgeTooltip.Class = "MinorFaction";
@@ -2959,17 +2959,17 @@ public class StarSystemLabel : GuiPanel
 			component2.TargetAnchorsTopOffset[i] = this.privatePoleTargetAnchorsTopOffset[i] * AgeUtils.CurrentUpscaleFactor();
 			// Each index is one layer descriptor. The diplomacy and pirate buttons push the lines
 			// down only on layers where their own meta modifier makes them visible.
-			bool flag = this.MainColonizedStarSystem != null && (this.ShowMajorDiplomacyButton || this.ShowMinorDiplomacyButton) && component3.TargetAlphas[i] > 0f;
-			bool flag2 = this.MainColonizedStarSystem != null && this.CanShowPirateLairGroup && component6.TargetAlphas[i] > 0f;
-			bool flag3 = labelMetaModifier != null && this.GameNode.GetHackingBeacon(Gui.PlayerEmpire) != null;
+			bool showsDiplomacyButton = this.MainColonizedStarSystem != null && (this.ShowMajorDiplomacyButton || this.ShowMinorDiplomacyButton) && component3.TargetAlphas[i] > 0f;
+			bool showsPirateLairGroup = this.MainColonizedStarSystem != null && this.CanShowPirateLairGroup && component6.TargetAlphas[i] > 0f;
+			bool showsHackingBeaconButton = labelMetaModifier != null && this.GameNode.GetHackingBeacon(Gui.PlayerEmpire) != null;
 			// When the diplomacy or pirate button and a hacking beacon button are both present,
 			// the line is offset only once, by the diplomacy amount.
-			if (flag || flag2)
+			if (showsDiplomacyButton || showsPirateLairGroup)
 			{
 				component.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
 				component2.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
 			}
-			else if (flag3)
+			else if (showsHackingBeaconButton)
 			{
 				component.TargetPositionsY[i] += this.Parent.RealOffsetDueToHackingBeaconButton;
 				component2.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToHackingBeaconButton;
@@ -2989,11 +2989,11 @@ public class StarSystemLabel : GuiPanel
 			AgeTransform ageTransform = this.MainLinesContainer.Children[j];
 			if (ageTransform.Visible && ageTransform.name != this.ExplorationWinnerGroup.name)
 			{
-				float num = ageTransform.Y - this.MainLinesContainer.VerticalSpacing;
+				float winnerGroupY = ageTransform.Y - this.MainLinesContainer.VerticalSpacing;
 				// Indexes 4 and 5 are hard-coded layer slots in the winner group's target list, so
 				// they must match that list's layer order.
-				component7.TargetPositionsY[4] = num;
-				component7.TargetPositionsY[5] = num;
+				component7.TargetPositionsY[4] = winnerGroupY;
+				component7.TargetPositionsY[5] = winnerGroupY;
 				break;
 			}
 		}
@@ -3377,8 +3377,8 @@ public class StarSystemLabel : GuiPanel
 		if (this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.IsBeingConverted)
 		{
 			DepartmentOfTheTreasury agency = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
-			float num = 0f;
-			if (agency != null && agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out num, null))
+			float buyoutCost = 0f;
+			if (agency != null && agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, null))
 			{
 				string stringVarName;
 				if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire.HasMotherships)
@@ -3392,7 +3392,7 @@ public class StarSystemLabel : GuiPanel
 				Gui.GuiService.ShowMessage(Gui.Localize(stringVarName, new object[]
 				{
 					Gui.HighlightText(this.GameNode.LocalizedName),
-					Gui.HighlightText(Mathf.Ceil(num).ToString())
+					Gui.HighlightText(Mathf.Ceil(buyoutCost).ToString())
 				}), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmEmpirePointBuyoutCb), "%MessageBoxConfirmationTitle", "%MessageBoxOkTitle", "%MessageBoxCancelTitle", null);
 				// This plays the confirmation sound as the dialog opens.
 				Gui.PlaySound(3796197771u);
@@ -3424,14 +3424,14 @@ public class StarSystemLabel : GuiPanel
 	{
 		if (this.StarSystemNode.ActivePirateMark != null)
 		{
-			float num;
-			bool flag = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out num, null);
-			if (flag)
+			float cancelCost;
+			bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out cancelCost, null);
+			if (canCancelMark)
 			{
 				Gui.GuiService.ShowMessage(Gui.Localize("%PirateMarkBuyoutConfirmation", new object[]
 				{
 					Gui.HighlightText(this.GameNode.LocalizedName),
-					Gui.HighlightText(Mathf.Ceil(num).ToString())
+					Gui.HighlightText(Mathf.Ceil(cancelCost).ToString())
 				}), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmPirateMarkBuyoutCb), "%MessageBoxConfirmationTitle", "%MessageBoxOkTitle", "%MessageBoxCancelTitle", null);
 				Gui.PlaySound(3796197771u);
 			}
