@@ -152,8 +152,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             Diagnostics.LogError("Failed to retrieve the database of QuestTriggeringMutualExclusionDefinition.");
         }
         this.Droplists = Databases.GetDatabase<Droplist>(false);
-        bool flag2 = this.Droplists == null;
-        if (flag2)
+        bool droplistsMissing = this.Droplists == null;
+        if (droplistsMissing)
         {
             Diagnostics.LogError("Failed to retrieve the database of droplists.");
         }
@@ -166,8 +166,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         global::Game.AssertNotNull(sessionService);
         Session session = sessionService.Session as Session;
         this.isHosting = sessionService.Session.IsHosting;
-        bool flag3 = session != null && session.GameServer != null;
-        if (flag3)
+        bool hasGameServer = session != null && session.GameServer != null;
+        if (hasGameServer)
         {
             ((IGameInterface)session.GameServer).StateChange += this.GameServer_StateChange;
         }
@@ -243,8 +243,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             {
                 repo.Load();
             }
-            bool flag = this.quests != null && this.questExecutables != null;
-            if (flag)
+            bool hasQuestCollections = this.quests != null && this.questExecutables != null;
+            if (hasQuestCollections)
             {
                 // Copy of the values, because entries with no definition are removed from
                 // questExecutables inside the loop.
@@ -427,14 +427,14 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             this.TutorialManagementService.KeyCollectionUpdated -= this.TutorialManagementService_KeyCollectionUpdated;
             this.TutorialManagementService = null;
         }
-        bool flag = this.EventService != null;
-        if (flag)
+        bool hasEventService = this.EventService != null;
+        if (hasEventService)
         {
             this.EventService.EventRaised -= this.EventService_EventRaised;
             this.EventService = null;
         }
-        bool flag2 = this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null;
-        if (flag2)
+        bool hasGameEntityRepository = this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.Target != null;
+        if (hasGameEntityRepository)
         {
             this.gameEntityRepositoryService.Target.GameEntityRepositoryChange -= this.GameEntityRepositoryService_GameEntityRepositoryChange;
             // Nulled only inside this branch; if the target is already gone the weak reference
@@ -444,8 +444,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         ISessionService sessionService = Services.GetService<ISessionService>();
         global::Game.AssertNotNull(sessionService);
         Session session = sessionService.Session as Session;
-        bool flag3 = session != null && session.GameServer != null;
-        if (flag3)
+        bool hasGameServer = session != null && session.GameServer != null;
+        if (hasGameServer)
         {
             ((IGameInterface)session.GameServer).StateChange -= this.GameServer_StateChange;
         }
@@ -460,11 +460,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
     protected void EventService_EventRaised(object sender, EventRaisedEventArgs e)
     {
-        bool flag = this.isHosting;
-        if (flag)
+        bool hostsGame = this.isHosting;
+        if (hostsGame)
         {
-            bool flag2 = this.executionLocked;
-            if (flag2)
+            bool isExecutionLocked = this.executionLocked;
+            if (isExecutionLocked)
             {
                 // While execution is locked, events are queued so quests are not executed in the
                 // middle of another execution.
@@ -589,11 +589,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     #region simulation
     protected void Update()
     {
-        bool flag = isLoaded;
-        if (flag)
+        bool isGameLoaded = isLoaded;
+        if (isGameLoaded)
         {
-            bool flag2 = !this.executionLocked;
-            if (flag2)
+            bool isExecutionUnlocked = !this.executionLocked;
+            if (isExecutionUnlocked)
             {
                 // Loops until the pending list stays empty, because executing quests can queue
                 // further pending quests.
@@ -604,9 +604,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                     {
                         ulong questId = this.questsPendingExecution[i];
                         QuestExecutable exec;
-                        bool flag3 = this.questExecutables.TryGetValue(questId, out exec);
+                        bool hasExecutable = this.questExecutables.TryGetValue(questId, out exec);
                         // Ids whose executable has been unregistered are skipped.
-                        if (flag3)
+                        if (hasExecutable)
                         {
                             list.Add(exec);
                         }
@@ -619,8 +619,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
             // Tutorial key changes received while quests could not be triggered are replayed here
             // once triggering is allowed.
-            bool flag4 = tutorialKeysDirty && CanTriggerQuestsNow;
-            if (flag4)
+            bool shouldTriggerTutorials = tutorialKeysDirty && CanTriggerQuestsNow;
+            if (shouldTriggerTutorials)
             {
                 this.tutorialKeysDirty = false;
                 this.OnTutorialKeysChanged();
@@ -661,8 +661,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         {
             Quest.Log("[Quests] Tutorial keys changed, triggering quests", new object[0]);
         }
-        bool flag = this.CanTriggerQuestsNow;
-        if (flag)
+        bool canTriggerQuests = this.CanTriggerQuestsNow;
+        if (canTriggerQuests)
         {
             this.OnTutorialKeysChanged();
         }
@@ -677,17 +677,17 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     {
         int turns = this.endTurnService.Target.Turn;
         this.currentGameServerState = e.State.GetType();
-        bool flag = this.currentGameServerState == typeof(GameServerState_Turn_Begin);
-        if (flag)
+        bool isTurnBeginState = this.currentGameServerState == typeof(GameServerState_Turn_Begin);
+        if (isTurnBeginState)
         {
             // The event service is hooked lazily on the first turn-begin state, then kept until
             // Releasing.
-            bool flag2 = this.EventService == null;
-            if (flag2)
+            bool eventServiceMissing = this.EventService == null;
+            if (eventServiceMissing)
             {
                 this.EventService = Services.GetService<IEventService>();
-                bool flag3 = this.EventService != null;
-                if (flag3)
+                bool hasEventService = this.EventService != null;
+                if (hasEventService)
                 {
                     this.EventService.EventRaised += this.EventService_EventRaised;
                 }
@@ -706,8 +706,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             this.questsPendingCleanup.Clear();
             // The state can be entered more than once for the same turn; the per-turn work below
             // runs once per turn number.
-            bool flag4 = turns != this.currentTurn;
-            if (flag4)
+            bool isNewTurn = turns != this.currentTurn;
+            if (isNewTurn)
             {
                 // Turn 0 is the first turn of a new game, where newly active downloadable content
                 // can enable its tutorial.
@@ -720,8 +720,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 this.currentTurn = turns;
                 this.UpdateTriggeringProbabilities();
                 this.UpdateQuestEffects();
-                bool flag5 = this.isHosting;
-                if (flag5)
+                bool hostsGame = this.isHosting;
+                if (hostsGame)
                 {
                     // Per-turn random request ids and checked quests restart at each new turn.
                     this.randomRequestId = 0UL;
@@ -729,8 +729,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                     // 0 means no link filter: every due pending trigger is activated.
                     this.ProcessPendingTriggers(0UL);
                     Empire[] livingEmpires = this.GetLivingEmpiresArray();
-                    bool flag6 = livingEmpires.Length != 0;
-                    if (flag6)
+                    bool hasLivingEmpires = livingEmpires.Length != 0;
+                    if (hasLivingEmpires)
                     {
                         this.RefreshSubcategoriesEligibility();
                         bool verboseModeActive = GameManager.Preferences.QuestVerboseMode;
@@ -772,8 +772,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
     private void ProcessPendingTriggers(ulong linkedInstanceId = 0UL)
     {
-        bool flag = this.CanTriggerQuestsNow;
-        if (flag)
+        bool canTriggerQuests = this.CanTriggerQuestsNow;
+        if (canTriggerQuests)
         {
             int index = 0;
             // The index is not advanced after RemoveAt, so the next trigger, now at the same
@@ -782,11 +782,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             {
                 QuestQuestTrigger pendingQuestTrigger = this.pendingQuestTriggers[index];
                 // Triggers scheduled for a later turn stay pending.
-                bool flag2 = pendingQuestTrigger.TurnToTrigger <= this.endTurnService.Target.Turn;
-                if (flag2)
+                bool isTriggerTurnReached = pendingQuestTrigger.TurnToTrigger <= this.endTurnService.Target.Turn;
+                if (isTriggerTurnReached)
                 {
-                    bool flag3 = linkedInstanceId == 0UL || linkedInstanceId == pendingQuestTrigger.LinkedInstanceId;
-                    if (flag3)
+                    bool matchesLinkedInstance = linkedInstanceId == 0UL || linkedInstanceId == pendingQuestTrigger.LinkedInstanceId;
+                    if (matchesLinkedInstance)
                     {
                         this.pendingQuestTriggers.RemoveAt(index);
                         this.ActivateQuestTrigger(pendingQuestTrigger);
@@ -813,11 +813,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         {
             Quest quest = kvp.Value;
             // Only in-progress tutorial quests have their visibility updated.
-            bool flag = quest.State != QuestState.InProgress;
-            if (!flag)
+            bool isNotInProgress = quest.State != QuestState.InProgress;
+            if (!isNotInProgress)
             {
-                bool flag2 = !(quest.QuestDefinition is TutorialDefinition);
-                if (!flag2)
+                bool isNotTutorial = !(quest.QuestDefinition is TutorialDefinition);
+                if (!isNotTutorial)
                 {
                     this.UpdateTutorialVisibility(quest);
                 }
@@ -832,8 +832,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         global::Game.AssertNotNull(tutorialDef);
         bool visible = tutorialDef.CheckVisibilityKeys(interactedKeys);
         // The journal is only updated when visibility actually changes.
-        bool flag = visible && !quest.Visible;
-        if (flag)
+        bool becomesVisible = visible && !quest.Visible;
+        if (becomesVisible)
         {
             Empire empire = base.Game.Empires[(int)quest.EmpireIndex];
             global::Game.AssertNotNull(empire);
@@ -842,8 +842,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         }
         else
         {
-            bool flag2 = !visible && quest.Visible;
-            if (flag2)
+            bool becomesHidden = !visible && quest.Visible;
+            if (becomesHidden)
             {
                 Empire empire2 = base.Game.Empires[(int)quest.EmpireIndex];
                 global::Game.AssertNotNull(empire2);
@@ -879,8 +879,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             QuestExecutable exec2 = execsCompletedNow[index2];
             // The completion order is only posted when a player controller exists; triggers and
             // unregistration still happen.
-            bool flag = this.PlayerController != null;
-            if (flag)
+            bool hasPlayerController = this.PlayerController != null;
+            if (hasPlayerController)
             {
                 OrderCompleteQuest order = new OrderCompleteQuest(exec2.QuestInstanceID, exec2.Quests, exec2.States, false);
                 this.PostOrder(order);
@@ -937,15 +937,15 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     private bool TryGetTarget<T>(StaticString targetName, out T target) where T : SimulationObjectWrapper
     {
         IEnumerable<SimulationObjectWrapper> targets = null;
-        bool flag = this.Targets != null && this.Targets.TryGetValue(targetName, out targets);
+        bool hasTargets = this.Targets != null && this.Targets.TryGetValue(targetName, out targets);
         bool result;
-        if (flag)
+        if (hasTargets)
         {
             SimulationObjectWrapper first = targets.FirstOrDefault<SimulationObjectWrapper>();
             // Only the first target under the name is checked; if it is not a T, the lookup fails
             // even when later targets are.
-            bool flag2 = first != null && first is T;
-            if (flag2)
+            bool isFirstTargetOfType = first != null && first is T;
+            if (isFirstTargetOfType)
             {
                 target = (first as T);
                 return true;
@@ -959,24 +959,24 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     private bool CheckTags(QuestDefinition questDefinition, Tags tags)
     {
         // No tags means no filter, so every definition matches.
-        bool flag = tags == null || tags.IsNullOrEmpty;
+        bool hasNoTagFilter = tags == null || tags.IsNullOrEmpty;
         bool result;
-        if (flag)
+        if (hasNoTagFilter)
         {
             result = true;
         }
         else
         {
-            bool flag2 = questDefinition.Tags == null || questDefinition.Tags.IsNullOrEmpty;
-            if (flag2)
+            bool definitionHasNoTags = questDefinition.Tags == null || questDefinition.Tags.IsNullOrEmpty;
+            if (definitionHasNoTags)
             {
                 // A definition without tags never matches a non-empty tag filter.
                 result = false;
             }
             else
             {
-                bool flag3 = !questDefinition.Tags.Contains(tags);
-                result = !flag3;
+                bool lacksTags = !questDefinition.Tags.Contains(tags);
+                result = !lacksTags;
             }
         }
         return result;
