@@ -44,61 +44,61 @@ public class GroundBattleContenderSetupPanel : GroundBattleContenderBasePanel
 		GroundBattleSpawnReport spawnReport = base.GroundBattle.SpawnReport;
 		// Initial and total manpower are rounded, but the limit is rounded up, so a fractional
 		// limit is never shown below its real value.
-		float num = Mathf.Round(spawnReport.OpponentInitManPowers[base.EmpireOpponentIndex]);
-		float num2 = Mathf.Round(spawnReport.OpponentTotalManPowers[base.EmpireOpponentIndex]);
-		float num3 = Mathf.Ceil(spawnReport.OpponentManPowerLimits[base.EmpireOpponentIndex]);
-		float num4 = 0f;
+		float initManpower = Mathf.Round(spawnReport.OpponentInitManPowers[base.EmpireOpponentIndex]);
+		float totalManpower = Mathf.Round(spawnReport.OpponentTotalManPowers[base.EmpireOpponentIndex]);
+		float manpowerLimit = Mathf.Ceil(spawnReport.OpponentManPowerLimits[base.EmpireOpponentIndex]);
+		float strategyManpowerLimitBonus = 0f;
 		if (base.Empire == Gui.PlayerEmpire)
 		{
 			// Side index is 0 for the attacker and 1 for the defender; the same convention indexes
 			// every per-side array in the spawn report.
-			int num5 = (base.IsAttacker ? 0 : 1);
+			int opponentIndex = (base.IsAttacker ? 0 : 1);
 			// Strategy bonuses are shown only for the local player's side, since only that side
 			// has a selected play to preview.
-			if (spawnReport.OpponentAdditionalInitManpower[num5].AdditionalManpowerByStrategies.ContainsKey(base.SelectedPlayName))
+			if (spawnReport.OpponentAdditionalInitManpower[opponentIndex].AdditionalManpowerByStrategies.ContainsKey(base.SelectedPlayName))
 			{
-				num += spawnReport.OpponentAdditionalInitManpower[num5].AdditionalManpowerByStrategies[base.SelectedPlayName];
+				initManpower += spawnReport.OpponentAdditionalInitManpower[opponentIndex].AdditionalManpowerByStrategies[base.SelectedPlayName];
 			}
-			if (spawnReport.OpponentAdditionalInitManpower[num5].AdditionalManpowerLimitByStrategies.ContainsKey(base.SelectedPlayName))
+			if (spawnReport.OpponentAdditionalInitManpower[opponentIndex].AdditionalManpowerLimitByStrategies.ContainsKey(base.SelectedPlayName))
 			{
-				num4 = spawnReport.OpponentAdditionalInitManpower[num5].AdditionalManpowerLimitByStrategies[base.SelectedPlayName];
-				num3 += num4;
+				strategyManpowerLimitBonus = spawnReport.OpponentAdditionalInitManpower[opponentIndex].AdditionalManpowerLimitByStrategies[base.SelectedPlayName];
+				manpowerLimit += strategyManpowerLimitBonus;
 			}
 		}
-		string text = num3.ToString(0, false);
+		string manpowerLimitText = manpowerLimit.ToString(0, false);
 		// A strategy that changes the manpower limit appends an explanation to the tooltip and
 		// colours the limit green when raised or red when lowered; a zero change leaves both
 		// untouched.
-		if (num4 > 0f)
+		if (strategyManpowerLimitBonus > 0f)
 		{
 			ManpowerLine.AgeTooltip.Content += "\n" + Gui.Localize("%NotificationGroundBattleAssignedTroopsRaisedDescription");
-			text = Gui.ColorizeText(text + "[positiveImpactWhite]", Gui.ColorPositiveGreen);
+			manpowerLimitText = Gui.ColorizeText(manpowerLimitText + "[positiveImpactWhite]", Gui.ColorPositiveGreen);
 		}
-		else if (num4 < 0f)
+		else if (strategyManpowerLimitBonus < 0f)
 		{
 			ManpowerLine.AgeTooltip.Content += "\n" + Gui.Localize("%NotificationGroundBattleAssignedTroopsLoweredDescription");
-			text = Gui.ColorizeText(text + "[negativeImpactWhite]", Gui.ColorNegativeRed);
+			manpowerLimitText = Gui.ColorizeText(manpowerLimitText + "[negativeImpactWhite]", Gui.ColorNegativeRed);
 		}
-		ManpowerValueLabel.Text = string.Format("{0}/{1} [manPower]", num.ToString(0, false), text);
+		ManpowerValueLabel.Text = string.Format("{0}/{1} [manPower]", initManpower.ToString(0, false), manpowerLimitText);
 		// Reinforcements are total minus initial manpower, floored at zero so a strategy bonus
 		// that lifts initial manpower above the total never shows a negative count. Example: total
 		// 120, initial 100 plus bonus 30 gives 0, not -10.
-		ReinforcementValueLabel.Text = string.Format("{0} [manPower]", Mathf.Clamp(num2 - num, 0f, float.PositiveInfinity).ToString(0, false));
+		ReinforcementValueLabel.Text = string.Format("{0} [manPower]", Mathf.Clamp(totalManpower - initManpower, 0f, float.PositiveInfinity).ToString(0, false));
 		// The ghost icon is optional in the layout, so it is hidden first and shown again only
 		// when a ghost bonus exists.
 		if (BonusFromGhostsIcon != null)
 		{
 			BonusFromGhostsIcon.Visible = false;
 		}
-		float num6 = (base.IsAttacker ? base.GroundBattle.SpawnReport.AttackerManpowerLimitFromGhosts : base.GroundBattle.SpawnReport.DefenderManpowerLimitFromGhosts);
-		if (num6 > 0f)
+		float manpowerLimitFromGhosts = (base.IsAttacker ? base.GroundBattle.SpawnReport.AttackerManpowerLimitFromGhosts : base.GroundBattle.SpawnReport.DefenderManpowerLimitFromGhosts);
+		if (manpowerLimitFromGhosts > 0f)
 		{
-			string text2 = Gui.Localize("%NotificationGroundBattleAssignedTroopsFromGhostsDescription", Gui.HighlightText(num6.ToString()));
-			ManpowerLine.AgeTooltip.Content = ManpowerLine.AgeTooltip.Content + "\n" + text2;
+			string ghostBonusDescription = Gui.Localize("%NotificationGroundBattleAssignedTroopsFromGhostsDescription", Gui.HighlightText(manpowerLimitFromGhosts.ToString()));
+			ManpowerLine.AgeTooltip.Content = ManpowerLine.AgeTooltip.Content + "\n" + ghostBonusDescription;
 			if (BonusFromGhostsIcon != null)
 			{
 				BonusFromGhostsIcon.Visible = true;
-				BonusFromGhostsIcon.AgeTooltip.Content = text2;
+				BonusFromGhostsIcon.AgeTooltip.Content = ghostBonusDescription;
 			}
 		}
 		RefreshDetails();
@@ -112,32 +112,32 @@ public class GroundBattleContenderSetupPanel : GroundBattleContenderBasePanel
 		if (component != null)
 		{
 			GroundBattleSpawnReport spawnReport = base.GroundBattle.SpawnReport;
-			int num = (guiTroop.IsAttacker ? 0 : 1);
+			int opponentIndex = (guiTroop.IsAttacker ? 0 : 1);
 			int troopType = (int)guiTroop.TroopType;
 			// The base count is passed separately from the boosted count so the cell can show
 			// both.
-			int num2 = spawnReport.OpponentTroopTypeInitCounts[num][index];
-			int num3 = num2;
+			int initTroopCount = spawnReport.OpponentTroopTypeInitCounts[opponentIndex][index];
+			int maxTroopCount = initTroopCount;
 			// The panel on the right previews the best bonus any strategy could give, because that
 			// side's chosen strategy is not known here.
 			if (!guiTroop.IsOnLeft)
 			{
-				num3 += spawnReport.GetBestAdditionalUnits(num, troopType);
+				maxTroopCount += spawnReport.GetBestAdditionalUnits(opponentIndex, troopType);
 			}
 			else if (!Cyrotor.StaticString.IsNullOrEmpty(base.SelectedPlayName))
 			{
-				int[] array;
-				if (spawnReport.OpponentAdditionalInitCounts[num].AdditionalUnitsByStrategies.TryGetValue(base.SelectedPlayName, out array))
+				int[] strategyAdditionalUnits;
+				if (spawnReport.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies.TryGetValue(base.SelectedPlayName, out strategyAdditionalUnits))
 				{
-					num3 += array[troopType];
+					maxTroopCount += strategyAdditionalUnits[troopType];
 				}
 			}
 			// A troop type with no units even after bonuses is hidden rather than shown as zero.
-			if (num3 > 0)
+			if (maxTroopCount > 0)
 			{
 				component.AgeTransform.Visible = true;
-				component.MaxTroopCount = num3;
-				component.Refresh(client, guiTroop, num2, num3, TroopCell.TroopCountFormat.Setup, base.IsOnLeft);
+				component.MaxTroopCount = maxTroopCount;
+				component.Refresh(client, guiTroop, initTroopCount, maxTroopCount, TroopCell.TroopCountFormat.Setup, base.IsOnLeft);
 			}
 			else
 			{
@@ -148,37 +148,37 @@ public class GroundBattleContenderSetupPanel : GroundBattleContenderBasePanel
 
 	private void RefreshDetails()
 	{
-		int num = (base.IsAttacker ? 0 : 1);
+		int opponentIndex = (base.IsAttacker ? 0 : 1);
 		if (base.Empire == Gui.PlayerEmpire)
 		{
 			GroundBattleSpawnReport spawnReport = base.GroundBattle.SpawnReport;
 			float baseHealthMultiplier = spawnReport.OpponentAdditionalMultipliers[base.EmpireOpponentIndex].BaseHealthMultiplier;
-			float num2;
+			float healthMultiplier;
 			// With no entry for the selected play, the multiplier falls back to the base, so the
 			// label shows uncoloured.
-			if (!spawnReport.OpponentAdditionalMultipliers[base.EmpireOpponentIndex].HealthMultiplierByStrategies.TryGetValue(base.SelectedPlayName, out num2))
+			if (!spawnReport.OpponentAdditionalMultipliers[base.EmpireOpponentIndex].HealthMultiplierByStrategies.TryGetValue(base.SelectedPlayName, out healthMultiplier))
 			{
-				num2 = baseHealthMultiplier;
+				healthMultiplier = baseHealthMultiplier;
 			}
 			// Formatted as a whole percentage, e.g. 1.25 shows as 125 %.
-			string text = num2.ToString("p0");
-			if (num2 != baseHealthMultiplier)
+			string healthMultiplierText = healthMultiplier.ToString("p0");
+			if (healthMultiplier != baseHealthMultiplier)
 			{
-				text = Gui.ColorizeText(text, (num2 > baseHealthMultiplier) ? Gui.ColorPositiveGreen : Gui.ColorNegativeRed);
+				healthMultiplierText = Gui.ColorizeText(healthMultiplierText, (healthMultiplier > baseHealthMultiplier) ? Gui.ColorPositiveGreen : Gui.ColorNegativeRed);
 			}
-			DetailsHealthMultiplierLabel.Text = Gui.Localize("%NotificationGroundBattleSetupHealthMultiplierTitle", text);
+			DetailsHealthMultiplierLabel.Text = Gui.Localize("%NotificationGroundBattleSetupHealthMultiplierTitle", healthMultiplierText);
 			float baseDamageMultiplier = spawnReport.OpponentAdditionalMultipliers[base.EmpireOpponentIndex].BaseDamageMultiplier;
-			float num3;
-			if (!spawnReport.OpponentAdditionalMultipliers[base.EmpireOpponentIndex].DamageMultiplierByStrategies.TryGetValue(base.SelectedPlayName, out num3))
+			float damageMultiplier;
+			if (!spawnReport.OpponentAdditionalMultipliers[base.EmpireOpponentIndex].DamageMultiplierByStrategies.TryGetValue(base.SelectedPlayName, out damageMultiplier))
 			{
-				num3 = baseDamageMultiplier;
+				damageMultiplier = baseDamageMultiplier;
 			}
-			string text2 = num3.ToString("p0");
-			if (num3 != baseDamageMultiplier)
+			string damageMultiplierText = damageMultiplier.ToString("p0");
+			if (damageMultiplier != baseDamageMultiplier)
 			{
-				text2 = Gui.ColorizeText(text2, (num3 > baseDamageMultiplier) ? Gui.ColorPositiveGreen : Gui.ColorNegativeRed);
+				damageMultiplierText = Gui.ColorizeText(damageMultiplierText, (damageMultiplier > baseDamageMultiplier) ? Gui.ColorPositiveGreen : Gui.ColorNegativeRed);
 			}
-			DetailsDamageMultiplierLabel.Text = Gui.Localize("%NotificationGroundBattleSetupDamageMultiplierTitle", text2);
+			DetailsDamageMultiplierLabel.Text = Gui.Localize("%NotificationGroundBattleSetupDamageMultiplierTitle", damageMultiplierText);
 			if (base.IsAttacker)
 			{
 				DetailsSpecialLabel.Text = "%NotificationGroundBattleSetupBombingDamageTitle";
@@ -189,17 +189,17 @@ public class GroundBattleContenderSetupPanel : GroundBattleContenderBasePanel
 				DetailsSpecialLabel.Text = "%NotificationGroundBattleSetupDefenseDamageTitle";
 				DetailsSpecialLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%NotificationGroundBattleSetupDefenseDamageDescription");
 			}
-			float num4;
+			float maximumBombardment;
 			// A missing entry leaves these at zero, which hides the bombardment line below.
-			spawnReport.OpponentAdditionalMultipliers[num].MaximumBombardmentByStrategies.TryGetValue(base.SelectedPlayName, out num4);
-			float num5;
-			spawnReport.OpponentAdditionalMultipliers[num].MinimumBombardmentByStrategies.TryGetValue(base.SelectedPlayName, out num5);
+			spawnReport.OpponentAdditionalMultipliers[opponentIndex].MaximumBombardmentByStrategies.TryGetValue(base.SelectedPlayName, out maximumBombardment);
+			float minimumBombardment;
+			spawnReport.OpponentAdditionalMultipliers[opponentIndex].MinimumBombardmentByStrategies.TryGetValue(base.SelectedPlayName, out minimumBombardment);
 			// Only the maximum decides visibility; the label then fills its localisation key with
 			// a "min - max" range.
-			if (num4 > 0f)
+			if (maximumBombardment > 0f)
 			{
 				DetailsSpecialLabel.Visible = true;
-				string value = string.Format("{0} - {1}", num5, num4);
+				string value = string.Format("{0} - {1}", minimumBombardment, maximumBombardment);
 				DetailsSpecialLabel.Text = Gui.Localize(DetailsSpecialLabel.Text, value);
 			}
 			else
@@ -212,7 +212,7 @@ public class GroundBattleContenderSetupPanel : GroundBattleContenderBasePanel
 			DetailsHealthMultiplierLabel.Visible = false;
 			DetailsDamageMultiplierLabel.Visible = false;
 			DetailsSpecialLabel.Visible = true;
-			if (base.GroundBattle.SpawnReport.CanHaveBombardment(num))
+			if (base.GroundBattle.SpawnReport.CanHaveBombardment(opponentIndex))
 			{
 				DetailsSpecialLabel.Text = Gui.Localize("%NotificationGroundBattleSetupCanHaveBombardmentTitle");
 			}
