@@ -97,14 +97,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Planets are transferred only if at least one planet is colonized, the new owner can
         // colonize, and the real and displayed owners match. Otherwise the system stays with the
         // old owner and is put into decay instead.
-        bool flag = colonizedStarSystem.PlanetsColonized.Count > 0 && departmentOfTheInterior.CanColonize && empire == displayedEmpire;
+        bool canTransferPlanets = colonizedStarSystem.PlanetsColonized.Count > 0 && departmentOfTheInterior.CanColonize && empire == displayedEmpire;
         // An empire that roots its systems takes the planets only when the node already touches
         // its root network. An isolated node falls back to the decay path.
-        if (flag && empire.CanRootSystems && !departmentOfTheInterior.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
+        if (canTransferPlanets && empire.CanRootSystems && !departmentOfTheInterior.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
         {
-            flag = false;
+            canTransferPlanets = false;
         }
-        if (flag)
+        if (canTransferPlanets)
         {
             ColonizedStarSystem colonizedStarSystem2 = null;
             // Looks for a system the new owner already has at the same node, so that it is reused
@@ -174,12 +174,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             DepartmentOfDefense agency = this.empire.GetAgency<DepartmentOfDefense>();
             Hangar hangar2 = agency.GetHangar(colonizedStarSystem.NodePosition);
-            OrderCreateFleetsFromGarrison.FleetDescription[] array = agency.CreateFleetDescriptions(hangar2, hangar2.Ships.Select((Ship match) => match.GUID).ToArray<GameEntityGUID>());
-            if (array == null)
+            OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions = agency.CreateFleetDescriptions(hangar2, hangar2.Ships.Select((Ship match) => match.GUID).ToArray<GameEntityGUID>());
+            if (fleetDescriptions == null)
             {
                 return false;
             }
-            order.FleetsFromHangar = array;
+            order.FleetsFromHangar = fleetDescriptions;
         }
         // Losing a minor empire's home system hands over every other system it owns. Each of those
         // goes through its own posted swap order with the first flag set, which the order
@@ -319,13 +319,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             }
         }
         DepartmentOfTheInterior doti = newOwner.GetAgency<DepartmentOfTheInterior>();
-        bool flag = colonizedStarSystem.PlanetsColonized.Count > 0 && doti.CanColonize && newOwner == oldOwner;
+        bool canTransferPlanets = colonizedStarSystem.PlanetsColonized.Count > 0 && doti.CanColonize && newOwner == oldOwner;
         SpaceRoots roots = colonizedStarSystem.Node.Roots;
-        if (flag && newOwner.CanRootSystems && !doti.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
+        if (canTransferPlanets && newOwner.CanRootSystems && !doti.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
         {
-            flag = false;
+            canTransferPlanets = false;
         }
-        if (flag)
+        if (canTransferPlanets)
         {
             // Moves the planets, populations, improvements and citadel into a new or reused system
             // owned by newOwner, using the GUIDs chosen by the preprocessor.
@@ -391,12 +391,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // Computed before UnbindStarSystem, because after unbinding HomeSystem may no longer match
         // this system.
-        bool flag2 = this.HomeSystem == colonizedStarSystem && base.Empire is MinorEmpire;
+        bool wasMinorHomeSystem = this.HomeSystem == colonizedStarSystem && base.Empire is MinorEmpire;
         DepartmentOfCommerce.NotifyColonizedStarSystemUpdated(colonizedStarSystem);
         // Unbinding the source system comes after everything that reads from it, including its
         // planets, hangar and the influence value read earlier.
         this.UnbindStarSystem(colonizedStarSystem);
-        if (flag2)
+        if (wasMinorHomeSystem)
         {
             MinorEmpire minorEmpire = base.Empire as MinorEmpire;
             // The minor empire is merged into the new owner only after its home system has been
@@ -422,7 +422,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return null;
         }
-        bool flag = false;
+        bool isReusedSystem = false;
         ColonizedStarSystem colonizedStarSystem = null;
         foreach (ColonizedStarSystem colonizedStarSystem2 in this.AllColonizedStarSystems)
         {
@@ -434,9 +434,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         if (colonizedStarSystem != null)
         {
-            // flag records that an existing system was reused. Only new systems announce an orbit
+            // isReusedSystem records that an existing system was reused. Only new systems announce an orbit
             // entity Add at the end, and only reused ones may keep their original growth stock.
-            flag = true;
+            isReusedSystem = true;
             if (colonizedStarSystem.State == StarSystemState.Lost)
             {
                 this.SetColonizedStarSystemFromLostStateToColony(colonizedStarSystem, hangarGUID);
@@ -534,7 +534,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
             }
             Mothership mothership = ((ExploitedStarSystem)modelStarSystem).Mothership;
-            List<TraitorPopulation> list2 = new List<TraitorPopulation>();
+            List<TraitorPopulation> movedTraitors = new List<TraitorPopulation>();
             // Mothership populations move to the system. Traitors are then handed out per planet,
             // with each planet taking at most as many as its own population of that affinity. For
             // example, 3 people and 5 traitors moves 3 traitors.
@@ -547,16 +547,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     PopulationPlanet populationPlanet = colonizedPlanet5.GetPopulationByAffinity(population.Affinity) as PopulationPlanet;
                     if (populationPlanet != null)
                     {
-                        int num = Math.Min(populationPlanet.Count, mothership.TraitorPopulations.Count);
-                        if (num > 0)
+                        int traitorCount = Math.Min(populationPlanet.Count, mothership.TraitorPopulations.Count);
+                        if (traitorCount > 0)
                         {
-                            mothership.RemoveTraitors(num, list2, false);
-                            Game.Assert(list2.Count > 0);
-                            for (int n = 0; n < list2.Count; n++)
+                            mothership.RemoveTraitors(traitorCount, movedTraitors, false);
+                            Game.Assert(movedTraitors.Count > 0);
+                            for (int n = 0; n < movedTraitors.Count; n++)
                             {
-                                populationPlanet.AddTraitorPopulation(list2[n], false);
+                                populationPlanet.AddTraitorPopulation(movedTraitors[n], false);
                             }
-                            list2.Clear();
+                            movedTraitors.Clear();
                         }
                     }
                 }
@@ -571,28 +571,28 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // FillResourcesGainFromPopulationLoss and paid to the treasury.
         if (colonizedStarSystem.Empire.KillForeignPopulationOnInvade)
         {
-            int num2 = 0;
+            int removedPopulationCount = 0;
             Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
             for (int num3 = 0; num3 < colonizedStarSystem.PlanetsColonized.Count; num3++)
             {
                 ColonizedPlanet colonizedPlanet6 = colonizedStarSystem.PlanetsColonized[num3];
-                List<Population> list3 = new List<Population>(colonizedPlanet6.PopulationsByAffinity.Values);
-                for (int num4 = 0; num4 < list3.Count; num4++)
+                List<Population> planetPopulations = new List<Population>(colonizedPlanet6.PopulationsByAffinity.Values);
+                for (int num4 = 0; num4 < planetPopulations.Count; num4++)
                 {
-                    Population population2 = list3[num4];
+                    Population population2 = planetPopulations[num4];
                     StaticString key = population2.Affinity;
                     // The affinity entry is registered with zero count, so the system knows about
                     // it even if the planet population is removed next.
                     colonizedStarSystem.AddPopulation(key, 0, null, true, false, null);
                     if (!this.populationsByAffinity.ContainsKey(key) && !population2.IsUnmovable)
                     {
-                        int num5 = population2.Count;
-                        num2 += population2.Count;
-                        this.TransferPopulationOnStarSystem(colonizedPlanet6.ColonizedStarSystem, key, -num5, colonizedPlanet6, false, null);
+                        int removedCount = population2.Count;
+                        removedPopulationCount += population2.Count;
+                        this.TransferPopulationOnStarSystem(colonizedPlanet6.ColonizedStarSystem, key, -removedCount, colonizedPlanet6, false, null);
                     }
                 }
             }
-            this.FillResourcesGainFromPopulationLoss(num2, dictionary);
+            this.FillResourcesGainFromPopulationLoss(removedPopulationCount, dictionary);
             DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
             Game.AssertNotNull(agency);
             foreach (KeyValuePair<StaticString, float> keyValuePair in dictionary)
@@ -639,7 +639,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // The original growth stock is kept only for a reused system when asked. Otherwise the
         // stock is recomputed from the current population.
-        if (flag && keepOriginalGrowth)
+        if (isReusedSystem && keepOriginalGrowth)
         {
             colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, propertyValue);
             colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, propertyValue2);
@@ -647,10 +647,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         else
         {
             colonizedStarSystem.UpdateMaximumPopulationGrowthStock();
-            float num8 = DepartmentOfTheInterior.ComputeGrowthLimit(colonizedStarSystem, colonizedStarSystem.PopulationCount, null);
-            colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, num8);
+            float growthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(colonizedStarSystem, colonizedStarSystem.PopulationCount, null);
+            colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, growthLimit);
         }
-        bool flag2 = false;
+        bool traitorsRemoved = false;
         for (int num9 = 0; num9 < colonizedStarSystem.PlanetsColonized.Count; num9++)
         {
             ColonizedPlanet colonizedPlanet8 = colonizedStarSystem.PlanetsColonized[num9];
@@ -660,14 +660,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 Game.AssertNotNull(populationPlanet2);
                 // The new owner's own traitors are dropped, and any remaining ones become unknown
                 // again. Traitor state is refreshed only if something was actually removed.
-                flag2 |= populationPlanet2.RemoveEmpireTraitors(colonizedStarSystem.Empire);
+                traitorsRemoved |= populationPlanet2.RemoveEmpireTraitors(colonizedStarSystem.Empire);
                 for (int num10 = 0; num10 < populationPlanet2.TraitorPopulations.Count; num10++)
                 {
                     populationPlanet2.TraitorPopulations[num10].IsKnown = false;
                 }
             }
         }
-        if (flag2)
+        if (traitorsRemoved)
         {
             this.colonizedStarSystemRepository.Target.RefreshTraitors(colonizedStarSystem.Node);
             IHackingService service = Services.GetService<IHackingService>();
@@ -679,7 +679,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         colonizedStarSystem.Node.NotifyColonizationChanged();
         // Only a newly created system is announced as an added orbit entity, since a reused one is
         // already present at the node.
-        if (!flag)
+        if (!isReusedSystem)
         {
             colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem);
         }
