@@ -287,23 +287,23 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // After sorting, the main fleet is forced to index 0. Both loops below start at 1, so it
         // is never removed.
         fleets.Sort((Fleet left, Fleet right) => { return left.CompareForAutoMergeInBattleTo(right); });
-        int num = fleets.IndexOf(mainFleet);
-        if (num > 0)
+        int mainFleetIndex = fleets.IndexOf(mainFleet);
+        if (mainFleetIndex > 0)
         {
-            fleets.RemoveAt(num);
+            fleets.RemoveAt(mainFleetIndex);
             fleets.Insert(0, mainFleet);
         }
         // With no main fleet, the total starts at 0 and the first sorted fleet is kept without
         // counting its command points.
-        float num2 = (mainFleet != null) ? mainFleet.CommandPoints : 0f;
+        float commandPointsTotal = (mainFleet != null) ? mainFleet.CommandPoints : 0f;
         for (int i = 1; i < fleets.Count; i++)
         {
             Fleet fleet = fleets[i];
-            float num3 = fleet.CommandPoints + num2;
+            float newCommandPointsTotal = fleet.CommandPoints + commandPointsTotal;
             // A fleet is dropped once it would bring the total to the cap or above (>=), so the
             // total always stays strictly below the cap. Example: cap 10, main 4, then fleets of
             // 3, 3 and 2. 4+3=7 is kept, 7+3=10 is dropped, and 7+2=9 is kept.
-            if (num3 >= commandPointsMax)
+            if (newCommandPointsTotal >= commandPointsMax)
             {
                 fleets.RemoveAt(i);
                 // Step back because RemoveAt shifted the next fleet into slot i.
@@ -311,7 +311,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             }
             else
             {
-                num2 = num3;
+                commandPointsTotal = newCommandPointsTotal;
             }
         }
         // A fleet at index 1 or later is removed when any of its ships is limited to one of its
@@ -320,7 +320,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         for (int j = 1; j < fleets.Count; j++)
         {
             Fleet fleet2 = fleets[j];
-            bool flag = false;
+            bool hasDuplicateRole = false;
             for (int k = 0; k < fleet2.Ships.Count; k++)
             {
                 Ship ship = fleet2.Ships[k];
@@ -336,23 +336,23 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                                 Ship ship2 = fleet3.Ships[m];
                                 if (ship.ShipDesign.Role.Name == ship2.ShipDesign.Role.Name)
                                 {
-                                    flag = true;
+                                    hasDuplicateRole = true;
                                     break;
                                 }
                             }
-                            if (flag)
+                            if (hasDuplicateRole)
                             {
                                 break;
                             }
                         }
                     }
-                    if (flag)
+                    if (hasDuplicateRole)
                     {
                         break;
                     }
                 }
             }
-            if (flag)
+            if (hasDuplicateRole)
             {
                 fleets.RemoveAt(j);
                 j--;
@@ -367,10 +367,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     /// </summary>
     public static void FilterAutomatedFleets(Fleet mainFleet, System.Collections.Generic.List<Fleet> fleets)
     {
-        bool flag = true;
+        bool keepAutomated = true;
         if (mainFleet != null)
         {
-            flag = mainFleet.IsAutomated;
+            keepAutomated = mainFleet.IsAutomated;
         }
         else
         {
@@ -378,14 +378,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             {
                 if (!fleets[i].IsAutomated)
                 {
-                    flag = false;
+                    keepAutomated = false;
                     break;
                 }
             }
         }
         for (int j = fleets.Count - 1; j >= 0; j--)
         {
-            if (fleets[j].IsAutomated != flag)
+            if (fleets[j].IsAutomated != keepAutomated)
             {
                 fleets.RemoveAt(j);
             }
@@ -396,16 +396,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     {
         // When no fleet belongs to a major empire, the list collapses to a single fleet: the main
         // fleet, or else the one with the most command points, with ties going to the earliest.
-        bool flag = true;
+        bool hasNoMajorEmpireFleet = true;
         for (int i = 0; i < fleets.Count; i++)
         {
             if (fleets[i].DisplayedEmpire is MajorEmpire)
             {
-                flag = false;
+                hasNoMajorEmpireFleet = false;
                 break;
             }
         }
-        if (flag)
+        if (hasNoMajorEmpireFleet)
         {
             Fleet fleet = null;
             if (mainFleet != null)
@@ -414,13 +414,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             }
             else
             {
-                float num = float.MinValue;
+                float bestCommandPoints = float.MinValue;
                 for (int j = 0; j < fleets.Count; j++)
                 {
-                    if (fleets[j].CommandPoints > num)
+                    if (fleets[j].CommandPoints > bestCommandPoints)
                     {
                         fleet = fleets[j];
-                        num = fleets[j].CommandPoints;
+                        bestCommandPoints = fleets[j].CommandPoints;
                     }
                 }
             }
@@ -584,9 +584,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         {
             // Ships are destroyed in reverse order. Only the last one destroyed, index 0, is
             // passed isDecoupledByDestruction = false.
-            bool flag = i == 0;
+            bool isLastDestroyed = i == 0;
             Ship ship = hangar.Ships[i];
-            bool isDecoupledByDestruction = !flag;
+            bool isDecoupledByDestruction = !isLastDestroyed;
             this.DestroyShip(ship, true, true, true, -1, isDecoupledByDestruction);
         }
         hangar.OnDestroyed();
@@ -717,9 +717,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     {
         if (ship.Empire.Faction.MajorPopulationAffinity != null)
         {
-            TransitingPopulation[] array = new TransitingPopulation[1];
-            array[0] = new TransitingPopulation(ship.Empire.Faction.MajorPopulationAffinity.Affinity, 0, false);
-            ship.SetPopulationOnBoard(array);
+            TransitingPopulation[] boardedPopulations = new TransitingPopulation[1];
+            boardedPopulations[0] = new TransitingPopulation(ship.Empire.Faction.MajorPopulationAffinity.Affinity, 0, false);
+            ship.SetPopulationOnBoard(boardedPopulations);
         }
     }
 
@@ -837,7 +837,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
     public void CreateFleetsFromDescriptions(Garrison sourceGarrison, OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions, NodePosition nodePosition)
     {
-        int num = 0;
+        int movedShipCount = 0;
         System.Collections.Generic.List<Ship> list = new System.Collections.Generic.List<Ship>();
         for (int i = 0; i < fleetDescriptions.Length; i++)
         {
@@ -858,17 +858,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             {
                 // The third RemoveShip argument is true for every ship except the very last one
                 // across all descriptions.
-                bool flag = i == fleetDescriptions.Length - 1 && k == list.Count - 1;
-                sourceGarrison.RemoveShip(list[k], true, !flag);
+                bool isLastShipOverall = i == fleetDescriptions.Length - 1 && k == list.Count - 1;
+                sourceGarrison.RemoveShip(list[k], true, !isLastShipOverall);
                 // AddShip gets false only for the last ship of each new fleet.
-                bool flag2 = k == list.Count - 1;
-                fleet.AddShip(list[k], !flag2);
+                bool isLastShipOfFleet = k == list.Count - 1;
+                fleet.AddShip(list[k], !isLastShipOfFleet);
             }
-            num += list.Count;
+            movedShipCount += list.Count;
         }
         Game.Log("[Fleets] Moved {0} ships from {1} to {2} new garrison(s)", new object[]
         {
-            num,
+            movedShipCount,
             sourceGarrison,
             fleetDescriptions.Length
         });
@@ -882,16 +882,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     public OrderCreateFleetsFromGarrison.FleetDescription[] CreateFleetDescriptions(Garrison sourceGarrison, GameEntityGUID[] shipGUIDs)
     {
         float maximumCommandPoints = (float)this.MaximumCommandPoints;
-        float num = 0f;
+        float fleetCommandPoints = 0f;
         System.Collections.Generic.List<OrderCreateFleetsFromGarrison.FleetDescription> list = new System.Collections.Generic.List<OrderCreateFleetsFromGarrison.FleetDescription>();
-        System.Collections.Generic.List<GameEntityGUID> list2 = new System.Collections.Generic.List<GameEntityGUID>();
+        System.Collections.Generic.List<GameEntityGUID> fleetShipGUIDs = new System.Collections.Generic.List<GameEntityGUID>();
         for (int i = 0; i < shipGUIDs.Length; i++)
         {
             Ship shipByGUID = sourceGarrison.GetShipByGUID(shipGUIDs[i]);
             Game.AssertNotNull(shipByGUID);
             float propertyValue = shipByGUID.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
             // A strict > means a group may reach exactly the maximum.
-            if (num + propertyValue > maximumCommandPoints)
+            if (fleetCommandPoints + propertyValue > maximumCommandPoints)
             {
                 GameEntityGUID gameEntityGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
                 if (!gameEntityGUID.IsValid)
@@ -900,15 +900,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                     // Any GUID failure returns null instead of a partial split.
                     return null;
                 }
-                list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, list2.ToArray()));
-                list2.Clear();
-                num = 0f;
+                list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, fleetShipGUIDs.ToArray()));
+                fleetShipGUIDs.Clear();
+                fleetCommandPoints = 0f;
             }
-            num += propertyValue;
-            list2.Add(shipByGUID.GUID);
+            fleetCommandPoints += propertyValue;
+            fleetShipGUIDs.Add(shipByGUID.GUID);
         }
         // Whatever group is still open after the loop becomes the final fleet.
-        if (list2.Count > 0)
+        if (fleetShipGUIDs.Count > 0)
         {
             GameEntityGUID gameEntityGUID2 = this.gameEntityRepositoryService.Target.GenerateGUID();
             if (!gameEntityGUID2.IsValid)
@@ -916,8 +916,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 Game.LogError("CreateFleetDescriptions failed because the generated GUID is not valid.", new object[0]);
                 return null;
             }
-            list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID2, list2.ToArray()));
-            list2.Clear();
+            list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID2, fleetShipGUIDs.ToArray()));
+            fleetShipGUIDs.Clear();
         }
         return list.ToArray();
     }
