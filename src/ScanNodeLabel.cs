@@ -607,11 +607,11 @@ public class ScanNodeLabel : GuiBehaviour
 			this.RefreshPlanetsLine();
 			// The traitor count exists only for a main colony. With no colony it is 0, which hides
 			// the group.
-			int num = (this.MainColonizedStarSystem != null) ? this.MainColonizedStarSystem.GetTraitorsCount(Gui.PlayerEmpire) : 0;
-			this.TraitorCountGroup.Visible = (num > 0);
+			int traitorCount = (this.MainColonizedStarSystem != null) ? this.MainColonizedStarSystem.GetTraitorsCount(Gui.PlayerEmpire) : 0;
+			this.TraitorCountGroup.Visible = (traitorCount > 0);
 			if (this.TraitorCountGroup.Visible)
 			{
-				this.TraitorCountLabel.Text = num.ToString();
+				this.TraitorCountLabel.Text = traitorCount.ToString();
 				// The label is centred in the group and then pushed right by 6 pixels scaled by
 				// the upscale factor. With factor 2 that is a shift of 12.
 				this.TraitorCountLabel.AgeTransform.X = 6f * AgeUtils.CurrentUpscaleFactor() + this.TraitorCountGroup.Width * 0.5f - this.TraitorCountLabel.AgeTransform.Width * 0.5f;
@@ -731,9 +731,9 @@ public class ScanNodeLabel : GuiBehaviour
 		// The width is the text width plus the label's margins and offsets, clamped between the
 		// provider's minimum and maximum width. Very long names are capped rather than widening
 		// the label.
-		float num = this.NameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.NameLabel.UsedSize, this.NameLabel.ForceCaps, false) + this.NameLabel.AgeTransform.PixelMarginLeft + this.NameLabel.AgeTransform.PixelMarginRight + this.NameLabel.AgeTransform.PixelOffsetLeft + this.NameLabel.AgeTransform.PixelOffsetRight;
-		num = Mathf.Clamp(num, this.StarLabelInfoProvider.RealMinimumLabelWidth, this.StarLabelInfoProvider.RealMaximumLabelWidth);
-		this.NameLabel.AgeTransform.Width = num;
+		float labelWidth = this.NameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.NameLabel.UsedSize, this.NameLabel.ForceCaps, false) + this.NameLabel.AgeTransform.PixelMarginLeft + this.NameLabel.AgeTransform.PixelMarginRight + this.NameLabel.AgeTransform.PixelOffsetLeft + this.NameLabel.AgeTransform.PixelOffsetRight;
+		labelWidth = Mathf.Clamp(labelWidth, this.StarLabelInfoProvider.RealMinimumLabelWidth, this.StarLabelInfoProvider.RealMaximumLabelWidth);
+		this.NameLabel.AgeTransform.Width = labelWidth;
 	}
 
 	private void RefreshNameGroup(ScanNodeLabel.ScanNodeOwnership ownerShip)
@@ -919,7 +919,7 @@ public class ScanNodeLabel : GuiBehaviour
 					{
 						// This is the number of turns since the encounter. Encounters of other
 						// empires, or whose operation no longer resolves, are skipped.
-						int num = turn - defenseHackingProgramEncounter.Turn;
+						int turnsSinceEncounter = turn - defenseHackingProgramEncounter.Turn;
 						if (defenseHackingProgramEncounter.IsDefender)
 						{
 							this.DefenseHackingProgramEncountersDefenderGroup.Visible = true;
@@ -930,7 +930,7 @@ public class ScanNodeLabel : GuiBehaviour
 							ageTooltip.Content += "\n";
 							ageTooltip.Content += Gui.Localize("%ScanNodeLabelDefenseHackingProgramEncountersDefenderFormat", new object[]
 							{
-								num,
+								turnsSinceEncounter,
 								hackingOperationByGUID.Start.LocalizedName
 							});
 						}
@@ -941,7 +941,7 @@ public class ScanNodeLabel : GuiBehaviour
 							ageTooltip2.Content += "\n";
 							ageTooltip2.Content += Gui.Localize("%ScanNodeLabelDefenseHackingProgramEncountersAttackerFormat", new object[]
 							{
-								num,
+								turnsSinceEncounter,
 								hackingOperationByGUID.Start.LocalizedName,
 								hackingOperationByGUID.Target.LocalizedName
 							});
@@ -993,35 +993,35 @@ public class ScanNodeLabel : GuiBehaviour
 		HackingOperationCursor hackingOperationCursor = this.CursorService.CurrentCursor as HackingOperationCursor;
 		// The highlight defaults to on. Hacking cursors can dim this node to 0.25 alpha when it is
 		// not a valid start or target, and nodes already on the route are always highlighted.
-		bool flag = true;
+		bool isHighlighted = true;
 		if (hackingOperationCursor != null)
 		{
 			if (!hackingOperationCursor.StartingPointSelected)
 			{
-				flag = hackingOperationCursor.CheckIfCursorTargetIsValidStart(this.galaxyNodeCursorTarget);
+				isHighlighted = hackingOperationCursor.CheckIfCursorTargetIsValidStart(this.galaxyNodeCursorTarget);
 			}
 			else
 			{
-				flag = hackingOperationCursor.CheckIfCursorTargetIsValidTarget(this.galaxyNodeCursorTarget);
+				isHighlighted = hackingOperationCursor.CheckIfCursorTargetIsValidTarget(this.galaxyNodeCursorTarget);
 			}
 		}
 		HackingProgramCursor hackingProgramCursor = this.CursorService.CurrentCursor as HackingProgramCursor;
 		if (hackingProgramCursor != null)
 		{
-			flag = hackingProgramCursor.ValidateHighlight(this.galaxyNodeCursorTarget);
+			isHighlighted = hackingProgramCursor.ValidateHighlight(this.galaxyNodeCursorTarget);
 		}
 		if (this.HackingWaypointIcon.Visible || this.HackingStartingPointIcon.Visible)
 		{
-			flag = true;
+			isHighlighted = true;
 		}
 		// The animation targets whichever of the star circle and owner ring is showing, so Refresh
 		// must set their visibility before this runs.
 		AgeTransform ageTransform = this.StarCircle.AgeTransform.Visible ? this.StarCircle.AgeTransform : this.OwnerCircleTable;
-		ageTransform.AgeFirstModifierSet.AnimateTo("AgeTransform", "Alpha", flag ? 1f : 0.25f);
+		ageTransform.AgeFirstModifierSet.AnimateTo("AgeTransform", "Alpha", isHighlighted ? 1f : 0.25f);
 		if (ageTransform.AgeModifierSets.Length > 1)
 		{
 			AgeModifierSet ageModifierSet = ageTransform.AgeModifierSets[1];
-			if (flag && hackingOperationCursor != null)
+			if (isHighlighted && hackingOperationCursor != null)
 			{
 				if (!ageModifierSet.ModifiersRunning)
 				{
@@ -1134,9 +1134,9 @@ public class ScanNodeLabel : GuiBehaviour
 			}
 			else
 			{
-				bool flag = this.GhostColonizedStarSystem != null;
-				bool flag2 = this.MainColonizedStarSystem.HasTraitors(Gui.PlayerEmpire);
-				if (flag || flag2)
+				bool hasGhostSystem = this.GhostColonizedStarSystem != null;
+				bool hasTraitors = this.MainColonizedStarSystem.HasTraitors(Gui.PlayerEmpire);
+				if (hasGhostSystem || hasTraitors)
 				{
 					this.BlackoutIcon.Visible = true;
 					this.BlackoutIcon.ResetAllModifiers(false, false, true);
@@ -1199,24 +1199,24 @@ public class ScanNodeLabel : GuiBehaviour
 	{
 		// Hovering forces the trade layers to full alpha, and leaving restores the alpha
 		// IsImportant chose. The animation only runs when the value actually changes.
-		float num = this.MainMetaModifier.TargetAlphas[2];
-		float num2 = 1f;
-		if (num != num2)
+		float currentAlpha = this.MainMetaModifier.TargetAlphas[2];
+		float targetAlpha = 1f;
+		if (currentAlpha != targetAlpha)
 		{
-			this.MainMetaModifier.TargetAlphas[2] = num2;
-			this.MainMetaModifier.TargetAlphas[3] = num2;
+			this.MainMetaModifier.TargetAlphas[2] = targetAlpha;
+			this.MainMetaModifier.TargetAlphas[3] = targetAlpha;
 			this.MainMetaModifier.AnimateToLayer(this.currentLayerDescriptor);
 		}
 	}
 
 	private void OnMouseLeaveCb(GameObject obj = null)
 	{
-		float num = this.MainMetaModifier.TargetAlphas[2];
-		float num2 = this.defaultTradeLayersAlpha;
-		if (num != num2)
+		float currentAlpha = this.MainMetaModifier.TargetAlphas[2];
+		float targetAlpha = this.defaultTradeLayersAlpha;
+		if (currentAlpha != targetAlpha)
 		{
-			this.MainMetaModifier.TargetAlphas[2] = num2;
-			this.MainMetaModifier.TargetAlphas[3] = num2;
+			this.MainMetaModifier.TargetAlphas[2] = targetAlpha;
+			this.MainMetaModifier.TargetAlphas[3] = targetAlpha;
 			this.MainMetaModifier.AnimateToLayer(this.currentLayerDescriptor);
 		}
 	}
