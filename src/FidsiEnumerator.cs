@@ -21,42 +21,42 @@ public class FidsiCircularEnumerator : FidsiEnumerator
         base.Refresh(location, valueMultiplier);
         // The sweep is signed. The default of 0 to -180 gives a negative sweep, so arcs run
         // clockwise from StartAngle.
-        float num = this.EndAngle - this.StartAngle;
-        float num2 = 0f;
+        float sweepAngle = this.EndAngle - this.StartAngle;
+        float valueTotal = 0f;
         // The chart covers only the displayed properties.
-        float[] array = new float[this.DisplayedProperties];
-        float num3 = -1f;
-        float num4 = 0f;
+        float[] sectorValues = new float[this.DisplayedProperties];
+        float largestValue = -1f;
+        float largestValueIndex = 0f;
         for (int i = 0; i < this.DisplayedProperties; i++)
         {
             // A missing property asserts here. Its value is still read and counted toward the
             // total.
             Game.Assert(location.ContainsProperty(this.fidsiProperties[i].Name), string.Format("Could not retrieve property '{0}' on '{1}'", this.fidsiProperties[i], location));
-            array[i] = location.GetPropertyValue(this.fidsiProperties[i].Name);
-            num2 += array[i];
-            if (array[i] > num3)
+            sectorValues[i] = location.GetPropertyValue(this.fidsiProperties[i].Name);
+            valueTotal += sectorValues[i];
+            if (sectorValues[i] > largestValue)
             {
-                num3 = array[i];
-                num4 = (float)i;
+                largestValue = sectorValues[i];
+                largestValueIndex = (float)i;
             }
         }
         // Smallest value a sector may get so that it spans at least MinSectorAngle of the full
         // sweep. With the defaults (sweep -180, minimum 30) and values summing to 60, the floor is
         // 60 * 30 / 180 = 10.
-        float num5 = num2 * this.MinSectorAngle / Mathf.Abs(num);
+        float minimumSectorValue = valueTotal * this.MinSectorAngle / Mathf.Abs(sweepAngle);
         for (int j = 0; j < this.DisplayedProperties; j++)
         {
             // Values under the floor are raised to it and the total grows with them, so later
             // shares come from the padded total. Padding happens once, so a padded sector can
             // still come out a little under MinSectorAngle.
-            if (array[j] < num5)
+            if (sectorValues[j] < minimumSectorValue)
             {
-                float num6 = num5 - array[j];
-                num2 += num6;
-                array[j] += num6;
+                float padding = minimumSectorValue - sectorValues[j];
+                valueTotal += padding;
+                sectorValues[j] += padding;
             }
         }
-        float num7 = this.StartAngle;
+        float sectorStartAngle = this.StartAngle;
         for (int k = 0; k < this.DisplayedProperties; k++)
         {
             FidsiCircularDuplet component = FidsiGroup.Children[k].GetComponent<FidsiCircularDuplet>();
@@ -64,28 +64,28 @@ public class FidsiCircularEnumerator : FidsiEnumerator
             // When the total is zero or negative, every sector gets an equal share of the sweep.
             // Otherwise the share is proportional; with a sweep of -180, a value of 10 out of 60
             // gives -30 degrees.
-            float num8 = (num2 <= 0f) ? (num / (float)this.DisplayedProperties) : (array[k] / num2 * num);
+            float sectorAngle = (valueTotal <= 0f) ? (sweepAngle / (float)this.DisplayedProperties) : (sectorValues[k] / valueTotal * sweepAngle);
             // A negative sweep runs the arc backwards, so min and max are swapped to keep MinAngle
             // below MaxAngle.
-            component.Arc.MinAngle = ((num8 <= 0f) ? (num7 + num8) : num7);
-            component.Arc.MaxAngle = ((num8 > 0f) ? (num7 + num8) : num7);
+            component.Arc.MinAngle = ((sectorAngle <= 0f) ? (sectorStartAngle + sectorAngle) : sectorStartAngle);
+            component.Arc.MaxAngle = ((sectorAngle > 0f) ? (sectorStartAngle + sectorAngle) : sectorStartAngle);
             // The sector holding the largest value is drawn thicker. Ties go to the first such
             // index, because the earlier search only replaces on a strictly greater value.
-            component.Arc.Thickness = ((k != (int)num4) ? 1.5f : 2f);
+            component.Arc.Thickness = ((k != (int)largestValueIndex) ? 1.5f : 2f);
             component.Line.Angle = (component.Arc.MaxAngle + component.Arc.MinAngle) / 2f;
-            component.Arc.Thickness = ((k != (int)num4) ? 1.5f : 2f);
+            component.Arc.Thickness = ((k != (int)largestValueIndex) ? 1.5f : 2f);
             // The angle is in degrees and gets shifted back by 90 before conversion to radians, so
             // the label offset is measured from the vertical axis. The line's angle is the arc's
             // midpoint.
-            double num9 = ((double)component.Line.Angle - 90.0) / 180.0 * 3.1415926535897931;
+            double lineAngleRadians = ((double)component.Line.Angle - 90.0) / 180.0 * 3.1415926535897931;
             // The label group sits on a circle centred in the element, with DupletGroupDistance as
             // a fraction of the width and height. At a distance of 1, a label can reach the
             // element's edge.
-            component.DupletGroup.CenterX = (0.5f + (float)Math.Cos(num9) * this.DupletGroupDistance) * component.AgeTransform.Width;
-            component.DupletGroup.CenterY = (0.5f + (float)Math.Sin(num9) * this.DupletGroupDistance) * component.AgeTransform.Height;
+            component.DupletGroup.CenterX = (0.5f + (float)Math.Cos(lineAngleRadians) * this.DupletGroupDistance) * component.AgeTransform.Width;
+            component.DupletGroup.CenterY = (0.5f + (float)Math.Sin(lineAngleRadians) * this.DupletGroupDistance) * component.AgeTransform.Height;
             // Sectors are laid out one after another from StartAngle, so their sum equals the full
             // sweep.
-            num7 += num8;
+            sectorStartAngle += sectorAngle;
         }
     }
 
@@ -203,10 +203,10 @@ public class FidsiEnumerator : GuiBehaviour
     public void LoadTerraformation(AgeTransform tooltipAnchor = null, AgeTooltipAnchorMode tooltipAnchorMode = AgeTooltipAnchorMode.BestMatch)
     {
         this.Init();
-        bool flag = Gui.PlayerEmpire != null && Gui.PlayerEmpire.CanUseHonor;
+        bool canUseHonor = Gui.PlayerEmpire != null && Gui.PlayerEmpire.CanUseHonor;
         // Slot 5 is shown only for empires that cannot use honor. The other case shows five
         // values.
-        this.displayedProperties = ((!flag) ? 6 : 5);
+        this.displayedProperties = ((!canUseHonor) ? 6 : 5);
         this.fidsiProperties[0].Bind(SimulationProperties.Planet.PlanetInitialFood);
         this.fidsiProperties[1].Bind(SimulationProperties.Planet.PlanetInitialIndustry);
         this.fidsiProperties[2].Bind(SimulationProperties.Planet.PlanetInitialDust);
@@ -263,19 +263,19 @@ public class FidsiEnumerator : GuiBehaviour
             AgeTransform ageTransform = this.FidsiGroup.Children[i];
             ageTransform.Visible = true;
             ValueDuplet component = ageTransform.GetComponent<ValueDuplet>();
-            float num = simulationObject.GetPropertyValue(this.fidsiProperties[i].Name) * valueMultiplier;
+            float propertyValue = simulationObject.GetPropertyValue(this.fidsiProperties[i].Name) * valueMultiplier;
             GuiValueField component2 = component.Value.GetComponent<GuiValueField>();
             if (component2 != null)
             {
                 // On the first refresh after a load, the value field jumps straight to the value.
                 // After that it animates toward it.
                 component2.SetStaticMode(this.firstRefresh);
-                component2.TargetValue = num;
+                component2.TargetValue = propertyValue;
             }
             else
             {
                 // Values under 10 get one decimal place and larger values get none.
-                component.Value.Text = Gui.FormatAmount(num, true, Gui.Rounding.None, false, (num >= 10f) ? 0 : 1);
+                component.Value.Text = Gui.FormatAmount(propertyValue, true, Gui.Rounding.None, false, (propertyValue >= 10f) ? 0 : 1);
             }
             AgeTooltip componentInChildren = component.GetComponentInChildren<AgeTooltip>();
             if (componentInChildren != null)
