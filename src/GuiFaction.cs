@@ -239,17 +239,17 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 		IDatabase<PropertyFilteringRuleDefinition> database = Databases.GetDatabase<PropertyFilteringRuleDefinition>(false);
 		Gui.AssertNotNull(database);
 		List<StaticString> list = new List<StaticString>();
-		List<StaticString> list2 = new List<StaticString>();
+		List<StaticString> pathTags = new List<StaticString>();
 		canUseHonor = false;
 		if (affinityTrait != null)
 		{
 			// The static context is shared, so it is cleared before the honor value is registered;
 			// this method is not reentrant.
 			GuiFaction.prerequisiteContext.Clear();
-			float num = 0f;
+			float honorBaseValue = 0f;
 			if (affinityTrait.Descriptors != null)
 			{
-				bool flag = false;
+				bool foundHonorDescriptor = false;
 				foreach (SimulationDescriptor simulationDescriptor in affinityTrait.Descriptors)
 				{
 					if (simulationDescriptor.SimulationPropertyDescriptors != null)
@@ -258,15 +258,15 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 						{
 							if ((StaticString)simulationPropertyDescriptor.XmlSerializableName == SimulationProperties.Empire.CanUseHonor)
 							{
-								flag = true;
-								num = simulationPropertyDescriptor.BaseValue;
+								foundHonorDescriptor = true;
+								honorBaseValue = simulationPropertyDescriptor.BaseValue;
 								// Only the first honor descriptor found is used; both loops stop
 								// there.
 								break;
 							}
 						}
 					}
-					if (flag)
+					if (foundHonorDescriptor)
 					{
 						break;
 					}
@@ -274,22 +274,22 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 			}
 			// Honor counts as usable only for a positive base value; a missing descriptor
 			// registers 0.
-			canUseHonor = (num > 0f);
-			GuiFaction.prerequisiteContext.Register(SimulationProperties.Empire.CanUseHonor, num);
+			canUseHonor = (honorBaseValue > 0f);
+			GuiFaction.prerequisiteContext.Register(SimulationProperties.Empire.CanUseHonor, honorBaseValue);
 			foreach (PropertyFilteringRuleDefinition propertyFilteringRuleDefinition in database)
 			{
 				if (!(propertyFilteringRuleDefinition.Category != PropertyFilteringRuleDefinition.CategoryAffinity))
 				{
-					bool flag2 = true;
+					bool prerequisitesMet = true;
 					for (int i = 0; i < propertyFilteringRuleDefinition.Prerequisites.Length; i++)
 					{
 						if (!propertyFilteringRuleDefinition.Prerequisites[i].Check(GuiFaction.prerequisiteContext))
 						{
-							flag2 = false;
+							prerequisitesMet = false;
 							break;
 						}
 					}
-					if (flag2)
+					if (prerequisitesMet)
 					{
 						if (propertyFilteringRuleDefinition.PropertyNames != null)
 						{
@@ -302,7 +302,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 						{
 							for (int i = 0; i < propertyFilteringRuleDefinition.PathTags.Length; i++)
 							{
-								list2.Add(propertyFilteringRuleDefinition.PathTags[i]);
+								pathTags.Add(propertyFilteringRuleDefinition.PathTags[i]);
 							}
 						}
 					}
@@ -310,7 +310,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 			}
 		}
 		propertiesToFilterArray = list.ToArray();
-		pathTagsToFilterArray = list2.ToArray();
+		pathTagsToFilterArray = pathTags.ToArray();
 	}
 
 	public override Texture2D GetImage(StaticString size)
@@ -463,14 +463,14 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 
 	public void RefreshPropertyFiltering()
 	{
-		bool flag;
-		StaticString[] array;
-		StaticString[] array2;
+		bool honorUsable;
+		StaticString[] propertiesToFilter;
+		StaticString[] pathTagsToFilter;
 		// Throws when the affinity trait wrapper is not found, since the getter returns null.
-		GuiFaction.GetPropertyFiltersFromAffinity(this.AffinityGameplayTrait.FactionTrait, out flag, out array, out array2);
-		this.PropertyFilters = array;
-		this.PathTagFilters = array2;
-		this.CanUseHonor = flag;
+		GuiFaction.GetPropertyFiltersFromAffinity(this.AffinityGameplayTrait.FactionTrait, out honorUsable, out propertiesToFilter, out pathTagsToFilter);
+		this.PropertyFilters = propertiesToFilter;
+		this.PathTagFilters = pathTagsToFilter;
+		this.CanUseHonor = honorUsable;
 	}
 
 	public enum SortOrderEnum
@@ -518,17 +518,17 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 			bool isCustom2 = y.IsCustom;
 			if (isCustom && isCustom2)
 			{
-				bool flag = x.Faction.IsFullyValidCustomFaction(true);
-				bool flag2 = y.Faction.IsFullyValidCustomFaction(true);
-				if (flag && flag2)
+				bool isXValidCustomFaction = x.Faction.IsFullyValidCustomFaction(true);
+				bool isYValidCustomFaction = y.Faction.IsFullyValidCustomFaction(true);
+				if (isXValidCustomFaction && isYValidCustomFaction)
 				{
 					return x.Faction.Name.CompareTo(y.Faction.Name);
 				}
-				if (flag)
+				if (isXValidCustomFaction)
 				{
 					return -1;
 				}
-				if (flag2)
+				if (isYValidCustomFaction)
 				{
 					return 1;
 				}
