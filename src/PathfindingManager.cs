@@ -77,12 +77,12 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         }
         else
         {
-            int num = 0;
+            int pathIndex = 0;
             // Leg i goes from position i to i+1, so there are Length - 1 legs.
-            while (num < (int)galaxyPath.PathPositions.Length - 1)
+            while (pathIndex < (int)galaxyPath.PathPositions.Length - 1)
             {
-                NodePosition pathPosition = galaxyPath.PathPositions[num];
-                NodePosition nodePosition = galaxyPath.PathPositions[num + 1];
+                NodePosition pathPosition = galaxyPath.PathPositions[pathIndex];
+                NodePosition nodePosition = galaxyPath.PathPositions[pathIndex + 1];
                 // Only each leg's destination is checked; the first position is the fleet's own
                 // node.
                 if (!this.IsNodePassable(this.isGalaxyPathValidPathfindingDataCache, nodePosition, galaxyPath.Settings))
@@ -92,8 +92,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 else
                 {
                     PathfindingTransitionCost transitionCost = this.GetTransitionCost(this.isGalaxyPathValidPathfindingDataCache, pathPosition, nodePosition, galaxyPath.Settings);
-                    float num1 = transitionCost.Cost;
-                    if (float.IsPositiveInfinity(num1))
+                    float stepCost = transitionCost.Cost;
+                    if (float.IsPositiveInfinity(stepCost))
                     {
                         return false;
                     }
@@ -102,12 +102,12 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                         // Spend the leg's cost. At zero or below, refill to maximum, as if a new
                         // turn starts. For example, 3 points and a cost of 5 gives -2, then the
                         // maximum.
-                        this.isGalaxyPathValidPathfindingDataCache.CurrentMovementPoints = this.isGalaxyPathValidPathfindingDataCache.CurrentMovementPoints - num1;
+                        this.isGalaxyPathValidPathfindingDataCache.CurrentMovementPoints = this.isGalaxyPathValidPathfindingDataCache.CurrentMovementPoints - stepCost;
                         if (this.isGalaxyPathValidPathfindingDataCache.CurrentMovementPoints <= 0f)
                         {
                             this.isGalaxyPathValidPathfindingDataCache.CurrentMovementPoints = this.isGalaxyPathValidPathfindingDataCache.MaximumMovementPoints;
                         }
-                        num++;
+                        pathIndex++;
                     }
                 }
             }
@@ -278,17 +278,17 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                         if ((settings.Flags & PathfindingFlags.IgnoreCloseBorder) != PathfindingFlags.IgnoreCloseBorder)
                         {
                             ColonizedStarSystem colonizedStarSystem = null;
-                            int num = -1;
+                            int ownSystemEmpireIndex = -1;
                             // Borders do not block entry into a system the empire itself holds,
                             // even inside foreign influence.
                             if (this.colonizedStarSystemRepository.TryGetValue(pathfindingData.EmpireIndex, goal, out colonizedStarSystem) && colonizedStarSystem.Empire != null)
                             {
-                                num = colonizedStarSystem.Empire.Index;
+                                ownSystemEmpireIndex = colonizedStarSystem.Empire.Index;
                             }
                             // Entering foreign closed borders needs exploration state 2 or more.
                             // Without a portal, the move is blocked; with one, only the portal
                             // stays allowed.
-                            if ((byte)gameNode1.Exploration[pathfindingData.EmpireIndex] >= 2 && gameNode1.SystemWhichInfluences != null && gameNode1.SystemWhichInfluences.Empire.Index != pathfindingData.EmpireIndex && num != pathfindingData.EmpireIndex && !DepartmentOfForeignAffairs.HasDiplomaticAbility(gameNode1.SystemWhichInfluences.Empire, empire, DiplomaticAbilityDefinition.Names.OpenBorders) && (settings.IgnoredClosedBorderBits & gameNode1.SystemWhichInfluences.Empire.Bits) == (long)0)
+                            if ((byte)gameNode1.Exploration[pathfindingData.EmpireIndex] >= 2 && gameNode1.SystemWhichInfluences != null && gameNode1.SystemWhichInfluences.Empire.Index != pathfindingData.EmpireIndex && ownSystemEmpireIndex != pathfindingData.EmpireIndex && !DepartmentOfForeignAffairs.HasDiplomaticAbility(gameNode1.SystemWhichInfluences.Empire, empire, DiplomaticAbilityDefinition.Names.OpenBorders) && (settings.IgnoredClosedBorderBits & gameNode1.SystemWhichInfluences.Empire.Bits) == (long)0)
                             {
                                 if ((pathfindingTransitionMethod & PathfindingTransitionMethod.Portal) == PathfindingTransitionMethod.Portal)
                                 {
@@ -345,9 +345,9 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 // Straight-line distance between the two systems; every method's cost is derived
                 // from it.
                 Segment segment = new Segment(gameNode.GalaxyPosition, gameNode1.GalaxyPosition);
-                float num1 = segment.Length;
-                float single1 = float.PositiveInfinity;
-                PathfindingTransitionMethod pathfindingTransitionMethod1 = PathfindingTransitionMethod.None;
+                float segmentLength = segment.Length;
+                float moveCost = float.PositiveInfinity;
+                PathfindingTransitionMethod chosenMethod = PathfindingTransitionMethod.None;
 
                 // With IgnoreMovementSpeed the cost is raw distance. Only one method is chosen, by
                 // priority portal, wormhole, warp, then free movement.
@@ -355,35 +355,35 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 {
                     if ((pathfindingTransitionMethod & PathfindingTransitionMethod.Portal) == PathfindingTransitionMethod.Portal)
                     {
-                        single1 = num1;
+                        moveCost = segmentLength;
                         // Portal cost is capped by PortalMaximumCost when it is positive. For
                         // example, distance 10 with cap 4 gives 4.
-                        if (0f < pathfindingData.PortalMaximumCost && pathfindingData.PortalMaximumCost < single1)
+                        if (0f < pathfindingData.PortalMaximumCost && pathfindingData.PortalMaximumCost < moveCost)
                         {
-                            single1 = pathfindingData.PortalMaximumCost;
+                            moveCost = pathfindingData.PortalMaximumCost;
                         }
-                        pathfindingTransitionMethod1 = PathfindingTransitionMethod.Portal;
+                        chosenMethod = PathfindingTransitionMethod.Portal;
                     }
                     else if (float.Epsilon < pathfindingData.WormholeSpeed && (pathfindingTransitionMethod & PathfindingTransitionMethod.Wormhole) == PathfindingTransitionMethod.Wormhole)
                     {
-                        single1 = num1;
-                        pathfindingTransitionMethod1 = PathfindingTransitionMethod.Wormhole;
+                        moveCost = segmentLength;
+                        chosenMethod = PathfindingTransitionMethod.Wormhole;
                     }
                     else if (float.Epsilon >= pathfindingData.FreeMovementSpeed
                         || (pathfindingTransitionMethod & PathfindingTransitionMethod.FreeMovement) != PathfindingTransitionMethod.FreeMovement
                         || (double)pathfindingData.FreeMoveMaximumRange > 0
-                        && (double)pathfindingData.FreeMoveMaximumRange <= (double)num1)
+                        && (double)pathfindingData.FreeMoveMaximumRange <= (double)segmentLength)
                     {
                         if (float.Epsilon < pathfindingData.WarpSpeed && (pathfindingTransitionMethod & PathfindingTransitionMethod.Warp) == PathfindingTransitionMethod.Warp)
                         {
-                            single1 = num1;
-                            pathfindingTransitionMethod1 = PathfindingTransitionMethod.Warp;
+                            moveCost = segmentLength;
+                            chosenMethod = PathfindingTransitionMethod.Warp;
                         }
                     }
                     else
                     {
-                        single1 = num1;
-                        pathfindingTransitionMethod1 = PathfindingTransitionMethod.FreeMovement;
+                        moveCost = segmentLength;
+                        chosenMethod = PathfindingTransitionMethod.FreeMovement;
                     }
                 }
                 else
@@ -399,43 +399,43 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                         {
                             currentMovementPoints = pathfindingData.PortalMaximumCost;
                         }
-                        if (currentMovementPoints < single1)
+                        if (currentMovementPoints < moveCost)
                         {
-                            single1 = currentMovementPoints;
-                            pathfindingTransitionMethod1 = PathfindingTransitionMethod.Portal;
+                            moveCost = currentMovementPoints;
+                            chosenMethod = PathfindingTransitionMethod.Portal;
                         }
                     }
                     if ((pathfindingTransitionMethod & PathfindingTransitionMethod.Wormhole) == PathfindingTransitionMethod.Wormhole && float.Epsilon < pathfindingData.WormholeSpeed)
                     {
                         // A wormhole costs remaining points over speed, or distance over speed
                         // with UseWormholeLength. For example, 6 points at speed 2 gives 3.
-                        float single2 = (((settings.Flags & PathfindingFlags.UseWormholeLength) == PathfindingFlags.UseWormholeLength ? num1 : pathfindingData.CurrentMovementPoints)) / pathfindingData.WormholeSpeed;
-                        if (single2 < single1)
+                        float wormholeCost = (((settings.Flags & PathfindingFlags.UseWormholeLength) == PathfindingFlags.UseWormholeLength ? segmentLength : pathfindingData.CurrentMovementPoints)) / pathfindingData.WormholeSpeed;
+                        if (wormholeCost < moveCost)
                         {
-                            single1 = single2;
-                            pathfindingTransitionMethod1 = PathfindingTransitionMethod.Wormhole;
+                            moveCost = wormholeCost;
+                            chosenMethod = PathfindingTransitionMethod.Wormhole;
                         }
                     }
                     if ((pathfindingTransitionMethod & PathfindingTransitionMethod.FreeMovement) == PathfindingTransitionMethod.FreeMovement
                         && float.Epsilon < pathfindingData.FreeMovementSpeed
                         && ((double)pathfindingData.FreeMoveMaximumRange <= 0
-                        || (double)pathfindingData.FreeMoveMaximumRange > (double)num1))
+                        || (double)pathfindingData.FreeMoveMaximumRange > (double)segmentLength))
                     {
                         // For example, distance 12 at free speed 3 costs 4.
-                        float single4 = num1 / pathfindingData.FreeMovementSpeed;
-                        if (single4 < single1)
+                        float freeMoveCost = segmentLength / pathfindingData.FreeMovementSpeed;
+                        if (freeMoveCost < moveCost)
                         {
-                            single1 = single4;
-                            pathfindingTransitionMethod1 = PathfindingTransitionMethod.FreeMovement;
+                            moveCost = freeMoveCost;
+                            chosenMethod = PathfindingTransitionMethod.FreeMovement;
                         }
                     }
                     if ((pathfindingTransitionMethod & PathfindingTransitionMethod.Warp) == PathfindingTransitionMethod.Warp && float.Epsilon < pathfindingData.WarpSpeed)
                     {
-                        float single5 = num1 / pathfindingData.WarpSpeed;
-                        if (single5 < single1)
+                        float warpCost = segmentLength / pathfindingData.WarpSpeed;
+                        if (warpCost < moveCost)
                         {
-                            single1 = single5;
-                            pathfindingTransitionMethod1 = PathfindingTransitionMethod.Warp;
+                            moveCost = warpCost;
+                            chosenMethod = PathfindingTransitionMethod.Warp;
                         }
                     }
                     // Both nodes rooted by the same owner at value 1 or more: the cost is scaled
@@ -449,25 +449,25 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                         {
                             // A hostile root lane forbids free movement for a fleet with no
                             // previous node, meaning one not already moving.
-                            if (pathfindingTransitionMethod1 != PathfindingTransitionMethod.FreeMovement || pathfindingData.PreviousNode.IsValid)
+                            if (chosenMethod != PathfindingTransitionMethod.FreeMovement || pathfindingData.PreviousNode.IsValid)
                             {
-                                single1 *= (float)((SimulationObjectWrapper)owner).GetPropertyValue(SimulationProperties.Empire.HostileRootLaneCostMultiplier);
+                                moveCost *= (float)((SimulationObjectWrapper)owner).GetPropertyValue(SimulationProperties.Empire.HostileRootLaneCostMultiplier);
                             }
                             else
                             {
-                                single1 = float.PositiveInfinity;
+                                moveCost = float.PositiveInfinity;
                             }
                         }
                         else
                         {
-                            single1 *= (float)((SimulationObjectWrapper)owner).GetPropertyValue(SimulationProperties.Empire.FriendlyRootLaneCostMultiplier);
+                            moveCost *= (float)((SimulationObjectWrapper)owner).GetPropertyValue(SimulationProperties.Empire.FriendlyRootLaneCostMultiplier);
                         }
                     }
                 }
                 
                 // Movement points refill only on a reachable goal that refills them.
-                bool flag = (float.IsPositiveInfinity(single1) ? false : gameNode1.RefillMovementPoints);
-                result = new PathfindingTransitionCost(single1, pathfindingTransitionMethod1, flag);
+                bool refillMovementOnArrival = (float.IsPositiveInfinity(moveCost) ? false : gameNode1.RefillMovementPoints);
+                result = new PathfindingTransitionCost(moveCost, chosenMethod, refillMovementOnArrival);
             }
         }
 		return result;
