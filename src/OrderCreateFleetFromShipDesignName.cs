@@ -143,20 +143,20 @@ public class OrderCreateFleetFromShipDesignName : Order
 		Position = position;
 		// Designs are stored in dictionary enumeration order; the wire order and ShipDesigns order
 		// follow it, so callers must not assume the order they inserted keys.
-		NameAndAmount[] array = new NameAndAmount[amountsByShipDesignName.Count];
-		uint num = 0u;
-		int num2 = 0;
+		NameAndAmount[] designAmounts = new NameAndAmount[amountsByShipDesignName.Count];
+		uint designIndex = 0u;
+		int shipCount = 0;
 		foreach (System.Collections.Generic.KeyValuePair<StaticString, int> item in amountsByShipDesignName)
 		{
-			array[num] = new NameAndAmount(item.Key, item.Value);
-			num++;
+			designAmounts[designIndex] = new NameAndAmount(item.Key, item.Value);
+			designIndex++;
 			// The sum of all amounts sizes ShipGUIDs, one slot per ship to be built; e.g. {A:2,
 			// B:3} gives five slots. A negative amount would make this array allocation throw.
-			num2 += item.Value;
+			shipCount += item.Value;
 		}
-		ShipDesigns = array;
-		ShipGUIDs = new GameEntityGUID[num2];
-		for (int i = 0; i < num2; i++)
+		ShipDesigns = designAmounts;
+		ShipGUIDs = new GameEntityGUID[shipCount];
+		for (int i = 0; i < shipCount; i++)
 		{
 			// Each ship slot starts as Zero so the order always packs a full-length ShipGUIDs
 			// array before identifiers are assigned.
@@ -289,31 +289,31 @@ public class OrderCreateFleetFromShipDesignName : Order
 		// The minimum byte sizes passed to ReadCount are lower bounds per element: 5 for a design
 		// is at least a one-byte empty string plus a four-byte amount, 8 for a GUID, 4 for a
 		// model.
-		int num = ReadCount(reader, 5);
-		ShipDesigns = new NameAndAmount[num];
-		for (int i = 0; i < num; i++)
+		int shipDesignCount = ReadCount(reader, 5);
+		ShipDesigns = new NameAndAmount[shipDesignCount];
+		for (int i = 0; i < shipDesignCount; i++)
 		{
 			StaticString name = reader.ReadString();
 			int amount = reader.ReadInt32();
 			ShipDesigns[i] = new NameAndAmount(name, amount);
 		}
-		int num2 = ReadCount(reader, 8);
-		ShipDesignGUIDs = new GameEntityGUID[num2];
-		for (int j = 0; j < num2; j++)
+		int shipDesignGUIDCount = ReadCount(reader, 8);
+		ShipDesignGUIDs = new GameEntityGUID[shipDesignGUIDCount];
+		for (int j = 0; j < shipDesignGUIDCount; j++)
 		{
 			ShipDesignGUIDs[j] = (GameEntityGUID)reader.ReadUInt64();
 		}
-		int num3 = ReadCount(reader, 4);
-		ShipDesignModels = new uint[num3];
-		int num4 = 0;
-		while (num4 < num3)
+		int shipDesignModelCount = ReadCount(reader, 4);
+		ShipDesignModels = new uint[shipDesignModelCount];
+		int modelIndex = 0;
+		while (modelIndex < shipDesignModelCount)
 		{
-			ShipDesignModels[num4] = reader.ReadUInt32();
-			num4++;
+			ShipDesignModels[modelIndex] = reader.ReadUInt32();
+			modelIndex++;
 		}
-		int num5 = ReadCount(reader, 8);
-		ShipGUIDs = new GameEntityGUID[num5];
-		for (int k = 0; k < num5; k++)
+		int shipGUIDCount = ReadCount(reader, 8);
+		ShipGUIDs = new GameEntityGUID[shipGUIDCount];
+		for (int k = 0; k < shipGUIDCount; k++)
 		{
 			ShipGUIDs[k] = (GameEntityGUID)reader.ReadUInt64();
 		}
