@@ -470,13 +470,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	{
 		// Finds the first non-mothership ship; that index keeps -1 when the fleet holds only
 		// motherships, in which case nothing is destroyed.
-		int num = -1;
+		int firstNonMothershipIndex = -1;
 		for (int i = 0; i < fleet.Ships.Count; i++)
 		{
 			Ship ship = fleet.Ships[i];
 			if (!(ship is Mothership))
 			{
-				num = i;
+				firstNonMothershipIndex = i;
 				break;
 			}
 		}
@@ -487,7 +487,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				// The reverse loop reaches the lowest non-mothership index last, so exactly one
 				// destroyed ship recovers population and writes standard logs.
-				bool recoverPopulation = j == num;
+				bool recoverPopulation = j == firstNonMothershipIndex;
 				Ship ship3 = ship2;
 				bool deduceCommandPointUpkeep = true;
 				bool partialLossDueToInvasion = false;
@@ -537,24 +537,24 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			if (shipDesign.HasUnlockPrerequisites && !this.autoUpgradedUnlockableShipDesigns.Contains(shipDesign.GUID))
 			{
 				// Set when any unlock prerequisite fails; all prerequisites must hold to go on.
-				bool flag = false;
+				bool prerequisiteFailed = false;
 				for (int j = 0; j < shipDesign.UnlockPrerequisites.Length; j++)
 				{
 					Prerequisite prerequisite = shipDesign.UnlockPrerequisites[j];
 					if (!PrerequisiteHelper.CheckPrerequisite(this.empire.SimulationObject, prerequisite))
 					{
-						flag = true;
+						prerequisiteFailed = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!prerequisiteFailed)
 				{
 					this.autoUpgradedUnlockableShipDesigns.Add(shipDesign.GUID);
 					// Outside turn 0, a design already in use by any fleet ship, hero ship or
 					// hangar ship is left unchanged.
 					if (!includeExistingShips)
 					{
-						bool flag2 = false;
+						bool designInUse = false;
 						for (int k = 0; k < this.Fleets.Count; k++)
 						{
 							Fleet fleet = this.Fleets[k];
@@ -563,20 +563,20 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 								Ship ship = fleet.Ships[l];
 								if (ship.ShipDesign == shipDesign)
 								{
-									flag2 = true;
+									designInUse = true;
 									break;
 								}
 							}
 							if (fleet.HeroShip != null && fleet.HeroShip.ShipDesign == shipDesign)
 							{
-								flag2 = true;
+								designInUse = true;
 							}
-							if (flag2)
+							if (designInUse)
 							{
 								break;
 							}
 						}
-						if (!flag2)
+						if (!designInUse)
 						{
 							foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
 							{
@@ -586,17 +586,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 									Ship ship2 = hangar.Ships[m];
 									if (ship2.ShipDesign == shipDesign)
 									{
-										flag2 = true;
+										designInUse = true;
 										break;
 									}
 								}
-								if (flag2)
+								if (designInUse)
 								{
 									break;
 								}
 							}
 						}
-						if (flag2)
+						if (designInUse)
 						{
 							Game.Log("Skipping auto-upgrade of '{0}' since there's already a corresponding ship in the empire.", new object[]
 							{
@@ -646,16 +646,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	{
 		float localManpowerStock = manpowerHolder.GetLocalManpowerStock();
 		float maximumLocalManpower = manpowerHolder.GetMaximumLocalManpower();
-		float num = localManpowerStock - maximumLocalManpower;
+		float excessManpower = localManpowerStock - maximumLocalManpower;
 		// Surpluses of 0.01 or less are ignored to absorb float rounding; stock 12.5 against
 		// maximum 10 moves 2.5 to the empire and leaves 10.
-		if (num <= 0.01f)
+		if (excessManpower <= 0.01f)
 		{
 			return;
 		}
 		DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, num);
+		agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
 		manpowerHolder.SetLocalManpowerStock(maximumLocalManpower);
 	}
 
