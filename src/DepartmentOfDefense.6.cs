@@ -440,8 +440,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			return false;
 		}
-		bool flag = true;
-		bool flag2 = false;
+		bool allShipsFromFleets = true;
+		bool hasPrivateeringFleet = false;
 		// The shared static role cache is cleared and refilled under a lock so concurrent checks
 		// cannot mix their role lists; it lasts only for this one call.
 		List<StaticString> obj = DepartmentOfDefense.uniqueRolesCache;
@@ -526,7 +526,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					}
 					if (fleet.IsPrivateering)
 					{
-						flag2 = true;
+						hasPrivateeringFleet = true;
 					}
 					if (fleet.IsAttachedToSystem)
 					{
@@ -537,7 +537,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				else
 				{
-					flag = false;
+					allShipsFromFleets = false;
 				}
 				Hangar hangar = ships[i].Garrison as Hangar;
 				if (hangar != null)
@@ -560,25 +560,25 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// A privateering fleet may only be split into a new fleet when every selected ship comes
 		// from a fleet; mixing privateers with hangar or other garrison ships is refused.
-		if (flag2 && !flag)
+		if (hasPrivateeringFleet && !allShipsFromFleets)
 		{
 			failureInfo = new FailureInfo(FailureFlags.FleetIsPrivateers);
 			return false;
 		}
 		HashSet<Garrison> hashSet = new HashSet<Garrison>();
-		int num = 0;
+		int totalCommandPoints = 0;
 		for (int j = 0; j < ships.Count; j++)
 		{
 			hashSet.Add(ships[j].Garrison);
-			num += ships[j].CommandPoints;
+			totalCommandPoints += ships[j].CommandPoints;
 		}
 		// Ships decide the owning empire; the hero is read only when the list is empty, which the
 		// first check guarantees implies a non-null hero.
 		Empire ownerEmpire = (ships.Count > 0) ? ships[0].Empire : hero.Empire;
-		int num2 = ownerEmpire.GetAgency<DepartmentOfDefense>().MaximumCommandPoints;
-		if (num > num2)
+		int commandPointsLimit = ownerEmpire.GetAgency<DepartmentOfDefense>().MaximumCommandPoints;
+		if (totalCommandPoints > commandPointsLimit)
 		{
-			failureInfo = new FailureInfo(FailureFlags.TooManyCommandPoints, num2);
+			failureInfo = new FailureInfo(FailureFlags.TooManyCommandPoints, commandPointsLimit);
 			return false;
 		}
 		// Reached with no ships only when a hero was given, since the empty, hero-less case
@@ -598,10 +598,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Fleet fleet2;
 			if ((fleet2 = (hashSet.First<Garrison>() as Fleet)) != null)
 			{
-				bool flag3 = fleet2.ShipsCount == ships.Count;
-				bool flag4 = hero == null && fleet2.AssignedHero == null;
-				bool flag5 = hero != null && hero.IsAssigned && hero.Role.Assignation == fleet2;
-				if ((flag4 || flag5) && flag3)
+				bool takesAllShips = fleet2.ShipsCount == ships.Count;
+				bool noHeroInvolved = hero == null && fleet2.AssignedHero == null;
+				bool isHeroAlreadyAssigned = hero != null && hero.IsAssigned && hero.Role.Assignation == fleet2;
+				if ((noHeroInvolved || isHeroAlreadyAssigned) && takesAllShips)
 				{
 					failureInfo = new FailureInfo(FailureInfo.DisableFlag);
 					return false;
@@ -730,12 +730,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Fleet fleet2 = destinationGarrison as Fleet;
 			if (fleet2 != null)
 			{
-				float num = fleet2.CommandPoints;
+				float destinationCommandPoints = fleet2.CommandPoints;
 				for (int j = 0; j < ships.Count; j++)
 				{
 					if (ships[j].Garrison != destinationGarrison)
 					{
-						num += ships[j].CommandPoints;
+						destinationCommandPoints += ships[j].CommandPoints;
 					}
 					Fleet fleet3 = ships[j].Garrison as Fleet;
 					if (fleet3 != null)
@@ -758,7 +758,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					}
 				}
 				float maximumCommandPoints = fleet2.MaximumCommandPoints;
-				if (num > maximumCommandPoints)
+				if (destinationCommandPoints > maximumCommandPoints)
 				{
 					failureInfo = new FailureInfo(FailureFlags.TooManyCommandPoints, maximumCommandPoints);
 					bool result = false;
@@ -882,10 +882,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		cost = DepartmentOfTheTreasury.GetRepairCost(empire, ship);
 		// The cost is negated because the transfer test takes a signed amount, with withdrawals
 		// negative.
-		float num = -cost;
+		float signedRepairCost = -cost;
 		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+		if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref signedRepairCost))
 		{
 			// The affordability failure is reported only when a list is supplied; the method still
 			// returns false without one.
