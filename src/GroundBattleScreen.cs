@@ -257,8 +257,8 @@ public class GroundBattleScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
         ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement("EndBattleStatus" + opponentResult);
         ConclusionEndStatusTitle.Text = Gui.Localize(extendedGuiElement.Title);
         // A decisive victory over a pirate defender shows only the title, without the subtitle.
-        bool flag = opponentResult == GroundBattleResult.DecisiveVictory && GroundBattle.DefenderEmpire is PirateEmpire;
-        ConclusionEndStatusSubTitle.Visible = !string.IsNullOrEmpty(extendedGuiElement.AltTitle) && !flag;
+        bool isDecisiveVictoryOverPirates = opponentResult == GroundBattleResult.DecisiveVictory && GroundBattle.DefenderEmpire is PirateEmpire;
+        ConclusionEndStatusSubTitle.Visible = !string.IsNullOrEmpty(extendedGuiElement.AltTitle) && !isDecisiveVictoryOverPirates;
         if (ConclusionEndStatusSubTitle.Visible)
         {
             ConclusionEndStatusSubTitle.Text = Gui.Localize(extendedGuiElement.AltTitle);
@@ -423,21 +423,21 @@ public class GroundBattleScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
     /// </summary>
     private void OnSlowerButtonCb()
     {
-        bool flag = false;
-        float num = 1f;
+        bool foundThreshold = false;
+        float newTimeScale = 1f;
         for (int i = 0; i < TimeScaleThresholds.Length; i++)
         {
-            float num2 = TimeScaleThresholds[i];
-            if (!(num2 < GroundBattleViewer.TimeScale))
+            float timeScaleThreshold = TimeScaleThresholds[i];
+            if (!(timeScaleThreshold < GroundBattleViewer.TimeScale))
             {
                 break;
             }
-            flag = true;
-            num = num2;
+            foundThreshold = true;
+            newTimeScale = timeScaleThreshold;
         }
-        if (flag)
+        if (foundThreshold)
         {
-            GroundBattleViewer.TimeScale = num;
+            GroundBattleViewer.TimeScale = newTimeScale;
             RefreshTimeFlowGroup();
         }
     }
@@ -448,21 +448,21 @@ public class GroundBattleScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
     /// </summary>
     private void OnFasterButtonCb()
     {
-        bool flag = false;
-        float num = GroundBattleViewer.TimeScale;
-        for (int num2 = TimeScaleThresholds.Length - 1; num2 >= 0; num2--)
+        bool foundThreshold = false;
+        float newTimeScale = GroundBattleViewer.TimeScale;
+        for (int thresholdIndex = TimeScaleThresholds.Length - 1; thresholdIndex >= 0; thresholdIndex--)
         {
-            float num3 = TimeScaleThresholds[num2];
-            if (num3 <= GroundBattleViewer.TimeScale)
+            float timeScaleThreshold = TimeScaleThresholds[thresholdIndex];
+            if (timeScaleThreshold <= GroundBattleViewer.TimeScale)
             {
                 break;
             }
-            flag = true;
-            num = num3;
+            foundThreshold = true;
+            newTimeScale = timeScaleThreshold;
         }
-        if (flag)
+        if (foundThreshold)
         {
-            GroundBattleViewer.TimeScale = num;
+            GroundBattleViewer.TimeScale = newTimeScale;
             RefreshTimeFlowGroup();
         }
     }
