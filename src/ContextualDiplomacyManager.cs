@@ -1061,18 +1061,18 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
             {
                 // Each direction has its own flag and is refreshed independently, because terms
                 // are evaluated from the first empire's point of view.
-                int flag = fullUpdate ? byte.MaxValue : this.diplomaticRelations[empireIndex1][empireIndex2].DirtyFlag;
-                if (flag != 0)
+                int dirtyFlags = fullUpdate ? byte.MaxValue : this.diplomaticRelations[empireIndex1][empireIndex2].DirtyFlag;
+                if (dirtyFlags != 0)
                 {
-                    this.UpdateContextualTerms(empireIndex1, empireIndex2, flag);
+                    this.UpdateContextualTerms(empireIndex1, empireIndex2, dirtyFlags);
                     this.diplomaticRelations[empireIndex1][empireIndex2].DirtyFlag = 0;
                 }
 
                 // Symmetric
-                flag = fullUpdate ? byte.MaxValue : this.diplomaticRelations[empireIndex2][empireIndex1].DirtyFlag;
-                if (flag != 0)
+                dirtyFlags = fullUpdate ? byte.MaxValue : this.diplomaticRelations[empireIndex2][empireIndex1].DirtyFlag;
+                if (dirtyFlags != 0)
                 {
-                    this.UpdateContextualTerms(empireIndex2, empireIndex1, flag);
+                    this.UpdateContextualTerms(empireIndex2, empireIndex1, dirtyFlags);
                     this.diplomaticRelations[empireIndex2][empireIndex1].DirtyFlag = 0;
                 }
             }
