@@ -384,9 +384,9 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         }
         else
         {
-            GalaxyMoon[] array = new GalaxyMoon[galaxyMoons.Length + 1];
-            galaxyMoons.CopyTo(array, 0);
-            galaxyMoons = array;
+            GalaxyMoon[] enlargedMoons = new GalaxyMoon[galaxyMoons.Length + 1];
+            galaxyMoons.CopyTo(enlargedMoons, 0);
+            galaxyMoons = enlargedMoons;
         }
 
         galaxyMoons[galaxyMoons.Length - 1] = galaxyMoon;
@@ -402,17 +402,17 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         }
         else
         {
-            GalaxyMoon[] array = new GalaxyMoon[galaxyMoons.Length - 1];
+            GalaxyMoon[] remainingMoons = new GalaxyMoon[galaxyMoons.Length - 1];
             int j = 0;
             for (int i = 0; i < galaxyMoons.Length; i++)
             {
                 if (!(galaxyMoons[i] == galaxyMoon))
                 {
-                    array[j] = galaxyMoons[i];
+                    remainingMoons[j] = galaxyMoons[i];
                     j++;
                 }
             }
-            galaxyMoons = array;
+            galaxyMoons = remainingMoons;
         }
     }
 
@@ -1760,9 +1760,9 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             // Every lerp ends once elapsed time passes 1/Speed. Speed is 1/duration, so a 2-second
             // alignment sets Speed to 0.5 and finishes after 2 seconds. Slerp clamps t, so the
             // last frame lands exactly on To.
-            float num = Time.time - revolutionLerpInfo.StartTime;
-            OrbitTransform.rotation = Quaternion.Slerp(revolutionLerpInfo.From, revolutionLerpInfo.To, num * revolutionLerpInfo.Speed);
-            if (num > 1.0f / revolutionLerpInfo.Speed)
+            float revolutionElapsedTime = Time.time - revolutionLerpInfo.StartTime;
+            OrbitTransform.rotation = Quaternion.Slerp(revolutionLerpInfo.From, revolutionLerpInfo.To, revolutionElapsedTime * revolutionLerpInfo.Speed);
+            if (revolutionElapsedTime > 1.0f / revolutionLerpInfo.Speed)
             {
                 revolutionLerpInfo.Enabled = false;
             }
@@ -1778,13 +1778,13 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             // rotation lerp
             if (rotationLerpInfo.Enabled)
             {
-                float num = Time.time - rotationLerpInfo.StartTime;
+                float rotationElapsedTime = Time.time - rotationLerpInfo.StartTime;
                 if (planetoidRenderer != null)
                 {
-                    planetoidRenderer.transform.localRotation = Quaternion.Slerp(rotationLerpInfo.From, rotationLerpInfo.To, num * rotationLerpInfo.Speed);
+                    planetoidRenderer.transform.localRotation = Quaternion.Slerp(rotationLerpInfo.From, rotationLerpInfo.To, rotationElapsedTime * rotationLerpInfo.Speed);
                 }
 
-                if (num > 1.0f / rotationLerpInfo.Speed)
+                if (rotationElapsedTime > 1.0f / rotationLerpInfo.Speed)
                 {
                     rotationLerpInfo.Enabled = false;
                 }
@@ -1799,12 +1799,12 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         // orbit distance lerp
         if (orbitDistanceLerpInfo.Enabled)
         {
-            float num2 = Time.time - orbitDistanceLerpInfo.StartTime;
-            OrbitDistance = Mathf.Lerp(orbitDistanceLerpInfo.From, orbitDistanceLerpInfo.To, num2 * orbitDistanceLerpInfo.Speed);
+            float orbitDistanceElapsedTime = Time.time - orbitDistanceLerpInfo.StartTime;
+            OrbitDistance = Mathf.Lerp(orbitDistanceLerpInfo.From, orbitDistanceLerpInfo.To, orbitDistanceElapsedTime * orbitDistanceLerpInfo.Speed);
             Transform.localPosition = Vector3.forward * OrbitDistance;
 
             circleRenderer.Draw(Vector3.zero, OrbitDistance);
-            if (num2 > 1.0f / orbitDistanceLerpInfo.Speed)
+            if (orbitDistanceElapsedTime > 1.0f / orbitDistanceLerpInfo.Speed)
             {
                 orbitDistanceLerpInfo.Enabled = false;
             }
@@ -1813,10 +1813,10 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         // scale lerp
         if (scaleLerpInfo.Enabled)
         {
-            float num3 = Time.time - scaleLerpInfo.StartTime;
-            Scale = Vector3.Lerp(scaleLerpInfo.From, scaleLerpInfo.To, num3 * scaleLerpInfo.Speed);
+            float scaleElapsedTime = Time.time - scaleLerpInfo.StartTime;
+            Scale = Vector3.Lerp(scaleLerpInfo.From, scaleLerpInfo.To, scaleElapsedTime * scaleLerpInfo.Speed);
             Transform.localScale = Scale;
-            if (num3 > 1.0f / scaleLerpInfo.Speed)
+            if (scaleElapsedTime > 1.0f / scaleLerpInfo.Speed)
             {
                 scaleLerpInfo.Enabled = false;
             }
