@@ -350,12 +350,12 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         revealSomething = (val > 0f);
         if (!revealSomething)
         {
-            float num;
-            if (!agency.TryGetResourceStockValue(this, luxuryName, out num, false))
+            float luxuryStock;
+            if (!agency.TryGetResourceStockValue(this, luxuryName, out luxuryStock, false))
             {
                 return;
             }
-            revealSomething = (num > 0f);
+            revealSomething = (luxuryStock > 0f);
         }
         if (!revealSomething)
         {
@@ -544,14 +544,14 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
             Game.AssertNotNull(agency);
-            int num = 0;
+            int levelSum = 0;
             for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
             {
                 // Levels are counted from zero, so each system adds its level plus one. Two
                 // systems at levels 0 and 2 give 1 + 3 = 4.
-                num += agency.ColonizedStarSystems[i].Level + 1;
+                levelSum += agency.ColonizedStarSystems[i].Level + 1;
             }
-            return num;
+            return levelSum;
         }
     }
 
@@ -650,13 +650,13 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     /// </summary>
     public int VictoryCompareTo(MajorEmpire other, StaticString victoryType)
     {
-        bool flag = this.HasAchievedVictory(victoryType);
-        bool flag2 = other.HasAchievedVictory(victoryType);
-        if (flag && !flag2)
+        bool hasAchievedVictory = this.HasAchievedVictory(victoryType);
+        bool otherHasAchievedVictory = other.HasAchievedVictory(victoryType);
+        if (hasAchievedVictory && !otherHasAchievedVictory)
         {
             return 1;
         }
-        if (!flag && flag2)
+        if (!hasAchievedVictory && otherHasAchievedVictory)
         {
             return -1;
         }
@@ -768,8 +768,8 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         Cyrotor.Unity.Framework.IDatabase<HackingProgramDefinition> database = Databases.GetDatabase<HackingProgramDefinition>(false);
         foreach (HackingProgramDefinition hackingProgramDefinition in database)
         {
-            bool flag = hackingProgramDefinition.CheckPrerequisites(this, null);
-            if (flag)
+            bool prerequisitesMet = hackingProgramDefinition.CheckPrerequisites(this, null);
+            if (prerequisitesMet)
             {
                 list.Add(hackingProgramDefinition.Name);
             }
