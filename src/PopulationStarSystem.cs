@@ -121,8 +121,8 @@ public class PopulationStarSystem : Population
   
   public void RefreshPoliticsScores()
   {
-    PopulationActivePolitics activePolitics1 = (PopulationActivePolitics) null;
-    float num1 = float.MinValue;
+    PopulationActivePolitics bestPolitics = (PopulationActivePolitics) null;
+    float bestScore = float.MinValue;
     IDatabase<PoliticsDefinition> database = Databases.GetDatabase<PoliticsDefinition>(false);
     PoliticsDefinition[] values = database.GetValues();
     if (values != null)
@@ -139,25 +139,25 @@ public class PopulationStarSystem : Population
       return;
     for (int index = 0; index < this.ActivePolitics.Count; ++index)
     {
-      PopulationActivePolitics activePolitics2 = this.ActivePolitics[index];
-      activePolitics2.TargetedScore += activePolitics2.Trend;
-      activePolitics2.ApplyTargetedScoreIntoScore();
+      PopulationActivePolitics currentPolitics = this.ActivePolitics[index];
+      currentPolitics.TargetedScore += currentPolitics.Trend;
+      currentPolitics.ApplyTargetedScoreIntoScore();
       // Strict greater-than keeps the earliest on a tie; the float.MinValue start ensures one is
       // picked from a non-empty list.
-      if ((double) activePolitics2.Score > (double) num1)
+      if ((double) currentPolitics.Score > (double) bestScore)
       {
-        num1 = activePolitics2.Score;
-        activePolitics1 = activePolitics2;
+        bestScore = currentPolitics.Score;
+        bestPolitics = currentPolitics;
       }
     }
-    this.SetMainPolitics(activePolitics1);
+    this.SetMainPolitics(bestPolitics);
     // Politics at or below zero are pruned after the main pick, which can clear MainPolitics; the
     // recompute below then fills it.
     for (int index = this.ActivePolitics.Count - 1; index >= 0; --index)
     {
-      PopulationActivePolitics activePolitics2 = this.ActivePolitics[index];
-      if ((double) activePolitics2.Score <= 0.0)
-        this.RemoveActivePolitics(activePolitics2);
+      PopulationActivePolitics currentPolitics = this.ActivePolitics[index];
+      if ((double) currentPolitics.Score <= 0.0)
+        this.RemoveActivePolitics(currentPolitics);
     }
     if (this.MainPolitics != null)
       return;
@@ -191,14 +191,14 @@ public class PopulationStarSystem : Population
     }
     // Starting at -1 lets a zero score be chosen; negative scores never become main, leaving it
     // null.
-    float num = -1f;
+    float bestScore = -1f;
     PopulationActivePolitics mainPolitics = (PopulationActivePolitics) null;
     for (int index = 0; index < this.ActivePolitics.Count; ++index)
     {
       PopulationActivePolitics activePolitic = this.ActivePolitics[index];
-      if ((double) activePolitic.Score > (double) num)
+      if ((double) activePolitic.Score > (double) bestScore)
       {
-        num = activePolitic.Score;
+        bestScore = activePolitic.Score;
         mainPolitics = activePolitic;
       }
     }
@@ -236,10 +236,10 @@ public class PopulationStarSystem : Population
     PrerequisiteContext prerequisiteContext)
   {
     base.ResetPrerequisiteContext(prerequisiteContext);
-    float num = 0.0f;
+    float mainPoliticsScore = 0.0f;
     if (this.MainPolitics != null)
-      num = this.MainPolitics.Score;
-    prerequisiteContext.InterpreterContext.Register(new StaticString("MainPoliticsScore"), (object) num);
+      mainPoliticsScore = this.MainPolitics.Score;
+    prerequisiteContext.InterpreterContext.Register(new StaticString("MainPoliticsScore"), (object) mainPoliticsScore);
   }
   
   private void BuildActivePolitics(PopulationDefinition populationDefinition)
@@ -249,7 +249,7 @@ public class PopulationStarSystem : Population
       return;
     // The main default politics is the one with the highest base score; ties keep the first
     // listed.
-    float num2 = -1f;
+    float bestBaseScore = -1f;
     PopulationActivePolitics politics = (PopulationActivePolitics) null;
     for (int index = 0; index < populationDefinition.DefaultPolitics.Length; ++index)
     {
@@ -263,9 +263,9 @@ public class PopulationStarSystem : Population
         // The base score is a flat modifier whose key includes the population name, so each
         // definition has its own entry.
         activePolitics.SetScoreModifier((StaticString)((string) PopulationStarSystem.ReadOnlyPoliticsScoreModifierCategory + (string) populationDefinition.Name), PopulationStarSystem.ReadOnlyPoliticsScoreModifierCategory, baseScore, true);
-        if ((double) baseScore > (double) num2)
+        if ((double) baseScore > (double) bestBaseScore)
         {
-          num2 = baseScore;
+          bestBaseScore = baseScore;
           politics = activePolitics;
         }
       }
