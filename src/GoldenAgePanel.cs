@@ -270,10 +270,10 @@ public class GoldenAgePanel : GuiPanel
 		// The property is a float and is truncated, not rounded.
 		maximumDuration = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumTurnsSinceSuperColonization);
 		gaugeThresholds.Clear();
-		int num = maximumDuration;
+		int gaugeTurnCount = maximumDuration;
 		for (int i = 1; i < maximumDuration; i++)
 		{
-			float value = (float)GaugeThresholdTable.Width / (float)num * (float)i;
+			float value = (float)GaugeThresholdTable.Width / (float)gaugeTurnCount * (float)i;
 			gaugeThresholds.Add(new GaugeThresholdData(value, string.Empty));
 		}
 		GaugeThresholdTable.ReserveChildren(gaugeThresholds.Count, GaugeThresholdItem, "GaugeThreshold");
@@ -309,23 +309,23 @@ public class GoldenAgePanel : GuiPanel
 	{
 		// The -1 values remain when the definition has no duration property, which shows -1 turns
 		// and an empty gauge.
-		int num = -1;
-		float num2 = -1f;
-		float num3 = -1f;
+		int nextDurationTurns = -1;
+		float nextDuration = -1f;
+		float durationIncrement = -1f;
 		SuperColonizeFleetActionDefinition.ColonizationTemporaryEffectReference colonizationTemporaryEffect = SuperColonizeActionDefinition.ColonizationTemporaryEffect;
 		if (!StaticString.IsNullOrEmpty(colonizationTemporaryEffect.DurationProperty))
 		{
-			num2 = PlayerEmpire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty);
-			num = Mathf.FloorToInt(num2);
-			num3 = PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SuperColonizationGoldenAgeDurationIncrement);
+			nextDuration = PlayerEmpire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty);
+			nextDurationTurns = Mathf.FloorToInt(nextDuration);
+			durationIncrement = PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SuperColonizationGoldenAgeDurationIncrement);
 		}
 		// The displayed value is capped at the maximum, but the gauge below receives the uncapped
-		// num2.
-		num = Mathf.Min(num, maximumDuration);
-		SetNextGoldenAgeDurationText(num, maximumDuration);
+		// nextDuration.
+		nextDurationTurns = Mathf.Min(nextDurationTurns, maximumDuration);
+		SetNextGoldenAgeDurationText(nextDurationTurns, maximumDuration);
 		NextGoldenAgeDurationTooltip.Content = Gui.Localize(NextGoldenAgeDurationDescription);
-		GoldenAgeGaugeTooltip.Content = Gui.Localize(GoldenAgeGaugeDescription, Gui.HighlightText(num3.ToString(1)), maximumDuration);
-		GoldenAgeGauge.Refresh(0f, maximumDuration, num2, num3);
+		GoldenAgeGaugeTooltip.Content = Gui.Localize(GoldenAgeGaugeDescription, Gui.HighlightText(durationIncrement.ToString(1)), maximumDuration);
+		GoldenAgeGauge.Refresh(0f, maximumDuration, nextDuration, durationIncrement);
 		// Reads the global Gui.PlayerEmpire rather than the bound PlayerEmpire.
 		DepartmentOfDevelopment agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDevelopment>();
 		Gui.AssertNotNull(agency);
