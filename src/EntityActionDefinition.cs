@@ -205,11 +205,11 @@ using Cyrotor.Unity.Simulation;
             set
             {
                 // A null or empty attribute gives an empty flag array rather than null.
-                string[] array = (string.IsNullOrEmpty(value) ? new string[0] : value.Split(EntityActionDefinition.FlagSeparators));
-                Flags = new StaticString[array.Length];
-                for (int i = 0; i < array.Length; i++)
+                string[] flagNames = (string.IsNullOrEmpty(value) ? new string[0] : value.Split(EntityActionDefinition.FlagSeparators));
+                Flags = new StaticString[flagNames.Length];
+                for (int i = 0; i < flagNames.Length; i++)
                 {
-                    Flags[i] = array[i];
+                    Flags[i] = flagNames[i];
                 }
             }
         }
