@@ -164,19 +164,19 @@ public class HackingOperationOutcomeSetDefinition : HackingOperationOutcomeDefin
 			{
 				return false;
 			}
-			bool flag = false;
+			bool requiresParameter = false;
 			for (int i = 0; i < Outcomes.Length; i++)
 			{
 				if (Outcomes[i].RequiresParameter)
 				{
-					if (flag)
+					if (requiresParameter)
 					{
 						Data.LogError("{0} {1} has several sub-outcomes which require a parameter, this is not supported.", GetType(), Name);
 					}
-					flag = true;
+					requiresParameter = true;
 				}
 			}
-			return flag;
+			return requiresParameter;
 		}
 	}
 
@@ -236,12 +236,12 @@ public class HackingOperationOutcomeSetDefinition : HackingOperationOutcomeDefin
 		{
 			// Under Any, sub-outcomes that fail before one succeeds still leave their failure
 			// infos in the list.
-			bool num = Outcomes[i].CheckHackingEmpireAndTarget(hackingEmpire, target, failureInfos);
-			if (num && Composition == ValidityComposition.Any)
+			bool isOutcomeValid = Outcomes[i].CheckHackingEmpireAndTarget(hackingEmpire, target, failureInfos);
+			if (isOutcomeValid && Composition == ValidityComposition.Any)
 			{
 				return true;
 			}
-			if (!num && Composition == ValidityComposition.All)
+			if (!isOutcomeValid && Composition == ValidityComposition.All)
 			{
 				return false;
 			}
@@ -261,12 +261,12 @@ public class HackingOperationOutcomeSetDefinition : HackingOperationOutcomeDefin
 		}
 		for (int i = 0; i < Outcomes.Length; i++)
 		{
-			bool num = Outcomes[i].CheckHackingOperation(operation, failureInfos);
-			if (num && Composition == ValidityComposition.Any)
+			bool isOutcomeValid = Outcomes[i].CheckHackingOperation(operation, failureInfos);
+			if (isOutcomeValid && Composition == ValidityComposition.Any)
 			{
 				return true;
 			}
-			if (!num && Composition == ValidityComposition.All)
+			if (!isOutcomeValid && Composition == ValidityComposition.All)
 			{
 				return false;
 			}
