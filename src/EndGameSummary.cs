@@ -138,19 +138,19 @@ public class EndGameSummary : ISerializable
             // Alliances are kept as (localized name, empire indices) pairs; indices are
             // Empire.Index values, compared later against PlayerIndex.
             alliances = new Cyrotor.Collections.Pair<string, int[]>[allianceRepositoryService.AllianceCount];
-            int num = 0;
+            int allianceIndex = 0;
             foreach (Alliance alliance in allianceRepositoryService)
             {
                 Pair<string, int[]> item = new Pair<string, int[]>();
                 item.First = alliance.LocalizedName;
                 item.Second = new int[alliance.EmpireCount];
-                int num2 = 0;
-                IEnumerator<AllianceEmpire> enumerator2 = alliance.AllianceEmpires;
-                while (enumerator2.MoveNext())
+                int memberIndex = 0;
+                IEnumerator<AllianceEmpire> allianceEmpires = alliance.AllianceEmpires;
+                while (allianceEmpires.MoveNext())
                 {
-                    item.Second[num2++] = enumerator2.Current.Empire.Index;
+                    item.Second[memberIndex++] = allianceEmpires.Current.Empire.Index;
                 }
-                alliances[num++] = item;
+                alliances[allianceIndex++] = item;
             }
         }
 
@@ -289,16 +289,16 @@ public class EndGameSummary : ISerializable
     {
         this.PlayerIndex = 0;
         this.Empires = new OfflineEmpire[game.MajorEmpiresCount];
-        int num = 0;
+        int offlineEmpireIndex = 0;
         foreach (MajorEmpire majorEmpire in game.EnumerableMajorEmpires)
         {
-            this.Empires[num] = new OfflineEmpire(majorEmpire);
-            if (this.Empires[num].IsPlayer)
+            this.Empires[offlineEmpireIndex] = new OfflineEmpire(majorEmpire);
+            if (this.Empires[offlineEmpireIndex].IsPlayer)
             {
-                this.PlayerIndex = num;
+                this.PlayerIndex = offlineEmpireIndex;
                 Quest.FindMetaplotState(majorEmpire, out this.metaplotState, out this.metaplotSuccess);
             }
-            num++;
+            offlineEmpireIndex++;
         }
     }
 
