@@ -116,9 +116,9 @@ public class ResourcesPanel : GuiPanel
 			guiLocatedResources.Clear();
 			for (int i = 0; i < Gui.GuiWrapperProviderService.GuiResources.Count; i++)
 			{
-				bool flag = ResourceTypes != null && ResourceTypes.Contains(Gui.GuiWrapperProviderService.GuiResources[i].ResourceType);
-				bool flag2 = privateAdditionalResources != null && privateAdditionalResources.Contains(Gui.GuiWrapperProviderService.GuiResources[i].Name);
-				if (flag || flag2)
+				bool hasListedType = ResourceTypes != null && ResourceTypes.Contains(Gui.GuiWrapperProviderService.GuiResources[i].ResourceType);
+				bool isAdditionalResource = privateAdditionalResources != null && privateAdditionalResources.Contains(Gui.GuiWrapperProviderService.GuiResources[i].Name);
+				if (hasListedType || isAdditionalResource)
 				{
 					guiLocatedResources.Add(new GuiLocatedResource(Gui.GuiWrapperProviderService.GuiResources[i].Name, location, departmentOfTheTreasury));
 				}
@@ -157,11 +157,11 @@ public class ResourcesPanel : GuiPanel
 			listLocatedResources[i].RefreshValuesCache();
 			// A value must exceed float.Epsilon to count, so zero and negative amounts count as
 			// empty.
-			bool flag = listLocatedResources[i].GetStockValueFromCache() > float.Epsilon;
-			bool flag2 = listLocatedResources[i].GetNetValueFromCache() > float.Epsilon;
+			bool hasNonZeroStock = listLocatedResources[i].GetStockValueFromCache() > float.Epsilon;
+			bool hasNonZeroNet = listLocatedResources[i].GetNetValueFromCache() > float.Epsilon;
 			// With SoftHide every resource is kept so that empty ones can be faded in
 			// RefreshResourceItem instead of being removed.
-			if (SoftHide || ShowAllStock || (ShowIfNonZeroStock && flag) || (ShowIfNonZeroNet && flag2))
+			if (SoftHide || ShowAllStock || (ShowIfNonZeroStock && hasNonZeroStock) || (ShowIfNonZeroNet && hasNonZeroNet))
 			{
 				list.Add(listLocatedResources[i]);
 			}
@@ -224,12 +224,12 @@ public class ResourcesPanel : GuiPanel
 		component.Bind(guiLocatedResource, firstRefresh, UsePlusForNet, ShowSmallValueDecimal);
 		float stockValueFromCache = guiLocatedResource.GetStockValueFromCache();
 		float netValueFromCache = guiLocatedResource.GetNetValueFromCache();
-		bool flag = stockValueFromCache > float.Epsilon;
-		bool flag2 = netValueFromCache > float.Epsilon;
-		bool flag3 = ShowAllStock || (ShowIfNonZeroStock && flag) || (ShowIfNonZeroNet && flag2);
+		bool hasNonZeroStock = stockValueFromCache > float.Epsilon;
+		bool hasNonZeroNet = netValueFromCache > float.Epsilon;
+		bool isShown = ShowAllStock || (ShowIfNonZeroStock && hasNonZeroStock) || (ShowIfNonZeroNet && hasNonZeroNet);
 		// God mode keeps every row fully visible. Otherwise SoftHide scales alpha by 0.3 each
 		// refresh (1 becomes 0.3) and hard hide sets it to 0.
-		if (!flag3 && !GodGalaxyCursor.IsGuiInGodMode())
+		if (!isShown && !GodGalaxyCursor.IsGuiInGodMode())
 		{
 			if (SoftHide)
 			{
