@@ -50,24 +50,24 @@ namespace Cyrotor.Gui
 			string text = string.Empty;
 			// Longest duration among ongoing actions; it stays -1 when none are ongoing, and then
 			// no duration is shown.
-			int num = -1;
+			int longestDuration = -1;
 			for (int i = 0; i < step.ActionLog.Count; i++)
 			{
 				QuestActionDescription questActionDescription = step.ActionLog[i];
-				if (questActionDescription.IsOnGoing() && questActionDescription.Duration > num)
+				if (questActionDescription.IsOnGoing() && questActionDescription.Duration > longestDuration)
 				{
-					num = questActionDescription.Duration;
+					longestDuration = questActionDescription.Duration;
 				}
 			}
-			bool flag = true;
+			bool isFirstLine = true;
 			for (int j = 0; j < step.ActionLog.Count; j++)
 			{
 				QuestActionDescription questActionDescription2 = step.ActionLog[j];
 				if (questActionDescription2.IsOnGoing())
 				{
-					if (flag)
+					if (isFirstLine)
 					{
-						flag = false;
+						isFirstLine = false;
 					}
 					else
 					{
@@ -75,7 +75,7 @@ namespace Cyrotor.Gui
 					}
 					// The flag passed in is true for actions shorter than the longest one, so they
 					// can be marked apart from the headline duration.
-					text += questActionDescription2.ToGuiString(questActionDescription2.Duration < num);
+					text += questActionDescription2.ToGuiString(questActionDescription2.Duration < longestDuration);
 				}
 			}
 			// While a choice is pending, effect, icon and duration are blanked and only a prompt
@@ -131,11 +131,11 @@ namespace Cyrotor.Gui
 				this.TypeIcon.Image = image;
 				this.TypeIcon.TintColor = tintColor;
 				this.TypeIcon.AgeTransform.AgeTooltip.Content = content;
-				if (num > 0)
+				if (longestDuration > 0)
 				{
 					// Durations at or above the infinite threshold are shown as the infinite
 					// symbol instead of a turn count.
-					this.DurationValue.Text = ((num < GuiQuest.InfiniteDurationThreshold) ? (num.ToString() + "[turnColored]") : "[infinite]");
+					this.DurationValue.Text = ((longestDuration < GuiQuest.InfiniteDurationThreshold) ? (longestDuration.ToString() + "[turnColored]") : "[infinite]");
 					this.DurationValue.AgeTransform.AgeTooltip.Content = "%NarrativeScreenSideDurationDescription";
 				}
 				else
