@@ -189,7 +189,7 @@ public class ProbeLaunchingCursor : GalaxyCursor
 
     protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
     {
-        bool flag = false;
+        bool shouldExitCursor = false;
         if (mouseButton == MouseButton.Left)
         {
             if (this.cameraService.Target.CameraController is GalaxyViewCameraController)
@@ -218,27 +218,27 @@ public class ProbeLaunchingCursor : GalaxyCursor
                 }
                 DepartmentOfTheTreasury agency = this.ProbeOriginFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
                 global::View.AssertNotNull(agency);
-                float num = 0f;
+                float probeCount = 0f;
                 // Counts probes carried by every ship, hero included; each stock is floored so
                 // partial stock does not count.
                 foreach (Ship current in this.ProbeOriginFleet.ShipsIncludingHero)
                 {
-                    float num2;
-                    if (agency.TryGetResourceStockValue(current, DepartmentOfTheTreasury.Resources.ShipProbe, out num2, true))
+                    float shipProbeStock;
+                    if (agency.TryGetResourceStockValue(current, DepartmentOfTheTreasury.Resources.ShipProbe, out shipProbeStock, true))
                     {
-                        num += Mathf.Floor(num2);
+                        probeCount += Mathf.Floor(shipProbeStock);
                     }
                 }
                 // With one probe or fewer left (the one just launched), the cursor exits; e.g.
                 // stocks 1.6 and 0.4 floor to 1 + 0 = 1, so it exits.
-                flag = (Math.Abs(num) <= 1f);
+                shouldExitCursor = (Math.Abs(probeCount) <= 1f);
                 if (this.probeLaunchingInstance != null)
                 {
                     // The old preview is released with white, and a fresh grey one is created when
                     // probes remain for another launch.
                     this.probeLaunchingRenderer.Target.ReleaseProbeLaunchingInstance(this.probeLaunchingInstance, Color.white);
                     this.probeLaunchingInstance = null;
-                    if (!flag)
+                    if (!shouldExitCursor)
                     {
                         InstanciateProbLaunchingInstance();
                     }
@@ -248,9 +248,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
         else if (mouseButton == MouseButton.Right)
         {
             // Right click always cancels aiming.
-            flag = true;
+            shouldExitCursor = true;
         }
-        if (flag)
+        if (shouldExitCursor)
         {
             this.SwitchToGalaxyCursor();
         }
