@@ -342,13 +342,13 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         get
         {
-            float num = 0f;
+            float upkeepTotal = 0f;
             Dictionary<StaticString, float> values = this.UpkeepValues;
             foreach (KeyValuePair<StaticString, float> keyValuePair in values)
             {
-                num += keyValuePair.Value;
+                upkeepTotal += keyValuePair.Value;
             }
-            return num;
+            return upkeepTotal;
         }
     }
 
@@ -943,9 +943,9 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         get
         {
-            float num = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
-            float num2 = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-            return num / (num + num2);
+            float shieldAbsorption = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
+            float hullWeaknessValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+            return shieldAbsorption / (shieldAbsorption + hullWeaknessValue);
         }
     }
 
@@ -1050,7 +1050,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             IEnumerable<PopulationEventDefinition> populationEventDefinitions = ((IPopulationEventDefinitionProvider)this.Constructible).PopulationEventDefinitions;
             if (populationEventDefinitions != null)
             {
-                float num = 0f;
+                float highestPower = 0f;
                 foreach (PopulationEventDefinition populationEventDefinition in populationEventDefinitions)
                 {
                     PopulationPoliticalEventDefinition populationPoliticalEventDefinition =
@@ -1060,8 +1060,8 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
                         continue;
                     }
 
-                    if (populationPoliticalEventDefinition.Power > num) {
-                        num = populationPoliticalEventDefinition.Power;
+                    if (populationPoliticalEventDefinition.Power > highestPower) {
+                        highestPower = populationPoliticalEventDefinition.Power;
                         result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
                     }
                 }
@@ -1170,7 +1170,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         if (this.GuiSlots != null)
         {
-            this.GuiSlots.ForEach(obj => obj.Reset());
+            this.GuiSlots.ForEach(guiSlot => guiSlot.Reset());
             this.GuiSlots.Clear();
             this.GuiSlots = null;
         }
@@ -1185,7 +1185,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         if (this.GuiSlots != null)
         {
-            this.GuiSlots.ForEach(obj => obj.Reset());
+            this.GuiSlots.ForEach(guiSlot => guiSlot.Reset());
             this.GuiSlots.Clear();
             this.GuiSlots = null;
         }
