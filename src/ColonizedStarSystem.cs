@@ -298,11 +298,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         int level = Level;
         Refresh();
-        int num = (int)GetPropertyValue(LevelProperty);
-        num++;
-        if (num != level)
+        int newLevel = (int)GetPropertyValue(LevelProperty);
+        newLevel++;
+        if (newLevel != level)
         {
-            SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, num);
+            SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, newLevel);
             Refresh(silent: true);
             UpdateRanks();
         }
@@ -316,11 +316,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     /// </summary>
     public void UpdateRanks()
     {
-        for (int num = activeRanks.Count - 1; num >= 0; num--)
+        for (int rankIndex = activeRanks.Count - 1; rankIndex >= 0; rankIndex--)
         {
-            if (!activeRanks[num].IsLevelValid(Level))
+            if (!activeRanks[rankIndex].IsLevelValid(Level))
             {
-                UnapplyRank(activeRanks[num], refresh: false);
+                UnapplyRank(activeRanks[rankIndex], refresh: false);
             }
         }
         Refresh(silent: true);
