@@ -81,26 +81,26 @@ public class OrderAddQuestMarkers : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(global::System.IO.BinaryReader reader)
 	{
 		base.Unpack(reader);
-		// The variable num is reused for every list count. Each count must be read immediately
+		// The variable listCount is reused for every list count. Each count must be read immediately
 		// before its own list.
-		int num = reader.ReadInt32();
+		int listCount = reader.ReadInt32();
 		List<int> empireIndexes = new List<int>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < listCount; i++)
 		{
 			empireIndexes.Add(reader.ReadInt32());
 		}
 		this.EmpireIndexes = empireIndexes.ToArray();
 		this.QuestInstanceID = reader.ReadUInt64();
-		num = reader.ReadInt32();
+		listCount = reader.ReadInt32();
 		List<GameEntityGUID> boundTargetGUIDs = new List<GameEntityGUID>();
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < listCount; j++)
 		{
 			boundTargetGUIDs.Add(reader.ReadUInt64());
 		}
 		this.BoundTargetGUIDs = boundTargetGUIDs.ToArray();
-		num = reader.ReadInt32();
+		listCount = reader.ReadInt32();
 		List<GameEntityGUID> markerGUIDs = new List<GameEntityGUID>();
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < listCount; k++)
 		{
 			markerGUIDs.Add(reader.ReadUInt64());
 		}
