@@ -168,10 +168,10 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 				}
 				// A GUID of zero means no fleet GUID filter, so an input that resolves to zero
 				// turns this filter off.
-				ulong num = 0uL;
+				ulong inputFleetGUID = 0uL;
 				if (this.InputFleetGUID != null)
 				{
-					if (!this.InputFleetGUID.TryGetValue<ulong>(out num))
+					if (!this.InputFleetGUID.TryGetValue<ulong>(out inputFleetGUID))
 					{
 						Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input fleet GUID !", new object[]
 						{
@@ -196,16 +196,16 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 				}
 				// The fleet filters apply only when at least one of ship, fleet or GUID is given.
 				// An action qualifies if one of its fleets passes all the filters that are given.
-				if (ship != null || fleet != null || num != 0uL)
+				if (ship != null || fleet != null || inputFleetGUID != 0uL)
 				{
-					bool flag = false;
+					bool hasMatchingFleet = false;
 					foreach (Fleet fleet2 in guardEmpireLocalAction2.Fleets)
 					{
 						if (fleet != null && fleet2 != fleet)
 						{
 							continue;
 						}
-						if (num != 0uL && fleet2.GUID != num)
+						if (inputFleetGUID != 0uL && fleet2.GUID != inputFleetGUID)
 						{
 							continue;
 						}
@@ -213,9 +213,9 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 						{
 							continue;
 						}
-						flag = true;
+						hasMatchingFleet = true;
 					}
-					if (!flag)
+					if (!hasMatchingFleet)
 					{
 						continue;
 					}
