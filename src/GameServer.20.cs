@@ -66,13 +66,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				});
 				gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.PendingConnection;
 				this.Session.SetLobbyData(LobbyData.PlayerInTransition, true);
-				string text = string.Empty;
+				string playerName = string.Empty;
 				if (SteamAPI.IsSteamRunning)
 				{
-					text = LobbySlot.FindUsername(this.Session, steamIDRemote);
+					playerName = LobbySlot.FindUsername(this.Session, steamIDRemote);
 				}
-				string text2 = Gui.Localize("%PlayerIsJoiningChatMessage", text);
-				this.chatClientService.Target.PostMessage(new ChatMessage(text2, ChatMessageOption.TypeSystem));
+				string joiningMessage = Gui.Localize("%PlayerIsJoiningChatMessage", playerName);
+				this.chatClientService.Target.PostMessage(new ChatMessage(joiningMessage, ChatMessageOption.TypeSystem));
 			}
 			Cyrotor.Unity.Messaging.Message message2 = new GameServerInitiateConnectionResponseMessage(this.GameInProgress);
 			MessageBox.SendMessage(ref message2, new SteamID[]
@@ -324,18 +324,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					bool flag = true;
 					if (flag && postOrderResponse != PostOrderResponse.Rejected)
 					{
-						bool flag2 = true;
+						bool preprocessSucceeded = true;
 						if (order is Order)
 						{
 							Empire empire = this.Game.Empires[((Order)order).EmpireIndex];
 							try
 							{
-								flag2 = empire.PreprocessOrder(order);
+								preprocessSucceeded = empire.PreprocessOrder(order);
 							}
 							catch (Exception ex)
 							{
 								Diagnostics.LogException(Diagnostics.Flags.Game, ex);
-								flag2 = false;
+								preprocessSucceeded = false;
 							}
 						}
 						else
@@ -343,10 +343,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 							OrderProcessorInfo orderProcessorInfo;
 							if (this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
 							{
-								flag2 = orderProcessorInfo.Preprocess(order);
+								preprocessSucceeded = orderProcessorInfo.Preprocess(order);
 							}
 						}
-						if (flag2)
+						if (preprocessSucceeded)
 						{
 							this.PendingOrder = order;
 							this.PendingOrder.Serial = this.nextPendingOrderSerial++;
