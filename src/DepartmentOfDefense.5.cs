@@ -712,7 +712,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			list = this.playSelectionsCountByEmpireIndex[opponentEmpireIndex];
 		}
-		bool flag = false;
+		bool foundPlay = false;
 		for (int i = 0; i < list.Count; i++)
 		{
 			if (list[i].PlayName == playName)
@@ -720,11 +720,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				// The list entry is replaced rather than changed in place, so PlaySelectionCounter
 				// is treated as a value that cannot be modified here.
 				list[i] = new DepartmentOfDefense.PlaySelectionCounter(playName, list[i].SelectionsCount + 1);
-				flag = true;
+				foundPlay = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!foundPlay)
 		{
 			list.Add(new DepartmentOfDefense.PlaySelectionCounter(playName));
 		}
@@ -772,16 +772,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	public int GetPlaySelectionsCountOverallAgainstEmpire(int opponentEmpireIndex)
 	{
-		int num = 0;
+		int selectionsCount = 0;
 		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> list = null;
 		if (this.playSelectionsCountByEmpireIndex.TryGetValue(opponentEmpireIndex, out list))
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
-				num += list[i].SelectionsCount;
+				selectionsCount += list[i].SelectionsCount;
 			}
 		}
-		return num;
+		return selectionsCount;
 	}
 
 	/// <summary>
