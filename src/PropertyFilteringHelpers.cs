@@ -16,18 +16,18 @@ public class PropertyFilteringHelpers
 			// Iterating backwards keeps indices valid while RemoveAt shrinks the list.
 			for (int i = effectDescriptions.Count - 1; i >= 0; i--)
 			{
-				bool flag = false;
+				bool isFiltered = false;
 				if (filterProvider.PropertyFilters != null)
 				{
 					for (int j = 0; j < filterProvider.PropertyFilters.Length; j++)
 					{
 						// Once a match is found, later filters are skipped but the loops still run
 						// to the end.
-						if (!flag)
+						if (!isFiltered)
 						{
 							if (effectDescriptions[i].TargetPropertyName == filterProvider.PropertyFilters[j])
 							{
-								flag = true;
+								isFiltered = true;
 							}
 						}
 					}
@@ -36,16 +36,16 @@ public class PropertyFilteringHelpers
 				{
 					for (int k = 0; k < filterProvider.PathTagFilters.Length; k++)
 					{
-						if (!flag)
+						if (!isFiltered)
 						{
 							if (effectDescriptions[i].WhereTag == filterProvider.PathTagFilters[k] || effectDescriptions[i].ConditionTag == filterProvider.PathTagFilters[k] || effectDescriptions[i].OnTag == filterProvider.PathTagFilters[k])
 							{
-								flag = true;
+								isFiltered = true;
 							}
 						}
 					}
 				}
-				if (flag)
+				if (isFiltered)
 				{
 					Gui.Log("[PropertyFiltering] EffectDescription {0} was filtered by {1}", new object[]
 					{
