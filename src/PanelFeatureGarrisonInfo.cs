@@ -213,7 +213,7 @@ public class PanelFeatureGarrisonInfo : GuiPanelFeature
 	{
 		this.shipCountBySize.Clear();
 		IEnumerable<GuiShip> guiShips = garrisonInfoProvider.GetGuiShips();
-		int num = 0;
+		int shipCount = 0;
 		foreach (GuiShip guiShip in guiShips)
 		{
 			if (this.shipCountBySize.ContainsKey(guiShip.Size))
@@ -224,17 +224,17 @@ public class PanelFeatureGarrisonInfo : GuiPanelFeature
 			{
 				this.shipCountBySize.Add(guiShip.Size, 1);
 			}
-			num++;
+			shipCount++;
 		}
 
 		// Zero ships uses the singular format, so "0" reads with the singular wording.
-		if (num > 1)
+		if (shipCount > 1)
 		{
-			this.ShipCountsLabel.Text = Gui.Localize("%PanelFeatureShipCountFormatPlural", num.ToString());
+			this.ShipCountsLabel.Text = Gui.Localize("%PanelFeatureShipCountFormatPlural", shipCount.ToString());
 		}
 		else
 		{
-			this.ShipCountsLabel.Text = Gui.Localize("%PanelFeatureShipCountFormatSingle", num.ToString());
+			this.ShipCountsLabel.Text = Gui.Localize("%PanelFeatureShipCountFormatSingle", shipCount.ToString());
 		}
 
 		// Reserving exactly one child per known size keeps table rows aligned with sortedShipSizes
