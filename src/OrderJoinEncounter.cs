@@ -74,10 +74,10 @@ public class OrderJoinEncounter : Cyrotor.Unity.Game.Orders.Order
 			this.GroupIndex = reader.ReadInt32();
 			this.Role = (EncounterContenderRole)reader.ReadInt32();
 			this.DefaultState = (EncounterContenderState)reader.ReadInt32();
-			bool flag = reader.ReadBoolean();
-			// With the flag false, DefaultSetup keeps its prior value instead of being reset to
+			bool hasDefaultSetup = reader.ReadBoolean();
+			// With hasDefaultSetup false, DefaultSetup keeps its prior value instead of being reset to
 			// null.
-			if (flag)
+			if (hasDefaultSetup)
 			{
 				this.DefaultSetup = new EncounterContenderSetup();
 				this.DefaultSetup.Unpack(reader);
@@ -118,14 +118,14 @@ public class OrderJoinEncounter : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int contenderCount = reader.ReadInt32();
 		// The list is created if missing but never cleared, so unpacking into a used instance
 		// appends to existing entries.
 		if (this.ContendersData == null)
 		{
 			this.ContendersData = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderJoinEncounter.EncounterContenderJoinData encounterContenderJoinData = new OrderJoinEncounter.EncounterContenderJoinData();
 			encounterContenderJoinData.Unpack(reader);
