@@ -26,7 +26,7 @@ public class HackingOperationValidationComponent : ContextualPromptComponent
 		}
 		IPositioningService service2 = Services.GetService<IPositioningService>();
 		Gui.AssertNotNull(service2);
-		bool flag = false;
+		bool pathHasOwnBackdoor = false;
 		// Stops at the first node on the path that holds one of the player's own backdoors; only
 		// that one fact is needed for the warning.
 		for (int i = 0; i < hackingOperationCursor.OperationPathToCursor.Length; i++)
@@ -37,20 +37,20 @@ public class HackingOperationValidationComponent : ContextualPromptComponent
 			{
 				if (backdoor.Empire == Gui.PlayerEmpire)
 				{
-					flag = true;
+					pathHasOwnBackdoor = true;
 					break;
 				}
 			}
-			if (flag)
+			if (pathHasOwnBackdoor)
 			{
 				break;
 			}
 		}
 		// The duration is estimated over the whole path to the cursor, whether or not a player
 		// backdoor was found on it.
-		int num = service.EstimateHackingOperationDuration(hackingOperationCursor.OperationStart, hackingOperationCursor.OperationPathToCursor);
-		string text = Gui.Localize("%HackingOperationEstimatedTimeTitle", (object)Gui.HighlightText(num.ToString()));
-		if (flag)
+		int estimatedDuration = service.EstimateHackingOperationDuration(hackingOperationCursor.OperationStart, hackingOperationCursor.OperationPathToCursor);
+		string text = Gui.Localize("%HackingOperationEstimatedTimeTitle", (object)Gui.HighlightText(estimatedDuration.ToString()));
+		if (pathHasOwnBackdoor)
 		{
 			text = text + "\n" + Gui.Localize("%HackingOperationValidateTargetBackdoorWarning");
 		}
