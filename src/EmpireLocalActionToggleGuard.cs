@@ -91,20 +91,20 @@ public class EmpireLocalActionToggleGuard : EmpireLocalActionToggle
             return;
         }
         // Leech lines are added only when this guard leeches a share of trade income.
-        float num = guardEmpireLocalAction.GetLeechPercentage();
-        if (num > 0f)
+        float leechPercentage = guardEmpireLocalAction.GetLeechPercentage();
+        if (leechPercentage > 0f)
         {
             string text = string.Empty;
             for (int i = 0; i < DepartmentOfCommerce.TradingRouteIncomeResources.Length; i++)
             {
                 string resourceName = DepartmentOfCommerce.TradingRouteIncomeResources[i];
-                float num2 = this.Fleet.GetPropertyValue("TradingRouteLeech_" + resourceName);
+                float leechValue = this.Fleet.GetPropertyValue("TradingRouteLeech_" + resourceName);
                 // Amounts below 1 but above 0 show as "?" rather than a rounded 0.
-                if (num2 >= 1f)
+                if (leechValue >= 1f)
                 {
-                    text = text + " " + num2.ToString(0, false, false) + " " + Gui.GetSymbolString(resourceName, true, false);
+                    text = text + " " + leechValue.ToString(0, false, false) + " " + Gui.GetSymbolString(resourceName, true, false);
                 }
-                else if (num2 > 0f)
+                else if (leechValue > 0f)
                 {
                     text = text + " ? " + Gui.GetSymbolString(resourceName, true, false);
                 }
