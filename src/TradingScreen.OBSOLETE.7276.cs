@@ -135,16 +135,16 @@ public class MarketplacePanel : GuiPanel
     /// </summary>
     public static int GetQuantityToAddFromClick(int totalStock)
     {
-        int num = 1;
+        int quantity = 1;
         if (Input.IsControlKeyDown())
         {
-            num *= TradableQuantityMultiplierOnCtrlClick;
+            quantity *= TradableQuantityMultiplierOnCtrlClick;
         }
         else if (Input.IsShiftKeyDown())
         {
-            num *= totalStock;
+            quantity *= totalStock;
         }
-        return num;
+        return quantity;
     }
 
     /// <summary>
