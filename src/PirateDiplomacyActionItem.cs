@@ -87,7 +87,7 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 	/// </summary>
 	public void RefreshContent()
 	{
-		bool flag = this.CheckPrerequisites();
+		bool prerequisitesMet = this.CheckPrerequisites();
 		if (FailureInfo.ContainsFlag("Discard", this.failureInfos))
 		{
 			base.AgeTransform.Visible = false;
@@ -97,8 +97,8 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 		this.TitleLabel.Text = Gui.GetTitle(this.EntityActionDefinitionName);
 		this.DescriptionLabel.Text = Gui.Localize(Gui.GetDescription(this.EntityActionDefinitionName));
 		this.ActionImage.Image = Gui.GetTexture(this.EntityActionDefinitionName, Gui.ImageSize.Large, null);
-		var array = this.PirateDiplomaticActionDefinition.BuildCostInterpreterVariables(this.PlayerEmpire, null);
-		this.CostLabel.Text = Gui.FormatCosts(this.PirateDiplomaticActionDefinition, this.PlayerEmpire, array, null, 1f, null, Gui.Rounding.None);
+		var costVariables = this.PirateDiplomaticActionDefinition.BuildCostInterpreterVariables(this.PlayerEmpire, null);
+		this.CostLabel.Text = Gui.FormatCosts(this.PirateDiplomaticActionDefinition, this.PlayerEmpire, costVariables, null, 1f, null, Gui.Rounding.None);
 		// An empty cost string means the action is free, so the free label is shown instead.
 		if (this.CostLabel.Text == string.Empty)
 		{
@@ -112,9 +112,9 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 		this.NoPoliticalImpactGroup.ArrangeChildren(false);
 		this.Tooltip.Content = ((this.failureInfos.Count != 0) ? Gui.FormatFailureInfos(this.failureInfos, Gui.Rounding.None) : string.Empty);
 		Gui.FormatButtonHint(this.Button.AgeTransform, this.failureInfos, false, null);
-		this.Button.Enable = flag;
-		this.HintButton.Visible = !flag;
-		if (!flag)
+		this.Button.Enable = prerequisitesMet;
+		this.HintButton.Visible = !prerequisitesMet;
+		if (!prerequisitesMet)
 		{
 			this.EnableGroup.OnResetInteraction();
 		}
