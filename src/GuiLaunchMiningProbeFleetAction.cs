@@ -132,10 +132,10 @@ public class GuiLaunchMiningProbeFleetAction : GuiProbeBasedFleetAction
 			{
 				// For example, a deposit of 2 with a multiplier of 1.5 gives a gain of 3. Only
 				// deposits with a positive gain are listed.
-				float num = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.DepositProperties[i]) * propertyValue;
-				if (num > 0f)
+				float depositGain = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.DepositProperties[i]) * propertyValue;
+				if (depositGain > 0f)
 				{
-					this.depositGains.Add(new GuiLaunchMiningProbeFleetAction.MiningProbeGain(GuiLaunchMiningProbeFleetAction.DepositProperties[i], num));
+					this.depositGains.Add(new GuiLaunchMiningProbeFleetAction.MiningProbeGain(GuiLaunchMiningProbeFleetAction.DepositProperties[i], depositGain));
 				}
 			}
 		}
@@ -146,8 +146,8 @@ public class GuiLaunchMiningProbeFleetAction : GuiProbeBasedFleetAction
 			{
 				// Unlike deposits, all five yields are listed whenever the multiplier is positive,
 				// including zero gains, so the displayed row set stays fixed.
-				float num2 = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.FIDSProperties[j]) * propertyValue2;
-				this.fidsGains.Add(new GuiLaunchMiningProbeFleetAction.MiningProbeGain(GuiLaunchMiningProbeFleetAction.FIDSProperties[j], num2));
+				float fidsGain = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.FIDSProperties[j]) * propertyValue2;
+				this.fidsGains.Add(new GuiLaunchMiningProbeFleetAction.MiningProbeGain(GuiLaunchMiningProbeFleetAction.FIDSProperties[j], fidsGain));
 			}
 		}
 	}
