@@ -138,21 +138,21 @@ public abstract class FleetActionControl : GuiBehaviour
 	{
 		failureInfos.Clear();
 		// Stays enabled while an action is already running, even if it could not start now.
-		bool flag = CanBeExecuted() || GetEntityAction() != null;
-		bool flag2 = false;
+		bool isEnabled = CanBeExecuted() || GetEntityAction() != null;
+		bool isDiscarded = false;
 		foreach (FailureInfo failureInfo in failureInfos)
 		{
 			// A failure flagged "Discard" hides the control entirely rather than disabling it.
 			if (failureInfo.Flag == "Discard")
 			{
-				flag2 = true;
+				isDiscarded = true;
 				break;
 			}
 		}
-		base.AgeTransform.Visible = !flag2;
+		base.AgeTransform.Visible = !isDiscarded;
 		// Tooltip is refreshed before SetEnable so both use the same failureInfos.
 		RefreshTooltip();
-		fleetActionItem.SetEnable(flag, failureInfos);
+		fleetActionItem.SetEnable(isEnabled, failureInfos);
 	}
 
 	protected virtual void RefreshTooltip()
