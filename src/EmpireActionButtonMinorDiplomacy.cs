@@ -72,7 +72,7 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
     /// </summary>
     public void RefreshContent()
     {
-        bool flag = this.CheckPrerequisites();
+        bool prerequisitesMet = this.CheckPrerequisites();
         if (FailureInfo.ContainsFlag("Discard", this.failureInfos))
         {
             base.AgeTransform.Visible = false;
@@ -143,10 +143,10 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
                     {
                         // The constant is negated for display; for example a constant of -10 shows
                         // as 10.
-                        int num = (int)this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
+                        int overColonizationConstant = (int)this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
                         empty = Gui.Localize("%OverColonizationAssimilationWarningDescription", new object[]
                         {
-                            Gui.HighlightText(num.ToString())
+                            Gui.HighlightText(overColonizationConstant.ToString())
                         });
                     }
                 }
@@ -157,8 +157,8 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
             }
             this.Tooltip.Content = empty;
             Gui.FormatButtonHint(this.Button.AgeTransform, this.failureInfos, false, null);
-            this.Button.Enable = flag;
-            this.HintButton.Visible = !flag;
+            this.Button.Enable = prerequisitesMet;
+            this.HintButton.Visible = !prerequisitesMet;
         }
     }
     /// <summary>
