@@ -448,7 +448,7 @@ public class SpecialNode : StarSystemNode
     {
         // The multiplier starts at 1 and adds each docked fleet's own multiplier, counting only
         // fleets of the influencing empire. For example, two such fleets with 0.5 each give 2.0.
-        float num = 1f;
+        float effectMultiplier = 1f;
         for (int i = 0; i < this.DockedEntities.Count; i++)
         {
             Fleet fleet = this.DockedEntities[i];
@@ -459,14 +459,14 @@ public class SpecialNode : StarSystemNode
 
             // The fleet is refreshed first so its property value is current.
             fleet.Refresh(true);
-            num += fleet.GetPropertyValue(SimulationProperties.Fleet.SpecialNodeEffectMultiplier);
+            effectMultiplier += fleet.GetPropertyValue(SimulationProperties.Fleet.SpecialNodeEffectMultiplier);
         }
 
         // The node's effect and every beacon copy share the same multiplier.
-        this.effectSimulationObject.SetPropertyBaseValue(SimulationProperties.Fleet.SpecialNodeEffectMultiplier, num);
+        this.effectSimulationObject.SetPropertyBaseValue(SimulationProperties.Fleet.SpecialNodeEffectMultiplier, effectMultiplier);
         foreach (KeyValuePair<GameEntityGUID, SimulationObject> pair in this.beaconEffectSimulationObjects)
         {
-            pair.Value.SetPropertyBaseValue(SimulationProperties.Fleet.SpecialNodeEffectMultiplier, num);
+            pair.Value.SetPropertyBaseValue(SimulationProperties.Fleet.SpecialNodeEffectMultiplier, effectMultiplier);
         }
     }
 }
