@@ -96,17 +96,17 @@ public class QuestExecutionTreeController_Parallel : QuestExecutionTreeControlle
 			// Whatever the policy, the node also succeeds once every child has succeeded.
 			if (state == QuestExecutionState.Running)
 			{
-				bool flag = true;
+				bool allSucceeded = true;
 				for (int i = 0; i < RunningNodes.Length; i++)
 				{
 					// A failure condition that never held does not hold the objective back.
 					if (RunningNodes[i] && !QuestExecutionTreeCondition.IsFailureConditionNode(this.Children[i]))
 					{
-						flag = false;
+						allSucceeded = false;
 						break;
 					}
 				}
-				if (flag)
+				if (allSucceeded)
 				{
 					state = QuestExecutionState.Success;
 				}
