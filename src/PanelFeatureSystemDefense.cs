@@ -35,10 +35,10 @@ public class PanelFeatureSystemDefense : GuiPanelFeature
 		}
 		// Regular and citadel stocks are pooled, so 30 of 50 plus 10 of 50 reads 40%. A zero
 		// maximum shows 0% instead of dividing by zero.
-		float num = systemDefenseProvider.DefenseStock + systemDefenseProvider.CitadelDefenseStock;
-		float num2 = systemDefenseProvider.DefenseMax + systemDefenseProvider.CitadelDefenseMax;
-		float num3 = (num2 > 0f) ? (num / num2) : 0f;
-		this.Value.Text = string.Format("{0} ({1})", num3.ToString(0, true, false), systemDefenseProvider.FormatTroops());
+		float defenseStock = systemDefenseProvider.DefenseStock + systemDefenseProvider.CitadelDefenseStock;
+		float defenseMax = systemDefenseProvider.DefenseMax + systemDefenseProvider.CitadelDefenseMax;
+		float defenseRatio = (defenseMax > 0f) ? (defenseStock / defenseMax) : 0f;
+		this.Value.Text = string.Format("{0} ({1})", defenseRatio.ToString(0, true, false), systemDefenseProvider.FormatTroops());
 		base.AgeTransform.FitToLastVisibleChildVertically();
 		base.AgeTransform.Height = Math.Max(base.AgeTransform.Height, this.minimumHeight);
 	}
