@@ -60,8 +60,8 @@ public class OrderSubmitEncounterGroupSetup : Cyrotor.Unity.Game.Orders.Order
 		this.EncounterGUID = reader.ReadUInt64();
 		this.GroupIndex = reader.ReadInt32();
 		this.IsInitialSetup = reader.ReadBoolean();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasGroupSetup = reader.ReadBoolean();
+		if (hasGroupSetup)
 		{
 			this.GroupSetup = new EncounterGroupSetup();
 			this.GroupSetup.Unpack(reader);
