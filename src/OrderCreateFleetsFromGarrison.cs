@@ -98,18 +98,18 @@ public class OrderCreateFleetsFromGarrison : Order
 		writer.Write(Position.NodeIndex);
 		writer.Write((ulong)GarrisonGUID);
 		writer.Write(ShipGUIDs.Length);
-		for (uint num = 0u; num < ShipGUIDs.Length; num++)
+		for (uint shipIndex = 0u; shipIndex < ShipGUIDs.Length; shipIndex++)
 		{
-			writer.Write((ulong)ShipGUIDs[num]);
+			writer.Write((ulong)ShipGUIDs[shipIndex]);
 		}
 		// Fleets may still be null before the server fills them; it is then written as a zero
 		// count and read back as an empty array.
 		writer.Write((Fleets != null) ? Fleets.Length : 0);
 		if (Fleets != null)
 		{
-			for (uint num2 = 0u; num2 < Fleets.Length; num2++)
+			for (uint fleetIndex = 0u; fleetIndex < Fleets.Length; fleetIndex++)
 			{
-				Fleets[num2].Serialize(writer);
+				Fleets[fleetIndex].Serialize(writer);
 			}
 		}
 	}
