@@ -120,9 +120,9 @@ public class GuiHackingBeacon : GuiWrapper, IFinalCostsProvider, IProcessingPowe
 	{
 		penaltyValue = string.Empty;
 		penaltyPercent = string.Empty;
-		bool flag = false;
+		bool foundModifier = false;
 		// Only the first modifier that targets the maximum processing power stock is used; the
-		// flag stops the outer loop once it is found.
+		// foundModifier stops the outer loop once it is found.
 		IEnumerator<SimulationDescriptor> enumerator = this.DisplacementActionDefinition.DisplacementEffectDefinition.GetDescriptors().GetEnumerator();
 		try
 		{
@@ -137,13 +137,13 @@ public class GuiHackingBeacon : GuiWrapper, IFinalCostsProvider, IProcessingPowe
 					// The modifier is assumed to be a single modifier holding a fraction. Its sign
 					// is dropped so a reduction shows as a positive amount. With a stock of 200
 					// and a value of -0.25, the penalty reads 50 and 25%.
-					float simulationModifierDescriptors = Mathf.Abs((simulationModifierDescriptor as Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor).ValueAsFloat);
-					penaltyValue = Gui.HighlightText((this.Beacon.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireProcessingPowerStock) * simulationModifierDescriptors).ToString(0, false, false));
-					penaltyPercent = simulationModifierDescriptors.ToString(0, true, false);
-					flag = true;
+					float penaltyFraction = Mathf.Abs((simulationModifierDescriptor as Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor).ValueAsFloat);
+					penaltyValue = Gui.HighlightText((this.Beacon.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireProcessingPowerStock) * penaltyFraction).ToString(0, false, false));
+					penaltyPercent = penaltyFraction.ToString(0, true, false);
+					foundModifier = true;
 					break;
 				}
-				if (!flag)
+				if (!foundModifier)
 				{
 					continue;
 				}
