@@ -58,7 +58,7 @@ public class GroundBattleOutcomeCreateGhostDefinition : GroundBattleOutcomeRazeD
 
         ColonizedStarSystem defenderStarSystem = groundBattle.DefenderColonizedStarSystem;
         Game.AssertNotNull(defenderStarSystem);
-        bool flag = false;
+        bool hasPlanetToGhost = false;
         // There is still something to ghost if any planet either has no ghost colony yet, or has
         // one whose system the attacker cannot see.
         for (int i = 0; i < defenderStarSystem.PlanetsColonized.Count; i++)
@@ -66,13 +66,13 @@ public class GroundBattleOutcomeCreateGhostDefinition : GroundBattleOutcomeRazeD
             Planet planet = defenderStarSystem.PlanetsColonized[i].Planet;
             if (planet.GhostColonizedPlanet == null)
             {
-                flag = true;
+                hasPlanetToGhost = true;
                 break;
             }
 
             if ((byte)planet.GhostColonizedPlanet.ColonizedStarSystem.Visibility[groundBattle.AttackerEmpire] < 1)
             {
-                flag = true;
+                hasPlanetToGhost = true;
                 break;
             }
         }
@@ -90,7 +90,7 @@ public class GroundBattleOutcomeCreateGhostDefinition : GroundBattleOutcomeRazeD
 
         // This check runs after the Lost check, so a Lost system is discarded rather than reported
         // as already ghosted.
-        if (!flag)
+        if (!hasPlanetToGhost)
         {
             FailureInfo.Add(FailureFlags.PlanetsAlreadyGhosted, failureInfos);
             return false;
