@@ -173,7 +173,7 @@ public class CoordinationRequestCursor : GalaxyCursor
 
 	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
-		bool flag = false;
+		bool shouldExitCursor = false;
 		if (mouseButton == MouseButton.Left)
 		{
 			if (this.cameraService.Target.CameraController is GalaxyViewCameraController)
@@ -190,15 +190,15 @@ public class CoordinationRequestCursor : GalaxyCursor
 					OrderCreateCoordinationRequest order = new OrderCreateCoordinationRequest(Gui.PlayerEmpire.Index, this.RequestType, requestPosition, string.Empty);
 					Gui.GetActivePlayerController().PostOrder(order);
 				}
-				flag = true;
+				shouldExitCursor = true;
 			}
 		}
 		else if (mouseButton == MouseButton.Right)
 		{
 			// A right click cancels placement.
-			flag = true;
+			shouldExitCursor = true;
 		}
-		if (flag)
+		if (shouldExitCursor)
 		{
 			this.SwitchToGalaxyCursor();
 		}
