@@ -66,9 +66,9 @@ public class PirateGroup : GuiBehaviour
 			}
 			// Gauge progress is measured from the current level's minimum stock, e.g. stock 130,
 			// minimum 100, next threshold 200 gives 30 out of 100.
-			int num = (int)pirateService.PowerPointsStock - (int)pirateService.PowerLevel.MinimumPowerPointsStock;
-			int num2 = (int)pirateService.GetNextPowerPointsThreshold() - (int)pirateService.PowerLevel.MinimumPowerPointsStock;
-			PiratePowerGauge.Refresh(num, num2);
+			int powerPointsInLevel = (int)pirateService.PowerPointsStock - (int)pirateService.PowerLevel.MinimumPowerPointsStock;
+			int nextThresholdInLevel = (int)pirateService.GetNextPowerPointsThreshold() - (int)pirateService.PowerLevel.MinimumPowerPointsStock;
+			PiratePowerGauge.Refresh(powerPointsInLevel, nextThresholdInLevel);
 			IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
 			// Interactive only when the pirate content is shared and the player's empire is not a
 			// pirate hater.
