@@ -54,14 +54,14 @@ public class OrderTransferLocalManpower : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int guidCount = reader.ReadInt32();
 		// Identities are eight bytes each; for example, a count of 3 requires at least 24 bytes
 		// before the trailing float is read.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num * 8L > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (guidCount < 0 || (reader.BaseStream.CanSeek && (long)guidCount * 8L > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid guid count.");
 		}
-		this.GUIDs = new GameEntityGUID[num];
+		this.GUIDs = new GameEntityGUID[guidCount];
 		for (int i = 0; i < this.GUIDs.Length; i++)
 		{
 			this.GUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
