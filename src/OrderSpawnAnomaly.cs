@@ -44,11 +44,11 @@ public class OrderSpawnAnomaly : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.AnomalyDefinitionName = (StaticString)reader.ReadString();
-		int num = reader.ReadInt32();
+		int targetCount = reader.ReadInt32();
 		// The count is checked before the array is allocated, so a negative count or one larger
 		// than the remaining stream allows throws EndOfStreamException.
-		EnsureAvailable(reader, num, sizeof(ulong));
-		this.Targets = new GameEntityGUID[num];
+		EnsureAvailable(reader, targetCount, sizeof(ulong));
+		this.Targets = new GameEntityGUID[targetCount];
 		for (int i = 0; i < this.Targets.Length; i++)
 		{
 			this.Targets[i] = reader.ReadUInt64();
