@@ -55,9 +55,9 @@ public class OrderAddExperienceToFleets : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		this.Amount = reader.ReadSingle();
 		this.IncludeHeroShip = reader.ReadBoolean();
-		int num = reader.ReadInt32();
+		int fleetCount = reader.ReadInt32();
 		List<GameEntityGUID> fleetGUIDs = new List<GameEntityGUID>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < fleetCount; i++)
 		{
 			fleetGUIDs.Add(reader.ReadUInt64());
 		}
