@@ -327,7 +327,7 @@ public class Minigame : ISerializable, IGameEntity
     {
         MinigameObjective result = null;
         // Float.MaxValue, so any objective that is still open beats it.
-        float num = 3.40282347E+38f;
+        float closestSquareMagnitude = 3.40282347E+38f;
         for (int i = 0; i < this.Objectives.Length; i++)
         {
             MinigameObjective minigameObjective = this.Objectives[i];
@@ -337,10 +337,10 @@ public class Minigame : ISerializable, IGameEntity
             }
             // Squared distance keeps the same ordering as true distance without a square root.
             float squareMagnitude = (galaxyPosition - minigameObjective.GameNode.GalaxyPosition).SquareMagnitude;
-            if (squareMagnitude < num)
+            if (squareMagnitude < closestSquareMagnitude)
             {
                 result = minigameObjective;
-                num = squareMagnitude;
+                closestSquareMagnitude = squareMagnitude;
             }
         }
         return result;
