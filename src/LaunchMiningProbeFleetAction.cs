@@ -121,13 +121,13 @@ public class LaunchMiningProbeFleetAction : FleetActionWithFeedback
 				EntityActionComputedCost entityActionComputedCost = this.fleetShipComputedCosts.ComputedCosts[i];
 				Game.AssertNotNull(entityActionComputedCost);
 				// Costs are stored positive and withdrawn as negative transfers.
-				float num = -entityActionComputedCost.Value;
+				float transferAmount = -entityActionComputedCost.Value;
 				// Insufficient resources only produce a warning; the probe is still launched.
-				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, num))
+				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, transferAmount))
 				{
 					Game.LogWarning("Cannot afford {0} {1} on {2}.", new object[]
 					{
-						num,
+						transferAmount,
 						entityActionComputedCost.ResourceName,
 						shipWhichWillPayMovementRelatedCosts
 					});
