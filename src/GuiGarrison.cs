@@ -305,12 +305,12 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
             if (this.Fleet.IsAutomated)
             {
                 string cargoFood = string.Empty;
-                float num = this.Fleet.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
-                if (num > 0f)
+                float automatedShipGrowthStock = this.Fleet.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
+                if (automatedShipGrowthStock > 0f)
                 {
                     // Food comes first, then a space-separated count with a symbol for each
                     // population affinity, for example "5[foodColored] + 3 X 2 Y".
-                    cargoFood = string.Format("{0}[foodColored]", num.ToString(0, false, false));
+                    cargoFood = string.Format("{0}[foodColored]", automatedShipGrowthStock.ToString(0, false, false));
                 }
                 Dictionary<StaticString, int> cargoPopulations = new Dictionary<StaticString, int>();
                 int traitorAmount = 0;
