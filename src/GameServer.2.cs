@@ -69,7 +69,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 BZip2InputStream bZip2InputStream = new BZip2InputStream(memoryStream);
                 memoryStream.Flush();
                 bZip2InputStream.Flush();
-                byte[] array = new byte[4096];
+                byte[] copyBuffer = new byte[4096];
                 // At most uncompressedLength bytes are written even if the stream holds more; a
                 // stream that ends early just stops the loop and leaves a shorter file.
                 long remaining = uncompressedLength;
@@ -77,12 +77,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 {
                     // The cast is safe because the requested count never exceeds the 4096-byte
                     // buffer.
-                    int read = bZip2InputStream.Read(array, 0, (int)Math.Min((long)array.Length, remaining));
+                    int read = bZip2InputStream.Read(copyBuffer, 0, (int)Math.Min((long)copyBuffer.Length, remaining));
                     if (read <= 0)
                     {
                         break;
                     }
-                    fileStream.Write(array, 0, read);
+                    fileStream.Write(copyBuffer, 0, read);
                     remaining -= read;
                 }
                 bZip2InputStream.Close();
@@ -205,7 +205,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             {
                 return 0;
             }
-            int num = 0;
+            int activeEncounterCount = 0;
             foreach (ServerEncounter serverEncounter in this.serverEncountersByGUID.Values)
             {
                 if (serverEncounter != null)
@@ -215,11 +215,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                     // only if it has not finished and is still in its initial execution.
                     if (encounter == null || (encounter.State != EncounterState.Finished && encounter.IsInitialExecution))
                     {
-                        num++;
+                        activeEncounterCount++;
                     }
                 }
             }
-            return num;
+            return activeEncounterCount;
         }
     }
 
