@@ -90,7 +90,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			global::Game.AssertNotNull(service4.ActivePlayerController);
 			global::Game.AssertNotNull(service4.ActivePlayerController.Empire);
 			int index = service4.ActivePlayerController.Empire.Index;
-			bool flag = false;
+			bool isPlayerEmpireListed = false;
 			string text = string.Empty;
 			// The final text is the victory type paired with the active player's empire. If that
 			// empire is not listed, it becomes "Defeat (" plus every victory type joined with no
@@ -100,11 +100,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				text = order.VictoryTypes[k];
 				if (order.EmpireIndexes[k] == index)
 				{
-					flag = true;
+					isPlayerEmpireListed = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!isPlayerEmpireListed)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.Append("Defeat (");
