@@ -146,13 +146,13 @@ public class FleetMission : ISerializable, IGameEntity
 	/// </summary>
 	public bool UnassignFleet(GameEntityGUID fleetGUID)
 	{
-		bool num = assignedFleets.Remove(fleetGUID);
-		if (num)
+		bool wasRemoved = assignedFleets.Remove(fleetGUID);
+		if (wasRemoved)
 		{
 			cachedFleets = null;
 			NotifyAssignedFleetsCollectionChanged(CollectionChangeAction.Remove, fleetGUID);
 		}
-		return num;
+		return wasRemoved;
 	}
 
 	public bool IsEmpty()
