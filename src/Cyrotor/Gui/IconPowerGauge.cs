@@ -21,9 +21,9 @@ namespace Cyrotor.Gui
 		/// </summary>
 		public void Refresh(float leftValue, Color leftColor, float rightValue, Color rightColor)
 		{
-			float num = leftValue + rightValue;
-			leftValue = ((num > 0f) ? (leftValue / num) : 0f);
-			rightValue = ((num > 0f) ? (rightValue / num) : 0f);
+			float totalValue = leftValue + rightValue;
+			leftValue = ((totalValue > 0f) ? (leftValue / totalValue) : 0f);
+			rightValue = ((totalValue > 0f) ? (rightValue / totalValue) : 0f);
 			this.LeftIconGroup.PercentRight = leftValue * 100f - this.Spacing;
 			((AgePrimitive)this.LeftIconImage).TintColor = leftColor;
 			this.RightIconGroup.PercentLeft = 100f - (rightValue * 100f - this.Spacing);
