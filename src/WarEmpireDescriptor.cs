@@ -35,8 +35,8 @@ public class WarEmpireDescriptor
 	{
 		WarEmpireDescriptor warEmpireDescriptor = new WarEmpireDescriptor(reader.ReadInt32());
 		warEmpireDescriptor.WarPoints = reader.ReadSingle();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int warPointsSourceCount = reader.ReadInt32();
+		for (int i = 0; i < warPointsSourceCount; i++)
 		{
 			warEmpireDescriptor.WarPointsSources[reader.ReadString()] = reader.ReadSingle();
 		}
