@@ -362,11 +362,11 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 						}
 					}
 				}
-				int num = 0;
+				int gainIndex = 0;
 				this.aggregatedSupervisorGains = new SupervisorGain[dictionary.Count];
 				foreach (KeyValuePair<Cyrotor.StaticString, float> keyValuePair in dictionary)
 				{
-					this.aggregatedSupervisorGains[num++] = new SupervisorGain(keyValuePair.Key, keyValuePair.Value);
+					this.aggregatedSupervisorGains[gainIndex++] = new SupervisorGain(keyValuePair.Key, keyValuePair.Value);
 				}
 			}
 			return this.aggregatedSupervisorGains;
@@ -451,35 +451,35 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 	/// </summary>
 	public void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
-		List<Recipe.ReferenceSerializer> list = new List<Recipe.ReferenceSerializer>();
-		List<Recipe.ReferenceSerializer> list2 = new List<Recipe.ReferenceSerializer>();
+		List<Recipe.ReferenceSerializer> ingredientReferences = new List<Recipe.ReferenceSerializer>();
+		List<Recipe.ReferenceSerializer> specialEffectReferences = new List<Recipe.ReferenceSerializer>();
 		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Write)
 		{
 			foreach (RecipeIngredientDefinition recipeIngredientDefinition in this.Ingredients)
 			{
-				list.Add(new Recipe.ReferenceSerializer(recipeIngredientDefinition.Name));
+				ingredientReferences.Add(new Recipe.ReferenceSerializer(recipeIngredientDefinition.Name));
 			}
 			foreach (RecipeSpecialEffectDefinition recipeSpecialEffectDefinition in this.SpecialEffects)
 			{
-				list2.Add(new Recipe.ReferenceSerializer(recipeSpecialEffectDefinition.Name));
+				specialEffectReferences.Add(new Recipe.ReferenceSerializer(recipeSpecialEffectDefinition.Name));
 			}
 		}
-		list = serializer.SerializeElement<Recipe.ReferenceSerializer>("IngredientReferences", list);
-		list2 = serializer.SerializeElement<Recipe.ReferenceSerializer>("SpecialEffectsReferences", list2);
+		ingredientReferences = serializer.SerializeElement<Recipe.ReferenceSerializer>("IngredientReferences", ingredientReferences);
+		specialEffectReferences = serializer.SerializeElement<Recipe.ReferenceSerializer>("SpecialEffectsReferences", specialEffectReferences);
 		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read)
 		{
 			Cyrotor.Unity.Framework.IDatabase<RecipeIngredientDefinition> database = Cyrotor.Unity.Framework.Databases.GetDatabase<RecipeIngredientDefinition>(false);
 			Cyrotor.Unity.Framework.IDatabase<RecipeSpecialEffectDefinition> database2 = Cyrotor.Unity.Framework.Databases.GetDatabase<RecipeSpecialEffectDefinition>(false);
-			List<RecipeIngredientDefinition> list3 = new List<RecipeIngredientDefinition>();
-			List<RecipeSpecialEffectDefinition> list4 = new List<RecipeSpecialEffectDefinition>();
+			List<RecipeIngredientDefinition> resolvedIngredients = new List<RecipeIngredientDefinition>();
+			List<RecipeSpecialEffectDefinition> resolvedSpecialEffects = new List<RecipeSpecialEffectDefinition>();
 			// Names missing from the database are logged and dropped, so a loaded recipe can have
 			// fewer ingredients than it was saved with.
-			foreach (Recipe.ReferenceSerializer referenceSerializer in list)
+			foreach (Recipe.ReferenceSerializer referenceSerializer in ingredientReferences)
 			{
-				RecipeIngredientDefinition item;
-				if (database.TryGetValue(referenceSerializer.Name, out item))
+				RecipeIngredientDefinition resolvedIngredient;
+				if (database.TryGetValue(referenceSerializer.Name, out resolvedIngredient))
 				{
-					list3.Add(item);
+					resolvedIngredients.Add(resolvedIngredient);
 				}
 				else
 				{
@@ -489,12 +489,12 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 					});
 				}
 			}
-			foreach (Recipe.ReferenceSerializer referenceSerializer2 in list2)
+			foreach (Recipe.ReferenceSerializer referenceSerializer2 in specialEffectReferences)
 			{
-				RecipeSpecialEffectDefinition item2;
-				if (database2.TryGetValue(referenceSerializer2.Name, out item2))
+				RecipeSpecialEffectDefinition resolvedSpecialEffect;
+				if (database2.TryGetValue(referenceSerializer2.Name, out resolvedSpecialEffect))
 				{
-					list4.Add(item2);
+					resolvedSpecialEffects.Add(resolvedSpecialEffect);
 				}
 				else
 				{
@@ -504,8 +504,8 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 					});
 				}
 			}
-			this.Ingredients = list3.ToArray();
-			this.SpecialEffects = list4.ToArray();
+			this.Ingredients = resolvedIngredients.ToArray();
+			this.SpecialEffects = resolvedSpecialEffects.ToArray();
 		}
 		this.Tags = serializer.SerializeElement<Cyrotor.Tags>("Tags", this.Tags);
 	}
