@@ -51,13 +51,13 @@ public class PanelFeatureTerraformationEffects : GuiPanelFeature
 		this.PlanetPropertiesTable.ArrangeChildren(false);
 		this.FidsiEnumerator.LoadTerraformation(null, AgeTooltipAnchorMode.Right);
 		IEnumerable<ValueDuplet> children = this.FidsiEnumerator.FidsiGroup.GetChildren<ValueDuplet>(true);
-		int num = 0;
+		int propertyIndex = 0;
 		// Child labels are matched to FidsiProperties by position, so both must have the same
 		// order and count.
 		foreach (ValueDuplet valueDuplet in children)
 		{
 			// colonizedPlanet may be null here when the context is not a ColonizedPlanet.
-			valueDuplet.Value.Text = terraformationConstructibleProvider.GetFidsiDelta(colonizedPlanet, this.FidsiEnumerator.FidsiProperties[num++]);
+			valueDuplet.Value.Text = terraformationConstructibleProvider.GetFidsiDelta(colonizedPlanet, this.FidsiEnumerator.FidsiProperties[propertyIndex++]);
 		}
 		base.AgeTransform.ArrangeChildren(false);
 		base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
