@@ -67,8 +67,8 @@ public class OrderStartHackingProgram : Cyrotor.Unity.Game.Orders.Order
         this.InitiatorGUID = (GameEntityGUID)reader.ReadUInt64();
         this.TargetGUID = (GameEntityGUID)reader.ReadUInt64();
         this.DefinitionName = (StaticString)reader.ReadString();
-        bool flag = reader.ReadBoolean();
-        if (flag)
+        bool hasContext = reader.ReadBoolean();
+        if (hasContext)
         {
             string typeName = reader.ReadString();
             Type typeToRestore = Type.GetType(typeName);
