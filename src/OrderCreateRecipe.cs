@@ -79,9 +79,9 @@ public class OrderCreateRecipe : Order
 		SlotIndex = reader.ReadInt32();
 		// A resource entry needs at least its four-byte length prefix, hence the minimum size of
 		// 4.
-		int num = ReadCount(reader, 4);
+		int resourceCount = ReadCount(reader, 4);
 		Resources = new List<StaticString>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < resourceCount; i++)
 		{
 			// The character count is checked at one byte per character, the smallest any encoded
 			// character can take.
