@@ -140,10 +140,10 @@ public class ObliteratorFireCursor : GalaxyCursor
 			// Estimated turns are distance divided by projectile speed, rounded down: distance 25
 			// at speed 10 gives 2 turns.
 			float d = GalaxyPosition.Distance(starSystemNode.GalaxyPosition, this.obliteratorFleet.GalaxyPosition);
-			int num = (int)Math.Floor((double)(d / this.obliteratorFleet.GetPropertyValue(SimulationProperties.Fleet.ObliteratorProjectileSpeed)));
+			int estimatedTurns = (int)Math.Floor((double)(d / this.obliteratorFleet.GetPropertyValue(SimulationProperties.Fleet.ObliteratorProjectileSpeed)));
 			this.stringBuilder.AppendFormat(AgeLocalizer.Instance.LocalizeString("%ObliteratorFireProjectileEstimatedTurnsAndTypes"), new object[]
 			{
-				num
+				estimatedTurns
 			});
 			IDatabase<StarDestructionDefinition> database = Databases.GetDatabase<StarDestructionDefinition>(false);
 			Game.AssertNotNull(database);
