@@ -85,8 +85,8 @@ public class GroundBattleSpawnReportAdditionalMultiplier : ISerializable
 	/// </summary>
 	private void UnpackDictionary(BinaryReader reader, ref Dictionary<StaticString, float> dictionary)
 	{
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int entryCount = reader.ReadInt32();
+		for (int i = 0; i < entryCount; i++)
 		{
 			StaticString key = reader.ReadString();
 			float value = reader.ReadSingle();
