@@ -22,9 +22,9 @@ public class ContextualDiplomaticTermEffect_RemoveSpaceRoots : ContextualDiploma
 		IColonizedStarSystemRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		// Walked from the end because cancelling may remove entries from the action list.
-		for (int num = agency.EntityActions.Count - 1; num >= 0; num--)
+		for (int actionIndex = agency.EntityActions.Count - 1; actionIndex >= 0; actionIndex--)
 		{
-			RootNodeFleetAction rootNodeFleetAction = agency.EntityActions[num] as RootNodeFleetAction;
+			RootNodeFleetAction rootNodeFleetAction = agency.EntityActions[actionIndex] as RootNodeFleetAction;
 			if (rootNodeFleetAction != null)
 			{
 				// Every rooting action is assumed to be started by a fleet.
