@@ -214,21 +214,21 @@ public class PathfindingAStar
             // Neighbour costs and dockability are evaluated with the points left at the node being
             // expanded.
             pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
-            float num5 = 0f;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float costSinceLastDock = 0f;
             // From an undockable node, walks back through Previous to the last dockable node and
             // sums the hop costs since then. For example, hops of 4 and 3 after the last dock give
             // 7. If 7 is at least MaximumMovementPoints, no neighbour is expanded from this node.
-            if (!flag && node3.Previous != null) {
+            if (!isCurrentNodeDockable && node3.Previous != null) {
                 Node node4 = node3;
                 for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
                     PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    num5 += transitionCost.Cost;
+                    costSinceLastDock += transitionCost.Cost;
                     node4 = node5;
                 }
             }
 
-            float num6 = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = node3.CurrentMovementPoints;
             // Every node is a candidate neighbour. Connectivity is expressed only by
             // GetTransitionCost returning positive infinity.
             for (int j = 0; j < astar.Length; j++) {
@@ -246,18 +246,18 @@ public class PathfindingAStar
                     continue;
                 }
 
-                float num9 = cost;
-                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                float hopWeight = cost;
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
                 // Moving into an undockable node without enough points costs the leftover points
                 // as a penalty, and the fleet is assumed to start the hop full. For example, 3
                 // points left and a cost of 5 gives a weight of 8 and leaves MaximumMovementPoints
-                // - 5 on arrival. num6 stays raised for the remaining neighbours of this node.
-                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
-                    num9 += pathfindingContext.CurrentMovementPoints;
-                    num6 = pathfindingContext.MaximumMovementPoints;
+                // - 5 on arrival. movementPointsBeforeHop stays raised for the remaining neighbours of this node.
+                if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
+                    hopWeight += pathfindingContext.CurrentMovementPoints;
+                    movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
                 }
 
-                if (!flag && pathfindingContext.MaximumMovementPoints <= num5)
+                if (!isCurrentNodeDockable && pathfindingContext.MaximumMovementPoints <= costSinceLastDock)
                 {
                     continue;
                 }
@@ -272,49 +272,49 @@ public class PathfindingAStar
                     node6.State = Node.NodeEvaluationState.None;
                 }
 
-                float num10 = node3.Dist + num9;
-                float num11 = node3.Score + num9;
+                float newDist = node3.Dist + hopWeight;
+                float newScore = node3.Score + hopWeight;
                 // Only a strictly better score replaces an open node's path.
-                if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
                 {
                     continue;
                 }
 
                 // Remembers whether the node was already in the heap, so it is re-sorted in place
                 // rather than added twice.
-                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
                 node6.State = Node.NodeEvaluationState.Open;
                 node6.Previous = node3;
                 node6.Method = transitionCost2.Method;
-                node6.Dist = num10;
-                node6.Score = num11;
+                node6.Dist = newDist;
+                node6.Score = newScore;
                 // This uses the raw hop cost, not the penalised weight, so the penalty affects
                 // ordering and Dist but not the points carried forward.
-                node6.CurrentMovementPoints = num6 - cost;
+                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
                 // A refill on arrival refunds the points that would be topped up from Score only,
                 // favouring refill stops in the search order. For example, with a maximum of 10
                 // and 4 left, Score drops by 6. With -3 left, it drops by 3 % 10 = 3. Dist stays
                 // unchanged.
                 if (transitionCost2.RefillMovementOnArrival)
                 {
-                    float num12;
+                    float refillRefund;
                     if (node6.CurrentMovementPoints < 0f) {
-                        num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
                     }
 
-                    node6.Score -= num12;
+                    node6.Score -= refillRefund;
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
                 // Stamped last, so the stale-node reset above applies only to nodes not yet
                 // touched in this search.
                 node6.PathfindingRequestId = pathfindingRequestId;
-                if (flag3)
+                if (wasOpen)
                 {
                     openSet.AddOnce(node6);
                 }
@@ -408,18 +408,18 @@ public class PathfindingAStar
             });
 
             pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
-            float num4 = 0f;
-            if (!flag && node3.Previous != null) {
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float costSinceLastDock = 0f;
+            if (!isCurrentNodeDockable && node3.Previous != null) {
                 Node node4 = node3;
                 for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
                     PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    num4 += transitionCost.Cost;
+                    costSinceLastDock += transitionCost.Cost;
                     node4 = node5;
                 }
             }
 
-            float num5 = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = node3.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
                 Node node6 = astar[j];
                 if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
@@ -434,14 +434,14 @@ public class PathfindingAStar
                     continue;
                 }
 
-                float num8 = cost;
-                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
-                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num8) {
-                    num8 += pathfindingContext.CurrentMovementPoints;
-                    num5 = pathfindingContext.MaximumMovementPoints;
+                float hopWeight = cost;
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
+                    hopWeight += pathfindingContext.CurrentMovementPoints;
+                    movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
                 }
 
-                if (!flag && pathfindingContext.MaximumMovementPoints <= num4)
+                if (!isCurrentNodeDockable && pathfindingContext.MaximumMovementPoints <= costSinceLastDock)
                 {
                     continue;
                 }
@@ -455,38 +455,38 @@ public class PathfindingAStar
                     node6.State = Node.NodeEvaluationState.None;
                 }
 
-                float num9 = node3.Dist + num8;
-                float num10 = node3.Score + num8;
-                if (node6.State == Node.NodeEvaluationState.Open && num10 >= node6.Score)
+                float newDist = node3.Dist + hopWeight;
+                float newScore = node3.Score + hopWeight;
+                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
                 {
                     continue;
                 }
 
-                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
                 node6.State = Node.NodeEvaluationState.Open;
                 node6.Previous = node3;
                 node6.Method = transitionCost2.Method;
-                node6.Dist = num9;
-                node6.Score = num10;
-                node6.CurrentMovementPoints = num5 - cost;
+                node6.Dist = newDist;
+                node6.Score = newScore;
+                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
                 if (transitionCost2.RefillMovementOnArrival)
                 {
-                    float num11;
+                    float refillRefund;
                     if (node6.CurrentMovementPoints < 0f) {
-                        num11 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        num11 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
                     }
 
-                    node6.Score -= num11;
+                    node6.Score -= refillRefund;
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
                 node6.PathfindingRequestId = pathfindingRequestId;
-                if (flag3)
+                if (wasOpen)
                 {
                     openSet.AddOnce(node6);
                 }
@@ -579,18 +579,18 @@ public class PathfindingAStar
             }
 
             pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
-            float num4 = 0f;
-            if (!flag && node3.Previous != null) {
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float costSinceLastDock = 0f;
+            if (!isCurrentNodeDockable && node3.Previous != null) {
                 Node node4 = node3;
                 for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
                     PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    num4 += transitionCost.Cost;
+                    costSinceLastDock += transitionCost.Cost;
                     node4 = node5;
                 }
             }
 
-            float num5 = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = node3.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
                 Node node6 = astar[j];
                 if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
@@ -605,14 +605,14 @@ public class PathfindingAStar
                     continue;
                 }
 
-                float num8 = cost;
-                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
-                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num8) {
-                    num8 += pathfindingContext.CurrentMovementPoints;
-                    num5 = pathfindingContext.MaximumMovementPoints;
+                float hopWeight = cost;
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
+                    hopWeight += pathfindingContext.CurrentMovementPoints;
+                    movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
                 }
 
-                if (!flag && pathfindingContext.MaximumMovementPoints <= num4)
+                if (!isCurrentNodeDockable && pathfindingContext.MaximumMovementPoints <= costSinceLastDock)
                 {
                     continue;
                 }
@@ -626,38 +626,38 @@ public class PathfindingAStar
                     node6.State = Node.NodeEvaluationState.None;
                 }
 
-                float num9 = node3.Dist + num8;
-                float num10 = node3.Score + num8;
-                if (node6.State == Node.NodeEvaluationState.Open && num10 >= node6.Score)
+                float newDist = node3.Dist + hopWeight;
+                float newScore = node3.Score + hopWeight;
+                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
                 {
                     continue;
                 }
 
-                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
                 node6.State = Node.NodeEvaluationState.Open;
                 node6.Previous = node3;
                 node6.Method = transitionCost2.Method;
-                node6.Dist = num9;
-                node6.Score = num10;
-                node6.CurrentMovementPoints = num5 - cost;
+                node6.Dist = newDist;
+                node6.Score = newScore;
+                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
                 if (transitionCost2.RefillMovementOnArrival)
                 {
-                    float num11;
+                    float refillRefund;
                     if (node6.CurrentMovementPoints < 0f) {
-                        num11 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        num11 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
                     }
 
-                    node6.Score -= num11;
+                    node6.Score -= refillRefund;
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
                 node6.PathfindingRequestId = pathfindingRequestId;
-                if (flag3)
+                if (wasOpen)
                 {
                     openSet.AddOnce(node6);
                 }
@@ -751,18 +751,18 @@ public class PathfindingAStar
                 break;
             }
             pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
-            float num4 = 0f;
-            if (!flag && node3.Previous != null) 
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float costSinceLastDock = 0f;
+            if (!isCurrentNodeDockable && node3.Previous != null) 
             {
                 Node node4 = node3;
                 for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
                     PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    num4 += transitionCost.Cost;
+                    costSinceLastDock += transitionCost.Cost;
                     node4 = node5;
                 }
             }
-            float num5 = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = node3.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
                 Node node6 = astar[j];
                 if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
@@ -786,14 +786,14 @@ public class PathfindingAStar
                 {
                     continue;
                 }
-                float num9 = cost;
-                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
-                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
-                    num9 += pathfindingContext.CurrentMovementPoints;
-                    num5 = pathfindingContext.MaximumMovementPoints;
+                float hopWeight = cost;
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
+                    hopWeight += pathfindingContext.CurrentMovementPoints;
+                    movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
                 }
 
-                if (!flag && pathfindingContext.MaximumMovementPoints <= num4)
+                if (!isCurrentNodeDockable && pathfindingContext.MaximumMovementPoints <= costSinceLastDock)
                 {
                     continue;
                 }
@@ -807,38 +807,38 @@ public class PathfindingAStar
                     node6.State = Node.NodeEvaluationState.None;
                 }
 
-                float num10 = node3.Dist + num9;
-                float num11 = node3.Score + num9;
-                if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                float newDist = node3.Dist + hopWeight;
+                float newScore = node3.Score + hopWeight;
+                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
                 {
                     continue;
                 }
 
-                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
                 node6.State = Node.NodeEvaluationState.Open;
                 node6.Previous = node3;
                 node6.Method = transitionCost2.Method;
-                node6.Dist = num10;
-                node6.Score = num11;
-                node6.CurrentMovementPoints = num5 - cost;
+                node6.Dist = newDist;
+                node6.Score = newScore;
+                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
                 if (transitionCost2.RefillMovementOnArrival)
                 {
-                    float num12;
+                    float refillRefund;
                     if (node6.CurrentMovementPoints < 0f) {
-                        num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
                     }
 
-                    node6.Score -= num12;
+                    node6.Score -= refillRefund;
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
                 node6.PathfindingRequestId = pathfindingRequestId;
-                if (flag3)
+                if (wasOpen)
                 {
                     openSet.AddOnce(node6);
                 }
@@ -911,18 +911,18 @@ public class PathfindingAStar
             }
 
             pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
-            float num5 = 0f;
-            if (!flag && node3.Previous != null) {
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float costSinceLastDock = 0f;
+            if (!isCurrentNodeDockable && node3.Previous != null) {
                 Node node4 = node3;
                 for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
                     PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    num5 += transitionCost.Cost;
+                    costSinceLastDock += transitionCost.Cost;
                     node4 = node5;
                 }
             }
 
-            float num6 = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = node3.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
                 Node node6 = astar[j];
                 // Open nodes are skipped too, so each node keeps the first path that reached it.
@@ -939,14 +939,14 @@ public class PathfindingAStar
                     continue;
                 }
 
-                float num9 = cost;
-                bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
-                if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
-                    num9 += pathfindingContext.CurrentMovementPoints;
-                    num6 = pathfindingContext.MaximumMovementPoints;
+                float hopWeight = cost;
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
+                    hopWeight += pathfindingContext.CurrentMovementPoints;
+                    movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
                 }
 
-                if (!flag && pathfindingContext.MaximumMovementPoints <= num5)
+                if (!isCurrentNodeDockable && pathfindingContext.MaximumMovementPoints <= costSinceLastDock)
                 {
                     continue;
                 }
@@ -960,38 +960,38 @@ public class PathfindingAStar
                     node6.State = Node.NodeEvaluationState.None;
                 }
 
-                float num10 = node3.Dist + num9;
-                float num11 = node3.Score + num9;
-                if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                float newDist = node3.Dist + hopWeight;
+                float newScore = node3.Score + hopWeight;
+                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
                 {
                     continue;
                 }
 
-                bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
                 node6.State = Node.NodeEvaluationState.Open;
                 node6.Previous = node3;
                 node6.Method = transitionCost2.Method;
-                node6.Dist = num10;
-                node6.Score = num11;
-                node6.CurrentMovementPoints = num6 - cost;
+                node6.Dist = newDist;
+                node6.Score = newScore;
+                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
                 if (transitionCost2.RefillMovementOnArrival)
                 {
-                    float num12;
+                    float refillRefund;
                     if (node6.CurrentMovementPoints < 0f) {
-                        num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
                     }
 
-                    node6.Score -= num12;
+                    node6.Score -= refillRefund;
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
                     node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
                 node6.PathfindingRequestId = pathfindingRequestId;
-                if (flag3)
+                if (wasOpen)
                 {
                     openSet.AddOnce(node6);
                 }
@@ -1014,14 +1014,14 @@ public class PathfindingAStar
         Game.AssertNotNull(pathBuildingCache);
         pathBuildingCache.Clear();
         pathBuildingCache.Insert(0, goalNode.Position);
-        bool flag = false;
+        bool usesPortals = false;
         Node node = goalNode;
         while (node != startNode) {
             // The path is flagged if any hop into a node on it, other than the start, used a
             // portal.
             if (node.Method == PathfindingTransitionMethod.Portal)
             {
-                flag = true;
+                usesPortals = true;
             }
 
             if (node.Previous != null)
@@ -1038,7 +1038,7 @@ public class PathfindingAStar
         {
             // Carries goalNode.Dist as the path cost, so out-of-points penalties are included and
             // refill refunds are not.
-            return new GalaxyPath(pathBuildingCache.ToArray(), goalNode.Dist, settings, data, flag);
+            return new GalaxyPath(pathBuildingCache.ToArray(), goalNode.Dist, settings, data, usesPortals);
         }
 
         return null;
@@ -1110,18 +1110,18 @@ public class PathfindingAStar
             }
 
             pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool flag = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
-            float num5 = 0f;
-            if (!flag && node3.Previous != null) {
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            float costSinceLastDock = 0f;
+            if (!isCurrentNodeDockable && node3.Previous != null) {
                 Node node4 = node3;
                 for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
                     PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    num5 += transitionCost.Cost;
+                    costSinceLastDock += transitionCost.Cost;
                     node4 = node5;
                 }
             }
 
-            float num6 = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = node3.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
                 Node node6 = astar[j];
                 // This search also filters neighbours with the validate predicate, using the
@@ -1134,14 +1134,14 @@ public class PathfindingAStar
                         continue;
                     }
 
-                    float num9 = cost;
-                    bool flag2 = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
-                    if (!flag2 && pathfindingContext.CurrentMovementPoints <= num9) {
-                        num9 += pathfindingContext.CurrentMovementPoints;
-                        num6 = pathfindingContext.MaximumMovementPoints;
+                    float hopWeight = cost;
+                    bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                    if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
+                        hopWeight += pathfindingContext.CurrentMovementPoints;
+                        movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
                     }
 
-                    if (!flag && pathfindingContext.MaximumMovementPoints <= num5)
+                    if (!isCurrentNodeDockable && pathfindingContext.MaximumMovementPoints <= costSinceLastDock)
                     {
                         continue;
                     }
@@ -1155,39 +1155,39 @@ public class PathfindingAStar
                         node6.State = Node.NodeEvaluationState.None;
                     }
 
-                    float num10 = node3.Dist + num9;
-                    float num11 = node3.Score + num9;
-                    if (node6.State == Node.NodeEvaluationState.Open && num11 >= node6.Score)
+                    float newDist = node3.Dist + hopWeight;
+                    float newScore = node3.Score + hopWeight;
+                    if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
                     {
                         continue;
                     }
 
-                    bool flag3 = node6.State == Node.NodeEvaluationState.Open;
+                    bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
                     node6.State = Node.NodeEvaluationState.Open;
                     node6.Previous = node3;
                     node6.Method = transitionCost2.Method;
-                    node6.Dist = num10;
-                    node6.Score = num11;
-                    node6.CurrentMovementPoints = num6 - cost;
+                    node6.Dist = newDist;
+                    node6.Score = newScore;
+                    node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
                     if (transitionCost2.RefillMovementOnArrival)
                     {
-                        float num12;
+                        float refillRefund;
                         if (node6.CurrentMovementPoints < 0f) {
-                            num12 = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                            refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                         } else {
-                            num12 = (float)pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                            refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
                         }
 
-                        node6.Score -= num12;
+                        node6.Score -= refillRefund;
                         node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                     }
-                    else if (node6.CurrentMovementPoints <= 0f && flag2) {
+                    else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
                         node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                     }
 
                     node6.PathfindingRequestId = pathfindingRequestId;
                     // A node already in the heap is re-sorted in place rather than added twice.
-                    if (flag3)
+                    if (wasOpen)
                     {
                         openSet.AddOnce(node6);
                     }
