@@ -215,7 +215,7 @@ public class DepartmentOfTheTreasury : Agency
             return 0f;
         }
 
-        float num = 0f;
+        float initialCostValue = 0f;
         lock (interpreterContext)
         {
             interpreterContext.Register(Cyrotor.Unity.Framework.InterpreterContext.ContextName, context.SimulationObject);
@@ -228,10 +228,10 @@ public class DepartmentOfTheTreasury : Agency
                 }
             }
 
-            num = initialCost.GetValue(interpreterContext);
+            initialCostValue = initialCost.GetValue(interpreterContext);
         }
 
-        return GetProductionCostWithBonus(context, costProvider, initialCost, num);
+        return GetProductionCostWithBonus(context, costProvider, initialCost, initialCostValue);
     }
 
     public static float GetProductionCostWithBonus(ICostResolutionContext context, ICostProvider costProvider, ICost initialCost, InterpreterContext interpreterContext)
@@ -313,7 +313,7 @@ public class DepartmentOfTheTreasury : Agency
             throw new ArgumentNullException("resourceName");
         }
 
-        float num = 0f;
+        float totalBuyoutCost = 0f;
         if (costProvider.Costs != null)
         {
             for (int i = 0; i < costProvider.Costs.Length; i++)
@@ -331,14 +331,14 @@ public class DepartmentOfTheTreasury : Agency
 
                 if (productionCostWithBonus > 0f)
                 {
-                    float num2 = ConvertCostsTo(BuyoutConverterName, costProvider.Costs[i].ResourceName, productionCostWithBonus, context);
-                    num += num2;
+                    float convertedCost = ConvertCostsTo(BuyoutConverterName, costProvider.Costs[i].ResourceName, productionCostWithBonus, context);
+                    totalBuyoutCost += convertedCost;
                 }
             }
         }
 
-        num *= 1f + costProvider.BuyoutCostModifier;
-        if (!TryConvertCostTo(resourceName, BuyoutConverterName, num, context, out var amount))
+        totalBuyoutCost *= 1f + costProvider.BuyoutCostModifier;
+        if (!TryConvertCostTo(resourceName, BuyoutConverterName, totalBuyoutCost, context, out var amount))
         {
             Game.LogError("[Buyout] Cannot convert buyout to {0} : no resource converter from \"Buyout\" to \"{0}\" is defined", resourceName);
         }
@@ -348,13 +348,13 @@ public class DepartmentOfTheTreasury : Agency
 
     public static float GetRepairCost(Empire empire, List<Ship> ships)
     {
-        float num = 0f;
+        float totalRepairCost = 0f;
         for (int i = 0; i < ships.Count; i++)
         {
-            num += GetRepairCost(empire, ships[i]);
+            totalRepairCost += GetRepairCost(empire, ships[i]);
         }
 
-        return num;
+        return totalRepairCost;
     }
 
     public static float GetRepairCost(Empire empire, Ship ship)
@@ -482,18 +482,18 @@ public class DepartmentOfTheTreasury : Agency
 
     public static float GetRefundValue(ICostResolutionContext context, Construction construction)
     {
-        float num = 0f;
+        float refundValue = 0f;
         IndustryConstructibleElement industryConstructibleElement = construction.ConstructibleElement as IndustryConstructibleElement;
         if (industryConstructibleElement != null && industryConstructibleElement.IsRefundable)
         {
             for (int i = 0; i < construction.CurrentStocks.Length; i++)
             {
                 IStock stock = construction.CurrentStocks[i];
-                num += ConvertCostsTo(RefundConverterName, stock.ResourceName, stock.Stock, context);
+                refundValue += ConvertCostsTo(RefundConverterName, stock.ResourceName, stock.Stock, context);
             }
         }
 
-        return num;
+        return refundValue;
     }
 
     public static float GetOutpostBuyoutCost(Planet planet, Cyrotor.Unity.Game.Empire empire)
@@ -626,7 +626,7 @@ public class DepartmentOfTheTreasury : Agency
     {
         lock (costReductionValueByPriority)
         {
-            float num = amount;
+            float reducedAmount = amount;
             if (costProvider != null && costProvider.CostReductions != null)
             {
                 for (int i = 0; i < costReductionValueByPriority.Length; i++)
@@ -644,11 +644,11 @@ public class DepartmentOfTheTreasury : Agency
 
                 for (int k = 0; k < costReductionValueByPriority.Length; k++)
                 {
-                    num *= 1f - costReductionValueByPriority[k];
+                    reducedAmount *= 1f - costReductionValueByPriority[k];
                 }
             }
 
-            return num;
+            return reducedAmount;
         }
     }
 
@@ -712,7 +712,7 @@ public class DepartmentOfTheTreasury : Agency
             throw new ArgumentNullException("element");
         }
 
-        float num = 0f;
+        float scrapValue = 0f;
         lock (interpreterContext)
         {
             interpreterContext.Register(Cyrotor.Unity.Framework.InterpreterContext.ContextName, context.SimulationObject);
@@ -726,14 +726,14 @@ public class DepartmentOfTheTreasury : Agency
                     float value = cost.GetValue(interpreterContext);
                     if (TryConvertCostTo(converterName, cost.ResourceName, value, context, out var result))
                     {
-                        num += result;
+                        scrapValue += result;
                     }
                 }
             }
         }
 
-        num = Mathf.Max(num, 0f);
-        return num;
+        scrapValue = Mathf.Max(scrapValue, 0f);
+        return scrapValue;
     }
 
     private static void ComputeShipDesignUpgradeCost(Empire empire, ShipDesign oldShipDesign, ShipDesign newShipDesign, ref Dictionary<StaticString, float> costs)
@@ -853,22 +853,22 @@ public class DepartmentOfTheTreasury : Agency
 
             if (i > 0)
             {
-                bool flag = false;
-                for (int num = i - 1; num >= 0; num--)
+                bool isResourceAlreadyCounted = false;
+                for (int previousIndex = i - 1; previousIndex >= 0; previousIndex--)
                 {
-                    if (costProvider.Costs[num].Instant || costProvider.Costs[num].InstantOnCompletion)
+                    if (costProvider.Costs[previousIndex].Instant || costProvider.Costs[previousIndex].InstantOnCompletion)
                     {
                         continue;
                     }
 
-                    if (costProvider.Costs[num].ResourceName == cost.ResourceName)
+                    if (costProvider.Costs[previousIndex].ResourceName == cost.ResourceName)
                     {
-                        flag = true;
+                        isResourceAlreadyCounted = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (isResourceAlreadyCounted)
                 {
                     continue;
                 }
@@ -888,8 +888,8 @@ public class DepartmentOfTheTreasury : Agency
                 }
             }
 
-            float stock2 = 0f;
-            IStock stock3 = null;
+            float availableStock = 0f;
+            IStock surplusStock = null;
             if (previousConstructionSurplus != null)
             {
                 if (cost.ResourceName == Resources.SystemTurnBased)
@@ -902,32 +902,32 @@ public class DepartmentOfTheTreasury : Agency
                 }
                 else
                 {
-                    stock3 = previousConstructionSurplus.Find((IStock match) => match.ResourceName == cost.ResourceName);
-                    if (stock3 != null)
+                    surplusStock = previousConstructionSurplus.Find((IStock match) => match.ResourceName == cost.ResourceName);
+                    if (surplusStock != null)
                     {
-                        stock2 = stock3.Stock;
+                        availableStock = surplusStock.Stock;
                     }
                     else
                     {
-                        if (!agency.TryGetResourceStockValue(context.StockLocationSimulationObject, cost.ResourceName, out stock2))
+                        if (!agency.TryGetResourceStockValue(context.StockLocationSimulationObject, cost.ResourceName, out availableStock))
                         {
                             Diagnostics.LogError("Can't get resource stock value (resource name: '{0}') on simulation object (name: '{1}').", cost.ResourceName, context);
                         }
 
-                        stock3 = new ResourceStock(cost.ResourceName, 0f);
-                        previousConstructionSurplus.Add(stock3);
+                        surplusStock = new ResourceStock(cost.ResourceName, 0f);
+                        previousConstructionSurplus.Add(surplusStock);
                     }
                 }
             }
 
-            int num2 = 0;
-            float num3 = productionCostWithBonus - stock - stock2;
-            if (num3 <= 0f)
+            int turnCount = 0;
+            float missingAmount = productionCostWithBonus - stock - availableStock;
+            if (missingAmount <= 0f)
             {
-                num2 = 0;
-                if (stock3 != null)
+                turnCount = 0;
+                if (surplusStock != null)
                 {
-                    stock3.Stock = 0f - num3;
+                    surplusStock.Stock = 0f - missingAmount;
                 }
             }
             else
@@ -935,27 +935,27 @@ public class DepartmentOfTheTreasury : Agency
                 agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var value);
                 if ((double)value <= 0.0)
                 {
-                    num2 = int.MaxValue;
-                    if (stock3 != null)
+                    turnCount = int.MaxValue;
+                    if (surplusStock != null)
                     {
-                        stock3.Stock = 0f;
+                        surplusStock.Stock = 0f;
                     }
                 }
                 else
                 {
-                    num2 = ((!float.IsPositiveInfinity(num3)) ? Mathf.CeilToInt(num3 / value) : int.MaxValue);
-                    if (stock3 != null)
+                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / value) : int.MaxValue);
+                    if (surplusStock != null)
                     {
-                        float num4 = (float)num2 * value;
-                        int num5 = (int)Math.Floor(num4 - num3);
-                        stock3.Stock = Mathf.Max(0, num5);
+                        float producedAmount = (float)turnCount * value;
+                        int surplusAmount = (int)Math.Floor(producedAmount - missingAmount);
+                        surplusStock.Stock = Mathf.Max(0, surplusAmount);
                     }
                 }
             }
 
-            if (worstNumberOfTurn < num2)
+            if (worstNumberOfTurn < turnCount)
             {
-                worstNumberOfTurn = num2;
+                worstNumberOfTurn = turnCount;
                 worstStock = stock;
                 worstCost = productionCostWithBonus;
             }
@@ -1004,29 +1004,29 @@ public class DepartmentOfTheTreasury : Agency
 
             if (i > 0)
             {
-                bool flag = false;
-                for (int num = i - 1; num >= 0; num--)
+                bool isResourceAlreadyCounted = false;
+                for (int previousIndex = i - 1; previousIndex >= 0; previousIndex--)
                 {
-                    if (costProvider.Costs[num].Instant || costProvider.Costs[num].InstantOnCompletion)
+                    if (costProvider.Costs[previousIndex].Instant || costProvider.Costs[previousIndex].InstantOnCompletion)
                     {
                         continue;
                     }
 
-                    if (costProvider.Costs[num].ResourceName == cost.ResourceName)
+                    if (costProvider.Costs[previousIndex].ResourceName == cost.ResourceName)
                     {
-                        flag = true;
+                        isResourceAlreadyCounted = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (isResourceAlreadyCounted)
                 {
                     continue;
                 }
             }
 
             float productionCostWithBonus = GetProductionCostWithBonus(context, costProvider, cost);
-            float num2 = ((costProvider.CurrentStocks != null) ? costProvider.CurrentStocks[i].Stock : 0f);
+            float currentStock = ((costProvider.CurrentStocks != null) ? costProvider.CurrentStocks[i].Stock : 0f);
             for (int j = i + 1; j < costProvider.Costs.Length; j++)
             {
                 if (!costProvider.Costs[j].Instant && !costProvider.Costs[j].InstantOnCompletion && costProvider.Costs[j].ResourceName == cost.ResourceName)
@@ -1034,34 +1034,34 @@ public class DepartmentOfTheTreasury : Agency
                     productionCostWithBonus += GetProductionCostWithBonus(context, costProvider, costProvider.Costs[j]);
                     if (costProvider.CurrentStocks != null)
                     {
-                        num2 += costProvider.CurrentStocks[j].Stock;
+                        currentStock += costProvider.CurrentStocks[j].Stock;
                     }
                 }
             }
 
-            float num3 = 0f;
-            int num4 = 0;
-            float num5 = productionCostWithBonus - num2 - num3;
-            if (num5 <= 0f)
+            float availableStock = 0f;
+            int turnCount = 0;
+            float missingAmount = productionCostWithBonus - currentStock - availableStock;
+            if (missingAmount <= 0f)
             {
-                num4 = 0;
+                turnCount = 0;
             }
             else
             {
                 agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var value);
                 if ((double)value <= 0.0)
                 {
-                    num4 = int.MaxValue;
+                    turnCount = int.MaxValue;
                 }
                 else
                 {
-                    num4 = ((!float.IsPositiveInfinity(num5)) ? Mathf.CeilToInt(num5 / value) : int.MaxValue);
+                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / value) : int.MaxValue);
                 }
             }
 
-            if (worstNumberOfTurn < num4)
+            if (worstNumberOfTurn < turnCount)
             {
-                worstNumberOfTurn = num4;
+                worstNumberOfTurn = turnCount;
             }
         }
     }
@@ -1088,28 +1088,28 @@ public class DepartmentOfTheTreasury : Agency
                 continue;
             }
 
-            bool flag = false;
-            for (int num = i - 1; num >= 0; num--)
+            bool isResourceAlreadyCounted = false;
+            for (int previousIndex = i - 1; previousIndex >= 0; previousIndex--)
             {
-                if (costProvider.Costs[num].Instant || costProvider.Costs[num].InstantOnCompletion)
+                if (costProvider.Costs[previousIndex].Instant || costProvider.Costs[previousIndex].InstantOnCompletion)
                 {
                     continue;
                 }
 
-                if (costProvider.Costs[num].ResourceName == cost.ResourceName)
+                if (costProvider.Costs[previousIndex].ResourceName == cost.ResourceName)
                 {
-                    flag = true;
+                    isResourceAlreadyCounted = true;
                     break;
                 }
             }
 
-            if (flag)
+            if (isResourceAlreadyCounted)
             {
                 continue;
             }
 
             float productionCostWithBonus = GetProductionCostWithBonus(context, costProvider, cost, prerequisiteContext.InterpreterContext);
-            float num2 = ((costProvider.CurrentStocks != null) ? costProvider.CurrentStocks[i].Stock : 0f);
+            float currentStock = ((costProvider.CurrentStocks != null) ? costProvider.CurrentStocks[i].Stock : 0f);
             for (int j = i + 1; j < costProvider.Costs.Length; j++)
             {
                 if (!costProvider.Costs[j].Instant && !costProvider.Costs[j].InstantOnCompletion && costProvider.Costs[j].ResourceName == cost.ResourceName)
@@ -1117,34 +1117,34 @@ public class DepartmentOfTheTreasury : Agency
                     productionCostWithBonus += GetProductionCostWithBonus(context, costProvider, costProvider.Costs[j], prerequisiteContext.InterpreterContext);
                     if (costProvider.CurrentStocks != null)
                     {
-                        num2 += costProvider.CurrentStocks[j].Stock;
+                        currentStock += costProvider.CurrentStocks[j].Stock;
                     }
                 }
             }
 
-            float num3 = 0f;
-            int num4 = 0;
-            float num5 = productionCostWithBonus - num2 - num3;
-            if (num5 <= 0f)
+            float availableStock = 0f;
+            int turnCount = 0;
+            float missingAmount = productionCostWithBonus - currentStock - availableStock;
+            if (missingAmount <= 0f)
             {
-                num4 = 0;
+                turnCount = 0;
             }
             else
             {
                 agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var value);
                 if ((double)value <= 0.0)
                 {
-                    num4 = int.MaxValue;
+                    turnCount = int.MaxValue;
                 }
                 else
                 {
-                    num4 = ((!float.IsPositiveInfinity(num5)) ? Mathf.CeilToInt(num5 / value) : int.MaxValue);
+                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / value) : int.MaxValue);
                 }
             }
 
-            if (remainingTurns < num4)
+            if (remainingTurns < turnCount)
             {
-                remainingTurns = num4;
+                remainingTurns = turnCount;
             }
         }
 
@@ -1250,10 +1250,10 @@ public class DepartmentOfTheTreasury : Agency
     {
         if (e.RaisedEvent is IHonorProviderEvent honorProviderEvent && honorProviderEvent.Empire == empire && empire.CanUseHonor)
         {
-            float num = 0f;
+            float honorGain = 0f;
             try
             {
-                num = honorProviderEvent.ComputeHonorGain(empire);
+                honorGain = honorProviderEvent.ComputeHonorGain(empire);
             }
             catch (Exception ex)
             {
@@ -1261,15 +1261,15 @@ public class DepartmentOfTheTreasury : Agency
                 Game.LogException(ex);
             }
 
-            if (num != 0f)
+            if (honorGain != 0f)
             {
-                if (num < 0f)
+                if (honorGain < 0f)
                 {
                     float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
-                    num = Math.Max(0f - propertyValue, num);
+                    honorGain = Math.Max(0f - propertyValue, honorGain);
                 }
 
-                TryTransferResources(empire.SimulationObject, Resources.EmpireHonor, num);
+                TryTransferResources(empire.SimulationObject, Resources.EmpireHonor, honorGain);
             }
         }
     }
@@ -1667,52 +1667,52 @@ public class DepartmentOfTheTreasury : Agency
             throw new ArgumentNullException("resourceNames");
         }
 
-        List<RecipeIngredientDefinition> list = new List<RecipeIngredientDefinition>();
+        List<RecipeIngredientDefinition> ingredients = new List<RecipeIngredientDefinition>();
         foreach (StaticString resourceName in resourceNames)
         {
             RecipeIngredientDefinition value = null;
             if (availableIngredients.TryGetValue(resourceName, out value))
             {
-                list.Add(value);
+                ingredients.Add(value);
             }
         }
 
-        List<RecipeSpecialEffectDefinition> list2 = new List<RecipeSpecialEffectDefinition>();
-        foreach (RecipeSpecialEffectDefinition value2 in recipeSpecialEffectDatabase)
+        List<RecipeSpecialEffectDefinition> specialEffects = new List<RecipeSpecialEffectDefinition>();
+        foreach (RecipeSpecialEffectDefinition specialEffect in recipeSpecialEffectDatabase)
         {
-            if (value2.Hidden)
+            if (specialEffect.Hidden)
             {
                 continue;
             }
 
-            bool flag = true;
-            int num = 0;
-            RecipeIngredientDefinition[] neededIngredients = value2.NeededIngredients;
+            bool hasAllIngredients = true;
+            int checkedIngredientCount = 0;
+            RecipeIngredientDefinition[] neededIngredients = specialEffect.NeededIngredients;
             foreach (RecipeIngredientDefinition item in neededIngredients)
             {
-                flag = list.Contains(item);
-                num++;
-                if (!flag)
+                hasAllIngredients = ingredients.Contains(item);
+                checkedIngredientCount++;
+                if (!hasAllIngredients)
                 {
                     break;
                 }
             }
 
-            if (num != list.Count)
+            if (checkedIngredientCount != ingredients.Count)
             {
-                flag = false;
+                hasAllIngredients = false;
             }
 
-            if (flag)
+            if (hasAllIngredients)
             {
-                list2.Add(value2);
+                specialEffects.Add(specialEffect);
             }
         }
 
         RecipeValidityState recipeValidityState = RecipeValidityState.Valid;
-        for (int k = 0; k < list.Count; k++)
+        for (int k = 0; k < ingredients.Count; k++)
         {
-            switch (list[k].Resource.ResourceType)
+            switch (ingredients[k].Resource.ResourceType)
             {
                 case ResourceDefinition.Type.Luxury:
                     break;
@@ -1738,22 +1738,22 @@ public class DepartmentOfTheTreasury : Agency
         {
             recipeValidityState = RecipeValidityState.NoIngredientSlots;
         }
-        else if (list.Count <= 0 || list.Count > numberOfIngredients)
+        else if (ingredients.Count <= 0 || ingredients.Count > numberOfIngredients)
         {
             recipeValidityState = RecipeValidityState.WrongNumberOfIngredients;
         }
-        else if (list.Count < numberOfIngredients)
+        else if (ingredients.Count < numberOfIngredients)
         {
             recipeValidityState = RecipeValidityState.IncompleteIngredients;
         }
         else
         {
-            for (int l = 0; l < list.Count && recipeValidityState == RecipeValidityState.Valid; l++)
+            for (int l = 0; l < ingredients.Count && recipeValidityState == RecipeValidityState.Valid; l++)
             {
-                RecipeIngredientDefinition item2 = list[l];
-                for (int m = l + 1; m < list.Count && recipeValidityState == RecipeValidityState.Valid; m++)
+                RecipeIngredientDefinition item2 = ingredients[l];
+                for (int m = l + 1; m < ingredients.Count && recipeValidityState == RecipeValidityState.Valid; m++)
                 {
-                    RecipeIngredientDefinition item3 = list[m];
+                    RecipeIngredientDefinition item3 = ingredients[m];
                     if (item2 == item3)
                     {
                         recipeValidityState = RecipeValidityState.DuplicateIngredients;
@@ -1764,7 +1764,7 @@ public class DepartmentOfTheTreasury : Agency
             for (int n = 0; n < availableRecipeSlots.Count && recipeValidityState == RecipeValidityState.Valid; n++)
             {
                 Recipe recipe = availableRecipeSlots[n].Recipe;
-                if (recipe != null && recipe.HasTheseIngredients(list))
+                if (recipe != null && recipe.HasTheseIngredients(ingredients))
                 {
                     recipeValidityState = RecipeValidityState.AlreadyExists;
                     break;
@@ -1772,7 +1772,7 @@ public class DepartmentOfTheTreasury : Agency
             }
         }
 
-        Recipe result = new Recipe(base.Empire.Index, guid, list.ToArray(), list2.ToArray(), slotIndex, recipeValidityState);
+        Recipe result = new Recipe(base.Empire.Index, guid, ingredients.ToArray(), specialEffects.ToArray(), slotIndex, recipeValidityState);
         return result;
     }
 
@@ -2152,17 +2152,17 @@ public class DepartmentOfTheTreasury : Agency
 
         if (construction.ConstructibleElement.Tags != null && construction.ConstructibleElement.Tags.Contains(ConstructibleTags.TagNoBuyout))
         {
-            bool flag = false;
+            bool isTurnBased = false;
             for (int i = 0; i < construction.ConstructibleElement.Costs.Length; i++)
             {
                 if (construction.ConstructibleElement.Costs[i].ResourceName == "SystemTurnBased")
                 {
-                    flag = true;
+                    isTurnBased = true;
                     break;
                 }
             }
 
-            if (flag)
+            if (isTurnBased)
             {
                 FailureInfo.Add(FailureFlags.ConstructionIsTurnBased, failureInfos);
             }
@@ -2566,9 +2566,9 @@ public class DepartmentOfTheTreasury : Agency
             return false;
         }
 
-        float num = location.GetPropertyValue(resourceLocationDefinition.ResourceStockPropertyName);
-        num += amount;
-        location.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, num);
+        float resourceStock = location.GetPropertyValue(resourceLocationDefinition.ResourceStockPropertyName);
+        resourceStock += amount;
+        location.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, resourceStock);
         return true;
     }
 
@@ -2710,11 +2710,11 @@ public class DepartmentOfTheTreasury : Agency
                 SimulationProperty property = location.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
                 SimulationProperty property2 = location.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
                 float min = ((property != null) ? property.Value : float.NegativeInfinity);
-                float num = ((property2 != null) ? property2.Value : float.PositiveInfinity);
-                float num2 = Mathf.Clamp(propertyBaseValue, min, num);
-                location.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, num2);
+                float maximumStock = ((property2 != null) ? property2.Value : float.PositiveInfinity);
+                float clampedStock = Mathf.Clamp(propertyBaseValue, min, maximumStock);
+                location.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, clampedStock);
                 location.Refresh();
-                OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, location, 0f - propertyBaseValue + num2);
+                OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, location, 0f - propertyBaseValue + clampedStock);
             }
         }
     }
@@ -3057,8 +3057,8 @@ public class DepartmentOfTheTreasury : Agency
                     continue;
                 }
 
-                float num = property2.Value + property.Value;
-                simulationObject.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, num);
+                float resourceStock = property2.Value + property.Value;
+                simulationObject.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, resourceStock);
                 if (!StaticString.IsNullOrEmpty(resourceLocationDefinition.AccumulatorPropertyName) && property.Value > 0f)
                 {
                     SimulationProperty property3 = simulationObject.GetProperty(resourceLocationDefinition.AccumulatorPropertyName);
@@ -3179,9 +3179,9 @@ public class DepartmentOfTheTreasury : Agency
 
     private IEnumerator GameClientState_Turn_End_ManageMiningProbes(string context, string name)
     {
-        for (int num = miningProbes.Count - 1; num >= 0; num--)
+        for (int probeIndex = miningProbes.Count - 1; probeIndex >= 0; probeIndex--)
         {
-            MiningProbe miningProbe = miningProbes[num];
+            MiningProbe miningProbe = miningProbes[probeIndex];
             miningProbe.RemainingLifetime--;
             if (miningProbe.RemainingLifetime <= 0)
             {
@@ -3232,11 +3232,11 @@ public class DepartmentOfTheTreasury : Agency
                     SimulationProperty property2 = simulationObject.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
                     SimulationProperty property3 = simulationObject.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
                     float min = ((property2 != null) ? property2.Value : float.NegativeInfinity);
-                    float num = ((property3 != null) ? property3.Value : float.PositiveInfinity);
-                    float num2 = Mathf.Clamp(property.Value, min, num);
-                    simulationObject.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, num2);
+                    float maximumStock = ((property3 != null) ? property3.Value : float.PositiveInfinity);
+                    float clampedStock = Mathf.Clamp(property.Value, min, maximumStock);
+                    simulationObject.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, clampedStock);
                     simulationObject.Refresh();
-                    OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, 0f - property.Value + num2);
+                    OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, 0f - property.Value + clampedStock);
                 }
             }
         }
@@ -3320,14 +3320,14 @@ public class DepartmentOfTheTreasury : Agency
 
         SimulationProperty property2 = referenceLocation.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
         SimulationProperty property3 = referenceLocation.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
-        float num = ((property2 != null) ? property2.Value : float.NegativeInfinity);
-        float num2 = ((property3 != null) ? property3.Value : float.PositiveInfinity);
+        float minimumStock = ((property2 != null) ? property2.Value : float.NegativeInfinity);
+        float maximumStock = ((property3 != null) ? property3.Value : float.PositiveInfinity);
         if (amount < 0f)
         {
-            return property.Value + amount >= num;
+            return property.Value + amount >= minimumStock;
         }
 
-        amount = Math.Max(0f, Math.Min(amount, num2 - property.Value));
+        amount = Math.Max(0f, Math.Min(amount, maximumStock - property.Value));
         return true;
     }
 
@@ -3335,15 +3335,15 @@ public class DepartmentOfTheTreasury : Agency
     {
         if (resourceDefinition.ConditionalDescriptorsGroups != null)
         {
-            List<SimulationDescriptor> list = new List<SimulationDescriptor>();
+            List<SimulationDescriptor> descriptorsToAdd = new List<SimulationDescriptor>();
             for (int i = 0; i < resourceDefinition.ConditionalDescriptorsGroups.Length; i++)
             {
                 ResourceDefinition.ResourceConditionalDescriptorGroup resourceConditionalDescriptorGroup = resourceDefinition.ConditionalDescriptorsGroups[i];
-                bool flag = resourceConditionalDescriptorGroup.Prerequisites == null || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(location, resourceConditionalDescriptorGroup);
+                bool groupPrerequisitesValid = resourceConditionalDescriptorGroup.Prerequisites == null || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(location, resourceConditionalDescriptorGroup);
                 for (int j = 0; j < resourceConditionalDescriptorGroup.ConditionalDescriptors.Length; j++)
                 {
                     ResourceDefinition.ResourceConditionalDescriptorDefinition resourceConditionalDescriptorDefinition = resourceConditionalDescriptorGroup.ConditionalDescriptors[j];
-                    bool num = flag && Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(location, resourceConditionalDescriptorDefinition);
+                    bool descriptorPrerequisitesValid = groupPrerequisitesValid && Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(location, resourceConditionalDescriptorDefinition);
                     IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
                     for (int k = 0; k < resourceConditionalDescriptorDefinition.XmlSerializableSimulationDescriptorReferences.Length; k++)
                     {
@@ -3351,9 +3351,9 @@ public class DepartmentOfTheTreasury : Agency
                         if (database.TryGetValue(descriptorReference, out var value))
                         {
                             location.RemoveDescriptor(value);
-                            if (num)
+                            if (descriptorPrerequisitesValid)
                             {
-                                list.Add(value);
+                                descriptorsToAdd.Add(value);
                             }
                         }
                         else
@@ -3364,9 +3364,9 @@ public class DepartmentOfTheTreasury : Agency
                 }
             }
 
-            for (int l = 0; l < list.Count; l++)
+            for (int l = 0; l < descriptorsToAdd.Count; l++)
             {
-                location.AddDescriptor(list[l]);
+                location.AddDescriptor(descriptorsToAdd[l]);
             }
 
             location.Refresh();
