@@ -217,12 +217,12 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (!this.viewportModifierSet.ModifiersRunning && !TechnologyItem2.Dragging && this.intertialSpeed.sqrMagnitude == 0f)
 		{
-			float num = 0.5f * (item.MinAngle + item.MaxAngle);
-			float f = 0.0174532924f * (90f - num);
-			float num2 = 195.5f;
-			float num3 = num2 * Mathf.Cos(f);
-			float num4 = -num2 * Mathf.Sin(f);
-			Vector2 aimPoint = new Vector2(num3, num4);
+			float sectorCenterAngle = 0.5f * (item.MinAngle + item.MaxAngle);
+			float f = 0.0174532924f * (90f - sectorCenterAngle);
+			float aimRadius = 195.5f;
+			float aimX = aimRadius * Mathf.Cos(f);
+			float aimY = -aimRadius * Mathf.Sin(f);
+			Vector2 aimPoint = new Vector2(aimX, aimY);
 			if (this.zoomController.CurrentValue != 4f)
 			{
 				this.DoZoomIn(aimPoint, 0.3f);
@@ -463,23 +463,23 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 				{
 					this.Viewport.X += this.intertialSpeed.x * Time.deltaTime;
 					this.Viewport.Y += this.intertialSpeed.y * Time.deltaTime;
-					bool flag = this.intertialSpeed.x > 0f;
+					bool wasSpeedPositive = this.intertialSpeed.x > 0f;
 					this.intertialSpeed.x = this.intertialSpeed.x - this.maxInertialSpeed.x * 2f * Time.deltaTime;
-					if ((flag && this.intertialSpeed.x < 0f) || (!flag && this.intertialSpeed.x > 0f))
+					if ((wasSpeedPositive && this.intertialSpeed.x < 0f) || (!wasSpeedPositive && this.intertialSpeed.x > 0f))
 					{
 						this.intertialSpeed.x = 0f;
 					}
-					flag = (this.intertialSpeed.y > 0f);
+					wasSpeedPositive = (this.intertialSpeed.y > 0f);
 					this.intertialSpeed.y = this.intertialSpeed.y - this.maxInertialSpeed.y * 2f * Time.deltaTime;
-					if ((flag && this.intertialSpeed.y < 0f) || (!flag && this.intertialSpeed.y > 0f))
+					if ((wasSpeedPositive && this.intertialSpeed.y < 0f) || (!wasSpeedPositive && this.intertialSpeed.y > 0f))
 					{
 						this.intertialSpeed.y = 0f;
 					}
 				}
 			}
-			float num = (float)this.viewportModifierSet.ModifierItems[2].GetValue(0);
-			float num2 = (float)this.viewportModifierSet.ModifierItems[2].GetValue(1);
-			bool animateLocks = this.viewportModifierSet.ModifiersRunning && num != num2;
+			float zoomStartValue = (float)this.viewportModifierSet.ModifierItems[2].GetValue(0);
+			float zoomEndValue = (float)this.viewportModifierSet.ModifierItems[2].GetValue(1);
+			bool animateLocks = this.viewportModifierSet.ModifiersRunning && zoomStartValue != zoomEndValue;
 			for (int i = 0; i < this.TechnologiesContainer.Children.Count; i++)
 			{
 				TechnologyItem2 component = this.TechnologiesContainer.Children[i].GetComponent<TechnologyItem2>();
@@ -493,8 +493,8 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			for (int i = 0; i < this.TechnologyQuadrantsContainer.Children.Count; i++)
 			{
 				TechnologyQuadrantItem technologyQuadrantItem = this.TechnologyQuadrantsContainer.Children[i].GetComponent<TechnologyQuadrantItem>();
-				bool flag2 = technologyQuadrantItem.HoverSector.Contains(screenPoint);
-				technologyQuadrantItem.Highlight(flag2, this.zoomController.CurrentValue, animateLocks, this.CenterWheel.Width);
+				bool isHovered = technologyQuadrantItem.HoverSector.Contains(screenPoint);
+				technologyQuadrantItem.Highlight(isHovered, this.zoomController.CurrentValue, animateLocks, this.CenterWheel.Width);
 			}
 			for (int i = 0; i < this.TechnologyQuadrantsContainer.Children.Count; i++)
 			{
@@ -668,15 +668,15 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 				BaseTechnologyStageItem component2 = component.TechnologyStagesContainer.Children[0].GetComponent<BaseTechnologyStageItem>();
 				if (component2 != null)
 				{
-					float num = component2.AgeTransform.Height * component2.MinRadius;
-					float num2 = num / this.StageHighlightTargetsGroup.Height;
-					float num3 = num / this.StageHighlightTargetsGroup.Width;
-					float num4 = 100f * ((1f - num3) / 2f);
-					float num5 = 100f * ((1f - num2) / 2f);
-					ageTransform.PercentLeft = num4;
-					ageTransform.PercentRight = 100f - num4;
-					ageTransform.PercentTop = num5;
-					ageTransform.PercentBottom = 100f - num5;
+					float stageRadius = component2.AgeTransform.Height * component2.MinRadius;
+					float heightRatio = stageRadius / this.StageHighlightTargetsGroup.Height;
+					float widthRatio = stageRadius / this.StageHighlightTargetsGroup.Width;
+					float horizontalMarginPercent = 100f * ((1f - widthRatio) / 2f);
+					float verticalMarginPercent = 100f * ((1f - heightRatio) / 2f);
+					ageTransform.PercentLeft = horizontalMarginPercent;
+					ageTransform.PercentRight = 100f - horizontalMarginPercent;
+					ageTransform.PercentTop = verticalMarginPercent;
+					ageTransform.PercentBottom = 100f - verticalMarginPercent;
 					this.Stage0HighlightTarget.Register();
 					return;
 				}
@@ -713,12 +713,12 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void BindQuadrantIcon(AgeTransform item, TechnologyQuadrantGuiElement quadrantGuiElement, int index)
 	{
 		item.name = quadrantGuiElement.Name;
-		float num = this.CenterWheel.Width * 0.5f;
-		float num2 = this.CenterWheel.Height * 0.5f;
-		float num3 = this.CenterWheel.Width * 0.25f;
-		float num4 = this.CenterWheel.Height * 0.25f;
-		item.CenterX = num + num3 * Mathf.Cos(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
-		item.CenterY = num2 - num4 * Mathf.Sin(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
+		float wheelCenterX = this.CenterWheel.Width * 0.5f;
+		float wheelCenterY = this.CenterWheel.Height * 0.5f;
+		float iconOrbitRadiusX = this.CenterWheel.Width * 0.25f;
+		float iconOrbitRadiusY = this.CenterWheel.Height * 0.25f;
+		item.CenterX = wheelCenterX + iconOrbitRadiusX * Mathf.Cos(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
+		item.CenterY = wheelCenterY - iconOrbitRadiusY * Mathf.Sin(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
 		item.GetComponent<AgePrimitiveImage>().Image = Gui.GetTexture(quadrantGuiElement, Gui.ImageSize.Small, null);
 		item.AgeTooltip.Content = quadrantGuiElement.Description;
 		if (quadrantGuiElement.CenterAngle >= 45f && quadrantGuiElement.CenterAngle <= 135f)
@@ -755,50 +755,50 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		TechnologyItem2 technologyItem = this.TechnologyItemByGuiTechnology[guiTechnologyLink.SourceGuiTechnology];
 		TechnologyQuadrantItem technologyQuadrantItem = this.quadrantsByName[technologyItem.GuiTechnology.GuiTechnologyStage.TechnologyQuadrantDefinition.Name];
 		BaseTechnologyStageItem stageByName = technologyQuadrantItem.GetStageByName(technologyItem.GuiTechnology.GuiTechnologyStage.Name);
-		float num = 0.5f * (stageByName.MinRadius + stageByName.MaxRadius);
-		float num2 = stageByName.GetTechnologyAngle(technologyItem);
+		float sourceRadius = 0.5f * (stageByName.MinRadius + stageByName.MaxRadius);
+		float sourceAngle = stageByName.GetTechnologyAngle(technologyItem);
 		TechnologyItem2 technologyItem2 = this.TechnologyItemByGuiTechnology[guiTechnologyLink.TargetGuiTechnology];
 		BaseTechnologyStageItem stageByName2 = technologyQuadrantItem.GetStageByName(technologyItem2.GuiTechnology.GuiTechnologyStage.Name);
-		float num3 = 0.5f * (stageByName2.MinRadius + stageByName2.MaxRadius);
-		float num4 = stageByName2.GetTechnologyAngle(technologyItem2);
-		float num5 = Mathf.Min(num2, num4);
-		float num6 = Mathf.Max(num2, num4);
-		float num7 = Mathf.Min(num, num3);
-		float num8 = Mathf.Max(num, num3);
-		if (num == num3)
+		float targetRadius = 0.5f * (stageByName2.MinRadius + stageByName2.MaxRadius);
+		float targetAngle = stageByName2.GetTechnologyAngle(technologyItem2);
+		float firstAngle = Mathf.Min(sourceAngle, targetAngle);
+		float secondAngle = Mathf.Max(sourceAngle, targetAngle);
+		float minRadius = Mathf.Min(sourceRadius, targetRadius);
+		float maxRadius = Mathf.Max(sourceRadius, targetRadius);
+		if (sourceRadius == targetRadius)
 		{
-			num5 = Mathf.Min(num2, num4);
-			num6 = Mathf.Max(num2, num4);
-			num7 = num;
-			num8 = num;
+			firstAngle = Mathf.Min(sourceAngle, targetAngle);
+			secondAngle = Mathf.Max(sourceAngle, targetAngle);
+			minRadius = sourceRadius;
+			maxRadius = sourceRadius;
 		}
-		else if (num < num3)
+		else if (sourceRadius < targetRadius)
 		{
-			num5 = num2;
-			num6 = num4;
-			num7 = num;
-			num8 = num3;
+			firstAngle = sourceAngle;
+			secondAngle = targetAngle;
+			minRadius = sourceRadius;
+			maxRadius = targetRadius;
 		}
 		else
 		{
-			num5 = num4;
-			num6 = num2;
-			num7 = num3;
-			num8 = num;
+			firstAngle = targetAngle;
+			secondAngle = sourceAngle;
+			minRadius = targetRadius;
+			maxRadius = sourceRadius;
 		}
 		TechnologyLinkItem2 component = item.GetComponent<TechnologyLinkItem2>();
-		float num9 = (this.TechnologyScreenGuiElement.MaxQuadrantRadius - this.TechnologyScreenGuiElement.MinQuadrantRadius) / this.TechnologyScreenGuiElement.MaxTechnologyStages;
+		float interRadius = (this.TechnologyScreenGuiElement.MaxQuadrantRadius - this.TechnologyScreenGuiElement.MinQuadrantRadius) / this.TechnologyScreenGuiElement.MaxTechnologyStages;
 		if (guiTechnologyLink.TechnologyLinkDefinition.SubCategory == TechnologyLinkDefinition.TechnologyLinkTypeCostReduction)
 		{
-			component.BindCostReductionLine(guiTechnologyLink, num7, num8, num5, num6, num9, this.zoomController);
+			component.BindCostReductionLine(guiTechnologyLink, minRadius, maxRadius, firstAngle, secondAngle, interRadius, this.zoomController);
 		}
 		else if (guiTechnologyLink.TechnologyLinkDefinition.SubCategory == TechnologyLinkDefinition.TechnologyLinkTypeExclusion)
 		{
-			component.BindExclusionLine(guiTechnologyLink, num, num5, num6, num9, this.zoomController);
+			component.BindExclusionLine(guiTechnologyLink, sourceRadius, firstAngle, secondAngle, interRadius, this.zoomController);
 		}
 		else
 		{
-			component.BindCostReductionLine(guiTechnologyLink, num7, num8, num5, num6, num9, this.zoomController);
+			component.BindCostReductionLine(guiTechnologyLink, minRadius, maxRadius, firstAngle, secondAngle, interRadius, this.zoomController);
 		}
 	}
 
@@ -859,19 +859,19 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (this.zoomController.CurrentValue != 4f && !this.viewportModifierSet.ModifiersRunning)
 		{
-			float num = 3128f;
-			float num2 = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
-			float num3 = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
-			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * num2, 0.5f * num2);
-			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * num3, 0.5f * num3);
+			float zoomedViewportSize = 3128f;
+			float viewportWidth = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
+			float viewportHeight = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
+			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * viewportWidth, 0.5f * viewportWidth);
+			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * viewportHeight, 0.5f * viewportHeight);
 			this.viewportModifierSet.ModifierItems[0].AnimationMode = AgeInterpolationMode.FastOut;
 			this.viewportModifierSet.ModifierItems[0].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[0].SetValue(0, this.Viewport.X / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.x * 4f);
+			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - zoomedViewportSize) - aimPoint.x * 4f);
 			this.viewportModifierSet.ModifierItems[1].AnimationMode = AgeInterpolationMode.FastOut;
 			this.viewportModifierSet.ModifierItems[1].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[1].SetValue(0, this.Viewport.Y / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.y * 4f);
+			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - zoomedViewportSize) - aimPoint.y * 4f);
 			this.viewportModifierSet.ModifierItems[2].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[2].SetValue(0, 1f);
 			this.viewportModifierSet.ModifierItems[2].SetValue(1, 4f);
@@ -885,19 +885,19 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (!this.viewportModifierSet.ModifiersRunning)
 		{
-			float num = 3128f;
-			float num2 = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
-			float num3 = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
-			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * num2, 0.5f * num2);
-			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * num3, 0.5f * num3);
+			float zoomedViewportSize = 3128f;
+			float viewportWidth = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
+			float viewportHeight = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
+			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * viewportWidth, 0.5f * viewportWidth);
+			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * viewportHeight, 0.5f * viewportHeight);
 			this.viewportModifierSet.ModifierItems[0].AnimationMode = AgeInterpolationMode.Linear;
 			this.viewportModifierSet.ModifierItems[0].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[0].SetValue(0, this.Viewport.X / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.x);
+			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - zoomedViewportSize) - aimPoint.x);
 			this.viewportModifierSet.ModifierItems[1].AnimationMode = AgeInterpolationMode.Linear;
 			this.viewportModifierSet.ModifierItems[1].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[1].SetValue(0, this.Viewport.Y / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.y);
+			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - zoomedViewportSize) - aimPoint.y);
 			this.viewportModifierSet.ModifierItems[2].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[2].SetValue(0, 4f);
 			this.viewportModifierSet.ModifierItems[2].SetValue(1, 4f);
@@ -910,15 +910,15 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (this.zoomController.CurrentValue != 1f && !this.viewportModifierSet.ModifiersRunning)
 		{
-			float num = 782f;
+			float unzoomedViewportSize = 782f;
 			this.viewportModifierSet.ModifierItems[0].AnimationMode = AgeInterpolationMode.FastOut;
 			this.viewportModifierSet.ModifierItems[0].Duration = 0.3f;
 			this.viewportModifierSet.ModifierItems[0].SetValue(0, this.Viewport.X / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - num));
+			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - unzoomedViewportSize));
 			this.viewportModifierSet.ModifierItems[1].AnimationMode = AgeInterpolationMode.FastOut;
 			this.viewportModifierSet.ModifierItems[1].Duration = 0.3f;
 			this.viewportModifierSet.ModifierItems[1].SetValue(0, this.Viewport.Y / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - num));
+			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - unzoomedViewportSize));
 			this.viewportModifierSet.ModifierItems[2].Duration = 0.3f;
 			this.viewportModifierSet.ModifierItems[2].SetValue(0, 4f);
 			this.viewportModifierSet.ModifierItems[2].SetValue(1, 1f);
@@ -937,11 +937,11 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void ForceZoomOut()
 	{
 		this.intertialSpeed = Vector2.zero;
-		float num = 782f * AgeUtils.CurrentUpscaleFactor();
+		float unzoomedViewportSize = 782f * AgeUtils.CurrentUpscaleFactor();
 		this.MainContainer.ComputeExtents(0f, 0f);
 		this.viewportModifierSet.ResetModifiers(true, false);
-		this.Viewport.X = 0.5f * (this.MainContainer.Width - num);
-		this.Viewport.Y = 0.5f * (this.MainContainer.Height - num);
+		this.Viewport.X = 0.5f * (this.MainContainer.Width - unzoomedViewportSize);
+		this.Viewport.Y = 0.5f * (this.MainContainer.Height - unzoomedViewportSize);
 		this.zoomController.ForceValue(1f);
 	}
 
