@@ -431,26 +431,26 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
                     // no anti-vision strength.
                     if (fleet.HeroShip == null || fleet.HeroShip.Hero.GUID == index || fleet.HeroShip.GetPropertyValue(SimulationProperties.Fleet.AntiVisionStrengthForModule) <= 0f)
                     {
-                        bool flag = false;
-                        bool flag2 = false;
+                        bool remainingShipHasAntiVision = false;
+                        bool someShipsRemain = false;
                         for (int j = 0; j < fleet.Ships.Count; j++)
                         {
                             Ship ship = fleet.Ships[j];
                             if (!ships.Contains(ship))
                             {
-                                flag2 = true;
+                                someShipsRemain = true;
                                 if (ship.GetPropertyValue(SimulationProperties.Fleet.AntiVisionStrengthForModule) > 0f)
                                 {
-                                    flag = true;
+                                    remainingShipHasAntiVision = true;
                                     break;
                                 }
                             }
                         }
                         // Example: an invisible fleet of three ships where the only anti-vision
-                        // ship is moved gives flag2 true and flag false, so the result is true.
-                        // Moving all three leaves nothing behind, so flag2 stays false and no
+                        // ship is moved gives someShipsRemain true and remainingShipHasAntiVision false, so the result is true.
+                        // Moving all three leaves nothing behind, so someShipsRemain stays false and no
                         // warning is raised.
-                        if (flag2 && !flag)
+                        if (someShipsRemain && !remainingShipHasAntiVision)
                         {
                             FleetsScreen.guidCache.Clear();
                             if (hero != null)
@@ -523,10 +523,10 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
             return false;
         }
         NodePosition nodePosition = this.SelectedGarrisons[0].NodePosition;
-        bool flag = false;
-        bool flag2 = true;
-        bool flag3 = false;
-        List<Ship> list = new List<Ship>();
+        bool hasHeroOnlyFleet = false;
+        bool allPrivateering = true;
+        bool anyPrivateering = false;
+        List<Ship> nonHeroShips = new List<Ship>();
         for (int i = 0; i < this.SelectedGarrisons.Count; i++)
         {
             Fleet fleet = this.SelectedGarrisons[i] as Fleet;
@@ -560,45 +560,45 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
                 Ship ship = fleet.Ships[j];
                 if (!(ship is HeroShip))
                 {
-                    list.Add(ship);
+                    nonHeroShips.Add(ship);
                 }
             }
-            // flag3 records whether any fleet is privateering and flag2 whether all are. Mixing
+            // anyPrivateering records whether any fleet is privateering and allPrivateering whether all are. Mixing
             // privateers with regular fleets is refused.
-            flag3 |= fleet.IsPrivateering;
-            flag2 &= fleet.IsPrivateering;
+            anyPrivateering |= fleet.IsPrivateering;
+            allPrivateering &= fleet.IsPrivateering;
             // A fleet whose ships are all gone but still holds a hero; such a fleet may merge with
             // one other fleet without the fleet-creation rules.
             if (fleet.ShipsCount == 0 && fleet.AssignedHero != null)
             {
-                flag = true;
+                hasHeroOnlyFleet = true;
             }
         }
-        if (flag3 && !flag2)
+        if (anyPrivateering && !allPrivateering)
         {
             failureInfo = new FailureInfo(FailureFlags.FleetIsPrivateers);
             return false;
         }
         // Exactly two fleets, one of which holds only a hero: the merge is allowed unless one of
         // the ships must always stay in its fleet.
-        if (this.SelectedGarrisons.Count == 2 && list.Count > 0 && flag)
+        if (this.SelectedGarrisons.Count == 2 && nonHeroShips.Count > 0 && hasHeroOnlyFleet)
         {
-            bool flag4 = false;
-            for (int k = 0; k < list.Count; k++)
+            bool hasShipAlwaysInSameFleet = false;
+            for (int k = 0; k < nonHeroShips.Count; k++)
             {
-                if (list[k].AlwaysInSameFleet)
+                if (nonHeroShips[k].AlwaysInSameFleet)
                 {
-                    flag4 = true;
+                    hasShipAlwaysInSameFleet = true;
                     break;
                 }
             }
-            if (!flag4)
+            if (!hasShipAlwaysInSameFleet)
             {
                 failureInfo = null;
                 return true;
             }
         }
-        return DepartmentOfDefense.CanCreateFleet(list, out failureInfo);
+        return DepartmentOfDefense.CanCreateFleet(nonHeroShips, out failureInfo);
     }
 
     /// <summary>
@@ -1257,41 +1257,41 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
             return;
         }
         this.RefreshGarrisonSelection();
-        // flag is whether the listed garrisons belong to the player, flag2 whether several are
-        // selected, flag3 whether the hero panel has something to show, flag4 whether the hangar
-        // alone is selected and flag5 whether a single automated fleet is selected.
-        bool flag = this.Garrisons.Count > 0 && this.Garrisons[0].Empire == Gui.PlayerEmpire;
-        bool flag2 = this.SelectedGarrisons.Count > 1;
-        bool flag3 = false;
-        if (flag)
+        // ownsGarrisons is whether the listed garrisons belong to the player, isMultipleSelection whether several are
+        // selected, hasHeroPanelContent whether the hero panel has something to show, isHangarOnlySelected whether the hangar
+        // alone is selected and isSingleAutomatedFleetSelected whether a single automated fleet is selected.
+        bool ownsGarrisons = this.Garrisons.Count > 0 && this.Garrisons[0].Empire == Gui.PlayerEmpire;
+        bool isMultipleSelection = this.SelectedGarrisons.Count > 1;
+        bool hasHeroPanelContent = false;
+        if (ownsGarrisons)
         {
-            flag3 = (this.DepartmentOfEducation.ActiveHeroes.Count > 0);
+            hasHeroPanelContent = (this.DepartmentOfEducation.ActiveHeroes.Count > 0);
         }
         else if (this.SelectedGarrisons.Count == 1)
         {
             Fleet fleet = this.SelectedGarrisons[0] as Fleet;
             if (fleet != null && fleet.AssignedHero != null)
             {
-                flag3 = true;
+                hasHeroPanelContent = true;
             }
         }
-        bool flag4 = this.SelectedGarrisons.Count == 1 && this.SelectedGarrisons[0] is Hangar;
-        bool flag5 = this.SelectedGarrisons.Count == 1 && this.SelectedGarrisons[0] is Fleet && ((Fleet)this.SelectedGarrisons[0]).IsAutomated;
+        bool isHangarOnlySelected = this.SelectedGarrisons.Count == 1 && this.SelectedGarrisons[0] is Hangar;
+        bool isSingleAutomatedFleetSelected = this.SelectedGarrisons.Count == 1 && this.SelectedGarrisons[0] is Fleet && ((Fleet)this.SelectedGarrisons[0]).IsAutomated;
         // Multi-selection and automated fleets hide the hero panel and show hero ships in the ship
         // list instead.
-        if (flag2 || flag5)
+        if (isMultipleSelection || isSingleAutomatedFleetSelected)
         {
             this.ShipsManagementPanel.AgeTransform.PixelMarginLeft = this.shipsManagementPanelLeftMarginWithHeroHidden;
             this.HeroAndShipsPanel.AgeTransform.Width = this.heroAndShipsPanelWidthWide * AgeUtils.CurrentUpscaleFactor();
             this.ShipsManagementPanel.ShowHeroShips = true;
         }
-        else if (flag4)
+        else if (isHangarOnlySelected)
         {
             this.ShipsManagementPanel.AgeTransform.PixelMarginLeft = this.shipsManagementPanelLeftMarginWithHeroHidden;
             this.HeroAndShipsPanel.AgeTransform.Width = this.heroAndShipsPanelWidthWide * AgeUtils.CurrentUpscaleFactor();
             this.ShipsManagementPanel.ShowHeroShips = false;
         }
-        else if (!flag3)
+        else if (!hasHeroPanelContent)
         {
             this.ShipsManagementPanel.AgeTransform.PixelMarginLeft = this.shipsManagementPanelLeftMarginWithHeroHidden;
             this.HeroAndShipsPanel.AgeTransform.Width = this.heroAndShipsPanelWidthWide * AgeUtils.CurrentUpscaleFactor();
@@ -1303,10 +1303,10 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
             this.HeroAndShipsPanel.AgeTransform.Width = this.heroAndShipsPanelWidthWide * AgeUtils.CurrentUpscaleFactor();
             this.ShipsManagementPanel.ShowHeroShips = false;
         }
-        this.SetPanelVisibilityAndRefresh(this.FleetActionsPanel, (flag || Gui.GuiService.DebugFullControlEnabled) && !flag5);
+        this.SetPanelVisibilityAndRefresh(this.FleetActionsPanel, (ownsGarrisons || Gui.GuiService.DebugFullControlEnabled) && !isSingleAutomatedFleetSelected);
         this.SetPanelVisibilityAndRefresh(this.FleetsManagementPanel, true);
         this.SetPanelVisibilityAndRefresh(this.HeroAndShipsPanel, true);
-        this.SetPanelVisibilityAndRefresh(this.FleetHeroPanel, flag3 && !flag2 && !flag4 && !flag5);
+        this.SetPanelVisibilityAndRefresh(this.FleetHeroPanel, hasHeroPanelContent && !isMultipleSelection && !isHangarOnlySelected && !isSingleAutomatedFleetSelected);
         this.SetPanelVisibilityAndRefresh(this.ShipsManagementPanel, true);
     }
 
@@ -1467,36 +1467,36 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
     {
         if (this.SelectedGarrisons.Count > 0)
         {
-            bool flag = false;
-            for (int i = 0; i < targets.Length && !flag; i++)
+            bool clickedSelectedContainer = false;
+            for (int i = 0; i < targets.Length && !clickedSelectedContainer; i++)
             {
                 IGalaxyGarrisonContainer galaxyGarrisonContainer = targets[i] as IGalaxyGarrisonContainer;
                 if (galaxyGarrisonContainer != null && this.selectedGalaxyGarrisonContainers.Contains(galaxyGarrisonContainer))
                 {
-                    flag = true;
+                    clickedSelectedContainer = true;
                 }
             }
-            if (flag)
+            if (clickedSelectedContainer)
             {
-                int num = 0;
-                while (num < this.Garrisons.Count && !this.SelectedGarrisons.Contains(this.Garrisons[num]))
+                int nextGarrisonIndex = 0;
+                while (nextGarrisonIndex < this.Garrisons.Count && !this.SelectedGarrisons.Contains(this.Garrisons[nextGarrisonIndex]))
                 {
-                    num++;
+                    nextGarrisonIndex++;
                 }
-                while (num < this.Garrisons.Count && this.SelectedGarrisons.Contains(this.Garrisons[num]))
+                while (nextGarrisonIndex < this.Garrisons.Count && this.SelectedGarrisons.Contains(this.Garrisons[nextGarrisonIndex]))
                 {
-                    num++;
+                    nextGarrisonIndex++;
                 }
-                // Example: with [Hangar, A, B, C] and C selected, num is 4, which wraps to 0. If
+                // Example: with [Hangar, A, B, C] and C selected, nextGarrisonIndex is 4, which wraps to 0. If
                 // the hangar is empty it moves on to 1, so A is selected.
-                num %= this.Garrisons.Count;
-                if (this.Garrisons[num] is Hangar && this.Garrisons[num].ShipsIncludingHeroCount == 0)
+                nextGarrisonIndex %= this.Garrisons.Count;
+                if (this.Garrisons[nextGarrisonIndex] is Hangar && this.Garrisons[nextGarrisonIndex].ShipsIncludingHeroCount == 0)
                 {
-                    num++;
-                    num %= this.Garrisons.Count;
+                    nextGarrisonIndex++;
+                    nextGarrisonIndex %= this.Garrisons.Count;
                 }
                 this.UnselectAllGarrisons();
-                this.SelectGarrison(this.Garrisons[num]);
+                this.SelectGarrison(this.Garrisons[nextGarrisonIndex]);
             }
         }
     }
