@@ -371,8 +371,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     {
         // Defaults with no shared node: all of basePath, then addedPath minus its first entry
         // (usually the position both routes start from).
-        int num = basePath.Length;
-        int num2 = 1;
+        int basePrefixLength = basePath.Length;
+        int addedPathStartIndex = 1;
         // pathCache is static and shared by all operations; the result is copied out by ToArray,
         // so it is not reentrant.
         HackingOperation.pathCache.Clear();
@@ -382,22 +382,22 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // Example: base A,B,C,D and added C,E,F. B is not in added, C is found at index 0 of
             // added? No: A is checked first and is absent, then B, then C at added index 0, giving
             // A,B plus C,E,F.
-            int num3 = HackingOperation.pathCache.LastIndexOf(basePath[i]);
-            if (num3 != -1)
+            int sharedNodeIndex = HackingOperation.pathCache.LastIndexOf(basePath[i]);
+            if (sharedNodeIndex != -1)
             {
-                num = i;
-                num2 = num3;
+                basePrefixLength = i;
+                addedPathStartIndex = sharedNodeIndex;
                 break;
             }
         }
 
         HackingOperation.pathCache.Clear();
-        for (int j = 0; j < num; j++)
+        for (int j = 0; j < basePrefixLength; j++)
         {
             HackingOperation.pathCache.Add(basePath[j]);
         }
 
-        for (int k = num2; k < addedPath.Length; k++)
+        for (int k = addedPathStartIndex; k < addedPath.Length; k++)
         {
             HackingOperation.pathCache.Add(addedPath[k]);
         }
@@ -505,15 +505,15 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         // Position). If the mothership now sits on the route, the route is cut there. Otherwise
         // positions already reached become a prefix the new path must not revisit.
         int i = 0;
-        int num = this.Steps.Length;
-        while (i < num)
+        int stepCount = this.Steps.Length;
+        while (i < stepCount)
         {
             HackingOperationStep hackingOperationStep = this.Steps[i];
             if (hackingOperationStep.GameNode.NodePosition == this.TargetMothership.NodePosition)
             {
                 this.nodePositionsCache.Add(hackingOperationStep.GameNode.NodePosition);
-                NodePosition[] array = this.nodePositionsCache.ToArray();
-                this.hackingService.RerouteHackingOperation(this, array, this.Target);
+                NodePosition[] reroutedPath = this.nodePositionsCache.ToArray();
+                this.hackingService.RerouteHackingOperation(this, reroutedPath, this.Target);
                 this.StopWaitingForMothership();
                 return;
             }
@@ -890,18 +890,18 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     // starts its timer; each later one waits on OnFinalized of the one just ahead
                     // of it.
                     List<HackingOperation> list = (!this.IsTraceOperation) ? this.TargetNode.HackingOperationsWaitingForOutcome : this.TargetNode.TraceOperationsWaitingForOutcome;
-                    int num = list.IndexOf(this);
-                    Game.Assert(num != -1, "{0} has been improperly completed.", new object[]
+                    int queueIndex = list.IndexOf(this);
+                    Game.Assert(queueIndex != -1, "{0} has been improperly completed.", new object[]
                     {
                         this
                     });
-                    if (num == 0)
+                    if (queueIndex == 0)
                     {
                         this.StartTimerIFN();
                     }
                     else
                     {
-                        this.hackingOperationDelayingOutcome = list[num - 1];
+                        this.hackingOperationDelayingOutcome = list[queueIndex - 1];
                         // The operation ahead must still be live, or its OnFinalized would never
                         // fire and this one would wait forever.
                         Game.Assert(!this.hackingOperationDelayingOutcome.IsFinalized);
@@ -956,13 +956,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
         Game.Assert(!this.IsFinalized);
         Empire empire = this.Start.Empire;
-        float num = empire.GetPropertyValue(this.NetProgressProperty);
+        float remainingProgress = empire.GetPropertyValue(this.NetProgressProperty);
         IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
         Game.AssertNotNull(service);
         // The loop ends when progress is spent, all steps are done, or a step has a non-positive
         // multiplier. 1E-45f is about the smallest positive float and guards against looping on
         // leftover rounding dust.
-        while (num > 1E-45f && this.currentStepIndex < this.Steps.Length)
+        while (remainingProgress > 1E-45f && this.currentStepIndex < this.Steps.Length)
         {
             HackingOperationStep hackingOperationStep = this.Steps[this.currentStepIndex];
             float speedMultiplier = hackingOperationStep.GetSpeedMultiplier(empire);
@@ -975,12 +975,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
             float requiredProgress = hackingOperationStep.GetRequiredProgress(empire);
             // Progress is converted per step by its speed multiplier. Leftover progress carries
-            // into the next step in the same turn: with num = 10, multiplier 2, Stock 4 and
-            // required 10, the step needs 6 = 3 raw progress, leaving num = 7 for the next step.
-            if (hackingOperationStep.Stock + num * speedMultiplier >= requiredProgress)
+            // into the next step in the same turn: with remainingProgress = 10, multiplier 2, Stock 4 and
+            // required 10, the step needs 6 = 3 raw progress, leaving remainingProgress = 7 for the next step.
+            if (hackingOperationStep.Stock + remainingProgress * speedMultiplier >= requiredProgress)
             {
-                float num2 = requiredProgress - hackingOperationStep.Stock;
-                num -= num2 / speedMultiplier;
+                float missingProgress = requiredProgress - hackingOperationStep.Stock;
+                remainingProgress -= missingProgress / speedMultiplier;
                 hackingOperationStep.Stock = requiredProgress;
                 hackingOperationStep.IsFinished = true;
                 if (hackingOperationStep is NodeHackingOperationStep)
@@ -1008,8 +1008,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             }
             else
             {
-                hackingOperationStep.Stock += num * speedMultiplier;
-                num = 0f;
+                hackingOperationStep.Stock += remainingProgress * speedMultiplier;
+                remainingProgress = 0f;
             }
         }
 
@@ -1189,7 +1189,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
         outcomeName = StaticString.Empty;
         parameter = StaticString.Empty;
-        int num = -1;
+        int bestPriority = -1;
         using (IEnumerator<HackingOperationOutcomeDefinition> enumerator = database.GetEnumerator())
         {
             while (enumerator.MoveNext())
@@ -1205,7 +1205,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     continue;
                 }
 
-                if (current.Priority <= num)
+                if (current.Priority <= bestPriority)
                 {
                     continue;
                 }
@@ -1244,7 +1244,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 }
 
                 outcomeName = current.Name;
-                num = current.Priority;
+                bestPriority = current.Priority;
             }
         }
     }
@@ -1370,29 +1370,29 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     /// </summary>
     public int GetLastReachedNodeStepIndex()
     {
-        int num = -1;
+        int nodeStepIndex = -1;
         for (int i = 0; i < this.Steps.Length; i++)
         {
             HackingOperationStep hackingOperationStep = this.Steps[i];
             if (!hackingOperationStep.IsFinished)
             {
-                num = i;
+                nodeStepIndex = i;
                 break;
             }
         }
 
-        while (num >= 0)
+        while (nodeStepIndex >= 0)
         {
-            NodeHackingOperationStep nodeHackingOperationStep = this.Steps[num] as NodeHackingOperationStep;
+            NodeHackingOperationStep nodeHackingOperationStep = this.Steps[nodeStepIndex] as NodeHackingOperationStep;
             if (nodeHackingOperationStep != null)
             {
                 break;
             }
 
-            num--;
+            nodeStepIndex--;
         }
 
-        return num;
+        return nodeStepIndex;
     }
 
     /// <summary>
@@ -1490,8 +1490,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // sits at an odd index 2k-1, which covers positions 0..k. With
             // lastReachedNodeStepIndex = 3 this gives 1 + 4/2 = 3, so new steps start at
             // newPositions[2]->newPositions[3].
-            int num = 1 + (lastReachedNodeStepIndex + 1) / 2;
-            for (int k = num; k < newPositions.Length; k++)
+            int firstNewPositionIndex = 1 + (lastReachedNodeStepIndex + 1) / 2;
+            for (int k = firstNewPositionIndex; k < newPositions.Length; k++)
             {
                 HackingOperationStep hackingOperationStep = new MoveHackingOperationStep(newPositions[k - 1], newPositions[k]);
                 hackingOperationStep.LoadGame(game);
@@ -1560,8 +1560,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     public bool PassesThrough(NodePosition nodePosition)
     {
         int i = 0;
-        int num = this.NodePositions.Length;
-        while (i < num)
+        int positionCount = this.NodePositions.Length;
+        while (i < positionCount)
         {
             if (this.NodePositions[i] == nodePosition)
             {
@@ -1659,8 +1659,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         }
 
         float propertyValue = this.Start.Empire.GetPropertyValue(this.NetProgressProperty);
-        float num = 0f;
-        float num2 = 0f;
+        float accumulatedProgress = 0f;
+        float totalRequiredProgress = 0f;
         for (int i = 0; i < this.Steps.Length; i++)
         {
             HackingOperationStep hackingOperationStep = this.Steps[i];
@@ -1672,13 +1672,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     return 2147483647;
                 }
 
-                num += hackingOperationStep.Stock / speedMultiplier;
-                num2 += hackingOperationStep.GetRequiredProgress(this.Start.Empire) / speedMultiplier;
+                accumulatedProgress += hackingOperationStep.Stock / speedMultiplier;
+                totalRequiredProgress += hackingOperationStep.GetRequiredProgress(this.Start.Empire) / speedMultiplier;
             }
         }
 
         // A progress value of 0 divides to infinity here.
-        return (int)Math.Ceiling((double)((num2 - num) / propertyValue));
+        return (int)Math.Ceiling((double)((totalRequiredProgress - accumulatedProgress) / propertyValue));
     }
 
     public ColonizedStarSystem GetColonyOnTargetNode()
