@@ -120,20 +120,20 @@ public class ShipsManagementPanel : GuiPanel
 	public static void RefreshRepairButton(AgeControlButton button, List<Ship> ships)
 	{
 		AgeTooltip ageTooltip = button.AgeTransform.AgeTooltip;
-		List<FailureInfo> list = new List<FailureInfo>();
-		float num;
-		button.Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out num, list);
+		List<FailureInfo> repairFailureInfos = new List<FailureInfo>();
+		float repairCost;
+		button.Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out repairCost, repairFailureInfos);
 		string content;
 		// An exact zero cost selects the no-cost wording.
-		if (num == 0f)
+		if (repairCost == 0f)
 		{
 			content = Gui.Localize("%FleetRepairNoCostDescription");
 		}
 		else
 		{
-			content = Gui.Localize("%FleetRepairDescription", new object[] { num.ToString(0, false, false)});
+			content = Gui.Localize("%FleetRepairDescription", new object[] { repairCost.ToString(0, false, false)});
 		}
-		ageTooltip.Content = Gui.FormatFailureInfos(content, list, Gui.Rounding.None);
+		ageTooltip.Content = Gui.FormatFailureInfos(content, repairFailureInfos, Gui.Rounding.None);
 	}
 
 	public override void Load()
@@ -264,8 +264,8 @@ public class ShipsManagementPanel : GuiPanel
 		this.GarrisonPanelsScrollView.OnPositionRecomputed();
 		// Tables stay disabled while viewing another empire's fleets; an empty selection counts as
 		// the player's own.
-		bool content = selectedGarrisons.Count <= 0 || selectedGarrisons[0].Empire == Gui.PlayerEmpire;
-		this.GarrisonPanelsTable.Enable = (Gui.GuiGameWindowService.IsCurrentClientStateReady() && content);
+		bool isOwnSelection = selectedGarrisons.Count <= 0 || selectedGarrisons[0].Empire == Gui.PlayerEmpire;
+		this.GarrisonPanelsTable.Enable = (Gui.GuiGameWindowService.IsCurrentClientStateReady() && isOwnSelection);
 		if (this.OnShipSelectionChanged != null)
 		{
 			this.OnShipSelectionChanged(this, new System.EventArgs());
@@ -282,17 +282,17 @@ public class ShipsManagementPanel : GuiPanel
 			this.OtherEmpireBanner.Visible = (Gui.PlayerEmpire != playerEmpire);
 			if (this.OtherEmpireBanner.Visible)
 			{
-				int num = 0;
+				int shipCount = 0;
 				for (int i = 0; i < selectedGarrisons.Count; i++)
 				{
-					num += selectedGarrisons[i].ShipsCount;
+					shipCount += selectedGarrisons[i].ShipsCount;
 				}
 				string key = null;
 				string key2 = null;
 				string leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				// Plural text for more than one ship across all selected garrisons; zero or one
 				// uses the singular wording.
-				if (num > 1)
+				if (shipCount > 1)
 				{
 					key = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
 					key2 = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
@@ -304,12 +304,12 @@ public class ShipsManagementPanel : GuiPanel
 				}
 				if (selectedGarrisons != null && selectedGarrisons.Count > 0)
 				{
-					GameEntityGUID[] array = new GameEntityGUID[selectedGarrisons.Count];
+					GameEntityGUID[] garrisonGuids = new GameEntityGUID[selectedGarrisons.Count];
 					for (int j = 0; j < selectedGarrisons.Count; j++)
 					{
-						array[j] = selectedGarrisons[j].GUID;
+						garrisonGuids[j] = selectedGarrisons[j].GUID;
 					}
-					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true);
+					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(garrisonGuids, Gui.PlayerEmpire, false, true);
 				}
 				else
 				{
@@ -317,7 +317,7 @@ public class ShipsManagementPanel : GuiPanel
 				}
 				this.OtherEmpireContent.Text = Gui.Localize(key, new object[]
 				{
-					num,
+					shipCount,
 					leaderAndFaction
 				});
 				// The tooltip gets the raw key, left for the tooltip to localize.
@@ -373,8 +373,8 @@ public class ShipsManagementPanel : GuiPanel
 		{
 			this.RefreshScrapSellButtons();
 		}
-		bool flag = this.GuiGarrisonsHandler == null || this.GuiGarrisonsHandler.SelectedGarrisons == null || this.GuiGarrisonsHandler.SelectedGarrisons.Count <= 0 || this.GuiGarrisonsHandler.SelectedGarrisons[0].Empire == Gui.PlayerEmpire;
-		this.ActionBanner.Enable = (Gui.GuiGameWindowService.IsCurrentClientStateReady() && flag);
+		bool isOwnSelection = this.GuiGarrisonsHandler == null || this.GuiGarrisonsHandler.SelectedGarrisons == null || this.GuiGarrisonsHandler.SelectedGarrisons.Count <= 0 || this.GuiGarrisonsHandler.SelectedGarrisons[0].Empire == Gui.PlayerEmpire;
+		this.ActionBanner.Enable = (Gui.GuiGameWindowService.IsCurrentClientStateReady() && isOwnSelection);
 	}
 
 	private void RefreshScrapSellButtons()
@@ -570,35 +570,35 @@ public class ShipsManagementPanel : GuiPanel
 			this.SelectAllButton.Visible = false;
 			this.SpecializeJuggernautButton.Visible = true;
 			JuggernautSpecializationModalWindow window = Gui.GuiService.GetWindow<JuggernautSpecializationModalWindow>(true);
-			bool flag = false;
-			List<FailureInfo> list = new List<FailureInfo>();
+			bool canSpecialize = false;
+			List<FailureInfo> specializationFailureInfos = new List<FailureInfo>();
 			foreach (GuiJuggernautSpecialization current in window.GuiSpecializations)
 			{
-				list.Clear();
+				specializationFailureInfos.Clear();
 				// Specialization counts as available if any option can run now, or fails for
 				// reasons other than a missing technology; it is unavailable only when every
 				// option is blocked by technology.
-				if (current.SpecializeJuggernautShipActionDefinition.CanBeExecuted(ship, list, null))
+				if (current.SpecializeJuggernautShipActionDefinition.CanBeExecuted(ship, specializationFailureInfos, null))
 				{
-					flag = true;
+					canSpecialize = true;
 					break;
 				}
-				bool flag2 = false;
-				foreach (FailureInfo current2 in list)
+				bool isBlockedByTechnology = false;
+				foreach (FailureInfo current2 in specializationFailureInfos)
 				{
 					if (current2.Flag == FailureInfo.TechnologyFlag)
 					{
-						flag2 = true;
+						isBlockedByTechnology = true;
 					}
 				}
-				if (!flag2)
+				if (!isBlockedByTechnology)
 				{
-					flag = true;
+					canSpecialize = true;
 					break;
 				}
 			}
 			StaticString failureFlag = null;
-			if (!flag)
+			if (!canSpecialize)
 			{
 				failureFlag = FailureFlags.NoJuggernautSpecializationAvailable;
 			}
@@ -648,7 +648,7 @@ public class ShipsManagementPanel : GuiPanel
 			this.CreateButton.Enable = false;
 			this.CreateButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromShipsDescription", failureInfo, Gui.Rounding.None);
 		}
-		bool flag = false;
+		bool hasHangarShipsSelected = false;
 		using (Dictionary<Garrison, List<Ship>>.Enumerator enumerator = this.selectedShipsPerGarrison.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -658,12 +658,12 @@ public class ShipsManagementPanel : GuiPanel
 				// selected and the button is usable; otherwise it is removed.
 				if (current.Key is Hangar)
 				{
-					flag = true;
+					hasHangarShipsSelected = true;
 					break;
 				}
 			}
 		}
-		if (flag && this.CreateButton.Visible && this.CreateButton.Enable)
+		if (hasHangarShipsSelected && this.CreateButton.Visible && this.CreateButton.Enable)
 		{
 			if (string.IsNullOrEmpty(this.createTutorialKey))
 			{
@@ -691,15 +691,15 @@ public class ShipsManagementPanel : GuiPanel
 	{
 		FailureInfo failureInfo;
 		List<Ship> selectedShips = this.GetSelectedShips(true);
-		float num = 0f;
+		float scrapValue = 0f;
 		for (int i = 0; i < selectedShips.Count; i++)
 		{
-			num += DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, selectedShips[i]);
+			scrapValue += DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, selectedShips[i]);
 		}
-		float num2 = 0f;
+		float totalManpower = 0f;
 		foreach (Ship current in selectedShips)
 		{
-			num2 += current.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+			totalManpower += current.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
 		}
 		// Each ship must pass CanScrapShip; the first failure disables the button and shows its
 		// reason, with the total scrap value and manpower as format arguments.
@@ -708,7 +708,7 @@ public class ShipsManagementPanel : GuiPanel
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out failureInfo))
 			{
 				this.ScrapButton.Enable = false;
-				this.ScrapButton.AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureInfo, Gui.Rounding.None), num.ToString(0, false, false), num2.ToString(0, false, false));
+				this.ScrapButton.AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureInfo, Gui.Rounding.None), scrapValue.ToString(0, false, false), totalManpower.ToString(0, false, false));
 				return;
 			}
 		}
@@ -717,11 +717,11 @@ public class ShipsManagementPanel : GuiPanel
 		if (selectedShips.Count > 0)
 		{
 			this.ScrapButton.Enable = true;
-			this.ScrapButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", new object[] { num.ToString(0, false, false), num2.ToString(0, false, false) });
+			this.ScrapButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", new object[] { scrapValue.ToString(0, false, false), totalManpower.ToString(0, false, false) });
 			return;
 		}
 		this.ScrapButton.Enable = false;
-		this.ScrapButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", new object[] { num.ToString(0, false, false), num2.ToString(0, false, false) }), (string)FailureFlags.NoShipsSelected, null, null, null, Gui.Rounding.None);
+		this.ScrapButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", new object[] { scrapValue.ToString(0, false, false), totalManpower.ToString(0, false, false) }), (string)FailureFlags.NoShipsSelected, null, null, null, Gui.Rounding.None);
 	}
 
 	private void RefreshSellButton()
@@ -766,7 +766,7 @@ public class ShipsManagementPanel : GuiPanel
 			// Shift range selection: with no previous click (GUID reset on garrison changes)
 			// selection starts on the first ship, so everything up to the clicked ship is
 			// selected.
-			bool flag = !this.lastClickedShipGUID.IsValid;
+			bool isInRange = !this.lastClickedShipGUID.IsValid;
 			// Walks ships in dictionary order across all selected garrisons, so a range can span
 			// several fleets; every ship outside the range is deselected.
 			foreach (Garrison current in this.selectedShipsPerGarrison.Keys)
@@ -774,27 +774,27 @@ public class ShipsManagementPanel : GuiPanel
 				for (int i = 0; i < current.Ships.Count; i++)
 				{
 					Ship ship = current.Ships[i];
-					bool flag2 = false;
+					bool openedRangeHere = false;
 					// Opening the range: whichever of the last-clicked ship or the clicked ship
 					// comes first starts it, so dragging up or down both work.
-					if (!flag)
+					if (!isInRange)
 					{
 						if (ship.GUID == this.lastClickedShipGUID || ship == shipItem.GuiShip.Ship)
 						{
-							flag = true;
-							flag2 = true;
+							isInRange = true;
+							openedRangeHere = true;
 						}
 					}
-					this.SelectShip(ship, flag);
+					this.SelectShip(ship, isInRange);
 					// Closing the range: the other endpoint is still selected and turns the flag
-					// off for following ships; flag2 stops the opening ship from closing the range
+					// off for following ships; openedRangeHere stops the opening ship from closing the range
 					// at once. Example: ships A B C D, last click B, shift-click D selects B, C
 					// and D.
-					if (!flag2 && flag)
+					if (!openedRangeHere && isInRange)
 					{
 						if (ship.GUID == this.lastClickedShipGUID || ship == shipItem.GuiShip.Ship)
 						{
-							flag = false;
+							isInRange = false;
 						}
 					}
 				}
