@@ -38,12 +38,12 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		public int CompareTo(TargetData other)
 		{
 			// Higher scores sort first, because the comparison is reversed (other against this).
-			int num = other.Score.CompareTo(Score);
-			if (num == 0)
+			int compareResult = other.Score.CompareTo(Score);
+			if (compareResult == 0)
 			{
-				num = Target.EncounterEntityGUID.CompareTo(other.Target.EncounterEntityGUID);
+				compareResult = Target.EncounterEntityGUID.CompareTo(other.Target.EncounterEntityGUID);
 			}
-			return num;
+			return compareResult;
 		}
 	}
 
@@ -178,9 +178,9 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		propertyValue *= simulation.RandomRange(GetPropertyValue(SimulationProperties.CitadelModule_Weapon.PreparationDurationFactorMin), GetPropertyValue(SimulationProperties.CitadelModule_Weapon.PreparationDurationFactorMax));
 		propertyValue = simulation.ClampDurationAccordingToDeltaTime(propertyValue);
 		// Target prediction assumes shooting starts once preparation ends.
-		double num = simulation.CurrentTime + (double)propertyValue;
-		double hitEstimatedTime = num;
-		IBattleSimulationTarget bestTarget = GetBestTarget(simulation.Targets, num, simulation.Obstacles, out hitEstimatedTime, out targetPredictedPosition);
+		double preparationEndTime = simulation.CurrentTime + (double)propertyValue;
+		double hitEstimatedTime = preparationEndTime;
+		IBattleSimulationTarget bestTarget = GetBestTarget(simulation.Targets, preparationEndTime, simulation.Obstacles, out hitEstimatedTime, out targetPredictedPosition);
 		if (bestTarget != null)
 		{
 			StartShootingPreparation(bestTarget, propertyValue, targetPredictedPosition, hitEstimatedTime, simulation);
@@ -228,9 +228,9 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 
 	private void UpdateSalvos(BattleSimulation simulation)
 	{
-		// The flag records whether a salvo child was removed, so that stats are refreshed once
+		// removedSalvo records whether a salvo child was removed, so that stats are refreshed once
 		// after the loops.
-		bool flag = false;
+		bool removedSalvo = false;
 		for (int i = 0; i < salvosBeingDestroyed.Count; i++)
 		{
 			salvosBeingDestroyed[i].PhaseUpdate(simulation);
@@ -244,7 +244,7 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 			// Decrementing the index after RemoveAt keeps the next element from being skipped.
 			salvosBeingDestroyed.RemoveAt(i);
 			i--;
-			flag = true;
+			removedSalvo = true;
 		}
 		for (int j = 0; j < activeSalvos.Count; j++)
 		{
@@ -262,7 +262,7 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 				j--;
 			}
 		}
-		if (flag)
+		if (removedSalvo)
 		{
 			Refresh(silent: false);
 		}
@@ -292,14 +292,14 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 			// The recovery time is the cooldown left after preparation and shooting have used part
 			// of it, floored at 0. For example, a cooldown of 10 with shooting 2 and preparation 3
 			// leaves 5. The base PreparationDuration is used here, not the randomised one.
-			float num = GetPropertyValue(SimulationProperties.CitadelModule_Weapon.Cooldown);
-			num -= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.ShootingDuration);
-			num -= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.PreparationDuration);
-			if (num < 0f)
+			float recoveryDuration = GetPropertyValue(SimulationProperties.CitadelModule_Weapon.Cooldown);
+			recoveryDuration -= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.ShootingDuration);
+			recoveryDuration -= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.PreparationDuration);
+			if (recoveryDuration < 0f)
 			{
-				num = 0f;
+				recoveryDuration = 0f;
 			}
-			SetCurrentStatus(WeaponStatus.Recovering, simulation.CurrentTime + (double)num);
+			SetCurrentStatus(WeaponStatus.Recovering, simulation.CurrentTime + (double)recoveryDuration);
 		}
 	}
 
@@ -369,20 +369,20 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 			// The hit time is the shooting start plus the travel time. When the travel time is
 			// zero or negative, a tiny 0.01 offset is used instead, so the hit always lands after
 			// the shot starts.
-			double num = shootingStartTime;
+			double estimatedHitTime = shootingStartTime;
 			if (propertyValue > 0f)
 			{
-				num += (double)propertyValue;
+				estimatedHitTime += (double)propertyValue;
 			}
 			else
 			{
-				num += 0.00999999977648258;
+				estimatedHitTime += 0.00999999977648258;
 			}
 			// The target's position is predicted at the hit moment and becomes the aim point of
 			// the salvo.
-			battleSimulationTarget.GetPositionAndRotationAtTime(num, out var position, out var _);
+			battleSimulationTarget.GetPositionAndRotationAtTime(estimatedHitTime, out var position, out var _);
 			float score = WeaponModuleDefinition.ComputeTargetScore(battleSimulationTarget, targetingSortingCriterionMultipliers);
-			validTargets.Add(new TargetData(battleSimulationTarget, num, position, score));
+			validTargets.Add(new TargetData(battleSimulationTarget, estimatedHitTime, position, score));
 		}
 		if (validTargets.Count == 0)
 		{
@@ -408,13 +408,13 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		// when the shot is cancelled in StartShooting.
 		target.AddTargeter();
 		currentTargetData = new ShootingData(simulation.GenerateActionId(), target, target.GetEntityToTargetAtTime(this, simulation.CurrentTime, targetHitTime), targetPredictedPosition, targetHitTime);
-		double num = simulation.CurrentTime + preparationDuration;
+		double preparationEndTime = simulation.CurrentTime + preparationDuration;
 		// Preparation never ends after the estimated hit time.
-		if (num > targetHitTime)
+		if (preparationEndTime > targetHitTime)
 		{
-			num = targetHitTime;
+			preparationEndTime = targetHitTime;
 		}
-		SetCurrentStatus(WeaponStatus.Preparation, num);
+		SetCurrentStatus(WeaponStatus.Preparation, preparationEndTime);
 		simulation.AddInstruction(new EncounterReportInstruction_PrepareCitadelAttack(simulation.CurrentTime, this, preparationDuration, currentTargetData.Target, currentTargetData.EstimatedSubTarget, currentTargetData.HitTime, currentTargetData.ActionId));
 	}
 
@@ -433,10 +433,10 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		BattleSimulationCitadelSalvo battleSimulationCitadelSalvo = new BattleSimulationCitadelSalvo(simulation.GenerateEncounterEntityGUID());
 		battleSimulationCitadelSalvo.Ignite(simulation, this, targetData.Target, targetData.EstimatedSubTarget);
 		AddChild(battleSimulationCitadelSalvo);
-		float num = simulation.RandomRange(0f, 1f);
+		float criticalHitRoll = simulation.RandomRange(0f, 1f);
 		// A critical hit applies only when the descriptor exists. For example, a roll of 0.2
 		// against a chance of 0.25 crits.
-		if (num <= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.CriticalHitChance) && CriticalHitDescriptor != null)
+		if (criticalHitRoll <= GetPropertyValue(SimulationProperties.CitadelModule_Weapon.CriticalHitChance) && CriticalHitDescriptor != null)
 		{
 			battleSimulationCitadelSalvo.AddDescriptor(CriticalHitDescriptor, silent: true);
 		}
@@ -445,19 +445,19 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		double currentTime = simulation.CurrentTime;
 		// The flight lasts at least 0.01, which keeps flightDuration above zero when the salvo
 		// divides by it.
-		double num2 = Math.Max(currentTime + 0.01, targetData.HitTime);
+		double hitTime = Math.Max(currentTime + 0.01, targetData.HitTime);
 		float propertyValue = targetData.Target.SimulationObject.GetPropertyValue(SimulationProperties.Ship.Evasion);
 		float propertyValue2 = battleSimulationCitadelSalvo.GetPropertyValue(SimulationProperties.CitadelModule_Weapon.Accuracy);
 		// The hit chance is accuracy minus target evasion, clamped to 0..1. For example, 0.9 - 0.3
 		// gives a 0.7 chance to hit.
 		float value = Mathf.Clamp01(propertyValue2 - propertyValue);
-		float num3 = simulation.RandomRange(0f, 1f);
+		float hitRoll = simulation.RandomRange(0f, 1f);
 		bool miss = true;
-		if (num3 <= value)
+		if (hitRoll <= value)
 		{
 			miss = false;
 		}
-		battleSimulationCitadelSalvo.Launch(miss, targetData.EstimatedPosition, currentTime, num2);
+		battleSimulationCitadelSalvo.Launch(miss, targetData.EstimatedPosition, currentTime, hitTime);
 		activeSalvos.Add(battleSimulationCitadelSalvo);
 		// The Shooting end time is measured from now, not from the hit time.
 		SetCurrentStatus(WeaponStatus.Shooting, simulation.CurrentTime + GetPropertyValue(SimulationProperties.CitadelModule_Weapon.ShootingDuration));
