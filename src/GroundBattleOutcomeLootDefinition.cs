@@ -59,14 +59,14 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 			{
 				// One transiting entry per affinity; the dictionary keys are unique, so the array
 				// holds no duplicate affinities.
-				TransitingPopulation[] array = new TransitingPopulation[this.populationsLootCache.Count];
-				int num = 0;
+				TransitingPopulation[] transitingPopulations = new TransitingPopulation[this.populationsLootCache.Count];
+				int populationIndex = 0;
 				foreach (KeyValuePair<StaticString, int> item in this.populationsLootCache)
 				{
-					array[num] = new TransitingPopulation(item.Key, item.Value, false);
-					num++;
+					transitingPopulations[populationIndex] = new TransitingPopulation(item.Key, item.Value, false);
+					populationIndex++;
 				}
-				Order order = new OrderSendAutomatedShip(groundBattle.AttackerEmpire.Index, groundBattle.DefenderColonizedStarSystem.GUID, populationLootDestination.GUID, array, OrderSendAutomatedShip.AutomatedShipCostType.SystemPopulation);
+				Order order = new OrderSendAutomatedShip(groundBattle.AttackerEmpire.Index, groundBattle.DefenderColonizedStarSystem.GUID, populationLootDestination.GUID, transitingPopulations, OrderSendAutomatedShip.AutomatedShipCostType.SystemPopulation);
 				serverPlayerController.PostOrder(order);
 			}
 		}
@@ -132,14 +132,14 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 			// 3.4 with floor rounding, while 12.9 shows as 12.
 			if ((double)evaluatedLootItem.Amount >= 0.1)
 			{
-				string arg = Gui.HighlightText(Gui.FormatAmount(evaluatedLootItem.Amount, true, Gui.Rounding.Floor, false, ((double)evaluatedLootItem.Amount < 10.0) ? 1 : 0));
+				string formattedAmount = Gui.HighlightText(Gui.FormatAmount(evaluatedLootItem.Amount, true, Gui.Rounding.Floor, false, ((double)evaluatedLootItem.Amount < 10.0) ? 1 : 0));
 				if (stringBuilder.Length > 0)
 				{
-					stringBuilder.AppendFormat("  {0}\u00A0{1}", arg, Gui.GetSymbolString(evaluatedLootItem.ResourceName, true, false));
+					stringBuilder.AppendFormat("  {0}\u00A0{1}", formattedAmount, Gui.GetSymbolString(evaluatedLootItem.ResourceName, true, false));
 				}
 				else
 				{
-					stringBuilder.AppendFormat("{0}\u00A0{1}", arg, Gui.GetSymbolString(evaluatedLootItem.ResourceName, true, false));
+					stringBuilder.AppendFormat("{0}\u00A0{1}", formattedAmount, Gui.GetSymbolString(evaluatedLootItem.ResourceName, true, false));
 				}
 			}
 		}
@@ -148,36 +148,36 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 		{
 			stringBuilder.Append("-");
 		}
-		string str = Gui.Localize(Gui.GetDescription(this.Name), new object[]
+		string outcomeDescription = Gui.Localize(Gui.GetDescription(this.Name), new object[]
 		{
 			Gui.GetLocalizedTitle(this.Name, false),
 			stringBuilder.ToString()
 		});
-		string text = string.Empty;
+		string populationLootText = string.Empty;
 		if (this.populationsLootCache.Count > 0)
 		{
 			ColonizedStarSystem populationLootDestination = this.GetPopulationLootDestination(groundBattle);
 			if (populationLootDestination != null)
 			{
-				StringBuilder stringBuilder2 = new StringBuilder();
+				StringBuilder populationLootBuilder = new StringBuilder();
 				foreach (KeyValuePair<StaticString, int> keyValuePair in this.populationsLootCache)
 				{
-					if (stringBuilder2.Length > 0)
+					if (populationLootBuilder.Length > 0)
 					{
-						stringBuilder2.AppendFormat("  ", new object[0]);
+						populationLootBuilder.AppendFormat("  ", new object[0]);
 					}
-					stringBuilder2.AppendFormat("{0}\u00A0{1}", Gui.HighlightText(Gui.FormatAmount((float)keyValuePair.Value, true, Gui.Rounding.Floor, false, 0)), Gui.GetSymbolString(keyValuePair.Key, false, false));
+					populationLootBuilder.AppendFormat("{0}\u00A0{1}", Gui.HighlightText(Gui.FormatAmount((float)keyValuePair.Value, true, Gui.Rounding.Floor, false, 0)), Gui.GetSymbolString(keyValuePair.Key, false, false));
 				}
-				text = Gui.Localize("%GroundBattleOutcomePopulationLootDescription", new object[]
+				populationLootText = Gui.Localize("%GroundBattleOutcomePopulationLootDescription", new object[]
 				{
 					Gui.HighlightText(populationLootDestination.LocalizedName),
-					stringBuilder2.ToString()
+					populationLootBuilder.ToString()
 				});
 			}
 		}
-		if (!string.IsNullOrEmpty(text))
+		if (!string.IsNullOrEmpty(populationLootText))
 		{
-			str = str + "\n" + text;
+			outcomeDescription = outcomeDescription + "\n" + populationLootText;
 		}
 		if (this.CaptureTraitors)
 		{
@@ -191,32 +191,32 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 				int populationCountByAffinity = agency.BestSystem.GetPopulationCountByAffinity(groundBattle.AttackerEmpire.Faction.MajorPopulationAffinity.Affinity);
 				// For example, 5 traitors against 3 matching population gives 3 captured and 2
 				// converted.
-				int num = Math.Min(traitorsCount, populationCountByAffinity);
-				str = str + "\n" + Gui.Localize("%GroundBattleOutcomeCaptureTraitorsDescription", new object[]
+				int capturedTraitorsCount = Math.Min(traitorsCount, populationCountByAffinity);
+				outcomeDescription = outcomeDescription + "\n" + Gui.Localize("%GroundBattleOutcomeCaptureTraitorsDescription", new object[]
 				{
 					traitorsCount,
-					num,
+					capturedTraitorsCount,
 					agency.BestSystem.LocalizedName
 				});
-				int num2 = traitorsCount - num;
-				if (num2 > 0)
+				int convertedTraitorsCount = traitorsCount - capturedTraitorsCount;
+				if (convertedTraitorsCount > 0)
 				{
 					IHackingService service = Services.GetService<IHackingService>();
 					Game.AssertNotNull(service);
 					// The gain cache is cleared because FillResourcesGainFromPopulationLoss adds
 					// to the dictionary it is given.
 					this.resourcesGainCache.Clear();
-					agency.FillResourcesGainFromPopulationLoss(num2, this.resourcesGainCache);
+					agency.FillResourcesGainFromPopulationLoss(convertedTraitorsCount, this.resourcesGainCache);
 					if (this.resourcesGainCache.Count > 0)
 					{
-						StringBuilder stringBuilder3 = new StringBuilder();
-						foreach (KeyValuePair<StaticString, float> keyValuePair2 in this.resourcesGainCache)
+						StringBuilder resourcesGainBuilder = new StringBuilder();
+						foreach (KeyValuePair<StaticString, float> resourceGain in this.resourcesGainCache)
 						{
-							stringBuilder3.AppendFormat(" {0}\u00A0{1}", Gui.FormatAmount(keyValuePair2.Value, true, Gui.Rounding.Floor, false, ((double)keyValuePair2.Value < 10.0) ? 1 : 0), Gui.GetSymbolString(keyValuePair2.Key, true, false));
+							resourcesGainBuilder.AppendFormat(" {0}\u00A0{1}", Gui.FormatAmount(resourceGain.Value, true, Gui.Rounding.Floor, false, ((double)resourceGain.Value < 10.0) ? 1 : 0), Gui.GetSymbolString(resourceGain.Key, true, false));
 						}
-						str = str + " " + Gui.Localize("%GroundBattleOutcomeCaptureTraitorsResourcesGainDescription", new object[]
+						outcomeDescription = outcomeDescription + " " + Gui.Localize("%GroundBattleOutcomeCaptureTraitorsResourcesGainDescription", new object[]
 						{
-							stringBuilder3
+							resourcesGainBuilder
 						});
 					}
 				}
@@ -225,22 +225,22 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 		string formattedLosses = this.GetFormattedLosses(groundBattle);
 		if (!string.IsNullOrEmpty(formattedLosses))
 		{
-			str = str + "\n" + formattedLosses;
+			outcomeDescription = outcomeDescription + "\n" + formattedLosses;
 		}
 		string formattedOwnershipLoss = this.GetFormattedOwnershipLoss(groundBattle);
 		if (!string.IsNullOrEmpty(formattedOwnershipLoss))
 		{
-			str = str + "\n" + formattedOwnershipLoss;
+			outcomeDescription = outcomeDescription + "\n" + formattedOwnershipLoss;
 		}
 		string formattedTemporaryEffect = this.GetFormattedTemporaryEffect(groundBattle);
 		if (!string.IsNullOrEmpty(formattedTemporaryEffect))
 		{
-			str = str + "\n" + formattedTemporaryEffect;
+			outcomeDescription = outcomeDescription + "\n" + formattedTemporaryEffect;
 		}
 		string formattedMovementLoss = this.GetFormattedMovementLoss(groundBattle);
 		if (!string.IsNullOrEmpty(formattedMovementLoss))
 		{
-			str = str + "\n" + formattedMovementLoss;
+			outcomeDescription = outcomeDescription + "\n" + formattedMovementLoss;
 		}
 		float propertyValue = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
 		float propertyValue2 = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerRecoveredAfterLoot);
@@ -250,13 +250,13 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 		// shows 0.25.
 		if (propertyValue2 > 0f && propertyValue2 > propertyValue && propertyValue3 > 0f)
 		{
-			float num3 = propertyValue2 / propertyValue3;
-			str = str + "\n" + Gui.Localize("%GroundBattleOutcomeManpowerRefillDescription", new object[]
+			float manpowerRefillRatio = propertyValue2 / propertyValue3;
+			outcomeDescription = outcomeDescription + "\n" + Gui.Localize("%GroundBattleOutcomeManpowerRefillDescription", new object[]
 			{
-				num3.ToString(0, true, false)
+				manpowerRefillRatio.ToString(0, true, false)
 			});
 		}
-		return str;
+		return outcomeDescription;
 	}
 
 	public override void PostDeserialization()
@@ -286,28 +286,28 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 			ColonizedStarSystem defenderColonizedStarSystem = groundBattle.DefenderColonizedStarSystem;
 			// Systems tied to a mothership report that mothership's population as PopulationCount;
 			// other systems use their movable population.
-			int num = (defenderColonizedStarSystem is ExploitedStarSystem) ? ((ExploitedStarSystem)defenderColonizedStarSystem).Mothership.PopulationCount : defenderColonizedStarSystem.MovablePopulationCount;
+			int populationCount = (defenderColonizedStarSystem is ExploitedStarSystem) ? ((ExploitedStarSystem)defenderColonizedStarSystem).Mothership.PopulationCount : defenderColonizedStarSystem.MovablePopulationCount;
 			InterpreterContext interpreterContext = GroundBattleOutcomeDefinition.PrerequisiteContext.InterpreterContext;
 			interpreterContext.Register("DefenderColonizedStarSystem", defenderColonizedStarSystem.SimulationObject);
 			interpreterContext.Register("DestructibleImprovementsCount", defenderColonizedStarSystem.GetDestructibleImprovementsCount());
-			interpreterContext.Register("PopulationCount", num);
+			interpreterContext.Register("PopulationCount", populationCount);
 			interpreterContext.Register("MovablePopulationCount", defenderColonizedStarSystem.MovablePopulationCount);
 			interpreterContext.Register("AttackerEmpire", groundBattle.AttackerEmpire.SimulationObject);
 			interpreterContext.Register("DefenderEmpire", groundBattle.DefenderEmpire.SimulationObject);
 			for (int i = 0; i < this.ResourceLootItems.Length; i++)
 			{
 				GroundBattleOutcomeLootDefinition.LootableResource lootableResource = this.ResourceLootItems[i];
-				float num2;
-				float num3;
+				float resourceStock;
+				float resourceNet;
 				// A resource the defender has no stock entry for is skipped entirely.
-				if (agency.TryGetResourceStockAndNet(defenderColonizedStarSystem, lootableResource.ResourceName, out num2, out num3))
+				if (agency.TryGetResourceStockAndNet(defenderColonizedStarSystem, lootableResource.ResourceName, out resourceStock, out resourceNet))
 				{
-					interpreterContext.Register("DefenderResourceStock", num2);
-					interpreterContext.Register("DefenderResourceNet", num3);
+					interpreterContext.Register("DefenderResourceStock", resourceStock);
+					interpreterContext.Register("DefenderResourceNet", resourceNet);
 					try
 					{
-						float num4 = (float)Interpreter.Execute(lootableResource.FormulaTokens, interpreterContext);
-						Game.Assert(num4 >= 0f, "{0} is trying to give {1} to {2}.", new object[]
+						float lootAmount = (float)Interpreter.Execute(lootableResource.FormulaTokens, interpreterContext);
+						Game.Assert(lootAmount >= 0f, "{0} is trying to give {1} to {2}.", new object[]
 						{
 							this.Name,
 							lootableResource.ResourceName,
@@ -315,7 +315,7 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 						});
 						if (lootableResource.StealFromOtherEmpire)
 						{
-							Game.Assert(num4 <= num2, "{0} is trying to steal more {1} than what {2} owns.", new object[]
+							Game.Assert(lootAmount <= resourceStock, "{0} is trying to steal more {1} than what {2} owns.", new object[]
 							{
 								this.Name,
 								lootableResource.ResourceName,
@@ -324,9 +324,9 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 						}
 						// Zero and near-zero results are dropped, so loot holds only positive
 						// amounts.
-						if (num4 > float.Epsilon)
+						if (lootAmount > float.Epsilon)
 						{
-							loot.Add(new GroundBattleOutcomeLootDefinition.EvaluatedLootItem(lootableResource.ResourceName, num4, lootableResource.StealFromOtherEmpire));
+							loot.Add(new GroundBattleOutcomeLootDefinition.EvaluatedLootItem(lootableResource.ResourceName, lootAmount, lootableResource.StealFromOtherEmpire));
 						}
 					}
 					catch (Exception e)
@@ -341,33 +341,33 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 				try
 				{
 					// The population formula result is rounded to the nearest whole population.
-					int num5 = Mathf.RoundToInt((float)Interpreter.Execute(this.PopulationLootItem.FormulaTokens, interpreterContext));
-					Game.Assert(num5 >= 0, "{0} is trying to take negative populations from {1}.", new object[]
+					int populationLeftToLoot = Mathf.RoundToInt((float)Interpreter.Execute(this.PopulationLootItem.FormulaTokens, interpreterContext));
+					Game.Assert(populationLeftToLoot >= 0, "{0} is trying to take negative populations from {1}.", new object[]
 					{
 						this.Name,
 						defenderColonizedStarSystem
 					});
-					Game.Assert(num5 <= defenderColonizedStarSystem.MovablePopulationCount, "{0} is trying to take too many populations from {1}.", new object[]
+					Game.Assert(populationLeftToLoot <= defenderColonizedStarSystem.MovablePopulationCount, "{0} is trying to take too many populations from {1}.", new object[]
 					{
 						this.Name,
 						defenderColonizedStarSystem
 					});
-					List<Population> list = new List<Population>();
+					List<Population> lootedPopulations = new List<Population>();
 					// Population is taken group by group, starting with the lowest score or
 					// highest count. Each chosen group is excluded from the next pick; the loop
 					// stops early when no group remains.
-					while (num5 > 0)
+					while (populationLeftToLoot > 0)
 					{
-						Population populationWithLowestScoreOrHighestCount = DepartmentOfTheInterior.GetPopulationWithLowestScoreOrHighestCount<Population>(defenderColonizedStarSystem, list);
+						Population populationWithLowestScoreOrHighestCount = DepartmentOfTheInterior.GetPopulationWithLowestScoreOrHighestCount<Population>(defenderColonizedStarSystem, lootedPopulations);
 						if (populationWithLowestScoreOrHighestCount == null || populationWithLowestScoreOrHighestCount.Count <= 0)
 						{
 							break;
 						}
 						// For example, taking 5 from groups of 3 and 4 gives 3 and then 2.
-						int num6 = Math.Min(num5, populationWithLowestScoreOrHighestCount.Count);
-						populationsLoot[populationWithLowestScoreOrHighestCount.Affinity] = num6;
-						num5 -= num6;
-						list.Add(populationWithLowestScoreOrHighestCount);
+						int lootedPopulationCount = Math.Min(populationLeftToLoot, populationWithLowestScoreOrHighestCount.Count);
+						populationsLoot[populationWithLowestScoreOrHighestCount.Affinity] = lootedPopulationCount;
+						populationLeftToLoot -= lootedPopulationCount;
+						lootedPopulations.Add(populationWithLowestScoreOrHighestCount);
 					}
 				}
 				catch (Exception e2)
