@@ -109,14 +109,14 @@ public class DisplacementSystemAction : StarSystemAction
 	{
 		base.Deserialize(reader);
 		this.NewColonizedStarSystemGUID = reader.ReadUInt64();
-		int num = DisplacementSystemAction.ReadGUIDCount(reader);
-		this.NewPlanetGUIDs = new GameEntityGUID[num];
+		int guidCount = DisplacementSystemAction.ReadGUIDCount(reader);
+		this.NewPlanetGUIDs = new GameEntityGUID[guidCount];
 		for (int i = 0; i < this.NewPlanetGUIDs.Length; i++)
 		{
 			this.NewPlanetGUIDs[i] = reader.ReadUInt64();
 		}
-		num = DisplacementSystemAction.ReadGUIDCount(reader);
-		this.NewColonizedPlanetGUIDs = new GameEntityGUID[num];
+		guidCount = DisplacementSystemAction.ReadGUIDCount(reader);
+		this.NewColonizedPlanetGUIDs = new GameEntityGUID[guidCount];
 		for (int j = 0; j < this.NewColonizedPlanetGUIDs.Length; j++)
 		{
 			this.NewColonizedPlanetGUIDs[j] = reader.ReadUInt64();
@@ -191,91 +191,91 @@ public class DisplacementSystemAction : StarSystemAction
 		// Seeded from galaxy seed plus turn so every client shuffles improvements the same way.
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)(game.Galaxy.Seed + (uint)game.Turn));
 		float destructionPercentage = this.DisplacementSystemActionDefinition.GetDestructionPercentage(colonizedStarSystem.Empire, beacon);
-		List<StarSystemImprovementDefinition> list = new List<StarSystemImprovementDefinition>();
-		Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
+		List<StarSystemImprovementDefinition> destroyedImprovements = new List<StarSystemImprovementDefinition>();
+		Dictionary<StaticString, int> lostPopulations = new Dictionary<StaticString, int>();
 		// Floor of count times percentage, e.g. 7 improvements at 0.3 gives 2.
-		int num = Mathf.FloorToInt((float)colonizedStarSystem.StarSystemImprovements.Count * destructionPercentage);
-		if (num > 0)
+		int destroyedImprovementCount = Mathf.FloorToInt((float)colonizedStarSystem.StarSystemImprovements.Count * destructionPercentage);
+		if (destroyedImprovementCount > 0)
 		{
-			List<StarSystemImprovement> list2 = new List<StarSystemImprovement>(colonizedStarSystem.StarSystemImprovements);
-			list2.Shuffle(random);
+			List<StarSystemImprovement> destructibleImprovements = new List<StarSystemImprovement>(colonizedStarSystem.StarSystemImprovements);
+			destructibleImprovements.Shuffle(random);
 			// Walking backwards lets entries be removed or moved to the end without skipping any;
 			// indestructible ones drop out and ones with unique tags go last, so they are chosen
 			// only when nothing else is left.
-			for (int i = list2.Count - 1; i >= 0; i--)
+			for (int i = destructibleImprovements.Count - 1; i >= 0; i--)
 			{
-				StarSystemImprovement starSystemImprovement = list2[i];
+				StarSystemImprovement starSystemImprovement = destructibleImprovements[i];
 				if (starSystemImprovement.StarSystemImprovementDefinition.Tags.Contains(StarSystemImprovementDefinition.Indestructible))
 				{
-					list2.RemoveAt(i);
+					destructibleImprovements.RemoveAt(i);
 				}
 				else if (starSystemImprovement.StarSystemImprovementDefinition.HasUniqueTags)
 				{
-					list2.RemoveAt(i);
-					list2.Add(starSystemImprovement);
+					destructibleImprovements.RemoveAt(i);
+					destructibleImprovements.Add(starSystemImprovement);
 				}
 			}
-			num = Mathf.Min(num, list2.Count);
-			for (int j = 0; j < num; j++)
+			destroyedImprovementCount = Mathf.Min(destroyedImprovementCount, destructibleImprovements.Count);
+			for (int j = 0; j < destroyedImprovementCount; j++)
 			{
-				StarSystemImprovement starSystemImprovement2 = list2[j];
-				list.Add(starSystemImprovement2.StarSystemImprovementDefinition);
+				StarSystemImprovement starSystemImprovement2 = destructibleImprovements[j];
+				destroyedImprovements.Add(starSystemImprovement2.StarSystemImprovementDefinition);
 				colonizedStarSystem.RemoveStarSystemImprovement(starSystemImprovement2, true);
 			}
 		}
-		int num2 = Mathf.FloorToInt((float)colonizedStarSystem.PopulationCount * destructionPercentage);
-		if (num2 > 0)
+		int populationLoss = Mathf.FloorToInt((float)colonizedStarSystem.PopulationCount * destructionPercentage);
+		if (populationLoss > 0)
 		{
-			int num3 = 0;
-			List<DisplacementSystemAction.PopulationCount> list3 = new List<DisplacementSystemAction.PopulationCount>();
+			int movablePopulationCount = 0;
+			List<DisplacementSystemAction.PopulationCount> populationCounts = new List<DisplacementSystemAction.PopulationCount>();
 			foreach (KeyValuePair<StaticString, Population> item in colonizedStarSystem.PopulationsByAffinity)
 			{
 				PopulationDefinition populationDefinition = item.Value.PopulationDefinition;
 				if (!populationDefinition.IsInvincible && !populationDefinition.IsUnmovable)
 				{
-					num3 += item.Value.Count;
-					list3.Add(new DisplacementSystemAction.PopulationCount(item.Key, Mathf.FloorToInt((float)item.Value.Count)));
+					movablePopulationCount += item.Value.Count;
+					populationCounts.Add(new DisplacementSystemAction.PopulationCount(item.Key, Mathf.FloorToInt((float)item.Value.Count)));
 				}
 			}
 			// Invincible and unmovable populations are never taken, so the loss is capped by what
 			// is left.
-			num2 = Mathf.Min(num2, num3);
-			if (num2 > 0)
+			populationLoss = Mathf.Min(populationLoss, movablePopulationCount);
+			if (populationLoss > 0)
 			{
 				// Each affinity loses the same share, rounded down, e.g. 5 of 20 is 0.25, so 9 and
 				// 11 give 2 and 2.
-				float num4 = (float)num2 / (float)num3;
-				int num5 = 0;
-				for (int k = 0; k < list3.Count; k++)
+				float lossRatio = (float)populationLoss / (float)movablePopulationCount;
+				int assignedLoss = 0;
+				for (int k = 0; k < populationCounts.Count; k++)
 				{
-					DisplacementSystemAction.PopulationCount populationCount = list3[k];
-					populationCount.Count = Mathf.FloorToInt((float)populationCount.Count * num4);
-					num5 += populationCount.Count;
+					DisplacementSystemAction.PopulationCount populationCount = populationCounts[k];
+					populationCount.Count = Mathf.FloorToInt((float)populationCount.Count * lossRatio);
+					assignedLoss += populationCount.Count;
 				}
-				int num6 = 0;
+				int roundRobinIndex = 0;
 				// Shortfalls from rounding are handed out one at a time round-robin to affinities
 				// still under their size; the earlier cap keeps this from looping forever, e.g. 4
 				// of 5 becomes 5.
-				while (num5 < num2)
+				while (assignedLoss < populationLoss)
 				{
-					int count = colonizedStarSystem.PopulationsByAffinity[list3[num6].Affinity].Count;
-					if (list3[num6].Count < count)
+					int count = colonizedStarSystem.PopulationsByAffinity[populationCounts[roundRobinIndex].Affinity].Count;
+					if (populationCounts[roundRobinIndex].Count < count)
 					{
-						list3[num6].Count++;
-						num5++;
+						populationCounts[roundRobinIndex].Count++;
+						assignedLoss++;
 					}
-					num6++;
-					num6 %= list3.Count;
+					roundRobinIndex++;
+					roundRobinIndex %= populationCounts.Count;
 				}
 				DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 				Game.AssertNotNull(agency);
-				for (int l = 0; l < list3.Count; l++)
+				for (int l = 0; l < populationCounts.Count; l++)
 				{
-					DisplacementSystemAction.PopulationCount populationCount2 = list3[l];
+					DisplacementSystemAction.PopulationCount populationCount2 = populationCounts[l];
 					if (populationCount2.Count > 0)
 					{
 						agency.TransferPopulationOnStarSystem(colonizedStarSystem, populationCount2.Affinity, -populationCount2.Count, null, false, null);
-						dictionary.Add(populationCount2.Affinity, populationCount2.Count);
+						lostPopulations.Add(populationCount2.Affinity, populationCount2.Count);
 					}
 				}
 			}
@@ -283,7 +283,7 @@ public class DisplacementSystemAction : StarSystemAction
 		IEventService service = Services.GetService<IEventService>();
 		if (service != null)
 		{
-			service.Notify(new EventDisplacementReport(empire, colonizedStarSystem, list, dictionary));
+			service.Notify(new EventDisplacementReport(empire, colonizedStarSystem, destroyedImprovements, lostPopulations));
 		}
 	}
 
