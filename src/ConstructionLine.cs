@@ -235,14 +235,14 @@ public class ConstructionLine : GuiBehaviour
 		{
 			int deltaTurns;
 			float max;
-			float num;
-			bool flag;
-			// deltaTurns is this construction's own cost in turns, num is its progress and max is
-			// its total cost. flag is false when prerequisites are no longer met.
-			DepartmentOfTheTreasury.GetRemainingTurns(this.colonizedStarSystem.Empire, this.Construction.ConstructionContext, this.Construction.ConstructibleElement, this.Construction.ConstructibleElement, this.Construction, previousConstructionSurplus, out deltaTurns, out num, out max, out flag, ConstructionFlags.PrerequisiteAsArray);
+			float progressStock;
+			bool prerequisitesMet;
+			// deltaTurns is this construction's own cost in turns, progressStock is its progress and max is
+			// its total cost. prerequisitesMet is false when prerequisites are no longer met.
+			DepartmentOfTheTreasury.GetRemainingTurns(this.colonizedStarSystem.Empire, this.Construction.ConstructionContext, this.Construction.ConstructibleElement, this.Construction.ConstructibleElement, this.Construction, previousConstructionSurplus, out deltaTurns, out progressStock, out max, out prerequisitesMet, ConstructionFlags.PrerequisiteAsArray);
 			// This is kept for RefreshBuyout, which disables buyout when prerequisites fail.
-			this.checkPrerequisites = flag;
-			if (!flag)
+			this.checkPrerequisites = prerequisitesMet;
+			if (!prerequisitesMet)
 			{
 				this.InvalidIcon.Visible = true;
 				this.TurnIcon.Visible = false;
@@ -263,26 +263,26 @@ public class ConstructionLine : GuiBehaviour
 				{
 					// int.MaxValue in turnOffset marks an earlier row as infinite. The offset is
 					// then left saturated, so every later row is blocked too.
-					bool flag2 = turnOffset < 2147483647;
+					bool wasOffsetFinite = turnOffset < 2147483647;
 					if (turnOffset < 2147483647)
 					{
 						turnOffset = ((long)turnOffset + deltaTurns >= 2147483647L) ? 2147483647 : turnOffset + deltaTurns;
 					}
 					// A construction is never shown finishing in fewer than one turn. For example,
 					// an offset of 3 plus a delta of 0 shows 3, and a total of 0 shows 1.
-					int num2 = Mathf.Max(1, turnOffset);
-					this.remainingTurns = num2;
+					int displayedTurns = Mathf.Max(1, turnOffset);
+					this.remainingTurns = displayedTurns;
 					if (this.remainingTurns < 2147483647)
 					{
-						this.RemainingTurnLabel.Text = ConstructionLine.FormatNumberOfTurns(num2);
+						this.RemainingTurnLabel.Text = ConstructionLine.FormatNumberOfTurns(displayedTurns);
 						this.TurnTooltip.Content = Gui.Localize("%ConstructionTurnsDescription", this.remainingTurns);
 					}
 					else
 					{
 						this.RemainingTurnLabel.Text = ConstructionLine.FormatNumberOfTurns(0);
-						// flag2 tells apart this row being unreachable from a row above blocking
+						// wasOffsetFinite tells apart this row being unreachable from a row above blocking
 						// it.
-						this.TurnTooltip.Content = (flag2 ? "%ConstructionTurnsNullIndustryDescription" : "%ConstructionTurnsBlockedByInfiniteDescription");
+						this.TurnTooltip.Content = (wasOffsetFinite ? "%ConstructionTurnsNullIndustryDescription" : "%ConstructionTurnsBlockedByInfiniteDescription");
 					}
 				}
 				else
@@ -295,11 +295,11 @@ public class ConstructionLine : GuiBehaviour
 				}
 				// The ratio is clamped to the range 0 to 1 and guards against dividing by zero.
 				// For example, 30 of 120 gives 25 percent.
-				float num3 = (max <= 0f) ? 0f : Mathf.Min(num / max, 1f);
-				this.Progress.Visible = (num3 > 0f);
+				float progressRatio = (max <= 0f) ? 0f : Mathf.Min(progressStock / max, 1f);
+				this.Progress.Visible = (progressRatio > 0f);
 				if (this.Progress.Visible)
 				{
-					this.Progress.PercentRight = 100f * num3;
+					this.Progress.PercentRight = 100f * progressRatio;
 				}
 			}
 		}
@@ -313,12 +313,12 @@ public class ConstructionLine : GuiBehaviour
 			buyoutButton.AgeTransform.Visible = false;
 			return;
 		}
-		float num = 0f;
+		float buyoutCost = 0f;
 		this.failureInfos.Clear();
 		// The resource name is built as "Empire" plus the button's resource, to match the Treasury
 		// resource names such as EmpireMoney.
-		StaticString staticString = "Empire" + buyoutButton.Resource.ToString();
-		bool flag = this.departmentOfTheTreasury.CanBuyout(this.Construction, staticString, this.colonizedStarSystem, out num, this.failureInfos, false);
+		StaticString buyoutResourceName = "Empire" + buyoutButton.Resource.ToString();
+		bool canBuyout = this.departmentOfTheTreasury.CanBuyout(this.Construction, buyoutResourceName, this.colonizedStarSystem, out buyoutCost, this.failureInfos, false);
 		for (int i = 0; i < this.failureInfos.Count; i++)
 		{
 			// These failures mean buyout is unavailable in principle, so the button is hidden
@@ -334,24 +334,24 @@ public class ConstructionLine : GuiBehaviour
 		if (this.remainingTurns <= 1)
 		{
 			this.failureInfos.Clear();
-			flag = false;
+			canBuyout = false;
 			FailureInfo.Add(FailureFlags.ConstructionWillBeFinishedNextTurn, this.failureInfos);
 		}
 		if (!this.checkPrerequisites)
 		{
 			this.failureInfos.Clear();
-			flag = false;
+			canBuyout = false;
 			FailureInfo.Add(FailureFlags.ConstructionNoLongerValid, this.failureInfos);
 		}
-		if (!flag)
+		if (!canBuyout)
 		{
 			buyoutButton.AgeTransform.Visible = true;
 			buyoutButton.AgeTransform.Enable = false;
-			if (staticString == DepartmentOfTheTreasury.Resources.EmpireMoney)
+			if (buyoutResourceName == DepartmentOfTheTreasury.Resources.EmpireMoney)
 			{
 				buyoutButton.Tooltip.Content = Gui.FormatFailureInfos("%ConstructionBuyoutDescription", this.failureInfos, Gui.Rounding.None);
 			}
-			else if (staticString == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
+			else if (buyoutResourceName == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
 			{
 				buyoutButton.Tooltip.Content = Gui.FormatFailureInfos("%ConstructionEmpirePointBuyoutDescription", this.failureInfos, Gui.Rounding.None);
 			}
@@ -370,18 +370,18 @@ public class ConstructionLine : GuiBehaviour
 					return;
 				}
 			}
-			buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(num), true, false, false);
+			buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(buyoutCost), true, false, false);
 		}
 		else
 		{
 			buyoutButton.AgeTransform.Visible = true;
 			buyoutButton.AgeTransform.Enable = true;
-			buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(num), true, false, false);
-			if (staticString == DepartmentOfTheTreasury.Resources.EmpireMoney)
+			buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(buyoutCost), true, false, false);
+			if (buyoutResourceName == DepartmentOfTheTreasury.Resources.EmpireMoney)
 			{
 				buyoutButton.Tooltip.Content = "%ConstructionBuyoutDescription";
 			}
-			else if (staticString == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
+			else if (buyoutResourceName == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
 			{
 				buyoutButton.Tooltip.Content = "%ConstructionEmpirePointBuyoutDescription";
 			}
