@@ -100,16 +100,16 @@ public class TechnologyStageItem : BaseTechnologyStageItem
 		TopArc.Radius = MaxRadius;
 		TopArc.MinAngle = MinAngle;
 		TopArc.MaxAngle = MaxAngle;
-		int num = 1;
+		int arcIndex = 1;
 		for (int i = 0; i < Arcs.Length; i++)
 		{
 			Arcs[i].MinAngle = MinAngle;
 			Arcs[i].MaxAngle = MaxAngle;
-			// Arcs sit at num/6 of the ring thickness, starting at 1/6. With 5 arcs they divide
+			// Arcs sit at arcIndex/6 of the ring thickness, starting at 1/6. With 5 arcs they divide
 			// the ring into six equal bands.
-			Arcs[i].Radius = MinRadius + (float)num / 6f * (MaxRadius - MinRadius);
+			Arcs[i].Radius = MinRadius + (float)arcIndex / 6f * (MaxRadius - MinRadius);
 			SetupArcModifiers(Arcs[i]);
-			num++;
+			arcIndex++;
 		}
 		BackgroundSector.MaxRadius = MaxRadius;
 		BackgroundSector.MinRadius = MinRadius;
@@ -176,11 +176,11 @@ public class TechnologyStageItem : BaseTechnologyStageItem
 		DeedItem.Bind(GuiTechnologyStage, GuiValueController, Empire);
 		// The marker sits at the middle radius and mid-angle of the sector, in viewport units.
 		// Angles run clockwise from straight up, hence the 90 minus angle and the minus on Y.
-		float num = ViewportNormalizedSize * 0.5f * 0.5f * (MinRadius + MaxRadius);
+		float deedRadius = ViewportNormalizedSize * 0.5f * 0.5f * (MinRadius + MaxRadius);
 		float f = 0.017453292f * (90f - 0.5f * (MinAngle + MaxAngle));
-		float num2 = Mathf.Round(ViewportNormalizedSize * 0.5f + num * Mathf.Cos(f));
-		float num3 = Mathf.Round(ViewportNormalizedSize * 0.5f - num * Mathf.Sin(f));
-		DeedItem.SetPosition(num2, num3);
+		float deedX = Mathf.Round(ViewportNormalizedSize * 0.5f + deedRadius * Mathf.Cos(f));
+		float deedY = Mathf.Round(ViewportNormalizedSize * 0.5f - deedRadius * Mathf.Sin(f));
+		DeedItem.SetPosition(deedX, deedY);
 		DeedItem.AgeTransform.Visible = true;
 	}
 
@@ -200,26 +200,26 @@ public class TechnologyStageItem : BaseTechnologyStageItem
 			component.UnlockSubcategory.MaxAngle = 360f;
 			// Icons are placed halfway between the inner edge and the first arc.
 			float ratio = 0.5f * (MinRadius + Arcs[0].Radius);
-			float num = ViewportNormalizedSize * 0.5f * MinRadius;
+			float innerRadius = ViewportNormalizedSize * 0.5f * MinRadius;
 			// This is an angular width in degrees that shrinks as the inner radius grows.
 			// 1375.0988 is 24 times 180/pi, so it equals the degrees of an arc 24 units long at
-			// radius num.
-			float num2 = 1375.0988f / num;
-			float num3 = 0.5f * (MinAngle + MaxAngle);
-			float num4 = num3 - 0.5f * num2;
-			float num5 = num3 + 0.5f * num2;
-			float num6 = num5 - num4;
+			// radius innerRadius.
+			float slotAngleWidth = 1375.0988f / innerRadius;
+			float centerAngle = 0.5f * (MinAngle + MaxAngle);
+			float slotMinAngle = centerAngle - 0.5f * slotAngleWidth;
+			float slotMaxAngle = centerAngle + 0.5f * slotAngleWidth;
+			float slotAngleSpan = slotMaxAngle - slotMinAngle;
 			float mainAngle = 0f;
 			// Even indices step clockwise past the centre slot and odd indices step anticlockwise.
 			// Each pair moves out by a further 0.65 slot widths, starting 0.27 slot widths past
 			// the slot edge.
 			if (index % 2 == 0)
 			{
-				mainAngle = num5 + num6 * (0.27f + 0.65f * (float)(index / 2));
+				mainAngle = slotMaxAngle + slotAngleSpan * (0.27f + 0.65f * (float)(index / 2));
 			}
 			else
 			{
-				mainAngle = num4 - num6 * (0.27f + 0.65f * (float)(index / 2));
+				mainAngle = slotMinAngle - slotAngleSpan * (0.27f + 0.65f * (float)(index / 2));
 			}
 			component.Bind(guiUnlock, Empire);
 			ComputeItemPosition(tableItem, mainAngle, ratio, 6f, 6f);
@@ -228,14 +228,14 @@ public class TechnologyStageItem : BaseTechnologyStageItem
 
 	private void ComputeItemPosition(AgeTransform ageTransform, float mainAngle, float ratio, float itemNormalizedWidth, float itemNormalizedHeight)
 	{
-		// num is half the viewport in pixels, where one normalized unit is 4 pixels times the
+		// halfViewportSize is half the viewport in pixels, where one normalized unit is 4 pixels times the
 		// upscale factor. Positions are then offset by half the item size so that the item is
 		// centred.
-		float num = 0.5f * ViewportNormalizedSize * 4f * AgeUtils.CurrentUpscaleFactor();
-		float num2 = num * ratio;
+		float halfViewportSize = 0.5f * ViewportNormalizedSize * 4f * AgeUtils.CurrentUpscaleFactor();
+		float itemRadius = halfViewportSize * ratio;
 		float f = 0.017453292f * (90f - mainAngle);
-		ageTransform.X = num + num2 * Mathf.Cos(f);
-		ageTransform.Y = num - num2 * Mathf.Sin(f);
+		ageTransform.X = halfViewportSize + itemRadius * Mathf.Cos(f);
+		ageTransform.Y = halfViewportSize - itemRadius * Mathf.Sin(f);
 		ageTransform.X -= itemNormalizedWidth * 0.5f * 4f * AgeUtils.CurrentUpscaleFactor();
 		ageTransform.Y -= itemNormalizedHeight * 0.5f * 4f * AgeUtils.CurrentUpscaleFactor();
 	}
