@@ -91,56 +91,56 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 
 	public string GetFidsiDelta(SimulationObject context, GuiSimulationProperty simulationProperty)
 	{
-		float num = 0f;
+		float totalValue = 0f;
 		for (int i = 0; i < this.TerraformationConstructible.Descriptors.Length; i++)
 		{
 			SimulationDescriptor descriptor = this.TerraformationConstructible.Descriptors[i];
 			// The sum covers every descriptor, whatever its type, for the requested property.
-			num += this.GetValueFromDescriptor(descriptor, simulationProperty);
+			totalValue += this.GetValueFromDescriptor(descriptor, simulationProperty);
 		}
 
 		// With a planet context, the values of the descriptors being replaced are subtracted,
 		// giving a net change; e.g. a new type adding 4 over an old one adding 3 shows +1.
 		if (context != null)
 		{
-			float num2 = num;
+			float netDelta = totalValue;
 			this.replacedDescriptors.Clear();
 			this.GetReplacedDescriptors(context, this.replacedDescriptors);
 			for (int j = 0; j < this.replacedDescriptors.Count; j++)
 			{
 				SimulationDescriptor descriptor2 = this.replacedDescriptors[j];
-				num2 -= this.GetValueFromDescriptor(descriptor2, simulationProperty);
+				netDelta -= this.GetValueFromDescriptor(descriptor2, simulationProperty);
 			}
 
-			string value = Gui.FormatAmount(num2, true, true, true);
-			string arg = string.Empty;
+			string value = Gui.FormatAmount(netDelta, true, true, true);
+			string colorTag = string.Empty;
 			// Values that round to zero are shown in neutral colour, so a change of 0.3 is not
 			// shown as growth.
-			if (Math.Round((double)num2) == 0.0)
+			if (Math.Round((double)netDelta) == 0.0)
 			{
-				arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
+				colorTag = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
 			}
-			else if (num2 > 0f)
+			else if (netDelta > 0f)
 			{
-				arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
+				colorTag = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
 			}
 			else
 			{
-				arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
+				colorTag = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
 			}
 
-			return arg + value + Gui.RevertString;
+			return colorTag + value + Gui.RevertString;
 		}
 		else
 		{
-			return Gui.FormatAmount(num, true, true, false);
+			return Gui.FormatAmount(totalValue, true, true, false);
 		}
 	}
 
 	public string GetPopulationDelta(SimulationObject context)
 	{
-		float num = 0f;
-		float num1 = context.GetPropertyValue(SimulationProperties.Planet.RawMaximumPopulation);
+		float populationDelta = 0f;
+		float maximumPopulation = context.GetPropertyValue(SimulationProperties.Planet.RawMaximumPopulation);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		// Both the size and the type descriptor must be on the planet; the asserts catch planets
 		// lacking either.
@@ -149,16 +149,16 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 		SimulationDescriptor simulationDescriptor = context.GetDescriptorFromType(GuiTerraformationConstructible.ReadOnlyPlanetType);
 		Gui.AssertNotNull(simulationDescriptor);
 		StaticString name = descriptorFromType.Name;
-		StaticString staticString = this.PlanetSize;
-		if (StaticString.IsNullOrEmpty(staticString))
-			staticString = name;
+		StaticString targetPlanetSize = this.PlanetSize;
+		if (StaticString.IsNullOrEmpty(targetPlanetSize))
+			targetPlanetSize = name;
 
-		StaticString b = simulationDescriptor.Name;
-		StaticString staticString1 = this.PlanetType;
-		if (StaticString.IsNullOrEmpty(staticString1))
-			staticString1 = b;
+		StaticString currentPlanetType = simulationDescriptor.Name;
+		StaticString targetPlanetType = this.PlanetType;
+		if (StaticString.IsNullOrEmpty(targetPlanetType))
+			targetPlanetType = currentPlanetType;
 
-		SimulationDescriptor value = database.GetValue(staticString);
+		SimulationDescriptor value = database.GetValue(targetPlanetSize);
 		Gui.AssertNotNull(value);
 
 		for (int i = 0; i < descriptorFromType.SimulationModifierDescriptors.Length; i++)
@@ -168,17 +168,17 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 				continue;
 			if (singleSimulationModifierDescriptor.TargetPropertyName != SimulationProperties.Planet.RawMaximumPopulation)
 				continue;
-			float f;
-			if (!float.TryParse(singleSimulationModifierDescriptor.Value, out f))
+			float modifierValue;
+			if (!float.TryParse(singleSimulationModifierDescriptor.Value, out modifierValue))
 				continue;
-			string propertyValue = singleSimulationModifierDescriptor.Path.ToString();
+			string modifierPath = singleSimulationModifierDescriptor.Path.ToString();
 			// A modifier counts when its path names the current type or names no type at all;
 			// modifiers bound to other types are left out.
-			if (propertyValue.Contains(b) || !propertyValue.Contains(GuiTerraformationConstructible.ReadOnlyPlanetType))
+			if (modifierPath.Contains(currentPlanetType) || !modifierPath.Contains(GuiTerraformationConstructible.ReadOnlyPlanetType))
 			{
 				// Removes the current size's population bonus, then the loop below adds the target
 				// size's bonus for the target type.
-				num -= f;
+				populationDelta -= modifierValue;
 			}
 		}
 
@@ -189,39 +189,39 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 				continue;
 			if (singleSimulationModifierDescriptor.TargetPropertyName != SimulationProperties.Planet.RawMaximumPopulation)
 				continue;
-			float f;
-			if (!float.TryParse(singleSimulationModifierDescriptor.Value, out f))
+			float modifierValue;
+			if (!float.TryParse(singleSimulationModifierDescriptor.Value, out modifierValue))
 				continue;
-			string propertyValue = singleSimulationModifierDescriptor.Path.ToString();
-			if (propertyValue.Contains(staticString1) || !propertyValue.Contains(GuiTerraformationConstructible.ReadOnlyPlanetType))
+			string modifierPath = singleSimulationModifierDescriptor.Path.ToString();
+			if (modifierPath.Contains(targetPlanetType) || !modifierPath.Contains(GuiTerraformationConstructible.ReadOnlyPlanetType))
 			{
-				num += f;
+				populationDelta += modifierValue;
 			}
 		}
 
 		// The displayed total is the raw current maximum plus the delta, e.g. 10 with a delta of
 		// -2 shows 8 (-2).
-		num1 += num;
+		maximumPopulation += populationDelta;
 
-		String arg = string.Empty;
-		if (Math.Round((double)num) == 0.0)
+		String colorTag = string.Empty;
+		if (Math.Round((double)populationDelta) == 0.0)
 		{
-			arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
+			colorTag = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
 		}
-		else if (num > 0f)
+		else if (populationDelta > 0f)
 		{
-			arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
+			colorTag = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
 		}
 		else
 		{
-			arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
+			colorTag = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
 		}
 
 		return string.Format("{0} [Population] {1}({2}){3}", new object[]
 		{
-			Gui.FormatAmount(num1, true, true, false),
-			arg,
-			Gui.FormatAmount(num, true, true, true),
+			Gui.FormatAmount(maximumPopulation, true, true, false),
+			colorTag,
+			Gui.FormatAmount(populationDelta, true, true, true),
 			Gui.RevertString
 		});
 	}
@@ -277,29 +277,29 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 		if (descriptor.SimulationModifierDescriptors == null)
 			return 0f;
 
-		float num = 0f;
+		float totalValue = 0f;
 		for (int i = 0; i < descriptor.SimulationModifierDescriptors.Length; i++)
 		{
 			SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = descriptor.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
 			if (singleSimulationModifierDescriptor == null || singleSimulationModifierDescriptor.TargetPropertyName != simulationProperty.Name)
 				continue;
 
-			float f;
-			if (!float.TryParse(singleSimulationModifierDescriptor.Value, out f))
+			float modifierValue;
+			if (!float.TryParse(singleSimulationModifierDescriptor.Value, out modifierValue))
 				continue;
 
 			// Additions count positive, multiplications are ignored, and any other operation
 			// counts as a subtraction.
 			if (singleSimulationModifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Addition)
 			{
-				num += f;
+				totalValue += modifierValue;
 			}
 			else if (singleSimulationModifierDescriptor.Operation != SimulationModifierDescriptor.ModifierOperation.Multiplication)
 			{
-				num -= f;
+				totalValue -= modifierValue;
 			}
 		}
 
-		return num;
+		return totalValue;
 	}
 }
