@@ -335,7 +335,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	/// </summary>
 	private bool EndTurnValidator(bool force)
 	{
-		bool flag = true;
+		bool canEndTurn = true;
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		global::Game.Assert(service != null);
 		if (service.ActivePlayerController.Empire == base.Empire && !force)
@@ -348,7 +348,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				// on. This keeps the reminder from firing every turn.
 				if (colonizedStarSystem.State == StarSystemState.Outpost && colonizedStarSystem.OutpostMigrationSource == null && colonizedStarSystem.TurnsSpentWithoutAColony % 5 == 0)
 				{
-					bool flag2 = false;
+					bool hasMigrationProvider = false;
 					for (int j = 0; j < this.ColonizedStarSystems.Count; j++)
 					{
 						ColonizedStarSystem colonizedStarSystem2 = this.ColonizedStarSystems[j];
@@ -356,22 +356,22 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						// actually emigrate to the outpost.
 						if (colonizedStarSystem2.CanEmigrateToOutpost(colonizedStarSystem, null))
 						{
-							flag2 = true;
+							hasMigrationProvider = true;
 							break;
 						}
 					}
-					if (flag2)
+					if (hasMigrationProvider)
 					{
 						this.eventService.Target.Notify(new EventOutpostHasNoMigrationProvider(this.empire, colonizedStarSystem));
-						flag = false;
+						canEndTurn = false;
 					}
 				}
 			}
 			// An unused time bubble also blocks the turn. NotifyUnusedTimeBubble returns true when
 			// it raised a notification.
-			flag &= !this.NotifyUnusedTimeBubble();
+			canEndTurn &= !this.NotifyUnusedTimeBubble();
 		}
-		return flag;
+		return canEndTurn;
 	}
 
 	/// <summary>
@@ -515,15 +515,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			yield break;
 		}
 		// Rounded up, so a fractional wait such as 0.2 turns still counts as 1 turn remaining.
-		int num = Mathf.CeilToInt(this.Empire.GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
+		int turnsBeforeFreeSuperColonization = Mathf.CeilToInt(this.Empire.GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
 		// Notifies only on the turn the free super colonization first becomes available. The flag
 		// on the next line keeps repeat turns silent.
-		if (num <= 0 && !this.superColonizationWasFree)
+		if (turnsBeforeFreeSuperColonization <= 0 && !this.superColonizationWasFree)
 		{
 			IEventService service = Services.GetService<IEventService>();
 			service.Notify(new EventEmpireFreeSuperColonization(this.empire));
 		}
-		this.superColonizationWasFree = (num <= 0);
+		this.superColonizationWasFree = (turnsBeforeFreeSuperColonization <= 0);
 		yield break;
 	}
 
@@ -586,8 +586,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 					ResourceStock populationBoostCost = service.GetPopulationBoostCost(this.empire, populationAffinityName);
 					// The cost is negated because the transfer check takes a signed amount and
 					// this is a withdrawal.
-					float num = -populationBoostCost.Stock;
-					if (this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, populationBoostCost.ResourceName, ref num))
+					float transferAmount = -populationBoostCost.Stock;
+					if (this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, populationBoostCost.ResourceName, ref transferAmount))
 					{
 						global::Game.Assert(this.eventService != null && this.eventService.IsAlive);
 						this.eventService.Target.Notify(new EventPopulationBoostAvailable(this.empire, populationAffinityName));
@@ -621,11 +621,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		// These flags decide the decolonize orders' options. The third argument is true only when
 		// neither outposts can be bought nor roots used.
-		bool flag = this.CanBuyOutposts;
-		bool flag2 = this.CanUseRoots();
+		bool canBuyOutposts = this.CanBuyOutposts;
+		bool canUseRoots = this.CanUseRoots();
 		for (int j = 0; j < this.pendingDecolonizations.Count; j++)
 		{
-			OrderDecolonize order = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !flag && !flag2, flag);
+			OrderDecolonize order = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !canBuyOutposts && !canUseRoots, canBuyOutposts);
 			this.empire.PlayerControllers.Server.PostOrder(order);
 		}
 		// Pending lists are cleared after their orders are posted, so each entry is sent once.
