@@ -146,9 +146,9 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 			{
 				return "-";
 			}
-			float num = 0f;
-			upkeepValues.TryGetValue(SimulationProperties.StarSystem.SystemMoneyUpkeep, out num);
-			return FloatExtensions.ToString(num, 0, false, false) + " [upkeepColored]";
+			float moneyUpkeep = 0f;
+			upkeepValues.TryGetValue(SimulationProperties.StarSystem.SystemMoneyUpkeep, out moneyUpkeep);
+			return FloatExtensions.ToString(moneyUpkeep, 0, false, false) + " [upkeepColored]";
 		}
 	}
 
@@ -156,14 +156,14 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	{
 		get
 		{
-			float num = 0f;
+			float totalUpkeep = 0f;
 			// The sum ranges over every entry in UpkeepValues, so a subclass that adds entries
 			// changes it.
 			foreach (KeyValuePair<StaticString, float> current in this.UpkeepValues)
 			{
-				num += current.Value;
+				totalUpkeep += current.Value;
 			}
-			return num;
+			return totalUpkeep;
 		}
 	}
 
@@ -204,25 +204,25 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	{
 		get
 		{
-			StaticString empty = StaticString.Empty;
+			StaticString strongestPoliticsName = StaticString.Empty;
 			IEnumerable<PopulationEventDefinition> populationEventDefinitions = this.Constructible.PopulationEventDefinitions;
 			if (populationEventDefinitions != null)
 			{
-				float num = 0f;
+				float highestPower = 0f;
 				foreach (PopulationEventDefinition current in populationEventDefinitions)
 				{
 					PopulationPoliticalEventDefinition populationPoliticalEventDefinition = current as PopulationPoliticalEventDefinition;
 					if (populationPoliticalEventDefinition != null)
 					{
-						if (populationPoliticalEventDefinition.Power > num)
+						if (populationPoliticalEventDefinition.Power > highestPower)
 						{
-							num = populationPoliticalEventDefinition.Power;
-							empty = populationPoliticalEventDefinition.PoliticsDefinition.Name;
+							highestPower = populationPoliticalEventDefinition.Power;
+							strongestPoliticsName = populationPoliticalEventDefinition.PoliticsDefinition.Name;
 						}
 					}
 				}
 			}
-			return empty;
+			return strongestPoliticsName;
 		}
 	}
 
@@ -320,26 +320,26 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	/// </summary>
 	public float GetEmpirePointGain(ICostResolutionContext costResolutionContext)
 	{
-		float num = 0f;
+		float empirePointGain = 0f;
 		if (this.Constructible.Costs != null)
 		{
 			for (int i = 0; i < this.Constructible.Costs.Length; i++)
 			{
 				float systemProduction = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Constructible, this.Constructible.Costs[i], null);
-				float num2;
-				if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, this.Constructible.Costs[i].ResourceName, systemProduction, costResolutionContext, out num2))
+				float convertedGain;
+				if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, this.Constructible.Costs[i].ResourceName, systemProduction, costResolutionContext, out convertedGain))
 				{
-					num += num2;
+					empirePointGain += convertedGain;
 				}
 			}
 		}
-		return num;
+		return empirePointGain;
 	}
 
 	public string GetEmpirePointGainString(ICostResolutionContext costResolutionContext)
 	{
-		float num = this.GetEmpirePointGain(costResolutionContext);
-		return "+" + Mathf.RoundToInt(num) + " [prestigeColored]";
+		float empirePointGain = this.GetEmpirePointGain(costResolutionContext);
+		return "+" + Mathf.RoundToInt(empirePointGain) + " [prestigeColored]";
 	}
 
 	public virtual string GetFinalCostsString(ICostResolutionContext costResolutionContext)
@@ -358,18 +358,18 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	/// </summary>
 	public float GetIndustryCost(ICostResolutionContext context)
 	{
-		float num = 0f;
+		float industryCost = 0f;
 		if (this.Constructible.Costs != null)
 		{
 			for (int i = 0; i < this.Constructible.Costs.Length; i++)
 			{
 				if (this.Constructible.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
 				{
-					num += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i], null);
+					industryCost += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i], null);
 				}
 			}
 		}
-		return num;
+		return industryCost;
 	}
 
 	public IEnumerable<SimulationDescriptor> GetDescriptorsInQueue()
