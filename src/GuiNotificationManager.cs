@@ -586,14 +586,14 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 
 	public void NavigateToNextNotification(GuiNotification fromNotification)
 	{
-		bool flag;
-		this.ProcessNotificationNavigation(fromNotification, 1, out flag, false);
+		bool unusedCanNavigate;
+		this.ProcessNotificationNavigation(fromNotification, 1, out unusedCanNavigate, false);
 	}
 
 	public void NavigateToPreviousNotification(GuiNotification fromNotification)
 	{
-		bool flag;
-		this.ProcessNotificationNavigation(fromNotification, -1, out flag, false);
+		bool unusedCanNavigate;
+		this.ProcessNotificationNavigation(fromNotification, -1, out unusedCanNavigate, false);
 	}
 
 	public void ShowGuiNotification(GuiNotification guiNotification)
@@ -655,15 +655,15 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		
 		if (playerEmpireGuiNotifications != null && playerEmpireGuiNotifications.Count > 0 && playerEmpireGuiNotifications.Contains(fromNotification))
 		{
-			int num = playerEmpireGuiNotifications.IndexOf(fromNotification);
-			// num2 receives the index after the shift, so it is the target position; num is also
-			// advanced but not read again. From index 2 with delta -1, num2 is 1; from index 0
-			// with delta -1, num2 is -1 and navigation is refused.
-			int num2 = num += delta;
+			int currentIndex = playerEmpireGuiNotifications.IndexOf(fromNotification);
+			// targetIndex receives the index after the shift, so it is the target position; currentIndex is also
+			// advanced but not read again. From index 2 with delta -1, targetIndex is 1; from index 0
+			// with delta -1, targetIndex is -1 and navigation is refused.
+			int targetIndex = currentIndex += delta;
 
 			// Only the bound in the direction of travel is checked, so delta must be nonzero; a
 			// delta of 0 passes neither test and navigation is never allowed.
-			if ((delta > 0 && playerEmpireGuiNotifications.Count > num2) || (delta < 0 && num2 >= 0))
+			if ((delta > 0 && playerEmpireGuiNotifications.Count > targetIndex) || (delta < 0 && targetIndex >= 0))
 			{
 				if (checkOnly)
 				{
@@ -675,7 +675,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 					// window; toggling the target then takes the else branch, hides every window
 					// and shows the target.
 					this.ToggleGuiNotification(fromNotification, false);
-					this.ToggleGuiNotification(playerEmpireGuiNotifications[num2], false);
+					this.ToggleGuiNotification(playerEmpireGuiNotifications[targetIndex], false);
 				}
 			}
 		}
@@ -859,11 +859,11 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 
 		List<GuiNotification> scanGuiNotificationsOfEmpire = scanGuiNotificationsByEmpireIndex[empire.Index];
 
-		// The main mapping is tried first, and flag records which table matched. A new
-		// notification goes into the main list when flag is true and into the scan list when it is
+		// The main mapping is tried first, and isMainNotification records which table matched. A new
+		// notification goes into the main list when isMainNotification is true and into the scan list when it is
 		// false, and only main-list notifications can auto-pop.
-		bool flag = this.guiNotificationTypeByEventType.TryGetValue(gameEvent.GetType(), out Type notificationType);
-		if (!flag)
+		bool isMainNotification = this.guiNotificationTypeByEventType.TryGetValue(gameEvent.GetType(), out Type notificationType);
+		if (!isMainNotification)
 		{
 			if (!this.scanGuiNotificationTypeByEventType.TryGetValue(gameEvent.GetType(), out notificationType))
 			{
@@ -906,7 +906,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 
 			// The lowercase AutoPopUp on the notification is checked together with ForceAutoPopup,
 			// which bypasses the player's setting.
-			if (flag)
+			if (isMainNotification)
 			{
 				InsertNotificationBasedOnPriority(guiNotificationsOfEmpire, guiNotification);
 			}
@@ -929,7 +929,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		// A popup appears only for the player's own main notifications and only when none is
 		// already current. This keeps a stream of events from replacing the notification the
 		// player is reading.
-		if (flag && empire == Gui.PlayerEmpire && this.CanShowNotifications && this.CurrentGuiNotification == null && (guiNotification.AutoPopUp || guiNotification.ForceAutoPopup))
+		if (isMainNotification && empire == Gui.PlayerEmpire && this.CanShowNotifications && this.CurrentGuiNotification == null && (guiNotification.AutoPopUp || guiNotification.ForceAutoPopup))
 		{
 			ToggleGuiNotification(guiNotification);
 		}
