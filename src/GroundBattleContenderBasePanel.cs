@@ -89,16 +89,16 @@ public class GroundBattleContenderBasePanel : GuiPanel
 	protected override void Refresh()
 	{
 		base.Refresh();
-		float num = 0f;
+		float ownershipPercent = 0f;
 		if (this.GroundBattle != null && this.GroundBattle.DefenderColonizedStarSystem != null)
 		{
 			// Ownership is a 0..1 fraction shown as a whole percent, rounded down. Example: 0.376
 			// is shown as 37%.
-			num = Mathf.Floor(this.GroundBattle.DefenderColonizedStarSystem.GetOwnership() * 100f);
+			ownershipPercent = Mathf.Floor(this.GroundBattle.DefenderColonizedStarSystem.GetOwnership() * 100f);
 		}
 		this.ManpowerLine.AgeTooltip.Content = Gui.Localize("%NotificationGroundBattleAssignedTroopsDescription", new object[]
 		{
-			Gui.HighlightText(num.ToString() + "%")
+			Gui.HighlightText(ownershipPercent.ToString() + "%")
 		});
 		this.ReinforcementLine.AgeTooltip.Content = Gui.Localize("%NotificationGroundBattleReserveTroopsDescription");
 		this.RefreshTroops();
@@ -110,40 +110,40 @@ public class GroundBattleContenderBasePanel : GuiPanel
 	/// </summary>
 	protected virtual void RefreshTroops()
 	{
-		List<GuiTroop> list = new List<GuiTroop>();
-		GroundBattleTroopType[] array = (GroundBattleTroopType[])Enum.GetValues(typeof(GroundBattleTroopType));
-		foreach (GroundBattleTroopType groundBattleTroopType in array)
+		List<GuiTroop> guiTroops = new List<GuiTroop>();
+		GroundBattleTroopType[] troopTypes = (GroundBattleTroopType[])Enum.GetValues(typeof(GroundBattleTroopType));
+		foreach (GroundBattleTroopType groundBattleTroopType in troopTypes)
 		{
-			list.Add(new GuiTroop(this.Empire, groundBattleTroopType, this.IsAttacker, this.IsOnLeft));
+			guiTroops.Add(new GuiTroop(this.Empire, groundBattleTroopType, this.IsAttacker, this.IsOnLeft));
 		}
-		this.TroopCellsTable.ReserveChildren(list.Count, this.TroopCellPrefab, "TroopCell");
-		this.TroopCellsTable.RefreshChildrenIList(list, new AgeTransform.RefreshTableItem<GuiTroop>(this.RefreshTroopCell));
+		this.TroopCellsTable.ReserveChildren(guiTroops.Count, this.TroopCellPrefab, "TroopCell");
+		this.TroopCellsTable.RefreshChildrenIList(guiTroops, new AgeTransform.RefreshTableItem<GuiTroop>(this.RefreshTroopCell));
 		// Cells first take the width of their count text plus 4 scaled pixels. The remaining width
 		// is then shared in proportion to MaxTroopCount. Example: 300 wide, text widths totalling
 		// 60, counts 3 and 1 gives extra space of 180 and 60.
 		this.TroopCellsTable.Width = this.TroopCellsGroup.Width;
 		if (this.TroopCellsTable.GetVisibleChildrenCount() > 0)
 		{
-			float num = 0f;
-			int num2 = 0;
+			float totalTextWidth = 0f;
+			int totalMaxTroopCount = 0;
 			foreach (TroopCell troopCell in this.TroopCellsTable.GetChildren<TroopCell>(true))
 			{
-				float num3 = troopCell.TroopCount.ComputeTextWidth(troopCell.TroopCount.Text, true) + 4f * AgeUtils.CurrentUpscaleFactor();
-				troopCell.AgeTransform.Width = num3;
-				num += num3;
-				num2 += troopCell.MaxTroopCount;
+				float textWidth = troopCell.TroopCount.ComputeTextWidth(troopCell.TroopCount.Text, true) + 4f * AgeUtils.CurrentUpscaleFactor();
+				troopCell.AgeTransform.Width = textWidth;
+				totalTextWidth += textWidth;
+				totalMaxTroopCount += troopCell.MaxTroopCount;
 			}
-			float num4 = this.TroopCellsTable.Width - num;
-			float num5 = 0f;
+			float extraWidth = this.TroopCellsTable.Width - totalTextWidth;
+			float tableWidth = 0f;
 			foreach (TroopCell troopCell2 in this.TroopCellsTable.GetChildren<TroopCell>(true))
 			{
 				// If every visible cell has a MaxTroopCount of 0, this divides 0 by 0 and gives
 				// NaN widths.
-				float num6 = (float)troopCell2.MaxTroopCount / (float)num2;
-				troopCell2.AgeTransform.Width += num4 * num6;
-				num5 += troopCell2.AgeTransform.Width;
+				float widthShare = (float)troopCell2.MaxTroopCount / (float)totalMaxTroopCount;
+				troopCell2.AgeTransform.Width += extraWidth * widthShare;
+				tableWidth += troopCell2.AgeTransform.Width;
 			}
-			this.TroopCellsTable.Width = num5;
+			this.TroopCellsTable.Width = tableWidth;
 			this.TroopCellsTable.ArrangeChildren(false);
 			this.NoTroopsGroup.Visible = false;
 		}
@@ -152,13 +152,13 @@ public class GroundBattleContenderBasePanel : GuiPanel
 			this.NoTroopsGroup.Visible = true;
 			this.NoTroopsBackground.TintColor = this.Empire.Color;
 			// With no visible cells, the label shows "0" followed by every troop type's symbol.
-			string text = "0 ";
-			for (int j = 0; j < array.Length; j++)
+			string noTroopsText = "0 ";
+			for (int j = 0; j < troopTypes.Length; j++)
 			{
-				GuiTroop guiTroop = new GuiTroop(this.Empire, array[j]);
-				text += guiTroop.CommonSymbolString;
+				GuiTroop guiTroop = new GuiTroop(this.Empire, troopTypes[j]);
+				noTroopsText += guiTroop.CommonSymbolString;
 			}
-			this.NoTroopsLabel.Text = text;
+			this.NoTroopsLabel.Text = noTroopsText;
 		}
 	}
 
