@@ -187,11 +187,11 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 		{
 			return;
 		}
-		int num = agency.ColonizedStarSystems.IndexOf(this.inspectedSystem);
+		int currentIndex = agency.ColonizedStarSystems.IndexOf(this.inspectedSystem);
 		// Wraps to the first system after the last; this always moves forward whatever the flag
 		// says.
-		int num2 = (num + 1) % agency.ColonizedStarSystems.Count;
-		Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(agency.ColonizedStarSystems[num2].Node.GUID);
+		int nextIndex = (currentIndex + 1) % agency.ColonizedStarSystems.Count;
+		Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(agency.ColonizedStarSystems[nextIndex].Node.GUID);
 		Gui.PlaySound(17017813u);
 	}
 
@@ -280,7 +280,7 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 	private void RefreshTradingOutput()
 	{
 		float propertyValue = this.inspectedSystem.GetPropertyValue(SimulationProperties.StarSystem.TradingRoutesSystemOutputBonus);
-		float num = 0f;
+		float totalOutput = 0f;
 		// With no output bonus the temporary values are not refreshed and the total stays zero,
 		// which hides the output group below.
 		if (propertyValue > float.Epsilon)
@@ -288,51 +288,51 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 			for (int i = 0; i < TradingResourcesProperties.Length; i++)
 			{
 				float propertyValue2 = this.inspectedSystem.GetPropertyValue(TradingResourcesProperties[i]) * propertyValue;
-				num += propertyValue2;
+				totalOutput += propertyValue2;
 				this.tradingOutputTmp[i] = propertyValue2;
 			}
 		}
 		// Hidden when the summed output is effectively zero, which also avoids dividing by zero
 		// when building the sector angles.
-		this.OutputGroup.Visible = num > float.Epsilon;
+		this.OutputGroup.Visible = totalOutput > float.Epsilon;
 		if (this.OutputGroup.Visible)
 		{
-			float num2 = 0f;
+			float currentAngle = 0f;
 			this.LeftOutputLabel.Text = string.Empty;
 			this.RightOutputLabel.Text = string.Empty;
 			for (int j = 0; j < TradingResourcesProperties.Length; j++)
 			{
 				StarSystemManagementScanViewFidsiSector starSystemManagementScanViewFidsiSector = this.tradingOutputSectors[j];
-				float num3 = num2;
+				float sectorStartAngle = currentAngle;
 				// Each sector spans its share of the total in degrees; with 30 and 10 the sectors
 				// run 0 to 270 and 270 to 360. The total is above float.Epsilon here, so the
 				// division is defined.
-				num2 += this.tradingOutputTmp[j] / num * 360f;
-				float num4 = num2;
-				starSystemManagementScanViewFidsiSector.Refresh(num3, num4);
+				currentAngle += this.tradingOutputTmp[j] / totalOutput * 360f;
+				float sectorEndAngle = currentAngle;
+				starSystemManagementScanViewFidsiSector.Refresh(sectorStartAngle, sectorEndAngle);
 				if (starSystemManagementScanViewFidsiSector.AgeTransform.Visible)
 				{
 					// The sector's mid angle decides the side: below 180 degrees its label goes on
 					// the right, otherwise on the left.
-					float num5 = (num3 + num4) * 0.5f;
-					string str = this.tradingOutputTmp[j].ToString(1, false, false) + " " + Gui.GetSymbolString(this.tradingOutputGuiElement[j], true);
-					if (num5 < 180f)
+					float sectorMidAngle = (sectorStartAngle + sectorEndAngle) * 0.5f;
+					string outputText = this.tradingOutputTmp[j].ToString(1, false, false) + " " + Gui.GetSymbolString(this.tradingOutputGuiElement[j], true);
+					if (sectorMidAngle < 180f)
 					{
 						if (!string.IsNullOrEmpty(this.RightOutputLabel.Text))
 						{
 							this.RightOutputLabel.Text += "\n";
 						}
-						this.RightOutputLabel.Text += str;
+						this.RightOutputLabel.Text += outputText;
 					}
 					else
 					{
 						if (!string.IsNullOrEmpty(this.LeftOutputLabel.Text))
 						{
-							str += "\n";
+							outputText += "\n";
 						}
 						// Left entries are prepended, so the left column lists sectors in reverse
 						// order, keeping each label near its slice as the angle grows.
-						this.LeftOutputLabel.Text = str + this.LeftOutputLabel.Text;
+						this.LeftOutputLabel.Text = outputText + this.LeftOutputLabel.Text;
 					}
 				}
 			}
