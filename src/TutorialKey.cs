@@ -54,20 +54,20 @@ public class TutorialKey : ISerializable
 	{
 		for (int i = 0; i < smaller.Length; i++)
 		{
-			TutorialKey tutorialKey = smaller[i];
-			bool flag = false;
+			TutorialKey requiredKey = smaller[i];
+			bool isCovered = false;
 			for (int j = 0; j < bigger.Length; j++)
 			{
-				TutorialKey tutorialKey2 = bigger[j];
-				if (!(tutorialKey2.Name != tutorialKey.Name))
+				TutorialKey availableKey = bigger[j];
+				if (!(availableKey.Name != requiredKey.Name))
 				{
-					if (tutorialKey2.Count >= tutorialKey.Count)
+					if (availableKey.Count >= requiredKey.Count)
 					{
-						flag = true;
+						isCovered = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!isCovered)
 			{
 				return false;
 			}
@@ -85,26 +85,26 @@ public class TutorialKey : ISerializable
 		{
 			return new TutorialKey[0];
 		}
-		Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
+		Dictionary<StaticString, int> countByTag = new Dictionary<StaticString, int>();
 		for (int i = 0; i < tags.Length; i++)
 		{
-			if (dictionary.ContainsKey(tags[i]))
+			if (countByTag.ContainsKey(tags[i]))
 			{
-				dictionary[tags[i]]++;
+				countByTag[tags[i]]++;
 			}
 			else
 			{
-				dictionary[tags[i]] = 1;
+				countByTag[tags[i]] = 1;
 			}
 		}
-		TutorialKey[] array = new TutorialKey[dictionary.Count];
-		int num = 0;
-		foreach (KeyValuePair<StaticString, int> keyValuePair2 in dictionary)
+		TutorialKey[] tutorialKeys = new TutorialKey[countByTag.Count];
+		int keyIndex = 0;
+		foreach (KeyValuePair<StaticString, int> tagCount in countByTag)
 		{
-			array[num] = new TutorialKey(keyValuePair2.Key, keyValuePair2.Value);
-			num++;
+			tutorialKeys[keyIndex] = new TutorialKey(tagCount.Key, tagCount.Value);
+			keyIndex++;
 		}
-		return array;
+		return tutorialKeys;
 	}
 
 	/// <summary>
@@ -114,21 +114,21 @@ public class TutorialKey : ISerializable
 	/// </summary>
 	public bool Contains(StaticString[] keys)
 	{
-		int num = 0;
+		int matchCount = 0;
 		if (!this.Inverted)
 		{
 			for (int i = 0; i < keys.Length; i++)
 			{
 				if (this.Name == keys[i])
 				{
-					num++;
-					if (num >= this.Count)
+					matchCount++;
+					if (matchCount >= this.Count)
 					{
 						break;
 					}
 				}
 			}
-			if (num < this.Count)
+			if (matchCount < this.Count)
 			{
 				return false;
 			}
@@ -139,14 +139,14 @@ public class TutorialKey : ISerializable
 			{
 				if (this.Name == keys[j])
 				{
-					num++;
-					if (num >= this.Count)
+					matchCount++;
+					if (matchCount >= this.Count)
 					{
 						break;
 					}
 				}
 			}
-			if (num >= this.Count)
+			if (matchCount >= this.Count)
 			{
 				return false;
 			}
