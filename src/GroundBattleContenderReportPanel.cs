@@ -26,27 +26,27 @@ public class GroundBattleContenderReportPanel : GroundBattleContenderBasePanel
 		// visibility depends on IsValid.
 		bool isValid = this.GroundBattle.BattleReport.IsValid;
 		this.ManpowerValueLabel.AgeTransform.Visible = isValid;
-		float num = Mathf.Round(this.GroundBattle.BattleReport.OpponentFinalManPowers[this.EmpireOpponentIndex]);
-		float num2 = Mathf.Round(this.GroundBattle.BattleReport.OpponentTotalManPowers[this.EmpireOpponentIndex]);
-		float num3 = Mathf.Ceil(this.GroundBattle.BattleReport.OpponentManPowerLimits[this.EmpireOpponentIndex]);
-		this.ManpowerValueLabel.Text = string.Format("{0}/{1} [manPower]", num.ToString(), num3.ToString());
+		float finalManpower = Mathf.Round(this.GroundBattle.BattleReport.OpponentFinalManPowers[this.EmpireOpponentIndex]);
+		float totalManpower = Mathf.Round(this.GroundBattle.BattleReport.OpponentTotalManPowers[this.EmpireOpponentIndex]);
+		float manpowerLimit = Mathf.Ceil(this.GroundBattle.BattleReport.OpponentManPowerLimits[this.EmpireOpponentIndex]);
+		this.ManpowerValueLabel.Text = string.Format("{0}/{1} [manPower]", finalManpower.ToString(), manpowerLimit.ToString());
 		// Reinforcements are total minus final manpower, floored at zero.
-		this.ReinforcementValueLabel.Text = string.Format("{0} [manPower]", Mathf.Clamp(num2 - num, 0f, float.PositiveInfinity).ToString());
-		float num4 = (!this.IsAttacker) ? this.GroundBattle.BattleReport.DefenderManpowerLimitFromGhosts : this.GroundBattle.BattleReport.AttackerManpowerLimitFromGhosts;
-		if (num4 > 0f)
+		this.ReinforcementValueLabel.Text = string.Format("{0} [manPower]", Mathf.Clamp(totalManpower - finalManpower, 0f, float.PositiveInfinity).ToString());
+		float manpowerLimitFromGhosts = (!this.IsAttacker) ? this.GroundBattle.BattleReport.DefenderManpowerLimitFromGhosts : this.GroundBattle.BattleReport.AttackerManpowerLimitFromGhosts;
+		if (manpowerLimitFromGhosts > 0f)
 		{
 			AgeTooltip ageTooltip = this.ManpowerLine.AgeTooltip;
 			// Appends to the tooltip that base.Refresh has just reset, so the text does not
 			// accumulate across refreshes.
 			ageTooltip.Content = ageTooltip.Content + "\n" + Gui.Localize("%NotificationGroundBattleAssignedTroopsFromGhostsDescription", new object[]
 			{
-				Gui.HighlightText(num4.ToString())
+				Gui.HighlightText(manpowerLimitFromGhosts.ToString())
 			});
 		}
 		this.DamageGauge.Refresh(this.GroundBattle.BattleReport, this.Empire, this.EmpireOpponentIndex);
 		this.DamageIcon.TintColor = this.Empire.Color;
-		string text = string.Format("%NotificationGroundBattleReport{0}TotalDamageDescription", (this.Empire == Gui.PlayerEmpire) ? "Player" : "Enemy");
-		this.DamageIcon.AgeTransform.AgeTooltip.Content = Gui.Localize(text, new object[]
+		string damageDescriptionKey = string.Format("%NotificationGroundBattleReport{0}TotalDamageDescription", (this.Empire == Gui.PlayerEmpire) ? "Player" : "Enemy");
+		this.DamageIcon.AgeTransform.AgeTooltip.Content = Gui.Localize(damageDescriptionKey, new object[]
 		{
 			Mathf.Floor(this.DamageGauge.TotalEffectiveDamage).ToString()
 		});
@@ -94,15 +94,15 @@ public class GroundBattleContenderReportPanel : GroundBattleContenderBasePanel
 		{
 			// The index is valid here only because base cells follow enum order, matching the
 			// report's per-type arrays.
-			int num = (!guiTroop.IsAttacker) ? this.GroundBattle.BattleReport.DefenderTroopTypeInitCounts[index] : this.GroundBattle.BattleReport.AttackerTroopTypeInitCounts[index];
-			int num2 = (!guiTroop.IsAttacker) ? this.GroundBattle.BattleReport.DefenderTroopTypeFinalCounts[index] : this.GroundBattle.BattleReport.AttackerTroopTypeFinalCounts[index];
+			int initialTroopCount = (!guiTroop.IsAttacker) ? this.GroundBattle.BattleReport.DefenderTroopTypeInitCounts[index] : this.GroundBattle.BattleReport.AttackerTroopTypeInitCounts[index];
+			int finalTroopCount = (!guiTroop.IsAttacker) ? this.GroundBattle.BattleReport.DefenderTroopTypeFinalCounts[index] : this.GroundBattle.BattleReport.AttackerTroopTypeFinalCounts[index];
 			// Troop types that started with no troops are hidden, and are therefore left out of
 			// the width layout.
-			if (num > 0)
+			if (initialTroopCount > 0)
 			{
 				component.AgeTransform.Visible = true;
-				component.MaxTroopCount = num;
-				component.Refresh(this.client, guiTroop, num, num2, TroopCell.TroopCountFormat.Report, this.IsOnLeft);
+				component.MaxTroopCount = initialTroopCount;
+				component.Refresh(this.client, guiTroop, initialTroopCount, finalTroopCount, TroopCell.TroopCountFormat.Report, this.IsOnLeft);
 			}
 			else
 			{
