@@ -90,16 +90,16 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 		base.Refresh();
 		this.BattleFlotillasPanel.Unbind();
 		this.BattleFlotillasPanel.Hide(true);
-		bool flag = this.EncounterGroup.HasRetreated();
-		bool flag1 = false;
+		bool hasRetreated = this.EncounterGroup.HasRetreated();
+		bool enemyHasRetreated = false;
 		if (this.EncounterGroup.Encounter != null && this.EncounterGroup.Encounter.GetEnemyGroup(this.EncounterGroup.Index) != null)
 		{
-			flag1 = this.EncounterGroup.Encounter.GetEnemyGroup(this.EncounterGroup.Index).HasRetreated();
+			enemyHasRetreated = this.EncounterGroup.Encounter.GetEnemyGroup(this.EncounterGroup.Index).HasRetreated();
 		}
 		// Each flotilla is marked when either side retreated. The second flag is set only when
 		// this group retreated with no escape node.
-		bool flag2 = flag1 || flag;
-		bool flag3 = this.EncounterGroup.HasRetreated() && this.EncounterGroup.GetMainGarrison().EstimatedEscapeNode == null;
+		bool anySideRetreated = enemyHasRetreated || hasRetreated;
+		bool failedRetreat = this.EncounterGroup.HasRetreated() && this.EncounterGroup.GetMainGarrison().EstimatedEscapeNode == null;
 		List<GuiFlotilla> guiFlotillas = new List<GuiFlotilla>();
 		for (int i = 0; i < this.EncounterGroup.Flotillas.Length; i++)
 		{
@@ -110,33 +110,33 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 				guiFlotillas.Add(new GuiFlotilla(this.EncounterGroup.Flotillas[i], i, (
 					from flotilla in this.EncounterGroup.Flotillas
 					where !flotilla.Reinforcement
-					select flotilla).Count<EncounterFlotilla>(), this.EncounterGroup.Status, flag2, flag3));
+					select flotilla).Count<EncounterFlotilla>(), this.EncounterGroup.Status, anySideRetreated, failedRetreat));
 			}
 		}
 		this.BattleFlotillasPanel.Bind(this.mainGuiBattleGarrisons, guiFlotillas, base.gameObject, this.OtherEmpire);
 		this.BattleFlotillasPanel.Show(true);
-		string str = Gui.Localize("%NotificationBattleReportResourcesEarnedDescription");
+		string honorTooltip = Gui.Localize("%NotificationBattleReportResourcesEarnedDescription");
 		this.resourcesEarned.Clear();
-		float num = this.EncounterGroup.Encounter.ComputeHonorGain(this.EncounterGroup.Leader.Empire);
+		float honorGain = this.EncounterGroup.Encounter.ComputeHonorGain(this.EncounterGroup.Leader.Empire);
 		// Zero honor adds no entry. Negative honor is listed without the breakdown.
-		if (this.EncounterGroup.Leader.Empire.CanUseHonor && num != 0f)
+		if (this.EncounterGroup.Leader.Empire.CanUseHonor && honorGain != 0f)
 		{
-			this.resourcesEarned.Add(Gui.GetSymbolString(SimulationProperties.Empire.NetEmpireHonor, true, false), num);
-			if (num > 0f)
+			this.resourcesEarned.Add(Gui.GetSymbolString(SimulationProperties.Empire.NetEmpireHonor, true, false), honorGain);
+			if (honorGain > 0f)
 			{
 				// The array is indexed by HonorComponentFormats, so it is expected to give one
 				// value per registry component, in the same order.
-				float[] fArray = this.EncounterGroup.Encounter.ComputeHonorGain(this.EncounterGroup.Leader.Empire, this.HonorComponents);
+				float[] honorComponentGains = this.EncounterGroup.Encounter.ComputeHonorGain(this.EncounterGroup.Leader.Empire, this.HonorComponents);
 				for (int i1 = 0; i1 < this.HonorComponentFormats.Length; i1++)
 				{
-					str = string.Concat(str, "\n", Gui.Localize(this.HonorComponentFormats[i1], new object[] { fArray[i1].ToString(1, false, false) }));
+					honorTooltip = string.Concat(honorTooltip, "\n", Gui.Localize(this.HonorComponentFormats[i1], new object[] { honorComponentGains[i1].ToString(1, false, false) }));
 				}
 				// A gain at or above the cap adds a warning line in the unaffordable-cost color.
-				if (num >= this.MaximumHonorGain)
+				if (honorGain >= this.MaximumHonorGain)
 				{
 					string maximumHonorText = Gui.Localize("%NotificationBattleReportMaximumHonorReachedFormat", new object[] { this.MaximumHonorGain });
 					var colorForAffordability = Gui.GetColor("UnaffordableCost", false);
-					str = string.Concat(str, "\n", Gui.ColorizeText(maximumHonorText, colorForAffordability));
+					honorTooltip = string.Concat(honorTooltip, "\n", Gui.ColorizeText(maximumHonorText, colorForAffordability));
 				}
 			}
 		}
@@ -183,18 +183,18 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 		if (this.resourcesEarned.Count > 0)
 		{
 			this.ResourcesEarnedTitleLabel.Visible = true;
-			string str1 = string.Empty;
+			string resourcesText = string.Empty;
 			foreach (KeyValuePair<string, float> keyValuePair in this.resourcesEarned)
 			{
 				// Amounts under 10 keep one decimal (7.5), and larger ones show none (12). Both
 				// are rounded down.
-				string str2 = Gui.FormatAmount(keyValuePair.Value, false, Gui.Rounding.Floor, false, (keyValuePair.Value < 10f ? 1 : 0));
-				str1 = string.Concat(str1, string.Format("{0}\u00A0{1}  ", Gui.HighlightText(str2), keyValuePair.Key));
+				string formattedAmount = Gui.FormatAmount(keyValuePair.Value, false, Gui.Rounding.Floor, false, (keyValuePair.Value < 10f ? 1 : 0));
+				resourcesText = string.Concat(resourcesText, string.Format("{0}\u00A0{1}  ", Gui.HighlightText(formattedAmount), keyValuePair.Key));
 			}
-			this.ResourcesEarnedTitleLabel.Text = Gui.Localize("%NotificationBattleReportResourcesEarnedTitle", new object[] { str1 });
+			this.ResourcesEarnedTitleLabel.Text = Gui.Localize("%NotificationBattleReportResourcesEarnedTitle", new object[] { resourcesText });
 			// The tooltip carrying the honor breakdown is attached to the resources label, so it
 			// is shown only when there is at least one entry.
-			this.ResourcesEarnedTitleLabel.AgeTransform.AgeTooltip.Content = str;
+			this.ResourcesEarnedTitleLabel.AgeTransform.AgeTooltip.Content = honorTooltip;
 		}
 		else
 		{
