@@ -96,28 +96,28 @@ public class BattleSimulationCitadelSalvo : BattleSimulationEntity, IEncounterEn
 			Destroy(simulation);
 			return;
 		}
-		double num = simulation.CurrentTime - LaunchTime;
-		// num2 is the fraction of the flight done. For example, 1.5 s into a 3 s flight gives 0.5.
-		float num2 = (float)(num / flightDuration);
-		float num3 = DistanceToTravel * num2;
-		// num4 is the distance left before this step and num5 the distance left after it. A shield
-		// whose radius lies in [num5, num4) was crossed during this step, so it is reported only
+		double elapsedTime = simulation.CurrentTime - LaunchTime;
+		// flightProgress is the fraction of the flight done. For example, 1.5 s into a 3 s flight gives 0.5.
+		float flightProgress = (float)(elapsedTime / flightDuration);
+		float distanceTravelledNow = DistanceToTravel * flightProgress;
+		// distanceLeftBefore is the distance left before this step and distanceLeftAfter the distance left after it. A shield
+		// whose radius lies in [distanceLeftAfter, distanceLeftBefore) was crossed during this step, so it is reported only
 		// once.
-		float num4 = DistanceToTravel - DistanceTravelled;
-		float num5 = DistanceToTravel - num3;
+		float distanceLeftBefore = DistanceToTravel - DistanceTravelled;
+		float distanceLeftAfter = DistanceToTravel - distanceTravelledNow;
 		for (int i = 0; i < Target.ShieldData.Count; i++)
 		{
 			// Shields whose owner has no maximum shield are ignored.
 			if (Target.ShieldData[i].IsActive && Target.ShieldData[i].ShieldOwner.SimulationObject.GetPropertyValue(SimulationProperties.Ship.MaximumShield) > float.Epsilon)
 			{
 				float shieldRadius = Target.ShieldData[i].ShieldRadius;
-				if (num5 <= shieldRadius && shieldRadius < num4)
+				if (distanceLeftAfter <= shieldRadius && shieldRadius < distanceLeftBefore)
 				{
 					simulation.RaiseBattleSimulationEvent(EncounterEventType.CitadelAttack_HitShield, this, Target.ShieldData[i].ShieldOwner);
 				}
 			}
 		}
-		DistanceTravelled = num3;
+		DistanceTravelled = distanceTravelledNow;
 		if (simulation.CurrentTime >= HitTime)
 		{
 			HitTarget(simulation);
@@ -131,12 +131,12 @@ public class BattleSimulationCitadelSalvo : BattleSimulationEntity, IEncounterEn
 
 	public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation)
 	{
-		double num = time - LaunchTime;
-		float d = (float)(num / flightDuration);
-		float d2 = DistanceToTravel * d;
+		double elapsedTime = time - LaunchTime;
+		float flightProgress = (float)(elapsedTime / flightDuration);
+		float distanceTravelledAtTime = DistanceToTravel * flightProgress;
 		// The motion is a straight line along the launch rotation, extrapolated linearly, so times
 		// past HitTime overshoot.
-		position = StartingPosition + Rotation * Vector3.forward * d2;
+		position = StartingPosition + Rotation * Vector3.forward * distanceTravelledAtTime;
 		rotation = Rotation;
 	}
 
