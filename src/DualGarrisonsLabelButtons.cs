@@ -28,8 +28,8 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 		this.HostileGarrisonsButton.MixedColor = Gui.GetColor("FleetChevronEnemy", false);
 		if (garrisons != null)
 		{
-			int num = 0;
-			int num2 = 0;
+			int friendlyShipCount = 0;
+			int hostileShipCount = 0;
 			for (int i = 0; i < garrisons.Count; i++)
 			{
 				Garrison garrison = garrisons[i];
@@ -46,25 +46,25 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 							this.friendlyGarrisons.Add(garrison);
 							// Hangars count ships only; other garrisons include the hero, so one
 							// hero with three ships counts as 4.
-							num += ((garrison is Hangar) ? garrison.ShipsCount : garrison.ShipsIncludingHeroCount);
+							friendlyShipCount += ((garrison is Hangar) ? garrison.ShipsCount : garrison.ShipsIncludingHeroCount);
 						}
 					}
 					else
 					{
 						Fleet fleet2 = garrison as Fleet;
-						bool flag = true;
+						bool isVisibleEnough = true;
 						// Hostile fleets below visibility level 2 for the player are left out;
 						// non-fleet hostile garrisons have no such check.
 						if (fleet2 != null && (int)fleet2.Visibility[Gui.PlayerEmpire as MajorEmpire] < 2)
 						{
-							flag = false;
+							isVisibleEnough = false;
 						}
 						if (fleet2 == null || !fleet2.IsAutomated)
 						{
-							if (flag)
+							if (isVisibleEnough)
 							{
 								this.hostileGarrisons.Add(garrison);
-								num2 += ((garrison is Hangar) ? garrison.ShipsCount : garrison.ShipsIncludingHeroCount);
+								hostileShipCount += ((garrison is Hangar) ? garrison.ShipsCount : garrison.ShipsIncludingHeroCount);
 							}
 						}
 					}
@@ -75,14 +75,14 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 				}
 			}
 			// Garrisons that are present but hold zero ships do not make a button visible.
-			if (num > 0 || num2 > 0)
+			if (friendlyShipCount > 0 || hostileShipCount > 0)
 			{
-				if (num > 0)
+				if (friendlyShipCount > 0)
 				{
 					this.FriendlyGarrisonsButton.Bind(this.friendlyGarrisons);
 					this.FriendlyGarrisonsButton.AgeTransform.Visible = true;
 				}
-				if (num2 > 0)
+				if (hostileShipCount > 0)
 				{
 					this.HostileGarrisonsButton.Bind(this.hostileGarrisons);
 					this.HostileGarrisonsButton.AgeTransform.Visible = true;
