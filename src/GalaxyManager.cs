@@ -47,76 +47,76 @@ public class GalaxyManager : GameAncillary, IGalaxyManagementService, IService
 			starSystemNode.RefreshDepletionFromOrbitingFleets();
 			for (int j = 0; j < starSystemNode.Planets.Count; j++)
 			{
-				SimulationObjectWrapper simulationObjectWrapper = null;
-				SimulationObjectWrapper simulationObjectWrapper2 = null;
-				SimulationObjectWrapper simulationObjectWrapper3 = null;
+				SimulationObjectWrapper reserveSource = null;
+				SimulationObjectWrapper basePlanet = null;
+				SimulationObjectWrapper ghostColonizedPlanet = null;
 				// On a colonized planet the colony is the source, and the base planet gets the
 				// same stock value. Otherwise the planet itself is the source.
 				if (starSystemNode.Planets[j].ColonizedPlanet != null)
 				{
-					simulationObjectWrapper = starSystemNode.Planets[j].ColonizedPlanet;
-					simulationObjectWrapper2 = starSystemNode.Planets[j];
+					reserveSource = starSystemNode.Planets[j].ColonizedPlanet;
+					basePlanet = starSystemNode.Planets[j];
 				}
 				else
 				{
-					simulationObjectWrapper = starSystemNode.Planets[j];
+					reserveSource = starSystemNode.Planets[j];
 				}
 				if (starSystemNode.Planets[j].GhostColonizedPlanet != null)
 				{
-					simulationObjectWrapper3 = starSystemNode.Planets[j].GhostColonizedPlanet;
+					ghostColonizedPlanet = starSystemNode.Planets[j].GhostColonizedPlanet;
 				}
-				bool flag = false;
+				bool stockChanged = false;
 				for (int k = 0; k < PlanetReserveDefinitions.Length; k++)
 				{
 					PlanetReserveDefinition planetReserveDefinition = PlanetReserveDefinitions[k];
-					if (!simulationObjectWrapper.HasProperty(planetReserveDefinition.StockPropertyName))
+					if (!reserveSource.HasProperty(planetReserveDefinition.StockPropertyName))
 					{
 						continue;
 					}
-					float propertyValue = simulationObjectWrapper.GetPropertyValue(planetReserveDefinition.StockPropertyName);
-					float num = propertyValue;
-					if (simulationObjectWrapper.HasProperty(planetReserveDefinition.PerTurnPropertyName))
+					float currentStock = reserveSource.GetPropertyValue(planetReserveDefinition.StockPropertyName);
+					float newStock = currentStock;
+					if (reserveSource.HasProperty(planetReserveDefinition.PerTurnPropertyName))
 					{
-						num += simulationObjectWrapper.GetPropertyValue(planetReserveDefinition.PerTurnPropertyName);
+						newStock += reserveSource.GetPropertyValue(planetReserveDefinition.PerTurnPropertyName);
 					}
-					if (simulationObjectWrapper.HasProperty(planetReserveDefinition.MinimumPropertyName))
+					if (reserveSource.HasProperty(planetReserveDefinition.MinimumPropertyName))
 					{
-						num = Math.Max(simulationObjectWrapper.GetPropertyValue(planetReserveDefinition.MinimumPropertyName), num);
+						newStock = Math.Max(reserveSource.GetPropertyValue(planetReserveDefinition.MinimumPropertyName), newStock);
 					}
-					if (simulationObjectWrapper.HasProperty(planetReserveDefinition.MaximumPropertyName))
+					if (reserveSource.HasProperty(planetReserveDefinition.MaximumPropertyName))
 					{
-						num = Math.Min(simulationObjectWrapper.GetPropertyValue(planetReserveDefinition.MaximumPropertyName), num);
+						newStock = Math.Min(reserveSource.GetPropertyValue(planetReserveDefinition.MaximumPropertyName), newStock);
 					}
 					// Writes and refreshes happen only when the clamped value differs, which
 					// avoids refreshing planets whose stock did not change.
-					if (!(propertyValue == num))
+					if (!(currentStock == newStock))
 					{
-						flag = true;
-						simulationObjectWrapper.SimulationObject.SetPropertyBaseValue(planetReserveDefinition.StockPropertyName, num);
-						if (simulationObjectWrapper2 != null)
+						stockChanged = true;
+						reserveSource.SimulationObject.SetPropertyBaseValue(planetReserveDefinition.StockPropertyName, newStock);
+						if (basePlanet != null)
 						{
-							simulationObjectWrapper2.SetPropertyBaseValue(planetReserveDefinition.StockPropertyName, num);
+							basePlanet.SetPropertyBaseValue(planetReserveDefinition.StockPropertyName, newStock);
 						}
-						if (simulationObjectWrapper3 != null)
+						if (ghostColonizedPlanet != null)
 						{
-							simulationObjectWrapper3.SetPropertyBaseValue(planetReserveDefinition.StockPropertyName, num);
+							ghostColonizedPlanet.SetPropertyBaseValue(planetReserveDefinition.StockPropertyName, newStock);
 						}
 					}
 				}
-				if (flag)
+				if (stockChanged)
 				{
 					// Only the source refresh processes secondary objects.
-					simulationObjectWrapper.Refresh(silent: true);
-					if (simulationObjectWrapper2 != null)
+					reserveSource.Refresh(silent: true);
+					if (basePlanet != null)
 					{
-						simulationObjectWrapper2.Refresh(silent: false);
+						basePlanet.Refresh(silent: false);
 					}
-					if (simulationObjectWrapper3 != null)
+					if (ghostColonizedPlanet != null)
 					{
-						simulationObjectWrapper3.Refresh(silent: false);
+						ghostColonizedPlanet.Refresh(silent: false);
 					}
 				}
-				ComputePlanetReserveLevels(simulationObjectWrapper, simulationObjectWrapper2);
+				ComputePlanetReserveLevels(reserveSource, basePlanet);
 			}
 			starSystemNode.RefreshDepletionFromOrbitingFleets();
 		}
