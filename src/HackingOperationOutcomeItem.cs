@@ -65,8 +65,8 @@ public class HackingOperationOutcomeItem : GuiBehaviour
 
     private void RefreshParameter()
     {
-        float num = this.TitleLabel.ComputeTextWidth(this.TitleLabel.Text, true);
-        float num2 = 0f;
+        float titleWidth = this.TitleLabel.ComputeTextWidth(this.TitleLabel.Text, true);
+        float parameterWidth = 0f;
         // A parameter is shown only when one is selected and the outcome is valid with it.
         this.ParameterLabel.Visible = (!StaticString.IsNullOrEmpty(this.GuiOutcome.SelectedParameter) && this.GuiOutcome.IsValid(null, null));
         if (this.ParameterLabel.Visible)
@@ -75,11 +75,11 @@ public class HackingOperationOutcomeItem : GuiBehaviour
             {
                 StarSystemNode starSystemNode = this.GuiOutcome.HackingOperation.TargetNode as StarSystemNode;
                 Gui.AssertNotNull(starSystemNode);
-                GameEntityGUID gameEntityGUID = default(GameEntityGUID);
+                GameEntityGUID planetGuid = default(GameEntityGUID);
                 // For planet outcomes the parameter holds a GUID string of a planet in the target
                 // star system.
-                gameEntityGUID = gameEntityGUID.ConvertFromString((string)this.GuiOutcome.SelectedParameter);
-                Planet planetByGUID = starSystemNode.GetPlanetByGUID(gameEntityGUID);
+                planetGuid = planetGuid.ConvertFromString((string)this.GuiOutcome.SelectedParameter);
+                Planet planetByGUID = starSystemNode.GetPlanetByGUID(planetGuid);
                 Gui.AssertNotNull(planetByGUID);
                 this.ParameterLabel.Text = planetByGUID.LocalizedName;
             }
@@ -87,10 +87,10 @@ public class HackingOperationOutcomeItem : GuiBehaviour
             {
                 IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
                 Gui.AssertNotNull(service);
-                GameEntityGUID gameEntityGUID2 = default(GameEntityGUID);
-                gameEntityGUID2 = gameEntityGUID2.ConvertFromString((string)this.GuiOutcome.SelectedParameter);
+                GameEntityGUID colonizedPlanetGuid = default(GameEntityGUID);
+                colonizedPlanetGuid = colonizedPlanetGuid.ConvertFromString((string)this.GuiOutcome.SelectedParameter);
                 ColonizedPlanet colonizedPlanet;
-                if (service.TryGetValue<ColonizedPlanet>(gameEntityGUID2, out colonizedPlanet))
+                if (service.TryGetValue<ColonizedPlanet>(colonizedPlanetGuid, out colonizedPlanet))
                 {
                     GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(colonizedPlanet.Empire);
                     Gui.AssertNotNull(guiEmpire);
@@ -101,7 +101,7 @@ public class HackingOperationOutcomeItem : GuiBehaviour
                     // An unknown colonized planet is logged and the label keeps its previous text.
                     Gui.LogError("Could not retrieve ColonizedPlanet#{0}", new object[]
                     {
-                        gameEntityGUID2
+                        colonizedPlanetGuid
                     });
                 }
             }
@@ -109,22 +109,22 @@ public class HackingOperationOutcomeItem : GuiBehaviour
             {
                 this.ParameterLabel.Text = Gui.GetLocalizedTitle(this.GuiOutcome.SelectedParameter, false);
             }
-            num2 = this.ParameterLabel.ComputeTextWidth(this.ParameterLabel.Text, true);
+            parameterWidth = this.ParameterLabel.ComputeTextWidth(this.ParameterLabel.Text, true);
         }
         // The label group is as wide as the wider of title and parameter, so neither text is
         // clipped.
-        float num3 = Mathf.Max(new float[]
+        float labelGroupWidth = Mathf.Max(new float[]
         {
-            num,
-            num2
+            titleWidth,
+            parameterWidth
         });
         AgeModifierItem modifierItem = this.LabelGroup.AgeFirstModifierSet.GetModifierItem("AgeTransform", "Width");
         // The width animation's end value is stored unscaled, so it is divided by the upscale
         // factor.
-        modifierItem.SetValue(1, num3 / AgeUtils.CurrentUpscaleFactor());
-        this.LabelGroup.Width = num3;
+        modifierItem.SetValue(1, labelGroupWidth / AgeUtils.CurrentUpscaleFactor());
+        this.LabelGroup.Width = labelGroupWidth;
         this.LabelGroup.ArrangeChildren(false);
-        this.Toggle.AgeTransform.Width = this.LabelGroup.X + num3;
+        this.Toggle.AgeTransform.Width = this.LabelGroup.X + labelGroupWidth;
     }
 
     private void OnToggleCb(GameObject obj)
