@@ -83,27 +83,27 @@ public class ScanNodeLabelHackingProgramPanel : GuiBehaviour
 
 	public void UpdateVisiblity(bool instant = false)
 	{
-		bool flag;
+		bool shouldShow;
 		// A hidden panel always hides its ring at once, whatever the hover state.
 		if (!base.AgeTransform.Visible)
 		{
-			flag = false;
+			shouldShow = false;
 			instant = true;
 		}
 		else
 		{
-			flag = (this.hoverCount > 0);
+			shouldShow = (this.hoverCount > 0);
 		}
 		// Items animate only when the shown state actually flips, unless instant is requested.
-		if (flag != this.lastVisibility || instant)
+		if (shouldShow != this.lastVisibility || instant)
 		{
-			this.lastVisibility = flag;
-			this.ProgramsTable.Enable = flag;
-			int num = 0;
+			this.lastVisibility = shouldShow;
+			this.ProgramsTable.Enable = shouldShow;
+			int animatedItemCount = 0;
 			foreach (HackingProgramItem hackingProgramItem in this.ProgramsTable.GetChildren<HackingProgramItem>(true))
 			{
-				hackingProgramItem.Animate(flag, instant, this.noDelay);
-				num++;
+				hackingProgramItem.Animate(shouldShow, instant, this.noDelay);
+				animatedItemCount++;
 			}
 		}
 	}
