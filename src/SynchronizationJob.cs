@@ -314,31 +314,31 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 		try
 		{
 			var iUriService = Cyrotor.Unity.Framework.Services.GetService<IUriService>();
-			foreach (var obj in iUriService.GetObjects(synchronizationTypeByGuidMessage.Segments))
+			foreach (var resolvedObject in iUriService.GetObjects(synchronizationTypeByGuidMessage.Segments))
 			{
-				var num = 0uL;
-				var type = obj.GetType();
-				var gameEntity = obj as IGameEntity;
+				var elementGuid = 0uL;
+				var type = resolvedObject.GetType();
+				var gameEntity = resolvedObject as IGameEntity;
 				if (gameEntity != null)
 				{
-					num = gameEntity.GUID;
+					elementGuid = gameEntity.GUID;
 				}
 				else
 				{
-					var tradable = obj as Tradable;
+					var tradable = resolvedObject as Tradable;
 					if (tradable != null)
 					{
-						num = tradable.UID;
+						elementGuid = tradable.UID;
 					}
 				}
 
-				if (num == 0uL)
+				if (elementGuid == 0uL)
 				{
 					Cyrotor.Diagnostics.LogError(Cyrotor.Diagnostics.Flags.AI, "The element must be a game entity or a tradable. Type={0}", type.Name);
 				}
 				else
 				{
-					gameEntityGuid_StructList.Add(num);
+					gameEntityGuid_StructList.Add(elementGuid);
 					gameEntityType_StructList.Add(type.Name);
 				}
 			}
@@ -451,40 +451,40 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 		var shipHull = synchronizationShipLayoutMessage.ShipHull;
 		var shipRole = synchronizationShipLayoutMessage.ShipRole;
 
-		var database = Cyrotor.Unity.Framework.Databases.GetDatabase<HullDefinition>(false);
-		if (database == null)
+		var hullDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<HullDefinition>(false);
+		if (hullDatabase == null)
 		{
 			return;
 		}
 
-		var database2 = Cyrotor.Unity.Framework.Databases.GetDatabase<ShipRoleDefinition>(false);
-		if (database2 == null)
+		var shipRoleDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<ShipRoleDefinition>(false);
+		if (shipRoleDatabase == null)
 		{
 			return;
 		}
 
-		var database3 = Cyrotor.Unity.Framework.Databases.GetDatabase<ModuleDefinition>(false);
-		if (database3 == null)
+		var moduleDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<ModuleDefinition>(false);
+		if (moduleDatabase == null)
 		{
 			return;
 		}
 
 		HullDefinition hullDefinition;
-		if (!database.TryGetValue(shipHull, out hullDefinition))
+		if (!hullDatabase.TryGetValue(shipHull, out hullDefinition))
 		{
 			return;
 		}
 		ShipRoleDefinition shipRoleDefinition;
-		if (!database2.TryGetValue(shipRole, out shipRoleDefinition))
+		if (!shipRoleDatabase.TryGetValue(shipRole, out shipRoleDefinition))
 		{
 			return;
 		}
 
-		var obj = agency.PhantomGarrison;
+		var phantomGarrison = agency.PhantomGarrison;
 		// The phantom garrison is locked for the whole probe so the child count read for the GUID
 		// and the bind and unbind of the temporary ship happen as one step against other users of
 		// the same garrison.
-		lock (obj)
+		lock (phantomGarrison)
 		{
 			ShipDesign shipDesign = null;
 			try
@@ -495,12 +495,12 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 				// 2 gives (1 << 2) << 30 = 4294967296, plus 3 children = 4294967299. The shift 1
 				// << empireIndex is done in 32-bit int before the cast, so it is only meaningful
 				// for indexes 0 to 30.
-				ulong num = (ulong)(1 << empireIndex) << 30;
-				num += (ulong)agency.PhantomGarrison.SimulationObject.Children.Count;
+				ulong shipDesignGuid = (ulong)(1 << empireIndex) << 30;
+				shipDesignGuid += (ulong)agency.PhantomGarrison.SimulationObject.Children.Count;
 				// A throwaway design is built, bound to the phantom garrison and given the
 				// requested hull and role only to read its slot layout and test module fits; it is
 				// unbound and disposed once the snapshot is filled.
-				shipDesign = agency.CreateShipDesign(num, ShipDesign.ModelInvalid, 0u);
+				shipDesign = agency.CreateShipDesign(shipDesignGuid, ShipDesign.ModelInvalid, 0u);
 				agency.BindShipToPhantomGarrison(shipDesign.Ship, true);
 				shipDesign.SetHull(hullDefinition);
 				shipDesign.SetRole(shipRoleDefinition, false);
@@ -579,7 +579,7 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 				prerequisiteContext.InterpreterContext.Register(Cyrotor.Unity.Framework.InterpreterContext.ContextName, shipDesign.Ship.SimulationObject);
 
 				var matchingSlotIndexes_Int_List = new List<int>();
-				foreach (var moduleDefinition in database3)
+				foreach (var moduleDefinition in moduleDatabase)
 				{
 					if (moduleDefinition.IsHidden)
 					{
@@ -623,8 +623,8 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 			// shipDesign is still null here.
 			if (shipDesign != null)
 			{
-				var obj2 = agency.PhantomGarrison;
-				lock (obj2)
+				var phantomGarrisonLock = agency.PhantomGarrison;
+				lock (phantomGarrisonLock)
 				{
 					agency.UnbindShipFromPhantomGarrison(shipDesign.Ship, true);
 				}
