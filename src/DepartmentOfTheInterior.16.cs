@@ -13,20 +13,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 {
 	public Dictionary<StaticString, float> GetAffinityScores()
 	{
-		Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
+		Dictionary<StaticString, float> affinityScores = new Dictionary<StaticString, float>();
 		// With no population the shares would divide by zero, so an empty dictionary is returned
 		// instead.
-		float num = this.PopulationCount;
-		if (num <= 0f)
+		float totalPopulationCount = this.PopulationCount;
+		if (totalPopulationCount <= 0f)
 		{
-			return dictionary;
+			return affinityScores;
 		}
 		foreach (KeyValuePair<StaticString, Population> item in this.PopulationsByAffinity)
 		{
 			// Share as a percentage of the whole empire population; 30 of 120 population gives 25.
-			dictionary.Add(item.Key, (float)item.Value.Count / num * 100f);
+			affinityScores.Add(item.Key, (float)item.Value.Count / totalPopulationCount * 100f);
 		}
-		return dictionary;
+		return affinityScores;
 	}
 
 	public void OnSystemTurnedToColony(ColonizedStarSystem colonizedStarSystem)
@@ -82,15 +82,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			// Walks backwards because RemoveColonizedStarSystemAndPlanets can take the system out
 			// of the list being walked, and a forward index would then skip the element that slid
 			// into the removed slot.
-			for (int num = this.starSystems.Count - 1; num >= 0; num--)
+			for (int systemIndex = this.starSystems.Count - 1; systemIndex >= 0; systemIndex--)
 			{
-				this.RemoveColonizedStarSystemAndPlanets(this.starSystems[num]);
+				this.RemoveColonizedStarSystemAndPlanets(this.starSystems[systemIndex]);
 			}
 			// Lost systems are cleared the same way, so an eliminated empire keeps nothing in
 			// either list.
-			for (int num2 = this.starSystemsLost.Count - 1; num2 >= 0; num2--)
+			for (int lostSystemIndex = this.starSystemsLost.Count - 1; lostSystemIndex >= 0; lostSystemIndex--)
 			{
-				this.RemoveColonizedStarSystemAndPlanets(this.starSystemsLost[num2]);
+				this.RemoveColonizedStarSystemAndPlanets(this.starSystemsLost[lostSystemIndex]);
 			}
 		}
 		// Roots are unbound only when this empire can use them; colonized and lost systems were
@@ -101,9 +101,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		// Walks backwards so an Unbind that removes the root from the list does not shift entries
 		// that are yet to be visited.
-		for (int num3 = this.roots.Count - 1; num3 >= 0; num3--)
+		for (int rootIndex = this.roots.Count - 1; rootIndex >= 0; rootIndex--)
 		{
-			this.roots[num3].Unbind();
+			this.roots[rootIndex].Unbind();
 		}
 	}
 
