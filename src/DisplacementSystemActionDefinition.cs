@@ -162,23 +162,23 @@ using UnityEngine;
         {
             lock (this.interpreterContext)
             {
-                int num = 0;
-                int num2 = 0;
+                int regularPopulationCount = 0;
+                int superPopulationCount = 0;
                 foreach (Population population in colonizedStarSystem.PopulationsByAffinity.Values)
                 {
                     if (population.PopulationDefinition.IsSuperPopulation)
                     {
-                        num2 += population.Count;
+                        superPopulationCount += population.Count;
                     }
                     else
                     {
-                        num += population.Count;
+                        regularPopulationCount += population.Count;
                     }
                 }
                 interpreterContext.Clear();
                 interpreterContext.Register("SystemLevel", colonizedStarSystem.Level);
-                interpreterContext.Register("PopulationCount", num);
-                interpreterContext.Register("SuperPopulationCount", num2);
+                interpreterContext.Register("PopulationCount", regularPopulationCount);
+                interpreterContext.Register("SuperPopulationCount", superPopulationCount);
                 float duration = DisplacementEffectDefinition.GetDuration(interpreterContext);
                 // Rounds up so any fractional turn counts as a whole turn; for example, a duration
                 // of 3 with a multiplier of 1.5 gives 4.5, which becomes 5.
