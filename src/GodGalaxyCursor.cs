@@ -222,16 +222,16 @@ public class GodGalaxyCursor : GalaxyCursor {
 			if (galaxySpecialNode != null && galaxySpecialNode.GalaxySpecialNode.SpecialNode.Planets.Count == 0)
 			{
 				SpecialNode specialNode = galaxySpecialNode.GalaxySpecialNode.SpecialNode;
-				bool flag = false;
+				bool ownsBeaconOnNode = false;
 				for (int k = 0; k < specialNode.HackingBeacons.Count; k++)
 				{
 					if (specialNode.HackingBeacons[k].Empire == targetEmpire)
 					{
-						flag = true;
+						ownsBeaconOnNode = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!ownsBeaconOnNode)
 				{
 					lastOrderMessages.Enqueue("Beacon creation");
 					OrderCreateHackingBeacon order = new OrderCreateHackingBeacon(targetEmpire.Index, specialNode.NodePosition);
@@ -662,7 +662,7 @@ public class GodGalaxyCursor : GalaxyCursor {
 		// past the empire count falls back to the player's empire.
 		for (int keyCodeNum = (int)KeyCode.Keypad0; keyCodeNum <= (int)KeyCode.Keypad9; keyCodeNum++)
 		{
-			int num = keyCodeNum - (int)KeyCode.Keypad0;
+			int empireIndex = keyCodeNum - (int)KeyCode.Keypad0;
 			KeyCode key = (KeyCode)keyCodeNum;
 
 			if (UnityEngine.Input.GetKey(key))
@@ -673,9 +673,9 @@ public class GodGalaxyCursor : GalaxyCursor {
 				Game game = service.Game as Game;
 				Gui.AssertNotNull(game);
 
-				if (num < game.EmpiresCount)
+				if (empireIndex < game.EmpiresCount)
 				{
-					return game.Empires[num];
+					return game.Empires[empireIndex];
 				}
 				return Gui.PlayerEmpire;
 			}
