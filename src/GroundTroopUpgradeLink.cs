@@ -44,15 +44,15 @@ public class GroundTroopUpgradeLink : GroundTroopParametrer
 
   public void Refresh()
   {
-    float num1 = this.start.AgeTransform.X + this.start.AgeTransform.Width;
-    float num2 = this.start.AgeTransform.Y + this.start.AgeTransform.Height * 0.5f;
-    float num3 = this.end.AgeTransform.X;
-    float num4 = this.end.AgeTransform.Y + this.end.AgeTransform.Height * 0.5f;
-    this.AgeTransform.X = num1;
-    this.AgeTransform.Y = num2;
+    float startX = this.start.AgeTransform.X + this.start.AgeTransform.Width;
+    float startY = this.start.AgeTransform.Y + this.start.AgeTransform.Height * 0.5f;
+    float endX = this.end.AgeTransform.X;
+    float endY = this.end.AgeTransform.Y + this.end.AgeTransform.Height * 0.5f;
+    this.AgeTransform.X = startX;
+    this.AgeTransform.Y = startY;
     // Height can be negative when the end node sits higher than the start node.
-    this.AgeTransform.Width = num3 - num1;
-    this.AgeTransform.Height = num4 - num2;
+    this.AgeTransform.Width = endX - startX;
+    this.AgeTransform.Height = endY - startY;
     // The link is shown as enabled once the start node is Available or beyond, and it turns
     // UnlockedColor only when the start node is Unlocked.
     this.AgeTransform.Enable = this.start.CurrentState > GroundTroopUpgrade.State.Locked;
