@@ -71,10 +71,10 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 		public void Unpack(BinaryReader reader)
 		{
 			this.groupIndex = reader.ReadInt32();
-			int num = reader.ReadInt32();
+			int fleetGuidCount = reader.ReadInt32();
 			// A count of 0 leaves the existing list untouched, so a reused instance keeps old
 			// GUIDs.
-			if (num > 0)
+			if (fleetGuidCount > 0)
 			{
 				if (this.fleetGUIDs != null)
 				{
@@ -84,7 +84,7 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 				{
 					this.fleetGUIDs = new List<GameEntityGUID>();
 				}
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < fleetGuidCount; i++)
 				{
 					this.fleetGUIDs.Add((GameEntityGUID)reader.ReadUInt64());
 				}
@@ -167,9 +167,9 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int fleetsToCreateCount = reader.ReadInt32();
 		// As in GroupFleetsGUID, a zero count keeps any previous entries.
-		if (num > 0)
+		if (fleetsToCreateCount > 0)
 		{
 			if (this.FleetsToCreate != null)
 			{
@@ -179,7 +179,7 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 			{
 				this.FleetsToCreate = new List<OrderReportValidatedEncounter.GroupFleetsGUID>();
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < fleetsToCreateCount; i++)
 			{
 				OrderReportValidatedEncounter.GroupFleetsGUID groupFleetsGUID = new OrderReportValidatedEncounter.GroupFleetsGUID();
 				groupFleetsGUID.Unpack(reader);
