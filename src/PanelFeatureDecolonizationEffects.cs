@@ -28,34 +28,34 @@ public class PanelFeatureDecolonizationEffects : GuiPanelFeature
 		}
 		string result = string.Empty;
 		// A colonization-ship reward, or an empire unable to buy outposts, means no refund.
-		bool flag = decolonizationEffectsProvider.ProvidesColonizationShip(colonizedStarSystem);
-		if (flag)
+		bool providesColonizationShip = decolonizationEffectsProvider.ProvidesColonizationShip(colonizedStarSystem);
+		if (providesColonizationShip)
 		{
 			result += Gui.Localize("%PanelFeatureDecolonizationEffectsColonizationShip");
 		}
 		DepartmentOfTheInterior agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-		bool num = agency != null && agency.CanBuyOutposts;
-		float num2 = (flag || !num) ? 0f : DepartmentOfTheTreasury.GetOutpostBuyoutRefound(null, colonizedStarSystem.Empire);
+		bool canBuyOutposts = agency != null && agency.CanBuyOutposts;
+		float outpostRefund = (providesColonizationShip || !canBuyOutposts) ? 0f : DepartmentOfTheTreasury.GetOutpostBuyoutRefound(null, colonizedStarSystem.Empire);
 		Cyrotor.Collections.Pair<StaticString, float>[] resources = decolonizationEffectsProvider.GetResources(colonizedStarSystem);
 		if (resources != null)
 		{
 			for (int i = 0; i < resources.Length; i++)
 			{
-				StaticString first = resources[i].First;
-				float second = resources[i].Second;
+				StaticString resourceName = resources[i].First;
+				float amount = resources[i].Second;
 				// The refund is merged into the first money entry and then zeroed so it is not
 				// added twice.
-				if (Mathf.Abs(num2) > float.Epsilon && first == DepartmentOfTheTreasury.Resources.EmpireMoney)
+				if (Mathf.Abs(outpostRefund) > float.Epsilon && resourceName == DepartmentOfTheTreasury.Resources.EmpireMoney)
 				{
-					second += num2;
-					num2 = 0f;
+					amount += outpostRefund;
+					outpostRefund = 0f;
 				}
-				AppendResource(first, second, ref result);
+				AppendResource(resourceName, amount, ref result);
 			}
 		}
 		// Any refund not merged, because no money entry existed, becomes its own line; zero values
 		// are skipped.
-		AppendResource(DepartmentOfTheTreasury.Resources.EmpireMoney, num2, ref result);
+		AppendResource(DepartmentOfTheTreasury.Resources.EmpireMoney, outpostRefund, ref result);
 		GainsLabel.Text = result;
 		base.AgeTransform.ArrangeChildren(true);
 		if (string.IsNullOrEmpty(GainsLabel.Text))
