@@ -40,7 +40,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
 		else
 		{
 			// More than three garrisons switch every entry to the compact layout.
-			string name = (garrisonsListProvider.Garrisons.Count <= 3) ? "GarrisonInfoEmbedded" : "GarrisonCompactInfoEmbedded";
+			string infoTooltipName = (garrisonsListProvider.Garrisons.Count <= 3) ? "GarrisonInfoEmbedded" : "GarrisonCompactInfoEmbedded";
 			var friendlyFleets = new List<Fleet>(garrisonsListProvider.Garrisons.Count);
 			for (int i = 0; i < garrisonsListProvider.Garrisons.Count; i++)
 			{
@@ -54,7 +54,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
 			// The list is filtered in place against the empire's command-point cap, so the fleets
 			// left in it become the defenders and the rest fall to the reinforcement section.
 			DepartmentOfDefense.FilterDefenderFleets(null, friendlyFleets, garrisonsListProvider.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints));
-			int num = 0;
+			int displayedGarrisonCount = 0;
 			// Garrisons[0] is safe here because the empty case was handled above.
 			if (garrisonsListProvider.Garrisons[0].GetGameNode() != null)
 			{
@@ -63,7 +63,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
 			for (int i = 0; i < friendlyFleets.Count; i++)
 			{
 				Fleet fleet = friendlyFleets[i];
-				if (num >= 5)
+				if (displayedGarrisonCount >= 5)
 				{
 					break;
 				}
@@ -74,13 +74,13 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
 				}
 				else
 				{
-					this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue(name), guiFleet.Name, guiFleet, this.context));
+					this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue(infoTooltipName), guiFleet.Name, guiFleet, this.context));
 				}
-				num++;
+				displayedGarrisonCount++;
 			}
 			// The reinforcement title is added only if there is room left and some garrison was
 			// not kept as a defender.
-			if (garrisonsListProvider.Garrisons[0].GetGameNode() != null && num < 5 && garrisonsListProvider.Garrisons.Count > friendlyFleets.Count)
+			if (garrisonsListProvider.Garrisons[0].GetGameNode() != null && displayedGarrisonCount < 5 && garrisonsListProvider.Garrisons.Count > friendlyFleets.Count)
 			{
 				this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue("GarrisonListTitle"), "%ReinforcementFleetsTitle", null, this.context));
 			}
@@ -93,7 +93,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
 				{
 					continue;
 				}
-				if (num >= 5)
+				if (displayedGarrisonCount >= 5)
 				{
 					break;
 				}
@@ -105,9 +105,9 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
 				}
 				else
 				{
-					this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue(name), guiGarrison.Name, guiGarrison, this.context));
+					this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue(infoTooltipName), guiGarrison.Name, guiGarrison, this.context));
 				}
-				num++;
+				displayedGarrisonCount++;
 			}
 		}
 	}
