@@ -93,7 +93,7 @@ public class ScanGalaxyCursor : GalaxyCursor
     {
         base.OnCursorEnter(cursorTargets);
         this.guiService.ClearFailureInfos();
-        string text = string.Empty;
+        string progressDescription = string.Empty;
         GalaxyStarSystemCursorTarget firstHoveredCursorTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
         if (firstHoveredCursorTarget != null)
         {
@@ -107,31 +107,31 @@ public class ScanGalaxyCursor : GalaxyCursor
                     {
                         // A zero or negative multiplier falls back to 1 so the divisions below
                         // never divide by zero.
-                        float num = nodeHackingOperationStep.GetSpeedMultiplier(current.Start.Empire);
-                        if (num <= 0f)
+                        float speedMultiplier = nodeHackingOperationStep.GetSpeedMultiplier(current.Start.Empire);
+                        if (speedMultiplier <= 0f)
                         {
-                            num = 1f;
+                            speedMultiplier = 1f;
                         }
-                        float num2 = nodeHackingOperationStep.Stock / num;
+                        float scaledStock = nodeHackingOperationStep.Stock / speedMultiplier;
                         // Both values are scaled by the same multiplier, so the percent is really
                         // Stock / RequiredProgress; e.g. 30 of 120 shows 25%.
-                        float num3 = nodeHackingOperationStep.GetRequiredProgress(current.Start.Empire) / num;
+                        float scaledRequiredProgress = nodeHackingOperationStep.GetRequiredProgress(current.Start.Empire) / speedMultiplier;
                         // Steps with no required progress are skipped, which also prevents a
                         // division by zero in the percentage.
-                        if (num3 > 0f)
+                        if (scaledRequiredProgress > 0f)
                         {
-                            if (!string.IsNullOrEmpty(text))
+                            if (!string.IsNullOrEmpty(progressDescription))
                             {
-                                text += "\n";
+                                progressDescription += "\n";
                             }
                             // Turn counts above 999 are shown as infinite.
                             int remainingTurns = nodeHackingOperationStep.GetRemainingTurns(current.Start.Empire, current.NetProgressProperty);
-                            text += Gui.Localize(current.IsTraceOperation ? "%ScanGalaxyCursorTraceProgressOnNodeDescription" : "%ScanGalaxyCursorHackProgressOnNodeDescription", new object[]
+                            progressDescription += Gui.Localize(current.IsTraceOperation ? "%ScanGalaxyCursorTraceProgressOnNodeDescription" : "%ScanGalaxyCursorHackProgressOnNodeDescription", new object[]
                             {
                                 current.Start.LocalizedName,
                                 current.Target.LocalizedName,
                                 firstHoveredCursorTarget.GalaxyStarSystem.StarSystemNode.LocalizedName,
-                                Gui.HighlightText(Mathf.Floor(num2 / num3 * 100f).ToString(0, false, false) + "%"),
+                                Gui.HighlightText(Mathf.Floor(scaledStock / scaledRequiredProgress * 100f).ToString(0, false, false) + "%"),
                                 (remainingTurns > 999) ? "[infinite]" : remainingTurns.ToString()
                             });
                         }
@@ -139,9 +139,9 @@ public class ScanGalaxyCursor : GalaxyCursor
                 }
             }
         }
-        if (!string.IsNullOrEmpty(text))
+        if (!string.IsNullOrEmpty(progressDescription))
         {
-            this.guiService.SetFailureInfos(text, null);
+            this.guiService.SetFailureInfos(progressDescription, null);
         }
     }
 
