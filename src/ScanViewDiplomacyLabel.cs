@@ -191,12 +191,12 @@ public class ScanViewDiplomacyLabel : GuiPanel
 
 	public void RefreshPositionAndSize(Camera camera)
 	{
-		Vector3 vector = this.GameNode.GalaxyPosition;
-		float num = Vector3.Dot(camera.transform.forward, vector - camera.transform.position);
-		base.AgeTransform.Height = this.Parent.RealLabelHeightFactor / num;
-		this.StarPole.PixelOffsetBottom = Mathf.Max(this.Parent.RealStarPoleBottomOffsetFactor / num, this.Parent.RealMaximumPoleHeight);
-		Vector3 vector2 = camera.WorldToScreenPoint(vector);
-		base.AgeTransform.Position = new Rect(vector2.x - base.AgeTransform.Width * 0.5f, (float)Screen.height - vector2.y - base.AgeTransform.Position.height, base.AgeTransform.Position.width, base.AgeTransform.Position.height);
+		Vector3 galaxyPosition = this.GameNode.GalaxyPosition;
+		float cameraDepth = Vector3.Dot(camera.transform.forward, galaxyPosition - camera.transform.position);
+		base.AgeTransform.Height = this.Parent.RealLabelHeightFactor / cameraDepth;
+		this.StarPole.PixelOffsetBottom = Mathf.Max(this.Parent.RealStarPoleBottomOffsetFactor / cameraDepth, this.Parent.RealMaximumPoleHeight);
+		Vector3 screenPoint = camera.WorldToScreenPoint(galaxyPosition);
+		base.AgeTransform.Position = new Rect(screenPoint.x - base.AgeTransform.Width * 0.5f, (float)Screen.height - screenPoint.y - base.AgeTransform.Position.height, base.AgeTransform.Position.width, base.AgeTransform.Position.height);
 	}
 
 	public void RefreshVisibility(Empire lookingEmpire)
@@ -216,9 +216,9 @@ public class ScanViewDiplomacyLabel : GuiPanel
 			{
 				this.PlanetsVisibility = this.StarSystemNode.PlanetsVisibility[lookingEmpire.Index];
 			}
-			bool flag = this.ExplorationState >= EntityExploration.State.Identified;
-			bool flag2 = flag && this.PlanetsVisibility;
-			if (flag2)
+			bool isIdentified = this.ExplorationState >= EntityExploration.State.Identified;
+			bool arePlanetsVisible = isIdentified && this.PlanetsVisibility;
+			if (arePlanetsVisible)
 			{
 				if (this.VisibilityLayer == EntityVisibility.Layer.Known || this.VisibilityLayer == EntityVisibility.Layer.Visible || this.VisibilityLayer == EntityVisibility.Layer.Exposed)
 				{
