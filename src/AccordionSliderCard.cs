@@ -18,21 +18,21 @@ public class AccordionSliderCard : GuiBehaviour
 		{
 			// Each word goes on its own line and is truncated separately when wider than the
 			// label.
-			string[] array = data.Title.Split(new char[]
+			string[] titleWords = data.Title.Split(new char[]
 			{
 				' '
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < titleWords.Length; i++)
 			{
-				string str = array[i];
-				float num = this.TitleLabel.ComputeTextWidth(str, true);
+				string titleWord = titleWords[i];
+				float titleWordWidth = this.TitleLabel.ComputeTextWidth(titleWord, true);
 				float width = this.TitleLabel.AgeTransform.Width;
-				if (num > width)
+				if (titleWordWidth > width)
 				{
-					AgeUtils.TruncateString(str, this.TitleLabel, ref array[i], '.');
+					AgeUtils.TruncateString(titleWord, this.TitleLabel, ref titleWords[i], '.');
 				}
 			}
-			this.TitleLabel.Text = string.Join("\n", array);
+			this.TitleLabel.Text = string.Join("\n", titleWords);
 		}
 		if (this.BackgroundImage != null)
 		{
@@ -141,11 +141,11 @@ public class AccordionSliderCard : GuiBehaviour
 				this.Arrow.Visible = true;
 				// Arrow Y for a card is its share of the free height: with cardCount 4 and free
 				// height 200, card 2 sits at 2 / 4 * 200 = 100, before the upscale factor.
-				float num = (base.AgeTransform.Height - this.Arrow.Height) * (1.5f / AgeUtils.CurrentUpscaleFactor());
-				float num2 = (float)this.Index / (float)this.cardCount * num;
+				float freeHeight = (base.AgeTransform.Height - this.Arrow.Height) * (1.5f / AgeUtils.CurrentUpscaleFactor());
+				float targetY = (float)this.Index / (float)this.cardCount * freeHeight;
 				// The arrow slides from the previously active card's slot to this card's slot.
-				float num3 = (float)sourceIndex / (float)this.cardCount * num;
-				this.Arrow.AgeFirstModifierSet.Animate("AgeTransform", "Y", num3, num2, instant);
+				float sourceY = (float)sourceIndex / (float)this.cardCount * freeHeight;
+				this.Arrow.AgeFirstModifierSet.Animate("AgeTransform", "Y", sourceY, targetY, instant);
 			}
 			else
 			{
