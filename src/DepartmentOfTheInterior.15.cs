@@ -33,9 +33,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if(instance == null) {
             Diagnostics.LogError("Cannot unregister a null StarSystemRoots");
         } else {
-            bool flag = this.roots.Remove(instance);
+            bool wasRemoved = this.roots.Remove(instance);
             // The unregister event fires only when the instance was actually in the list.
-            if(OnSpaceRootsUnRegistered == null || !flag)
+            if(OnSpaceRootsUnRegistered == null || !wasRemoved)
                 return;
             OnSpaceRootsUnRegistered(instance, this);
         }
@@ -335,7 +335,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     }
 
     private bool NotifyUnusedTimeBubble() {
-        bool flag = false;
+        bool hasNotified = false;
         if(this.CanManipulateTimeBubble()) {
             bool needToNotify = false;
             foreach(KeyValuePair<TimeBubbleDefinition, int> keyValuePair in this.TimeBubblesStock) {
@@ -352,14 +352,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     IEventService service = Services.GetService<IEventService>();
                     if(service != null) {
                         service.Notify(new EventTimeBubbleUnused(base.Empire));
-                        flag = true;
+                        hasNotified = true;
                     }
                 }
                 ++this.turnsSinceTimeBubbleIdle;
             } else
                 this.turnsSinceTimeBubbleIdle = 0;
         }
-        return flag;
+        return hasNotified;
     }
 
     public ColonizedStarSystem HomeSystem {
