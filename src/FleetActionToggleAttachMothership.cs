@@ -102,18 +102,18 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 		{
 			return;
 		}
-		string text = Gui.GetLocalizedDescription(EntityActionDefinition.Name);
+		string tooltipText = Gui.GetLocalizedDescription(EntityActionDefinition.Name);
 		// The warning appears once the system count reaches the threshold; the constant is negated
 		// for display, so a constant of -2 shows as 2.
-		int num = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-		int num2 = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
-		int num3 = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
-		if (num2 >= num)
+		int overColonizationThreshold = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+		int systemCount = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+		int overColonizationPenalty = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
+		if (systemCount >= overColonizationThreshold)
 		{
-			text += "\n";
-			text += Gui.Localize("%OverColonizationWarningDescription", Gui.HighlightText(num3.ToString()));
+			tooltipText += "\n";
+			tooltipText += Gui.Localize("%OverColonizationWarningDescription", Gui.HighlightText(overColonizationPenalty.ToString()));
 		}
-		base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, failureInfos, Gui.Rounding.None);
+		base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(tooltipText, failureInfos, Gui.Rounding.None);
 	}
 	private void OnConfirmCancelAction(object sender, MessageBoxResultEventArgs e)
 	{
