@@ -128,7 +128,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling, IGalaxyEntityW
 
             // enable and set radius
             CircleRenderer[] circleRenderers = feedbackObject.GetComponentsInChildren<CircleRenderer>(true);
-            for (int i = 0, num = circleRenderers == null ? 0 : circleRenderers.Length; i < num; i++)
+            for (int i = 0, circleRendererCount = circleRenderers == null ? 0 : circleRenderers.Length; i < circleRendererCount; i++)
             {
                 CircleRenderer circleRenderer = circleRenderers[i];
                 circleRenderer.Color = circleEncodedColor;
