@@ -251,10 +251,10 @@ public class HackingOperationOutcomeSelectionNotificationWindow : NotificationWi
 		{
 			GuiHackingOperationOutcome guiHackingOperationOutcome = this.rawGuiOutcomes[i];
 			guiHackingOperationOutcome.Bind(this.NotificationHackingOutcomeSelection.HackingOperation);
-			bool flag;
-			bool flag2;
-			guiHackingOperationOutcome.CheckOutcomeStatus(out flag, out flag2, true);
-			if (flag2)
+			bool isValid;
+			bool isVisible;
+			guiHackingOperationOutcome.CheckOutcomeStatus(out isValid, out isVisible, true);
+			if (isVisible)
 			{
 				if (guiHackingOperationOutcome.Name == this.NotificationHackingOutcomeSelection.HackingOperation.SelectedOutcomeDefinitionName)
 				{
