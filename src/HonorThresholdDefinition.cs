@@ -98,24 +98,24 @@ public class HonorThresholdDefinition : IDescriptorEffectProvider
 		{
 			// The threshold is looked up by name in the empire's current set, so the same name can
 			// carry different MinValue numbers in different sets.
-			HonorThresholdDefinition honorThresholdDefinition = null;
+			HonorThresholdDefinition matchingThreshold = null;
 			for (int i = 0; i < currentHonorThresholdSet.HonorThresholdDefinitions.Length; i++)
 			{
-				HonorThresholdDefinition honorThresholdDefinition2 = currentHonorThresholdSet.HonorThresholdDefinitions[i];
-				if (honorThresholdDefinition2.Name == honorThresholdName)
+				HonorThresholdDefinition candidateThreshold = currentHonorThresholdSet.HonorThresholdDefinitions[i];
+				if (candidateThreshold.Name == honorThresholdName)
 				{
-					honorThresholdDefinition = honorThresholdDefinition2;
+					matchingThreshold = candidateThreshold;
 					break;
 				}
 			}
-			if (honorThresholdDefinition == null)
+			if (matchingThreshold == null)
 			{
 				result = false;
 			}
 			else
 			{
-				float num;
-				if (!agency.TryGetResourceStockValue(empire, DepartmentOfTheTreasury.Resources.EmpireHonor, out num, false))
+				float honorStock;
+				if (!agency.TryGetResourceStockValue(empire, DepartmentOfTheTreasury.Resources.EmpireHonor, out honorStock, false))
 				{
 					result = false;
 				}
@@ -126,7 +126,7 @@ public class HonorThresholdDefinition : IDescriptorEffectProvider
 					// Passes when honour equals MinValue: with MinValue 50, honour 50 passes and
 					// 49.5 fails. MaxValue is not consulted.
 					case HonorThresholdDefinition.HonorCheckType.OverMinValue:
-						if (honorThresholdDefinition.MinValue > num)
+						if (matchingThreshold.MinValue > honorStock)
 						{
 							FailureInfo.Add(FailureFlags.NotEnoughHonor, failureInfos);
 							return false;
@@ -135,7 +135,7 @@ public class HonorThresholdDefinition : IDescriptorEffectProvider
 					// Also passes when honour equals MinValue: with MinValue 50, honour 50 passes
 					// and 50.5 fails.
 					case HonorThresholdDefinition.HonorCheckType.UnderMinValue:
-						if (honorThresholdDefinition.MinValue < num)
+						if (matchingThreshold.MinValue < honorStock)
 						{
 							FailureInfo.Add(FailureFlags.TooMuchHonor, failureInfos);
 							return false;
