@@ -97,12 +97,12 @@ public class OrderSpawnPirateFleetForAttack : Cyrotor.Unity.Game.Orders.Order
 		// When the flag is false, the result fields keep whatever values they already had.
 		if (reader.ReadBoolean())
 		{
-			int num = reader.ReadInt32();
+			int shipAmountCount = reader.ReadInt32();
 			// Each entry takes at least 5 bytes: 1 for the string length prefix and 4 for the int.
 			// With 50 bytes left, at most 10 entries pass.
-			EnsureAvailable(reader, num, sizeof(byte) + sizeof(int));
-			this.ShipAmountsByName = new Dictionary<StaticString, int>(num);
-			for (int i = 0; i < num; i++)
+			EnsureAvailable(reader, shipAmountCount, sizeof(byte) + sizeof(int));
+			this.ShipAmountsByName = new Dictionary<StaticString, int>(shipAmountCount);
+			for (int i = 0; i < shipAmountCount; i++)
 			{
 				StaticString key = (StaticString)reader.ReadString();
 				int value = reader.ReadInt32();
