@@ -36,25 +36,25 @@ public class PanelFeatureBeaconDisplacement : GuiPanelFeature
 		}
 		// Remaining turns are max charge time minus current charge; zero or less counts as fully
 		// charged and hides the charge line.
-		int num = guiHackingBeacon.Beacon.MaxChargeTime - guiHackingBeacon.Beacon.GetCurrentChargeTime();
-		ChargeLine.Visible = num > 0;
+		int remainingChargeTurns = guiHackingBeacon.Beacon.MaxChargeTime - guiHackingBeacon.Beacon.GetCurrentChargeTime();
+		ChargeLine.Visible = remainingChargeTurns > 0;
 		if (ChargeLine.Visible)
 		{
-			ChargeValueLabel.Text = num + " [turn]";
+			ChargeValueLabel.Text = remainingChargeTurns + " [turn]";
 		}
-		string value = string.Empty;
-		string value2 = string.Empty;
-		string value3 = string.Empty;
-		string value4 = string.Empty;
+		string penaltyValue = string.Empty;
+		string penaltyPercent = string.Empty;
+		string penaltyDuration = string.Empty;
+		string destructionPercent = string.Empty;
 		// The fourth value is used only in the still-charging text.
-		guiHackingBeacon.ComputeDisplacementVariables(out value, out value2, out value3, out value4);
-		if (num > 0)
+		guiHackingBeacon.ComputeDisplacementVariables(out penaltyValue, out penaltyPercent, out penaltyDuration, out destructionPercent);
+		if (remainingChargeTurns > 0)
 		{
-			DescriptionLabel.Text = Gui.Localize("%PanelFeatureBeaconDisplacementDescription", value, value2, value3, value4);
+			DescriptionLabel.Text = Gui.Localize("%PanelFeatureBeaconDisplacementDescription", penaltyValue, penaltyPercent, penaltyDuration, destructionPercent);
 		}
 		else
 		{
-			DescriptionLabel.Text = Gui.Localize("%PanelFeatureBeaconDisplacementFullyChargedDescription", value, value2, value3);
+			DescriptionLabel.Text = Gui.Localize("%PanelFeatureBeaconDisplacementFullyChargedDescription", penaltyValue, penaltyPercent, penaltyDuration);
 		}
 		base.AgeTransform.ArrangeChildren(false);
 		base.AgeTransform.Height = UnityEngine.Mathf.Max(base.AgeTransform.Height, base.minimumHeight);
