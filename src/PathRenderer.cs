@@ -1044,20 +1044,20 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 
     private void DisplayPathEnd(GalaxyPosition endMovementPosition, GalaxyPosition lastNodePosition, int controlPointIndex, Color color0, bool alternativeShape)
     {
-        float num = FleetDockingController_DiplomaticState.FirstAlliedSlotAngle;
+        float endSlotAngle = FleetDockingController_DiplomaticState.FirstAlliedSlotAngle;
         GalaxyPosition visualPosition = endMovementPosition;
 
-        GalaxyPosition item;
+        GalaxyPosition pathEndPosition;
         if (this.showPathEndAtCenter)
         {
-            item = lastNodePosition;
+            pathEndPosition = lastNodePosition;
         }
         else
         {
             // When not centered, the end sits on the star's orbit at a fixed angle, as far from
             // the node as the retracted approach point.
-            item = Quaternion.AngleAxis(num, Vector3.up) * Vector3.back * (lastNodePosition - visualPosition).Magnitude;
-            item += lastNodePosition;
+            pathEndPosition = Quaternion.AngleAxis(endSlotAngle, Vector3.up) * Vector3.back * (lastNodePosition - visualPosition).Magnitude;
+            pathEndPosition += lastNodePosition;
         }
 
         // The end marker shows one turn more than the last turn marker.
@@ -1068,7 +1068,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
                                         Type = PathCurveTypeName,
                                         Position0 = lastNodePosition,
                                         Position1 = visualPosition,
-                                        Position2 = item,
+                                        Position2 = pathEndPosition,
                                         Bool0 = alternativeShape,
                                         Color0 = color0,
                                     });
@@ -1076,7 +1076,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
         this.pathDatasToDisplay.Add(new PathDataToDisplay
                                     {
                                         Type = PathEndControlPointTypeName,
-                                        Position0 = item,
+                                        Position0 = pathEndPosition,
                                         Index0 = controlPointIndex,
                                         Bool0 = alternativeShape,
                                         Color0 = color0,
