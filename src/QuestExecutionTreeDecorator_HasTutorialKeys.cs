@@ -63,18 +63,18 @@ public class QuestExecutionTreeDecorator_HasTutorialKeys : QuestExecutionTreeDec
 	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventTutorialKeysChanged e)
 	{
 		TutorialKey[] keys = e.GetKeys();
-		bool flag = false;
+		bool keysMatch = false;
 		// The two choices only swap the order of the arguments passed to CompareKeys.
 		switch (this.Composition)
 		{
 		case QuestExecutionTreeDecorator_HasTutorialKeys.TagsComposition.InputKeysIncludedInTutorialKeys:
-			flag = TutorialKey.CompareKeys(keys, this.Keys);
+			keysMatch = TutorialKey.CompareKeys(keys, this.Keys);
 			break;
 		case QuestExecutionTreeDecorator_HasTutorialKeys.TagsComposition.TutorialKeysIncludedInInputKeys:
-			flag = TutorialKey.CompareKeys(this.Keys, keys);
+			keysMatch = TutorialKey.CompareKeys(this.Keys, keys);
 			break;
 		}
-		if (flag)
+		if (keysMatch)
 		{
 			return QuestExecutionState.Success;
 		}
