@@ -44,14 +44,14 @@ public class ScanViewSystemOverviewFidsiLabel : BaseLabelWithPole
 		this.colonizedStarSystem = starSystem;
 		if (this.IsBound)
 		{
-			float num;
-			float num2;
-			this.BindValue(fidsiIndex, fidsiRenderer, out num, out num2);
+			float offsetRadius;
+			float offsetAngleRad;
+			this.BindValue(fidsiIndex, fidsiRenderer, out offsetRadius, out offsetAngleRad);
 			this.worldPosition = starSystem.GalaxyPosition;
 			// The label is offset from the system in the galaxy's X/Z plane by a polar offset, so
 			// its height stays at the system's Y.
-			this.worldPosition.x += num * Mathf.Cos(num2);
-			this.worldPosition.z += num * Mathf.Sin(num2);
+			this.worldPosition.x += offsetRadius * Mathf.Cos(offsetAngleRad);
+			this.worldPosition.z += offsetRadius * Mathf.Sin(offsetAngleRad);
 			base.Show();
 		}
 		else
