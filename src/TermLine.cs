@@ -126,17 +126,17 @@ public class TermLine : GuiBehaviour
 		GuiDiplomaticTerm guiDiplomaticTerm = GuiTerm as GuiDiplomaticTerm;
 		if (guiDiplomaticTerm != null && guiDiplomaticTerm.Term is DiplomaticTermDeclareWar)
 		{
-			string alliesNames = GetAlliesNames(guiDiplomaticTerm.Term.EmpireWhichReceives);
-			string alliesNames2 = GetAlliesNames(guiDiplomaticTerm.Term.EmpireWhichProposes);
+			string receiverAlliesNames = GetAlliesNames(guiDiplomaticTerm.Term.EmpireWhichReceives);
+			string proposerAlliesNames = GetAlliesNames(guiDiplomaticTerm.Term.EmpireWhichProposes);
 			string description = string.Empty;
-			if (!string.IsNullOrEmpty(alliesNames))
+			if (!string.IsNullOrEmpty(receiverAlliesNames))
 			{
 				description += Gui.Localize("%NegotiationModalWindowWarConsequencesReceiverDescription", new object[]
 				{
-					alliesNames
+					receiverAlliesNames
 				});
 			}
-			if (!string.IsNullOrEmpty(alliesNames2))
+			if (!string.IsNullOrEmpty(proposerAlliesNames))
 			{
 				// The receiver and proposer ally paragraphs are joined by a blank line only when
 				// both exist.
@@ -146,7 +146,7 @@ public class TermLine : GuiBehaviour
 				}
 				description += Gui.Localize("%NegotiationModalWindowWarConsequencesProposerDescription", new object[]
 				{
-					alliesNames2
+					proposerAlliesNames
 				});
 			}
 			if (!string.IsNullOrEmpty(description))
@@ -162,18 +162,18 @@ public class TermLine : GuiBehaviour
 				SimulationDescriptor simulationDescriptor = null;
 				if (database != null && database.TryGetValue(GuiDiplomaticConsequences.IsWarAttackerDescriptorName, out simulationDescriptor))
 				{
-					float num = 0f;
+					float honorGainMultiplier = 0f;
 					for (int i = 0; i < simulationDescriptor.SimulationModifierDescriptors.Length; i++)
 					{
 						SimulationModifierDescriptors.SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[i] as SimulationModifierDescriptors.SingleSimulationModifierDescriptor;
 						if (singleSimulationModifierDescriptor != null && singleSimulationModifierDescriptor.TargetPropertyName == SimulationProperties.DiplomaticEmpire.HonorGainMultiplier)
 						{
-							num = singleSimulationModifierDescriptor.ValueAsFloat;
+							honorGainMultiplier = singleSimulationModifierDescriptor.ValueAsFloat;
 						}
 					}
 					description = Gui.Localize("%WarHonorBonusAttacker", new object[]
 					{
-						Gui.HighlightText(num.ToString(0, true, true))
+						Gui.HighlightText(honorGainMultiplier.ToString(0, true, true))
 					});
 					guiDiplomaticConsequences.Add(new GuiDiplomaticConsequences(GuiDiplomaticConsequences.DeclareWarHonorConsequencesName, null, description));
 				}
