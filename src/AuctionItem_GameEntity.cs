@@ -30,12 +30,12 @@ public class AuctionItem_GameEntity : IAuctionItem
 
 	public int CompareTo(IAuctionItem item)
 	{
-		int num = Score.CompareTo(item.Score);
+		int compareResult = Score.CompareTo(item.Score);
 		// Ties with other item types stay at 0, so no order between them is promised.
-		if (num == 0 && item is AuctionItem_GameEntity)
+		if (compareResult == 0 && item is AuctionItem_GameEntity)
 		{
-			num = ItemGuid.CompareTo((item as AuctionItem_GameEntity).ItemGuid);
+			compareResult = ItemGuid.CompareTo((item as AuctionItem_GameEntity).ItemGuid);
 		}
-		return num;
+		return compareResult;
 	}
 }
