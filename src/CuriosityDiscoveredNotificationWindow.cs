@@ -75,12 +75,12 @@ public class CuriosityDiscoveredNotificationWindow
     /// notification closes and the view moves to the curiosity's star system.
     /// </summary>
     private void OnLookAtSystemCb ( ) {
-        bool flag = false;
+        bool skippedAnimation = false;
         for (int i = 0; i < this.AnimateOnEndShowTransforms.Length; i++)
         {
             if (this.AnimateOnEndShowTransforms[ i].ModifiersRunning)
             {
-                flag = true;
+                skippedAnimation = true;
                 this.AnimateOnEndShowTransforms[ i].Visible = true;
                 this.AnimateOnEndShowTransforms[ i].ResetAllModifiers( false, false, true);
                 this.Dirty = true;
@@ -90,13 +90,13 @@ public class CuriosityDiscoveredNotificationWindow
         {
             if (ageTransform.ModifiersRunning)
             {
-                flag = true;
+                skippedAnimation = true;
                 ageTransform.Visible = true;
                 ageTransform.ResetAllModifiers( false, true, true);
                 this.Dirty = true;
             }
         }
-        if ( !flag)
+        if ( !skippedAnimation)
         {
             Gui.GuiNotificationService.ToggleGuiNotification( this.GuiNotification, false);
             Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel( this.NotificationCuriosityDiscovered.CuriosityController.GetNode().GUID);
