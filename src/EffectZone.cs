@@ -307,15 +307,15 @@ public class EffectZone : ISerializable
         for (int i = 0; i < this.Effects.Count; i++)
         {
             ZoneEffect zoneEffect = this.Effects[i];
-            bool flag = zoneEffect.ContainsTarget(target);
-            bool flag2 = zoneEffect.IsValidTarget(this.Provider, target);
-            if (flag && !flag2)
+            bool containsTarget = zoneEffect.ContainsTarget(target);
+            bool isValidTarget = zoneEffect.IsValidTarget(this.Provider, target);
+            if (containsTarget && !isValidTarget)
             {
                 zoneEffect.RemoveTarget(target);
             }
             else
             {
-                if (!flag && flag2)
+                if (!containsTarget && isValidTarget)
                 {
                     zoneEffect.AddTarget(target);
                 }
