@@ -217,12 +217,12 @@ public class ForceTruce : ISerializable
 		DepartmentOfTheTreasury agency = this.Target.Empire.GetAgency<DepartmentOfTheTreasury>();
 		// The cost is applied as a negative transfer of empire points from the target.
 		float forceTruceRefusalCost = DepartmentOfTheTreasury.GetForceTruceRefusalCost(this.Target.Empire);
-		float num = -forceTruceRefusalCost;
-		if (!agency.TryTransferResources(this.Target.Empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, num))
+		float transferAmount = -forceTruceRefusalCost;
+		if (!agency.TryTransferResources(this.Target.Empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, transferAmount))
 		{
 			Game.LogError("Cannot transfer {0:0.00} {1} on Empire#{2}", new object[]
 			{
-				num,
+				transferAmount,
 				DepartmentOfTheTreasury.Resources.EmpireEmpirePoint,
 				this.Target.Empire.Index
 			});
