@@ -218,10 +218,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         // half applied.
         for (var index = 0; index < order.EmpireIndexes.Length; index++)
         {
-            var num = order.EmpireIndexes[index];
-            if (num < 0 || num >= game.EmpiresCount)
+            var revealedToEmpireIndex = order.EmpireIndexes[index];
+            if (revealedToEmpireIndex < 0 || revealedToEmpireIndex >= game.EmpiresCount)
             {
-                Diagnostics.LogError((Diagnostics.Flags)128, "empire index {0} is invalid", num);
+                Diagnostics.LogError((Diagnostics.Flags)128, "empire index {0} is invalid", revealedToEmpireIndex);
                 yield break;
             }
         }
