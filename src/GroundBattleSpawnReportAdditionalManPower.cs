@@ -60,15 +60,15 @@ public class GroundBattleSpawnReportAdditionalManPower : ISerializable
 	/// </summary>
 	public void Unpack(BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int entryCount = reader.ReadInt32();
+		for (int i = 0; i < entryCount; i++)
 		{
 			StaticString key = reader.ReadString();
 			float value = reader.ReadSingle();
 			this.AdditionalManpowerByStrategies.Add(key, value);
 		}
-		num = reader.ReadInt32();
-		for (int j = 0; j < num; j++)
+		entryCount = reader.ReadInt32();
+		for (int j = 0; j < entryCount; j++)
 		{
 			StaticString key = reader.ReadString();
 			float value = reader.ReadSingle();
