@@ -45,11 +45,11 @@ public class GuiHackingOperationOutcome : GuiWrapper
 			{
 				description = string.Concat(description, "\n", outcomeDescription);
 			}
-			bool flag = false;
-			bool flag1 = false;
+			bool unusedIsValid = false;
+			bool unusedIsVisible = false;
 			// This call is made only to refill failureInfosCache for the description; its two
 			// results are unused.
-			this.CheckOutcomeStatus(out flag, out flag1, true);
+			this.CheckOutcomeStatus(out unusedIsValid, out unusedIsVisible, true);
 			// Set definitions do not list failure reasons in their description.
 			if (!(this.outcomeDefinition is HackingOperationOutcomeSetDefinition))
 			{
@@ -71,10 +71,10 @@ public class GuiHackingOperationOutcome : GuiWrapper
 			HackingOperationOutcomeMinorRelationTemporaryEffectDefinition hackingOperationOutcomeMinorRelationTemporaryEffectDefinition = this.outcomeDefinition as HackingOperationOutcomeMinorRelationTemporaryEffectDefinition;
 			if (hackingOperationOutcomeMinorRelationTemporaryEffectDefinition != null && hackingOperationOutcomeMinorRelationTemporaryEffectDefinition.WarnIfMinorUnknown)
 			{
-				ColonizedStarSystem colonizedStarSystem1 = this.HackingOperation.Target as ColonizedStarSystem;
-				if (colonizedStarSystem1 != null && colonizedStarSystem1.Empire is MinorEmpire)
+				ColonizedStarSystem targetSystem = this.HackingOperation.Target as ColonizedStarSystem;
+				if (targetSystem != null && targetSystem.Empire is MinorEmpire)
 				{
-					MinorDiplomaticRelation diplomaticRelation = colonizedStarSystem1.Empire.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(Gui.PlayerEmpire) as MinorDiplomaticRelation;
+					MinorDiplomaticRelation diplomaticRelation = targetSystem.Empire.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(Gui.PlayerEmpire) as MinorDiplomaticRelation;
 					if (diplomaticRelation != null && diplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.Unknown)
 					{
 						description = string.Concat(description, "\n\n", Gui.ColorizeText(Gui.Localize("%HackingOperationOutcomeMinorRelationUnknownWarningDescription"), Gui.GetColor("Warning", false)));
