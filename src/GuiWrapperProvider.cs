@@ -855,16 +855,16 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
         // Existing wrappers keep their place, and new mods go at the end in database order.
         foreach (RuntimeModule runtimeModule in database)
         {
-            bool flag2 = false;
+            bool isAlreadyWrapped = false;
             for (int j = 0; j < this.guiMods.Count; j++)
             {
                 if (this.guiMods[j].Name == runtimeModule.Name)
                 {
-                    flag2 = true;
+                    isAlreadyWrapped = true;
                     break;
                 }
             }
-            if (!flag2)
+            if (!isAlreadyWrapped)
             {
                 this.guiMods.Add(new GuiMod(runtimeModule));
             }
