@@ -82,8 +82,8 @@ public class HonorFleetAction : FleetAction
 	{
 		base.ClientInitialize();
 		// Zone effects need a fleet effect zone of positive radius and at least one zone effect.
-		bool flag = base.Fleet.EffectZone != null && base.Fleet.EffectZone.EffectZoneRadius > 0f && HonorFleetActionDefinition.ZoneEffects.Length > 0;
-		if (flag)
+		bool canApplyZoneEffects = base.Fleet.EffectZone != null && base.Fleet.EffectZone.EffectZoneRadius > 0f && HonorFleetActionDefinition.ZoneEffects.Length > 0;
+		if (canApplyZoneEffects)
 		{
 			zoneEffectsApplied = true;
 			for (int i = 0; i < HonorFleetActionDefinition.ZoneEffects.Length; i++)
@@ -93,7 +93,7 @@ public class HonorFleetAction : FleetAction
 		}
 		// Unless the definition cumulates them, applied zone effects replace the fleet
 		// descriptors.
-		if (!HonorFleetActionDefinition.CumulateTargetDescriptorsAndZoneEffects && flag)
+		if (!HonorFleetActionDefinition.CumulateTargetDescriptorsAndZoneEffects && canApplyZoneEffects)
 		{
 			return;
 		}
