@@ -118,12 +118,12 @@ public class LaunchProbeFleetAction : FleetAction
 				EntityActionComputedCost entityActionComputedCost = this.fleetShipComputedCosts.ComputedCosts[i];
 				Game.AssertNotNull(entityActionComputedCost);
 				// Negated so the transfer withdraws the cost; failure only logs.
-				float num = -entityActionComputedCost.Value;
-				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, num))
+				float withdrawnAmount = -entityActionComputedCost.Value;
+				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, withdrawnAmount))
 				{
 					Game.LogWarning("Cannot afford {0} {1} on {2}.", new object[]
 					{
-						num,
+						withdrawnAmount,
 						entityActionComputedCost.ResourceName,
 						shipWhichWillPayMovementRelatedCosts
 					});
