@@ -117,8 +117,8 @@ public class LoadingWindow : GuiWindow
 
     {
       LoadingTipGuiElement availableLoadingTip = null;
-      int num = 0;
-      string text = string.Empty;
+      int loadingTipNumber = 0;
+      string loadingTipNumberString = string.Empty;
       if (!this.DontDisplayAnyLoadingTip)
       {
         this.excludedLoadingTipNumbers = Cyrotor.Unity.Framework.Application.Registry.GetArrayValue<string>(GameApplication.Registers.ExcludedLoadingTipNumbers, string.Empty);
@@ -132,10 +132,10 @@ public class LoadingWindow : GuiWindow
         // When no unshown and accessible tip is found, the exclusions are cleared and one retry is
         // made; the retry can still fail when no tip is accessible, in which case the tip area is
         // hidden.
-        if (!this.TryGetLoadingTip(out num, out text, out availableLoadingTip))
+        if (!this.TryGetLoadingTip(out loadingTipNumber, out loadingTipNumberString, out availableLoadingTip))
         {
           this.ResetExcludedLoadingTipsArray();
-          this.TryGetLoadingTip(out num, out text, out availableLoadingTip);
+          this.TryGetLoadingTip(out loadingTipNumber, out loadingTipNumberString, out availableLoadingTip);
         }
       }
       if (availableLoadingTip != null)
@@ -151,7 +151,7 @@ public class LoadingWindow : GuiWindow
 
         // The shown tip's number is stored at its own index and the whole list is saved joined by
         // ';', so later showings skip it until all tips have been used.
-        this.excludedLoadingTipNumbers[num] = text;
+        this.excludedLoadingTipNumbers[loadingTipNumber] = loadingTipNumberString;
         Cyrotor.Unity.Framework.Application.Registry.SetValue(GameApplication.Registers.ExcludedLoadingTipNumbers, string.Join(";", this.excludedLoadingTipNumbers));
       }
       else
