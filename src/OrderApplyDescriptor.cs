@@ -51,9 +51,9 @@ public class OrderApplyDescriptor : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.DescriptorName = reader.ReadString();
-		int num = reader.ReadInt32();
+		int targetCount = reader.ReadInt32();
 		List<GameEntityGUID> targets = new List<GameEntityGUID>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < targetCount; i++)
 		{
 			targets.Add(reader.ReadUInt64());
 		}
