@@ -95,8 +95,8 @@ public class OrderEntityAction : Order
 		this.ActionDefinitionName = reader.ReadString();
 		this.InitiatorGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.LinkedEntityActionId = reader.ReadUInt64();
-		string flag = reader.ReadString();
-		this.Flag = string.IsNullOrEmpty(flag) ? null : (StaticString)flag;
+		string serializedFlag = reader.ReadString();
+		this.Flag = string.IsNullOrEmpty(serializedFlag) ? null : (StaticString)serializedFlag;
 		this.Context = null;
 		if (reader.ReadBoolean())
 		{
