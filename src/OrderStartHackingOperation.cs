@@ -80,9 +80,9 @@ public class OrderStartHackingOperation : Cyrotor.Unity.Game.Orders.Order
         base.Unpack(reader);
         this.StartGUID = (GameEntityGUID)reader.ReadUInt64();
         this.TargetGUID = (GameEntityGUID)reader.ReadUInt64();
-        Int32 num = reader.ReadInt32();
-        this.NodePositions = new NodePosition[num];
-        for (Int32 i = 0; i < num; i++)
+        Int32 nodePositionCount = reader.ReadInt32();
+        this.NodePositions = new NodePosition[nodePositionCount];
+        for (Int32 i = 0; i < nodePositionCount; i++)
         {
             this.NodePositions[i] = NodePosition.Deserialize(reader);
         }
