@@ -40,9 +40,9 @@ public class OrderUpgradeStartingShips : Order
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
-        int num = reader.ReadInt32();
-        this.ShipsToRetrofit = new ShipRetrofitData[num];
-        for (int i = 0; i < num; i++)
+        int shipCount = reader.ReadInt32();
+        this.ShipsToRetrofit = new ShipRetrofitData[shipCount];
+        for (int i = 0; i < shipCount; i++)
         {
             GameEntityGUID shipGUID = (GameEntityGUID)reader.ReadUInt64();
             GameEntityGUID newShipDesignGUID = (GameEntityGUID)reader.ReadUInt64();
