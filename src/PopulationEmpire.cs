@@ -73,7 +73,7 @@ public class PopulationEmpire : Population
     base.BuildSimulationObject(parentObject, populationDefinition, doBind);
     // Set only when a trait descriptor was actually added, so Refresh runs only if descriptors
     // changed.
-    bool flag = false;
+    bool addedTraitDescriptor = false;
     if (this.PopulationDefinition.PopulationPoliticalTraitDefinitions != null)
     {
       for (int index = 0; index < this.PopulationDefinition.PopulationPoliticalTraitDefinitions.Length; ++index)
@@ -83,7 +83,7 @@ public class PopulationEmpire : Population
         if (traitDefinition.Descriptor != null)
         {
           this.AddDescriptor(traitDefinition.Descriptor, false);
-          flag = true;
+          addedTraitDescriptor = true;
         }
         else
           Diagnostics.LogWarning(Diagnostics.Flags.GameData, "Empire population '{0}' has an null political trait descriptor in '{1}'.", (object) this.PopulationDefinition.Name, (object) traitDefinition.Name);
@@ -91,7 +91,7 @@ public class PopulationEmpire : Population
     }
     else
       Diagnostics.LogWarning(Diagnostics.Flags.GameData, "Empire population '{0}' has no political trait references.", (object) this.PopulationDefinition.Name);
-    if (flag)
+    if (addedTraitDescriptor)
       this.Refresh(true);
     // Aspirations are refreshed after the trait descriptors and refresh so they see the final
     // property values.
