@@ -1188,8 +1188,8 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.AI, "Invalid assembly path extension {0}.", assemblyPath);
 			return false;
 		}
-		List<string> list = assembliesPathsByConfiguration[(int)configuration];
-		if (list.Contains(assemblyPath))
+		List<string> registeredAssemblyPaths = assembliesPathsByConfiguration[(int)configuration];
+		if (registeredAssemblyPaths.Contains(assemblyPath))
 		{
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.AI, "Assembly {0} is already registered.", assemblyPath);
 			return false;
@@ -1199,7 +1199,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 		// Whitelist of types an AI plugin may reference. An entry ending in ".*" covers a
 		// namespace or a type's members. The list is passed to
 		// AssemblyValidator.ValidateAssemblies.
-		List<string> list2 = new List<string>
+		List<string> allowedTypes = new List<string>
 		{
 			"System.String",
 			"System.Type",
@@ -1227,11 +1227,11 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 			"Cyrotor.AI.Common.IO.Messages.*",
 			"Cyrotor.AI.Core.*"
 		};
-		List<AssemblyValidator.ValidationResult> list3 = assemblyValidator.ValidateAssemblies(list2, null);
-		bool flag = true;
-		for (int i = 0; i < list3.Count; i++)
+		List<AssemblyValidator.ValidationResult> validationResults = assemblyValidator.ValidateAssemblies(allowedTypes, null);
+		bool allAssembliesValid = true;
+		for (int i = 0; i < validationResults.Count; i++)
 		{
-			AssemblyValidator.ValidationResult validationResult = list3[i];
+			AssemblyValidator.ValidationResult validationResult = validationResults[i];
 			// Validation failures are ignored for assemblies under the application's own path.
 			// Only outside plugins are rejected.
 			if (!validationResult.IsValid && !assemblyPath.StartsWith(Cyrotor.Unity.Framework.Path.FullPath))
@@ -1239,17 +1239,17 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 				global::Cyrotor.Diagnostics.LogError("INVALID assembly: " + validationResult.AssemblyName + "(" + validationResult.InvalidTypes.Count + ")" + assemblyPath);
 				for (int j = 0; j < validationResult.InvalidTypes.Count; j++)
 				{
-					string str = validationResult.InvalidTypes[j];
-					global::Cyrotor.Diagnostics.LogError("Type not allowed: " + str);
+					string invalidType = validationResult.InvalidTypes[j];
+					global::Cyrotor.Diagnostics.LogError("Type not allowed: " + invalidType);
 				}
-				flag = false;
+				allAssembliesValid = false;
 			}
 		}
-		if (flag)
+		if (allAssembliesValid)
 		{
 			FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(assemblyPath);
 			global::Cyrotor.Diagnostics.Log(global::Cyrotor.Diagnostics.Flags.AI, "Register AI plugin {0} v{1} in {2} configuration from file {3}", versionInfo.FileDescription, versionInfo.ProductVersion, configuration, versionInfo.FileName);
-			list.Add(assemblyPath);
+			registeredAssemblyPaths.Add(assemblyPath);
 		}
 		// Returns true even when validation failed and the assembly was not added. A false return
 		// only means one of the earlier path checks failed.
