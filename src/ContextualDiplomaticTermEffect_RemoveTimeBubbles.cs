@@ -21,9 +21,9 @@ public class ContextualDiplomaticTermEffect_RemoveTimeBubbles : ContextualDiplom
 		IColonizedStarSystemRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		// Walked backwards because destroying a bubble may remove it from the list.
-		for (int num = agency.TimeBubbles.Count - 1; num >= 0; num--)
+		for (int timeBubbleIndex = agency.TimeBubbles.Count - 1; timeBubbleIndex >= 0; timeBubbleIndex--)
 		{
-			TimeBubble timeBubble = agency.TimeBubbles[num];
+			TimeBubble timeBubble = agency.TimeBubbles[timeBubbleIndex];
 			if (service.TryGetValue(otherEmpire, timeBubble.NodePosition, out ColonizedStarSystem value))
 			{
 				agency.DestroyTimeBubble(timeBubble);
