@@ -136,16 +136,16 @@ public class DepartmentOfDevelopment : Agency
 			TemporaryEffect temporaryEffect = this.temporaryEffects[i];
 			if (!(temporaryEffect.Definition.Name != effectName))
 			{
-				bool flag = false;
+				bool affectsTarget = false;
 				for (int j = 0; j < temporaryEffect.Targets.Length; j++)
 				{
 					if (temporaryEffect.Targets[j] == target)
 					{
-						flag = true;
+						affectsTarget = true;
 						break;
 					}
 				}
-				if (flag)
+				if (affectsTarget)
 				{
 					temporaryEffect.ApplyEffects(false, true);
 					this.temporaryEffects.Remove(temporaryEffect);
