@@ -68,22 +68,22 @@ public partial class GameClient : GameInterface, IGameClient
                 WarGroup looserWarGroup = warInstance.LooserWarGroup;
                 // Both compensation lists are built once, before the loops, so every empire in the
                 // war receives the same lists and the same remaining value.
-                List<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>> list = winnerWarGroup.EnumerateCompensationsPerEntity().ToList<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>>();
-                List<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>> list2 = looserWarGroup.EnumerateCompensationsPerEntity().ToList<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>>();
+                List<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>> winnerCompensations = winnerWarGroup.EnumerateCompensationsPerEntity().ToList<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>>();
+                List<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>> looserCompensations = looserWarGroup.EnumerateCompensationsPerEntity().ToList<global::System.Collections.Generic.KeyValuePair<GameEntityGUID, float>>();
                 // Compensation left after the loser's exhaust: abs(loser exhaust) minus the net
                 // compensation, clamped at zero. Example: exhaust -30, loser compensation 12,
                 // winner compensation 4 gives 30 - (12 - 4) = 22; a net compensation of 40 gives
                 // 0, never a negative value.
-                float num = Mathf.Max(Mathf.Abs(looserWarGroup.WarExhaust) - (looserWarGroup.GetTotalWarExhaustCompensation() - winnerWarGroup.GetTotalWarExhaustCompensation()), 0f);
+                float remainingCompensation = Mathf.Max(Mathf.Abs(looserWarGroup.WarExhaust) - (looserWarGroup.GetTotalWarExhaustCompensation() - winnerWarGroup.GetTotalWarExhaustCompensation()), 0f);
                 foreach (WarEmpire warEmpire in winnerWarGroup)
                 {
                     // Winners and losers get identical event payloads; only the receiving empire
                     // differs. Each empire is notified once per group it belongs to.
-                    eventService.Notify(new EventForceTruceAnswered(warEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, list2, list, looserWarGroup.WarExhaust, num));
+                    eventService.Notify(new EventForceTruceAnswered(warEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, remainingCompensation));
                 }
                 foreach (WarEmpire warEmpire2 in looserWarGroup)
                 {
-                    eventService.Notify(new EventForceTruceAnswered(warEmpire2.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, list2, list, looserWarGroup.WarExhaust, num));
+                    eventService.Notify(new EventForceTruceAnswered(warEmpire2.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, remainingCompensation));
                 }
             }
             // Effects are applied after the notifications, so listeners see the answer even when
