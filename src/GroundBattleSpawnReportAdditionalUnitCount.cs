@@ -40,18 +40,18 @@ public class GroundBattleSpawnReportAdditionalUnitCount : ISerializable
 	}
 	public void Unpack(BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int strategyCount = reader.ReadInt32();
+		for (int i = 0; i < strategyCount; i++)
 		{
 			StaticString key = reader.ReadString();
 			// The length comes from the current TroopTypeCount, so data packed under a different
 			// count will be misread.
-			int[] array = new int[GroundBattle.TroopTypeCount];
+			int[] unitCountsByTroopType = new int[GroundBattle.TroopTypeCount];
 			for (int j = 0; j < GroundBattle.TroopTypeCount; j++)
 			{
-				array[j] = reader.ReadInt32();
+				unitCountsByTroopType[j] = reader.ReadInt32();
 			}
-			this.AdditionalUnitsByStrategies.Add(key, array);
+			this.AdditionalUnitsByStrategies.Add(key, unitCountsByTroopType);
 		}
 	}
 }
