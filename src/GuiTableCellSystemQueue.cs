@@ -149,8 +149,8 @@ public class GuiTableCellSystemQueue : GuiTableCell
 					{
 						// At least one turn is shown, so a construction finishing this turn
 						// displays 1, not 0.
-						int num = Mathf.Max(1, totalPendingTurns);
-						this.TurnsValue.Text = ConstructionLine.FormatNumberOfTurns(num);
+						int displayedTurns = Mathf.Max(1, totalPendingTurns);
+						this.TurnsValue.Text = ConstructionLine.FormatNumberOfTurns(displayedTurns);
 					}
 				}
 			}
