@@ -46,9 +46,9 @@ public class OrderAddLevelsToHeroes : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.Amount = reader.ReadSingle();
-		int num = reader.ReadInt32();
+		int heroCount = reader.ReadInt32();
 		List<GameEntityGUID> heroGUIDs = new List<GameEntityGUID>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < heroCount; i++)
 		{
 			heroGUIDs.Add(reader.ReadUInt64());
 		}
