@@ -58,8 +58,8 @@ public class OrderHealFleets : Cyrotor.Unity.Game.Orders.Order
 		this.IncludeHeroShip = reader.ReadBoolean();
 		// Each GUID takes 8 bytes, so the count is checked against the remaining stream length
 		// before allocating.
-		int num = OrderHealFleets.ReadElementCount(reader, 8);
-		this.FleetGUIDs = new GameEntityGUID[num];
+		int fleetCount = OrderHealFleets.ReadElementCount(reader, 8);
+		this.FleetGUIDs = new GameEntityGUID[fleetCount];
 		for (int i = 0; i < this.FleetGUIDs.Length; i++)
 		{
 			this.FleetGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
