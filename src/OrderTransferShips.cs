@@ -139,14 +139,14 @@ public class OrderTransferShips : Order
 		this.Position = new NodePosition((int)reader.ReadInt16());
 		this.DestinationGarrisonGUID = reader.ReadUInt64();
 		this.MustCreateDestinationFleet = reader.ReadBoolean();
-		int num = reader.ReadInt32();
+		int shipCount = reader.ReadInt32();
 		// Appends to any existing list instead of replacing it, so unpacking twice into one
 		// instance doubles the ships.
 		if (this.ShipGUIDs == null)
 		{
 			this.ShipGUIDs = new List<GameEntityGUID>();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < shipCount; i++)
 		{
 			this.ShipGUIDs.Add(reader.ReadUInt64());
 		}
