@@ -27,8 +27,8 @@ public class PanelFeatureTerraformationInProgress : GuiPanelFeature
 		IGuiConstructible guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(terraformationInProgressProvider.TerraformationInProgress.PlanetTerraformationDefinition);
 		Gui.AssertNotNull(guiConstructible);
 		// A restoration action picks the restore description instead of the terraform one.
-		bool flag = terraformationInProgressProvider.TerraformationInProgress.Context_InitiatedAction.InitiateActionDefinition is InitiateRestorationEmpireActionFleetActionDefinition;
-		string text = Gui.Localize((!flag) ? "%PlanetTerraformWithJuggernautInProgressDescription" : "%PlanetRestoreWithJuggernautInProgressDescription", new object[]
+		bool isRestoration = terraformationInProgressProvider.TerraformationInProgress.Context_InitiatedAction.InitiateActionDefinition is InitiateRestorationEmpireActionFleetActionDefinition;
+		string descriptionText = Gui.Localize((!isRestoration) ? "%PlanetTerraformWithJuggernautInProgressDescription" : "%PlanetRestoreWithJuggernautInProgressDescription", new object[]
 		{
 			Gui.HighlightText(terraformationInProgressProvider.Title),
 			Gui.HighlightText(Gui.Localize(guiConstructible.AltTitle)),
@@ -37,16 +37,16 @@ public class PanelFeatureTerraformationInProgress : GuiPanelFeature
 		// Remaining turns are shown only to the empire doing the work.
 		if (guiEmpire.Index == Gui.PlayerEmpire.Index)
 		{
-			text = string.Concat(new string[]
+			descriptionText = string.Concat(new string[]
 			{
-				text,
+				descriptionText,
 				"\n",
 				Gui.Localize("%PanelFeatureRemainingTurnsTitle"),
 				" ",
 				Gui.HighlightText(terraformationInProgressProvider.TerraformationInProgress.GetRemainingTurns().ToString() + "[turn]")
 			});
 		}
-		this.Description.Text = text;
+		this.Description.Text = descriptionText;
 		base.AgeTransform.ArrangeChildren(false);
 	}
 
