@@ -144,7 +144,7 @@ using Cyrotor.Unity.Simulation;
         return;
       // Uses duration + 1, so the gain shown now is the one for the turn being played; a forced
       // value, such as 0 when finishing, skips the formula.
-      float num = forceValue.HasValue ? forceValue.Value : PropagandaSystemAction.ComputePoliticalScoreGain(this.PropagandaSystemActionDefinition, this.duration + 1);
+      float politicalScoreGain = forceValue.HasValue ? forceValue.Value : PropagandaSystemAction.ComputePoliticalScoreGain(this.PropagandaSystemActionDefinition, this.duration + 1);
       foreach (KeyValuePair<StaticString, global::Population> keyValuePair in this.ColonizedStarSystem.CouncilPopulationsByAffinity)
       {
         var populationStarSystem = keyValuePair.Value as PopulationStarSystem;
@@ -155,7 +155,7 @@ using Cyrotor.Unity.Simulation;
           // Keyed by definition name, so calling this again replaces the modifier instead of
           // stacking it.
           if (populationActivePolitics.Politics == this.PropagandaSystemActionDefinition.PoliticsDefinition)
-            populationActivePolitics.SetScoreModifier((StaticString) string.Format((string) PropagandaSystemAction.ReadOnlyPoliticsScoreModifierFormat, (object) this.Definition.Name), PropagandaSystemAction.ReadOnlyPoliticsScoreModifierCategory, num, true);
+            populationActivePolitics.SetScoreModifier((StaticString) string.Format((string) PropagandaSystemAction.ReadOnlyPoliticsScoreModifierFormat, (object) this.Definition.Name), PropagandaSystemAction.ReadOnlyPoliticsScoreModifierCategory, politicalScoreGain, true);
         }
       }
     }
