@@ -53,7 +53,7 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
 			return;
 		}
 		this.politicsSupportStatusDefinitionDatabase = Databases.GetDatabase<PoliticsSupportStatusDefinition>(true);
-		string str = string.Empty;
+		string supportText = string.Empty;
 		for (int i = 0; i < prerequisiteProvider.Prerequisites.Length; i++)
 		{
 			SupportPrerequisite supportPrerequisite = prerequisiteProvider.Prerequisites[i] as SupportPrerequisite;
@@ -63,18 +63,18 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
 				if (politicsSupportStatusDefinition != null)
 				{
 					// Lines are joined with CRLF, and no separator comes before the first line.
-					if (!string.IsNullOrEmpty(str))
+					if (!string.IsNullOrEmpty(supportText))
 					{
-						str += "\r\n";
+						supportText += "\r\n";
 					}
-					string str2 = Gui.Localize(Gui.GetTitle(politicsSupportStatusDefinition.Name)) + " " + Gui.GetSymbolString(supportPrerequisite.PoliticsName, true, false);
+					string lineText = Gui.Localize(Gui.GetTitle(politicsSupportStatusDefinition.Name)) + " " + Gui.GetSymbolString(supportPrerequisite.PoliticsName, true, false);
 					if (!PrerequisiteHelper.CheckPrerequisite((SimulationObject)simulationObjectWrapper, supportPrerequisite))
 					{
-						str += Gui.ColorizeText(str2, Gui.GetColor("FailedPrerequisite", false));
+						supportText += Gui.ColorizeText(lineText, Gui.GetColor("FailedPrerequisite", false));
 					}
 					else
 					{
-						str += str2;
+						supportText += lineText;
 					}
 				}
 				SenatorBaseCard.FormatSupportMarkers(this.SupportMarkers);
@@ -95,7 +95,7 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
 				}
 			}
 		}
-		this.SupportValue.Text = str;
+		this.SupportValue.Text = supportText;
 		// Visibility follows the built text, so when no support prerequisites are found the panel
 		// hides.
 		base.AgeTransform.Visible = !string.IsNullOrEmpty(this.SupportValue.Text);
@@ -108,21 +108,21 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
 	/// </summary>
 	public PoliticsSupportStatusDefinition GetPoliticsSupportStatusDefinition(int supportLevel)
 	{
-		string value = supportLevel.ToString();
-		foreach (PoliticsSupportStatusDefinition current in this.politicsSupportStatusDefinitionDatabase)
+		string supportLevelText = supportLevel.ToString();
+		foreach (PoliticsSupportStatusDefinition statusDefinition in this.politicsSupportStatusDefinitionDatabase)
 		{
-			foreach (SimulationDescriptor current2 in current.GetDescriptors())
+			foreach (SimulationDescriptor simulationDescriptor in statusDefinition.GetDescriptors())
 			{
-				if (current2.SimulationModifierDescriptors != null)
+				if (simulationDescriptor.SimulationModifierDescriptors != null)
 				{
-					for (int i = 0; i < current2.SimulationModifierDescriptors.Length; i++)
+					for (int i = 0; i < simulationDescriptor.SimulationModifierDescriptors.Length; i++)
 					{
-						if (current2.SimulationModifierDescriptors[i].TargetPropertyName == "SupportLevel")
+						if (simulationDescriptor.SimulationModifierDescriptors[i].TargetPropertyName == "SupportLevel")
 						{
-							SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = current2.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
-							if (singleSimulationModifierDescriptor != null && singleSimulationModifierDescriptor.Value == value)
+							SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
+							if (singleSimulationModifierDescriptor != null && singleSimulationModifierDescriptor.Value == supportLevelText)
 							{
-								return current;
+								return statusDefinition;
 							}
 						}
 					}
