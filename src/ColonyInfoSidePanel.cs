@@ -176,13 +176,13 @@ public class ColonyInfoSidePanel : SidePanel
                 }
                 this.privateColonizedStarSystem.Refreshed -= this.ColonizedStarSystem_Refreshed;
                 this.privateColonizedStarSystem.RecipeImprovementCollectionChange -= new CollectionChangeEventHandler(this.ColonizedStarSystem_OnLevelUp);
-                DepartmentOfDefense agency2 = this.privateColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
-                if (agency2 != null)
+                DepartmentOfDefense departmentOfDefense = this.privateColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
+                if (departmentOfDefense != null)
                 {
                     Hangar hangar;
                     // The hangar is looked up again by GUID instead of being cached. If the hangar
                     // entry has gone away since binding, its handlers are simply not removed here.
-                    if (agency2.HangarsByGameEntityGUID.TryGetValue(this.privateColonizedStarSystem.GUID, out hangar))
+                    if (departmentOfDefense.HangarsByGameEntityGUID.TryGetValue(this.privateColonizedStarSystem.GUID, out hangar))
                     {
                         hangar.CompositionChanged -= this.Garrison_CompositionChanged;
                         hangar.Refreshed -= this.Garrison_Refreshed;
@@ -215,11 +215,11 @@ public class ColonyInfoSidePanel : SidePanel
                 }
                 this.departmentOfCommerce = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfCommerce>();
 
-                DepartmentOfDefense agency2 = this.privateColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
-                if (agency2 != null)
+                DepartmentOfDefense departmentOfDefense = this.privateColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
+                if (departmentOfDefense != null)
                 {
                     Hangar hangar;
-                    if (agency2.HangarsByGameEntityGUID.TryGetValue(this.privateColonizedStarSystem.GUID, out hangar))
+                    if (departmentOfDefense.HangarsByGameEntityGUID.TryGetValue(this.privateColonizedStarSystem.GUID, out hangar))
                     {
                         hangar.CompositionChanged += this.Garrison_CompositionChanged;
                         hangar.Refreshed += this.Garrison_Refreshed;
@@ -574,13 +574,13 @@ public class ColonyInfoSidePanel : SidePanel
         if (this.InvisibilityImage.Visible)
         {
             var detectedInvisibilityEmpirenames = new List<string>();
-            foreach (MajorEmpire item in Gui.Game.EnumerableMajorEmpires)
+            foreach (MajorEmpire majorEmpire in Gui.Game.EnumerableMajorEmpires)
             {
                 // Lists every other major empire whose visibility of this system has reached
                 // Discovered or higher. The owner is excluded.
-                if (item != this.ColonizedStarSystem.Empire && this.ColonizedStarSystem.Visibility[item] >= EntityVisibility.Layer.Known)
+                if (majorEmpire != this.ColonizedStarSystem.Empire && this.ColonizedStarSystem.Visibility[majorEmpire] >= EntityVisibility.Layer.Known)
                 {
-                    var guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(item);
+                    var guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(majorEmpire);
                     detectedInvisibilityEmpirenames.Add(guiEmpire.GetLeaderName(this.ColonizedStarSystem.Empire,
                                                                         false,
                                                                         true,
@@ -703,8 +703,8 @@ public class ColonyInfoSidePanel : SidePanel
 
         var failureInfos = new List<FailureInfo>();
         this.DecolonizeGhostToggle.Enable = entityActionDefinition.CanBeExecuted(this.ColonizedStarSystem, failureInfos, null);
-        string text = Gui.Localize("%DecolonizeGhostActionDescription");
-        this.DecolonizeGhostToggle.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, failureInfos, Gui.Rounding.None);
+        string descriptionText = Gui.Localize("%DecolonizeGhostActionDescription");
+        this.DecolonizeGhostToggle.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(descriptionText, failureInfos, Gui.Rounding.None);
 
         if (this.SecurityAndUpkeepGroup.Visible)
         {
@@ -729,10 +729,10 @@ public class ColonyInfoSidePanel : SidePanel
                 this.CitadelManpowerGroup.AgeTooltip.Context = this.ColonizedStarSystem.Citadel;
             }
 
-            float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemMoneyUpkeep);
+            float moneyUpkeep = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemMoneyUpkeep);
             // The "[upkeepColored]" prefix is markup for the label that precedes the number. The
             // money upkeep is printed with zero decimals.
-            this.UpkeepLabel.Text = "[upkeepColored]" + propertyValue.ToString(0, false, false);
+            this.UpkeepLabel.Text = "[upkeepColored]" + moneyUpkeep.ToString(0, false, false);
         }
 
     }
@@ -885,11 +885,11 @@ public class ColonyInfoSidePanel : SidePanel
         this.SpecialFeaturesTable.Visible = !(this.ColonizedStarSystem.State == StarSystemState.Outpost);
         if (this.SpecialFeaturesTable.Visible)
         {
-            float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
-            this.MothershipsGroup.Visible = propertyValue > 0;
+            float wreckedMothershipCount = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
+            this.MothershipsGroup.Visible = wreckedMothershipCount > 0;
             if (this.MothershipsGroup.Visible)
             {
-                this.MothershipsLabel.Text = propertyValue.ToString();
+                this.MothershipsLabel.Text = wreckedMothershipCount.ToString();
 
                 // The wrecked-mothership property and the node's list are expected to agree. Only
                 // the first wreck is described in the tooltip.
@@ -918,9 +918,9 @@ public class ColonyInfoSidePanel : SidePanel
         // null-checked here, so the empire must have this agency.
         temporaryEffects.Clear();
 
-        SimulationObject obj = this.ColonizedStarSystem.SimulationObject;
+        SimulationObject systemSimulationObject = this.ColonizedStarSystem.SimulationObject;
 
-        temporaryEffects = departmentOfDevelopment.GetVisibleTemporaryEffectsOnSimulationObject(obj);
+        temporaryEffects = departmentOfDevelopment.GetVisibleTemporaryEffectsOnSimulationObject(systemSimulationObject);
 
         this.TemporaryEffectsLineTable.Visible = false;
         this.TemporaryEffectsSimpleItemTable.Visible = false;
@@ -1256,8 +1256,8 @@ public class ColonyInfoSidePanel : SidePanel
             }
         }
 
-        DepartmentOfDefense agency2 = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
-        ReadOnlyCollection<Fleet> fleets = (agency2 != null) ? agency2.Fleets : null;
+        DepartmentOfDefense departmentOfDefense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+        ReadOnlyCollection<Fleet> fleets = (departmentOfDefense != null) ? departmentOfDefense.Fleets : null;
         if (fleets != null)
         {
             for (int j = 0; j < fleets.Count; j++)
