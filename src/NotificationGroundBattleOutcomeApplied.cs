@@ -123,7 +123,7 @@ public class NotificationGroundBattleOutcomeApplied : NotificationOnGroundBattle
         {
             description = this.SelectedOutcomeGuiElement.DefenderDescription;
         }
-        string text = Gui.Localize(description, new object[]
+        string descriptionText = Gui.Localize(description, new object[]
         {
             Gui.HighlightText(this.GameNode.LocalizedName),
             Gui.HighlightText(this.InstigatorToString)
@@ -143,17 +143,17 @@ public class NotificationGroundBattleOutcomeApplied : NotificationOnGroundBattle
             }
             this.stringBuilder.AppendFormat("{0}\u00A0#E3BDAC#[improvement]#REVERT#", Gui.HighlightText(this.DestroyedImprovements.ToString()));
         }
-        string str = string.Empty;
+        string lossesText = string.Empty;
         if (this.stringBuilder.Length > 0)
         {
-            str = Gui.Localize(NotificationGroundBattleOutcomeApplied.LossesFormatKey, new object[]
+            lossesText = Gui.Localize(NotificationGroundBattleOutcomeApplied.LossesFormatKey, new object[]
             {
                 this.stringBuilder
             });
         }
-        if (!string.IsNullOrEmpty(str))
+        if (!string.IsNullOrEmpty(lossesText))
         {
-            text = text + "\n" + str;
+            descriptionText = descriptionText + "\n" + lossesText;
         }
         this.stringBuilder.Length = 0;
         // Throws if Loot is null. Loot is not set by a failed Bind.
@@ -163,28 +163,28 @@ public class NotificationGroundBattleOutcomeApplied : NotificationOnGroundBattle
             {
                 // Amounts below 10 keep one decimal place and are rounded down, so 7.68 shows as
                 // 7.6 while 12.9 shows as 12.
-                string arg = Gui.FormatAmount(this.Loot[i].Stock, true, Gui.Rounding.Floor, false, (this.Loot[i].Stock < 10f) ? 1 : 0);
-                string arg2 = Gui.GetSymbolString(this.Loot[i].ResourceName, true, false);
+                string amountText = Gui.FormatAmount(this.Loot[i].Stock, true, Gui.Rounding.Floor, false, (this.Loot[i].Stock < 10f) ? 1 : 0);
+                string resourceSymbol = Gui.GetSymbolString(this.Loot[i].ResourceName, true, false);
                 if (this.stringBuilder.Length > 0)
                 {
                     this.stringBuilder.Append("  ");
                 }
-                this.stringBuilder.AppendFormat("{0}\u00A0{1}", Gui.HighlightText(arg), arg2);
+                this.stringBuilder.AppendFormat("{0}\u00A0{1}", Gui.HighlightText(amountText), resourceSymbol);
             }
         }
-        string str2 = string.Empty;
+        string lootText = string.Empty;
         if (this.stringBuilder.Length > 0)
         {
-            str2 = Gui.Localize(NotificationGroundBattleOutcomeApplied.LootFormatKey, new object[]
+            lootText = Gui.Localize(NotificationGroundBattleOutcomeApplied.LootFormatKey, new object[]
             {
                 this.stringBuilder
             });
         }
-        if (!string.IsNullOrEmpty(str2))
+        if (!string.IsNullOrEmpty(lootText))
         {
-            text = text + "\n" + str2;
+            descriptionText = descriptionText + "\n" + lootText;
         }
-        return text;
+        return descriptionText;
     }
 
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
