@@ -85,7 +85,7 @@ public class TributeItem : GuiBehaviour
 		// being removed is still listed, so more than one is required.
 		IEnumerable<DiplomaticTribute> enumerable = diplomaticTributeService.EnumerateDiplomaticTributes((DiplomaticTribute t) => t.EmpireWhichProvides == EmpireWhichProvides && t.EmpireWhichReceives == EmpireWhichReceives);
 		int count = 0;
-		foreach (DiplomaticTribute item in enumerable)
+		foreach (DiplomaticTribute tribute in enumerable)
 		{
 			count++;
 		}
@@ -99,15 +99,15 @@ public class TributeItem : GuiBehaviour
 		// Groups lines by tribute source in enum order; a source title is written only before its
 		// first matching line.
 		Array values = Enum.GetValues(typeof(DiplomaticTribute.Source));
-		foreach (DiplomaticTribute.Source item in values)
+		foreach (DiplomaticTribute.Source source in values)
 		{
-			string sourceTitle = Gui.Localize(Gui.GetAltTitle(item.ToString()));
+			string sourceTitle = Gui.Localize(Gui.GetAltTitle(source.ToString()));
 			int count = 0;
-			foreach (DiplomaticTribute item2 in enumerable)
+			foreach (DiplomaticTribute tribute in enumerable)
 			{
 				// Tributes with zero amount or no remaining duration are skipped and never get a
 				// line.
-				if (item2.ResourceAmountPerTurn == 0f || item2.RemainingDuration <= 0 || item2.TributeSource != item)
+				if (tribute.ResourceAmountPerTurn == 0f || tribute.RemainingDuration <= 0 || tribute.TributeSource != source)
 				{
 					continue;
 				}
@@ -116,11 +116,11 @@ public class TributeItem : GuiBehaviour
 					stringBuilder.AppendLine(sourceTitle);
 				}
 				count++;
-				string resourceSymbol = Gui.GetSymbolString(item2.ResourceName);
-				string amount = item2.ResourceAmountPerTurn.ToString(1, raw: false);
-				int remainingDuration = item2.RemainingDuration;
-				string arg = ((item2.ResourceAmountPerTurn > 0f) ? "  +" : "  [moins]");
-				stringBuilder.AppendLine(string.Format("{0} {1} {2} {3}{4}{5}", arg, amount, resourceSymbol, "/ [turn] (", remainingDuration, "[turn])"));
+				string resourceSymbol = Gui.GetSymbolString(tribute.ResourceName);
+				string amount = tribute.ResourceAmountPerTurn.ToString(1, raw: false);
+				int remainingDuration = tribute.RemainingDuration;
+				string signPrefix = ((tribute.ResourceAmountPerTurn > 0f) ? "  +" : "  [moins]");
+				stringBuilder.AppendLine(string.Format("{0} {1} {2} {3}{4}{5}", signPrefix, amount, resourceSymbol, "/ [turn] (", remainingDuration, "[turn])"));
 			}
 		}
 		// Trims the trailing line break left by the last AppendLine.
@@ -129,11 +129,11 @@ public class TributeItem : GuiBehaviour
 
 	private void OnMouseEnter(GameObject obj)
 	{
-		TributeItem component = obj.GetComponent<TributeItem>();
-		Gui.AssertNotNull(component);
-		if ((bool)component)
+		TributeItem hoveredItem = obj.GetComponent<TributeItem>();
+		Gui.AssertNotNull(hoveredItem);
+		if ((bool)hoveredItem)
 		{
-			Client.SendMessage("OnTributeItemEnter", component);
+			Client.SendMessage("OnTributeItemEnter", hoveredItem);
 		}
 	}
 
@@ -148,9 +148,9 @@ public class TributeItem : GuiBehaviour
 		// checked.
 		if (e != null && e.Action == CollectionChangeAction.Refresh)
 		{
-			DiplomaticTribute diplomaticTribute = e.Element as DiplomaticTribute;
-			Gui.AssertNotNull(diplomaticTribute);
-			if (diplomaticTribute.EmpireWhichProvides == EmpireWhichProvides)
+			DiplomaticTribute refreshedTribute = e.Element as DiplomaticTribute;
+			Gui.AssertNotNull(refreshedTribute);
+			if (refreshedTribute.EmpireWhichProvides == EmpireWhichProvides)
 			{
 				GetTributeInfos();
 			}
@@ -161,8 +161,8 @@ public class TributeItem : GuiBehaviour
 		{
 			return;
 		}
-		DiplomaticTribute diplomaticTribute2 = e.Element as DiplomaticTribute;
-		if (diplomaticTribute2.EmpireWhichProvides == EmpireWhichProvides)
+		DiplomaticTribute removedTribute = e.Element as DiplomaticTribute;
+		if (removedTribute.EmpireWhichProvides == EmpireWhichProvides)
 		{
 			SetVisibility(tributeWillBeRemoved: true);
 		}
