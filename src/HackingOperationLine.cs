@@ -113,17 +113,17 @@ public class HackingOperationLine : GuiBehaviour
         {
             return;
         }
-        string text = Gui.HighlightText(this.GuiHackingOperation.HackingOperation.Target.LocalizedName);
-        string text2 = Gui.HighlightText(Gui.FormatAmount(timedHackingProgramDefinition.ProcessingPowerAllocation, true, Gui.Rounding.Ceil, false, 1));
-        float propertyValue = Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+        string targetName = Gui.HighlightText(this.GuiHackingOperation.HackingOperation.Target.LocalizedName);
+        string processingPowerText = Gui.HighlightText(Gui.FormatAmount(timedHackingProgramDefinition.ProcessingPowerAllocation, true, Gui.Rounding.Ceil, false, 1));
+        float gameSpeedMultiplier = Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
         // The malus duration is scaled by game speed and rounded up, e.g. 3 turns at multiplier
         // 1.5 gives 4.5, shown as 5.
-        string text3 = Gui.HighlightText(Mathf.CeilToInt((float)timedHackingProgramDefinition.Duration * propertyValue).ToString());
+        string durationText = Gui.HighlightText(Mathf.CeilToInt((float)timedHackingProgramDefinition.Duration * gameSpeedMultiplier).ToString());
         Gui.GuiService.ShowMessage(Gui.Localize("%CancelHackingOperationConfirmation", new object[]
         {
-            text, 
-            text2, 
-            text3
+            targetName, 
+            processingPowerText, 
+            durationText
         }), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmCancel), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
     }
 
@@ -170,14 +170,14 @@ public class HackingOperationLine : GuiBehaviour
                 Gui.AssertNotNull(hackingService);
                 foreach (HackingOperation traceOperation in hackingService.GetTraceOperations(this.GuiHackingOperation.HackingOperation.GUID))
                 {
-                    OrderFakeHackingOperationTurnEnd order = new OrderFakeHackingOperationTurnEnd(traceOperation.GUID);
-                    Gui.GetActivePlayerController().PostOrder(order, new EventHandler<TicketRaisedEventArgs>(this.OnTicketRaised));
+                    OrderFakeHackingOperationTurnEnd traceTurnEndOrder = new OrderFakeHackingOperationTurnEnd(traceOperation.GUID);
+                    Gui.GetActivePlayerController().PostOrder(traceTurnEndOrder, new EventHandler<TicketRaisedEventArgs>(this.OnTicketRaised));
                 }
             }
             else
             {
-                OrderFakeHackingOperationTurnEnd order2 = new OrderFakeHackingOperationTurnEnd(this.GuiHackingOperation.HackingOperation.GUID);
-                Gui.GetActivePlayerController().PostOrder(order2, new EventHandler<TicketRaisedEventArgs>(this.OnTicketRaised));
+                OrderFakeHackingOperationTurnEnd operationTurnEndOrder = new OrderFakeHackingOperationTurnEnd(this.GuiHackingOperation.HackingOperation.GUID);
+                Gui.GetActivePlayerController().PostOrder(operationTurnEndOrder, new EventHandler<TicketRaisedEventArgs>(this.OnTicketRaised));
             }
             // The toggle is flipped back so a god-mode click leaves the visibility state
             // unchanged.
