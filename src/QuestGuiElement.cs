@@ -104,12 +104,12 @@ public class QuestGuiElement : GuiElement
 		public string GetOutcomeText(StaticString chosenOutcome, bool failed = false)
 		{
 			string text = string.Empty;
-			QuestGuiElement.OutcomeGuiElement[] array = (!failed) ? this.OutcomeCompleted : this.OutcomeFailed;
-			if (array != null)
+			QuestGuiElement.OutcomeGuiElement[] outcomes = (!failed) ? this.OutcomeCompleted : this.OutcomeFailed;
+			if (outcomes != null)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < outcomes.Length; i++)
 				{
-					QuestGuiElement.OutcomeGuiElement outcomeGuiElement = array[i];
+					QuestGuiElement.OutcomeGuiElement outcomeGuiElement = outcomes[i];
 					string name = outcomeGuiElement.Name;
 					// Both sides are empty, or the names are equal. This makes an unnamed outcome
 					// the match when no outcome was chosen.
@@ -120,9 +120,9 @@ public class QuestGuiElement : GuiElement
 				}
 				// Fallback, for example when the chosen outcome is "B" but only "A" is listed: the
 				// text of "A" is returned.
-				if (array.Length > 0)
+				if (outcomes.Length > 0)
 				{
-					return array[0].Text;
+					return outcomes[0].Text;
 				}
 			}
 			return string.Empty;
