@@ -81,31 +81,31 @@ public class PirateFleetData : ISerializable
 	{
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 		Game.AssertNotNull(service);
-		Fleet value;
-		if (!service.TryGetValue<Fleet>(fleetGUID, out value))
+		Fleet loadedFleet;
+		if (!service.TryGetValue<Fleet>(fleetGUID, out loadedFleet))
 		{
 			Game.LogError("Could not retrieve entity #{0}", (object)fleetGUID);
 		}
 		// Fleet is assigned even when the lookup fails, so it can be null after a load that logged
 		// an error.
-		Fleet = value;
+		Fleet = loadedFleet;
 		if (retrofitLairGUID.IsValid)
 		{
-			PirateLair value2;
-			if (!service.TryGetValue<PirateLair>(retrofitLairGUID, out value2))
+			PirateLair retrofitLair;
+			if (!service.TryGetValue<PirateLair>(retrofitLairGUID, out retrofitLair))
 			{
 				Game.LogError("Could not retrieve entity #{0}", (object)retrofitLairGUID);
 			}
-			retrofitPirateLair = value2;
+			retrofitPirateLair = retrofitLair;
 		}
 		if (originLairGUID.IsValid)
 		{
-			PirateLair value3;
-			if (!service.TryGetValue<PirateLair>(originLairGUID, out value3))
+			PirateLair originLair;
+			if (!service.TryGetValue<PirateLair>(originLairGUID, out originLair))
 			{
 				Game.LogWarning("Could not retrieve entity #{0}", (object)originLairGUID);
 			}
-			originPirateLair = value3;
+			originPirateLair = originLair;
 		}
 		// The lair's fleet count is not saved by this class; each loaded fleet adds itself back
 		// here, and Release takes it away, so each must run once per fleet.
