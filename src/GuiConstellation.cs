@@ -67,38 +67,38 @@ public class GuiConstellation : GuiWrapper, IConstellationProvider
 	/// </summary>
 	public string Owner()
 	{
-		string text = string.Empty;
+		string ownerText = string.Empty;
 		if (this.ConstellationStatus != null && this.ConstellationStatus.HasOwner())
 		{
 			// White is only the value before the call; the out parameter always replaces it.
 			UnityEngine.Color white = UnityEngine.Color.white;
 			string localizedOwner = this.ConstellationStatus.GetLocalizedOwner(out white);
-			string arg = AgeUtils.ColorToHexaKey(white);
-			text = string.Format("{0}{1}{2}", arg, localizedOwner, "#REVERT#");
+			string ownerColorKey = AgeUtils.ColorToHexaKey(white);
+			ownerText = string.Format("{0}{1}{2}", ownerColorKey, localizedOwner, "#REVERT#");
 		}
 		else
 		{
-			string arg2 = AgeUtils.ColorToHexaKey(Gui.GetColor(this.ColorLabelVariable, false));
-			text = string.Format("{0}{1}{2}", arg2, Gui.Localize(GuiConstellation.PanelFeatureConstellationNoOwnerTitle), "#REVERT#");
+			string labelColorKey = AgeUtils.ColorToHexaKey(Gui.GetColor(this.ColorLabelVariable, false));
+			ownerText = string.Format("{0}{1}{2}", labelColorKey, Gui.Localize(GuiConstellation.PanelFeatureConstellationNoOwnerTitle), "#REVERT#");
 		}
-		return text;
+		return ownerText;
 	}
 
 	public string Discoverer()
 	{
-		string text = string.Empty;
+		string discovererText = string.Empty;
 		if (this.Constellation.DiscoverEmpire != null)
 		{
 			GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Constellation.DiscoverEmpire);
-			text = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, false, false, "%EmpireYouTitle");
+			discovererText = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, false, false, "%EmpireYouTitle");
 		}
 		else
 		{
-			string arg = AgeUtils.ColorToHexaKey(Gui.GetColor(this.ColorLabelVariable, false));
+			string labelColorKey = AgeUtils.ColorToHexaKey(Gui.GetColor(this.ColorLabelVariable, false));
 			// An undiscovered constellation reuses the no-owner title.
-			text = string.Format("{0}{1}{2}", arg, Gui.Localize(GuiConstellation.PanelFeatureConstellationNoOwnerTitle), "#REVERT#");
+			discovererText = string.Format("{0}{1}{2}", labelColorKey, Gui.Localize(GuiConstellation.PanelFeatureConstellationNoOwnerTitle), "#REVERT#");
 		}
-		return text;
+		return discovererText;
 	}
 
 	/// <summary>
@@ -139,9 +139,9 @@ public class GuiConstellation : GuiWrapper, IConstellationProvider
 	{
 		System.Collections.Generic.IEnumerable<AgePrimitiveLabel> children = effectsTable.GetChildren<AgePrimitiveLabel>(true);
 		UnityEngine.Color color = Gui.GetColor(colorGuiElementName, false);
-		foreach (AgePrimitiveLabel current in children)
+		foreach (AgePrimitiveLabel effectLabel in children)
 		{
-			current.TintColor = color;
+			effectLabel.TintColor = color;
 		}
 	}
 }
