@@ -619,7 +619,7 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
         }
 
         string title = this.Title;
-        string str = title;
+        string fullTitle = title;
         // When wrapping, the revision is appended as is. Otherwise the title is truncated to fit
         // the label with '.', keeping the revision suffix.
         if (wordWrap)
@@ -627,19 +627,19 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
             // Revision 1 is never shown.
             if (this.ShipDesign.DisplayedRevision > 1U)
             {
-                str = title + " " + this.ShipDesign.DisplayedRevision.ToString();
+                fullTitle = title + " " + this.ShipDesign.DisplayedRevision.ToString();
             }
         }
         else if (this.ShipDesign.DisplayedRevision > 1U)
         {
             string suffix = this.ShipDesign.DisplayedRevision.ToString();
-            AgeUtils.TruncateStringWithSuffix(title, suffix, label, out str, '.');
+            AgeUtils.TruncateStringWithSuffix(title, suffix, label, out fullTitle, '.');
         }
         else
         {
-            AgeUtils.TruncateString(title, label, ref str, '.');
+            AgeUtils.TruncateString(title, label, ref fullTitle, '.');
         }
-        return str;
+        return fullTitle;
     }
 
 
@@ -736,8 +736,8 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
             return null;
         }
 
-        ShipDesign current = gameEntity as ShipDesign;
-        return current;
+        ShipDesign shipDesign = gameEntity as ShipDesign;
+        return shipDesign;
     }
 
     #region IGuiFleetProvider Members
