@@ -432,10 +432,10 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 
 	private void RefreshLootSeized(AgeTransform tableItem, KeyValuePair<StaticString, float> kvp, int index)
 	{
-		var item = tableItem.GetComponent<LootSeizedItem>();
-		if (item != null)
+		var lootSeizedItem = tableItem.GetComponent<LootSeizedItem>();
+		if (lootSeizedItem != null)
 		{
-			item.RefreshLoot(this.GroundBattle.AttackerEmpire, kvp.Key, kvp.Value);
+			lootSeizedItem.RefreshLoot(this.GroundBattle.AttackerEmpire, kvp.Key, kvp.Value);
 		}
 	}
 
