@@ -73,8 +73,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             {
                 // Retreat through the pathfinder is only tried when that service exists. Without
                 // it, retreated groups are left as they are.
-                IPathfindingService service2 = Services.GetService<IPathfindingService>();
-                if (service2 != null)
+                IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
+                if (pathfindingService != null)
                 {
                     for (int i = 0; i < encounter.Groups.Length; i++)
                     {
@@ -106,14 +106,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                                         {
                                             HeroShip heroShip;
                                             Mothership mothership;
-                                            Order order2;
+                                            Order injureHeroOrder;
                                             // A hero ship is not scrapped. Its hero is injured
                                             // instead, and the ship is never added to the scrap
                                             // list.
                                             if ((heroShip = (shipData.Ship as HeroShip)) != null)
                                             {
-                                                order2 = new OrderInjureHero(contender.Empire.Index, heroShip.Hero, true);
-                                                contender.Empire.PlayerControllers.Server.PostOrder(order2);
+                                                injureHeroOrder = new OrderInjureHero(contender.Empire.Index, heroShip.Hero, true);
+                                                contender.Empire.PlayerControllers.Server.PostOrder(injureHeroOrder);
                                             }
                                             else if ((mothership = (shipData.Ship as Mothership)) != null && (mothership.IsMarkedForWreckage || mothership.EmpireWhichWreckedIndex >= 0))
                                             {
@@ -133,8 +133,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                                 // for this contender.
                                 if (guids.Count > 0)
                                 {
-                                    OrderScrapShips order3 = new OrderScrapShips(contender.Empire.Index, guids.ToArray(), feedBackToSpawnEmpire: false, withWreckage: true, productionTribute: false);
-                                    contender.Empire.PlayerControllers.Server.PostOrder(order3);
+                                    OrderScrapShips contenderScrapOrder = new OrderScrapShips(contender.Empire.Index, guids.ToArray(), feedBackToSpawnEmpire: false, withWreckage: true, productionTribute: false);
+                                    contender.Empire.PlayerControllers.Server.PostOrder(contenderScrapOrder);
                                 }
                             }
                         } // end if group retreated = true
@@ -145,30 +145,30 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             {   // we are simple encounter = true
                 for (int g = 0; g < encounter.Groups.Length; g++)
                 {
-                    EncounterGroup group2 = encounter.Groups[g];
+                    EncounterGroup simpleGroup = encounter.Groups[g];
                     // A simple encounter has no escape node. Retreat is decided by the leader's
                     // mode and applied with a null node.
-                    if (group2.Leader.EncounterMode == EncounterMode.Retreat)
+                    if (simpleGroup.Leader.EncounterMode == EncounterMode.Retreat)
                     {
-                        List<Ship> initialSetupShips = group2.GetInitialSetupShips();
-                        Fleet fleet2;
+                        List<Ship> initialSetupShips = simpleGroup.GetInitialSetupShips();
+                        Fleet groupFleet;
                         // Assumes the group has at least one initial setup ship. The first ship's
                         // garrison stands for the whole group.
-                        if ((fleet2 = (initialSetupShips[0].Garrison as Fleet)) != null && !fleet2.ApplyEncounterRetreat(encounter, null))
+                        if ((groupFleet = (initialSetupShips[0].Garrison as Fleet)) != null && !groupFleet.ApplyEncounterRetreat(encounter, null))
                         {
                             Diagnostics.LogWarning("Failed retreat during simple encounter, this should not be possible");
-                            List<GameEntityGUID> list2 = new List<GameEntityGUID>(initialSetupShips.Count);
+                            List<GameEntityGUID> shipGuidsToScrap = new List<GameEntityGUID>(initialSetupShips.Count);
                             for (int ad = 0; ad < initialSetupShips.Count; ad++)
                             {
-                                HeroShip heroShip2;
-                                Mothership mothership2;
-                                Order order2;
-                                if ((heroShip2 = (initialSetupShips[ad] as HeroShip)) != null)
+                                HeroShip setupHeroShip;
+                                Mothership setupMothership;
+                                Order setupInjureHeroOrder;
+                                if ((setupHeroShip = (initialSetupShips[ad] as HeroShip)) != null)
                                 {
-                                    order2 = new OrderInjureHero(group2.Leader.Empire.Index, heroShip2.Hero, true);
-                                    group2.Leader.Empire.PlayerControllers.Server.PostOrder(order2);
+                                    setupInjureHeroOrder = new OrderInjureHero(simpleGroup.Leader.Empire.Index, setupHeroShip.Hero, true);
+                                    simpleGroup.Leader.Empire.PlayerControllers.Server.PostOrder(setupInjureHeroOrder);
                                 }
-                                else if ((mothership2 = (initialSetupShips[ad] as Mothership)) != null && (mothership2.IsMarkedForWreckage || mothership2.EmpireWhichWreckedIndex >= 0))
+                                else if ((setupMothership = (initialSetupShips[ad] as Mothership)) != null && (setupMothership.IsMarkedForWreckage || setupMothership.EmpireWhichWreckedIndex >= 0))
                                 {
                                 }
                                 else
@@ -176,12 +176,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                                     // Unlike the full encounter path, every ship that is not a
                                     // hero or a wrecked mothership is scrapped, with no
                                     // active-in-encounter check.
-                                    list2.Add(initialSetupShips[ad].GUID);
+                                    shipGuidsToScrap.Add(initialSetupShips[ad].GUID);
                                 }
                             }
                             // Posted even when the list is empty.
-                            OrderScrapShips order4 = new OrderScrapShips(group2.Leader.Empire.Index, list2.ToArray(), feedBackToSpawnEmpire: false, withWreckage: true, productionTribute: false);
-                            group2.Leader.Empire.PlayerControllers.Server.PostOrder(order4);
+                            OrderScrapShips groupScrapOrder = new OrderScrapShips(simpleGroup.Leader.Empire.Index, shipGuidsToScrap.ToArray(), feedBackToSpawnEmpire: false, withWreckage: true, productionTribute: false);
+                            simpleGroup.Leader.Empire.PlayerControllers.Server.PostOrder(groupScrapOrder);
                         }
                     }
                 }
@@ -203,14 +203,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             remainsDefinition.ServerCompute(encounter);
         }
         // The server-side encounter must also be registered for the order to pass.
-        IServerEncounterRepositoryService service3 = Services.GetService<IServerEncounterRepositoryService>();
-        if (service3 == null)
+        IServerEncounterRepositoryService serverEncounterRepository = Services.GetService<IServerEncounterRepositoryService>();
+        if (serverEncounterRepository == null)
         {
             Diagnostics.LogError(Diagnostics.Flags.Game, "The game entity repository cannot be found");
             return false;
         }
-        ServerEncounter item = null;
-        if (!service3.TryGetValue(order.EncounterGUID, out item))
+        ServerEncounter registeredServerEncounter = null;
+        if (!serverEncounterRepository.TryGetValue(order.EncounterGUID, out registeredServerEncounter))
         {
             Diagnostics.LogError(Diagnostics.Flags.Game, "The serverEncounter with GUID {0} is not registered", order.EncounterGUID);
             return false;
@@ -228,10 +228,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve GroundBattle #{2}", (object)GetType(), (object)order.GetType(), (object)order.GroundBattleGUID);
             return false;
         }
-        IServerGroundBattleRepositoryService service2 = Services.GetService<IServerGroundBattleRepositoryService>();
-        Game.AssertNotNull(service2);
+        IServerGroundBattleRepositoryService serverGroundBattleRepository = Services.GetService<IServerGroundBattleRepositoryService>();
+        Game.AssertNotNull(serverGroundBattleRepository);
         ServerGroundBattle serverBattle;
-        if (!service2.TryGetValue(order.GroundBattleGUID, out serverBattle))
+        if (!serverGroundBattleRepository.TryGetValue(order.GroundBattleGUID, out serverBattle))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve ServerGroundBattle #{2}", (object)GetType(), (object)order.GetType(), (object)order.GroundBattleGUID);
             return false;
@@ -285,8 +285,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
 
-        IQuestManagementService service2 = Services.GetService<IQuestManagementService>();
-        if (service2 == null)
+        IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+        if (questManagementService == null)
         {
             Game.LogWarning("preprocessor failed because the quest management service is not available.");
             return false;
@@ -320,11 +320,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // order carries those states. Triggers fire before the executable is unregistered, so it
         // must still be registered when they run.
         questExecutable.ForceCompletion(order.WinnerEmpireIndex);
-        service2.PostInstructions(questExecutable);
-        OrderCompleteQuest order2 = new OrderCompleteQuest(order.QuestInstanceID, questExecutable.Quests, questExecutable.States, order.RemoveMarkers);
-        playerControllerById.PostOrder(order2);
-        service2.ActivateTriggers(questExecutable);
-        service2.Unregister(questExecutable);
+        questManagementService.PostInstructions(questExecutable);
+        OrderCompleteQuest completeQuestOrder = new OrderCompleteQuest(order.QuestInstanceID, questExecutable.Quests, questExecutable.States, order.RemoveMarkers);
+        playerControllerById.PostOrder(completeQuestOrder);
+        questManagementService.ActivateTriggers(questExecutable);
+        questManagementService.Unregister(questExecutable);
         return true;
     }
 
