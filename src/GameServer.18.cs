@@ -177,10 +177,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			global::Game.LogError("Order preprocessor failed because the GUID is not valid.");
 			return false;
 		}
-		IDiplomaticWarRepositoryService service2 = Services.GetService<IDiplomaticWarRepositoryService>();
-		global::Game.AssertNotNull(service2);
+		IDiplomaticWarRepositoryService diplomaticWarRepository = Services.GetService<IDiplomaticWarRepositoryService>();
+		global::Game.AssertNotNull(diplomaticWarRepository);
 		WarInstance warInstance = null;
-		if (!service2.TryGetWarInstance(order.WarInstanceGUID, out warInstance))
+		if (!diplomaticWarRepository.TryGetWarInstance(order.WarInstanceGUID, out warInstance))
 		{
 			global::Game.LogError("Order preprocessor failed because the war instance #{0} could not be found in the repository.", new object[1] { order.WarInstanceGUID });
 			return false;
@@ -231,8 +231,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		// The index has been bounds-checked above, so this array access cannot go out of range.
-		Empire obj = this.Game.Empires[order.EmpireIndex];
-		DepartmentOfDomesticAffairs agency = obj.GetAgency<DepartmentOfDomesticAffairs>();
+		Empire rebellingEmpire = this.Game.Empires[order.EmpireIndex];
+		DepartmentOfDomesticAffairs agency = rebellingEmpire.GetAgency<DepartmentOfDomesticAffairs>();
 		global::Game.AssertNotNull(agency);
 		agency.Senate.ServerTriggerRebellion();
 		return true;
@@ -271,8 +271,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// All named events must exist in the database; one unknown name rejects the whole order.
 		for (int i = 0; i < order.PopulationEventDefinitions.Length; i++)
 		{
-			PopulationEventDefinition value = null;
-			if (!database.TryGetValue(order.PopulationEventDefinitions[i], out value))
+			PopulationEventDefinition populationEventDefinition = null;
+			if (!database.TryGetValue(order.PopulationEventDefinitions[i], out populationEventDefinition))
 			{
 				Diagnostics.LogWarning(Diagnostics.Flags.Server, "[OrderTriggerPopulationEvent] The population event named {0} cannot be found", new object[1] { order.PopulationEventDefinitions[i] });
 				return false;
@@ -294,7 +294,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 		// Fails when the GUID is unknown or does not refer to a colonized star system.
-		if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out var value))
+		if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out var colonizedStarSystem))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[3]
 			{
@@ -304,10 +304,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		Empire empire = value.Empire;
+		Empire empire = colonizedStarSystem.Empire;
 		// The add arrays are kept index-aligned: entry i of the names matches entry i of the
 		// generated GUIDs. For example, three auto improvements give two arrays of length 3.
-		IndustryConstructibleElement[] autoImprovements = ColonizedStarSystem.GetAutoImprovements(empire, value.State);
+		IndustryConstructibleElement[] autoImprovements = ColonizedStarSystem.GetAutoImprovements(empire, colonizedStarSystem.State);
 		if (autoImprovements != null)
 		{
 			order.StarSystemImprovementsToAdd = new StaticString[autoImprovements.Length];
@@ -338,19 +338,19 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Existing colony and outpost subcategory improvements are collected for removal; the
 		// improvements added above take their place.
-		List<StarSystemImprovement> list = new List<StarSystemImprovement>();
-		foreach (StarSystemImprovement starSystemImprovement in value.StarSystemImprovements)
+		List<StarSystemImprovement> improvementsToRemove = new List<StarSystemImprovement>();
+		foreach (StarSystemImprovement starSystemImprovement in colonizedStarSystem.StarSystemImprovements)
 		{
 			if (starSystemImprovement.StarSystemImprovementDefinition.SubCategory == IndustryConstructibleElement.SubCategoryColony || starSystemImprovement.StarSystemImprovementDefinition.SubCategory == IndustryConstructibleElement.SubCategoryOutpost)
 			{
-				list.Add(starSystemImprovement);
+				improvementsToRemove.Add(starSystemImprovement);
 			}
 		}
 		// Array length equals the number of matched improvements and may be zero.
-		order.StarSystemImprovementsGuidToRemove = new GameEntityGUID[list.Count];
-		for (int k = 0; k < list.Count; k++)
+		order.StarSystemImprovementsGuidToRemove = new GameEntityGUID[improvementsToRemove.Count];
+		for (int k = 0; k < improvementsToRemove.Count; k++)
 		{
-			order.StarSystemImprovementsGuidToRemove[k] = list[k].GUID;
+			order.StarSystemImprovementsGuidToRemove[k] = improvementsToRemove[k].GUID;
 		}
 		return true;
 	}
@@ -362,9 +362,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 		global::Game.AssertNotNull(service);
-		ICoordinationRequestRepositoryService service2 = Services.GetService<ICoordinationRequestRepositoryService>();
-		global::Game.AssertNotNull(service2);
-		CoordinationRequest coordinationRequest = service2.GetCoordinationRequest(order.CoordinationRequestGUID);
+		ICoordinationRequestRepositoryService coordinationRequestRepository = Services.GetService<ICoordinationRequestRepositoryService>();
+		global::Game.AssertNotNull(coordinationRequestRepository);
+		CoordinationRequest coordinationRequest = coordinationRequestRepository.GetCoordinationRequest(order.CoordinationRequestGUID);
 		if (coordinationRequest == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find the Coordination Request Game Entity", new object[2]
