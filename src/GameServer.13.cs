@@ -37,25 +37,25 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogError(Diagnostics.Flags.Session, "The encounter with GUID {0} is not registered", order.EncounterGUID);
             return false;
         }
-        IServerEncounterRepositoryService service3 = Services.GetService<IServerEncounterRepositoryService>();
-        global::Game.AssertNotNull(service3);
-        ServerEncounter encounter2 = null;
-        if (!service3.TryGetValue(order.EncounterGUID, out encounter2))
+        IServerEncounterRepositoryService serverEncounterRepository = Services.GetService<IServerEncounterRepositoryService>();
+        global::Game.AssertNotNull(serverEncounterRepository);
+        ServerEncounter registeredServerEncounter = null;
+        if (!serverEncounterRepository.TryGetValue(order.EncounterGUID, out registeredServerEncounter))
         {
             Diagnostics.LogError(Diagnostics.Flags.Session, "The server encounter with GUID {0} is not registered", order.EncounterGUID);
             return false;
         }
-        ISessionService service4 = Services.GetService<ISessionService>();
-        if ((service4 != null) && (service4.Session != null))
+        ISessionService lobbySessionService = Services.GetService<ISessionService>();
+        if ((lobbySessionService != null) && (lobbySessionService.Session != null))
         {
-            bool lobbyData = service4.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleOutcomeTimer, false);
-            if (lobbyData)
+            bool battleOutcomeTimerEnabled = lobbySessionService.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleOutcomeTimer, false);
+            if (battleOutcomeTimerEnabled)
             {
                 // The deadline is absolute game time: current game time plus the configured
                 // duration, e.g. time 120 with a 30 second duration gives 150. Only set when the
                 // battle outcome timer setting is on; otherwise the order keeps whatever limit it
                 // already carries.
-                order.ReplayTimeLimit = global::Game.Time + service4.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleOutcomeTimerDuration, 0f);
+                order.ReplayTimeLimit = global::Game.Time + lobbySessionService.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleOutcomeTimerDuration, 0f);
             }
         }
         return true;
@@ -80,39 +80,39 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogError(Diagnostics.Flags.Session, "The encounter with GUID {0} is not registered", order.EncounterGUID);
             return false;
         }
-        using (IEnumerator<IEncounterEmpireRewardHolder> enumerator = encounter.GetEmpireRewardHolders().GetEnumerator())
+        using (IEnumerator<IEncounterEmpireRewardHolder> rewardHolderEnumerator = encounter.GetEmpireRewardHolders().GetEnumerator())
         {
-            while (enumerator.MoveNext())
+            while (rewardHolderEnumerator.MoveNext())
             {
-                IEncounterEmpireRewardHolder current = enumerator.Current;
+                IEncounterEmpireRewardHolder rewardHolder = rewardHolderEnumerator.Current;
                 // Rewards are applied before capture fleets are reserved, in the order the holders
                 // are enumerated.
-                current.ServerApplyRewards(encounter);
+                rewardHolder.ServerApplyRewards(encounter);
             }
         }
-        IGameEntityRepositoryService service3 = Services.GetService<IGameEntityRepositoryService>();
-        Encounter.AssertNotNull(service3);
+        IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+        Encounter.AssertNotNull(gameEntityRepository);
         // Groups are walked by index because GetEnemyGroup takes the position of the group in the
         // Groups array.
         for (int i = 0; i < encounter.Groups.Length; i++)
         {
             EncounterGroup group = encounter.Groups[i];
-            using (IEnumerator<EncounterShip> enumerator2 = group.GetNonHeroEncounterShips().GetEnumerator())
+            using (IEnumerator<EncounterShip> shipEnumerator = group.GetNonHeroEncounterShips().GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (shipEnumerator.MoveNext())
                 {
-                    EncounterShip current2 = enumerator2.Current;
+                    EncounterShip encounterShip = shipEnumerator.Current;
                     // Only deactivated ships that allow capture count. One such ship is enough to
                     // reserve a single new fleet for the enemy group, which is why the loop breaks
                     // after the first match.
-                    if ((current2.Status == EncounterEntityStatus.Deactivated) && current2.Ship.CanBeCapturedAfterEncounter)
+                    if ((encounterShip.Status == EncounterEntityStatus.Deactivated) && encounterShip.Ship.CanBeCapturedAfterEncounter)
                     {
                         EncounterGroup enemyGroup = encounter.GetEnemyGroup(i);
                         if (enemyGroup != null)
                         {
                             // The fleet GUID is generated here so every peer applying the order
                             // creates the capture fleet under the same identity.
-                            order.RegisterFleetToCreateForGroup(enemyGroup.Index, service3.GenerateGUID());
+                            order.RegisterFleetToCreateForGroup(enemyGroup.Index, gameEntityRepository.GenerateGUID());
                         }
                         else
                         {
@@ -235,23 +235,23 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[] { base.GetType(), order.GetType(), order.FleetGUID });
             return false;
         }
-        IPiratesManagementService service2 = Services.GetService<IPiratesManagementService>();
-        global::Game.AssertNotNull(service2);
+        IPiratesManagementService piratesService = Services.GetService<IPiratesManagementService>();
+        global::Game.AssertNotNull(piratesService);
         Dictionary<StaticString, int> shipAmountsByName;
         StaticString[] descriptorNames;
         int newShipCount;
         // The spawn estimate gives the ship types, their names and the total ship count the
         // refitted fleet will have.
-        if (!service2.TryGetEstimatedSpawn(order.ReinforcementsStock, out shipAmountsByName, out descriptorNames, out newShipCount))
+        if (!piratesService.TryGetEstimatedSpawn(order.ReinforcementsStock, out shipAmountsByName, out descriptorNames, out newShipCount))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", new object[] { base.GetType(), order.GetType() });
             return false;
         }
         order.ShipAmountsByName = shipAmountsByName;
         order.DescriptorNames = descriptorNames;
-        global::Game.AssertNotNull(service2.SelectedPowerLevelDefinition);
-        global::Game.AssertNotNull(service2.SelectedPowerLevelDefinition.FleetMissionDefinition);
-        order.MissionName = service2.SelectedPowerLevelDefinition.FleetMissionDefinition.Name;
+        global::Game.AssertNotNull(piratesService.SelectedPowerLevelDefinition);
+        global::Game.AssertNotNull(piratesService.SelectedPowerLevelDefinition.FleetMissionDefinition);
+        order.MissionName = piratesService.SelectedPowerLevelDefinition.FleetMissionDefinition.Name;
         // Generated before any ship GUIDs so a generation failure rejects the order before any
         // slot is filled.
         order.MissionGUID = service.GenerateGUID();
@@ -292,8 +292,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogError(Diagnostics.Flags.Session, "The game entity repository cannot be found");
             return false;
         }
-        IGameService service2 = Services.GetService<IGameService>();
-        Game game = service2.Game as Game;
+        IGameService activeGameService = Services.GetService<IGameService>();
+        Game game = activeGameService.Game as Game;
         // Every empire index must fall within 0 to EmpiresCount - 1 before any target is examined.
         // Empty index or target arrays pass without checks.
         for (int i = 0; i < order.EmpireIndexes.Length; i++)
