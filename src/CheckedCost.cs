@@ -60,12 +60,12 @@ public class CheckedCost
     /// </summary>
     public static ICost[] ToICostArray(List<CheckedCost> costs)
     {
-        ICost[] array = new ICost[costs.Count];
-        for (int i = 0; i < array.Length; i++)
+        ICost[] constructionCosts = new ICost[costs.Count];
+        for (int i = 0; i < constructionCosts.Length; i++)
         {
             CheckedCost checkedCost = costs[i];
-            array[i] = new ConstructionCost(checkedCost.ResourceName, checkedCost.Value, true, false);
+            constructionCosts[i] = new ConstructionCost(checkedCost.ResourceName, checkedCost.Value, true, false);
         }
-        return array;
+        return constructionCosts;
     }
 }
