@@ -76,27 +76,27 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
 
 	private string GetLocalizedTitle(Empire empireWithChoice, Empire otherEmpire, IGameEntity context, bool displayDuration)
 	{
-		string value = string.Empty;
+		string durationText = string.Empty;
 		if (displayDuration)
 		{
-			float propertyValue = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+			float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 			// The duration is scaled by game speed and rounded up, so 5 turns at a multiplier of
 			// 1.5 gives Ceiling(7.5) = 8.
-			int duration = (int)Math.Ceiling(TemporaryEffectDefinition.Duration * propertyValue);
-			value = EffectDescription.BuildDurationString(duration);
+			int duration = (int)Math.Ceiling(TemporaryEffectDefinition.Duration * gameSpeedMultiplier);
+			durationText = EffectDescription.BuildDurationString(duration);
 		}
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
 		List<EffectDescription> effectDescriptions = new List<EffectDescription>();
 		simulationEffectParser.ParseSimulationDescriptors(TemporaryEffectDefinition.Descriptors, ref effectDescriptions, TemporaryEffectDefinition.DefaultClass);
-		string value2 = null;
+		string targetName = null;
 		switch (Target)
 		{
 		case TemporaryEffectTargetType.CurrentEmpire:
 			// The current empire is left unnamed, so the text gets an empty target name.
-			value2 = string.Empty;
+			targetName = string.Empty;
 			break;
 		case TemporaryEffectTargetType.OtherEmpire:
-			value2 = otherEmpire.LocalizedName;
+			targetName = otherEmpire.LocalizedName;
 			break;
 		case TemporaryEffectTargetType.Context:
 			// With no context, the target name stays null for the Context case.
@@ -104,7 +104,7 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
 			{
 				ILocalizedNameProvider localizedNameProvider = context as ILocalizedNameProvider;
 				Game.AssertNotNull(localizedNameProvider);
-				value2 = localizedNameProvider.LocalizedName;
+				targetName = localizedNameProvider.LocalizedName;
 			}
 			break;
 		}
@@ -112,7 +112,7 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
 		for (int i = 0; i < effectDescriptions.Count; i++)
 		{
 			EffectDescription effectDescription = effectDescriptions[i];
-			effectDescription.ReplaceOn(value2, value, stringBuilder);
+			effectDescription.ReplaceOn(targetName, durationText, stringBuilder);
 			// Descriptions are separated by line breaks, with none after the last one.
 			if (i < effectDescriptions.Count - 1)
 			{
@@ -124,27 +124,27 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfDevelopment agency;
-		DepartmentOfForeignAffairs agency2;
+		DepartmentOfDevelopment departmentOfDevelopment;
+		DepartmentOfForeignAffairs departmentOfForeignAffairs;
 		Cyrotor.Unity.Simulation.SimulationObjectWrapper target;
 		switch (Target)
 		{
 		case TemporaryEffectTargetType.CurrentEmpire:
-			agency = empireWithChoice.GetAgency<DepartmentOfDevelopment>();
-			agency2 = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
+			departmentOfDevelopment = empireWithChoice.GetAgency<DepartmentOfDevelopment>();
+			departmentOfForeignAffairs = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
 			target = empireWithChoice;
 			break;
 		case TemporaryEffectTargetType.OtherEmpire:
-			agency = otherEmpire.GetAgency<DepartmentOfDevelopment>();
-			agency2 = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			departmentOfDevelopment = otherEmpire.GetAgency<DepartmentOfDevelopment>();
+			departmentOfForeignAffairs = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
 			target = otherEmpire;
 			break;
 		case TemporaryEffectTargetType.Context:
 		{
 			IEmpireProvider empireProvider = context as IEmpireProvider;
 			Game.AssertNotNull(empireProvider);
-			agency = empireProvider.Empire.GetAgency<DepartmentOfDevelopment>();
-			agency2 = empireProvider.Empire.GetAgency<DepartmentOfForeignAffairs>();
+			departmentOfDevelopment = empireProvider.Empire.GetAgency<DepartmentOfDevelopment>();
+			departmentOfForeignAffairs = empireProvider.Empire.GetAgency<DepartmentOfForeignAffairs>();
 			target = context as Cyrotor.Unity.Simulation.SimulationObjectWrapper;
 			Game.AssertNotNull(target);
 			break;
@@ -153,13 +153,13 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
 			throw new ArgumentException("TemporaryEffectTargetType");
 		}
 		// The effect is started through the development agency of the target's owning empire.
-		Game.AssertNotNull(agency);
-		TemporaryEffect temporaryEffect = agency.StartTemporaryEffect(TemporaryEffectDefinition, target);
+		Game.AssertNotNull(departmentOfDevelopment);
+		TemporaryEffect temporaryEffect = departmentOfDevelopment.StartTemporaryEffect(TemporaryEffectDefinition, target);
 		// The recorded title omits the duration because the remaining turns are passed separately.
 		string description = GetLocalizedTitle(empireWithChoice, otherEmpire, context, displayDuration: false);
 		// The entry is always recorded on the foreign affairs agency of the same empire that owns
 		// the effect, keyed to the other empire.
-		agency2.AddActiveContextualEffect(otherEmpire, ActiveContextualDiplomacyEffectType.TemporaryEffect, description, temporaryEffect.RemainingTurns);
+		departmentOfForeignAffairs.AddActiveContextualEffect(otherEmpire, ActiveContextualDiplomacyEffectType.TemporaryEffect, description, temporaryEffect.RemainingTurns);
 	}
 
 	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)
