@@ -74,10 +74,10 @@ namespace Cyrotor.Gui
 				if (GuiWreckedMothership.wreckedMothershipDescriptor == null)
 				{
 					IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-					SimulationDescriptor value;
-					if (database.TryGetValue(WreckedMothershipDescriptorName, out value))
+					SimulationDescriptor wreckedDescriptor;
+					if (database.TryGetValue(WreckedMothershipDescriptorName, out wreckedDescriptor))
 					{
-						GuiWreckedMothership.wreckedMothershipDescriptor = value;
+						GuiWreckedMothership.wreckedMothershipDescriptor = wreckedDescriptor;
 					}
 				}
 				return GuiWreckedMothership.wreckedMothershipDescriptor;
@@ -135,29 +135,29 @@ namespace Cyrotor.Gui
 				return string.Empty;
 			}
 			global::Gui.AssertNotNull(this.Definition);
-			List<ICost> list = new List<ICost>();
+			List<ICost> actionCosts = new List<ICost>();
 			if (this.Definition.Costs != null)
 			{
-				list.AddRange(this.Definition.Costs);
+				actionCosts.AddRange(this.Definition.Costs);
 			}
 			if (this.Definition.ExtraCosts != null)
 			{
-				list.AddRange(this.Definition.ExtraCosts);
+				actionCosts.AddRange(this.Definition.ExtraCosts);
 			}
-			string text = global::Gui.FormatCosts(list.ToArray(), costResolutionContext, null, global::Gui.Rounding.None);
+			string actionCostsText = global::Gui.FormatCosts(actionCosts.ToArray(), costResolutionContext, null, global::Gui.Rounding.None);
 			ShipDesign latestMothershipShipDesign = Mothership.GetLatestMothershipShipDesign(costResolutionContext.Empire);
 			// With no mothership design to retrofit to, only the action costs are shown.
 			if (latestMothershipShipDesign == null)
 			{
-				return text;
+				return actionCostsText;
 			}
 			List<RetrofitCost> retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(costResolutionContext.Empire, this.Ship, latestMothershipShipDesign);
-			string text2 = global::Gui.FormatCosts(retrofitCosts.ToArray(), costResolutionContext, null, global::Gui.Rounding.None);
-			if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
+			string retrofitCostsText = global::Gui.FormatCosts(retrofitCosts.ToArray(), costResolutionContext, null, global::Gui.Rounding.None);
+			if (!string.IsNullOrEmpty(actionCostsText) && !string.IsNullOrEmpty(retrofitCostsText))
 			{
-				return text + " + " + text2;
+				return actionCostsText + " + " + retrofitCostsText;
 			}
-			return text + text2;
+			return actionCostsText + retrofitCostsText;
 		}
 	}
 }
