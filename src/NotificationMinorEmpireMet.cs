@@ -69,24 +69,24 @@ public class NotificationMinorEmpireMet : NotificationMinorEmpireCommon
 	}
 	public override string GetDescription()
 	{
-		string text = base.GetDescription();
-		string text2 = string.Empty;
+		string descriptionKey = base.GetDescription();
+		string witnessArgument = string.Empty;
 		string empireTitle = Gui.GetLocalizedTitle(this.MinorEmpire.Faction.MajorPopulationAffinity.Affinity, false);
 		if (this.witnessComponent != null)
 		{
 			// The witness appends a key suffix and may return an extra argument; the argument is
 			// passed only when it is non-empty.
-			text += this.witnessComponent.BuildWitnessTypeSuffixe(out text2);
+			descriptionKey += this.witnessComponent.BuildWitnessTypeSuffixe(out witnessArgument);
 		}
-		if (!string.IsNullOrEmpty(text2))
+		if (!string.IsNullOrEmpty(witnessArgument))
 		{
-			return Gui.Localize(text, new object[]
+			return Gui.Localize(descriptionKey, new object[]
 			{
 				empireTitle,
-				text2
+				witnessArgument
 			});
 		}
-		return Gui.Localize(text, new object[]
+		return Gui.Localize(descriptionKey, new object[]
 		{
 			empireTitle
 		});
