@@ -70,16 +70,16 @@ public class PanelFeatureConstellationControl : GuiPanelFeature
 
 	private string OwnerString(GuiConstellation guiConstellation)
 	{
-		string str = Gui.Localize(GuiConstellation.PanelFeatureConstellationOwnerTitle);
-		string text = guiConstellation.Owner();
-		return string.Format("{0} {1}", str, text);
+		string ownerTitle = Gui.Localize(GuiConstellation.PanelFeatureConstellationOwnerTitle);
+		string ownerText = guiConstellation.Owner();
+		return string.Format("{0} {1}", ownerTitle, ownerText);
 	}
 
 	private string DiscovererString(GuiConstellation guiConstellation)
 	{
-		string str = Gui.Localize(GuiConstellation.PanelFeatureConstellationDiscovererTitle);
-		string text = guiConstellation.Discoverer();
-		return string.Format("{0} {1}", str, text);
+		string discovererTitle = Gui.Localize(GuiConstellation.PanelFeatureConstellationDiscovererTitle);
+		string discovererText = guiConstellation.Discoverer();
+		return string.Format("{0} {1}", discovererTitle, discovererText);
 	}
 
 	private string OwnershipControlString(GuiConstellation guiConstellation)
