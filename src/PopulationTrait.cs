@@ -80,15 +80,15 @@ public class PopulationTrait : DatatableElement
 			}
 			// Tags are comma-separated key,value pairs, e.g. "A,1,B,2" gives (A,1),(B,2); empty
 			// entries are dropped before pairing.
-			string[] array = value.Split(new char[1] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < array.Length; i += 2)
+			string[] tagEntries = value.Split(new char[1] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 0; i < tagEntries.Length; i += 2)
 			{
 				// A trailing key with no value is ignored.
-				if (i + 1 >= array.Length)
+				if (i + 1 >= tagEntries.Length)
 				{
 					break;
 				}
-				tags.Add(new KeyValuePair<Cyrotor.StaticString, Cyrotor.StaticString>((Cyrotor.StaticString)array[i], (Cyrotor.StaticString)array[i + 1]));
+				tags.Add(new KeyValuePair<Cyrotor.StaticString, Cyrotor.StaticString>((Cyrotor.StaticString)tagEntries[i], (Cyrotor.StaticString)tagEntries[i + 1]));
 			}
 		}
 	}
