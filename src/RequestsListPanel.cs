@@ -65,21 +65,21 @@ public class RequestsListPanel : GuiPanel
 	/// </summary>
 	public void OnToggleAttackCb(GameObject obj)
 	{
-		AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-		ChangeStateToggles(component);
+		AgeControlToggle clickedToggle = obj.GetComponent<AgeControlToggle>();
+		ChangeStateToggles(clickedToggle);
 		if (requestService != null)
 		{
-			HandleCursorRequest(component.State, CoordinationRequest.CoordinationRequestType.Attack);
+			HandleCursorRequest(clickedToggle.State, CoordinationRequest.CoordinationRequestType.Attack);
 		}
 	}
 
 	public void OnToggleDefendCb(GameObject obj)
 	{
-		AgeControlToggle component = obj.GetComponent<AgeControlToggle>();
-		ChangeStateToggles(component);
+		AgeControlToggle clickedToggle = obj.GetComponent<AgeControlToggle>();
+		ChangeStateToggles(clickedToggle);
 		if (requestService != null)
 		{
-			HandleCursorRequest(component.State, CoordinationRequest.CoordinationRequestType.Defend);
+			HandleCursorRequest(clickedToggle.State, CoordinationRequest.CoordinationRequestType.Defend);
 		}
 	}
 
@@ -108,32 +108,32 @@ public class RequestsListPanel : GuiPanel
 
 	public void BuildToggleTooltips()
 	{
-		EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(true);
-		Gui.AssertNotNull(window);
-		CoordinationRequestLabelsWindow window2 = Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
-		Gui.AssertNotNull(window2);
-		List<FailureInfo> list = new List<FailureInfo>();
+		EndTurnWindow endTurnWindow = Gui.GuiService.GetWindow<EndTurnWindow>(true);
+		Gui.AssertNotNull(endTurnWindow);
+		CoordinationRequestLabelsWindow requestLabelsWindow = Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
+		Gui.AssertNotNull(requestLabelsWindow);
+		List<FailureInfo> failureInfos = new List<FailureInfo>();
 		// Several failures can be collected; if any exist, both tooltips show the same failure
 		// text instead of their normal hints.
-		if (!window.IsPlayerInAlliance)
+		if (!endTurnWindow.IsPlayerInAlliance)
 		{
-			FailureInfo.Add(FailureFlags.RequestEmpireNotInAnAlliance, list);
+			FailureInfo.Add(FailureFlags.RequestEmpireNotInAnAlliance, failureInfos);
 		}
-		if (window.GuiGameWindowService.Target.IsAnyScreenVisible)
+		if (endTurnWindow.GuiGameWindowService.Target.IsAnyScreenVisible)
 		{
-			FailureInfo.Add(FailureFlags.RequestNotInGalaxyView, list);
+			FailureInfo.Add(FailureFlags.RequestNotInGalaxyView, failureInfos);
 		}
 		// Covers galaxy view with a layer where requests may not be shown; it adds the same
 		// failure as a visible screen.
-		if (!window.GuiGameWindowService.Target.IsAnyScreenVisible && !window2.CanShowRequestsDependingOnLayer(window.LayerService.LayerDescriptorCurrent))
+		if (!endTurnWindow.GuiGameWindowService.Target.IsAnyScreenVisible && !requestLabelsWindow.CanShowRequestsDependingOnLayer(endTurnWindow.LayerService.LayerDescriptorCurrent))
 		{
-			FailureInfo.Add(FailureFlags.RequestNotInGalaxyView, list);
+			FailureInfo.Add(FailureFlags.RequestNotInGalaxyView, failureInfos);
 		}
-		if (list.Count > 0)
+		if (failureInfos.Count > 0)
 		{
-			string text = Gui.FormatFailureInfos(list);
-			AttackRequestToggle.AgeTooltip.Content = text;
-			DefendRequestToggle.AgeTooltip.Content = text;
+			string failureText = Gui.FormatFailureInfos(failureInfos);
+			AttackRequestToggle.AgeTooltip.Content = failureText;
+			DefendRequestToggle.AgeTooltip.Content = failureText;
 		}
 		else
 		{
