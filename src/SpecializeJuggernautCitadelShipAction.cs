@@ -32,16 +32,16 @@ public class SpecializeJuggernautCitadelShipAction : SpecializeJuggernautShipAct
 		Game.AssertNotNull(service);
 		Game.AssertNotNull(base.Ship.Empire);
 		Game.AssertNotNull(base.Ship.Garrison);
-		ColonizedStarSystem value;
-		if (service.TryGetValue(base.Ship.Empire, base.Ship.Garrison.NodePosition, out value))
+		ColonizedStarSystem colonizedStarSystem;
+		if (service.TryGetValue(base.Ship.Empire, base.Ship.Garrison.NodePosition, out colonizedStarSystem))
 		{
-			CitadelDefinition value2;
-			if (database.TryGetValue(CitadelShipActionDefinition.CitadelDefinitionName, out value2))
+			CitadelDefinition citadelDefinition;
+			if (database.TryGetValue(CitadelShipActionDefinition.CitadelDefinitionName, out citadelDefinition))
 			{
 				// Uses the GUID reserved in ServerInitialize so every client creates the citadel
 				// under the same id.
-				Citadel entity = new Citadel(newEntityGUID, value2);
-				value.BindCitadel(entity);
+				Citadel entity = new Citadel(newEntityGUID, citadelDefinition);
+				colonizedStarSystem.BindCitadel(entity);
 			}
 			else
 			{
@@ -52,10 +52,10 @@ public class SpecializeJuggernautCitadelShipAction : SpecializeJuggernautShipAct
 		{
 			Game.LogError("Could not find a colonized star system on which to build the citadel for empire {0} on node position {1}", base.Ship.Empire, base.Ship.Garrison.NodePosition);
 		}
-		IEventService service2 = Services.GetService<IEventService>();
-		if (service2 != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
-			service2.Notify(new EventJuggernautSpecialized(base.Ship.Empire, base.Ship, EventJuggernautSpecialized.SpecializationType.Citadel));
+			eventService.Notify(new EventJuggernautSpecialized(base.Ship.Empire, base.Ship, EventJuggernautSpecialized.SpecializationType.Citadel));
 		}
 		DepartmentOfDefense agency = base.Ship.Empire.GetAgency<DepartmentOfDefense>();
 		Game.AssertNotNull(agency);
