@@ -97,14 +97,14 @@ public class PanelFeatureSlotInfo : GuiPanelFeature
 				this.SlotMultiplier4Icon.Visible = (this.slotInfoProvider.Multiplier >= 4f);
 				// The multiplier is formatted without decimals, so 2.5 is rounded in the text
 				// while no exact-value icon matches it.
-				string text2 = this.slotInfoProvider.Multiplier.ToString(0, false, false);
+				string multiplierText = this.slotInfoProvider.Multiplier.ToString(0, false, false);
 				this.SlotMultiplierTitle.Text = Gui.Localize("%PanelFeatureSlotMultiplierTitle", new object[]
 				{
-					text2
+					multiplierText
 				});
 				this.SlotMultiplierLabel.Text = Gui.Localize("%PanelFeatureSlotMultiplierDescription", new object[]
 				{
-					text2
+					multiplierText
 				});
 				this.SlotMultiplierGroup.Height = this.SlotMultiplierLabel.AgeTransform.PixelMarginTop + this.SlotMultiplierLabel.AgeTransform.Height;
 			}
@@ -130,8 +130,8 @@ public class PanelFeatureSlotInfo : GuiPanelFeature
 	private void RefreshSlotCategory(AgeTransform item, string category, int index)
 	{
 		GuiElement guiElement = Gui.GetGuiElement((StaticString)category);
-		ValueDuplet component = item.GetComponent<ValueDuplet>();
-		component.Symbol.Image = Gui.GetTexture(guiElement, Gui.ImageSize.Small, null);
-		component.Value.Text = guiElement.Title;
+		ValueDuplet categoryDuplet = item.GetComponent<ValueDuplet>();
+		categoryDuplet.Symbol.Image = Gui.GetTexture(guiElement, Gui.ImageSize.Small, null);
+		categoryDuplet.Value.Text = guiElement.Title;
 	}
 }
