@@ -38,12 +38,12 @@ public class OrderMergeFleets : Order
 		}
 		this.DestinationFleetGUID = (GameEntityGUID)destinationFleetGuid;
 		// Converts the raw ids one by one into GUIDs; an empty input gives an empty list.
-		GameEntityGUID[] array = new GameEntityGUID[fleetsGuid.Length];
+		GameEntityGUID[] convertedFleetGuids = new GameEntityGUID[fleetsGuid.Length];
 		for (int i = 0; i < fleetsGuid.Length; i++)
 		{
-			array[i] = (GameEntityGUID)fleetsGuid[i];
+			convertedFleetGuids[i] = (GameEntityGUID)fleetsGuid[i];
 		}
-		this.FleetsGUID = array;
+		this.FleetsGUID = convertedFleetGuids;
 	}
 
 	public override Cyrotor.StaticString Path
