@@ -105,9 +105,9 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
 
     protected override void OnEndHide()
     {
-        foreach (ImprovementItem item in this.ImprovementsTable.GetChildren<ImprovementItem>(true))
+        foreach (ImprovementItem boundItem in this.ImprovementsTable.GetChildren<ImprovementItem>(true))
         {
-            item.Unbind();
+            boundItem.Unbind();
         }
 
         this.filteredImprovements.Clear();
