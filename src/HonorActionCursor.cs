@@ -61,23 +61,23 @@ public class HonorActionCursor : EntityActionCursor
 			{
 			case HonorActionDefinition.HonorActionTarget.ColonizedStarSystem:
 				{
-					GalaxyStarSystemCursorTarget firstHoveredCursorTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
-					if (firstHoveredCursorTarget != null)
+					GalaxyStarSystemCursorTarget hoveredStarSystemTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
+					if (hoveredStarSystemTarget != null)
 					{
-						StarSystemNode starSystemNode = firstHoveredCursorTarget.GalaxyStarSystem.StarSystemNode;
+						StarSystemNode starSystemNode = hoveredStarSystemTarget.GalaxyStarSystem.StarSystemNode;
 						View.AssertNotNull(starSystemNode);
 						IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 						View.AssertNotNull(service);
-						foreach (ColonizedStarSystem current in service.GetValues(starSystemNode.NodePosition))
+						foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(starSystemNode.NodePosition))
 						{
-							if (!current.Destroyed)
+							if (!colonizedStarSystem.Destroyed)
 							{
 								// The first non-destroyed colony is taken, but a later one
 								// replaces it unless that one is Lost, so non-lost colonies are
 								// preferred.
-								if (gameEntity == null || current.State != StarSystemState.Lost)
+								if (gameEntity == null || colonizedStarSystem.State != StarSystemState.Lost)
 								{
-									gameEntity = current;
+									gameEntity = colonizedStarSystem;
 								}
 							}
 						}
@@ -87,10 +87,10 @@ public class HonorActionCursor : EntityActionCursor
 			case HonorActionDefinition.HonorActionTarget.Fleet:
 			case HonorActionDefinition.HonorActionTarget.Juggernaut:
 				{
-					GalaxyFleetCursorTarget firstHoveredCursorTarget2 = this.GetFirstHoveredCursorTarget<GalaxyFleetCursorTarget>(cursorTargets);
-					if (firstHoveredCursorTarget2 != null)
+					GalaxyFleetCursorTarget hoveredFleetTarget = this.GetFirstHoveredCursorTarget<GalaxyFleetCursorTarget>(cursorTargets);
+					if (hoveredFleetTarget != null)
 					{
-						Fleet fleet = firstHoveredCursorTarget2.GalaxyFleet.Fleet;
+						Fleet fleet = hoveredFleetTarget.GalaxyFleet.Fleet;
 						// For a Juggernaut target only fleets carrying a juggernaut qualify; for
 						// Fleet any fleet does.
 						if (fleet.HasJuggernaut || honorActionTarget != HonorActionDefinition.HonorActionTarget.Juggernaut)
@@ -101,33 +101,33 @@ public class HonorActionCursor : EntityActionCursor
 
 
 					// A hovered docking slot overrides a fleet found directly above.
-					DockingSlotCursorTarget firstHoveredCursorTarget3 = this.GetFirstHoveredCursorTarget<DockingSlotCursorTarget>(cursorTargets);
-					if (firstHoveredCursorTarget3 != null)
+					DockingSlotCursorTarget hoveredDockingSlotTarget = this.GetFirstHoveredCursorTarget<DockingSlotCursorTarget>(cursorTargets);
+					if (hoveredDockingSlotTarget != null)
 					{
-						List<Fleet> list = new List<Fleet>();
-						for (int j = 0; j < firstHoveredCursorTarget3.GalaxyFleets.Count; j++)
+						List<Fleet> candidateFleets = new List<Fleet>();
+						for (int j = 0; j < hoveredDockingSlotTarget.GalaxyFleets.Count; j++)
 						{
-							Fleet fleet2 = firstHoveredCursorTarget3.GalaxyFleets[j].Fleet;
-							if (fleet2.HasJuggernaut || honorActionTarget != HonorActionDefinition.HonorActionTarget.Juggernaut)
+							Fleet dockedFleet = hoveredDockingSlotTarget.GalaxyFleets[j].Fleet;
+							if (dockedFleet.HasJuggernaut || honorActionTarget != HonorActionDefinition.HonorActionTarget.Juggernaut)
 							{
-								list.Add(fleet2);
+								candidateFleets.Add(dockedFleet);
 							}
 						}
-						if (list.Count > 0)
+						if (candidateFleets.Count > 0)
 						{
 							// With several candidate fleets and selection handling on, a modal
 							// window lets the player choose; null is returned and the click
 							// finishes in OnFleetSelectionSelected.
-							if (list.Count > 1 && handleMultipleFleetsSelection)
+							if (candidateFleets.Count > 1 && handleMultipleFleetsSelection)
 							{
 								FleetSelectionModalWindow window = Gui.GuiService.GetWindow<FleetSelectionModalWindow>(true);
 								window.Select = new FleetSelectionModalWindow.SelectionDelegate(this.OnFleetSelectionSelected);
 								window.CheckValidity = new FleetSelectionModalWindow.ValidityTestDelegate(this.OnFleetSelectionValidityCheck);
-								window.RestrictedFleets = list.AsReadOnly();
+								window.RestrictedFleets = candidateFleets.AsReadOnly();
 								Gui.GuiService.ShowWindow(window, false);
 								return null;
 							}
-							gameEntity = list[0];
+							gameEntity = candidateFleets[0];
 						}
 					}
 					break;
@@ -142,9 +142,9 @@ public class HonorActionCursor : EntityActionCursor
 		{
 			return null;
 		}
-		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-		View.AssertNotNull(service2);
-		Empire empire = service2.ActivePlayerController.Empire as Empire;
+		IPlayerControllerRepositoryService playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>();
+		View.AssertNotNull(playerControllerRepository);
+		Empire empire = playerControllerRepository.ActivePlayerController.Empire as Empire;
 		View.AssertNotNull(empire);
 		EntityActionContext entityActionContext = this.EntityActionDefinition.BuildEntityActionContext(empire, new object[]
 		{
@@ -167,10 +167,10 @@ public class HonorActionCursor : EntityActionCursor
 		{
 			fleet
 		});
-		List<FailureInfo> list = new List<FailureInfo>();
-		if (!this.EntityActionDefinition.CanBeExecuted(Gui.PlayerEmpire, entityActionContext, list, null))
+		List<FailureInfo> executionFailures = new List<FailureInfo>();
+		if (!this.EntityActionDefinition.CanBeExecuted(Gui.PlayerEmpire, entityActionContext, executionFailures, null))
 		{
-			failureInfo = ((list.Count <= 0) ? null : list[0]);
+			failureInfo = ((executionFailures.Count <= 0) ? null : executionFailures[0]);
 			return false;
 		}
 		return true;
