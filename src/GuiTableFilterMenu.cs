@@ -135,12 +135,12 @@ public class GuiTableFilterMenu : GuiPanel
     {
         if (obj != null)
         {
-            GuiTableFilterItem item = obj.GetComponent<GuiTableFilterItem>();
-            if (item != null)
+            GuiTableFilterItem filterItem = obj.GetComponent<GuiTableFilterItem>();
+            if (filterItem != null)
             {
                 // The slot holds the name when on and is empty when off, the form CheckFilter
                 // looks for.
-                this.filterStates[this.columnInfo.Name][item.Index] = (item.Toggle.State ? item.FilterName : string.Empty);
+                this.filterStates[this.columnInfo.Name][filterItem.Index] = (filterItem.Toggle.State ? filterItem.FilterName : string.Empty);
                 this.client.SendMessage("OnFilterChanged");
             }
         }
