@@ -108,12 +108,12 @@ public class GuiSlot : GuiWrapper, ISlotInfoProvider, IModuleEffectsProvider, IF
 		{
 			if (this.Slot.Definition.RestrictedModuleCategories != null && this.Slot.Definition.RestrictedModuleCategories.Length > 0)
 			{
-				var array = new string[this.Slot.Definition.RestrictedModuleCategories.Length];
+				var moduleTypeRestrictions = new string[this.Slot.Definition.RestrictedModuleCategories.Length];
 				for (int i = 0; i < this.Slot.Definition.RestrictedModuleCategories.Length; i++)
 				{
-					array[i] = "CategoryModule" + this.Slot.Definition.RestrictedModuleCategories[i];
+					moduleTypeRestrictions[i] = "CategoryModule" + this.Slot.Definition.RestrictedModuleCategories[i];
 				}
-				return array;
+				return moduleTypeRestrictions;
 			}
 
 			return null;
@@ -237,12 +237,12 @@ public class GuiSlot : GuiWrapper, ISlotInfoProvider, IModuleEffectsProvider, IF
 		float empireCostMultiplier = this.ship.ShipDesign.Hull.ModuleCostMultiplier * this.Slot.Definition.ModuleCostMultiplier;
 		if ((this.ship.ShipDesign.Empire != null) && (StaticString.IsNullOrEmpty(this.ship.ShipDesign.Hull.ModuleCostMultiplierProperty) == false))
 		{
-			float propertyValue = this.ship.ShipDesign.Empire.GetPropertyValue(this.ship.ShipDesign.Hull.ModuleCostMultiplierProperty);
+			float empireModuleCostMultiplier = this.ship.ShipDesign.Empire.GetPropertyValue(this.ship.ShipDesign.Hull.ModuleCostMultiplierProperty);
 			// A zero or negative property value is ignored rather than zeroing or flipping the
 			// cost.
-			if (propertyValue > 0f)
+			if (empireModuleCostMultiplier > 0f)
 			{
-				empireCostMultiplier *= propertyValue;
+				empireCostMultiplier *= empireModuleCostMultiplier;
 			}
 		}
 		List<ICost> costsList = new List<ICost>();
