@@ -151,12 +151,12 @@ public class GovernmentItem : GuiBehaviour
 
 	private void SetupElectionAction(AgeTransform tableItem, ElectionActionDefinition electionActionDefinition, int index)
 	{
-		ElectionActionToggle component = tableItem.GetComponent<ElectionActionToggle>();
-		if (component != null)
+		ElectionActionToggle electionActionToggle = tableItem.GetComponent<ElectionActionToggle>();
+		if (electionActionToggle != null)
 		{
-			component.Bind(electionActionDefinition, this.Senate.Empire, base.gameObject);
-			component.Toggle.State = false;
-			component.Toggle.Enable = false;
+			electionActionToggle.Bind(electionActionDefinition, this.Senate.Empire, base.gameObject);
+			electionActionToggle.Toggle.State = false;
+			electionActionToggle.Toggle.Enable = false;
 		}
 	}
 
