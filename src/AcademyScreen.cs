@@ -1120,12 +1120,12 @@ private void Hero_HeroPropertyChange(object sender, EventArgs e)
 		{
 			if (sender != null)
 			{
-				AgeControlWheelArea component = sender.GetComponent<AgeControlWheelArea>();
-				if (component != null)
+				AgeControlWheelArea wheelArea = sender.GetComponent<AgeControlWheelArea>();
+				if (wheelArea != null)
 				{
 					// A positive wheel increment moves to the previous card, a negative one to the
 					// next, each only if the matching navigation button is enabled.
-					if (component.Increment > 0f)
+					if (wheelArea.Increment > 0f)
 					{
 						if (HeroNavigationLeftButton.Enable)
 						{
