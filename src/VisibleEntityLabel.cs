@@ -59,12 +59,12 @@ public abstract class VisibleEntityLabel : GuiPanel
     }
     public virtual void RefreshPositionAndSize(Camera camera)
     {
-        Vector3 vector = (Vector3)this.Entity.GalaxyPosition;
-        Vector3 vector2 = camera.WorldToScreenPoint(vector);
+        Vector3 worldPosition = (Vector3)this.Entity.GalaxyPosition;
+        Vector3 screenPosition = camera.WorldToScreenPoint(worldPosition);
         // The screen Y axis is flipped, because WorldToScreenPoint measures from the bottom and
         // GUI rects from the top, and the rect is centered on the point. For example, screen
         // height 1080, y 300 and height 20 give a top of 770.
-        base.AgeTransform.Position = new Rect(vector2.x - base.AgeTransform.Width * 0.5f, (float)Screen.height - vector2.y - base.AgeTransform.Height * 0.5f, base.AgeTransform.Position.width, base.AgeTransform.Position.height);
+        base.AgeTransform.Position = new Rect(screenPosition.x - base.AgeTransform.Width * 0.5f, (float)Screen.height - screenPosition.y - base.AgeTransform.Height * 0.5f, base.AgeTransform.Position.width, base.AgeTransform.Position.height);
     }
     public void ShowOrHideIfVisibleByEmpire(Empire lookingEmpire)
     {
