@@ -27,10 +27,10 @@ public class TechnologyStageUnlockProgress : GuiBehaviour
 		ZoomMultiplier.NormalizedWidth = 6f;
 		ZoomMultiplier.NormalizedHeight = 6f;
 		// The locked icon takes the Available colour and the unlocked icon the Researched colour.
-		string text = TechnologyItem2.TechnologyStateIconPrefix + ScienceConstructibleElement.State.Available;
-		LockedIcon.TintColor = Gui.GetColor(text);
-		text = TechnologyItem2.TechnologyStateIconPrefix + ScienceConstructibleElement.State.Researched;
-		UnlockedIcon.TintColor = Gui.GetColor(text);
+		string iconColorName = TechnologyItem2.TechnologyStateIconPrefix + ScienceConstructibleElement.State.Available;
+		LockedIcon.TintColor = Gui.GetColor(iconColorName);
+		iconColorName = TechnologyItem2.TechnologyStateIconPrefix + ScienceConstructibleElement.State.Researched;
+		UnlockedIcon.TintColor = Gui.GetColor(iconColorName);
 		// The highlight target is optional. When it exists, Unbind unregisters it before clearing
 		// the override frame, mirroring Bind.
 		if (HighlightTarget != null)
@@ -54,8 +54,8 @@ public class TechnologyStageUnlockProgress : GuiBehaviour
 	{
 		UnlockedIcon.Visible = unlocked;
 		LockedIcon.Visible = !unlocked;
-		string str = TechnologyItem2.TechnologyStateBackgroundPrefix + ((!unlocked) ? ScienceConstructibleElement.State.Available : ScienceConstructibleElement.State.Researched);
-		BackgroundDisk.TintColor = Gui.GetColor(str);
+		string backgroundColorName = TechnologyItem2.TechnologyStateBackgroundPrefix + ((!unlocked) ? ScienceConstructibleElement.State.Available : ScienceConstructibleElement.State.Researched);
+		BackgroundDisk.TintColor = Gui.GetColor(backgroundColorName);
 		// The tooltip has three cases: zero unlocks, exactly one unlock (only maxUnlocks is
 		// passed) and the plural form with both counts.
 		if (currentUnlocks == 0)
