@@ -235,24 +235,24 @@ public class ScanNotificationItemsPanel : GuiPanel
 
 	private void RefreshNotificationItem(AgeTransform tableItem, GuiNotification guiNotification, int index)
 	{
-		ScanNotificationItem component = tableItem.GetComponent<ScanNotificationItem>();
-		if (!(component != null))
+		ScanNotificationItem refreshedItem = tableItem.GetComponent<ScanNotificationItem>();
+		if (!(refreshedItem != null))
 		{
 			return;
 		}
-		component.Refresh(guiNotification, index, this, Animated, HoverArea != null && HoverArea.Hovered);
+		refreshedItem.Refresh(guiNotification, index, this, Animated, HoverArea != null && HoverArea.Hovered);
 		if (Animated)
 		{
-			component.Button.PropagateInteraction = (HoverArea.Hovered || index == 0);
-			component.Button.Enable = (HoverArea.Hovered || index == 0);
+			refreshedItem.Button.PropagateInteraction = (HoverArea.Hovered || index == 0);
+			refreshedItem.Button.Enable = (HoverArea.Hovered || index == 0);
 		}
 		else
 		{
-			component.Button.PropagateInteraction = true;
-			component.Button.Enable = true;
+			refreshedItem.Button.PropagateInteraction = true;
+			refreshedItem.Button.Enable = true;
 		}
-		maxItemWidth = Mathf.Max(maxItemWidth, component.RealWidth);
-		notificationItems.Add(component);
+		maxItemWidth = Mathf.Max(maxItemWidth, refreshedItem.RealWidth);
+		notificationItems.Add(refreshedItem);
 	}
 
 	private void RefreshPulseCircle()
