@@ -45,25 +45,25 @@ public class ScanNotificationItem : GuiBehaviour
 
 			if (animated)
 			{
-				AgeModifierItem item;
-				if (this.ContentGroup.AgeFirstModifierSet.TryGetModifierItem("AgeTransform", "Width", out item))
+				AgeModifierItem widthModifierItem;
+				if (this.ContentGroup.AgeFirstModifierSet.TryGetModifierItem("AgeTransform", "Width", out widthModifierItem))
 				{
 					float targetWidth = this.IconImage.AgeTransform.PixelMarginLeft + this.IconImage.AgeTransform.Width + this.IconImage.AgeTransform.PixelMarginRight;
 
 					// Only the first item starts collapsed to icon width; later items grow from
 					// zero. Values are divided by the upscale factor because modifier values are
 					// unscaled.
-					item.SetValue(0, index == 0 ? targetWidth / AgeUtils.CurrentUpscaleFactor() : 0f);
-					item.SetValue(1, this.ContentGroup.Width / AgeUtils.CurrentUpscaleFactor());
+					widthModifierItem.SetValue(0, index == 0 ? targetWidth / AgeUtils.CurrentUpscaleFactor() : 0f);
+					widthModifierItem.SetValue(1, this.ContentGroup.Width / AgeUtils.CurrentUpscaleFactor());
 					// Items start one after another, e.g. index 3 with 0.1 s delay starts at 0.3
 					// s.
-					item.StartDelay = index * this.DelayInterval;
+					widthModifierItem.StartDelay = index * this.DelayInterval;
 				}
 
-				if (this.BackgroundGroup.AgeFirstModifierSet.TryGetModifierItem("AgeTransform", "Width", out item))
+				if (this.BackgroundGroup.AgeFirstModifierSet.TryGetModifierItem("AgeTransform", "Width", out widthModifierItem))
 				{
-					item.SetValue(1, this.BackgroundGroup.Width / AgeUtils.CurrentUpscaleFactor());
-					item.StartDelay = index * this.DelayInterval;
+					widthModifierItem.SetValue(1, this.BackgroundGroup.Width / AgeUtils.CurrentUpscaleFactor());
+					widthModifierItem.StartDelay = index * this.DelayInterval;
 				}
 
 				// Modifiers are reset instantly to the start state given by animateForward, not
