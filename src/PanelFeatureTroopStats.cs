@@ -51,10 +51,10 @@ public class PanelFeatureTroopStats : GuiPanelFeature
 		if (null != group && null != label)
 		{
 			group.Visible = (value != 0f);
-			string text = string.Format((value <= 0f) ? "{0:0%}" : "+{0:0%}", value);
+			string multiplierText = string.Format((value <= 0f) ? "{0:0%}" : "+{0:0%}", value);
 			label.Text = Gui.Localize(PanelFeatureTroopStats.DamageBonusKey, new object[]
 			{
-				text,
+				multiplierText,
 				Gui.Localize("%Troop" + troopType.ToString() + "Title")
 			});
 		}
@@ -69,10 +69,10 @@ public class PanelFeatureTroopStats : GuiPanelFeature
 		if (null != group && null != label)
 		{
 			group.Visible = (value != 0f);
-			string arg = value.ToString(0, true, true);
+			string percentText = value.ToString(0, true, true);
 			label.Text = Gui.Localize(locKey, new object[]
 			{
-				arg
+				percentText
 			});
 		}
 	}
