@@ -23,7 +23,7 @@ public class PanelFeaturePlayItem : GuiPanelFeatureContainer
 		PlayTitle.Text = guiBattlePlayCard.Title;
 		// The order Long, Medium, Short must match the indices GetFlotillaOptimalRangeIndex
 		// returns.
-		string[] array = new string[3]
+		string[] rangeNames = new string[3]
 		{
 			GuiShip.ShipEfficiencyRange.Long.ToString(),
 			GuiShip.ShipEfficiencyRange.Medium.ToString(),
@@ -31,7 +31,7 @@ public class PanelFeaturePlayItem : GuiPanelFeatureContainer
 		};
 		for (int i = 0; i < Ranges.Length; i++)
 		{
-			Ranges[i].Text = Gui.GetLocalizedTitle(array[guiBattlePlayCard.GetFlotillaOptimalRangeIndex(i)], false);
+			Ranges[i].Text = Gui.GetLocalizedTitle(rangeNames[guiBattlePlayCard.GetFlotillaOptimalRangeIndex(i)], false);
 		}
 		for (int j = 0; j < RangeIndicators.Length; j++)
 		{
