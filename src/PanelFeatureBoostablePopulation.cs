@@ -34,10 +34,10 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		var array = service.FindPopulationFromLuxury(boosterProvider.BoosterName);
+		var boostedAffinities = service.FindPopulationFromLuxury(boosterProvider.BoosterName);
 		// Only populations the empire has and that can be boosted add a symbol, each preceded by a
 		// space.
-		foreach (StaticString affinity in array)
+		foreach (StaticString affinity in boostedAffinities)
 		{
 			Population populationByAffinity = agency.GetPopulationByAffinity(affinity);
 			if (populationByAffinity != null && populationByAffinity.CanBeBoosted)
