@@ -58,8 +58,8 @@ public abstract class BailiffSimulationAuction<T> : BailiffAuction<T> where T : 
     protected virtual float ComputeSimulationScore(Cyrotor.Unity.Simulation.SimulationObject context)
     {
         this.interpreterContext.Register(Cyrotor.Unity.Framework.InterpreterContext.ContextName, context);
-        object obj = Interpreter.Execute(this.interpreterTokens, this.interpreterContext);
-        Game.Assert(obj is float, "Bailiff score calculation for '{0}' in {1} did not result in a float", new object[] {context, base.GetType()});
-        return (float)obj;
+        object scoreResult = Interpreter.Execute(this.interpreterTokens, this.interpreterContext);
+        Game.Assert(scoreResult is float, "Bailiff score calculation for '{0}' in {1} did not result in a float", new object[] {context, base.GetType()});
+        return (float)scoreResult;
     }
 }
