@@ -167,12 +167,12 @@ public abstract class InitiatePlanetConstructionEmpireActionFleetActionDefinitio
             {
                 for (int k = 0; k < constructiblesCache.Count; k++)
                 {
-                    IConstructible constructible2 = constructiblesCache[k];
+                    IConstructible cachedConstructible = constructiblesCache[k];
                     // A null empire means only the planet-level prerequisites are tested, since
                     // the empire side already passed when the cache was filled.
-                    if (this.CheckConstructible(null, constructible2, planet, null))
+                    if (this.CheckConstructible(null, cachedConstructible, planet, null))
                     {
-                        return new EntityActionContext_PlanetConstructible(planet, constructible2.Name);
+                        return new EntityActionContext_PlanetConstructible(planet, cachedConstructible.Name);
                     }
                 }
             }
@@ -358,8 +358,8 @@ public abstract class InitiatePlanetConstructionEmpireActionFleetActionDefinitio
             }
             if (gameNode.GuardingEmpireIndex != fleet.Empire.Index)
             {
-                DiplomaticRelation diplomaticRelation2 = agency.GetDiplomaticRelation(gameNode.GuardingEmpireIndex);
-                if (!diplomaticRelation2.HasAbility(DiplomaticAbilityDefinition.Names.GuardProtect))
+                DiplomaticRelation guardingEmpireRelation = agency.GetDiplomaticRelation(gameNode.GuardingEmpireIndex);
+                if (!guardingEmpireRelation.HasAbility(DiplomaticAbilityDefinition.Names.GuardProtect))
                 {
                     FailureInfo.Add(FailureFlags.NodeIsBeingGuarded, failureInfos);
                     return false;
