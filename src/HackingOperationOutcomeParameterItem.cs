@@ -124,11 +124,11 @@ public class HackingOperationOutcomeParameterItem : GuiBehaviour
 
     private void RefreshResourceDepositItem(AgeTransform tableItem, ResourceDeposit resourceDeposit, int index)
     {
-        ResourceDepositItem component = tableItem.GetComponent<ResourceDepositItem>();
-        if (component != null)
+        ResourceDepositItem resourceDepositItem = tableItem.GetComponent<ResourceDepositItem>();
+        if (resourceDepositItem != null)
         {
             GuiResourceDeposit guiResourceDeposit = new GuiResourceDeposit(resourceDeposit);
-            component.Refresh(guiResourceDeposit);
+            resourceDepositItem.Refresh(guiResourceDeposit);
         }
     }
 
