@@ -43,11 +43,11 @@ public class GuiPolitics : GuiWrapper, IPoliticsAffectingEventsProvider, System.
 			var mIA = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
 			Senate senate = mIA.Senate;
 			// The first senator whose politics share this name; null when none does.
-			foreach (Senator current in senate.Senators)
+			foreach (Senator senator in senate.Senators)
 			{
-				if (current.Politics.Name == base.Name)
+				if (senator.Politics.Name == base.Name)
 				{
-					return current;
+					return senator;
 				}
 			}
 			return null;
