@@ -120,8 +120,8 @@ public partial class GameServer
             // order, so the operation still exists while its effects are applied. Both steps go
             // through the server controller of the operation's starting empire.
             definition.ServerApplyEffects(operation, operation.Start.Empire.PlayerControllers.Server, order.Parameter);
-            OrderTerminateHackingOperation order2 = new OrderTerminateHackingOperation(order.HackingOperationGUID);
-            operation.Start.Empire.PlayerControllers.Server.PostOrder(order2);
+            OrderTerminateHackingOperation terminateOrder = new OrderTerminateHackingOperation(order.HackingOperationGUID);
+            operation.Start.Empire.PlayerControllers.Server.PostOrder(terminateOrder);
         }
         return true;
     }
