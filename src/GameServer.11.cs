@@ -221,12 +221,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         }
         order.DiplomaticTributes = new DiplomaticTribute[losingWarGroup.EmpireCount * winningWarGroup.EmpireCount];
         int counter = 0;
-        foreach (WarEmpire item in losingWarGroup)
+        foreach (WarEmpire losingEmpire in losingWarGroup)
         {
-            foreach (WarEmpire item2 in winningWarGroup)
+            foreach (WarEmpire winningEmpire in winningWarGroup)
             {
                 float amount = TotalDustPerTurn / ((float)winningWarGroup.EmpireCount * (float)losingWarGroup.EmpireCount);
-                order.DiplomaticTributes[counter++] = new DiplomaticTribute(item.Empire, item2.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, amount, DustPaymentDurationInTurns, DiplomaticTribute.Source.ForceTruce);
+                order.DiplomaticTributes[counter++] = new DiplomaticTribute(losingEmpire.Empire, winningEmpire.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, amount, DustPaymentDurationInTurns, DiplomaticTribute.Source.ForceTruce);
             }
         }
         return true;
