@@ -411,7 +411,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// contenders receives several reports.
 		foreach (var contender in contenders)
 		{
-			Empire empire2 = contender.Group.GetOpponentLeader().Empire;
+			Empire opponentEmpire = contender.Group.GetOpponentLeader().Empire;
 			var gameEvent = new EventBattleReport(contender.Empire, encounter);
 			eventService.Notify(gameEvent);
 		}
