@@ -1314,9 +1314,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         // Set new position according to destination
         GalaxyPosition sourcePosition = this.positioningService.Get3DPosition(e.Start);
         GalaxyPosition destinationPosition = this.positioningService.Get3DPosition(e.Goal);
-        Vector2 vector2 = destinationPosition - sourcePosition;
+        Vector2 travelDirection = destinationPosition - sourcePosition;
 
-        float fleetRotation = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+        float fleetRotation = Mathf.Atan2(travelDirection.y, travelDirection.x) * 57.29578f;
 
         this.Transform.position = destination;
         this.Transform.eulerAngles = new Vector3(0, 90 - fleetRotation, 0);
