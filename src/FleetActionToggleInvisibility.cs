@@ -19,17 +19,17 @@ public class FleetActionToggleInvisibility : FleetActionToggle
 	protected override void RefreshTooltip()
 	{
 		base.RefreshTooltip();
-		string text = Gui.GetLocalizedDescription(EntityActionDefinition.Name);
-		float propertyValue = Fleet.GetPropertyValue(SimulationProperties.Fleet.AntiVisionStrengthForModule);
-		object obj = text;
-		text = string.Concat(new object[]
+		string tooltipText = Gui.GetLocalizedDescription(EntityActionDefinition.Name);
+		float antiVisionStrength = Fleet.GetPropertyValue(SimulationProperties.Fleet.AntiVisionStrengthForModule);
+		object localizedDescription = tooltipText;
+		tooltipText = string.Concat(new object[]
 		{
-			obj,
+			localizedDescription,
 			"\n",
 			Gui.Localize("%PanelFeatureModuleAntiVisionStrengthForModuleTitle"),
 			": ",
-			Gui.HighlightText(propertyValue.ToString())
+			Gui.HighlightText(antiVisionStrength.ToString())
 		});
-		base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, failureInfos, Gui.Rounding.None);
+		base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(tooltipText, failureInfos, Gui.Rounding.None);
 	}
 }
