@@ -59,9 +59,9 @@ public class ElectionBeforePanel : ElectionPanel
 
 	private void SetupElectionAction(AgeTransform tableItem, ElectionActionDefinition electionActionDefinition, int index)
 	{
-		ElectionActionToggle component = tableItem.GetComponent<ElectionActionToggle>();
-		component.Bind(electionActionDefinition, Gui.PlayerEmpire, base.gameObject);
-		component.Toggle.State = false;
+		ElectionActionToggle boundToggle = tableItem.GetComponent<ElectionActionToggle>();
+		boundToggle.Bind(electionActionDefinition, Gui.PlayerEmpire, base.gameObject);
+		boundToggle.Toggle.State = false;
 	}
 
 	private void SetupPolitics(AgeTransform tableItem, PoliticsDefinition politicsDefinition, int index)
