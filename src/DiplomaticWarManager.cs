@@ -116,9 +116,9 @@ public class DiplomaticWarManager : GameAncillary, IDiplomaticWarRepositoryServi
 		warInstance = null;
 		for (int i = 0; i < this.warInstances.Count; i++)
 		{
-			WarGroup.Role role = this.warInstances[i].GetRole(empire);
-			WarGroup.Role role2 = this.warInstances[i].GetRole(otherEmpire);
-			if (role != WarGroup.Role.None && role2 != WarGroup.Role.None && role != role2)
+			WarGroup.Role empireRole = this.warInstances[i].GetRole(empire);
+			WarGroup.Role otherEmpireRole = this.warInstances[i].GetRole(otherEmpire);
+			if (empireRole != WarGroup.Role.None && otherEmpireRole != WarGroup.Role.None && empireRole != otherEmpireRole)
 			{
 				warInstance = this.warInstances[i];
 				return true;
@@ -148,18 +148,18 @@ public class DiplomaticWarManager : GameAncillary, IDiplomaticWarRepositoryServi
 		{
 			// EmpireIndex is used directly as an index into the game's empire list, so it must be
 			// valid for this game.
-			Empire empire = this.Game.Empires[attackerEmpireDescriptors[attackerIndex].EmpireIndex];
-			WarEmpire warEmpire = warInstance.AttackerGroup.AddEmpire(empire);
-			warEmpire.TransferWarPoints(attackerEmpireDescriptors[attackerIndex]);
+			Empire attackerEmpire = this.Game.Empires[attackerEmpireDescriptors[attackerIndex].EmpireIndex];
+			WarEmpire attackerWarEmpire = warInstance.AttackerGroup.AddEmpire(attackerEmpire);
+			attackerWarEmpire.TransferWarPoints(attackerEmpireDescriptors[attackerIndex]);
 		}
 		for (int defenderIndex = 0; defenderIndex < defenderEmpireDescriptors.Count; ++defenderIndex)
 		{
-			Empire empire2 = this.Game.Empires[defenderEmpireDescriptors[defenderIndex].EmpireIndex];
-			WarEmpire warEmpire2 = warInstance.DefenderGroup.AddEmpire(empire2);
-			warEmpire2.TransferWarPoints(defenderEmpireDescriptors[defenderIndex]);
+			Empire defenderEmpire = this.Game.Empires[defenderEmpireDescriptors[defenderIndex].EmpireIndex];
+			WarEmpire defenderWarEmpire = warInstance.DefenderGroup.AddEmpire(defenderEmpire);
+			defenderWarEmpire.TransferWarPoints(defenderEmpireDescriptors[defenderIndex]);
 			// Only the attacker group is told about new opponents; defenders are never announced
 			// to it before they exist.
-			warInstance.AttackerGroup.OnOpponentEmpireAdded(warEmpire2);
+			warInstance.AttackerGroup.OnOpponentEmpireAdded(defenderWarEmpire);
 		}
 		this.Register(warInstance);
 		this.gameEntityRepository.Target.Register(warInstance);
