@@ -162,33 +162,33 @@ namespace Cyrotor.Unity.Game {
         /// </summary>
         public string GetSettingValue(GameSettingDefinition setting, bool unRandomized = false)
         {
-            string value = string.Empty;
+            string settingValue = string.Empty;
 
             if (this.Session != null && this.Session.HasLobbyData(setting.LobbyDataName))
             {
-                value = this.Session.GetLobbyData(setting.LobbyDataName);
+                settingValue = this.Session.GetLobbyData(setting.LobbyDataName);
             }
             else
             {
                 string regValue;
                 if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue(setting.RegistryPath, out regValue))
                 {
-                    value = regValue;
+                    settingValue = regValue;
                 }
                 else
                 {
                     if (setting.IsEditable)
                     {
-                        value = setting.EditableValue;
+                        settingValue = setting.EditableValue;
                     }
                     else
                     {
-                        value = setting.DefaultName;
+                        settingValue = setting.DefaultName;
                     }
                 }
             }
 
-            bool isRandom = (value == GameSettingDefinition.RandomItem);
+            bool isRandom = (settingValue == GameSettingDefinition.RandomItem);
             if (isRandom && unRandomized)
             {
                 int valueIndex = -1;
@@ -208,15 +208,15 @@ namespace Cyrotor.Unity.Game {
                 // array.
                 if (0 <= valueIndex && valueIndex < setting.ItemDefinitions.Length)
                 {
-                    value = setting.ItemDefinitions[valueIndex].Name;
+                    settingValue = setting.ItemDefinitions[valueIndex].Name;
                 }
                 else
                 {
-                    value = string.Empty;
+                    settingValue = string.Empty;
                 }
             }
 
-            return value;
+            return settingValue;
         }
 
         public bool IsSettingVisible(GameSettingDefinition settingDefinition)
@@ -409,8 +409,8 @@ namespace Cyrotor.Unity.Game {
 
                 if (this.Session.HasLobbyData(lobbyDataName))
                 {
-                    var value = this.Session.GetLobbyData(lobbyDataName);
-                    if (value == GameSettingDefinition.RandomItem)
+                    var lobbyValue = this.Session.GetLobbyData(lobbyDataName);
+                    if (lobbyValue == GameSettingDefinition.RandomItem)
                     {
                         var unrandomizedValue = this.GetSettingValue(pair.Value, true);
                         this.Session.SetLobbyData(lobbyDataName, unrandomizedValue);
