@@ -114,23 +114,23 @@ public class ContextualDiplomaticTermChoiceItem : GuiBehaviour
 		// territory stuck. One warning is enough, hence the break.
 		if (this.Choice.Name == ContextualDiplomaticTermChoice.ContextualFleetRemovalRefuse && empireWithChoice == Gui.PlayerEmpire)
 		{
-			DepartmentOfDefense agency = empireWithChoice.GetAgency<DepartmentOfDefense>();
-			Game.AssertNotNull(agency);
-			DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-			Game.AssertNotNull(agency2);
-			for (int i = 0; i < agency.Fleets.Count; i++)
+			DepartmentOfDefense departmentOfDefense = empireWithChoice.GetAgency<DepartmentOfDefense>();
+			Game.AssertNotNull(departmentOfDefense);
+			DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+			Game.AssertNotNull(departmentOfTheInterior);
+			for (int i = 0; i < departmentOfDefense.Fleets.Count; i++)
 			{
-				Fleet fleet = agency.Fleets[i];
+				Fleet fleet = departmentOfDefense.Fleets[i];
 				if (!fleet.IsAutomated && !fleet.IsPrivateering && fleet.IsInvisible)
 				{
 					if (fleet.Visibility[otherEmpire] >= EntityVisibility.Layer.Visible)
 					{
-						ColonizedStarSystem starSystemWhichInfluences = agency.Fleets[i].SystemWhichInfluences;
+						ColonizedStarSystem starSystemWhichInfluences = departmentOfDefense.Fleets[i].SystemWhichInfluences;
 						if (!((object)starSystemWhichInfluences == null) && starSystemWhichInfluences.Empire == otherEmpire)
 						{
 							// A null result means the fleet's next valid position is not in one of
 							// the player's own systems.
-							if (agency2.GetStarSystem(fleet.Position.NextValidNodePosition, false) == null)
+							if (departmentOfTheInterior.GetStarSystem(fleet.Position.NextValidNodePosition, false) == null)
 							{
 								this.Tooltip.Content = Gui.FormatFailure(this.Tooltip.Content, FailureFlags.WarningDiscoveredFleetsCannotMove, null, null, null, Gui.Rounding.None);
 								break;
