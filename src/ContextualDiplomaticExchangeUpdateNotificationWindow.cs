@@ -287,13 +287,13 @@ public class ContextualDiplomaticExchangeUpdateNotificationWindow
     }
     
     private void BindChoiceItem ( AgeTransform tableItem, ContextualDiplomaticTermChoice choice, int index) {
-        ContextualDiplomaticTermChoiceItem component = tableItem.GetComponent<ContextualDiplomaticTermChoiceItem> ();
-        if (component != null)
+        ContextualDiplomaticTermChoiceItem boundChoiceItem = tableItem.GetComponent<ContextualDiplomaticTermChoiceItem> ();
+        if (boundChoiceItem != null)
         {
             Empire playerEmpire = Gui.PlayerEmpire;
             // The other empire is whichever side of the exchange is not the player's empire,
             // matched by reference.
-            component.Bind( Exchange, choice, playerEmpire, (object)playerEmpire == this.Exchange.FirstEmpire ? this.Exchange.SecondEmpire : this.Exchange.FirstEmpire, this.Exchange.GetContext(), base.gameObject, index);
+            boundChoiceItem.Bind( Exchange, choice, playerEmpire, (object)playerEmpire == this.Exchange.FirstEmpire ? this.Exchange.SecondEmpire : this.Exchange.FirstEmpire, this.Exchange.GetContext(), base.gameObject, index);
         }
     }
     
