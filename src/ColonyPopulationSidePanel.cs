@@ -356,11 +356,11 @@ public class ColonyPopulationSidePanel : SidePanel
     {
         if (GodGalaxyCursor.IsGuiInGodMode())
         {
-            float value = this.ColonizedStarSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.Happiness);
+            float baseHappiness = this.ColonizedStarSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.Happiness);
             int direction = Input.GetKey(KeyCode.LeftControl) ? -1 : 1;
-            value += 20 * direction;
+            baseHappiness += 20 * direction;
             var order = new OrderSetSimulationProperty();
-            order.Add(this.ColonizedStarSystem.GUID, SimulationProperties.StarSystem.Happiness, value);
+            order.Add(this.ColonizedStarSystem.GUID, SimulationProperties.StarSystem.Happiness, baseHappiness);
             Gui.GetActivePlayerController().PostOrder(order);
         }
     }
@@ -374,8 +374,8 @@ public class ColonyPopulationSidePanel : SidePanel
         if (GodGalaxyCursor.IsGuiInGodMode())
         {
             // +growth reserve
-            var order1 = new OrderTransferResource(this.ColonizedStarSystem.Empire.Index, this.ColonizedStarSystem.GUID, DepartmentOfTheTreasury.Resources.SystemMigrationGrowth, 1000);
-            Gui.GetActivePlayerController().PostOrder(order1);
+            var transferGrowthOrder = new OrderTransferResource(this.ColonizedStarSystem.Empire.Index, this.ColonizedStarSystem.GUID, DepartmentOfTheTreasury.Resources.SystemMigrationGrowth, 1000);
+            Gui.GetActivePlayerController().PostOrder(transferGrowthOrder);
 
             // -pop
             Population majorPopBestSuited = DepartmentOfTheInterior.GetPopulationWithHighestScoreOrHighestCount<Population>(ColonizedStarSystem, ColonizedStarSystem.GetUnmigrablePopulations(false));
@@ -383,9 +383,9 @@ public class ColonyPopulationSidePanel : SidePanel
             if (majorPopBestSuited == null)
                 return;
             var transitingPopulation = new TransitingPopulation[] { new TransitingPopulation(majorPopBestSuited.Affinity, 1, false) };
-            var order2 = new OrderSendAutomatedShip(ColonizedStarSystem.MigrationDestinationSystem.Empire.Index, ColonizedStarSystem.GUID, ColonizedStarSystem.MigrationDestinationSystem.GUID, 
+            var sendPopulationOrder = new OrderSendAutomatedShip(ColonizedStarSystem.MigrationDestinationSystem.Empire.Index, ColonizedStarSystem.GUID, ColonizedStarSystem.MigrationDestinationSystem.GUID, 
                                                     transitingPopulation, OrderSendAutomatedShip.AutomatedShipCostType.SystemMigrationGrowthAndPopulation);
-            Gui.GetActivePlayerController().PostOrder(order2);
+            Gui.GetActivePlayerController().PostOrder(sendPopulationOrder);
         }
     }
     #endregion
