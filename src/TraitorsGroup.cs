@@ -27,9 +27,9 @@ public class TraitorsGroup : GuiBehaviour
 		List<GuiSystemTraitorsAction> list = new List<GuiSystemTraitorsAction>();
 		IDatabase<EntityActionDefinition> database = Databases.GetDatabase<EntityActionDefinition>(false);
 		Game.AssertNotNull(database);
-		foreach (EntityActionDefinition item in database)
+		foreach (EntityActionDefinition actionDefinition in database)
 		{
-			if (item is SystemTraitorsActionDefinition entityActionDefinition)
+			if (actionDefinition is SystemTraitorsActionDefinition entityActionDefinition)
 			{
 				list.Add(new GuiSystemTraitorsAction(entityActionDefinition));
 			}
@@ -104,13 +104,13 @@ public class TraitorsGroup : GuiBehaviour
 		// progress; otherwise it starts the action.
 		if (agency.GetEntityActionByEntityAndDefinition(colonizedStarSystem, entityActionDefinition) is EntityAction entityAction)
 		{
-			OrderCancelEntityAction order = new OrderCancelEntityAction(colonizedStarSystem.Empire.Index, entityAction.Id, false);
-			Gui.GetActivePlayerController().PostOrder(order, OnOrderProcessed);
+			OrderCancelEntityAction cancelActionOrder = new OrderCancelEntityAction(colonizedStarSystem.Empire.Index, entityAction.Id, false);
+			Gui.GetActivePlayerController().PostOrder(cancelActionOrder, OnOrderProcessed);
 		}
 		else
 		{
-			OrderEntityAction order2 = new OrderEntityAction(colonizedStarSystem.Empire.Index, actionDefinitionName, colonizedStarSystem.GUID);
-			Gui.GetActivePlayerController().PostOrder(order2, OnOrderProcessed);
+			OrderEntityAction startActionOrder = new OrderEntityAction(colonizedStarSystem.Empire.Index, actionDefinitionName, colonizedStarSystem.GUID);
+			Gui.GetActivePlayerController().PostOrder(startActionOrder, OnOrderProcessed);
 		}
 	}
 
