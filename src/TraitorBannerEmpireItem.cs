@@ -59,13 +59,13 @@ public class TraitorBannerEmpireItem : GuiBehaviour
 		if (traitorsGains != null && traitorsGains.Count > 0)
 		{
 			string revenues = string.Empty;
-			foreach (KeyValuePair<StaticString, float> item in traitorsGains)
+			foreach (KeyValuePair<StaticString, float> traitorsGain in traitorsGains)
 			{
 				// Gains under 0.1 are dropped so near-zero income does not print as a floored
 				// zero; values under 10 keep one decimal, e.g. 3.47 shows as 3.4 and 12.9 as 12.
-				if (!(item.Value < 0.1f))
+				if (!(traitorsGain.Value < 0.1f))
 				{
-					revenues = revenues + " " + Gui.FormatAmount(item.Value, handleHighAmount: true, Gui.Rounding.Floor, signed: false, (item.Value < 10f) ? 1 : 0) + " " + Gui.GetSymbolString(item.Key);
+					revenues = revenues + " " + Gui.FormatAmount(traitorsGain.Value, handleHighAmount: true, Gui.Rounding.Floor, signed: false, (traitorsGain.Value < 10f) ? 1 : 0) + " " + Gui.GetSymbolString(traitorsGain.Key);
 				}
 			}
 			description = description + " " + Gui.Localize("%TraitorsBannerEmpireItemRevenueDescription", revenues);
@@ -113,9 +113,9 @@ public class TraitorBannerEmpireItem : GuiBehaviour
 		// Each item gets an equal floored share of the table width, e.g. 200 px over 3 thresholds
 		// gives 66 px each.
 		item.Width = Mathf.Floor(ThresholdsTable.Width / (float)thresholdsCache.Count);
-		ThresholdItem component = item.GetComponent<ThresholdItem>();
-		component.Bind(null, previousThreshold, traitorBonusThreshold.Count, currentTraitorCount, component.Circle.Width);
-		((AgePrimitive)component.ThresholdMaxValue).AgeTransform.PixelMarginBottom = 1f;
+		ThresholdItem thresholdItem = item.GetComponent<ThresholdItem>();
+		thresholdItem.Bind(null, previousThreshold, traitorBonusThreshold.Count, currentTraitorCount, thresholdItem.Circle.Width);
+		((AgePrimitive)thresholdItem.ThresholdMaxValue).AgeTransform.PixelMarginBottom = 1f;
 		float moneyRatio = 0f;
 		float strategicRatio = 0f;
 		float luxuryRatio = 0f;
@@ -144,7 +144,7 @@ public class TraitorBannerEmpireItem : GuiBehaviour
 				}
 			}
 		}
-		component.CircleTooltip.Content = Gui.Localize("%TraitorsBannerEmpireItemThresholdDescription", Gui.HighlightText(traitorBonusThreshold.Count.ToString()), Gui.HighlightText(moneyRatio.ToString(0, raw: true)), Gui.HighlightText(strategicRatio.ToString(0, raw: true)), Gui.HighlightText(luxuryRatio.ToString(0, raw: true)));
+		thresholdItem.CircleTooltip.Content = Gui.Localize("%TraitorsBannerEmpireItemThresholdDescription", Gui.HighlightText(traitorBonusThreshold.Count.ToString()), Gui.HighlightText(moneyRatio.ToString(0, raw: true)), Gui.HighlightText(strategicRatio.ToString(0, raw: true)), Gui.HighlightText(luxuryRatio.ToString(0, raw: true)));
 		// Stored for the next item, which draws its bar from this count.
 		previousThreshold = traitorBonusThreshold.Count;
 	}
