@@ -192,9 +192,9 @@ public class TechnologyQuadrantItem : GuiBehaviour
 
         this.ZoomController = null;
 
-        foreach (BaseTechnologyStageItem item in this.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(recurse: true))
+        foreach (BaseTechnologyStageItem technologyStageItem in this.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(recurse: true))
         {
-            item.Unbind();
+            technologyStageItem.Unbind();
         }
     }
 
@@ -222,8 +222,8 @@ public class TechnologyQuadrantItem : GuiBehaviour
     {
         for (int i = 0; i < this.TechnologyStagesContainer.Children.Count; i++)
         {
-            BaseTechnologyStageItem item = this.TechnologyStagesContainer.Children[i].GetComponent<BaseTechnologyStageItem>();
-			item.Refresh();
+            BaseTechnologyStageItem technologyStageItem = this.TechnologyStagesContainer.Children[i].GetComponent<BaseTechnologyStageItem>();
+			technologyStageItem.Refresh();
 		}
     }
 
@@ -303,7 +303,7 @@ public class TechnologyQuadrantItem : GuiBehaviour
 
         for (int i = 0; i < this.TechnologyStagesContainer.Children.Count; i++)
         {
-            BaseTechnologyStageItem item = this.TechnologyStagesContainer.Children[i].GetComponent<BaseTechnologyStageItem>();
+            BaseTechnologyStageItem technologyStageItem = this.TechnologyStagesContainer.Children[i].GetComponent<BaseTechnologyStageItem>();
             // Each stage is blended knowing whether the one before is unlocked; the first stage
             // always counts as unlocked.
             bool unlocked_Prec = false;
@@ -318,18 +318,18 @@ public class TechnologyQuadrantItem : GuiBehaviour
                 unlocked_Prec = !prec.Locked;
             }
 
-            item.Blend(transparencyValue, zoomFactor, zoomInProgress, unlocked_Prec);
+            technologyStageItem.Blend(transparencyValue, zoomFactor, zoomInProgress, unlocked_Prec);
         }
     }
 
     public BaseTechnologyStageItem GetStageByName(string stageName)
     {
         StaticString technologyStageName = stageName;
-        foreach (BaseTechnologyStageItem item in this.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(recurse: true))
+        foreach (BaseTechnologyStageItem technologyStageItem in this.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(recurse: true))
         {
-            if (item.GuiTechnologyStage.Name == technologyStageName)
+            if (technologyStageItem.GuiTechnologyStage.Name == technologyStageName)
             {
-                return item;
+                return technologyStageItem;
             }
         }
 
