@@ -169,7 +169,7 @@ public class ScanViewWindowTraitorsBanner : ScanViewWindowSection
         if (someoneHasEnoughTreachery)
         {
             this.TotalRevenueLabel.Visible = true;
-            string text = Gui.Localize("%TraitorsBannerTotalRevenueTitle");
+            string totalRevenueText = Gui.Localize("%TraitorsBannerTotalRevenueTitle");
             Dictionary<StaticString, float> traitorsGains = this.hackingService.GetTraitorsGains(this.Empire.Index);
             if (traitorsGains != null && traitorsGains.Count > 0)
             {
@@ -179,16 +179,16 @@ public class ScanViewWindowTraitorsBanner : ScanViewWindowSection
                     if (gain.Value < 0.1f) continue;
                     // Values under 10 are shown with one decimal and larger ones with none, for
                     // example 3.47 gives 3.4 and 12.8 gives 12, both floored.
-                    text += " " + Gui.FormatAmount(gain.Value, true, Gui.Rounding.Floor, false, (gain.Value < 10f ? 1 : 0)) + " " + Gui.GetSymbolString(gain.Key);
+                    totalRevenueText += " " + Gui.FormatAmount(gain.Value, true, Gui.Rounding.Floor, false, (gain.Value < 10f ? 1 : 0)) + " " + Gui.GetSymbolString(gain.Key);
                 }
             }
             else
             {
                 // An empty or null gains table still shows the title followed by the localized
                 // "none".
-                text += " " + Gui.Localize("%None");
+                totalRevenueText += " " + Gui.Localize("%None");
             }
-            this.TotalRevenueLabel.Text = text;
+            this.TotalRevenueLabel.Text = totalRevenueText;
         }
         else
         {
