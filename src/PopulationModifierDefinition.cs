@@ -51,13 +51,13 @@ public class PopulationModifierDefinition : IDescriptorEffectProvider
   {
     if (populationModifiersProviders != null)
     {
-      for (int index1 = 0; index1 < populationModifiersProviders.Length; ++index1)
+      for (int providerIndex = 0; providerIndex < populationModifiersProviders.Length; ++providerIndex)
       {
-        if (populationModifiersProviders[index1] != null && populationModifiersProviders[index1].Descriptors != null)
+        if (populationModifiersProviders[providerIndex] != null && populationModifiersProviders[providerIndex].Descriptors != null)
         {
-          for (int index2 = 0; index2 < populationModifiersProviders[index1].Descriptors.Length; ++index2)
+          for (int descriptorIndex = 0; descriptorIndex < populationModifiersProviders[providerIndex].Descriptors.Length; ++descriptorIndex)
           {
-            SimulationDescriptor simulationDescriptor = populationModifiersProviders[index1].Descriptors[index2];
+            SimulationDescriptor simulationDescriptor = populationModifiersProviders[providerIndex].Descriptors[descriptorIndex];
             yield return simulationDescriptor;
           }
         }
