@@ -193,22 +193,22 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
 	{
 		// The targets are copied into a list now, so a later change in label state does not alter
 		// the targets of a drag already in progress.
-		List<IDragDropTarget> list = new List<IDragDropTarget>();
-		foreach (IDragDropTarget all in this.GetPopulationDragDropTargets())
+		List<IDragDropTarget> dropTargets = new List<IDragDropTarget>();
+		foreach (IDragDropTarget populationTarget in this.GetPopulationDragDropTargets())
 		{
-			list.Add(all);
+			dropTargets.Add(populationTarget);
 		}
 		SpaceportSidePanel spaceportSidePanel = Gui.GuiService.GetWindow<StarSystemScreen>(true).GetSpaceportSidePanel();
 		// The spaceport panel counts as a drop target only while it is shown.
 		if (spaceportSidePanel != null && spaceportSidePanel.Shown)
 		{
-			list.Add(spaceportSidePanel);
+			dropTargets.Add(spaceportSidePanel);
 		}
 		// The panel is closed and the background is raised before the drag starts. The background
 		// is lowered again in OnDragDropCancelled.
 		this.HideConstructiblePanel(false);
 		this.MouseCatchingBackground.Visible = true;
-		Gui.GuiService.GetWindow<DragDropWindow>(true).StartDragDrop(this, isGhost ? this.dragDropWindow.GhostPopulationDraggedItem : this.dragDropWindow.PopulationDraggedItem, list, null, false);
+		Gui.GuiService.GetWindow<DragDropWindow>(true).StartDragDrop(this, isGhost ? this.dragDropWindow.GhostPopulationDraggedItem : this.dragDropWindow.PopulationDraggedItem, dropTargets, null, false);
 		Gui.PlaySound(1470023274u);
 	}
 	#endregion
