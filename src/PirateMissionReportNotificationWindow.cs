@@ -130,13 +130,13 @@ public class PirateMissionReportNotificationWindow : NotificationWindow
 
     private void RefreshLeechedResourceItem(AgeTransform tableItem, KeyValuePair<StaticString, float> kvp, int index)
     {
-        var component = tableItem.GetComponent<ResourceItem>();
-        if (component != null)
+        var resourceItem = tableItem.GetComponent<ResourceItem>();
+        if (resourceItem != null)
         {
             // Every resource is resolved against the player empire's treasury, whichever empire
             // the raid targeted.
             var glr = new GuiLocatedResource(kvp.Key, Gui.PlayerEmpire.SimulationObject, Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>());
-            component.Bind(glr, kvp.Value);
+            resourceItem.Bind(glr, kvp.Value);
         }
     }
 
