@@ -16,9 +16,9 @@ public class PirateDiplomacyModalWindow : GuiModalWindow
 	public void Bind(PirateEmpire pirateEmpire)
 	{
 		this.PirateEmpire = pirateEmpire;
-		foreach (PirateDiplomacyActionItem item in this.ActionsTable.GetChildren<PirateDiplomacyActionItem>())
+		foreach (PirateDiplomacyActionItem existingActionItem in this.ActionsTable.GetChildren<PirateDiplomacyActionItem>())
 		{
-			item.Unbind();
+			existingActionItem.Unbind();
 		}
 		this.ActionsTable.DestroyAllChildren();
 		foreach (EntityActionDefinition definition in Databases.GetDatabase<EntityActionDefinition>(false).GetValues())
@@ -26,8 +26,8 @@ public class PirateDiplomacyModalWindow : GuiModalWindow
 			PirateDiplomaticActionDefinition pirateDiplomaticActionDefinition = definition as PirateDiplomaticActionDefinition;
 			if (pirateDiplomaticActionDefinition != null)
 			{
-				PirateDiplomacyActionItem item = this.ActionsTable.InstantiateChild<PirateDiplomacyActionItem>(this.ActionItemPrefab, definition.Name);
-				item.Bind(pirateDiplomaticActionDefinition, pirateEmpire, Gui.PlayerEmpire, base.gameObject);
+				PirateDiplomacyActionItem newActionItem = this.ActionsTable.InstantiateChild<PirateDiplomacyActionItem>(this.ActionItemPrefab, definition.Name);
+				newActionItem.Bind(pirateDiplomaticActionDefinition, pirateEmpire, Gui.PlayerEmpire, base.gameObject);
 			}
 		}
 		this.Dirty = true;
@@ -36,9 +36,9 @@ public class PirateDiplomacyModalWindow : GuiModalWindow
 	protected override void Refresh()
 	{
 		base.Refresh();
-		foreach (PirateDiplomacyActionItem item in this.ActionsTable.GetChildren<PirateDiplomacyActionItem>())
+		foreach (PirateDiplomacyActionItem actionItem in this.ActionsTable.GetChildren<PirateDiplomacyActionItem>())
 		{
-			item.RefreshContent();
+			actionItem.RefreshContent();
 		}
 	}
 
