@@ -49,7 +49,7 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		string text = string.Empty;
+		string experienceText = string.Empty;
 		for (int i = 0; i < prerequisiteProvider.Prerequisites.Length; i++)
 		{
 			PoliticsExperiencePrerequisite politicsExperiencePrerequisite = prerequisiteProvider.Prerequisites[i] as PoliticsExperiencePrerequisite;
@@ -65,11 +65,11 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
 				string requirementText = Gui.Localize(GuiPolitics.FindExperienceTitle(politicsExperiencePrerequisite.PoliticsExperienceRequired / experienceToReachMaximum)) + " " + guiPolitics.SymbolString;
 				if (!PrerequisiteHelper.CheckPrerequisite(simulationObjectWrapper, politicsExperiencePrerequisite))
 				{
-					text += Gui.ColorizeText(requirementText, Gui.GetColor("FailedPrerequisite"));
+					experienceText += Gui.ColorizeText(requirementText, Gui.GetColor("FailedPrerequisite"));
 				}
 				else
 				{
-					text += requirementText;
+					experienceText += requirementText;
 				}
 				// Guards the divisions below; a zero maximum skips the gauge update.
 				Gui.Assert(experienceToReachMaximum > 0f);
@@ -90,13 +90,13 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
 		}
 		// No experience prerequisite means the minimal neutral requirement is shown, with an empty
 		// gauge.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(experienceText))
 		{
-			text = Gui.Localize(Gui.GetTitle(PoliticsExperienceStatusDefinition.MinimalExperienceName)) + " " + Gui.GetSymbolString(PoliticsDefinition.NeutralPolitics, true);
+			experienceText = Gui.Localize(Gui.GetTitle(PoliticsExperienceStatusDefinition.MinimalExperienceName)) + " " + Gui.GetSymbolString(PoliticsDefinition.NeutralPolitics, true);
 			PoliticsExperienceGauge.PercentRight = 0f;
 			PoliticsCurrentExperienceMarker.Visible = false;
 		}
-		PoliticsExperienceValue.Text = text;
+		PoliticsExperienceValue.Text = experienceText;
 		base.AgeTransform.Visible = !string.IsNullOrEmpty(PoliticsExperienceValue.Text);
 	}
 
