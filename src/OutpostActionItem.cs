@@ -78,10 +78,10 @@ public class OutpostActionItem : GuiBehaviour
 			DurationGroup.Visible = false;
 			CostGroup.Visible = true;
 			ProgressSymbol.Visible = false;
-			GuiOutpostAction guiOutpostAction2 = new GuiOutpostAction(Definition, colonizedStarSystem);
-			ageTooltip.Target = guiOutpostAction2;
-			ageTooltip.Class = guiOutpostAction2.TooltipClass;
-			CostLabel.Text = guiOutpostAction2.GetFinalCostsString(colonizedStarSystem);
+			GuiOutpostAction guiOutpostActionFromDefinition = new GuiOutpostAction(Definition, colonizedStarSystem);
+			ageTooltip.Target = guiOutpostActionFromDefinition;
+			ageTooltip.Class = guiOutpostActionFromDefinition.TooltipClass;
+			CostLabel.Text = guiOutpostActionFromDefinition.GetFinalCostsString(colonizedStarSystem);
 			AgeTransform ageTransform = CostLabel.AgeTransform;
 			// The cost group is sized to the label plus its side margins after the text changes,
 			// with the label placed at its left margin.
