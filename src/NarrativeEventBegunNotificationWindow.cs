@@ -109,12 +109,12 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 					if (!ageTransform.Visible)
 						continue;
 
-					EventChoiceItem item = ageTransform.GetComponent<EventChoiceItem>();
+					EventChoiceItem shownChoiceItem = ageTransform.GetComponent<EventChoiceItem>();
 
-					if (item.ObjectiveSet.Index == currentChosenObjectiveSetIndex)
-						item.Select();
+					if (shownChoiceItem.ObjectiveSet.Index == currentChosenObjectiveSetIndex)
+						shownChoiceItem.Select();
 					else
-						item.Hide();
+						shownChoiceItem.Hide();
 				}
 			}
 			else
@@ -207,8 +207,8 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 	/// </summary>
 	protected override void OnEndHide()
 	{
-		foreach (EventChoiceItem item in this.ChoiceTable.GetChildren<EventChoiceItem>(true))
-			item.Unbind();
+		foreach (EventChoiceItem boundChoiceItem in this.ChoiceTable.GetChildren<EventChoiceItem>(true))
+			boundChoiceItem.Unbind();
 
 		this.GuiQuest = null;
 		base.OnEndHide();
