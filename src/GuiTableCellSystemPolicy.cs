@@ -201,10 +201,10 @@ public class GuiTableCellSystemPolicy : GuiTableCell
 	{
 		if (args.Result == PostOrderResponse.Processed && this.MotherClient != null)
 		{
-			GuiPanel component = this.MotherClient.GetComponent<GuiPanel>();
-			if (component != null)
+			GuiPanel motherPanel = this.MotherClient.GetComponent<GuiPanel>();
+			if (motherPanel != null)
 			{
-				component.Dirty = true;
+				motherPanel.Dirty = true;
 			}
 		}
 	}
