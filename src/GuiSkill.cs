@@ -210,19 +210,19 @@ public class GuiSkill : GuiWrapper, ISkillTreeNameProvider, IDescriptorEffectSet
 	{
 		if (this.Hero.SkillTrees != null)
 		{
-			for (int index = 0; index < this.Hero.SkillTrees.Length; index++)
+			for (int treeIndex = 0; treeIndex < this.Hero.SkillTrees.Length; treeIndex++)
 			{
-				if (this.Hero.SkillTrees[index].Stages != null)
+				if (this.Hero.SkillTrees[treeIndex].Stages != null)
 				{
-					for (int index2 = 0; index2 < this.Hero.SkillTrees[index].Stages.Length; index2++)
+					for (int stageIndex = 0; stageIndex < this.Hero.SkillTrees[treeIndex].Stages.Length; stageIndex++)
 					{
-						if (this.Hero.SkillTrees[index].Stages[index2].Skills != null)
+						if (this.Hero.SkillTrees[treeIndex].Stages[stageIndex].Skills != null)
 						{
-							for (int index3 = 0; index3 < this.Hero.SkillTrees[index].Stages[index2].Skills.Length; index3++)
+							for (int skillIndex = 0; skillIndex < this.Hero.SkillTrees[treeIndex].Stages[stageIndex].Skills.Length; skillIndex++)
 							{
-								if (this.Hero.SkillTrees[index].Stages[index2].Skills[index3].GetSkillDefinitionForHero(this.Hero).Name == this.HeroSkill.Definition.Name)
+								if (this.Hero.SkillTrees[treeIndex].Stages[stageIndex].Skills[skillIndex].GetSkillDefinitionForHero(this.Hero).Name == this.HeroSkill.Definition.Name)
 								{
-									return this.Hero.SkillTrees[index];
+									return this.Hero.SkillTrees[treeIndex];
 								}
 							}
 						}
