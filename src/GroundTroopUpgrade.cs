@@ -100,7 +100,7 @@ public class GroundTroopUpgrade : GroundTroopParametrer
       this.ContentGroup.Alpha = enable ? 1f : this.ContentGroup.FadeOnDisableFactor;
       // The toggle state is kept from before, so that the selection event fires only when this
       // refresh actually changed the toggle.
-      bool state1 = this.Toggle.State;
+      bool previousToggleState = this.Toggle.State;
       switch (state)
       {
         case ManpowerUpgradeDefinition.State.Locked:
@@ -134,7 +134,7 @@ public class GroundTroopUpgrade : GroundTroopParametrer
         }
       }
       this.RefreshTooltip();
-      if (state1 == this.Toggle.State)
+      if (previousToggleState == this.Toggle.State)
         return;
       this.OnToggledCb((GameObject) null);
     }
@@ -217,20 +217,20 @@ public class GroundTroopUpgrade : GroundTroopParametrer
 
   private void RefreshCostItem(AgeTransform item, ICost cost, int index)
   {
-    ResourceItem component = ((Component) item).GetComponent<ResourceItem>();
-    if (!((UnityEngine.Object) component != (UnityEngine.Object) null))
+    ResourceItem resourceItem = ((Component) item).GetComponent<ResourceItem>();
+    if (!((UnityEngine.Object) resourceItem != (UnityEngine.Object) null))
       return;
     // The shared static context has to hold the player's stock location while the cost is
     // evaluated, and it is cleared afterwards so that the next item starts empty.
     GroundTroopUpgrade.interpreterContext.Register((StaticString) "StockLocation", (object) Gui.PlayerEmpire.SimulationObject);
     GuiLocatedResource resource = new GuiLocatedResource(cost.ResourceName, Gui.PlayerEmpire.SimulationObject, Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>());
-    component.Bind(resource, cost.GetValue(GroundTroopUpgrade.interpreterContext), false, true);
+    resourceItem.Bind(resource, cost.GetValue(GroundTroopUpgrade.interpreterContext), false, true);
     GroundTroopUpgrade.interpreterContext.Clear();
   }
 
   private void FillTechnologyPrerequisite(StaticString descriptorName)
   {
-    GuiTechnology2 guiTechnology2 = (GuiTechnology2) null;
+    GuiTechnology2 grantingTechnology = (GuiTechnology2) null;
     // Several technologies can grant the descriptor. The first one whose prerequisites pass for
     // the player is shown.
     List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(descriptorName);
@@ -239,16 +239,16 @@ public class GroundTroopUpgrade : GroundTroopParametrer
       GuiTechnology2 guiTechnology = Gui.GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[index], false);
       if (guiTechnology != null && PrerequisiteHelper.CheckPrerequisites((SimulationObject) Gui.PlayerEmpire, (IPrerequisiteProvider) guiTechnology.TechnologyDefinition, ConstructionFlags.Discard))
       {
-        guiTechnology2 = guiTechnology;
+        grantingTechnology = guiTechnology;
         break;
       }
     }
-    if (guiTechnology2 != null)
+    if (grantingTechnology != null)
     {
-      GuiElement guiElement = Gui.GetGuiElement(guiTechnology2.Name);
+      GuiElement guiElement = Gui.GetGuiElement(grantingTechnology.Name);
       Gui.AssertNotNull((object) guiElement);
       this.TechnologyName.Text = Gui.Localize(guiElement.Title);
-      this.TechnologyGroup.AgeTooltip.Target = (object) guiTechnology2;
+      this.TechnologyGroup.AgeTooltip.Target = (object) grantingTechnology;
       this.TechnologyGroup.AgeTooltip.Context = (object) Gui.PlayerEmpire;
     }
     else
