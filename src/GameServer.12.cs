@@ -306,8 +306,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Both an attacker and a defender group are required, because the new encounter needs a
 		// garrison on each side.
-		EncounterGroup firstGroupByRole = encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker);
-		if (firstGroupByRole == null)
+		EncounterGroup attackerGroup = encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker);
+		if (attackerGroup == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The encounter with GUID {0} does not define any attacking group", new object[]
 			{
@@ -317,9 +317,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Only the first group of each role is used, and only its main garrison; any further
 		// groups with the same role are left out of the replay.
-		Garrison garrison = firstGroupByRole.GetMainGarrison().Garrison;
-		EncounterGroup firstGroupByRole2 = encounter.GetFirstGroupByRole(EncounterGroupRole.Defender);
-		if (firstGroupByRole2 == null)
+		Garrison attackerMainGarrison = attackerGroup.GetMainGarrison().Garrison;
+		EncounterGroup defenderGroup = encounter.GetFirstGroupByRole(EncounterGroupRole.Defender);
+		if (defenderGroup == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The encounter with GUID {0} does not define any defending group", new object[]
 			{
@@ -327,41 +327,41 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-		if (service2 == null)
+		IGameEntityRepositoryService entityRepository = Services.GetService<IGameEntityRepositoryService>();
+		if (entityRepository == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The game entity repository cannot be found", new object[0]);
 			return false;
 		}
 		// The replay gets a brand-new entity GUID; if generation yields an invalid one, nothing is
 		// posted and the order is rejected.
-		GameEntityGUID gUID = service2.GenerateGUID();
-		if (!gUID.IsValid)
+		GameEntityGUID replayEncounterGuid = entityRepository.GenerateGUID();
+		if (!replayEncounterGuid.IsValid)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "Encounter GUID is invalid", new object[0]);
 			return false;
 		}
-		Garrison garrison2 = firstGroupByRole2.GetMainGarrison().Garrison;
-		List<OrderJoinEncounter.EncounterContenderJoinData> list = new List<OrderJoinEncounter.EncounterContenderJoinData>();
+		Garrison defenderMainGarrison = defenderGroup.GetMainGarrison().Garrison;
+		List<OrderJoinEncounter.EncounterContenderJoinData> contenderJoinData = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		// Attackers are added before defenders, so the join data list always holds every attacking
 		// contender first, then every defending one.
-		for (int i = 0; i < firstGroupByRole.Contenders.Count; i++)
+		for (int i = 0; i < attackerGroup.Contenders.Count; i++)
 		{
-			list.Add(firstGroupByRole.Contenders[i].ContenderJoinData);
+			contenderJoinData.Add(attackerGroup.Contenders[i].ContenderJoinData);
 		}
-		for (int j = 0; j < firstGroupByRole2.Contenders.Count; j++)
+		for (int j = 0; j < defenderGroup.Contenders.Count; j++)
 		{
-			list.Add(firstGroupByRole2.Contenders[j].ContenderJoinData);
+			contenderJoinData.Add(defenderGroup.Contenders[j].ContenderJoinData);
 		}
 		// The replay reuses the original attacker and defender garrisons, orbit and final setups,
 		// and passes the old encounter GUID as a ulong alongside the fresh one, so the new
 		// encounter is built from the recorded battle rather than the current state.
-		OrderCreateAndInitEncounter order2 = new OrderCreateAndInitEncounter(garrison, garrison2, encounter.Orbit, gUID, list, firstGroupByRole.FinalSetup, firstGroupByRole2.FinalSetup, (ulong)order.EncounterGUID);
-		serverEncounter.PostOrder(order2, true);
+		OrderCreateAndInitEncounter createEncounterOrder = new OrderCreateAndInitEncounter(attackerMainGarrison, defenderMainGarrison, encounter.Orbit, replayEncounterGuid, contenderJoinData, attackerGroup.FinalSetup, defenderGroup.FinalSetup, (ulong)order.EncounterGUID);
+		serverEncounter.PostOrder(createEncounterOrder, true);
 		// The state change is posted after the create order on the same server encounter, so the
 		// replay state applies once the new encounter has been queued.
-		OrderSetEncounterState order3 = new OrderSetEncounterState(order.EncounterGUID, EncounterState.Replay);
-		serverEncounter.PostOrder(order3, true);
+		OrderSetEncounterState setReplayStateOrder = new OrderSetEncounterState(order.EncounterGUID, EncounterState.Replay);
+		serverEncounter.PostOrder(setReplayStateOrder, true);
 		return true;
 	}
 
