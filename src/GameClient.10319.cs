@@ -169,18 +169,18 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		// CanBeLaunched fills this list with the reasons it refuses. The list is only read when it
 		// returns false.
-		List<FailureInfo> list = new List<FailureInfo>();
+		List<FailureInfo> launchFailures = new List<FailureInfo>();
 		// launch: true is passed because this check runs at the moment of launch, not for
 		// previewing availability.
-		if (!programDefinition.CanBeLaunched(initiator, programTarget, order.Context, checkContext: true, list))
+		if (!programDefinition.CanBeLaunched(initiator, programTarget, order.Context, checkContext: true, launchFailures))
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			// Joins the failure entries with ", " and no trailing separator. For example, two
 			// failures A and B log as "A, B".
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < launchFailures.Count; i++)
 			{
-				stringBuilder.Append(list[i]);
-				if (i < list.Count - 1)
+				stringBuilder.Append(launchFailures[i]);
+				if (i < launchFailures.Count - 1)
 				{
 					stringBuilder.Append(", ");
 				}
