@@ -91,20 +91,20 @@ public class GalaxyViewLevel_GroundBattle : GalaxyViewLevel
             // The renderer is reset only if this level prepared or started a sequence on it.
             if (this.discoveryAnimationLaunched || this.discoveryAnimationPrepared)
             {
-                IDiscoveryRendererService service2 = Services.GetService<IDiscoveryRendererService>();
-                if (service2 != null)
+                IDiscoveryRendererService rendererToReset = Services.GetService<IDiscoveryRendererService>();
+                if (rendererToReset != null)
                 {
-                    service2.Reset();
+                    rendererToReset.Reset();
                 }
             }
             // Handlers are detached so a later sequence cannot call back into a deactivated level.
             if (this.discoveryRendererOnSequenceEndRegistered)
             {
-                IDiscoveryRendererService service3 = Services.GetService<IDiscoveryRendererService>();
-                if (service3 != null)
+                IDiscoveryRendererService rendererToDetach = Services.GetService<IDiscoveryRendererService>();
+                if (rendererToDetach != null)
                 {
-                    service3.OnSequenceEnd -= new DiscoveryRendererServiceOnSequenceEnd(this.OnSequenceEnd);
-                    service3.OnEvent -= new DiscoveryRendererServiceOnEvent(this.OnDiscoveryEvent);
+                    rendererToDetach.OnSequenceEnd -= new DiscoveryRendererServiceOnSequenceEnd(this.OnSequenceEnd);
+                    rendererToDetach.OnEvent -= new DiscoveryRendererServiceOnEvent(this.OnDiscoveryEvent);
                 }
                 this.discoveryRendererOnSequenceEndRegistered = false;
             }
