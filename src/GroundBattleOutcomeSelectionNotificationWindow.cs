@@ -117,10 +117,10 @@ public class GroundBattleOutcomeSelectionNotificationWindow : NotificationWindow
 
 		for (int i = 0; i < this.outcomeItems.Count; i++)
 		{
-			var item = this.outcomeItems[i];
+			var outcomeItem = this.outcomeItems[i];
 			// Modifiers are reset before showing so the staggered entry animation can replay;
 			// OnEndShow starts them only on the first show.
-			item.AgeTransform.ResetAllModifiers(this.FirstShow, false, true);
+			outcomeItem.AgeTransform.ResetAllModifiers(this.FirstShow, false, true);
 		}
 
 		var notification = this.GuiNotification as NotificationGroundBattleOutcomeSelection;
@@ -327,8 +327,8 @@ public class GroundBattleOutcomeSelectionNotificationWindow : NotificationWindow
 
 	private void RefreshOutcomeItem(AgeTransform tableItem, GroundBattleOutcomeDefinition outcome, int index)
 	{
-		var item = tableItem.GetComponent<GroundBattleOutcomeItem>();
-		if (item != null)
+		var outcomeItem = tableItem.GetComponent<GroundBattleOutcomeItem>();
+		if (outcomeItem != null)
 		{
 			var notification = this.GuiNotification as NotificationGroundBattleOutcomeSelection;
 			Gui.AssertNotNull(notification);
@@ -336,7 +336,7 @@ public class GroundBattleOutcomeSelectionNotificationWindow : NotificationWindow
 			var battle = notification.GroundBattle;
 			Gui.AssertNotNull(battle);
 
-			item.Refresh(outcome, battle, outcome.Name == selectedOutcome, index > 0);
+			outcomeItem.Refresh(outcome, battle, outcome.Name == selectedOutcome, index > 0);
 
 			// item transition
 			for (int i = 0; i < tableItem.AgeFirstModifierSet.ModifierItems.Length; i++)
@@ -348,19 +348,19 @@ public class GroundBattleOutcomeSelectionNotificationWindow : NotificationWindow
 
 			// Only visible items are kept, so the show and hide handlers animate and unbind only
 			// what the table displays.
-			if (item.AgeTransform.Visible)
+			if (outcomeItem.AgeTransform.Visible)
 			{
-				this.outcomeItems.Add(item);
+				this.outcomeItems.Add(outcomeItem);
 			}
 		}
 	}
 
 	private void RefreshCapturedPopulation(AgeTransform tableItem, Population populationCount, int index)
 	{
-		var item = tableItem.GetComponent<PopulationCount>();
-		if (item != null)
+		var capturedPopulationItem = tableItem.GetComponent<PopulationCount>();
+		if (capturedPopulationItem != null)
 		{
-			item.Bind(populationCount);
+			capturedPopulationItem.Bind(populationCount);
 		}
 	}
 
