@@ -167,10 +167,10 @@ public class FleetLabel : BaseLabelWithPole
 
 	protected void RefreshFleetAdditionalDataItem(AgeTransform item, GuiWrapper data, int index)
 	{
-		FleetAdditionalDataItem component = item.GetComponent<FleetAdditionalDataItem>();
-		if (component != null)
+		FleetAdditionalDataItem additionalDataItem = item.GetComponent<FleetAdditionalDataItem>();
+		if (additionalDataItem != null)
 		{
-			component.Refresh(data);
+			additionalDataItem.Refresh(data);
 		}
 	}
 
