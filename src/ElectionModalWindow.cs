@@ -173,11 +173,11 @@ public class ElectionModalWindow : GuiModalWindow, IInputHandler
 		if (festivalGuiConstructibleElements.Count == 0)
 		{
 			Cyrotor.Unity.Framework.IDatabase<IndustryConstructibleElement> database = Databases.GetDatabase<IndustryConstructibleElement>(false);
-			foreach (IndustryConstructibleElement item in database)
+			foreach (IndustryConstructibleElement constructibleElement in database)
 			{
-				if (item.SubCategory == PanelFeatureHisshosFestival.HisshosFestivalSubCategory)
+				if (constructibleElement.SubCategory == PanelFeatureHisshosFestival.HisshosFestivalSubCategory)
 				{
-					festivalGuiConstructibleElements.Add(new GuiConstructibleElement(item));
+					festivalGuiConstructibleElements.Add(new GuiConstructibleElement(constructibleElement));
 				}
 			}
 		}
@@ -244,26 +244,26 @@ public class ElectionModalWindow : GuiModalWindow, IInputHandler
 		base.OnEndShow();
 		if (InspectedEmpire.HasHisshosFestivals)
 		{
-			GuiConstructibleElement guiConstructibleElement = null;
+			GuiConstructibleElement nextFestival = null;
 			PrerequisiteContext prerequisiteContext = new PrerequisiteContext(Gui.PlayerEmpire.SimulationObject);
 			prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, Gui.PlayerEmpire.SimulationObject);
 			// The first festival whose preview prerequisites pass is shown, so database order
 			// decides ties.
 			for (int i = 0; i < festivalGuiConstructibleElements.Count; i++)
 			{
-				GuiConstructibleElement guiConstructibleElement2 = festivalGuiConstructibleElements[i];
-				if (PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, guiConstructibleElement2.Constructible, PanelFeatureHisshosFestival.FestivalPreviewFlag))
+				GuiConstructibleElement candidateFestival = festivalGuiConstructibleElements[i];
+				if (PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, candidateFestival.Constructible, PanelFeatureHisshosFestival.FestivalPreviewFlag))
 				{
-					guiConstructibleElement = guiConstructibleElement2;
+					nextFestival = candidateFestival;
 					break;
 				}
 			}
-			if (guiConstructibleElement != null)
+			if (nextFestival != null)
 			{
-				NextFestivalImage.Image = guiConstructibleElement.GetImage(Gui.ImageSize.Small);
-				NextFestivalTitle.Text = guiConstructibleElement.Title;
+				NextFestivalImage.Image = nextFestival.GetImage(Gui.ImageSize.Small);
+				NextFestivalTitle.Text = nextFestival.Title;
 				NextFestivalLine.AgeTooltip.Class = "ConstructibleHisshosFestival";
-				NextFestivalLine.AgeTooltip.Target = guiConstructibleElement;
+				NextFestivalLine.AgeTooltip.Target = nextFestival;
 				NextFestivalLine.AgeTooltip.Context = Gui.PlayerEmpire;
 				HisshosFestivalPanel.StartAllModifiers();
 			}
