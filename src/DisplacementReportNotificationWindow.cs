@@ -102,9 +102,9 @@ public class DisplacementReportNotificationWindow : NotificationWindow
         // another shows 5. An empty report shows 0.
         int killedPopulation = 0;
 
-        foreach (KeyValuePair<StaticString, int> killedPopulation2 in displacementReport.KilledPopulations)
+        foreach (KeyValuePair<StaticString, int> killedPopulationEntry in displacementReport.KilledPopulations)
         {
-            killedPopulation += killedPopulation2.Value;
+            killedPopulation += killedPopulationEntry.Value;
         }
 
         this.PopulationsLabel.Text = Gui.Localize("%NotificationObliteratorVictimReportPopulationsDescription", killedPopulation);
@@ -112,24 +112,24 @@ public class DisplacementReportNotificationWindow : NotificationWindow
 
     private void RefreshImprovementItem(AgeTransform tableItem, StaticString improvementName, int index)
     {
-        ObliteratorImprovementItem component = tableItem.gameObject.GetComponent<ObliteratorImprovementItem>();
+        ObliteratorImprovementItem improvementItem = tableItem.gameObject.GetComponent<ObliteratorImprovementItem>();
 
         IConstructible constructible;
         // An item is filled only if its name resolves to a star system improvement; other names
         // leave the row unbound.
-        if (component != null && constructibleRepository.TryGetValue(improvementName, out constructible) && constructible is StarSystemImprovementDefinition)
+        if (improvementItem != null && constructibleRepository.TryGetValue(improvementName, out constructible) && constructible is StarSystemImprovementDefinition)
         {
-            component.Refresh((StarSystemImprovementDefinition)constructible);
+            improvementItem.Refresh((StarSystemImprovementDefinition)constructible);
         }
     }
 
     private void RefreshPopulationItem(AgeTransform tableItem, KeyValuePair<StaticString, int> kvp, int index)
     {
-        ObliteratorPopulationItem component = tableItem.gameObject.GetComponent<ObliteratorPopulationItem>();
+        ObliteratorPopulationItem populationItem = tableItem.gameObject.GetComponent<ObliteratorPopulationItem>();
 
-        if (component != null)
+        if (populationItem != null)
         {
-            component.Refresh(kvp.Key, kvp.Value);
+            populationItem.Refresh(kvp.Key, kvp.Value);
         }
     }
 
