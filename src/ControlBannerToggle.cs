@@ -164,20 +164,20 @@ public class ControlBannerToggle : GuiBehaviour
 	{
 		IGameplayLockedScreen gameplayLockedScreen = Screen as IGameplayLockedScreen;
 		Cyrotor.StaticString screenName = Screen.GetType().Name;
-		string text = $"{Gui.GetLocalizedTitle(screenName)}\n{Gui.GetLocalizedDescription(screenName)}";
+		string tooltipText = $"{Gui.GetLocalizedTitle(screenName)}\n{Gui.GetLocalizedDescription(screenName)}";
 		IInputOptionsService service = Services.GetService<IInputOptionsService>();
 		Cyrotor.Unity.Input.InputBinding inputBinding = service.GetInputBinding(screenName);
-		Gui.AddShortcutToLocalizedString(inputBinding, ref text);
+		Gui.AddShortcutToLocalizedString(inputBinding, ref tooltipText);
 		// God mode lifts the lock, leaving the button enabled with its plain tooltip.
 		if (gameplayLockedScreen != null && !gameplayLockedScreen.IsAccessible && !GodGalaxyCursor.IsGuiInGodMode())
 		{
 			base.AgeTransform.Enable = false;
-			base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo(text, gameplayLockedScreen.InaccessibilityFailureInfo);
+			base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo(tooltipText, gameplayLockedScreen.InaccessibilityFailureInfo);
 		}
 		else
 		{
 			base.AgeTransform.Enable = true;
-			base.AgeTransform.AgeTooltip.Content = text;
+			base.AgeTransform.AgeTooltip.Content = tooltipText;
 		}
 	}
 
