@@ -74,18 +74,18 @@ public class BailiffReportNotificationLine : GuiBehaviour
 	/// </summary>
 	private string FormatResourceAmounts(AuctionInstruction.ResourceAmount[] amounts)
 	{
-		string text = string.Empty;
+		string amountsText = string.Empty;
 		if (amounts == null)
 		{
-			return text;
+			return amountsText;
 		}
 		for (int i = 0; i < amounts.Length; i++)
 		{
 			if (!string.IsNullOrEmpty(amounts[i].ResourceName) && amounts[i].Amount != 0f)
 			{
-				text = string.Concat(new string[]
+				amountsText = string.Concat(new string[]
 				{
-					text,
+					amountsText,
 					" ",
 					Cyrotor.Extensions.FloatExtensions.ToString(amounts[i].Amount, 0, false, false),
 					" ",
@@ -93,7 +93,7 @@ public class BailiffReportNotificationLine : GuiBehaviour
 				});
 			}
 		}
-		return text;
+		return amountsText;
 	}
 
 	/// <summary>
