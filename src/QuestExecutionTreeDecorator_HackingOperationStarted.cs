@@ -79,8 +79,8 @@ public class QuestExecutionTreeDecorator_HackingOperationStarted : QuestExecutio
 	{
 		if (this.InputHackerEmpire != null)
 		{
-			Empire empire;
-			if (!this.InputHackerEmpire.TryGetValue<Empire>(out empire))
+			Empire hackerEmpire;
+			if (!this.InputHackerEmpire.TryGetValue<Empire>(out hackerEmpire))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input node !", new object[]
 				{
@@ -91,15 +91,15 @@ public class QuestExecutionTreeDecorator_HackingOperationStarted : QuestExecutio
 			}
 			// An operation started by another empire leaves the node running so it can wait for a
 			// later event.
-			if (e.HackingOperation.Start.Empire != empire)
+			if (e.HackingOperation.Start.Empire != hackerEmpire)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.InputTracedEmpire != null)
 		{
-			Empire empire2 = null;
-			if (!this.InputTracedEmpire.TryGetValue<Empire>(out empire2))
+			Empire tracedEmpire = null;
+			if (!this.InputTracedEmpire.TryGetValue<Empire>(out tracedEmpire))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_TracedEmpire !", new object[]
 				{
@@ -119,7 +119,7 @@ public class QuestExecutionTreeDecorator_HackingOperationStarted : QuestExecutio
 			HackingOperation hackingOperationByGUID = service.GetHackingOperationByGUID(e.HackingOperation.TracedOperationGUID);
 			// If the traced operation can no longer be found, the event is ignored and the node
 			// keeps running.
-			if (hackingOperationByGUID == null || hackingOperationByGUID.EmpireIndex != empire2.Index)
+			if (hackingOperationByGUID == null || hackingOperationByGUID.EmpireIndex != tracedEmpire.Index)
 			{
 				return QuestExecutionState.Running;
 			}
