@@ -111,11 +111,11 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
 		// management and this window is hidden.
 		if (service.TryGetValue(Gui.GetActivePlayerController().Empire as Empire, this.StarSystemNode.NodePosition, out colonizedStarSystem))
 		{
-			IViewService service2 = Services.GetService<IViewService>();
-			GalaxyView galaxyView = service2.CurrentView as GalaxyView;
+			IViewService viewService = Services.GetService<IViewService>();
+			GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 			Gui.AssertNotNull(galaxyView);
-			Gui.AssertNotNull(service2);
-			Gui.AssertNotNull(service2.CurrentView);
+			Gui.AssertNotNull(viewService);
+			Gui.AssertNotNull(viewService.CurrentView);
 			IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
 			Gui.AssertNotNull(galaxyEntityFactoryService);
 			GameObject gameObject = null;
@@ -159,18 +159,18 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
 		// empire action. Without one the panel stays closed.
 		if (mode == PlanetConstructiblePanel.ConstructionMode.Terraformation)
 		{
-			InitiateTerraformationEmpireActionFleetActionDefinition fleetActionDefinition = GetFleetActionDefinition<InitiateTerraformationEmpireActionFleetActionDefinition>();
-			Fleet fleet = fleetByActionDefinitionDictionary[fleetActionDefinition];
-			if (fleet == null || fleet.Empire != Gui.PlayerEmpire)
+			InitiateTerraformationEmpireActionFleetActionDefinition terraformationDefinition = GetFleetActionDefinition<InitiateTerraformationEmpireActionFleetActionDefinition>();
+			Fleet terraformationFleet = fleetByActionDefinitionDictionary[terraformationDefinition];
+			if (terraformationFleet == null || terraformationFleet.Empire != Gui.PlayerEmpire)
 			{
 				return;
 			}
 		}
 		else if (mode == PlanetConstructiblePanel.ConstructionMode.Anomalies)
 		{
-			InitiateAnomalyReductionEmpireActionFleetActionDefinition fleetActionDefinition2 = GetFleetActionDefinition<InitiateAnomalyReductionEmpireActionFleetActionDefinition>();
-			Fleet fleet2 = fleetByActionDefinitionDictionary[fleetActionDefinition2];
-			if (fleet2 == null || fleet2.Empire != Gui.PlayerEmpire)
+			InitiateAnomalyReductionEmpireActionFleetActionDefinition anomalyReductionDefinition = GetFleetActionDefinition<InitiateAnomalyReductionEmpireActionFleetActionDefinition>();
+			Fleet anomalyReductionFleet = fleetByActionDefinitionDictionary[anomalyReductionDefinition];
+			if (anomalyReductionFleet == null || anomalyReductionFleet.Empire != Gui.PlayerEmpire)
 			{
 				return;
 			}
@@ -199,45 +199,45 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
 
 	private void OnColonizePlanet(Planet planet)
 	{
-		ColonizeFleetActionDefinition fleetActionDefinition = GetFleetActionDefinition<ColonizeFleetActionDefinition>();
-		Fleet fleet = fleetByActionDefinitionDictionary[fleetActionDefinition];
-		SuperColonizeFleetActionDefinition fleetActionDefinition2 = GetFleetActionDefinition<SuperColonizeFleetActionDefinition>();
-		Fleet fleet2 = fleetByActionDefinitionDictionary[fleetActionDefinition2];
+		ColonizeFleetActionDefinition colonizeDefinition = GetFleetActionDefinition<ColonizeFleetActionDefinition>();
+		Fleet colonizeFleet = fleetByActionDefinitionDictionary[colonizeDefinition];
+		SuperColonizeFleetActionDefinition superColonizeDefinition = GetFleetActionDefinition<SuperColonizeFleetActionDefinition>();
+		Fleet superColonizeFleet = fleetByActionDefinitionDictionary[superColonizeDefinition];
 		// Root colonization is checked first, then a super colonizer fleet, then a normal colonize
 		// fleet. Only the first applicable path is tried, even if it then fails.
 		if (planet.CanBeRootColonized(Gui.PlayerEmpire))
 		{
-			OrderColonizeWithRoots order = new OrderColonizeWithRoots(Gui.PlayerEmpire.Index, planet.GUID);
-			Gui.GetActivePlayerController().PostOrder(order);
+			OrderColonizeWithRoots rootsColonizeOrder = new OrderColonizeWithRoots(Gui.PlayerEmpire.Index, planet.GUID);
+			Gui.GetActivePlayerController().PostOrder(rootsColonizeOrder);
 		}
-		else if (fleet2 != null && fleet2.Empire.HasSuperColonizer)
+		else if (superColonizeFleet != null && superColonizeFleet.Empire.HasSuperColonizer)
 		{
 			// A null context or a failed CanBeExecuted check skips the order without any feedback.
-			EntityActionContext entityActionContext = fleetActionDefinition2.BuildEntityActionContext(fleet2, planet);
-			if (entityActionContext == null)
+			EntityActionContext superColonizeContext = superColonizeDefinition.BuildEntityActionContext(superColonizeFleet, planet);
+			if (superColonizeContext == null)
 				return;
 
-			if (fleetActionDefinition2.CanBeExecuted(fleet2, entityActionContext))
+			if (superColonizeDefinition.CanBeExecuted(superColonizeFleet, superColonizeContext))
 			{
-				Order order2 = new OrderEntityAction(fleet2.Empire.Index, fleetActionDefinition2, fleet2, entityActionContext);
-				Gui.GetActivePlayerController().PostOrder(order2);
+				Order superColonizeOrder = new OrderEntityAction(superColonizeFleet.Empire.Index, superColonizeDefinition, superColonizeFleet, superColonizeContext);
+				Gui.GetActivePlayerController().PostOrder(superColonizeOrder);
 			}
 		}
 		else
 		{
-			if (fleet == null)
+			if (colonizeFleet == null)
 			{
 				return;
 			}
-			EntityActionContext entityActionContext2 = fleetActionDefinition.BuildEntityActionContext(fleet, planet);
-			if (entityActionContext2 == null)
+			EntityActionContext colonizeContext = colonizeDefinition.BuildEntityActionContext(colonizeFleet, planet);
+			if (colonizeContext == null)
 			{
 				return;
 			}
-			if (fleetActionDefinition.CanBeExecuted(fleet, entityActionContext2))
+			if (colonizeDefinition.CanBeExecuted(colonizeFleet, colonizeContext))
 			{
-				Order order3 = new OrderEntityAction(fleet.Empire.Index, fleetActionDefinition, fleet, entityActionContext2);
-				Gui.GetActivePlayerController().PostOrder(order3);
+				Order colonizeOrder = new OrderEntityAction(colonizeFleet.Empire.Index, colonizeDefinition, colonizeFleet, colonizeContext);
+				Gui.GetActivePlayerController().PostOrder(colonizeOrder);
 			}
 		}
 	}
