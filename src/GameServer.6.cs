@@ -62,7 +62,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				return false;
 			}
 		}
-		IGameEntityRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService allianceEntityRepository = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 		if (!service.CanCreateAlliance)
 		{
 			global::Game.LogError("Order preprocessor failed because the alliance could not be created.", new object[0]);
@@ -75,7 +75,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			global::Game.LogError("Order preprocessor failed because the number of empires overcomes the alliance max size.", new object[0]);
 			return false;
 		}
-		GameEntityGUID gameEntityGUID = service2.GenerateGUID();
+		GameEntityGUID gameEntityGUID = allianceEntityRepository.GenerateGUID();
 		if (!gameEntityGUID.IsValid)
 		{
 			global::Game.LogError("Order preprocessor failed because it could not generate a valid GUID.", new object[0]);
@@ -143,8 +143,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The orbit GUID is not valid", new object[0]);
 			return false;
 		}
-		IGameEntity gameEntity = null;
-		if (!service.TryGetValue(order.AttackerGUID, out gameEntity))
+		IGameEntity attackerEntity = null;
+		if (!service.TryGetValue(order.AttackerGUID, out attackerEntity))
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The attacking game entity with GUID {0} is not registered", new object[]
 			{
@@ -152,8 +152,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IGameEntity gameEntity2 = null;
-		if (!service.TryGetValue(order.DefenderGUID, out gameEntity2))
+		IGameEntity defenderEntity = null;
+		if (!service.TryGetValue(order.DefenderGUID, out defenderEntity))
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The defending game entity with GUID {0} is not registered", new object[]
 			{
@@ -161,8 +161,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IGameEntity gameEntity3 = null;
-		if (!service.TryGetValue(order.OrbitGUID, out gameEntity3))
+		IGameEntity orbitEntity = null;
+		if (!service.TryGetValue(order.OrbitGUID, out orbitEntity))
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The orbit game entity with GUID {0} is not registered", new object[]
 			{
@@ -170,23 +170,23 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		if (!(gameEntity is Garrison))
+		if (!(attackerEntity is Garrison))
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The attacking game entity is not a garrison ({0})", new object[]
 			{
-				gameEntity.GetType()
+				attackerEntity.GetType()
 			});
 			return false;
 		}
-		if (!(gameEntity2 is Fleet))
+		if (!(defenderEntity is Fleet))
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The defending game entity is not a Fleet ({0})", new object[]
 			{
-				gameEntity2.GetType()
+				defenderEntity.GetType()
 			});
 			return false;
 		}
-		Garrison garrison = gameEntity as Garrison;
+		Garrison garrison = attackerEntity as Garrison;
 		// A non-fleet garrison has no destroyed state to test, so only a fleet attacker is checked
 		// here.
 		if (garrison is Fleet && ((Fleet)garrison).IsDestroyed)
@@ -194,7 +194,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The attacking garrison is destroyed", new object[0]);
 			return false;
 		}
-		Fleet fleet = gameEntity2 as Fleet;
+		Fleet fleet = defenderEntity as Fleet;
 		if (fleet.IsDestroyed)
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The defending garrison is destroyed", new object[0]);
@@ -226,12 +226,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		GameNode orbit = gameEntity3 as GameNode;
+		GameNode orbit = orbitEntity as GameNode;
 		if (orbit == null)
 		{
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.CommandExecution, "The orbit game entity is not a game node ({0})", new object[]
 			{
-				gameEntity3.GetType()
+				orbitEntity.GetType()
 			});
 			return false;
 		}
@@ -243,16 +243,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		order.EncounterArenaDefinitionName = encounterArenaDefinition.Name;
 		serverEncounter = new ServerEncounter(order.EncounterGUID);
-		Cyrotor.Unity.Session.ISessionService service2 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
+		Cyrotor.Unity.Session.ISessionService battleSessionService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
 		// The auto start timer is optional; without a session or with the setting off,
 		// SetupTimeLimit stays as sent. Example: Game.Time 120 and duration 30 give a limit of 120
 		// + 30 = 150.
-		if (service2 != null && service2.Session != null)
+		if (battleSessionService != null && battleSessionService.Session != null)
 		{
-			bool lobbyData = service2.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleAutoStartTimer, false);
-			if (lobbyData)
+			bool battleAutoStartTimerEnabled = battleSessionService.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleAutoStartTimer, false);
+			if (battleAutoStartTimerEnabled)
 			{
-				order.SetupTimeLimit = global::Game.Time + service2.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleAutoStartTimerDuration, 0f);
+				order.SetupTimeLimit = global::Game.Time + battleSessionService.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleAutoStartTimerDuration, 0f);
 			}
 		}
 		// The encounter is registered during preprocessing, after every check has passed, so a
@@ -289,9 +289,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Cyrotor.Diagnostics.LogError("Invalid empires index.");
 			return false;
 		}
-		Empire empire = this.Game.Empires[order.EmpireWhichInitiatedIndex];
-		Empire empire2 = this.Game.Empires[order.EmpireWhichReceivesIndex];
-		if (empire.HasBeenEliminated || empire2.HasBeenEliminated)
+		Empire initiatorEmpire = this.Game.Empires[order.EmpireWhichInitiatedIndex];
+		Empire receiverEmpire = this.Game.Empires[order.EmpireWhichReceivesIndex];
+		if (initiatorEmpire.HasBeenEliminated || receiverEmpire.HasBeenEliminated)
 		{
 			Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: One of the empires has been eliminated.", new object[]
 			{
@@ -305,19 +305,19 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		DiplomaticContract diplomaticContract;
 		// Only one active contract may exist per pair of empires; a second request is refused
 		// while one stands.
-		if (service.TryGetActiveDiplomaticContract(empire, empire2, out diplomaticContract))
+		if (service.TryGetActiveDiplomaticContract(initiatorEmpire, receiverEmpire, out diplomaticContract))
 		{
 			Cyrotor.Diagnostics.LogWarning("Can't create a new contract between {0} and {1} because an active contract already exist.", new object[]
 			{
-				empire,
-				empire2
+				initiatorEmpire,
+				receiverEmpire
 			});
 			return false;
 		}
-		IGameEntityRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService contractEntityRepository = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 		// The contract GUID is assigned here, unlike the other generators, without a validity
 		// check.
-		order.ContractGUID = service2.GenerateGUID();
+		order.ContractGUID = contractEntityRepository.GenerateGUID();
 		return true;
 	}
 }
