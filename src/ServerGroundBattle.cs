@@ -75,16 +75,16 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		this.eventService = Services.GetService<IEventService>();
 		Game.AssertNotNull(this.eventService);
 		this.eventService.EventRaised += this.EventService_EventRaised;
-		// empire2 receives the real attacker and empire the displayed attacker.
-		Empire empire2 = null;
-		Empire empire = null;
-		if (this.gameEntityRepositoryService.TryGetValue<Empire>(this.AttackerEmpireGUID, out empire2))
+		// realAttackerEmpire receives the real attacker and displayedAttackerEmpire the displayed attacker.
+		Empire realAttackerEmpire = null;
+		Empire displayedAttackerEmpire = null;
+		if (this.gameEntityRepositoryService.TryGetValue<Empire>(this.AttackerEmpireGUID, out realAttackerEmpire))
 		{
-			this.AttackerEmpire = empire2;
+			this.AttackerEmpire = realAttackerEmpire;
 		}
-		if (this.gameEntityRepositoryService.TryGetValue<Empire>(this.AttackerDisplayedEmpireGUID, out empire))
+		if (this.gameEntityRepositoryService.TryGetValue<Empire>(this.AttackerDisplayedEmpireGUID, out displayedAttackerEmpire))
 		{
-			this.AttackerDisplayedEmpire = empire;
+			this.AttackerDisplayedEmpire = displayedAttackerEmpire;
 			// Diplomacy is watched on the displayed empire, the same empire that Dispose
 			// unsubscribes from.
 			DepartmentOfForeignAffairs agency = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
@@ -121,7 +121,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		this.defenderColonizedStarSystem = this.TryRetrieveDefenderSystem();
 		// Battles loaded in Finish or Finished must not post another Finish. That would re-enter
 		// the finishing state with a different abort reason.
-		bool flag = this.initialState == typeof(ServerGroundBattleState_Finish) || this.initialState == typeof(ServerGroundBattleState_Finished);
+		bool isFinishing = this.initialState == typeof(ServerGroundBattleState_Finish) || this.initialState == typeof(ServerGroundBattleState_Finished);
 		if (this.AttackerEmpire != null && this.defenderColonizedStarSystem != null)
 		{
 			this.defenderColonizedStarSystem.OnStarSystemStateChanged += this.DefenderColonizedStarSystem_OnStarSystemStateChanged;
@@ -129,12 +129,12 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			this.DefenderNode = this.defenderColonizedStarSystem.Node;
 			// An attacker eliminated while the game was saved aborts the battle as soon as it
 			// loads.
-			if (this.AttackerEmpire.HasBeenEliminated && !flag)
+			if (this.AttackerEmpire.HasBeenEliminated && !isFinishing)
 			{
 				this.Finish(GroundBattleState.Aborted_AttackerEliminated);
 			}
 		}
-		else if (!flag)
+		else if (!isFinishing)
 		{
 			this.Finish(GroundBattleState.Aborted_ColonizedStarSystemNotExistingAnymore);
 		}
@@ -217,25 +217,25 @@ public class ServerGroundBattle : ISerializable, IDisposable
 	{
 		ColonizedStarSystem colonizedStarSystem = this.TryRetrieveDefenderSystem();
 		Game.AssertNotNull(colonizedStarSystem);
-		float[] array = null;
-		int[][] array2 = null;
+		float[] previousTurnManpowers = null;
+		int[][] previousTurnTroopTypeCounts = null;
 		if (this.BattleReport != null)
 		{
-			array = this.BattleReport.OpponentFinalManPowers;
-			array2 = new int[GroundBattle.OpponentCount][];
+			previousTurnManpowers = this.BattleReport.OpponentFinalManPowers;
+			previousTurnTroopTypeCounts = new int[GroundBattle.OpponentCount][];
 			for (int i = 0; i < GroundBattle.OpponentCount; i++)
 			{
-				array2[i] = new int[GroundBattle.TroopTypeCount];
+				previousTurnTroopTypeCounts[i] = new int[GroundBattle.TroopTypeCount];
 				for (int j = 0; j < GroundBattle.TroopTypeCount; j++)
 				{
 					// Spawning after a battle turn uses the last computed round's final troop
 					// counts. RoundsCount may have been shortened when the battle ended early, so
 					// RoundsCount - 1 is the last round that was actually filled.
-					array2[i][j] = this.BattleReport.Rounds[this.BattleReport.RoundsCount - 1].OpponentTroopTypeFinalCounts[i].Array[j];
+					previousTurnTroopTypeCounts[i][j] = this.BattleReport.Rounds[this.BattleReport.RoundsCount - 1].OpponentTroopTypeFinalCounts[i].Array[j];
 				}
 			}
 		}
-		this.SpawnReport = GroundBattleSpawnReport.Instantiate(this.AttackerEmpire, this.AttackerDisplayedEmpire, colonizedStarSystem, this.opponentTotalManpower, this.opponentFleetManpower, this.opponentPopulationManpower, array, array2);
+		this.SpawnReport = GroundBattleSpawnReport.Instantiate(this.AttackerEmpire, this.AttackerDisplayedEmpire, colonizedStarSystem, this.opponentTotalManpower, this.opponentFleetManpower, this.opponentPopulationManpower, previousTurnManpowers, previousTurnTroopTypeCounts);
 		this.IsAttackerStrategySelected = false;
 		this.IsDefenderStrategySelected = false;
 		IGameService service = Services.GetService<IGameService>();
@@ -272,8 +272,8 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		}
 		// The attacker's empire-wide limit comes from the displayed empire. Fleet bonuses count
 		// only fleets that match both the real and the displayed empire.
-		float propertyValue = this.AttackerDisplayedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
-		float num = 0f;
+		float empireManpowerLimit = this.AttackerDisplayedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
+		float fleetManpowerLimit = 0f;
 		for (int i = 0; i < colonizedStarSystem.Node.DockedEntities.Count; i++)
 		{
 			Fleet fleet = colonizedStarSystem.Node.DockedEntities[i];
@@ -282,43 +282,43 @@ public class ServerGroundBattle : ISerializable, IDisposable
 				continue;
 			if (fleet.Empire == this.AttackerEmpire && fleet.DisplayedEmpire == this.AttackerDisplayedEmpire)
 			{
-				num += fleet.GetPropertyValue(SimulationProperties.Fleet.AdditionalGroundBattleManpowerLimit);
+				fleetManpowerLimit += fleet.GetPropertyValue(SimulationProperties.Fleet.AdditionalGroundBattleManpowerLimit);
 			}
 		}
-		float num2 = 0f;
-		float num3 = 0f;
-		foreach (ColonizedStarSystem colonizedStarSystem2 in service.GetValues(colonizedStarSystem.NodePosition))
+		float attackerGhostManpowerLimit = 0f;
+		float defenderGhostManpowerLimit = 0f;
+		foreach (ColonizedStarSystem otherNodeSystem in service.GetValues(colonizedStarSystem.NodePosition))
 		{
-			if (colonizedStarSystem2 == colonizedStarSystem)
+			if (otherNodeSystem == colonizedStarSystem)
 			{
 				continue;
 			}
 			// Only other Ghost systems at the same node add to the limits. A system allied with
 			// both sides counts for the defender only.
-			if(colonizedStarSystem2.State != StarSystemState.Ghost) {
+			if(otherNodeSystem.State != StarSystemState.Ghost) {
  				continue;
 			}
-			if (DepartmentOfForeignAffairs.HasDiplomaticAbility(colonizedStarSystem2.Empire, this.DefenderEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
+			if (DepartmentOfForeignAffairs.HasDiplomaticAbility(otherNodeSystem.Empire, this.DefenderEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 			{
-				num3 += colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
+				defenderGhostManpowerLimit += otherNodeSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
 			}
-			else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(colonizedStarSystem2.Empire, this.AttackerDisplayedEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
+			else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(otherNodeSystem.Empire, this.AttackerDisplayedEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 			{
-				num2 += colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForAttackingAllies);
+				attackerGhostManpowerLimit += otherNodeSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForAttackingAllies);
 			}
 		}
-		float propertyValue2 = 0f;
-		ColonizedStarSystem colonizedStarSystem3;
+		float attackerOwnership = 0f;
+		ColonizedStarSystem attackerLostSystem;
 		// The attacker's own Lost system at this node contributes its ownership value.
-		if (service.TryGetValue(this.AttackerEmpire, colonizedStarSystem.NodePosition, out colonizedStarSystem3) && colonizedStarSystem3.State == StarSystemState.Lost)
+		if (service.TryGetValue(this.AttackerEmpire, colonizedStarSystem.NodePosition, out attackerLostSystem) && attackerLostSystem.State == StarSystemState.Lost)
 		{
-			propertyValue2 = colonizedStarSystem3.GetOwnership();
+			attackerOwnership = attackerLostSystem.GetOwnership();
 		}
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire, propertyValue);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets, num);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts, num2);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts, num3);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership, propertyValue2);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromEmpire, empireManpowerLimit);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromFleets, fleetManpowerLimit);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerManpowerLimitFromGhosts, attackerGhostManpowerLimit);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDefenderManpowerLimitFromGhosts, defenderGhostManpowerLimit);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership, attackerOwnership);
 		colonizedStarSystem.Refresh(true);
 		// Read only after Refresh, so the strategy descriptors and manpower limit base values set
 		// above are taken into account.
@@ -328,16 +328,16 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		{
 			Population value = keyValuePair.Value;
 			// The report uses the affinity mapping name with "Mapping" removed.
-			StaticString value2 = ((value.PopulationDefinition.AffinityMapping.Name).ToString()).Replace("Mapping", string.Empty);
+			StaticString affinityName = ((value.PopulationDefinition.AffinityMapping.Name).ToString()).Replace("Mapping", string.Empty);
 			this.BattleReport.AttackerPopulations.Add(new GroundBattleBattleReportPopulationCount
 			{
-				Affinity = value2,
+				Affinity = affinityName,
 				Count = value.Count
 			});
 		}
-		int num4 = 0;
-		int num5 = 0;
-		int num6 = 0;
+		int destroyedImprovementCount = 0;
+		int destroyedPopulationCount = 0;
+		int vulnerablePopulationCount = 0;
 		// TransferPopulation always takes from index 0, so conversions and bombardment hit
 		// populations in this sorted order.
 		List<Population> populationsSortedByCount = Population.GetPopulationsSortedByCount(colonizedStarSystem);
@@ -353,37 +353,37 @@ public class ServerGroundBattle : ISerializable, IDisposable
 				};
 				this.BattleReport.DefenderPopulations.Add(groundBattleBattleReportPopulationCount);
 				list.Add(groundBattleBattleReportPopulationCount);
-				num6 += population.Count;
+				vulnerablePopulationCount += population.Count;
 			}
 		}
 		List<ColonizedStarSystem.ImprovementWithProductionCost> destructibleImprovementsOnSystem = colonizedStarSystem.GetDestructibleImprovementsOnSystem();
-		string[] names = System.Enum.GetNames(typeof(GroundBattleOpponent));
-		string[] names2 = System.Enum.GetNames(typeof(GroundBattleTroopType));
-		Empire[] array = new Empire[]
+		string[] opponentNames = System.Enum.GetNames(typeof(GroundBattleOpponent));
+		string[] troopTypeNames = System.Enum.GetNames(typeof(GroundBattleTroopType));
+		Empire[] opponentEmpires = new Empire[]
 		{
 			this.AttackerEmpire,
 			this.DefenderEmpire
 		};
-		int num7 = 0;
+		int attackerIndex = 0;
 		// Index 0 is the attacker and index 1 the defender. The empire array and the per-opponent
 		// arrays rely on GroundBattleOpponent's names being in that order.
-		int num8 = 1;
+		int defenderIndex = 1;
 		// At least one round is always simulated, even if the property is zero or negative.
 		this.BattleReport.RoundsCount = Math.Max(1, (int)colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleRoundCountPerTurn));
-		this.BattleReport.OpponentInitManPowers = new float[names.Length];
-		this.BattleReport.OpponentTotalManPowers = new float[names.Length];
-		this.BattleReport.OpponentManPowerLimits = new float[names.Length];
-		this.BattleReport.OpponentManpowerLimitsFromGhosts = new float[names.Length];
-		this.BattleReport.OpponentInitFleetManPowers = new float[names.Length];
-		this.BattleReport.OpponentInitPopulationManPowers = new float[names.Length];
-		this.BattleReport.OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[names.Length];
-		this.BattleReport.OpponentTroopTypeBombardmentCasualties = new GroundBattleBattleReportUnitCounts[names.Length];
-		this.BattleReport.OpponentFinalManPowers = new float[names.Length];
-		this.BattleReport.OpponentFinalFleetManPowers = new float[names.Length];
-		this.BattleReport.OpponentFinalPopulationManPowers = new float[names.Length];
-		this.BattleReport.OpponentTotalTroopDamage = new float[names.Length][];
-		this.BattleReport.OpponentTotalTroopBonusDamage = new float[names.Length][];
-		this.BattleReport.OpponentBombardmentDamageDealt = new float[names.Length];
+		this.BattleReport.OpponentInitManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentTotalManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentManPowerLimits = new float[opponentNames.Length];
+		this.BattleReport.OpponentManpowerLimitsFromGhosts = new float[opponentNames.Length];
+		this.BattleReport.OpponentInitFleetManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentInitPopulationManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
+		this.BattleReport.OpponentTroopTypeBombardmentCasualties = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
+		this.BattleReport.OpponentFinalManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentFinalFleetManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentFinalPopulationManPowers = new float[opponentNames.Length];
+		this.BattleReport.OpponentTotalTroopDamage = new float[opponentNames.Length][];
+		this.BattleReport.OpponentTotalTroopBonusDamage = new float[opponentNames.Length][];
+		this.BattleReport.OpponentBombardmentDamageDealt = new float[opponentNames.Length];
 		this.BattleReport.Rounds = new GroundBattleBattleReportRound[this.BattleReport.RoundsCount];
 		for (int i = 0; i < this.BattleReport.RoundsCount; i++)
 		{
@@ -397,28 +397,28 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		// draws from this one generator, so adding, removing or reordering a draw changes all
 		// later results.
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)game.Galaxy.Seed + game.Turn + (int)(ulong)this.GUID);
-		float num9 = 0f;
-		float num10 = 0f;
-		for (int i = 0; i < names.Length; i++)
+		float permanentConversionManpower = 0f;
+		float temporaryConversionManpower = 0f;
+		for (int i = 0; i < opponentNames.Length; i++)
 		{
 			this.BattleReport.OpponentTotalManPowers[i] = this.SpawnReport.OpponentTotalManPowers[i];
-			this.BattleReport.OpponentManPowerLimits[i] = colonizedStarSystem.GetPropertyValue((StaticString)string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, names[i]));
-			this.BattleReport.OpponentManPowerLimits[i] += colonizedStarSystem.GetPropertyValue((StaticString)string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, names[i]));
+			this.BattleReport.OpponentManPowerLimits[i] = colonizedStarSystem.GetPropertyValue((StaticString)string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, opponentNames[i]));
+			this.BattleReport.OpponentManPowerLimits[i] += colonizedStarSystem.GetPropertyValue((StaticString)string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, opponentNames[i]));
 			this.BattleReport.OpponentInitPopulationManPowers[i] = opponentPopulationManpower[i];
 			this.BattleReport.OpponentManpowerLimitsFromGhosts[i] = this.SpawnReport.OpponentManpowerLimitsFromGhosts[i];
-			this.BattleReport.OpponentTroopTypeInitCounts[i].Array = new int[names2.Length];
-			for (int j = 0; j < names2.Length; j++)
+			this.BattleReport.OpponentTroopTypeInitCounts[i].Array = new int[troopTypeNames.Length];
+			for (int j = 0; j < troopTypeNames.Length; j++)
 			{
 				this.BattleReport.OpponentTroopTypeInitCounts[i].Array[j] = this.SpawnReport.OpponentTroopTypeInitCounts[i][j];
 			}
-			this.BattleReport.OpponentTotalTroopDamage[i] = new float[names2.Length];
-			this.BattleReport.OpponentTotalTroopBonusDamage[i] = new float[names2.Length];
+			this.BattleReport.OpponentTotalTroopDamage[i] = new float[troopTypeNames.Length];
+			this.BattleReport.OpponentTotalTroopBonusDamage[i] = new float[troopTypeNames.Length];
 		}
 		// On surrender there is no bombardment and no combat. A single round is recorded with
 		// final counts equal to initial counts, and both sides keep their initial manpower.
 		if (this.BattleReport.DefenderSurrendered)
 		{
-			for (int i = 0; i < names.Length; i++)
+			for (int i = 0; i < opponentNames.Length; i++)
 			{
 				this.BattleReport.OpponentInitManPowers[i] = this.SpawnReport.OpponentInitManPowers[i];
 				this.BattleReport.OpponentFinalManPowers[i] = this.BattleReport.OpponentInitManPowers[i];
@@ -426,22 +426,22 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			this.BattleReport.RoundsCount = 1;
 			this.BattleReport.Rounds = new GroundBattleBattleReportRound[1];
 			this.BattleReport.Rounds[0] = new GroundBattleBattleReportRound();
-			this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[names.Length];
-			this.BattleReport.Rounds[0].OpponentTroopTypeFinalCounts = new GroundBattleBattleReportUnitCounts[names.Length];
-			this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages = new GroundBattleBattleReportUnitToUnitDamages[names.Length];
-			for (int i = 0; i < names.Length; i++)
+			this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
+			this.BattleReport.Rounds[0].OpponentTroopTypeFinalCounts = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
+			this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages = new GroundBattleBattleReportUnitToUnitDamages[opponentNames.Length];
+			for (int i = 0; i < opponentNames.Length; i++)
 			{
-				this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array = new int[names2.Length];
-				this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts[i].Array = new int[names2.Length];
-				this.BattleReport.Rounds[0].OpponentTroopTypeFinalCounts[i].Array = new int[names2.Length];
-				this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages[i].Array = new GroundBattleBattleReportUnitDamages[names2.Length];
-				for (int j = 0; j < names2.Length; j++)
+				this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array = new int[troopTypeNames.Length];
+				this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts[i].Array = new int[troopTypeNames.Length];
+				this.BattleReport.Rounds[0].OpponentTroopTypeFinalCounts[i].Array = new int[troopTypeNames.Length];
+				this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages[i].Array = new GroundBattleBattleReportUnitDamages[troopTypeNames.Length];
+				for (int j = 0; j < troopTypeNames.Length; j++)
 				{
 					this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array[j] = 0;
 					this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts[i].Array[j] = this.BattleReport.OpponentTroopTypeInitCounts[i].Array[j];
 					this.BattleReport.Rounds[0].OpponentTroopTypeFinalCounts[i].Array[j] = this.BattleReport.OpponentTroopTypeInitCounts[i].Array[j];
-					this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages[i].Array[j].Array = new float[names2.Length];
-					for (int k = 0; k < names2.Length; k++)
+					this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages[i].Array[j].Array = new float[troopTypeNames.Length];
+					for (int k = 0; k < troopTypeNames.Length; k++)
 					{
 						this.BattleReport.Rounds[0].OpponentTroopTypeInflictedDamages[i].Array[j].Array[k] = 0f;
 					}
@@ -457,119 +457,119 @@ public class ServerGroundBattle : ISerializable, IDisposable
 				// so 100 is deployed.
 				this.BattleReport.OpponentInitManPowers[i] = Math.Min(this.BattleReport.OpponentTotalManPowers[i], this.BattleReport.OpponentManPowerLimits[i]);
 			}
-			float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerPermanentConversionRate);
-			int num11 = (int)colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationPermanentConversionCount);
+			float permanentConversionRate = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerPermanentConversionRate);
+			int permanentConversionCount = (int)colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationPermanentConversionCount);
 			// Conversions can never take more units than the vulnerable (non-invincible)
-			// population has. num6 tracks what remains after each step.
-			num11 = Mathf.Min(num11, num6);
-			num9 = (float)num11 * propertyValue3;
-			this.BattleReport.OpponentInitManPowers[num8] += num9;
-			this.BattleReport.OpponentInitPopulationManPowers[num8] += num9;
-			this.opponentTotalManpower[num8] += num9;
+			// population has. vulnerablePopulationCount tracks what remains after each step.
+			permanentConversionCount = Mathf.Min(permanentConversionCount, vulnerablePopulationCount);
+			permanentConversionManpower = (float)permanentConversionCount * permanentConversionRate;
+			this.BattleReport.OpponentInitManPowers[defenderIndex] += permanentConversionManpower;
+			this.BattleReport.OpponentInitPopulationManPowers[defenderIndex] += permanentConversionManpower;
+			this.opponentTotalManpower[defenderIndex] += permanentConversionManpower;
 			// Permanent conversion is drawn first and temporary conversion from what is left. Both
 			// add to defender manpower and to its total pool.
-			this.TransferPopulation(ref list, ref this.BattleReport.PermanentlyConvertedPopulations, num11);
-			num6 -= num11;
-			float propertyValue4 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerTemporaryConversionRate);
-			int num12 = (int)colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationTemporaryConversionCount);
-			num12 = Mathf.Min(num12, num6);
-			num10 = (float)num12 * propertyValue4;
-			this.BattleReport.OpponentInitManPowers[num8] += num10;
-			this.BattleReport.OpponentInitPopulationManPowers[num8] += num10;
-			this.opponentTotalManpower[num8] += num10;
-			this.TransferPopulation(ref list, ref this.BattleReport.TemporaryConvertedPopulations, num12);
-			num6 -= num12;
+			this.TransferPopulation(ref list, ref this.BattleReport.PermanentlyConvertedPopulations, permanentConversionCount);
+			vulnerablePopulationCount -= permanentConversionCount;
+			float temporaryConversionRate = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerTemporaryConversionRate);
+			int temporaryConversionCount = (int)colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationTemporaryConversionCount);
+			temporaryConversionCount = Mathf.Min(temporaryConversionCount, vulnerablePopulationCount);
+			temporaryConversionManpower = (float)temporaryConversionCount * temporaryConversionRate;
+			this.BattleReport.OpponentInitManPowers[defenderIndex] += temporaryConversionManpower;
+			this.BattleReport.OpponentInitPopulationManPowers[defenderIndex] += temporaryConversionManpower;
+			this.opponentTotalManpower[defenderIndex] += temporaryConversionManpower;
+			this.TransferPopulation(ref list, ref this.BattleReport.TemporaryConvertedPopulations, temporaryConversionCount);
+			vulnerablePopulationCount -= temporaryConversionCount;
 			for (int i = 0; i < GroundBattle.OpponentCount; i++)
 			{
-				for (int j = 0; j < names2.Length; j++)
+				for (int j = 0; j < troopTypeNames.Length; j++)
 				{
-					string staticString2 = names2[j];
+					string spawnTroopTypeKey = troopTypeNames[j];
 					// A troop type gets manpower in proportion to its spawn weight, divided by its
 					// manpower cost and floored. Example: weight 2 of 5 with 100 manpower gives
 					// 40; at a cost of 8 that is 5 troops.
-					float num13 = this.SpawnReport.OpponentTroopTypeWeights[i][j] / this.SpawnReport.OpponentTroopTypeTotalWeight[i];
-					float num14 = this.BattleReport.OpponentInitManPowers[i] * num13;
-					float empireTroopTypePropertyValue = this.GetEmpireTroopTypePropertyValue(array[i], SimulationProperties.Empire.TroopTypeManpowerCost, staticString2);
-					this.BattleReport.OpponentTroopTypeInitCounts[i].Array[j] = Mathf.FloorToInt(num14 / empireTroopTypePropertyValue);
+					float spawnWeightShare = this.SpawnReport.OpponentTroopTypeWeights[i][j] / this.SpawnReport.OpponentTroopTypeTotalWeight[i];
+					float spawnTroopTypeManpower = this.BattleReport.OpponentInitManPowers[i] * spawnWeightShare;
+					float spawnTroopManpowerCost = this.GetEmpireTroopTypePropertyValue(opponentEmpires[i], SimulationProperties.Empire.TroopTypeManpowerCost, spawnTroopTypeKey);
+					this.BattleReport.OpponentTroopTypeInitCounts[i].Array[j] = Mathf.FloorToInt(spawnTroopTypeManpower / spawnTroopManpowerCost);
 				}
 			}
-			this.BattleReport.OpponentBombardmentDamageDealt = new float[names.Length];
-			for (int i = 0; i < names.Length; i++)
+			this.BattleReport.OpponentBombardmentDamageDealt = new float[opponentNames.Length];
+			for (int i = 0; i < opponentNames.Length; i++)
 			{
-				string text = names[i];
-				Empire empire = array[i];
+				string bombardedOpponentKey = opponentNames[i];
+				Empire empire = opponentEmpires[i];
 				// For two opponents this is the other side (0 to 1, 1 to 0). The damage rolled
 				// against side i is recorded as dealt by its opponent.
-				int num15 = names.Length - 1 - i;
-				float colonizedStarSystemOpponentPropertyValue = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleOpponentTroopsMaxHealthMultiplier, text);
-				this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array = new int[names2.Length];
-				float min = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMin, text);
-				float max = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMax, text);
-				float num16 = this.RandomRange(min, max, random);
-				this.BattleReport.OpponentBombardmentDamageDealt[num15] = num16;
-				for (int k = 0; k < names2.Length; k++)
+				int opponentIndex = opponentNames.Length - 1 - i;
+				float bombardedMaxHealthMultiplier = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleOpponentTroopsMaxHealthMultiplier, bombardedOpponentKey);
+				this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array = new int[troopTypeNames.Length];
+				float min = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMin, bombardedOpponentKey);
+				float max = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleBombardmentOpponentDamagesMax, bombardedOpponentKey);
+				float bombardmentDamage = this.RandomRange(min, max, random);
+				this.BattleReport.OpponentBombardmentDamageDealt[opponentIndex] = bombardmentDamage;
+				for (int k = 0; k < troopTypeNames.Length; k++)
 				{
-					string staticString3 = names2[k];
-					float num17 = this.SpawnReport.OpponentTroopTypeWeights[i][k] / this.SpawnReport.OpponentTroopTypeTotalWeight[i];
-					float num18 = num16 * num17;
-					float num19 = this.GetEmpireTroopTypePropertyValue(empire, SimulationProperties.Empire.TroopTypeMaxHealth, staticString3);
-					num19 *= colonizedStarSystemOpponentPropertyValue;
+					string bombardedTroopTypeKey = troopTypeNames[k];
+					float bombardedWeightShare = this.SpawnReport.OpponentTroopTypeWeights[i][k] / this.SpawnReport.OpponentTroopTypeTotalWeight[i];
+					float bombardmentTroopTypeDamage = bombardmentDamage * bombardedWeightShare;
+					float bombardedTroopMaxHealth = this.GetEmpireTroopTypePropertyValue(empire, SimulationProperties.Empire.TroopTypeMaxHealth, bombardedTroopTypeKey);
+					bombardedTroopMaxHealth *= bombardedMaxHealthMultiplier;
 					// Bombardment kills floor(share / scaled max health), never more than the
 					// troops present. Example: 50 damage, weight share 0.4 gives 20, health 6
 					// gives 3 killed.
-					int num20 = Mathf.FloorToInt(num18 / num19);
-					int num21 = this.BattleReport.OpponentTroopTypeInitCounts[i].Array[k];
-					this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array[k] = Mathf.Min(num20, num21);
+					int bombardmentKilledCount = Mathf.FloorToInt(bombardmentTroopTypeDamage / bombardedTroopMaxHealth);
+					int bombardedTroopCount = this.BattleReport.OpponentTroopTypeInitCounts[i].Array[k];
+					this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array[k] = Mathf.Min(bombardmentKilledCount, bombardedTroopCount);
 				}
 			}
-			float num22 = this.BattleReport.OpponentInitManPowers[num8];
+			float defenderManpower = this.BattleReport.OpponentInitManPowers[defenderIndex];
 			// Starts at minus the defender's deployed manpower. The attacker's bonus-weighted
 			// manpower is then added, so more destruction attempts come only from outweighing the
 			// defender.
-			float num23 = -num22;
-			for (int k = 0; k < names2.Length; k++)
+			float improvementDestructionBalance = -defenderManpower;
+			for (int k = 0; k < troopTypeNames.Length; k++)
 			{
-				string staticString4 = names2[k];
-				float troopTypePropertyValue = this.GetEmpireTroopTypePropertyValue(array[num7], SimulationProperties.Empire.TroopTypeImprovementDestructionCountBonus, staticString4);
-				float num24 = this.SpawnReport.OpponentTroopTypeWeights[num7][k] / this.SpawnReport.OpponentTroopTypeTotalWeight[num7];
-				float num25 = this.BattleReport.OpponentInitManPowers[num7] * num24;
-				num23 += num25 * troopTypePropertyValue;
+				string improvementCountTroopTypeKey = troopTypeNames[k];
+				float improvementDestructionCountBonus = this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypeImprovementDestructionCountBonus, improvementCountTroopTypeKey);
+				float improvementWeightShare = this.SpawnReport.OpponentTroopTypeWeights[attackerIndex][k] / this.SpawnReport.OpponentTroopTypeTotalWeight[attackerIndex];
+				float improvementTroopTypeManpower = this.BattleReport.OpponentInitManPowers[attackerIndex] * improvementWeightShare;
+				improvementDestructionBalance += improvementTroopTypeManpower * improvementDestructionCountBonus;
 			}
-			float num26 = 0f;
+			float totalManpowerLimit = 0f;
 			for (int l = 0; l < GroundBattle.OpponentCount; l++)
 			{
-				num26 += this.BattleReport.OpponentManPowerLimits[l];
+				totalManpowerLimit += this.BattleReport.OpponentManPowerLimits[l];
 			}
-			float num27 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentImprovementDestructionProbability);
-			float propertyValue5 = this.AttackerDisplayedEmpire.GetPropertyValue(SimulationProperties.Empire.ImprovementDestructionCountMultiplier);
+			float improvementDestructionProbability = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentImprovementDestructionProbability);
+			float improvementDestructionCountMultiplier = this.AttackerDisplayedEmpire.GetPropertyValue(SimulationProperties.Empire.ImprovementDestructionCountMultiplier);
 			// Attempt count = round(base + multiplier * balance / sum of both limits). Example:
-			// base 0.2, multiplier 1, balance 40, limits 100 gives round(0.6) = 1. num27 is then
+			// base 0.2, multiplier 1, balance 40, limits 100 gives round(0.6) = 1. improvementDestructionProbability is then
 			// reused as the per-attempt success probability.
-			int num28 = (int)Math.Round((double)(num27 + propertyValue5 * num23 / num26));
-			for (int k = 0; k < names2.Length; k++)
+			int improvementDestructionAttemptCount = (int)Math.Round((double)(improvementDestructionProbability + improvementDestructionCountMultiplier * improvementDestructionBalance / totalManpowerLimit));
+			for (int k = 0; k < troopTypeNames.Length; k++)
 			{
-				string text2 = names2[k];
-				float troopTypePropertyValue2 = this.GetEmpireTroopTypePropertyValue(array[num7], SimulationProperties.Empire.TroopTypeImprovementDestructionProbabilityBonus, text2);
-				int num29 = this.BattleReport.OpponentTroopTypeInitCounts[num7].Array[k];
+				string improvementProbabilityTroopTypeKey = troopTypeNames[k];
+				float improvementDestructionProbabilityBonus = this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypeImprovementDestructionProbabilityBonus, improvementProbabilityTroopTypeKey);
+				int improvementTroopCount = this.BattleReport.OpponentTroopTypeInitCounts[attackerIndex].Array[k];
 				// Only troops beyond the attempt count add to the probability. Example: 5 troops
 				// with 1 attempt and a bonus of 0.1 add 0.4.
-				num27 += (float)Math.Max(0, num29 - num28) * troopTypePropertyValue2;
+				improvementDestructionProbability += (float)Math.Max(0, improvementTroopCount - improvementDestructionAttemptCount) * improvementDestructionProbabilityBonus;
 			}
 			// Each attempt rolls once. A destroyed improvement is removed from the candidates so
 			// it cannot be picked twice, and the loop stops once none remain.
-			for (int i = 0; i < num28; i++)
+			for (int i = 0; i < improvementDestructionAttemptCount; i++)
 			{
 				if (destructibleImprovementsOnSystem.Count > 0)
 				{
-					float num30 = this.RandomRange(0f, 1f, random);
-					if (num30 <= num27)
+					float improvementRoll = this.RandomRange(0f, 1f, random);
+					if (improvementRoll <= improvementDestructionProbability)
 					{
 						int index = random.Next(0, destructibleImprovementsOnSystem.Count);
 						ColonizedStarSystem.ImprovementWithProductionCost improvementWithProductionCost = destructibleImprovementsOnSystem[index];
 						destructibleImprovementsOnSystem.Remove(improvementWithProductionCost);
 						this.BattleReport.BombardmentDestroyedImprovementsGUID.Add(improvementWithProductionCost.Improvement.GUID);
 						this.BattleReport.BombardmentDestroyedImprovementsName.Add(improvementWithProductionCost.ImprovementDefinitionName);
-						num4++;
+						destroyedImprovementCount++;
 					}
 				}
 				else
@@ -577,39 +577,39 @@ public class ServerGroundBattle : ISerializable, IDisposable
 					break;
 				}
 			}
-			float num31 = -num22;
-			for (int k = 0; k < names2.Length; k++)
+			float populationDestructionBalance = -defenderManpower;
+			for (int k = 0; k < troopTypeNames.Length; k++)
 			{
-				string staticString5 = names2[k];
-				float troopTypePropertyValue3 = this.GetEmpireTroopTypePropertyValue(array[num7], SimulationProperties.Empire.TroopTypePopulationDestructionCountBonus, staticString5);
-				float num32 = this.SpawnReport.OpponentTroopTypeWeights[num7][k] / this.SpawnReport.OpponentTroopTypeTotalWeight[num7];
-				float num33 = this.BattleReport.OpponentInitManPowers[num7] * num32;
-				num31 += num33 * troopTypePropertyValue3;
+				string populationCountTroopTypeKey = troopTypeNames[k];
+				float populationDestructionCountBonus = this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypePopulationDestructionCountBonus, populationCountTroopTypeKey);
+				float populationWeightShare = this.SpawnReport.OpponentTroopTypeWeights[attackerIndex][k] / this.SpawnReport.OpponentTroopTypeTotalWeight[attackerIndex];
+				float populationTroopTypeManpower = this.BattleReport.OpponentInitManPowers[attackerIndex] * populationWeightShare;
+				populationDestructionBalance += populationTroopTypeManpower * populationDestructionCountBonus;
 			}
-			float num34 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentPopulationDestructionProbability);
-			float propertyValue6 = this.AttackerDisplayedEmpire.GetPropertyValue(SimulationProperties.Empire.PopulationDestructionCountMultiplier);
-			// Same formula as for improvements, using the population multipliers. num34 then
+			float populationDestructionProbability = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleBombardmentPopulationDestructionProbability);
+			float populationDestructionCountMultiplier = this.AttackerDisplayedEmpire.GetPropertyValue(SimulationProperties.Empire.PopulationDestructionCountMultiplier);
+			// Same formula as for improvements, using the population multipliers. populationDestructionProbability then
 			// becomes the per-attempt kill probability.
-			int num35 = (int)Math.Round((double)(num34 + propertyValue6 * num31 / num26));
-			for (int k = 0; k < names2.Length; k++)
+			int populationDestructionAttemptCount = (int)Math.Round((double)(populationDestructionProbability + populationDestructionCountMultiplier * populationDestructionBalance / totalManpowerLimit));
+			for (int k = 0; k < troopTypeNames.Length; k++)
 			{
-				string text3 = names2[k];
-				float troopTypePropertyValue4 = this.GetEmpireTroopTypePropertyValue(array[num7], SimulationProperties.Empire.TroopTypePopulationDestructionProbabilityBonus, text3);
-				int num36 = this.BattleReport.OpponentTroopTypeInitCounts[num7].Array[k];
-				num34 += (float)Math.Max(0, num36 - num35) * troopTypePropertyValue4;
+				string populationProbabilityTroopTypeKey = troopTypeNames[k];
+				float populationDestructionProbabilityBonus = this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypePopulationDestructionProbabilityBonus, populationProbabilityTroopTypeKey);
+				int populationTroopCount = this.BattleReport.OpponentTroopTypeInitCounts[attackerIndex].Array[k];
+				populationDestructionProbability += (float)Math.Max(0, populationTroopCount - populationDestructionAttemptCount) * populationDestructionProbabilityBonus;
 			}
 			// Stops when no vulnerable population is left. Each success removes one unit, taken
 			// from the head of the sorted list.
-			for (int i = 0; i < num35; i++)
+			for (int i = 0; i < populationDestructionAttemptCount; i++)
 			{
-				if (num6 > 0)
+				if (vulnerablePopulationCount > 0)
 				{
-					float num37 = this.RandomRange(0f, 1f, random);
-					if (num37 <= num34)
+					float populationRoll = this.RandomRange(0f, 1f, random);
+					if (populationRoll <= populationDestructionProbability)
 					{
 						this.TransferPopulation(ref list, ref this.BattleReport.BombardmentDestroyedPopulations, 1);
-						num5++;
-						num6--;
+						destroyedPopulationCount++;
+						vulnerablePopulationCount--;
 					}
 				}
 				else
@@ -619,14 +619,14 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			}
 			// Written before Refresh so effects depending on the destroyed counts apply before
 			// combat is resolved.
-			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDestroyedImprovementCount, (float)num4);
-			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDestroyedPopulationCount, (float)num5);
+			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDestroyedImprovementCount, (float)destroyedImprovementCount);
+			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.GroundBattleDestroyedPopulationCount, (float)destroyedPopulationCount);
 			colonizedStarSystem.Refresh(true);
-			this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[names.Length];
-			for (int i = 0; i < names.Length; i++)
+			this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
+			for (int i = 0; i < opponentNames.Length; i++)
 			{
-				this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts[i].Array = new int[names2.Length];
-				for (int j = 0; j < names2.Length; j++)
+				this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts[i].Array = new int[troopTypeNames.Length];
+				for (int j = 0; j < troopTypeNames.Length; j++)
 				{
 					// Round 0 starts with the spawned troops minus bombardment casualties.
 					this.BattleReport.Rounds[0].OpponentTroopTypeInitCounts[i].Array[j] = this.BattleReport.OpponentTroopTypeInitCounts[i].Array[j] - this.BattleReport.OpponentTroopTypeBombardmentCasualties[i].Array[j];
@@ -634,98 +634,98 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			}
 			for (int m = 0; m < this.BattleReport.RoundsCount; m++)
 			{
-				this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages = new GroundBattleBattleReportUnitToUnitDamages[names.Length];
-				// array3[target][troopType] accumulates the damage each side receives during this
+				this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages = new GroundBattleBattleReportUnitToUnitDamages[opponentNames.Length];
+				// receivedDamages[target][troopType] accumulates the damage each side receives during this
 				// round from every other side.
-				float[][] array3 = new float[names.Length][];
-				for (int i = 0; i < names.Length; i++)
+				float[][] receivedDamages = new float[opponentNames.Length][];
+				for (int i = 0; i < opponentNames.Length; i++)
 				{
-					Empire empire2 = array[i];
-					float propertyValue7 = colonizedStarSystem.GetPropertyValue((StaticString)string.Format(SimulationProperties.StarSystem.GroundBattleOpponentTroopsDamageMultiplier, names[i]));
-					this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages[i].Array = new GroundBattleBattleReportUnitDamages[names2.Length];
-					for (int n = 0; n < names.Length; n++)
+					Empire attackingEmpire = opponentEmpires[i];
+					float damageMultiplier = colonizedStarSystem.GetPropertyValue((StaticString)string.Format(SimulationProperties.StarSystem.GroundBattleOpponentTroopsDamageMultiplier, opponentNames[i]));
+					this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages[i].Array = new GroundBattleBattleReportUnitDamages[troopTypeNames.Length];
+					for (int n = 0; n < opponentNames.Length; n++)
 					{
 						if (n != i)
 						{
-							if (array3[n] == null)
+							if (receivedDamages[n] == null)
 							{
-								array3[n] = new float[names2.Length];
+								receivedDamages[n] = new float[troopTypeNames.Length];
 							}
-							for (int k = 0; k < names2.Length; k++)
+							for (int k = 0; k < troopTypeNames.Length; k++)
 							{
 								// Allocated before the zero-count check, so troop types with no
 								// units still have an all-zero damage row in the report.
-								this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages[i].Array[k].Array = new float[names2.Length];
-								string staticString6 = names2[k];
-								int num38 = this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k];
-								if (num38 <= 0)
+								this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages[i].Array[k].Array = new float[troopTypeNames.Length];
+								string attackerTroopTypeKey = troopTypeNames[k];
+								int attackerTroopCount = this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k];
+								if (attackerTroopCount <= 0)
 								{
 									continue;
 								}
-								float empireTroopTypePropertyValue2 = this.GetEmpireTroopTypePropertyValue(empire2, SimulationProperties.Empire.TroopTypeMinDamages, staticString6);
-								float max2 = this.GetEmpireTroopTypePropertyValue(empire2, SimulationProperties.Empire.TroopTypeMaxDamages, staticString6);
+								float minDamage = this.GetEmpireTroopTypePropertyValue(attackingEmpire, SimulationProperties.Empire.TroopTypeMinDamages, attackerTroopTypeKey);
+								float maxDamage = this.GetEmpireTroopTypePropertyValue(attackingEmpire, SimulationProperties.Empire.TroopTypeMaxDamages, attackerTroopTypeKey);
 								// Damage per unit is rolled once per troop type and scaled by the
 								// side's damage multiplier and unit count. It is then spread over
 								// the target's troop types by their spawn weights.
-								float num39 = this.RandomRange(empireTroopTypePropertyValue2, max2, random) * propertyValue7;
-								num39 *= num38;
-								for (int num40 = 0; num40 < names2.Length; num40++)
+								float combatTroopTypeDamage = this.RandomRange(minDamage, maxDamage, random) * damageMultiplier;
+								combatTroopTypeDamage *= attackerTroopCount;
+								for (int targetTroopTypeIndex = 0; targetTroopTypeIndex < troopTypeNames.Length; targetTroopTypeIndex++)
 								{
-									string staticString7 = names2[num40];
-									float num41 = this.SpawnReport.OpponentTroopTypeWeights[n][num40] / this.SpawnReport.OpponentTroopTypeTotalWeight[n];
+									string targetTroopTypeKey = troopTypeNames[targetTroopTypeIndex];
+									float targetWeightShare = this.SpawnReport.OpponentTroopTypeWeights[n][targetTroopTypeIndex] / this.SpawnReport.OpponentTroopTypeTotalWeight[n];
 									// Target troop types with no spawn weight receive no damage.
-									if (num41 <= float.Epsilon)
+									if (targetWeightShare <= float.Epsilon)
 									{
 										continue;
 									}
-									float num42 = num39 * num41;
-									float num43 = num42 * this.GetEmpireTroopTypePropertyValue(empire2, SimulationProperties.Empire.TroopTypeDamagesMultiplierAgainstTroopType, staticString6, staticString7);
-									this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages[i].Array[k].Array[num40] = num43;
-									array3[n][num40] += num43;
-									this.BattleReport.OpponentTotalTroopDamage[i][k] += num42;
+									float baseDamage = combatTroopTypeDamage * targetWeightShare;
+									float multipliedDamage = baseDamage * this.GetEmpireTroopTypePropertyValue(attackingEmpire, SimulationProperties.Empire.TroopTypeDamagesMultiplierAgainstTroopType, attackerTroopTypeKey, targetTroopTypeKey);
+									this.BattleReport.Rounds[m].OpponentTroopTypeInflictedDamages[i].Array[k].Array[targetTroopTypeIndex] = multipliedDamage;
+									receivedDamages[n][targetTroopTypeIndex] += multipliedDamage;
+									this.BattleReport.OpponentTotalTroopDamage[i][k] += baseDamage;
 									// Base damage and the extra from type-versus-type multipliers
 									// are totalled separately across all rounds.
-									this.BattleReport.OpponentTotalTroopBonusDamage[i][k] += num43 - num42;
+									this.BattleReport.OpponentTotalTroopBonusDamage[i][k] += multipliedDamage - baseDamage;
 								}
 							}
 						}
 					}
 				}
-				this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts = new GroundBattleBattleReportUnitCounts[names.Length];
+				this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
 				if (m < this.BattleReport.RoundsCount - 1)
 				{
-					this.BattleReport.Rounds[m + 1].OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[names.Length];
+					this.BattleReport.Rounds[m + 1].OpponentTroopTypeInitCounts = new GroundBattleBattleReportUnitCounts[opponentNames.Length];
 				}
-				for (int i = 0; i < names.Length; i++)
+				for (int i = 0; i < opponentNames.Length; i++)
 				{
-					string text4 = names[i];
-					Empire empire3 = array[i];
-					float colonizedStarSystemOpponentPropertyValue2 = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleOpponentTroopsMaxHealthMultiplier, text4);
+					string opponentKey = opponentNames[i];
+					Empire receivingEmpire = opponentEmpires[i];
+					float maxHealthMultiplier = this.GetColonizedStarSystemOpponentPropertyValue(colonizedStarSystem, SimulationProperties.StarSystem.GroundBattleOpponentTroopsMaxHealthMultiplier, opponentKey);
 					this.BattleReport.OpponentFinalManPowers[i] = 0f;
-					this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array = new int[names2.Length];
+					this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array = new int[troopTypeNames.Length];
 					if (m < this.BattleReport.RoundsCount - 1)
 					{
-						this.BattleReport.Rounds[m + 1].OpponentTroopTypeInitCounts[i].Array = new int[names2.Length];
+						this.BattleReport.Rounds[m + 1].OpponentTroopTypeInitCounts[i].Array = new int[troopTypeNames.Length];
 					}
-					for (int k = 0; k < names2.Length; k++)
+					for (int k = 0; k < troopTypeNames.Length; k++)
 					{
-						string staticString8 = names2[k];
-						if (array3[i][k] > 0f)
+						string troopTypeKey = troopTypeNames[k];
+						if (receivedDamages[i][k] > 0f)
 						{
-							float empireTroopTypePropertyValue3 = this.GetEmpireTroopTypePropertyValue(empire3, SimulationProperties.Empire.TroopTypeMaxHealth, staticString8);
-							empireTroopTypePropertyValue3 *= colonizedStarSystemOpponentPropertyValue2;
+							float troopMaxHealth = this.GetEmpireTroopTypePropertyValue(receivingEmpire, SimulationProperties.Empire.TroopTypeMaxHealth, troopTypeKey);
+							troopMaxHealth *= maxHealthMultiplier;
 							// Losses are floor(received damage / scaled max health), and counts
 							// never go below zero. Example: 25 damage against health 6 kills 4.
-							int num44 = Mathf.FloorToInt(array3[i][k] / empireTroopTypePropertyValue3);
-							this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array[k] = Mathf.Max(0, this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k] - num44);
-							float empireTroopTypePropertyValue4 = this.GetEmpireTroopTypePropertyValue(empire3, SimulationProperties.Empire.TroopTypeManpowerCost, staticString8);
-							this.BattleReport.OpponentFinalManPowers[i] += (float)this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array[k] * empireTroopTypePropertyValue4;
+							int killedCount = Mathf.FloorToInt(receivedDamages[i][k] / troopMaxHealth);
+							this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array[k] = Mathf.Max(0, this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k] - killedCount);
+							float survivorManpowerCost = this.GetEmpireTroopTypePropertyValue(receivingEmpire, SimulationProperties.Empire.TroopTypeManpowerCost, troopTypeKey);
+							this.BattleReport.OpponentFinalManPowers[i] += (float)this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array[k] * survivorManpowerCost;
 						}
 						else
 						{
-							float empireTroopTypePropertyValue5 = this.GetEmpireTroopTypePropertyValue(empire3, SimulationProperties.Empire.TroopTypeManpowerCost, staticString8);
+							float untouchedTroopManpowerCost = this.GetEmpireTroopTypePropertyValue(receivingEmpire, SimulationProperties.Empire.TroopTypeManpowerCost, troopTypeKey);
 							this.BattleReport.Rounds[m].OpponentTroopTypeFinalCounts[i].Array[k] = this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k];
-							this.BattleReport.OpponentFinalManPowers[i] += (float)this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k] * empireTroopTypePropertyValue5;
+							this.BattleReport.OpponentFinalManPowers[i] += (float)this.BattleReport.Rounds[m].OpponentTroopTypeInitCounts[i].Array[k] * untouchedTroopManpowerCost;
 						}
 						if (m < this.BattleReport.RoundsCount - 1)
 						{
@@ -748,33 +748,33 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		// loss is then taken from population manpower before fleet manpower. Example: defender
 		// init 100 with 10 temporary and 30 population manpower, final 60: final becomes 50, loss
 		// 50, population takes 30 (down to 0), and the fleet takes the remaining 20.
-		for (int i = 0; i < names.Length; i++)
+		for (int i = 0; i < opponentNames.Length; i++)
 		{
-			float num45 = this.BattleReport.OpponentInitManPowers[i];
-			float num46 = this.BattleReport.OpponentFinalManPowers[i];
-			float num47 = num45 - num46;
-			if (i == num8)
+			float initManpower = this.BattleReport.OpponentInitManPowers[i];
+			float finalManpower = this.BattleReport.OpponentFinalManPowers[i];
+			float manpowerLoss = initManpower - finalManpower;
+			if (i == defenderIndex)
 			{
 				// If the survivors cannot cover the temporary conversion, those populations are
 				// not returned; they are moved into the permanent list instead.
-				if (num46 >= num10)
+				if (finalManpower >= temporaryConversionManpower)
 				{
-					this.BattleReport.OpponentFinalManPowers[i] -= num10;
-					num47 += num10;
+					this.BattleReport.OpponentFinalManPowers[i] -= temporaryConversionManpower;
+					manpowerLoss += temporaryConversionManpower;
 				}
 				else
 				{
 					this.BattleReport.PermanentlyConvertedPopulations.AddRange(this.BattleReport.TemporaryConvertedPopulations);
 					this.BattleReport.TemporaryConvertedPopulations.Clear();
 				}
-				float num48 = Math.Min(this.BattleReport.OpponentInitPopulationManPowers[num8], num47);
-				this.BattleReport.OpponentFinalPopulationManPowers[num8] = this.BattleReport.OpponentInitPopulationManPowers[num8] - num48;
-				num47 -= num48;
+				float populationManpowerLoss = Math.Min(this.BattleReport.OpponentInitPopulationManPowers[defenderIndex], manpowerLoss);
+				this.BattleReport.OpponentFinalPopulationManPowers[defenderIndex] = this.BattleReport.OpponentInitPopulationManPowers[defenderIndex] - populationManpowerLoss;
+				manpowerLoss -= populationManpowerLoss;
 			}
 			this.opponentPopulationManpower[i] = this.BattleReport.OpponentFinalPopulationManPowers[i];
 			this.BattleReport.OpponentInitFleetManPowers[i] = this.opponentFleetManpower[i];
-			float num49 = Math.Min(this.BattleReport.OpponentInitFleetManPowers[i], num47);
-			this.BattleReport.OpponentFinalFleetManPowers[i] = this.BattleReport.OpponentInitFleetManPowers[i] - num49;
+			float fleetManpowerLoss = Math.Min(this.BattleReport.OpponentInitFleetManPowers[i], manpowerLoss);
+			this.BattleReport.OpponentFinalFleetManPowers[i] = this.BattleReport.OpponentInitFleetManPowers[i] - fleetManpowerLoss;
 			this.opponentFleetManpower[i] = this.BattleReport.OpponentFinalFleetManPowers[i];
 			// The total pool loses exactly init minus final after the temporary adjustment, so
 			// opponentTotalManpower carries the casualties into the next turn's spawn.
@@ -783,9 +783,9 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		}
 		GroundBattleState stateFromReport = this.BattleReport.GetStateFromReport();
 		this.BattleReport.IsFinished = (stateFromReport != GroundBattleState.Ongoing);
-		IDatabase<WarPointsRewardDefinition> database2 = Databases.GetDatabase<WarPointsRewardDefinition>(false);
-		WarPointsRewardDefinition warPointsRewardDefinition = null;
-		if (!database2.TryGetValue(ServerGroundBattle.RoundWonWarPointsRewardDefinitionName, out warPointsRewardDefinition))
+		IDatabase<WarPointsRewardDefinition> warPointsRewardDatabase = Databases.GetDatabase<WarPointsRewardDefinition>(false);
+		WarPointsRewardDefinition roundWonRewardDefinition = null;
+		if (!warPointsRewardDatabase.TryGetValue(ServerGroundBattle.RoundWonWarPointsRewardDefinitionName, out roundWonRewardDefinition))
 		{
 			Game.LogError("Could not retrieve WarPointsRewardDefinition '{0}'", new object[]
 			{
@@ -799,21 +799,21 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		{
 		// The victory grade is passed as RoundVictoryStatus: 1 minor, 2 major, 3 decisive.
 		case GroundBattleResult.MinorVictory:
-			this.BattleReport.AttackerWarPointReward += warPointsRewardDefinition.ComputeValue(new object[]
+			this.BattleReport.AttackerWarPointReward += roundWonRewardDefinition.ComputeValue(new object[]
 			{
 				"RoundVictoryStatus",
 				1
 			});
 			break;
 		case GroundBattleResult.MajorVictory:
-			this.BattleReport.AttackerWarPointReward += warPointsRewardDefinition.ComputeValue(new object[]
+			this.BattleReport.AttackerWarPointReward += roundWonRewardDefinition.ComputeValue(new object[]
 			{
 				"RoundVictoryStatus",
 				2
 			});
 			break;
 		case GroundBattleResult.DecisiveVictory:
-			this.BattleReport.AttackerWarPointReward += warPointsRewardDefinition.ComputeValue(new object[]
+			this.BattleReport.AttackerWarPointReward += roundWonRewardDefinition.ComputeValue(new object[]
 			{
 				"RoundVictoryStatus",
 				3
@@ -823,21 +823,21 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		switch (this.BattleReport.GetOpponentResult(GroundBattleOpponent.Defender))
 		{
 		case GroundBattleResult.MinorVictory:
-			this.BattleReport.DefenderWarPointReward += warPointsRewardDefinition.ComputeValue(new object[]
+			this.BattleReport.DefenderWarPointReward += roundWonRewardDefinition.ComputeValue(new object[]
 			{
 				"RoundVictoryStatus",
 				1
 			});
 			break;
 		case GroundBattleResult.MajorVictory:
-			this.BattleReport.DefenderWarPointReward += warPointsRewardDefinition.ComputeValue(new object[]
+			this.BattleReport.DefenderWarPointReward += roundWonRewardDefinition.ComputeValue(new object[]
 			{
 				"RoundVictoryStatus",
 				2
 			});
 			break;
 		case GroundBattleResult.DecisiveVictory:
-			this.BattleReport.DefenderWarPointReward += warPointsRewardDefinition.ComputeValue(new object[]
+			this.BattleReport.DefenderWarPointReward += roundWonRewardDefinition.ComputeValue(new object[]
 			{
 				"RoundVictoryStatus",
 				3
@@ -851,10 +851,10 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			if (this.AttackerDisplayedEmpire is MajorEmpire && this.DefenderEmpire is MajorEmpire)
 			{
 				StaticString name = (colonizedStarSystem.IsHomeSystemOfCurrentOwner ? ServerGroundBattle.HomeSystemCapturedWarPointsRewardDefinitionName : ServerGroundBattle.SystemCapturedWarPointsRewardDefinitionName);
-				WarPointsRewardDefinition warPointsRewardDefinition2 = null;
-				if (database2.TryGetValue(name, out warPointsRewardDefinition2))
+				WarPointsRewardDefinition captureRewardDefinition = null;
+				if (warPointsRewardDatabase.TryGetValue(name, out captureRewardDefinition))
 				{
-					this.BattleReport.AttackerWarPointReward += Math.Max(0f, warPointsRewardDefinition2.ComputeValue(new object[]
+					this.BattleReport.AttackerWarPointReward += Math.Max(0f, captureRewardDefinition.ComputeValue(new object[]
 					{
 						"ColonizedStarSystem",
 						colonizedStarSystem.SimulationObject
@@ -863,12 +863,12 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			}
 			if (colonizedStarSystem is PirateLair)
 			{
-				IPiratesManagementService service2 = Services.GetService<IPiratesManagementService>();
-				Game.AssertNotNull(service2);
-				Game.AssertNotNull(service2.PowerLevel);
-				if (service2.PowerLevel.Droplist != null)
+				IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+				Game.AssertNotNull(piratesManagementService);
+				Game.AssertNotNull(piratesManagementService.PowerLevel);
+				if (piratesManagementService.PowerLevel.Droplist != null)
 				{
-					Dictionary<StaticString, float> loot = service2.PowerLevel.Droplist.GetLoot((PirateLair)colonizedStarSystem, this.AttackerEmpire);
+					Dictionary<StaticString, float> loot = piratesManagementService.PowerLevel.Droplist.GetLoot((PirateLair)colonizedStarSystem, this.AttackerEmpire);
 					this.BattleReport.AttackerLoot = loot;
 				}
 			}
@@ -1017,23 +1017,23 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			// The capture order is posted here only when the defender is a pirate empire.
 			if (this.DefenderEmpire is PirateEmpire)
 			{
-				List<StaticString> list = new List<StaticString>();
-				List<StaticString> list2 = new List<StaticString>();
+				List<StaticString> attackerSystemDescriptors = new List<StaticString>();
+				List<StaticString> defenderSystemDescriptors = new List<StaticString>();
 				IDatabase<GroundBattleStrategyDefinition> database = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
 				Game.AssertNotNull(database);
-				StaticString[] array = new StaticString[]
+				StaticString[] strategyNames = new StaticString[]
 				{
 					this.AttackerStrategyName,
 					this.DefenderStrategyName
 				};
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < strategyNames.Length; i++)
 				{
 					GroundBattleStrategyDefinition groundBattleStrategyDefinition;
-					if (!database.TryGetValue(array[i], out groundBattleStrategyDefinition))
+					if (!database.TryGetValue(strategyNames[i], out groundBattleStrategyDefinition))
 					{
 						Game.LogError("Could not retrieve GroundBattleStrategyDefinition '{0}'", new object[]
 						{
-							array[i]
+							strategyNames[i]
 						});
 					}
 					else
@@ -1047,17 +1047,17 @@ public class ServerGroundBattle : ISerializable, IDisposable
 								// not by which side's strategy holds it.
 								if (invasionEffect.Opponent == GroundBattleOpponent.Attacker)
 								{
-									list.Add(invasionEffect.EffectDescriptors[k].Name);
+									attackerSystemDescriptors.Add(invasionEffect.EffectDescriptors[k].Name);
 								}
 								else
 								{
-									list2.Add(invasionEffect.EffectDescriptors[k].Name);
+									defenderSystemDescriptors.Add(invasionEffect.EffectDescriptors[k].Name);
 								}
 							}
 						}
 					}
 				}
-				Order order = new OrderCaptureStarSystemWithGroundBattle(this.DefenderEmpire.Index, colonizedStarSystem, this.AttackerEmpire, this.AttackerDisplayedEmpire, list.ToArray(), list2.ToArray());
+				Order order = new OrderCaptureStarSystemWithGroundBattle(this.DefenderEmpire.Index, colonizedStarSystem, this.AttackerEmpire, this.AttackerDisplayedEmpire, attackerSystemDescriptors.ToArray(), defenderSystemDescriptors.ToArray());
 				this.DefenderEmpire.PlayerControllers.Server.PostOrder(order);
 			}
 		}
@@ -1253,7 +1253,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		{
 			GroundBattleBattleReportPopulationCount groundBattleBattleReportPopulationCount = inputPopulations[0];
 			StaticString staticString = groundBattleBattleReportPopulationCount.Affinity;
-			bool flag = true;
+			bool isNewAffinity = true;
 			for (int j = 0; j < outputPopulations.Count; j++)
 			{
 				GroundBattleBattleReportPopulationCount groundBattleBattleReportPopulationCount2 = outputPopulations[j];
@@ -1262,11 +1262,11 @@ public class ServerGroundBattle : ISerializable, IDisposable
 					groundBattleBattleReportPopulationCount2.Count++;
 					// Written back into the list so the incremented count is kept.
 					outputPopulations[j] = groundBattleBattleReportPopulationCount2;
-					flag = false;
+					isNewAffinity = false;
 					break;
 				}
 			}
-			if (flag)
+			if (isNewAffinity)
 			{
 				outputPopulations.Add(new GroundBattleBattleReportPopulationCount
 				{
