@@ -297,9 +297,9 @@ public class AchievementManager : SteamAchievementManager
 			gameDifficulties.Add(value.ItemDefinitions[i].Name);
 		}
 
-		IDatabase<GalaxyGeneratorWeightTableDefinition> database2 = Databases.GetDatabase<GalaxyGeneratorWeightTableDefinition>();
-		Game.AssertNotNull(database2);
-		if (!database2.TryGetValue(new StaticString("ExistingPlanets"), out var value2))
+		IDatabase<GalaxyGeneratorWeightTableDefinition> weightTableDatabase = Databases.GetDatabase<GalaxyGeneratorWeightTableDefinition>();
+		Game.AssertNotNull(weightTableDatabase);
+		if (!weightTableDatabase.TryGetValue(new StaticString("ExistingPlanets"), out var existingPlanetsTable))
 		{
 			Data.LogError("Could not retrieve GalaxyGeneratorWeightTable 'ExistingPlanets'");
 			return;
@@ -307,10 +307,10 @@ public class AchievementManager : SteamAchievementManager
 
 		// The planet types come from the "ExistingPlanets" weight table. Every tag must be
 		// colonized for COLONIZE_EACH_PLANET_TYPE.
-		planetTypes = new StaticString[value2.Entries.Count];
-		for (int j = 0; j < value2.Entries.Count; j++)
+		planetTypes = new StaticString[existingPlanetsTable.Entries.Count];
+		for (int j = 0; j < existingPlanetsTable.Entries.Count; j++)
 		{
-			planetTypes[j] = value2.Entries[j].Tag;
+			planetTypes[j] = existingPlanetsTable.Entries[j].Tag;
 		}
 
 		Game currentGame = Game.GetGame();
@@ -407,41 +407,41 @@ public class AchievementManager : SteamAchievementManager
 
 		if ((StaticString)activeFactionName == Faction.Names.VampirilisToUpper)
 		{
-			if (!departmentOfTheTreasury.TryGetNetResourceValue(activeEmpire, DepartmentOfTheTreasury.Resources.EmpireLifeforce, out var resourceValue, true))
+			if (!departmentOfTheTreasury.TryGetNetResourceValue(activeEmpire, DepartmentOfTheTreasury.Resources.EmpireLifeforce, out var netLifeforce, true))
 			{
 				Game.LogError("[Achievement] Could not retrieve NetEmpireLifeForce on '{0}'", activeEmpire);
 			}
-			if (resourceValue > GetStatisticValue("MAX_NETEMPIRELIFEFORCE"))
+			if (netLifeforce > GetStatisticValue("MAX_NETEMPIRELIFEFORCE"))
 			{
-				SetStatisticValue("MAX_NETEMPIRELIFEFORCE", resourceValue);
+				SetStatisticValue("MAX_NETEMPIRELIFEFORCE", netLifeforce);
 			}
 		}
 
 		// Each slot holds the highest value of one net property across all colonized systems.
 		// Slots start at 0, so a negative value is never recorded. With no colonized systems,
 		// every slot stays 0.
-		float[] array = new float[SystemNetProperties.Length];
+		float[] maxNetPropertyValues = new float[SystemNetProperties.Length];
 		for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 		{
 			ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < maxNetPropertyValues.Length; j++)
 			{
-				float propertyValue = colonizedStarSystem.GetPropertyValue(SystemNetProperties[j]);
-				if (propertyValue > array[j])
+				float netPropertyValue = colonizedStarSystem.GetPropertyValue(SystemNetProperties[j]);
+				if (netPropertyValue > maxNetPropertyValues[j])
 				{
-					array[j] = propertyValue;
+					maxNetPropertyValues[j] = netPropertyValue;
 				}
 			}
 		}
-		for (int k = 0; k < array.Length; k++)
+		for (int k = 0; k < maxNetPropertyValues.Length; k++)
 		{
 			// The statistic name is built from the property name. For example, "NetSystemGrowth"
 			// becomes "MAX_NETSYSTEMGROWTH", so renaming an entry of SystemNetProperties changes
 			// which statistic is written.
-			string str = "MAX_" + SystemNetProperties[k].ToUpper();
-			if (array[k] > GetStatisticValue(str))
+			string statisticName = "MAX_" + SystemNetProperties[k].ToUpper();
+			if (maxNetPropertyValues[k] > GetStatisticValue(statisticName))
 			{
-				SetStatisticValue(str, array[k]);
+				SetStatisticValue(statisticName, maxNetPropertyValues[k]);
 			}
 		}
 
@@ -449,36 +449,36 @@ public class AchievementManager : SteamAchievementManager
 		// smallest of the six strategic stocks. For example, stocks 5, 2, 9, 4, 7, 3 give 2. If
 		// any stock cannot be read, the value drops to 0, so the statistic is not raised this
 		// turn.
-		float num = int.MaxValue;
+		float minStrategicStock = int.MaxValue;
 		for (int l = 1; l <= 6; l++)
 		{
 			// The resource names run from "Strategic1" to "Strategic6".
 			StaticString strategicResourceName = new StaticString("Strategic" + l);
-			if (!departmentOfTheTreasury.TryGetResourceStockValue(activeEmpire, strategicResourceName, out var resourceValue2, false))
+			if (!departmentOfTheTreasury.TryGetResourceStockValue(activeEmpire, strategicResourceName, out var strategicStock, false))
 			{
 				Game.LogError("[Achievement] Could not retrieve {1} on '{0}'", activeEmpire, strategicResourceName);
-				num = 0f;
+				minStrategicStock = 0f;
 				break;
 			}
-			if (resourceValue2 < num)
+			if (strategicStock < minStrategicStock)
 			{
-				num = resourceValue2;
+				minStrategicStock = strategicStock;
 			}
 		}
-		if (num > GetStatisticValue("MIN_STRATEGIC_STOCK"))
+		if (minStrategicStock > GetStatisticValue("MIN_STRATEGIC_STOCK"))
 		{
-			SetStatisticValue("MIN_STRATEGIC_STOCK", num);
+			SetStatisticValue("MIN_STRATEGIC_STOCK", minStrategicStock);
 		}
 
-		int num2 = 0;
+		int highLevelCompanyCount = 0;
 		NodePosition other = NodePosition.Invalid;
 		if (departmentOfTheInterior.HomeSystemNode != null)
 		{
 			other = departmentOfTheInterior.HomeSystemNode.NodePosition;
 		}
-		// The flag is seeded from the achievement itself. Once the achievement is unlocked, the
+		// The hasHomeToAurigaRoute flag is seeded from the achievement itself. Once the achievement is unlocked, the
 		// route search is skipped for every company, while the level count still runs.
-		bool flag = GetAchievement("OWN_TRADEROUTE_FROM_HOME_TO_AURIGA");
+		bool hasHomeToAurigaRoute = GetAchievement("OWN_TRADEROUTE_FROM_HOME_TO_AURIGA");
 		for (int m = 0; m < departmentOfCommerce.TradingCompanies.Count; m++)
 		{
 			TradingCompany tradingCompany = departmentOfCommerce.TradingCompanies[m];
@@ -486,9 +486,9 @@ public class AchievementManager : SteamAchievementManager
 			// statistic.
 			if (tradingCompany.Level >= 6)
 			{
-				num2++;
+				highLevelCompanyCount++;
 			}
-			if (flag)
+			if (hasHomeToAurigaRoute)
 			{
 				continue;
 			}
@@ -511,71 +511,71 @@ public class AchievementManager : SteamAchievementManager
 					Planet planet = starSystemNode.Planets[n];
 					if (planet.UniquePlanetName == "UniquePlanetAuriga")
 					{
-						flag = true;
+						hasHomeToAurigaRoute = true;
 						break;
 					}
 				}
-				if (flag)
+				if (hasHomeToAurigaRoute)
 				{
 					break;
 				}
 			}
 		}
-		if (num2 > GetStatisticValue("TRADECOMPANIES_LEVEL_7"))
+		if (highLevelCompanyCount > GetStatisticValue("TRADECOMPANIES_LEVEL_7"))
 		{
-			SetStatisticValue("TRADECOMPANIES_LEVEL_7", num2);
+			SetStatisticValue("TRADECOMPANIES_LEVEL_7", highLevelCompanyCount);
 		}
-		if (flag)
+		if (hasHomeToAurigaRoute)
 		{
 			SetAchievement("OWN_TRADEROUTE_FROM_HOME_TO_AURIGA");
 		}
 
 		if ((StaticString)activeFactionName == Faction.Names.CraversToUpper)
 		{
-			int num3 = 0;
-			for (int num4 = 0; num4 < departmentOfTheInterior.ColonizedStarSystems.Count; num4++)
+			int depletedStolenSystemCount = 0;
+			for (int systemIndex = 0; systemIndex < departmentOfTheInterior.ColonizedStarSystems.Count; systemIndex++)
 			{
-				ColonizedStarSystem colonizedStarSystem2 = departmentOfTheInterior.ColonizedStarSystems[num4];
+				ColonizedStarSystem stolenSystem = departmentOfTheInterior.ColonizedStarSystems[systemIndex];
 				// Only stolen systems whose planets are all fully depleted count. A stolen system
 				// with no planets counts as depleted.
-				if (!colonizedStarSystem2.WasStolen)
+				if (!stolenSystem.WasStolen)
 				{
 					continue;
 				}
-				bool flag2 = true;
-				for (int num5 = 0; num5 < colonizedStarSystem2.Node.Planets.Count; num5++)
+				bool isFullyDepleted = true;
+				for (int planetIndex = 0; planetIndex < stolenSystem.Node.Planets.Count; planetIndex++)
 				{
-					Planet planet2 = colonizedStarSystem2.Node.Planets[num5];
-					if (planet2.GetDepletionState() != Planet.DepletionState.FullyDepleted)
+					Planet stolenSystemPlanet = stolenSystem.Node.Planets[planetIndex];
+					if (stolenSystemPlanet.GetDepletionState() != Planet.DepletionState.FullyDepleted)
 					{
-						flag2 = false;
+						isFullyDepleted = false;
 						break;
 					}
 				}
-				if (flag2)
+				if (isFullyDepleted)
 				{
-					num3++;
+					depletedStolenSystemCount++;
 				}
 			}
-			if (num3 > GetStatisticValue("INVADED_SYSTEMS_DEPLETED"))
+			if (depletedStolenSystemCount > GetStatisticValue("INVADED_SYSTEMS_DEPLETED"))
 			{
-				SetStatisticValue("INVADED_SYSTEMS_DEPLETED", num3);
+				SetStatisticValue("INVADED_SYSTEMS_DEPLETED", depletedStolenSystemCount);
 			}
 		}
 
 		if (!GetAchievement("COLONIZE_EACH_PLANET_TYPE"))
 		{
-			bool flag3 = true;
-			for (int num6 = 0; num6 < planetTypes.Length; num6++)
+			bool hasColonizedEveryPlanetType = true;
+			for (int planetTypeIndex = 0; planetTypeIndex < planetTypes.Length; planetTypeIndex++)
 			{
-				StaticString planetType = planetTypes[num6];
+				StaticString planetType = planetTypes[planetTypeIndex];
 				if (!departmentOfTheInterior.HasColonizedPlanetType(planetType))
 				{
-					flag3 = false;
+					hasColonizedEveryPlanetType = false;
 					break;
 				}
 			}
-			if (flag3)
+			if (hasColonizedEveryPlanetType)
 			{
 				SetAchievement("COLONIZE_EACH_PLANET_TYPE");
 			}
@@ -586,45 +586,45 @@ public class AchievementManager : SteamAchievementManager
 			SetAchievement("CHANGE_GOVERNMENT_POLITICS_AND_LAWS");
 		}
 
-		int num7 = 0;
-		for (int num8 = 0; num8 < departmentOfForeignAffairs.DiplomaticRelations.Count; num8++)
+		int maxAgreementCount = 0;
+		for (int relationIndex = 0; relationIndex < departmentOfForeignAffairs.DiplomaticRelations.Count; relationIndex++)
 		{
-			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.DiplomaticRelations[num8];
-			// Only relations with major empires are counted. num7 ends as the highest number of
+			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.DiplomaticRelations[relationIndex];
+			// Only relations with major empires are counted. maxAgreementCount ends as the highest number of
 			// the three listed agreements held with any single empire, from 0 to 3.
 			if (!(game.Empires[diplomaticRelation.OtherEmpireIndex] is MajorEmpire))
 			{
 				continue;
 			}
-			int num9 = 0;
+			int agreementCount = 0;
 			if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.VisionSharing))
 			{
-				num9++;
+				agreementCount++;
 			}
 			if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.ScienceAgreement))
 			{
-				num9++;
+				agreementCount++;
 			}
 			if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.ShareTradingRouteBranches))
 			{
-				num9++;
+				agreementCount++;
 			}
-			if (num9 > num7)
+			if (agreementCount > maxAgreementCount)
 			{
-				num7 = num9;
+				maxAgreementCount = agreementCount;
 			}
 		}
-		if (num7 > GetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS"))
+		if (maxAgreementCount > GetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS"))
 		{
-			SetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS", num7);
+			SetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS", maxAgreementCount);
 		}
 
 		if ((StaticString)activeFactionName == Faction.Names.UnfallenToUpper)
 		{
-			int num10 = 0;
-			for (int num11 = 0; num11 < departmentOfTheInterior.Roots.Count; num11++)
+			int peacefulRootCount = 0;
+			for (int rootIndex = 0; rootIndex < departmentOfTheInterior.Roots.Count; rootIndex++)
 			{
-				SpaceRoots spaceRoots = departmentOfTheInterior.Roots[num11];
+				SpaceRoots spaceRoots = departmentOfTheInterior.Roots[rootIndex];
 				if (spaceRoots.ColonizedStarSystem == null)
 				{
 					continue;
@@ -636,16 +636,16 @@ public class AchievementManager : SteamAchievementManager
 				{
 					continue;
 				}
-				DiplomaticRelation diplomaticRelation2 = departmentOfForeignAffairs.GetDiplomaticRelation(empire);
-				Game.AssertNotNull(diplomaticRelation2);
-				if (diplomaticRelation2.HasAbility(DiplomaticAbilityDefinition.Names.Peace))
+				DiplomaticRelation rootsOwnerRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empire);
+				Game.AssertNotNull(rootsOwnerRelation);
+				if (rootsOwnerRelation.HasAbility(DiplomaticAbilityDefinition.Names.Peace))
 				{
-					num10++;
+					peacefulRootCount++;
 				}
 			}
-			if (num10 > GetStatisticValue("UNFALLEN_SYMBIOSES"))
+			if (peacefulRootCount > GetStatisticValue("UNFALLEN_SYMBIOSES"))
 			{
-				SetStatisticValue("UNFALLEN_SYMBIOSES", num10);
+				SetStatisticValue("UNFALLEN_SYMBIOSES", peacefulRootCount);
 			}
 		}
 
@@ -659,26 +659,26 @@ public class AchievementManager : SteamAchievementManager
 		{
 			// This repeats the check from OnEventHeroAssigned each turn, so a hero already
 			// assigned before the achievement was checked is still caught.
-			for (int num12 = 0; num12 < departmentOfEducation.ActiveHeroes.Count; num12++)
+			for (int heroIndex = 0; heroIndex < departmentOfEducation.ActiveHeroes.Count; heroIndex++)
 			{
-				Hero hero = departmentOfEducation.ActiveHeroes[num12];
+				Hero hero = departmentOfEducation.ActiveHeroes[heroIndex];
 				// Only the hero definition "HeroOpbot01" assigned to a colonized star system is
 				// considered.
-				if (hero.Definition.Name != "HeroOpbot01" || hero.Role == null || !(hero.Role.Assignation is ColonizedStarSystem colonizedStarSystem3))
+				if (hero.Definition.Name != "HeroOpbot01" || hero.Role == null || !(hero.Role.Assignation is ColonizedStarSystem heroSystem))
 				{
 					continue;
 				}
-				bool flag4 = false;
-				for (int num13 = 0; num13 < colonizedStarSystem3.PlanetsColonized.Count; num13++)
+				bool isOnAuriga = false;
+				for (int colonizedPlanetIndex = 0; colonizedPlanetIndex < heroSystem.PlanetsColonized.Count; colonizedPlanetIndex++)
 				{
-					ColonizedPlanet colonizedPlanet = colonizedStarSystem3.PlanetsColonized[num13];
+					ColonizedPlanet colonizedPlanet = heroSystem.PlanetsColonized[colonizedPlanetIndex];
 					if (colonizedPlanet.Planet.UniquePlanetName == "UniquePlanetAuriga")
 					{
-						flag4 = true;
+						isOnAuriga = true;
 						break;
 					}
 				}
-				if (flag4)
+				if (isOnAuriga)
 				{
 					SetAchievement("VAULTERS_OPBOT_ON_AURIGA");
 					Commit();
@@ -690,10 +690,10 @@ public class AchievementManager : SteamAchievementManager
 		if (!GetAchievement("OWN_ALL_JUGGERNAUT_TYPES"))
 		{
 			// All three juggernaut counts must be above zero in the same turn.
-			bool flag5 = activeEmpire.GetPropertyValue(SimulationProperties.Empire.CitadelCount) > 0f;
-			bool flag6 = activeEmpire.GetPropertyValue(SimulationProperties.Empire.ObliteratorCount) > 0f;
-			bool flag7 = activeEmpire.GetPropertyValue(SimulationProperties.Empire.BattleshipCount) > 0f;
-			if (flag5 && flag6 && flag7)
+			bool ownsCitadel = activeEmpire.GetPropertyValue(SimulationProperties.Empire.CitadelCount) > 0f;
+			bool ownsObliterator = activeEmpire.GetPropertyValue(SimulationProperties.Empire.ObliteratorCount) > 0f;
+			bool ownsBattleship = activeEmpire.GetPropertyValue(SimulationProperties.Empire.BattleshipCount) > 0f;
+			if (ownsCitadel && ownsObliterator && ownsBattleship)
 			{
 				SetAchievement("OWN_ALL_JUGGERNAUT_TYPES");
 			}
@@ -701,10 +701,10 @@ public class AchievementManager : SteamAchievementManager
 
 		if (!GetAchievement("ACCUMULATE_PROCESSING_POWER1"))
 		{
-			float propertyValue2 = activeEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireProcessingPowerStock);
-			if (propertyValue2 > GetStatisticValue("MAX_PROCESSING_POWER"))
+			float maxProcessingPowerStock = activeEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireProcessingPowerStock);
+			if (maxProcessingPowerStock > GetStatisticValue("MAX_PROCESSING_POWER"))
 			{
-				SetStatisticValue("MAX_PROCESSING_POWER", propertyValue2);
+				SetStatisticValue("MAX_PROCESSING_POWER", maxProcessingPowerStock);
 			}
 		}
 
@@ -740,8 +740,8 @@ public class AchievementManager : SteamAchievementManager
 		{
 			// IndexOf returns -1 when the game's difficulty is not among the items gathered at
 			// game creation. In that case no difficulty achievement is set.
-			int num = gameDifficulties.IndexOf(game.GameDifficulty);
-			if (num == -1)
+			int difficultyIndex = gameDifficulties.IndexOf(game.GameDifficulty);
+			if (difficultyIndex == -1)
 			{
 				Game.LogError("[Achievement] Couldn't get difficulty index for: " + game.GameDifficulty);
 			}
@@ -750,9 +750,9 @@ public class AchievementManager : SteamAchievementManager
 				// Unlocks the won difficulty and every lower one. For example, a win at difficulty
 				// index 3 sets WIN_DIFFICULTY3_VICTORY, then 2, 1 and 0. The index is the item's
 				// position in the GameDifficulty setting definition.
-				for (int num2 = num; num2 >= 0; num2--)
+				for (int wonDifficultyIndex = difficultyIndex; wonDifficultyIndex >= 0; wonDifficultyIndex--)
 				{
-					SetAchievement(new StaticString(string.Format("WIN_DIFFICULTY{0}_VICTORY", num2.ToString())));
+					SetAchievement(new StaticString(string.Format("WIN_DIFFICULTY{0}_VICTORY", wonDifficultyIndex.ToString())));
 				}
 			}
 		}
@@ -762,18 +762,18 @@ public class AchievementManager : SteamAchievementManager
 			SetAchievement("CRAVERS_WIN_ECOLOGIST_DEMOCRACY_VICTORY");
 		}
 
-		int num3 = (int)activeEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireBattleWonStock);
+		int battlesWonCount = (int)activeEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireBattleWonStock);
 		// Set when the empire's stock of battles won is zero or less at victory.
-		if (num3 <= 0)
+		if (battlesWonCount <= 0)
 		{
 			SetAchievement("WIN_NO_BATTLE_VICTORY");
 		}
 
 		if (!GetAchievement("HISSHOS_STAY_ABOVE_MINIMUMHONOR") && (StaticString)activeFactionName == Faction.Names.HisshosToUpper)
 		{
-			float propertyValue = activeEmpire.GetPropertyValue(SimulationProperties.Empire.LowestEmpireHonorStock);
+			float lowestHonorStock = activeEmpire.GetPropertyValue(SimulationProperties.Empire.LowestEmpireHonorStock);
 			// The lowest honor the empire ever reached must be 50 or more.
-			if (propertyValue >= 50f)
+			if (lowestHonorStock >= 50f)
 			{
 				SetAchievement("HISSHOS_STAY_ABOVE_MINIMUMHONOR");
 			}
@@ -781,9 +781,9 @@ public class AchievementManager : SteamAchievementManager
 
 		if (!GetAchievement("WIN_NO_CAPTURE_VICTORY"))
 		{
-			float propertyValue2 = activeEmpire.GetPropertyValue(SimulationProperties.Empire.SystemsCapturedCount);
+			float systemsCapturedCount = activeEmpire.GetPropertyValue(SimulationProperties.Empire.SystemsCapturedCount);
 			// Set only when no system was ever captured.
-			if (propertyValue2 <= 0f)
+			if (systemsCapturedCount <= 0f)
 			{
 				SetAchievement("WIN_NO_CAPTURE_VICTORY");
 			}
@@ -827,7 +827,7 @@ public class AchievementManager : SteamAchievementManager
 		// Fights where the enemy group retreated are excluded.
 		if (!GetAchievement("HISSHOS_DESTROY_MANY_COMMANDPOINTS_QUICKLY") && (StaticString)activeFactionName == Faction.Names.HisshosToUpper && !enemyGroup.HasRetreated())
 		{
-			int num = 0;
+			int battlePhaseCount = 0;
 			// Battle phases are counted only when more than one phase report exists. A single
 			// report leaves the count at 0, so it also passes the "one battle phase or fewer" test
 			// below.
@@ -840,27 +840,27 @@ public class AchievementManager : SteamAchievementManager
 					EncounterPhaseReport encounterPhaseReport = encounter.PhaseReports[i];
 					if (encounterSequenceDefinition.Phases[encounterPhaseReport.PhaseIndex].IsBattlePhase)
 					{
-						num++;
+						battlePhaseCount++;
 					}
 				}
 			}
-			if (num <= 1)
+			if (battlePhaseCount <= 1)
 			{
 				// Destroyed command points are the group's overall points minus those of ships
 				// that were not destroyed. For example, 20 overall with survivors of 3 and 5 gives
 				// 12.
-				int num2 = (int)enemyGroup.Setup.OverallCommandPoints;
+				int destroyedCommandPoints = (int)enemyGroup.Setup.OverallCommandPoints;
 				ReadOnlyCollection<EncounterShip> encounterShips = enemyGroup.GetEncounterShips();
-				foreach (EncounterShip item in encounterShips)
+				foreach (EncounterShip enemyShip in encounterShips)
 				{
-					if (item.Status != EncounterEntityStatus.Destroyed)
+					if (enemyShip.Status != EncounterEntityStatus.Destroyed)
 					{
-						num2 -= item.Ship.CommandPoints;
+						destroyedCommandPoints -= enemyShip.Ship.CommandPoints;
 					}
 				}
-				if (num2 > GetStatisticValue("HISSHOS_COMMANDPOINTS_DESTROYED_QUICKLY"))
+				if (destroyedCommandPoints > GetStatisticValue("HISSHOS_COMMANDPOINTS_DESTROYED_QUICKLY"))
 				{
-					SetStatisticValue("HISSHOS_COMMANDPOINTS_DESTROYED_QUICKLY", num2);
+					SetStatisticValue("HISSHOS_COMMANDPOINTS_DESTROYED_QUICKLY", destroyedCommandPoints);
 					Commit();
 				}
 			}
@@ -868,27 +868,27 @@ public class AchievementManager : SteamAchievementManager
 
 		if (!GetAchievement("DESTROY_JUGGERNAUT_WITH_BATTLESHIP"))
 		{
-			bool flag = false;
+			bool hasBattleship = false;
 			ReadOnlyCollection<EncounterShip> encounterShips2 = groupByEmpireIndex.GetEncounterShips();
-			foreach (EncounterShip item2 in encounterShips2)
+			foreach (EncounterShip ownShip in encounterShips2)
 			{
-				if (item2.ShipDesign.Role.Name == ShipRoleDefinition.ShipRoleBattleship)
+				if (ownShip.ShipDesign.Role.Name == ShipRoleDefinition.ShipRoleBattleship)
 				{
-					flag = true;
+					hasBattleship = true;
 					break;
 				}
 			}
-			bool flag2 = false;
+			bool destroyedJuggernaut = false;
 			ReadOnlyCollection<EncounterShip> encounterShips3 = enemyGroup.GetEncounterShips();
-			foreach (EncounterShip item3 in encounterShips3)
+			foreach (EncounterShip possibleJuggernaut in encounterShips3)
 			{
-				if (item3.ShipDesign.Ship.IsJuggernaut && item3.Status == EncounterEntityStatus.Destroyed)
+				if (possibleJuggernaut.ShipDesign.Ship.IsJuggernaut && possibleJuggernaut.Status == EncounterEntityStatus.Destroyed)
 				{
-					flag2 = true;
+					destroyedJuggernaut = true;
 					break;
 				}
 			}
-			if (flag && flag2)
+			if (hasBattleship && destroyedJuggernaut)
 			{
 				SetAchievement("DESTROY_JUGGERNAUT_WITH_BATTLESHIP");
 				Commit();
@@ -906,28 +906,28 @@ public class AchievementManager : SteamAchievementManager
 		// The number of turns a fleet must have been invisible before its kills are counted.
 		int numberOfTurnInvisibleBeforeCountingFleetDestroyed = 4;
 		ReadOnlyCollection<EncounterShip> encounterShips4 = enemyGroup.GetEncounterShips();
-		foreach (EncounterShip item4 in encounterShips4)
+		foreach (EncounterShip enemyGroupShip in encounterShips4)
 		{
-			if (item4.Status == EncounterEntityStatus.Destroyed)
+			if (enemyGroupShip.Status == EncounterEntityStatus.Destroyed)
 			{
-				float propertyValue = item4.GetPropertyValue(SimulationProperties.Ship.CommandPoints);
-				if (destroyedEnemyFleetCommandPointsCache.ContainsKey(item4.GarrisonGUID))
+				float propertyValue = enemyGroupShip.GetPropertyValue(SimulationProperties.Ship.CommandPoints);
+				if (destroyedEnemyFleetCommandPointsCache.ContainsKey(enemyGroupShip.GarrisonGUID))
 				{
-					destroyedEnemyFleetCommandPointsCache[item4.GarrisonGUID] += propertyValue;
+					destroyedEnemyFleetCommandPointsCache[enemyGroupShip.GarrisonGUID] += propertyValue;
 				}
 				else
 				{
-					destroyedEnemyFleetCommandPointsCache[item4.GarrisonGUID] = propertyValue;
+					destroyedEnemyFleetCommandPointsCache[enemyGroupShip.GarrisonGUID] = propertyValue;
 				}
 			}
 		}
 		EncounterContender contenderByEmpireIndex = encounter.GetContenderByEmpireIndex(activeEmpire.EmpireIndex);
 		float statisticValue = GetStatisticValue("MAX_NUMBER_OF_COMMAND_POINTS_DESTROYED_WHILE_INVISIBLE");
 		ReadOnlyCollection<EncounterGarrison> garrisons = Array.AsReadOnly(contenderByEmpireIndex.Garrisons);
-		foreach (EncounterGarrison item5 in garrisons)
+		foreach (EncounterGarrison encounterGarrison in garrisons)
 		{
 			// Only fleets that survived the battle receive the notifications.
-			if (!(item5.Garrison is Fleet fleet) || fleet.IsDestroyed)
+			if (!(encounterGarrison.Garrison is Fleet fleet) || fleet.IsDestroyed)
 			{
 				continue;
 			}
@@ -935,14 +935,14 @@ public class AchievementManager : SteamAchievementManager
 			{
 				fleet.NotifyEnemyFleetDestroyed(destroyedEnemyFleetCommandPointsCache[key]);
 			}
-			int num3 = fleet.GetNumberOfFleetDestroyedWhileInvisible(numberOfTurnInvisibleBeforeCountingFleetDestroyed);
-			if (num3 > statisticValue)
+			int fleetsDestroyedWhileInvisible = fleet.GetNumberOfFleetDestroyedWhileInvisible(numberOfTurnInvisibleBeforeCountingFleetDestroyed);
+			if (fleetsDestroyedWhileInvisible > statisticValue)
 			{
-				SetStatisticValue("MAX_NUMBER_OF_COMMAND_POINTS_DESTROYED_WHILE_INVISIBLE", num3);
+				SetStatisticValue("MAX_NUMBER_OF_COMMAND_POINTS_DESTROYED_WHILE_INVISIBLE", fleetsDestroyedWhileInvisible);
 				Commit();
 				// The local copy tracks the newest stored value, so a later fleet is compared
 				// against the best fleet so far rather than the value read before the loop.
-				statisticValue = num3;
+				statisticValue = fleetsDestroyedWhileInvisible;
 			}
 		}
 		// Cleared again so the member dictionary carries nothing into the next report.
@@ -995,11 +995,11 @@ public class AchievementManager : SteamAchievementManager
 		if (technologyDefinition.TechnologyStage != null)
 		{
 			Game.AssertNotNull(technologyDefinition.TechnologyStage.TechnologyQuadrant);
-			string text = string.Format("RESEARCH_QUADRANT_{0}", technologyDefinition.TechnologyStage.TechnologyQuadrant.Name.ToString().Replace("TechnologyQuadrant", string.Empty).ToUpper());
-			bool achievement = GetAchievement(text);
+			string quadrantAchievementName = string.Format("RESEARCH_QUADRANT_{0}", technologyDefinition.TechnologyStage.TechnologyQuadrant.Name.ToString().Replace("TechnologyQuadrant", string.Empty).ToUpper());
+			bool achievement = GetAchievement(quadrantAchievementName);
 			if (!achievement && departmentOfScience.IsTechnologyQuadrantFullyResearched(technologyDefinition.TechnologyStage.TechnologyQuadrant.Name))
 			{
-				SetAchievement(text);
+				SetAchievement(quadrantAchievementName);
 				Commit();
 			}
 		}
@@ -1013,14 +1013,14 @@ public class AchievementManager : SteamAchievementManager
 			return;
 		}
 
-		string text = eventMinorEmpireIntegrated.IntegratedMinorEmpire.Faction.Name.ToString().ToUpper();
-		if ((StaticString)activeFactionName == Faction.Names.SophonsToUpper && (StaticString)text == Faction.Names.MavrosToUpper)
+		string integratedFactionName = eventMinorEmpireIntegrated.IntegratedMinorEmpire.Faction.Name.ToString().ToUpper();
+		if ((StaticString)activeFactionName == Faction.Names.SophonsToUpper && (StaticString)integratedFactionName == Faction.Names.MavrosToUpper)
 		{
 			SetAchievement("SOPHONS_INTEGRATE_MAVROS");
 			Commit();
 		}
 
-		if ((StaticString)activeFactionName == Faction.Names.UnfallenToUpper && (StaticString)text == Faction.Names.EyderToUpper)
+		if ((StaticString)activeFactionName == Faction.Names.UnfallenToUpper && (StaticString)integratedFactionName == Faction.Names.EyderToUpper)
 		{
 			SetAchievement("UNFALLEN_INTEGRATE_EYDER");
 			Commit();
@@ -1060,8 +1060,8 @@ public class AchievementManager : SteamAchievementManager
 			{
 				// The winner team name is upper-cased into the achievement name. For example, a
 				// team "Example" gives "WIN_METAPLOT_AS_EXAMPLE".
-				string text = quest.GetWinnerTeam().ToString().ToUpper();
-				StaticString staticString = new StaticString($"WIN_METAPLOT_AS_{text}");
+				string winnerTeamName = quest.GetWinnerTeam().ToString().ToUpper();
+				StaticString staticString = new StaticString($"WIN_METAPLOT_AS_{winnerTeamName}");
 				SetAchievement(staticString);
 				Commit();
 			}
@@ -1074,9 +1074,9 @@ public class AchievementManager : SteamAchievementManager
 					{
 						// A tag "FactionQuestExample" becomes "COMPLETE_FACTION_QUEST_EXAMPLE".
 						// Only the first tag starting with "FactionQuest" is used.
-						string text2 = tags[i].ToString().Replace("FactionQuest", string.Empty).ToUpper();
-						string text3 = $"COMPLETE_FACTION_QUEST_{text2}";
-						SetAchievement(text3);
+						string factionQuestName = tags[i].ToString().Replace("FactionQuest", string.Empty).ToUpper();
+						string factionQuestAchievementName = $"COMPLETE_FACTION_QUEST_{factionQuestName}";
+						SetAchievement(factionQuestAchievementName);
 						// The check runs after the current quest's achievement is set, so the
 						// final faction quest completes the set.
 						if (HasUnlockedAllQuestAchievements())
@@ -1164,7 +1164,7 @@ public class AchievementManager : SteamAchievementManager
 
 		if ((StaticString)activeFactionName == Faction.Names.TimeLordsToUpper)
 		{
-			int num = 0;
+			int otherFactionAllyCount = 0;
 			IEnumerator<AllianceEmpire> enumerator = eventEmpireJoinedAlliance.Alliance.AllianceEmpires;
 			while (enumerator.MoveNext())
 			{
@@ -1173,12 +1173,12 @@ public class AchievementManager : SteamAchievementManager
 				// to this comparison.
 				if (enumerator.Current.Empire.Faction.Name.ToString().ToUpper() != activeFactionName)
 				{
-					num++;
+					otherFactionAllyCount++;
 				}
 			}
-			if (num > GetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS"))
+			if (otherFactionAllyCount > GetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS"))
 			{
-				SetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS", num);
+				SetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS", otherFactionAllyCount);
 				Commit();
 			}
 		}
@@ -1210,7 +1210,7 @@ public class AchievementManager : SteamAchievementManager
 			// Only ship designs whose role is "ShipRoleCarrier" are considered.
 			if (eventConstructionBuyout.Construction.ConstructibleElement is ShipDesign shipDesign && shipDesign.Role != null && !(shipDesign.Role.Name != "ShipRoleCarrier"))
 			{
-				bool flag = false;
+				bool hasBoughtOutHullTechnology = false;
 				List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor("TechnologyHull6Terrans");
 				for (int i = 0; i < technologyNamesByDescriptor.Count; i++)
 				{
@@ -1218,11 +1218,11 @@ public class AchievementManager : SteamAchievementManager
 					// listed under "TechnologyHull6Terrans".
 					if (departmentOfScience.HasBuyoutTechnologyThisTurn(technologyNamesByDescriptor[i]))
 					{
-						flag = true;
+						hasBoughtOutHullTechnology = true;
 						break;
 					}
 				}
-				if (flag)
+				if (hasBoughtOutHullTechnology)
 				{
 					SetAchievement("UNITEDEMPIRE_BUYOUT_CARRIER");
 					Commit();
@@ -1298,8 +1298,8 @@ public class AchievementManager : SteamAchievementManager
 			}
 			// The gap is the distance to the academy minus the academy's visibility radius. For
 			// example, a fleet 10 away from an academy with radius 3 needs a vision range above 7.
-			float num = GalaxyPosition.Distance(fleet.GalaxyPosition, game.Academy.WorldAcademy.GalaxyPosition) - game.Academy.WorldAcademy.VisibilityRadius;
-			if (fleet.VisionRange > num)
+			float academyVisionGap = GalaxyPosition.Distance(fleet.GalaxyPosition, game.Academy.WorldAcademy.GalaxyPosition) - game.Academy.WorldAcademy.VisibilityRadius;
+			if (fleet.VisionRange > academyVisionGap)
 			{
 				SetAchievement("DISCOVER_ACADEMY_WITH_HERO");
 				Commit();
@@ -1417,17 +1417,17 @@ public class AchievementManager : SteamAchievementManager
 			{
 				return;
 			}
-			bool flag = false;
+			bool hasDestructionWeapons = false;
 			// One ship with destruction weapons anywhere in the destroying fleet is enough.
-			foreach (Ship item in eventPlanetDestroyed.Destroyer.ShipsIncludingHero)
+			foreach (Ship destroyerShip in eventPlanetDestroyed.Destroyer.ShipsIncludingHero)
 			{
-				if (!item.HasWeaponModulesOfType(WeaponType.Destruction))
+				if (!destroyerShip.HasWeaponModulesOfType(WeaponType.Destruction))
 				{
 					continue;
 				}
-				flag = true;
+				hasDestructionWeapons = true;
 			}
-			if (!flag)
+			if (!hasDestructionWeapons)
 			{
 				return;
 			}
@@ -1595,14 +1595,14 @@ public class AchievementManager : SteamAchievementManager
 
 		if (!GetAchievement("HACK_WITHOUT_CROSSING_OWN_SYSTEM"))
 		{
-			bool flag = false;
+			bool crossedOwnSystem = false;
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 			// A hack starting from one of the empire's own systems disqualifies it. Otherwise any
 			// node step landing on an own system does.
-			ColonizedStarSystem value = service.GetValue(activeEmpire, eventHackingOperationSuccessful.HackingOperation.StartNode.NodePosition);
-			if (value != null)
+			ColonizedStarSystem ownStartSystem = service.GetValue(activeEmpire, eventHackingOperationSuccessful.HackingOperation.StartNode.NodePosition);
+			if (ownStartSystem != null)
 			{
-				flag = true;
+				crossedOwnSystem = true;
 			}
 			else
 			{
@@ -1611,16 +1611,16 @@ public class AchievementManager : SteamAchievementManager
 					if (step is NodeHackingOperationStep)
 					{
 						NodePosition position = (step as NodeHackingOperationStep).Position;
-						ColonizedStarSystem value2 = service.GetValue(activeEmpire, position);
-						if (value2 != null)
+						ColonizedStarSystem ownStepSystem = service.GetValue(activeEmpire, position);
+						if (ownStepSystem != null)
 						{
-							flag = true;
+							crossedOwnSystem = true;
 							break;
 						}
 					}
 				}
 			}
-			if (!flag)
+			if (!crossedOwnSystem)
 			{
 				SetAchievement("HACK_WITHOUT_CROSSING_OWN_SYSTEM");
 				Commit();
@@ -1685,18 +1685,18 @@ public class AchievementManager : SteamAchievementManager
 			return;
 		}
 
-		bool flag = true;
+		bool hasDisplacedOnEveryNodeType = true;
 		// Every special node type found at game creation must have had a displacement. With no
 		// types, the achievement is set.
 		for (int i = 0; i < specialNodeTypes.Length; i++)
 		{
 			if (!departmentOfTheInterior.HasDisplacedOnNodeType(specialNodeTypes[i]))
 			{
-				flag = false;
+				hasDisplacedOnEveryNodeType = false;
 				break;
 			}
 		}
-		if (flag)
+		if (hasDisplacedOnEveryNodeType)
 		{
 			SetAchievement("UMBRALCHOIR_DISPLACE_SYSTEM_ON_EVERY_SPECIAL_NODE");
 			Commit();
