@@ -257,7 +257,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			this.FidsiScoreTable.ReserveChildren(this.FidsiEnumerator.FidsiProperties.Count, this.FidsiScoreLinePrefab, "Item");
 			this.FidsiScoreTable.RefreshChildrenIList(this.FidsiEnumerator.FidsiProperties, this.BindScoreLine);
 		}
-		var guiPlanet2 = new GuiPlanet(this.Planet);
+		var tooltipGuiPlanet = new GuiPlanet(this.Planet);
 		// Unrevealed nodes anchor the tooltips to the info transform and give them fixed
 		// unknown-status text instead of planet data.
 		if (base.IsNodeRevealed)
@@ -265,11 +265,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			this.PlanetTooltipFrame.Class = "Planet";
 			this.PlanetTooltipFrame.Anchor = null;
 			this.PlanetTooltipFrame.AnchorMode = AgeTooltipAnchorMode.SelfBoundMouseWithMargin;
-			this.PlanetTooltipFrame.Target = guiPlanet2;
+			this.PlanetTooltipFrame.Target = tooltipGuiPlanet;
 			this.PlanetInfoTooltip.Class = "Planet";
 			this.PlanetInfoTooltip.Anchor = null;
 			this.PlanetInfoTooltip.AnchorMode = AgeTooltipAnchorMode.SelfBoundMouseWithMargin;
-			this.PlanetInfoTooltip.Target = guiPlanet2;
+			this.PlanetInfoTooltip.Target = tooltipGuiPlanet;
 		}
 		else
 		{
@@ -549,27 +549,27 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 				this.OutpostCancelIcon.AgeTooltip.Content = "%OutpostBeingLostDescription";
 				return;
 			}
-			float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
-			float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
-			float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+			float productionStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
+			float maxProductionStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+			float netProduction = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
 			// Starts at int.MaxValue and is overwritten only in the positive and negative
 			// branches. When net production is exactly zero, the label shows a dash.
-			var num = int.MaxValue;
-			if (propertyValue3 > 0f)
+			var turnCount = int.MaxValue;
+			if (netProduction > 0f)
 			{
 				// Turns until the production stock reaches its maximum, rounded up and never below
 				// one. Example: stock 10, maximum 40, net 7 per turn gives ceil(30 / 7) = 5 turns.
-				num = (int)Math.Max(1.0, Math.Ceiling((double)((propertyValue2 - propertyValue) / propertyValue3)));
-				this.OutpostTimer.Text = num + "[turnColored]";
+				turnCount = (int)Math.Max(1.0, Math.Ceiling((double)((maxProductionStock - productionStock) / netProduction)));
+				this.OutpostTimer.Text = turnCount + "[turnColored]";
 				this.OutpostCancelIcon.Visible = false;
 				return;
 			}
-			if (propertyValue3 < 0f)
+			if (netProduction < 0f)
 			{
 				// Net production is negative here, so this counts the turns until the stock runs
 				// out. Example: stock 10 and net -4 give ceil(10 / 4) = 3 turns, at least one.
-				num = (int)Math.Max(1.0, Math.Ceiling((double)(propertyValue / -propertyValue3)));
-				this.OutpostTimer.Text = num + "[turnColored]";
+				turnCount = (int)Math.Max(1.0, Math.Ceiling((double)(productionStock / -netProduction)));
+				this.OutpostTimer.Text = turnCount + "[turnColored]";
 				this.OutpostCancelIcon.Visible = true;
 				this.OutpostCancelIcon.AgeTooltip.Content = "%OutpostBeingLostIndustryDescription";
 				return;
@@ -599,12 +599,12 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		Gui.AssertNotNull(colonizedStarSystemRepositoryService);
 		// True when any colony in this system is neither a ghost nor lost. This blocks
 		// super-colonization and selects which colonize variant is shown.
-		bool flag = false;
+		bool hasActiveColony = false;
 		foreach (var current in colonizedStarSystemRepositoryService.GetValues(this.Planet.StarSystemNode.NodePosition))
 		{
 			if (current.State != StarSystemState.Ghost && current.State != StarSystemState.Lost)
 			{
-				flag = true;
+				hasActiveColony = true;
 				break;
 			}
 		}
@@ -612,47 +612,47 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		var canUseRoot = this.DepartmentOfTheInterior.CanUseRoots();
 		var hasGhostSystems = this.DepartmentOfTheInterior.HasGhostSystems;
 		var hasMotherships = this.DepartmentOfTheInterior.Empire.HasMotherships;
-		var flag2 = true;
+		var canEmpireColonize = true;
 		this.failureInfos.Clear();
-		// flag2 records whether the empire may colonize here at all. flag3 records whether the
+		// canEmpireColonize records whether the empire may colonize here at all. planetIsHabitable records whether the
 		// planet is habitable for it. All three checks, together with CanBeRootColonized, append
 		// reasons to the same failureInfos list, so the tooltips list every reason.
 		if (!this.DepartmentOfTheInterior.CanColonize || hasGhostSystems)
 		{
-			flag2 = false;
+			canEmpireColonize = false;
 		}
 		else if (!this.Planet.IsEmpireAllowedToColonize(Gui.PlayerEmpire, this.failureInfos))
 		{
-			flag2 = false;
+			canEmpireColonize = false;
 		}
-		else if (Gui.PlayerEmpire.HasSuperColonizer && flag)
+		else if (Gui.PlayerEmpire.HasSuperColonizer && hasActiveColony)
 		{
 			FailureInfo.Add(FailureFlags.SystemAlreadyColonized, this.failureInfos);
-			flag2 = false;
+			canEmpireColonize = false;
 		}
-		// Runs even when flag2 is already false, so that its failure reasons still reach the
+		// Runs even when canEmpireColonize is already false, so that its failure reasons still reach the
 		// tooltip.
-		bool flag3 = this.Planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, this.failureInfos);
-		var propertyValue = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-		var propertyValue2 = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+		bool planetIsHabitable = this.Planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, this.failureInfos);
+		var overColonizationThreshold = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+		var systemCount = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
 		// The over-colonization constant is stored as a negative malus and is negated for display.
 		// For example, a stored -2 is shown as 2.
-		var num = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
+		var displayedOverColonizationMalus = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
 		// The warning appears once the system count reaches the threshold. The malus applies to
 		// the colony that would be added next.
-		bool willGetOverColonizationMalus = propertyValue2 >= propertyValue;
-		bool flag4 = this.Planet.CanBeRootColonized(Gui.PlayerEmpire, this.failureInfos);
+		bool willGetOverColonizationMalus = systemCount >= overColonizationThreshold;
+		bool canBeRootColonized = this.Planet.CanBeRootColonized(Gui.PlayerEmpire, this.failureInfos);
 		bool colonizeButtonIsEnabled = false;
 		// Only one button variant is refreshed. Branches are checked in order: regular colonize,
 		// disabled rooted colonize, mothership hint, ghost hint, and then dust buyout. An empire
 		// that can buy outposts falls through to the buyout branch.
-		if (flag2 && !canBuyOutposts)
+		if (canEmpireColonize && !canBuyOutposts)
 		{
-			this.RefreshColonizationButton(flag3, flag4, flag, willGetOverColonizationMalus, num, out colonizeButtonIsEnabled);
+			this.RefreshColonizationButton(planetIsHabitable, canBeRootColonized, hasActiveColony, willGetOverColonizationMalus, displayedOverColonizationMalus, out colonizeButtonIsEnabled);
 		}
-		else if (canUseRoot && !flag)
+		else if (canUseRoot && !hasActiveColony)
 		{
-			this.RefreshDisabledUnfallenColonizationButton(willGetOverColonizationMalus, num);
+			this.RefreshDisabledUnfallenColonizationButton(willGetOverColonizationMalus, displayedOverColonizationMalus);
 		}
 		else if (hasMotherships)
 		{
@@ -664,7 +664,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		}
 		else if (canBuyOutposts)
 		{
-			this.RefreshLumerisColonizationBuyout(flag2, flag3);
+			this.RefreshLumerisColonizationBuyout(canEmpireColonize, planetIsHabitable);
 		}
 		// The tutorial key is added once, while the colonize button is enabled, and removed as
 		// soon as it is not. The stored key is also removed in UnbindPlanet, so it never outlives
@@ -711,24 +711,24 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			float outpostBuyoutCost = DepartmentOfTheTreasury.GetOutpostBuyoutCost(this.Planet, Gui.PlayerEmpire);
 			var text = IsSystemDecaying ? "%ColonizePlanetOnLostSystemWithDustButtonDescription" : "%ColonizePlanetWithDustButtonDescription";
 			text = Gui.Localize(text, UnityEngine.Mathf.Ceil(outpostBuyoutCost).ToString());
-			var propertyValue = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-			var propertyValue2 = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
-			var num = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
-			if (propertyValue2 >= propertyValue)
+			var overColonizationThreshold = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+			var systemCount = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+			var displayedOverColonizationMalus = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
+			if (systemCount >= overColonizationThreshold)
 			{
-				text = text + "\n" + Gui.Localize("%OverColonizationWarningDescription", Gui.HighlightText(num.ToString()));
+				text = text + "\n" + Gui.Localize("%OverColonizationWarningDescription", Gui.HighlightText(displayedOverColonizationMalus.ToString()));
 			}
 			// Habitability is waived when the empire can buy outposts on every planet.
 			if (isPlanetHabitable || this.DepartmentOfTheInterior.CanBuyAllOutposts)
 			{
-				var flag = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(this.Planet.StarSystemNode, Gui.PlayerEmpire);
-				if (flag)
+				var canBuyoutInSystem = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(this.Planet.StarSystemNode, Gui.PlayerEmpire);
+				if (canBuyoutInSystem)
 				{
 					// The cost is passed as a negative amount because the transfer check tests a
 					// withdrawal.
-					var num2 = -outpostBuyoutCost;
+					var withdrawnAmount = -outpostBuyoutCost;
 					var agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-					if (agency.IsTransferOfResourcePossible(Gui.PlayerEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num2))
+					if (agency.IsTransferOfResourcePossible(Gui.PlayerEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref withdrawnAmount))
 					{
 						this.BuyOutpostButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 						this.BuyOutpostWave.Visible = true;
@@ -779,14 +779,14 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			// explain why. It is hidden only when the planet is already destroyed or the fleet has
 			// no destroy capability.
 			this.DestroyButton.Visible = (!this.Planet.IsDestroyed && fleetForActionDefinition.CanDestroyPlanets());
-			bool flag = false;
+			bool canExecute = false;
 			var entityActionContext = fleetActionDefinition.BuildEntityActionContext(fleetForActionDefinition, this.Planet);
 			if (entityActionContext != null && fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, entityActionContext, this.failureInfos, null))
 			{
-				flag = true;
+				canExecute = true;
 			}
 			var text = "%PlanetDestroyDescription";
-			if (flag)
+			if (canExecute)
 			{
 				this.DestroyButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 				this.DestroyButton.AgeTransform.AgeTooltip.Content = text;
@@ -835,11 +835,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		{
 			return;
 		}
-		bool flag = false;
+		bool canExecute = false;
 		this.failureInfos.Clear();
 		if (fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, entityActionContext, this.failureInfos, null))
 		{
-			flag = true;
+			canExecute = true;
 		}
 		else if (FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, this.failureInfos))
 		{
@@ -847,11 +847,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		}
 		var guiLaunchMiningProbeFleetAction = new GuiLaunchMiningProbeFleetAction(fleetActionDefinition);
 		guiLaunchMiningProbeFleetAction.RefreshFromFleet(fleetForActionDefinition, this.Planet);
-		bool flag2 = this.Planet.MiningProbe != null;
+		bool hasMiningProbe = this.Planet.MiningProbe != null;
 		this.MiningProbeButton.Visible = true;
-		this.MiningProbeButton.Enable = flag;
-		this.MiningProbeButtonCircle.Visible = !flag2;
-		this.MiningProbeButtonAnimatedCircle.Visible = flag2;
+		this.MiningProbeButton.Enable = canExecute;
+		this.MiningProbeButtonCircle.Visible = !hasMiningProbe;
+		this.MiningProbeButtonAnimatedCircle.Visible = hasMiningProbe;
 		this.MiningProbeButtonAnimatedCircle.TintColor = fleetForActionDefinition.Empire.Color;
 		this.MiningProbeButton.AgeTransform.AgeTooltip.Class = guiLaunchMiningProbeFleetAction.TooltipClass;
 		this.MiningProbeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos("%PlanetLaunchMiningProbeDescription", this.failureInfos, Gui.Rounding.None);
@@ -922,11 +922,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			{
 				return;
 			}
-			bool flag = false;
+			bool canExecute = false;
 			this.failureInfos.Clear();
 			if (fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, availableContext, this.failureInfos, null))
 			{
-				flag = true;
+				canExecute = true;
 				// The list is cleared after success so that FormatFailureInfos adds no reasons to
 				// an enabled button.
 				this.failureInfos.Clear();
@@ -937,7 +937,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			}
 			var guiEntityAction = new GuiEntityAction(fleetActionDefinition, GuiEntityAction.ActionCategory.CategoryFleetAction);
 			this.TerraformationButton.Visible = true;
-			this.TerraformationButton.Enable = flag;
+			this.TerraformationButton.Enable = canExecute;
 			this.TerraformationButton.AgeTransform.AgeTooltip.Class = EmpireLocalActionTogglePlanetConstruction.ReadOnlyTooltipClass;
 			this.TerraformationButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos("%PlanetTerraformWithJuggernautDescription", this.failureInfos, Gui.Rounding.None);
 			this.TerraformationButton.AgeTransform.AgeTooltip.Context = fleetForActionDefinition;
@@ -1010,11 +1010,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			{
 				return;
 			}
-			bool flag = false;
+			bool canExecute = false;
 			this.failureInfos.Clear();
 			if (fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, availableContext, this.failureInfos, null))
 			{
-				flag = true;
+				canExecute = true;
 				this.failureInfos.Clear();
 			}
 			else if (FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, this.failureInfos))
@@ -1022,7 +1022,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 				return;
 			}
 			this.RestorationButton.Visible = true;
-			this.RestorationButton.Enable = flag;
+			this.RestorationButton.Enable = canExecute;
 			this.RestorationButton.AgeTransform.AgeTooltip.Class = EmpireLocalActionTogglePlanetConstruction.ReadOnlyTooltipClass;
 			this.RestorationButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos("%PlanetRestoreWithJuggernautDescription", this.failureInfos, Gui.Rounding.None);
 			this.RestorationButton.AgeTransform.AgeTooltip.Context = fleetForActionDefinition;
@@ -1086,29 +1086,29 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		{
 			return;
 		}
-		var availableContext2 = fleetActionDefinition.GetAvailableContext(fleetForActionDefinition, this.Planet);
-		if (availableContext2 == null)
+		var anomalyReductionContext = fleetActionDefinition.GetAvailableContext(fleetForActionDefinition, this.Planet);
+		if (anomalyReductionContext == null)
 		{
 			return;
 		}
-		bool flag2 = false;
+		bool canExecute = false;
 		this.failureInfos.Clear();
-		if (fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, availableContext2, this.failureInfos, null))
+		if (fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, anomalyReductionContext, this.failureInfos, null))
 		{
-			flag2 = true;
+			canExecute = true;
 			this.failureInfos.Clear();
 		}
 		else if (FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, this.failureInfos))
 		{
 			return;
 		}
-		var guiEntityAction2 = new GuiEntityAction(fleetActionDefinition, GuiEntityAction.ActionCategory.CategoryFleetAction);
+		var anomalyReductionAction = new GuiEntityAction(fleetActionDefinition, GuiEntityAction.ActionCategory.CategoryFleetAction);
 		this.AnomalyReductionButton.Visible = true;
-		this.AnomalyReductionButton.Enable = flag2;
+		this.AnomalyReductionButton.Enable = canExecute;
 		this.AnomalyReductionButton.AgeTransform.AgeTooltip.Class = EmpireLocalActionTogglePlanetConstruction.ReadOnlyTooltipClass;
 		this.AnomalyReductionButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos("%InitiateReduceAnomalyFleetActionDescription", this.failureInfos, Gui.Rounding.None);
 		this.AnomalyReductionButton.AgeTransform.AgeTooltip.Context = fleetForActionDefinition;
-		this.AnomalyReductionButton.AgeTransform.AgeTooltip.Target = guiEntityAction2;
+		this.AnomalyReductionButton.AgeTransform.AgeTooltip.Target = anomalyReductionAction;
 	}
 
 	private void RefreshFIDSI()
@@ -1223,23 +1223,23 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 	{
 		// One container is needed for each visible feature item across the three tables. Those
 		// tables must be refreshed before this method, which is why Refresh calls it last.
-		var num = 0;
+		var neededContainerCount = 0;
 		if (this.PlanetAnomaliesTable.Visible)
 		{
-			num += this.PlanetAnomaliesTable.GetVisibleChildrenCount();
+			neededContainerCount += this.PlanetAnomaliesTable.GetVisibleChildrenCount();
 		}
 		if (this.PlanetCuriositiesTable.Visible)
 		{
-			num += this.PlanetCuriositiesTable.GetVisibleChildrenCount();
+			neededContainerCount += this.PlanetCuriositiesTable.GetVisibleChildrenCount();
 		}
 		if (this.ResourceDepositsGroup.Visible)
 		{
-			num += this.ResourceDepositsGroup.GetVisibleChildrenCount();
+			neededContainerCount += this.ResourceDepositsGroup.GetVisibleChildrenCount();
 		}
-		this.OrbitalFeatureContainersTable.Visible = (num > 0);
+		this.OrbitalFeatureContainersTable.Visible = (neededContainerCount > 0);
 		if (this.OrbitalFeatureContainersTable.Visible)
 		{
-			this.OrbitalFeatureContainersTable.ReserveChildren(num, this.OrbitalFeatureContainerPrefab, "OrbitalFeatureContainer");
+			this.OrbitalFeatureContainersTable.ReserveChildren(neededContainerCount, this.OrbitalFeatureContainerPrefab, "OrbitalFeatureContainer");
 			// Shows the containers that the previous pass hid past its own containerIndex, before
 			// ArrangeChildren lays out the table. The tail loop at the end hides again any that
 			// stay unbound this pass.
@@ -1326,18 +1326,18 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		this.ColonizeButton.Visible = true;
 		this.VodyaniHintButton.Visible = false;
 		this.UmbralChoirHintButton.Visible = false;
-		bool flag;
-		bool flag2;
-		int num;
-		var colonizationButtonDescription = this.GetColonizationButtonDescription(isPlanetHabitable, canRootColonize, systemIsColonized, willGetOverColonizationMalus, overColonizationMalus, out flag, out flag2, out num);
-		if (flag2)
+		bool canColonize;
+		bool canSuperColonize;
+		int turnsBeforeFreeSuperColonization;
+		var colonizationButtonDescription = this.GetColonizationButtonDescription(isPlanetHabitable, canRootColonize, systemIsColonized, willGetOverColonizationMalus, overColonizationMalus, out canColonize, out canSuperColonize, out turnsBeforeFreeSuperColonization);
+		if (canSuperColonize)
 		{
 			this.ColonizeButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 			this.ColonizeWave.Visible = true;
 			this.ColonizeButton.AgeTransform.AgeTooltip.Content = colonizationButtonDescription;
 			colonizeButtonIsEnabled = this.ColonizeButton.Enable;
 		}
-		else if (flag)
+		else if (canColonize)
 		{
 			this.ColonizeButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 			this.ColonizeWave.Visible = true;
@@ -1372,9 +1372,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			this.ColonizeButton.AgeTransform.AgeTooltip.Content += Gui.ColorizeText(str, "#E73C3C#");
 		}
 		Gui.FormatButtonHint(this.ColonizeButton.AgeTransform, this.failureInfos, true, null);
-		// A positive num means the free super-colonization is still recharging, so the icon for
+		// A positive turnsBeforeFreeSuperColonization means the free super-colonization is still recharging, so the icon for
 		// colonizing with resources is shown instead.
-		if (this.DepartmentOfTheInterior.HasSuperColonizer && num > 0)
+		if (this.DepartmentOfTheInterior.HasSuperColonizer && turnsBeforeFreeSuperColonization > 0)
 		{
 			this.ColonizeWithoutResourcesIcon.Visible = false;
 			this.ColonizeWithResourcesIcon.Visible = true;
@@ -1434,7 +1434,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		ColonizedStarSystem colonizedStarSystem;
 		var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Gui.AssertNotNull(colonizedStarSystemRepositoryService);
-		bool flag = true;
+		bool isGhostHintAllowed = true;
 		// The ghost hint is shown on empty systems, or on colonies of other major empires with
 		// traitors for the player. Pirate lairs, minor factions and the player's own colonies are
 		// excluded.
@@ -1442,24 +1442,24 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		{
 			if (colonizedStarSystem is PirateLair)
 			{
-				flag = false;
+				isGhostHintAllowed = false;
 			}
 			else if (colonizedStarSystem.Empire is MinorEmpire)
 			{
-				flag = false;
+				isGhostHintAllowed = false;
 			}
 			else if (colonizedStarSystem.Empire == Gui.PlayerEmpire)
 			{
-				flag = false;
+				isGhostHintAllowed = false;
 			}
 			else
 			{
-				flag = colonizedStarSystem.HasTraitors(Gui.PlayerEmpire);
+				isGhostHintAllowed = colonizedStarSystem.HasTraitors(Gui.PlayerEmpire);
 			}
 		}
 		// A discovered ghost on this planet already occupies it, so the hint is suppressed.
-		bool flag2 = this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known;
-		this.UmbralChoirHintButton.Visible = (flag && !flag2 && !this.Planet.IsDestroyed);
+		bool hasKnownGhost = this.GhostColonizedPlanet != null && this.GhostColonizedPlanet.ColonizedStarSystem.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Known;
+		this.UmbralChoirHintButton.Visible = (isGhostHintAllowed && !hasKnownGhost && !this.Planet.IsDestroyed);
 		this.FilterFailureInfos();
 		this.UmbralChoirHintButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos("%PlanetColonizeButtonUmbralChoirDescription", this.failureInfos, Gui.Rounding.None);
 		Gui.FormatButtonHint(this.UmbralChoirHintButton.AgeTransform, this.failureInfos, true, null);
@@ -1475,8 +1475,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		Gui.AssertNotNull(this.OngoingFleetActionProvider);
 		var fleetActionDefinition = this.OngoingFleetActionProvider.GetFleetActionDefinition<ColonizeFleetActionDefinition>();
 		var fleetForActionDefinition = this.OngoingFleetActionProvider.GetFleetForActionDefinition(fleetActionDefinition);
-		var fleetActionDefinition2 = this.OngoingFleetActionProvider.GetFleetActionDefinition<SuperColonizeFleetActionDefinition>();
-		var fleetForActionDefinition2 = this.OngoingFleetActionProvider.GetFleetForActionDefinition(fleetActionDefinition2);
+		var superColonizeFleetActionDefinition = this.OngoingFleetActionProvider.GetFleetActionDefinition<SuperColonizeFleetActionDefinition>();
+		var superColonizeFleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(superColonizeFleetActionDefinition);
 		// Each path leaves its reasons in failureInfos. An unhabitable planet yields neither flag,
 		// and the tooltip then lists the earlier reasons.
 		if (isPlanetHabitable)
@@ -1485,10 +1485,10 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 			{
 				canColonizationBeExecuted = true;
 			}
-			else if (this.DepartmentOfTheInterior.HasSuperColonizer && fleetForActionDefinition2 != null)
+			else if (this.DepartmentOfTheInterior.HasSuperColonizer && superColonizeFleet != null)
 			{
-				var entityActionContext = fleetActionDefinition2.BuildEntityActionContext(fleetForActionDefinition2, this.Planet);
-				if (entityActionContext != null && fleetActionDefinition2.CanBeExecuted(fleetForActionDefinition2, entityActionContext, this.failureInfos, null))
+				var entityActionContext = superColonizeFleetActionDefinition.BuildEntityActionContext(superColonizeFleet, this.Planet);
+				if (entityActionContext != null && superColonizeFleetActionDefinition.CanBeExecuted(superColonizeFleet, entityActionContext, this.failureInfos, null))
 				{
 					canSuperColonizationBeExecuted = true;
 				}
@@ -1501,8 +1501,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 				{
 					this.ColonizeButton.Visible = false;
 				}
-				var entityActionContext2 = fleetActionDefinition.BuildEntityActionContext(fleetForActionDefinition, this.Planet);
-				if (entityActionContext2 != null && fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, entityActionContext2, this.failureInfos, null))
+				var colonizeActionContext = fleetActionDefinition.BuildEntityActionContext(fleetForActionDefinition, this.Planet);
+				if (colonizeActionContext != null && fleetActionDefinition.CanBeExecuted(fleetForActionDefinition, colonizeActionContext, this.failureInfos, null))
 				{
 					canColonizationBeExecuted = true;
 				}
@@ -1517,45 +1517,45 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		{
 			text = Gui.Localize("%ColonizePlanetRootedButtonDescription");
 		}
-		else if (this.DepartmentOfTheInterior.HasSuperColonizer && fleetForActionDefinition2 != null && !fleetForActionDefinition2.IsDestroyed)
+		else if (this.DepartmentOfTheInterior.HasSuperColonizer && superColonizeFleet != null && !superColonizeFleet.IsDestroyed)
 		{
 			if (this.DepartmentOfTheInterior.HomeSystemNode == null)
 			{
-				var text2 = Gui.FormatCosts(fleetActionDefinition2.Costs, fleetForActionDefinition2, null, Gui.Rounding.Ceil);
-				text = Gui.Localize("%SuperColonizeHomeSystemButtonDescription", text2);
+				var homeSystemCostsText = Gui.FormatCosts(superColonizeFleetActionDefinition.Costs, superColonizeFleet, null, Gui.Rounding.Ceil);
+				text = Gui.Localize("%SuperColonizeHomeSystemButtonDescription", homeSystemCostsText);
 			}
 			else
 			{
-				var text3 = Gui.FormatCosts(fleetActionDefinition2.Costs, fleetForActionDefinition2, null, Gui.Rounding.Ceil);
-				var text4 = string.Empty;
-				var num = -1;
+				var superColonizeCostsText = Gui.FormatCosts(superColonizeFleetActionDefinition.Costs, superColonizeFleet, null, Gui.Rounding.Ceil);
+				var chargeDescription = string.Empty;
+				var goldenAgeDuration = -1;
 				var colonizationTemporaryEffect = this.SuperColonizeActionDefinition.ColonizationTemporaryEffect;
 				if (!Cyrotor.StaticString.IsNullOrEmpty(colonizationTemporaryEffect.DurationProperty))
 				{
 					// Stays -1 when the effect has no duration property. Only exactly zero drops
 					// the golden age line.
-					num = (int)Math.Floor((double)this.DepartmentOfTheInterior.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
+					goldenAgeDuration = (int)Math.Floor((double)this.DepartmentOfTheInterior.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
 				}
-				var text5 = Gui.Localize("%SuperColonizePlanetGoldenAgeDescription", Gui.HighlightText(num.ToString()));
+				var goldenAgeDescription = Gui.Localize("%SuperColonizePlanetGoldenAgeDescription", Gui.HighlightText(goldenAgeDuration.ToString()));
 				if (timeBeforeNextFreeColo <= 0)
 				{
-					text4 = Gui.Localize("%SuperColonizePlanetFullyChargedButtonDescription", text3);
+					chargeDescription = Gui.Localize("%SuperColonizePlanetFullyChargedButtonDescription", superColonizeCostsText);
 				}
 				else
 				{
-					text4 = Gui.Localize("%SuperColonizePlanetNotFullyChargedButtonDescription", text3);
+					chargeDescription = Gui.Localize("%SuperColonizePlanetNotFullyChargedButtonDescription", superColonizeCostsText);
 				}
-				if (num == 0)
+				if (goldenAgeDuration == 0)
 				{
-					text = text4;
+					text = chargeDescription;
 				}
 				else
 				{
-					text = string.Format("{0}{1}{2}", text4, "\n", text5);
+					text = string.Format("{0}{1}{2}", chargeDescription, "\n", goldenAgeDescription);
 				}
 			}
 		}
-		else if (this.DepartmentOfTheInterior.HasSuperColonizer && fleetForActionDefinition2 == null)
+		else if (this.DepartmentOfTheInterior.HasSuperColonizer && superColonizeFleet == null)
 		{
 			text = Gui.Localize("%SuperColonizePlanetNotOrbitingButtonDescription");
 		}
@@ -1624,48 +1624,48 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 
         var dockedEntities = this.Planet.StarSystemNode.DockedEntities;
 
-		Fleet fleet = null;
+		Fleet mothershipFleet = null;
 		for (int i = 0; i < dockedEntities.Count; i++)
 		{
-			var fleet2 = dockedEntities[i];
-			if (fleet2.Empire != empire)
+			var dockedFleet = dockedEntities[i];
+			if (dockedFleet.Empire != empire)
 			{
 				continue;
 			}
-			if (!Mothership.FleetContainsMothership(fleet2))
+			if (!Mothership.FleetContainsMothership(dockedFleet))
 			{
 				continue;
 			}
-			fleet = fleet2;
-			if (fleet.IsAttachedToSystem)
+			mothershipFleet = dockedFleet;
+			if (mothershipFleet.IsAttachedToSystem)
 			{
 				break;
 			}
 		}
-		if (fleet != null)
+		if (mothershipFleet != null)
 		{
 			var window = Gui.GuiService.GetWindow<FleetsScreen>(true);
 			Gui.AssertNotNull(window);
 			window.RequestAttachMothershipHighlight();
 			var service = Services.GetService<IVisibleDockingSlotRepositoryService>();
 			Gui.AssertNotNull(service);
-			var dockingSlotWithFleet = service.GetDockingSlotWithFleet(fleet);
+			var dockingSlotWithFleet = service.GetDockingSlotWithFleet(mothershipFleet);
 			if (dockingSlotWithFleet != null)
 			{
 				Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(dockingSlotWithFleet.transform.position);
 				// Selects directly if the fleets screen already lists the fleet. Otherwise
 				// selection waits until the view has moved.
-				if (window.Shown && window.Garrisons.Contains(fleet))
+				if (window.Shown && window.Garrisons.Contains(mothershipFleet))
 				{
-					window.SelectIdleFleet(fleet);
+					window.SelectIdleFleet(mothershipFleet);
 					return;
 				}
-				UnityCoroutine.StartCoroutine(this, window.SelectFleetWhenViewReady(fleet, dockingSlotWithFleet), Gui.CoroutineExceptionCb);
+				UnityCoroutine.StartCoroutine(this, window.SelectFleetWhenViewReady(mothershipFleet, dockingSlotWithFleet), Gui.CoroutineExceptionCb);
 				return;
 			}
 			else
 			{
-				window.SelectIdleFleet(fleet);
+				window.SelectIdleFleet(mothershipFleet);
 			}
 		}
 	}
