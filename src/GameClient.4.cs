@@ -35,26 +35,26 @@ public partial class GameClient : GameInterface, IGameClient
 		}
 		EncounterGroup attackerGroup = encounter.GetGroupsByRole(EncounterGroupRole.Attacker).First<EncounterGroup>();
 		EncounterGroup defenderGroup = encounter.GetGroupsByRole(EncounterGroupRole.Defender).First<EncounterGroup>();
-		Empire empire = attackerGroup.Leader.Empire;
-		Empire empire2 = defenderGroup.Leader.Empire;
-		Fleet fleet = null;
-		Fleet item = null;
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		Empire attackerEmpire = attackerGroup.Leader.Empire;
+		Empire defenderEmpire = defenderGroup.Leader.Empire;
+		Fleet attackerCaptureFleet = null;
+		Fleet defenderCaptureFleet = null;
+		DepartmentOfDefense attackerDefense = attackerEmpire.GetAgency<DepartmentOfDefense>();
+		if (attackerDefense != null)
 		{
 			if (order.AttackerFleetGUIDToWelcomeCapturedShips.IsValid)
 			{
 				// The capture fleet is created at the battle's node only when the order supplies a
 				// valid GUID for it.
-				fleet = agency.CreateFleet(order.AttackerFleetGUIDToWelcomeCapturedShips, encounter.Orbit.NodePosition, false, null, false);
+				attackerCaptureFleet = attackerDefense.CreateFleet(order.AttackerFleetGUIDToWelcomeCapturedShips, encounter.Orbit.NodePosition, false, null, false);
 			}
 		}
-		DepartmentOfDefense agency2 = empire2.GetAgency<DepartmentOfDefense>();
-		if (agency2 != null)
+		DepartmentOfDefense defenderDefense = defenderEmpire.GetAgency<DepartmentOfDefense>();
+		if (defenderDefense != null)
 		{
 			if (order.DefenderFleetGUIDToWelcomeCapturedShips.IsValid)
 			{
-				item = agency2.CreateFleet(order.DefenderFleetGUIDToWelcomeCapturedShips, encounter.Orbit.NodePosition, false, null, false);
+				defenderCaptureFleet = defenderDefense.CreateFleet(order.DefenderFleetGUIDToWelcomeCapturedShips, encounter.Orbit.NodePosition, false, null, false);
 			}
 		}
 		List<Ship> survivingAttackerShips = null;
@@ -63,12 +63,12 @@ public partial class GameClient : GameInterface, IGameClient
 		List<Ship> damagedDefenderShips = null;
 		List<Ship> destroyedAttackerShips = null;
 		List<Ship> destroyedDefenderShips = null;
-		float num = 0f;
-		float num2 = 0f;
-		float[] array = new float[encounter.Groups.Length];
-		float[] array2 = new float[encounter.Groups.Length];
-		float num3 = 0f;
-		float num4 = 0f;
+		float totalInitialPower = 0f;
+		float totalFinalPower = 0f;
+		float[] initialPowerShares = new float[encounter.Groups.Length];
+		float[] finalPowerShares = new float[encounter.Groups.Length];
+		float attackerExperienceGain = 0f;
+		float defenderExperienceGain = 0f;
 		int i;
 		for (i = 0; i < encounter.Groups.Length; i++)
 		{
@@ -87,7 +87,7 @@ public partial class GameClient : GameInterface, IGameClient
 			for (int j = 0; j < initialSetupShips.Count; j++)
 			{
 				Ship ship = initialSetupShips[j];
-				num += ship.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
+				totalInitialPower += ship.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
 			}
 		}
 		int k;
@@ -103,31 +103,31 @@ public partial class GameClient : GameInterface, IGameClient
 			}
 			// Shares are computed only when the total is positive. When the total is zero, every
 			// share stays 0, so a zero-power battle compares zero against zero.
-			float num5 = num;
-			if (num5 > 0f)
+			float powerTotal = totalInitialPower;
+			if (powerTotal > 0f)
 			{
 				List<Ship> initialSetupShips2 = encounterGroup2.GetInitialSetupShips();
 				for (int l = 0; l < initialSetupShips2.Count; l++)
 				{
 					Ship ship2 = initialSetupShips2[l];
-					array[k] += ship2.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
+					initialPowerShares[k] += ship2.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
 				}
-				array[k] /= num5;
+				initialPowerShares[k] /= powerTotal;
 			}
 			if (encounterGroup2.Role == EncounterGroupRole.Attacker)
 			{
-				// Experience earned from destroyed attacker ships goes into num4, which is later
+				// Experience earned from destroyed attacker ships goes into defenderExperienceGain, which is later
 				// handed to the defending survivors. Attacker crews reduced to zero are captured
-				// into the defender's new fleet (item).
-				ApplyDamage(encounter, order.AttackerDamagePerShip, empire2, out num4, out survivingAttackerShips, out damagedAttackerShips, out destroyedAttackerShips);
-				ApplyManpowerDamage(survivingAttackerShips, order.AttackerManpowerDamagePerShip, item);
+				// into the defender's new fleet (defenderCaptureFleet).
+				ApplyDamage(encounter, order.AttackerDamagePerShip, defenderEmpire, out defenderExperienceGain, out survivingAttackerShips, out damagedAttackerShips, out destroyedAttackerShips);
+				ApplyManpowerDamage(survivingAttackerShips, order.AttackerManpowerDamagePerShip, defenderCaptureFleet);
 			}
 			else
 			{
-				// Experience from destroyed defender ships goes into num3, for the attackers.
+				// Experience from destroyed defender ships goes into attackerExperienceGain, for the attackers.
 				// Defender crews reduced to zero are captured into the attacker's new fleet.
-				ApplyDamage(encounter, order.DefenderDamagePerShip, empire, out num3, out survivingDefenderShips, out damagedDefenderShips, out destroyedDefenderShips);
-				ApplyManpowerDamage(survivingDefenderShips, order.DefenderManpowerDamagePerShip, fleet);
+				ApplyDamage(encounter, order.DefenderDamagePerShip, attackerEmpire, out attackerExperienceGain, out survivingDefenderShips, out damagedDefenderShips, out destroyedDefenderShips);
+				ApplyManpowerDamage(survivingDefenderShips, order.DefenderManpowerDamagePerShip, attackerCaptureFleet);
 			}
 		}
 		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
@@ -146,26 +146,26 @@ public partial class GameClient : GameInterface, IGameClient
 					continue;
 				}
 			}
-			float num6;
-			List<Ship> list;
+			float experienceGain;
+			List<Ship> groupSurvivingShips;
 			if (encounterGroup3.Role == EncounterGroupRole.Attacker)
 			{
 				// Each side receives the experience the opposing side lost, not its own.
-				num6 = num3;
-				list = survivingAttackerShips;
+				experienceGain = attackerExperienceGain;
+				groupSurvivingShips = survivingAttackerShips;
 			}
 			else
 			{
-				num6 = num4;
-				list = survivingDefenderShips;
+				experienceGain = defenderExperienceGain;
+				groupSurvivingShips = survivingDefenderShips;
 			}
-			ApplyExperience(list, num6);
-			for (int n = 0; n < list.Count; n++)
+			ApplyExperience(groupSurvivingShips, experienceGain);
+			for (int n = 0; n < groupSurvivingShips.Count; n++)
 			{
-				Ship ship3 = list[n];
+				Ship ship3 = groupSurvivingShips[n];
 				float propertyValue = ship3.GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
-				array2[m] += propertyValue;
-				num2 += propertyValue;
+				finalPowerShares[m] += propertyValue;
+				totalFinalPower += propertyValue;
 				// Retreating survivors left with no movement get spent movement set to one below
 				// maximum, leaving a single point to move away.
 				if (encounterGroup3.Leader.EncounterMode == EncounterMode.Retreat && ship3.GetPropertyValue(SimulationProperties.Ship.Movement) <= float.Epsilon)
@@ -175,10 +175,10 @@ public partial class GameClient : GameInterface, IGameClient
 			}
 		}
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-		int num7;
-		for (num7 = 0; num7 < encounter.Groups.Length; num7++)
+		int groupIndex;
+		for (groupIndex = 0; groupIndex < encounter.Groups.Length; groupIndex++)
 		{
-			EncounterGroup encounterGroup4 = encounter.Groups[num7];
+			EncounterGroup encounterGroup4 = encounter.Groups[groupIndex];
 			if (encounterGroup4.Role != EncounterGroupRole.Attacker)
 			{
 				if (encounterGroup4.Role != EncounterGroupRole.Defender)
@@ -186,23 +186,23 @@ public partial class GameClient : GameInterface, IGameClient
 					continue;
 				}
 			}
-			if (num2 > 0f)
+			if (totalFinalPower > 0f)
 			{
-				array2[num7] /= num2;
+				finalPowerShares[groupIndex] /= totalFinalPower;
 			}
 			// Outcome is the change in this group's share of the combined power of all attacker
 			// and defender groups. Example: 0.6 before and 0.7 after gives +0.1, a minor victory.
 			// If 0.6 falls to 0.5, the result is -0.1, a minor defeat.
-			float num8 = array2[num7] - array[num7];
+			float powerShareChange = finalPowerShares[groupIndex] - initialPowerShares[groupIndex];
 			SimulationDescriptor descriptor = null;
 			if (encounterGroup4.Leader.EncounterMode == EncounterMode.Retreat)
 			{
 				// A retreating group gets the retreat status whatever its power change.
 				database.TryGetValue(OrderApplySimplifiedEncounter.EndBattleStatusRetreatDescriptorName, out descriptor);
 			}
-			else if (array2[num7] <= 0f)
+			else if (finalPowerShares[groupIndex] <= 0f)
 			{
-				if (UnityEngine.Mathf.Approximately(num8, 0f))
+				if (UnityEngine.Mathf.Approximately(powerShareChange, 0f))
 				{
 					database.TryGetValue(OrderApplySimplifiedEncounter.EndBattleStatusCarnageDescriptorName, out descriptor);
 				}
@@ -211,13 +211,13 @@ public partial class GameClient : GameInterface, IGameClient
 					database.TryGetValue(OrderApplySimplifiedEncounter.EndBattleStatusDecisiveDefeatDescriptorName, out descriptor);
 				}
 			}
-			else if (UnityEngine.Mathf.Abs(num8) < 0.05)
+			else if (UnityEngine.Mathf.Abs(powerShareChange) < 0.05)
 			{
 				database.TryGetValue(OrderApplySimplifiedEncounter.EndBattleStatusDrawDescriptorName, out descriptor);
 			}
-			else if (num8 > 0f)
+			else if (powerShareChange > 0f)
 			{
-				if (0.05 <= num8 && num8 < 0.2)
+				if (0.05 <= powerShareChange && powerShareChange < 0.2)
 				{
 					database.TryGetValue(OrderApplySimplifiedEncounter.EndBattleStatusMinorVictoryDescriptorName, out descriptor);
 				}
@@ -229,7 +229,7 @@ public partial class GameClient : GameInterface, IGameClient
 				// so draws and retreats never earn it.
 				encounterGroup4.AddReward(new EncounterEmpireReward_Resource(encounterGroup4.EncounterEntityGUID, "EmpireBattleWon", 1f));
 			}
-			else if (-0.2 <= num8 && num8 < -0.05)
+			else if (-0.2 <= powerShareChange && powerShareChange < -0.05)
 			{
 				database.TryGetValue(OrderApplySimplifiedEncounter.EndBattleStatusMinorDefeatDescriptorName, out descriptor);
 			}
@@ -258,26 +258,26 @@ public partial class GameClient : GameInterface, IGameClient
 		for (int i = 0; i < shipsList.Count; i++)
 		{
 			Ship ship = shipsList[i];
-			float num;
-			if (manpowerDamagePerShip.TryGetValue(ship.GUID, out num))
+			float manpowerDamage;
+			if (manpowerDamagePerShip.TryGetValue(ship.GUID, out manpowerDamage))
 			{
-				float num2 = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-				num2 -= num;
-				ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, num2);
+				float manpowerStock = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+				manpowerStock -= manpowerDamage;
+				ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, manpowerStock);
 				ship.Refresh(true);
 				// A ship is captured only when its crew stock reaches zero or below and the ship
 				// allows capture. It moves from its old garrison into the destination fleet.
-				if (num2 <= 0f && ship.CanBeCapturedAfterEncounter)
+				if (manpowerStock <= 0f && ship.CanBeCapturedAfterEncounter)
 				{
-					Fleet fleet = ship.Garrison as Fleet;
+					Fleet sourceFleet = ship.Garrison as Fleet;
 					ship.Garrison.RemoveShip(ship, true, false);
 					// A source fleet left without ships is reported to its owner's defense agency.
-					if (fleet != null && fleet.IsEmpty)
+					if (sourceFleet != null && sourceFleet.IsEmpty)
 					{
-						DepartmentOfDefense agency = fleet.Empire.GetAgency<DepartmentOfDefense>();
-						if (agency != null)
+						DepartmentOfDefense sourceDefense = sourceFleet.Empire.GetAgency<DepartmentOfDefense>();
+						if (sourceDefense != null)
 						{
-							agency.OnFleetEmptied(fleet);
+							sourceDefense.OnFleetEmptied(sourceFleet);
 						}
 					}
 					destinationFleet.AddShip(ship, false);
@@ -286,10 +286,10 @@ public partial class GameClient : GameInterface, IGameClient
 					float propertyValue = ship.GetPropertyValue("ActionPointStock");
 					if (propertyValue > 0f)
 					{
-						DepartmentOfTheTreasury agency2 = destinationFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-						if (agency2 != null)
+						DepartmentOfTheTreasury destinationTreasury = destinationFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+						if (destinationTreasury != null)
 						{
-							agency2.TryTransferResources(ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -propertyValue);
+							destinationTreasury.TryTransferResources(ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -propertyValue);
 						}
 					}
 				}
@@ -306,8 +306,8 @@ public partial class GameClient : GameInterface, IGameClient
 		survivingShips = new List<Ship>();
 		damagedShips = new List<Ship>();
 		destroyedShips = new List<Ship>();
-		Dictionary<GameEntityGUID, int> dictionary = new Dictionary<GameEntityGUID, int>();
-		List<HeroShip> list = new List<HeroShip>();
+		Dictionary<GameEntityGUID, int> doomedShipCountByGarrison = new Dictionary<GameEntityGUID, int>();
+		List<HeroShip> heroShips = new List<HeroShip>();
 		foreach (KeyValuePair<GameEntityGUID, float> keyValuePair in damagePerShip)
 		{
 			Ship ship;
@@ -320,10 +320,10 @@ public partial class GameClient : GameInterface, IGameClient
 			}
 			else
 			{
-				float num = keyValuePair.Value;
-				float num2 = ship.Health;
+				float shipDamage = keyValuePair.Value;
+				float shipHealth = ship.Health;
 				// Damage within float tolerance of the remaining health still counts as lethal.
-				if (num >= num2 || Mathf.Approximately(num, num2))
+				if (shipDamage >= shipHealth || Mathf.Approximately(shipDamage, shipHealth))
 				{
 					HeroShip heroShip = ship as HeroShip;
 					experienceReward += ship.GetPropertyValue(SimulationProperties.Ship.ExperienceReward);
@@ -333,52 +333,52 @@ public partial class GameClient : GameInterface, IGameClient
 						destroyedShips.Add(ship);
 						// Counts the doomed ships in each garrison so the destroy loop below can
 						// tell which removal empties it.
-						if (!dictionary.ContainsKey(ship.Garrison.GUID))
+						if (!doomedShipCountByGarrison.ContainsKey(ship.Garrison.GUID))
 						{
-							dictionary.Add(ship.Garrison.GUID, 0);
+							doomedShipCountByGarrison.Add(ship.Garrison.GUID, 0);
 						}
-						dictionary[ship.Garrison.GUID]++;
+						doomedShipCountByGarrison[ship.Garrison.GUID]++;
 					}
 					else
 					{
-						list.Add(heroShip);
+						heroShips.Add(heroShip);
 						// Hero ships are never destroyed. They are left at 1 health, and their
 						// hero is unassigned and injured after the loop.
-						num = num2 - 1f;
-						this.ApplyDamage(heroShip, num, num2);
+						shipDamage = shipHealth - 1f;
+						this.ApplyDamage(heroShip, shipDamage, shipHealth);
 					}
 				}
 				else
 				{
-					this.ApplyDamage(ship, num, num2);
+					this.ApplyDamage(ship, shipDamage, shipHealth);
 					survivingShips.Add(ship);
-					if (num > 0f)
+					if (shipDamage > 0f)
 					{
 						damagedShips.Add(ship);
 					}
 				}
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < heroShips.Count; i++)
 		{
-			HeroShip heroShip2 = list[i];
-			heroShip2.Hero.SetRole(null, false);
-			heroShip2.Hero.Injure();
+			HeroShip injuredHeroShip = heroShips[i];
+			injuredHeroShip.Hero.SetRole(null, false);
+			injuredHeroShip.Hero.Injure();
 		}
 		for (int j = 0; j < destroyedShips.Count; j++)
 		{
-			Ship ship2 = destroyedShips[j];
+			Ship destroyedShip = destroyedShips[j];
 			// The last ship removed from a garrison (count reaches 0) passes false as the final
 			// argument; every earlier removal passes true.
-			dictionary[ship2.Garrison.GUID]--;
+			doomedShipCountByGarrison[destroyedShip.Garrison.GUID]--;
 			if (departmentOfDefense == null)
 			{
 				// The agency is taken from the first destroyed ship's empire. All ships in this
 				// damage table are assumed to belong to that one empire.
-				departmentOfDefense = ship2.Empire.GetAgency<DepartmentOfDefense>();
+				departmentOfDefense = destroyedShip.Empire.GetAgency<DepartmentOfDefense>();
 			}
-			bool flag = dictionary[ship2.Garrison.GUID] == 0;
-			departmentOfDefense.DestroyShip(ship2, true, true, true, otherEmpire.Index, !flag);
+			bool isLastShipInGarrison = doomedShipCountByGarrison[destroyedShip.Garrison.GUID] == 0;
+			departmentOfDefense.DestroyShip(destroyedShip, true, true, true, otherEmpire.Index, !isLastShipInGarrison);
 		}
 	}
 
@@ -403,16 +403,16 @@ public partial class GameClient : GameInterface, IGameClient
 	{
 		// Health is applied as a ratio of maximum health, scaled onto every section and module.
 		// Example: 100 of 400 health left sets a 200-max section to 50.
-		float num = (health - damage) / ship.MaximumHealth;
+		float healthRatio = (health - damage) / ship.MaximumHealth;
 		for (int i = 0; i < ship.Sections.Length; i++)
 		{
 			ShipSection shipSection = ship.Sections[i];
 			float propertyValue = shipSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
-			shipSection.SetPropertyBaseValue(SimulationProperties.ShipModule.Health, num * propertyValue);
+			shipSection.SetPropertyBaseValue(SimulationProperties.ShipModule.Health, healthRatio * propertyValue);
 			for (int j = 0; j < shipSection.Modules.Count; j++)
 			{
 				Module module = shipSection.Modules[j];
-				module.SetPropertyBaseValue(SimulationProperties.ShipModule.Health, num * module.GetPropertyValue(SimulationProperties.ShipModule.MaximumHealth));
+				module.SetPropertyBaseValue(SimulationProperties.ShipModule.Health, healthRatio * module.GetPropertyValue(SimulationProperties.ShipModule.MaximumHealth));
 			}
 		}
 		ship.Refresh(false);
