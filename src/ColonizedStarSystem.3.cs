@@ -297,15 +297,15 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         get
         {
-            int num = 0;
+            int growingPopulationTypeCount = 0;
             foreach (Population pop in PopulationsByAffinity.Values)
             {
                 if (pop.GetPropertyValue(SimulationProperties.Population.ShouldPopulationGrow) >= 1f)
                 {
-                    num++;
+                    growingPopulationTypeCount++;
                 }
             }
-            return num;
+            return growingPopulationTypeCount;
         }
     }
 
@@ -313,15 +313,15 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         get
         {
-            int num = 0;
+            int movablePopulationCount = 0;
             foreach (Population pop in PopulationsByAffinity.Values)
             {
                 if (!pop.IsUnmovable)
                 {
-                    num += pop.Count;
+                    movablePopulationCount += pop.Count;
                 }
             }
-            return num;
+            return movablePopulationCount;
         }
     }
 
@@ -329,15 +329,15 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         get
         {
-            int num = 0;
+            int migrablePopulationCount = 0;
             foreach (Population pop in PopulationsByAffinity.Values)
             {
                 if (pop.CanMigrate)
                 {
-                    num += pop.Count;
+                    migrablePopulationCount += pop.Count;
                 }
             }
-            return num;
+            return migrablePopulationCount;
         }
     }
 
@@ -658,8 +658,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 if (agency != null)
                 {
                     // This is a negative number: minus the count of units actually removed.
-                    int num = remainderToRemove - populationToRemoveCount;
-                    agency.UpdatePopulationCollectionBonuses(affinity, num, silent);
+                    int populationCountModifier = remainderToRemove - populationToRemoveCount;
+                    agency.UpdatePopulationCollectionBonuses(affinity, populationCountModifier, silent);
                 }
 
                 // An emptied minor population is destroyed, unless it is the system's only entry.
@@ -705,10 +705,10 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         {
             number += (int)this.GetPropertyValue(SimulationProperties.StarSystem.AvailablePopulationSlotsOnGhostSystems);
         }
-        float num;
-        float num2;
-        departmentOfTheInterior.GetGrowthLimits(number, out num, out num2, null);
-        this.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, num);
+        float lowerGrowthLimit;
+        float upperGrowthLimit;
+        departmentOfTheInterior.GetGrowthLimits(number, out lowerGrowthLimit, out upperGrowthLimit, null);
+        this.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, lowerGrowthLimit);
         this.Refresh();
     }
 
@@ -739,40 +739,40 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 
     public int GetPopulationCountByPolitics(PoliticsDefinition politics)
     {
-        int num = 0;
+        int politicsPopulationCount = 0;
         foreach (PopulationStarSystem populationStarSystem in populationsByAffinity.Values)
         {
             if (populationStarSystem.MainPolitics.Politics == politics)
             {
-                num += populationStarSystem.Count;
+                politicsPopulationCount += populationStarSystem.Count;
             }
         }
-        return num;
+        return politicsPopulationCount;
     }
 
     public int GetPopulationCountByPolitics(StaticString politicsName)
     {
-        int num = 0;
+        int politicsPopulationCount = 0;
         foreach (PopulationStarSystem populationStarSystem in populationsByAffinity.Values)
         {
             if (populationStarSystem.MainPolitics.Politics.Name == politicsName)
             {
-                num += populationStarSystem.Count;
+                politicsPopulationCount += populationStarSystem.Count;
             }
         }
-        return num;
+        return politicsPopulationCount;
     }
 
     public List<Population> GetPopulationsOnPlanet(ColonizedPlanet planet)
     {
         // A null planet yields an empty list.
-        List<Population> list = new List<Population>(planet != null ? planet.PopulationsByAffinity.Count : 0);
+        List<Population> planetPopulations = new List<Population>(planet != null ? planet.PopulationsByAffinity.Count : 0);
         if (planet == null)
         {
-            return list;
+            return planetPopulations;
         }
-        list.AddRange(planet.PopulationsByAffinity.Values);
-        return list;
+        planetPopulations.AddRange(planet.PopulationsByAffinity.Values);
+        return planetPopulations;
     }
 
     public int GetPopulationCountOnPlanetByAffinity(StaticString affinity, ColonizedPlanet planet)
@@ -919,13 +919,13 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 
     public virtual int GetTraitorsCount(Empire empire)
     {
-        int num = 0;
+        int traitorsCount = 0;
         int count = PlanetsColonized.Count;
         for (int i = 0; i < count; i++)
         {
-            num += PlanetsColonized[i].GetTraitorsCount(empire);
+            traitorsCount += PlanetsColonized[i].GetTraitorsCount(empire);
         }
-        return num;
+        return traitorsCount;
     }
 
     public virtual void RevealAllTraitors(bool notify)
@@ -959,13 +959,13 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
 
     public virtual void RemoveTraitorsOfEmpire(Empire empire, int count = 2147483647)
     {
-        this.GetGrowthLimits(out float num, out float num2);
+        this.GetGrowthLimits(out float lowerGrowthLimit, out float upperGrowthLimit);
         float propertyValue = this.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
         // The ratio keeps the growth stock's relative position between the lower and upper growth
         // limits, because killing traitors shifts both limits. If the limits are 10 and 30 and the
         // stock is 20, the ratio is 0.5. If the new limits are 8 and 24, the stock is reset to 16.
         // The ratio divides by zero when the two limits are equal.
-        float num3 = (propertyValue - num) / (num2 - num);
+        float growthStockRatio = (propertyValue - lowerGrowthLimit) / (upperGrowthLimit - lowerGrowthLimit);
         int count2 = this.PlanetsColonized.Count;
         for (int i = 0; i < count2 && count > 0; i++)
         {
@@ -983,11 +983,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         // This refresh is silent so the limits below are read after the traitor removal, without
         // raising change notifications for the intermediate state.
         this.Refresh(true);
-        this.GetGrowthLimits(out num, out num2);
+        this.GetGrowthLimits(out lowerGrowthLimit, out upperGrowthLimit);
         // Restores the growth stock to the same fraction of the new limit range. Without this,
         // removing population could drop the stock below the new lower limit and cause an
         // immediate loss on the next growth pass.
-        propertyValue = num + (num2 - num) * num3;
+        propertyValue = lowerGrowthLimit + (upperGrowthLimit - lowerGrowthLimit) * growthStockRatio;
         this.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, propertyValue);
         this.Refresh();
     }
@@ -1059,11 +1059,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         float propertyValue = this.SystemGrowthStock;
         float propertyValue2 = this.NetSystemGrowth;
 
-        float num;
-        float num2 = 0f;
-        this.GetGrowthLimits(out num, out num2);
+        float lowerGrowthLimit;
+        float upperGrowthLimit = 0f;
+        this.GetGrowthLimits(out lowerGrowthLimit, out upperGrowthLimit);
 
-        if (propertyValue >= num2)
+        if (propertyValue >= upperGrowthLimit)
         {
             Population populationToAddFirst = this.GetPopulationToAddFirst();
             // When the spawn point cannot take the new population, it is added here. A return of 0
@@ -1090,14 +1090,14 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                     service2.Notify(new EventPopulationGained(this.empire, mostSuitableGhostForPopulationGain, populationToAddFirst as PopulationStarSystem));
                     // Moves the stock back down by the width of the growth band (lower limit minus
                     // upper limit, a negative amount) after the unit is spawned on a ghost system.
-                    this.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, num - num2, true);
+                    this.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, lowerGrowthLimit - upperGrowthLimit, true);
                     this.ComputeGrowth(loopIndex + 1);
                 }
             }
             // The score stock is reset even when no unit was added in either branch.
             populationToAddFirst.SetPropertyBaseValue(SimulationProperties.Population.PopulationScoreStock, 0f);
         }
-        else if (propertyValue < num)
+        else if (propertyValue < lowerGrowthLimit)
         {
             if (this.PopulationWithGrowthCount > 0)
             {
@@ -1123,7 +1123,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 }
             }
         }
-        else if (loopIndex == 0 && propertyValue + propertyValue2 < num && this.PopulationWithGrowthCount > 0)
+        else if (loopIndex == 0 && propertyValue + propertyValue2 < lowerGrowthLimit && this.PopulationWithGrowthCount > 0)
         {
             Population populationToRemoveFirst2 = this.GetPopulationToRemoveFirst();
             Game.AssertNotNull(populationToRemoveFirst2);
