@@ -257,7 +257,7 @@ public class DepartmentOfIntelligence : Agency
     /// </summary>
     public int GetTraitorsCount(int empireIndex)
     {
-        int num = 0;
+        int traitorsCount = 0;
         for (int i = 0; i < this.traitorPopulations.Count; i++)
         {
             ITraitorPopulationOwner owner = this.traitorPopulations[i].Owner;
@@ -266,10 +266,10 @@ public class DepartmentOfIntelligence : Agency
             Game.AssertNotNull(empire);
             if (empireIndex == empire.Index)
             {
-                num++;
+                traitorsCount++;
             }
         }
-        return num;
+        return traitorsCount;
     }
 
     public int GetTraitorsCount(Empire empire)
@@ -400,17 +400,17 @@ public class DepartmentOfIntelligence : Agency
 
     public List<Encounter> GetOngoingEncountersOnGameNode(GameNode gameNode)
     {
-        List<Encounter> list = new List<Encounter>();
+        List<Encounter> ongoingEncounters = new List<Encounter>();
         IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
         Game.AssertNotNull(service);
         foreach (Encounter current in service.Encounters)
         {
             if (current.Orbit == gameNode)
             {
-                list.Add(current);
+                ongoingEncounters.Add(current);
             }
         }
-        return list;
+        return ongoingEncounters;
     }
 
     public bool HasSeenNode(GameNode gameNode)
@@ -584,7 +584,7 @@ public class DepartmentOfIntelligence : Agency
         }
         GalaxyPosition position = GalaxyPosition.Zero;
         ColonizedStarSystem s = null;
-        float num = float.MinValue;
+        float highestInfluenceStock = float.MinValue;
         if (agency.ColonizedStarSystems != null && agency.ColonizedStarSystems.Count > 0)
         {
             for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
@@ -608,7 +608,7 @@ public class DepartmentOfIntelligence : Agency
                     continue;
                 }
                 // The home system, once seen, wins outright and ends the search. Otherwise the
-                // visible system with the highest influence stock is chosen. Because num starts at
+                // visible system with the highest influence stock is chosen. Because highestInfluenceStock starts at
                 // float.MinValue, any system passing the filters is picked even with zero or
                 // negative stock.
                 if (agency.HomeSystemNode != null && colonizedStarSystem.NodePosition == agency.HomeSystemNode.NodePosition)
@@ -616,20 +616,20 @@ public class DepartmentOfIntelligence : Agency
                     s = colonizedStarSystem;
                     break;
                 }
-                if (colonizedStarSystem.SystemInfluenceStock > num)
+                if (colonizedStarSystem.SystemInfluenceStock > highestInfluenceStock)
                 {
                     s = colonizedStarSystem;
-                    num = s.SystemInfluenceStock;
+                    highestInfluenceStock = s.SystemInfluenceStock;
                 }
             }
         }
-        // The flag becomes true when Known flips in either direction or when the position moves.
+        // The positionChanged flag becomes true when Known flips in either direction or when the position moves.
         // Only then is the shared refresh counter bumped and true returned.
-        bool flag = false;
+        bool positionChanged = false;
         if (s != null)
         {
             position = s.GalaxyPosition;
-            flag = !this.empirePositions[empire.Index].Known;
+            positionChanged = !this.empirePositions[empire.Index].Known;
             this.empirePositions[empire.Index].Known = true;
         }
         else
@@ -641,7 +641,7 @@ public class DepartmentOfIntelligence : Agency
             {
                 position = agency.HomeSystemNode.GalaxyPosition;
             }
-            flag = this.empirePositions[empire.Index].Known;
+            positionChanged = this.empirePositions[empire.Index].Known;
             this.empirePositions[empire.Index].Known = false;
         }
         // A move smaller than float epsilon is treated as no move. This keeps SetPosition from
@@ -650,9 +650,9 @@ public class DepartmentOfIntelligence : Agency
         if ((position - this.empirePositions[empire.Index].GalaxyPosition).SquareMagnitude > Mathf.Epsilon)
         {
             this.empirePositions[empire.Index].SetPosition(position, Game.Time);
-            flag = true;
+            positionChanged = true;
         }
-        if (flag)
+        if (positionChanged)
         {
             DepartmentOfIntelligence.PositionRefreshFlag += 1u;
             return true;
@@ -666,7 +666,7 @@ public class DepartmentOfIntelligence : Agency
     /// </summary>
     private void UpdateKnownSystemCount()
     {
-        int num = 0;
+        int knownColonyCount = 0;
         using (IEnumerator<ColonizedStarSystem> enumerator = this.GetKnownColonizedStarSystems().GetEnumerator())
         {
             while (enumerator.MoveNext())
@@ -680,10 +680,10 @@ public class DepartmentOfIntelligence : Agency
                 {
                     continue;
                 }
-                num++;
+                knownColonyCount++;
             }
         }
-        base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.KnownSystemCount, num);
+        base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.KnownSystemCount, knownColonyCount);
     }
 
     private void NotifyEmpirePositionChanged()
@@ -734,9 +734,9 @@ public class DepartmentOfIntelligence : Agency
             ColonizedStarSystem colonizedStarSystem = (ColonizedStarSystem)args.GameEntity;
             // Only crossings of the Discovered threshold matter. Moves between layers on the same
             // side change neither the count nor the position.
-            bool flag = args.PreviousLayer >= EntityVisibility.Layer.Known;
-            bool flag2 = args.Layer >= EntityVisibility.Layer.Known;
-            if (flag != flag2)
+            bool wasKnown = args.PreviousLayer >= EntityVisibility.Layer.Known;
+            bool isKnown = args.Layer >= EntityVisibility.Layer.Known;
+            if (wasKnown != isKnown)
             {
                 if (colonizedStarSystem.State == StarSystemState.Colony)
                 {
@@ -809,7 +809,7 @@ public class DepartmentOfIntelligence : Agency
         IHackingService service2 = Cyrotor.Unity.Framework.Services.GetService<IHackingService>();
         global::Empire empire = base.Empire as global::Empire;
         ReadOnlyCollection<HackingOperation> empireHackingOperations = service2.GetEmpireHackingOperations(empire);
-        int num = 0;
+        int usedHackingSlotCount = 0;
         if (empireHackingOperations != null)
         {
             for (int i = 0; i < empireHackingOperations.Count; i++)
@@ -818,37 +818,37 @@ public class DepartmentOfIntelligence : Agency
                 // used slots.
                 if (!empireHackingOperations[i].IsTraceOperation)
                 {
-                    num++;
+                    usedHackingSlotCount++;
                 }
             }
         }
         // The slot maximum is a float simulation property truncated to int. A value such as 2.9
         // allows 2 operations.
-        int num2 = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
-        if (num >= num2)
+        int maxHackingOperationCount = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
+        if (usedHackingSlotCount >= maxHackingOperationCount)
         {
             return true;
         }
         Game game = Game.GetGame();
         Game.AssertNotNull(game);
-        List<IHackingOperationStart> list = new List<IHackingOperationStart>();
+        List<IHackingOperationStart> hackingOperationStarts = new List<IHackingOperationStart>();
         foreach (StarSystemNode node in game.Galaxy.StarSystemNodes)
         {
             IHackingOperationStart hackingOperationStart = service2.GetHackingOperationStart(empire, node);
             if (hackingOperationStart != null)
             {
-                list.Add(hackingOperationStart);
+                hackingOperationStarts.Add(hackingOperationStart);
             }
         }
         // With no possible starting point, no slot could be filled, so the player is not reminded.
-        if (list.Count == 0)
+        if (hackingOperationStarts.Count == 0)
         {
             return true;
         }
-        bool flag2 = false;
-        for (int j = 0; j < list.Count; j++)
+        bool hasHackableTarget = false;
+        for (int j = 0; j < hackingOperationStarts.Count; j++)
         {
-            IHackingOperationStart hackingOperationStart2 = list[j];
+            IHackingOperationStart hackingOperationStart2 = hackingOperationStarts[j];
             foreach (StarSystemNode node2 in game.Galaxy.StarSystemNodes)
             {
                 if (node2.Visibility[empire] < EntityVisibility.Layer.Known)
@@ -865,16 +865,16 @@ public class DepartmentOfIntelligence : Agency
                 // loops.
                 if (hackingOperationStart2.CanHack(hackingOperationTarget, true, false, default(GameEntityGUID), null) && service2.HackingOperationTargetHasAvailableOutcomes(hackingOperationStart2.Empire, hackingOperationTarget))
                 {
-                    flag2 = true;
+                    hasHackableTarget = true;
                     break;
                 }
             }
-            if (flag2)
+            if (hasHackableTarget)
             {
                 break;
             }
         }
-        if (!flag2)
+        if (!hasHackableTarget)
         {
             return true;
         }
