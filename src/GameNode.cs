@@ -320,8 +320,8 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         while (i < encounterEntityDefinitions.Count)
         {
             yield return encounterEntityDefinitions[i];
-            int num = i + 1;
-            i = num;
+            int nextIndex = i + 1;
+            i = nextIndex;
         }
     }
 
@@ -370,8 +370,8 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         while (i < encounterGlobalEffectDescriptors.Count)
         {
             yield return encounterGlobalEffectDescriptors[i];
-            int num = i + 1;
-            i = num;
+            int nextIndex = i + 1;
+            i = nextIndex;
         }
     }
 
@@ -407,8 +407,8 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         while (i < DockedEntities.Count)
         {
             yield return DockedEntities[i];
-            int num = i + 1;
-            i = num;
+            int nextIndex = i + 1;
+            i = nextIndex;
         }
     }
 
@@ -518,22 +518,22 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         }
 
         pastEncounters = serializer.SerializeElement("PastEncounters", pastEncounters);
-        uint num = versionProvider.GetVersionNumber();
+        uint saveVersion = versionProvider.GetVersionNumber();
         // Each nested check adds the fields that appeared in that save version: 1 added discovery
         // statuses, 2 wrecked motherships, 4 guarding data, 6 the displayed guarding empire.
         // Fields must be appended in this nested order to keep older saves readable.
-        if (num >= 1u)
+        if (saveVersion >= 1u)
         {
             DiscoveryStatuses = serializer.SerializeElement("DiscoveryStatuses", DiscoveryStatuses, "Status");
-            if (num >= 2u)
+            if (saveVersion >= 2u)
             {
                 serializer.SerializeElement("WreckedMotherships", wreckedMotherships);
-                if (num >= 4u)
+                if (saveVersion >= 4u)
                 {
                     guardingEmpireIndex = serializer.SerializeElement("GuardingEmpireIndex", guardingEmpireIndex);
                     GuardingEmpireFleetBlockadePower = serializer.SerializeElement("GuardingEmpireFleetBlockadePower",
                         GuardingEmpireFleetBlockadePower);
-                    if (num >= 6u)
+                    if (saveVersion >= 6u)
                     {
                         guardingDisplayedEmpireIndex = serializer.SerializeElement("GuardingDisplayedEmpireIndex",
                             guardingDisplayedEmpireIndex);
@@ -560,7 +560,7 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         // Mirrors the version split in GameNode_SerializeAttributes: up to version 4 the roots
         // were written inline, from version 5 they are one nested "Roots" element. Both methods
         // must agree on the threshold or old saves lose their roots.
-        if (num <= 4)
+        if (saveVersion <= 4)
         {
             // serialize roots
             Roots.SerializeElements(serializer, versionProvider);
@@ -573,14 +573,14 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
 
     protected virtual void SerializeVisibilityCondition(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
     {
-        uint num = versionProvider.GetVersionNumber();
-        if (num >= 3u)
+        uint saveVersion = versionProvider.GetVersionNumber();
+        if (saveVersion >= 3u)
         {
             // Writing the flag first lets the reader know whether a definition follows. When it is
             // false nothing more is read, and the definition keeps the value it already had.
-            bool flag = serializer.SerializeElement("HasVisibilityConditions",
+            bool hasVisibilityConditions = serializer.SerializeElement("HasVisibilityConditions",
                 NodeVisibilityConditionsDefinition != null);
-            if (flag)
+            if (hasVisibilityConditions)
             {
                 var element = new Cyrotor.Serialization.DatabaseElementSerializer<NodeVisibilityConditionsDefinition>(
                     NodeVisibilityConditionsDefinition,
@@ -1297,11 +1297,11 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         for (int i = 0; i < game.Empires.Length; i++)
         {
             Empire empire = game.Empires[i];
-            bool flag = PrerequisiteHelper.CheckPrerequisites(empire.SimulationObject,
+            bool meetsVisibilityConditions = PrerequisiteHelper.CheckPrerequisites(empire.SimulationObject,
                 (IPrerequisiteProvider)nodeVisibilityConditionsDefinition);
             // Every empire is checked against the node's visibility prerequisites. A node whose
             // definition is null keeps its current visibility.
-            Visibility.SetInvisible(i, !flag);
+            Visibility.SetInvisible(i, !meetsVisibilityConditions);
             VisibilityDirty = true;
         }
     }
@@ -1618,13 +1618,13 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         InitEncounterArenaSelectionVariationMaxRegistryKey();
         if (encounterArenaBackgroundVariationMaxRegistryKey != (StaticString)null)
         {
-            int num = 0;
+            int maxVariation = 0;
             if (Cyrotor.Unity.Runtime.Runtime.Registry.TryGetValue(encounterArenaBackgroundVariationMaxRegistryKey,
-                out num))
+                out maxVariation))
             {
-                // Unity's integer Random.Range excludes its upper bound, so num + 1 makes the
+                // Unity's integer Random.Range excludes its upper bound, so maxVariation + 1 makes the
                 // maximum itself possible. For example, a registry value of 3 gives 1, 2 or 3.
-                encounterArenaSelectionVariation = UnityEngine.Random.Range(1, num + 1);
+                encounterArenaSelectionVariation = UnityEngine.Random.Range(1, maxVariation + 1);
             }
             else
             {
@@ -1697,11 +1697,11 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
                 continue;
             }
 
-            float num = Cyrotor.Unity.Framework.GalaxyPosition.Distance(fleet.GalaxyPosition, GalaxyPosition);
+            float distanceToNode = Cyrotor.Unity.Framework.GalaxyPosition.Distance(fleet.GalaxyPosition, GalaxyPosition);
             // A hero's fleet earns discovery experience when its vision range plus the node's
             // radius of 2 is greater than the distance. For example, a vision of 5 reaches nodes
             // less than 7 away.
-            if (fleet.VisionRange + VisibilityRadius > num)
+            if (fleet.VisionRange + VisibilityRadius > distanceToNode)
             {
                 float fromFormula =
                     fleet.AssignedHero.GetExperienceFromFormula(Hero.ExperienceFormulas.NodeDiscovered, null);
@@ -1744,7 +1744,7 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
         var gameService = Services.GetService<IGameService>();
         Game.AssertNotNull(gameService);
         Empire[] empires = (gameService.Game as Game).Empires;
-        var array = new float[empires.Length];
+        var militaryPowerByEmpire = new float[empires.Length];
 
         var fleets = new List<Fleet>();
         for (int i = 0; i < empires.Length; i++)
@@ -1757,12 +1757,12 @@ public abstract class GameNode : IHackingOperationTarget, IEncounterEntityProvid
                 Fleet fleet = fleets[j];
                 // Each empire's entry is the sum of its defenders' power times their shown
                 // multiplier. For example, 100 at 1.5 plus 40 at 1.0 gives 190.
-                array[i] += fleet.MilitaryPower(SimulationProperties.Ship.MilitaryPower) *
+                militaryPowerByEmpire[i] += fleet.MilitaryPower(SimulationProperties.Ship.MilitaryPower) *
                             fleet.GetPropertyValue(SimulationProperties.Ship.ShownMilitaryPowerMultiplier);
             }
         }
 
-        return array;
+        return militaryPowerByEmpire;
     }
 
     public ulong[] GetOpperationBreaches()
