@@ -192,8 +192,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     // with no entry counts as zero.
     public bool HasEnoughPopulationForAssimilation(Cyrotor.StaticString affinity)
     {
-        int num = (PopulationsByAffinity.ContainsKey(affinity) ? PopulationsByAffinity[affinity].Count : 0);
-        return num >= AssimilationPopulationThreshold;
+        int affinityPopulationCount = (PopulationsByAffinity.ContainsKey(affinity) ? PopulationsByAffinity[affinity].Count : 0);
+        return affinityPopulationCount >= AssimilationPopulationThreshold;
     }
 
     private void AssimilatePopulation(Cyrotor.StaticString assimilatedAffinity)
@@ -206,26 +206,26 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Removes one unit of the affinity at a time from whichever system holds the most people,
         // re-sorting every pass, so the loss spreads across the empire. A fractional threshold
         // rounds up in effect: with 2.5, three units are removed (2.5, 1.5, 0.5 each still > 0).
-        for (float num = AssimilationPopulationThreshold; num > 0f; ) {
+        for (float unitsLeftToRemove = AssimilationPopulationThreshold; unitsLeftToRemove > 0f; ) {
             ColonizedStarSystem[] source = ColonizedStarSystems.OrderByDescending(starSystem => starSystem.PopulationCount).ToArray();
-            bool flag = false;
+            bool removedUnit = false;
             foreach (ColonizedStarSystem current in source) {
                 Population population = current.GetPopulationByAffinity(assimilatedAffinity);
                 if (population != null && population.Count > 0) {
                     TransferPopulationOnStarSystem(current, assimilatedAffinity, -1, true, null, false, null);
-                    num -= 1f;
-                    flag = true;
+                    unitsLeftToRemove -= 1f;
+                    removedUnit = true;
                     break;
                 }
             }
             // If no system still holds the affinity, forcing the counter negative ends the loop
             // instead of spinning forever; assimilation then goes ahead with fewer units removed
             // than the threshold asked for.
-            if (!flag) {
+            if (!removedUnit) {
                 Game.LogError("Can't find any star system with population {0}", new object[] {
                     assimilatedAffinity
                 });
-                num = -1f;
+                unitsLeftToRemove = -1f;
             }
         }
         // Recorded only after the units are removed; the Refresh calls below and the new threshold
@@ -301,13 +301,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     public int AllColonizedStarSystemsCount
     {
         get {
-            int num = 0;
+            int nonNullSystemCount = 0;
             foreach (ColonizedStarSystem current in AllColonizedStarSystems) {
                 if (current != null) {
-                    num++;
+                    nonNullSystemCount++;
                 }
             }
-            return num;
+            return nonNullSystemCount;
         }
     }
 
@@ -394,10 +394,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         hangarGUID = GameEntityGUID.Zero;
         propagandaGUID = GameEntityGUID.Zero;
         // A ghost request only reuses ghost systems, and a normal request only reuses normal ones.
-        bool flag = state == StarSystemState.Ghost;
+        bool isGhostRequest = state == StarSystemState.Ghost;
         foreach (ColonizedStarSystem current in this.colonizedStarSystemRepository.Target.GetValues(planet.StarSystemNode.NodePosition)) {
-            bool flag2 = current.State == StarSystemState.Ghost;
-            if (flag == flag2) {
+            bool isGhostSystem = current.State == StarSystemState.Ghost;
+            if (isGhostRequest == isGhostSystem) {
                 // The star system is reused only when this empire owns it, but a colonized-planet
                 // GUID may come from any matching system on the node.
                 if (current.Empire == this.empire) {
@@ -443,16 +443,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         SetHomeSystemNode(planet.StarSystemNode);
         if (CanColonize) {
             TransitingPopulation transitingPopulation = new TransitingPopulation(empire.Faction.MajorPopulationAffinity.Count, empire.Faction.MajorPopulationAffinity.Affinity, true);
-            TransitingPopulation[] array = null;
+            TransitingPopulation[] minorStartingPopulations = null;
             if (empire.Faction.MinorPopulationAffinities != null) {
-                array = new TransitingPopulation[empire.Faction.MinorPopulationAffinities.Length];
+                minorStartingPopulations = new TransitingPopulation[empire.Faction.MinorPopulationAffinities.Length];
                 for (int i = 0; i < empire.Faction.MinorPopulationAffinities.Length; i++) {
                     Faction.StartingPopulation startingPopulation = empire.Faction.MinorPopulationAffinities[i];
-                    array[i] = new TransitingPopulation(startingPopulation.Count, startingPopulation.Affinity, false);
+                    minorStartingPopulations[i] = new TransitingPopulation(startingPopulation.Count, startingPopulation.Affinity, false);
                 }
             }
             // Minor starting populations are passed as null when the faction defines none.
-            if (ColonizePlanetAndStarSystem(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, transitingPopulation, StarSystemState.Colony, array, context, true)) {
+            if (ColonizePlanetAndStarSystem(planet, colonizedStarSystemGUID, colonizedPlanetGUID, hangarGUID, transitingPopulation, StarSystemState.Colony, minorStartingPopulations, context, true)) {
                 HomeSystem.SetFullOwnership(true);
                 if (CanUseRoots()) {
                     SpaceRoots spaceRoots = planet.StarSystemNode.Roots;
@@ -494,15 +494,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         ExploitedStarSystem exploitedStarSystem = new ExploitedStarSystem(systemGuid, empire, node, mothership);
         InitializeColonizedStarSystem(exploitedStarSystem, hangarGUID);
-        int num = 0;
+        int planetGuidIndex = 0;
         // Planet GUIDs are used in order, one per free colonizable planet, and the loop stops once
         // they run out. Extra planets stay uncolonized, and unused GUIDs are ignored.
         for (int i = 0; i < node.Planets.Count; i++) {
             Planet planet = node.Planets[i];
             if (!planet.IsColonized && planet.IsColonizable(empire, null)) {
-                ColonizeExploitedStarSystemPlanet(planetsGUID[num], exploitedStarSystem, planet, mothership);
-                num++;
-                if (num == planetsGUID.Length) {
+                ColonizeExploitedStarSystemPlanet(planetsGUID[planetGuidIndex], exploitedStarSystem, planet, mothership);
+                planetGuidIndex++;
+                if (planetGuidIndex == planetsGUID.Length) {
                     break;
                 }
             }
@@ -535,27 +535,27 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Populations are copied from the owner, not moved, and unmovable populations are left out
         // of the count.
         if (populationOwner.PopulationCount > 0 && populationOwner.PopulationsByAffinity.Count > 0) {
-            List<TransitingPopulation> list = new List<TransitingPopulation>();
-            int num = 0;
+            List<TransitingPopulation> populationsToCopy = new List<TransitingPopulation>();
+            int movablePopulationCount = 0;
             foreach (System.Collections.Generic.KeyValuePair<Cyrotor.StaticString, Population> current in populationOwner.PopulationsByAffinity) {
                 if (!current.Value.IsUnmovable) {
-                    list.Add(new TransitingPopulation(current.Value.Affinity, current.Value.Count, false));
-                    num += current.Value.Count;
+                    populationsToCopy.Add(new TransitingPopulation(current.Value.Affinity, current.Value.Count, false));
+                    movablePopulationCount += current.Value.Count;
                 }
             }
             float maxPopulation = colonizedPlanet.MaxPopulation;
             // When the planet cannot hold everyone, each affinity is scaled by the same ratio and
             // rounded. Example: 10 and 6 onto a max of 8 gives a ratio of 0.5, so 5 and 3.
             // Rounding can make the total slightly over or under the maximum.
-            if (maxPopulation < (float)num) {
-                float num2 = maxPopulation / (float)num;
-                for (int i = 0; i < list.Count; i++) {
-                    int increment = Mathf.RoundToInt((float)list[i].Count * num2);
-                    exploitedStarSystem.AddPopulationOnPlanet(list[i].Affinity, increment, colonizedPlanet, false);
+            if (maxPopulation < (float)movablePopulationCount) {
+                float populationScale = maxPopulation / (float)movablePopulationCount;
+                for (int i = 0; i < populationsToCopy.Count; i++) {
+                    int increment = Mathf.RoundToInt((float)populationsToCopy[i].Count * populationScale);
+                    exploitedStarSystem.AddPopulationOnPlanet(populationsToCopy[i].Affinity, increment, colonizedPlanet, false);
                 }
             } else {
-                for (int j = 0; j < list.Count; j++) {
-                    exploitedStarSystem.AddPopulationOnPlanet(list[j].Affinity, list[j].Count, colonizedPlanet, false);
+                for (int j = 0; j < populationsToCopy.Count; j++) {
+                    exploitedStarSystem.AddPopulationOnPlanet(populationsToCopy[j].Affinity, populationsToCopy[j].Count, colonizedPlanet, false);
                 }
             }
             // Traitors are added only when the owner had population to copy, and before the
