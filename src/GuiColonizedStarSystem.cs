@@ -352,12 +352,12 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 	{
 		get
 		{
-			int num = 0;
+			int neighbourCount = 0;
 			foreach (GameNode current in this.ColonizedStarSystem.Node.GetNeighbours(Gui.PlayerEmpire))
 			{
-				num++;
+				neighbourCount++;
 			}
-			return num;
+			return neighbourCount;
 		}
 	}
 
@@ -365,12 +365,12 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 	{
 		get
 		{
-			int num = 0;
+			int neighbourCount = 0;
 			foreach (ColonizedStarSystem current in this.ColonizedStarSystem.GetNeighbours(Gui.PlayerEmpire))
 			{
-				num++;
+				neighbourCount++;
 			}
-			return num;
+			return neighbourCount;
 		}
 	}
 
@@ -427,10 +427,10 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 		{
 			DepartmentOfDefense agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
 			float troopTotalWeight = agency.GetTroopTotalWeight();
-			float num = (troopTotalWeight == 0f) ? 0f : (agency.GetTroopWeight(troopType) / troopTotalWeight);
+			float troopWeightShare = (troopTotalWeight == 0f) ? 0f : (agency.GetTroopWeight(troopType) / troopTotalWeight);
 			float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
 			float troopCost = agency.GetTroopCost(troopType);
-			return UnityEngine.Mathf.RoundToInt(num * propertyValue / troopCost);
+			return UnityEngine.Mathf.RoundToInt(troopWeightShare * propertyValue / troopCost);
 		}
 		return 0;
 	}
@@ -451,9 +451,9 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 		DepartmentOfDefense agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
 		Game.AssertNotNull(agency);
 		float troopTotalWeight = agency.GetTroopTotalWeight();
-		float num = (troopTotalWeight == 0f) ? 0f : (agency.GetTroopWeight(troopType) / troopTotalWeight);
+		float troopWeightShare = (troopTotalWeight == 0f) ? 0f : (agency.GetTroopWeight(troopType) / troopTotalWeight);
 		float troopCost = agency.GetTroopCost(troopType);
-		return UnityEngine.Mathf.RoundToInt(num * propertyValue / troopCost);
+		return UnityEngine.Mathf.RoundToInt(troopWeightShare * propertyValue / troopCost);
 	}
 
 	/// <summary>
@@ -472,16 +472,16 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 			if (this.departmentOfDefense.HasUnlockedTroopType(groundBattleTroopType, null))
 			{
 				ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(string.Format(GuiColonizedStarSystem.TroopLookupFormat, groundBattleTroopType.ToString()));
-				int num = this.GetTroopCount(groundBattleTroopType) + this.GetCitadelTroopCount(groundBattleTroopType);
+				int troopCount = this.GetTroopCount(groundBattleTroopType) + this.GetCitadelTroopCount(groundBattleTroopType);
 				// The leading-space format depends on the type index, not on whether something was
 				// already written. If type 0 is locked, the line therefore starts with a space.
 				if (i > 0)
 				{
-					this.line += string.Format(GuiColonizedStarSystem.TroopDisplayFormatSpace, extendedGuiElement.SymbolString, num.ToString());
+					this.line += string.Format(GuiColonizedStarSystem.TroopDisplayFormatSpace, extendedGuiElement.SymbolString, troopCount.ToString());
 				}
 				else
 				{
-					this.line += string.Format(GuiColonizedStarSystem.TroopDisplayFormat, extendedGuiElement.SymbolString, num.ToString());
+					this.line += string.Format(GuiColonizedStarSystem.TroopDisplayFormat, extendedGuiElement.SymbolString, troopCount.ToString());
 				}
 			}
 		}
@@ -497,18 +497,18 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 		// The formulas are tokenized once per wrapper and kept for later calls.
 		if (this.tradingLocalCurrentScoreFormula == null)
 		{
-			string value = Runtime.Registry.GetValue<string>("Gameplay/Empire/Agencies/DepartmentOfCommerce/TradingLocalCurrentScore");
-			this.tradingLocalCurrentScoreFormula = Interpreter.TokenizeToReversePolishNotation(value);
+			string currentScoreFormulaText = Runtime.Registry.GetValue<string>("Gameplay/Empire/Agencies/DepartmentOfCommerce/TradingLocalCurrentScore");
+			this.tradingLocalCurrentScoreFormula = Interpreter.TokenizeToReversePolishNotation(currentScoreFormulaText);
 		}
 		if (this.tradingLocalPotentialScoreFormula == null)
 		{
-			string value2 = Runtime.Registry.GetValue<string>("Gameplay/Empire/Agencies/DepartmentOfCommerce/TradingLocalPotentialScore");
-			this.tradingLocalPotentialScoreFormula = Interpreter.TokenizeToReversePolishNotation(value2);
+			string potentialScoreFormulaText = Runtime.Registry.GetValue<string>("Gameplay/Empire/Agencies/DepartmentOfCommerce/TradingLocalPotentialScore");
+			this.tradingLocalPotentialScoreFormula = Interpreter.TokenizeToReversePolishNotation(potentialScoreFormulaText);
 		}
 		if (this.tradingQualityScoreFormula == null)
 		{
-			string value3 = Runtime.Registry.GetValue<string>("Gameplay/Empire/Agencies/DepartmentOfCommerce/TradingQualityScore");
-			this.tradingQualityScoreFormula = Interpreter.TokenizeToReversePolishNotation(value3);
+			string qualityScoreFormulaText = Runtime.Registry.GetValue<string>("Gameplay/Empire/Agencies/DepartmentOfCommerce/TradingQualityScore");
+			this.tradingQualityScoreFormula = Interpreter.TokenizeToReversePolishNotation(qualityScoreFormulaText);
 		}
 		if (this.tradingQualityScoreRatings == null)
 		{
@@ -528,30 +528,30 @@ public class GuiColonizedStarSystem : GuiWrapper, IOwnershipProvider, ISystemDef
 		// The context is cleared so no registration from an earlier call leaks into the local
 		// formulas.
 		this.interpreterContext.Clear();
-		StaticString staticString = new StaticString("ColonizedStarSystem");
-		StaticString variableName = new StaticString("LocalScore");
-		StaticString variableName2 = new StaticString("NeighboursScore");
-		this.interpreterContext.Register(staticString, this.ColonizedStarSystem.SimulationObject);
-		float num = (float)Interpreter.Execute(this.tradingLocalCurrentScoreFormula, this.interpreterContext);
-		float num2 = (float)Interpreter.Execute(this.tradingLocalPotentialScoreFormula, this.interpreterContext);
-		float num3 = 0f;
-		float num4 = 0f;
-		foreach (ColonizedStarSystem current in this.ColonizedStarSystem.GetNeighbours(inspectedEmpire))
+		StaticString systemVariableName = new StaticString("ColonizedStarSystem");
+		StaticString localScoreVariableName = new StaticString("LocalScore");
+		StaticString neighboursScoreVariableName = new StaticString("NeighboursScore");
+		this.interpreterContext.Register(systemVariableName, this.ColonizedStarSystem.SimulationObject);
+		float localCurrentScore = (float)Interpreter.Execute(this.tradingLocalCurrentScoreFormula, this.interpreterContext);
+		float localPotentialScore = (float)Interpreter.Execute(this.tradingLocalPotentialScoreFormula, this.interpreterContext);
+		float neighboursCurrentScore = 0f;
+		float neighboursPotentialScore = 0f;
+		foreach (ColonizedStarSystem neighbourSystem in this.ColonizedStarSystem.GetNeighbours(inspectedEmpire))
 		{
 			// Cleared for each neighbour so the formula sees only that neighbour's simulation
 			// object.
 			this.interpreterContext.Clear();
-			this.interpreterContext.Register(staticString, current.SimulationObject);
-			num3 += (float)Interpreter.Execute(this.tradingLocalCurrentScoreFormula, this.interpreterContext);
-			num4 += (float)Interpreter.Execute(this.tradingLocalPotentialScoreFormula, this.interpreterContext);
+			this.interpreterContext.Register(systemVariableName, neighbourSystem.SimulationObject);
+			neighboursCurrentScore += (float)Interpreter.Execute(this.tradingLocalCurrentScoreFormula, this.interpreterContext);
+			neighboursPotentialScore += (float)Interpreter.Execute(this.tradingLocalPotentialScoreFormula, this.interpreterContext);
 		}
 		// The quality formula is run twice on the same context. The first run uses the current
 		// local and neighbour scores, and the second overwrites them with the potential scores.
-		this.interpreterContext.Register(variableName, num);
-		this.interpreterContext.Register(variableName2, num3);
+		this.interpreterContext.Register(localScoreVariableName, localCurrentScore);
+		this.interpreterContext.Register(neighboursScoreVariableName, neighboursCurrentScore);
 		currentScore = (float)Interpreter.Execute(this.tradingQualityScoreFormula, this.interpreterContext);
-		this.interpreterContext.Register(variableName, num2);
-		this.interpreterContext.Register(variableName2, num4);
+		this.interpreterContext.Register(localScoreVariableName, localPotentialScore);
+		this.interpreterContext.Register(neighboursScoreVariableName, neighboursPotentialScore);
 		potentialScore = (float)Interpreter.Execute(this.tradingQualityScoreFormula, this.interpreterContext);
 	}
 }
