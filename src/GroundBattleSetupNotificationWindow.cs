@@ -160,47 +160,47 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 		Gui.AssertNotNull(this.NotificationGroundBattleSetup);
 		base.LeftContenderPanel.SelectedPlayName = this.SelectedPlay;
 		base.RightContenderPanel.SelectedPlayName = this.SelectedPlay;
-		// num counts cards in table order, so it matches the slider index only while GetChildren
+		// cardIndex counts cards in table order, so it matches the slider index only while GetChildren
 		// returns cards in the order they were bound.
-		int num = 0;
+		int cardIndex = 0;
 		foreach (GroundBattlePlayCard current in this.GroundBattlePlayCardAccordionSlider.CardTable.GetChildren<GroundBattlePlayCard>(true))
 		{
 			if (current.PlayName == this.SelectedPlay)
 			{
-				this.GroundBattlePlayCardAccordionSlider.SelectSliderCard(num, true);
+				this.GroundBattlePlayCardAccordionSlider.SelectSliderCard(cardIndex, true);
 				break;
 			}
-			num++;
+			cardIndex++;
 		}
 		base.Refresh();
 		// Manpowers are rounded before being passed to the gauge, so both sides are shown as whole
 		// numbers.
-		float num2 = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[this.LeftEmpireManpowerIndex]);
-		float num3 = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[this.RightEmpireManpowerIndex]);
-		this.BattlePowerGauge.Refresh(num2, base.LeftEmpire.DefaultColor, num3, this.DisplayedRightEmpire.DefaultColor, 0.5f, false);
+		float leftManpower = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[this.LeftEmpireManpowerIndex]);
+		float rightManpower = Mathf.Round(this.GroundBattle.SpawnReport.OpponentInitManPowers[this.RightEmpireManpowerIndex]);
+		this.BattlePowerGauge.Refresh(leftManpower, base.LeftEmpire.DefaultColor, rightManpower, this.DisplayedRightEmpire.DefaultColor, 0.5f, false);
 		this.WatchBattleToggle.State = this.NotificationGroundBattleSetup.WatchBattle;
-		string text = string.Empty;
+		string systemName = string.Empty;
 		ColonizedStarSystem defenderColonizedStarSystem = this.GroundBattle.DefenderColonizedStarSystem;
 		if (defenderColonizedStarSystem != null)
 		{
-			text = defenderColonizedStarSystem.Node.LocalizedName;
+			systemName = defenderColonizedStarSystem.Node.LocalizedName;
 		}
 		this.BattleTitle.Text = Gui.Localize((!this.GroundBattle.HasBeenReplayed) ? "%NotificationGroundBattleSetupTitleFormat" : "%NotificationGroundBattleSetupTitleFormatReplayed", new object[]
 		{
-			text
+			systemName
 		});
 		this.RefreshReadyState(this.IsReady);
 		// Index 0 holds the attacker's multipliers and 1 the defender's, matching the
 		// AvailableStrategies layout.
 		int index = (!this.IsAttacker) ? 1 : 0;
-		float num4;
+		float improvementDestruction;
 		// A strategy missing from either dictionary leaves the out value at 0, so the labels show
 		// zero losses rather than failing.
-		this.GroundBattle.SpawnReport.OpponentAdditionalMultipliers[index].ImprovementsDestructionByStrategies.TryGetValue(this.SelectedPlay, out num4);
-		float num5;
-		this.GroundBattle.SpawnReport.OpponentAdditionalMultipliers[index].PopulationDestructionByStrategies.TryGetValue(this.SelectedPlay, out num5);
-		this.PopulationDeathLabel.Text = num5.ToString(0, true, true);
-		this.ConstructionDestroyedLabel.Text = num4.ToString(0, true, true);
+		this.GroundBattle.SpawnReport.OpponentAdditionalMultipliers[index].ImprovementsDestructionByStrategies.TryGetValue(this.SelectedPlay, out improvementDestruction);
+		float populationDestruction;
+		this.GroundBattle.SpawnReport.OpponentAdditionalMultipliers[index].PopulationDestructionByStrategies.TryGetValue(this.SelectedPlay, out populationDestruction);
+		this.PopulationDeathLabel.Text = populationDestruction.ToString(0, true, true);
+		this.ConstructionDestroyedLabel.Text = improvementDestruction.ToString(0, true, true);
 	}
 
 	protected override void OnMouseEnterTroopCell(TroopCell troopCell)
@@ -225,32 +225,32 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 	private void BindPlays()
 	{
 		this.availableStrategies.Clear();
-		int num = 0;
+		int selectedStrategyIndex = 0;
 		if (this.IsAttacker)
 		{
 			for (int i = 0; i < this.GroundBattle.SpawnReport.AvailableStrategies[0].Length; i++)
 			{
-				GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy = this.GroundBattle.SpawnReport.AvailableStrategies[0][i];
-				GuiGroundBattleStrategy guiGroundBattleStrategy = new GuiGroundBattleStrategy(groundBattleSpawnReportAvailableStrategy.Name, groundBattleSpawnReportAvailableStrategy.FailureFlags);
-				// If SelectedPlay is not found, num stays 0, so the first card is preselected.
-				if (!string.IsNullOrEmpty(this.SelectedPlay) && groundBattleSpawnReportAvailableStrategy.Name == this.SelectedPlay)
+				GroundBattleSpawnReportAvailableStrategy attackerAvailableStrategy = this.GroundBattle.SpawnReport.AvailableStrategies[0][i];
+				GuiGroundBattleStrategy attackerGuiStrategy = new GuiGroundBattleStrategy(attackerAvailableStrategy.Name, attackerAvailableStrategy.FailureFlags);
+				// If SelectedPlay is not found, selectedStrategyIndex stays 0, so the first card is preselected.
+				if (!string.IsNullOrEmpty(this.SelectedPlay) && attackerAvailableStrategy.Name == this.SelectedPlay)
 				{
-					num = this.availableStrategies.Count;
+					selectedStrategyIndex = this.availableStrategies.Count;
 				}
-				this.availableStrategies.Add(guiGroundBattleStrategy);
+				this.availableStrategies.Add(attackerGuiStrategy);
 			}
 		}
 		else if (this.IsDefender)
 		{
 			for (int j = 0; j < this.GroundBattle.SpawnReport.AvailableStrategies[1].Length; j++)
 			{
-				GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy2 = this.GroundBattle.SpawnReport.AvailableStrategies[1][j];
-				GuiGroundBattleStrategy guiGroundBattleStrategy2 = new GuiGroundBattleStrategy(groundBattleSpawnReportAvailableStrategy2.Name, groundBattleSpawnReportAvailableStrategy2.FailureFlags);
-				if (!string.IsNullOrEmpty(this.SelectedPlay) && groundBattleSpawnReportAvailableStrategy2.Name == this.SelectedPlay)
+				GroundBattleSpawnReportAvailableStrategy defenderAvailableStrategy = this.GroundBattle.SpawnReport.AvailableStrategies[1][j];
+				GuiGroundBattleStrategy defenderGuiStrategy = new GuiGroundBattleStrategy(defenderAvailableStrategy.Name, defenderAvailableStrategy.FailureFlags);
+				if (!string.IsNullOrEmpty(this.SelectedPlay) && defenderAvailableStrategy.Name == this.SelectedPlay)
 				{
-					num = this.availableStrategies.Count;
+					selectedStrategyIndex = this.availableStrategies.Count;
 				}
-				this.availableStrategies.Add(guiGroundBattleStrategy2);
+				this.availableStrategies.Add(defenderGuiStrategy);
 			}
 		}
 		else
@@ -258,21 +258,21 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 			Gui.LogError("Left Empire is neither the attacker nor the defender. Wtf ?");
 			return;
 		}
-		// Indexing at num assumes the list is not empty. An empty strategy list would throw here;
+		// Indexing at selectedStrategyIndex assumes the list is not empty. An empty strategy list would throw here;
 		// FindStrategy only asserts this.
-		if (((GuiGroundBattleStrategy)this.availableStrategies[num]).FailureInfos.Count > 0)
+		if (((GuiGroundBattleStrategy)this.availableStrategies[selectedStrategyIndex]).FailureInfos.Count > 0)
 		{
 			for (int k = 0; k < this.availableStrategies.Count; k++)
 			{
-				GuiGroundBattleStrategy guiGroundBattleStrategy3 = (GuiGroundBattleStrategy)this.availableStrategies[k];
-				if (k != num && guiGroundBattleStrategy3.FailureInfos.Count == 0)
+				GuiGroundBattleStrategy candidateStrategy = (GuiGroundBattleStrategy)this.availableStrategies[k];
+				if (k != selectedStrategyIndex && candidateStrategy.FailureInfos.Count == 0)
 				{
-					num = k;
+					selectedStrategyIndex = k;
 					break;
 				}
 			}
 		}
-		this.GroundBattlePlayCardAccordionSlider.Bind(this.availableStrategies, base.gameObject, num);
+		this.GroundBattlePlayCardAccordionSlider.Bind(this.availableStrategies, base.gameObject, selectedStrategyIndex);
 	}
 
 	/// <summary>
