@@ -53,15 +53,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Total number of terms across all options. Each option's term list is expected to be
 		// non-null.
-		int num = 0;
+		int totalTermCount = 0;
 		for (int i = 0; i < contract.Options.Count; i++)
 		{
 			global::Game.AssertNotNull(contract.Options[i].Terms);
-			num += contract.Options[i].Terms.Count;
+			totalTermCount += contract.Options[i].Terms.Count;
 		}
 		// An empty contract can only move to Inactive or Negotiation. Any other target state needs
 		// at least one term across all options.
-		if (order.DiplomaticContractNewState != DiplomaticContractState.Inactive && order.DiplomaticContractNewState != DiplomaticContractState.Negotiation && num == 0)
+		if (order.DiplomaticContractNewState != DiplomaticContractState.Inactive && order.DiplomaticContractNewState != DiplomaticContractState.Negotiation && totalTermCount == 0)
 		{
 			global::Game.LogWarning("The contract contains an empty option (state: {0}).", new object[]
 			{
@@ -92,8 +92,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			// Cost accumulators start at minus the points each side has already invested, so an
 			// empire is only checked for the part of the empire point cost it has not yet paid.
 			// For example, an investment of 10 against term costs totalling 25 leaves 15 to check.
-			float num2 = -contract.EmpireWhichProposesEmpirePointInvestment;
-			float num3 = -contract.EmpireWhichReceivesEmpirePointInvestment;
+			float proposerEmpirePointCost = -contract.EmpireWhichProposesEmpirePointInvestment;
+			float receiverEmpirePointCost = -contract.EmpireWhichReceivesEmpirePointInvestment;
 			for (int j = 0; j < contract.Options.Count; j++)
 			{
 				DiplomaticOption diplomaticOption = contract.Options[j];
@@ -110,9 +110,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 							if (!(diplomaticCost.ResourceName != DepartmentOfTheTreasury.Resources.EmpireEmpirePoint))
 							{
 								float valueFor = diplomaticCost.GetValueFor(contract.EmpireWhichProposes, diplomaticTerm);
-								num2 += valueFor;
+								proposerEmpirePointCost += valueFor;
 								float valueFor2 = diplomaticCost.GetValueFor(contract.EmpireWhichReceives, diplomaticTerm);
-								num3 += valueFor2;
+								receiverEmpirePointCost += valueFor2;
 							}
 						}
 					}
@@ -124,34 +124,34 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			// The transfer check takes the amount by reference and may adjust it, so the adjusted
 			// value is what the warning reports. The sign is flipped because the check expects the
 			// amount as a withdrawal.
-			float num4 = -num2;
-			if (!agency.IsTransferOfResourcePossible(contract.EmpireWhichProposes.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num4))
+			float withdrawalAmount = -proposerEmpirePointCost;
+			if (!agency.IsTransferOfResourcePossible(contract.EmpireWhichProposes.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref withdrawalAmount))
 			{
 				global::Game.LogWarning("Can't change the status of the diplomatic contract {0} to {1} because the empire which proposes can't afford the cost of {2} empire points.", new object[]
 				{
 					contract.GUID,
 					order.DiplomaticContractNewState,
-					num4
+					withdrawalAmount
 				});
 				return false;
 			}
 			agency = contract.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
 			global::Game.Assert(agency != null);
-			num4 = -num3;
-			if (!agency.IsTransferOfResourcePossible(contract.EmpireWhichReceives.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num4))
+			withdrawalAmount = -receiverEmpirePointCost;
+			if (!agency.IsTransferOfResourcePossible(contract.EmpireWhichReceives.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref withdrawalAmount))
 			{
 				global::Game.LogWarning("Can't change the status of the diplomatic contract {0} to {1} because the empire which receives can't afford the cost of {2} empire points.", new object[]
 				{
 					contract.GUID,
 					order.DiplomaticContractNewState,
-					num4
+					withdrawalAmount
 				});
 				return false;
 			}
 			// The costs worked out here travel with the order, so later processing charges exactly
 			// what was checked against both treasuries.
-			order.EmpireWhichProposesEmpirePointCost = num2;
-			order.EmpireWhichReceivesEmpirePointCost = num3;
+			order.EmpireWhichProposesEmpirePointCost = proposerEmpirePointCost;
+			order.EmpireWhichReceivesEmpirePointCost = receiverEmpirePointCost;
 		}
 		// Contracts proposed by direct signature skip the Proposed state and become Signed here.
 		// This happens after the cost check, so the cost is still worked out and checked for them.
@@ -189,7 +189,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			if (contract.GetPropositionMethod() == DiplomaticContract.PropositionMethod.Ultimatum)
 			{
-				int num5 = -1;
+				int signableOptionIndex = -1;
 				// The scan keeps the last signable option, so with several valid options the
 				// highest index wins. If none is valid, the option index stays as it was and the
 				// final transition check below rejects the order.
@@ -197,17 +197,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				{
 					if (contract.IsTransitionPossible(DiplomaticContractState.Signed, l))
 					{
-						num5 = l;
+						signableOptionIndex = l;
 					}
 				}
-				if (num5 >= 0)
+				if (signableOptionIndex >= 0)
 				{
 					global::Game.LogWarning("Ultimatum will be signed with option {0} instead of option {1} which is not valid.", new object[]
 					{
-						num5,
+						signableOptionIndex,
 						order.OptionIndex
 					});
-					order.OptionIndex = num5;
+					order.OptionIndex = signableOptionIndex;
 				}
 			}
 			else if (contract.IsTransitionPossible(DiplomaticContractState.Ignored, 0))
