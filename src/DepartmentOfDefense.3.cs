@@ -115,8 +115,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             // Only the last destruction, at index ShipDesigns.Length, passes false as the final
             // argument; every earlier one passes true. With 5 ships and 3 designs, ship 4 gets
             // true and ship 3 gets false.
-            bool flag = j == order.ShipDesigns.Length;
-            agency.DestroyShip(fleet.Ships[j], true, true, true, -1, !flag);
+            bool isLastRemoval = j == order.ShipDesigns.Length;
+            agency.DestroyShip(fleet.Ships[j], true, true, true, -1, !isLastRemoval);
         }
         fleet.EmpireStateAtCreation = order.State;
         fleet.Refresh(false);
@@ -139,7 +139,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             });
             return false;
         }
-        List<RetrofitCost> list = new List<RetrofitCost>();
+        List<RetrofitCost> totalRetrofitCosts = new List<RetrofitCost>();
         for (int i = 0; i < order.ShipsToRetrofit.Count; i++)
         {
             OrderRetrofitShips.ShipRetrofitData shipRetrofitData = order.ShipsToRetrofit[i];
@@ -189,7 +189,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 // appears in between.
                 order.ShipsToRetrofit[i] = new OrderRetrofitShips.ShipRetrofitData(order.ShipsToRetrofit[i].ShipGUID, latestShipDesignOfModel.GUID);
                 List<RetrofitCost> retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(this.empire, ship, latestShipDesignOfModel);
-                RetrofitCost.Combine(ref list, retrofitCosts);
+                RetrofitCost.Combine(ref totalRetrofitCosts, retrofitCosts);
             }
         }
         // The list can become empty after the up-to-date ships are removed, even though it was not
@@ -209,13 +209,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // with the combined costs attached.
         if (agency != null)
         {
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < totalRetrofitCosts.Count; j++)
             {
-                RetrofitCost retrofitCost = list[j];
+                RetrofitCost retrofitCost = totalRetrofitCosts[j];
                 // Costs are checked as negative transfers, so a cost of 30 tests whether 30 can be
                 // removed from the stock. Each combined resource is checked separately.
-                float num = -retrofitCost.Value;
-                if (!agency.IsTransferOfResourcePossible(this.empire.SimulationObject, retrofitCost.ResourceName, ref num))
+                float withdrawalAmount = -retrofitCost.Value;
+                if (!agency.IsTransferOfResourcePossible(this.empire.SimulationObject, retrofitCost.ResourceName, ref withdrawalAmount))
                 {
                     Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford costs", new object[]
                     {
@@ -228,7 +228,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         // The combined costs are stored on the order so the processor charges exactly what was
         // checked here.
-        order.RetrofitCosts = list;
+        order.RetrofitCosts = totalRetrofitCosts;
         return true;
     }
 
@@ -246,8 +246,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             for (int i = 0; i < order.RetrofitCosts.Count; i++)
             {
                 RetrofitCost retrofitCost = order.RetrofitCosts[i];
-                float num = -retrofitCost.Value;
-                if (!agency.TryTransferResources(this.empire, retrofitCost.ResourceName, num))
+                float withdrawalAmount = -retrofitCost.Value;
+                if (!agency.TryTransferResources(this.empire, retrofitCost.ResourceName, withdrawalAmount))
                 {
                     Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", new object[]
                     {
@@ -289,16 +289,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             ship.RetrofitShipDesign(shipDesign);
             // A retrofitted ship loses its remaining movement for the turn.
             ship.SetPropertyBaseValue(SimulationProperties.Ship.Movement, 0f);
-            float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-            float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+            float manpowerStock = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+            float maxManpower = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
             // If the new design holds less crew, the excess above the new maximum returns to the
             // empire pool. For example, a stock of 120 against a maximum of 100 gives back 20.
-            if (propertyValue > propertyValue2)
+            if (manpowerStock > maxManpower)
             {
-                ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, propertyValue2);
+                ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, maxManpower);
                 if (agency != null)
                 {
-                    agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, propertyValue - propertyValue2);
+                    agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, manpowerStock - maxManpower);
                 }
             }
             ship.Refresh(true);
@@ -330,7 +330,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             });
             return false;
         }
-        float num = 0f;
+        float dustAmount = 0f;
         for (int i = 0; i < order.ShipsGUID.Length; i++)
         {
             IGameEntity gameEntity;
@@ -399,10 +399,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             {
                 // The dust refund is fixed at validation time from each ship's scrap value. The
                 // processor pays this stored amount rather than recomputing it.
-                num += DepartmentOfTheTreasury.GetScrapValue(this.empire, ship);
+                dustAmount += DepartmentOfTheTreasury.GetScrapValue(this.empire, ship);
             }
         }
-        order.DustAmount = num;
+        order.DustAmount = dustAmount;
         return true;
     }
 
@@ -426,40 +426,40 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         // Counts the ships to scrap in each garrison. This lets the loop below spot the last ship
         // removed from each garrison.
-        Dictionary<GameEntityGUID, int> dictionary = new Dictionary<GameEntityGUID, int>();
+        Dictionary<GameEntityGUID, int> scrappedCountByGarrison = new Dictionary<GameEntityGUID, int>();
         for (int j = 0; j < ships.Count; j++)
         {
-            Ship ship2 = ships[j];
-            if (ship2.Garrison != null)
+            Ship countedShip = ships[j];
+            if (countedShip.Garrison != null)
             {
-                if (!dictionary.ContainsKey(ship2.Garrison.GUID))
+                if (!scrappedCountByGarrison.ContainsKey(countedShip.Garrison.GUID))
                 {
-                    dictionary.Add(ship2.Garrison.GUID, 0);
+                    scrappedCountByGarrison.Add(countedShip.Garrison.GUID, 0);
                 }
-                dictionary[ship2.Garrison.GUID]++;
+                scrappedCountByGarrison[countedShip.Garrison.GUID]++;
             }
         }
         DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
         Game.AssertNotNull(agency);
         IEventService eventService = Services.GetService<IEventService>();
-        float num = 0f;
+        float scrappedManpower = 0f;
         for (int k = 0; k < ships.Count; k++)
         {
-            Ship ship3 = ships[k];
+            Ship scrappedShip = ships[k];
             // Crew is summed before the ship is destroyed, since the ship's properties are read
             // here.
-            num += ship3.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+            scrappedManpower += scrappedShip.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
             // A ship with no garrison was not counted above, so it is skipped here.
-            if (ship3.Garrison != null)
+            if (scrappedShip.Garrison != null)
             {
-                dictionary[ship3.Garrison.GUID]--;
+                scrappedCountByGarrison[scrappedShip.Garrison.GUID]--;
             }
             // The final argument to DestroyShip is true for every ship except the last one removed
             // from its garrison. For a garrison losing 3 ships, the first two pass true and the
             // third passes false.
-            bool flag = ship3.Garrison == null || dictionary[ship3.Garrison.GUID] == 0;
-            eventService.Notify(new EventShipScrapped(this.empire, ship3));
-            this.DestroyShip(ship3, true, true, true, -1, !flag);
+            bool isLastRemoval = scrappedShip.Garrison == null || scrappedCountByGarrison[scrappedShip.Garrison.GUID] == 0;
+            eventService.Notify(new EventShipScrapped(this.empire, scrappedShip));
+            this.DestroyShip(scrappedShip, true, true, true, -1, !isLastRemoval);
         }
         if (order.RefundDust && order.DustAmount != 0f)
         {
@@ -467,9 +467,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         // Crew is refunded only when the sum is positive, so scrapping uncrewed ships makes no
         // transfer.
-        if (order.RefundManpower && num > 0f)
+        if (order.RefundManpower && scrappedManpower > 0f)
         {
-            agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, num);
+            agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, scrappedManpower);
         }
         yield break;
     }
@@ -604,18 +604,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             }
             int num = 0;
             int num2 = 0;
-            List<ResourceStock> list = new List<ResourceStock>();
+            List<ResourceStock> loot = new List<ResourceStock>();
             // The time limit is zeroed before the effects are applied, so the battle no longer
             // waits on a choice.
             gameEntity.OutcomeTimeLimit = 0.0;
-            groundBattleOutcomeDefinition.ClientApplyEffects(gameEntity, ref num, ref num2, list);
+            groundBattleOutcomeDefinition.ClientApplyEffects(gameEntity, ref num, ref num2, loot);
             this.pendingGroundBattleOutcomes.Remove(order.GroundBattleGUID);
             IEventService service2 = Services.GetService<IEventService>();
             Game.AssertNotNull(service2);
             // Two events carry the same data with the empires swapped, so each empire receives a
             // notification that names itself first.
-            service2.Notify(new EventGroundBattleOutcomeApplied(gameEntity.AttackerEmpire, gameEntity.DefenderEmpire, gameEntity, groundBattleOutcomeDefinition, num, num2, list.ToArray()));
-            service2.Notify(new EventGroundBattleOutcomeApplied(gameEntity.DefenderEmpire, gameEntity.AttackerEmpire, gameEntity, groundBattleOutcomeDefinition, num, num2, list.ToArray()));
+            service2.Notify(new EventGroundBattleOutcomeApplied(gameEntity.AttackerEmpire, gameEntity.DefenderEmpire, gameEntity, groundBattleOutcomeDefinition, num, num2, loot.ToArray()));
+            service2.Notify(new EventGroundBattleOutcomeApplied(gameEntity.DefenderEmpire, gameEntity.AttackerEmpire, gameEntity, groundBattleOutcomeDefinition, num, num2, loot.ToArray()));
             colonizedStarSystem.IsWaitingForGroundBattleOutcome = false;
         }
         else
