@@ -56,7 +56,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         get
         {
-            float num = 0f;
+            float defensiveMilitaryPower = 0f;
             foreach (Fleet dockedEntity in this.Node.DockedEntities)
             {
                 if (dockedEntity.IsDestroyed)
@@ -79,7 +79,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 // Alliance is read from the fleet's displayed empire, not its real one.
                 if (dockedEntity.Empire.Index == this.empire.Index)
                 {
-                    num += dockedEntity.MilitaryPower(SimulationProperties.Ship.DefensiveMilitaryPower);
+                    defensiveMilitaryPower += dockedEntity.MilitaryPower(SimulationProperties.Ship.DefensiveMilitaryPower);
                     continue;
                 }
                 DepartmentOfForeignAffairs agency = dockedEntity.DisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
@@ -89,10 +89,10 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 }
                 if (agency.GetDiplomaticRelation(this.empire).HasAbility(DiplomaticAbilityDefinition.Names.Alliance))
                 {
-                    num += dockedEntity.MilitaryPower(SimulationProperties.Ship.DefensiveMilitaryPower);
+                    defensiveMilitaryPower += dockedEntity.MilitaryPower(SimulationProperties.Ship.DefensiveMilitaryPower);
                 }
             }
-            return num;
+            return defensiveMilitaryPower;
         }
     }
 
@@ -232,18 +232,18 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             // main system. The list order therefore decides which system that is.
             if (this.departmentOfTheInterior.ColonizedStarSystems.Count > 0)
             {
-                bool flag = false;
+                bool ownerHasHomeSystem = false;
                 for (int i = 0; i < this.departmentOfTheInterior.ColonizedStarSystems.Count; i++)
                 {
                     if (this.departmentOfTheInterior.ColonizedStarSystems[i].IsHomeSystemOfCurrentOwner)
                     {
-                        flag = true;
+                        ownerHasHomeSystem = true;
                         break;
                     }
                 }
                 // The home-system scan only decides whether this fallback applies. The current
                 // system was already checked by IsHomeSystemOfCurrentOwner.
-                if (!flag && this.departmentOfTheInterior.ColonizedStarSystems[0].GUID == this.GUID)
+                if (!ownerHasHomeSystem && this.departmentOfTheInterior.ColonizedStarSystems[0].GUID == this.GUID)
                 {
                     return true;
                 }
@@ -508,16 +508,16 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             // improvement list must clear cachedAllImprovements.
             if (this.cachedAllImprovements == null)
             {
-                List<Improvement> list = new List<Improvement>();
+                List<Improvement> mergedImprovements = new List<Improvement>();
                 for (int i = 0; i < this.starSystemImprovements.Count; i++)
                 {
-                    list.Add(this.starSystemImprovements[i]);
+                    mergedImprovements.Add(this.starSystemImprovements[i]);
                 }
                 for (int j = 0; j < this.recipeImprovements.Count; j++)
                 {
-                    list.Add(this.recipeImprovements[j]);
+                    mergedImprovements.Add(this.recipeImprovements[j]);
                 }
-                this.cachedAllImprovements = list.AsReadOnly();
+                this.cachedAllImprovements = mergedImprovements.AsReadOnly();
             }
             return this.cachedAllImprovements;
         }
@@ -671,12 +671,12 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             Game.LogError("State should not be 'None' at this point.");
             return;
         }
-        StarSystemState state2 = this.State;
+        StarSystemState previousState = this.State;
         // The transition flags are taken before State is overwritten, because each one compares
         // the old state with the new one.
-        bool flag = this.State != StarSystemState.Colony && state == StarSystemState.Colony;
-        bool flag2 = this.State == StarSystemState.Colony && state != StarSystemState.Colony;
-        bool flag3 = this.State == StarSystemState.Outpost && state == StarSystemState.Colony;
+        bool becomesColony = this.State != StarSystemState.Colony && state == StarSystemState.Colony;
+        bool stopsBeingColony = this.State == StarSystemState.Colony && state != StarSystemState.Colony;
+        bool outpostBecomesColony = this.State == StarSystemState.Outpost && state == StarSystemState.Colony;
         // Full ownership is turned off before the state changes, and only when an outpost becomes
         // a colony.
         if (state == StarSystemState.Colony && this.State == StarSystemState.Outpost)
@@ -708,8 +708,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         }
         // Listeners are notified before the colony and no-longer-colony hooks run, so they see the
         // new State but not the results of those hooks.
-        this.NotifyStarSystemStateChanged(state2, state);
-        if (flag3)
+        this.NotifyStarSystemStateChanged(previousState, state);
+        if (outpostBecomesColony)
         {
             this.SetColonyWhichProvidesGrowthViaMigration(null);
             this.UpdateMaximumPopulationGrowthStock();
@@ -717,11 +717,11 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             service.Notify(new EventOutpostTurnedToColony(this.empire, this));
             service.Notify(new EventColonyEstablished(this.empire, this));
         }
-        if (flag)
+        if (becomesColony)
         {
             this.OnSystemStateSetToColony();
         }
-        if (flag2)
+        if (stopsBeingColony)
         {
             this.OnSystemStateSetToNoLongerColony();
         }
@@ -1256,7 +1256,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         // Rank is the count of other known colonies with a strictly higher GlobalScore, so 0 means
         // best and ties share a rank. Example: known scores 50, 80, 80 against this system's 70
         // give rank 2.
-        int num = 0;
+        int scoreRank = 0;
         foreach (ColonizedStarSystem colonizedStarSystem in agency.GetKnownColonizedStarSystems())
         {
             if (colonizedStarSystem != this)
@@ -1265,12 +1265,12 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
                 {
                     if (colonizedStarSystem.GlobalScore > this.GlobalScore)
                     {
-                        num++;
+                        scoreRank++;
                     }
                 }
             }
         }
-        this.scoreRankPerEmpireIndex[empireIndex] = num;
+        this.scoreRankPerEmpireIndex[empireIndex] = scoreRank;
     }
 
     public override string ToString()
@@ -1285,8 +1285,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         for (int i = this.StarSystemImprovements.Count - 1; i >= 0; i--)
         {
             StarSystemImprovement improvement = this.StarSystemImprovements[i];
-            bool flag = !improvement.IsEternal;
-            this.RemoveStarSystemImprovement(improvement, flag);
+            bool eraseImprovement = !improvement.IsEternal;
+            this.RemoveStarSystemImprovement(improvement, eraseImprovement);
         }
     }
 
