@@ -466,18 +466,18 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
             this.automatedDockingSlots[n].RefreshVisual();
         }
 
-        for (int num2 = 0; num2 < this.activeDockingSlots.Count; num2++)
+        for (int activeSlotIndex = 0; activeSlotIndex < this.activeDockingSlots.Count; activeSlotIndex++)
         {
-            this.RefreshDockingSlotPosition(this.activeDockingSlots[num2], num2);
+            this.RefreshDockingSlotPosition(this.activeDockingSlots[activeSlotIndex], activeSlotIndex);
         }
 
         // Automated slots that cannot share an angle with their empire's regular slot take the
         // next free angle after the regular slots. With 3 regular slots, the first such automated
         // slot gets index 3 (108 degrees), the next 4.
-        int num3 = this.activeDockingSlots.Count;
-        for (int num4 = 0; num4 < this.automatedDockingSlots.Count; num4++)
+        int nextAdditionalSlotIndex = this.activeDockingSlots.Count;
+        for (int automatedSlotIndex = 0; automatedSlotIndex < this.automatedDockingSlots.Count; automatedSlotIndex++)
         {
-            this.RefreshAutomatedDockingSlotPosition(this.automatedDockingSlots[num4], ref num3);
+            this.RefreshAutomatedDockingSlotPosition(this.automatedDockingSlots[automatedSlotIndex], ref nextAdditionalSlotIndex);
         }
 
         // Visibility comes after positioning, and the mothership slot comes last, so it can add
@@ -684,23 +684,23 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
         // takes its own angle and uses up one index.
         DockingSlotCursorTarget dockingSlotByEmpire = this.GetDockingSlotByEmpire(automatedDockingSlot.Empire, false, false);
         float y = 0f;
-        float num = -4f;
+        float forwardDelta = -4f;
         // activeInHierarchy is read here, and RefreshSlotsVisibility runs only after this, so the
         // check sees what the previous pass left active.
         if (dockingSlotByEmpire != null && dockingSlotByEmpire.gameObject.activeInHierarchy)
         {
-            num = FleetDockingController_DiplomaticState.AutomatedFleetSlotForwardDelta;
+            forwardDelta = FleetDockingController_DiplomaticState.AutomatedFleetSlotForwardDelta;
             y = dockingSlotByEmpire.transform.eulerAngles.y;
         }
         else
         {
-            num = FleetDockingController_DiplomaticState.SlotForwardDelta;
+            forwardDelta = FleetDockingController_DiplomaticState.SlotForwardDelta;
             y = (float)(36 * additionalSlotIndex);
             additionalSlotIndex++;
         }
 
         automatedDockingSlot.transform.eulerAngles = new Vector3(0f, y, 0f);
-        automatedDockingSlot.transform.localPosition = automatedDockingSlot.transform.forward * num;
+        automatedDockingSlot.transform.localPosition = automatedDockingSlot.transform.forward * forwardDelta;
         IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
         Gui.AssertNotNull(service);
         service.NotifyPositionChanged(automatedDockingSlot);
@@ -715,20 +715,20 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
         for (int i = 0; i < this.activeDockingSlots.Count; i++)
         {
             DockingSlotCursorTarget dockingSlotCursorTarget = this.activeDockingSlots[i];
-            bool flag = dockingSlotCursorTarget.HasAnyVisibleGalaxyFleets(owner);
-            bool flag2 = dockingSlotCursorTarget.HasAnyGalaxyFleetToDisplay(owner);
+            bool hasVisibleFleets = dockingSlotCursorTarget.HasAnyVisibleGalaxyFleets(owner);
+            bool hasFleetsToDisplay = dockingSlotCursorTarget.HasAnyGalaxyFleetToDisplay(owner);
             // A slot is shown when the node is Visible and there is something to display, or
             // whenever it holds a fleet the active empire can see. Such a fleet also keeps its
             // fleets shown below Surveyed.
-            dockingSlotCursorTarget.SetVisible(visible && flag2 || flag, galaxyFleetsVisible || flag);
+            dockingSlotCursorTarget.SetVisible(visible && hasFleetsToDisplay || hasVisibleFleets, galaxyFleetsVisible || hasVisibleFleets);
         }
 
         for (int j = 0; j < this.automatedDockingSlots.Count; j++)
         {
             DockingSlotCursorTarget dockingSlotCursorTarget2 = this.automatedDockingSlots[j];
-            bool flag3 = dockingSlotCursorTarget2.HasAnyVisibleGalaxyFleets(owner);
-            bool flag4 = dockingSlotCursorTarget2.HasAnyGalaxyFleetToDisplay(owner);
-            dockingSlotCursorTarget2.SetVisible(visible && flag4 || flag3, galaxyFleetsVisible || flag3);
+            bool hasVisibleAutomatedFleets = dockingSlotCursorTarget2.HasAnyVisibleGalaxyFleets(owner);
+            bool hasAutomatedFleetsToDisplay = dockingSlotCursorTarget2.HasAnyGalaxyFleetToDisplay(owner);
+            dockingSlotCursorTarget2.SetVisible(visible && hasAutomatedFleetsToDisplay || hasVisibleAutomatedFleets, galaxyFleetsVisible || hasVisibleAutomatedFleets);
         }
     }
 
@@ -789,11 +789,11 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
     private void SelectDockingSlotCursorTarget(DockingSlotCursorTarget dockingSlot)
     {
-        List<GalaxyGarrison> list = dockingSlot.GalaxyFleets.Select((GalaxyFleet garrison) => garrison).ToList<GalaxyGarrison>();
+        List<GalaxyGarrison> selectedGarrisons = dockingSlot.GalaxyFleets.Select((GalaxyFleet garrison) => garrison).ToList<GalaxyGarrison>();
         Mothership mothership = null;
-        if (list.Count > 0)
+        if (selectedGarrisons.Count > 0)
         {
-            Fleet fleet = list[0].Garrison as Fleet;
+            Fleet fleet = selectedGarrisons[0].Garrison as Fleet;
             Game.AssertNotNull(fleet);
             mothership = Mothership.GetMothershipInFleet(fleet);
         }
@@ -811,7 +811,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
                 if (service.TryGetValue(hangar.GUID, out gameObject))
                 {
                     GalaxyHangar galaxyHangar = gameObject.GetComponent<GalaxyHangar>();
-                    list.Add(galaxyHangar);
+                    selectedGarrisons.Add(galaxyHangar);
                 }
             }
         }
@@ -821,7 +821,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
         {
             service2.ChangeCursor(typeof(DockingGalaxyGarrisonCursor), new object[]
             {
-                list,
+                selectedGarrisons,
                 dockingSlot,
                 this.Dock
             });
@@ -909,7 +909,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
         this.UpdateHangarVisibilityIFN(node, empire, e.Action);
         GalaxyFleet galaxyFleet = GalaxyEntity.GetGalaxyEntity(fleet) as GalaxyFleet;
-        bool flag = Gui.GuiGameWindowService.CurrentGalaxyViewLevel is GalaxyViewLevel_GalaxyOverview;
+        bool isGalaxyOverview = Gui.GuiGameWindowService.CurrentGalaxyViewLevel is GalaxyViewLevel_GalaxyOverview;
         // A followed fleet that leaves and still exists stays selected on its own. An arriving
         // fleet that is already selected, seen in galaxy overview, moves the selection to its
         // slot. In any other case selection may switch between slot and hangar.
@@ -917,7 +917,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
         {
             this.SelectLeavingFleet(galaxyFleet);
         }
-        else if (galaxyFleet != null && galaxyFleet.CursorTarget.Selected && e.Action == CollectionChangeAction.Add && flag)
+        else if (galaxyFleet != null && galaxyFleet.CursorTarget.Selected && e.Action == CollectionChangeAction.Add && isGalaxyOverview)
         {
             this.SelectArrivingFleet(galaxyFleet);
         }
