@@ -57,9 +57,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		colonizedStarSystem.SetState(StarSystemState.Lost);
 		// Planets are walked in reverse because Decolonize may remove entries from
 		// PlanetsColonized.
-		for (int num = colonizedStarSystem.PlanetsColonized.Count - 1; num >= 0; num--)
+		for (int colonizedPlanetIndex = colonizedStarSystem.PlanetsColonized.Count - 1; colonizedPlanetIndex >= 0; colonizedPlanetIndex--)
 		{
-			ColonizedPlanet colonizedPlanet = colonizedStarSystem.PlanetsColonized[num];
+			ColonizedPlanet colonizedPlanet = colonizedStarSystem.PlanetsColonized[colonizedPlanetIndex];
 			colonizedPlanet.Decolonize();
 		}
 		if (!(colonizedStarSystem is ExploitedStarSystem))
@@ -107,9 +107,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		colonizedStarSystem.Node.NotifyColonizationChanged();
 		// This runs in reverse because planets can be removed from PlanetsColonized inside the
 		// loop.
-		for (int num = colonizedStarSystem.PlanetsColonized.Count - 1; num >= 0; num--)
+		for (int colonizedPlanetIndex = colonizedStarSystem.PlanetsColonized.Count - 1; colonizedPlanetIndex >= 0; colonizedPlanetIndex--)
 		{
-			ColonizedPlanet colonizedPlanet = colonizedStarSystem.PlanetsColonized[num];
+			ColonizedPlanet colonizedPlanet = colonizedStarSystem.PlanetsColonized[colonizedPlanetIndex];
 			if (colonizedPlanet.Planet.IsColonized)
 			{
 				gameEntityRepository.Target.Unregister(colonizedPlanet);
@@ -183,22 +183,22 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			return;
 		}
-		string text = (string)colonizedPlanet.Planet.Type;
-		ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(text);
+		string planetTypeName = (string)colonizedPlanet.Planet.Type;
+		ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(planetTypeName);
 		if (extendedGuiElement == null)
 		{
-			Data.LogError("Missing gui element for planet type {0}", new object[1] { text });
+			Data.LogError("Missing gui element for planet type {0}", new object[1] { planetTypeName });
 			return;
 		}
 		if (extendedGuiElement.Movies == null)
 		{
 			return;
 		}
-		string text2 = Path.Combine(UnityEngine.Application.streamingAssetsPath, extendedGuiElement.Movies[Gui.MovieType.Default]);
+		string moviePath = Path.Combine(UnityEngine.Application.streamingAssetsPath, extendedGuiElement.Movies[Gui.MovieType.Default]);
 		ColonizationCutsceneModalWindow window = Gui.GuiService.GetWindow<ColonizationCutsceneModalWindow>();
-		if (null != window && File.Exists(text2))
+		if (null != window && File.Exists(moviePath))
 		{
-			Diagnostics.Log("Playing colonization video '{0}'...", new object[1] { text2 });
+			Diagnostics.Log("Playing colonization video '{0}'...", new object[1] { moviePath });
 			if (window != null)
 			{
 				IMouseCursorService service3 = Services.GetService<IMouseCursorService>();
@@ -209,7 +209,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 					service3.AddKey("Video");
 				}
 				window.Bind(colonizedPlanet.Planet);
-				window.ShowWindow(text2, CutsceneModalWindow.RemoveCursorKeyVideo, isModal: true);
+				window.ShowWindow(moviePath, CutsceneModalWindow.RemoveCursorKeyVideo, isModal: true);
 				MinorFactionDiplomacyModalWindow window2 = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>();
 				window2.RemoveFromModalWindowsStack();
 			}
@@ -325,13 +325,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		targetNode.CopyPlanetsFromOtherSystem(oldSystem.Node, newPlanetsGUIDs);
 		SpecialNode specialNode = oldSystem.Node as SpecialNode;
 		Game.AssertNotNull(specialNode);
-		List<SimulationDescriptor> list = new List<SimulationDescriptor>();
-		specialNode.SimulationObject.FillDescriptorListFromType("HomeSystem", ref list);
-		specialNode.SimulationObject.FillDescriptorListFromType("MajorHomeSystem", ref list);
-		for (int j = 0; j < list.Count; j++)
+		List<SimulationDescriptor> homeSystemDescriptors = new List<SimulationDescriptor>();
+		specialNode.SimulationObject.FillDescriptorListFromType("HomeSystem", ref homeSystemDescriptors);
+		specialNode.SimulationObject.FillDescriptorListFromType("MajorHomeSystem", ref homeSystemDescriptors);
+		for (int j = 0; j < homeSystemDescriptors.Count; j++)
 		{
-			targetNode.SimulationObject.AddDescriptor(list[j]);
-			specialNode.SimulationObject.RemoveDescriptor(list[j]);
+			targetNode.SimulationObject.AddDescriptor(homeSystemDescriptors[j]);
+			specialNode.SimulationObject.RemoveDescriptor(homeSystemDescriptors[j]);
 		}
 		targetNode.HomeSystemEmpireIndex = specialNode.HomeSystemEmpireIndex;
 		specialNode.HomeSystemEmpireIndex = -1;
@@ -342,15 +342,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		Game.AssertNotNull(service2);
 		// The values are copied into a new list because RemoveColonizedStarSystemAndPlanets may
 		// change the repository while the loop runs.
-		List<ColonizedStarSystem> list2 = new List<ColonizedStarSystem>(service2.GetValues(oldSystem.NodePosition));
-		for (int k = 0; k < list2.Count; k++)
+		List<ColonizedStarSystem> oldNodeSystems = new List<ColonizedStarSystem>(service2.GetValues(oldSystem.NodePosition));
+		for (int k = 0; k < oldNodeSystems.Count; k++)
 		{
-			ColonizedStarSystem colonizedStarSystem2 = list2[k];
-			Empire empire2 = colonizedStarSystem2.Empire;
-			Game.AssertNotNull(empire2);
-			DepartmentOfTheInterior agency = empire2.GetAgency<DepartmentOfTheInterior>();
+			ColonizedStarSystem oldNodeSystem = oldNodeSystems[k];
+			Empire oldNodeSystemEmpire = oldNodeSystem.Empire;
+			Game.AssertNotNull(oldNodeSystemEmpire);
+			DepartmentOfTheInterior agency = oldNodeSystemEmpire.GetAgency<DepartmentOfTheInterior>();
 			Game.AssertNotNull(agency);
-			agency.RemoveColonizedStarSystemAndPlanets(colonizedStarSystem2);
+			agency.RemoveColonizedStarSystemAndPlanets(oldNodeSystem);
 		}
 		specialNode.RemovePlanets();
 		HomeSystemNode = targetNode;
@@ -361,8 +361,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		targetNode.NotifyDisplacementTarget();
 		for (int l = 0; l < Game.EmpiresCount; l++)
 		{
-			Empire empire3 = Game.Empires[l];
-			specialNode.SetPlanetsVisibility(visible: true, empire3);
+			Empire viewingEmpire = Game.Empires[l];
+			specialNode.SetPlanetsVisibility(visible: true, viewingEmpire);
 		}
 		StaticString name = targetNode.SpecialNodeDefinition.Name;
 		if (!allDisplaceSpecialNodeTypes.Contains(name))
@@ -373,52 +373,52 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	}
 
 	/// <summary>
-	/// Builds a new colonized system on targetNode from the model system. list and list2 are kept
+	/// Builds a new colonized system on targetNode from the model system. sourceEntities and destinationEntities are kept
 	/// index-aligned, old entity at index i and its replacement at index i, so temporary effects
 	/// and constructions can be remapped by position. The model must be in Colony state and
 	/// colonizedPlanetGUIDs must hold one GUID per colonized planet.
 	/// </summary>
 	private ColonizedStarSystem CreateDisplacedSystemFromModel(ColonizedStarSystem modelColonizedStarSystem, StarSystemNode targetNode, GameEntityGUID newColonizedStarSystemGUID, GameEntityGUID hangarGUID, GameEntityGUID[] colonizedPlanetGUIDs)
 	{
-		List<IGameEntity> list = new List<IGameEntity>();
-		List<IGameEntity> list2 = new List<IGameEntity>();
+		List<IGameEntity> sourceEntities = new List<IGameEntity>();
+		List<IGameEntity> destinationEntities = new List<IGameEntity>();
 		Game.Assert(modelColonizedStarSystem.State == StarSystemState.Colony);
 		ColonizedStarSystem colonizedStarSystem = CreateColonizedStarSystem(newColonizedStarSystemGUID, targetNode.NodePosition, GameEntityGUID.Zero, modelColonizedStarSystem.State);
 		Game.AssertNotNull(colonizedStarSystem);
-		list.Add(modelColonizedStarSystem);
-		list2.Add(colonizedStarSystem);
+		sourceEntities.Add(modelColonizedStarSystem);
+		destinationEntities.Add(colonizedStarSystem);
 		for (int i = 0; i < modelColonizedStarSystem.Node.Planets.Count; i++)
 		{
-			list.Add(modelColonizedStarSystem.Node.Planets[i]);
+			sourceEntities.Add(modelColonizedStarSystem.Node.Planets[i]);
 			// This assumes targetNode already has at least as many planets as the model node, in
 			// the same orbit order. DisplaceSystem copies them in before this runs.
-			list2.Add(targetNode.Planets[i]);
+			destinationEntities.Add(targetNode.Planets[i]);
 		}
 		Game.Assert(colonizedPlanetGUIDs.Length == modelColonizedStarSystem.PlanetsColonized.Count);
 		for (int j = 0; j < modelColonizedStarSystem.PlanetsColonized.Count; j++)
 		{
 			ColonizedPlanet colonizedPlanet = modelColonizedStarSystem.PlanetsColonized[j];
 			Planet planet = targetNode.Planets[colonizedPlanet.Orbit];
-			ColonizedPlanet colonizedPlanet2 = new ColonizedPlanet(colonizedPlanetGUIDs[j], colonizedStarSystem, planet);
-			colonizedPlanet2.Bind(colonizedStarSystem);
-			list.Add(colonizedPlanet);
-			list2.Add(colonizedPlanet2);
-			gameEntityRepository.Target.Register(colonizedPlanet2);
-			colonizedPlanet2.Load();
-			colonizedStarSystem.AddColonizedPlanet(colonizedPlanet2);
-			List<Population> list3 = new List<Population>(colonizedPlanet.PopulationsByAffinity.Values);
-			for (int k = 0; k < list3.Count; k++)
+			ColonizedPlanet newColonizedPlanet = new ColonizedPlanet(colonizedPlanetGUIDs[j], colonizedStarSystem, planet);
+			newColonizedPlanet.Bind(colonizedStarSystem);
+			sourceEntities.Add(colonizedPlanet);
+			destinationEntities.Add(newColonizedPlanet);
+			gameEntityRepository.Target.Register(newColonizedPlanet);
+			newColonizedPlanet.Load();
+			colonizedStarSystem.AddColonizedPlanet(newColonizedPlanet);
+			List<Population> planetPopulations = new List<Population>(colonizedPlanet.PopulationsByAffinity.Values);
+			for (int k = 0; k < planetPopulations.Count; k++)
 			{
-				Population population = list3[k];
+				Population population = planetPopulations[k];
 				StaticString affinity = population.Affinity;
 				int count = population.Count;
 				// People are moved as a pair, removed from the old planet and added to the new
 				// one, so the empire's total count stays the same. For example, 3 of one affinity
 				// become -3 on the old planet and +3 on the new one.
 				TransferPopulationOnStarSystem(colonizedPlanet.ColonizedStarSystem, affinity, -count, colonizedPlanet);
-				TransferPopulationOnStarSystem(colonizedPlanet2.ColonizedStarSystem, affinity, count, colonizedPlanet2);
+				TransferPopulationOnStarSystem(newColonizedPlanet.ColonizedStarSystem, affinity, count, newColonizedPlanet);
 			}
-			colonizedPlanet.TransferImprovementsToOtherPlanet(colonizedPlanet2);
+			colonizedPlanet.TransferImprovementsToOtherPlanet(newColonizedPlanet);
 		}
 		AddColonizedPlanetTypesFromSystem(colonizedStarSystem);
 		modelColonizedStarSystem.TransferImprovementsToOtherSystem(colonizedStarSystem, forceTransfer: true);
@@ -434,13 +434,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			for (int l = 0; l < agency.ActiveTemporaryEffects.Count; l++)
 			{
 				TemporaryEffect temporaryEffect = agency.ActiveTemporaryEffects[l];
-				for (int m = 0; m < list.Count; m++)
+				for (int m = 0; m < sourceEntities.Count; m++)
 				{
 					// Only the first matching entity is used for each effect, and the effect moves
-					// to the entity at the same index in list2.
-					if (list[m] is SimulationObjectWrapper && temporaryEffect.Context == (SimulationObjectWrapper)list[m])
+					// to the entity at the same index in destinationEntities.
+					if (sourceEntities[m] is SimulationObjectWrapper && temporaryEffect.Context == (SimulationObjectWrapper)sourceEntities[m])
 					{
-						SimulationObjectWrapper newContext = list2[m] as SimulationObjectWrapper;
+						SimulationObjectWrapper newContext = destinationEntities[m] as SimulationObjectWrapper;
 						temporaryEffect.SwitchContext(newContext);
 						break;
 					}
@@ -456,37 +456,37 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			assignedHero.SetRole(new HeroRole(colonizedStarSystem));
 		}
 		DepartmentOfIndustry agency3 = empire.GetAgency<DepartmentOfIndustry>();
-		ConstructionQueue constructionQueue = agency3.GetConstructionQueue(modelColonizedStarSystem);
-		ConstructionQueue constructionQueue2 = agency3.GetConstructionQueue(colonizedStarSystem);
-		agency3.TransferConstructions(constructionQueue, constructionQueue2, list, list2);
+		ConstructionQueue sourceQueue = agency3.GetConstructionQueue(modelColonizedStarSystem);
+		ConstructionQueue destinationQueue = agency3.GetConstructionQueue(colonizedStarSystem);
+		agency3.TransferConstructions(sourceQueue, destinationQueue, sourceEntities, destinationEntities);
 		for (int n = 0; n < colonizedStarSystem.PlanetsColonized.Count; n++)
 		{
-			ColonizedPlanet colonizedPlanet3 = colonizedStarSystem.PlanetsColonized[n];
-			foreach (Population value in colonizedPlanet3.PopulationsByAffinity.Values)
+			ColonizedPlanet displacedPlanet = colonizedStarSystem.PlanetsColonized[n];
+			foreach (Population displacedPopulation in displacedPlanet.PopulationsByAffinity.Values)
 			{
-				CreatePopulation(value.Affinity);
-				colonizedStarSystem.AddPopulation(value.Affinity);
+				CreatePopulation(displacedPopulation.Affinity);
+				colonizedStarSystem.AddPopulation(displacedPopulation.Affinity);
 			}
 		}
-		foreach (Population value2 in modelColonizedStarSystem.PopulationsByAffinity.Values)
+		foreach (Population modelPopulation in modelColonizedStarSystem.PopulationsByAffinity.Values)
 		{
-			CreatePopulation(value2.Affinity);
-			colonizedStarSystem.AddPopulation(value2.Affinity);
+			CreatePopulation(modelPopulation.Affinity);
+			colonizedStarSystem.AddPopulation(modelPopulation.Affinity);
 		}
 		colonizedStarSystem.RefreshPopulationsRelationToEmpire();
 		// SystemLevel and SystemGrowthStock are read from the new system before the sealed values
 		// are copied over from the old one, then written back. The displaced system therefore
 		// keeps its own level and growth stock instead of taking the model's.
-		float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemLevel);
-		float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
+		float keptSystemLevel = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemLevel);
+		float keptGrowthStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
 		colonizedStarSystem.SimulationObject.CopySealedPropertiesValues(modelColonizedStarSystem);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, propertyValue);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, propertyValue2);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, keptSystemLevel);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, keptGrowthStock);
 		// Leeched resources are zeroed on the new system so that amounts drained from the old
 		// system are not carried across.
-		for (int num = 0; num < modelColonizedStarSystem.LeechedResources.Count; num++)
+		for (int leechedResourceIndex = 0; leechedResourceIndex < modelColonizedStarSystem.LeechedResources.Count; leechedResourceIndex++)
 		{
-			colonizedStarSystem.SetPropertyBaseValue(modelColonizedStarSystem.LeechedResources[num], 0f);
+			colonizedStarSystem.SetPropertyBaseValue(modelColonizedStarSystem.LeechedResources[leechedResourceIndex], 0f);
 		}
 		IHackingService service = Services.GetService<IHackingService>();
 		Game.AssertNotNull(service);
@@ -509,8 +509,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		for (int index = displacementEffects.Count - 1; index >= 0; index--)
 		{
 			DisplacementEffect displacementEffect = displacementEffects[index];
-			int num = displacementEffect.StartTurn + displacementEffect.Duration;
-			if (num <= turn)
+			int expirationTurn = displacementEffect.StartTurn + displacementEffect.Duration;
+			if (expirationTurn <= turn)
 			{
 				RemoveDisplacementEffectAt(index);
 			}
@@ -547,35 +547,35 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	{
 		Game game = gameService.Target.Game as Game;
 		Game.AssertNotNull(game);
-		int num = 0;
+		int discoverableNodeCount = 0;
 		for (int i = 0; i < game.Galaxy.GameNodes.Length; i++)
 		{
 			if (!game.Galaxy.GameNodes[i].IgnoreForGalaxyDiscovery)
 			{
-				num++;
+				discoverableNodeCount++;
 			}
 		}
-		if (num == 0 || nodeExplorationStates == null || nodeExplorationStatesProgress == null)
+		if (discoverableNodeCount == 0 || nodeExplorationStates == null || nodeExplorationStatesProgress == null)
 		{
 			Game.LogError("Empire exploration data queried before it is loaded!");
 			return 0f;
 		}
 		int exploredNodeCount = GetExploredNodeCount(state);
-		return (float)exploredNodeCount / (float)num;
+		return (float)exploredNodeCount / (float)discoverableNodeCount;
 	}
 
 	public int GetExploredNodeCount(EntityExploration.State minimumState)
 	{
-		int num = 0;
+		int matchingNodeCount = 0;
 		// This relies on the enum order, so every state ranked at or above minimumState is
 		// counted.
-		foreach (KeyValuePair<EntityExploration.State, int> item in nodeExplorationStatesProgress)
+		foreach (KeyValuePair<EntityExploration.State, int> stateProgress in nodeExplorationStatesProgress)
 		{
-			if (item.Key >= minimumState)
+			if (stateProgress.Key >= minimumState)
 			{
-				num += item.Value;
+				matchingNodeCount += stateProgress.Value;
 			}
 		}
-		return num;
+		return matchingNodeCount;
 	}
 }
