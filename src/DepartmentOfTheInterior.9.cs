@@ -13,11 +13,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 {
 	private bool EnrollPreprocessor(OrderEnroll order)
 	{
-		float num = this.empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+		float manpowerStock = this.empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
 		float propertyValue = this.empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
 		// Enrolling is refused once the stock has reached the maximum, because the extra gain
 		// would only be clipped away.
-		if (num >= propertyValue)
+		if (manpowerStock >= propertyValue)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Manpower is already full", new object[]
 			{
@@ -26,25 +26,25 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			});
 			return false;
 		}
-		float num2 = 0f;
-		Dictionary<GameEntityGUID, float> dictionary = new Dictionary<GameEntityGUID, float>();
-		// CalculateEnrollCosts fills num2 with the influence change, which is negative or zero,
+		float influenceChange = 0f;
+		Dictionary<GameEntityGUID, float> systemGrowthCosts = new Dictionary<GameEntityGUID, float>();
+		// CalculateEnrollCosts fills influenceChange with the influence change, which is negative or zero,
 		// and the dictionary with the system growth to take from each system; the return value is
 		// the manpower gained.
-		float num3 = this.CalculateEnrollCosts(ref num2, ref dictionary);
-		if (num3 <= 0f)
+		float enrolledManpower = this.CalculateEnrollCosts(ref influenceChange, ref systemGrowthCosts);
+		if (enrolledManpower <= 0f)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Manpower gain = {2}", new object[]
 			{
 				this.empire,
 				order.GetType(),
-				num3
+				enrolledManpower
 			});
 			return false;
 		}
 		// The influence change is negated before the check. For example, an influence change of
 		// -20 is checked as 20 influence that must be available.
-		float amount = -num2;
+		float amount = -influenceChange;
 		Game.AssertNotNull(this.departmentOfTheTreasury);
 		if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref amount))
 		{
@@ -59,9 +59,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		// The costs are stored on the order here, so the processor spends exactly what was checked
 		// and does not compute the costs again.
-		order.InfluenceCost = num2;
-		order.SystemGrowthCostByGUID = dictionary;
-		order.ManpowerGain = num3;
+		order.InfluenceCost = influenceChange;
+		order.SystemGrowthCostByGUID = systemGrowthCosts;
+		order.ManpowerGain = enrolledManpower;
 		return true;
 	}
 
@@ -71,20 +71,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		Game.Assert(this.gameEntityRepository != null && this.gameEntityRepository.IsAlive);
 		// System growth is taken from each system one by one. If a system is missing, processing
 		// stops there and the growth already taken from earlier systems is not given back.
-		foreach (KeyValuePair<GameEntityGUID, float> item in order.SystemGrowthCostByGUID)
+		foreach (KeyValuePair<GameEntityGUID, float> systemGrowthCost in order.SystemGrowthCostByGUID)
 		{
 			ColonizedStarSystem system;
-			if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(item.Key, out system))
+			if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(systemGrowthCost.Key, out system))
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve game entity #{2}", new object[]
 				{
 					this.empire,
 					order.GetType(),
-					item.Key
+					systemGrowthCost.Key
 				});
 				yield break;
 			}
-			system.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, -item.Value, true);
+			system.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, -systemGrowthCost.Value, true);
 		}
 		Game.AssertNotNull(this.departmentOfTheTreasury);
 		// Influence is spent only after system growth has been taken; if this transfer fails, the
@@ -256,7 +256,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Game.LogWarning("Preprocessor failed because the order does not provide population descriptors.", new object[0]);
 			return false;
 		}
-		int num = 0;
+		int newPopulationCount = 0;
 		for (int i = 0; i < order.PopulationDescriptors.Count; i++)
 		{
 			// Every descriptor must name a colonized planet of this very system; the processor
@@ -270,16 +270,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				});
 				return false;
 			}
-			num += order.PopulationDescriptors[i].Count;
+			newPopulationCount += order.PopulationDescriptors[i].Count;
 		}
 		// The new layout must hold exactly as many populations as the system has now. For example,
 		// a system of 7 split as 3, 4 and 0 passes, while 3 and 3 is refused, so reorganizing can
 		// never create or destroy population.
-		if (num != colonizedStarSystem.PopulationCount)
+		if (newPopulationCount != colonizedStarSystem.PopulationCount)
 		{
 			Game.LogWarning("Preprocessor failed because the number of new population ({0}) is different from the number of current populations ({1}).", new object[]
 			{
-				num,
+				newPopulationCount,
 				colonizedStarSystem.PopulationCount
 			});
 			return false;
