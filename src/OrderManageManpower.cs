@@ -18,7 +18,7 @@ public class OrderManageManpower : Order
 
 	public OrderManageManpower(int empireIndex, string operation) : base(empireIndex)
 	{
-		ManpowerOperation[] array = new ManpowerOperation[1];
+		ManpowerOperation[] upgradeOperations = new ManpowerOperation[1];
 		ManpowerUpgrade manpowerUpgrade = new ManpowerUpgrade(operation);
 		// The cost is computed only when a game is running; otherwise the upgrade is sent without
 		// a computed cost.
@@ -27,8 +27,8 @@ public class OrderManageManpower : Order
 		{
 			manpowerUpgrade.ComputeCost((service.Game as global::Game).Empires[empireIndex], true);
 		}
-		array[0] = manpowerUpgrade;
-		this.Operations = array;
+		upgradeOperations[0] = manpowerUpgrade;
+		this.Operations = upgradeOperations;
 	}
 
 	public OrderManageManpower(int empireIndex, float infantryDelta, float tankDelta, float planeDelta) : base(empireIndex)
@@ -108,24 +108,24 @@ public class OrderManageManpower : Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int operationCount = reader.ReadInt32();
 		// A count of zero or less skips the block, so the existing Operations value is kept and no
 		// error is raised for a negative count.
-		if (num > 0)
+		if (operationCount > 0)
 		{
 			// Each entry carries at least its 4-byte type id, so 4 is the lowest size used for the
 			// bounds check.
-			OrderManageManpower.CheckElementCount(reader, num, 4);
-			this.Operations = new ManpowerOperation[num];
-			for (int i = 0; i < num; i++)
+			OrderManageManpower.CheckElementCount(reader, operationCount, 4);
+			this.Operations = new ManpowerOperation[operationCount];
+			for (int i = 0; i < operationCount; i++)
 			{
 				ManpowerOperation manpowerOperation = null;
-				int num2 = reader.ReadInt32();
-				if (ManpowerRedistribution.Id == num2)
+				int operationId = reader.ReadInt32();
+				if (ManpowerRedistribution.Id == operationId)
 				{
 					manpowerOperation = new ManpowerRedistribution();
 				}
-				else if (ManpowerUpgrade.Id == num2)
+				else if (ManpowerUpgrade.Id == operationId)
 				{
 					manpowerOperation = new ManpowerUpgrade();
 				}
@@ -135,14 +135,14 @@ public class OrderManageManpower : Order
 				this.Operations[i] = manpowerOperation;
 			}
 		}
-		int num3 = reader.ReadInt32();
-		if (num3 > 0)
+		int costCount = reader.ReadInt32();
+		if (costCount > 0)
 		{
 			// At least 1 byte of string length plus 4 bytes of float per entry, hence 5. Example:
 			// 3 entries need at least 15 bytes left.
-			OrderManageManpower.CheckElementCount(reader, num3, 5);
-			this.Cost = new ConstructionResourceStock[num3];
-			for (int j = 0; j < num3; j++)
+			OrderManageManpower.CheckElementCount(reader, costCount, 5);
+			this.Cost = new ConstructionResourceStock[costCount];
+			for (int j = 0; j < costCount; j++)
 			{
 				this.Cost[j] = new ConstructionResourceStock(reader.ReadString(), reader.ReadSingle());
 			}
