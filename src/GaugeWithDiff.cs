@@ -27,39 +27,39 @@ public class GaugeWithDiff : GuiBehaviour
 	{
 		// Both ends are clamped before the diff is recomputed, so with range 0..10, current 8 and
 		// diff 5 the shown diff is 2.
-		float num = Mathf.Clamp(currentValue + diffValue, this.minValue, this.maxValue);
+		float futureValue = Mathf.Clamp(currentValue + diffValue, this.minValue, this.maxValue);
 		currentValue = Mathf.Clamp(currentValue, this.minValue, this.maxValue);
-		diffValue = num - currentValue;
+		diffValue = futureValue - currentValue;
 		this.FutureDiffGauge.AgeTransform.Visible = (diffValue != 0f);
 		// At or above zero the bar runs from the anchor rightward to the future value; below zero
 		// it runs leftward from the anchor.
-		if (num >= 0f)
+		if (futureValue >= 0f)
 		{
 			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(this.anchorValue);
-			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(futureValue);
 			if (diffValue > 0f)
 			{
 				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(currentValue);
-				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(futureValue);
 			}
 			else if (diffValue < 0f)
 			{
-				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(futureValue);
 				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(currentValue);
 			}
 			return;
 		}
 		this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(this.anchorValue);
-		this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+		this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(futureValue);
 		if (diffValue > 0f)
 		{
 			this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(currentValue);
-			this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+			this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(futureValue);
 			return;
 		}
 		if (diffValue < 0f)
 		{
-			this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+			this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(futureValue);
 			this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(currentValue);
 		}
 	}
@@ -69,8 +69,8 @@ public class GaugeWithDiff : GuiBehaviour
 	/// </summary>
 	private float ToOffsetLeft(float value)
 	{
-		float num = (value - this.minValue) / (this.maxValue - this.minValue);
-		return base.AgeTransform.Width * num;
+		float valueRatio = (value - this.minValue) / (this.maxValue - this.minValue);
+		return base.AgeTransform.Width * valueRatio;
 	}
 	/// <summary>
 	/// Same fraction measured from the right edge: value 5 in that range gives 100 too, value 10
@@ -78,7 +78,7 @@ public class GaugeWithDiff : GuiBehaviour
 	/// </summary>
 	private float ToOffsetRight(float value)
 	{
-		float num = (value - this.minValue) / (this.maxValue - this.minValue);
-		return base.AgeTransform.Width * (1f - num);
+		float valueRatio = (value - this.minValue) / (this.maxValue - this.minValue);
+		return base.AgeTransform.Width * (1f - valueRatio);
 	}
 }
