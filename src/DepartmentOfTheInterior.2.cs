@@ -150,95 +150,95 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 			}
 		}
-		ColonizedStarSystem colonizedStarSystem2 = null;
-		ColonizedStarSystem colonizedStarSystem3 = null;
+		ColonizedStarSystem empireSystem = null;
+		ColonizedStarSystem foreignSystem = null;
 		ColonizedPlanet colonizedPlanet = null;
-		List<ColonizedPlanet> list = new List<ColonizedPlanet>();
-		bool flag = starSystemState == StarSystemState.Ghost;
-		IEnumerable<ColonizedStarSystem> values2 = this.colonizedStarSystemRepository.Target.GetValues(planet.StarSystemNode.NodePosition);
-		foreach (ColonizedStarSystem colonizedStarSystem4 in values2)
+		List<ColonizedPlanet> planetsToTransfer = new List<ColonizedPlanet>();
+		bool isGhostRequest = starSystemState == StarSystemState.Ghost;
+		IEnumerable<ColonizedStarSystem> nodeSystems = this.colonizedStarSystemRepository.Target.GetValues(planet.StarSystemNode.NodePosition);
+		foreach (ColonizedStarSystem nodeSystem in nodeSystems)
 		{
-			bool flag2 = colonizedStarSystem4.State == StarSystemState.Ghost;
+			bool isGhostSystem = nodeSystem.State == StarSystemState.Ghost;
 			// Ghost systems only pair with a ghost request and non-ghost systems only with a
 			// non-ghost one, so the two kinds never share planets.
-			if (flag != flag2)
+			if (isGhostRequest != isGhostSystem)
 			{
 				continue;
 			}
-			if (colonizedStarSystem4.Empire == this.Empire)
+			if (nodeSystem.Empire == this.Empire)
 			{
-				colonizedStarSystem2 = colonizedStarSystem4;
+				empireSystem = nodeSystem;
 			}
 			else if (starSystemState != StarSystemState.Outpost && starSystemState != StarSystemState.Ghost)
 			{
-				colonizedStarSystem3 = colonizedStarSystem4;
-				for (int i = colonizedStarSystem4.PlanetsColonized.Count - 1; i >= 0; i--)
+				foreignSystem = nodeSystem;
+				for (int i = nodeSystem.PlanetsColonized.Count - 1; i >= 0; i--)
 				{
-					ColonizedPlanet colonizedPlanet2 = colonizedStarSystem4.PlanetsColonized[i];
+					ColonizedPlanet foreignPlanet = nodeSystem.PlanetsColonized[i];
 					// Skips the target planet so it is not added to the transfer list and also
 					// reused below. That would give it two owners.
-					if (!(colonizedPlanet2.Planet != planet))
+					if (!(foreignPlanet.Planet != planet))
 						continue;
-					colonizedStarSystem4.RemovePlanetColonized(colonizedPlanet2);
-					list.Add(colonizedPlanet2);
+					nodeSystem.RemovePlanetColonized(foreignPlanet);
+					planetsToTransfer.Add(foreignPlanet);
 				}
 			}
 			// Reuses an existing ColonizedPlanet for this planet, from either empire, instead of
 			// creating a second one. It is unbound here and rebound to the new owner.
-			ColonizedPlanet colonizedPlanet3 = colonizedStarSystem4.GetColonizedPlanet(planet);
-			if (colonizedPlanet3 != null)
+			ColonizedPlanet existingColonizedPlanet = nodeSystem.GetColonizedPlanet(planet);
+			if (existingColonizedPlanet != null)
 			{
-				colonizedPlanet = colonizedPlanet3;
-				colonizedPlanet3.Unbind();
-				colonizedStarSystem4.RemovePlanetColonized(colonizedPlanet3);
+				colonizedPlanet = existingColonizedPlanet;
+				existingColonizedPlanet.Unbind();
+				nodeSystem.RemovePlanetColonized(existingColonizedPlanet);
 			}
 		}
 		// True when this empire had no matching system on the node. It later decides whether the
 		// node hears about a new orbit entity.
-		bool flag3 = colonizedStarSystem2 == null;
-		if (flag3)
+		bool isNewSystem = empireSystem == null;
+		if (isNewSystem)
 		{
-			if (colonizedStarSystem3 != null)
+			if (foreignSystem != null)
 			{
 				// Builds the new system from the foreign one so its planets and populations carry
 				// over.
-				colonizedStarSystem2 = this.CreateStarSystemAndTransferPlanetsAndPopulationsFromModel(colonizedStarSystem3, colonizedStarSystemGUID, hangarGUID, false);
+				empireSystem = this.CreateStarSystemAndTransferPlanetsAndPopulationsFromModel(foreignSystem, colonizedStarSystemGUID, hangarGUID, false);
 			}
 			else
 			{
-				colonizedStarSystem2 = this.CreateColonizedStarSystem(colonizedStarSystemGUID, planet.StarSystemNode.NodePosition, hangarGUID, starSystemState);
+				empireSystem = this.CreateColonizedStarSystem(colonizedStarSystemGUID, planet.StarSystemNode.NodePosition, hangarGUID, starSystemState);
 			}
-			Game.AssertNotNull(colonizedStarSystem2);
+			Game.AssertNotNull(empireSystem);
 		}
-		else if (colonizedStarSystem2.State == StarSystemState.Lost)
+		else if (empireSystem.State == StarSystemState.Lost)
 		{
 			// Revives a system this empire lost, instead of creating a duplicate at the same
 			// position.
-			this.SetColonizedStarSystemFromLostStateToColony(colonizedStarSystem2, hangarGUID);
+			this.SetColonizedStarSystemFromLostStateToColony(empireSystem, hangarGUID);
 		}
 		if (colonizedPlanet == null)
 		{
 			// A new planet entity needs a valid GUID. A reused planet keeps its old one.
 			Game.Assert(colonizedPlanetGUID.IsValid, "Invalid ColonizedPlanetGUID");
-			colonizedPlanet = new ColonizedPlanet(colonizedPlanetGUID, colonizedStarSystem2, planet);
-			colonizedPlanet.Bind(colonizedStarSystem2, true);
+			colonizedPlanet = new ColonizedPlanet(colonizedPlanetGUID, empireSystem, planet);
+			colonizedPlanet.Bind(empireSystem, true);
 			this.gameEntityRepository.Target.Register(colonizedPlanet);
 			colonizedPlanet.Load();
 		}
 		else
 		{
-			colonizedPlanet.Bind(colonizedStarSystem2, true);
+			colonizedPlanet.Bind(empireSystem, true);
 		}
-		colonizedStarSystem2.AddColonizedPlanet(colonizedPlanet);
-		for (int j = 0; j < list.Count; j++)
+		empireSystem.AddColonizedPlanet(colonizedPlanet);
+		for (int j = 0; j < planetsToTransfer.Count; j++)
 		{
-			ColonizedPlanet colonizedPlanet4 = list[j];
-			colonizedPlanet4.Bind(colonizedStarSystem2, true);
-			colonizedStarSystem2.AddColonizedPlanet(colonizedPlanet4);
+			ColonizedPlanet transferredPlanet = planetsToTransfer[j];
+			transferredPlanet.Bind(empireSystem, true);
+			empireSystem.AddColonizedPlanet(transferredPlanet);
 		}
 		// Planet types are refreshed after all transferred planets are added, so
 		// HasColonizedPlanetType sees them too.
-		this.AddColonizedPlanetTypesFromSystem(colonizedStarSystem2);
+		this.AddColonizedPlanetTypesFromSystem(empireSystem);
 		if (populationToTransfer != null && populationToTransfer.Length > 0)
 		{
 			for (int k = 0; k < populationToTransfer.Length; k++)
@@ -248,13 +248,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				{
 					Diagnostics.LogError("TransitingPopulation.PopulationDefinition is null when colonizing system #{0}", new object[]
 					{
-						colonizedStarSystem2.GUID
+						empireSystem.GUID
 					});
 				}
 				else
 				{
-					this.TransferPopulationOnStarSystem(colonizedStarSystem2, populationToTransfer[k], colonizedPlanet, false, silent, null);
-					Population populationByAffinity = colonizedStarSystem2.GetPopulationByAffinity(populationToTransfer[k].Affinity);
+					this.TransferPopulationOnStarSystem(empireSystem, populationToTransfer[k], colonizedPlanet, false, silent, null);
+					Population populationByAffinity = empireSystem.GetPopulationByAffinity(populationToTransfer[k].Affinity);
 					Game.AssertNotNull(populationByAffinity);
 				}
 			}
@@ -263,49 +263,49 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			for (int l = 0; l < additionalPopulation.Length; l++)
 			{
-				this.TransferPopulationOnStarSystem(colonizedStarSystem2, additionalPopulation[l], colonizedPlanet, false, false, null);
+				this.TransferPopulationOnStarSystem(empireSystem, additionalPopulation[l], colonizedPlanet, false, false, null);
 			}
 		}
 		// Makes sure the system has an entry for every affinity present on any of its planets. It
 		// is added with count 0, so totals do not change.
-		for (int m = 0; m < colonizedStarSystem2.PlanetsColonized.Count; m++)
+		for (int m = 0; m < empireSystem.PlanetsColonized.Count; m++)
 		{
-			ColonizedPlanet colonizedPlanet5 = colonizedStarSystem2.PlanetsColonized[m];
-			foreach (Population population in colonizedPlanet5.PopulationsByAffinity.Values)
+			ColonizedPlanet systemPlanet = empireSystem.PlanetsColonized[m];
+			foreach (Population population in systemPlanet.PopulationsByAffinity.Values)
 			{
-				colonizedStarSystem2.AddPopulation(population.Affinity, 0, null, true, false, null);
+				empireSystem.AddPopulation(population.Affinity, 0, null, true, false, null);
 			}
 		}
 		((Game)this.gameService.Target.Game).Galaxy.NotifyPlanetColonization(this.empire, planet);
 		this.empire.Refresh(false);
 		planet.StarSystemNode.NotifyColonizationChanged();
-		if (flag3)
+		if (isNewSystem)
 		{
-			planet.StarSystemNode.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem2);
+			planet.StarSystemNode.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, empireSystem);
 		}
 		// An empty new planet takes one movable pop from the first planet that has more than one,
 		// so the donor is never emptied. Exploited systems and systems with at most one pop are
 		// skipped.
-		if (colonizedPlanet.PopulationCount == 0 && !(colonizedStarSystem2 is ExploitedStarSystem) && colonizedStarSystem2.PopulationCount > 1)
+		if (colonizedPlanet.PopulationCount == 0 && !(empireSystem is ExploitedStarSystem) && empireSystem.PopulationCount > 1)
 		{
-			for (int n = 0; n < colonizedStarSystem2.PlanetsColonized.Count; n++)
+			for (int n = 0; n < empireSystem.PlanetsColonized.Count; n++)
 			{
-				ColonizedPlanet colonizedPlanet6 = colonizedStarSystem2.PlanetsColonized[n];
-				if (colonizedPlanet6.PopulationCount > 1)
+				ColonizedPlanet donorPlanet = empireSystem.PlanetsColonized[n];
+				if (donorPlanet.PopulationCount > 1)
 				{
-					bool flag4 = false;
-					foreach (KeyValuePair<StaticString, Population> keyValuePair in colonizedPlanet6.PopulationsByAffinity)
+					bool movedPopulation = false;
+					foreach (KeyValuePair<StaticString, Population> keyValuePair in donorPlanet.PopulationsByAffinity)
 					{
 						Population value = keyValuePair.Value;
 						if (value.Count > 0 && !value.IsUnmovable)
 						{
-							this.TransferPopulationFromPlanetToPlanet(colonizedPlanet6, colonizedPlanet, new TransitingPopulation(value.Affinity, 1, false), StaticString.Empty, null);
-							flag4 = true;
+							this.TransferPopulationFromPlanetToPlanet(donorPlanet, colonizedPlanet, new TransitingPopulation(value.Affinity, 1, false), StaticString.Empty, null);
+							movedPopulation = true;
 							break;
 						}
 					}
 					// Only one pop moves in total. The outer loop stops after the first transfer.
-					if (flag4)
+					if (movedPopulation)
 					{
 						break;
 					}
@@ -314,12 +314,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		// Lost or any other state throws. By this point colonization has already been applied, so
 		// the events below are the only part skipped.
-		switch (colonizedStarSystem2.State)
+		switch (empireSystem.State)
 		{
 		case StarSystemState.Colony:
 			if (context == ColonizationContext.ColonizationByImprovement)
 			{
-				this.eventService.Target.Notify(new EventPlanetColonized(this.empire, colonizedStarSystem2, colonizedPlanet));
+				this.eventService.Target.Notify(new EventPlanetColonized(this.empire, empireSystem, colonizedPlanet));
 			}
 			if (context == ColonizationContext.ColonizationByFleet)
 			{
@@ -327,22 +327,22 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			}
 			break;
 		case StarSystemState.Outpost:
-			this.eventService.Target.Notify(new EventOutpostCreated(this.empire, colonizedStarSystem2, colonizedPlanet));
+			this.eventService.Target.Notify(new EventOutpostCreated(this.empire, empireSystem, colonizedPlanet));
 			{
-				IEnumerable<ColonizedStarSystem> values3 = this.colonizedStarSystemRepository.Target.GetValues(planet.StarSystemNode.NodePosition);
+				IEnumerable<ColonizedStarSystem> otherNodeSystems = this.colonizedStarSystemRepository.Target.GetValues(planet.StarSystemNode.NodePosition);
 				// Every other empire with a system on this node is told that an outpost now
 				// competes with it.
-				foreach (ColonizedStarSystem colonizedStarSystem5 in values3)
+				foreach (ColonizedStarSystem otherNodeSystem in otherNodeSystems)
 				{
-					if (colonizedStarSystem5.Empire != this.empire)
+					if (otherNodeSystem.Empire != this.empire)
 					{
-						this.eventService.Target.Notify(new EventOutpostConcurrenced(colonizedStarSystem5.Empire, this.empire, colonizedStarSystem5));
+						this.eventService.Target.Notify(new EventOutpostConcurrenced(otherNodeSystem.Empire, this.empire, otherNodeSystem));
 					}
 				}
-				GameNode node = colonizedStarSystem2.Node;
+				GameNode node = empireSystem.Node;
 				if (node.Roots.Owner != null)
 				{
-					this.eventService.Target.Notify(new EventNewForeignOutpostOnRootedNode(node.Roots.Owner, colonizedStarSystem2.Empire, node));
+					this.eventService.Target.Notify(new EventNewForeignOutpostOnRootedNode(node.Roots.Owner, empireSystem.Empire, node));
 				}
 				if (context != ColonizationContext.Quest)
 				{
@@ -351,8 +351,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			}
 			break;
 		case StarSystemState.Ghost:
-			this.eventService.Target.Notify(new EventGhostSystemCreated(this.empire, colonizedStarSystem2, colonizedPlanet));
-			this.eventService.Target.Notify(new EventColonyEstablished(this.empire, colonizedStarSystem2));
+			this.eventService.Target.Notify(new EventGhostSystemCreated(this.empire, empireSystem, colonizedPlanet));
+			this.eventService.Target.Notify(new EventColonyEstablished(this.empire, empireSystem));
 			if (context != ColonizationContext.Quest)
 			{
 				this.ShowColonizationVideo(colonizedPlanet);
@@ -363,7 +363,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		if (context == ColonizationContext.Quest)
 		{
-			this.eventService.Target.Notify(new EventColonizationByQuest(this.empire, colonizedStarSystem2, colonizedPlanet));
+			this.eventService.Target.Notify(new EventColonizationByQuest(this.empire, empireSystem, colonizedPlanet));
 		}
 		// Marks the node discovered for this empire when discovery tracking exists. The empire
 		// index must fall inside the array.
@@ -387,16 +387,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
 	public int CountMaxLevelColonizedStarSystem()
 	{
-		int num = 0;
+		int maxLevelSystemCount = 0;
 		IEnumerable<ColonizedStarSystem> allColonizedStarSystems = this.AllColonizedStarSystems;
 		foreach (ColonizedStarSystem colonizedStarSystem in allColonizedStarSystems)
 		{
 			if (colonizedStarSystem.IsLevelMax)
 			{
-				num++;
+				maxLevelSystemCount++;
 			}
 		}
-		return num;
+		return maxLevelSystemCount;
 	}
 
 	public bool HasColonizedPlanetType(StaticString planetType)
