@@ -144,38 +144,38 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 		{
 			return;
 		}
-		foreach (ColonizedStarSystem item in enumerable)
+		foreach (ColonizedStarSystem nodeSystem in enumerable)
 		{
 			// Lost systems and systems the guarding empire cannot see at all are neither protected
 			// nor blockaded.
-			if (item.State == StarSystemState.Lost || item.Visibility[Empire] < EntityVisibility.Layer.Known)
+			if (nodeSystem.State == StarSystemState.Lost || nodeSystem.Visibility[Empire] < EntityVisibility.Layer.Known)
 			{
 				continue;
 			}
-			if (item.Empire == Empire)
+			if (nodeSystem.Empire == Empire)
 			{
-				protectedSystems.Add(item);
+				protectedSystems.Add(nodeSystem);
 				continue;
 			}
 			// A lesser empire blockades every non-owned visible system without consulting
 			// diplomacy.
 			if (DisplayedEmpire is LesserEmpire)
 			{
-				blockadedSystems.Add(item);
+				blockadedSystems.Add(nodeSystem);
 				continue;
 			}
-			if (DepartmentOfForeignAffairs.HasDiplomaticAbility(DisplayedEmpire, item.Empire, DiplomaticAbilityDefinition.Names.GuardProtect))
+			if (DepartmentOfForeignAffairs.HasDiplomaticAbility(DisplayedEmpire, nodeSystem.Empire, DiplomaticAbilityDefinition.Names.GuardProtect))
 			{
-				protectedSystems.Add(item);
+				protectedSystems.Add(nodeSystem);
 			}
-			else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(DisplayedEmpire, item.Empire, DiplomaticAbilityDefinition.Names.GuardBlockade))
+			else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(DisplayedEmpire, nodeSystem.Empire, DiplomaticAbilityDefinition.Names.GuardBlockade))
 			{
-				blockadedSystems.Add(item);
+				blockadedSystems.Add(nodeSystem);
 			}
 			// Reached for systems of other major empires even when neither ability applies, so
 			// they still recompute migration and orbiting effects.
-			item.SetMigrationDirty();
-			item.OrbitingFleetEffectsDirty = true;
+			nodeSystem.SetMigrationDirty();
+			nodeSystem.OrbitingFleetEffectsDirty = true;
 		}
 		// When any system here is blockaded, protection is dropped entirely: blockade effects are
 		// applied and the protected list is emptied, so a node never both protects and blockades.
@@ -239,14 +239,14 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 	/// </summary>
 	private void RefreshBlockadeOrbitingMilitaryPower()
 	{
-		float num = 0f;
+		float totalSiegePower = 0f;
 		foreach (Fleet fleet in Fleets)
 		{
-			num += fleet.GetPropertyValue(SimulationProperties.Fleet.SiegePower);
+			totalSiegePower += fleet.GetPropertyValue(SimulationProperties.Fleet.SiegePower);
 		}
 		for (int i = 0; i < blockadedSystems.Count; i++)
 		{
-			blockadedSystems[i].SetPropertyBaseValue(SimulationProperties.StarSystem.BlockadeOrbitingMilitaryPower, num);
+			blockadedSystems[i].SetPropertyBaseValue(SimulationProperties.StarSystem.BlockadeOrbitingMilitaryPower, totalSiegePower);
 			blockadedSystems[i].Refresh();
 		}
 	}
@@ -322,18 +322,18 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 				routeBlockadeInfos[ownerEmpire.Index].StructuresBlockadeCount++;
 				continue;
 			}
-			float num = 0f;
+			float leechRatio = 0f;
 			for (int j = 0; j < tradingRoute.Path.Length; j++)
 			{
 				if (tradingRoute.Path[j] == base.GameNode.NodePosition)
 				{
-					num = tradingRoute.Blockade[j].EffectiveSoftBlockadeLeechRatio;
+					leechRatio = tradingRoute.Blockade[j].EffectiveSoftBlockadeLeechRatio;
 					break;
 				}
 			}
 			// Only route positions with a positive leech ratio at this node count as blockaded
 			// routes.
-			if (num > 0f)
+			if (leechRatio > 0f)
 			{
 				routeBlockadeInfos[ownerEmpire.Index].RoutesBlockadeCount++;
 			}
@@ -401,14 +401,14 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float blockadePower = 0f;
 		foreach (Fleet fleet in Fleets)
 		{
-			num += fleet.GetPropertyValue(SimulationProperties.Fleet.TradingRouteBlockadePower);
+			blockadePower += fleet.GetPropertyValue(SimulationProperties.Fleet.TradingRouteBlockadePower);
 		}
-		num *= Empire.GetPropertyValue(SimulationProperties.Empire.TradingRouteBlockadePowerMultiplier);
+		blockadePower *= Empire.GetPropertyValue(SimulationProperties.Empire.TradingRouteBlockadePowerMultiplier);
 		// Clamped so a negative multiplier or power never produces a negative blockade power.
-		return Math.Max(0f, num);
+		return Math.Max(0f, blockadePower);
 	}
 
 	private void UpdateEmpireFleetBlockadePower()
@@ -561,9 +561,9 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 			{
 				continue;
 			}
-			foreach (Ship item in dockedEntity.ShipsIncludingHero)
+			foreach (Ship fleetShip in dockedEntity.ShipsIncludingHero)
 			{
-				item.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
+				fleetShip.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
 			}
 			dockedEntity.Refresh();
 		}
@@ -666,10 +666,10 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 		Game.AssertNotNull(agency);
 		fleet.HasBeenIntercepted = true;
 		agency.OnFleetIntercepted(fleet);
-		foreach (Ship item in fleet.ShipsIncludingHero)
+		foreach (Ship fleetShip in fleet.ShipsIncludingHero)
 		{
 			// Maximum spent movement stops the intercepted fleet from moving further this turn.
-			item.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, float.MaxValue);
+			fleetShip.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, float.MaxValue);
 		}
 		fleet.Refresh();
 		IEventService service = Services.GetService<IEventService>();
