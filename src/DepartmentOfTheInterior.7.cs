@@ -394,8 +394,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
             });
             return false;
         }
-        bool flag = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(planet.StarSystemNode, base.Empire);
-        if (!flag)
+        bool canBuyoutInSystem = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(planet.StarSystemNode, base.Empire);
+        if (!canBuyoutInSystem)
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot buyout outpost on {2}", new object[] {
                 base.Empire,
@@ -422,13 +422,13 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
         DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
         // The transfer is tested as a negative amount, a withdrawal. The value is passed by ref,
         // so the logged amount is whatever the check left in it.
-        float num = -order.MoneyCost;
-        if (!agency.IsTransferOfResourcePossible(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+        float withdrawalAmount = -order.MoneyCost;
+        if (!agency.IsTransferOfResourcePossible(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref withdrawalAmount))
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", new object[] {
                 base.Empire,
                 ((object)order).GetType(),
-                num,
+                withdrawalAmount,
                 DepartmentOfTheTreasury.Resources.EmpireMoney
             });
             return false;
@@ -460,13 +460,13 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
         if (order.MoneyCost != 0f)
         {
             DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-            float num = -order.MoneyCost;
-            if (!agency.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, num))
+            float withdrawalAmount = -order.MoneyCost;
+            if (!agency.TryTransferResources(base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, withdrawalAmount))
             {
                 Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", new object[] {
                     base.Empire,
                     ((object)order).GetType(),
-                    num,
+                    withdrawalAmount,
                     DepartmentOfTheTreasury.Resources.EmpireMoney
                 });
                 yield break;
@@ -548,10 +548,10 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
             });
             return false;
         }
-        float num;
+        float lifeforceToConsume;
         Cyrotor.StaticString propertyName;
-        GetPopulationConsumptionValues(starSystem, starSystem.SystemWhichInfluences, out num, out propertyName);
-        order.ResourceAmount = num;
+        GetPopulationConsumptionValues(starSystem, starSystem.SystemWhichInfluences, out lifeforceToConsume, out propertyName);
+        order.ResourceAmount = lifeforceToConsume;
         order.ConsumedPopulationName = propertyName;
         return true;
     }
@@ -634,7 +634,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
             return false;
         }
         IColonizedStarSystemRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-        List<GameEntityGUID> list = new List<GameEntityGUID>();
+        List<GameEntityGUID> newPlanetGUIDs = new List<GameEntityGUID>();
         for (int i = 0; i < starSystemNode.Planets.Count; i++)
         {
             Planet planet = starSystemNode.Planets[i];
@@ -642,19 +642,19 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
             {
                 // The generated planet GUIDs are in the same order as the settleable planets in
                 // starSystemNode.Planets, but do not say which planet each belongs to.
-                list.Add(service.GenerateGUID());
+                newPlanetGUIDs.Add(service.GenerateGUID());
             }
         }
         // A node with no settleable planet is rejected rather than producing an exploited system
         // that holds no planets.
-        if (list.Count <= 0)
+        if (newPlanetGUIDs.Count <= 0)
         {
             global::Game.LogWarning("Preprocessor failed because the star system node '{0}' has 0 colonizable planets", new object[] {
                 starSystemNode
             });
             return false;
         }
-        order.ColonizedPlanetsGUIDs = list.ToArray();
+        order.ColonizedPlanetsGUIDs = newPlanetGUIDs.ToArray();
         order.HangarGUID = service.GenerateGUID();
         if (!order.HangarGUID.IsValid)
         {
