@@ -171,10 +171,10 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 		}
 		if (this.TargetHeroName != null)
 		{
-			string text = null;
-			// If the name cannot be read, text stays null and no hero name matches it, so the node
+			string targetHeroName = null;
+			// If the name cannot be read, targetHeroName stays null and no hero name matches it, so the node
 			// keeps running.
-			if (!this.TargetHeroName.TryGetValue<string>(out text))
+			if (!this.TargetHeroName.TryGetValue<string>(out targetHeroName))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target hero name !", new object[]
 				{
@@ -182,7 +182,7 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 					base.GetType().ToString()
 				});
 			}
-			if (hero.Definition.Name != text)
+			if (hero.Definition.Name != targetHeroName)
 			{
 				return QuestExecutionState.Running;
 			}
@@ -201,7 +201,7 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 				// the guard node.
 				return QuestExecutionState.Running;
 			}
-			bool flag = false;
+			bool isAtTargetLocation = false;
 			using (IEnumerator<IGameEntity> enumerator = enumerable.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
@@ -210,12 +210,12 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 					// fleet or a star system.
 					if (enumerator.Current == e.HeroAssignation)
 					{
-						flag = true;
+						isAtTargetLocation = true;
 						break;
 					}
 				}
 			}
-			if (!flag)
+			if (!isAtTargetLocation)
 			{
 				return QuestExecutionState.Running;
 			}
@@ -232,7 +232,7 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 				});
 				return QuestExecutionState.Running;
 			}
-			bool flag2 = false;
+			bool isAtTargetLocationGUID = false;
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			// Without the repository service, no GUID can match, so the node keeps running.
 			if (service != null)
@@ -242,21 +242,21 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 					IGameEntity gameEntity;
 					if (service.TryGetValue(index, out gameEntity) && gameEntity == e.HeroAssignation)
 					{
-						flag2 = true;
+						isAtTargetLocationGUID = true;
 						break;
 					}
 				}
 			}
-			if (!flag2)
+			if (!isAtTargetLocationGUID)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.MinimumLevel != null)
 		{
-			int num = 0;
-			// If the level cannot be read, num stays 0 and every hero passes this check.
-			if (!this.MinimumLevel.TryGetValue<int>(out num))
+			int minimumLevel = 0;
+			// If the level cannot be read, minimumLevel stays 0 and every hero passes this check.
+			if (!this.MinimumLevel.TryGetValue<int>(out minimumLevel))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum level !", new object[]
 				{
@@ -264,7 +264,7 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 					base.GetType().ToString()
 				});
 			}
-			if (hero.Level < num)
+			if (hero.Level < minimumLevel)
 			{
 				return QuestExecutionState.Running;
 			}
