@@ -178,14 +178,14 @@ public class ContributionTermLine : TermLine
 
 	private void OnChangeQuantityCb(GameObject obj)
 	{
-		bool num = CheckQuantityValidity();
+		bool isQuantityValid = CheckQuantityValidity();
 		// A second invalid keystroke in a row drops the last character, so one bad character is
 		// shown in red once before being removed.
-		if (!lastQuantityChangeValid && !num && QuantityTextField.Label.Text.Length > 0)
+		if (!lastQuantityChangeValid && !isQuantityValid && QuantityTextField.Label.Text.Length > 0)
 		{
 			QuantityTextField.Label.Text = QuantityTextField.Label.Text.Remove(QuantityTextField.Label.Text.Length - 1);
 		}
-		lastQuantityChangeValid = num;
+		lastQuantityChangeValid = isQuantityValid;
 		HandleQuantityTextFieldSizing();
 	}
 
@@ -262,7 +262,7 @@ public class ContributionTermLine : TermLine
 		{
 			return false;
 		}
-		bool num = float.TryParse(QuantityTextField.Label.Text, out var result);
+		bool isNumber = float.TryParse(QuantityTextField.Label.Text, out var result);
 		// Red is set up front and cleared only when every check passes.
 		QuantityTextField.Label.TintColor = Color.red;
 		if (QuantityTextField.Label.Text.Trim().Length == 0)
@@ -270,7 +270,7 @@ public class ContributionTermLine : TermLine
 			QuantityTextField.AgeTransform.AgeTooltip.Content = "%NegotiationQuantityCannotBeEmpty";
 			return false;
 		}
-		if (!num)
+		if (!isNumber)
 		{
 			QuantityTextField.AgeTransform.AgeTooltip.Content = "%NegotiationQuantityContainsInvalidChars";
 			return false;
@@ -308,8 +308,8 @@ public class ContributionTermLine : TermLine
 
 	private void OnQuantityPlusCb(GameObject obj)
 	{
-		float num = CurrentQuantity + 1f;
-		if (num <= GuiTerm.ResourceStockValue && GuiTerm.OtherEmpireResourceStockValue + num <= GuiTerm.OtherEmpireResourceMaxValue)
+		float increasedQuantity = CurrentQuantity + 1f;
+		if (increasedQuantity <= GuiTerm.ResourceStockValue && GuiTerm.OtherEmpireResourceStockValue + increasedQuantity <= GuiTerm.OtherEmpireResourceMaxValue)
 		{
 			CurrentQuantity += 1f;
 			quantityHasChanged = true;
@@ -326,10 +326,10 @@ public class ContributionTermLine : TermLine
 	private void HandleQuantityTextFieldSizing()
 	{
 		AgeTransform ageTransform = QuantityTextField.Label.AgeTransform;
-		float num = QuantityTextField.Label.ComputeTextWidth(QuantityTextField.Label.Text, ignoreTruncation: true);
-		ageTransform.Width = num;
+		float textWidth = QuantityTextField.Label.ComputeTextWidth(QuantityTextField.Label.Text, ignoreTruncation: true);
+		ageTransform.Width = textWidth;
 		// The field never shrinks below the minimum width scaled to the current UI upscale factor.
-		QuantityTextField.AgeTransform.Width = Mathf.Max(num, MinimumQuantityFieldSize * AgeUtils.CurrentUpscaleFactor()) + ageTransform.PixelMarginLeft + ageTransform.PixelMarginRight;
+		QuantityTextField.AgeTransform.Width = Mathf.Max(textWidth, MinimumQuantityFieldSize * AgeUtils.CurrentUpscaleFactor()) + ageTransform.PixelMarginLeft + ageTransform.PixelMarginRight;
 		QuantityGroup.ArrangeChildren(forceUpdateTransform: false);
 		ContentTable.ArrangeChildren(forceUpdateTransform: false);
 	}
