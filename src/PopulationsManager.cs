@@ -190,21 +190,21 @@ public class PopulationsManager : GameAncillary, IPopulationsManagementService, 
         if (this.uniqueIdsPool == null)
         {
             Cyrotor.Unity.Gui.GuiElement guiElement = null;
-            int num = 0;
+            int overrideIconCount = 0;
             do
             {
-                guiElement = Gui.GetGuiElement("PopulationIconsOverride" + num);
+                guiElement = Gui.GetGuiElement("PopulationIconsOverride" + overrideIconCount);
                 if (guiElement != null)
                 {
-                    num++;
+                    overrideIconCount++;
                 }
             }
             while (guiElement != null);
 
             // At least 12 override icons are expected. The pool is sized on the first call only,
             // and later calls just clear every reservation.
-            Gui.Assert(num >= 12);
-            this.uniqueIdsPool = new bool[num];
+            Gui.Assert(overrideIconCount >= 12);
+            this.uniqueIdsPool = new bool[overrideIconCount];
         }
         Array.Clear(this.uniqueIdsPool, 0, this.uniqueIdsPool.Length);
     }
@@ -220,7 +220,7 @@ public class PopulationsManager : GameAncillary, IPopulationsManagementService, 
         {
             // The probe stops after one full cycle back to the input. When every slot is taken,
             // the input slot itself is returned and shared.
-            for (bool flag = true; flag && this.uniqueIdsPool[index]; flag = (input != index))
+            for (bool isBeforeFullCycle = true; isBeforeFullCycle && this.uniqueIdsPool[index]; isBeforeFullCycle = (input != index))
             {
                 index = (index + 1) % this.uniqueIdsPool.Length;
             }
@@ -354,10 +354,10 @@ public class PopulationsManager : GameAncillary, IPopulationsManagementService, 
         this.luxuryResourceByPopulationName = serializer.SerializeElement("LuxuryResourceByPopulationName", this.luxuryResourceByPopulationName);
         this.populationBoosts = serializer.SerializeElement("PopulationBoosts", this.populationBoosts);
 
-        uint num = versionProvider.GetVersionNumber();
+        uint saveVersion = versionProvider.GetVersionNumber();
         // Custom populations are only read from version 1 saves onward. Older saves keep an empty
         // list.
-        if (num >= 1U)
+        if (saveVersion >= 1U)
         {
             this.savedPopulations = serializer.SerializeElement("SavedPopulations", this.savedPopulations);
         }
