@@ -189,14 +189,14 @@ public static class Gui
 			{
 				break;
 			}
-			int num = i + 8;
+			int tagEnd = i + 8;
 			// Fewer than eight characters remain from this '#', so no complete tag can follow and
 			// scanning stops.
-			if (text.Length < num)
+			if (text.Length < tagEnd)
 			{
 				break;
 			}
-			if (text[num - 1] != '#')
+			if (text[tagEnd - 1] != '#')
 			{
 				i++;
 			}
@@ -513,14 +513,14 @@ public static class Gui
 		for (int i = 0; i < costs.Length; i++)
 		{
 			ICost cost = costs[i];
-			float num = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, interpreterVariables) * multiplier;
+			float costAmount = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, interpreterVariables) * multiplier;
 			// Extra per-cost multipliers apply only where the list has an entry for that index;
 			// missing entries leave the cost unchanged.
 			if (multipliers != null && i < multipliers.Count)
 			{
-				num *= multipliers[i];
+				costAmount *= multipliers[i];
 			}
-			if (Math.Abs(num) < float.Epsilon)
+			if (Math.Abs(costAmount) < float.Epsilon)
 			{
 				continue;
 			}
@@ -528,10 +528,10 @@ public static class Gui
 			{
 				str += "  ";
 			}
-			string formatedCostString = GetFinalCostString(num, cost.ResourceName, rounding);
+			string formatedCostString = GetFinalCostString(costAmount, cost.ResourceName, rounding);
 			// The transfer is tested as a withdrawal, hence the negated amount; only instant costs
 			// are checked for affordability.
-			float transferCost = -num;
+			float transferCost = -costAmount;
 			// Colorize in red the cost that can't be afforded.
 			if (cost.Instant || cost.InstantOnCompletion)
 			{
