@@ -118,13 +118,13 @@ public class ActiveLawsPanel : GuiPanel
       Gui.GuiWrapperProviderService.UpdateGuiLaws(this.Senate);
       // Six cards are reserved to match MaximumSlotsCount.
       this.LawCardsTable.ReserveChildren(6, this.LawCardPrefab, "ActiveLawCard");
-      int num1 = Mathf.RoundToInt(this.Senate.GetPropertyValue(SimulationProperties.Senate.NumberOfActiveLawSlots));
-      int num2 = 0;
+      int unlockedSlotCount = Mathf.RoundToInt(this.Senate.GetPropertyValue(SimulationProperties.Senate.NumberOfActiveLawSlots));
+      int slotIndex = 0;
       foreach (LawCard child in this.LawCardsTable.GetChildren<LawCard>(true))
       {
-        if (num2 < this.Senate.ActiveLaws.Count)
+        if (slotIndex < this.Senate.ActiveLaws.Count)
         {
-          ActiveLaw activeLaw = this.Senate.ActiveLaws[num2];
+          ActiveLaw activeLaw = this.Senate.ActiveLaws[slotIndex];
           child.Bind(Gui.GuiWrapperProviderService.GetGuiLaw(activeLaw.LawDefinition.Name), this.Senate, false, this.gameObject, "SenateScreen", false);
           child.Toggle.State = this.SelectedGuiLaw != null && child.GuiLaw.Name == this.SelectedGuiLaw.Name;
           if (this.game == null)
@@ -132,20 +132,20 @@ public class ActiveLawsPanel : GuiPanel
           // A law that became active this turn is shown disabled.
           child.AgeTransform.Enable = activeLaw == null || activeLaw.BeginTurn != this.game.Turn;
         }
-        else if (num2 < num1)
+        else if (slotIndex < unlockedSlotCount)
         {
           // The last NumberOfNewlyActiveLawSlots unlocked slots are flagged new. Example: 4
           // unlocked slots, 1 new, so slot index 3 is new.
-          bool isNew = num2 >= num1 - this.Senate.NumberOfNewlyActiveLawSlots;
-          child.BindAsAvailableSlot(this.gameObject, num2 + 1 - this.Senate.ActiveLaws.Count, isNew);
+          bool isNew = slotIndex >= unlockedSlotCount - this.Senate.NumberOfNewlyActiveLawSlots;
+          child.BindAsAvailableSlot(this.gameObject, slotIndex + 1 - this.Senate.ActiveLaws.Count, isNew);
           child.Toggle.State = false;
         }
         else
         {
-          child.BindAsLockedSlot(num2 + 1 - num1);
+          child.BindAsLockedSlot(slotIndex + 1 - unlockedSlotCount);
           child.Toggle.State = false;
         }
-        ++num2;
+        ++slotIndex;
       }
       string str = Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireLawsUpkeep).ToString(0, false, false) + " " + Gui.GetSymbolString(DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, true, false);
       this.LawUpkeepLabel.Text = Gui.Localize("%ActiveLawsUpkeepTitle", (object) str);
