@@ -239,11 +239,11 @@ public class NotificationForceTruceAnswered : GuiNotification
             return base.GetTitle();
         }
         GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.EmpireWhichAnswered);
-        string arg = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+        string leaderName = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
         // The title key is suffixed with the state, so each state needs its own localized title.
         return Gui.Localize(base.GetTitle() + this.State, new object[]
         {
-            arg
+            leaderName
         });
     }
 
@@ -265,10 +265,10 @@ public class NotificationForceTruceAnswered : GuiNotification
             return string.Empty;
         }
         GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.EmpireWhichAnswered);
-        string arg = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+        string leaderName = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
         return Gui.Localize("%NotificationForceTruceAnsweredDescriptionAnswer" + this.State, new object[]
         {
-            arg
+            leaderName
         });
     }
 
@@ -279,7 +279,7 @@ public class NotificationForceTruceAnswered : GuiNotification
     /// </summary>
     public float GetResourceAmountPerTurn(Empire empire, bool group, bool receive)
     {
-        float num = 0f;
+        float totalAmountPerTurn = 0f;
         for (int i = 0; i < this.DiplomaticTributes.Length; i++)
         {
             DiplomaticTribute diplomaticTribute = this.DiplomaticTributes[i];
@@ -287,15 +287,15 @@ public class NotificationForceTruceAnswered : GuiNotification
             {
                 if (((diplomaticTribute.EmpireWhichReceives == empire && receive) || diplomaticTribute.EmpireWhichProvides == empire))
                 {
-                    num += this.DiplomaticTributes[i].ResourceAmountPerTurn;
+                    totalAmountPerTurn += this.DiplomaticTributes[i].ResourceAmountPerTurn;
                 }
             }
             else if ((this.EmpiresWhichReceives.Contains(empire) && receive) || this.EmpiresWhichProvides.Contains(empire))
             {
-                num += this.DiplomaticTributes[i].ResourceAmountPerTurn;
+                totalAmountPerTurn += this.DiplomaticTributes[i].ResourceAmountPerTurn;
             }
         }
-        return Mathf.Round(num);
+        return Mathf.Round(totalAmountPerTurn);
     }
 
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
@@ -522,10 +522,10 @@ public class NotificationForceTruceProposed : GuiNotification
             return base.GetTitle();
         }
         GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.EmpireWhichProposes);
-        string arg = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+        string leaderName = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
         return Gui.Localize(base.GetTitle(), new object[]
         {
-            arg
+            leaderName
         });
     }
 
@@ -535,7 +535,7 @@ public class NotificationForceTruceProposed : GuiNotification
     /// </summary>
     public float GetResourceAmountPerTurn(Empire empire, bool group, bool receive)
     {
-        float num = 0f;
+        float totalAmountPerTurn = 0f;
         for (int i = 0; i < this.DiplomaticTributes.Length; i++)
         {
             DiplomaticTribute diplomaticTribute = this.DiplomaticTributes[i];
@@ -543,15 +543,15 @@ public class NotificationForceTruceProposed : GuiNotification
             {
                 if (((diplomaticTribute.EmpireWhichReceives == empire && receive) || diplomaticTribute.EmpireWhichProvides == empire))
                 {
-                    num += this.DiplomaticTributes[i].ResourceAmountPerTurn;
+                    totalAmountPerTurn += this.DiplomaticTributes[i].ResourceAmountPerTurn;
                 }
             }
             else if ((this.EmpiresWhichReceives.Contains(empire) && receive) || this.EmpiresWhichProvides.Contains(empire))
             {
-                num += this.DiplomaticTributes[i].ResourceAmountPerTurn;
+                totalAmountPerTurn += this.DiplomaticTributes[i].ResourceAmountPerTurn;
             }
         }
-        return Mathf.Round(num);
+        return Mathf.Round(totalAmountPerTurn);
     }
 
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
