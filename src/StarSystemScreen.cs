@@ -133,8 +133,8 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 			int index = agency.ColonizedStarSystems.IndexOf(current);
 			// Wraps both ways. With 4 systems, forward from 3 goes to (3+1)%4 = 0, and backward
 			// from 0 goes to 3.
-			int num = forward ? ((index + 1) % agency.ColonizedStarSystems.Count) : ((index - 1 < 0) ? (agency.ColonizedStarSystems.Count - 1) : (index - 1));
-			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(agency.ColonizedStarSystems[num].Node.GUID);
+			int cycledSystemIndex = forward ? ((index + 1) % agency.ColonizedStarSystems.Count) : ((index - 1 < 0) ? (agency.ColonizedStarSystems.Count - 1) : (index - 1));
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(agency.ColonizedStarSystems[cycledSystemIndex].Node.GUID);
 			Gui.PlaySound(17017813u);
 			return true;
 		}
@@ -236,12 +236,12 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 
 	public void ScrapShips(List<Ship> ships)
 	{
-		GameEntityGUID[] array = (from ship in ships select ship.GUID).ToArray<GameEntityGUID>();
+		GameEntityGUID[] scrappedShipGUIDs = (from ship in ships select ship.GUID).ToArray<GameEntityGUID>();
 		// An empty ship list posts no order.
-		if (array.Length > 0)
+		if (scrappedShipGUIDs.Length > 0)
 		{
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
-			OrderScrapShips order = new OrderScrapShips(activePlayerController.Empire.Index, array, true, false, true);
+			OrderScrapShips order = new OrderScrapShips(activePlayerController.Empire.Index, scrappedShipGUIDs, true, false, true);
 			activePlayerController.PostOrder(order);
 		}
 	}
@@ -254,11 +254,11 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 		// array.
 		if (ships.Count > 0 && service.CanSellShips(Gui.PlayerEmpire, null))
 		{
-			GameEntityGUID[] array = (from ship in ships select ship.GUID).ToArray<GameEntityGUID>();
-			if (array.Length > 0)
+			GameEntityGUID[] soldShipGUIDs = (from ship in ships select ship.GUID).ToArray<GameEntityGUID>();
+			if (soldShipGUIDs.Length > 0)
 			{
 				PlayerController activePlayerController = Gui.GetActivePlayerController();
-				OrderSelloutTradableShips order = new OrderSelloutTradableShips(activePlayerController.Empire.Index, array);
+				OrderSelloutTradableShips order = new OrderSelloutTradableShips(activePlayerController.Empire.Index, soldShipGUIDs);
 				activePlayerController.PostOrder(order);
 			}
 		}
@@ -563,8 +563,8 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 			}
 			if (this.StarSystemNode.EmpiresWithTraitors.Contains(Gui.PlayerEmpire) && this.ColonizedStarSystemRepository.Target.TryGetColony(StarSystemNode.NodePosition, out colony) && colony != this.ColonizedStarSystem)
 			{
-				bool flag = this.ColonizedStarSystem != null;
-				if (this.traitorVisionToggled == flag)
+				bool hasOwnColony = this.ColonizedStarSystem != null;
+				if (this.traitorVisionToggled == hasOwnColony)
 				{
 					this.secondaryColonizedStarSystem = this.ColonizedStarSystem;
 					this.ColonizedStarSystem = colony;
@@ -804,10 +804,10 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 	private void OnSwitchTraitorsModeCb(GameObject obj = null)
 	{
 		StarSystemNode starSystemNode = this.StarSystemNode;
-		bool flag = this.traitorVisionToggled;
+		bool wasTraitorVisionToggled = this.traitorVisionToggled;
 		Gui.GuiService.HideWindow(this, true);
 		this.UnbindStarSystemNode();
-		this.traitorVisionToggled = !flag;
+		this.traitorVisionToggled = !wasTraitorVisionToggled;
 		this.BindStarSystemNode(starSystemNode);
 		Gui.GuiService.ShowWindow(this, false);
 	}
