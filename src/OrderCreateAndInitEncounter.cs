@@ -83,7 +83,7 @@ public class OrderCreateAndInitEncounter : OrderCreateEncounter
 		this.ParentEncounterGUID = (GameEntityGUID)reader.ReadUInt64();
 		// The list is cleared or created before filling, so a reused instance never keeps stale
 		// contenders.
-		int num = reader.ReadInt32();
+		int contenderCount = reader.ReadInt32();
 		if (this.ContendersJoinData != null)
 		{
 			this.ContendersJoinData.Clear();
@@ -92,14 +92,14 @@ public class OrderCreateAndInitEncounter : OrderCreateEncounter
 		{
 			this.ContendersJoinData = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderJoinEncounter.EncounterContenderJoinData encounterContenderJoinData = new OrderJoinEncounter.EncounterContenderJoinData();
 			encounterContenderJoinData.Unpack(reader);
 			this.ContendersJoinData.Add(encounterContenderJoinData);
 		}
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasAttackingGroupSetup = reader.ReadBoolean();
+		if (hasAttackingGroupSetup)
 		{
 			this.AttackingGroupSetup = new EncounterGroupSetup();
 			this.AttackingGroupSetup.Unpack(reader);
@@ -108,8 +108,8 @@ public class OrderCreateAndInitEncounter : OrderCreateEncounter
 		{
 			this.AttackingGroupSetup = null;
 		}
-		bool flag2 = reader.ReadBoolean();
-		if (flag2)
+		bool hasDefendingGroupSetup = reader.ReadBoolean();
+		if (hasDefendingGroupSetup)
 		{
 			this.DefendingGroupSetup = new EncounterGroupSetup();
 			this.DefendingGroupSetup.Unpack(reader);
