@@ -152,9 +152,9 @@ public class FireIonWaveFleetAction : FleetAction
 					{
 						// Health is compared as a ratio; for example, 40 of 100 gives 0.4, so with
 						// a DamageRatio of 0.5 the ship is destroyed, and at 0.8 it keeps 0.3.
-						float num = ship2.Health / ship2.MaximumHealth;
+						float shipHealthRatio = ship2.Health / ship2.MaximumHealth;
 						// Automated ships are always destroyed, whatever their health.
-						if (ship2.IsAutomated || num <= damageRatio)
+						if (ship2.IsAutomated || shipHealthRatio <= damageRatio)
 						{
 							orCreateReport.AddDestroyedShip(ship2);
 							agency.DestroyShip(ship2, true, true, true, -1, false);
@@ -162,18 +162,18 @@ public class FireIonWaveFleetAction : FleetAction
 						else
 						{
                             orCreateReport.AddDamagedShip(ship2);
-							// SetHealth is given a ratio here, the same kind of value as num.
-							ship2.SetHealth(num - damageRatio);
+							// SetHealth is given a ratio here, the same kind of value as shipHealthRatio.
+							ship2.SetHealth(shipHealthRatio - damageRatio);
 						}
 					}
 				}
 				if (fleet.HeroShip != null && fleet.HeroShip.MaximumHealth > 0f)
 				{
 					Ship heroShip = fleet.HeroShip;
-					float num2 = heroShip.Health / heroShip.MaximumHealth;
+					float heroHealthRatio = heroShip.Health / heroShip.MaximumHealth;
 					// The hero ship is not destroyed: it drops to zero health and the hero is
 					// injured.
-					if (num2 <= damageRatio)
+					if (heroHealthRatio <= damageRatio)
 					{
 						orCreateReport.AddDestroyedShip(heroShip);
 						heroShip.SetHealth(0f);
@@ -182,7 +182,7 @@ public class FireIonWaveFleetAction : FleetAction
 					else
 					{
                         orCreateReport.AddDamagedShip(heroShip);
-						heroShip.SetHealth(num2 - damageRatio);
+						heroShip.SetHealth(heroHealthRatio - damageRatio);
 					}
 				}
 				// The fleet may be gone once its last ship is destroyed, so it is refreshed only
