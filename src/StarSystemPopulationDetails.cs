@@ -93,7 +93,7 @@ public class StarSystemPopulationDetails : GuiBehaviour
 
     private void SetPopulationDetails(Dictionary<StaticString, Population> populationsByAffinity, AgeTransform populationCountsContainer, AgePrimitiveLabel totalCountLabel)
     {
-        int num = 0;
+        int totalPopulationCount = 0;
         this.highestPopulationCount = 0;
         foreach (PopulationStarSystem current in populationsByAffinity.Values)
         {
@@ -102,16 +102,16 @@ public class StarSystemPopulationDetails : GuiBehaviour
             if (current.Count > 0)
             {
                 this.populations.Add(current);
-                num += current.Count;
+                totalPopulationCount += current.Count;
                 if (current.Count > this.highestPopulationCount)
                 {
                     this.highestPopulationCount = current.Count;
                 }
             }
         }
-        totalCountLabel.Text = num.ToString();
+        totalCountLabel.Text = totalPopulationCount.ToString();
         this.OtherPopulationContainer.Visible = false;
-        if (num > 0)
+        if (totalPopulationCount > 0)
         {
             populationCountsContainer.Visible = true;
             // Sorts in descending order: the comparison is negated, so the largest population is
@@ -147,8 +147,8 @@ public class StarSystemPopulationDetails : GuiBehaviour
             {
                 // Bars are scaled against the largest population, so that one fills completely; a
                 // count of 20 beside a maximum of 80 gives PercentTop 75.
-                float num = (this.highestPopulationCount == 0) ? 1f : ((float)populationStarSystem.Count / (float)this.highestPopulationCount);
-                component.Background.AgeTransform.PercentTop = 100f * (1f - num);
+                float countRatio = (this.highestPopulationCount == 0) ? 1f : ((float)populationStarSystem.Count / (float)this.highestPopulationCount);
+                component.Background.AgeTransform.PercentTop = 100f * (1f - countRatio);
                 component.Count.Text = populationStarSystem.Count.ToString();
                 DepartmentOfTheInterior agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
                 Gui.AssertNotNull(agency);
