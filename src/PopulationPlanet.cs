@@ -219,19 +219,19 @@ public class PopulationPlanet : Population, ITraitorPopulationOwner
   /// </summary>
   public bool RemoveEmpireTraitors(Empire empire)
   {
-    bool flag = false;
+    bool removedAny = false;
     for (int index = this.traitorPopulations.Count - 1; index >= 0; --index)
     {
       TraitorPopulation traitorPopulation = this.traitorPopulations[index];
       if (!traitorPopulation.Empires.Contains(empire))
         continue;
-      flag = true;
+      removedAny = true;
       if (traitorPopulation.Empires.Count > 1)
         traitorPopulation.RemoveEmpire(empire);
       else
         this.RemoveTraitorPopulation(traitorPopulation, true, true);
     }
-    return flag;
+    return removedAny;
   }
 
   public bool HasTraitors(Empire empire)
@@ -246,15 +246,15 @@ public class PopulationPlanet : Population, ITraitorPopulationOwner
 
   public int GetTraitorsCount(Empire empire)
   {
-    int num = 0;
+    int traitorsCount = 0;
     // Unlike HasTraitors, this counts mothership traitors too.
     for (int index = 0; index < this.traitorPopulationsIncludingMothershipOnes.Count; ++index)
     {
       TraitorPopulation traitorPopulation = this.traitorPopulationsIncludingMothershipOnes[index];
       if (traitorPopulation.Empires.Contains(empire))
-        ++num;
+        ++traitorsCount;
     }
-    return num;
+    return traitorsCount;
   }
 
   /// <summary>
