@@ -81,16 +81,16 @@ public class OrderTransferPopulationFromPlanetToPlanet : Order
 		base.Unpack(reader);
 		this.SourcePlanetGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.TargetPlanetGUID = (GameEntityGUID)reader.ReadUInt64();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		bool hasPopulationToTransfer = reader.ReadBoolean();
+		if (hasPopulationToTransfer)
 		{
 			// When a flag is false the matching property is left unset, so on a reused instance it
 			// keeps its previous value.
 			this.PopulationToTransfer = new TransitingPopulation();
 			this.PopulationToTransfer.Unpack(reader);
 		}
-		bool flag2 = reader.ReadBoolean();
-		if (flag2)
+		bool hasPopulationToRemoveFirst = reader.ReadBoolean();
+		if (hasPopulationToRemoveFirst)
 		{
 			this.PopulationToRemoveFirst = reader.ReadString();
 		}
