@@ -80,7 +80,7 @@ public class MergedFleetLabels : BaseLabelWithPole
 		if (!this.isClearingAllLabels)
 		{
 			this.isClearingAllLabels = true;
-			uint num = 0u;
+			uint passCount = 0u;
 			// Removal can raise events that change the list, so up to ten passes are made until it
 			// is empty.
 			do
@@ -89,9 +89,9 @@ public class MergedFleetLabels : BaseLabelWithPole
 				{
 					this.RemoveLabel(i);
 				}
-				num += 1u;
+				passCount += 1u;
 			}
-			while (num < 10u && this.mergedLabels.Count > 0);
+			while (passCount < 10u && this.mergedLabels.Count > 0);
 			Gui.Assert(this.mergedLabels.Count == 0, string.Empty);
 		}
 		this.isClearingAllLabels = false;
@@ -171,12 +171,12 @@ public class MergedFleetLabels : BaseLabelWithPole
 
 	private bool RefreshLabelsAnchorPosition()
 	{
-		bool flag = false;
+		bool anchorPositionChanged = false;
 		for (int i = 0; i < this.mergedLabels.Count; i++)
 		{
-			flag |= this.mergedLabels[i].RefreshAnchorPosition();
+			anchorPositionChanged |= this.mergedLabels[i].RefreshAnchorPosition();
 		}
-		return flag;
+		return anchorPositionChanged;
 	}
 
 	private void RemoveLabel(int index)
@@ -221,7 +221,7 @@ public class MergedFleetLabels : BaseLabelWithPole
 
 	private void OnClick(List<Garrison> garrisons)
 	{
-		List<GalaxyGarrison> list = new List<GalaxyGarrison>();
+		List<GalaxyGarrison> selectedGarrisons = new List<GalaxyGarrison>();
 		for (int i = 0; i < garrisons.Count; i++)
 		{
 			for (int j = 0; j < this.mergedLabels.Count; j++)
@@ -231,23 +231,23 @@ public class MergedFleetLabels : BaseLabelWithPole
 				// are selected.
 				if (galaxyFleet.CursorTarget.ValidateSelection() && galaxyFleet.Fleet == garrisons[i])
 				{
-					list.Add((GalaxyGarrison)galaxyFleet);
+					selectedGarrisons.Add((GalaxyGarrison)galaxyFleet);
 				}
 			}
 		}
-		if (list != null)
+		if (selectedGarrisons != null)
 		{
-			CursorTarget[] array = new CursorTarget[list.Count];
-			for (int k = 0; k < list.Count; k++)
+			CursorTarget[] cursorTargets = new CursorTarget[selectedGarrisons.Count];
+			for (int k = 0; k < selectedGarrisons.Count; k++)
 			{
-				array[k] = list[k].CursorTarget;
+				cursorTargets[k] = selectedGarrisons[k].CursorTarget;
 			}
 			ICursorService service = Services.GetService<ICursorService>();
 			Gui.AssertNotNull(service);
-			service.SelectMultiple(array);
+			service.SelectMultiple(cursorTargets);
 			service.ChangeCursor(typeof(GalaxyGarrisonCursor), new object[]
 			{
-				list
+				selectedGarrisons
 			});
 		}
 	}
