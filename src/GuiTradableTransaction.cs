@@ -93,13 +93,13 @@ public class GuiTradableTransaction : GuiWrapper
 	{
 		get
 		{
-			float num = 0f;
+			float totalQuantity = 0f;
 			for (int i = 0; i < this.tradableTransactions.Count; i++)
 			{
-				num += this.tradableTransactions[i].Quantity;
+				totalQuantity += this.tradableTransactions[i].Quantity;
 			}
 
-			return num;
+			return totalQuantity;
 		}
 	}
 
@@ -107,13 +107,13 @@ public class GuiTradableTransaction : GuiWrapper
 	{
 		get
 		{
-			float num = 0f;
+			float totalPrice = 0f;
 			for (int i = 0; i < this.tradableTransactions.Count; i++)
 			{
-				num += this.tradableTransactions[i].Price;
+				totalPrice += this.tradableTransactions[i].Price;
 			}
 
-			return num;
+			return totalPrice;
 		}
 	}
 
