@@ -249,36 +249,36 @@ public class DestroyPlanetFleetActionDefinition : FleetActionDefinition
             }
         }
         StarSystemNode starSystemNode = planet.StarSystemNode;
-        Empire empire2 = null;
-        bool flag = false;
+        Empire influencingEmpire = null;
+        bool isInfluenceRestricted = false;
         // Flag is set only when another empire influences the system and the relation lacks
         // CanDestroyInfluencedPlanets; a missing relation or agency leaves it false.
         if (starSystemNode.SystemWhichInfluences != null)
         {
-            empire2 = starSystemNode.SystemWhichInfluences.Empire;
-            if (empire2 != empire)
+            influencingEmpire = starSystemNode.SystemWhichInfluences.Empire;
+            if (influencingEmpire != empire)
             {
                 DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
                 if (agency != null)
                 {
-                    DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empire2);
-                    flag = (diplomaticRelation != null && !diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.CanDestroyInfluencedPlanets));
+                    DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(influencingEmpire);
+                    isInfluenceRestricted = (diplomaticRelation != null && !diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.CanDestroyInfluencedPlanets));
                 }
             }
         }
-        Empire y;
+        Empire systemOwner;
         // Under influence restrictions an owner must exist and be attackable; with no owner the
         // influenced planet is still refused.
-        if (flag)
+        if (isInfluenceRestricted)
         {
-            bool flag2 = this.CheckIfCanAttackPlanetSystemOwner(empire, planet, out y, failureInfos);
-            if (!flag2 || y == null)
+            bool canAttackOwner = this.CheckIfCanAttackPlanetSystemOwner(empire, planet, out systemOwner, failureInfos);
+            if (!canAttackOwner || systemOwner == null)
             {
                 FailureInfo.Add(FailureFlags.CannotDestroyInfluencedPlanets, failureInfos);
                 return false;
             }
         }
-        else if (!this.CheckIfCanAttackPlanetSystemOwner(empire, planet, out y, failureInfos))
+        else if (!this.CheckIfCanAttackPlanetSystemOwner(empire, planet, out systemOwner, failureInfos))
         {
             FailureInfo.Add(FailureFlags.CannotDestroyOwnedPlanets, failureInfos);
             return false;
