@@ -251,15 +251,15 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
         string operationType = string.Empty;
         float tokenValue = this.ComputeOperationTypeToken(SimulationModifierDescriptor.ModifierOperation.Addition, propertyName, ref operationType, ref format, ref isPercent);
         description.Operator = operationType;
-        float num = keyValuePair.Value.Value;
+        float effectValue = keyValuePair.Value.Value;
         if (invertOperation)
-          num = -keyValuePair.Value.Value;
+          effectValue = -keyValuePair.Value.Value;
         if (forcePercent)
           format = "#####0%";
-        description.Value = this.ComputeReadableFloat(num, isPercent, format, tokenValue);
-        description.ValueFloat = num;
+        description.Value = this.ComputeReadableFloat(effectValue, isPercent, format, tokenValue);
+        description.ValueFloat = effectValue;
         description.Operator = operationType;
-        if ((double) num < 0.0)
+        if ((double) effectValue < 0.0)
           description.Operator = string.Empty;
         if (description == null || string.IsNullOrEmpty(description.Value))
           continue;
