@@ -67,7 +67,7 @@ public class PanelFeatureGarrisonCompactInfoEmbedded : GuiPanelFeature
         // The dictionary is cleared on each bind because it is reused between binds.
         this.shipCountBySize.Clear();
         IEnumerable<GuiShip> guiShips = garrisonInfoProvider.GetGuiShips(true);
-        int num = 0;
+        int shipCount = 0;
         foreach (GuiShip guiShip in guiShips)
         {
             // Ships whose size is not in sortedShipSizes are still counted in the total, but get
@@ -80,21 +80,21 @@ public class PanelFeatureGarrisonCompactInfoEmbedded : GuiPanelFeature
             {
                 this.shipCountBySize.Add(guiShip.Size, 1);
             }
-            num++;
+            shipCount++;
         }
         // A count of 0 or 1 uses the singular format. Only more than one ship uses the plural.
-        if (num > 1)
+        if (shipCount > 1)
         {
             this.ShipCountsLabel.Text = Gui.Localize("%PanelFeatureShipCountFormatPlural", new object[]
             {
-                num.ToString()
+                shipCount.ToString()
             });
         }
         else
         {
             this.ShipCountsLabel.Text = Gui.Localize("%PanelFeatureShipCountFormatSingle", new object[]
             {
-                num.ToString()
+                shipCount.ToString()
             });
         }
         // There is always one row per known size in a fixed order, so absent sizes still appear,
@@ -105,9 +105,9 @@ public class PanelFeatureGarrisonCompactInfoEmbedded : GuiPanelFeature
         float maximumHealth = garrisonInfoProvider.MaximumHealth;
         // Values of 100000 or more use the compact amount format, and both are floored. For
         // example, 1234.9 of 2000 health shows as "1234/2000".
-        string arg = Gui.FormatAmount(health, health >= 100000f, Gui.Rounding.Floor, false, 0);
-        string arg2 = Gui.FormatAmount(maximumHealth, maximumHealth >= 100000f, Gui.Rounding.Floor, false, 0);
-        this.HealthLabel.Text = string.Format("{0}/{1}", arg, arg2);
+        string healthText = Gui.FormatAmount(health, health >= 100000f, Gui.Rounding.Floor, false, 0);
+        string maximumHealthText = Gui.FormatAmount(maximumHealth, maximumHealth >= 100000f, Gui.Rounding.Floor, false, 0);
+        this.HealthLabel.Text = string.Format("{0}/{1}", healthText, maximumHealthText);
         this.OffenseLabel.Text = garrisonInfoProvider.OffensiveMilitaryPower.ToString(0, false, false);
         this.DefenseLabel.Text = garrisonInfoProvider.DefensiveMilitaryPower.ToString(0, false, false);
 
