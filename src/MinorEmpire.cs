@@ -151,10 +151,10 @@ public class MinorEmpire : Empire
 			{
 				// Known-ness is read before the state change to Dead, because that change may
 				// alter the abilities.
-				bool flag = DepartmentOfForeignAffairs.HasDiplomaticAbility(empiresToNotify, this, DiplomaticAbilityDefinition.Names.IsKnown);
+				bool empireWasKnown = DepartmentOfForeignAffairs.HasDiplomaticAbility(empiresToNotify, this, DiplomaticAbilityDefinition.Names.IsKnown);
 				departmentOfForeignAffairs.SetDiplomaticRelationState(empiresToNotify, DiplomaticRelationState.Names.Minor.Dead, emitEvent: false);
 				doc.SetDiplomaticRelationState(this, DiplomaticRelationState.Names.Minor.Dead, emitEvent: false);
-				eventService.Notify(new EventMinorEmpireDead(empiresToNotify, newOwnerEmpire as MajorEmpire, this, flag));
+				eventService.Notify(new EventMinorEmpireDead(empiresToNotify, newOwnerEmpire as MajorEmpire, this, empireWasKnown));
 			}
 			else
 			{
@@ -224,11 +224,11 @@ public class MinorEmpire : Empire
 			if (empiresToNotify is BasicEmpire)
 				continue;
 
-			bool flag = DepartmentOfForeignAffairs.HasDiplomaticAbility(empiresToNotify, (Empire)this, DiplomaticAbilityDefinition.Names.IsKnown);
+			bool empireWasKnown = DepartmentOfForeignAffairs.HasDiplomaticAbility(empiresToNotify, (Empire)this, DiplomaticAbilityDefinition.Names.IsKnown);
 			DepartmentOfForeignAffairs doc = empiresToNotify.GetAgency<DepartmentOfForeignAffairs>();
 			departmentOfForeignAffairs.SetDiplomaticRelationState(empiresToNotify, DiplomaticRelationState.Names.Minor.Dead, false);
 			doc.SetDiplomaticRelationState(this, DiplomaticRelationState.Names.Minor.Dead, false);
-			eventService.Notify(new EventMinorEmpireRazed(empiresToNotify, attacker, this, flag));
+			eventService.Notify(new EventMinorEmpireRazed(empiresToNotify, attacker, this, empireWasKnown));
 		}
 
 		DepartmentOfDevelopment departmentOfDevelopment = this.GetAgency<DepartmentOfDevelopment>();
