@@ -414,7 +414,7 @@ public class GuiEmpire : GuiWrapper, IPropertyFilterProvider
     Gui.AssertNotNull(this.DepartmentOfForeignAffairs);
     DiplomaticRelation diplomaticRelation = this.DepartmentOfForeignAffairs.GetDiplomaticRelation(otherEmpire);
     Gui.AssertNotNull(diplomaticRelation);
-    List<string> list = new List<string>();
+    List<string> localizedAnnotations = new List<string>();
     string[] attitudeAnnotations = diplomaticRelation.AttitudeAnnotations;
     if (attitudeAnnotations != null)
     {
@@ -424,11 +424,11 @@ public class GuiEmpire : GuiWrapper, IPropertyFilterProvider
         {
           // AddOnce drops duplicate localized texts, so two annotations that localize to the same
           // string show once.
-          list.AddOnce(Gui.Localize("%EmpireAttitudeAnnotations" + attitudeAnnotations[i]));
+          localizedAnnotations.AddOnce(Gui.Localize("%EmpireAttitudeAnnotations" + attitudeAnnotations[i]));
         }
       }
     }
-    return list.ToArray();
+    return localizedAnnotations.ToArray();
   }
   #endregion
 
@@ -609,23 +609,23 @@ public class GuiEmpire : GuiWrapper, IPropertyFilterProvider
     }
     else if (empireLooking == null || IsKnownByLookingPlayer(this.Empire, empireLooking))
     {
-      string text = string.Empty;
+      string displayedName = string.Empty;
       // Major empires show their own localized name, while others show the faction title.
       if (IsMajor)
       {
-        text = LocalizedName;
+        displayedName = LocalizedName;
       }
       else
       {
-        text = GuiFaction.Title;
+        displayedName = GuiFaction.Title;
       }
       if (iconPrefix)
       {
-        result = (centeredIconPrefix ? Gui.GetCenteredSymbolString(GuiFaction.GetSymbolString(false)) : GuiFaction.GetSymbolString(false)) + " " + text;
+        result = (centeredIconPrefix ? Gui.GetCenteredSymbolString(GuiFaction.GetSymbolString(false)) : GuiFaction.GetSymbolString(false)) + " " + displayedName;
       }
       else
       {
-        result = text;
+        result = displayedName;
       }
     }
     else
