@@ -80,9 +80,9 @@ public abstract class FleetAction : EntityAction
 	public override void Deserialize(BinaryReader reader)
 	{
 		base.Deserialize(reader);
-		int num = reader.ReadInt32();
-		this.computedExtraCosts = new FleetAction.ComputedExtraCost[num];
-		for (int i = 0; i < num; i++)
+		int extraCostCount = reader.ReadInt32();
+		this.computedExtraCosts = new FleetAction.ComputedExtraCost[extraCostCount];
+		for (int i = 0; i < extraCostCount; i++)
 		{
 			string resourceName = reader.ReadString();
 			float value = reader.ReadSingle();
@@ -107,8 +107,8 @@ public abstract class FleetAction : EntityAction
 			for (int i = 0; i < extraCosts.Length; i++)
 			{
 				FleetActionExtraCost cost = extraCosts[i];
-				float num = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Definition, cost);
-				this.computedExtraCosts[i] = new FleetAction.ComputedExtraCost(cost.ResourceName, num, cost.Location);
+				float extraCostAmount = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Definition, cost);
+				this.computedExtraCosts[i] = new FleetAction.ComputedExtraCost(cost.ResourceName, extraCostAmount, cost.Location);
 			}
 		}
 		else
