@@ -16,21 +16,21 @@ public class DestroyTraitorPopulationsSystemAction : StarSystemAction
 		{
 			Mothership mothership = ((ExploitedStarSystem)this.ColonizedStarSystem).Mothership;
 			Game.AssertNotNull(mothership);
-			int num = mothership.TraitorPopulations.Count;
+			int traitorPopulationCount = mothership.TraitorPopulations.Count;
 			// Every traitor population is counted per empire that owns a share in it, so one
 			// population can count toward several empires.
-			for (int i = num - 1; i >= 0; i--)
+			for (int i = traitorPopulationCount - 1; i >= 0; i--)
 			{
 				TraitorPopulation traitorPopulation = mothership.TraitorPopulations[i];
-				foreach (Empire key in traitorPopulation.Empires)
+				foreach (Empire traitorEmpire in traitorPopulation.Empires)
 				{
-					if (!traitorCounts.ContainsKey(key))
+					if (!traitorCounts.ContainsKey(traitorEmpire))
 					{
-						traitorCounts.Add(key, 1);
+						traitorCounts.Add(traitorEmpire, 1);
 					}
 					else
 					{
-						traitorCounts[key]++;
+						traitorCounts[traitorEmpire]++;
 					}
 				}
 			}
@@ -38,64 +38,64 @@ public class DestroyTraitorPopulationsSystemAction : StarSystemAction
 			// A mothership holds one affinity, so the first key is the one losing the traitors.
 			Game.Assert(mothership.PopulationsByAffinity.Count == 1, "Motherships are supposed to have only 1 affinity.");
 			StaticString affinity = null;
-			foreach (KeyValuePair<StaticString, Population> keyValuePair in mothership.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, Population> mothershipPopulation in mothership.PopulationsByAffinity)
 			{
-				affinity = keyValuePair.Key;
+				affinity = mothershipPopulation.Key;
 				break;
 			}
 			// Removes as many population units as there were traitor populations.
-			this.ColonizedStarSystem.RemovePopulation(affinity, num, null, false, true, false, null);
+			this.ColonizedStarSystem.RemovePopulation(affinity, traitorPopulationCount, null, false, true, false, null);
 		}
 		else
 		{
-			float f;
-			float f2;
-			this.ColonizedStarSystem.GetGrowthLimits(out f, out f2);
+			float lowerGrowthLimit;
+			float upperGrowthLimit;
+			this.ColonizedStarSystem.GetGrowthLimits(out lowerGrowthLimit, out upperGrowthLimit);
 			float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
 			// Growth stock is kept as a fraction of the range between the limits, e.g. stock 30 in
 			// limits 20..70 gives 0.2.
-			float num2 = (propertyValue - f) / (f2 - f);
-			Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
+			float growthStockRatio = (propertyValue - lowerGrowthLimit) / (upperGrowthLimit - lowerGrowthLimit);
+			Dictionary<StaticString, int> traitorCountByAffinity = new Dictionary<StaticString, int>();
 			for (int j = 0; j < this.ColonizedStarSystem.PlanetsColonized.Count; j++)
 			{
 				ColonizedPlanet colonizedPlanet = this.ColonizedStarSystem.PlanetsColonized[j];
-				dictionary.Clear();
-				foreach (KeyValuePair<StaticString, Population> keyValuePair2 in colonizedPlanet.PopulationsByAffinity)
+				traitorCountByAffinity.Clear();
+				foreach (KeyValuePair<StaticString, Population> planetPopulation in colonizedPlanet.PopulationsByAffinity)
 				{
-					PopulationPlanet populationPlanet = keyValuePair2.Value as PopulationPlanet;
+					PopulationPlanet populationPlanet = planetPopulation.Value as PopulationPlanet;
 					Game.AssertNotNull(populationPlanet);
 					if (populationPlanet.TraitorPopulations.Count > 0)
 					{
 						// Recorded before RemoveAllTraitors, which empties the list the count
 						// comes from.
-						dictionary[keyValuePair2.Key] = populationPlanet.TraitorPopulations.Count;
-						foreach (TraitorPopulation traitorPopulation2 in populationPlanet.TraitorPopulations)
+						traitorCountByAffinity[planetPopulation.Key] = populationPlanet.TraitorPopulations.Count;
+						foreach (TraitorPopulation planetTraitorPopulation in populationPlanet.TraitorPopulations)
 						{
-							foreach (Empire key2 in traitorPopulation2.Empires)
+							foreach (Empire planetTraitorEmpire in planetTraitorPopulation.Empires)
 							{
-								if (!traitorCounts.ContainsKey(key2))
+								if (!traitorCounts.ContainsKey(planetTraitorEmpire))
 								{
-									traitorCounts.Add(key2, 1);
+									traitorCounts.Add(planetTraitorEmpire, 1);
 								}
 								else
 								{
-									traitorCounts[key2]++;
+									traitorCounts[planetTraitorEmpire]++;
 								}
 							}
 						}
 						populationPlanet.RemoveAllTraitors();
 					}
 				}
-				foreach (KeyValuePair<StaticString, int> keyValuePair3 in dictionary)
+				foreach (KeyValuePair<StaticString, int> affinityTraitorCount in traitorCountByAffinity)
 				{
-					colonizedPlanet.RemovePopulation(keyValuePair3.Key, keyValuePair3.Value, true);
+					colonizedPlanet.RemovePopulation(affinityTraitorCount.Key, affinityTraitorCount.Value, true);
 				}
 			}
 			// Refreshed so the growth limits reflect the smaller population; the same fraction is
 			// then set back, e.g. 0.2 of new limits 10..60 gives 20.
 			this.ColonizedStarSystem.Refresh(true);
-			this.ColonizedStarSystem.GetGrowthLimits(out f, out f2);
-			propertyValue = f + (f2 - f) * num2;
+			this.ColonizedStarSystem.GetGrowthLimits(out lowerGrowthLimit, out upperGrowthLimit);
+			propertyValue = lowerGrowthLimit + (upperGrowthLimit - lowerGrowthLimit) * growthStockRatio;
 			this.ColonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, propertyValue);
 		}
 		((SimulationObjectWrapper)this.ColonizedStarSystem.Empire).Refresh(false);
@@ -110,9 +110,9 @@ public class DestroyTraitorPopulationsSystemAction : StarSystemAction
 		IEventService service3 = Services.GetService<IEventService>();
 		Game.AssertNotNull(service3);
 		
-		foreach (KeyValuePair<Empire, int> keyValuePair4 in traitorCounts)
+		foreach (KeyValuePair<Empire, int> empireTraitorCount in traitorCounts)
 		{
-			service3.Notify(new EventTraitorRemoved(keyValuePair4.Key, this.ColonizedStarSystem.Empire, this.ColonizedStarSystem.Node, keyValuePair4.Value));
+			service3.Notify(new EventTraitorRemoved(empireTraitorCount.Key, this.ColonizedStarSystem.Empire, this.ColonizedStarSystem.Node, empireTraitorCount.Value));
 		}
 		
 		Game game = Game.GetGame();
