@@ -49,7 +49,7 @@ namespace Cyrotor.Gui
 			VisualFlotillaIndex = playerFlotilla.Index + 1;
 			Color teamColor = ((EncounterGroup)playerFlotilla.Parent).Leader.Empire.Color;
 			Color teamColor2 = ((EncounterGroup)enemyFlotilla.Parent).Leader.Empire.Color;
-			string text = string.Empty;
+			string rangeName = string.Empty;
 			if (playerFlotilla.AvailableTargetingRanges != null)
 			{
 				for (int i = 0; i < playerFlotilla.AvailableTargetingRanges.Length; i++)
@@ -58,8 +58,8 @@ namespace Cyrotor.Gui
 					// whatever image it had before.
 					if (playerFlotilla.AvailableTargetingRanges[i].PhaseIndex == phaseIndex)
 					{
-						text = playerFlotilla.AvailableTargetingRanges[i].RangeName;
-						this.RangeIcon.Image = Gui.GetTexture("FlotillaRange" + text, Gui.ImageSize.Large, null);
+						rangeName = playerFlotilla.AvailableTargetingRanges[i].RangeName;
+						this.RangeIcon.Image = Gui.GetTexture("FlotillaRange" + rangeName, Gui.ImageSize.Large, null);
 						break;
 					}
 				}
@@ -93,28 +93,28 @@ namespace Cyrotor.Gui
 			base.AgeTransform.AgeTooltip.Content = Gui.Localize("%AdvancedReportFlotillaStatDescription", new object[]
 			{
 				VisualFlotillaIndex.ToString(),
-				Gui.GetLocalizedTitle("FlotillaRange" + text, false),
+				Gui.GetLocalizedTitle("FlotillaRange" + rangeName, false),
 				(PhaseItemIndex + 1).ToString(),
 				Mathf.Floor(propertyValue).ToString(),
 				Mathf.Floor(propertyValue2).ToString()
 			});
-			bool flag = playerFlotilla.GetPropertyValue("AttackingFlotillaInvisibilityStatusPhase" + (PhaseItemIndex + 1).ToString()) > 0f;
-			bool flag2 = enemyFlotilla.GetPropertyValue("AttackingFlotillaInvisibilityStatusPhase" + (PhaseItemIndex + 1).ToString()) > 0f;
+			bool isPlayerFlotillaInvisible = playerFlotilla.GetPropertyValue("AttackingFlotillaInvisibilityStatusPhase" + (PhaseItemIndex + 1).ToString()) > 0f;
+			bool isEnemyFlotillaInvisible = enemyFlotilla.GetPropertyValue("AttackingFlotillaInvisibilityStatusPhase" + (PhaseItemIndex + 1).ToString()) > 0f;
 			// Only one invisibility note is appended; the case where both flotillas are invisible
 			// takes priority.
-			if (flag && flag2)
+			if (isPlayerFlotillaInvisible && isEnemyFlotillaInvisible)
 			{
 				AgeTooltip ageTooltip = base.AgeTransform.AgeTooltip;
 				ageTooltip.Content = ageTooltip.Content + "\n\n" + Gui.Localize("%AdvancedReportBothFlotillasInvisibleDescription");
 				return;
 			}
-			if (flag)
+			if (isPlayerFlotillaInvisible)
 			{
 				AgeTooltip ageTooltip2 = base.AgeTransform.AgeTooltip;
 				ageTooltip2.Content = ageTooltip2.Content + "\n\n" + Gui.Localize("%AdvancedReportPlayerFlotillaInvisibleDescription");
 				return;
 			}
-			if (flag2)
+			if (isEnemyFlotillaInvisible)
 			{
 				AgeTooltip ageTooltip3 = base.AgeTransform.AgeTooltip;
 				ageTooltip3.Content = ageTooltip3.Content + "\n\n" + Gui.Localize("%AdvancedReportEnemyFlotillaInvisibleDescription");
