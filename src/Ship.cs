@@ -426,14 +426,14 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         if (serializer.Mode == Serializer.SerializationMode.Read)
         {
             IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-            SimulationDescriptor item = null;
+            SimulationDescriptor shipDesignDescriptor = null;
             for (int k = 0; k < Ship.descriptorNamesGivenByShipDesign.Count; k++)
             {
                 StaticString key = Ship.descriptorNamesGivenByShipDesign[k];
                 // Names missing from the descriptor database are dropped silently on read.
-                if (database != null && database.TryGetValue(key, out item))
+                if (database != null && database.TryGetValue(key, out shipDesignDescriptor))
                 {
-                    this.descriptorsGivenByShipDesign.Add(item);
+                    this.descriptorsGivenByShipDesign.Add(shipDesignDescriptor);
                 }
             }
         }
@@ -1052,8 +1052,8 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
                                     // penalty of 1 gives nothing and 0 gives full power. Only the
                                     // first matching range entry of the weapon counts, because of
                                     // the break.
-                                    float num = (1f - module.GetPropertyValue(moduleAllowedRange.PenaltyPropertyName)) * module.GetPropertyValue(SimulationProperties.ShipModule.OffensiveMilitaryPower);
-                                    result[moduleAllowedRange.TargetingRangeDefinition.Name] += num;
+                                    float penalisedPower = (1f - module.GetPropertyValue(moduleAllowedRange.PenaltyPropertyName)) * module.GetPropertyValue(SimulationProperties.ShipModule.OffensiveMilitaryPower);
+                                    result[moduleAllowedRange.TargetingRangeDefinition.Name] += penalisedPower;
                                     break;
                                 }
                             }
