@@ -24,15 +24,15 @@ public class PlanetOrbitalFeatureBackground : GuiBehaviour
 		this.Line.MaxRadius = maxRadius - this.OrbitalGroup.Width / base.AgeTransform.Parent.Width;
 		float centerX = base.AgeTransform.Parent.CenterX;
 		float centerY = base.AgeTransform.Parent.CenterY;
-		float num = base.AgeTransform.Parent.Width * 0.5f * maxRadius;
-		float num2 = base.AgeTransform.Parent.Height * 0.5f * maxRadius;
+		float radiusX = base.AgeTransform.Parent.Width * 0.5f * maxRadius;
+		float radiusY = base.AgeTransform.Parent.Height * 0.5f * maxRadius;
 		// The angle is measured clockwise from straight up: 0 points up and 90 points right, and
 		// 0.0174532924 turns degrees into radians.
-		this.OrbitalGroup.X = centerX + num * Mathf.Cos((90f - angle) * 0.0174532924f);
+		this.OrbitalGroup.X = centerX + radiusX * Mathf.Cos((90f - angle) * 0.0174532924f);
 		this.OrbitalGroup.X = this.OrbitalGroup.X - 0.5f * this.OrbitalGroup.Width;
 		// Subtracted because screen Y grows downward, so positive angles below 180 put the group
 		// above centre.
-		this.OrbitalGroup.Y = centerY - num2 * Mathf.Sin((90f - angle) * 0.0174532924f);
+		this.OrbitalGroup.Y = centerY - radiusY * Mathf.Sin((90f - angle) * 0.0174532924f);
 		this.OrbitalGroup.Y = this.OrbitalGroup.Y - 0.5f * this.OrbitalGroup.Height;
 		host.X = this.OrbitalGroup.X + 0.5f * this.OrbitalGroup.Width - 0.5f * host.Width;
 		host.Y = this.OrbitalGroup.Y + 0.5f * this.OrbitalGroup.Height - 0.5f * host.Height;
