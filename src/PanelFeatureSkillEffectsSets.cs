@@ -27,10 +27,10 @@ public class PanelFeatureSkillEffectsSets : PanelFeatureEffectsSets
 		}
 		// AdditionalLevels offsets the shown level, for example level 3 with 1 additional level
 		// shows "4".
-		int num = skillLevelProvider.Level + this.AdditionalLevels;
+		int displayedLevel = skillLevelProvider.Level + this.AdditionalLevels;
 		// The pending tint applies only to a one-level preview of a skill that has pending levels.
-		bool flag = this.AdditionalLevels == 1 && skillLevelProvider.HasPendingLevels;
-		if (flag)
+		bool isPendingPreview = this.AdditionalLevels == 1 && skillLevelProvider.HasPendingLevels;
+		if (isPendingPreview)
 		{
 			this.LevelLabel.TintColor = this.PendingColor;
 		}
@@ -38,6 +38,6 @@ public class PanelFeatureSkillEffectsSets : PanelFeatureEffectsSets
 		{
 			this.LevelLabel.TintColor = Color.white;
 		}
-		this.LevelLabel.Text = num.ToString();
+		this.LevelLabel.Text = displayedLevel.ToString();
 	}
 }
