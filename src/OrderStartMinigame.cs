@@ -53,16 +53,16 @@ public class OrderStartMinigame : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		this.MinigameGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.DefinitionName = reader.ReadString();
-		int num = reader.ReadInt32();
+		int nodePositionCount = reader.ReadInt32();
 		// Rejects a negative count, and on seekable streams a count larger than the remaining
 		// bytes. This assumes each node position takes at least one byte, so a corrupt count
 		// cannot force a huge array allocation.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (nodePositionCount < 0 || (reader.BaseStream.CanSeek && (long)nodePositionCount > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid node position count.");
 		}
-		this.NodePositions = new NodePosition[num];
-		for (int i = 0; i < num; i++)
+		this.NodePositions = new NodePosition[nodePositionCount];
+		for (int i = 0; i < nodePositionCount; i++)
 		{
 			this.NodePositions[i] = NodePosition.Deserialize(reader);
 		}
