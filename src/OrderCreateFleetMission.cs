@@ -92,14 +92,14 @@ public class OrderCreateFleetMission : Cyrotor.Unity.Game.Orders.Order
 		FleetGUID = (GameEntityGUID)reader.ReadUInt64();
 		// Each target entry is a 64-bit GUID, so eight bytes is the minimum size checked per
 		// element.
-		int num = ReadCount(reader, 8);
-		TargetEmpiresGUIDs = new GameEntityGUID[num];
+		int targetCount = ReadCount(reader, 8);
+		TargetEmpiresGUIDs = new GameEntityGUID[targetCount];
 		for (int i = 0; i < TargetEmpiresGUIDs.Length; i++)
 		{
 			TargetEmpiresGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
 		}
-		num = ReadCount(reader, 8);
-		TargetGUIDs = new GameEntityGUID[num];
+		targetCount = ReadCount(reader, 8);
+		TargetGUIDs = new GameEntityGUID[targetCount];
 		for (int j = 0; j < TargetGUIDs.Length; j++)
 		{
 			TargetGUIDs[j] = (GameEntityGUID)reader.ReadUInt64();
