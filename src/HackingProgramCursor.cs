@@ -294,23 +294,23 @@ public class HackingProgramCursor : GalaxyCursor
 			{
 				return false;
 			}
-			bool flag = false;
+			bool hasOperationThroughNode = false;
 			foreach (HackingOperation current2 in this.hackingService.GetEmpireHackingOperationsThroughNode(Gui.PlayerEmpire, first.GalaxyStarSystem.Node.NodePosition, true))
 			{
-				flag = true;
+				hasOperationThroughNode = true;
 				if (this.hackingProgramDefinition.CanBeLaunched(Gui.PlayerEmpire, current2, null, false, this.failureInfos))
 				{
 					this.failureInfos.Clear();
 					return true;
 				}
 			}
-			if (cursorTargets.Length > 0 && !flag)
+			if (cursorTargets.Length > 0 && !hasOperationThroughNode)
 			{
 				FailureInfo.Add(FailureFlags.ProgramTargetMustBeAHackingOperation, this.failureInfos);
 			}
 			// Returns true if any operation passes through the node even when none can be
 			// launched, so the failures from CanBeLaunched stay in the list for the tooltip.
-			return flag;
+			return hasOperationThroughNode;
 		}
 		default:
 			// Only colonized systems and hacking operations are handled; any other target type
