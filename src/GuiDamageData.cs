@@ -178,16 +178,16 @@ public class GuiDamageData : GuiWrapper, IAffectingPlaysProvider
 			{
 				foreach (SimulationDescriptor simulationDescriptor in encounterPlayStatusModifierDefinition.GetDescriptors())
 				{
-					int num = 0;
-					while (num < simulationDescriptor.SimulationModifierDescriptors.Length)
+					int modifierIndex = 0;
+					while (modifierIndex < simulationDescriptor.SimulationModifierDescriptors.Length)
 					{
-						if (this.affectedProperties.Contains(simulationDescriptor.SimulationModifierDescriptors[num].TargetPropertyName))
+						if (this.affectedProperties.Contains(simulationDescriptor.SimulationModifierDescriptors[modifierIndex].TargetPropertyName))
 						{
 							// AddOnce keeps each play name only once even when several modifiers
 							// hit the listed properties.
 							this.affectingPlayNames.AddOnce(playDefinition.Name);
 						}
-						num++;
+						modifierIndex++;
 					}
 				}
 			}
