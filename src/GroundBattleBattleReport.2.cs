@@ -428,9 +428,9 @@ public class GroundBattleBattleReportRound : ISerializable
 
         for (int n = 0; n < GroundBattle.OpponentCount; n++)
         {
-            for (int num = 0; num < GroundBattle.TroopTypeCount; num++)
+            for (int troopTypeIndex = 0; troopTypeIndex < GroundBattle.TroopTypeCount; troopTypeIndex++)
             {
-                writer.Write(OpponentTroopTypeFinalCounts[n].Array[num]);
+                writer.Write(OpponentTroopTypeFinalCounts[n].Array[troopTypeIndex]);
             }
         }
     }
@@ -469,9 +469,9 @@ public class GroundBattleBattleReportRound : ISerializable
         for (int n = 0; n < GroundBattle.OpponentCount; n++)
         {
             OpponentTroopTypeFinalCounts[n].Array = new int[GroundBattle.TroopTypeCount];
-            for (int num = 0; num < GroundBattle.TroopTypeCount; num++)
+            for (int troopTypeIndex = 0; troopTypeIndex < GroundBattle.TroopTypeCount; troopTypeIndex++)
             {
-                OpponentTroopTypeFinalCounts[n].Array[num] = reader.ReadInt32();
+                OpponentTroopTypeFinalCounts[n].Array[troopTypeIndex] = reader.ReadInt32();
             }
         }
     }
