@@ -48,17 +48,17 @@ public class FleetActionItem : GuiBehaviour
 
     public void SetExecutionLabel(string text)
     {
-        float num = this.ExecutionStockLabel.Font.ComputeTextWidth(text, this.ExecutionStockLabel.UsedSize, this.ExecutionStockLabel.ForceCaps, false);
+        float textWidth = this.ExecutionStockLabel.Font.ComputeTextWidth(text, this.ExecutionStockLabel.UsedSize, this.ExecutionStockLabel.ForceCaps, false);
         // The group is sized to fit the measured text plus the label's margins before the text is
         // set.
-        this.ExecutionStockGroup.Width = num + this.ExecutionStockLabel.AgeTransform.PixelMarginLeft + this.ExecutionStockLabel.AgeTransform.PixelMarginRight;
+        this.ExecutionStockGroup.Width = textWidth + this.ExecutionStockLabel.AgeTransform.PixelMarginLeft + this.ExecutionStockLabel.AgeTransform.PixelMarginRight;
         this.ExecutionStockLabel.Text = text;
     }
 
     public void SetDurationLabel(string text, string tooltipContent)
     {
-        float num = this.DurationLabel.Font.ComputeTextWidth(text, this.DurationLabel.UsedSize, this.DurationLabel.ForceCaps, false);
-        this.DurationGroup.Width = num + this.DurationLabel.AgeTransform.PixelMarginLeft + this.DurationLabel.AgeTransform.PixelMarginRight;
+        float textWidth = this.DurationLabel.Font.ComputeTextWidth(text, this.DurationLabel.UsedSize, this.DurationLabel.ForceCaps, false);
+        this.DurationGroup.Width = textWidth + this.DurationLabel.AgeTransform.PixelMarginLeft + this.DurationLabel.AgeTransform.PixelMarginRight;
         this.DurationLabel.Text = text;
         this.DurationLabel.AgeTransform.AgeTooltip.Content = tooltipContent;
     }
