@@ -88,13 +88,13 @@ namespace Cyrotor.Unity.Gui
             base.AgeTransform.ComputeExtents(0f, 0f);
             float val = this.CaptionsTable.Height + this.CaptionsScrollView.AgeTransform.PixelMarginBottom;
             // Example: root 1080, bottom margin 20, Y 100 leaves 960.
-            float num2 = (base.AgeTransform.Screen.Root.Height - base.AgeTransform.PixelMarginBottom) - base.AgeTransform.Y;
-            float num3 = Mathf.Min(val, num2);
-            this.scrollViewNeeded = val > num2;
-            AgeModifierItem item = null;
-            if (base.AgeTransform.AgeFirstModifierSet.TryGetModifierItem("AgeTransform", "Height", out item))
+            float availableHeight = (base.AgeTransform.Screen.Root.Height - base.AgeTransform.PixelMarginBottom) - base.AgeTransform.Y;
+            float cappedHeight = Mathf.Min(val, availableHeight);
+            this.scrollViewNeeded = val > availableHeight;
+            AgeModifierItem heightModifierItem = null;
+            if (base.AgeTransform.AgeFirstModifierSet.TryGetModifierItem("AgeTransform", "Height", out heightModifierItem))
             {
-                item.SetValue(1, num3 / AgeUtils.CurrentUpscaleFactor());
+                heightModifierItem.SetValue(1, cappedHeight / AgeUtils.CurrentUpscaleFactor());
             }
 
             this.CaptionsScrollView.OnPositionRecomputed();
