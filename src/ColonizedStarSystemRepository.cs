@@ -683,18 +683,18 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     public int GetNumberOfOutpostOnNode(NodePosition position)
     {
         List<ColonizedStarSystem> colonizedStarSystems;
-        int num = 0;
+        int outpostCount = 0;
         if (this.colonizedStarSystems.TryGetValue(position, out colonizedStarSystems))
         {
             for (int i = 0; i < colonizedStarSystems.Count; i++)
             {
                 if (colonizedStarSystems[i].State == StarSystemState.Outpost)
                 {
-                    num++;
+                    outpostCount++;
                 }
             }
         }
-        return num;
+        return outpostCount;
     }
 
     public void ServerTransferOutpost(ColonizedStarSystem outpost, Empire newOwner)
