@@ -314,9 +314,9 @@ public class SpaceRoots : ISerializable, IGameEntityWithVision, IDisposable, IGa
 		}
 		// For example, RootingValue 0.3 with 0.25 per turn gives 0.05, then a clamped 0 on the
 		// next turn.
-		float num = this.RootingValue - decreasePerTurn;
-		this.SetRootingValue(num);
-		if (num <= 0f)
+		float newRootingValue = this.RootingValue - decreasePerTurn;
+		this.SetRootingValue(newRootingValue);
+		if (newRootingValue <= 0f)
 		{
 			// When the roots reach zero, the empire that caused the decay is credited with one
 			// more uprooted system. The roots are then unbound, and the decay empire is cleared
