@@ -84,25 +84,25 @@ public class HackingOperationOutcomeDiplomaticPressureEffectDefinition : Hacking
 		Game.AssertNotNull(colonyOnTargetNode);
 		// The duration is scaled by game speed and rounded up. For example, a multiplier of 1.5
 		// and 5 turns gives 8 turns.
-		int num = Mathf.CeilToInt(hackingOperation.Start.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * (float)diplomaticPressureEffectDefinition.Duration);
+		int effectDuration = Mathf.CeilToInt(hackingOperation.Start.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * (float)diplomaticPressureEffectDefinition.Duration);
 		// Both parse calls append to the same shared static list, so initiator lines come first
 		// and target lines follow.
-		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnInitiator, ref effectDescriptions, "ClassDiplomaticEmpire", null, hackingOperation.Start.Empire, false, false, num);
-		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnTarget, ref effectDescriptions, "ClassDiplomaticEmpire", null, colonyOnTargetNode.Empire, false, false, num);
+		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnInitiator, ref effectDescriptions, "ClassDiplomaticEmpire", null, hackingOperation.Start.Empire, false, false, effectDuration);
+		SimulationEffectParser.ParseSimulationDescriptors(DiplomaticPressureEffectDefinition.DescriptorsOnTarget, ref effectDescriptions, "ClassDiplomaticEmpire", null, colonyOnTargetNode.Empire, false, false, effectDuration);
 		PropertyFilteringHelpers.FilterOutEffectDescriptions(Gui.InspectedPropertyFilterProvider, effectDescriptions);
 		// When nothing survives the filter, the method returns here without clearing the list.
 		if (effectDescriptions.Count <= 0)
 		{
 			return null;
 		}
-		string text = effectDescriptions[0].ToString();
+		string effectsText = effectDescriptions[0].ToString();
 		for (int i = 1; i < effectDescriptions.Count; i++)
 		{
-			text = text + "\n" + effectDescriptions[i].ToString();
+			effectsText = effectsText + "\n" + effectDescriptions[i].ToString();
 		}
 		// The list is static and shared, so it must be emptied after use or the next description
 		// would repeat these lines.
 		effectDescriptions.Clear();
-		return text;
+		return effectsText;
 	}
 }
