@@ -122,13 +122,13 @@ public class LaunchDetectionProbeFleetAction : FleetActionWithFeedback
 				Game.AssertNotNull(entityActionComputedCost);
 				// Costs are positive values; they are negated to be withdrawn from the ship's
 				// stock location.
-				float num = -entityActionComputedCost.Value;
+				float withdrawalAmount = -entityActionComputedCost.Value;
 				// A failed transfer only logs a warning; the launch still goes ahead.
-				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, num))
+				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, withdrawalAmount))
 				{
 					Game.LogWarning("Cannot afford {0} {1} on {2}.", new object[]
 					{
-						num,
+						withdrawalAmount,
 						entityActionComputedCost.ResourceName,
 						shipWhichWillPayMovementRelatedCosts
 					});
