@@ -41,14 +41,14 @@ public class LockInGarrisonShipAction : ShipAction
 	public LockInGarrisonShipAction(ulong entityActionID, LockInGarrisonShipActionDefinition definition, Ship ship, EntityActionContext_Garrison context)
 		: base(entityActionID, definition, ship, context)
 	{
-		float num = 1f;
+		float gameSpeedMultiplier = 1f;
 		if (ship.Empire != null)
 		{
-			num = ship.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+			gameSpeedMultiplier = ship.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		}
 		// Turns scale with game speed and round up, e.g. 3 turns at multiplier 1.5 gives 5.
 		// Without an empire the multiplier is 1.
-		this.remainingTurns = Mathf.CeilToInt((float)definition.RequestedTurnsCount * num);
+		this.remainingTurns = Mathf.CeilToInt((float)definition.RequestedTurnsCount * gameSpeedMultiplier);
 		this.lockInGarrisonActionDefinition = definition;
 	}
 
