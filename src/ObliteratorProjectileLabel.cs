@@ -31,17 +31,17 @@ public class ObliteratorProjectileLabel : VisibleEntityLabel
 		float magnitude = (this.obliteratorProjectile.GalaxyPosition - this.obliteratorProjectile.Destination.GalaxyPosition).Magnitude;
 		// The turn count rounds up, e.g. distance 10 at speed 4 gives 3 turns; a speed of zero or
 		// less shows 99 to avoid dividing by zero.
-		int num = (this.obliteratorProjectile.Speed > 0f) ? Mathf.CeilToInt(magnitude / this.obliteratorProjectile.Speed) : 99;
+		int remainingTurns = (this.obliteratorProjectile.Speed > 0f) ? Mathf.CeilToInt(magnitude / this.obliteratorProjectile.Speed) : 99;
 		// Only the owning empire sees the tooltip text and the turn count.
 		if (this.obliteratorProjectile.Empire == Gui.PlayerEmpire)
 		{
 			this.Tooltip.Content = Gui.Localize("%ObliteratorProjectileLabelDescription", new object[]
 			{
-				num,
+				remainingTurns,
 				this.obliteratorProjectile.Destination.LocalizedName
 			});
 			this.DurationBackground.Visible = true;
-			this.DurationLabel.Text = num.ToString() + "[turn]";
+			this.DurationLabel.Text = remainingTurns.ToString() + "[turn]";
 		}
 		else
 		{
