@@ -124,9 +124,9 @@ public class OrderSendAutomatedShip : Order
 		GrowthStock = reader.ReadSingle();
 		// Entry size is unknown, so 1 byte per element is assumed. This only bounds the count by
 		// the remaining bytes.
-		int num = ReadCount(reader, 1);
-		TransitingPopulation = new TransitingPopulation[num];
-		for (int i = 0; i < num; i++)
+		int populationCount = ReadCount(reader, 1);
+		TransitingPopulation = new TransitingPopulation[populationCount];
+		for (int i = 0; i < populationCount; i++)
 		{
 			// Each entry is built new before it is unpacked, so an element is never null after
 			// Unpack.
