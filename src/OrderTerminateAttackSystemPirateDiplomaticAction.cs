@@ -48,14 +48,14 @@ public class OrderTerminateAttackSystemPirateDiplomaticAction : OrderTerminateEn
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
+		int missionCount = reader.ReadInt32();
 		// Each mission identity is exactly eight bytes, so for example 4 missions need at least 32
 		// remaining bytes.
-		if (num < 0 || (reader.BaseStream.CanSeek && (long)num * 8L > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (missionCount < 0 || (reader.BaseStream.CanSeek && (long)missionCount * 8L > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
 			throw new InvalidDataException("Invalid mission count.");
 		}
-		this.MissionGUIDs = new GameEntityGUID[num];
+		this.MissionGUIDs = new GameEntityGUID[missionCount];
 		for (int i = 0; i < this.MissionGUIDs.Length; i++)
 		{
 			this.MissionGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
