@@ -43,8 +43,8 @@ public class PanelFeatureCosts : GuiPanelFeature
 			FailAndHide("Context '{0}' has no Empire.", this.context);
 			return;
 		}
-		string text = finalCostsProvider.GetFinalCostsString(costResolutionContext);
-		if (string.IsNullOrEmpty(text))
+		string costsText = finalCostsProvider.GetFinalCostsString(costResolutionContext);
+		if (string.IsNullOrEmpty(costsText))
 		{
 			base.AgeTransform.Visible = false;
 			return;
@@ -58,20 +58,20 @@ public class PanelFeatureCosts : GuiPanelFeature
 		IFinalCostsProviderExtended finalCostsProviderExtended = finalCostsProvider as IFinalCostsProviderExtended;
 		if (finalCostsProviderExtended != null && !finalCostsProviderExtended.CanAddTurnsToFinalCostsString(costResolutionContext))
 		{
-			CostsLabel.Text = text;
+			CostsLabel.Text = costsText;
 		}
 		else
 		{
-			int num = PanelFeatureRemainingTurnsCostProvider.ComputeTurns(context, this.target as ICostProvider, this.context as ICostResolutionContext, this.target as Cyrotor.Unity.Framework.IPrerequisiteProvider, this.target as IMetaPrerequisiteProvider);
+			int remainingTurns = PanelFeatureRemainingTurnsCostProvider.ComputeTurns(context, this.target as ICostProvider, this.context as ICostResolutionContext, this.target as Cyrotor.Unity.Framework.IPrerequisiteProvider, this.target as IMetaPrerequisiteProvider);
 			// Turn counts of zero or less, or above 1000, are left out as having no usable
 			// estimate.
-			if (num > 1000 || num <= 0)
+			if (remainingTurns > 1000 || remainingTurns <= 0)
 			{
-				CostsLabel.Text = text;
+				CostsLabel.Text = costsText;
 			}
 			else
 			{
-				CostsLabel.Text = string.Format(CostWithTurnsFormat, text, num.ToString());
+				CostsLabel.Text = string.Format(CostWithTurnsFormat, costsText, remainingTurns.ToString());
 			}
 		}
 		if (CostLine != null)
