@@ -75,18 +75,18 @@ public class QuestExecutionTreeDecorator_JuggernautSpecialized : QuestExecutionT
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Ships !", context.QuestDefinition.Name, GetType().ToString());
 				return QuestExecutionState.Running;
 			}
-			bool flag = false;
-			foreach (Ship item in input)
+			bool isTargetShip = false;
+			foreach (Ship targetShip in input)
 			{
 				// Matching uses reference equality, so the event ship must be the same instance as
 				// one in the list.
-				if (item == ship)
+				if (targetShip == ship)
 				{
-					flag = true;
+					isTargetShip = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!isTargetShip)
 			{
 				return QuestExecutionState.Running;
 			}
