@@ -68,11 +68,11 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 				empireWithChoice.PlayerControllers.Server.PostOrder(order);
 				continue;
 			}
-			bool flag = agency != null && agency.CanBuyOutposts;
-			bool flag2 = agency != null && agency.CanUseRoots();
+			bool canBuyOutposts = agency != null && agency.CanBuyOutposts;
+			bool canUseRoots = agency != null && agency.CanUseRoots();
 			// Destruction is requested only when the empire can neither buy outposts nor use
 			// roots.
-			Order order2 = new OrderDecolonize(empireWithChoice.Index, affectedSystem.GUID, !flag && !flag2, flag);
+			Order order2 = new OrderDecolonize(empireWithChoice.Index, affectedSystem.GUID, !canBuyOutposts && !canUseRoots, canBuyOutposts);
 			empireWithChoice.PlayerControllers.Server.PostOrder(order2);
 		}
 	}
