@@ -139,13 +139,13 @@ public class EncounterPlayDeck : IDisposable, ISerializable, ICostProvider
 			if (this.costReductions == null)
 			{
 				IDatabase<CostReduction> database = Databases.GetDatabase<CostReduction>(false);
-				var list = new System.Collections.Generic.List<CostReduction>();
+				var availableCostReductions = new System.Collections.Generic.List<CostReduction>();
 				CostReduction costReduction;
 				if (!StaticString.IsNullOrEmpty(EncounterPlayDeck.CostReductionName) && database.TryGetValue(EncounterPlayDeck.CostReductionName, out costReduction))
 				{
-					list.Add(costReduction);
+					availableCostReductions.Add(costReduction);
 				}
-				this.costReductions = list.ToArray();
+				this.costReductions = availableCostReductions.ToArray();
 			}
 
 			return this.costReductions;
@@ -235,17 +235,17 @@ public class EncounterPlayDeck : IDisposable, ISerializable, ICostProvider
 
 	public bool IsValid()
 	{
-		int num = 0;
+		int filledSlotCount = 0;
 		for (int i = 0; i < this.Slots.Length; i++)
 		{
 			if (this.Slots[i].State == EncounterPlayDeckSlot.SlotState.Filled)
 			{
-				num++;
+				filledSlotCount++;
 			}
 		}
 
 		// A deck is valid once at least one slot is Filled.
-		return num > 0;
+		return filledSlotCount > 0;
 	}
 
 	public void OnRemoveAvailablePlay(EncounterPlayDefinition play)
