@@ -208,17 +208,17 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// A single running cursor into ShipGUIDs across all ship types, so GUIDs are used in the
 		// order ShipAmountsByName is enumerated. For example, amounts {A: 2, B: 1} give A
 		// ShipGUIDs[0] and [1], and B ShipGUIDs[2].
-		int num = 0;
+		int shipGUIDIndex = 0;
 		foreach (KeyValuePair<Cyrotor.StaticString, int> keyValuePair in order.ShipAmountsByName)
 		{
 			ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency.AvailableShipDesigns, keyValuePair.Key);
 			global::Game.AssertNotNull(shipDesignByDefinitionName);
 			for (int index2 = 0; index2 < keyValuePair.Value; index2++)
 			{
-				GameEntityGUID guid = order.ShipGUIDs[num];
+				GameEntityGUID guid = order.ShipGUIDs[shipGUIDIndex];
 				Ship ship = agency.CreateShipInGarrison(guid, shipDesignByDefinitionName, fleet, true, true);
 				ship.ComputeIndustryCost(pirateEmpire);
-				num++;
+				shipGUIDIndex++;
 			}
 		}
 		// The fleet is refreshed and its composition is updated after all ships are created. Only
