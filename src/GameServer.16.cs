@@ -32,12 +32,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             });
             return false;
         }
-        Dictionary<StaticString, int> dictionary;
+        Dictionary<StaticString, int> estimatedShipAmounts;
         StaticString[] descriptorNames;
-        int num;
+        int estimatedShipCount;
         // The spawn estimate is built from the current reinforcement stock. Its last output is the
         // ship count, which sets how many ship GUIDs are reserved below.
-        if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out dictionary, out descriptorNames, out num))
+        if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out estimatedShipAmounts, out descriptorNames, out estimatedShipCount))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", new object[]
             {
@@ -46,14 +46,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             });
             return false;
         }
-        order.ShipAmountsByName = dictionary;
+        order.ShipAmountsByName = estimatedShipAmounts;
         order.DescriptorNames = descriptorNames;
         IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service2);
         // Fleet, ship and mission GUIDs are reserved only after the spawn data succeeds, so a
         // failed estimate reserves no identifiers.
         order.FleetGUID = service2.GenerateGUID();
-        order.ShipGUIDs = service2.GenerateGUID(num);
+        order.ShipGUIDs = service2.GenerateGUID(estimatedShipCount);
         order.MissionGUID = service2.GenerateGUID();
         return true;
     }
