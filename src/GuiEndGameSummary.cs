@@ -45,24 +45,24 @@ public class GuiEndGameSummary : GuiWrapper
 			// means not yet built.
 			if (string.IsNullOrEmpty(this.privateScoreDescription))
 			{
-				string[] array = new string[this.EndGameSummary.PlayerEmpire.VictoryStatusTable.Count];
-				int num = 0;
+				string[] scoreLines = new string[this.EndGameSummary.PlayerEmpire.VictoryStatusTable.Count];
+				int lineIndex = 0;
 				foreach (KeyValuePair<StaticString, OfflineEmpire.VictoryStatus> keyValuePair in this.EndGameSummary.PlayerEmpire.VictoryStatusTable)
 				{
 					// The overall score entry uses its own title key; every other entry takes the
 					// title of its victory condition.
-					string text = (!(keyValuePair.Key == GuiEndGameSummary.VictoryScore)) ? Gui.GetTitle(keyValuePair.Key) : "%EndGameSummaryOverallScoreTitle";
-					array[num] = Gui.Localize("%EndGameSummaryScoreLineTitle", new object[]
+					string victoryTitle = (!(keyValuePair.Key == GuiEndGameSummary.VictoryScore)) ? Gui.GetTitle(keyValuePair.Key) : "%EndGameSummaryOverallScoreTitle";
+					scoreLines[lineIndex] = Gui.Localize("%EndGameSummaryScoreLineTitle", new object[]
 					{
-						Gui.Localize(text),
+						Gui.Localize(victoryTitle),
 						Gui.HighlightText(UnityEngine.Mathf.Floor(keyValuePair.Value.Score).ToString()),
 						Gui.Localize(string.Format(VictoryConditionSector.RankFormat, keyValuePair.Value.Rank))
 					});
-					num++;
+					lineIndex++;
 				}
 				// One line per entry in the victory status table, in table enumeration order,
 				// joined with newlines.
-				this.privateScoreDescription = string.Join("\n", array);
+				this.privateScoreDescription = string.Join("\n", scoreLines);
 			}
 			return this.privateScoreDescription;
 		}
@@ -143,29 +143,29 @@ public class GuiEndGameSummary : GuiWrapper
 			// winner list is recomputed on each read.
 			if (string.IsNullOrEmpty(this.privateWinnerEmpiresDescription))
 			{
-				List<string> list = new List<string>();
+				List<string> winnerLines = new List<string>();
 				foreach (OfflineEmpire offlineEmpire in this.WinnerEmpires)
 				{
 					string symbolString = (offlineEmpire.Faction != null) ? offlineEmpire.Faction.GetSymbolString(false) : Gui.GetSymbolString(GuiEndGameSummary.FactionUnknown, false, false);
-					string arg = (offlineEmpire.Faction != null) ? offlineEmpire.Faction.LocalizedName : Gui.GetLocalizedTitle(GuiEndGameSummary.FactionUnknown, false);
+					string factionName = (offlineEmpire.Faction != null) ? offlineEmpire.Faction.LocalizedName : Gui.GetLocalizedTitle(GuiEndGameSummary.FactionUnknown, false);
 					// Each winner reads as "symbol empire name (faction name)" in the empire's
 					// color.
-					list.Add(Gui.ColorizeText(string.Format("{0} {1} ({2})", symbolString, offlineEmpire.LocalizedName, arg), offlineEmpire.Color));
+					winnerLines.Add(Gui.ColorizeText(string.Format("{0} {1} ({2})", symbolString, offlineEmpire.LocalizedName, factionName), offlineEmpire.Color));
 				}
 				// One winner uses the singular key, several use the plural key with one name per
 				// line, and none yields an empty string.
-				if (list.Count == 1)
+				if (winnerLines.Count == 1)
 				{
 					this.privateWinnerEmpiresDescription = Gui.Localize("%EndGameSummaryWinnerDescription", new object[]
 					{
-						list[0]
+						winnerLines[0]
 					});
 				}
-				else if (list.Count > 1)
+				else if (winnerLines.Count > 1)
 				{
 					this.privateWinnerEmpiresDescription = Gui.Localize("%EndGameSummaryWinnersDescription", new object[]
 					{
-						string.Join("\n", list.ToArray())
+						string.Join("\n", winnerLines.ToArray())
 					});
 				}
 				else
