@@ -22,14 +22,14 @@ public class HauntCircleItem : GuiBehaviour
             this.AgeTransform.AgeTooltip.Content = Gui.Localize("%PlanetStatusGhostDescription");
             return;
         }
-        string text = Gui.Localize("%PlanetStatusGhostByDescription", new object[]
+        string tooltipText = Gui.Localize("%PlanetStatusGhostByDescription", new object[]
         {
             guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, false, false, "%EmpireYouTitle")
         });
         // The hint on destroying the ghost depends on whether the player owns the haunted system.
-        bool flag = this.GuiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem != null && this.GuiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem.Empire == Gui.PlayerEmpire;
-        text = text + "\n" + Gui.Localize(flag ? "%HowToDestroyGhostOnOwnSystemDescription" : "%HowToDestroyGhostOnOtherSystemDescription");
-        this.AgeTransform.AgeTooltip.Content = text;
+        bool isGhostOnOwnSystem = this.GuiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem != null && this.GuiPlanet.Planet.GhostColonizedPlanet.ColonizedStarSystem.Empire == Gui.PlayerEmpire;
+        tooltipText = tooltipText + "\n" + Gui.Localize(isGhostOnOwnSystem ? "%HowToDestroyGhostOnOwnSystemDescription" : "%HowToDestroyGhostOnOtherSystemDescription");
+        this.AgeTransform.AgeTooltip.Content = tooltipText;
     }
 
     public void Unbind()
