@@ -58,9 +58,9 @@ public class OrderApplyNodeEffect : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.DefinitionName = reader.ReadString();
-		int num = reader.ReadInt32();
+		int targetCount = reader.ReadInt32();
 		List<GameEntityGUID> targets = new List<GameEntityGUID>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < targetCount; i++)
 		{
 			targets.Add(reader.ReadUInt64());
 		}
