@@ -59,8 +59,8 @@ public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 	/// </summary>
 	public OrderSetEncounterContendersMode(GameEntityGUID encounterGUID, int groupIndex, int empireIndex, EncounterMode encounterMode) : this(encounterGUID, encounterMode)
 	{
-		OrderSetEncounterContendersMode.EncounterContenderData item = new OrderSetEncounterContendersMode.EncounterContenderData(empireIndex, groupIndex);
-		this.ContendersData.Add(item);
+		OrderSetEncounterContendersMode.EncounterContenderData newContenderData = new OrderSetEncounterContendersMode.EncounterContenderData(empireIndex, groupIndex);
+		this.ContendersData.Add(newContenderData);
 	}
 
 	public OrderSetEncounterContendersMode(GameEntityGUID encounterGUID, OrderSetEncounterContendersMode.EncounterContenderData contenderData, EncounterMode encounterMode) : this(encounterGUID, encounterMode)
@@ -103,7 +103,7 @@ public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		this.EncounterGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.EncounterMode = (EncounterMode)reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int contenderCount = reader.ReadInt32();
 		// The list is created or cleared first, so unpacking replaces contenders rather than
 		// appending.
 		if (this.ContendersData == null)
@@ -114,7 +114,7 @@ public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 		{
 			this.ContendersData.Clear();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderSetEncounterContendersMode.EncounterContenderData encounterContenderData = new OrderSetEncounterContendersMode.EncounterContenderData();
 			encounterContenderData.Unpack(reader);
