@@ -66,10 +66,10 @@ public class OrderUpdateRecipe : Order
         this.OldRecipeGUID = (GameEntityGUID)reader.ReadUInt64();
         this.SlotIndex = reader.ReadInt32();
 
-        int num = reader.ReadInt32();
+        int resourceCount = reader.ReadInt32();
         this.Resources = new List<StaticString>();
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < resourceCount; i++)
         {
             int count = reader.ReadInt32();
             string stringValue = new string(reader.ReadChars(count));
