@@ -24,10 +24,10 @@ public class PanelFeaturePlanetStatus : GuiPanelFeature
 		}
 		// The localization key is built from the enum name, so renaming a status value breaks its
 		// key.
-		string text = Gui.Localize("%PlanetStatus" + planetStatusProvider.PlanetStatus.ToString() + "Description");
+		string statusText = Gui.Localize("%PlanetStatus" + planetStatusProvider.PlanetStatus.ToString() + "Description");
 		if (planetStatusProvider.PlanetIsUnique)
 		{
-			text = text + "\n" + Gui.Localize("%PlanetStatusUniquePlanetDescription");
+			statusText = statusText + "\n" + Gui.Localize("%PlanetStatusUniquePlanetDescription");
 		}
 		// Ghost details appear only when the player has visibility of at least 1 on the ghost's
 		// star system.
@@ -35,22 +35,22 @@ public class PanelFeaturePlanetStatus : GuiPanelFeature
 		{
 			if (planetStatusProvider.GhostColonizedPlanet.Empire == Gui.PlayerEmpire)
 			{
-				text = text + "\n" + Gui.Localize("%PlanetStatusGhostDescription");
+				statusText = statusText + "\n" + Gui.Localize("%PlanetStatusGhostDescription");
 			}
 			else
 			{
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(planetStatusProvider.GhostColonizedPlanet.Empire);
 				Gui.AssertNotNull(guiEmpire);
-				text = text + "\n" + Gui.Localize("%PlanetStatusGhostByDescription", guiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, false, true));
+				statusText = statusText + "\n" + Gui.Localize("%PlanetStatusGhostByDescription", guiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, false, true));
 				// Picks the destroy-hint text depending on whether the ghost sits in one of the
 				// player's own systems.
-				bool flag = planetStatusProvider.GhostColonizedPlanet.ColonizedStarSystem != null && planetStatusProvider.GhostColonizedPlanet.ColonizedStarSystem.Empire == Gui.PlayerEmpire;
-				text = text + "\n" + Gui.Localize((!flag) ? "%HowToDestroyGhostOnOtherSystemDescription" : "%HowToDestroyGhostOnOwnSystemDescription");
+				bool isGhostOnOwnSystem = planetStatusProvider.GhostColonizedPlanet.ColonizedStarSystem != null && planetStatusProvider.GhostColonizedPlanet.ColonizedStarSystem.Empire == Gui.PlayerEmpire;
+				statusText = statusText + "\n" + Gui.Localize((!isGhostOnOwnSystem) ? "%HowToDestroyGhostOnOtherSystemDescription" : "%HowToDestroyGhostOnOwnSystemDescription");
 			}
 		}
 		if (planetStatusProvider.PlanetIsInPirateLairSystem)
 		{
-			text = text + "\n" + Gui.Localize("%PlanetUncolonizableInPirateLairSystemDescription");
+			statusText = statusText + "\n" + Gui.Localize("%PlanetUncolonizableInPirateLairSystemDescription");
 		}
 		else
 		{
@@ -60,19 +60,19 @@ public class PanelFeaturePlanetStatus : GuiPanelFeature
 			// is shared; unique planets get a can't-be-restored text instead.
 			if (planetStatusProvider.PlanetStatus == GuiPlanet.PlanetStatuses.Destroyed && service.IsShared(DownloadableContent16.ReadOnlyName))
 			{
-				text += "\n";
+				statusText += "\n";
 				if (planetStatusProvider.PlanetIsUnique)
 				{
-					text += Gui.Localize("%PlanetStatusUniquePlanetCantBeRestoredDescription");
+					statusText += Gui.Localize("%PlanetStatusUniquePlanetCantBeRestoredDescription");
 				}
 				else
 				{
-					text += Gui.Localize("%PlanetStatusCanBeRestoredDescription", (object)Gui.GetLocalizedTitle("ModuleSupportJuggernautTerraformer2", true));
+					statusText += Gui.Localize("%PlanetStatusCanBeRestoredDescription", (object)Gui.GetLocalizedTitle("ModuleSupportJuggernautTerraformer2", true));
 				}
 			}
-			Status.Text = text;
+			Status.Text = statusText;
 		}
-		Status.Text = text;
+		Status.Text = statusText;
 		base.AgeTransform.FitToLastVisibleChildVertically();
 		base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, minimumHeight);
 	}
