@@ -643,8 +643,8 @@ namespace Prophet
                                 // Health fraction of one ship. A single ship above 60% clears
                                 // forceRetreatPop, and the loop condition then stops scanning
                                 // further ships.
-                                float num = ship.Health / ship.MaximumHealth;
-                                if (num > 0.6f)
+                                float healthRatio = ship.Health / ship.MaximumHealth;
+                                if (healthRatio > 0.6f)
                                 {
                                     forceRetreatPop = false;
                                 }
@@ -837,15 +837,15 @@ namespace Prophet
                 // whatever the mapper already holds is left as is.
                 if (colonyBonusSimulationDescriptors.Length > 0)
                 {
-                    var list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
+                    var colonyBonusEffects = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
                     var simulationEffectParser = new SimulationEffectParser();
                     simulationEffectParser.ParseSimulationDescriptors(
                         constellationStatus.ColonyBonusSimulationDescriptors,
-                        ref list,
+                        ref colonyBonusEffects,
                         "ClassColonizedStarSystem",
                         null,
                         null);
-                    this.EffectMapper.LoadEffects(list, top: true, bottom: false, put: true);
+                    this.EffectMapper.LoadEffects(colonyBonusEffects, top: true, bottom: false, put: true);
                 }
             }
         }
