@@ -193,14 +193,14 @@ using Random = UnityEngine.Random;
             return false;
         }
         IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
-        ShipDesign item;
-        if (!service.TryGetValue(order.ShipDesignGUID, out item)) {
+        ShipDesign requestedShipDesign;
+        if (!service.TryGetValue(order.ShipDesignGUID, out requestedShipDesign)) {
             Game.LogError("The ship design couldn't be fetched from the repository.");
             return false;
         }
         // Rejects designs that exist but belong to another empire. The processor does not repeat
         // this ownership check.
-        if (!this.AvailableShipDesigns.Contains(item)) {
+        if (!this.AvailableShipDesigns.Contains(requestedShipDesign)) {
             Game.LogError("The ship design is not owned by the empire that requested he destruction.");
             return false;
         }
