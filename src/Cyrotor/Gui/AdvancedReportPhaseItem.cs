@@ -68,27 +68,27 @@ namespace Cyrotor.Gui
 			if (this.PhaseReport != null)
 			{
 				base.AgeTransform.Enable = true;
-				string text = string.Empty;
+				string moraleBonusText = string.Empty;
 				float propertyValue = this.PlayerEncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
 				if (propertyValue > 0f)
 				{
 					// A morale bonus icon is added in each side's colour; the label is hidden when
 					// neither side has one.
-					text += Gui.ColorizeText("[happiness]", this.PlayerEncounterGroup.Leader.Empire.Color);
+					moraleBonusText += Gui.ColorizeText("[happiness]", this.PlayerEncounterGroup.Leader.Empire.Color);
 				}
 				float propertyValue2 = this.EnemyEncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
 				if (propertyValue2 > 0f)
 				{
-					text += Gui.ColorizeText("[happiness]", this.EnemyEncounterGroup.Leader.Empire.Color);
+					moraleBonusText += Gui.ColorizeText("[happiness]", this.EnemyEncounterGroup.Leader.Empire.Color);
 				}
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(moraleBonusText))
 				{
 					this.MoraleBonusLabel.Visible = false;
 				}
 				else
 				{
 					this.MoraleBonusLabel.Visible = true;
-					this.MoraleBonusLabel.Text = text;
+					this.MoraleBonusLabel.Text = moraleBonusText;
 					AgeTransform ageTransform = this.MoraleBonusLabel.AgeTransform;
 					ageTransform.CenterOnParentHorizontally();
 				}
@@ -112,9 +112,9 @@ namespace Cyrotor.Gui
 				component.Refresh(this.client, this.PhaseReport.PhaseIndex, encounterFlotilla, this.filteredEnemyFlotillas[index], this.ItemIndex);
 				// Rows are centred on the normalised flotilla positions of the 3D screen, scaled
 				// by the container's height.
-				float num = EncounterPlayScreen3D.FlotillaPositions[index];
+				float flotillaPosition = EncounterPlayScreen3D.FlotillaPositions[index];
 				AgeTransform ageTransform = component.AgeTransform;
-				ageTransform.Y = num * this.FlotillaStatItemContainer.Height - component.AgeTransform.Height * 0.5f;
+				ageTransform.Y = flotillaPosition * this.FlotillaStatItemContainer.Height - component.AgeTransform.Height * 0.5f;
 			}
 		}
 
