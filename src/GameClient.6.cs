@@ -40,8 +40,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			List<WarInstance> warInstances = new List<WarInstance>();
 			for (int i = 0; i < order.WarInstancesToDestroyGUIDs.Length; i++)
 			{
-				WarInstance item = null;
-				if (!diplomaticWarRepositoryService.TryGetWarInstance(order.WarInstancesToDestroyGUIDs[i], out item))
+				WarInstance warInstanceToDestroy = null;
+				if (!diplomaticWarRepositoryService.TryGetWarInstance(order.WarInstancesToDestroyGUIDs[i], out warInstanceToDestroy))
 				{
 					Game.LogError("Order processor failed because the war instance #{0} could not be found in the repository.", new object[]
 					{
@@ -49,7 +49,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					});
 					yield break;
 				}
-				warInstances.Add(item);
+				warInstances.Add(warInstanceToDestroy);
 			}
 			for (int j = 0; j < warInstances.Count; j++)
 			{
