@@ -218,27 +218,27 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 		}
 		IDatabase<GroundBattleOutcomeDefinition> database = Databases.GetDatabase<GroundBattleOutcomeDefinition>();
 		Game.AssertNotNull(database);
-		foreach (GroundBattleOutcomeDefinition item in database)
+		foreach (GroundBattleOutcomeDefinition outcomeDefinition in database)
 		{
-			if (item.IsValid(this))
+			if (outcomeDefinition.IsValid(this))
 			{
-				if (item is GroundBattleOutcomeCaptureDefinition)
+				if (outcomeDefinition is GroundBattleOutcomeCaptureDefinition)
 				{
 					outcomes.Add("Capture");
 				}
-				else if (item is GroundBattleOutcomeCreateGhostDefinition)
+				else if (outcomeDefinition is GroundBattleOutcomeCreateGhostDefinition)
 				{
 					outcomes.Add("CreateGhost");
 				}
-				else if (item is GroundBattleOutcomeLootDefinition)
+				else if (outcomeDefinition is GroundBattleOutcomeLootDefinition)
 				{
 					outcomes.Add("Loot");
 				}
-				else if (item is GroundBattleOutcomeRazeDefinition)
+				else if (outcomeDefinition is GroundBattleOutcomeRazeDefinition)
 				{
 					outcomes.Add("Raze");
 				}
-				else if (item is GroundBattleOutcomeRazeGhostDefinition)
+				else if (outcomeDefinition is GroundBattleOutcomeRazeGhostDefinition)
 				{
 					outcomes.Add("RazeGhost");
 				}
@@ -249,8 +249,8 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 
 	public float ComputeHonorGain(Empire empire)
 	{
-		float[] array = ComputeHonorGain(empire, HonorAsArray);
-		return array[0];
+		float[] honorGains = ComputeHonorGain(empire, HonorAsArray);
+		return honorGains[0];
 	}
 
 	public float[] ComputeHonorGain(Empire empire, StaticString[] variableNames)
@@ -345,7 +345,7 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 				relationHonorGainMultiplier = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.DiplomaticEmpire.HonorGainMultiplier);
 			}
 			InterpreterContext.Register("RelationHonorGainMultiplier", relationHonorGainMultiplier);
-			float[] array = new float[variableNames.Length];
+			float[] honorGainValues = new float[variableNames.Length];
 			for (int i = 0; i < variableNames.Length; i++)
 			{
 				ScoreProviderListDefinition.ScoreProvider scoreProvider = scoreProviderListDefinitionFromName.GetScoreProvider(variableNames[i]);
@@ -357,7 +357,7 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 				{
 					// Each score provider is evaluated separately; a missing provider or a failing
 					// expression leaves 0 in that slot instead of stopping the rest.
-					array[i] = (float)Cyrotor.Unity.Framework.Interpreter.Execute(scoreProvider.Tokens, InterpreterContext);
+					honorGainValues[i] = (float)Cyrotor.Unity.Framework.Interpreter.Execute(scoreProvider.Tokens, InterpreterContext);
 				}
 				catch (Exception e)
 				{
@@ -365,7 +365,7 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 					Game.LogException(e);
 				}
 			}
-			return array;
+			return honorGainValues;
 		}
 	}
 
@@ -679,11 +679,11 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 			{
 				continue;
 			}
-			foreach (Ship item in fleet.ShipsIncludingHero)
+			foreach (Ship fleetShip in fleet.ShipsIncludingHero)
 			{
 				// Manpower on docked ships is zeroed because the spawn report now accounts for it;
 				// it comes back through GiveBackManpower when the battle finishes.
-				item.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, 0f);
+				fleetShip.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, 0f);
 			}
 			fleet.Refresh(silent: false);
 		}
@@ -1039,13 +1039,13 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 		}
 		else
 		{
-			List<Fleet> list = new List<Fleet>(DefenderNode.DockedEntities);
+			List<Fleet> dockedFleets = new List<Fleet>(DefenderNode.DockedEntities);
 			// Fleets are sorted by GUID so every machine refills them in the same order, starting
 			// from the highest GUID.
-			list.Sort((Fleet left, Fleet right) => left.GUID.CompareTo(right.GUID));
-			for (int index = list.Count - 1; index >= 0 && manpower > 0f; index--)
+			dockedFleets.Sort((Fleet left, Fleet right) => left.GUID.CompareTo(right.GUID));
+			for (int index = dockedFleets.Count - 1; index >= 0 && manpower > 0f; index--)
 			{
-				Fleet fleet = list[index];
+				Fleet fleet = dockedFleets[index];
 				if (fleet.IsInvisible || fleet.Empire != empire)
 				{
 					continue;
@@ -1080,25 +1080,25 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 		int opponentIndex = (int)groundBattleOpponent;
 		GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy = null;
 		StaticString staticString = ((groundBattleOpponent == GroundBattleOpponent.Attacker) ? AttackerStrategy : DefenderStrategy);
-		GroundBattleSpawnReportAvailableStrategy[] array = SpawnReport.AvailableStrategies[opponentIndex];
+		GroundBattleSpawnReportAvailableStrategy[] opponentStrategies = SpawnReport.AvailableStrategies[opponentIndex];
 		if (!StaticString.IsNullOrEmpty(staticString))
 		{
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < opponentStrategies.Length; i++)
 			{
-				if (array[i].Name == staticString && array[i].IsEnabled)
+				if (opponentStrategies[i].Name == staticString && opponentStrategies[i].IsEnabled)
 				{
-					groundBattleSpawnReportAvailableStrategy = array[i];
+					groundBattleSpawnReportAvailableStrategy = opponentStrategies[i];
 					break;
 				}
 			}
 		}
 		if (groundBattleSpawnReportAvailableStrategy == null)
 		{
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < opponentStrategies.Length; j++)
 			{
-				if (array[j].IsEnabled)
+				if (opponentStrategies[j].IsEnabled)
 				{
-					groundBattleSpawnReportAvailableStrategy = array[j];
+					groundBattleSpawnReportAvailableStrategy = opponentStrategies[j];
 					break;
 				}
 			}
@@ -1123,19 +1123,19 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 			Game.LogWarning("[AI] tried to synchronize attacker strategies of GroundBattle#{0} with a null SpawnReport", GUID);
 			return null;
 		}
-		List<string> list = new List<string>();
+		List<string> attackerStrategyNames = new List<string>();
 		// Index 0 is the attacker's strategy list and index 1 the defender's; returns null without
 		// a spawn report.
-		GroundBattleSpawnReportAvailableStrategy[] array = SpawnReport.AvailableStrategies[0];
-		foreach (GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy in array)
+		GroundBattleSpawnReportAvailableStrategy[] attackerStrategies = SpawnReport.AvailableStrategies[0];
+		foreach (GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy in attackerStrategies)
 		{
 			if (groundBattleSpawnReportAvailableStrategy.IsEnabled)
 			{
-				list.Add(groundBattleSpawnReportAvailableStrategy.Name);
+				attackerStrategyNames.Add(groundBattleSpawnReportAvailableStrategy.Name);
 			}
 		}
-		Game.Assert(list.Count > 0, "[AI] tried to synchronize attacker strategies of GroundBattle#{0} with no available strategies", GUID);
-		return list;
+		Game.Assert(attackerStrategyNames.Count > 0, "[AI] tried to synchronize attacker strategies of GroundBattle#{0} with no available strategies", GUID);
+		return attackerStrategyNames;
 	}
 
 	private List<string> GetDefenderStrategies()
@@ -1145,16 +1145,16 @@ public class GroundBattle : IHonorGainProvider, ISerializable, IGameEntity, IDis
 			Game.LogWarning("[AI] tried to synchronize defender strategies of GroundBattle#{0} with a null SpawnReport", GUID);
 			return null;
 		}
-		List<string> list = new List<string>();
-		GroundBattleSpawnReportAvailableStrategy[] array = SpawnReport.AvailableStrategies[1];
-		foreach (GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy in array)
+		List<string> defenderStrategyNames = new List<string>();
+		GroundBattleSpawnReportAvailableStrategy[] defenderStrategies = SpawnReport.AvailableStrategies[1];
+		foreach (GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy in defenderStrategies)
 		{
 			if (groundBattleSpawnReportAvailableStrategy.IsEnabled)
 			{
-				list.Add(groundBattleSpawnReportAvailableStrategy.Name);
+				defenderStrategyNames.Add(groundBattleSpawnReportAvailableStrategy.Name);
 			}
 		}
-		Game.Assert(list.Count > 0, "[AI] tried to synchronize defender strategies of GroundBattle#{0} with no available strategies", GUID);
-		return list;
+		Game.Assert(defenderStrategyNames.Count > 0, "[AI] tried to synchronize defender strategies of GroundBattle#{0} with no available strategies", GUID);
+		return defenderStrategyNames;
 	}
 }
