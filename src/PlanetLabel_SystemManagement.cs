@@ -441,17 +441,17 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
 
         // These three loops walk the curiosities table, including hidden children, for each item
         // type.
-        foreach (PlanetGameplayTypeItem item in this.PlanetCuriositiesTable.GetChildren<PlanetGameplayTypeItem>(true))
+        foreach (PlanetGameplayTypeItem gameplayTypeItem in this.PlanetCuriositiesTable.GetChildren<PlanetGameplayTypeItem>(true))
         {
-            item.Unbind();
+            gameplayTypeItem.Unbind();
         }
-        foreach (PlanetAnomalyItem item in this.PlanetCuriositiesTable.GetChildren<PlanetAnomalyItem>(true))
+        foreach (PlanetAnomalyItem anomalyItem in this.PlanetCuriositiesTable.GetChildren<PlanetAnomalyItem>(true))
         {
-            item.Unbind();
+            anomalyItem.Unbind();
         }
-        foreach (PlanetCuriosityItem item in this.PlanetCuriositiesTable.GetChildren<PlanetCuriosityItem>(true))
+        foreach (PlanetCuriosityItem planetCuriosityItem in this.PlanetCuriositiesTable.GetChildren<PlanetCuriosityItem>(true))
         {
-            item.Unbind();
+            planetCuriosityItem.Unbind();
         }
 
         this.PlanetDepletionStatusItem.Unbind();
