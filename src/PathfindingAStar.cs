@@ -176,78 +176,78 @@ public class PathfindingAStar
 
         Game.AssertNotNull(openSet);
         openSet.Clear();
-        Node node2 = astar[start.NodeIndex];
-        Game.AssertNotNull(node2);
+        Node originNode = astar[start.NodeIndex];
+        Game.AssertNotNull(originNode);
         // A start with zero or negative points is treated as a full tank. Otherwise the first hop
         // would always take the out-of-points penalty.
-        node2.CurrentMovementPoints = (((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints));
-        node2.Dist = (0f);
-        node2.Previous = (null);
-        node2.Method = (PathfindingTransitionMethod.None);
-        node2.PathfindingRequestId = (pathfindingRequestId);
+        originNode.CurrentMovementPoints = (((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints));
+        originNode.Dist = (0f);
+        originNode.Previous = (null);
+        originNode.Method = (PathfindingTransitionMethod.None);
+        originNode.PathfindingRequestId = (pathfindingRequestId);
         // Score and Dist both start at 0, so the start pops first.
-        node2.Score = (node2.Dist);
-        node2.State = (Node.NodeEvaluationState.Open);
-        openSet.Add(node2);
+        originNode.Score = (originNode.Dist);
+        originNode.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(originNode);
         while (openSet.Count > 0) {
-            Node node3 = openSet.Remove();
+            Node expandedNode = openSet.Remove();
             // The heap can still hold an entry for a node that was already closed through a
             // cheaper entry. That leftover entry is skipped here.
-            if (node3.State == Node.NodeEvaluationState.Close)
+            if (expandedNode.State == Node.NodeEvaluationState.Close)
             {
                 continue;
             }
 
-            node3.State = Node.NodeEvaluationState.Close;
+            expandedNode.State = Node.NodeEvaluationState.Close;
             // The stop predicate is checked before the validate test, so a stop node ends the
             // search with false even if it would have validated.
-            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, node3.Position, settings))
+            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, expandedNode.Position, settings))
             {
                 break;
             }
 
-            if (!float.IsPositiveInfinity(node3.Dist) && node3.Dist <= maximumDistance && validatePredicate(start, pathfindingContext, node3.Position, settings))
+            if (!float.IsPositiveInfinity(expandedNode.Dist) && expandedNode.Dist <= maximumDistance && validatePredicate(start, pathfindingContext, expandedNode.Position, settings))
             {
                 return true;
             }
 
             // Neighbour costs and dockability are evaluated with the points left at the node being
             // expanded.
-            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            pathfindingContext.CurrentMovementPoints = expandedNode.CurrentMovementPoints;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, expandedNode.Position, settings);
             float costSinceLastDock = 0f;
             // From an undockable node, walks back through Previous to the last dockable node and
             // sums the hop costs since then. For example, hops of 4 and 3 after the last dock give
             // 7. If 7 is at least MaximumMovementPoints, no neighbour is expanded from this node.
-            if (!isCurrentNodeDockable && node3.Previous != null) {
-                Node node4 = node3;
-                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
-                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    costSinceLastDock += transitionCost.Cost;
-                    node4 = node5;
+            if (!isCurrentNodeDockable && expandedNode.Previous != null) {
+                Node backtrackNode = expandedNode;
+                for (Node backtrackPrevious = expandedNode.Previous; backtrackNode != null && backtrackPrevious != null && !pathfindingService.IsNodeDockable(pathfindingContext, backtrackNode.Position, settings); backtrackPrevious = backtrackNode.Previous) {
+                    PathfindingTransitionCost backHopCost = pathfindingService.GetTransitionCost(pathfindingContext, backtrackPrevious.Position, backtrackNode.Position, settings);
+                    costSinceLastDock += backHopCost.Cost;
+                    backtrackNode = backtrackPrevious;
                 }
             }
 
-            float movementPointsBeforeHop = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = expandedNode.CurrentMovementPoints;
             // Every node is a candidate neighbour. Connectivity is expressed only by
             // GetTransitionCost returning positive infinity.
             for (int j = 0; j < astar.Length; j++) {
-                Node node6 = astar[j];
+                Node neighbourNode = astar[j];
                 // A closed node of this search already has its final cost and is never reopened.
-                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                if (neighbourNode.Position == expandedNode.Position || (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close))
                 {
                     continue;
                 }
 
-                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
-                float cost = transitionCost2.Cost;
+                PathfindingTransitionCost neighbourHopCost = pathfindingService.GetTransitionCost(pathfindingContext, expandedNode.Position, neighbourNode.Position, settings);
+                float cost = neighbourHopCost.Cost;
                 if (float.IsPositiveInfinity(cost))
                 {
                     continue;
                 }
 
                 float hopWeight = cost;
-                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, neighbourNode.Position, settings);
                 // Moving into an undockable node without enough points costs the leftover points
                 // as a penalty, and the fleet is assumed to start the hop full. For example, 3
                 // points left and a cost of 5 gives a weight of 8 and leaves MaximumMovementPoints
@@ -263,64 +263,64 @@ public class PathfindingAStar
                 }
 
                 // A node stamped by an earlier search is reset before its fields are compared.
-                if (node6.PathfindingRequestId < pathfindingRequestId) {
-                    node6.Previous = null;
-                    node6.Method = PathfindingTransitionMethod.None;
-                    node6.Dist = float.PositiveInfinity;
-                    node6.Score = float.PositiveInfinity;
-                    node6.PathfindingRequestId = byte.MaxValue;
-                    node6.State = Node.NodeEvaluationState.None;
+                if (neighbourNode.PathfindingRequestId < pathfindingRequestId) {
+                    neighbourNode.Previous = null;
+                    neighbourNode.Method = PathfindingTransitionMethod.None;
+                    neighbourNode.Dist = float.PositiveInfinity;
+                    neighbourNode.Score = float.PositiveInfinity;
+                    neighbourNode.PathfindingRequestId = byte.MaxValue;
+                    neighbourNode.State = Node.NodeEvaluationState.None;
                 }
 
-                float newDist = node3.Dist + hopWeight;
-                float newScore = node3.Score + hopWeight;
+                float newDist = expandedNode.Dist + hopWeight;
+                float newScore = expandedNode.Score + hopWeight;
                 // Only a strictly better score replaces an open node's path.
-                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
+                if (neighbourNode.State == Node.NodeEvaluationState.Open && newScore >= neighbourNode.Score)
                 {
                     continue;
                 }
 
                 // Remembers whether the node was already in the heap, so it is re-sorted in place
                 // rather than added twice.
-                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
-                node6.State = Node.NodeEvaluationState.Open;
-                node6.Previous = node3;
-                node6.Method = transitionCost2.Method;
-                node6.Dist = newDist;
-                node6.Score = newScore;
+                bool wasOpen = neighbourNode.State == Node.NodeEvaluationState.Open;
+                neighbourNode.State = Node.NodeEvaluationState.Open;
+                neighbourNode.Previous = expandedNode;
+                neighbourNode.Method = neighbourHopCost.Method;
+                neighbourNode.Dist = newDist;
+                neighbourNode.Score = newScore;
                 // This uses the raw hop cost, not the penalised weight, so the penalty affects
                 // ordering and Dist but not the points carried forward.
-                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
+                neighbourNode.CurrentMovementPoints = movementPointsBeforeHop - cost;
                 // A refill on arrival refunds the points that would be topped up from Score only,
                 // favouring refill stops in the search order. For example, with a maximum of 10
                 // and 4 left, Score drops by 6. With -3 left, it drops by 3 % 10 = 3. Dist stays
                 // unchanged.
-                if (transitionCost2.RefillMovementOnArrival)
+                if (neighbourHopCost.RefillMovementOnArrival)
                 {
                     float refillRefund;
-                    if (node6.CurrentMovementPoints < 0f) {
-                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    if (neighbourNode.CurrentMovementPoints < 0f) {
+                        refillRefund = (0f - neighbourNode.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - neighbourNode.CurrentMovementPoints;
                     }
 
-                    node6.Score -= refillRefund;
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    neighbourNode.Score -= refillRefund;
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                else if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable) {
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
                 // Stamped last, so the stale-node reset above applies only to nodes not yet
                 // touched in this search.
-                node6.PathfindingRequestId = pathfindingRequestId;
+                neighbourNode.PathfindingRequestId = pathfindingRequestId;
                 if (wasOpen)
                 {
-                    openSet.AddOnce(node6);
+                    openSet.AddOnce(neighbourNode);
                 }
                 else
                 {
-                    openSet.Add(node6);
+                    openSet.Add(neighbourNode);
                 }
             }
         }
@@ -368,26 +368,26 @@ public class PathfindingAStar
         }
         Game.AssertNotNull(openSet);
         openSet.Clear();
-        Node node2 = astar[(int)start.NodeIndex];
-        Game.AssertNotNull(node2);
-        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
-        node2.Dist = (0f);
-        node2.Previous = (null);
-        node2.Method = (PathfindingTransitionMethod.None);
-        node2.PathfindingRequestId = (pathfindingRequestId);
-        node2.Score = (node2.Dist);
-        node2.State = (Node.NodeEvaluationState.Open);
-        openSet.Add(node2);
-        List<PathfindingEvaluatedNode> list = new List<PathfindingEvaluatedNode>();
+        Node originNode = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(originNode);
+        originNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        originNode.Dist = (0f);
+        originNode.Previous = (null);
+        originNode.Method = (PathfindingTransitionMethod.None);
+        originNode.PathfindingRequestId = (pathfindingRequestId);
+        originNode.Score = (originNode.Dist);
+        originNode.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(originNode);
+        List<PathfindingEvaluatedNode> evaluatedNodes = new List<PathfindingEvaluatedNode>();
         while (openSet.Count > 0) {
-            Node node3 = openSet.Remove();
-            if (node3.State == Node.NodeEvaluationState.Close)
+            Node expandedNode = openSet.Remove();
+            if (expandedNode.State == Node.NodeEvaluationState.Close)
             {
                 continue;
             }
 
-            node3.State = Node.NodeEvaluationState.Close;
-            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, node3.Position, settings))
+            expandedNode.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, expandedNode.Position, settings))
             {
                 break;
             }
@@ -395,47 +395,47 @@ public class PathfindingAStar
             // The range limit is waived while fewer than minimumEvaluationCount nodes are listed.
             // For example, with a minimum of 3 and a range of 5, the first three valid nodes are
             // listed even at distance 8.
-            if (!(!float.IsPositiveInfinity(node3.Dist) && (node3.Dist <= maximumDistance || list.Count < minimumEvaluationCount) && validatePredicate(start, pathfindingContext, node3.Position, settings)))
+            if (!(!float.IsPositiveInfinity(expandedNode.Dist) && (expandedNode.Dist <= maximumDistance || evaluatedNodes.Count < minimumEvaluationCount) && validatePredicate(start, pathfindingContext, expandedNode.Position, settings)))
             {
                 break;
             }
 
             // Distance is the real Dist, penalties included, not the refund-lowered Score.
-            list.Add(new PathfindingEvaluatedNode
+            evaluatedNodes.Add(new PathfindingEvaluatedNode
             {
-                Position = node3.Position,
-                Distance = node3.Dist
+                Position = expandedNode.Position,
+                Distance = expandedNode.Dist
             });
 
-            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            pathfindingContext.CurrentMovementPoints = expandedNode.CurrentMovementPoints;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, expandedNode.Position, settings);
             float costSinceLastDock = 0f;
-            if (!isCurrentNodeDockable && node3.Previous != null) {
-                Node node4 = node3;
-                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
-                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    costSinceLastDock += transitionCost.Cost;
-                    node4 = node5;
+            if (!isCurrentNodeDockable && expandedNode.Previous != null) {
+                Node backtrackNode = expandedNode;
+                for (Node backtrackPrevious = expandedNode.Previous; backtrackNode != null && backtrackPrevious != null && !pathfindingService.IsNodeDockable(pathfindingContext, backtrackNode.Position, settings); backtrackPrevious = backtrackNode.Previous) {
+                    PathfindingTransitionCost backHopCost = pathfindingService.GetTransitionCost(pathfindingContext, backtrackPrevious.Position, backtrackNode.Position, settings);
+                    costSinceLastDock += backHopCost.Cost;
+                    backtrackNode = backtrackPrevious;
                 }
             }
 
-            float movementPointsBeforeHop = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = expandedNode.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
-                Node node6 = astar[j];
-                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                Node neighbourNode = astar[j];
+                if (neighbourNode.Position == expandedNode.Position || (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close))
                 {
                     continue;
                 }
 
-                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
-                float cost = transitionCost2.Cost;
+                PathfindingTransitionCost neighbourHopCost = pathfindingService.GetTransitionCost(pathfindingContext, expandedNode.Position, neighbourNode.Position, settings);
+                float cost = neighbourHopCost.Cost;
                 if (float.IsPositiveInfinity(cost))
                 {
                     continue;
                 }
 
                 float hopWeight = cost;
-                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, neighbourNode.Position, settings);
                 if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
                     hopWeight += pathfindingContext.CurrentMovementPoints;
                     movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
@@ -446,57 +446,57 @@ public class PathfindingAStar
                     continue;
                 }
 
-                if (node6.PathfindingRequestId < pathfindingRequestId) {
-                    node6.Previous = null;
-                    node6.Method = PathfindingTransitionMethod.None;
-                    node6.Dist = float.PositiveInfinity;
-                    node6.Score = float.PositiveInfinity;
-                    node6.PathfindingRequestId = byte.MaxValue;
-                    node6.State = Node.NodeEvaluationState.None;
+                if (neighbourNode.PathfindingRequestId < pathfindingRequestId) {
+                    neighbourNode.Previous = null;
+                    neighbourNode.Method = PathfindingTransitionMethod.None;
+                    neighbourNode.Dist = float.PositiveInfinity;
+                    neighbourNode.Score = float.PositiveInfinity;
+                    neighbourNode.PathfindingRequestId = byte.MaxValue;
+                    neighbourNode.State = Node.NodeEvaluationState.None;
                 }
 
-                float newDist = node3.Dist + hopWeight;
-                float newScore = node3.Score + hopWeight;
-                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
+                float newDist = expandedNode.Dist + hopWeight;
+                float newScore = expandedNode.Score + hopWeight;
+                if (neighbourNode.State == Node.NodeEvaluationState.Open && newScore >= neighbourNode.Score)
                 {
                     continue;
                 }
 
-                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
-                node6.State = Node.NodeEvaluationState.Open;
-                node6.Previous = node3;
-                node6.Method = transitionCost2.Method;
-                node6.Dist = newDist;
-                node6.Score = newScore;
-                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
-                if (transitionCost2.RefillMovementOnArrival)
+                bool wasOpen = neighbourNode.State == Node.NodeEvaluationState.Open;
+                neighbourNode.State = Node.NodeEvaluationState.Open;
+                neighbourNode.Previous = expandedNode;
+                neighbourNode.Method = neighbourHopCost.Method;
+                neighbourNode.Dist = newDist;
+                neighbourNode.Score = newScore;
+                neighbourNode.CurrentMovementPoints = movementPointsBeforeHop - cost;
+                if (neighbourHopCost.RefillMovementOnArrival)
                 {
                     float refillRefund;
-                    if (node6.CurrentMovementPoints < 0f) {
-                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    if (neighbourNode.CurrentMovementPoints < 0f) {
+                        refillRefund = (0f - neighbourNode.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - neighbourNode.CurrentMovementPoints;
                     }
 
-                    node6.Score -= refillRefund;
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    neighbourNode.Score -= refillRefund;
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                else if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable) {
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
-                node6.PathfindingRequestId = pathfindingRequestId;
+                neighbourNode.PathfindingRequestId = pathfindingRequestId;
                 if (wasOpen)
                 {
-                    openSet.AddOnce(node6);
+                    openSet.AddOnce(neighbourNode);
                 }
                 else
                 {
-                    openSet.Add(node6);
+                    openSet.Add(neighbourNode);
                 }
             }
         }
-        return list.ToArray();
+        return evaluatedNodes.ToArray();
     }
 
     /// <summary>
@@ -546,67 +546,67 @@ public class PathfindingAStar
         
         Game.AssertNotNull(openSet);
         openSet.Clear();
-        Node node2 = astar[(int)start.NodeIndex];
-        Game.AssertNotNull(node2);
-        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
-        node2.Dist = (0f);
-        node2.Previous = (null);
-        node2.Method = (PathfindingTransitionMethod.None);
-        node2.PathfindingRequestId = (pathfindingRequestId);
-        node2.Score = (node2.Dist);
-        node2.State = (Node.NodeEvaluationState.Open);
-        openSet.Add(node2);
+        Node originNode = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(originNode);
+        originNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        originNode.Dist = (0f);
+        originNode.Previous = (null);
+        originNode.Method = (PathfindingTransitionMethod.None);
+        originNode.PathfindingRequestId = (pathfindingRequestId);
+        originNode.Score = (originNode.Dist);
+        originNode.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(originNode);
         while (openSet.Count > 0) {
-            Node node3 = openSet.Remove();
-            if (node3.State == Node.NodeEvaluationState.Close)
+            Node expandedNode = openSet.Remove();
+            if (expandedNode.State == Node.NodeEvaluationState.Close)
             {
                 continue;
             }
 
-            node3.State = Node.NodeEvaluationState.Close;
-            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, node3.Position, settings))
+            expandedNode.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, NodePosition.Invalid, pathfindingContext, expandedNode.Position, settings))
             {
                 break;
             }
 
-            if (!float.IsPositiveInfinity(node3.Dist) && (node3.Dist <= maximumDistance || result.Count < minimumEvaluationCount) && validatePredicate(start, pathfindingContext, node3.Position, settings))
+            if (!float.IsPositiveInfinity(expandedNode.Dist) && (expandedNode.Dist <= maximumDistance || result.Count < minimumEvaluationCount) && validatePredicate(start, pathfindingContext, expandedNode.Position, settings))
             {
                 result.Add(new PathfindingEvaluatedNode
                 {
-                    Position = node3.Position,
-                    Distance = node3.Dist
+                    Position = expandedNode.Position,
+                    Distance = expandedNode.Dist
                 });
             }
 
-            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            pathfindingContext.CurrentMovementPoints = expandedNode.CurrentMovementPoints;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, expandedNode.Position, settings);
             float costSinceLastDock = 0f;
-            if (!isCurrentNodeDockable && node3.Previous != null) {
-                Node node4 = node3;
-                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
-                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    costSinceLastDock += transitionCost.Cost;
-                    node4 = node5;
+            if (!isCurrentNodeDockable && expandedNode.Previous != null) {
+                Node backtrackNode = expandedNode;
+                for (Node backtrackPrevious = expandedNode.Previous; backtrackNode != null && backtrackPrevious != null && !pathfindingService.IsNodeDockable(pathfindingContext, backtrackNode.Position, settings); backtrackPrevious = backtrackNode.Previous) {
+                    PathfindingTransitionCost backHopCost = pathfindingService.GetTransitionCost(pathfindingContext, backtrackPrevious.Position, backtrackNode.Position, settings);
+                    costSinceLastDock += backHopCost.Cost;
+                    backtrackNode = backtrackPrevious;
                 }
             }
 
-            float movementPointsBeforeHop = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = expandedNode.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
-                Node node6 = astar[j];
-                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                Node neighbourNode = astar[j];
+                if (neighbourNode.Position == expandedNode.Position || (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close))
                 {
                     continue;
                 }
 
-                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
-                float cost = transitionCost2.Cost;
+                PathfindingTransitionCost neighbourHopCost = pathfindingService.GetTransitionCost(pathfindingContext, expandedNode.Position, neighbourNode.Position, settings);
+                float cost = neighbourHopCost.Cost;
                 if (float.IsPositiveInfinity(cost))
                 {
                     continue;
                 }
 
                 float hopWeight = cost;
-                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, neighbourNode.Position, settings);
                 if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
                     hopWeight += pathfindingContext.CurrentMovementPoints;
                     movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
@@ -617,53 +617,53 @@ public class PathfindingAStar
                     continue;
                 }
 
-                if (node6.PathfindingRequestId < pathfindingRequestId) {
-                    node6.Previous = null;
-                    node6.Method = PathfindingTransitionMethod.None;
-                    node6.Dist = float.PositiveInfinity;
-                    node6.Score = float.PositiveInfinity;
-                    node6.PathfindingRequestId = byte.MaxValue;
-                    node6.State = Node.NodeEvaluationState.None;
+                if (neighbourNode.PathfindingRequestId < pathfindingRequestId) {
+                    neighbourNode.Previous = null;
+                    neighbourNode.Method = PathfindingTransitionMethod.None;
+                    neighbourNode.Dist = float.PositiveInfinity;
+                    neighbourNode.Score = float.PositiveInfinity;
+                    neighbourNode.PathfindingRequestId = byte.MaxValue;
+                    neighbourNode.State = Node.NodeEvaluationState.None;
                 }
 
-                float newDist = node3.Dist + hopWeight;
-                float newScore = node3.Score + hopWeight;
-                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
+                float newDist = expandedNode.Dist + hopWeight;
+                float newScore = expandedNode.Score + hopWeight;
+                if (neighbourNode.State == Node.NodeEvaluationState.Open && newScore >= neighbourNode.Score)
                 {
                     continue;
                 }
 
-                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
-                node6.State = Node.NodeEvaluationState.Open;
-                node6.Previous = node3;
-                node6.Method = transitionCost2.Method;
-                node6.Dist = newDist;
-                node6.Score = newScore;
-                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
-                if (transitionCost2.RefillMovementOnArrival)
+                bool wasOpen = neighbourNode.State == Node.NodeEvaluationState.Open;
+                neighbourNode.State = Node.NodeEvaluationState.Open;
+                neighbourNode.Previous = expandedNode;
+                neighbourNode.Method = neighbourHopCost.Method;
+                neighbourNode.Dist = newDist;
+                neighbourNode.Score = newScore;
+                neighbourNode.CurrentMovementPoints = movementPointsBeforeHop - cost;
+                if (neighbourHopCost.RefillMovementOnArrival)
                 {
                     float refillRefund;
-                    if (node6.CurrentMovementPoints < 0f) {
-                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    if (neighbourNode.CurrentMovementPoints < 0f) {
+                        refillRefund = (0f - neighbourNode.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - neighbourNode.CurrentMovementPoints;
                     }
 
-                    node6.Score -= refillRefund;
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    neighbourNode.Score -= refillRefund;
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                else if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable) {
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
-                node6.PathfindingRequestId = pathfindingRequestId;
+                neighbourNode.PathfindingRequestId = pathfindingRequestId;
                 if (wasOpen)
                 {
-                    openSet.AddOnce(node6);
+                    openSet.AddOnce(neighbourNode);
                 }
                 else
                 {
-                    openSet.Add(node6);
+                    openSet.Add(neighbourNode);
                 }
             }
         }
@@ -727,67 +727,67 @@ public class PathfindingAStar
 
         Game.AssertNotNull(openSet);
         openSet.Clear();
-        Node node2 = astar[(int)start.NodeIndex];
-        Game.AssertNotNull(node2);
-        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
-        node2.Dist = (0f);
-        node2.Previous = (null);
-        node2.Method = (PathfindingTransitionMethod.None);
-        node2.PathfindingRequestId = (pathfindingRequestId);
-        node2.Score = (node2.Dist);
-        node2.State = (Node.NodeEvaluationState.Open);
-        openSet.Add(node2);
+        Node originNode = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(originNode);
+        originNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        originNode.Dist = (0f);
+        originNode.Previous = (null);
+        originNode.Method = (PathfindingTransitionMethod.None);
+        originNode.PathfindingRequestId = (pathfindingRequestId);
+        originNode.Score = (originNode.Dist);
+        originNode.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(originNode);
         GalaxyPath galaxyPath = null;
         while (openSet.Count > 0) {
-            Node node3 = openSet.Remove();
-            if (node3.State == Node.NodeEvaluationState.Close) {
+            Node expandedNode = openSet.Remove();
+            if (expandedNode.State == Node.NodeEvaluationState.Close) {
                 continue;
             }
 
-            node3.State = Node.NodeEvaluationState.Close;
-            if (stopPredicate(start, goal, pathfindingContext, node3.Position, settings)) {
-                // The path is rebuilt from node2, the start node, through the Previous links.
-                galaxyPath = BuildWorldPath(node2, node3, settings, pathfindingData);
+            expandedNode.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, goal, pathfindingContext, expandedNode.Position, settings)) {
+                // The path is rebuilt from originNode, the start node, through the Previous links.
+                galaxyPath = BuildWorldPath(originNode, expandedNode, settings, pathfindingData);
                 break;
             }
-            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            pathfindingContext.CurrentMovementPoints = expandedNode.CurrentMovementPoints;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, expandedNode.Position, settings);
             float costSinceLastDock = 0f;
-            if (!isCurrentNodeDockable && node3.Previous != null) 
+            if (!isCurrentNodeDockable && expandedNode.Previous != null) 
             {
-                Node node4 = node3;
-                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
-                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    costSinceLastDock += transitionCost.Cost;
-                    node4 = node5;
+                Node backtrackNode = expandedNode;
+                for (Node backtrackPrevious = expandedNode.Previous; backtrackNode != null && backtrackPrevious != null && !pathfindingService.IsNodeDockable(pathfindingContext, backtrackNode.Position, settings); backtrackPrevious = backtrackNode.Previous) {
+                    PathfindingTransitionCost backHopCost = pathfindingService.GetTransitionCost(pathfindingContext, backtrackPrevious.Position, backtrackNode.Position, settings);
+                    costSinceLastDock += backHopCost.Cost;
+                    backtrackNode = backtrackPrevious;
                 }
             }
-            float movementPointsBeforeHop = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = expandedNode.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
-                Node node6 = astar[j];
-                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close))
+                Node neighbourNode = astar[j];
+                if (neighbourNode.Position == expandedNode.Position || (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close))
                 {
                     continue;
                 }
 
                 // The predicates receive the caller's pathfindingData, not the working context, so
                 // they see the fleet's original movement points.
-                if (!validatePredicate(start, pathfindingData, node6.Position, settings))
+                if (!validatePredicate(start, pathfindingData, neighbourNode.Position, settings))
                 {
                     continue;
                 }
 
-                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
-                float cost = transitionCost2.Cost;
+                PathfindingTransitionCost neighbourHopCost = pathfindingService.GetTransitionCost(pathfindingContext, expandedNode.Position, neighbourNode.Position, settings);
+                float cost = neighbourHopCost.Cost;
                 // An extra per-node cost of positive infinity excludes the node exactly like an
                 // impassable hop. It also adds to the penalty comparison and to Dist.
-                cost += NodeCostPredicate(start, pathfindingData, node6.Position, settings);
+                cost += NodeCostPredicate(start, pathfindingData, neighbourNode.Position, settings);
                 if (float.IsPositiveInfinity(cost))
                 {
                     continue;
                 }
                 float hopWeight = cost;
-                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, neighbourNode.Position, settings);
                 if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
                     hopWeight += pathfindingContext.CurrentMovementPoints;
                     movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
@@ -798,53 +798,53 @@ public class PathfindingAStar
                     continue;
                 }
 
-                if (node6.PathfindingRequestId < pathfindingRequestId) {
-                    node6.Previous = null;
-                    node6.Method = PathfindingTransitionMethod.None;
-                    node6.Dist = float.PositiveInfinity;
-                    node6.Score = float.PositiveInfinity;
-                    node6.PathfindingRequestId = byte.MaxValue;
-                    node6.State = Node.NodeEvaluationState.None;
+                if (neighbourNode.PathfindingRequestId < pathfindingRequestId) {
+                    neighbourNode.Previous = null;
+                    neighbourNode.Method = PathfindingTransitionMethod.None;
+                    neighbourNode.Dist = float.PositiveInfinity;
+                    neighbourNode.Score = float.PositiveInfinity;
+                    neighbourNode.PathfindingRequestId = byte.MaxValue;
+                    neighbourNode.State = Node.NodeEvaluationState.None;
                 }
 
-                float newDist = node3.Dist + hopWeight;
-                float newScore = node3.Score + hopWeight;
-                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
+                float newDist = expandedNode.Dist + hopWeight;
+                float newScore = expandedNode.Score + hopWeight;
+                if (neighbourNode.State == Node.NodeEvaluationState.Open && newScore >= neighbourNode.Score)
                 {
                     continue;
                 }
 
-                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
-                node6.State = Node.NodeEvaluationState.Open;
-                node6.Previous = node3;
-                node6.Method = transitionCost2.Method;
-                node6.Dist = newDist;
-                node6.Score = newScore;
-                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
-                if (transitionCost2.RefillMovementOnArrival)
+                bool wasOpen = neighbourNode.State == Node.NodeEvaluationState.Open;
+                neighbourNode.State = Node.NodeEvaluationState.Open;
+                neighbourNode.Previous = expandedNode;
+                neighbourNode.Method = neighbourHopCost.Method;
+                neighbourNode.Dist = newDist;
+                neighbourNode.Score = newScore;
+                neighbourNode.CurrentMovementPoints = movementPointsBeforeHop - cost;
+                if (neighbourHopCost.RefillMovementOnArrival)
                 {
                     float refillRefund;
-                    if (node6.CurrentMovementPoints < 0f) {
-                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    if (neighbourNode.CurrentMovementPoints < 0f) {
+                        refillRefund = (0f - neighbourNode.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - neighbourNode.CurrentMovementPoints;
                     }
 
-                    node6.Score -= refillRefund;
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    neighbourNode.Score -= refillRefund;
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                else if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable) {
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
-                node6.PathfindingRequestId = pathfindingRequestId;
+                neighbourNode.PathfindingRequestId = pathfindingRequestId;
                 if (wasOpen)
                 {
-                    openSet.AddOnce(node6);
+                    openSet.AddOnce(neighbourNode);
                 }
                 else
                 {
-                    openSet.Add(node6);
+                    openSet.Add(neighbourNode);
                 }
             }
         }
@@ -887,60 +887,60 @@ public class PathfindingAStar
 
         Game.AssertNotNull(openSet);
         openSet.Clear();
-        Node node2 = astar[(int)start.NodeIndex];
-        Game.AssertNotNull(node2);
-        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
-        node2.Dist = (0f);
-        node2.Previous = (null);
-        node2.Method = (PathfindingTransitionMethod.None);
-        node2.PathfindingRequestId = (pathfindingRequestId);
-        node2.Score = (node2.Dist);
-        node2.State = (Node.NodeEvaluationState.Open);
-        openSet.Add(node2);
+        Node originNode = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(originNode);
+        originNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        originNode.Dist = (0f);
+        originNode.Previous = (null);
+        originNode.Method = (PathfindingTransitionMethod.None);
+        originNode.PathfindingRequestId = (pathfindingRequestId);
+        originNode.Score = (originNode.Dist);
+        originNode.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(originNode);
         while (openSet.Count > 0) {
-            Node node3 = openSet.Remove();
-            if (node3.State == Node.NodeEvaluationState.Close)
+            Node expandedNode = openSet.Remove();
+            if (expandedNode.State == Node.NodeEvaluationState.Close)
             {
                 continue;
             }
 
-            node3.State = Node.NodeEvaluationState.Close;
-            if (stopPredicate(start, goal, pathfindingContext, node3.Position, settings))
+            expandedNode.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, goal, pathfindingContext, expandedNode.Position, settings))
             {
                 return true;
             }
 
-            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            pathfindingContext.CurrentMovementPoints = expandedNode.CurrentMovementPoints;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, expandedNode.Position, settings);
             float costSinceLastDock = 0f;
-            if (!isCurrentNodeDockable && node3.Previous != null) {
-                Node node4 = node3;
-                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
-                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    costSinceLastDock += transitionCost.Cost;
-                    node4 = node5;
+            if (!isCurrentNodeDockable && expandedNode.Previous != null) {
+                Node backtrackNode = expandedNode;
+                for (Node backtrackPrevious = expandedNode.Previous; backtrackNode != null && backtrackPrevious != null && !pathfindingService.IsNodeDockable(pathfindingContext, backtrackNode.Position, settings); backtrackPrevious = backtrackNode.Previous) {
+                    PathfindingTransitionCost backHopCost = pathfindingService.GetTransitionCost(pathfindingContext, backtrackPrevious.Position, backtrackNode.Position, settings);
+                    costSinceLastDock += backHopCost.Cost;
+                    backtrackNode = backtrackPrevious;
                 }
             }
 
-            float movementPointsBeforeHop = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = expandedNode.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
-                Node node6 = astar[j];
+                Node neighbourNode = astar[j];
                 // Open nodes are skipped too, so each node keeps the first path that reached it.
                 // The result does not depend on improving paths.
-                if (node6.Position == node3.Position || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Close) || (node6.PathfindingRequestId == pathfindingRequestId && node6.State == Node.NodeEvaluationState.Open))
+                if (neighbourNode.Position == expandedNode.Position || (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Close) || (neighbourNode.PathfindingRequestId == pathfindingRequestId && neighbourNode.State == Node.NodeEvaluationState.Open))
                 {
                     continue;
                 }
 
-                PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
-                float cost = transitionCost2.Cost;
+                PathfindingTransitionCost neighbourHopCost = pathfindingService.GetTransitionCost(pathfindingContext, expandedNode.Position, neighbourNode.Position, settings);
+                float cost = neighbourHopCost.Cost;
                 if (float.IsPositiveInfinity(cost))
                 {
                     continue;
                 }
 
                 float hopWeight = cost;
-                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, neighbourNode.Position, settings);
                 if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
                     hopWeight += pathfindingContext.CurrentMovementPoints;
                     movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
@@ -951,53 +951,53 @@ public class PathfindingAStar
                     continue;
                 }
 
-                if (node6.PathfindingRequestId < pathfindingRequestId) {
-                    node6.Previous = null;
-                    node6.Method = PathfindingTransitionMethod.None;
-                    node6.Dist = float.PositiveInfinity;
-                    node6.Score = float.PositiveInfinity;
-                    node6.PathfindingRequestId = byte.MaxValue;
-                    node6.State = Node.NodeEvaluationState.None;
+                if (neighbourNode.PathfindingRequestId < pathfindingRequestId) {
+                    neighbourNode.Previous = null;
+                    neighbourNode.Method = PathfindingTransitionMethod.None;
+                    neighbourNode.Dist = float.PositiveInfinity;
+                    neighbourNode.Score = float.PositiveInfinity;
+                    neighbourNode.PathfindingRequestId = byte.MaxValue;
+                    neighbourNode.State = Node.NodeEvaluationState.None;
                 }
 
-                float newDist = node3.Dist + hopWeight;
-                float newScore = node3.Score + hopWeight;
-                if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
+                float newDist = expandedNode.Dist + hopWeight;
+                float newScore = expandedNode.Score + hopWeight;
+                if (neighbourNode.State == Node.NodeEvaluationState.Open && newScore >= neighbourNode.Score)
                 {
                     continue;
                 }
 
-                bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
-                node6.State = Node.NodeEvaluationState.Open;
-                node6.Previous = node3;
-                node6.Method = transitionCost2.Method;
-                node6.Dist = newDist;
-                node6.Score = newScore;
-                node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
-                if (transitionCost2.RefillMovementOnArrival)
+                bool wasOpen = neighbourNode.State == Node.NodeEvaluationState.Open;
+                neighbourNode.State = Node.NodeEvaluationState.Open;
+                neighbourNode.Previous = expandedNode;
+                neighbourNode.Method = neighbourHopCost.Method;
+                neighbourNode.Dist = newDist;
+                neighbourNode.Score = newScore;
+                neighbourNode.CurrentMovementPoints = movementPointsBeforeHop - cost;
+                if (neighbourHopCost.RefillMovementOnArrival)
                 {
                     float refillRefund;
-                    if (node6.CurrentMovementPoints < 0f) {
-                        refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                    if (neighbourNode.CurrentMovementPoints < 0f) {
+                        refillRefund = (0f - neighbourNode.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                     } else {
-                        refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                        refillRefund = pathfindingContext.MaximumMovementPoints - neighbourNode.CurrentMovementPoints;
                     }
 
-                    node6.Score -= refillRefund;
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    neighbourNode.Score -= refillRefund;
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
-                else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
-                    node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                else if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable) {
+                    neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                 }
 
-                node6.PathfindingRequestId = pathfindingRequestId;
+                neighbourNode.PathfindingRequestId = pathfindingRequestId;
                 if (wasOpen)
                 {
-                    openSet.AddOnce(node6);
+                    openSet.AddOnce(neighbourNode);
                 }
                 else
                 {
-                    openSet.Add(node6);
+                    openSet.Add(neighbourNode);
                 }
             }
         }
@@ -1084,58 +1084,58 @@ public class PathfindingAStar
 
         Game.AssertNotNull(openSet);
         openSet.Clear();
-        Node node2 = astar[(int)start.NodeIndex];
-        Game.AssertNotNull(node2);
-        node2.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
-        node2.Dist = (0f);
-        node2.Previous = (null);
-        node2.Method = (PathfindingTransitionMethod.None);
-        node2.PathfindingRequestId = (pathfindingRequestId);
-        node2.Score = (node2.Dist);
-        node2.State = (Node.NodeEvaluationState.Open);
-        openSet.Add(node2);
+        Node originNode = astar[(int)start.NodeIndex];
+        Game.AssertNotNull(originNode);
+        originNode.CurrentMovementPoints = ((pathfindingContext.CurrentMovementPoints > 0f) ? pathfindingContext.CurrentMovementPoints : pathfindingContext.MaximumMovementPoints);
+        originNode.Dist = (0f);
+        originNode.Previous = (null);
+        originNode.Method = (PathfindingTransitionMethod.None);
+        originNode.PathfindingRequestId = (pathfindingRequestId);
+        originNode.Score = (originNode.Dist);
+        originNode.State = (Node.NodeEvaluationState.Open);
+        openSet.Add(originNode);
         float result = float.PositiveInfinity;
         while (openSet.Count > 0) {
-            Node node3 = openSet.Remove();
-            if (node3.State == Node.NodeEvaluationState.Close)
+            Node expandedNode = openSet.Remove();
+            if (expandedNode.State == Node.NodeEvaluationState.Close)
             {
                 continue;
             }
 
-            node3.State = Node.NodeEvaluationState.Close;
-            if (stopPredicate(start, goal, pathfindingContext, node3.Position, settings))
+            expandedNode.State = Node.NodeEvaluationState.Close;
+            if (stopPredicate(start, goal, pathfindingContext, expandedNode.Position, settings))
             {
-                result = node3.Dist;
+                result = expandedNode.Dist;
                 break;
             }
 
-            pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, node3.Position, settings);
+            pathfindingContext.CurrentMovementPoints = expandedNode.CurrentMovementPoints;
+            bool isCurrentNodeDockable = pathfindingService.IsNodeDockable(pathfindingContext, expandedNode.Position, settings);
             float costSinceLastDock = 0f;
-            if (!isCurrentNodeDockable && node3.Previous != null) {
-                Node node4 = node3;
-                for (Node node5 = node3.Previous; node4 != null && node5 != null && !pathfindingService.IsNodeDockable(pathfindingContext, node4.Position, settings); node5 = node4.Previous) {
-                    PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(pathfindingContext, node5.Position, node4.Position, settings);
-                    costSinceLastDock += transitionCost.Cost;
-                    node4 = node5;
+            if (!isCurrentNodeDockable && expandedNode.Previous != null) {
+                Node backtrackNode = expandedNode;
+                for (Node backtrackPrevious = expandedNode.Previous; backtrackNode != null && backtrackPrevious != null && !pathfindingService.IsNodeDockable(pathfindingContext, backtrackNode.Position, settings); backtrackPrevious = backtrackNode.Previous) {
+                    PathfindingTransitionCost backHopCost = pathfindingService.GetTransitionCost(pathfindingContext, backtrackPrevious.Position, backtrackNode.Position, settings);
+                    costSinceLastDock += backHopCost.Cost;
+                    backtrackNode = backtrackPrevious;
                 }
             }
 
-            float movementPointsBeforeHop = node3.CurrentMovementPoints;
+            float movementPointsBeforeHop = expandedNode.CurrentMovementPoints;
             for (int j = 0; j < astar.Length; j++) {
-                Node node6 = astar[j];
+                Node neighbourNode = astar[j];
                 // This search also filters neighbours with the validate predicate, using the
                 // caller's data.
-                if (node6.Position != node3.Position && (node6.PathfindingRequestId != pathfindingRequestId || node6.State != Node.NodeEvaluationState.Close) && validatePredicate(start, pathfindingData, node6.Position, settings)) {
-                    PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(pathfindingContext, node3.Position, node6.Position, settings);
-                    float cost = transitionCost2.Cost;
+                if (neighbourNode.Position != expandedNode.Position && (neighbourNode.PathfindingRequestId != pathfindingRequestId || neighbourNode.State != Node.NodeEvaluationState.Close) && validatePredicate(start, pathfindingData, neighbourNode.Position, settings)) {
+                    PathfindingTransitionCost neighbourHopCost = pathfindingService.GetTransitionCost(pathfindingContext, expandedNode.Position, neighbourNode.Position, settings);
+                    float cost = neighbourHopCost.Cost;
                     if (float.IsPositiveInfinity(cost))
                     {
                         continue;
                     }
 
                     float hopWeight = cost;
-                    bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, node6.Position, settings);
+                    bool isNeighbourDockable = pathfindingService.IsNodeDockable(pathfindingContext, neighbourNode.Position, settings);
                     if (!isNeighbourDockable && pathfindingContext.CurrentMovementPoints <= hopWeight) {
                         hopWeight += pathfindingContext.CurrentMovementPoints;
                         movementPointsBeforeHop = pathfindingContext.MaximumMovementPoints;
@@ -1146,54 +1146,54 @@ public class PathfindingAStar
                         continue;
                     }
 
-                    if (node6.PathfindingRequestId < pathfindingRequestId) {
-                        node6.Previous = null;
-                        node6.Method = PathfindingTransitionMethod.None;
-                        node6.Dist = float.PositiveInfinity;
-                        node6.Score = float.PositiveInfinity;
-                        node6.PathfindingRequestId = byte.MaxValue;
-                        node6.State = Node.NodeEvaluationState.None;
+                    if (neighbourNode.PathfindingRequestId < pathfindingRequestId) {
+                        neighbourNode.Previous = null;
+                        neighbourNode.Method = PathfindingTransitionMethod.None;
+                        neighbourNode.Dist = float.PositiveInfinity;
+                        neighbourNode.Score = float.PositiveInfinity;
+                        neighbourNode.PathfindingRequestId = byte.MaxValue;
+                        neighbourNode.State = Node.NodeEvaluationState.None;
                     }
 
-                    float newDist = node3.Dist + hopWeight;
-                    float newScore = node3.Score + hopWeight;
-                    if (node6.State == Node.NodeEvaluationState.Open && newScore >= node6.Score)
+                    float newDist = expandedNode.Dist + hopWeight;
+                    float newScore = expandedNode.Score + hopWeight;
+                    if (neighbourNode.State == Node.NodeEvaluationState.Open && newScore >= neighbourNode.Score)
                     {
                         continue;
                     }
 
-                    bool wasOpen = node6.State == Node.NodeEvaluationState.Open;
-                    node6.State = Node.NodeEvaluationState.Open;
-                    node6.Previous = node3;
-                    node6.Method = transitionCost2.Method;
-                    node6.Dist = newDist;
-                    node6.Score = newScore;
-                    node6.CurrentMovementPoints = movementPointsBeforeHop - cost;
-                    if (transitionCost2.RefillMovementOnArrival)
+                    bool wasOpen = neighbourNode.State == Node.NodeEvaluationState.Open;
+                    neighbourNode.State = Node.NodeEvaluationState.Open;
+                    neighbourNode.Previous = expandedNode;
+                    neighbourNode.Method = neighbourHopCost.Method;
+                    neighbourNode.Dist = newDist;
+                    neighbourNode.Score = newScore;
+                    neighbourNode.CurrentMovementPoints = movementPointsBeforeHop - cost;
+                    if (neighbourHopCost.RefillMovementOnArrival)
                     {
                         float refillRefund;
-                        if (node6.CurrentMovementPoints < 0f) {
-                            refillRefund = (0f - node6.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
+                        if (neighbourNode.CurrentMovementPoints < 0f) {
+                            refillRefund = (0f - neighbourNode.CurrentMovementPoints) % pathfindingContext.MaximumMovementPoints;
                         } else {
-                            refillRefund = pathfindingContext.MaximumMovementPoints - node6.CurrentMovementPoints;
+                            refillRefund = pathfindingContext.MaximumMovementPoints - neighbourNode.CurrentMovementPoints;
                         }
 
-                        node6.Score -= refillRefund;
-                        node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                        neighbourNode.Score -= refillRefund;
+                        neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                     }
-                    else if (node6.CurrentMovementPoints <= 0f && isNeighbourDockable) {
-                        node6.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
+                    else if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable) {
+                        neighbourNode.CurrentMovementPoints = pathfindingContext.MaximumMovementPoints;
                     }
 
-                    node6.PathfindingRequestId = pathfindingRequestId;
+                    neighbourNode.PathfindingRequestId = pathfindingRequestId;
                     // A node already in the heap is re-sorted in place rather than added twice.
                     if (wasOpen)
                     {
-                        openSet.AddOnce(node6);
+                        openSet.AddOnce(neighbourNode);
                     }
                     else
                     {
-                        openSet.Add(node6);
+                        openSet.Add(neighbourNode);
                     }
                 }
             }
