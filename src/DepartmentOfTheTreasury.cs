@@ -612,14 +612,14 @@ public class DepartmentOfTheTreasury : Agency
             return initialCosts;
         }
 
-        ICost[] array = new ICost[initialCosts.Length];
+        ICost[] finalCosts = new ICost[initialCosts.Length];
         for (int i = 0; i < initialCosts.Length; i++)
         {
             ICost cost = initialCosts[i];
-            array[i] = new ConstructionCost(cost.ResourceName, GetProductionCostWithBonus(context, costProvider, cost, interpreterContextVariables), instant: true, instantOnCompletion: false);
+            finalCosts[i] = new ConstructionCost(cost.ResourceName, GetProductionCostWithBonus(context, costProvider, cost, interpreterContextVariables), instant: true, instantOnCompletion: false);
         }
 
-        return array;
+        return finalCosts;
     }
 
     private static float ComputeCostWithReduction(ICostResolutionContext context, ICostProvider costProvider, float amount, CostReduction.ReductionType type)
@@ -751,29 +751,29 @@ public class DepartmentOfTheTreasury : Agency
             {
                 for (int i = 0; i < oldShipDesign.Costs.Length; i++)
                 {
-                    ICost cost = oldShipDesign.Costs[i];
-                    float value = cost.GetValue(interpreterContext);
-                    if (dictionary.ContainsKey(cost.ResourceName))
+                    ICost oldCost = oldShipDesign.Costs[i];
+                    float oldCostValue = oldCost.GetValue(interpreterContext);
+                    if (dictionary.ContainsKey(oldCost.ResourceName))
                     {
-                        dictionary[cost.ResourceName] -= value;
+                        dictionary[oldCost.ResourceName] -= oldCostValue;
                     }
                     else
                     {
-                        dictionary.Add(cost.ResourceName, 0f - value);
+                        dictionary.Add(oldCost.ResourceName, 0f - oldCostValue);
                     }
                 }
 
                 for (int j = 0; j < newShipDesign.Costs.Length; j++)
                 {
-                    ICost cost2 = newShipDesign.Costs[j];
-                    float value2 = cost2.GetValue(interpreterContext);
-                    if (dictionary.ContainsKey(cost2.ResourceName))
+                    ICost newCost = newShipDesign.Costs[j];
+                    float newCostValue = newCost.GetValue(interpreterContext);
+                    if (dictionary.ContainsKey(newCost.ResourceName))
                     {
-                        dictionary[cost2.ResourceName] += value2;
+                        dictionary[newCost.ResourceName] += newCostValue;
                     }
                     else
                     {
-                        dictionary.Add(cost2.ResourceName, value2);
+                        dictionary.Add(newCost.ResourceName, newCostValue);
                     }
                 }
             }
@@ -965,11 +965,11 @@ public class DepartmentOfTheTreasury : Agency
         {
             for (int k = 0; k < costProvider.Costs.Length; k++)
             {
-                ICost cost2 = costProvider.Costs[k];
-                if (cost2.InstantOnCompletion)
+                ICost onCompletionCost = costProvider.Costs[k];
+                if (onCompletionCost.InstantOnCompletion)
                 {
-                    float amount = 0f - GetProductionCostWithBonus(context, costProvider, cost2);
-                    if (!agency.IsTransferOfResourcePossible(context.StockLocationSimulationObject, cost2.ResourceName, ref amount))
+                    float amount = 0f - GetProductionCostWithBonus(context, costProvider, onCompletionCost);
+                    if (!agency.IsTransferOfResourcePossible(context.StockLocationSimulationObject, onCompletionCost.ResourceName, ref amount))
                     {
                         worstNumberOfTurn = int.MaxValue;
                         return;
@@ -1201,26 +1201,26 @@ public class DepartmentOfTheTreasury : Agency
 
     private void RefreshCurrentHonorThreshold(bool silent = false)
     {
-        float propertyValue = empire.GetPropertyValue(HonorStockPropertyName);
-        HonorThresholdDefinition honorThresholdDefinition = null;
+        float honorStock = empire.GetPropertyValue(HonorStockPropertyName);
+        HonorThresholdDefinition bestThreshold = null;
         if (CurrentHonorThresholdSet != null)
         {
             for (int i = 0; i < CurrentHonorThresholdSet.HonorThresholdDefinitions.Length; i++)
             {
-                HonorThresholdDefinition honorThresholdDefinition2 = CurrentHonorThresholdSet.HonorThresholdDefinitions[i];
-                if (!(honorThresholdDefinition2.MinValue <= propertyValue))
+                HonorThresholdDefinition candidateThreshold = CurrentHonorThresholdSet.HonorThresholdDefinitions[i];
+                if (!(candidateThreshold.MinValue <= honorStock))
                 {
                     continue;
                 }
 
-                if (honorThresholdDefinition == null || honorThresholdDefinition.MinValue < honorThresholdDefinition2.MinValue)
+                if (bestThreshold == null || bestThreshold.MinValue < candidateThreshold.MinValue)
                 {
-                    honorThresholdDefinition = honorThresholdDefinition2;
+                    bestThreshold = candidateThreshold;
                 }
             }
         }
 
-        if (honorThresholdDefinition != CurrentHonorThreshold)
+        if (bestThreshold != CurrentHonorThreshold)
         {
             if (CurrentHonorThreshold != null && CurrentHonorThreshold.Descriptors != null)
             {
@@ -1230,7 +1230,7 @@ public class DepartmentOfTheTreasury : Agency
                 }
             }
 
-            CurrentHonorThreshold = honorThresholdDefinition;
+            CurrentHonorThreshold = bestThreshold;
             if (CurrentHonorThreshold != null && CurrentHonorThreshold.Descriptors != null)
             {
                 for (int k = 0; k < CurrentHonorThreshold.Descriptors.Length; k++)
@@ -1310,7 +1310,7 @@ public class DepartmentOfTheTreasury : Agency
 
     private bool AttackMiningProbesPreprocessor(OrderAttackMiningProbes order)
     {
-        if (!gameEntityRepository.Target.TryGetValue<Fleet>(order.FleetGUID, out var value))
+        if (!gameEntityRepository.Target.TryGetValue<Fleet>(order.FleetGUID, out var fleet))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", empire, order.GetType(), order.FleetGUID);
             return false;
@@ -1318,53 +1318,53 @@ public class DepartmentOfTheTreasury : Agency
 
         AttackFleetActionDefinition attackFleetActionDefinition = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference) as AttackFleetActionDefinition;
         Game.AssertNotNull(attackFleetActionDefinition);
-        if (!attackFleetActionDefinition.IsInitiatorValid(value))
+        if (!attackFleetActionDefinition.IsInitiatorValid(fleet))
         {
-            Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack.", empire, order.GetType(), value);
+            Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack.", empire, order.GetType(), fleet);
             return false;
         }
 
-        float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.MiningProbeDestructionGainsMultiplier);
+        float gainsMultiplier = empire.GetPropertyValue(SimulationProperties.Empire.MiningProbeDestructionGainsMultiplier);
         for (int i = 0; i < order.MiningProbeGUIDs.Length; i++)
         {
-            if (!gameEntityRepository.Target.TryGetValue<MiningProbe>(order.MiningProbeGUIDs[i], out var value2))
+            if (!gameEntityRepository.Target.TryGetValue<MiningProbe>(order.MiningProbeGUIDs[i], out var attackedProbe))
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", empire, order.GetType(), order.MiningProbeGUIDs[i]);
                 return false;
             }
 
-            if (value.NodePosition != value2.Planet.StarSystemNode.NodePosition)
+            if (fleet.NodePosition != attackedProbe.Planet.StarSystemNode.NodePosition)
             {
-                Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} and {3} are not on the same position.", empire, order.GetType(), value, value2);
+                Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} and {3} are not on the same position.", empire, order.GetType(), fleet, attackedProbe);
                 return false;
             }
 
-            if (value2.Empire == empire)
+            if (attackedProbe.Empire == empire)
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: cannot attack self.", empire, order.GetType());
                 return false;
             }
 
-            if (!DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, value2.Empire, DiplomaticAbilityDefinition.Names.AttackOwnedFleets))
+            if (!DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, attackedProbe.Empire, DiplomaticAbilityDefinition.Names.AttackOwnedFleets))
             {
-                Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack {3}'s fleets.", empire, order.GetType(), empire, value2.Empire);
+                Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack {3}'s fleets.", empire, order.GetType(), empire, attackedProbe.Empire);
                 return false;
             }
 
             DepartmentOfForeignAffairs agency = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
             Gui.AssertNotNull(agency);
-            SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(value2.Empire.Index);
+            SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(attackedProbe.Empire.Index);
             if (diplomaticEmpireSimulationObject != null)
             {
-                float propertyValue2 = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
-                if (propertyValue2 > 0f)
+                float turnsBeforeAttackIsAllowed = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
+                if (turnsBeforeAttackIsAllowed > 0f)
                 {
-                    Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack {3}'s fleets because of Contextual diplomacy.", empire, order.GetType(), empire, value2.Empire);
+                    Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot attack {3}'s fleets because of Contextual diplomacy.", empire, order.GetType(), empire, attackedProbe.Empire);
                     return false;
                 }
             }
 
-            if (!(propertyValue > 0f))
+            if (!(gainsMultiplier > 0f))
             {
                 continue;
             }
@@ -1373,11 +1373,11 @@ public class DepartmentOfTheTreasury : Agency
             {
                 StaticString staticString = MiningProbe.Properties[j];
                 StaticString propertyName = "Net" + staticString;
-                float propertyValue3 = value2.GetPropertyValue(propertyName) * propertyValue;
-                if (propertyValue3 > 0f)
+                float probeGain = attackedProbe.GetPropertyValue(propertyName) * gainsMultiplier;
+                if (probeGain > 0f)
                 {
                     order.Gains.TryGetValue(staticString, out var previousGain);
-                    order.Gains[staticString] = previousGain + propertyValue3;
+                    order.Gains[staticString] = previousGain + probeGain;
                 }
             }
         }
@@ -1574,7 +1574,7 @@ public class DepartmentOfTheTreasury : Agency
         }
 
         RecipeSlot recipeSlot = (order.SlotIndex >= 0 && order.SlotIndex < availableRecipeSlots.Count && availableRecipeSlots[order.SlotIndex].Recipe == recipe) ? availableRecipeSlots[order.SlotIndex] : null;
-        Recipe recipe2;
+        Recipe builtRecipe;
         if (recipeSlot != null)
         {
             recipeSlot.Recipe = null;
@@ -1582,7 +1582,7 @@ public class DepartmentOfTheTreasury : Agency
 
         try
         {
-            recipe2 = BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
+            builtRecipe = BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
         }
         finally
         {
@@ -1592,7 +1592,7 @@ public class DepartmentOfTheTreasury : Agency
             }
         }
 
-        if (recipe2 == null || recipe2.Validity != RecipeValidityState.Valid)
+        if (builtRecipe == null || builtRecipe.Validity != RecipeValidityState.Valid)
         {
             Game.LogWarning("The Recipe creation failed: the recipe is not valid!");
             return false;
@@ -1750,11 +1750,11 @@ public class DepartmentOfTheTreasury : Agency
         {
             for (int l = 0; l < ingredients.Count && recipeValidityState == RecipeValidityState.Valid; l++)
             {
-                RecipeIngredientDefinition item2 = ingredients[l];
+                RecipeIngredientDefinition ingredient = ingredients[l];
                 for (int m = l + 1; m < ingredients.Count && recipeValidityState == RecipeValidityState.Valid; m++)
                 {
-                    RecipeIngredientDefinition item3 = ingredients[m];
-                    if (item2 == item3)
+                    RecipeIngredientDefinition otherIngredient = ingredients[m];
+                    if (ingredient == otherIngredient)
                     {
                         recipeValidityState = RecipeValidityState.DuplicateIngredients;
                     }
@@ -2395,9 +2395,9 @@ public class DepartmentOfTheTreasury : Agency
         }
 
         value = 0f;
-        SimulationProperty resourceProperty = GetResourceProperty(referenceLocation, resourceName, ResourceDefinition.ResourceProperty.Stock);
-        SimulationProperty resourceProperty2 = GetResourceProperty(referenceLocation, resourceName, ResourceDefinition.ResourceProperty.Maximum);
-        if (resourceProperty == null)
+        SimulationProperty stockProperty = GetResourceProperty(referenceLocation, resourceName, ResourceDefinition.ResourceProperty.Stock);
+        SimulationProperty maximumProperty = GetResourceProperty(referenceLocation, resourceName, ResourceDefinition.ResourceProperty.Maximum);
+        if (stockProperty == null)
         {
             if (!silent)
             {
@@ -2407,13 +2407,13 @@ public class DepartmentOfTheTreasury : Agency
             return false;
         }
 
-        if (resourceProperty2 == null)
+        if (maximumProperty == null)
         {
             value = float.PositiveInfinity;
         }
         else
         {
-            value = resourceProperty2.Value - resourceProperty.Value;
+            value = maximumProperty.Value - stockProperty.Value;
         }
 
         return true;
@@ -2473,20 +2473,20 @@ public class DepartmentOfTheTreasury : Agency
             return false;
         }
 
-        SimulationProperty resourceProperty = GetResourceProperty(location, value, resourceLocationDefinition, ResourceDefinition.ResourceProperty.Stock);
-        if (resourceProperty == null)
+        SimulationProperty stockProperty = GetResourceProperty(location, value, resourceLocationDefinition, ResourceDefinition.ResourceProperty.Stock);
+        if (stockProperty == null)
         {
             return false;
         }
 
-        SimulationProperty resourceProperty2 = GetResourceProperty(location, value, resourceLocationDefinition, ResourceDefinition.ResourceProperty.Net);
-        if (resourceProperty2 == null)
+        SimulationProperty netProperty = GetResourceProperty(location, value, resourceLocationDefinition, ResourceDefinition.ResourceProperty.Net);
+        if (netProperty == null)
         {
             return false;
         }
 
-        stock = resourceProperty.Value;
-        net = resourceProperty2.Value;
+        stock = stockProperty.Value;
+        net = netProperty.Value;
         return true;
     }
 
@@ -2576,17 +2576,17 @@ public class DepartmentOfTheTreasury : Agency
     {
         location = null;
         resourceLocationDefinition = null;
-        SimulationObject simulationObject = null;
-        ResourceLocationDefinition resourceLocationDefinition2 = null;
+        SimulationObject foundLocation = null;
+        ResourceLocationDefinition foundLocationDefinition = null;
         for (int i = 0; i < resourceDefinition.ResourceLocationDefinitions.Length; i++)
         {
-            ResourceLocationDefinition resourceLocationDefinition3 = resourceDefinition.ResourceLocationDefinitions[i];
-            if (simulationObject != null)
+            ResourceLocationDefinition candidateDefinition = resourceDefinition.ResourceLocationDefinitions[i];
+            if (foundLocation != null)
             {
-                if (resourceLocationDefinition3.LocationPath.IsDestinationValid(base.Empire, referenceLocation))
+                if (candidateDefinition.LocationPath.IsDestinationValid(base.Empire, referenceLocation))
                 {
                     location = referenceLocation;
-                    resourceLocationDefinition = resourceLocationDefinition3;
+                    resourceLocationDefinition = candidateDefinition;
                     return true;
                 }
 
@@ -2594,24 +2594,24 @@ public class DepartmentOfTheTreasury : Agency
             }
 
             SimulationObject foundObject = null;
-            if (resourceLocationDefinition3.LocationPath.IsDestinationValid(base.Empire, referenceLocation, ref foundObject))
+            if (candidateDefinition.LocationPath.IsDestinationValid(base.Empire, referenceLocation, ref foundObject))
             {
                 location = referenceLocation;
-                resourceLocationDefinition = resourceLocationDefinition3;
+                resourceLocationDefinition = candidateDefinition;
                 return true;
             }
 
             if (foundObject != null)
             {
-                simulationObject = foundObject;
-                resourceLocationDefinition2 = resourceLocationDefinition3;
+                foundLocation = foundObject;
+                foundLocationDefinition = candidateDefinition;
             }
         }
 
-        if (simulationObject != null)
+        if (foundLocation != null)
         {
-            location = simulationObject;
-            resourceLocationDefinition = resourceLocationDefinition2;
+            location = foundLocation;
+            resourceLocationDefinition = foundLocationDefinition;
             return true;
         }
 
@@ -2707,10 +2707,10 @@ public class DepartmentOfTheTreasury : Agency
                 }
 
                 float propertyBaseValue = location.GetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName);
-                SimulationProperty property = location.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
-                SimulationProperty property2 = location.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
-                float min = ((property != null) ? property.Value : float.NegativeInfinity);
-                float maximumStock = ((property2 != null) ? property2.Value : float.PositiveInfinity);
+                SimulationProperty minimumProperty = location.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
+                SimulationProperty maximumProperty = location.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
+                float min = ((minimumProperty != null) ? minimumProperty.Value : float.NegativeInfinity);
+                float maximumStock = ((maximumProperty != null) ? maximumProperty.Value : float.PositiveInfinity);
                 float clampedStock = Mathf.Clamp(propertyBaseValue, min, maximumStock);
                 location.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, clampedStock);
                 location.Refresh();
@@ -2762,13 +2762,13 @@ public class DepartmentOfTheTreasury : Agency
         ColonizedStarSystem systemWhichInfluences = starSystem.SystemWhichInfluences;
         if (systemWhichInfluences != null)
         {
-            Empire empire2 = systemWhichInfluences.Empire;
-            if (empire2.Index != empire.Index)
+            Empire influencingEmpire = systemWhichInfluences.Empire;
+            if (influencingEmpire.Index != empire.Index)
             {
                 DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
                 if (agency != null)
                 {
-                    DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empire2);
+                    DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(influencingEmpire);
                     if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.BlockOutpostBuyout))
                     {
                         return false;
@@ -3043,41 +3043,41 @@ public class DepartmentOfTheTreasury : Agency
             {
                 SimulationObject simulationObject = clampResourceLocationWorkingList[j];
                 simulationObject.Refresh();
-                SimulationProperty property = simulationObject.GetProperty(resourceLocationDefinition.NetResourcePropertyName);
-                if (property == null)
+                SimulationProperty netProperty = simulationObject.GetProperty(resourceLocationDefinition.NetResourcePropertyName);
+                if (netProperty == null)
                 {
                     Diagnostics.LogWarning(Diagnostics.Flags.Agency, "Property '{0}' does not exist in the simulation object '{1}'.", resourceLocationDefinition.NetResourcePropertyName, simulationObject.Name);
                     continue;
                 }
 
-                SimulationProperty property2 = simulationObject.GetProperty(resourceLocationDefinition.ResourceStockPropertyName);
-                if (property2 == null)
+                SimulationProperty stockProperty = simulationObject.GetProperty(resourceLocationDefinition.ResourceStockPropertyName);
+                if (stockProperty == null)
                 {
                     Diagnostics.LogWarning(Diagnostics.Flags.Agency, "Property '{0}' does not exist in the simulation object '{1}'.", resourceLocationDefinition.ResourceStockPropertyName, simulationObject.Name);
                     continue;
                 }
 
-                float resourceStock = property2.Value + property.Value;
+                float resourceStock = stockProperty.Value + netProperty.Value;
                 simulationObject.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, resourceStock);
-                if (!StaticString.IsNullOrEmpty(resourceLocationDefinition.AccumulatorPropertyName) && property.Value > 0f)
+                if (!StaticString.IsNullOrEmpty(resourceLocationDefinition.AccumulatorPropertyName) && netProperty.Value > 0f)
                 {
-                    SimulationProperty property3 = simulationObject.GetProperty(resourceLocationDefinition.AccumulatorPropertyName);
-                    if (property3 != null)
+                    SimulationProperty accumulatorProperty = simulationObject.GetProperty(resourceLocationDefinition.AccumulatorPropertyName);
+                    if (accumulatorProperty != null)
                     {
-                        if (!property3.PropertyDescriptor.IsSealed)
+                        if (!accumulatorProperty.PropertyDescriptor.IsSealed)
                         {
-                            Diagnostics.LogWarning("The property '{0}' must be a sealed property.", property3.Name);
+                            Diagnostics.LogWarning("The property '{0}' must be a sealed property.", accumulatorProperty.Name);
                         }
 
-                        simulationObject.SetPropertyBaseValue(resourceLocationDefinition.AccumulatorPropertyName, property3.Value + property.Value);
+                        simulationObject.SetPropertyBaseValue(resourceLocationDefinition.AccumulatorPropertyName, accumulatorProperty.Value + netProperty.Value);
                     }
                 }
 
                 simulationObject.Refresh();
-                OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, property.Value, silent: true);
+                OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, netProperty.Value, silent: true);
                 if (this.ResourceCollected != null)
                 {
-                    this.ResourceCollected(this, new ResourcePropertyChangeEventArgs(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, property.Value));
+                    this.ResourceCollected(this, new ResourcePropertyChangeEventArgs(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, netProperty.Value));
                 }
             }
         }
@@ -3222,21 +3222,21 @@ public class DepartmentOfTheTreasury : Agency
                 {
                     SimulationObject simulationObject = clampResourceLocationWorkingList[l];
                     simulationObject.Refresh();
-                    SimulationProperty property = simulationObject.GetProperty(resourceLocationDefinition.ResourceStockPropertyName);
-                    if (property == null)
+                    SimulationProperty stockProperty = simulationObject.GetProperty(resourceLocationDefinition.ResourceStockPropertyName);
+                    if (stockProperty == null)
                     {
                         Diagnostics.LogWarning("Property '{0}' does not exist in the simulation object '{1}'.", resourceLocationDefinition.ResourceStockPropertyName, simulationObject.Name);
                         continue;
                     }
 
-                    SimulationProperty property2 = simulationObject.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
-                    SimulationProperty property3 = simulationObject.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
-                    float min = ((property2 != null) ? property2.Value : float.NegativeInfinity);
-                    float maximumStock = ((property3 != null) ? property3.Value : float.PositiveInfinity);
-                    float clampedStock = Mathf.Clamp(property.Value, min, maximumStock);
+                    SimulationProperty minimumProperty = simulationObject.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
+                    SimulationProperty maximumProperty = simulationObject.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
+                    float min = ((minimumProperty != null) ? minimumProperty.Value : float.NegativeInfinity);
+                    float maximumStock = ((maximumProperty != null) ? maximumProperty.Value : float.PositiveInfinity);
+                    float clampedStock = Mathf.Clamp(stockProperty.Value, min, maximumStock);
                     simulationObject.SetPropertyBaseValue(resourceLocationDefinition.ResourceStockPropertyName, clampedStock);
                     simulationObject.Refresh();
-                    OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, 0f - property.Value + clampedStock);
+                    OnResourcePropertyChange(resourceDefinition, resourceLocationDefinition.ResourceStockPropertyName, simulationObject, 0f - stockProperty.Value + clampedStock);
                 }
             }
         }
@@ -3304,30 +3304,30 @@ public class DepartmentOfTheTreasury : Agency
 
         if (instructions.Count > 0)
         {
-            Order order2 = new OrderBailiffReport(empire.Index, instructions);
-            serverController.PostOrder(order2);
+            Order bailiffReportOrder = new OrderBailiffReport(empire.Index, instructions);
+            serverController.PostOrder(bailiffReportOrder);
         }
     }
 
     private bool IsTransferOfResourcePossible(SimulationObject referenceLocation, ResourceDefinition resourceDefinition, ResourceLocationDefinition resourceLocationDefinition, ref float amount)
     {
-        SimulationProperty property = referenceLocation.GetProperty(resourceLocationDefinition.ResourceStockPropertyName);
-        if (property == null)
+        SimulationProperty stockProperty = referenceLocation.GetProperty(resourceLocationDefinition.ResourceStockPropertyName);
+        if (stockProperty == null)
         {
             Diagnostics.LogWarning("Property '{0}' does not exist in the simulation object '{1}'.", resourceLocationDefinition.ResourceStockPropertyName, referenceLocation.Name);
             return false;
         }
 
-        SimulationProperty property2 = referenceLocation.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
-        SimulationProperty property3 = referenceLocation.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
-        float minimumStock = ((property2 != null) ? property2.Value : float.NegativeInfinity);
-        float maximumStock = ((property3 != null) ? property3.Value : float.PositiveInfinity);
+        SimulationProperty minimumProperty = referenceLocation.GetProperty(resourceLocationDefinition.MinimumResourceStockPropertyName);
+        SimulationProperty maximumProperty = referenceLocation.GetProperty(resourceLocationDefinition.MaximumResourceStockPropertyName);
+        float minimumStock = ((minimumProperty != null) ? minimumProperty.Value : float.NegativeInfinity);
+        float maximumStock = ((maximumProperty != null) ? maximumProperty.Value : float.PositiveInfinity);
         if (amount < 0f)
         {
-            return property.Value + amount >= minimumStock;
+            return stockProperty.Value + amount >= minimumStock;
         }
 
-        amount = Math.Max(0f, Math.Min(amount, maximumStock - property.Value));
+        amount = Math.Max(0f, Math.Min(amount, maximumStock - stockProperty.Value));
         return true;
     }
 
@@ -3379,19 +3379,19 @@ public class DepartmentOfTheTreasury : Agency
 
         if (amount < 0f && resourceDefinition.Name == Resources.EmpireHonor)
         {
-            float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
-            float propertyValue2 = empire.GetPropertyValue(SimulationProperties.Empire.LowestEmpireHonorStock);
-            if (propertyValue < propertyValue2)
+            float honorStock = empire.GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
+            float lowestHonorStock = empire.GetPropertyValue(SimulationProperties.Empire.LowestEmpireHonorStock);
+            if (honorStock < lowestHonorStock)
             {
-                empire.SetPropertyBaseValue(SimulationProperties.Empire.LowestEmpireHonorStock, propertyValue);
+                empire.SetPropertyBaseValue(SimulationProperties.Empire.LowestEmpireHonorStock, honorStock);
                 empire.Refresh(silent: true);
             }
         }
 
         if (resourceDefinition.ResourceType == ResourceDefinition.Type.Luxury || resourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
         {
-            float propertyValue3 = location.GetPropertyValue(resourcePropertyName);
-            if (propertyValue3 > float.Epsilon && propertyValue3 == amount)
+            float locationStock = location.GetPropertyValue(resourcePropertyName);
+            if (locationStock > float.Epsilon && locationStock == amount)
             {
                 IEventService service = Services.GetService<IEventService>();
                 Game.AssertNotNull(service);
