@@ -316,15 +316,15 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		this.TechnologyLinksContainer.GetComponent<GuiValueObserverBlender>().Bind(this.zoomController);
 		this.BlurMaskValueObserver.Bind(this.zoomController);
 		int victoryIndex = 0;
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem quadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (BaseTechnologyStageItem current2 in current.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(true))
+			foreach (BaseTechnologyStageItem stageItem in quadrantItem.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(true))
 			{
-				if (current2 is VictoryTechnologyStageItem)
+				if (stageItem is VictoryTechnologyStageItem)
 				{
 					Gui.Assert(victoryIndex < this.VictoryBlurMasks.Length);
-					VictoryTechnologyStageItem victoryStageItem = (VictoryTechnologyStageItem)current2;
-					victoryStageItem.ComputeVictorySectorGroupPosition(this.VictoryBlurMasks[victoryIndex], 782f, current2.MinRadius - victoryStageItem.VictoryGroupRadiusOffset, current2.MinAngle, this.zoomController);
+					VictoryTechnologyStageItem victoryStageItem = (VictoryTechnologyStageItem)stageItem;
+					victoryStageItem.ComputeVictorySectorGroupPosition(this.VictoryBlurMasks[victoryIndex], 782f, stageItem.MinRadius - victoryStageItem.VictoryGroupRadiusOffset, stageItem.MinAngle, this.zoomController);
 					foreach (KeyValuePair<string, TechnologyQuadrantItem> pair in this.quadrantsByName)
 					{
 						victoryStageItem.BindHighlightToQuadrant(pair.Key.Replace("Technology", string.Empty), pair.Value.TransparencyController);
@@ -416,31 +416,31 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	protected override void Refresh()
 	{
 		base.Refresh();
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem quadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			current.Refresh();
+			quadrantItem.Refresh();
 		}
 		this.activeLinks.Clear();
-		foreach (TechnologyLinkItem2 current2 in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(false))
+		foreach (TechnologyLinkItem2 linkItem in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(false))
 		{
-			current2.AgeTransform.Visible = false;
-			Gui.AssertNotNull(current2.GuiTechnologyLink != null);
-			Gui.AssertNotNull(current2.GuiTechnologyLink.SourceGuiTechnology != null);
-			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(current2.GuiTechnologyLink.SourceGuiTechnology));
-			Gui.AssertNotNull(current2.GuiTechnologyLink.TargetGuiTechnology != null);
-			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(current2.GuiTechnologyLink.TargetGuiTechnology));
-			TechnologyItem2 technologyItem = this.TechnologyItemByGuiTechnology[current2.GuiTechnologyLink.SourceGuiTechnology];
-			TechnologyItem2 technologyItem2 = this.TechnologyItemByGuiTechnology[current2.GuiTechnologyLink.TargetGuiTechnology];
-			if (!technologyItem.VisibleByDefinition || !technologyItem2.VisibleByDefinition)
+			linkItem.AgeTransform.Visible = false;
+			Gui.AssertNotNull(linkItem.GuiTechnologyLink != null);
+			Gui.AssertNotNull(linkItem.GuiTechnologyLink.SourceGuiTechnology != null);
+			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(linkItem.GuiTechnologyLink.SourceGuiTechnology));
+			Gui.AssertNotNull(linkItem.GuiTechnologyLink.TargetGuiTechnology != null);
+			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(linkItem.GuiTechnologyLink.TargetGuiTechnology));
+			TechnologyItem2 sourceItem = this.TechnologyItemByGuiTechnology[linkItem.GuiTechnologyLink.SourceGuiTechnology];
+			TechnologyItem2 targetItem = this.TechnologyItemByGuiTechnology[linkItem.GuiTechnologyLink.TargetGuiTechnology];
+			if (!sourceItem.VisibleByDefinition || !targetItem.VisibleByDefinition)
 			{
 				continue;
 			}
-			if (!PrerequisiteHelper.CheckPrerequisites(this.prerequisiteContext, current2.GuiTechnologyLink.TechnologyLinkDefinition, ConstructionFlags.Discard))
+			if (!PrerequisiteHelper.CheckPrerequisites(this.prerequisiteContext, linkItem.GuiTechnologyLink.TechnologyLinkDefinition, ConstructionFlags.Discard))
 			{
 				continue;
 			}
-			current2.AgeTransform.Visible = true;
-			this.activeLinks.Add(current2);
+			linkItem.AgeTransform.Visible = true;
+			this.activeLinks.Add(linkItem);
 		}
 		this.SuggestedGuiTechnologies.Clear();
 		ReadOnlyCollection<TechnologyDefinition> suggestedTechnologies = this.InspectedDepartmentOfScience.SuggestedTechnologies;
@@ -498,22 +498,22 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			}
 			for (int i = 0; i < this.TechnologyQuadrantsContainer.Children.Count; i++)
 			{
-				TechnologyQuadrantItem technologyQuadrantItem2 = this.TechnologyQuadrantsContainer.Children[i].GetComponent<TechnologyQuadrantItem>();
-				for (int j = 0; j < technologyQuadrantItem2.TechnologyStagesContainer.Children.Count; j++)
+				TechnologyQuadrantItem quadrantItem = this.TechnologyQuadrantsContainer.Children[i].GetComponent<TechnologyQuadrantItem>();
+				for (int j = 0; j < quadrantItem.TechnologyStagesContainer.Children.Count; j++)
 				{
-					VictoryTechnologyStageItem component2 = technologyQuadrantItem2.TechnologyStagesContainer.Children[j].GetComponent<VictoryTechnologyStageItem>();
-					if (component2 != null)
+					VictoryTechnologyStageItem victoryStage = quadrantItem.TechnologyStagesContainer.Children[j].GetComponent<VictoryTechnologyStageItem>();
+					if (victoryStage != null)
 					{
-						component2.RefreshHighlight(this.zoomController.CurrentValue, animateLocks);
+						victoryStage.RefreshHighlight(this.zoomController.CurrentValue, animateLocks);
 						int index = (i + 1) % this.TechnologyQuadrantsContainer.Children.Count;
-						TechnologyQuadrantItem technologyQuadrantItem3 = this.TechnologyQuadrantsContainer.Children[index].GetComponent<TechnologyQuadrantItem>();
-						for (int k = 0; k < technologyQuadrantItem3.TechnologyStagesContainer.Children.Count; k++)
+						TechnologyQuadrantItem nextQuadrant = this.TechnologyQuadrantsContainer.Children[index].GetComponent<TechnologyQuadrantItem>();
+						for (int k = 0; k < nextQuadrant.TechnologyStagesContainer.Children.Count; k++)
 						{
-							VictoryTechnologyStageItem component3 = technologyQuadrantItem3.TechnologyStagesContainer.Children[k].GetComponent<VictoryTechnologyStageItem>();
-							if (component3 != null)
+							VictoryTechnologyStageItem nextVictoryStage = nextQuadrant.TechnologyStagesContainer.Children[k].GetComponent<VictoryTechnologyStageItem>();
+							if (nextVictoryStage != null)
 							{
-								component2.RefreshBottomLockedArcs(component2.BottomLockedArcLeft.AgeTransform, component2.Locked, animateLocks);
-								component2.RefreshBottomLockedArcs(component2.BottomLockedArcRight.AgeTransform, component3.Locked, animateLocks);
+								victoryStage.RefreshBottomLockedArcs(victoryStage.BottomLockedArcLeft.AgeTransform, victoryStage.Locked, animateLocks);
+								victoryStage.RefreshBottomLockedArcs(victoryStage.BottomLockedArcRight.AgeTransform, nextVictoryStage.Locked, animateLocks);
 								break;
 							}
 						}
@@ -621,13 +621,13 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void UnbindTechnologies()
 	{
 		this.TechnologyLookupPanel.UnbindTechnologies();
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem quadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			current.UnregisterTechnologies();
+			quadrantItem.UnregisterTechnologies();
 		}
-		foreach (AgeTransform current2 in this.TechnologiesContainer.Children)
+		foreach (AgeTransform technologyTransform in this.TechnologiesContainer.Children)
 		{
-			TechnologyItem2 component = current2.GetComponent<TechnologyItem2>();
+			TechnologyItem2 component = technologyTransform.GetComponent<TechnologyItem2>();
 			component.Unbind();
 		}
 		this.TechnologyItemByGuiTechnology = null;
@@ -650,25 +650,25 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 
 	private void BindStages(Empire empire)
 	{
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem quadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (BaseTechnologyStageItem current2 in current.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(true))
+			foreach (BaseTechnologyStageItem stageItem in quadrantItem.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(true))
 			{
-				current2.FirstRefresh = true;
-				current2.BindEmpire(empire);
+				stageItem.FirstRefresh = true;
+				stageItem.BindEmpire(empire);
 			}
 		}
 		if (this.Stage0HighlightTarget != null)
 		{
 			AgeTransform ageTransform = this.Stage0HighlightTarget.AgeTransform;
 			ageTransform.Visible = true;
-			TechnologyQuadrantItem component = this.TechnologyQuadrantsContainer.Children[0].GetComponent<TechnologyQuadrantItem>();
-			if (component != null)
+			TechnologyQuadrantItem firstQuadrant = this.TechnologyQuadrantsContainer.Children[0].GetComponent<TechnologyQuadrantItem>();
+			if (firstQuadrant != null)
 			{
-				BaseTechnologyStageItem component2 = component.TechnologyStagesContainer.Children[0].GetComponent<BaseTechnologyStageItem>();
-				if (component2 != null)
+				BaseTechnologyStageItem firstStage = firstQuadrant.TechnologyStagesContainer.Children[0].GetComponent<BaseTechnologyStageItem>();
+				if (firstStage != null)
 				{
-					float stageRadius = component2.AgeTransform.Height * component2.MinRadius;
+					float stageRadius = firstStage.AgeTransform.Height * firstStage.MinRadius;
 					float heightRatio = stageRadius / this.StageHighlightTargetsGroup.Height;
 					float widthRatio = stageRadius / this.StageHighlightTargetsGroup.Width;
 					float horizontalMarginPercent = 100f * ((1f - widthRatio) / 2f);
@@ -691,11 +691,11 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		{
 			this.Stage0HighlightTarget.Unregister();
 		}
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem quadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (BaseTechnologyStageItem current2 in current.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(true))
+			foreach (BaseTechnologyStageItem stageItem in quadrantItem.TechnologyStagesContainer.GetChildren<BaseTechnologyStageItem>(true))
 			{
-				current2.UnbindEmpire();
+				stageItem.UnbindEmpire();
 			}
 		}
 	}
@@ -752,15 +752,15 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void BindTechnologyLink(AgeTransform item, GuiTechnologyLink2 guiTechnologyLink, int index)
 	{
 		item.name = guiTechnologyLink.Title + " " + guiTechnologyLink.TechnologyLinkDefinition.Name;
-		TechnologyItem2 technologyItem = this.TechnologyItemByGuiTechnology[guiTechnologyLink.SourceGuiTechnology];
-		TechnologyQuadrantItem technologyQuadrantItem = this.quadrantsByName[technologyItem.GuiTechnology.GuiTechnologyStage.TechnologyQuadrantDefinition.Name];
-		BaseTechnologyStageItem stageByName = technologyQuadrantItem.GetStageByName(technologyItem.GuiTechnology.GuiTechnologyStage.Name);
-		float sourceRadius = 0.5f * (stageByName.MinRadius + stageByName.MaxRadius);
-		float sourceAngle = stageByName.GetTechnologyAngle(technologyItem);
-		TechnologyItem2 technologyItem2 = this.TechnologyItemByGuiTechnology[guiTechnologyLink.TargetGuiTechnology];
-		BaseTechnologyStageItem stageByName2 = technologyQuadrantItem.GetStageByName(technologyItem2.GuiTechnology.GuiTechnologyStage.Name);
-		float targetRadius = 0.5f * (stageByName2.MinRadius + stageByName2.MaxRadius);
-		float targetAngle = stageByName2.GetTechnologyAngle(technologyItem2);
+		TechnologyItem2 sourceItem = this.TechnologyItemByGuiTechnology[guiTechnologyLink.SourceGuiTechnology];
+		TechnologyQuadrantItem technologyQuadrantItem = this.quadrantsByName[sourceItem.GuiTechnology.GuiTechnologyStage.TechnologyQuadrantDefinition.Name];
+		BaseTechnologyStageItem sourceStage = technologyQuadrantItem.GetStageByName(sourceItem.GuiTechnology.GuiTechnologyStage.Name);
+		float sourceRadius = 0.5f * (sourceStage.MinRadius + sourceStage.MaxRadius);
+		float sourceAngle = sourceStage.GetTechnologyAngle(sourceItem);
+		TechnologyItem2 targetItem = this.TechnologyItemByGuiTechnology[guiTechnologyLink.TargetGuiTechnology];
+		BaseTechnologyStageItem targetStage = technologyQuadrantItem.GetStageByName(targetItem.GuiTechnology.GuiTechnologyStage.Name);
+		float targetRadius = 0.5f * (targetStage.MinRadius + targetStage.MaxRadius);
+		float targetAngle = targetStage.GetTechnologyAngle(targetItem);
 		float firstAngle = Mathf.Min(sourceAngle, targetAngle);
 		float secondAngle = Mathf.Max(sourceAngle, targetAngle);
 		float minRadius = Mathf.Min(sourceRadius, targetRadius);
@@ -1057,9 +1057,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 				if (guiTechnology != null && this.TechnologyItemByGuiTechnology.TryGetValue(guiTechnology, out technologyItem))
 				{
 					technologyItem.Refresh();
-					GuiTechnologyStage guiTechnologyStage2 = guiTechnology.GuiTechnologyStage;
-					TechnologyQuadrantItem technologyQuadrantItem2 = this.quadrantsByName[guiTechnologyStage2.TechnologyQuadrantDefinition.Name];
-					technologyQuadrantItem2.Refresh();
+					GuiTechnologyStage technologyStage = guiTechnology.GuiTechnologyStage;
+					TechnologyQuadrantItem technologyQuadrant = this.quadrantsByName[technologyStage.TechnologyQuadrantDefinition.Name];
+					technologyQuadrant.Refresh();
 				}
 			}
 		}
