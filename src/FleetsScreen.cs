@@ -323,32 +323,32 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         ReadOnlyCollection<Garrison> garrisons = service.Garrisons;
         for (int i = 0; i < garrisons.Count; i++)
         {
-            Fleet fleet = garrisons[i] as Fleet;
-            if (fleet != null)
+            Fleet selectedFleet = garrisons[i] as Fleet;
+            if (selectedFleet != null)
             {
                 // Debug full control lets fleets of other empires act as initiators.
-                if (fleet.Empire == Gui.PlayerEmpire || Gui.GuiService.DebugFullControlEnabled)
+                if (selectedFleet.Empire == Gui.PlayerEmpire || Gui.GuiService.DebugFullControlEnabled)
                 {
-                    if (fleet != null && !fleet.IsDestroyed && FleetsScreen.IsFleetValidForEntityAction(fleet, entityActionDefinition, orbit, FleetsScreen.nonDiscardedFleets))
+                    if (selectedFleet != null && !selectedFleet.IsDestroyed && FleetsScreen.IsFleetValidForEntityAction(selectedFleet, entityActionDefinition, orbit, FleetsScreen.nonDiscardedFleets))
                     {
                         FleetsScreen.nonDiscardedFleets.Clear();
-                        return fleet;
+                        return selectedFleet;
                     }
                 }
             }
         }
         ReadOnlyCollection<Fleet> dockedEntities = orbit.DockedEntities;
-        foreach (Fleet fleet2 in dockedEntities)
+        foreach (Fleet dockedFleet in dockedEntities)
         {
-            // Selected fleets were already tried above, so they are skipped here so that no fleet
+            // Selected fleets were already tried above, so they are skipped here so that no selectedFleet
             // is tested twice.
-            if (!garrisons.Contains(fleet2) && (fleet2.Empire == Gui.PlayerEmpire || Gui.GuiService.DebugFullControlEnabled) && FleetsScreen.IsFleetValidForEntityAction(fleet2, entityActionDefinition, orbit, FleetsScreen.nonDiscardedFleets))
+            if (!garrisons.Contains(dockedFleet) && (dockedFleet.Empire == Gui.PlayerEmpire || Gui.GuiService.DebugFullControlEnabled) && FleetsScreen.IsFleetValidForEntityAction(dockedFleet, entityActionDefinition, orbit, FleetsScreen.nonDiscardedFleets))
             {
                 FleetsScreen.nonDiscardedFleets.Clear();
-                return fleet2;
+                return dockedFleet;
             }
         }
-        // No fleet can run the action, but one failed for a non-discarding reason. It is still
+        // No selectedFleet can run the action, but one failed for a non-discarding reason. It is still
         // returned, so the action can be shown with its failure rather than hidden.
         if (FleetsScreen.nonDiscardedFleets.Count > 0)
         {
@@ -359,11 +359,11 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         FleetsScreen.nonDiscardedFleets.Clear();
         // Last resort ignores debug control and action validity; only ownership by the player
         // counts.
-        foreach (Fleet fleet3 in dockedEntities)
+        foreach (Fleet ownedDockedFleet in dockedEntities)
         {
-            if (fleet3.Empire == Gui.PlayerEmpire)
+            if (ownedDockedFleet.Empire == Gui.PlayerEmpire)
             {
-                return fleet3;
+                return ownedDockedFleet;
             }
         }
         return null;
@@ -702,14 +702,14 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 
     public void MergeSelectedFleets()
     {
-        GameEntityGUID[] array = this.SelectedGarrisons.Where((Garrison garrison) => garrison is Fleet).Select((Garrison garrison) => garrison.GUID).ToArray();
-        if (array.Length > 1)
+        GameEntityGUID[] fleetGuids = this.SelectedGarrisons.Where((Garrison garrison) => garrison is Fleet).Select((Garrison garrison) => garrison.GUID).ToArray();
+        if (fleetGuids.Length > 1)
         {
             // The window is disabled until OnOrderComplete re-enables it, which blocks further
             // edits while the order is pending.
             this.AgeTransform.Enable = false;
             PlayerController activePlayerController = Gui.GetActivePlayerController();
-            Order order = new OrderMergeFleets(activePlayerController.Empire.Index, array);
+            Order order = new OrderMergeFleets(activePlayerController.Empire.Index, fleetGuids);
             activePlayerController.PostOrder(order, new EventHandler<TicketRaisedEventArgs>(this.OnOrderComplete));
         }
     }
@@ -720,7 +720,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
     /// </summary>
     public void DisbandSelectedFleets()
     {
-        List<Ship> list = new List<Ship>();
+        List<Ship> disbandedShips = new List<Ship>();
         for (int i = 0; i < this.SelectedGarrisons.Count; i++)
         {
             Fleet fleet = this.SelectedGarrisons[i] as Fleet;
@@ -729,16 +729,16 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
                 FailureInfo failureInfo;
                 if (this.DepartmentOfDefense.CanDisbandFleet(fleet, out failureInfo))
                 {
-                    list.AddRange(fleet.Ships);
+                    disbandedShips.AddRange(fleet.Ships);
                 }
             }
         }
-        GameEntityGUID[] array = list.Select((Ship ship) => ship.GUID).ToArray<GameEntityGUID>();
-        if (array.Length > 0)
+        GameEntityGUID[] shipGuids = disbandedShips.Select((Ship ship) => ship.GUID).ToArray<GameEntityGUID>();
+        if (shipGuids.Length > 0)
         {
             this.AgeTransform.Enable = false;
             PlayerController activePlayerController = Gui.GetActivePlayerController();
-            Order order = new OrderDisbandShips(activePlayerController.Empire.Index, array);
+            Order order = new OrderDisbandShips(activePlayerController.Empire.Index, shipGuids);
             activePlayerController.PostOrder(order, new EventHandler<TicketRaisedEventArgs>(this.OnOrderComplete));
         }
     }
@@ -894,14 +894,14 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         }
         if (dockingSlotCursorTarget == null)
         {
-            IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
-            Gui.AssertNotNull(service);
-            dockingSlotCursorTarget = service.GetDockingSlotWithFleet(fleet);
+            IVisibleDockingSlotRepositoryService dockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+            Gui.AssertNotNull(dockingSlotRepositoryService);
+            dockingSlotCursorTarget = dockingSlotRepositoryService.GetDockingSlotWithFleet(fleet);
             Gui.AssertNotNull(dockingSlotCursorTarget);
         }
-        ICursorService service2 = Services.GetService<ICursorService>();
-        Gui.AssertNotNull(service2);
-        service2.Select(dockingSlotCursorTarget);
+        ICursorService cursorService = Services.GetService<ICursorService>();
+        Gui.AssertNotNull(cursorService);
+        cursorService.Select(dockingSlotCursorTarget);
         this.SelectIdleFleet(fleet);
         yield break;
     }
@@ -931,10 +931,10 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
     {
         for (int i = this.SelectedGarrisons.Count - 1; i >= 0; i--)
         {
-            Garrison garrison2 = this.SelectedGarrisons[i];
-            if (garrison2 != garrison)
+            Garrison selectedGarrison = this.SelectedGarrisons[i];
+            if (selectedGarrison != garrison)
             {
-                this.UnselectGarrison(garrison2);
+                this.UnselectGarrison(selectedGarrison);
             }
         }
         if (this.SelectedGarrisons.Count == 0)
@@ -1047,8 +1047,8 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         if (FleetsScreen.CheckIfRemovingShipsCausesInvisibilityCancelation(ships, hero))
         {
             this.pendingOrder = order;
-            string arg = Gui.Localize("%ShipsManagementOperationWillCancelInvisibility") + " " + Gui.Localize("%ShipsManagementOperationConfirmation");
-            Gui.GuiService.ShowMessage(arg, MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnOrderConfirmation), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
+            string confirmationMessage = Gui.Localize("%ShipsManagementOperationWillCancelInvisibility") + " " + Gui.Localize("%ShipsManagementOperationConfirmation");
+            Gui.GuiService.ShowMessage(confirmationMessage, MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnOrderConfirmation), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
         }
         else
         {
