@@ -528,18 +528,18 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             i += 2;
         }
 
-        float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.HackingWarpSpeed);
-        float propertyValue2 = empire.GetPropertyValue(SimulationProperties.Empire.HackingNonWarpSpeed);
+        float hackingWarpSpeed = empire.GetPropertyValue(SimulationProperties.Empire.HackingWarpSpeed);
+        float hackingNonWarpSpeed = empire.GetPropertyValue(SimulationProperties.Empire.HackingNonWarpSpeed);
         float warpSpeed = 0f;
         // The warp speed passed is the non-warp hacking speed, and only when the empire has
         // wormhole movement; otherwise it is 0.
         if (empire.BaseWormholeSpeed > 0f)
         {
-            warpSpeed = propertyValue2;
+            warpSpeed = hackingNonWarpSpeed;
         }
 
-        float propertyValue3 = empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingFreeMoveRange);
-        PathfindingData data = new PathfindingData(propertyValue, propertyValue2, warpSpeed, 0f, propertyValue3, empire.Index);
+        float maximumFreeMoveRange = empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingFreeMoveRange);
+        PathfindingData data = new PathfindingData(hackingWarpSpeed, hackingNonWarpSpeed, warpSpeed, 0f, maximumFreeMoveRange, empire.Index);
         PathfindingRequestSettings flags = new PathfindingRequestSettings(PathfindingFlags.Hacking, 0L);
         // Rejects nodes already in the kept prefix so the combined path has no loops.
         flags.ValidatePredicate = new PathfindingAStar.ValidatePredicate(this.PathfindingValidationPredicateForEdition);
@@ -632,13 +632,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
     public int[] GetStepNodeIndexes()
     {
-        int[] array = new int[this.Steps.Length];
-        for (int i = 0; i < array.Length; i++)
+        int[] stepNodeIndexes = new int[this.Steps.Length];
+        for (int i = 0; i < stepNodeIndexes.Length; i++)
         {
-            array[i] = this.Steps[i].Position.NodeIndex;
+            stepNodeIndexes[i] = this.Steps[i].Position.NodeIndex;
         }
 
-        return array;
+        return stepNodeIndexes;
     }
 
     /// <summary>
@@ -650,8 +650,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     {
         IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
-        IHackingOperationStart value;
-        if (!service.TryGetValue<IHackingOperationStart>(this.startGUID, out value))
+        IHackingOperationStart startEntity;
+        if (!service.TryGetValue<IHackingOperationStart>(this.startGUID, out startEntity))
         {
             Game.LogError("Could not retrieve entity (IHackingOperationStart) #{0}", new object[]
             {
@@ -659,8 +659,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             });
         }
 
-        IHackingOperationTarget value2;
-        if (!service.TryGetValue<IHackingOperationTarget>(this.targetGUID, out value2))
+        IHackingOperationTarget targetEntity;
+        if (!service.TryGetValue<IHackingOperationTarget>(this.targetGUID, out targetEntity))
         {
             Game.LogError("Could not retrieve entity (IHackingOperationTarget) #{0}", new object[]
             {
@@ -668,11 +668,11 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             });
         }
 
-        this.Start = value;
-        this.Target = value2;
-        // value can be null if lookup failed; this line would then throw, as the error above only
+        this.Start = startEntity;
+        this.Target = targetEntity;
+        // startEntity can be null if lookup failed; this line would then throw, as the error above only
         // logs.
-        this.EmpireIndex = value.Empire.Index;
+        this.EmpireIndex = startEntity.Empire.Index;
         this.startSystem = (this.Start as ColonizedStarSystem);
         if (this.startSystem != null)
         {
@@ -879,9 +879,9 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 this.GetSelectedOrBestValidOutcome(out outcomeName, out parameter);
                 if (StaticString.IsNullOrEmpty(outcomeName))
                 {
-                    IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-                    Game.AssertNotNull(service2);
-                    service2.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
+                    IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+                    Game.AssertNotNull(eventService);
+                    eventService.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
                     this.HadNoOutcomesAtCompletion = true;
                 }
                 else
@@ -999,8 +999,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 // extracted node list treats as the node being entered.
                 if (this.currentStepIndex < this.Steps.Length)
                 {
-                    HackingOperationStep hackingOperationStep2 = this.Steps[this.currentStepIndex];
-                    if (hackingOperationStep2 is NodeHackingOperationStep)
+                    HackingOperationStep nextStep = this.Steps[this.currentStepIndex];
+                    if (nextStep is NodeHackingOperationStep)
                     {
                         this.NotifyNodeReached(hackingOperationStep.Position);
                     }
@@ -1030,9 +1030,9 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // Trace success is reported to diplomacy even when no outcome is valid.
             if (this.IsTraceOperation)
             {
-                IContextualDiplomacyService service2 = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
-                Game.AssertNotNull(service2);
-                service2.NotifyTraceSuccessful(this);
+                IContextualDiplomacyService contextualDiplomacyService = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
+                Game.AssertNotNull(contextualDiplomacyService);
+                contextualDiplomacyService.NotifyTraceSuccessful(this);
             }
 
             // No valid outcome: HadNoOutcomesAtCompletion makes the next ClientBeginTurn cancel
@@ -1818,9 +1818,9 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         this.GetSelectedOrBestValidOutcome(out outcomeName, out parameter);
         if (StaticString.IsNullOrEmpty(outcomeName))
         {
-            IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-            Game.AssertNotNull(service2);
-            service2.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
+            IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+            Game.AssertNotNull(eventService);
+            eventService.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
             this.hackingService.CancelHackingOperation(this);
         }
         else
