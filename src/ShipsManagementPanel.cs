@@ -287,20 +287,20 @@ public class ShipsManagementPanel : GuiPanel
 				{
 					shipCount += selectedGarrisons[i].ShipsCount;
 				}
-				string key = null;
-				string key2 = null;
+				string contentFormatKey = null;
+				string descriptionKey = null;
 				string leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				// Plural text for more than one ship across all selected garrisons; zero or one
 				// uses the singular wording.
 				if (shipCount > 1)
 				{
-					key = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
-					key2 = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
+					contentFormatKey = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
+					descriptionKey = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
 				}
 				else
 				{
-					key = "%FleetsScreenOtherEmpireShipsContentFormatSingle";
-					key2 = "%FleetsScreenOtherEmpireShipsContentDescriptionSingle";
+					contentFormatKey = "%FleetsScreenOtherEmpireShipsContentFormatSingle";
+					descriptionKey = "%FleetsScreenOtherEmpireShipsContentDescriptionSingle";
 				}
 				if (selectedGarrisons != null && selectedGarrisons.Count > 0)
 				{
@@ -315,13 +315,13 @@ public class ShipsManagementPanel : GuiPanel
 				{
 					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				}
-				this.OtherEmpireContent.Text = Gui.Localize(key, new object[]
+				this.OtherEmpireContent.Text = Gui.Localize(contentFormatKey, new object[]
 				{
 					shipCount,
 					leaderAndFaction
 				});
-				// The tooltip gets the raw key, left for the tooltip to localize.
-				this.OtherEmpireBanner.AgeTooltip.Content = key2;
+				// The tooltip gets the raw contentFormatKey, left for the tooltip to localize.
+				this.OtherEmpireBanner.AgeTooltip.Content = descriptionKey;
 			}
 		}
 		// Action buttons are only refreshed for the player's own fleets.
@@ -572,21 +572,21 @@ public class ShipsManagementPanel : GuiPanel
 			JuggernautSpecializationModalWindow window = Gui.GuiService.GetWindow<JuggernautSpecializationModalWindow>(true);
 			bool canSpecialize = false;
 			List<FailureInfo> specializationFailureInfos = new List<FailureInfo>();
-			foreach (GuiJuggernautSpecialization current in window.GuiSpecializations)
+			foreach (GuiJuggernautSpecialization specialization in window.GuiSpecializations)
 			{
 				specializationFailureInfos.Clear();
 				// Specialization counts as available if any option can run now, or fails for
 				// reasons other than a missing technology; it is unavailable only when every
 				// option is blocked by technology.
-				if (current.SpecializeJuggernautShipActionDefinition.CanBeExecuted(ship, specializationFailureInfos, null))
+				if (specialization.SpecializeJuggernautShipActionDefinition.CanBeExecuted(ship, specializationFailureInfos, null))
 				{
 					canSpecialize = true;
 					break;
 				}
 				bool isBlockedByTechnology = false;
-				foreach (FailureInfo current2 in specializationFailureInfos)
+				foreach (FailureInfo specializationFailure in specializationFailureInfos)
 				{
-					if (current2.Flag == FailureInfo.TechnologyFlag)
+					if (specializationFailure.Flag == FailureInfo.TechnologyFlag)
 					{
 						isBlockedByTechnology = true;
 					}
@@ -622,9 +622,9 @@ public class ShipsManagementPanel : GuiPanel
 			this.SelectAllButton.Enable = true;
 			return;
 		}
-		foreach (KeyValuePair<Garrison, List<Ship>> current3 in this.selectedShipsPerGarrison)
+		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			if (current3.Key.Ships != null && current3.Value.Count < current3.Key.Ships.Count)
+			if (garrisonSelection.Key.Ships != null && garrisonSelection.Value.Count < garrisonSelection.Key.Ships.Count)
 			{
 				this.SelectAllButton.Enable = true;
 				return;
@@ -820,15 +820,15 @@ public class ShipsManagementPanel : GuiPanel
 	private void OnDragStarted(ShipItem shipItemDragInitiator)
 	{
 		List<GarrisonPanel> children = this.GarrisonPanelsTable.GetChildren<GarrisonPanel>(true);
-		foreach (GarrisonPanel current in children)
+		foreach (GarrisonPanel garrisonPanel in children)
 		{
-			foreach (ShipItem current2 in current.ShipTable.GetChildren<ShipItem>(true))
+			foreach (ShipItem panelShipItem in garrisonPanel.ShipTable.GetChildren<ShipItem>(true))
 			{
-				if (current2.SelectionToggle.State)
+				if (panelShipItem.SelectionToggle.State)
 				{
 					// Selected ships are half transparent while dragged; OnDragCompleted restores
 					// them to full alpha.
-					current2.AgeTransform.Alpha = 0.5f;
+					panelShipItem.AgeTransform.Alpha = 0.5f;
 				}
 			}
 		}
@@ -841,13 +841,13 @@ public class ShipsManagementPanel : GuiPanel
 	private void OnDragCompleted(ShipItem shipItemDragInitiator)
 	{
 		List<GarrisonPanel> children = this.GarrisonPanelsTable.GetChildren<GarrisonPanel>(true);
-		foreach (GarrisonPanel current in children)
+		foreach (GarrisonPanel garrisonPanel in children)
 		{
-			foreach (ShipItem current2 in current.ShipTable.GetChildren<ShipItem>(true))
+			foreach (ShipItem panelShipItem in garrisonPanel.ShipTable.GetChildren<ShipItem>(true))
 			{
-				if (current2.SelectionToggle.State)
+				if (panelShipItem.SelectionToggle.State)
 				{
-					current2.AgeTransform.Alpha = 1f;
+					panelShipItem.AgeTransform.Alpha = 1f;
 				}
 			}
 		}
@@ -895,12 +895,12 @@ public class ShipsManagementPanel : GuiPanel
 			selectedShips.Add(this.FleetHeroPanel.HeroGuiShip.Ship);
 		}
 		// Orders carry GUIDs, not ship objects; the hero ship is added when selected.
-		GameEntityGUID[] array = new GameEntityGUID[selectedShips.Count];
-		for (int i = 0; i < array.Length; i++)
+		GameEntityGUID[] shipGuids = new GameEntityGUID[selectedShips.Count];
+		for (int i = 0; i < shipGuids.Length; i++)
 		{
-			array[i] = selectedShips[i].GUID;
+			shipGuids[i] = selectedShips[i].GUID;
 		}
-		Order order = new OrderRepairShips(Gui.PlayerEmpire.Index, array);
+		Order order = new OrderRepairShips(Gui.PlayerEmpire.Index, shipGuids);
 		Ticket ticket;
 		Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderProcessed));
 	}
