@@ -446,14 +446,14 @@ public class BattleSimulationCitadelModule_Weapon : BattleSimulationCitadelModul
 		// The flight lasts at least 0.01, which keeps flightDuration above zero when the salvo
 		// divides by it.
 		double hitTime = Math.Max(currentTime + 0.01, targetData.HitTime);
-		float propertyValue = targetData.Target.SimulationObject.GetPropertyValue(SimulationProperties.Ship.Evasion);
-		float propertyValue2 = battleSimulationCitadelSalvo.GetPropertyValue(SimulationProperties.CitadelModule_Weapon.Accuracy);
+		float targetEvasion = targetData.Target.SimulationObject.GetPropertyValue(SimulationProperties.Ship.Evasion);
+		float salvoAccuracy = battleSimulationCitadelSalvo.GetPropertyValue(SimulationProperties.CitadelModule_Weapon.Accuracy);
 		// The hit chance is accuracy minus target evasion, clamped to 0..1. For example, 0.9 - 0.3
 		// gives a 0.7 chance to hit.
-		float value = Mathf.Clamp01(propertyValue2 - propertyValue);
+		float hitChance = Mathf.Clamp01(salvoAccuracy - targetEvasion);
 		float hitRoll = simulation.RandomRange(0f, 1f);
 		bool miss = true;
-		if (hitRoll <= value)
+		if (hitRoll <= hitChance)
 		{
 			miss = false;
 		}
