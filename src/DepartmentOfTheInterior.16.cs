@@ -360,29 +360,29 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			this.starSystemsLost.Clear();
 			for (int j = 0; j < this.starSystemsLostGuids.Count; j++)
 			{
-				if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(this.starSystemsLostGuids[j], out var value2))
+				if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(this.starSystemsLostGuids[j], out var lostSystem))
 				{
 					global::Game.LogError("ColonizedStarSystem#{0} is not in the game entity repository!", new object[1] { this.starSystemsLostGuids[j] });
 					continue;
 				}
 				// A system stored in the lost list is forced into the Lost state, so the list and
 				// each system's state agree after loading.
-				if (value2.State != StarSystemState.Lost)
+				if (lostSystem.State != StarSystemState.Lost)
 				{
-					global::Game.LogError("ColonizedStarSystem {0} is in the lost list, but is in state {1}! ({2})", new object[3] { this.starSystemsLostGuids[j], value2.State, base.Empire });
-					value2.SetState(StarSystemState.Lost);
+					global::Game.LogError("ColonizedStarSystem {0} is in the lost list, but is in state {1}! ({2})", new object[3] { this.starSystemsLostGuids[j], lostSystem.State, base.Empire });
+					lostSystem.SetState(StarSystemState.Lost);
 				}
-				this.starSystemsLost.Add(value2);
+				this.starSystemsLost.Add(lostSystem);
 				// Lost systems are parented under the lost systems wrapper, not directly under the
 				// empire as active systems are.
-				this.lostSystemsSimulationWrapper.AddChild(value2);
+				this.lostSystemsSimulationWrapper.AddChild(lostSystem);
 			}
 		}
 		this.LoadExplorationProgress();
-		foreach (Population value3 in this.PopulationsByAffinity.Values)
+		foreach (Population loadedPopulation in this.PopulationsByAffinity.Values)
 		{
-			value3.Load(base.Empire);
-			value3.Bind(base.Empire, true);
+			loadedPopulation.Load(base.Empire);
+			loadedPopulation.Bind(base.Empire, true);
 		}
 		// Saves without this list load it as null, so it is recreated empty.
 		if (this.AssimilatedPopulationAffinities == null)
