@@ -50,8 +50,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			ReadOnlyCollection<StarSystemImprovement> starSystemImprovements = this.ColonizedStarSystems[j].StarSystemImprovements;
 			for (int k = 0; k < starSystemImprovements.Count; k++)
 			{
-				StarSystemImprovement obj = starSystemImprovements[k];
-				this.gameEntityRepository.Target.Register(obj);
+				StarSystemImprovement loadedImprovement = starSystemImprovements[k];
+				this.gameEntityRepository.Target.Register(loadedImprovement);
 			}
 		}
 		// Each pirate empire that has this agency gets a population for this empire's major
@@ -101,22 +101,22 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				this.RemoveColonizedStarSystemAndPlanets(colonizedStarSystem);
 			}
 		}
-		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-		global::Game.AssertNotNull(database);
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		global::Game.AssertNotNull(descriptorDatabase);
 		SimulationDescriptor simulationDescriptor;
 		// The descriptor key is built from the game speed, for example "PlanetGameSpeed" followed
 		// by that speed value. When no descriptor matches, planets keep their current descriptor.
-		if (database.TryGetValue(string.Format("PlanetGameSpeed{0}", ((global::Game)game).GameSpeed), out simulationDescriptor))
+		if (descriptorDatabase.TryGetValue(string.Format("PlanetGameSpeed{0}", ((global::Game)game).GameSpeed), out simulationDescriptor))
 		{
 			// This covers AllColonizedStarSystems, not only ColonizedStarSystems. Each system is
 			// refreshed after all of its planets have swapped descriptors.
-			foreach (ColonizedStarSystem colonizedStarSystem2 in this.AllColonizedStarSystems)
+			foreach (ColonizedStarSystem speedSwappedSystem in this.AllColonizedStarSystems)
 			{
-				for (int m = 0; m < colonizedStarSystem2.PlanetsColonized.Count; m++)
+				for (int m = 0; m < speedSwappedSystem.PlanetsColonized.Count; m++)
 				{
-					colonizedStarSystem2.PlanetsColonized[m].SwapDescriptor(simulationDescriptor);
+					speedSwappedSystem.PlanetsColonized[m].SwapDescriptor(simulationDescriptor);
 				}
-				colonizedStarSystem2.Refresh(false);
+				speedSwappedSystem.Refresh(false);
 			}
 		}
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
@@ -138,9 +138,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				this.questEffectsAffectingPopulation.Add(item);
 			}
 		}
-		IDatabase<PopulationLossResourceGainDefinition> database2 = Databases.GetDatabase<PopulationLossResourceGainDefinition>(false);
-		global::Game.AssertNotNull(database2);
-		this.populationLossResourceGainDefinitions = database2.GetValues();
+		IDatabase<PopulationLossResourceGainDefinition> populationLossGainDatabase = Databases.GetDatabase<PopulationLossResourceGainDefinition>(false);
+		global::Game.AssertNotNull(populationLossGainDatabase);
+		this.populationLossResourceGainDefinitions = populationLossGainDatabase.GetValues();
 		yield break;
 	}
 
@@ -272,11 +272,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		bool allSystemsSiegeDirty = this.AllSystemsSiegeDirty;
 		for (int i = 0; i < this.starSystems.Count; i++)
 		{
-			ColonizedStarSystem colonizedStarSystem = this.starSystems[i];
-			if (allSystemsSiegeDirty || colonizedStarSystem.SiegeDirty)
+			ColonizedStarSystem ownedSystem = this.starSystems[i];
+			if (allSystemsSiegeDirty || ownedSystem.SiegeDirty)
 			{
-				colonizedStarSystem.SiegeDirty = false;
-				colonizedStarSystem.ServerStartSiegeIFN();
+				ownedSystem.SiegeDirty = false;
+				ownedSystem.ServerStartSiegeIFN();
 			}
 		}
 		if (this.colonizedStarSystemRepository.Target != null)
@@ -286,14 +286,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				for (int j = 0; j < keyValuePair.Value.Count; j++)
 				{
-					ColonizedStarSystem colonizedStarSystem2 = keyValuePair.Value[j];
+					ColonizedStarSystem influencedSystem = keyValuePair.Value[j];
 					// Also starts sieges on systems owned by other empires whose influencing
 					// system belongs to this empire. This lets this agency trigger sieges caused
 					// by its own influence.
-					if ((allSystemsSiegeDirty || colonizedStarSystem2.SiegeDirty) && colonizedStarSystem2.Empire != base.Empire && colonizedStarSystem2.SystemWhichInfluences != null && colonizedStarSystem2.SystemWhichInfluences.Empire == base.Empire)
+					if ((allSystemsSiegeDirty || influencedSystem.SiegeDirty) && influencedSystem.Empire != base.Empire && influencedSystem.SystemWhichInfluences != null && influencedSystem.SystemWhichInfluences.Empire == base.Empire)
 					{
-						colonizedStarSystem2.SiegeDirty = false;
-						colonizedStarSystem2.ServerStartSiegeIFN();
+						influencedSystem.SiegeDirty = false;
+						influencedSystem.ServerStartSiegeIFN();
 					}
 				}
 			}
@@ -342,19 +342,19 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			for (int i = 0; i < this.ColonizedStarSystems.Count; i++)
 			{
-				ColonizedStarSystem colonizedStarSystem = this.ColonizedStarSystems[i];
+				ColonizedStarSystem outpostSystem = this.ColonizedStarSystems[i];
 				// An outpost with no migration source is checked only when
 				// TurnsSpentWithoutAColony is a multiple of 5, for example on turn 0, 5, 10 and so
 				// on. This keeps the reminder from firing every turn.
-				if (colonizedStarSystem.State == StarSystemState.Outpost && colonizedStarSystem.OutpostMigrationSource == null && colonizedStarSystem.TurnsSpentWithoutAColony % 5 == 0)
+				if (outpostSystem.State == StarSystemState.Outpost && outpostSystem.OutpostMigrationSource == null && outpostSystem.TurnsSpentWithoutAColony % 5 == 0)
 				{
 					bool hasMigrationProvider = false;
 					for (int j = 0; j < this.ColonizedStarSystems.Count; j++)
 					{
-						ColonizedStarSystem colonizedStarSystem2 = this.ColonizedStarSystems[j];
+						ColonizedStarSystem migrationSourceSystem = this.ColonizedStarSystems[j];
 						// The turn is blocked only if at least one of this empire's systems could
 						// actually emigrate to the outpost.
-						if (colonizedStarSystem2.CanEmigrateToOutpost(colonizedStarSystem, null))
+						if (migrationSourceSystem.CanEmigrateToOutpost(outpostSystem, null))
 						{
 							hasMigrationProvider = true;
 							break;
@@ -362,7 +362,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 					}
 					if (hasMigrationProvider)
 					{
-						this.eventService.Target.Notify(new EventOutpostHasNoMigrationProvider(this.empire, colonizedStarSystem));
+						this.eventService.Target.Notify(new EventOutpostHasNoMigrationProvider(this.empire, outpostSystem));
 						canEndTurn = false;
 					}
 				}
@@ -443,8 +443,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		global::Game.Assert(this.empire is MinorEmpire);
 		global::Game.AssertNotNull(this.HomeSystemNode);
 		global::Game.AssertNotNull(this.HomeSystemNode.Constellation);
-		List<int> helper1 = new List<int>();
-		List<int> helper2 = new List<int>();
+		List<int> minorEmpireIndexes = new List<int>();
+		List<int> majorEmpireIndexes = new List<int>();
 		using (IEnumerator<StarSystemNode> enumerator = this.HomeSystemNode.Constellation.StarSystemNodes.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -454,19 +454,19 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				{
 					// The index lists avoid counting an empire twice when it owns several systems
 					// in the constellation.
-					if (colonizedStarSystem.Empire is MajorEmpire && !helper2.Contains(colonizedStarSystem.Empire.Index))
+					if (colonizedStarSystem.Empire is MajorEmpire && !majorEmpireIndexes.Contains(colonizedStarSystem.Empire.Index))
 					{
-						helper2.Add(colonizedStarSystem.Empire.Index);
+						majorEmpireIndexes.Add(colonizedStarSystem.Empire.Index);
 					}
-					else if (colonizedStarSystem.Empire is MinorEmpire && !helper1.Contains(colonizedStarSystem.Empire.Index))
+					else if (colonizedStarSystem.Empire is MinorEmpire && !minorEmpireIndexes.Contains(colonizedStarSystem.Empire.Index))
 					{
-						helper1.Add(colonizedStarSystem.Empire.Index);
+						minorEmpireIndexes.Add(colonizedStarSystem.Empire.Index);
 					}
 				}
 			}
 		}
-		this.Empire.SetPropertyBaseValue(SimulationProperties.Empire.NeighbouringMajorEmpiresCount, (float)helper2.Count);
-		this.Empire.SetPropertyBaseValue(SimulationProperties.Empire.NeighbouringMinorEmpiresCount, (float)helper1.Count);
+		this.Empire.SetPropertyBaseValue(SimulationProperties.Empire.NeighbouringMajorEmpiresCount, (float)majorEmpireIndexes.Count);
+		this.Empire.SetPropertyBaseValue(SimulationProperties.Empire.NeighbouringMinorEmpiresCount, (float)minorEmpireIndexes.Count);
 		this.Empire.Refresh(false);
 		yield break;
 	}
@@ -625,22 +625,22 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		bool canUseRoots = this.CanUseRoots();
 		for (int j = 0; j < this.pendingDecolonizations.Count; j++)
 		{
-			OrderDecolonize order = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !canBuyOutposts && !canUseRoots, canBuyOutposts);
-			this.empire.PlayerControllers.Server.PostOrder(order);
+			OrderDecolonize decolonizeOrder = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !canBuyOutposts && !canUseRoots, canBuyOutposts);
+			this.empire.PlayerControllers.Server.PostOrder(decolonizeOrder);
 		}
 		// Pending lists are cleared after their orders are posted, so each entry is sent once.
 		this.pendingDecolonizations.Clear();
 		for (int k = 0; k < this.pendingAutoUpgrades.Count; k++)
 		{
-			OrderUpdateAutoImprovements order2 = new OrderUpdateAutoImprovements(this.pendingAutoUpgrades[k]);
-			this.empire.PlayerControllers.Server.PostOrder(order2);
+			OrderUpdateAutoImprovements autoImprovementsOrder = new OrderUpdateAutoImprovements(this.pendingAutoUpgrades[k]);
+			this.empire.PlayerControllers.Server.PostOrder(autoImprovementsOrder);
 		}
 		this.pendingAutoUpgrades.Clear();
 		// The best system is recomputed when it is missing, destroyed, or no longer a colony.
 		if (this.BestSystem == null || this.BestSystem.Destroyed || this.BestSystem.State != StarSystemState.Colony)
 		{
-			Order order3 = new OrderUpdateBestSystem(this.empire.Index);
-			this.empire.PlayerControllers.Server.PostOrder(order3);
+			Order bestSystemOrder = new OrderUpdateBestSystem(this.empire.Index);
+			this.empire.PlayerControllers.Server.PostOrder(bestSystemOrder);
 		}
 		yield break;
 	}
