@@ -152,31 +152,31 @@ public class DisplacementSystemAction : StarSystemAction
 				// gains Discovered visibility on any colony there and gets a failure event.
 				if (specialNode.Planets.Count > 0)
 				{
-					IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-					Game.AssertNotNull(service);
-					ColonizedStarSystem colonizedStarSystem;
-					if (service.TryGetColony(specialNode.NodePosition, out colonizedStarSystem) && colonizedStarSystem.Visibility[empire] < EntityVisibility.Layer.Known)
+					IColonizedStarSystemRepositoryService colonyRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+					Game.AssertNotNull(colonyRepositoryService);
+					ColonizedStarSystem occupyingColony;
+					if (colonyRepositoryService.TryGetColony(specialNode.NodePosition, out occupyingColony) && occupyingColony.Visibility[empire] < EntityVisibility.Layer.Known)
 					{
-						colonizedStarSystem.Visibility.SetLayer(empire, EntityVisibility.Layer.Known, false, false);
+						occupyingColony.Visibility.SetLayer(empire, EntityVisibility.Layer.Known, false, false);
 					}
-					IEventService service2 = Services.GetService<IEventService>();
-					if (service2 != null)
+					IEventService eventService = Services.GetService<IEventService>();
+					if (eventService != null)
 					{
-						service2.Notify(new EventDisplacementFailed(empire, base.ColonizedStarSystem, specialNode));
+						eventService.Notify(new EventDisplacementFailed(empire, base.ColonizedStarSystem, specialNode));
 					}
 				}
 				else
 				{
 					specialNode.NotifySystemDisplacedIn(base.ColonizedStarSystem);
-					ColonizedStarSystem colonizedStarSystem2 = agency.DisplaceSystem(base.ColonizedStarSystem, specialNode, hackingBeacon, this.NewColonizedStarSystemGUID, this.NewPlanetGUIDs, this.NewColonizedPlanetGUIDs);
-					this.ApplyDisplacementDamage(colonizedStarSystem2, hackingBeacon);
-					this.ApplyDisplacementEffect(colonizedStarSystem2);
+					ColonizedStarSystem displacedSystem = agency.DisplaceSystem(base.ColonizedStarSystem, specialNode, hackingBeacon, this.NewColonizedStarSystemGUID, this.NewPlanetGUIDs, this.NewColonizedPlanetGUIDs);
+					this.ApplyDisplacementDamage(displacedSystem, hackingBeacon);
+					this.ApplyDisplacementEffect(displacedSystem);
 				}
 				// Beacons are destroyed whether the move succeeded or failed.
-				IHackingService service3 = Services.GetService<IHackingService>();
-				if (service3 != null)
+				IHackingService hackingService = Services.GetService<IHackingService>();
+				if (hackingService != null)
 				{
-					service3.DestroyAllHackingBeacons(empire);
+					hackingService.DestroyAllHackingBeacons(empire);
 				}
 			}
 		}
@@ -218,9 +218,9 @@ public class DisplacementSystemAction : StarSystemAction
 			destroyedImprovementCount = Mathf.Min(destroyedImprovementCount, destructibleImprovements.Count);
 			for (int j = 0; j < destroyedImprovementCount; j++)
 			{
-				StarSystemImprovement starSystemImprovement2 = destructibleImprovements[j];
-				destroyedImprovements.Add(starSystemImprovement2.StarSystemImprovementDefinition);
-				colonizedStarSystem.RemoveStarSystemImprovement(starSystemImprovement2, true);
+				StarSystemImprovement destroyedImprovement = destructibleImprovements[j];
+				destroyedImprovements.Add(destroyedImprovement.StarSystemImprovementDefinition);
+				colonizedStarSystem.RemoveStarSystemImprovement(destroyedImprovement, true);
 			}
 		}
 		int populationLoss = Mathf.FloorToInt((float)colonizedStarSystem.PopulationCount * destructionPercentage);
@@ -271,11 +271,11 @@ public class DisplacementSystemAction : StarSystemAction
 				Game.AssertNotNull(agency);
 				for (int l = 0; l < populationCounts.Count; l++)
 				{
-					DisplacementSystemAction.PopulationCount populationCount2 = populationCounts[l];
-					if (populationCount2.Count > 0)
+					DisplacementSystemAction.PopulationCount affinityLoss = populationCounts[l];
+					if (affinityLoss.Count > 0)
 					{
-						agency.TransferPopulationOnStarSystem(colonizedStarSystem, populationCount2.Affinity, -populationCount2.Count, null, false, null);
-						lostPopulations.Add(populationCount2.Affinity, populationCount2.Count);
+						agency.TransferPopulationOnStarSystem(colonizedStarSystem, affinityLoss.Affinity, -affinityLoss.Count, null, false, null);
+						lostPopulations.Add(affinityLoss.Affinity, affinityLoss.Count);
 					}
 				}
 			}
