@@ -40,8 +40,8 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 					// friendly side.
 					if (garrison.Empire == Gui.PlayerEmpire || garrison.DisplayedEmpire == Gui.PlayerEmpire)
 					{
-						Fleet fleet = garrison as Fleet;
-						if (fleet == null || !fleet.IsAutomated)
+						Fleet friendlyFleet = garrison as Fleet;
+						if (friendlyFleet == null || !friendlyFleet.IsAutomated)
 						{
 							this.friendlyGarrisons.Add(garrison);
 							// Hangars count ships only; other garrisons include the hero, so one
@@ -51,15 +51,15 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 					}
 					else
 					{
-						Fleet fleet2 = garrison as Fleet;
+						Fleet hostileFleet = garrison as Fleet;
 						bool isVisibleEnough = true;
 						// Hostile fleets below visibility level 2 for the player are left out;
-						// non-fleet hostile garrisons have no such check.
-						if (fleet2 != null && (int)fleet2.Visibility[Gui.PlayerEmpire as MajorEmpire] < 2)
+						// non-friendlyFleet hostile garrisons have no such check.
+						if (hostileFleet != null && (int)hostileFleet.Visibility[Gui.PlayerEmpire as MajorEmpire] < 2)
 						{
 							isVisibleEnough = false;
 						}
-						if (fleet2 == null || !fleet2.IsAutomated)
+						if (hostileFleet == null || !hostileFleet.IsAutomated)
 						{
 							if (isVisibleEnough)
 							{
@@ -123,20 +123,20 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 	/// </summary>
 	public void SetupTooltip(AgeTooltip tooltip)
 	{
-		bool visible = this.FriendlyGarrisonsButton.AgeTransform.Visible;
-		bool visible2 = this.HostileGarrisonsButton.AgeTransform.Visible;
-		if (visible || visible2)
+		bool isFriendlyVisible = this.FriendlyGarrisonsButton.AgeTransform.Visible;
+		bool isHostileVisible = this.HostileGarrisonsButton.AgeTransform.Visible;
+		if (isFriendlyVisible || isHostileVisible)
 		{
-			if (visible && visible2)
+			if (isFriendlyVisible && isHostileVisible)
 			{
 				return;
 			}
-			if (visible)
+			if (isFriendlyVisible)
 			{
 				this.FriendlyGarrisonsButton.SetupTooltip(tooltip);
 				return;
 			}
-			if (visible2)
+			if (isHostileVisible)
 			{
 				this.HostileGarrisonsButton.SetupTooltip(tooltip);
 				return;
