@@ -132,26 +132,26 @@ public class GodGalaxyCursor : GalaxyCursor {
 		// 0.
 		if (UnityEngine.Input.GetKeyDown(KeyCode.LeftShift))
 		{
-			ICameraService activeCameraService2 = Services.GetService<ICameraService>();
-			View.AssertNotNull(activeCameraService2);
+			ICameraService anchorCameraService = Services.GetService<ICameraService>();
+			View.AssertNotNull(anchorCameraService);
 
-			GalaxyViewCameraController galaxyViewCameraController2 = activeCameraService2.CameraController as GalaxyViewCameraController;
-			View.AssertNotNull(galaxyViewCameraController2);
+			GalaxyViewCameraController anchorCameraController = anchorCameraService.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(anchorCameraController);
 
-			Vector3 mousePositionOnWorldPlane2 = galaxyViewCameraController2.InterpolateMousePositionOnWorldPlane(UnityEngine.Input.mousePosition);
-			measuringStartPosition = new GalaxyPosition(mousePositionOnWorldPlane2);
+			Vector3 anchorMousePosition = anchorCameraController.InterpolateMousePositionOnWorldPlane(UnityEngine.Input.mousePosition);
+			measuringStartPosition = new GalaxyPosition(anchorMousePosition);
 		}
 
 		if (UnityEngine.Input.GetKey(KeyCode.LeftShift))
 		{
-			ICameraService activeCameraService3 = Services.GetService<ICameraService>();
-			View.AssertNotNull(activeCameraService3);
+			ICameraService measureCameraService = Services.GetService<ICameraService>();
+			View.AssertNotNull(measureCameraService);
 
-			GalaxyViewCameraController galaxyViewCameraController3 = activeCameraService3.CameraController as GalaxyViewCameraController;
-			View.AssertNotNull(galaxyViewCameraController3);
+			GalaxyViewCameraController measureCameraController = measureCameraService.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(measureCameraController);
 
-			Vector3 mousePositionOnWorldPlane3 = galaxyViewCameraController3.InterpolateMousePositionOnWorldPlane(UnityEngine.Input.mousePosition);
-			GalaxyPosition localTargetPosition = new GalaxyPosition(mousePositionOnWorldPlane3);
+			Vector3 measureMousePosition = measureCameraController.InterpolateMousePositionOnWorldPlane(UnityEngine.Input.mousePosition);
+			GalaxyPosition localTargetPosition = new GalaxyPosition(measureMousePosition);
 
 			float distance = GalaxyPosition.Distance(measuringStartPosition, localTargetPosition);
 			// The "00.0" format pads to two integer digits, so 3.456 shows as "03.5".
@@ -357,11 +357,11 @@ public class GodGalaxyCursor : GalaxyCursor {
 
     private void AddTraitorOnNode(Empire empire, StarSystemNode node)
     {
-	    IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-	    View.AssertNotNull(service);
+	    IColonizedStarSystemRepositoryService colonyRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+	    View.AssertNotNull(colonyRepositoryService);
 
 	    ColonizedStarSystem target;
-	    if (!service.TryGetColony(node.NodePosition, out target))
+	    if (!colonyRepositoryService.TryGetColony(node.NodePosition, out target))
 	    {
 		    return;
 	    }
@@ -375,46 +375,46 @@ public class GodGalaxyCursor : GalaxyCursor {
 	    lastOrderMessages.Enqueue("Traitor spawn (" + empire.ToString() + ")");
 	    OrderSpawnTraitorPopulation order = new OrderSpawnTraitorPopulation(empire.Index, target.GUID);
 
-	    IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-	    View.AssertNotNull(service2);
+	    IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+	    View.AssertNotNull(playerControllerService);
 
-	    service2.ActivePlayerController.PostOrder(order, OnOrderProcessed);
+	    playerControllerService.ActivePlayerController.PostOrder(order, OnOrderProcessed);
     }
 
     private void ColonizePlanet(Empire empire, StarSystemNode node, StarSystemState state = StarSystemState.Outpost)
     {
 	    Planet planet = null;
-	    Planet planet2 = null;
+	    Planet firstFreePlanet = null;
 	    // Picks the first free, colonizable planet. If none is colonizable, it falls back to the
 	    // first free planet and lets the order decide.
 	    for (int i = 0; i < node.Planets.Count; i++)
 	    {
-		    Planet planet3 = node.Planets[i];
+		    Planet candidatePlanet = node.Planets[i];
 		    // Ghost empires skip any ghost-colonized planet; others skip only their own ghost
 		    // planets.
-		    if (planet3.GhostColonizedPlanet != null && (empire.HasGhostSystems || planet3.GhostColonizedPlanet.Empire == empire))
+		    if (candidatePlanet.GhostColonizedPlanet != null && (empire.HasGhostSystems || candidatePlanet.GhostColonizedPlanet.Empire == empire))
 		    {
 			    continue;
 		    }
 		    // Non-ghost empires skip any colonized planet, while ghost empires skip only their
 		    // own, so they can haunt another empire's colony.
-		    if (planet3.ColonizedPlanet != null && (!empire.HasGhostSystems || planet3.ColonizedPlanet.Empire == empire))
+		    if (candidatePlanet.ColonizedPlanet != null && (!empire.HasGhostSystems || candidatePlanet.ColonizedPlanet.Empire == empire))
 		    {
 			    continue;
 		    }
-		    if (planet3.IsColonizable(empire))
+		    if (candidatePlanet.IsColonizable(empire))
 		    {
-			    planet = planet3;
+			    planet = candidatePlanet;
 			    break;
 		    }
-		    if (planet2 == null)
+		    if (firstFreePlanet == null)
 		    {
-			    planet2 = planet3;
+			    firstFreePlanet = candidatePlanet;
 		    }
 	    }
 	    if (planet == null)
 	    {
-		    planet = planet2;
+		    planet = firstFreePlanet;
 	    }
 
 	    if (planet != null)
@@ -542,23 +542,23 @@ public class GodGalaxyCursor : GalaxyCursor {
 		View.AssertNotNull(service);
 		
 		// Any other empire's outpost on the same node is handed to this empire before the upgrade.
-		foreach (ColonizedStarSystem colonizedStarSystem2 in colonizedStarSystemRepositoryService.GetValues(colonizedStarSystem.NodePosition))
+		foreach (ColonizedStarSystem capturedOutpost in colonizedStarSystemRepositoryService.GetValues(colonizedStarSystem.NodePosition))
 		{
-			if (colonizedStarSystem2 != colonizedStarSystem && colonizedStarSystem2.State == StarSystemState.Outpost)
+			if (capturedOutpost != colonizedStarSystem && capturedOutpost.State == StarSystemState.Outpost)
 			{
 				lastOrderMessages.Enqueue("Outpost capture (" + colonizedStarSystem.Empire.ToString() + ")");
-				Order order = new OrderSwapColonizedStarSystemOwner(colonizedStarSystem2.Empire.Index, colonizedStarSystem2, colonizedStarSystem.Empire, colonizedStarSystem.Empire, false, false, false, false);
-				service.ActivePlayerController.PostOrder(order, OnOrderProcessed);
+				Order swapOwnerOrder = new OrderSwapColonizedStarSystemOwner(capturedOutpost.Empire.Index, capturedOutpost, colonizedStarSystem.Empire, colonizedStarSystem.Empire, false, false, false, false);
+				service.ActivePlayerController.PostOrder(swapOwnerOrder, OnOrderProcessed);
 			}
 		}
 
 		lastOrderMessages.Enqueue("Outpost to colony transition");
-		Order order2 = new OrderChangeStarSystemState(colonizedStarSystem.Empire.Index, colonizedStarSystem.GUID, StarSystemState.Colony);
-		service.ActivePlayerController.PostOrder(order2, OnOrderProcessed);
+		Order changeStateOrder = new OrderChangeStarSystemState(colonizedStarSystem.Empire.Index, colonizedStarSystem.GUID, StarSystemState.Colony);
+		service.ActivePlayerController.PostOrder(changeStateOrder, OnOrderProcessed);
 
 		lastOrderMessages.Enqueue("Construction queue cleanup");
-		Order order3 = new OrderClearConstructionQueue(colonizedStarSystem.Empire.Index, colonizedStarSystem);
-		service.ActivePlayerController.PostOrder(order3, OnOrderProcessed);
+		Order clearQueueOrder = new OrderClearConstructionQueue(colonizedStarSystem.Empire.Index, colonizedStarSystem);
+		service.ActivePlayerController.PostOrder(clearQueueOrder, OnOrderProcessed);
 	}
 
 	private void StealSystemsOnNode(Empire empire, NodePosition nodePosition)
