@@ -135,13 +135,13 @@ public class GroundBattleContenderBasePanel : GuiPanel
 			}
 			float extraWidth = this.TroopCellsTable.Width - totalTextWidth;
 			float tableWidth = 0f;
-			foreach (TroopCell troopCell2 in this.TroopCellsTable.GetChildren<TroopCell>(true))
+			foreach (TroopCell widenedCell in this.TroopCellsTable.GetChildren<TroopCell>(true))
 			{
 				// If every visible cell has a MaxTroopCount of 0, this divides 0 by 0 and gives
 				// NaN widths.
-				float widthShare = (float)troopCell2.MaxTroopCount / (float)totalMaxTroopCount;
-				troopCell2.AgeTransform.Width += extraWidth * widthShare;
-				tableWidth += troopCell2.AgeTransform.Width;
+				float widthShare = (float)widenedCell.MaxTroopCount / (float)totalMaxTroopCount;
+				widenedCell.AgeTransform.Width += extraWidth * widthShare;
+				tableWidth += widenedCell.AgeTransform.Width;
 			}
 			this.TroopCellsTable.Width = tableWidth;
 			this.TroopCellsTable.ArrangeChildren(false);
