@@ -77,10 +77,10 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 		// The base effects run first, so its losses are applied before the loot is computed from
 		// the system's current stock.
 		base.ClientApplyEffects(groundBattle, ref finalPopulationLoss, ref finalImprovementsLoss, finalLoot);
-		DepartmentOfTheTreasury agency = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
-		DepartmentOfTheTreasury agency2 = groundBattle.DefenderEmpire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfTheTreasury attackerTreasury = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(attackerTreasury);
+		DepartmentOfTheTreasury defenderTreasury = groundBattle.DefenderEmpire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(defenderTreasury);
 		// Loot must be computed before any transfer, since the formulas read the defender's stock
 		// and net.
 		this.FillLoot(groundBattle, this.resourcesLootCache, this.populationsLootCache);
@@ -89,24 +89,24 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 			GroundBattleOutcomeLootDefinition.EvaluatedLootItem evaluatedLootItem = this.resourcesLootCache[i];
 			// The attacker always receives the amount; the defender only loses it when the item is
 			// flagged as stolen, otherwise it is created from nothing.
-			agency.TryTransferResources(agency.Empire, evaluatedLootItem.ResourceName, evaluatedLootItem.Amount);
+			attackerTreasury.TryTransferResources(attackerTreasury.Empire, evaluatedLootItem.ResourceName, evaluatedLootItem.Amount);
 			if (evaluatedLootItem.StealFromOtherEmpire)
 			{
 				// A negative amount withdraws from the defender's system stock.
-				agency2.TryTransferResources(groundBattle.DefenderColonizedStarSystem, evaluatedLootItem.ResourceName, -evaluatedLootItem.Amount);
+				defenderTreasury.TryTransferResources(groundBattle.DefenderColonizedStarSystem, evaluatedLootItem.ResourceName, -evaluatedLootItem.Amount);
 			}
 			finalLoot.Add(new ResourceStock(evaluatedLootItem.ResourceName, evaluatedLootItem.Amount));
 		}
 		// Resetting the pillage counter to zero marks the system as just looted.
 		groundBattle.DefenderColonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.TurnsSinceLastPillage, 0f);
-		float propertyValue = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
-		float propertyValue2 = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerRecoveredAfterLoot);
+		float manpowerStock = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+		float manpowerRecoveredAfterLoot = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerRecoveredAfterLoot);
 		// Manpower is raised to the recovery floor only when the floor is above the current stock,
 		// e.g. stock 30 and floor 50 adds 20; otherwise the system is only refreshed.
-		if (propertyValue2 > 0f && propertyValue2 > propertyValue)
+		if (manpowerRecoveredAfterLoot > 0f && manpowerRecoveredAfterLoot > manpowerStock)
 		{
-			float amount = propertyValue2 - propertyValue;
-			agency2.TryTransferResources(groundBattle.DefenderColonizedStarSystem, DepartmentOfTheTreasury.Resources.SystemManpower, amount);
+			float amount = manpowerRecoveredAfterLoot - manpowerStock;
+			defenderTreasury.TryTransferResources(groundBattle.DefenderColonizedStarSystem, DepartmentOfTheTreasury.Resources.SystemManpower, amount);
 		}
 		else
 		{
@@ -242,15 +242,15 @@ public class GroundBattleOutcomeLootDefinition : GroundBattleOutcomeDefinition
 		{
 			outcomeDescription = outcomeDescription + "\n" + formattedMovementLoss;
 		}
-		float propertyValue = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
-		float propertyValue2 = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerRecoveredAfterLoot);
-		float propertyValue3 = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
+		float manpowerStock = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+		float manpowerRecoveredAfterLoot = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerRecoveredAfterLoot);
+		float maximumManpower = groundBattle.DefenderColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
 		// The refill line repeats the check made in ClientApplyEffects and also needs a positive
 		// maximum so the division cannot be by zero; e.g. a floor of 50 against a maximum of 200
 		// shows 0.25.
-		if (propertyValue2 > 0f && propertyValue2 > propertyValue && propertyValue3 > 0f)
+		if (manpowerRecoveredAfterLoot > 0f && manpowerRecoveredAfterLoot > manpowerStock && maximumManpower > 0f)
 		{
-			float manpowerRefillRatio = propertyValue2 / propertyValue3;
+			float manpowerRefillRatio = manpowerRecoveredAfterLoot / maximumManpower;
 			outcomeDescription = outcomeDescription + "\n" + Gui.Localize("%GroundBattleOutcomeManpowerRefillDescription", new object[]
 			{
 				manpowerRefillRatio.ToString(0, true, false)
