@@ -108,8 +108,8 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 			this.GetReplacedDescriptors(context, this.replacedDescriptors);
 			for (int j = 0; j < this.replacedDescriptors.Count; j++)
 			{
-				SimulationDescriptor descriptor2 = this.replacedDescriptors[j];
-				netDelta -= this.GetValueFromDescriptor(descriptor2, simulationProperty);
+				SimulationDescriptor replacedDescriptor = this.replacedDescriptors[j];
+				netDelta -= this.GetValueFromDescriptor(replacedDescriptor, simulationProperty);
 			}
 
 			string value = Gui.FormatAmount(netDelta, true, true, true);
