@@ -279,17 +279,17 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 
 	private void RefreshTradingOutput()
 	{
-		float propertyValue = this.inspectedSystem.GetPropertyValue(SimulationProperties.StarSystem.TradingRoutesSystemOutputBonus);
+		float outputBonus = this.inspectedSystem.GetPropertyValue(SimulationProperties.StarSystem.TradingRoutesSystemOutputBonus);
 		float totalOutput = 0f;
 		// With no output bonus the temporary values are not refreshed and the total stays zero,
 		// which hides the output group below.
-		if (propertyValue > float.Epsilon)
+		if (outputBonus > float.Epsilon)
 		{
 			for (int i = 0; i < TradingResourcesProperties.Length; i++)
 			{
-				float propertyValue2 = this.inspectedSystem.GetPropertyValue(TradingResourcesProperties[i]) * propertyValue;
-				totalOutput += propertyValue2;
-				this.tradingOutputTmp[i] = propertyValue2;
+				float resourceOutput = this.inspectedSystem.GetPropertyValue(TradingResourcesProperties[i]) * outputBonus;
+				totalOutput += resourceOutput;
+				this.tradingOutputTmp[i] = resourceOutput;
 			}
 		}
 		// Hidden when the summed output is effectively zero, which also avoids dividing by zero
