@@ -366,9 +366,9 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 		try
 		{
 			var iUriService = Cyrotor.Unity.Framework.Services.GetService<IUriService>();
-			foreach (var obj in iUriService.GetObjects(synchronizationDatatableElementsMessage.Segments))
+			foreach (var uriObject in iUriService.GetObjects(synchronizationDatatableElementsMessage.Segments))
 			{
-				var datatableElement = obj as Cyrotor.Unity.Framework.IDatatableElement;
+				var datatableElement = uriObject as Cyrotor.Unity.Framework.IDatatableElement;
 				if (datatableElement == null)
 				{
 					Cyrotor.Diagnostics.LogError(Cyrotor.Diagnostics.Flags.AI, "The element must be a datatable element.");
@@ -1429,7 +1429,7 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 	private void ProcessSynchronizationMessage(Cyrotor.AI.Common.IO.Messages.ContextDataSync.SyncElementGain message)
 	{
 		var elementName = message.ElementName;
-		object obj = null;
+		object gainElement = null;
 		if (message.ElementType == "constructibles")
 		{
 			ConstructibleElement constructibleElement;
@@ -1440,7 +1440,7 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 				return;
 			}
 
-			obj = constructibleElement;
+			gainElement = constructibleElement;
 		}
 		else
 		{
@@ -1469,19 +1469,19 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 
 				if (constructibleName == elementName)
 				{
-					obj = element;
+					gainElement = element;
 					break;
 				}
 			}
 		}
 
-		if (obj == null)
+		if (gainElement == null)
 		{
 			Cyrotor.Diagnostics.LogError("Datatable element {0} cannot be retrieved.", elementName);
 			return;
 		}
 		var iaiservice = Cyrotor.Unity.Framework.Services.GetService<IAIService>();
-		message.Gains = iaiservice.ComputeGains(obj, message.Gains);
+		message.Gains = iaiservice.ComputeGains(gainElement, message.Gains);
 	}
 
 	/// <summary>
@@ -1558,15 +1558,15 @@ public class SynchronizationJob : PoolableMessageJob<Cyrotor.AI.Common.IO.GameSt
 		{
 			if (database.TryGetValue("JuggernautSpecializationBattleship", out entityActionDefinition))
 			{
-				var specializeJuggernautRetrofitShipActionDefinition = entityActionDefinition as SpecializeJuggernautRetrofitShipActionDefinition;
-				message.BattleshipCosts = this.GetEntityActionCost(empire, specializeJuggernautRetrofitShipActionDefinition);
-				message.BattleshipRetrofitCosts = this.GetRetrofitCost(empire, ship, specializeJuggernautRetrofitShipActionDefinition.GetShipDesign(ship));
+				var battleshipSpecialization = entityActionDefinition as SpecializeJuggernautRetrofitShipActionDefinition;
+				message.BattleshipCosts = this.GetEntityActionCost(empire, battleshipSpecialization);
+				message.BattleshipRetrofitCosts = this.GetRetrofitCost(empire, ship, battleshipSpecialization.GetShipDesign(ship));
 			}
 			if (database.TryGetValue("JuggernautSpecializationObliterator", out entityActionDefinition))
 			{
-				var specializeJuggernautRetrofitShipActionDefinition2 = entityActionDefinition as SpecializeJuggernautRetrofitShipActionDefinition;
-				message.ObliteratorCosts = this.GetEntityActionCost(empire, specializeJuggernautRetrofitShipActionDefinition2);
-				message.ObliteratorRetrofitCosts = this.GetRetrofitCost(empire, ship, specializeJuggernautRetrofitShipActionDefinition2.GetShipDesign(ship));
+				var obliteratorSpecialization = entityActionDefinition as SpecializeJuggernautRetrofitShipActionDefinition;
+				message.ObliteratorCosts = this.GetEntityActionCost(empire, obliteratorSpecialization);
+				message.ObliteratorRetrofitCosts = this.GetRetrofitCost(empire, ship, obliteratorSpecialization.GetShipDesign(ship));
 			}
 			if (database.TryGetValue("JuggernautSpecializationCitadel", out entityActionDefinition))
 			{
