@@ -88,9 +88,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         List<GameNode> gameNodeList = new List<GameNode>();
         node.FillNeighbours(empire, ref gameNodeList);
         for(int index = 0; index < roots.Count; ++index) {
-            GameNode node1 = roots[index].Node;
-            if(node1 != node && !gameNodeList.Contains(node1) && ((double)node.GetDistance(node1) <= rootingRadius && !ignoreNodes.Contains(node1)))
-                gameNodeList.Add(node1);
+            GameNode rootNode = roots[index].Node;
+            if(rootNode != node && !gameNodeList.Contains(rootNode) && ((double)node.GetDistance(rootNode) <= rootingRadius && !ignoreNodes.Contains(rootNode)))
+                gameNodeList.Add(rootNode);
         }
         for(int index = 0; index < gameNodeList.Count; ++index) {
             GameNode gameNode = gameNodeList[index];
@@ -449,15 +449,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         this.gameEntityRepository.Target.Register((IGameEntity)starSystemImprovement);
         var database = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>();
         if(database != null) {
-            SimulationDescriptor descriptor1 = (SimulationDescriptor)null;
+            SimulationDescriptor classDescriptor = (SimulationDescriptor)null;
             // Every star system improvement gets the shared ClassImprovement descriptor and one
             // for its subcategory, when the database has them, before the definition's own
             // descriptors.
-            if(database.TryGetValue((StaticString)"ClassImprovement", out descriptor1))
-                starSystemImprovement.AddDescriptor(descriptor1);
-            SimulationDescriptor descriptor2 = (SimulationDescriptor)null;
-            if(database.TryGetValue(starSystemImprovement.StarSystemImprovementDefinition.SubCategory, out descriptor2))
-                starSystemImprovement.AddDescriptor(descriptor2);
+            if(database.TryGetValue((StaticString)"ClassImprovement", out classDescriptor))
+                starSystemImprovement.AddDescriptor(classDescriptor);
+            SimulationDescriptor subCategoryDescriptor = (SimulationDescriptor)null;
+            if(database.TryGetValue(starSystemImprovement.StarSystemImprovementDefinition.SubCategory, out subCategoryDescriptor))
+                starSystemImprovement.AddDescriptor(subCategoryDescriptor);
         }
         for(int index = 0; index < definition.Descriptors.Length; ++index) {
             SimulationDescriptor descriptor = definition.Descriptors[index];
@@ -513,9 +513,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         gameEntityRepository.Target.Register(recipeImprovement);
         var database = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>();
         if(database != null) {
-            SimulationDescriptor descriptor1 = (SimulationDescriptor)null;
-            if(database.TryGetValue((StaticString)"ClassImprovement", out descriptor1))
-                recipeImprovement.AddDescriptor(descriptor1);
+            SimulationDescriptor classDescriptor = (SimulationDescriptor)null;
+            if(database.TryGetValue((StaticString)"ClassImprovement", out classDescriptor))
+                recipeImprovement.AddDescriptor(classDescriptor);
         }
         // Re-adds the descriptors the improvement already reports, after ClassImprovement is
         // attached.
@@ -549,9 +549,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         this.gameEntityRepository.Target.Register((IGameEntity)planetImprovement);
         var database = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>();
         if(database != null) {
-            SimulationDescriptor descriptor1 = (SimulationDescriptor)null;
-            if(database.TryGetValue((StaticString)"ClassImprovement", out descriptor1))
-                planetImprovement.AddDescriptor(descriptor1);
+            SimulationDescriptor classDescriptor = (SimulationDescriptor)null;
+            if(database.TryGetValue((StaticString)"ClassImprovement", out classDescriptor))
+                planetImprovement.AddDescriptor(classDescriptor);
         }
         for(int index = 0; index < definition.Descriptors.Length; ++index) {
             SimulationDescriptor descriptor = definition.Descriptors[index];
