@@ -189,8 +189,8 @@ public class EffectZone : ISerializable
                 }
                 else
                 {
-                    IEffectZoneTarget effectZoneTarget2 = gameEntity as IEffectZoneTarget;
-                    if (effectZoneTarget2 == null)
+                    IEffectZoneTarget serverTarget = gameEntity as IEffectZoneTarget;
+                    if (serverTarget == null)
                     {
                         Game.LogError("Entity#{0} is not a IEffectZoneTarget", new object[]
                         {
@@ -199,7 +199,7 @@ public class EffectZone : ISerializable
                     }
                     else
                     {
-                        this.ServerTargets.Add(effectZoneTarget2);
+                        this.ServerTargets.Add(serverTarget);
                     }
                 }
             }
