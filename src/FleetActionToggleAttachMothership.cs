@@ -78,9 +78,9 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 			Gui.PlaySound(3409835777u);
 			return;
 		}
-		IHackingService service2 = Cyrotor.Unity.Framework.Services.GetService<IHackingService>();
-		Game.AssertNotNull(service2);
-		System.Collections.ObjectModel.ReadOnlyCollection<HackingOperation> empireHackingOperations = service2.GetEmpireHackingOperations(base.Fleet.Empire);
+		IHackingService hackingService = Cyrotor.Unity.Framework.Services.GetService<IHackingService>();
+		Game.AssertNotNull(hackingService);
+		System.Collections.ObjectModel.ReadOnlyCollection<HackingOperation> empireHackingOperations = hackingService.GetEmpireHackingOperations(base.Fleet.Empire);
 		Game.AssertNotNull(empireHackingOperations);
 		// Detaching with a hacking operation that starts at this fleet's node needs confirmation
 		// first; one match is enough to ask.
