@@ -75,15 +75,15 @@ public partial class GameClient : GameInterface, IGameClient
                 // winner compensation 4 gives 30 - (12 - 4) = 22; a net compensation of 40 gives
                 // 0, never a negative value.
                 float remainingCompensation = Mathf.Max(Mathf.Abs(looserWarGroup.WarExhaust) - (looserWarGroup.GetTotalWarExhaustCompensation() - winnerWarGroup.GetTotalWarExhaustCompensation()), 0f);
-                foreach (WarEmpire warEmpire in winnerWarGroup)
+                foreach (WarEmpire winnerWarEmpire in winnerWarGroup)
                 {
                     // Winners and losers get identical event payloads; only the receiving empire
                     // differs. Each empire is notified once per group it belongs to.
-                    eventService.Notify(new EventForceTruceAnswered(warEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, remainingCompensation));
+                    eventService.Notify(new EventForceTruceAnswered(winnerWarEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, remainingCompensation));
                 }
-                foreach (WarEmpire warEmpire2 in looserWarGroup)
+                foreach (WarEmpire loserWarEmpire in looserWarGroup)
                 {
-                    eventService.Notify(new EventForceTruceAnswered(warEmpire2.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, remainingCompensation));
+                    eventService.Notify(new EventForceTruceAnswered(loserWarEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, remainingCompensation));
                 }
             }
             // Effects are applied after the notifications, so listeners see the answer even when
@@ -123,7 +123,7 @@ public partial class GameClient : GameInterface, IGameClient
                     // Every target is resolved before any descriptor is changed. A single invalid
                     // GUID, unknown entity or entity without a simulation object stops the whole
                     // order, so either all targets change or none do.
-                    SimulationObject[] array = new SimulationObject[order.Targets.Length];
+                    SimulationObject[] targetObjects = new SimulationObject[order.Targets.Length];
                     for (int i = 0; i < order.Targets.Length; i++)
                     {
                         GameEntityGUID gameEntityGUID = order.Targets[i];
@@ -159,25 +159,25 @@ public partial class GameClient : GameInterface, IGameClient
                             global::Cyrotor.Diagnostics.LogError(Diagnostics.Flags.GameClient, "The entity#{0} is not a simulation object", gameEntityGUID);
                             yield break;
                         }
-                        array[i] = simulationObject;
+                        targetObjects[i] = simulationObject;
                     }
                     if (order.Remove)
                     {
-                        for (int j = 0; j < array.Length; j++)
+                        for (int j = 0; j < targetObjects.Length; j++)
                         {
                             // Refresh right after each change so the object's computed values
                             // reflect the descriptor. With an empty target list nothing is
                             // changed.
-                            array[j].RemoveDescriptor(descriptor);
-                            array[j].Refresh();
+                            targetObjects[j].RemoveDescriptor(descriptor);
+                            targetObjects[j].Refresh();
                         }
                     }
                     else
                     {
-                        for (int k = 0; k < array.Length; k++)
+                        for (int k = 0; k < targetObjects.Length; k++)
                         {
-                            array[k].AddDescriptor(descriptor);
-                            array[k].Refresh();
+                            targetObjects[k].AddDescriptor(descriptor);
+                            targetObjects[k].Refresh();
                         }
                     }
                 }
@@ -222,7 +222,7 @@ public partial class GameClient : GameInterface, IGameClient
                     {
                         // As with descriptors, all nodes are resolved first, so a bad target means
                         // the node effect is never created or registered.
-                        GameNode[] array = new GameNode[order.Targets.Length];
+                        GameNode[] targetNodes = new GameNode[order.Targets.Length];
                         for (int i = 0; i < order.Targets.Length; i++)
                         {
                             GameEntityGUID gameEntityGUID = order.Targets[i];
@@ -231,21 +231,21 @@ public partial class GameClient : GameInterface, IGameClient
                                 global::Cyrotor.Diagnostics.LogError(Diagnostics.Flags.GameClient, "One of the targets has an invalid GUID.");
                                 yield break;
                             }
-                            GameNode value = null;
+                            GameNode resolvedNode = null;
                             // The typed lookup fails both for unknown GUIDs and for entities that
                             // are not game nodes; both cases stop the order.
-                            if (!gameEntityRepositoryService.TryGetValue<GameNode>(gameEntityGUID, out value))
+                            if (!gameEntityRepositoryService.TryGetValue<GameNode>(gameEntityGUID, out resolvedNode))
                             {
                                 global::Cyrotor.Diagnostics.LogError(Diagnostics.Flags.GameClient, "The entity could not be found in the repository or is not a game node.");
                                 yield break;
                             }
-                            array[i] = value;
+                            targetNodes[i] = resolvedNode;
                         }
                         // The effect takes the GUID carried by the order, which keeps this
                         // client's node effect under the same identifier as the one named by the
                         // order.
-                        NodeEffect obj = new NodeEffect(order.GUID, definition, array);
-                        ((IRepositoryService<NodeEffect>)nodeEffectRepositoryService).Register(obj);
+                        NodeEffect createdNodeEffect = new NodeEffect(order.GUID, definition, targetNodes);
+                        ((IRepositoryService<NodeEffect>)nodeEffectRepositoryService).Register(createdNodeEffect);
                     }
                 }
             }
