@@ -38,19 +38,19 @@ public class GroundBattleSpawnReportAdditionalManPower : ISerializable
 	public void Pack(BinaryWriter writer)
 	{
 		writer.Write(this.AdditionalManpowerByStrategies.Count);
-		foreach (KeyValuePair<StaticString, float> current in this.AdditionalManpowerByStrategies)
+		foreach (KeyValuePair<StaticString, float> manpowerByStrategy in this.AdditionalManpowerByStrategies)
 		{
-			writer.Write(current.Key);
-			writer.Write(current.Value);
+			writer.Write(manpowerByStrategy.Key);
+			writer.Write(manpowerByStrategy.Value);
 		}
 		writer.Write(this.AdditionalManpowerLimitByStrategies.Count);
 		using (Dictionary<StaticString, float>.Enumerator enumerator = this.AdditionalManpowerLimitByStrategies.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<StaticString, float> current2 = enumerator.Current;
-				writer.Write(current2.Key);
-				writer.Write(current2.Value);
+				KeyValuePair<StaticString, float> manpowerLimitByStrategy = enumerator.Current;
+				writer.Write(manpowerLimitByStrategy.Key);
+				writer.Write(manpowerLimitByStrategy.Value);
 			}
 		}
 	}
