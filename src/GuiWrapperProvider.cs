@@ -986,15 +986,15 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     {
         this.guiFactions.Clear();
         this.guiFactionsReadOnly = null;
-        IDatabase<MajorFaction> database = Databases.GetDatabase<MajorFaction>();
-        foreach (MajorFaction Faction in database)
+        IDatabase<MajorFaction> majorFactionDatabase = Databases.GetDatabase<MajorFaction>();
+        foreach (MajorFaction majorFaction in majorFactionDatabase)
         {
-            this.guiFactions.Add(new GuiFaction(Faction));
+            this.guiFactions.Add(new GuiFaction(majorFaction));
         }
-        IDatabase<MinorFaction> database2 = Databases.GetDatabase<MinorFaction>();
-        foreach (MinorFaction faction2 in database2)
+        IDatabase<MinorFaction> minorFactionDatabase = Databases.GetDatabase<MinorFaction>();
+        foreach (MinorFaction minorFaction in minorFactionDatabase)
         {
-            this.guiFactions.Add(new GuiFaction(faction2));
+            this.guiFactions.Add(new GuiFaction(minorFaction));
         }
     }
 
@@ -1058,7 +1058,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
                     }
                     else if (!guiTechnology2.TechnologyDefinition.Hidden)
                     {
-                        Gui.LogWarning("Missing TechnologyStageReference in the '{0}' TechnologyGuiElement2", (object[])new object[]
+                        Gui.LogWarning("Missing TechnologyStageReference in the '{0}' TechnologyGuiElement2", new object[]
 						{
 							guiTechnology2.Name
 						});
@@ -1071,8 +1071,8 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
             }
         }
         this.guiTechnologyLinks.Clear();
-        IDatabase<TechnologyLinkDefinition> database2 = Databases.GetDatabase<TechnologyLinkDefinition>();
-        foreach (TechnologyLinkDefinition linkDefinition in database2)
+        IDatabase<TechnologyLinkDefinition> technologyLinkDatabase = Databases.GetDatabase<TechnologyLinkDefinition>();
+        foreach (TechnologyLinkDefinition linkDefinition in technologyLinkDatabase)
         {
             GuiTechnology2 guiSourceTechnology2 = null;
             GuiTechnology2 guiTargetTechnology2 = null;
@@ -1084,7 +1084,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
                 // The link is kept even when both ends share a name; only a warning is raised.
                 if (guiSourceTechnology2.Name == guiTargetTechnology2.Name)
                 {
-                    Gui.LogWarning("Link '{0}' connects identical technologies names : {1}", (object[])new object[]
+                    Gui.LogWarning("Link '{0}' connects identical technologies names : {1}", new object[]
 					{
 						linkDefinition.Name,
 						guiSourceTechnology2.Name
@@ -1093,7 +1093,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
             }
             else
             {
-                Gui.LogWarning("Not enough extremities to show technology link '{0}'", (object[])new object[]
+                Gui.LogWarning("Not enough extremities to show technology link '{0}'", new object[]
 				{
 					linkDefinition.Name
 				});
@@ -1104,26 +1104,26 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     private void BuildSenateRelatedGuiWrappers()
     {
         this.guiPolitics.Clear();
-        IDatabase<PoliticsDefinition> database = Databases.GetDatabase<PoliticsDefinition>();
-        foreach (PoliticsDefinition politicsDefinition in database)
+        IDatabase<PoliticsDefinition> politicsDatabase = Databases.GetDatabase<PoliticsDefinition>();
+        foreach (PoliticsDefinition politicsDefinition in politicsDatabase)
         {
             this.guiPolitics.Add(new GuiPolitics(politicsDefinition));
         }
         this.guiLaws.Clear();
-        IDatabase<LawDefinition> database2 = Databases.GetDatabase<LawDefinition>();
-        foreach (LawDefinition lawDefinition in database2)
+        IDatabase<LawDefinition> lawDatabase = Databases.GetDatabase<LawDefinition>();
+        foreach (LawDefinition lawDefinition in lawDatabase)
         {
             this.guiLaws.Add(new GuiLaw(lawDefinition));
         }
         this.guiGovernments.Clear();
-        IDatabase<GovernmentDefinition> database3 = Databases.GetDatabase<GovernmentDefinition>();
-        foreach (GovernmentDefinition governmentDefinition in database3)
+        IDatabase<GovernmentDefinition> governmentDatabase = Databases.GetDatabase<GovernmentDefinition>();
+        foreach (GovernmentDefinition governmentDefinition in governmentDatabase)
         {
             this.guiGovernments.Add(new GuiGovernment(governmentDefinition));
         }
         this.guiElectionActions.Clear();
-        IDatabase<ElectionActionDefinition> database4 = Databases.GetDatabase<ElectionActionDefinition>();
-        foreach (ElectionActionDefinition electionActionDefinition in database4)
+        IDatabase<ElectionActionDefinition> electionActionDatabase = Databases.GetDatabase<ElectionActionDefinition>();
+        foreach (ElectionActionDefinition electionActionDefinition in electionActionDatabase)
         {
             this.guiElectionActions.Add(new GuiElectionAction(electionActionDefinition));
         }
@@ -1229,14 +1229,14 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     private void BuildResourceRelatedGuiWrappers(Game game)
     {
         this.guiResources.Clear();
-        IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>();
-        foreach (ResourceDefinition definition in database)
+        IDatabase<ResourceDefinition> resourceDatabase = Databases.GetDatabase<ResourceDefinition>();
+        foreach (ResourceDefinition definition in resourceDatabase)
         {
             this.guiResources.Add(new GuiResource(definition));
         }
         this.guiIngredients.Clear();
-        IDatabase<RecipeIngredientDefinition> database2 = Databases.GetDatabase<RecipeIngredientDefinition>();
-        foreach (RecipeIngredientDefinition recipeIngredientDefinition in database2)
+        IDatabase<RecipeIngredientDefinition> ingredientDatabase = Databases.GetDatabase<RecipeIngredientDefinition>();
+        foreach (RecipeIngredientDefinition recipeIngredientDefinition in ingredientDatabase)
         {
             this.guiIngredients.Add(new GuiIngredient(recipeIngredientDefinition));
         }
@@ -1248,21 +1248,21 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     /// </summary>
     private void BuildLesserFactionRelatedGuiWrappers(Game game)
     {
-        foreach (LesserEmpire Lesseremp in game.EnumerableLesserEmpires)
+        foreach (LesserEmpire lesserEmpire in game.EnumerableLesserEmpires)
         {
-            GuiFaction guiFaction2 = new GuiFaction(Lesseremp.Faction);
-            if (!this.guiFactions.Contains(guiFaction2))
-                this.guiFactions.Add(guiFaction2);
+            GuiFaction lesserGuiFaction = new GuiFaction(lesserEmpire.Faction);
+            if (!this.guiFactions.Contains(lesserGuiFaction))
+                this.guiFactions.Add(lesserGuiFaction);
         }
     }
 
     private void BuildPirateFactionRelatedGuiWrappers(Game game)
     {
-        foreach (PirateEmpire Pirates in game.EnumerablePirateEmpires)
+        foreach (PirateEmpire pirateEmpire in game.EnumerablePirateEmpires)
         {
-            GuiFaction guiFaction2 = new GuiFaction(Pirates.Faction);
-            if (!this.guiFactions.Contains(guiFaction2))
-                this.guiFactions.Add(guiFaction2);
+            GuiFaction pirateGuiFaction = new GuiFaction(pirateEmpire.Faction);
+            if (!this.guiFactions.Contains(pirateGuiFaction))
+                this.guiFactions.Add(pirateGuiFaction);
         }
     }
 
@@ -1287,14 +1287,14 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     private void BuildBattleRelatedGuiWrappers()
     {
         this.guiBattlePlayCards.Clear();
-        IDatabase<EncounterPlayDefinition> database = Databases.GetDatabase<EncounterPlayDefinition>();
-        foreach (EncounterPlayDefinition encounterPlayDefinition in database)
+        IDatabase<EncounterPlayDefinition> encounterPlayDatabase = Databases.GetDatabase<EncounterPlayDefinition>();
+        foreach (EncounterPlayDefinition encounterPlayDefinition in encounterPlayDatabase)
         {
             this.guiBattlePlayCards.Add(new GuiBattlePlayCard(encounterPlayDefinition));
         }
         this.guiPlayDecks.Clear();
-        IDatabase<EmpireImprovementDefinition> database2 = Databases.GetDatabase<EmpireImprovementDefinition>();
-        foreach (EmpireImprovementDefinition empireImprovementDefinition in database2)
+        IDatabase<EmpireImprovementDefinition> empireImprovementDatabase = Databases.GetDatabase<EmpireImprovementDefinition>();
+        foreach (EmpireImprovementDefinition empireImprovementDefinition in empireImprovementDatabase)
         {
             if (empireImprovementDefinition.Category == EmpireImprovementDefinition.ReadOnlyCategoryBattlePlayDeck)
             {
