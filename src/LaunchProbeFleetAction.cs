@@ -132,9 +132,9 @@ public class LaunchProbeFleetAction : FleetAction
 			shipWhichWillPayMovementRelatedCosts.Refresh(false);
 			this.Fleet.Refresh(false);
 		}
-		DepartmentOfDefense agency2 = this.Fleet.Empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency2);
-		Probe probe = agency2.CreateProbe(this.ProbeGUID, this.Fleet.GalaxyPosition);
+		DepartmentOfDefense departmentOfDefense = this.Fleet.Empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
+		Probe probe = departmentOfDefense.CreateProbe(this.ProbeGUID, this.Fleet.GalaxyPosition);
 		// The previous position is set to the start point so the first move does not come from a
 		// stale position.
 		probe.ForcePreviousGalaxyPosition(this.Fleet.GalaxyPosition);
@@ -149,9 +149,9 @@ public class LaunchProbeFleetAction : FleetAction
 		{
 			service.Notify(new EventProbeLaunched(this.Fleet.Empire, this.Fleet, probe));
 		}
-		DepartmentOfTransportation agency3 = this.Fleet.Empire.GetAgency<DepartmentOfTransportation>();
-		Game.AssertNotNull(agency3);
+		DepartmentOfTransportation departmentOfTransportation = this.Fleet.Empire.GetAgency<DepartmentOfTransportation>();
+		Game.AssertNotNull(departmentOfTransportation);
 		// The first move happens at launch, after vision and the event are set up.
-		agency3.MoveProbe(probe, true);
+		departmentOfTransportation.MoveProbe(probe, true);
 	}
 }
