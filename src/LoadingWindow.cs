@@ -157,11 +157,11 @@ public class LoadingWindow : GuiWindow
       else
       {
         this.TipLabel.AgeTransform.Visible = false;
-        AgeTransform ageTransform2 = this.TipLabel.AgeTransform.Parent;
+        AgeTransform tipParentTransform = this.TipLabel.AgeTransform.Parent;
 
-        if (ageTransform2)
+        if (tipParentTransform)
         {
-          ageTransform2.Visible = false;
+          tipParentTransform.Visible = false;
         }
       }
     }
