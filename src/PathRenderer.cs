@@ -927,11 +927,11 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
             }
         }
 
-        var cost0 = pathfindingService.Target.GetTransitionCost(pathfindingData, start, end, settings);
+        var transitionCost = pathfindingService.Target.GetTransitionCost(pathfindingData, start, end, settings);
 
-        float cost = (float)cost0.Cost;
+        float cost = transitionCost.Cost;
 
-        switch (cost0.Method)
+        switch (transitionCost.Method)
         {
             case PathfindingTransitionMethod.Wormhole:
                 {
