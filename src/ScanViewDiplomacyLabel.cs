@@ -326,15 +326,15 @@ public class ScanViewDiplomacyLabel : GuiPanel
 		if (this.ExplorationState >= EntityExploration.State.Identified && this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire != null && this.StarSystemNode.IsMajorHomeSystem)
 		{
 			this.EmpireNameLine.Visible = true;
-			GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire);
-			GuiEmpire guiEmpire2 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Parent.WatchingEmpire);
-			this.EmpireNameLabel.Text = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+			GuiEmpire ownerGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire);
+			GuiEmpire watchingGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Parent.WatchingEmpire);
+			this.EmpireNameLabel.Text = ownerGuiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 			this.SwapToggle.State = (this.MainColonizedStarSystem.Empire == this.Parent.WatchingEmpire && this.MainColonizedStarSystem.Empire != Gui.PlayerEmpire);
 			this.SwapToggle.Enable = (this.MainColonizedStarSystem.Empire != this.Parent.WatchingEmpire && this.MainColonizedStarSystem.Empire != Gui.PlayerEmpire) || this.SwapToggle.State;
 			this.SwapToggle.AgeTransform.AgeTooltip.Content = ((!this.SwapToggle.Enable) ? string.Empty : Gui.Localize("%DiplomacyScreenSwapModeDescription"));
-			if (guiEmpire.Empire.Index != guiEmpire2.Index)
+			if (ownerGuiEmpire.Empire.Index != watchingGuiEmpire.Index)
 			{
-				DiplomaticRelationState relationStateWith = guiEmpire2.GetRelationStateWith(guiEmpire);
+				DiplomaticRelationState relationStateWith = watchingGuiEmpire.GetRelationStateWith(ownerGuiEmpire);
 				this.RelationGroup.Visible = true;
 				this.RelationIcon.Image = Gui.GetTexture(relationStateWith.Name, Gui.ImageSize.Small, null);
 				this.RelationIcon.TintColor = Gui.GetColor(relationStateWith.Name, false);
@@ -365,16 +365,16 @@ public class ScanViewDiplomacyLabel : GuiPanel
 							if (encounter.State == EncounterState.InProgress || encounter.State == EncounterState.Ongoing)
 							{
 								this.BattleLine.Visible = true;
-								Empire empire = (!(encounter.Groups[0].Leader.Empire == Gui.PlayerEmpire)) ? encounter.Groups[0].Leader.DisplayedEmpire : encounter.Groups[0].Leader.Empire;
-								GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(empire);
-								Gui.AssertNotNull(guiEmpire);
-								Empire empire2 = (!(encounter.Groups[1].Leader.Empire == Gui.PlayerEmpire)) ? encounter.Groups[1].Leader.DisplayedEmpire : encounter.Groups[1].Leader.Empire;
-								GuiEmpire guiEmpire2 = Gui.GuiWrapperProviderService.GetGuiEmpire(empire2);
-								Gui.AssertNotNull(guiEmpire2);
-								this.BattleOpponentLeftIcon.Image = guiEmpire.GetImage(Gui.ImageSize.Small);
-								this.BattleOpponentLeftIcon.TintColor = guiEmpire.Color;
-								this.BattleOpponentRightIcon.Image = guiEmpire2.GetImage(Gui.ImageSize.Small);
-								this.BattleOpponentRightIcon.TintColor = guiEmpire2.Color;
+								Empire leftEmpire = (!(encounter.Groups[0].Leader.Empire == Gui.PlayerEmpire)) ? encounter.Groups[0].Leader.DisplayedEmpire : encounter.Groups[0].Leader.Empire;
+								GuiEmpire leftGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(leftEmpire);
+								Gui.AssertNotNull(leftGuiEmpire);
+								Empire rightEmpire = (!(encounter.Groups[1].Leader.Empire == Gui.PlayerEmpire)) ? encounter.Groups[1].Leader.DisplayedEmpire : encounter.Groups[1].Leader.Empire;
+								GuiEmpire rightGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(rightEmpire);
+								Gui.AssertNotNull(rightGuiEmpire);
+								this.BattleOpponentLeftIcon.Image = leftGuiEmpire.GetImage(Gui.ImageSize.Small);
+								this.BattleOpponentLeftIcon.TintColor = leftGuiEmpire.Color;
+								this.BattleOpponentRightIcon.Image = rightGuiEmpire.GetImage(Gui.ImageSize.Small);
+								this.BattleOpponentRightIcon.TintColor = rightGuiEmpire.Color;
 								return;
 							}
 						}
