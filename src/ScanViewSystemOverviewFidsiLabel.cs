@@ -103,9 +103,9 @@ public class ScanViewSystemOverviewFidsiLabel : BaseLabelWithPole
 			// If MaximumPopulationCount is zero, this float division gives NaN or infinity rather
 			// than throwing.
 			float value = (float)populationCount / (float)maximumPopulationCount;
-			ExtendedGuiElement extendedGuiElement2 = Gui.GetExtendedGuiElement(ScanViewSystemOverviewFidsiLabel.PopulationResource);
-			Gui.AssertNotNull(extendedGuiElement2);
-			this.ValueLabel.Text = FloatExtensions.ToString(value, 0, true, false) + " " + Gui.ColorizeText(extendedGuiElement2.SymbolString, extendedGuiElement2.Color);
+			ExtendedGuiElement populationGuiElement = Gui.GetExtendedGuiElement(ScanViewSystemOverviewFidsiLabel.PopulationResource);
+			Gui.AssertNotNull(populationGuiElement);
+			this.ValueLabel.Text = FloatExtensions.ToString(value, 0, true, false) + " " + Gui.ColorizeText(populationGuiElement.SymbolString, populationGuiElement.Color);
 			// The population label sits just inside the radius of a zero-valued output ring,
 			// pulled in by HackyPopRadiusDelta.
 			radius = fidsiRenderer.GetFIDSIRadius(0f) - this.HackyPopRadiusDelta;
