@@ -187,7 +187,7 @@ public class TermLine : GuiBehaviour
 		if (guiDiplomaticTerm != null && guiDiplomaticTerm.Term is DiplomaticTermAlliance)
 		{
 			IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
-			string text = string.Empty;
+			string opposingLeaderNames = string.Empty;
 			// Lists every empire that stands on the opposing side in any war that involves the
 			// given empire. Entries can repeat across wars.
 			foreach (WarInstance warInstance in service)
@@ -199,15 +199,15 @@ public class TermLine : GuiBehaviour
 					foreach (WarEmpire warEmpire in warGroup)
 					{
 						GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(warEmpire.Empire);
-						text = text + "\n- " + guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+						opposingLeaderNames = opposingLeaderNames + "\n- " + guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 					}
 				}
 			}
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(opposingLeaderNames))
 			{
 				guiDiplomaticConsequences.Add(new GuiDiplomaticConsequences(DiplomaticTermDefinition.Names.AskAlliance, null, Gui.Localize(descriptionKey, new object[]
 				{
-					text
+					opposingLeaderNames
 				})));
 			}
 		}
@@ -326,16 +326,16 @@ public class TermLine : GuiBehaviour
 		// out of its own list.
 		if (alliance != null && alliance.EmpireCount >= 2)
 		{
-			string text = string.Empty;
+			string allyLeaderNames = string.Empty;
 			foreach (AllianceEmpire allianceEmpire in alliance)
 			{
 				if (allianceEmpire.Empire.Index != empire.Index)
 				{
 					GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(allianceEmpire.Empire);
-					text = text + "\n- " + guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+					allyLeaderNames = allyLeaderNames + "\n- " + guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 				}
 			}
-			return text;
+			return allyLeaderNames;
 		}
 		return string.Empty;
 	}
