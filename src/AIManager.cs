@@ -1123,15 +1123,15 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 			// repository subscription below, but currentAI stays null for them.
 			if (session.GameServer != null)
 			{
-				Configuration configuration2 = Configuration;
-				global::Cyrotor.Diagnostics.Log(global::Cyrotor.Diagnostics.Flags.AI, "Load AI{1} in {0} configuration.", configuration2, aiCount);
+				Configuration aiConfiguration = Configuration;
+				global::Cyrotor.Diagnostics.Log(global::Cyrotor.Diagnostics.Flags.AI, "Load AI{1} in {0} configuration.", aiConfiguration, aiCount);
 				// The array index is the Configuration value itself, which works because
 				// BindServices sizes the array from the number of enum names.
-				List<string> list = assembliesPathsByConfiguration[(int)configuration2];
+				List<string> assemblyPaths = assembliesPathsByConfiguration[(int)aiConfiguration];
 				// aiCount only goes up, so each loaded AI gets a distinct name. For example, the
 				// third load in a session is named "AI2".
 				AI aI = new AI(string.Format("AI{0}", aiCount));
-				aI.Load(list.ToArray(), session.GameServer, game);
+				aI.Load(assemblyPaths.ToArray(), session.GameServer, game);
 				currentAI = aI;
 				currentAI.AIPlayerExecutionModeChanged += CurrentAI_AIPlayerExecutionModeChanged;
 				aiCount++;
