@@ -224,10 +224,10 @@ public class DepartmentOfDevelopment : Agency
 			for (int i = 0; i < this.ActiveTemporaryEffects.Count; i++)
 			{
 				TemporaryEffect temporaryEffect = this.ActiveTemporaryEffects[i];
-				string text = string.Empty;
+				string effectTargetNames = string.Empty;
 				for (int j = 0; j < temporaryEffect.Targets.Length; j++)
 				{
-					text += (j == 0 ? string.Empty : ", ") + (string)temporaryEffect.Targets[j].Name;
+					effectTargetNames += (j == 0 ? string.Empty : ", ") + (string)temporaryEffect.Targets[j].Name;
 				}
 				// Columns: index, name padded to 40, elapsed over total turns, then target names.
 				// Duration 8 with 3 remaining prints 5/8.
@@ -237,7 +237,7 @@ public class DepartmentOfDevelopment : Agency
 					temporaryEffect.Definition.Name,
 					temporaryEffect.Definition.GetDuration(this.empire) - temporaryEffect.RemainingTurns,
 					temporaryEffect.Definition.GetDuration(this.empire),
-					text,
+					effectTargetNames,
 					i
 				});
 			}
@@ -270,9 +270,9 @@ public class DepartmentOfDevelopment : Agency
 				}
 			}
 		}
-		byte[] array = memoryStream.ToArray();
+		byte[] dumpBytes = memoryStream.ToArray();
 		memoryStream.Close();
-		return array;
+		return dumpBytes;
 	}
 
 	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
