@@ -65,14 +65,14 @@ public class FleetActionToggleReclaimMothership : FleetActionToggle
 	}
 	protected override void RefreshTooltip()
 	{
-		string text = string.Empty;
+		string tooltipDescription = string.Empty;
 		GuiEntityAction target;
 		ReclaimMothershipFleetAction reclaimMothershipFleetAction = GetEntityAction() as ReclaimMothershipFleetAction;
 		// While running, the tooltip shows remaining turns and no failure reasons; otherwise it
 		// shows the full duration.
 		if (reclaimMothershipFleetAction != null)
 		{
-			text = Gui.Localize(Gui.GetDescription("OnGoing" + EntityActionDefinition.Name), new object[]
+			tooltipDescription = Gui.Localize(Gui.GetDescription("OnGoing" + EntityActionDefinition.Name), new object[]
 			{
 				reclaimMothershipFleetAction.RemainingTurns
 			});
@@ -81,7 +81,7 @@ public class FleetActionToggleReclaimMothership : FleetActionToggle
 		}
 		else
 		{
-			text = Gui.Localize(Gui.GetDescription(EntityActionDefinition.Name), new object[]
+			tooltipDescription = Gui.Localize(Gui.GetDescription(EntityActionDefinition.Name), new object[]
 			{
 				ReclaimMothershipFleetActionDefinition.GetDuration(Fleet.Empire)
 			});
@@ -89,7 +89,7 @@ public class FleetActionToggleReclaimMothership : FleetActionToggle
 		}
 		base.AgeTransform.AgeTooltip.Target = target;
 		base.AgeTransform.AgeTooltip.Context = Entity;
-		base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, failureInfos, Gui.Rounding.None);
+		base.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(tooltipDescription, failureInfos, Gui.Rounding.None);
 	}
 	private void OnCancelReclaimConfirmation(object sender, MessageBoxResultEventArgs e)
 	{
