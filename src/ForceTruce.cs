@@ -165,46 +165,46 @@ public class ForceTruce : ISerializable
 	/// </summary>
 	private void ClientAccept()
 	{
-		foreach (WarEmpire warEmpire in this.WarInstance.AttackerGroup)
+		foreach (WarEmpire attackerWarEmpire in this.WarInstance.AttackerGroup)
 		{
-			DepartmentOfForeignAffairs agency = warEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			foreach (WarEmpire warEmpire2 in this.WarInstance.DefenderGroup)
+			DepartmentOfForeignAffairs attackerForeignAffairs = attackerWarEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(attackerForeignAffairs);
+			foreach (WarEmpire defenderWarEmpire in this.WarInstance.DefenderGroup)
 			{
-				DepartmentOfForeignAffairs agency2 = warEmpire2.Empire.GetAgency<DepartmentOfForeignAffairs>();
-				Game.AssertNotNull(agency2);
-				agency.SetDiplomaticRelationState(warEmpire2.Empire, DiplomaticRelationState.Names.Major.Truce, false, null);
-				agency2.SetDiplomaticRelationState(warEmpire.Empire, DiplomaticRelationState.Names.Major.Truce, false, null);
+				DepartmentOfForeignAffairs defenderForeignAffairs = defenderWarEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+				Game.AssertNotNull(defenderForeignAffairs);
+				attackerForeignAffairs.SetDiplomaticRelationState(defenderWarEmpire.Empire, DiplomaticRelationState.Names.Major.Truce, false, null);
+				defenderForeignAffairs.SetDiplomaticRelationState(attackerWarEmpire.Empire, DiplomaticRelationState.Names.Major.Truce, false, null);
 			}
 		}
 		// On equal exhaust the defenders get the win.
-		WarGroup warGroup = null;
+		WarGroup winnerWarGroup = null;
 		if (this.WarInstance.AttackerGroup.WarExhaust > this.WarInstance.DefenderGroup.WarExhaust)
 		{
-			warGroup = this.WarInstance.AttackerGroup;
+			winnerWarGroup = this.WarInstance.AttackerGroup;
 		}
 		else
 		{
-			warGroup = this.WarInstance.DefenderGroup;
+			winnerWarGroup = this.WarInstance.DefenderGroup;
 		}
-		foreach (WarEmpire warEmpire3 in warGroup)
+		foreach (WarEmpire winnerWarEmpire in winnerWarGroup)
 		{
-			float propertyValue = warEmpire3.Empire.GetPropertyValue(SimulationProperties.Empire.WarsWon);
-			warEmpire3.Empire.SetPropertyBaseValue(SimulationProperties.Empire.WarsWon, propertyValue + 1f);
-			warEmpire3.Empire.Refresh(false);
+			float warsWon = winnerWarEmpire.Empire.GetPropertyValue(SimulationProperties.Empire.WarsWon);
+			winnerWarEmpire.Empire.SetPropertyBaseValue(SimulationProperties.Empire.WarsWon, warsWon + 1f);
+			winnerWarEmpire.Empire.Refresh(false);
 		}
-		IDiplomaticTributeService service = Services.GetService<IDiplomaticTributeService>();
-		Game.AssertNotNull(service);
-		Cyrotor.Unity.Game.IGameService service2 = Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		Game.AssertNotNull(service2);
+		IDiplomaticTributeService tributeService = Services.GetService<IDiplomaticTributeService>();
+		Game.AssertNotNull(tributeService);
+		Cyrotor.Unity.Game.IGameService gameService = Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		Game.AssertNotNull(gameService);
 		// DiplomaticTributes must be set before acceptance; a null array would throw here.
 		for (int i = 0; i < this.DiplomaticTributes.Length; i++)
 		{
-			this.DiplomaticTributes[i].LoadGame((Game)service2.Game);
-			service.StartNewDiplomaticTribute(this.DiplomaticTributes[i]);
+			this.DiplomaticTributes[i].LoadGame((Game)gameService.Game);
+			tributeService.StartNewDiplomaticTribute(this.DiplomaticTributes[i]);
 		}
-		IDiplomaticWarRepositoryService service3 = Services.GetService<IDiplomaticWarRepositoryService>();
-		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = (IDiplomaticWarRepositoryControl)service3;
+		IDiplomaticWarRepositoryService warRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
+		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = (IDiplomaticWarRepositoryControl)warRepositoryService;
 		// The war is removed before the state becomes Finished, so end-of-turn cleanup never sees
 		// this truce.
 		diplomaticWarRepositoryControl.DestroyWarInstance(this.WarInstance, true);
