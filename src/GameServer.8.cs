@@ -140,10 +140,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
 
-        Fleet entity;
+        Fleet attackerFleet;
         // Both the attacking fleet and the defending colonized system must exist before any battle
         // state is touched.
-        if (!service.TryGetValue<Fleet>(order.AttackerFleetGUID, out entity))
+        if (!service.TryGetValue<Fleet>(order.AttackerFleetGUID, out attackerFleet))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve game entity #{2}", new object[]
             {
@@ -154,8 +154,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
 
-        ColonizedStarSystem entity2;
-        if (!service.TryGetValue<ColonizedStarSystem>(order.DefenderColonizedStarSystemGUID, out entity2))
+        ColonizedStarSystem defenderSystem;
+        if (!service.TryGetValue<ColonizedStarSystem>(order.DefenderColonizedStarSystemGUID, out defenderSystem))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve game entity #{2}", new object[]
             {
@@ -170,27 +170,27 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // The replay empire is recorded only on the first pass, while HasBeenReplayed is false,
         // and only when the system's node has a rollback time bubble owned by the defender or the
         // attacker. Otherwise replayEmpire stays null and ReplayEmpireGUID is left as sent.
-        if (!order.HasBeenReplayed && entity2.Node.RollbackTimeBubble != null &&
-            (entity2.Node.RollbackTimeBubble.Empire == entity2.Empire || entity2.Node.RollbackTimeBubble.Empire == entity.Empire))
+        if (!order.HasBeenReplayed && defenderSystem.Node.RollbackTimeBubble != null &&
+            (defenderSystem.Node.RollbackTimeBubble.Empire == defenderSystem.Empire || defenderSystem.Node.RollbackTimeBubble.Empire == attackerFleet.Empire))
         {
             // The GUID is written into the order so every receiver builds the battle with the same
             // replay empire. The local reference is handed to the ServerGroundBattle constructor
             // below.
-            order.ReplayEmpireGUID = entity2.Node.RollbackTimeBubble.Empire.GUID;
-            replayEmpire = entity2.Node.RollbackTimeBubble.Empire;
+            order.ReplayEmpireGUID = defenderSystem.Node.RollbackTimeBubble.Empire.GUID;
+            replayEmpire = defenderSystem.Node.RollbackTimeBubble.Empire;
         }
 
-        IServerGroundBattleRepositoryService service2 = Services.GetService<IServerGroundBattleRepositoryService>();
-        Game.AssertNotNull(service2);
+        IServerGroundBattleRepositoryService groundBattleRepositoryService = Services.GetService<IServerGroundBattleRepositoryService>();
+        Game.AssertNotNull(groundBattleRepositoryService);
         // Only one ground battle may exist per star system, keyed by the defender system GUID. Any
         // existing battle rejects the order.
-        if (service2.GetServerGroundBattleBySystemGUID(order.DefenderColonizedStarSystemGUID) != null)
+        if (groundBattleRepositoryService.GetServerGroundBattleBySystemGUID(order.DefenderColonizedStarSystemGUID) != null)
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: A ground battle is already in progress at #{2}", new object[]
             {
                 base.GetType(),
 				order.GetType(),
-				entity2.LocalizedName
+				defenderSystem.LocalizedName
             });
             return false;
         }
@@ -198,9 +198,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // The battle is registered here, before the order runs, so a second CreateGroundBattle for
         // the same system fails the in-progress check above. Load runs before Register, so the
         // repository never holds a battle that has not been loaded.
-        ServerGroundBattle item = new ServerGroundBattle(order.GroundBattleGUID, entity, entity2, replayEmpire, order.AttackerStrategy, order.DefenderStrategy);
+        ServerGroundBattle item = new ServerGroundBattle(order.GroundBattleGUID, attackerFleet, defenderSystem, replayEmpire, order.AttackerStrategy, order.DefenderStrategy);
         item.Load();
-        service2.Register(item);
+        groundBattleRepositoryService.Register(item);
         return true;
     }
 
@@ -235,16 +235,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
 
-        IPositioningService service2 = Services.GetService<IPositioningService>();
-        Game.AssertNotNull(service2);
+        IPositioningService positioningService = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(positioningService);
 
-        GameNode gameNode = service2.GetGameNode(order.Position);
-        IHackingService service3 = Services.GetService<IHackingService>();
-        Game.AssertNotNull(service3);
+        GameNode gameNode = positioningService.GetGameNode(order.Position);
+        IHackingService hackingService = Services.GetService<IHackingService>();
+        Game.AssertNotNull(hackingService);
 
         // The node comes from the order position, which was checked above to be valid. Placement
         // rules are left to the hacking service.
-        if(!service3.CanBeaconBePlacedOnNode(empire, gameNode, null))
+        if(!hackingService.CanBeaconBePlacedOnNode(empire, gameNode, null))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: cannot place beacon on node!", new object[]
             {
@@ -254,18 +254,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
 
-        IGameEntityRepositoryService service4 = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service4);
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(entityRepositoryService);
 
-        IEndTurnService service5 = Services.GetService<IEndTurnService>();
-        Game.AssertNotNull(service5);
+        IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+        Game.AssertNotNull(endTurnService);
         // The creation turn, GUID and processing power are filled in on the server so every client
         // applies the same generated values.
-        order.CreationTurn = service5.Turn;
-        order.GUID = service4.GenerateGUID();
+        order.CreationTurn = endTurnService.Turn;
+        order.GUID = entityRepositoryService.GenerateGUID();
         // The allocation is computed for the empire after placement has been validated. Zero
         // passes the check below and only a negative value is rejected.
-        order.ProcessingPowerAllocation = service3.ComputeBeaconProcessingPowerAllocation(empire);
+        order.ProcessingPowerAllocation = hackingService.ComputeBeaconProcessingPowerAllocation(empire);
 
         if(order.ProcessingPowerAllocation < 0f)
         {
@@ -283,17 +283,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private bool CreateTeamPreprocessor(OrderCreateTeam order)
     {
-		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
-        IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
+		IAllianceRepositoryService allianceService = Services.GetService<IAllianceRepositoryService>();
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
-        if(!service.CanCreateAlliance)
+        if(!allianceService.CanCreateAlliance)
         {
             Game.LogError("Order preprocessor failed because the alliance could not be created.");
             return false;
         }
 
         // Exactly MaxEmpiresPerAlliance empires is allowed. Only a larger count fails.
-        if(order.EmpireIndices.Length > service.MaxEmpiresPerAlliance)
+        if(order.EmpireIndices.Length > allianceService.MaxEmpiresPerAlliance)
         {
             Game.LogError("Order preprocessor failed because the number of empires overcomes the alliance max size.");
             return false;
@@ -301,7 +301,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
         // The GUID is generated here so all clients share it. An invalid GUID stops the order
         // before any name is reserved.
-        GameEntityGUID gameEntityGUID = service2.GenerateGUID();
+        GameEntityGUID gameEntityGUID = entityRepositoryService.GenerateGUID();
         if(!gameEntityGUID.IsValid)
         {
             Game.LogError("Order preprocessor failed because it could not generate a valid GUID.");
@@ -311,7 +311,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         order.GUID = gameEntityGUID;
         // The alliance GUI element name is also chosen on the server and copied into the order. A
         // null or empty name rejects the order, after the GUID has already been written to it.
-        StaticString allianceGuiElement = service.GetAllianceGuiElement();
+        StaticString allianceGuiElement = allianceService.GetAllianceGuiElement();
         if(StaticString.IsNullOrEmpty(allianceGuiElement))
         {
             LogError("Could not generate a name for alliance.");
