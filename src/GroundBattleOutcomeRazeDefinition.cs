@@ -135,32 +135,32 @@ public class GroundBattleOutcomeRazeDefinition : GroundBattleOutcomeDefinition
 
 	public override string GetDescription(GroundBattle groundBattle)
 	{
-		string text = Gui.GetLocalizedDescription(this.Name);
+		string outcomeDescription = Gui.GetLocalizedDescription(this.Name);
 		string formattedLosses = this.GetFormattedLosses(groundBattle);
 		if (!string.IsNullOrEmpty(formattedLosses))
 		{
-			text = text + "\n" + formattedLosses;
+			outcomeDescription = outcomeDescription + "\n" + formattedLosses;
 		}
 		string formattedOwnershipLoss = this.GetFormattedOwnershipLoss(groundBattle);
 		if (!string.IsNullOrEmpty(formattedOwnershipLoss))
 		{
-			text = text + "\n" + formattedOwnershipLoss;
+			outcomeDescription = outcomeDescription + "\n" + formattedOwnershipLoss;
 		}
 		string formattedTemporaryEffect = this.GetFormattedTemporaryEffect(groundBattle);
 		if (!string.IsNullOrEmpty(formattedTemporaryEffect))
 		{
-			text = text + "\n" + formattedTemporaryEffect;
+			outcomeDescription = outcomeDescription + "\n" + formattedTemporaryEffect;
 		}
 		string formattedMovementLoss = this.GetFormattedMovementLoss(groundBattle);
 		if (!string.IsNullOrEmpty(formattedMovementLoss))
 		{
-			text = text + "\n" + formattedMovementLoss;
+			outcomeDescription = outcomeDescription + "\n" + formattedMovementLoss;
 		}
 		Empire defenderEmpire = groundBattle.DefenderEmpire;
 		if (defenderEmpire is MinorEmpire)
 		{
-			text = text + "\n" + Gui.Localize(GroundBattleOutcomeRazeDefinition.MinorRazeEffectsDescription);
+			outcomeDescription = outcomeDescription + "\n" + Gui.Localize(GroundBattleOutcomeRazeDefinition.MinorRazeEffectsDescription);
 		}
-		return text;
+		return outcomeDescription;
 	}
 }
