@@ -114,8 +114,8 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 		this.VictoryTypeLabel.AgeTransform.AgeTooltip.Content = Gui.GetLocalizedDescription(victory.Name);
 		// The difficulty name is inserted into the key, so each difficulty needs its own localized
 		// title entry.
-		string text = string.Format(VictoryScreenScoresPanel.GameDifficultyLocKey, difficulty);
-		this.DifficultyLabel.Text = Gui.Localize(text);
+		string difficultyTitleKey = string.Format(VictoryScreenScoresPanel.GameDifficultyLocKey, difficulty);
+		this.DifficultyLabel.Text = Gui.Localize(difficultyTitleKey);
 	}
 
 	private void BindEmpires()
