@@ -159,9 +159,9 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 			float totalUpkeep = 0f;
 			// The sum ranges over every entry in UpkeepValues, so a subclass that adds entries
 			// changes it.
-			foreach (KeyValuePair<StaticString, float> current in this.UpkeepValues)
+			foreach (KeyValuePair<StaticString, float> upkeepEntry in this.UpkeepValues)
 			{
-				totalUpkeep += current.Value;
+				totalUpkeep += upkeepEntry.Value;
 			}
 			return totalUpkeep;
 		}
@@ -175,17 +175,17 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 			// descriptors is read.
 			Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
 			StaticString systemMoneyUpkeep = SimulationProperties.StarSystem.SystemMoneyUpkeep;
-			foreach (SimulationDescriptor current in this.Constructible.GetDescriptors())
+			foreach (SimulationDescriptor constructibleDescriptor in this.Constructible.GetDescriptors())
 			{
-				if (current.Type == GuiConstructibleElement.ReadOnlyUpkeepDescriptorType)
+				if (constructibleDescriptor.Type == GuiConstructibleElement.ReadOnlyUpkeepDescriptorType)
 				{
-					for (int i = 0; i < current.SimulationPropertyDescriptors.Length; i++)
+					for (int i = 0; i < constructibleDescriptor.SimulationPropertyDescriptors.Length; i++)
 					{
-						if (systemMoneyUpkeep.CompareHandleTo(current.SimulationPropertyDescriptors[i].NameHandle) == 0)
+						if (systemMoneyUpkeep.CompareHandleTo(constructibleDescriptor.SimulationPropertyDescriptors[i].NameHandle) == 0)
 						{
 							// Add throws if a second upkeep descriptor also carries money upkeep,
 							// since the key is already present.
-							dictionary.Add(systemMoneyUpkeep, current.SimulationPropertyDescriptors[i].BaseValue);
+							dictionary.Add(systemMoneyUpkeep, constructibleDescriptor.SimulationPropertyDescriptors[i].BaseValue);
 							break;
 						}
 					}
@@ -209,9 +209,9 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 			if (populationEventDefinitions != null)
 			{
 				float highestPower = 0f;
-				foreach (PopulationEventDefinition current in populationEventDefinitions)
+				foreach (PopulationEventDefinition populationEventDefinition in populationEventDefinitions)
 				{
-					PopulationPoliticalEventDefinition populationPoliticalEventDefinition = current as PopulationPoliticalEventDefinition;
+					PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
 					if (populationPoliticalEventDefinition != null)
 					{
 						if (populationPoliticalEventDefinition.Power > highestPower)
