@@ -862,12 +862,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             {
                 IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
                 Game.AssertNotNull(service);
-                foreach (ColonizedStarSystem current in service.GetValues(this.TargetNode.NodePosition))
+                foreach (ColonizedStarSystem systemAtTarget in service.GetValues(this.TargetNode.NodePosition))
                 {
-                    if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
+                    if (systemAtTarget.State == StarSystemState.Ghost && systemAtTarget.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
                     {
-                        current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
-                        this.revealedSystemGUIDs.Add(current.GUID);
+                        systemAtTarget.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
+                        this.revealedSystemGUIDs.Add(systemAtTarget.GUID);
                     }
                 }
             }
@@ -1194,40 +1194,40 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             while (enumerator.MoveNext())
             {
-                HackingOperationOutcomeDefinition current = enumerator.Current;
-                if (current.Hidden)
+                HackingOperationOutcomeDefinition outcomeDefinition = enumerator.Current;
+                if (outcomeDefinition.Hidden)
                 {
                     continue;
                 }
 
-                if (current.Name == this.SelectedOutcomeDefinitionName)
+                if (outcomeDefinition.Name == this.SelectedOutcomeDefinitionName)
                 {
                     continue;
                 }
 
-                if (current.Priority <= bestPriority)
+                if (outcomeDefinition.Priority <= bestPriority)
                 {
                     continue;
                 }
 
-                if (!current.IsValid(this, null, null))
+                if (!outcomeDefinition.IsValid(this, null, null))
                 {
                     continue;
                 }
 
                 // Parameterised outcomes prefer the stored parameter, else the first valid one;
                 // they are skipped if none exists.
-                if (current.MayUseParameter)
+                if (outcomeDefinition.MayUseParameter)
                 {
                     list.Clear();
-                    current.FillAvailableParameters(this.Start.Empire, colonyOrTarget, list);
-                    if (list.Contains(this.SelectedOutcomeParameter) && current.IsValid(this, this.SelectedOutcomeParameter, null))
+                    outcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, list);
+                    if (list.Contains(this.SelectedOutcomeParameter) && outcomeDefinition.IsValid(this, this.SelectedOutcomeParameter, null))
                     {
                         parameter = this.SelectedOutcomeParameter;
                     }
                     else if (list.Count > 0)
                     {
-                        parameter = current.GetFirstValidParameter(this, list);
+                        parameter = outcomeDefinition.GetFirstValidParameter(this, list);
                         if (StaticString.IsNullOrEmpty(parameter))
                         {
                             continue;
@@ -1243,8 +1243,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     parameter = StaticString.Empty;
                 }
 
-                outcomeName = current.Name;
-                bestPriority = current.Priority;
+                outcomeName = outcomeDefinition.Name;
+                bestPriority = outcomeDefinition.Priority;
             }
         }
     }
@@ -1266,12 +1266,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             while (enumerator.MoveNext())
             {
-                HackingOperationOutcomeDefinition current = enumerator.Current;
-                if (!current.Hidden)
+                HackingOperationOutcomeDefinition outcomeDefinition = enumerator.Current;
+                if (!outcomeDefinition.Hidden)
                 {
-                    if (current.IsValid(this, null, null))
+                    if (outcomeDefinition.IsValid(this, null, null))
                     {
-                        list.Add((string)current.Name);
+                        list.Add((string)outcomeDefinition.Name);
                     }
                 }
             }
@@ -1350,12 +1350,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             while (enumerator.MoveNext())
             {
-                HackingOperationOutcomeDefinition current = enumerator.Current;
-                if (current is T)
+                HackingOperationOutcomeDefinition outcomeDefinition = enumerator.Current;
+                if (outcomeDefinition is T)
                 {
-                    if (current.IsValid(this, null, null))
+                    if (outcomeDefinition.IsValid(this, null, null))
                     {
-                        return (T)((object)current);
+                        return (T)((object)outcomeDefinition);
                     }
                 }
             }
@@ -1803,12 +1803,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
             Game.AssertNotNull(service);
-            foreach (ColonizedStarSystem current in service.GetValues(this.TargetNode.NodePosition))
+            foreach (ColonizedStarSystem systemAtTarget in service.GetValues(this.TargetNode.NodePosition))
             {
-                if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
+                if (systemAtTarget.State == StarSystemState.Ghost && systemAtTarget.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
                 {
-                    current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
-                    this.revealedSystemGUIDs.Add(current.GUID);
+                    systemAtTarget.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
+                    this.revealedSystemGUIDs.Add(systemAtTarget.GUID);
                 }
             }
         }
