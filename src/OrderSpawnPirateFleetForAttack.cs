@@ -68,10 +68,10 @@ public class OrderSpawnPirateFleetForAttack : Cyrotor.Unity.Game.Orders.Order
 			writer.Write(this.ShipAmountsByName.Count);
 			// Entries are written in dictionary enumeration order, and receivers rebuild them by
 			// key, so that order does not matter.
-			foreach (KeyValuePair<StaticString, int> current in this.ShipAmountsByName)
+			foreach (KeyValuePair<StaticString, int> shipAmount in this.ShipAmountsByName)
 			{
-				writer.Write((string)current.Key);
-				writer.Write(current.Value);
+				writer.Write((string)shipAmount.Key);
+				writer.Write(shipAmount.Value);
 			}
 			writer.Write((ulong)this.FleetGUID);
 			writer.Write((ulong)this.MissionGUID);
