@@ -98,16 +98,16 @@ public class ScanGalaxyCursor : GalaxyCursor
         if (firstHoveredCursorTarget != null)
         {
             NodePosition nodePosition = firstHoveredCursorTarget.GalaxyStarSystem.Node.NodePosition;
-            foreach (HackingOperation current in this.hackingService.GetEmpireHackingOperations(Gui.PlayerEmpire))
+            foreach (HackingOperation hackingOperation in this.hackingService.GetEmpireHackingOperations(Gui.PlayerEmpire))
             {
-                if (current.PassesThrough(nodePosition))
+                if (hackingOperation.PassesThrough(nodePosition))
                 {
-                    NodeHackingOperationStep nodeHackingOperationStep = current.CurrentStep as NodeHackingOperationStep;
+                    NodeHackingOperationStep nodeHackingOperationStep = hackingOperation.CurrentStep as NodeHackingOperationStep;
                     if (nodeHackingOperationStep != null && nodeHackingOperationStep.Position == nodePosition)
                     {
                         // A zero or negative multiplier falls back to 1 so the divisions below
                         // never divide by zero.
-                        float speedMultiplier = nodeHackingOperationStep.GetSpeedMultiplier(current.Start.Empire);
+                        float speedMultiplier = nodeHackingOperationStep.GetSpeedMultiplier(hackingOperation.Start.Empire);
                         if (speedMultiplier <= 0f)
                         {
                             speedMultiplier = 1f;
@@ -115,7 +115,7 @@ public class ScanGalaxyCursor : GalaxyCursor
                         float scaledStock = nodeHackingOperationStep.Stock / speedMultiplier;
                         // Both values are scaled by the same multiplier, so the percent is really
                         // Stock / RequiredProgress; e.g. 30 of 120 shows 25%.
-                        float scaledRequiredProgress = nodeHackingOperationStep.GetRequiredProgress(current.Start.Empire) / speedMultiplier;
+                        float scaledRequiredProgress = nodeHackingOperationStep.GetRequiredProgress(hackingOperation.Start.Empire) / speedMultiplier;
                         // Steps with no required progress are skipped, which also prevents a
                         // division by zero in the percentage.
                         if (scaledRequiredProgress > 0f)
@@ -125,11 +125,11 @@ public class ScanGalaxyCursor : GalaxyCursor
                                 progressDescription += "\n";
                             }
                             // Turn counts above 999 are shown as infinite.
-                            int remainingTurns = nodeHackingOperationStep.GetRemainingTurns(current.Start.Empire, current.NetProgressProperty);
-                            progressDescription += Gui.Localize(current.IsTraceOperation ? "%ScanGalaxyCursorTraceProgressOnNodeDescription" : "%ScanGalaxyCursorHackProgressOnNodeDescription", new object[]
+                            int remainingTurns = nodeHackingOperationStep.GetRemainingTurns(hackingOperation.Start.Empire, hackingOperation.NetProgressProperty);
+                            progressDescription += Gui.Localize(hackingOperation.IsTraceOperation ? "%ScanGalaxyCursorTraceProgressOnNodeDescription" : "%ScanGalaxyCursorHackProgressOnNodeDescription", new object[]
                             {
-                                current.Start.LocalizedName,
-                                current.Target.LocalizedName,
+                                hackingOperation.Start.LocalizedName,
+                                hackingOperation.Target.LocalizedName,
                                 firstHoveredCursorTarget.GalaxyStarSystem.StarSystemNode.LocalizedName,
                                 Gui.HighlightText(Mathf.Floor(scaledStock / scaledRequiredProgress * 100f).ToString(0, false, false) + "%"),
                                 (remainingTurns > 999) ? "[infinite]" : remainingTurns.ToString()
