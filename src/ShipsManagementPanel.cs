@@ -173,9 +173,9 @@ public class ShipsManagementPanel : GuiPanel
 	public List<Ship> GetSelectedShips(bool withHero = false)
 	{
 		List<Ship> list = new List<Ship>();
-		foreach (KeyValuePair<Garrison, List<Ship>> current in this.selectedShipsPerGarrison)
+		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			list.AddRange(current.Value);
+			list.AddRange(garrisonSelection.Value);
 		}
 		if (withHero && this.FleetHeroPanel != null && this.FleetHeroPanel.IsHeroShipSelected)
 		{
@@ -411,11 +411,11 @@ public class ShipsManagementPanel : GuiPanel
 			// Relies on AddSelectedGarrison having run for every garrison the handler lists; a
 			// garrison without an entry throws here.
 			List<Ship> list = this.selectedShipsPerGarrison[garrison];
-			foreach (ShipItem current in component.ShipTable.GetChildren<ShipItem>(true))
+			foreach (ShipItem panelShipItem in component.ShipTable.GetChildren<ShipItem>(true))
 			{
 				// Ships of other empires are shown but cannot be clicked or selected.
-				current.AgeTransform.Enable = (current.GuiShip != null && current.GuiShip.Empire == Gui.PlayerEmpire);
-				current.SelectionToggle.State = (current.GuiShip != null && current.GuiShip.Empire == Gui.PlayerEmpire && list.Contains(current.GuiShip.Ship));
+				panelShipItem.AgeTransform.Enable = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire);
+				panelShipItem.SelectionToggle.State = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire && list.Contains(panelShipItem.GuiShip.Ship));
 			}
 		}
 	}
@@ -423,10 +423,10 @@ public class ShipsManagementPanel : GuiPanel
 	private void UnbindGarrisonPanels()
 	{
 		List<GarrisonPanel> children = this.GarrisonPanelsTable.GetChildren<GarrisonPanel>(true);
-		foreach (GarrisonPanel current in children)
+		foreach (GarrisonPanel garrisonPanel in children)
 		{
-			current.Unbind();
-			current.Hide(true);
+			garrisonPanel.Unbind();
+			garrisonPanel.Hide(true);
 		}
 	}
 
@@ -468,13 +468,13 @@ public class ShipsManagementPanel : GuiPanel
 		{
 			while (enumerator.MoveNext())
 			{
-				GarrisonPanel current = enumerator.Current;
+				GarrisonPanel garrisonPanel = enumerator.Current;
 				// Only the first panel bound to this garrison is unbound; Dirty is cleared so it
 				// is not refreshed while unbound.
-				if (current.GuiGarrison != null && current.GuiGarrison.Garrison == garrison)
+				if (garrisonPanel.GuiGarrison != null && garrisonPanel.GuiGarrison.Garrison == garrison)
 				{
-					current.Unbind();
-					current.Dirty = false;
+					garrisonPanel.Unbind();
+					garrisonPanel.Dirty = false;
 					break;
 				}
 			}
@@ -527,9 +527,9 @@ public class ShipsManagementPanel : GuiPanel
 
 	private void SelectShipRadioMode(Ship ship)
 	{
-		foreach (KeyValuePair<Garrison, List<Ship>> current in this.selectedShipsPerGarrison)
+		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			current.Value.Clear();
+			garrisonSelection.Value.Clear();
 		}
 		// A hero ship is tracked by FleetHeroPanel, not in selectedShipsPerGarrison, so radio mode
 		// clears all lists and adds nothing for it; for a normal ship the hero ship is deselected
@@ -653,10 +653,10 @@ public class ShipsManagementPanel : GuiPanel
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<Garrison, List<Ship>> current = enumerator.Current;
+				KeyValuePair<Garrison, List<Ship>> garrisonSelection = enumerator.Current;
 				// The create-fleet tutorial key is shown only while ships from a hangar are
 				// selected and the button is usable; otherwise it is removed.
-				if (current.Key is Hangar)
+				if (garrisonSelection.Key is Hangar)
 				{
 					hasHangarShipsSelected = true;
 					break;
@@ -697,9 +697,9 @@ public class ShipsManagementPanel : GuiPanel
 			scrapValue += DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, selectedShips[i]);
 		}
 		float totalManpower = 0f;
-		foreach (Ship current in selectedShips)
+		foreach (Ship selectedShip in selectedShips)
 		{
-			totalManpower += current.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+			totalManpower += selectedShip.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
 		}
 		// Each ship must pass CanScrapShip; the first failure disables the button and shows its
 		// reason, with the total scrap value and manpower as format arguments.
@@ -769,11 +769,11 @@ public class ShipsManagementPanel : GuiPanel
 			bool isInRange = !this.lastClickedShipGUID.IsValid;
 			// Walks ships in dictionary order across all selected garrisons, so a range can span
 			// several fleets; every ship outside the range is deselected.
-			foreach (Garrison current in this.selectedShipsPerGarrison.Keys)
+			foreach (Garrison selectedGarrison in this.selectedShipsPerGarrison.Keys)
 			{
-				for (int i = 0; i < current.Ships.Count; i++)
+				for (int i = 0; i < selectedGarrison.Ships.Count; i++)
 				{
-					Ship ship = current.Ships[i];
+					Ship ship = selectedGarrison.Ships[i];
 					bool openedRangeHere = false;
 					// Opening the range: whichever of the last-clicked ship or the clicked ship
 					// comes first starts it, so dragging up or down both work.
