@@ -360,9 +360,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		this.researchStatusSidePanel = null;
 		this.researchKeySidePanel = null;
 		this.technologyRelatedSidePanels = null;
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem quadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			current.Unbind();
+			quadrantItem.Unbind();
 		}
 		this.quadrantsByName = null;
 		this.GuiTechnologiesQueue = null;
@@ -642,9 +642,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 
 	private void UnbindTechnologyLinks()
 	{
-		foreach (TechnologyLinkItem2 current in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(true))
+		foreach (TechnologyLinkItem2 linkItem in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(true))
 		{
-			current.Unbind();
+			linkItem.Unbind();
 		}
 	}
 
