@@ -932,8 +932,8 @@ public class DepartmentOfTheTreasury : Agency
             }
             else
             {
-                agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var value);
-                if ((double)value <= 0.0)
+                agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var netResourceValue);
+                if ((double)netResourceValue <= 0.0)
                 {
                     turnCount = int.MaxValue;
                     if (surplusStock != null)
@@ -943,10 +943,10 @@ public class DepartmentOfTheTreasury : Agency
                 }
                 else
                 {
-                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / value) : int.MaxValue);
+                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / netResourceValue) : int.MaxValue);
                     if (surplusStock != null)
                     {
-                        float producedAmount = (float)turnCount * value;
+                        float producedAmount = (float)turnCount * netResourceValue;
                         int surplusAmount = (int)Math.Floor(producedAmount - missingAmount);
                         surplusStock.Stock = Mathf.Max(0, surplusAmount);
                     }
@@ -1048,14 +1048,14 @@ public class DepartmentOfTheTreasury : Agency
             }
             else
             {
-                agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var value);
-                if ((double)value <= 0.0)
+                agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var netResourceValue);
+                if ((double)netResourceValue <= 0.0)
                 {
                     turnCount = int.MaxValue;
                 }
                 else
                 {
-                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / value) : int.MaxValue);
+                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / netResourceValue) : int.MaxValue);
                 }
             }
 
@@ -1131,14 +1131,14 @@ public class DepartmentOfTheTreasury : Agency
             }
             else
             {
-                agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var value);
-                if ((double)value <= 0.0)
+                agency.TryGetNetResourceValue(context.StockLocationSimulationObject, cost.ResourceName, out var netResourceValue);
+                if ((double)netResourceValue <= 0.0)
                 {
                     turnCount = int.MaxValue;
                 }
                 else
                 {
-                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / value) : int.MaxValue);
+                    turnCount = ((!float.IsPositiveInfinity(missingAmount)) ? Mathf.CeilToInt(missingAmount / netResourceValue) : int.MaxValue);
                 }
             }
 
@@ -1391,16 +1391,16 @@ public class DepartmentOfTheTreasury : Agency
         Game.AssertNotNull(service);
         for (int i = 0; i < order.MiningProbeGUIDs.Length; i++)
         {
-            if (!gameEntityRepository.Target.TryGetValue<MiningProbe>(order.MiningProbeGUIDs[i], out var value))
+            if (!gameEntityRepository.Target.TryGetValue<MiningProbe>(order.MiningProbeGUIDs[i], out var attackedProbe))
             {
                 Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", empire, order.GetType(), order.MiningProbeGUIDs);
                 yield break;
             }
 
-            service.Notify(new EventProbeDestroyed(value.Empire, empire, value));
-            DepartmentOfTheTreasury agency = value.Empire.GetAgency<DepartmentOfTheTreasury>();
+            service.Notify(new EventProbeDestroyed(attackedProbe.Empire, empire, attackedProbe));
+            DepartmentOfTheTreasury agency = attackedProbe.Empire.GetAgency<DepartmentOfTheTreasury>();
             Game.AssertNotNull(agency);
-            agency.DestroyMiningProbe(value);
+            agency.DestroyMiningProbe(attackedProbe);
         }
 
         foreach (KeyValuePair<StaticString, float> gain in order.Gains)
