@@ -54,7 +54,7 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 						Fleet hostileFleet = garrison as Fleet;
 						bool isVisibleEnough = true;
 						// Hostile fleets below visibility level 2 for the player are left out;
-						// non-friendlyFleet hostile garrisons have no such check.
+						// non-fleet hostile garrisons have no such check.
 						if (hostileFleet != null && (int)hostileFleet.Visibility[Gui.PlayerEmpire as MajorEmpire] < 2)
 						{
 							isVisibleEnough = false;
