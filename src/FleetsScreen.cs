@@ -340,7 +340,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         ReadOnlyCollection<Fleet> dockedEntities = orbit.DockedEntities;
         foreach (Fleet dockedFleet in dockedEntities)
         {
-            // Selected fleets were already tried above, so they are skipped here so that no selectedFleet
+            // Selected fleets were already tried above, so they are skipped here so that no fleet
             // is tested twice.
             if (!garrisons.Contains(dockedFleet) && (dockedFleet.Empire == Gui.PlayerEmpire || Gui.GuiService.DebugFullControlEnabled) && FleetsScreen.IsFleetValidForEntityAction(dockedFleet, entityActionDefinition, orbit, FleetsScreen.nonDiscardedFleets))
             {
@@ -348,7 +348,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
                 return dockedFleet;
             }
         }
-        // No selectedFleet can run the action, but one failed for a non-discarding reason. It is still
+        // No fleet can run the action, but one failed for a non-discarding reason. It is still
         // returned, so the action can be shown with its failure rather than hidden.
         if (FleetsScreen.nonDiscardedFleets.Count > 0)
         {
