@@ -320,7 +320,7 @@ public class ShipsManagementPanel : GuiPanel
 					shipCount,
 					leaderAndFaction
 				});
-				// The tooltip gets the raw contentFormatKey, left for the tooltip to localize.
+				// The tooltip gets the raw key, left for the tooltip to localize.
 				this.OtherEmpireBanner.AgeTooltip.Content = descriptionKey;
 			}
 		}
