@@ -1142,17 +1142,17 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
         yield return base.Load();
         FleetsScreen.FleetsScreenGuiElement = (Gui.GetGuiElement("FleetsScreenGuiElement") as FleetsScreenGuiElement);
         Gui.AssertNotNull(FleetsScreen.FleetsScreenGuiElement);
-        List<EntityActionDefinition> list = new List<EntityActionDefinition>();
+        List<EntityActionDefinition> idleFleetActionDefinitions = new List<EntityActionDefinition>();
         for (int i = 0; i < FleetsScreen.FleetsScreenGuiElement.FleetActionButtons.Length; i++)
         {
             EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(FleetsScreen.FleetsScreenGuiElement.FleetActionButtons[i].ActionDefinitionName);
             Gui.AssertNotNull(entityActionDefinition);
             if (entityActionDefinition.ConsiderForIdleFleets)
             {
-                list.Add(entityActionDefinition);
+                idleFleetActionDefinitions.Add(entityActionDefinition);
             }
         }
-        FleetsScreen.IdleFleetActionDefinitions = list.ToArray();
+        FleetsScreen.IdleFleetActionDefinitions = idleFleetActionDefinitions.ToArray();
         FleetsScreen.AttackFleetActionDefinition = EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
         this.Garrisons = new List<Garrison>();
         this.SelectedGarrisons = new List<Garrison>();
