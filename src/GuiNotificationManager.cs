@@ -181,13 +181,13 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		{
 			for (int i = 0; i < guiNotificationsByEmpireIndex.Length; i++)
 			{
-				List<GuiNotification> list = guiNotificationsByEmpireIndex[i];
-				for (int j = 0; j < list.Count; j++)
+				List<GuiNotification> empireNotifications = guiNotificationsByEmpireIndex[i];
+				for (int j = 0; j < empireNotifications.Count; j++)
 				{
-					list[j].Unload();
-					list[j].Unbind();
+					empireNotifications[j].Unload();
+					empireNotifications[j].Unbind();
 				}
-				list.Clear();
+				empireNotifications.Clear();
 			}
 			guiNotificationsByEmpireIndex = null;
 		}
@@ -196,13 +196,13 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		{
 			for (int i = 0; i < scanGuiNotificationsByEmpireIndex.Length; i++)
 			{
-				List<GuiNotification> list = scanGuiNotificationsByEmpireIndex[i];
-				for (int j = 0; j < list.Count; j++)
+				List<GuiNotification> empireScanNotifications = scanGuiNotificationsByEmpireIndex[i];
+				for (int j = 0; j < empireScanNotifications.Count; j++)
 				{
-					list[j].Unload();
-					list[j].Unbind();
+					empireScanNotifications[j].Unload();
+					empireScanNotifications[j].Unbind();
 				}
-				list.Clear();
+				empireScanNotifications.Clear();
 			}
 			scanGuiNotificationsByEmpireIndex = null;
 		}
@@ -264,17 +264,17 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 			}
 			else
 			{
-				List<GuiNotification> list = guiNotificationsByEmpireIndex[game.Empires[i].Index];
+				List<GuiNotification> empireNotifications = guiNotificationsByEmpireIndex[game.Empires[i].Index];
 				// Notifications that fail to load are unbound and removed. Iterating backwards
 				// keeps RemoveAt from shifting entries not yet visited.
-				for (int j = list.Count - 1; j >= 0; j--)
+				for (int j = empireNotifications.Count - 1; j >= 0; j--)
 				{
-					GuiNotification guiNotification = list[j];
+					GuiNotification guiNotification = empireNotifications[j];
 					if (!guiNotification.Load())
 					{
 						guiNotification.Unload();
 						guiNotification.Unbind();
-						list.RemoveAt(j);
+						empireNotifications.RemoveAt(j);
 					}
 				}
 			}
@@ -287,15 +287,15 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 			}
 			else
 			{
-				List<GuiNotification> list = scanGuiNotificationsByEmpireIndex[game.Empires[i].Index];
-				for (int j = list.Count - 1; j >= 0; j--)
+				List<GuiNotification> empireScanNotifications = scanGuiNotificationsByEmpireIndex[game.Empires[i].Index];
+				for (int j = empireScanNotifications.Count - 1; j >= 0; j--)
 				{
-					GuiNotification guiNotification = list[j];
+					GuiNotification guiNotification = empireScanNotifications[j];
 					if (!guiNotification.Load())
 					{
 						guiNotification.Unload();
 						guiNotification.Unbind();
-						list.RemoveAt(j);
+						empireScanNotifications.RemoveAt(j);
 					}
 				}
 			}
@@ -309,15 +309,15 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		// types tied to the operation stay in place.
 		Gui.Assert(hackingOperation.EmpireIndex < scanGuiNotificationsByEmpireIndex.Length);
 
-		List<GuiNotification> list = scanGuiNotificationsByEmpireIndex[hackingOperation.EmpireIndex];
+		List<GuiNotification> empireScanNotifications = scanGuiNotificationsByEmpireIndex[hackingOperation.EmpireIndex];
 
-		if (list == null || list.Count == 0)
+		if (empireScanNotifications == null || empireScanNotifications.Count == 0)
 			return;
 
 		// Iterating backwards because dismissing removes from this list.
-		for (int i = list.Count - 1; i >= 0; i--)
+		for (int i = empireScanNotifications.Count - 1; i >= 0; i--)
 		{
-			if (list[i] is NotificationHackingStatusChanged guiNotification)
+			if (empireScanNotifications[i] is NotificationHackingStatusChanged guiNotification)
 			{
 				if (guiNotification.HackingOperationGUID == hackingOperation.GUID)
 				{
@@ -461,8 +461,8 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		// event, and possibly the next popup, happen only when it came from the player's list.
 		for (int i = 0; i < guiNotificationsByEmpireIndex.Length; i++)
 		{
-			List<GuiNotification> list = guiNotificationsByEmpireIndex[i];
-			if (list.Remove(guiNotification))
+			List<GuiNotification> empireNotifications = guiNotificationsByEmpireIndex[i];
+			if (empireNotifications.Remove(guiNotification))
 			{
 				guiNotification.Unload();
 				guiNotification.Unbind();
@@ -481,8 +481,8 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		// next-unread popup follows here, because popups only come from the main list.
 		for (int i = 0; i < scanGuiNotificationsByEmpireIndex.Length; i++)
 		{
-			List<GuiNotification> list = scanGuiNotificationsByEmpireIndex[i];
-			if (list.Remove(guiNotification))
+			List<GuiNotification> empireScanNotifications = scanGuiNotificationsByEmpireIndex[i];
+			if (empireScanNotifications.Remove(guiNotification))
 			{
 				guiNotification.Unload();
 				guiNotification.Unbind();
@@ -1024,26 +1024,26 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 			// non-dismissible one stays, and its counter keeps falling below zero.
 			for (int i = 0; i < this.guiNotificationsByEmpireIndex.Length; i++)
 			{
-				List<GuiNotification> list = this.guiNotificationsByEmpireIndex[i];
-				for (int j = list.Count - 1; j >= 0; j--)
+				List<GuiNotification> empireNotifications = this.guiNotificationsByEmpireIndex[i];
+				for (int j = empireNotifications.Count - 1; j >= 0; j--)
 				{
-					list[j].TurnsBeforeAutoDismiss--;
-					if (list[j].TurnsBeforeAutoDismiss <= 0)
+					empireNotifications[j].TurnsBeforeAutoDismiss--;
+					if (empireNotifications[j].TurnsBeforeAutoDismiss <= 0)
 					{
-						this.DismissGuiNotification(list[j]);
+						this.DismissGuiNotification(empireNotifications[j]);
 					}
 				}
 			}
 
 			for (int i = 0; i < this.scanGuiNotificationsByEmpireIndex.Length; i++)
 			{
-				List<GuiNotification> list = this.scanGuiNotificationsByEmpireIndex[i];
-				for (int j = list.Count - 1; j >= 0; j--)
+				List<GuiNotification> empireScanNotifications = this.scanGuiNotificationsByEmpireIndex[i];
+				for (int j = empireScanNotifications.Count - 1; j >= 0; j--)
 				{
-					list[j].TurnsBeforeAutoDismiss--;
-					if (list[j].TurnsBeforeAutoDismiss <= 0)
+					empireScanNotifications[j].TurnsBeforeAutoDismiss--;
+					if (empireScanNotifications[j].TurnsBeforeAutoDismiss <= 0)
 					{
-						this.DismissGuiNotification(list[j]);
+						this.DismissGuiNotification(empireScanNotifications[j]);
 					}
 				}
 			}
@@ -1058,10 +1058,10 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		{
 			return true;
 		}
-		List<GuiNotification> list = this.guiNotificationsByEmpireIndex[Gui.PlayerEmpire.Index];
-		for (int i = 0; i < list.Count; i++)
+		List<GuiNotification> playerNotifications = this.guiNotificationsByEmpireIndex[Gui.PlayerEmpire.Index];
+		for (int i = 0; i < playerNotifications.Count; i++)
 		{
-			GuiNotification guiNotification = list[i];
+			GuiNotification guiNotification = playerNotifications[i];
 			// A soft blocker holds the turn only while unread and only when end turn is not
 			// forced. A hard blocker holds the turn even when forced, for as long as it stays in
 			// the list.
