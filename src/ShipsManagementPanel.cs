@@ -172,16 +172,16 @@ public class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	public List<Ship> GetSelectedShips(bool withHero = false)
 	{
-		List<Ship> list = new List<Ship>();
+		List<Ship> allSelectedShips = new List<Ship>();
 		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			list.AddRange(garrisonSelection.Value);
+			allSelectedShips.AddRange(garrisonSelection.Value);
 		}
 		if (withHero && this.FleetHeroPanel != null && this.FleetHeroPanel.IsHeroShipSelected)
 		{
-			list.Add(this.FleetHeroPanel.HeroGuiShip.Ship);
+			allSelectedShips.Add(this.FleetHeroPanel.HeroGuiShip.Ship);
 		}
-		return list;
+		return allSelectedShips;
 	}
 
 	/// <summary>
@@ -410,12 +410,12 @@ public class ShipsManagementPanel : GuiPanel
 			component.Show();
 			// Relies on AddSelectedGarrison having run for every garrison the handler lists; a
 			// garrison without an entry throws here.
-			List<Ship> list = this.selectedShipsPerGarrison[garrison];
+			List<Ship> garrisonSelectedShips = this.selectedShipsPerGarrison[garrison];
 			foreach (ShipItem panelShipItem in component.ShipTable.GetChildren<ShipItem>(true))
 			{
 				// Ships of other empires are shown but cannot be clicked or selected.
 				panelShipItem.AgeTransform.Enable = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire);
-				panelShipItem.SelectionToggle.State = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire && list.Contains(panelShipItem.GuiShip.Ship));
+				panelShipItem.SelectionToggle.State = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire && garrisonSelectedShips.Contains(panelShipItem.GuiShip.Ship));
 			}
 		}
 	}
@@ -955,17 +955,17 @@ public class ShipsManagementPanel : GuiPanel
 			// are left out; nothing is sent if none remain.
 			List<Ship> selectedShips = this.GetSelectedShips(false);
 			FailureInfo failureInfo;
-			List<Ship> list = new List<Ship>();
+			List<Ship> scrappableShips = new List<Ship>();
 			for (int i = 0; i < selectedShips.Count; i++)
 			{
 				if (DepartmentOfDefense.CanScrapShip(selectedShips[i], out failureInfo))
 				{
-					list.Add(selectedShips[i]);
+					scrappableShips.Add(selectedShips[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (scrappableShips.Count > 0)
 			{
-				this.GuiGarrisonsHandler.ScrapShips(list);
+				this.GuiGarrisonsHandler.ScrapShips(scrappableShips);
 			}
 		}
 	}
@@ -977,17 +977,17 @@ public class ShipsManagementPanel : GuiPanel
 			// Same filtering as scrapping; CanScrapShip also gates selling.
 			List<Ship> selectedShips = this.GetSelectedShips(false);
 			FailureInfo failureInfo;
-			List<Ship> list = new List<Ship>();
+			List<Ship> sellableShips = new List<Ship>();
 			for (int i = 0; i < selectedShips.Count; i++)
 			{
 				if (DepartmentOfDefense.CanScrapShip(selectedShips[i], out failureInfo))
 				{
-					list.Add(selectedShips[i]);
+					sellableShips.Add(selectedShips[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (sellableShips.Count > 0)
 			{
-				this.GuiGarrisonsHandler.SellShips(list);
+				this.GuiGarrisonsHandler.SellShips(sellableShips);
 			}
 		}
 	}
