@@ -54,7 +54,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     }
 
     public List<GameNode> GetRootedNeighbours(GameNode node) {
-        List<GameNode> list = new List<GameNode>();
+        List<GameNode> rootedNeighbours = new List<GameNode>();
         float rootingIsolatedRadius = empire.RootingIsolatedRadius;
         List<GameNode> gameNodeList = new List<GameNode>();
         node.FillNeighbours(empire, ref gameNodeList);
@@ -63,9 +63,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // A root counts as a neighbour if it is linked on the graph or lies within the
             // isolated rooting radius. The node itself is excluded.
             if(spaceRoots.Node != node && (gameNodeList.Contains(spaceRoots.Node) || (double)node.GetDistance(spaceRoots.Node) <= (double)rootingIsolatedRadius))
-                list.Add(spaceRoots.Node);
+                rootedNeighbours.Add(spaceRoots.Node);
         }
-        return list;
+        return rootedNeighbours;
     }
 
     public bool IsNodeConnectedToRootNetwork(GameNode node) {
