@@ -391,20 +391,20 @@ public class DepartmentOfTheTreasury : Agency
 
     public static List<RetrofitCost> GetRetrofitCosts(Empire empire, List<Ship> ships)
     {
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        List<RetrofitCost> list = new List<RetrofitCost>();
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        List<RetrofitCost> combinedRetrofitCosts = new List<RetrofitCost>();
         for (int i = 0; i < ships.Count; i++)
         {
             Ship ship = ships[i];
-            ShipDesign latestShipDesignOfModel = agency.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
+            ShipDesign latestShipDesignOfModel = departmentOfDefense.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
             if (latestShipDesignOfModel != ship.ShipDesign)
             {
                 List<RetrofitCost> retrofitCosts = GetRetrofitCosts(empire, ship, latestShipDesignOfModel);
-                RetrofitCost.Combine(ref list, retrofitCosts);
+                RetrofitCost.Combine(ref combinedRetrofitCosts, retrofitCosts);
             }
         }
 
-        return list;
+        return combinedRetrofitCosts;
     }
 
     public static List<RetrofitCost> GetRetrofitCosts(Empire empire, Ship ship, ShipDesign newShipDesign)
@@ -436,14 +436,14 @@ public class DepartmentOfTheTreasury : Agency
         }
 
         convertedCosts[Resources.EmpireMoney] += GetRepairCost(empire, ship);
-        float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.RetrofitCostMultiplier);
-        List<RetrofitCost> list = new List<RetrofitCost>();
+        float retrofitCostMultiplier = empire.GetPropertyValue(SimulationProperties.Empire.RetrofitCostMultiplier);
+        List<RetrofitCost> multipliedRetrofitCosts = new List<RetrofitCost>();
         foreach (KeyValuePair<StaticString, float> item in convertedCosts)
         {
-            list.Add(new RetrofitCost(item.Key, item.Value * propertyValue));
+            multipliedRetrofitCosts.Add(new RetrofitCost(item.Key, item.Value * retrofitCostMultiplier));
         }
 
-        return list;
+        return multipliedRetrofitCosts;
     }
 
     public static float GetScrapValue(ICostResolutionContext context, Ship ship)
@@ -2038,9 +2038,9 @@ public class DepartmentOfTheTreasury : Agency
     {
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         Cyrotor.Unity.Game.Empire empire = service.ActivePlayerController.Empire;
-        List<StaticString> list = new List<StaticString>();
-        list.Add("Luxury1");
-        Recipe recipe = empire.GetAgency<DepartmentOfTheTreasury>().BuildRecipe(GameEntityGUID.Zero, list, 0);
+        List<StaticString> ingredientNames = new List<StaticString>();
+        ingredientNames.Add("Luxury1");
+        Recipe recipe = empire.GetAgency<DepartmentOfTheTreasury>().BuildRecipe(GameEntityGUID.Zero, ingredientNames, 0);
         if (recipe != null && recipe.Validity == RecipeValidityState.Valid)
         {
             OrderCreateRecipe order = new OrderCreateRecipe(empire.Index, recipe);
@@ -2057,12 +2057,12 @@ public class DepartmentOfTheTreasury : Agency
     {
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         Cyrotor.Unity.Game.Empire empire = service.ActivePlayerController.Empire;
-        List<StaticString> list = new List<StaticString>();
-        list.Add("Luxury1");
+        List<StaticString> ingredientNames = new List<StaticString>();
+        ingredientNames.Add("Luxury1");
         DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
         int slotIndex = 0;
         Recipe recipeBySlotIndex = agency.GetRecipeBySlotIndex(slotIndex);
-        Recipe recipe = agency.BuildRecipe(GameEntityGUID.Zero, list, slotIndex);
+        Recipe recipe = agency.BuildRecipe(GameEntityGUID.Zero, ingredientNames, slotIndex);
         if (recipe != null && (recipe.Validity == RecipeValidityState.Valid || recipe.Validity == RecipeValidityState.RecipeSlotTaken))
         {
             OrderUpdateRecipe order = new OrderUpdateRecipe(empire.Index, recipeBySlotIndex.GUID, recipe);
@@ -3093,19 +3093,19 @@ public class DepartmentOfTheTreasury : Agency
                 return true;
             }
 
-            List<StaticString> list = new List<StaticString>();
+            List<StaticString> bailiffResourceNames = new List<StaticString>();
             for (int i = 0; i < bailiffDefinitions.Length; i++)
             {
                 BailiffDefinition bailiffDefinition = bailiffDefinitions[i];
                 if (empire.GetPropertyValue(bailiffDefinition.PropertyName) < 0f && (!bailiffDefinition.CheckIfAnythingToSell || bailiffDefinition.HasAnythingToSell(empire)))
                 {
-                    list.Add(bailiffDefinition.ResourceName);
+                    bailiffResourceNames.Add(bailiffDefinition.ResourceName);
                 }
             }
 
-            if (list.Count > 0)
+            if (bailiffResourceNames.Count > 0)
             {
-                eventService.Target.Notify(new EventBailiffImminent(base.Empire, list));
+                eventService.Target.Notify(new EventBailiffImminent(base.Empire, bailiffResourceNames));
                 return false;
             }
         }
