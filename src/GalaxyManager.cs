@@ -192,8 +192,8 @@ public class GalaxyManager : GameAncillary, IGalaxyManagementService, IService
 		yield return base.LoadGame(game);
 		// Takes a snapshot of the node list when the game loads. ClientEndTurn and Update need
 		// LoadGame to have run first.
-		List<StarSystemNode> list = new List<StarSystemNode>(this.Game.Galaxy.StarSystemNodes);
-		starSystemNodes = list.ToArray();
+		List<StarSystemNode> starSystemNodeList = new List<StarSystemNode>(this.Game.Galaxy.StarSystemNodes);
+		starSystemNodes = starSystemNodeList.ToArray();
 	}
 
 	protected override void Releasing()
