@@ -70,17 +70,17 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 	{
 		get
 		{
-			List<StaticString> list = new List<StaticString>();
+			List<StaticString> gameplayTypeNames = new List<StaticString>();
 			for (int i = 0; i < this.TerraformationConstructible.Descriptors.Length; i++)
 			{
 				SimulationDescriptor simulationDescriptor = this.TerraformationConstructible.Descriptors[i];
 				if (simulationDescriptor.Type == GuiTerraformationConstructible.ReadOnlyPlanetGameplayType)
 				{
-					list.Add(simulationDescriptor.Name);
+					gameplayTypeNames.Add(simulationDescriptor.Name);
 				}
 			}
 
-			return list;
+			return gameplayTypeNames;
 		}
 	}
 
