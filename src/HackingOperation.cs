@@ -889,8 +889,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     // Operations waiting on the same node resolve in queue order. Only the head
                     // starts its timer; each later one waits on OnFinalized of the one just ahead
                     // of it.
-                    List<HackingOperation> list = (!this.IsTraceOperation) ? this.TargetNode.HackingOperationsWaitingForOutcome : this.TargetNode.TraceOperationsWaitingForOutcome;
-                    int queueIndex = list.IndexOf(this);
+                    List<HackingOperation> waitingOperations = (!this.IsTraceOperation) ? this.TargetNode.HackingOperationsWaitingForOutcome : this.TargetNode.TraceOperationsWaitingForOutcome;
+                    int queueIndex = waitingOperations.IndexOf(this);
                     Game.Assert(queueIndex != -1, "{0} has been improperly completed.", new object[]
                     {
                         this
@@ -901,7 +901,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     }
                     else
                     {
-                        this.hackingOperationDelayingOutcome = list[queueIndex - 1];
+                        this.hackingOperationDelayingOutcome = waitingOperations[queueIndex - 1];
                         // The operation ahead must still be live, or its OnFinalized would never
                         // fire and this one would wait forever.
                         Game.Assert(!this.hackingOperationDelayingOutcome.IsFinalized);
@@ -1160,7 +1160,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     /// </summary>
     public void GetSelectedOrBestValidOutcome(out StaticString outcomeName, out StaticString parameter)
     {
-        List<StaticString> list = new List<StaticString>();
+        List<StaticString> availableParameters = new List<StaticString>();
         IDatabase<HackingOperationOutcomeDefinition> database = Databases.GetDatabase<HackingOperationOutcomeDefinition>(false);
         Game.AssertNotNull(database);
         IHackingOperationTarget colonyOrTarget = this.GetColonyOrTarget();
@@ -1177,8 +1177,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
             if (hackingOperationOutcomeDefinition != null && hackingOperationOutcomeDefinition.MayUseParameter && hackingOperationOutcomeDefinition.IsValid(this, null, null))
             {
-                hackingOperationOutcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, list);
-                parameter = hackingOperationOutcomeDefinition.GetFirstValidParameter(this, list);
+                hackingOperationOutcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, availableParameters);
+                parameter = hackingOperationOutcomeDefinition.GetFirstValidParameter(this, availableParameters);
                 if (!StaticString.IsNullOrEmpty(parameter))
                 {
                     outcomeName = this.SelectedOutcomeDefinitionName;
@@ -1219,15 +1219,15 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 // they are skipped if none exists.
                 if (outcomeDefinition.MayUseParameter)
                 {
-                    list.Clear();
-                    outcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, list);
-                    if (list.Contains(this.SelectedOutcomeParameter) && outcomeDefinition.IsValid(this, this.SelectedOutcomeParameter, null))
+                    availableParameters.Clear();
+                    outcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, availableParameters);
+                    if (availableParameters.Contains(this.SelectedOutcomeParameter) && outcomeDefinition.IsValid(this, this.SelectedOutcomeParameter, null))
                     {
                         parameter = this.SelectedOutcomeParameter;
                     }
-                    else if (list.Count > 0)
+                    else if (availableParameters.Count > 0)
                     {
-                        parameter = outcomeDefinition.GetFirstValidParameter(this, list);
+                        parameter = outcomeDefinition.GetFirstValidParameter(this, availableParameters);
                         if (StaticString.IsNullOrEmpty(parameter))
                         {
                             continue;
@@ -1259,7 +1259,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             return null;
         }
 
-        List<string> list = new List<string>();
+        List<string> validOutcomeNames = new List<string>();
         IDatabase<HackingOperationOutcomeDefinition> database = Databases.GetDatabase<HackingOperationOutcomeDefinition>(false);
         Game.AssertNotNull(database);
         using (IEnumerator<HackingOperationOutcomeDefinition> enumerator = database.GetEnumerator())
@@ -1271,13 +1271,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 {
                     if (outcomeDefinition.IsValid(this, null, null))
                     {
-                        list.Add((string)outcomeDefinition.Name);
+                        validOutcomeNames.Add((string)outcomeDefinition.Name);
                     }
                 }
             }
         }
 
-        return list.ToArray();
+        return validOutcomeNames.ToArray();
     }
 
     public string[] GetPoliticsParameters()
@@ -1473,15 +1473,15 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // as BuildPath. The kept prefix is clamped to it so a shorter new path cannot keep
             // more old steps than it allows.
             int capacity = (newPositions.Length - 1) * 2;
-            List<HackingOperationStep> list = new List<HackingOperationStep>(capacity);
+            List<HackingOperationStep> newSteps = new List<HackingOperationStep>(capacity);
             for (int i = 0; i <= lastReachedNodeStepIndex && i < capacity; i++)
             {
-                list.Add(this.Steps[i]);
+                newSteps.Add(this.Steps[i]);
             }
 
             // Old steps beyond the kept prefix are released before being replaced; kept steps
             // retain their Stock and IsFinished state.
-            for (int j = list.Count; j < this.Steps.Length; j++)
+            for (int j = newSteps.Count; j < this.Steps.Length; j++)
             {
                 this.Steps[j].Release();
             }
@@ -1495,13 +1495,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             {
                 HackingOperationStep hackingOperationStep = new MoveHackingOperationStep(newPositions[k - 1], newPositions[k]);
                 hackingOperationStep.LoadGame(game);
-                list.Add(hackingOperationStep);
+                newSteps.Add(hackingOperationStep);
                 hackingOperationStep = new NodeHackingOperationStep(newPositions[k]);
                 hackingOperationStep.LoadGame(game);
-                list.Add(hackingOperationStep);
+                newSteps.Add(hackingOperationStep);
             }
 
-            this.Steps = list.ToArray();
+            this.Steps = newSteps.ToArray();
             this.ExtractNodePositionsFromSteps();
             // currentStepIndex is only moved forward here when the kept node step was already
             // finished; otherwise the operation keeps progressing on that node.
