@@ -170,15 +170,15 @@ public class ScanViewDiplomacyLabel : GuiPanel
 			Gui.LogWarning("This LabelMetaModifier doesn't target Alpha.");
 			return false;
 		}
-		List<StaticString> list = new List<StaticString>();
+		List<StaticString> layerDescriptorNames = new List<StaticString>();
 		for (int i = 0; i < metaModifier.LayerDescriptorNames.Count; i++)
 		{
 			if (metaModifier.TargetAlphas[i] > 0f)
 			{
-				list.Add(metaModifier.LayerDescriptorNames[i]);
+				layerDescriptorNames.Add(metaModifier.LayerDescriptorNames[i]);
 			}
 		}
-		return list.Contains(this.Parent.CurrentLayerDescriptor);
+		return layerDescriptorNames.Contains(this.Parent.CurrentLayerDescriptor);
 	}
 
 	public void OnLayerDescriptorChanged(StaticString targetLayerDescriptor)
