@@ -70,17 +70,17 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 	{
 		get
 		{
-			List<StaticString> list = new List<StaticString>();
+			List<StaticString> gameplayTypeNames = new List<StaticString>();
 			for (int i = 0; i < this.TerraformationConstructible.Descriptors.Length; i++)
 			{
 				SimulationDescriptor simulationDescriptor = this.TerraformationConstructible.Descriptors[i];
 				if (simulationDescriptor.Type == GuiTerraformationConstructible.ReadOnlyPlanetGameplayType)
 				{
-					list.Add(simulationDescriptor.Name);
+					gameplayTypeNames.Add(simulationDescriptor.Name);
 				}
 			}
 
-			return list;
+			return gameplayTypeNames;
 		}
 	}
 
@@ -108,8 +108,8 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 			this.GetReplacedDescriptors(context, this.replacedDescriptors);
 			for (int j = 0; j < this.replacedDescriptors.Count; j++)
 			{
-				SimulationDescriptor descriptor2 = this.replacedDescriptors[j];
-				netDelta -= this.GetValueFromDescriptor(descriptor2, simulationProperty);
+				SimulationDescriptor replacedDescriptor = this.replacedDescriptors[j];
+				netDelta -= this.GetValueFromDescriptor(replacedDescriptor, simulationProperty);
 			}
 
 			string value = Gui.FormatAmount(netDelta, true, true, true);

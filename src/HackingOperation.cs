@@ -528,18 +528,18 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             i += 2;
         }
 
-        float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.HackingWarpSpeed);
-        float propertyValue2 = empire.GetPropertyValue(SimulationProperties.Empire.HackingNonWarpSpeed);
+        float hackingWarpSpeed = empire.GetPropertyValue(SimulationProperties.Empire.HackingWarpSpeed);
+        float hackingNonWarpSpeed = empire.GetPropertyValue(SimulationProperties.Empire.HackingNonWarpSpeed);
         float warpSpeed = 0f;
         // The warp speed passed is the non-warp hacking speed, and only when the empire has
         // wormhole movement; otherwise it is 0.
         if (empire.BaseWormholeSpeed > 0f)
         {
-            warpSpeed = propertyValue2;
+            warpSpeed = hackingNonWarpSpeed;
         }
 
-        float propertyValue3 = empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingFreeMoveRange);
-        PathfindingData data = new PathfindingData(propertyValue, propertyValue2, warpSpeed, 0f, propertyValue3, empire.Index);
+        float maximumFreeMoveRange = empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingFreeMoveRange);
+        PathfindingData data = new PathfindingData(hackingWarpSpeed, hackingNonWarpSpeed, warpSpeed, 0f, maximumFreeMoveRange, empire.Index);
         PathfindingRequestSettings flags = new PathfindingRequestSettings(PathfindingFlags.Hacking, 0L);
         // Rejects nodes already in the kept prefix so the combined path has no loops.
         flags.ValidatePredicate = new PathfindingAStar.ValidatePredicate(this.PathfindingValidationPredicateForEdition);
@@ -632,13 +632,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
     public int[] GetStepNodeIndexes()
     {
-        int[] array = new int[this.Steps.Length];
-        for (int i = 0; i < array.Length; i++)
+        int[] stepNodeIndexes = new int[this.Steps.Length];
+        for (int i = 0; i < stepNodeIndexes.Length; i++)
         {
-            array[i] = this.Steps[i].Position.NodeIndex;
+            stepNodeIndexes[i] = this.Steps[i].Position.NodeIndex;
         }
 
-        return array;
+        return stepNodeIndexes;
     }
 
     /// <summary>
@@ -650,8 +650,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     {
         IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
-        IHackingOperationStart value;
-        if (!service.TryGetValue<IHackingOperationStart>(this.startGUID, out value))
+        IHackingOperationStart startEntity;
+        if (!service.TryGetValue<IHackingOperationStart>(this.startGUID, out startEntity))
         {
             Game.LogError("Could not retrieve entity (IHackingOperationStart) #{0}", new object[]
             {
@@ -659,8 +659,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             });
         }
 
-        IHackingOperationTarget value2;
-        if (!service.TryGetValue<IHackingOperationTarget>(this.targetGUID, out value2))
+        IHackingOperationTarget targetEntity;
+        if (!service.TryGetValue<IHackingOperationTarget>(this.targetGUID, out targetEntity))
         {
             Game.LogError("Could not retrieve entity (IHackingOperationTarget) #{0}", new object[]
             {
@@ -668,11 +668,11 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             });
         }
 
-        this.Start = value;
-        this.Target = value2;
-        // value can be null if lookup failed; this line would then throw, as the error above only
+        this.Start = startEntity;
+        this.Target = targetEntity;
+        // startEntity can be null if lookup failed; this line would then throw, as the error above only
         // logs.
-        this.EmpireIndex = value.Empire.Index;
+        this.EmpireIndex = startEntity.Empire.Index;
         this.startSystem = (this.Start as ColonizedStarSystem);
         if (this.startSystem != null)
         {
@@ -862,12 +862,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             {
                 IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
                 Game.AssertNotNull(service);
-                foreach (ColonizedStarSystem current in service.GetValues(this.TargetNode.NodePosition))
+                foreach (ColonizedStarSystem systemAtTarget in service.GetValues(this.TargetNode.NodePosition))
                 {
-                    if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
+                    if (systemAtTarget.State == StarSystemState.Ghost && systemAtTarget.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
                     {
-                        current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
-                        this.revealedSystemGUIDs.Add(current.GUID);
+                        systemAtTarget.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
+                        this.revealedSystemGUIDs.Add(systemAtTarget.GUID);
                     }
                 }
             }
@@ -879,9 +879,9 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 this.GetSelectedOrBestValidOutcome(out outcomeName, out parameter);
                 if (StaticString.IsNullOrEmpty(outcomeName))
                 {
-                    IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-                    Game.AssertNotNull(service2);
-                    service2.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
+                    IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+                    Game.AssertNotNull(eventService);
+                    eventService.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
                     this.HadNoOutcomesAtCompletion = true;
                 }
                 else
@@ -889,8 +889,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     // Operations waiting on the same node resolve in queue order. Only the head
                     // starts its timer; each later one waits on OnFinalized of the one just ahead
                     // of it.
-                    List<HackingOperation> list = (!this.IsTraceOperation) ? this.TargetNode.HackingOperationsWaitingForOutcome : this.TargetNode.TraceOperationsWaitingForOutcome;
-                    int queueIndex = list.IndexOf(this);
+                    List<HackingOperation> waitingOperations = (!this.IsTraceOperation) ? this.TargetNode.HackingOperationsWaitingForOutcome : this.TargetNode.TraceOperationsWaitingForOutcome;
+                    int queueIndex = waitingOperations.IndexOf(this);
                     Game.Assert(queueIndex != -1, "{0} has been improperly completed.", new object[]
                     {
                         this
@@ -901,7 +901,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     }
                     else
                     {
-                        this.hackingOperationDelayingOutcome = list[queueIndex - 1];
+                        this.hackingOperationDelayingOutcome = waitingOperations[queueIndex - 1];
                         // The operation ahead must still be live, or its OnFinalized would never
                         // fire and this one would wait forever.
                         Game.Assert(!this.hackingOperationDelayingOutcome.IsFinalized);
@@ -999,8 +999,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                 // extracted node list treats as the node being entered.
                 if (this.currentStepIndex < this.Steps.Length)
                 {
-                    HackingOperationStep hackingOperationStep2 = this.Steps[this.currentStepIndex];
-                    if (hackingOperationStep2 is NodeHackingOperationStep)
+                    HackingOperationStep nextStep = this.Steps[this.currentStepIndex];
+                    if (nextStep is NodeHackingOperationStep)
                     {
                         this.NotifyNodeReached(hackingOperationStep.Position);
                     }
@@ -1030,9 +1030,9 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // Trace success is reported to diplomacy even when no outcome is valid.
             if (this.IsTraceOperation)
             {
-                IContextualDiplomacyService service2 = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
-                Game.AssertNotNull(service2);
-                service2.NotifyTraceSuccessful(this);
+                IContextualDiplomacyService contextualDiplomacyService = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
+                Game.AssertNotNull(contextualDiplomacyService);
+                contextualDiplomacyService.NotifyTraceSuccessful(this);
             }
 
             // No valid outcome: HadNoOutcomesAtCompletion makes the next ClientBeginTurn cancel
@@ -1160,7 +1160,7 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
     /// </summary>
     public void GetSelectedOrBestValidOutcome(out StaticString outcomeName, out StaticString parameter)
     {
-        List<StaticString> list = new List<StaticString>();
+        List<StaticString> availableParameters = new List<StaticString>();
         IDatabase<HackingOperationOutcomeDefinition> database = Databases.GetDatabase<HackingOperationOutcomeDefinition>(false);
         Game.AssertNotNull(database);
         IHackingOperationTarget colonyOrTarget = this.GetColonyOrTarget();
@@ -1177,8 +1177,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
 
             if (hackingOperationOutcomeDefinition != null && hackingOperationOutcomeDefinition.MayUseParameter && hackingOperationOutcomeDefinition.IsValid(this, null, null))
             {
-                hackingOperationOutcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, list);
-                parameter = hackingOperationOutcomeDefinition.GetFirstValidParameter(this, list);
+                hackingOperationOutcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, availableParameters);
+                parameter = hackingOperationOutcomeDefinition.GetFirstValidParameter(this, availableParameters);
                 if (!StaticString.IsNullOrEmpty(parameter))
                 {
                     outcomeName = this.SelectedOutcomeDefinitionName;
@@ -1194,40 +1194,40 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             while (enumerator.MoveNext())
             {
-                HackingOperationOutcomeDefinition current = enumerator.Current;
-                if (current.Hidden)
+                HackingOperationOutcomeDefinition outcomeDefinition = enumerator.Current;
+                if (outcomeDefinition.Hidden)
                 {
                     continue;
                 }
 
-                if (current.Name == this.SelectedOutcomeDefinitionName)
+                if (outcomeDefinition.Name == this.SelectedOutcomeDefinitionName)
                 {
                     continue;
                 }
 
-                if (current.Priority <= bestPriority)
+                if (outcomeDefinition.Priority <= bestPriority)
                 {
                     continue;
                 }
 
-                if (!current.IsValid(this, null, null))
+                if (!outcomeDefinition.IsValid(this, null, null))
                 {
                     continue;
                 }
 
                 // Parameterised outcomes prefer the stored parameter, else the first valid one;
                 // they are skipped if none exists.
-                if (current.MayUseParameter)
+                if (outcomeDefinition.MayUseParameter)
                 {
-                    list.Clear();
-                    current.FillAvailableParameters(this.Start.Empire, colonyOrTarget, list);
-                    if (list.Contains(this.SelectedOutcomeParameter) && current.IsValid(this, this.SelectedOutcomeParameter, null))
+                    availableParameters.Clear();
+                    outcomeDefinition.FillAvailableParameters(this.Start.Empire, colonyOrTarget, availableParameters);
+                    if (availableParameters.Contains(this.SelectedOutcomeParameter) && outcomeDefinition.IsValid(this, this.SelectedOutcomeParameter, null))
                     {
                         parameter = this.SelectedOutcomeParameter;
                     }
-                    else if (list.Count > 0)
+                    else if (availableParameters.Count > 0)
                     {
-                        parameter = current.GetFirstValidParameter(this, list);
+                        parameter = outcomeDefinition.GetFirstValidParameter(this, availableParameters);
                         if (StaticString.IsNullOrEmpty(parameter))
                         {
                             continue;
@@ -1243,8 +1243,8 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
                     parameter = StaticString.Empty;
                 }
 
-                outcomeName = current.Name;
-                bestPriority = current.Priority;
+                outcomeName = outcomeDefinition.Name;
+                bestPriority = outcomeDefinition.Priority;
             }
         }
     }
@@ -1259,25 +1259,25 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             return null;
         }
 
-        List<string> list = new List<string>();
+        List<string> validOutcomeNames = new List<string>();
         IDatabase<HackingOperationOutcomeDefinition> database = Databases.GetDatabase<HackingOperationOutcomeDefinition>(false);
         Game.AssertNotNull(database);
         using (IEnumerator<HackingOperationOutcomeDefinition> enumerator = database.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
-                HackingOperationOutcomeDefinition current = enumerator.Current;
-                if (!current.Hidden)
+                HackingOperationOutcomeDefinition outcomeDefinition = enumerator.Current;
+                if (!outcomeDefinition.Hidden)
                 {
-                    if (current.IsValid(this, null, null))
+                    if (outcomeDefinition.IsValid(this, null, null))
                     {
-                        list.Add((string)current.Name);
+                        validOutcomeNames.Add((string)outcomeDefinition.Name);
                     }
                 }
             }
         }
 
-        return list.ToArray();
+        return validOutcomeNames.ToArray();
     }
 
     public string[] GetPoliticsParameters()
@@ -1350,12 +1350,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             while (enumerator.MoveNext())
             {
-                HackingOperationOutcomeDefinition current = enumerator.Current;
-                if (current is T)
+                HackingOperationOutcomeDefinition outcomeDefinition = enumerator.Current;
+                if (outcomeDefinition is T)
                 {
-                    if (current.IsValid(this, null, null))
+                    if (outcomeDefinition.IsValid(this, null, null))
                     {
-                        return (T)((object)current);
+                        return (T)((object)outcomeDefinition);
                     }
                 }
             }
@@ -1473,15 +1473,15 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             // as BuildPath. The kept prefix is clamped to it so a shorter new path cannot keep
             // more old steps than it allows.
             int capacity = (newPositions.Length - 1) * 2;
-            List<HackingOperationStep> list = new List<HackingOperationStep>(capacity);
+            List<HackingOperationStep> newSteps = new List<HackingOperationStep>(capacity);
             for (int i = 0; i <= lastReachedNodeStepIndex && i < capacity; i++)
             {
-                list.Add(this.Steps[i]);
+                newSteps.Add(this.Steps[i]);
             }
 
             // Old steps beyond the kept prefix are released before being replaced; kept steps
             // retain their Stock and IsFinished state.
-            for (int j = list.Count; j < this.Steps.Length; j++)
+            for (int j = newSteps.Count; j < this.Steps.Length; j++)
             {
                 this.Steps[j].Release();
             }
@@ -1495,13 +1495,13 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
             {
                 HackingOperationStep hackingOperationStep = new MoveHackingOperationStep(newPositions[k - 1], newPositions[k]);
                 hackingOperationStep.LoadGame(game);
-                list.Add(hackingOperationStep);
+                newSteps.Add(hackingOperationStep);
                 hackingOperationStep = new NodeHackingOperationStep(newPositions[k]);
                 hackingOperationStep.LoadGame(game);
-                list.Add(hackingOperationStep);
+                newSteps.Add(hackingOperationStep);
             }
 
-            this.Steps = list.ToArray();
+            this.Steps = newSteps.ToArray();
             this.ExtractNodePositionsFromSteps();
             // currentStepIndex is only moved forward here when the kept node step was already
             // finished; otherwise the operation keeps progressing on that node.
@@ -1803,12 +1803,12 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         {
             IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
             Game.AssertNotNull(service);
-            foreach (ColonizedStarSystem current in service.GetValues(this.TargetNode.NodePosition))
+            foreach (ColonizedStarSystem systemAtTarget in service.GetValues(this.TargetNode.NodePosition))
             {
-                if (current.State == StarSystemState.Ghost && current.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
+                if (systemAtTarget.State == StarSystemState.Ghost && systemAtTarget.Visibility[this.Start.Empire] < EntityVisibility.Layer.Known)
                 {
-                    current.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
-                    this.revealedSystemGUIDs.Add(current.GUID);
+                    systemAtTarget.Visibility.SetLayer(this.Start.Empire, EntityVisibility.Layer.Known, false, false);
+                    this.revealedSystemGUIDs.Add(systemAtTarget.GUID);
                 }
             }
         }
@@ -1818,9 +1818,9 @@ public class HackingOperation : ISerializable, IGameEntity, IHackingProgramTarge
         this.GetSelectedOrBestValidOutcome(out outcomeName, out parameter);
         if (StaticString.IsNullOrEmpty(outcomeName))
         {
-            IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-            Game.AssertNotNull(service2);
-            service2.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
+            IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+            Game.AssertNotNull(eventService);
+            eventService.Notify(new EventHackingOperationOutcomesInvalid(this.Start.Empire, this.TargetNode, this));
             this.hackingService.CancelHackingOperation(this);
         }
         else

@@ -172,16 +172,16 @@ public class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	public List<Ship> GetSelectedShips(bool withHero = false)
 	{
-		List<Ship> list = new List<Ship>();
-		foreach (KeyValuePair<Garrison, List<Ship>> current in this.selectedShipsPerGarrison)
+		List<Ship> allSelectedShips = new List<Ship>();
+		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			list.AddRange(current.Value);
+			allSelectedShips.AddRange(garrisonSelection.Value);
 		}
 		if (withHero && this.FleetHeroPanel != null && this.FleetHeroPanel.IsHeroShipSelected)
 		{
-			list.Add(this.FleetHeroPanel.HeroGuiShip.Ship);
+			allSelectedShips.Add(this.FleetHeroPanel.HeroGuiShip.Ship);
 		}
-		return list;
+		return allSelectedShips;
 	}
 
 	/// <summary>
@@ -287,20 +287,20 @@ public class ShipsManagementPanel : GuiPanel
 				{
 					shipCount += selectedGarrisons[i].ShipsCount;
 				}
-				string key = null;
-				string key2 = null;
+				string contentFormatKey = null;
+				string descriptionKey = null;
 				string leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				// Plural text for more than one ship across all selected garrisons; zero or one
 				// uses the singular wording.
 				if (shipCount > 1)
 				{
-					key = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
-					key2 = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
+					contentFormatKey = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
+					descriptionKey = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
 				}
 				else
 				{
-					key = "%FleetsScreenOtherEmpireShipsContentFormatSingle";
-					key2 = "%FleetsScreenOtherEmpireShipsContentDescriptionSingle";
+					contentFormatKey = "%FleetsScreenOtherEmpireShipsContentFormatSingle";
+					descriptionKey = "%FleetsScreenOtherEmpireShipsContentDescriptionSingle";
 				}
 				if (selectedGarrisons != null && selectedGarrisons.Count > 0)
 				{
@@ -315,13 +315,13 @@ public class ShipsManagementPanel : GuiPanel
 				{
 					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(playerEmpire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				}
-				this.OtherEmpireContent.Text = Gui.Localize(key, new object[]
+				this.OtherEmpireContent.Text = Gui.Localize(contentFormatKey, new object[]
 				{
 					shipCount,
 					leaderAndFaction
 				});
 				// The tooltip gets the raw key, left for the tooltip to localize.
-				this.OtherEmpireBanner.AgeTooltip.Content = key2;
+				this.OtherEmpireBanner.AgeTooltip.Content = descriptionKey;
 			}
 		}
 		// Action buttons are only refreshed for the player's own fleets.
@@ -410,12 +410,12 @@ public class ShipsManagementPanel : GuiPanel
 			component.Show();
 			// Relies on AddSelectedGarrison having run for every garrison the handler lists; a
 			// garrison without an entry throws here.
-			List<Ship> list = this.selectedShipsPerGarrison[garrison];
-			foreach (ShipItem current in component.ShipTable.GetChildren<ShipItem>(true))
+			List<Ship> garrisonSelectedShips = this.selectedShipsPerGarrison[garrison];
+			foreach (ShipItem panelShipItem in component.ShipTable.GetChildren<ShipItem>(true))
 			{
 				// Ships of other empires are shown but cannot be clicked or selected.
-				current.AgeTransform.Enable = (current.GuiShip != null && current.GuiShip.Empire == Gui.PlayerEmpire);
-				current.SelectionToggle.State = (current.GuiShip != null && current.GuiShip.Empire == Gui.PlayerEmpire && list.Contains(current.GuiShip.Ship));
+				panelShipItem.AgeTransform.Enable = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire);
+				panelShipItem.SelectionToggle.State = (panelShipItem.GuiShip != null && panelShipItem.GuiShip.Empire == Gui.PlayerEmpire && garrisonSelectedShips.Contains(panelShipItem.GuiShip.Ship));
 			}
 		}
 	}
@@ -423,10 +423,10 @@ public class ShipsManagementPanel : GuiPanel
 	private void UnbindGarrisonPanels()
 	{
 		List<GarrisonPanel> children = this.GarrisonPanelsTable.GetChildren<GarrisonPanel>(true);
-		foreach (GarrisonPanel current in children)
+		foreach (GarrisonPanel garrisonPanel in children)
 		{
-			current.Unbind();
-			current.Hide(true);
+			garrisonPanel.Unbind();
+			garrisonPanel.Hide(true);
 		}
 	}
 
@@ -468,13 +468,13 @@ public class ShipsManagementPanel : GuiPanel
 		{
 			while (enumerator.MoveNext())
 			{
-				GarrisonPanel current = enumerator.Current;
+				GarrisonPanel garrisonPanel = enumerator.Current;
 				// Only the first panel bound to this garrison is unbound; Dirty is cleared so it
 				// is not refreshed while unbound.
-				if (current.GuiGarrison != null && current.GuiGarrison.Garrison == garrison)
+				if (garrisonPanel.GuiGarrison != null && garrisonPanel.GuiGarrison.Garrison == garrison)
 				{
-					current.Unbind();
-					current.Dirty = false;
+					garrisonPanel.Unbind();
+					garrisonPanel.Dirty = false;
 					break;
 				}
 			}
@@ -527,9 +527,9 @@ public class ShipsManagementPanel : GuiPanel
 
 	private void SelectShipRadioMode(Ship ship)
 	{
-		foreach (KeyValuePair<Garrison, List<Ship>> current in this.selectedShipsPerGarrison)
+		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			current.Value.Clear();
+			garrisonSelection.Value.Clear();
 		}
 		// A hero ship is tracked by FleetHeroPanel, not in selectedShipsPerGarrison, so radio mode
 		// clears all lists and adds nothing for it; for a normal ship the hero ship is deselected
@@ -572,21 +572,21 @@ public class ShipsManagementPanel : GuiPanel
 			JuggernautSpecializationModalWindow window = Gui.GuiService.GetWindow<JuggernautSpecializationModalWindow>(true);
 			bool canSpecialize = false;
 			List<FailureInfo> specializationFailureInfos = new List<FailureInfo>();
-			foreach (GuiJuggernautSpecialization current in window.GuiSpecializations)
+			foreach (GuiJuggernautSpecialization specialization in window.GuiSpecializations)
 			{
 				specializationFailureInfos.Clear();
 				// Specialization counts as available if any option can run now, or fails for
 				// reasons other than a missing technology; it is unavailable only when every
 				// option is blocked by technology.
-				if (current.SpecializeJuggernautShipActionDefinition.CanBeExecuted(ship, specializationFailureInfos, null))
+				if (specialization.SpecializeJuggernautShipActionDefinition.CanBeExecuted(ship, specializationFailureInfos, null))
 				{
 					canSpecialize = true;
 					break;
 				}
 				bool isBlockedByTechnology = false;
-				foreach (FailureInfo current2 in specializationFailureInfos)
+				foreach (FailureInfo specializationFailure in specializationFailureInfos)
 				{
-					if (current2.Flag == FailureInfo.TechnologyFlag)
+					if (specializationFailure.Flag == FailureInfo.TechnologyFlag)
 					{
 						isBlockedByTechnology = true;
 					}
@@ -622,9 +622,9 @@ public class ShipsManagementPanel : GuiPanel
 			this.SelectAllButton.Enable = true;
 			return;
 		}
-		foreach (KeyValuePair<Garrison, List<Ship>> current3 in this.selectedShipsPerGarrison)
+		foreach (KeyValuePair<Garrison, List<Ship>> garrisonSelection in this.selectedShipsPerGarrison)
 		{
-			if (current3.Key.Ships != null && current3.Value.Count < current3.Key.Ships.Count)
+			if (garrisonSelection.Key.Ships != null && garrisonSelection.Value.Count < garrisonSelection.Key.Ships.Count)
 			{
 				this.SelectAllButton.Enable = true;
 				return;
@@ -653,10 +653,10 @@ public class ShipsManagementPanel : GuiPanel
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<Garrison, List<Ship>> current = enumerator.Current;
+				KeyValuePair<Garrison, List<Ship>> garrisonSelection = enumerator.Current;
 				// The create-fleet tutorial key is shown only while ships from a hangar are
 				// selected and the button is usable; otherwise it is removed.
-				if (current.Key is Hangar)
+				if (garrisonSelection.Key is Hangar)
 				{
 					hasHangarShipsSelected = true;
 					break;
@@ -697,9 +697,9 @@ public class ShipsManagementPanel : GuiPanel
 			scrapValue += DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, selectedShips[i]);
 		}
 		float totalManpower = 0f;
-		foreach (Ship current in selectedShips)
+		foreach (Ship selectedShip in selectedShips)
 		{
-			totalManpower += current.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+			totalManpower += selectedShip.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
 		}
 		// Each ship must pass CanScrapShip; the first failure disables the button and shows its
 		// reason, with the total scrap value and manpower as format arguments.
@@ -769,11 +769,11 @@ public class ShipsManagementPanel : GuiPanel
 			bool isInRange = !this.lastClickedShipGUID.IsValid;
 			// Walks ships in dictionary order across all selected garrisons, so a range can span
 			// several fleets; every ship outside the range is deselected.
-			foreach (Garrison current in this.selectedShipsPerGarrison.Keys)
+			foreach (Garrison selectedGarrison in this.selectedShipsPerGarrison.Keys)
 			{
-				for (int i = 0; i < current.Ships.Count; i++)
+				for (int i = 0; i < selectedGarrison.Ships.Count; i++)
 				{
-					Ship ship = current.Ships[i];
+					Ship ship = selectedGarrison.Ships[i];
 					bool openedRangeHere = false;
 					// Opening the range: whichever of the last-clicked ship or the clicked ship
 					// comes first starts it, so dragging up or down both work.
@@ -820,15 +820,15 @@ public class ShipsManagementPanel : GuiPanel
 	private void OnDragStarted(ShipItem shipItemDragInitiator)
 	{
 		List<GarrisonPanel> children = this.GarrisonPanelsTable.GetChildren<GarrisonPanel>(true);
-		foreach (GarrisonPanel current in children)
+		foreach (GarrisonPanel garrisonPanel in children)
 		{
-			foreach (ShipItem current2 in current.ShipTable.GetChildren<ShipItem>(true))
+			foreach (ShipItem panelShipItem in garrisonPanel.ShipTable.GetChildren<ShipItem>(true))
 			{
-				if (current2.SelectionToggle.State)
+				if (panelShipItem.SelectionToggle.State)
 				{
 					// Selected ships are half transparent while dragged; OnDragCompleted restores
 					// them to full alpha.
-					current2.AgeTransform.Alpha = 0.5f;
+					panelShipItem.AgeTransform.Alpha = 0.5f;
 				}
 			}
 		}
@@ -841,13 +841,13 @@ public class ShipsManagementPanel : GuiPanel
 	private void OnDragCompleted(ShipItem shipItemDragInitiator)
 	{
 		List<GarrisonPanel> children = this.GarrisonPanelsTable.GetChildren<GarrisonPanel>(true);
-		foreach (GarrisonPanel current in children)
+		foreach (GarrisonPanel garrisonPanel in children)
 		{
-			foreach (ShipItem current2 in current.ShipTable.GetChildren<ShipItem>(true))
+			foreach (ShipItem panelShipItem in garrisonPanel.ShipTable.GetChildren<ShipItem>(true))
 			{
-				if (current2.SelectionToggle.State)
+				if (panelShipItem.SelectionToggle.State)
 				{
-					current2.AgeTransform.Alpha = 1f;
+					panelShipItem.AgeTransform.Alpha = 1f;
 				}
 			}
 		}
@@ -895,12 +895,12 @@ public class ShipsManagementPanel : GuiPanel
 			selectedShips.Add(this.FleetHeroPanel.HeroGuiShip.Ship);
 		}
 		// Orders carry GUIDs, not ship objects; the hero ship is added when selected.
-		GameEntityGUID[] array = new GameEntityGUID[selectedShips.Count];
-		for (int i = 0; i < array.Length; i++)
+		GameEntityGUID[] shipGuids = new GameEntityGUID[selectedShips.Count];
+		for (int i = 0; i < shipGuids.Length; i++)
 		{
-			array[i] = selectedShips[i].GUID;
+			shipGuids[i] = selectedShips[i].GUID;
 		}
-		Order order = new OrderRepairShips(Gui.PlayerEmpire.Index, array);
+		Order order = new OrderRepairShips(Gui.PlayerEmpire.Index, shipGuids);
 		Ticket ticket;
 		Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderProcessed));
 	}
@@ -955,17 +955,17 @@ public class ShipsManagementPanel : GuiPanel
 			// are left out; nothing is sent if none remain.
 			List<Ship> selectedShips = this.GetSelectedShips(false);
 			FailureInfo failureInfo;
-			List<Ship> list = new List<Ship>();
+			List<Ship> scrappableShips = new List<Ship>();
 			for (int i = 0; i < selectedShips.Count; i++)
 			{
 				if (DepartmentOfDefense.CanScrapShip(selectedShips[i], out failureInfo))
 				{
-					list.Add(selectedShips[i]);
+					scrappableShips.Add(selectedShips[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (scrappableShips.Count > 0)
 			{
-				this.GuiGarrisonsHandler.ScrapShips(list);
+				this.GuiGarrisonsHandler.ScrapShips(scrappableShips);
 			}
 		}
 	}
@@ -977,17 +977,17 @@ public class ShipsManagementPanel : GuiPanel
 			// Same filtering as scrapping; CanScrapShip also gates selling.
 			List<Ship> selectedShips = this.GetSelectedShips(false);
 			FailureInfo failureInfo;
-			List<Ship> list = new List<Ship>();
+			List<Ship> sellableShips = new List<Ship>();
 			for (int i = 0; i < selectedShips.Count; i++)
 			{
 				if (DepartmentOfDefense.CanScrapShip(selectedShips[i], out failureInfo))
 				{
-					list.Add(selectedShips[i]);
+					sellableShips.Add(selectedShips[i]);
 				}
 			}
-			if (list.Count > 0)
+			if (sellableShips.Count > 0)
 			{
-				this.GuiGarrisonsHandler.SellShips(list);
+				this.GuiGarrisonsHandler.SellShips(sellableShips);
 			}
 		}
 	}
