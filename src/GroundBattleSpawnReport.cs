@@ -162,9 +162,9 @@ public class GroundBattleSpawnReport : ISerializable
 			return 0;
 		}
 		int bestAdditionalUnits = 0;
-		foreach (KeyValuePair<StaticString, int[]> current in this.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies)
+		foreach (KeyValuePair<StaticString, int[]> strategyUnitCounts in this.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies)
 		{
-			int additionalUnits = current.Value[troopIndex];
+			int additionalUnits = strategyUnitCounts.Value[troopIndex];
 			if (additionalUnits > bestAdditionalUnits)
 			{
 				bestAdditionalUnits = additionalUnits;
@@ -180,9 +180,9 @@ public class GroundBattleSpawnReport : ISerializable
 	{
 		if (this.OpponentAdditionalInitCounts != null)
 		{
-			foreach (KeyValuePair<StaticString, float> current in this.OpponentAdditionalMultipliers[opponentIndex].MaximumBombardmentByStrategies)
+			foreach (KeyValuePair<StaticString, float> strategyMaximumBombardment in this.OpponentAdditionalMultipliers[opponentIndex].MaximumBombardmentByStrategies)
 			{
-				if (current.Value > 0f)
+				if (strategyMaximumBombardment.Value > 0f)
 				{
 					return true;
 				}
@@ -287,15 +287,15 @@ public class GroundBattleSpawnReport : ISerializable
 		opponentSimulationObjects[attackerIndex] = attackerDisplayedEmpire.SimulationObject;
 		opponentSimulationObjects[defenderIndex] = defender.Empire.SimulationObject;
 		groundBattleSpawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[GroundBattle.OpponentCount][];
-		IDatabase<GroundBattleStrategyDefinition> database = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
-		Game.AssertNotNull(database);
+		IDatabase<GroundBattleStrategyDefinition> strategyDatabase = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
+		Game.AssertNotNull(strategyDatabase);
 		List<GroundBattleSpawnReportAvailableStrategy>[] availableStrategiesByOpponent = new List<GroundBattleSpawnReportAvailableStrategy>[GroundBattle.OpponentCount];
 		for (int j = 0; j < availableStrategiesByOpponent.Length; j++)
 		{
 			availableStrategiesByOpponent[j] = new List<GroundBattleSpawnReportAvailableStrategy>();
 		}
-		GroundBattleStrategyDefinition[] values = database.GetValues();
-		List<StaticString> list = new List<StaticString>();
+		GroundBattleStrategyDefinition[] values = strategyDatabase.GetValues();
+		List<StaticString> failureFlags = new List<StaticString>();
 		PrerequisiteContext prerequisiteContext = new PrerequisiteContext();
 		InterpreterContext interpreterContext = new InterpreterContext();
 		prerequisiteContext.InterpreterContext = interpreterContext;
@@ -304,32 +304,32 @@ public class GroundBattleSpawnReport : ISerializable
 		interpreterContext.Register((StaticString)"DefenderSystem", defender.SimulationObject);
 		// Only the first lost system of the attacker at this node is registered for prerequisite
 		// scripts.
-		foreach (ColonizedStarSystem current in service.GetValues(defender.NodePosition))
+		foreach (ColonizedStarSystem systemAtNode in service.GetValues(defender.NodePosition))
 		{
-			if (current.Empire == attackerEmpire && current.State == StarSystemState.Lost)
+			if (systemAtNode.Empire == attackerEmpire && systemAtNode.State == StarSystemState.Lost)
 			{
-				interpreterContext.Register((StaticString)"AttackerLostSystem", current.SimulationObject);
+				interpreterContext.Register((StaticString)"AttackerLostSystem", systemAtNode.SimulationObject);
 				break;
 			}
 		}
 		for (int l = 0; l < values.Length; l++)
 		{
-			GroundBattleStrategyDefinition groundBattleStrategyDefinition = values[l];
+			GroundBattleStrategyDefinition candidateStrategy = values[l];
 			// The strategy's Opponent value selects both whose simulation object is checked and
 			// which list receives it.
-			int strategyOpponentIndex = (int)groundBattleStrategyDefinition.Opponent;
+			int strategyOpponentIndex = (int)candidateStrategy.Opponent;
 			prerequisiteContext.SimulationObject = opponentSimulationObjects[strategyOpponentIndex];
-			PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, groundBattleStrategyDefinition, ref list);
+			PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, candidateStrategy, ref failureFlags);
 			// Strategies flagged "Discard" are left out entirely. Other failures are kept as
 			// FailureFlags, so a listed strategy may still be unusable.
-			if (!list.Contains((StaticString)"Discard"))
+			if (!failureFlags.Contains((StaticString)"Discard"))
 			{
 				GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy = new GroundBattleSpawnReportAvailableStrategy();
-				groundBattleSpawnReportAvailableStrategy.Name = groundBattleStrategyDefinition.Name;
-				groundBattleSpawnReportAvailableStrategy.FailureFlags = list.ToArray();
+				groundBattleSpawnReportAvailableStrategy.Name = candidateStrategy.Name;
+				groundBattleSpawnReportAvailableStrategy.FailureFlags = failureFlags.ToArray();
 				availableStrategiesByOpponent[strategyOpponentIndex].Add(groundBattleSpawnReportAvailableStrategy);
 			}
-			list.Clear();
+			failureFlags.Clear();
 		}
 		for (int m = 0; m < availableStrategiesByOpponent.Length; m++)
 		{
@@ -381,21 +381,21 @@ public class GroundBattleSpawnReport : ISerializable
 		}
 		float attackerManpowerLimitFromGhosts = 0f;
 		float defenderManpowerLimitFromGhosts = 0f;
-		foreach (ColonizedStarSystem current2 in service.GetValues(defender.NodePosition))
+		foreach (ColonizedStarSystem otherSystemAtNode in service.GetValues(defender.NodePosition))
 		{
-			if (!(current2 == defender))
+			if (!(otherSystemAtNode == defender))
 			{
-				if (current2.State == StarSystemState.Ghost)
+				if (otherSystemAtNode.State == StarSystemState.Ghost)
 				{
 					// A ghost system allied to both sides is checked for the defender first and
 					// adds only to the defender bonus.
-					if (DepartmentOfForeignAffairs.HasDiplomaticAbility(current2.Empire, defender.Empire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
+					if (DepartmentOfForeignAffairs.HasDiplomaticAbility(otherSystemAtNode.Empire, defender.Empire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 					{
-						defenderManpowerLimitFromGhosts += current2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
+						defenderManpowerLimitFromGhosts += otherSystemAtNode.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
 					}
-					else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(current2.Empire, attackerDisplayedEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
+					else if (DepartmentOfForeignAffairs.HasDiplomaticAbility(otherSystemAtNode.Empire, attackerDisplayedEmpire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 					{
-						attackerManpowerLimitFromGhosts += current2.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForAttackingAllies);
+						attackerManpowerLimitFromGhosts += otherSystemAtNode.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForAttackingAllies);
 					}
 				}
 			}
@@ -407,10 +407,10 @@ public class GroundBattleSpawnReport : ISerializable
 		float previousAttackerOwnership = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleAttackerOwnership);
 		float attackerMaximumManpowerPerTurn = attackerEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
 		float attackerOwnership = 0f;
-		ColonizedStarSystem colonizedStarSystem;
-		if (service.TryGetValue(attackerEmpire, defender.NodePosition, out colonizedStarSystem) && colonizedStarSystem.State == StarSystemState.Lost)
+		ColonizedStarSystem attackerSystem;
+		if (service.TryGetValue(attackerEmpire, defender.NodePosition, out attackerSystem) && attackerSystem.State == StarSystemState.Lost)
 		{
-			attackerOwnership = colonizedStarSystem.GetOwnership();
+			attackerOwnership = attackerSystem.GetOwnership();
 		}
 		// Deployment limit inputs are written as base values so the following refresh recomputes
 		// GroundBattleOpponentManpowerLimit for both sides. The previous values were saved above
@@ -432,31 +432,31 @@ public class GroundBattleSpawnReport : ISerializable
 		groundBattleSpawnReport.OpponentTotalManPowers = new float[GroundBattle.OpponentCount];
 		groundBattleSpawnReport.OpponentManPowerLimits = new float[GroundBattle.OpponentCount];
 		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts = new float[GroundBattle.OpponentCount];
-		for (int num8 = 0; num8 < GroundBattle.OpponentCount; num8++)
+		for (int limitSideIndex = 0; limitSideIndex < GroundBattle.OpponentCount; limitSideIndex++)
 		{
-			groundBattleSpawnReport.OpponentManPowerLimits[num8] = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, names[num8]));
-			groundBattleSpawnReport.OpponentManPowerLimits[num8] += defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, names[num8]));
+			groundBattleSpawnReport.OpponentManPowerLimits[limitSideIndex] = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, names[limitSideIndex]));
+			groundBattleSpawnReport.OpponentManPowerLimits[limitSideIndex] += defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, names[limitSideIndex]));
 			// Starting manpower is total manpower clamped to the deployment limit. The rest stays
 			// in TotalManPowers as reserve.
-			groundBattleSpawnReport.OpponentInitManPowers[num8] = Math.Min(totalManpower[num8], groundBattleSpawnReport.OpponentManPowerLimits[num8]);
-			groundBattleSpawnReport.OpponentTotalManPowers[num8] = totalManpower[num8];
+			groundBattleSpawnReport.OpponentInitManPowers[limitSideIndex] = Math.Min(totalManpower[limitSideIndex], groundBattleSpawnReport.OpponentManPowerLimits[limitSideIndex]);
+			groundBattleSpawnReport.OpponentTotalManPowers[limitSideIndex] = totalManpower[limitSideIndex];
 		}
 		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts[0] = attackerManpowerLimitFromGhosts;
 		groundBattleSpawnReport.OpponentManpowerLimitsFromGhosts[1] = defenderManpowerLimitFromGhosts;
 		groundBattleSpawnReport.OpponentTroopTypeInitCounts = new int[GroundBattle.OpponentCount][];
-		for (int num9 = 0; num9 < names.Length; num9++)
+		for (int troopCountSideIndex = 0; troopCountSideIndex < names.Length; troopCountSideIndex++)
 		{
-			Empire opponentEmpire = opponentEmpires[num9];
-			float initManpower = groundBattleSpawnReport.OpponentInitManPowers[num9];
+			Empire opponentEmpire = opponentEmpires[troopCountSideIndex];
+			float initManpower = groundBattleSpawnReport.OpponentInitManPowers[troopCountSideIndex];
 			float manpowerToConvert = initManpower;
 			if (previousTurnManpowers != null)
 			{
 				// With a previous turn given, only the manpower added since then is converted to
 				// troops. The previous counts are then added back, so earlier flooring is never
 				// redone.
-				manpowerToConvert -= previousTurnManpowers[num9];
+				manpowerToConvert -= previousTurnManpowers[troopCountSideIndex];
 			}
-			groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9] = new int[troopTypeNames.Length];
+			groundBattleSpawnReport.OpponentTroopTypeInitCounts[troopCountSideIndex] = new int[troopTypeNames.Length];
 			for (int troopTypeIndex = 0; troopTypeIndex < troopTypeNames.Length; troopTypeIndex++)
 			{
 				string staticString = troopTypeNames[troopTypeIndex];
@@ -464,22 +464,22 @@ public class GroundBattleSpawnReport : ISerializable
 				// that type's cost. Example: 100 manpower with weights 2, 1 and 1 gives infantry
 				// 50; at cost 10 that is 5 units. A zero total weight or a zero cost makes this
 				// division non-finite.
-				float troopTypeWeightShare = groundBattleSpawnReport.OpponentTroopTypeWeights[num9][troopTypeIndex] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[num9];
+				float troopTypeWeightShare = groundBattleSpawnReport.OpponentTroopTypeWeights[troopCountSideIndex][troopTypeIndex] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[troopCountSideIndex];
 				float troopTypeManpower = manpowerToConvert * troopTypeWeightShare;
 				float troopTypeManpowerCost = opponentEmpire.GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, staticString));
-				groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9][troopTypeIndex] = Mathf.FloorToInt(troopTypeManpower / troopTypeManpowerCost);
+				groundBattleSpawnReport.OpponentTroopTypeInitCounts[troopCountSideIndex][troopTypeIndex] = Mathf.FloorToInt(troopTypeManpower / troopTypeManpowerCost);
 				if (previousTurntroopTypeCounts != null)
 				{
-					groundBattleSpawnReport.OpponentTroopTypeInitCounts[num9][troopTypeIndex] += previousTurntroopTypeCounts[num9][troopTypeIndex];
+					groundBattleSpawnReport.OpponentTroopTypeInitCounts[troopCountSideIndex][troopTypeIndex] += previousTurntroopTypeCounts[troopCountSideIndex][troopTypeIndex];
 				}
 			}
 		}
 		groundBattleSpawnReport.OpponentAdditionalInitCounts = new GroundBattleSpawnReportAdditionalUnitCount[names.Length];
-		IDatabase<SimulationDescriptor> database2 = Databases.GetDatabase<SimulationDescriptor>(false);
-		Game.AssertNotNull(database2);
-		for (int num15 = 0; num15 < names.Length; num15++)
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		Game.AssertNotNull(descriptorDatabase);
+		for (int unitCountSideIndex = 0; unitCountSideIndex < names.Length; unitCountSideIndex++)
 		{
-			groundBattleSpawnReport.OpponentAdditionalInitCounts[num15] = new GroundBattleSpawnReportAdditionalUnitCount();
+			groundBattleSpawnReport.OpponentAdditionalInitCounts[unitCountSideIndex] = new GroundBattleSpawnReportAdditionalUnitCount();
 		}
 		List<SimulationDescriptor> attackerStrategyDescriptors = new List<SimulationDescriptor>();
 		// Existing strategy descriptors are stashed and removed so that each candidate strategy is
@@ -490,8 +490,8 @@ public class GroundBattleSpawnReport : ISerializable
 		List<SimulationDescriptor> defenderStrategyDescriptors = new List<SimulationDescriptor>();
 		defender.FillDescriptorListFromType(GroundBattle.DefenderStrategyDescriptorType, ref defenderStrategyDescriptors);
 		defender.RemoveDescriptorByType(GroundBattle.DefenderStrategyDescriptorType);
-		IDatabase<GroundBattleStrategyDefinition> database3 = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
-		Game.AssertNotNull(database3);
+		IDatabase<GroundBattleStrategyDefinition> strategyDefinitions = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
+		Game.AssertNotNull(strategyDefinitions);
 		groundBattleSpawnReport.OpponentAdditionalInitManpower = new GroundBattleSpawnReportAdditionalManPower[GroundBattle.OpponentCount];
 		groundBattleSpawnReport.OpponentAdditionalMultipliers = new GroundBattleSpawnReportAdditionalMultiplier[GroundBattle.OpponentCount];
 		for (int sideIndex = 0; sideIndex < names.Length; sideIndex++)
@@ -509,23 +509,23 @@ public class GroundBattleSpawnReport : ISerializable
 			for (int strategyIndex = 0; strategyIndex < groundBattleSpawnReport.AvailableStrategies[sideIndex].Length; strategyIndex++)
 			{
 				StaticString name = groundBattleSpawnReport.AvailableStrategies[sideIndex][strategyIndex].Name;
-				GroundBattleStrategyDefinition groundBattleStrategyDefinition2 = null;
-				if (database3.TryGetValue(name, out groundBattleStrategyDefinition2))
+				GroundBattleStrategyDefinition strategyDefinition = null;
+				if (strategyDefinitions.TryGetValue(name, out strategyDefinition))
 				{
-					for (int num19 = 0; num19 < groundBattleStrategyDefinition2.EffectDescriptors.Length; num19++)
+					for (int effectIndex = 0; effectIndex < strategyDefinition.EffectDescriptors.Length; effectIndex++)
 					{
 						// Only this strategy's effects are applied, then the system is refreshed
 						// so the limit, multiplier and bombardment properties read below reflect
 						// it. Both descriptor types are stripped again at the end of this block,
 						// so strategies never stack.
-						defender.AddDescriptor(groundBattleStrategyDefinition2.EffectDescriptors[num19], false);
+						defender.AddDescriptor(strategyDefinition.EffectDescriptors[effectIndex], false);
 					}
 					defender.Refresh(true);
 					float manpowerLimit = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimit, names[sideIndex]));
 					float manpowerLimitBonus = defender.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, names[sideIndex]));
 					manpowerLimit += manpowerLimitBonus;
 					float strategyInitManpower = Math.Min(manpowerLimit, groundBattleSpawnReport.OpponentTotalManPowers[sideIndex]);
-					int[] array4 = groundBattleSpawnReport.OpponentTroopTypeInitCounts[sideIndex];
+					int[] baseTroopTypeInitCounts = groundBattleSpawnReport.OpponentTroopTypeInitCounts[sideIndex];
 					float baseInitManpower = groundBattleSpawnReport.OpponentInitManPowers[sideIndex];
 					// This is the extra manpower the strategy brings: the higher limit, capped by
 					// total manpower, minus what already deploys. Example: total 120, base init
@@ -610,16 +610,16 @@ public class GroundBattleSpawnReport : ISerializable
 		}
 		if (attackerStrategyDescriptors.Count > 0)
 		{
-			for (int num30 = 0; num30 < attackerStrategyDescriptors.Count; num30++)
+			for (int attackerDescriptorIndex = 0; attackerDescriptorIndex < attackerStrategyDescriptors.Count; attackerDescriptorIndex++)
 			{
-				defender.AddDescriptor(attackerStrategyDescriptors[num30], false);
+				defender.AddDescriptor(attackerStrategyDescriptors[attackerDescriptorIndex], false);
 			}
 		}
 		if (defenderStrategyDescriptors.Count > 0)
 		{
-			for (int num31 = 0; num31 < defenderStrategyDescriptors.Count; num31++)
+			for (int defenderDescriptorIndex = 0; defenderDescriptorIndex < defenderStrategyDescriptors.Count; defenderDescriptorIndex++)
 			{
-				defender.AddDescriptor(defenderStrategyDescriptors[num31], false);
+				defender.AddDescriptor(defenderStrategyDescriptors[defenderDescriptorIndex], false);
 			}
 		}
 		// These properties are restored to the values read before the base values were
@@ -765,14 +765,14 @@ public class GroundBattleSpawnReport : ISerializable
 			{
 				throw new InvalidDataException("Invalid available strategy count.");
 			}
-			List<GroundBattleSpawnReportAvailableStrategy> list = new List<GroundBattleSpawnReportAvailableStrategy>();
+			List<GroundBattleSpawnReportAvailableStrategy> readStrategies = new List<GroundBattleSpawnReportAvailableStrategy>();
 			for (int num8 = 0; num8 < strategyCount; num8++)
 			{
 				GroundBattleSpawnReportAvailableStrategy groundBattleSpawnReportAvailableStrategy = new GroundBattleSpawnReportAvailableStrategy();
 				groundBattleSpawnReportAvailableStrategy.Unpack(reader);
-				list.Add(groundBattleSpawnReportAvailableStrategy);
+				readStrategies.Add(groundBattleSpawnReportAvailableStrategy);
 			}
-			this.AvailableStrategies[num6] = list.ToArray();
+			this.AvailableStrategies[num6] = readStrategies.ToArray();
 		}
 		this.OpponentManpowerLimitsFromGhosts = new float[GroundBattle.OpponentCount];
 		for (int num9 = 0; num9 < GroundBattle.OpponentCount; num9++)
