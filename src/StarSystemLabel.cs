@@ -578,8 +578,8 @@ public class StarSystemLabel : GuiPanel
 			int visibleSystemCount = 0;
 			for (int i = 0; i < this.colonizedStarSystems.Count; i++)
 			{
-				ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystems[i];
-				if (colonizedStarSystem.Visibility[Gui.PlayerEmpire] > EntityVisibility.Layer.Known)
+				ColonizedStarSystem countedSystem = this.colonizedStarSystems[i];
+				if (countedSystem.Visibility[Gui.PlayerEmpire] > EntityVisibility.Layer.Known)
 				{
 					visibleSystemCount++;
 				}
@@ -587,12 +587,12 @@ public class StarSystemLabel : GuiPanel
 			string text = string.Empty;
 			for (int j = 0; j < this.colonizedStarSystems.Count; j++)
 			{
-				ColonizedStarSystem colonizedStarSystem2 = this.colonizedStarSystems[j];
-				if (colonizedStarSystem2.Visibility[Gui.PlayerEmpire] <= EntityVisibility.Layer.Known)
+				ColonizedStarSystem besiegedSystem = this.colonizedStarSystems[j];
+				if (besiegedSystem.Visibility[Gui.PlayerEmpire] <= EntityVisibility.Layer.Known)
 				{
 					continue;
 				}
-				if (!colonizedStarSystem2.IsUnderSiege)
+				if (!besiegedSystem.IsUnderSiege)
 				{
 					continue;
 				}
@@ -603,19 +603,19 @@ public class StarSystemLabel : GuiPanel
 				}
 				// Stock and maximum are rounded, while net manpower is floored and capped at the
 				// stock, so the shown gain never exceeds what the stock holds.
-				int manpowerStock = (int)UnityEngine.Mathf.Round(colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
-				int maximumManpower = (int)UnityEngine.Mathf.Round(colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower));
-				int netManpower = (int)Math.Floor((double)colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower));
+				int manpowerStock = (int)UnityEngine.Mathf.Round(besiegedSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
+				int maximumManpower = (int)UnityEngine.Mathf.Round(besiegedSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower));
+				int netManpower = (int)Math.Floor((double)besiegedSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower));
 				// For example, stock 10, maximum 20 and net 12.7 show as 10/20 with a gain of
 				// min(12, 10) = 10.
 				netManpower = Math.Min(netManpower, manpowerStock);
 				float fleetManpowerTotal = 0f;
-				for (int k = 0; k < colonizedStarSystem2.Node.DockedEntities.Count; k++)
+				for (int k = 0; k < besiegedSystem.Node.DockedEntities.Count; k++)
 				{
-					Fleet fleet = colonizedStarSystem2.Node.DockedEntities[k] as Fleet;
+					Fleet fleet = besiegedSystem.Node.DockedEntities[k] as Fleet;
 					if (fleet != null)
 					{
-						if (fleet.Empire == colonizedStarSystem2.Empire)
+						if (fleet.Empire == besiegedSystem.Empire)
 						{
 							fleetManpowerTotal += fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
 						}
@@ -625,15 +625,15 @@ public class StarSystemLabel : GuiPanel
 				// here is visible, so the player can tell them apart.
 				if (visibleSystemCount > 1)
 				{
-					GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(colonizedStarSystem2.Empire);
-					string str = Gui.Localize(string.Format("%StarSystemLabelSystemType{0}Title", colonizedStarSystem2.State));
+					GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(besiegedSystem.Empire);
+					string systemTypeTitle = Gui.Localize(string.Format("%StarSystemLabelSystemType{0}Title", besiegedSystem.State));
 					text = text + Gui.Localize("%StarSystemLabelUnderSiegeDescriptionWithEmpireName", new object[]
 					{
 						manpowerStock,
 						maximumManpower,
 						netManpower,
 						guiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, false, true),
-						str
+						systemTypeTitle
 					});
 				}
 				else
@@ -653,9 +653,9 @@ public class StarSystemLabel : GuiPanel
 						fleetManpower
 					});
 				}
-				if (colonizedStarSystem2.Citadel != null)
+				if (besiegedSystem.Citadel != null)
 				{
-					int citadelManpower = (int)colonizedStarSystem2.Citadel.GetPropertyValue(SimulationProperties.Citadel.CitadelManpowerStock);
+					int citadelManpower = (int)besiegedSystem.Citadel.GetPropertyValue(SimulationProperties.Citadel.CitadelManpowerStock);
 					if (citadelManpower > 0)
 					{
 						text = text + "\n" + Gui.Localize("%StarSystemLabelUnderSiegeWithCitadel", new object[]
@@ -671,12 +671,12 @@ public class StarSystemLabel : GuiPanel
 				{
 					if (j != l)
 					{
-						ColonizedStarSystem colonizedStarSystem3 = this.colonizedStarSystems[l];
-						if (colonizedStarSystem3.State == StarSystemState.Ghost && colonizedStarSystem3.Visibility[Gui.PlayerEmpire] > EntityVisibility.Layer.Known)
+						ColonizedStarSystem ghostSystem = this.colonizedStarSystems[l];
+						if (ghostSystem.State == StarSystemState.Ghost && ghostSystem.Visibility[Gui.PlayerEmpire] > EntityVisibility.Layer.Known)
 						{
-							if (DepartmentOfForeignAffairs.HasDiplomaticAbility(colonizedStarSystem3.Empire, colonizedStarSystem2.Empire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
+							if (DepartmentOfForeignAffairs.HasDiplomaticAbility(ghostSystem.Empire, besiegedSystem.Empire, DiplomaticAbilityDefinition.Names.ProvideBonusDeploymentLimit))
 							{
-								manpowerLimitBonusTotal += colonizedStarSystem3.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
+								manpowerLimitBonusTotal += ghostSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleManpowerLimitBonusForDefendingAllies);
 							}
 						}
 					}
@@ -691,7 +691,7 @@ public class StarSystemLabel : GuiPanel
 				}
 				// An invasion this turn leaves the icon visible but disabled, with a failure note
 				// added.
-				if (colonizedStarSystem2.GetLastInvasionTurn() == game.Turn)
+				if (besiegedSystem.GetLastInvasionTurn() == game.Turn)
 				{
 					text = Gui.FormatFailure(text, FailureFlags.NoSiegeBecauseSystemAttackedThisTurn, null, null, null, Gui.Rounding.None);
 				}
@@ -721,13 +721,13 @@ public class StarSystemLabel : GuiPanel
 				}
 				else
 				{
-					IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-					Game.AssertNotNull(service);
-					Empire empire = service.ActivePlayerController.Empire as Empire;
-					DepartmentOfTheInterior agency = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-					Gui.AssertNotNull(agency);
+					IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+					Game.AssertNotNull(playerControllerService);
+					Empire empire = playerControllerService.ActivePlayerController.Empire as Empire;
+					DepartmentOfTheInterior interiorDepartment = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+					Gui.AssertNotNull(interiorDepartment);
 					float influenceConversionProgress = this.MainColonizedStarSystem.GetInfluenceConversionProgress(this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
-					float influenceConversionGain = agency.GetInfluenceConversionGain(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
+					float influenceConversionGain = interiorDepartment.GetInfluenceConversionGain(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 					string text;
 					float lifeforceAmount = 0f;
 					string populationSymbol = string.Empty;
@@ -738,7 +738,7 @@ public class StarSystemLabel : GuiPanel
 					else if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire.HasMotherships)
 					{
 						Cyrotor.StaticString image;
-						agency.GetPopulationConsumptionValues(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences, out lifeforceAmount, out image);
+						interiorDepartment.GetPopulationConsumptionValues(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences, out lifeforceAmount, out image);
 						if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire == empire)
 						{
 							text = "%StarSystemLabelPacificConversionVampirilisDescription";
@@ -761,10 +761,10 @@ public class StarSystemLabel : GuiPanel
 					{
 						text = "%StarSystemLabelPacificConversionDescription";
 					}
-					DepartmentOfTheTreasury agency2 = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
+					DepartmentOfTheTreasury departmentOfTheTreasury = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
 					this.failureInfos.Clear();
 					float buyoutCost;
-					bool canBuyout = agency2.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, this.failureInfos);
+					bool canBuyout = departmentOfTheTreasury.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, this.failureInfos);
 					this.PacificConversionButton.AgeTransform.AgeTooltip.Content = Gui.Localize(text, new object[]
 					{
 						influenceConversionProgress.ToString(0, true, false),
@@ -811,12 +811,12 @@ public class StarSystemLabel : GuiPanel
 			}
 			else if (this.MainColonizedStarSystem.Empire.Faction.Affinity.Name == FactionTrait.AffinityGameplayUnfallen)
 			{
-				IInfluenceService service2 = Services.GetService<IInfluenceService>();
-				Game.AssertNotNull(service2);
-				ColonizedStarSystem colonizedStarSystem;
-				if (service2.TryGetInfluence(this.GameNode.GalaxyPosition, out colonizedStarSystem, true) && colonizedStarSystem.Empire.Index != this.MainColonizedStarSystem.Empire.Index)
+				IInfluenceService influenceService = Services.GetService<IInfluenceService>();
+				Game.AssertNotNull(influenceService);
+				ColonizedStarSystem influencingSystem;
+				if (influenceService.TryGetInfluence(this.GameNode.GalaxyPosition, out influencingSystem, true) && influencingSystem.Empire.Index != this.MainColonizedStarSystem.Empire.Index)
 				{
-					if (colonizedStarSystem.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.CanConvertSystem) > 0f)
+					if (influencingSystem.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.CanConvertSystem) > 0f)
 					{
 						this.PacificConversionButton.Visible = true;
 						this.PacificConversionButton.Enable = false;
@@ -841,14 +841,14 @@ public class StarSystemLabel : GuiPanel
 			{
 				for (int i = 0; i < this.GameNode.DockedEntities.Count; i++)
 				{
-					Fleet fleet = this.GameNode.DockedEntities[i] as Fleet;
-					if (!(fleet.Empire != Gui.PlayerEmpire))
+					Fleet destroyedPlanetsFleet = this.GameNode.DockedEntities[i] as Fleet;
+					if (!(destroyedPlanetsFleet.Empire != Gui.PlayerEmpire))
 					{
-						if (fleet.HasBonusesFromDestroyedPlanets)
+						if (destroyedPlanetsFleet.HasBonusesFromDestroyedPlanets)
 						{
 							this.simulationDescriptors.Clear();
-							this.simulationDescriptors.Add(fleet.JuggernautFleetDestroyedPlanetsEffect);
-							this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, fleet, false, false, 0, 1f);
+							this.simulationDescriptors.Add(destroyedPlanetsFleet.JuggernautFleetDestroyedPlanetsEffect);
+							this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, destroyedPlanetsFleet, false, false, 0, 1f);
 							// The flag reflects only the last matching fleet, but visibility also
 							// requires at least one parsed effect.
 							hasJuggernautEffects = (this.simulationEffectDescriptions.Count > 0);
@@ -860,14 +860,14 @@ public class StarSystemLabel : GuiPanel
 			{
 				for (int j = 0; j < this.GameNode.DockedEntities.Count; j++)
 				{
-					Fleet fleet2 = this.GameNode.DockedEntities[j] as Fleet;
-					if (!(fleet2.Empire != Gui.PlayerEmpire))
+					Fleet depletionFleet = this.GameNode.DockedEntities[j] as Fleet;
+					if (!(depletionFleet.Empire != Gui.PlayerEmpire))
 					{
-						if (fleet2.HasBonusesFromDepletion)
+						if (depletionFleet.HasBonusesFromDepletion)
 						{
 							this.simulationDescriptors.Clear();
-							this.simulationDescriptors.Add(fleet2.JuggernautFleetDepletionPlanetsEffect);
-							this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, fleet2, false, false, 0, 1f);
+							this.simulationDescriptors.Add(depletionFleet.JuggernautFleetDepletionPlanetsEffect);
+							this.simulationEffectParser.ParseSimulationDescriptors(this.simulationDescriptors, ref this.simulationEffectDescriptions, null, null, depletionFleet, false, false, 0, 1f);
 							hasJuggernautEffects = (this.simulationEffectDescriptions.Count > 0);
 						}
 					}
@@ -877,13 +877,13 @@ public class StarSystemLabel : GuiPanel
 			{
 				for (int k = 0; k < this.GameNode.DockedEntities.Count; k++)
 				{
-					Fleet fleet3 = this.GameNode.DockedEntities[k] as Fleet;
-					if (!(fleet3.Empire != Gui.PlayerEmpire))
+					Fleet orbitBonusFleet = this.GameNode.DockedEntities[k] as Fleet;
+					if (!(orbitBonusFleet.Empire != Gui.PlayerEmpire))
 					{
-						if (fleet3.HasBonusesFromOrbit)
+						if (orbitBonusFleet.HasBonusesFromOrbit)
 						{
 							hasJuggernautEffects = true;
-							this.simulationEffectParser.ParseSimulationDescriptors(this.SpecialNode.SpecialNodeDefinition.DockedFleetsSimulationDescriptors, ref this.simulationEffectDescriptions, null, SpecialNodeDefinition.DockedDescriptorsIgnoreContextTags, fleet3, false, false, 0, 1f);
+							this.simulationEffectParser.ParseSimulationDescriptors(this.SpecialNode.SpecialNodeDefinition.DockedFleetsSimulationDescriptors, ref this.simulationEffectDescriptions, null, SpecialNodeDefinition.DockedDescriptorsIgnoreContextTags, orbitBonusFleet, false, false, 0, 1f);
 						}
 					}
 				}
@@ -1227,14 +1227,14 @@ public class StarSystemLabel : GuiPanel
 			this.privateMainColonizedStarSystem = value;
 			if (this.privateMainColonizedStarSystem != null)
 			{
-				DepartmentOfIndustry agency = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
-				if (agency != null)
+				DepartmentOfIndustry departmentOfIndustry = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
+				if (departmentOfIndustry != null)
 				{
-					this.MainConstructionQueue = agency.GetConstructionQueue(this.privateMainColonizedStarSystem);
+					this.MainConstructionQueue = departmentOfIndustry.GetConstructionQueue(this.privateMainColonizedStarSystem);
 				}
 				Hangar mainHangar;
-				DepartmentOfDefense agency2 = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
-				if (agency2 != null && agency2.HangarsByGameEntityGUID.TryGetValue(this.MainColonizedStarSystem.GUID, out mainHangar))
+				DepartmentOfDefense departmentOfDefense = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense != null && departmentOfDefense.HangarsByGameEntityGUID.TryGetValue(this.MainColonizedStarSystem.GUID, out mainHangar))
 				{
 					this.MainHangar = mainHangar;
 				}
@@ -1635,12 +1635,12 @@ public class StarSystemLabel : GuiPanel
 		position.height = labelHeight;
 		// The rect is rounded to whole pixels so the label text does not blur or jitter as the
 		// camera moves.
-		Rect position2 = position;
-		position2.x = Mathf.Round(position.x);
-		position2.y = Mathf.Round(position.y);
-		position2.width = Mathf.Round(position.width);
-		position2.height = Mathf.Round(position.height);
-		base.AgeTransform.Position = position2;
+		Rect roundedPosition = position;
+		roundedPosition.x = Mathf.Round(position.x);
+		roundedPosition.y = Mathf.Round(position.y);
+		roundedPosition.width = Mathf.Round(position.width);
+		roundedPosition.height = Mathf.Round(position.height);
+		base.AgeTransform.Position = roundedPosition;
 	}
 
 
@@ -2257,14 +2257,14 @@ public class StarSystemLabel : GuiPanel
 			this.MinorRelationQuestStartedGroup.Visible = false;
 			if (this.MainColonizedStarSystem.Empire is MinorEmpire)
 			{
-				DepartmentOfForeignAffairs agency = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfForeignAffairs>();
-				MinorDiplomaticRelation minorDiplomaticRelation = agency.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfForeignAffairs>();
+				MinorDiplomaticRelation minorDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
 				if (minorDiplomaticRelation != null && minorDiplomaticRelation.State.Name != DiplomaticRelationState.Names.Minor.Unknown)
 				{
-					DepartmentOfDevelopment agency2 = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
-					for (int i = 0; i < agency2.ActiveTemporaryEffects.Count; i++)
+					DepartmentOfDevelopment departmentOfDevelopment = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
+					for (int i = 0; i < departmentOfDevelopment.ActiveTemporaryEffects.Count; i++)
 					{
-						TemporaryEffect temporaryEffect = agency2.ActiveTemporaryEffects[i];
+						TemporaryEffect temporaryEffect = departmentOfDevelopment.ActiveTemporaryEffects[i];
 						if (temporaryEffect.Definition.Name == MinorFactionDiplomacyModalWindow.MinorRelationWithMajorPraise)
 						{
 							this.MinorRelationPraiseGroup.Visible = true;
@@ -2404,7 +2404,7 @@ public class StarSystemLabel : GuiPanel
 	{
 		if (this.StarSystemNode != null && this.VisibilityLayer >= EntityVisibility.Layer.Known && this.PlanetsVisibility)
 		{
-			List<ResourceDeposit> list = new List<ResourceDeposit>();
+			List<ResourceDeposit> distinctDeposits = new List<ResourceDeposit>();
 			for (int i = 0; i < this.StarSystemNode.Planets.Count; i++)
 			{
 				Planet planet = this.StarSystemNode.Planets[i];
@@ -2412,9 +2412,9 @@ public class StarSystemLabel : GuiPanel
 				{
 					// Deposits are kept unique by definition name, so the same resource on several
 					// planets shows once.
-					if (!list.Any((ResourceDeposit match) => match.Definition.Name == planet.ResourceDeposits[j].Definition.Name))
+					if (!distinctDeposits.Any((ResourceDeposit match) => match.Definition.Name == planet.ResourceDeposits[j].Definition.Name))
 					{
-						list.Add(planet.ResourceDeposits[j]);
+						distinctDeposits.Add(planet.ResourceDeposits[j]);
 					}
 				}
 			}
@@ -2428,24 +2428,24 @@ public class StarSystemLabel : GuiPanel
 			}
 			this.DepositsMainLine.Visible = false;
 			this.DepositsSecondaryLine.Visible = false;
-			if (list.Count > 0)
+			if (distinctDeposits.Count > 0)
 			{
 				this.DepositsMainLine.Visible = true;
 				// The first items fill the main row; any overflow goes to the secondary row, and
 				// anything beyond both rows is dropped.
-				int mainItemCount = Mathf.Min(this.mainDepositItems.Length, list.Count);
+				int mainItemCount = Mathf.Min(this.mainDepositItems.Length, distinctDeposits.Count);
 				for (int m = 0; m < mainItemCount; m++)
 				{
-					GuiResourceDepositGroup guiResourceDepositGroup;
+					GuiResourceDepositGroup mainDepositGroup;
 					if (this.MainColonizedStarSystem != null)
 					{
-						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[m].Definition, this.MainColonizedStarSystem.Empire);
+						mainDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, distinctDeposits[m].Definition, this.MainColonizedStarSystem.Empire);
 					}
 					else
 					{
-						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[m].Definition, null);
+						mainDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, distinctDeposits[m].Definition, null);
 					}
-					this.mainDepositItems[m].Bind(this.StarSystemNode, guiResourceDepositGroup);
+					this.mainDepositItems[m].Bind(this.StarSystemNode, mainDepositGroup);
 				}
 				this.DepositsMainTable.StrictVisibility = true;
 				this.DepositsMainTable.ArrangeChildren(false);
@@ -2453,22 +2453,22 @@ public class StarSystemLabel : GuiPanel
 			}
 			// This is an independent check: the secondary row is used only when the main row's
 			// slots are full.
-			if (list.Count > this.mainDepositItems.Length)
+			if (distinctDeposits.Count > this.mainDepositItems.Length)
 			{
 				this.DepositsSecondaryLine.Visible = true;
-				int secondaryItemCount = Mathf.Min(this.secondaryDepositItems.Length, list.Count - this.mainDepositItems.Length);
+				int secondaryItemCount = Mathf.Min(this.secondaryDepositItems.Length, distinctDeposits.Count - this.mainDepositItems.Length);
 				for (int n = 0; n < secondaryItemCount; n++)
 				{
-					GuiResourceDepositGroup guiResourceDepositGroup2;
+					GuiResourceDepositGroup secondaryDepositGroup;
 					if (this.MainColonizedStarSystem != null)
 					{
-						guiResourceDepositGroup2 = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, this.MainColonizedStarSystem.Empire);
+						secondaryDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, distinctDeposits[this.mainDepositItems.Length + n].Definition, this.MainColonizedStarSystem.Empire);
 					}
 					else
 					{
-						guiResourceDepositGroup2 = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, null);
+						secondaryDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, distinctDeposits[this.mainDepositItems.Length + n].Definition, null);
 					}
-					this.secondaryDepositItems[n].Bind(this.StarSystemNode, guiResourceDepositGroup2);
+					this.secondaryDepositItems[n].Bind(this.StarSystemNode, secondaryDepositGroup);
 				}
 				this.DepositsSecondaryTable.StrictVisibility = true;
 				this.DepositsSecondaryTable.ArrangeChildren(false);
@@ -2627,8 +2627,8 @@ public class StarSystemLabel : GuiPanel
 					}
 					if (hasCitadel)
 					{
-						AgeTooltip ageTooltip = this.DecayingSystemGroup.AgeTooltip;
-						ageTooltip.Content = ageTooltip.Content + "\n" + Gui.Localize("%StarSystemLabelDecayingSystemCitadelDescription");
+						AgeTooltip decayingSystemTooltip = this.DecayingSystemGroup.AgeTooltip;
+						decayingSystemTooltip.Content = decayingSystemTooltip.Content + "\n" + Gui.Localize("%StarSystemLabelDecayingSystemCitadelDescription");
 					}
 				}
 				if (this.ExplorationWinnerGroup.Visible || this.KingOfTheHillTable.Visible)
@@ -2639,24 +2639,24 @@ public class StarSystemLabel : GuiPanel
 			}
 			if (this.MainColonizedStarSystem != null)
 			{
-				DepartmentOfCommerce agency = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfCommerce>();
-				if (agency != null)
+				DepartmentOfCommerce departmentOfCommerce = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfCommerce>();
+				if (departmentOfCommerce != null)
 				{
-					TradingCompany tradingCompanyAtNodePosition = agency.GetTradingCompanyAtNodePosition(this.GameNode.NodePosition);
-					TradingCompanyStructure tradingCompanySubsidiaryAtNodePosition = agency.GetTradingCompanySubsidiaryAtNodePosition(this.GameNode.NodePosition);
+					TradingCompany tradingCompanyAtNodePosition = departmentOfCommerce.GetTradingCompanyAtNodePosition(this.GameNode.NodePosition);
+					TradingCompanyStructure tradingCompanySubsidiaryAtNodePosition = departmentOfCommerce.GetTradingCompanySubsidiaryAtNodePosition(this.GameNode.NodePosition);
 					if (tradingCompanyAtNodePosition != null)
 					{
 						GuiTradingCompany guiTradingCompany = new GuiTradingCompany(tradingCompanyAtNodePosition);
 						this.HomeAndTradingLine.Visible = true;
 						this.TradingCompanyIconGroup.Visible = true;
 						this.TradingCompanyIcon.Image = Gui.GetTexture("TradingCompanyHeadquarter", Gui.ImageSize.Small);
-						AgeTooltip ageTooltip2 = this.TradingCompanyIconGroup.AgeTooltip;
-						if (ageTooltip2 != null)
+						AgeTooltip headquarterTooltip = this.TradingCompanyIconGroup.AgeTooltip;
+						if (headquarterTooltip != null)
 						{
-							ageTooltip2.Class = guiTradingCompany.TooltipClass;
-							ageTooltip2.Content = guiTradingCompany.Name;
-							ageTooltip2.Target = guiTradingCompany;
-							ageTooltip2.Context = this.MainColonizedStarSystem;
+							headquarterTooltip.Class = guiTradingCompany.TooltipClass;
+							headquarterTooltip.Content = guiTradingCompany.Name;
+							headquarterTooltip.Target = guiTradingCompany;
+							headquarterTooltip.Context = this.MainColonizedStarSystem;
 						}
 					}
 					else if (tradingCompanySubsidiaryAtNodePosition != null)
@@ -2664,13 +2664,13 @@ public class StarSystemLabel : GuiPanel
 						this.HomeAndTradingLine.Visible = true;
 						this.TradingCompanyIconGroup.Visible = true;
 						this.TradingCompanyIcon.Image = Gui.GetTexture("TradingCompanySubsidiary", Gui.ImageSize.Small);
-						AgeTooltip ageTooltip3 = this.TradingCompanyIconGroup.AgeTooltip;
-						if (ageTooltip3 != null)
+						AgeTooltip subsidiaryTooltip = this.TradingCompanyIconGroup.AgeTooltip;
+						if (subsidiaryTooltip != null)
 						{
-							ageTooltip3.Class = "Simple";
-							ageTooltip3.Content = Gui.GetLocalizedDescription("TradingCompanySubsidiary");
-							ageTooltip3.Target = null;
-							ageTooltip3.Context = null;
+							subsidiaryTooltip.Class = "Simple";
+							subsidiaryTooltip.Content = Gui.GetLocalizedDescription("TradingCompanySubsidiary");
+							subsidiaryTooltip.Target = null;
+							subsidiaryTooltip.Context = null;
 						}
 					}
 				}
@@ -2678,9 +2678,9 @@ public class StarSystemLabel : GuiPanel
 				{
 					this.HomeAndTradingLine.Visible = true;
 					this.GoldenAgeIconGroup.Visible = true;
-					DepartmentOfDevelopment agency2 = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
-					Gui.AssertNotNull(agency2);
-					List<TemporaryEffect> visibleTemporaryEffectsOnSimulationObject = agency2.GetVisibleTemporaryEffectsOnSimulationObject(this.MainColonizedStarSystem.SimulationObject);
+					DepartmentOfDevelopment departmentOfDevelopment = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
+					Gui.AssertNotNull(departmentOfDevelopment);
+					List<TemporaryEffect> visibleTemporaryEffectsOnSimulationObject = departmentOfDevelopment.GetVisibleTemporaryEffectsOnSimulationObject(this.MainColonizedStarSystem.SimulationObject);
 					for (int i = 0; i < visibleTemporaryEffectsOnSimulationObject.Count; i++)
 					{
 						TemporaryEffect temporaryEffect = visibleTemporaryEffectsOnSimulationObject[i];
@@ -2713,25 +2713,25 @@ public class StarSystemLabel : GuiPanel
 				// Honour actions are checked against the inspected empire, not the player's own.
 				if (this.MainColonizedStarSystem.Empire.Index == Gui.InspectedPlayerEmpire.Index)
 				{
-					DepartmentOfLabour agency3 = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfLabour>();
-					HonorAction honorAction = agency3.GetEntityActionByDefinition(this.honorActionSystemBonusesDefinition) as HonorAction;
-					if (honorAction != null && honorAction.TargetEntity.GUID == this.MainColonizedStarSystem.GUID)
+					DepartmentOfLabour departmentOfLabour = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfLabour>();
+					HonorAction systemBonusesHonorAction = departmentOfLabour.GetEntityActionByDefinition(this.honorActionSystemBonusesDefinition) as HonorAction;
+					if (systemBonusesHonorAction != null && systemBonusesHonorAction.TargetEntity.GUID == this.MainColonizedStarSystem.GUID)
 					{
-						GuiHonorAction guiHonorAction = new GuiHonorAction(this.honorActionSystemBonusesDefinition, GuiHonorAction.ReadOnlyTooltipClassSimple);
+						GuiHonorAction guiSystemBonusesHonorAction = new GuiHonorAction(this.honorActionSystemBonusesDefinition, GuiHonorAction.ReadOnlyTooltipClassSimple);
 						this.HomeAndTradingLine.Visible = true;
 						this.HonorActionSystemBonusesIconGroup.Visible = true;
-						this.HonorActionSystemBonusesIconGroup.AgeTooltip.Class = guiHonorAction.TooltipClass;
-						this.HonorActionSystemBonusesIconGroup.AgeTooltip.Target = guiHonorAction;
+						this.HonorActionSystemBonusesIconGroup.AgeTooltip.Class = guiSystemBonusesHonorAction.TooltipClass;
+						this.HonorActionSystemBonusesIconGroup.AgeTooltip.Target = guiSystemBonusesHonorAction;
 						this.HonorActionSystemBonusesIconGroup.AgeTooltip.Context = this.MainColonizedStarSystem.Empire;
 					}
-					HonorAction honorAction2 = agency3.GetEntityActionByDefinition(this.honorActionSystemDefenseDefinition) as HonorAction;
-					if (honorAction2 != null && honorAction2.TargetEntity.GUID == this.MainColonizedStarSystem.GUID)
+					HonorAction systemDefenseHonorAction = departmentOfLabour.GetEntityActionByDefinition(this.honorActionSystemDefenseDefinition) as HonorAction;
+					if (systemDefenseHonorAction != null && systemDefenseHonorAction.TargetEntity.GUID == this.MainColonizedStarSystem.GUID)
 					{
-						GuiHonorAction guiHonorAction2 = new GuiHonorAction(this.honorActionSystemDefenseDefinition, GuiHonorAction.ReadOnlyTooltipClassSimple);
+						GuiHonorAction guiSystemDefenseHonorAction = new GuiHonorAction(this.honorActionSystemDefenseDefinition, GuiHonorAction.ReadOnlyTooltipClassSimple);
 						this.HomeAndTradingLine.Visible = true;
 						this.HonorActionSystemDefenseIconGroup.Visible = true;
-						this.HonorActionSystemDefenseIconGroup.AgeTooltip.Class = guiHonorAction2.TooltipClass;
-						this.HonorActionSystemDefenseIconGroup.AgeTooltip.Target = guiHonorAction2;
+						this.HonorActionSystemDefenseIconGroup.AgeTooltip.Class = guiSystemDefenseHonorAction.TooltipClass;
+						this.HonorActionSystemDefenseIconGroup.AgeTooltip.Target = guiSystemDefenseHonorAction;
 						this.HonorActionSystemDefenseIconGroup.AgeTooltip.Context = this.MainColonizedStarSystem.Empire;
 					}
 				}
@@ -2945,43 +2945,43 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshModifierTargets()
 	{
-		LabelMetaModifier component = this.MainLinesContainer.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component2 = this.StarPole.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component3 = this.DiplomacyButton.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component4 = this.PlanetsLine.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component6 = this.PirateGroup.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier labelMetaModifier = (this.hackingBeaconButton != null) ? this.hackingBeaconButton.GetComponent<LabelMetaModifier>() : null;
-		for (int i = 0; i < component.TargetPositionsY.Count; i++)
+		LabelMetaModifier mainLinesModifier = this.MainLinesContainer.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier starPoleModifier = this.StarPole.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier diplomacyButtonModifier = this.DiplomacyButton.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier planetsLineModifier = this.PlanetsLine.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier pirateGroupModifier = this.PirateGroup.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier hackingBeaconModifier = (this.hackingBeaconButton != null) ? this.hackingBeaconButton.GetComponent<LabelMetaModifier>() : null;
+		for (int i = 0; i < mainLinesModifier.TargetPositionsY.Count; i++)
 		{
 			// The stored base positions were captured once in Awake and are rescaled here on every
 			// call, so the offsets below never pile up across refreshes.
-			component.TargetPositionsY[i] = this.privateMainContainerTargetPositionY[i] * AgeUtils.CurrentUpscaleFactor();
-			component2.TargetAnchorsTopOffset[i] = this.privatePoleTargetAnchorsTopOffset[i] * AgeUtils.CurrentUpscaleFactor();
+			mainLinesModifier.TargetPositionsY[i] = this.privateMainContainerTargetPositionY[i] * AgeUtils.CurrentUpscaleFactor();
+			starPoleModifier.TargetAnchorsTopOffset[i] = this.privatePoleTargetAnchorsTopOffset[i] * AgeUtils.CurrentUpscaleFactor();
 			// Each index is one layer descriptor. The diplomacy and pirate buttons push the lines
 			// down only on layers where their own meta modifier makes them visible.
-			bool showsDiplomacyButton = this.MainColonizedStarSystem != null && (this.ShowMajorDiplomacyButton || this.ShowMinorDiplomacyButton) && component3.TargetAlphas[i] > 0f;
-			bool showsPirateLairGroup = this.MainColonizedStarSystem != null && this.CanShowPirateLairGroup && component6.TargetAlphas[i] > 0f;
-			bool showsHackingBeaconButton = labelMetaModifier != null && this.GameNode.GetHackingBeacon(Gui.PlayerEmpire) != null;
+			bool showsDiplomacyButton = this.MainColonizedStarSystem != null && (this.ShowMajorDiplomacyButton || this.ShowMinorDiplomacyButton) && diplomacyButtonModifier.TargetAlphas[i] > 0f;
+			bool showsPirateLairGroup = this.MainColonizedStarSystem != null && this.CanShowPirateLairGroup && pirateGroupModifier.TargetAlphas[i] > 0f;
+			bool showsHackingBeaconButton = hackingBeaconModifier != null && this.GameNode.GetHackingBeacon(Gui.PlayerEmpire) != null;
 			// When the diplomacy or pirate button and a hacking beacon button are both present,
 			// the line is offset only once, by the diplomacy amount.
 			if (showsDiplomacyButton || showsPirateLairGroup)
 			{
-				component.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
-				component2.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
+				mainLinesModifier.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
+				starPoleModifier.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
 			}
 			else if (showsHackingBeaconButton)
 			{
-				component.TargetPositionsY[i] += this.Parent.RealOffsetDueToHackingBeaconButton;
-				component2.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToHackingBeaconButton;
+				mainLinesModifier.TargetPositionsY[i] += this.Parent.RealOffsetDueToHackingBeaconButton;
+				starPoleModifier.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToHackingBeaconButton;
 			}
 			// Special nodes have no planet line, so on layers where that line would show, the pole
 			// is shortened by its height.
-			if (this.GameNode is SpecialNode && component4.TargetAlphas[i] > 0f)
+			if (this.GameNode is SpecialNode && planetsLineModifier.TargetAlphas[i] > 0f)
 			{
-				component2.TargetAnchorsTopOffset[i] -= this.PlanetsLine.Height;
+				starPoleModifier.TargetAnchorsTopOffset[i] -= this.PlanetsLine.Height;
 			}
 		}
-		LabelMetaModifier component7 = this.ExplorationWinnerGroup.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier explorationWinnerModifier = this.ExplorationWinnerGroup.GetComponent<LabelMetaModifier>();
 		// This walks from the last child upward to find the lowest visible line, then places the
 		// exploration winner one spacing above it.
 		for (int j = this.MainLinesContainer.Children.Count - 1; j >= 0; j--)
@@ -2992,8 +2992,8 @@ public class StarSystemLabel : GuiPanel
 				float winnerGroupY = ageTransform.Y - this.MainLinesContainer.VerticalSpacing;
 				// Indexes 4 and 5 are hard-coded layer slots in the winner group's target list, so
 				// they must match that list's layer order.
-				component7.TargetPositionsY[4] = winnerGroupY;
-				component7.TargetPositionsY[5] = winnerGroupY;
+				explorationWinnerModifier.TargetPositionsY[4] = winnerGroupY;
+				explorationWinnerModifier.TargetPositionsY[5] = winnerGroupY;
 				break;
 			}
 		}
@@ -3488,21 +3488,21 @@ public class StarSystemLabel : GuiPanel
 		{
 			if (this.MainColonizedStarSystem.Empire is MinorEmpire)
 			{
-				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
-				window.Bind((MinorEmpire)this.MainColonizedStarSystem.Empire, this.MainColonizedStarSystem.Node);
-				Gui.GuiService.ShowWindow(window, false);
+				MinorFactionDiplomacyModalWindow minorDiplomacyWindow = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
+				minorDiplomacyWindow.Bind((MinorEmpire)this.MainColonizedStarSystem.Empire, this.MainColonizedStarSystem.Node);
+				Gui.GuiService.ShowWindow(minorDiplomacyWindow, false);
 			}
 			else if (this.MainColonizedStarSystem.Empire is MajorEmpire)
 			{
-				NegotiationModalWindow window2 = Gui.GuiService.GetWindow<NegotiationModalWindow>(true);
-				window2.Bind(Gui.PlayerGuiEmpire, Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire));
-				Gui.GuiService.ShowWindow(window2, false);
+				NegotiationModalWindow negotiationWindow = Gui.GuiService.GetWindow<NegotiationModalWindow>(true);
+				negotiationWindow.Bind(Gui.PlayerGuiEmpire, Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire));
+				Gui.GuiService.ShowWindow(negotiationWindow, false);
 			}
 			else if (this.MainColonizedStarSystem.Empire is PirateEmpire)
 			{
-				PirateDiplomacyModalWindow window3 = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
-				window3.Bind((PirateEmpire)this.MainColonizedStarSystem.Empire);
-				Gui.GuiService.ShowWindow(window3, false);
+				PirateDiplomacyModalWindow pirateDiplomacyWindow = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
+				pirateDiplomacyWindow.Bind((PirateEmpire)this.MainColonizedStarSystem.Empire);
+				Gui.GuiService.ShowWindow(pirateDiplomacyWindow, false);
 			}
 		}
 	}
