@@ -128,26 +128,26 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     {
         yield return base.Ignite(serviceContainer);
         this.QuestDefinitions = Databases.GetDatabase<QuestDefinition>(false);
-        bool flag = this.QuestDefinitions == null;
-        if (flag)
+        bool databaseMissing = this.QuestDefinitions == null;
+        if (databaseMissing)
         {
             Diagnostics.LogError("Failed to retrieve the database of quest definitions.");
         }
         this.TutorialDefinitions = Databases.GetDatabase<TutorialDefinition>(false);
-        flag = (this.TutorialDefinitions == null);
-        if (flag)
+        databaseMissing = (this.TutorialDefinitions == null);
+        if (databaseMissing)
         {
             Diagnostics.LogError("Failed to retrieve the database of tutorial definitions.");
         }
         this.QuestTriggeringProbabilityDefinitions = Databases.GetDatabase<QuestTriggeringProbabilityDefinition>(false);
-        flag = (this.QuestTriggeringProbabilityDefinitions == null);
-        if (flag)
+        databaseMissing = (this.QuestTriggeringProbabilityDefinitions == null);
+        if (databaseMissing)
         {
             Diagnostics.LogError("Failed to retrieve the database of QuestTriggeringProbabilityDefinition.");
         }
         this.QuestTriggeringMutualExclusionDefinitions = Databases.GetDatabase<QuestTriggeringMutualExclusionDefinition>(false);
-        flag = (this.QuestTriggeringMutualExclusionDefinitions == null);
-        if (flag)
+        databaseMissing = (this.QuestTriggeringMutualExclusionDefinitions == null);
+        if (databaseMissing)
         {
             Diagnostics.LogError("Failed to retrieve the database of QuestTriggeringMutualExclusionDefinition.");
         }
@@ -314,22 +314,22 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 }
             }
         }
-        foreach (MajorEmpire empire in base.Game.EnumerableMajorEmpires)
+        foreach (MajorEmpire randomEventsEmpire in base.Game.EnumerableMajorEmpires)
         {
             // Every major empire gets a base value, so the property is 0 rather than unset when
             // random events are disabled.
-            empire.SimulationObject.SetPropertyBaseValue("RandomEventsProbability", randomEventsProbability);
+            randomEventsEmpire.SimulationObject.SetPropertyBaseValue("RandomEventsProbability", randomEventsProbability);
         }
         // The lobby flag is turned into a probability of 0 or 1.
         float metaplotProbability = (!sessionService.Session.GetLobbyData(LobbyData.GameSettings.MetaplotProbability, false)) ? 0f : 1f;
-        foreach (MajorEmpire empire2 in base.Game.EnumerableMajorEmpires)
+        foreach (MajorEmpire metaplotEmpire in base.Game.EnumerableMajorEmpires)
         {
-            empire2.SimulationObject.SetPropertyBaseValue("MetaplotProbability", metaplotProbability);
+            metaplotEmpire.SimulationObject.SetPropertyBaseValue("MetaplotProbability", metaplotProbability);
         }
         float multiplayerQuestsEventsProbability = (!sessionService.Session.GetLobbyData(LobbyData.GameSettings.MultiplayerQuestsEventsProbability, false)) ? 0f : 1f;
-        foreach (MajorEmpire empire3 in base.Game.EnumerableMajorEmpires)
+        foreach (MajorEmpire multiplayerQuestsEmpire in base.Game.EnumerableMajorEmpires)
         {
-            empire3.SimulationObject.SetPropertyBaseValue("MultiplayerQuestsEventsProbability", multiplayerQuestsEventsProbability);
+            multiplayerQuestsEmpire.SimulationObject.SetPropertyBaseValue("MultiplayerQuestsEventsProbability", multiplayerQuestsEventsProbability);
         }
 
         bool juggernautQuestEnabled = sessionService.Session.GetLobbyData(LobbyData.GameSettings.JuggernautQuestEnabled, false);
@@ -342,9 +342,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             // when it is missing only an error is logged.
             if (databaseDescriptors.TryGetValue("JuggernautsCanBeResearched", out descriptor))
             {
-                foreach (MajorEmpire empire in Game.EnumerableMajorEmpires)
+                foreach (MajorEmpire juggernautLockedEmpire in Game.EnumerableMajorEmpires)
                 {
-                    empire.SwapDescriptor(descriptor);
+                    juggernautLockedEmpire.SwapDescriptor(descriptor);
                 }
             }
             else
@@ -356,11 +356,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
         }
 
-        foreach (MajorEmpire empire4 in base.Game.EnumerableMajorEmpires)
+        foreach (MajorEmpire refreshedEmpire in base.Game.EnumerableMajorEmpires)
         {
             // Refresh after all base values and descriptors are set, so the later probability
             // formulas read the new values.
-            empire4.Refresh(false);
+            refreshedEmpire.Refresh(false);
         }
 
 
@@ -381,12 +381,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                         // The array is sized by the total empire count but only major empires'
                         // slots are written, so indices are empire indices and other slots stay 0.
                         float[] triggeringProbabilities = new float[game.EmpiresCount];
-                        foreach (MajorEmpire empire5 in base.Game.EnumerableMajorEmpires)
+                        foreach (MajorEmpire probabilityEmpire in base.Game.EnumerableMajorEmpires)
                         {
                             this.interpreterContext.Clear();
-                            this.interpreterContext.Register(InterpreterContext.ContextName, empire5.SimulationObject);
-                            float probability = probabilityDef.GetBaseProbability(this.interpreterContext, empire5);
-                            triggeringProbabilities[empire5.Index] = probability;
+                            this.interpreterContext.Register(InterpreterContext.ContextName, probabilityEmpire.SimulationObject);
+                            float probability = probabilityDef.GetBaseProbability(this.interpreterContext, probabilityEmpire);
+                            triggeringProbabilities[probabilityEmpire.Index] = probability;
                         }
                         this.subCategoryTriggeringProbabilities[questDefinition.SubCategory] = triggeringProbabilities;
                     }
@@ -599,7 +599,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 // further pending quests.
                 while (this.questsPendingExecution.Count > 0)
                 {
-                    List<QuestExecutable> list = new List<QuestExecutable>();
+                    List<QuestExecutable> pendingExecutables = new List<QuestExecutable>();
                     for (int i = 0; i < this.questsPendingExecution.Count; i++)
                     {
                         ulong questId = this.questsPendingExecution[i];
@@ -608,13 +608,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                         // Ids whose executable has been unregistered are skipped.
                         if (hasExecutable)
                         {
-                            list.Add(exec);
+                            pendingExecutables.Add(exec);
                         }
                     }
                     // Cleared before executing so anything queued during execution runs on the
                     // next pass of the while loop.
                     this.questsPendingExecution.Clear();
-                    this.ExecuteQuests(list, null);
+                    this.ExecuteQuests(pendingExecutables, null);
                 }
             }
             // Tutorial key changes received while quests could not be triggered are replayed here
@@ -835,20 +835,20 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         bool becomesVisible = visible && !quest.Visible;
         if (becomesVisible)
         {
-            Empire empire = base.Game.Empires[(int)quest.EmpireIndex];
-            global::Game.AssertNotNull(empire);
-            DepartmentOfInternalAffairs doia = empire.GetAgency<DepartmentOfInternalAffairs>();
-            doia.QuestJournal.SetQuestAutomaticVisible(quest, true);
+            Empire shownQuestEmpire = base.Game.Empires[(int)quest.EmpireIndex];
+            global::Game.AssertNotNull(shownQuestEmpire);
+            DepartmentOfInternalAffairs shownQuestInternalAffairs = shownQuestEmpire.GetAgency<DepartmentOfInternalAffairs>();
+            shownQuestInternalAffairs.QuestJournal.SetQuestAutomaticVisible(quest, true);
         }
         else
         {
             bool becomesHidden = !visible && quest.Visible;
             if (becomesHidden)
             {
-                Empire empire2 = base.Game.Empires[(int)quest.EmpireIndex];
-                global::Game.AssertNotNull(empire2);
-                DepartmentOfInternalAffairs doia2 = empire2.GetAgency<DepartmentOfInternalAffairs>();
-                doia2.QuestJournal.SetQuestAutomaticVisible(quest, false);
+                Empire hiddenQuestEmpire = base.Game.Empires[(int)quest.EmpireIndex];
+                global::Game.AssertNotNull(hiddenQuestEmpire);
+                DepartmentOfInternalAffairs hiddenQuestInternalAffairs = hiddenQuestEmpire.GetAgency<DepartmentOfInternalAffairs>();
+                hiddenQuestInternalAffairs.QuestJournal.SetQuestAutomaticVisible(quest, false);
             }
         }
     }
@@ -874,20 +874,20 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 this.questManagementService.Target.ActivateTriggers(exec);
             }
         }
-        for (int index2 = 0; index2 < execsCompletedNow.Count; index2++)
+        for (int completedIndex = 0; completedIndex < execsCompletedNow.Count; completedIndex++)
         {
-            QuestExecutable exec2 = execsCompletedNow[index2];
+            QuestExecutable completedExec = execsCompletedNow[completedIndex];
             // The completion order is only posted when a player controller exists; triggers and
             // unregistration still happen.
             bool hasPlayerController = this.PlayerController != null;
             if (hasPlayerController)
             {
-                OrderCompleteQuest order = new OrderCompleteQuest(exec2.QuestInstanceID, exec2.Quests, exec2.States, false);
+                OrderCompleteQuest order = new OrderCompleteQuest(completedExec.QuestInstanceID, completedExec.Quests, completedExec.States, false);
                 this.PostOrder(order);
-                this.PostRewardOrders(exec2);
+                this.PostRewardOrders(completedExec);
             }
-            this.questManagementService.Target.ActivateTriggers(exec2);
-            this.questManagementService.Target.Unregister(exec2);
+            this.questManagementService.Target.ActivateTriggers(completedExec);
+            this.questManagementService.Target.Unregister(completedExec);
         }
     }
 
