@@ -199,8 +199,8 @@ public class GroundBattleContenderSetupPanel : GroundBattleContenderBasePanel
 			if (maximumBombardment > 0f)
 			{
 				DetailsSpecialLabel.Visible = true;
-				string value = string.Format("{0} - {1}", minimumBombardment, maximumBombardment);
-				DetailsSpecialLabel.Text = Gui.Localize(DetailsSpecialLabel.Text, value);
+				string bombardmentRangeText = string.Format("{0} - {1}", minimumBombardment, maximumBombardment);
+				DetailsSpecialLabel.Text = Gui.Localize(DetailsSpecialLabel.Text, bombardmentRangeText);
 			}
 			else
 			{
