@@ -43,9 +43,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        ColonizedStarSystem colonizedStarSystem;
-        if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out colonizedStarSystem))
+        IGameEntityRepositoryService gameEntityService = Services.GetService<IGameEntityRepositoryService>();
+        ColonizedStarSystem swappedSystem;
+        if (!gameEntityService.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out swappedSystem))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: failed to retrieve planet with GUID {2}", new object[]
             {
@@ -55,19 +55,19 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        if (colonizedStarSystem.State == StarSystemState.Lost)
+        if (swappedSystem.State == StarSystemState.Lost)
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is Lost", new object[]
             {
                 base.Empire,
                 order.GetType(),
-                colonizedStarSystem
+                swappedSystem
             });
             return false;
         }
-        IGameService service2 = Services.GetService<IGameService>();
-        Game.AssertNotNull(service2);
-        Game game = service2.Game as Game;
+        IGameService currentGameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(currentGameService);
+        Game game = currentGameService.Game as Game;
         Game.AssertNotNull(game);
         // Both indices are range-checked before indexing game.Empires, so an index of -1 or one
         // equal to Empires.Length is rejected here rather than throwing.
@@ -97,52 +97,52 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Planets are transferred only if at least one planet is colonized, the new owner can
         // colonize, and the real and displayed owners match. Otherwise the system stays with the
         // old owner and is put into decay instead.
-        bool canTransferPlanets = colonizedStarSystem.PlanetsColonized.Count > 0 && departmentOfTheInterior.CanColonize && empire == displayedEmpire;
+        bool canTransferPlanets = swappedSystem.PlanetsColonized.Count > 0 && departmentOfTheInterior.CanColonize && empire == displayedEmpire;
         // An empire that roots its systems takes the planets only when the node already touches
         // its root network. An isolated node falls back to the decay path.
-        if (canTransferPlanets && empire.CanRootSystems && !departmentOfTheInterior.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
+        if (canTransferPlanets && empire.CanRootSystems && !departmentOfTheInterior.IsNodeConnectedToRootNetwork(swappedSystem.Node))
         {
             canTransferPlanets = false;
         }
         if (canTransferPlanets)
         {
-            ColonizedStarSystem colonizedStarSystem2 = null;
+            ColonizedStarSystem reusedSystem = null;
             // Looks for a system the new owner already has at the same node, so that it is reused
             // instead of a second one being created at that position.
-            foreach (ColonizedStarSystem colonizedStarSystem3 in departmentOfTheInterior.AllColonizedStarSystems)
+            foreach (ColonizedStarSystem newOwnerSystem in departmentOfTheInterior.AllColonizedStarSystems)
             {
-                if (colonizedStarSystem3.NodePosition == colonizedStarSystem.NodePosition)
+                if (newOwnerSystem.NodePosition == swappedSystem.NodePosition)
                 {
                     // An Outpost or Colony of the new owner can absorb the incoming system only
                     // when the incoming one is an Outpost.
-                    if (colonizedStarSystem3.State == StarSystemState.Outpost || colonizedStarSystem3.State == StarSystemState.Colony)
+                    if (newOwnerSystem.State == StarSystemState.Outpost || newOwnerSystem.State == StarSystemState.Colony)
                     {
-                        if (colonizedStarSystem.State == StarSystemState.Outpost)
+                        if (swappedSystem.State == StarSystemState.Outpost)
                         {
-                            colonizedStarSystem2 = colonizedStarSystem3;
+                            reusedSystem = newOwnerSystem;
                             break;
                         }
                     }
                     // A Lost system of the new owner is revived only when the incoming system is a
                     // Colony.
-                    if (colonizedStarSystem3.State == StarSystemState.Lost && colonizedStarSystem.State == StarSystemState.Colony)
+                    if (newOwnerSystem.State == StarSystemState.Lost && swappedSystem.State == StarSystemState.Colony)
                     {
-                        colonizedStarSystem2 = colonizedStarSystem3;
+                        reusedSystem = newOwnerSystem;
                         break;
                     }
                     // Any other state pair at a shared node cannot be merged, so the whole order
                     // is refused.
                     Game.LogWarning("{0} has an invalid state for swap: {1}. {2} has: {3}.", new object[]
                     {
-                        colonizedStarSystem,
-                        colonizedStarSystem.State,
-                        colonizedStarSystem3,
-                        colonizedStarSystem3.State
+                        swappedSystem,
+                        swappedSystem.State,
+                        newOwnerSystem,
+                        newOwnerSystem.State
                     });
                     return false;
                 }
             }
-            if (colonizedStarSystem2 == null)
+            if (reusedSystem == null)
             {
                 // A GUID already set on the order is kept, so a caller can choose the new system's
                 // identity. The hangar GUID is always regenerated.
@@ -156,15 +156,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 // When an existing system is reused, its own GUID and hangar are used, so the
                 // processor's lookup by GUID finds it.
-                order.NewColonizedStarSystemGUID = colonizedStarSystem2.GUID;
-                Hangar hangar = empire.GetAgency<DepartmentOfDefense>().GetHangar<ColonizedStarSystem>(colonizedStarSystem2);
-                if (hangar == null)
+                order.NewColonizedStarSystemGUID = reusedSystem.GUID;
+                Hangar reusedSystemHangar = empire.GetAgency<DepartmentOfDefense>().GetHangar<ColonizedStarSystem>(reusedSystem);
+                if (reusedSystemHangar == null)
                 {
                     order.NewColonizedStarSystemHangarGUID = gameEntityRepository.Target.GenerateGUID();
                 }
                 else
                 {
-                    order.NewColonizedStarSystemHangarGUID = hangar.GUID;
+                    order.NewColonizedStarSystemHangarGUID = reusedSystemHangar.GUID;
                 }
             }
         }
@@ -172,9 +172,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // from order.FleetsFromHangar. A null result aborts the whole order.
         if (!order.DestroyShips)
         {
-            DepartmentOfDefense agency = this.empire.GetAgency<DepartmentOfDefense>();
-            Hangar hangar2 = agency.GetHangar(colonizedStarSystem.NodePosition);
-            OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions = agency.CreateFleetDescriptions(hangar2, hangar2.Ships.Select((Ship match) => match.GUID).ToArray<GameEntityGUID>());
+            DepartmentOfDefense defenseDepartment = this.empire.GetAgency<DepartmentOfDefense>();
+            Hangar garrisonHangar = defenseDepartment.GetHangar(swappedSystem.NodePosition);
+            OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions = defenseDepartment.CreateFleetDescriptions(garrisonHangar, garrisonHangar.Ships.Select((Ship match) => match.GUID).ToArray<GameEntityGUID>());
             if (fleetDescriptions == null)
             {
                 return false;
@@ -184,19 +184,19 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Losing a minor empire's home system hands over every other system it owns. Each of those
         // goes through its own posted swap order with the first flag set, which the order
         // presumably uses for ship destruction.
-        if (this.HomeSystem == colonizedStarSystem && this.empire is MinorEmpire)
+        if (this.HomeSystem == swappedSystem && this.empire is MinorEmpire)
         {
             for (int i = 0; i < this.starSystems.Count; i++)
             {
-                ColonizedStarSystem colonizedStarSystem4 = this.starSystems[i];
-                if (colonizedStarSystem4 != colonizedStarSystem)
+                ColonizedStarSystem otherMinorSystem = this.starSystems[i];
+                if (otherMinorSystem != swappedSystem)
                 {
-                    OrderSwapColonizedStarSystemOwner order2 = new OrderSwapColonizedStarSystemOwner(this.empire.Index, colonizedStarSystem4, empire, displayedEmpire,
+                    OrderSwapColonizedStarSystemOwner followUpSwapOrder = new OrderSwapColonizedStarSystemOwner(this.empire.Index, otherMinorSystem, empire, displayedEmpire,
                         true,
                         false,
                         false,
                         false);
-                    this.empire.PlayerControllers.Server.PostOrder(order2);
+                    this.empire.PlayerControllers.Server.PostOrder(followUpSwapOrder);
                 }
             }
             MinorFactionRemainsDefinition minorFactionRemainsDefinition = RemainsDefinition.GetRemainsDefinition(MinorFactionRemainsDefinition.RemainsDefinitionReference) as MinorFactionRemainsDefinition;
@@ -232,9 +232,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        ColonizedStarSystem colonizedStarSystem;
-        if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out colonizedStarSystem))
+        IGameEntityRepositoryService gameEntityService = Services.GetService<IGameEntityRepositoryService>();
+        ColonizedStarSystem swappedSystem;
+        if (!gameEntityService.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out swappedSystem))
         {
             Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: failed to retrieve planet with GUID {2}", new object[]
             {
@@ -244,19 +244,19 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        if (colonizedStarSystem.State == StarSystemState.Lost)
+        if (swappedSystem.State == StarSystemState.Lost)
         {
             Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} is Lost", new object[]
             {
                 base.Empire,
                 order.GetType(),
-                colonizedStarSystem
+                swappedSystem
             });
             yield break;
         }
-        IGameService service2 = Services.GetService<IGameService>();
-        Game.AssertNotNull(service2);
-        Game game = service2.Game as Game;
+        IGameService currentGameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(currentGameService);
+        Game game = currentGameService.Game as Game;
         Game.AssertNotNull(game);
         if (order.NewOwnerEmpireIndex < 0 || order.NewOwnerEmpireIndex >= game.Empires.Length)
         {
@@ -284,15 +284,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         Empire oldOwner = game.Empires[order.DisplayedNewOwnerEmpireIndex];
         // The name is misleading: this is the current owner, read before the system is unbound. It
         // is passed as the loser to EventOutpostLost.
-        Empire newColonizedStarSystemOwner = colonizedStarSystem.Empire;
+        Empire newColonizedStarSystemOwner = swappedSystem.Empire;
         // Read before any transfer, because the source system is unbound at the end. It is copied
         // onto the new system further down.
-        float influenceStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceForInvader);
-        if (this.HomeSystem == colonizedStarSystem && empire is MinorEmpire)
+        float influenceStock = swappedSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceForInvader);
+        if (this.HomeSystem == swappedSystem && empire is MinorEmpire)
         {
-            IEventService service3 = Services.GetService<IEventService>();
-            Game.AssertNotNull(service3);
-            service3.Notify(new EventDiplomaticActionExecuted(newOwner, new string[]
+            IEventService eventNotifier = Services.GetService<IEventService>();
+            Game.AssertNotNull(eventNotifier);
+            eventNotifier.Notify(new EventDiplomaticActionExecuted(newOwner, new string[]
             {
                 "PopulationPoliticalEventMinorEmpireAssimilated"
             }, ScoreProviderEvent.MinorEmpireAssimilated));
@@ -301,27 +301,27 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // it whenever DestroyShips is false.
         if (!order.DestroyShips)
         {
-            DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-            Hangar hangar = agency.GetHangar<ColonizedStarSystem>(colonizedStarSystem);
+            DepartmentOfDefense defenseDepartment = empire.GetAgency<DepartmentOfDefense>();
+            Hangar systemHangar = defenseDepartment.GetHangar<ColonizedStarSystem>(swappedSystem);
             Game.Log("[Colonization] {0}'s owner is changing so the ships in its hangar are moved into {1} fleets", new object[]
             {
-                colonizedStarSystem,
+                swappedSystem,
                 order.FleetsFromHangar.Length
             });
-            agency.CreateFleetsFromDescriptions(hangar, order.FleetsFromHangar, colonizedStarSystem.NodePosition);
+            defenseDepartment.CreateFleetsFromDescriptions(systemHangar, order.FleetsFromHangar, swappedSystem.NodePosition);
         }
         if (order.DestroyTradingCompanyImprovements)
         {
-            DepartmentOfCommerce agency2 = empire.GetAgency<DepartmentOfCommerce>();
-            if (agency2 != null)
+            DepartmentOfCommerce departmentOfCommerce = empire.GetAgency<DepartmentOfCommerce>();
+            if (departmentOfCommerce != null)
             {
-                agency2.DestroyTradingCompanyStructuresAtNodePosition(colonizedStarSystem.NodePosition);
+                departmentOfCommerce.DestroyTradingCompanyStructuresAtNodePosition(swappedSystem.NodePosition);
             }
         }
         DepartmentOfTheInterior doti = newOwner.GetAgency<DepartmentOfTheInterior>();
-        bool canTransferPlanets = colonizedStarSystem.PlanetsColonized.Count > 0 && doti.CanColonize && newOwner == oldOwner;
-        SpaceRoots roots = colonizedStarSystem.Node.Roots;
-        if (canTransferPlanets && newOwner.CanRootSystems && !doti.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
+        bool canTransferPlanets = swappedSystem.PlanetsColonized.Count > 0 && doti.CanColonize && newOwner == oldOwner;
+        SpaceRoots roots = swappedSystem.Node.Roots;
+        if (canTransferPlanets && newOwner.CanRootSystems && !doti.IsNodeConnectedToRootNetwork(swappedSystem.Node))
         {
             canTransferPlanets = false;
         }
@@ -329,43 +329,43 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             // Moves the planets, populations, improvements and citadel into a new or reused system
             // owned by newOwner, using the GUIDs chosen by the preprocessor.
-            ColonizedStarSystem colonizedStarSystem2 = doti.CreateStarSystemAndTransferPlanetsAndPopulationsFromModel(colonizedStarSystem, order.NewColonizedStarSystemGUID, order.NewColonizedStarSystemHangarGUID, order.KeepOriginGrowth);
-            doti.AddColonizedPlanetTypesFromSystem(colonizedStarSystem2);
+            ColonizedStarSystem transferredSystem = doti.CreateStarSystemAndTransferPlanetsAndPopulationsFromModel(swappedSystem, order.NewColonizedStarSystemGUID, order.NewColonizedStarSystemHangarGUID, order.KeepOriginGrowth);
+            doti.AddColonizedPlanetTypesFromSystem(transferredSystem);
             if (newOwner.CanRootSystems)
             {
                 // The roots are bound only after the new system exists, so that they attach to the
                 // new owner's network.
                 roots.BindAndComplete(newOwner);
             }
-            if (!(colonizedStarSystem is ExploitedStarSystem))
+            if (!(swappedSystem is ExploitedStarSystem))
             {
                 // Only exploited systems skip this, which suggests they have no production queue
                 // of their own to remove.
-                this.departmentOfIndustry.RemoveQueueFrom<ColonizedStarSystem>(colonizedStarSystem);
+                this.departmentOfIndustry.RemoveQueueFrom<ColonizedStarSystem>(swappedSystem);
             }
             IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-            foreach (ColonizedStarSystem colonizedStarSystem3 in colonizedStarSystemRepositoryService.GetValues(colonizedStarSystem.NodePosition))
+            foreach (ColonizedStarSystem clearedSystemAtNode in colonizedStarSystemRepositoryService.GetValues(swappedSystem.NodePosition))
             {
                 // Clears decay on every system at this node, since the node now has a proper owner
                 // again.
-                colonizedStarSystem3.SetEmpireWhoCausedDecay(null, null, true);
+                clearedSystemAtNode.SetEmpireWhoCausedDecay(null, null, true);
             }
-            colonizedStarSystem2.UpdateMaximumPopulationGrowthStock();
+            transferredSystem.UpdateMaximumPopulationGrowthStock();
             if (order.FromMinorFactionAssimilation)
             {
                 // A system taken through minor faction assimilation starts without full ownership.
-                colonizedStarSystem2.SetFullOwnership(false);
+                transferredSystem.SetFullOwnership(false);
             }
-            colonizedStarSystem2.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, influenceStock);
-            IHackingService service4 = Services.GetService<IHackingService>();
-            Game.AssertNotNull(service4);
+            transferredSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, influenceStock);
+            IHackingService hackingOperationService = Services.GetService<IHackingService>();
+            Game.AssertNotNull(hackingOperationService);
             // Hacking operations that targeted the old system, and its mothership when it is an
             // exploited system, are retargeted so they do not point at an entity that is about to
             // be unbound.
-            service4.SwapOperationsTarget(colonizedStarSystem, colonizedStarSystem2);
-            if (colonizedStarSystem is ExploitedStarSystem)
+            hackingOperationService.SwapOperationsTarget(swappedSystem, transferredSystem);
+            if (swappedSystem is ExploitedStarSystem)
             {
-                service4.SwapOperationsTarget(((ExploitedStarSystem)colonizedStarSystem).Mothership, colonizedStarSystem2);
+                hackingOperationService.SwapOperationsTarget(((ExploitedStarSystem)swappedSystem).Mothership, transferredSystem);
             }
         }
         else
@@ -373,29 +373,29 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // On the fallback path nobody takes the planets. Wonders are removed, and this system
             // plus any other decaying systems at the node record the new owners as the cause of
             // decay.
-            colonizedStarSystem.RemoveWonderImprovements(false);
-            colonizedStarSystem.SetEmpireWhoCausedDecay(newOwner, oldOwner, true);
+            swappedSystem.RemoveWonderImprovements(false);
+            swappedSystem.SetEmpireWhoCausedDecay(newOwner, oldOwner, true);
             IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-            foreach (ColonizedStarSystem colonizedStarSystem3 in colonizedStarSystemRepositoryService.GetValues(colonizedStarSystem.NodePosition))
+            foreach (ColonizedStarSystem decayingSystemAtNode in colonizedStarSystemRepositoryService.GetValues(swappedSystem.NodePosition))
             {
-                if (colonizedStarSystem3.IsInDecay)
+                if (decayingSystemAtNode.IsInDecay)
                 {
-                    colonizedStarSystem3.SetEmpireWhoCausedDecay(newOwner, oldOwner, true);
+                    decayingSystemAtNode.SetEmpireWhoCausedDecay(newOwner, oldOwner, true);
                 }
             }
         }
-        if (colonizedStarSystem.State == StarSystemState.Outpost)
+        if (swappedSystem.State == StarSystemState.Outpost)
         {
-            IEventService service3 = Services.GetService<IEventService>();
-            service3.Notify(new EventOutpostLost(newColonizedStarSystemOwner, newOwner, colonizedStarSystem));
+            IEventService eventNotifier = Services.GetService<IEventService>();
+            eventNotifier.Notify(new EventOutpostLost(newColonizedStarSystemOwner, newOwner, swappedSystem));
         }
         // Computed before UnbindStarSystem, because after unbinding HomeSystem may no longer match
         // this system.
-        bool wasMinorHomeSystem = this.HomeSystem == colonizedStarSystem && base.Empire is MinorEmpire;
-        DepartmentOfCommerce.NotifyColonizedStarSystemUpdated(colonizedStarSystem);
+        bool wasMinorHomeSystem = this.HomeSystem == swappedSystem && base.Empire is MinorEmpire;
+        DepartmentOfCommerce.NotifyColonizedStarSystemUpdated(swappedSystem);
         // Unbinding the source system comes after everything that reads from it, including its
         // planets, hangar and the influence value read earlier.
-        this.UnbindStarSystem(colonizedStarSystem);
+        this.UnbindStarSystem(swappedSystem);
         if (wasMinorHomeSystem)
         {
             MinorEmpire minorEmpire = base.Empire as MinorEmpire;
@@ -403,8 +403,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // unbound.
             minorEmpire.IntegrateTo(newOwner);
         }
-        IInfluenceService service5 = Services.GetService<IInfluenceService>();
-        service5.UpdateInfluence();
+        IInfluenceService influenceService = Services.GetService<IInfluenceService>();
+        influenceService.UpdateInfluence();
     }
 
     /// <summary>
@@ -423,27 +423,27 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             return null;
         }
         bool isReusedSystem = false;
-        ColonizedStarSystem colonizedStarSystem = null;
-        foreach (ColonizedStarSystem colonizedStarSystem2 in this.AllColonizedStarSystems)
+        ColonizedStarSystem resultSystem = null;
+        foreach (ColonizedStarSystem ownedSystem in this.AllColonizedStarSystems)
         {
-            if (colonizedStarSystem2.GUID == newColonizedStarSystemGUID)
+            if (ownedSystem.GUID == newColonizedStarSystemGUID)
             {
-                colonizedStarSystem = colonizedStarSystem2;
+                resultSystem = ownedSystem;
                 break;
             }
         }
-        if (colonizedStarSystem != null)
+        if (resultSystem != null)
         {
             // isReusedSystem records that an existing system was reused. Only new systems announce an orbit
             // entity Add at the end, and only reused ones may keep their original growth stock.
             isReusedSystem = true;
-            if (colonizedStarSystem.State == StarSystemState.Lost)
+            if (resultSystem.State == StarSystemState.Lost)
             {
-                this.SetColonizedStarSystemFromLostStateToColony(colonizedStarSystem, hangarGUID);
+                this.SetColonizedStarSystemFromLostStateToColony(resultSystem, hangarGUID);
             }
             else
             {
-                colonizedStarSystem.SetState(StarSystemState.Colony);
+                resultSystem.SetState(StarSystemState.Colony);
             }
         }
         else
@@ -461,33 +461,33 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 state = StarSystemState.Colony;
             }
-            colonizedStarSystem = this.CreateColonizedStarSystem(newColonizedStarSystemGUID, modelStarSystem.NodePosition, hangarGUID, state);
-            Game.AssertNotNull(colonizedStarSystem);
+            resultSystem = this.CreateColonizedStarSystem(newColonizedStarSystemGUID, modelStarSystem.NodePosition, hangarGUID, state);
+            Game.AssertNotNull(resultSystem);
         }
         // Orbits that have already been taken. Each orbit receives at most one planet, with the
         // first source processed winning.
-        List<int> list = new List<int>();
+        List<int> takenOrbits = new List<int>();
         if (!(modelStarSystem is ExploitedStarSystem))
         {
             // The loop runs backwards because RemovePlanetColonized shrinks the list during the
             // loop.
             for (int i = modelStarSystem.PlanetsColonized.Count - 1; i >= 0; i--)
             {
-                ColonizedPlanet colonizedPlanet = modelStarSystem.PlanetsColonized[i];
-                if (!list.Contains(colonizedPlanet.Orbit))
+                ColonizedPlanet modelPlanet = modelStarSystem.PlanetsColonized[i];
+                if (!takenOrbits.Contains(modelPlanet.Orbit))
                 {
-                    list.Add(colonizedPlanet.Orbit);
-                    modelStarSystem.RemovePlanetColonized(colonizedPlanet);
-                    colonizedPlanet.Bind(colonizedStarSystem, true);
-                    colonizedStarSystem.AddColonizedPlanet(colonizedPlanet);
+                    takenOrbits.Add(modelPlanet.Orbit);
+                    modelStarSystem.RemovePlanetColonized(modelPlanet);
+                    modelPlanet.Bind(resultSystem, true);
+                    resultSystem.AddColonizedPlanet(modelPlanet);
                 }
             }
-            modelStarSystem.TransferImprovementsToOtherSystem(colonizedStarSystem, false);
+            modelStarSystem.TransferImprovementsToOtherSystem(resultSystem, false);
             Citadel citadel = modelStarSystem.Citadel;
             if (citadel != null)
             {
                 modelStarSystem.UnbindCitadel(false);
-                colonizedStarSystem.BindCitadel(citadel);
+                resultSystem.BindCitadel(citadel);
             }
         }
         else
@@ -499,38 +499,38 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // populations destroyed.
             for (int j = 0; j < modelStarSystem.PlanetsColonized.Count; j++)
             {
-                ColonizedPlanet colonizedPlanet2 = modelStarSystem.PlanetsColonized[j];
-                colonizedPlanet2.Planet.SetColonizedPlanet(null);
+                ColonizedPlanet exploitedPlanet = modelStarSystem.PlanetsColonized[j];
+                exploitedPlanet.Planet.SetColonizedPlanet(null);
             }
             IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-            foreach (ColonizedStarSystem colonizedStarSystem3 in colonizedStarSystemRepositoryService.GetValues(modelStarSystem.NodePosition))
+            foreach (ColonizedStarSystem systemAtNode in colonizedStarSystemRepositoryService.GetValues(modelStarSystem.NodePosition))
             {
-                if (colonizedStarSystem3 != colonizedStarSystem && !(colonizedStarSystem3 is ExploitedStarSystem) && colonizedStarSystem3.State == StarSystemState.Lost)
+                if (systemAtNode != resultSystem && !(systemAtNode is ExploitedStarSystem) && systemAtNode.State == StarSystemState.Lost)
                 {
-                    for (int k = colonizedStarSystem3.PlanetsColonized.Count - 1; k >= 0; k--)
+                    for (int k = systemAtNode.PlanetsColonized.Count - 1; k >= 0; k--)
                     {
-                        ColonizedPlanet colonizedPlanet3 = colonizedStarSystem3.PlanetsColonized[k];
-                        if (!list.Contains(colonizedPlanet3.Orbit))
+                        ColonizedPlanet lostSystemPlanet = systemAtNode.PlanetsColonized[k];
+                        if (!takenOrbits.Contains(lostSystemPlanet.Orbit))
                         {
-                            list.Add(colonizedPlanet3.Orbit);
-                            colonizedStarSystem3.RemovePlanetColonized(colonizedPlanet3);
-                            colonizedPlanet3.Bind(colonizedStarSystem, true);
-                            colonizedStarSystem.AddColonizedPlanet(colonizedPlanet3);
+                            takenOrbits.Add(lostSystemPlanet.Orbit);
+                            systemAtNode.RemovePlanetColonized(lostSystemPlanet);
+                            lostSystemPlanet.Bind(resultSystem, true);
+                            resultSystem.AddColonizedPlanet(lostSystemPlanet);
                         }
                     }
-                    colonizedStarSystem3.TransferImprovementsToOtherSystem(colonizedStarSystem, false);
+                    systemAtNode.TransferImprovementsToOtherSystem(resultSystem, false);
                 }
             }
             for (int l = modelStarSystem.PlanetsColonized.Count - 1; l >= 0; l--)
             {
-                ColonizedPlanet colonizedPlanet4 = modelStarSystem.PlanetsColonized[l];
-                if (!list.Contains(colonizedPlanet4.Orbit))
+                ColonizedPlanet remainingExploitedPlanet = modelStarSystem.PlanetsColonized[l];
+                if (!takenOrbits.Contains(remainingExploitedPlanet.Orbit))
                 {
-                    list.Add(colonizedPlanet4.Orbit);
-                    modelStarSystem.RemovePlanetColonized(colonizedPlanet4);
-                    colonizedPlanet4.DestroyAllPopulations();
-                    colonizedPlanet4.Bind(colonizedStarSystem, true);
-                    colonizedStarSystem.AddColonizedPlanet(colonizedPlanet4);
+                    takenOrbits.Add(remainingExploitedPlanet.Orbit);
+                    modelStarSystem.RemovePlanetColonized(remainingExploitedPlanet);
+                    remainingExploitedPlanet.DestroyAllPopulations();
+                    remainingExploitedPlanet.Bind(resultSystem, true);
+                    resultSystem.AddColonizedPlanet(remainingExploitedPlanet);
                 }
             }
             Mothership mothership = ((ExploitedStarSystem)modelStarSystem).Mothership;
@@ -538,23 +538,23 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // Mothership populations move to the system. Traitors are then handed out per planet,
             // with each planet taking at most as many as its own population of that affinity. For
             // example, 3 people and 5 traitors moves 3 traitors.
-            foreach (Population population in mothership.PopulationsByAffinity.Values)
+            foreach (Population mothershipPopulation in mothership.PopulationsByAffinity.Values)
             {
-                colonizedStarSystem.AddPopulation(population.Affinity, population.Count, null, true, false, null);
-                for (int m = 0; m < colonizedStarSystem.PlanetsColonized.Count; m++)
+                resultSystem.AddPopulation(mothershipPopulation.Affinity, mothershipPopulation.Count, null, true, false, null);
+                for (int m = 0; m < resultSystem.PlanetsColonized.Count; m++)
                 {
-                    ColonizedPlanet colonizedPlanet5 = colonizedStarSystem.PlanetsColonized[m];
-                    PopulationPlanet populationPlanet = colonizedPlanet5.GetPopulationByAffinity(population.Affinity) as PopulationPlanet;
-                    if (populationPlanet != null)
+                    ColonizedPlanet traitorTargetPlanet = resultSystem.PlanetsColonized[m];
+                    PopulationPlanet traitorReceivingPopulation = traitorTargetPlanet.GetPopulationByAffinity(mothershipPopulation.Affinity) as PopulationPlanet;
+                    if (traitorReceivingPopulation != null)
                     {
-                        int traitorCount = Math.Min(populationPlanet.Count, mothership.TraitorPopulations.Count);
+                        int traitorCount = Math.Min(traitorReceivingPopulation.Count, mothership.TraitorPopulations.Count);
                         if (traitorCount > 0)
                         {
                             mothership.RemoveTraitors(traitorCount, movedTraitors, false);
                             Game.Assert(movedTraitors.Count > 0);
                             for (int n = 0; n < movedTraitors.Count; n++)
                             {
-                                populationPlanet.AddTraitorPopulation(movedTraitors[n], false);
+                                traitorReceivingPopulation.AddTraitorPopulation(movedTraitors[n], false);
                             }
                             movedTraitors.Clear();
                         }
@@ -569,122 +569,122 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Foreign affinities unknown to this empire are emptied out, unless they are unmovable.
         // The total number removed is converted into resources through
         // FillResourcesGainFromPopulationLoss and paid to the treasury.
-        if (colonizedStarSystem.Empire.KillForeignPopulationOnInvade)
+        if (resultSystem.Empire.KillForeignPopulationOnInvade)
         {
             int removedPopulationCount = 0;
-            Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
-            for (int num3 = 0; num3 < colonizedStarSystem.PlanetsColonized.Count; num3++)
+            Dictionary<StaticString, float> resourceGains = new Dictionary<StaticString, float>();
+            for (int purgedPlanetIndex = 0; purgedPlanetIndex < resultSystem.PlanetsColonized.Count; purgedPlanetIndex++)
             {
-                ColonizedPlanet colonizedPlanet6 = colonizedStarSystem.PlanetsColonized[num3];
-                List<Population> planetPopulations = new List<Population>(colonizedPlanet6.PopulationsByAffinity.Values);
-                for (int num4 = 0; num4 < planetPopulations.Count; num4++)
+                ColonizedPlanet purgedPlanet = resultSystem.PlanetsColonized[purgedPlanetIndex];
+                List<Population> planetPopulations = new List<Population>(purgedPlanet.PopulationsByAffinity.Values);
+                for (int populationIndex = 0; populationIndex < planetPopulations.Count; populationIndex++)
                 {
-                    Population population2 = planetPopulations[num4];
-                    StaticString key = population2.Affinity;
+                    Population purgedPopulation = planetPopulations[populationIndex];
+                    StaticString key = purgedPopulation.Affinity;
                     // The affinity entry is registered with zero count, so the system knows about
                     // it even if the planet population is removed next.
-                    colonizedStarSystem.AddPopulation(key, 0, null, true, false, null);
-                    if (!this.populationsByAffinity.ContainsKey(key) && !population2.IsUnmovable)
+                    resultSystem.AddPopulation(key, 0, null, true, false, null);
+                    if (!this.populationsByAffinity.ContainsKey(key) && !purgedPopulation.IsUnmovable)
                     {
-                        int removedCount = population2.Count;
-                        removedPopulationCount += population2.Count;
-                        this.TransferPopulationOnStarSystem(colonizedPlanet6.ColonizedStarSystem, key, -removedCount, colonizedPlanet6, false, null);
+                        int removedCount = purgedPopulation.Count;
+                        removedPopulationCount += purgedPopulation.Count;
+                        this.TransferPopulationOnStarSystem(purgedPlanet.ColonizedStarSystem, key, -removedCount, purgedPlanet, false, null);
                     }
                 }
             }
-            this.FillResourcesGainFromPopulationLoss(removedPopulationCount, dictionary);
-            DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
-            Game.AssertNotNull(agency);
-            foreach (KeyValuePair<StaticString, float> keyValuePair in dictionary)
+            this.FillResourcesGainFromPopulationLoss(removedPopulationCount, resourceGains);
+            DepartmentOfTheTreasury departmentOfTheTreasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
+            Game.AssertNotNull(departmentOfTheTreasury);
+            foreach (KeyValuePair<StaticString, float> resourceGain in resourceGains)
             {
-                agency.TryTransferResources(this.empire, keyValuePair.Key, keyValuePair.Value);
+                departmentOfTheTreasury.TryTransferResources(this.empire, resourceGain.Key, resourceGain.Value);
             }
         }
         else
         {
-            for (int num6 = 0; num6 < colonizedStarSystem.PlanetsColonized.Count; num6++)
+            for (int populatedPlanetIndex = 0; populatedPlanetIndex < resultSystem.PlanetsColonized.Count; populatedPlanetIndex++)
             {
-                ColonizedPlanet colonizedPlanet7 = colonizedStarSystem.PlanetsColonized[num6];
-                foreach (Population population3 in colonizedPlanet7.PopulationsByAffinity.Values)
+                ColonizedPlanet populatedPlanet = resultSystem.PlanetsColonized[populatedPlanetIndex];
+                foreach (Population keptPopulation in populatedPlanet.PopulationsByAffinity.Values)
                 {
-                    this.CreatePopulation(population3.Affinity);
-                    colonizedStarSystem.AddPopulation(population3.Affinity, 0, null, true, false, null);
+                    this.CreatePopulation(keptPopulation.Affinity);
+                    resultSystem.AddPopulation(keptPopulation.Affinity, 0, null, true, false, null);
                 }
             }
-            foreach (Population population4 in modelStarSystem.PopulationsByAffinity.Values)
+            foreach (Population modelPopulation in modelStarSystem.PopulationsByAffinity.Values)
             {
-                this.CreatePopulation(population4.Affinity);
-                colonizedStarSystem.AddPopulation(population4.Affinity, 0, null, true, false, null);
+                this.CreatePopulation(modelPopulation.Affinity);
+                resultSystem.AddPopulation(modelPopulation.Affinity, 0, null, true, false, null);
             }
         }
-        colonizedStarSystem.RefreshPopulationsRelationToEmpire();
+        resultSystem.RefreshPopulationsRelationToEmpire();
         // These values are saved before the sealed properties are copied from the model, because
         // that copy would overwrite them. They are restored afterwards.
-        float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock);
-        float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
-        float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemLevel);
-        float propertyValue4 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.Ownership);
-        float propertyValue5 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceStock);
-        colonizedStarSystem.SimulationObject.CopySealedPropertiesValues(modelStarSystem);
-        colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyValue5);
-        colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.Ownership, propertyValue4);
-        colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, propertyValue3);
+        float previousMaximumGrowthStock = resultSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock);
+        float previousGrowthStock = resultSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
+        float previousSystemLevel = resultSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemLevel);
+        float previousOwnership = resultSystem.GetPropertyValue(SimulationProperties.StarSystem.Ownership);
+        float previousInfluenceStock = resultSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceStock);
+        resultSystem.SimulationObject.CopySealedPropertiesValues(modelStarSystem);
+        resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, previousInfluenceStock);
+        resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.Ownership, previousOwnership);
+        resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, previousSystemLevel);
         // The flag is 1 only when this node is the home system of the receiving empire.
-        colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.HasNativeHomeSystemOwner, (float)((colonizedStarSystem.Node.HomeSystemEmpireIndex != this.empire.Index) ? 0 : 1));
-        for (int num7 = 0; num7 < modelStarSystem.LeechedResources.Count; num7++)
+        resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.HasNativeHomeSystemOwner, (float)((resultSystem.Node.HomeSystemEmpireIndex != this.empire.Index) ? 0 : 1));
+        for (int leechedResourceIndex = 0; leechedResourceIndex < modelStarSystem.LeechedResources.Count; leechedResourceIndex++)
         {
             // Leeched resources from the model are reset, so they do not carry over to the new
             // owner.
-            colonizedStarSystem.SetPropertyBaseValue(modelStarSystem.LeechedResources[num7], 0f);
+            resultSystem.SetPropertyBaseValue(modelStarSystem.LeechedResources[leechedResourceIndex], 0f);
         }
         // The original growth stock is kept only for a reused system when asked. Otherwise the
         // stock is recomputed from the current population.
         if (isReusedSystem && keepOriginalGrowth)
         {
-            colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, propertyValue);
-            colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, propertyValue2);
+            resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, previousMaximumGrowthStock);
+            resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, previousGrowthStock);
         }
         else
         {
-            colonizedStarSystem.UpdateMaximumPopulationGrowthStock();
-            float growthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(colonizedStarSystem, colonizedStarSystem.PopulationCount, null);
-            colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, growthLimit);
+            resultSystem.UpdateMaximumPopulationGrowthStock();
+            float growthLimit = DepartmentOfTheInterior.ComputeGrowthLimit(resultSystem, resultSystem.PopulationCount, null);
+            resultSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, growthLimit);
         }
         bool traitorsRemoved = false;
-        for (int num9 = 0; num9 < colonizedStarSystem.PlanetsColonized.Count; num9++)
+        for (int traitorPlanetIndex = 0; traitorPlanetIndex < resultSystem.PlanetsColonized.Count; traitorPlanetIndex++)
         {
-            ColonizedPlanet colonizedPlanet8 = colonizedStarSystem.PlanetsColonized[num9];
-            foreach (KeyValuePair<StaticString, Population> keyValuePair2 in colonizedPlanet8.PopulationsByAffinity)
+            ColonizedPlanet traitorCheckedPlanet = resultSystem.PlanetsColonized[traitorPlanetIndex];
+            foreach (KeyValuePair<StaticString, Population> affinityPopulationEntry in traitorCheckedPlanet.PopulationsByAffinity)
             {
-                PopulationPlanet populationPlanet2 = keyValuePair2.Value as PopulationPlanet;
-                Game.AssertNotNull(populationPlanet2);
+                PopulationPlanet traitorCheckedPopulation = affinityPopulationEntry.Value as PopulationPlanet;
+                Game.AssertNotNull(traitorCheckedPopulation);
                 // The new owner's own traitors are dropped, and any remaining ones become unknown
                 // again. Traitor state is refreshed only if something was actually removed.
-                traitorsRemoved |= populationPlanet2.RemoveEmpireTraitors(colonizedStarSystem.Empire);
-                for (int num10 = 0; num10 < populationPlanet2.TraitorPopulations.Count; num10++)
+                traitorsRemoved |= traitorCheckedPopulation.RemoveEmpireTraitors(resultSystem.Empire);
+                for (int traitorIndex = 0; traitorIndex < traitorCheckedPopulation.TraitorPopulations.Count; traitorIndex++)
                 {
-                    populationPlanet2.TraitorPopulations[num10].IsKnown = false;
+                    traitorCheckedPopulation.TraitorPopulations[traitorIndex].IsKnown = false;
                 }
             }
         }
         if (traitorsRemoved)
         {
-            this.colonizedStarSystemRepository.Target.RefreshTraitors(colonizedStarSystem.Node);
-            IHackingService service = Services.GetService<IHackingService>();
-            Game.AssertNotNull(service);
-            service.NotifyTraitorsChanged();
+            this.colonizedStarSystemRepository.Target.RefreshTraitors(resultSystem.Node);
+            IHackingService hackingTraitorService = Services.GetService<IHackingService>();
+            Game.AssertNotNull(hackingTraitorService);
+            hackingTraitorService.NotifyTraitorsChanged();
         }
         base.Empire.Refresh(false);
         this.RefreshPopulationsAspirations();
-        colonizedStarSystem.Node.NotifyColonizationChanged();
+        resultSystem.Node.NotifyColonizationChanged();
         // Only a newly created system is announced as an added orbit entity, since a reused one is
         // already present at the node.
         if (!isReusedSystem)
         {
-            colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem);
+            resultSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, resultSystem);
         }
-        colonizedStarSystem.SetVisionActive(true, true);
-        colonizedStarSystem.SetVisionAndFogOfWarDirty();
-        return colonizedStarSystem;
+        resultSystem.SetVisionActive(true, true);
+        resultSystem.SetVisionAndFogOfWarDirty();
+        return resultSystem;
     }
 }
