@@ -37,12 +37,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         cost = DepartmentOfTheTreasury.GetRepairCost(empire, ships);
         // The cost is negated because the transfer check is asked about a withdrawal.
-        float value = -cost;
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-        Game.AssertNotNull(agency);
+        float transferAmount = -cost;
+        DepartmentOfTheTreasury treasuryDepartment = empire.GetAgency<DepartmentOfTheTreasury>();
+        Game.AssertNotNull(treasuryDepartment);
         // On this failure path, cost stays set to the full repair cost so the caller can display
         // it.
-        if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
+        if (!treasuryDepartment.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref transferAmount))
         {
             if (failureInfos != null)
             {
@@ -108,11 +108,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             costs = null;
             return false;
         }
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        Game.AssertNotNull(agency);
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        Game.AssertNotNull(departmentOfDefense);
         // This works on a new list returned by GetRetrofittableShips, so the RemoveAt calls below
         // do not touch initialShips.
-        System.Collections.Generic.List<Ship> retrofittableShips = agency.GetRetrofittableShips(initialShips);
+        System.Collections.Generic.List<Ship> retrofittableShips = departmentOfDefense.GetRetrofittableShips(initialShips);
         if (retrofittableShips.Count == 0)
         {
             FailureInfo.Add(FailureFlags.AllShipsUpToDate, failureInfos);
@@ -150,8 +150,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             costs = null;
             return false;
         }
-        DepartmentOfTheTreasury agency2 = empire.GetAgency<DepartmentOfTheTreasury>();
-        if (agency2 != null)
+        DepartmentOfTheTreasury treasuryDepartment = empire.GetAgency<DepartmentOfTheTreasury>();
+        if (treasuryDepartment != null)
         {
             costs = DepartmentOfTheTreasury.GetRetrofitCosts(empire, retrofittableShips);
             // Every resource in the cost list must be affordable on its own. The first one that
@@ -159,8 +159,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             for (int l = 0; l < costs.Count; l++)
             {
                 RetrofitCost retrofitCost = costs[l];
-                float value = -retrofitCost.Value;
-                if (!agency2.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref value))
+                float transferAmount = -retrofitCost.Value;
+                if (!treasuryDepartment.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref transferAmount))
                 {
                     FailureInfo.Add(FailureFlags.CannotAffordRetrofit, costs.ToArray(), empire, failureInfos);
                     return false;
@@ -218,15 +218,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             FailureInfo.Add(FailureFlags.JuggernautSpecializationOngoing, failureInfos);
             return false;
         }
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-        if (agency != null)
+        DepartmentOfTheTreasury treasuryDepartment = empire.GetAgency<DepartmentOfTheTreasury>();
+        if (treasuryDepartment != null)
         {
             costs = DepartmentOfTheTreasury.GetRetrofitCosts(empire, ship, shipDesign);
             for (int i = 0; i < costs.Count; i++)
             {
                 RetrofitCost retrofitCost = costs[i];
-                float value = -retrofitCost.Value;
-                if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref value))
+                float transferAmount = -retrofitCost.Value;
+                if (!treasuryDepartment.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref transferAmount))
                 {
                     if (failureInfos != null)
                     {
@@ -298,8 +298,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         float commandPointsTotal = (mainFleet != null) ? mainFleet.CommandPoints : 0f;
         for (int i = 1; i < fleets.Count; i++)
         {
-            Fleet fleet = fleets[i];
-            float newCommandPointsTotal = fleet.CommandPoints + commandPointsTotal;
+            Fleet candidateFleet = fleets[i];
+            float newCommandPointsTotal = candidateFleet.CommandPoints + commandPointsTotal;
             // A fleet is dropped once it would bring the total to the cap or above (>=), so the
             // total always stays strictly below the cap. Example: cap 10, main 4, then fleets of
             // 3, 3 and 2. 4+3=7 is kept, 7+3=10 is dropped, and 7+2=9 is kept.
@@ -319,22 +319,22 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // with the same role name.
         for (int j = 1; j < fleets.Count; j++)
         {
-            Fleet fleet2 = fleets[j];
+            Fleet checkedFleet = fleets[j];
             bool hasDuplicateRole = false;
-            for (int k = 0; k < fleet2.Ships.Count; k++)
+            for (int k = 0; k < checkedFleet.Ships.Count; k++)
             {
-                Ship ship = fleet2.Ships[k];
-                if (ship.OnlyOneOfRolePerEncounterGroup)
+                Ship uniqueRoleShip = checkedFleet.Ships[k];
+                if (uniqueRoleShip.OnlyOneOfRolePerEncounterGroup)
                 {
                     for (int l = 0; l < fleets.Count; l++)
                     {
                         if (j != l)
                         {
-                            Fleet fleet3 = fleets[l];
-                            for (int m = 0; m < fleet3.Ships.Count; m++)
+                            Fleet otherFleet = fleets[l];
+                            for (int m = 0; m < otherFleet.Ships.Count; m++)
                             {
-                                Ship ship2 = fleet3.Ships[m];
-                                if (ship.ShipDesign.Role.Name == ship2.ShipDesign.Role.Name)
+                                Ship otherShip = otherFleet.Ships[m];
+                                if (uniqueRoleShip.ShipDesign.Role.Name == otherShip.ShipDesign.Role.Name)
                                 {
                                     hasDuplicateRole = true;
                                     break;
@@ -631,12 +631,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
     public Hangar GetHangar(NodePosition nodePosition)
     {
-        ColonizedStarSystem value = this.colonizedStarSystemRepositoryService.Target.GetValue(this.empire, nodePosition);
-        if (value == null)
+        ColonizedStarSystem hangarSystem = this.colonizedStarSystemRepositoryService.Target.GetValue(this.empire, nodePosition);
+        if (hangarSystem == null)
         {
             return null;
         }
-        return this.GetHangar<ColonizedStarSystem>(value);
+        return this.GetHangar<ColonizedStarSystem>(hangarSystem);
     }
 
     public Hangar GetHangar<T>(T context) where T : SimulationObjectWrapper, IGameEntityWithGalaxyPosition
@@ -814,17 +814,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         fleet.PrivateerName = string.Empty;
         if (this.empire is MajorEmpire)
         {
-            Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-            Game.AssertNotNull(service);
-            Game game = service.Game as Game;
+            Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+            Game.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             Game.AssertNotNull(game);
             // Only the first pirate empire is used to name the fleet's privateer identity.
             // Non-major empires keep an empty PrivateerName.
-            foreach (PirateEmpire empire in game.EnumerablePirateEmpires)
+            foreach (PirateEmpire pirateEmpire in game.EnumerablePirateEmpires)
             {
-                DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-                Game.AssertNotNull(agency);
-                fleet.PrivateerName = agency.fleetNameGenerator.GenerateLocalizedFleetName();
+                DepartmentOfDefense pirateDefense = pirateEmpire.GetAgency<DepartmentOfDefense>();
+                Game.AssertNotNull(pirateDefense);
+                fleet.PrivateerName = pirateDefense.fleetNameGenerator.GenerateLocalizedFleetName();
                 break;
             }
         }
@@ -838,11 +838,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     public void CreateFleetsFromDescriptions(Garrison sourceGarrison, OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions, NodePosition nodePosition)
     {
         int movedShipCount = 0;
-        System.Collections.Generic.List<Ship> list = new System.Collections.Generic.List<Ship>();
+        System.Collections.Generic.List<Ship> descriptionShips = new System.Collections.Generic.List<Ship>();
         for (int i = 0; i < fleetDescriptions.Length; i++)
         {
             OrderCreateFleetsFromGarrison.FleetDescription fleetDescription = fleetDescriptions[i];
-            list.Clear();
+            descriptionShips.Clear();
             for (int j = 0; j < fleetDescription.ShipGUIDs.Length; j++)
             {
                 Ship shipByGUID = sourceGarrison.GetShipByGUID(fleetDescription.ShipGUIDs[j]);
@@ -851,20 +851,20 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                     Game.LogError("CreateFleetsFromDescriptions failed: Ship not found in source garrison.", new object[0]);
                     return;
                 }
-                list.Add(shipByGUID);
+                descriptionShips.Add(shipByGUID);
             }
             Fleet fleet = this.CreateFleet(fleetDescription.FleetGUID, nodePosition, false, null, false);
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < descriptionShips.Count; k++)
             {
                 // The third RemoveShip argument is true for every ship except the very last one
                 // across all descriptions.
-                bool isLastShipOverall = i == fleetDescriptions.Length - 1 && k == list.Count - 1;
-                sourceGarrison.RemoveShip(list[k], true, !isLastShipOverall);
+                bool isLastShipOverall = i == fleetDescriptions.Length - 1 && k == descriptionShips.Count - 1;
+                sourceGarrison.RemoveShip(descriptionShips[k], true, !isLastShipOverall);
                 // AddShip gets false only for the last ship of each new fleet.
-                bool isLastShipOfFleet = k == list.Count - 1;
-                fleet.AddShip(list[k], !isLastShipOfFleet);
+                bool isLastShipOfFleet = k == descriptionShips.Count - 1;
+                fleet.AddShip(descriptionShips[k], !isLastShipOfFleet);
             }
-            movedShipCount += list.Count;
+            movedShipCount += descriptionShips.Count;
         }
         Game.Log("[Fleets] Moved {0} ships from {1} to {2} new garrison(s)", new object[]
         {
@@ -883,42 +883,42 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     {
         float maximumCommandPoints = (float)this.MaximumCommandPoints;
         float fleetCommandPoints = 0f;
-        System.Collections.Generic.List<OrderCreateFleetsFromGarrison.FleetDescription> list = new System.Collections.Generic.List<OrderCreateFleetsFromGarrison.FleetDescription>();
+        System.Collections.Generic.List<OrderCreateFleetsFromGarrison.FleetDescription> splitDescriptions = new System.Collections.Generic.List<OrderCreateFleetsFromGarrison.FleetDescription>();
         System.Collections.Generic.List<GameEntityGUID> fleetShipGUIDs = new System.Collections.Generic.List<GameEntityGUID>();
         for (int i = 0; i < shipGUIDs.Length; i++)
         {
             Ship shipByGUID = sourceGarrison.GetShipByGUID(shipGUIDs[i]);
             Game.AssertNotNull(shipByGUID);
-            float propertyValue = shipByGUID.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
+            float shipCommandPoints = shipByGUID.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
             // A strict > means a group may reach exactly the maximum.
-            if (fleetCommandPoints + propertyValue > maximumCommandPoints)
+            if (fleetCommandPoints + shipCommandPoints > maximumCommandPoints)
             {
-                GameEntityGUID gameEntityGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
-                if (!gameEntityGUID.IsValid)
+                GameEntityGUID fullFleetGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
+                if (!fullFleetGUID.IsValid)
                 {
                     Game.LogWarning("CreateFleetDescriptions failed: GUID generation failed.", new object[0]);
                     // Any GUID failure returns null instead of a partial split.
                     return null;
                 }
-                list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, fleetShipGUIDs.ToArray()));
+                splitDescriptions.Add(new OrderCreateFleetsFromGarrison.FleetDescription(fullFleetGUID, fleetShipGUIDs.ToArray()));
                 fleetShipGUIDs.Clear();
                 fleetCommandPoints = 0f;
             }
-            fleetCommandPoints += propertyValue;
+            fleetCommandPoints += shipCommandPoints;
             fleetShipGUIDs.Add(shipByGUID.GUID);
         }
         // Whatever group is still open after the loop becomes the final fleet.
         if (fleetShipGUIDs.Count > 0)
         {
-            GameEntityGUID gameEntityGUID2 = this.gameEntityRepositoryService.Target.GenerateGUID();
-            if (!gameEntityGUID2.IsValid)
+            GameEntityGUID lastFleetGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
+            if (!lastFleetGUID.IsValid)
             {
                 Game.LogError("CreateFleetDescriptions failed because the generated GUID is not valid.", new object[0]);
                 return null;
             }
-            list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID2, fleetShipGUIDs.ToArray()));
+            splitDescriptions.Add(new OrderCreateFleetsFromGarrison.FleetDescription(lastFleetGUID, fleetShipGUIDs.ToArray()));
             fleetShipGUIDs.Clear();
         }
-        return list.ToArray();
+        return splitDescriptions.ToArray();
     }
 }
