@@ -189,15 +189,15 @@ public class ScanNodeLabel : GuiBehaviour
 				this.privateGameNode.EncounterFinalized -= this.GameNode_EncounterFinalized;
 				this.privateGameNode.SystemWhichInfluencesChanged -= this.GameNode_SystemWhichInfluencesChanged;
 				this.privateGameNode.HackingChanged -= this.GameNode_HackingChanged;
-				StarSystemNode starSystemNode = this.privateGameNode as StarSystemNode;
-				if (starSystemNode != null)
+				StarSystemNode previousStarSystemNode = this.privateGameNode as StarSystemNode;
+				if (previousStarSystemNode != null)
 				{
-					starSystemNode.OnColonizationChanged -= this.StarSystemNode_OnColonizationChanged;
-					starSystemNode.OnPlanetsVisibilityChanged -= this.StarSystemNode_OnPlanetsVisibilityChanged;
-					starSystemNode.OnNameChanged -= this.StarSystemNode_OnNameChanged;
-					starSystemNode.Refreshed -= this.StarSystemNode_Refreshed;
-					starSystemNode.PlanetsChanged -= this.StarSystemNode_PlanetsChanged;
-					starSystemNode.OnPlanetConstructonStatusChanged -= this.StarSystemNode_OnPlanetConstructionStatusChanged;
+					previousStarSystemNode.OnColonizationChanged -= this.StarSystemNode_OnColonizationChanged;
+					previousStarSystemNode.OnPlanetsVisibilityChanged -= this.StarSystemNode_OnPlanetsVisibilityChanged;
+					previousStarSystemNode.OnNameChanged -= this.StarSystemNode_OnNameChanged;
+					previousStarSystemNode.Refreshed -= this.StarSystemNode_Refreshed;
+					previousStarSystemNode.PlanetsChanged -= this.StarSystemNode_PlanetsChanged;
+					previousStarSystemNode.OnPlanetConstructonStatusChanged -= this.StarSystemNode_OnPlanetConstructionStatusChanged;
 				}
 			}
 			this.privateGameNode = value;
@@ -209,15 +209,15 @@ public class ScanNodeLabel : GuiBehaviour
 				this.privateGameNode.EncounterFinalized += this.GameNode_EncounterFinalized;
 				this.privateGameNode.SystemWhichInfluencesChanged += this.GameNode_SystemWhichInfluencesChanged;
 				this.privateGameNode.HackingChanged += this.GameNode_HackingChanged;
-				StarSystemNode starSystemNode2 = this.privateGameNode as StarSystemNode;
-				if (starSystemNode2 != null)
+				StarSystemNode newStarSystemNode = this.privateGameNode as StarSystemNode;
+				if (newStarSystemNode != null)
 				{
-					starSystemNode2.OnColonizationChanged += this.StarSystemNode_OnColonizationChanged;
-					starSystemNode2.OnPlanetsVisibilityChanged += this.StarSystemNode_OnPlanetsVisibilityChanged;
-					starSystemNode2.OnNameChanged += this.StarSystemNode_OnNameChanged;
-					starSystemNode2.Refreshed += this.StarSystemNode_Refreshed;
-					starSystemNode2.PlanetsChanged += this.StarSystemNode_PlanetsChanged;
-					starSystemNode2.OnPlanetConstructonStatusChanged += this.StarSystemNode_OnPlanetConstructionStatusChanged;
+					newStarSystemNode.OnColonizationChanged += this.StarSystemNode_OnColonizationChanged;
+					newStarSystemNode.OnPlanetsVisibilityChanged += this.StarSystemNode_OnPlanetsVisibilityChanged;
+					newStarSystemNode.OnNameChanged += this.StarSystemNode_OnNameChanged;
+					newStarSystemNode.Refreshed += this.StarSystemNode_Refreshed;
+					newStarSystemNode.PlanetsChanged += this.StarSystemNode_PlanetsChanged;
+					newStarSystemNode.OnPlanetConstructonStatusChanged += this.StarSystemNode_OnPlanetConstructionStatusChanged;
 				}
 			}
 		}
@@ -295,9 +295,9 @@ public class ScanNodeLabel : GuiBehaviour
 					return true;
 				}
 			}
-			foreach (HackingOperation current in this.hackingService.GetEmpireHackingOperations(Gui.PlayerEmpire))
+			foreach (HackingOperation playerHackingOperation in this.hackingService.GetEmpireHackingOperations(Gui.PlayerEmpire))
 			{
-				if (current.Target.GUID == this.GameNode.GUID)
+				if (playerHackingOperation.Target.GUID == this.GameNode.GUID)
 				{
 					return true;
 				}
@@ -410,16 +410,16 @@ public class ScanNodeLabel : GuiBehaviour
 			Gui.LogWarning("This LabelMetaModifier doesn't target Alpha.");
 			return false;
 		}
-		List<StaticString> list = new List<StaticString>();
+		List<StaticString> visibleLayerNames = new List<StaticString>();
 		for (int i = 0; i < metaModifier.LayerDescriptorNames.Count; i++)
 		{
 			if (metaModifier.TargetAlphas[i] > 0f)
 			{
-				list.Add(metaModifier.LayerDescriptorNames[i]);
+				visibleLayerNames.Add(metaModifier.LayerDescriptorNames[i]);
 			}
 		}
 		// Visible means the provider's current layer is among the layers with alpha above 0.
-		return list.Contains(this.StarLabelInfoProvider.CurrentLayerDescriptor);
+		return visibleLayerNames.Contains(this.StarLabelInfoProvider.CurrentLayerDescriptor);
 	}
 
 	public void OnLayerDescriptorChanged(StaticString targetLayerDescriptor)
@@ -470,18 +470,18 @@ public class ScanNodeLabel : GuiBehaviour
 		IEnumerable<ColonizedStarSystem> values = service.GetValues(this.GameNode.NodePosition);
 		if (values != null)
 		{
-			foreach (ColonizedStarSystem current in values)
+			foreach (ColonizedStarSystem systemAtNode in values)
 			{
-				this.colonizedStarSystems.Add(current);
-				current.OnStarSystemStateChanged += this.ColonizedStarSystem_OnStarSystemStateChanged;
-				current.DescriptorCollectionChanged += this.ColonizedStarSystem_DescriptorCollectionChanged;
-				current.OnVisibilityLayerChanged += this.ColonizedStarSystem_OnVisibilityLayerChanged;
-				current.TraitorCollectionChange += this.ColonizedStarSystem_TraitorCollectionChange;
+				this.colonizedStarSystems.Add(systemAtNode);
+				systemAtNode.OnStarSystemStateChanged += this.ColonizedStarSystem_OnStarSystemStateChanged;
+				systemAtNode.DescriptorCollectionChanged += this.ColonizedStarSystem_DescriptorCollectionChanged;
+				systemAtNode.OnVisibilityLayerChanged += this.ColonizedStarSystem_OnVisibilityLayerChanged;
+				systemAtNode.TraitorCollectionChange += this.ColonizedStarSystem_TraitorCollectionChange;
 				// Only systems whose visibility byte for the player is at least 1 count for the
 				// label. The rest stay subscribed so a visibility change can bring them in.
-				if ((byte)current.Visibility[Gui.PlayerEmpire] >= 1)
+				if ((byte)systemAtNode.Visibility[Gui.PlayerEmpire] >= 1)
 				{
-					this.filteredColonizedStarSystems.Add(current);
+					this.filteredColonizedStarSystems.Add(systemAtNode);
 				}
 			}
 			// Player-owned systems sort first. The comparator returns -1 when only a is the
@@ -529,17 +529,17 @@ public class ScanNodeLabel : GuiBehaviour
 				{
 					while (enumerator.MoveNext())
 					{
-						ColonizedStarSystem current = enumerator.Current;
-						if (current.State != StarSystemState.Lost)
+						ColonizedStarSystem filteredSystem = enumerator.Current;
+						if (filteredSystem.State != StarSystemState.Lost)
 						{
 							// A foreign ghost adds no colour, but a foreign colony does. Lost
 							// systems are skipped entirely. Each kept entry adds one arc segment
 							// to the owner ring.
-							if (current.Empire == Gui.PlayerEmpire || current.State == StarSystemState.Colony)
+							if (filteredSystem.Empire == Gui.PlayerEmpire || filteredSystem.State == StarSystemState.Colony)
 							{
-								this.colorsCache.Add(current.Empire.Color);
+								this.colorsCache.Add(filteredSystem.Empire.Color);
 							}
-							if (current.Empire == Gui.PlayerEmpire)
+							if (filteredSystem.Empire == Gui.PlayerEmpire)
 							{
 								scanNodeOwnership = ScanNodeLabel.ScanNodeOwnership.Own;
 							}
@@ -552,27 +552,27 @@ public class ScanNodeLabel : GuiBehaviour
 					{
 						while (enumerator.MoveNext())
 						{
-							ColonizedStarSystem current2 = enumerator.Current;
+							ColonizedStarSystem hostileCandidateSystem = enumerator.Current;
 							// This pass stops at the first entry that is pirate, minor or not the
 							// player's. Only that entry decides Pirate, Minor or Enemy. If its
 							// relation is warmer than cold war, the loop still breaks and the node
 							// remains Neutral.
-							if (current2.Empire is PirateEmpire)
+							if (hostileCandidateSystem.Empire is PirateEmpire)
 							{
 								scanNodeOwnership = ScanNodeLabel.ScanNodeOwnership.Pirate;
 								break;
 							}
-							if (current2.Empire is MinorEmpire)
+							if (hostileCandidateSystem.Empire is MinorEmpire)
 							{
 								scanNodeOwnership = ScanNodeLabel.ScanNodeOwnership.Minor;
 								break;
 							}
-							if (current2.Empire != Gui.PlayerEmpire)
+							if (hostileCandidateSystem.Empire != Gui.PlayerEmpire)
 							{
-								DiplomaticRelationState state = this.StarLabelInfoProvider.PlayerDepartmentOfForeignAffairs.GetDiplomaticRelation(current2.Empire).State;
+								DiplomaticRelationState hostileRelationState = this.StarLabelInfoProvider.PlayerDepartmentOfForeignAffairs.GetDiplomaticRelation(hostileCandidateSystem.Empire).State;
 								// Enemy means a relation value at or below cold war. Comparison
 								// goes through the numeric relation-state values, not the names.
-								if (DiplomaticRelationState.GetDiplomaticRelationStateValue(state.Name) <= DiplomaticRelationState.GetDiplomaticRelationStateValue(DiplomaticRelationState.Names.Major.ColdWar))
+								if (DiplomaticRelationState.GetDiplomaticRelationStateValue(hostileRelationState.Name) <= DiplomaticRelationState.GetDiplomaticRelationStateValue(DiplomaticRelationState.Names.Major.ColdWar))
 								{
 									scanNodeOwnership = ScanNodeLabel.ScanNodeOwnership.Enemy;
 								}
@@ -589,11 +589,11 @@ public class ScanNodeLabel : GuiBehaviour
 					{
 						while (enumerator.MoveNext())
 						{
-							ColonizedStarSystem current3 = enumerator.Current;
-							if (current3.Empire != Gui.PlayerEmpire)
+							ColonizedStarSystem allyCandidateSystem = enumerator.Current;
+							if (allyCandidateSystem.Empire != Gui.PlayerEmpire)
 							{
-								DiplomaticRelationState state2 = this.StarLabelInfoProvider.PlayerDepartmentOfForeignAffairs.GetDiplomaticRelation(current3.Empire).State;
-								if (DiplomaticRelationState.GetDiplomaticRelationStateValue(state2.Name) >= DiplomaticRelationState.GetDiplomaticRelationStateValue(DiplomaticRelationState.Names.Major.Peace))
+								DiplomaticRelationState allyRelationState = this.StarLabelInfoProvider.PlayerDepartmentOfForeignAffairs.GetDiplomaticRelation(allyCandidateSystem.Empire).State;
+								if (DiplomaticRelationState.GetDiplomaticRelationStateValue(allyRelationState.Name) >= DiplomaticRelationState.GetDiplomaticRelationStateValue(DiplomaticRelationState.Names.Major.Peace))
 								{
 									scanNodeOwnership = ScanNodeLabel.ScanNodeOwnership.Ally;
 									break;
@@ -801,20 +801,20 @@ public class ScanNodeLabel : GuiBehaviour
 			// Headquarters and subsidiaries are only looked for on nodes the player owns. Each
 			// loop stops at the first match, so with both at the same node the subsidiary icon
 			// overwrites the headquarters icon.
-			foreach (TradingCompanyStructure current in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.EnumerableTradingCompanyHeadQuarters)
+			foreach (TradingCompanyStructure headquartersStructure in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.EnumerableTradingCompanyHeadQuarters)
 			{
-				if (current.NodePosition == this.GameNode.NodePosition)
+				if (headquartersStructure.NodePosition == this.GameNode.NodePosition)
 				{
 					this.TradeInfrastructureSymbol.Visible = true;
 					this.TradeInfrastructureSymbol.Image = Gui.GetTexture("TradingCompanyHeadquarter", Gui.ImageSize.Small, null);
 					this.TradeCompanyGroup.Visible = true;
 					this.CompanyIncomeGroup.Visible = false;
 					TradingCompany tradingCompany = null;
-					foreach (TradingCompany current2 in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.TradingCompanies)
+					foreach (TradingCompany playerTradingCompany in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.TradingCompanies)
 					{
-						if (current2.Headquarters == current)
+						if (playerTradingCompany.Headquarters == headquartersStructure)
 						{
-							tradingCompany = current2;
+							tradingCompany = playerTradingCompany;
 							break;
 						}
 					}
@@ -834,9 +834,9 @@ public class ScanNodeLabel : GuiBehaviour
 					break;
 				}
 			}
-			foreach (TradingCompanyStructure current3 in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.EnumerableTradingCompanySubsidiaries)
+			foreach (TradingCompanyStructure subsidiaryStructure in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.EnumerableTradingCompanySubsidiaries)
 			{
-				if (current3.NodePosition == this.GameNode.NodePosition)
+				if (subsidiaryStructure.NodePosition == this.GameNode.NodePosition)
 				{
 					this.TradeInfrastructureSymbol.Visible = true;
 					this.TradeInfrastructureSymbol.Image = Gui.GetTexture("TradingCompanySubsidiary", Gui.ImageSize.Small, null);
@@ -923,12 +923,12 @@ public class ScanNodeLabel : GuiBehaviour
 						if (defenseHackingProgramEncounter.IsDefender)
 						{
 							this.DefenseHackingProgramEncountersDefenderGroup.Visible = true;
-							AgeTooltip ageTooltip = this.DefenseHackingProgramEncountersDefenderGroup.AgeTooltip;
+							AgeTooltip defenderTooltip = this.DefenseHackingProgramEncountersDefenderGroup.AgeTooltip;
 							// Encounter lines are appended to the base tooltip text set above on
 							// every refresh. Resetting the content first keeps lines from earlier
 							// refreshes out.
-							ageTooltip.Content += "\n";
-							ageTooltip.Content += Gui.Localize("%ScanNodeLabelDefenseHackingProgramEncountersDefenderFormat", new object[]
+							defenderTooltip.Content += "\n";
+							defenderTooltip.Content += Gui.Localize("%ScanNodeLabelDefenseHackingProgramEncountersDefenderFormat", new object[]
 							{
 								turnsSinceEncounter,
 								hackingOperationByGUID.Start.LocalizedName
@@ -937,9 +937,9 @@ public class ScanNodeLabel : GuiBehaviour
 						else
 						{
 							this.DefenseHackingProgramEncountersAttackerGroup.Visible = true;
-							AgeTooltip ageTooltip2 = this.DefenseHackingProgramEncountersAttackerGroup.AgeTooltip;
-							ageTooltip2.Content += "\n";
-							ageTooltip2.Content += Gui.Localize("%ScanNodeLabelDefenseHackingProgramEncountersAttackerFormat", new object[]
+							AgeTooltip attackerTooltip = this.DefenseHackingProgramEncountersAttackerGroup.AgeTooltip;
+							attackerTooltip.Content += "\n";
+							attackerTooltip.Content += Gui.Localize("%ScanNodeLabelDefenseHackingProgramEncountersAttackerFormat", new object[]
 							{
 								turnsSinceEncounter,
 								hackingOperationByGUID.Start.LocalizedName,
@@ -963,28 +963,28 @@ public class ScanNodeLabel : GuiBehaviour
 
 	private void RefreshOwnerCircle(AgeTransform item, Color color, int index)
 	{
-		AgePrimitiveArc component = item.GetComponent<AgePrimitiveArc>();
-		if (component != null)
+		AgePrimitiveArc ownerArc = item.GetComponent<AgePrimitiveArc>();
+		if (ownerArc != null)
 		{
 			// Each colour gets an equal slice of the ring. With 3 colours, index 1 spans 120 to
 			// 240 degrees, trimmed to 121 to 239 so neighbouring slices show a gap. A single
 			// colour stays a full 0 to 360 circle.
-			component.MinAngle = 360f * (float)index / (float)this.colorsCache.Count;
-			component.MaxAngle = 360f * ((float)index + 1f) / (float)this.colorsCache.Count;
-			component.TintColor = color;
+			ownerArc.MinAngle = 360f * (float)index / (float)this.colorsCache.Count;
+			ownerArc.MaxAngle = 360f * ((float)index + 1f) / (float)this.colorsCache.Count;
+			ownerArc.TintColor = color;
 			if (this.colorsCache.Count >= 2)
 			{
-				component.MinAngle += 1f;
-				component.MaxAngle -= 1f;
+				ownerArc.MinAngle += 1f;
+				ownerArc.MaxAngle -= 1f;
 			}
-			this.ownerCircleItems.Add(component);
+			this.ownerCircleItems.Add(ownerArc);
 		}
-		LabelMetaModifier component2 = component.GetComponent<LabelMetaModifier>();
-		if (component2 != null)
+		LabelMetaModifier ownerArcModifier = ownerArc.GetComponent<LabelMetaModifier>();
+		if (ownerArcModifier != null)
 		{
 			// AddOnce keeps reused arc items from registering their modifier twice across
 			// refreshes.
-			this.metaModifiers.AddOnce(component2);
+			this.metaModifiers.AddOnce(ownerArcModifier);
 		}
 	}
 
@@ -1085,26 +1085,26 @@ public class ScanNodeLabel : GuiBehaviour
 		{
 			return;
 		}
-		SimulationDescriptor simulationDescriptor = null;
+		SimulationDescriptor hauntDestructionDescriptor = null;
 		SimulationDescriptor[] simulationDescriptors = diplomaticEmpireSimulationObject.GetSimulationDescriptors();
 		for (int i = 0; i < simulationDescriptors.Length; i++)
 		{
-			SimulationDescriptor simulationDescriptor2 = simulationDescriptors[i];
-			if (simulationDescriptor2.Name == "HackingSpeedIncreaseFromHauntDestruction")
+			SimulationDescriptor candidateDescriptor = simulationDescriptors[i];
+			if (candidateDescriptor.Name == "HackingSpeedIncreaseFromHauntDestruction")
 			{
-				simulationDescriptor = simulationDescriptor2;
+				hauntDestructionDescriptor = candidateDescriptor;
 				break;
 			}
 		}
-		if (simulationDescriptor == null)
+		if (hauntDestructionDescriptor == null)
 		{
 			return;
 		}
 		string text = string.Empty;
-		List<EffectDescription> list = new List<EffectDescription>();
+		List<EffectDescription> effectDescriptions = new List<EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-		simulationEffectParser.ParseSimulationDescriptor(simulationDescriptor, ref list, "ClassEmpire", null, false, empire.SimulationObject, true, false, 0, 1f);
-		foreach (EffectDescription current in list)
+		simulationEffectParser.ParseSimulationDescriptor(hauntDestructionDescriptor, ref effectDescriptions, "ClassEmpire", null, false, empire.SimulationObject, true, false, 0, 1f);
+		foreach (EffectDescription effectDescription in effectDescriptions)
 		{
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -1112,7 +1112,7 @@ public class ScanNodeLabel : GuiBehaviour
 			}
 			// Each effect line has its target placeholder replaced by the owner's leader name as
 			// seen by the player.
-			text += Gui.HighlightText(current.ToString()).Replace("$Target", Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle") + "#E3BDAC#");
+			text += Gui.HighlightText(effectDescription.ToString()).Replace("$Target", Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle") + "#E3BDAC#");
 		}
 		this.HackingSpeedBonusIcon.Visible = true;
 		this.HackingSpeedBonusIcon.AgeTooltip.Content = text;
