@@ -59,30 +59,30 @@ public class FidsiCircularEnumerator : FidsiEnumerator
         float sectorStartAngle = this.StartAngle;
         for (int k = 0; k < this.DisplayedProperties; k++)
         {
-            FidsiCircularDuplet component = FidsiGroup.Children[k].GetComponent<FidsiCircularDuplet>();
-            Game.AssertNotNull(component);
+            FidsiCircularDuplet circularDuplet = FidsiGroup.Children[k].GetComponent<FidsiCircularDuplet>();
+            Game.AssertNotNull(circularDuplet);
             // When the total is zero or negative, every sector gets an equal share of the sweep.
             // Otherwise the share is proportional; with a sweep of -180, a value of 10 out of 60
             // gives -30 degrees.
             float sectorAngle = (valueTotal <= 0f) ? (sweepAngle / (float)this.DisplayedProperties) : (sectorValues[k] / valueTotal * sweepAngle);
             // A negative sweep runs the arc backwards, so min and max are swapped to keep MinAngle
             // below MaxAngle.
-            component.Arc.MinAngle = ((sectorAngle <= 0f) ? (sectorStartAngle + sectorAngle) : sectorStartAngle);
-            component.Arc.MaxAngle = ((sectorAngle > 0f) ? (sectorStartAngle + sectorAngle) : sectorStartAngle);
+            circularDuplet.Arc.MinAngle = ((sectorAngle <= 0f) ? (sectorStartAngle + sectorAngle) : sectorStartAngle);
+            circularDuplet.Arc.MaxAngle = ((sectorAngle > 0f) ? (sectorStartAngle + sectorAngle) : sectorStartAngle);
             // The sector holding the largest value is drawn thicker. Ties go to the first such
             // index, because the earlier search only replaces on a strictly greater value.
-            component.Arc.Thickness = ((k != (int)largestValueIndex) ? 1.5f : 2f);
-            component.Line.Angle = (component.Arc.MaxAngle + component.Arc.MinAngle) / 2f;
-            component.Arc.Thickness = ((k != (int)largestValueIndex) ? 1.5f : 2f);
+            circularDuplet.Arc.Thickness = ((k != (int)largestValueIndex) ? 1.5f : 2f);
+            circularDuplet.Line.Angle = (circularDuplet.Arc.MaxAngle + circularDuplet.Arc.MinAngle) / 2f;
+            circularDuplet.Arc.Thickness = ((k != (int)largestValueIndex) ? 1.5f : 2f);
             // The angle is in degrees and gets shifted back by 90 before conversion to radians, so
             // the label offset is measured from the vertical axis. The line's angle is the arc's
             // midpoint.
-            double lineAngleRadians = ((double)component.Line.Angle - 90.0) / 180.0 * 3.1415926535897931;
+            double lineAngleRadians = ((double)circularDuplet.Line.Angle - 90.0) / 180.0 * 3.1415926535897931;
             // The label group sits on a circle centred in the element, with DupletGroupDistance as
             // a fraction of the width and height. At a distance of 1, a label can reach the
             // element's edge.
-            component.DupletGroup.CenterX = (0.5f + (float)Math.Cos(lineAngleRadians) * this.DupletGroupDistance) * component.AgeTransform.Width;
-            component.DupletGroup.CenterY = (0.5f + (float)Math.Sin(lineAngleRadians) * this.DupletGroupDistance) * component.AgeTransform.Height;
+            circularDuplet.DupletGroup.CenterX = (0.5f + (float)Math.Cos(lineAngleRadians) * this.DupletGroupDistance) * circularDuplet.AgeTransform.Width;
+            circularDuplet.DupletGroup.CenterY = (0.5f + (float)Math.Sin(lineAngleRadians) * this.DupletGroupDistance) * circularDuplet.AgeTransform.Height;
             // Sectors are laid out one after another from StartAngle, so their sum equals the full
             // sweep.
             sectorStartAngle += sectorAngle;
@@ -94,12 +94,12 @@ public class FidsiCircularEnumerator : FidsiEnumerator
         base.RegisterSymbols();
         for (int i = 0; i < this.fidsiProperties.Count; i++)
         {
-            FidsiCircularDuplet component = FidsiGroup.Children[i].GetComponent<FidsiCircularDuplet>();
+            FidsiCircularDuplet circularDuplet = FidsiGroup.Children[i].GetComponent<FidsiCircularDuplet>();
             // The arc and line take the colour registered for the property name, which overrides
             // the symbol tint set by the base class.
             UnityEngine.Color color = Gui.GetColor(this.fidsiProperties[i].Name, false);
-            component.Line.TintColor = color;
-            component.Arc.TintColor = color;
+            circularDuplet.Line.TintColor = color;
+            circularDuplet.Arc.TintColor = color;
         }
     }
 }
@@ -262,22 +262,22 @@ public class FidsiEnumerator : GuiBehaviour
         {
             AgeTransform ageTransform = this.FidsiGroup.Children[i];
             ageTransform.Visible = true;
-            ValueDuplet component = ageTransform.GetComponent<ValueDuplet>();
+            ValueDuplet valueDuplet = ageTransform.GetComponent<ValueDuplet>();
             float propertyValue = simulationObject.GetPropertyValue(this.fidsiProperties[i].Name) * valueMultiplier;
-            GuiValueField component2 = component.Value.GetComponent<GuiValueField>();
-            if (component2 != null)
+            GuiValueField valueField = valueDuplet.Value.GetComponent<GuiValueField>();
+            if (valueField != null)
             {
                 // On the first refresh after a load, the value field jumps straight to the value.
                 // After that it animates toward it.
-                component2.SetStaticMode(this.firstRefresh);
-                component2.TargetValue = propertyValue;
+                valueField.SetStaticMode(this.firstRefresh);
+                valueField.TargetValue = propertyValue;
             }
             else
             {
                 // Values under 10 get one decimal place and larger values get none.
-                component.Value.Text = Gui.FormatAmount(propertyValue, true, Gui.Rounding.None, false, (propertyValue >= 10f) ? 0 : 1);
+                valueDuplet.Value.Text = Gui.FormatAmount(propertyValue, true, Gui.Rounding.None, false, (propertyValue >= 10f) ? 0 : 1);
             }
-            AgeTooltip componentInChildren = component.GetComponentInChildren<AgeTooltip>();
+            AgeTooltip componentInChildren = valueDuplet.GetComponentInChildren<AgeTooltip>();
             if (componentInChildren != null)
             {
                 componentInChildren.Class = this.fidsiProperties[i].TooltipClass;
@@ -290,15 +290,15 @@ public class FidsiEnumerator : GuiBehaviour
             // change until the next load.
             if (this.firstRefresh)
             {
-                GuiHighlightBaseTarget highlight = component.Highlight;
+                GuiHighlightBaseTarget highlight = valueDuplet.Highlight;
                 if (highlight != null)
                 {
                     highlight.Specify(this.fidsiProperties[i].Name);
                 }
             }
-            if (component.AgeTransform.IsTable)
+            if (valueDuplet.AgeTransform.IsTable)
             {
-                component.AgeTransform.ArrangeChildren(false);
+                valueDuplet.AgeTransform.ArrangeChildren(false);
             }
         }
         for (int j = this.displayedProperties; j < this.fidsiProperties.Count; j++)
@@ -322,13 +322,13 @@ public class FidsiEnumerator : GuiBehaviour
     {
         for (int i = 0; i < this.displayedProperties; i++)
         {
-            ValueDuplet component = this.FidsiGroup.Children[i].GetComponent<ValueDuplet>();
+            ValueDuplet valueDuplet = this.FidsiGroup.Children[i].GetComponent<ValueDuplet>();
             Cyrotor.Unity.Gui.ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(this.fidsiProperties[i].Name);
-            component.Symbol.TintColor = extendedGuiElement.Color;
-            component.Symbol.Image = Gui.GetTexture(extendedGuiElement, Gui.ImageSize.Small, null);
+            valueDuplet.Symbol.TintColor = extendedGuiElement.Color;
+            valueDuplet.Symbol.Image = Gui.GetTexture(extendedGuiElement, Gui.ImageSize.Small, null);
             if (this.ColorizeValues)
             {
-                component.Value.TintColor = component.Symbol.TintColor;
+                valueDuplet.Value.TintColor = valueDuplet.Symbol.TintColor;
             }
         }
         this.FidsiGroup.ArrangeChildren(false);
