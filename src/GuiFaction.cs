@@ -238,7 +238,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 	{
 		IDatabase<PropertyFilteringRuleDefinition> database = Databases.GetDatabase<PropertyFilteringRuleDefinition>(false);
 		Gui.AssertNotNull(database);
-		List<StaticString> list = new List<StaticString>();
+		List<StaticString> filteredPropertyNames = new List<StaticString>();
 		List<StaticString> pathTags = new List<StaticString>();
 		canUseHonor = false;
 		if (affinityTrait != null)
@@ -295,7 +295,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 						{
 							for (int i = 0; i < propertyFilteringRuleDefinition.PropertyNames.Length; i++)
 							{
-								list.Add(propertyFilteringRuleDefinition.PropertyNames[i]);
+								filteredPropertyNames.Add(propertyFilteringRuleDefinition.PropertyNames[i]);
 							}
 						}
 						if (propertyFilteringRuleDefinition.PathTags != null)
@@ -309,7 +309,7 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 				}
 			}
 		}
-		propertiesToFilterArray = list.ToArray();
+		propertiesToFilterArray = filteredPropertyNames.ToArray();
 		pathTagsToFilterArray = pathTags.ToArray();
 	}
 
@@ -514,9 +514,9 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 		/// </summary>
 		public override int Compare(GuiFaction x, GuiFaction y)
 		{
-			bool isCustom = x.IsCustom;
-			bool isCustom2 = y.IsCustom;
-			if (isCustom && isCustom2)
+			bool xIsCustom = x.IsCustom;
+			bool yIsCustom = y.IsCustom;
+			if (xIsCustom && yIsCustom)
 			{
 				bool isXValidCustomFaction = x.Faction.IsFullyValidCustomFaction(true);
 				bool isYValidCustomFaction = y.Faction.IsFullyValidCustomFaction(true);
@@ -535,11 +535,11 @@ public class GuiFaction : GuiWrapper, IPropertyFilterProvider
 			}
 			else
 			{
-				if (isCustom)
+				if (xIsCustom)
 				{
 					return 1;
 				}
-				if (isCustom2)
+				if (yIsCustom)
 				{
 					return -1;
 				}
