@@ -186,16 +186,16 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
 	public PathfindingTransitionCost GetTransitionCost(PathfindingData pathfindingData, NodePosition start, NodePosition goal, PathfindingRequestSettings settings)
 	{
 		Game.AssertNotNull(galaxy);
-        GameNode gameNode = this.galaxy.GetGameNode(start);
+        GameNode startNode = this.galaxy.GetGameNode(start);
         PathfindingTransitionCost result;
-        if (gameNode.IsLocked)
+        if (startNode.IsLocked)
         {
             result = PathfindingManager.InfiniteTransitionCost;
         }
         else
         {
-            GameNode gameNode1 = this.galaxy.GetGameNode(goal);
-            if (gameNode1.IsLocked)
+            GameNode goalNode = this.galaxy.GetGameNode(goal);
+            if (goalNode.IsLocked)
             {
                 result = PathfindingManager.InfiniteTransitionCost;
             }
@@ -204,14 +204,14 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 // Finds a direct link from start to goal. No link still allows free movement or
                 // portals.
                 Link link = null;
-                Game.AssertNotNull(gameNode);
-                for (int i = 0; i < gameNode.Links.Count; i++)
+                Game.AssertNotNull(startNode);
+                for (int i = 0; i < startNode.Links.Count; i++)
                 {
-                    Link item = gameNode.Links[i];
-                    Game.AssertNotNull(item);
-                    if (item.ExtremityNode1.NodePosition == goal || item.ExtremityNode2.NodePosition == goal)
+                    Link candidateLink = startNode.Links[i];
+                    Game.AssertNotNull(candidateLink);
+                    if (candidateLink.ExtremityNode1.NodePosition == goal || candidateLink.ExtremityNode2.NodePosition == goal)
                     {
-                        link = item;
+                        link = candidateLink;
                         break;
                     }
                 }
@@ -226,29 +226,29 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                     {
                         // An unexplored start node blocks everything. A negative index counts as
                         // revealed, as below.
-                        if (pathfindingData.EmpireIndex >= 0 && (byte)gameNode.Exploration[pathfindingData.EmpireIndex] == 0)
+                        if (pathfindingData.EmpireIndex >= 0 && (byte)startNode.Exploration[pathfindingData.EmpireIndex] == 0)
                         {
                             return PathfindingManager.InfiniteTransitionCost;
                         }
 
                         if (link != null)
                         {
-                            EntityExploration.State state = (pathfindingData.EmpireIndex >= 0 ?
+                            EntityExploration.State linkExploration = (pathfindingData.EmpireIndex >= 0 ?
                                 (EntityExploration.State)link.Exploration[pathfindingData.EmpireIndex] :
                                 EntityExploration.State.Revealed);
                             // An unexplored link is treated as absent. The move then needs the
                             // goal itself explored.
-                            if ((byte)state == 0)
+                            if ((byte)linkExploration == 0)
                             {
                                 link = null;
                             }
                         }
                         if (link == null)
                         {
-                            EntityExploration.State state1 = (pathfindingData.EmpireIndex >= 0 ?
-                                (EntityExploration.State)gameNode1.Exploration[pathfindingData.EmpireIndex] :
+                            EntityExploration.State goalExploration = (pathfindingData.EmpireIndex >= 0 ?
+                                (EntityExploration.State)goalNode.Exploration[pathfindingData.EmpireIndex] :
                                 EntityExploration.State.Revealed);
-                            if ((byte)state1 == 0)
+                            if ((byte)goalExploration == 0)
                             {
                                 return PathfindingManager.InfiniteTransitionCost;
                             }
@@ -257,11 +257,11 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
 
                     if ((settings.Flags & PathfindingFlags.IgnoreInvisibleNodes) != PathfindingFlags.IgnoreInvisibleNodes)
                     {
-                        if (gameNode.Visibility.IsInvisible(pathfindingData.EmpireIndex))
+                        if (startNode.Visibility.IsInvisible(pathfindingData.EmpireIndex))
                         {
                             return PathfindingManager.InfiniteTransitionCost;
                         }
-                        if (gameNode1.Visibility.IsInvisible(pathfindingData.EmpireIndex))
+                        if (goalNode.Visibility.IsInvisible(pathfindingData.EmpireIndex))
                         {
                             return PathfindingManager.InfiniteTransitionCost;
                         }
@@ -271,7 +271,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                     if (-1 < pathfindingData.EmpireIndex && pathfindingData.EmpireIndex < (int)this.Game.Empires.Length)
                     {
                         Empire empire = this.Game.Empires[pathfindingData.EmpireIndex];
-                        if (!empire.CannotUsePortals && (settings.Flags & PathfindingFlags.NoPortals) != PathfindingFlags.NoPortals && (settings.Flags & PathfindingFlags.FreeMovementOnly) != PathfindingFlags.FreeMovementOnly && this.colonizedStarSystemRepository.CanUseSystemPortals(empire, gameNode.NodePosition, gameNode1.NodePosition))
+                        if (!empire.CannotUsePortals && (settings.Flags & PathfindingFlags.NoPortals) != PathfindingFlags.NoPortals && (settings.Flags & PathfindingFlags.FreeMovementOnly) != PathfindingFlags.FreeMovementOnly && this.colonizedStarSystemRepository.CanUseSystemPortals(empire, startNode.NodePosition, goalNode.NodePosition))
                         {
                             pathfindingTransitionMethod |= PathfindingTransitionMethod.Portal;
                         }
@@ -288,7 +288,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                             // Entering foreign closed borders needs exploration state 2 or more.
                             // Without a portal, the move is blocked; with one, only the portal
                             // stays allowed.
-                            if ((byte)gameNode1.Exploration[pathfindingData.EmpireIndex] >= 2 && gameNode1.SystemWhichInfluences != null && gameNode1.SystemWhichInfluences.Empire.Index != pathfindingData.EmpireIndex && ownSystemEmpireIndex != pathfindingData.EmpireIndex && !DepartmentOfForeignAffairs.HasDiplomaticAbility(gameNode1.SystemWhichInfluences.Empire, empire, DiplomaticAbilityDefinition.Names.OpenBorders) && (settings.IgnoredClosedBorderBits & gameNode1.SystemWhichInfluences.Empire.Bits) == (long)0)
+                            if ((byte)goalNode.Exploration[pathfindingData.EmpireIndex] >= 2 && goalNode.SystemWhichInfluences != null && goalNode.SystemWhichInfluences.Empire.Index != pathfindingData.EmpireIndex && ownSystemEmpireIndex != pathfindingData.EmpireIndex && !DepartmentOfForeignAffairs.HasDiplomaticAbility(goalNode.SystemWhichInfluences.Empire, empire, DiplomaticAbilityDefinition.Names.OpenBorders) && (settings.IgnoredClosedBorderBits & goalNode.SystemWhichInfluences.Empire.Bits) == (long)0)
                             {
                                 if ((pathfindingTransitionMethod & PathfindingTransitionMethod.Portal) == PathfindingTransitionMethod.Portal)
                                 {
@@ -301,7 +301,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                             }
                             // Leaving a foreign influence zone is also restricted while the goal
                             // is below exploration state 4.
-                            if ((byte)gameNode1.Exploration[pathfindingData.EmpireIndex] < 4 && gameNode.SystemWhichInfluences != null && gameNode.SystemWhichInfluences.Empire.Index != pathfindingData.EmpireIndex && !DepartmentOfForeignAffairs.HasDiplomaticAbility(gameNode.SystemWhichInfluences.Empire, empire, DiplomaticAbilityDefinition.Names.OpenBorders) && (settings.IgnoredClosedBorderBits & gameNode.SystemWhichInfluences.Empire.Bits) == (long)0)
+                            if ((byte)goalNode.Exploration[pathfindingData.EmpireIndex] < 4 && startNode.SystemWhichInfluences != null && startNode.SystemWhichInfluences.Empire.Index != pathfindingData.EmpireIndex && !DepartmentOfForeignAffairs.HasDiplomaticAbility(startNode.SystemWhichInfluences.Empire, empire, DiplomaticAbilityDefinition.Names.OpenBorders) && (settings.IgnoredClosedBorderBits & startNode.SystemWhichInfluences.Empire.Bits) == (long)0)
                             {
                                 if ((pathfindingTransitionMethod & PathfindingTransitionMethod.Portal) == PathfindingTransitionMethod.Portal)
                                 {
@@ -315,7 +315,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                         }
                         // A foreign citadel at a linked goal blocks free movement. Under
                         // FreeMovementOnly it blocks the move outright.
-                        if ((settings.Flags & PathfindingFlags.IgnoreCitadels) != PathfindingFlags.IgnoreCitadels && (int)gameNode1.Links.Count >= 1 && gameNode1.CitadelEmpire != null && gameNode1.CitadelEmpire.Index != pathfindingData.EmpireIndex && DepartmentOfForeignAffairs.HasDiplomaticAbility(gameNode1.CitadelEmpire, empire, DiplomaticAbilityDefinition.Names.CitadelsBlockFreeMove))
+                        if ((settings.Flags & PathfindingFlags.IgnoreCitadels) != PathfindingFlags.IgnoreCitadels && (int)goalNode.Links.Count >= 1 && goalNode.CitadelEmpire != null && goalNode.CitadelEmpire.Index != pathfindingData.EmpireIndex && DepartmentOfForeignAffairs.HasDiplomaticAbility(goalNode.CitadelEmpire, empire, DiplomaticAbilityDefinition.Names.CitadelsBlockFreeMove))
                         {
                             if ((settings.Flags & PathfindingFlags.FreeMovementOnly) == PathfindingFlags.FreeMovementOnly)
                             {
@@ -344,7 +344,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 }
                 // Straight-line distance between the two systems; every method's cost is derived
                 // from it.
-                Segment segment = new Segment(gameNode.GalaxyPosition, gameNode1.GalaxyPosition);
+                Segment segment = new Segment(startNode.GalaxyPosition, goalNode.GalaxyPosition);
                 float segmentLength = segment.Length;
                 float moveCost = float.PositiveInfinity;
                 PathfindingTransitionMethod chosenMethod = PathfindingTransitionMethod.None;
@@ -440,12 +440,12 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                     }
                     // Both nodes rooted by the same owner at value 1 or more: the cost is scaled
                     // by that owner's lane multiplier.
-                    if (gameNode.Roots.Owner == gameNode1.Roots.Owner && gameNode.Roots.Owner != null && (double)gameNode.Roots.RootingValue >= 1 && (double)gameNode1.Roots.RootingValue >= 1)
+                    if (startNode.Roots.Owner == goalNode.Roots.Owner && startNode.Roots.Owner != null && (double)startNode.Roots.RootingValue >= 1 && (double)goalNode.Roots.RootingValue >= 1)
                     {
-                        Empire owner = gameNode.Roots.Owner;
+                        Empire owner = startNode.Roots.Owner;
                         // Index is not range-checked here; a negative or out-of-range EmpireIndex
                         // fails.
-                        if (!gameNode.Roots.IsRootFriendWith(this.Game.Empires[pathfindingData.EmpireIndex]))
+                        if (!startNode.Roots.IsRootFriendWith(this.Game.Empires[pathfindingData.EmpireIndex]))
                         {
                             // A hostile root lane forbids free movement for a fleet with no
                             // previous node, meaning one not already moving.
@@ -466,7 +466,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 }
                 
                 // Movement points refill only on a reachable goal that refills them.
-                bool refillMovementOnArrival = (float.IsPositiveInfinity(moveCost) ? false : gameNode1.RefillMovementPoints);
+                bool refillMovementOnArrival = (float.IsPositiveInfinity(moveCost) ? false : goalNode.RefillMovementPoints);
                 result = new PathfindingTransitionCost(moveCost, chosenMethod, refillMovementOnArrival);
             }
         }
@@ -507,8 +507,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         }
         else if (maximumDistance > 0f)
         {
-            object obj = this.padlock;
-            Monitor.Enter(obj);
+            object padlockObject = this.padlock;
+            Monitor.Enter(padlockObject);
             try
             {
                 Game.AssertNotNull(this.pathfindingAStar);
@@ -516,7 +516,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
             }
             finally
             {
-                Monitor.Exit(obj);
+                Monitor.Exit(padlockObject);
             }
         }
         else
@@ -556,8 +556,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         }
         else if (maximumDistance > 0f)
         {
-            object obj = this.padlock;
-            Monitor.Enter(obj);
+            object padlockObject = this.padlock;
+            Monitor.Enter(padlockObject);
             try
             {
                 Game.AssertNotNull(this.pathfindingAStar);
@@ -565,7 +565,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
             }
             finally
             {
-                Monitor.Exit(obj);
+                Monitor.Exit(padlockObject);
             }
         }
         else
@@ -599,8 +599,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         }
         else if (maximumDistance > 0f)
         {
-            object obj = this.padlock;
-            Monitor.Enter(obj);
+            object padlockObject = this.padlock;
+            Monitor.Enter(padlockObject);
             try
             {
                 Game.AssertNotNull(this.pathfindingAStar);
@@ -608,7 +608,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
             }
             finally
             {
-                Monitor.Exit(obj);
+                Monitor.Exit(padlockObject);
             }
         }
         else
@@ -656,8 +656,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         }
         else if (start != goal)
         {
-            object obj = this.padlock;
-            Monitor.Enter(obj);
+            object padlockObject = this.padlock;
+            Monitor.Enter(padlockObject);
             try
             {
                 Game.AssertNotNull(this.pathfindingAStar);
@@ -665,7 +665,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
             }
             finally
             {
-                Monitor.Exit(obj);
+                Monitor.Exit(padlockObject);
             }
         }
         else
@@ -704,8 +704,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
             PathfindingData pathfindingDatum = pathfindingDataProvider.GeneratePathfindingData();
             if (start != goal)
             {
-                object obj = this.padlock;
-                Monitor.Enter(obj);
+                object padlockObject = this.padlock;
+                Monitor.Enter(padlockObject);
                 try
                 {
                     Game.AssertNotNull(this.pathfindingAStar);
@@ -713,7 +713,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 }
                 finally
                 {
-                    Monitor.Exit(obj);
+                    Monitor.Exit(padlockObject);
                 }
             }
             else
@@ -760,8 +760,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         {
             if (start != goal)
             {
-                object obj = this.padlock;
-                Monitor.Enter(obj);
+                object padlockObject = this.padlock;
+                Monitor.Enter(padlockObject);
                 try
                 {
                     Game.AssertNotNull(this.pathfindingAStar);
@@ -769,7 +769,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 }
                 finally
                 {
-                    Monitor.Exit(obj);
+                    Monitor.Exit(padlockObject);
                 }
             }
             else
@@ -819,8 +819,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
         {
             if (start != goal)
             {
-                object obj = this.padlock;
-                Monitor.Enter(obj);
+                object padlockObject = this.padlock;
+                Monitor.Enter(padlockObject);
                 try
                 {
                     Game.AssertNotNull(this.pathfindingAStar);
@@ -828,7 +828,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService, IService {
                 }
                 finally
                 {
-                    Monitor.Exit(obj);
+                    Monitor.Exit(padlockObject);
                 }
             }
             else
