@@ -244,15 +244,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Fleet fleet = this.Fleets[i];
 			this.TransferExcessManpowerToEmpire(fleet);
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.hangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.hangarsByGameEntityGUID)
 		{
-			Hangar manpowerHolder = keyValuePair.Value;
-			this.TransferExcessManpowerToEmpire(manpowerHolder);
+			Hangar ownedHangar = hangarEntry.Value;
+			this.TransferExcessManpowerToEmpire(ownedHangar);
 		}
 		for (int j = 0; j < this.departmentOfTheInterior.ColonizedStarSystems.Count; j++)
 		{
-			ColonizedStarSystem manpowerHolder2 = this.departmentOfTheInterior.ColonizedStarSystems[j];
-			this.TransferExcessManpowerToEmpire(manpowerHolder2);
+			ColonizedStarSystem ownedSystem = this.departmentOfTheInterior.ColonizedStarSystems[j];
+			this.TransferExcessManpowerToEmpire(ownedSystem);
 		}
 		yield break;
 	}
@@ -473,8 +473,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		int firstNonMothershipIndex = -1;
 		for (int i = 0; i < fleet.Ships.Count; i++)
 		{
-			Ship ship = fleet.Ships[i];
-			if (!(ship is Mothership))
+			Ship scannedShip = fleet.Ships[i];
+			if (!(scannedShip is Mothership))
 			{
 				firstNonMothershipIndex = i;
 				break;
@@ -482,18 +482,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		for (int j = fleet.Ships.Count - 1; j >= 0; j--)
 		{
-			Ship ship2 = fleet.Ships[j];
-			if (!(ship2 is Mothership))
+			Ship candidateShip = fleet.Ships[j];
+			if (!(candidateShip is Mothership))
 			{
 				// The reverse loop reaches the lowest non-mothership index last, so exactly one
 				// destroyed ship recovers population and writes standard logs.
 				bool recoverPopulation = j == firstNonMothershipIndex;
-				Ship ship3 = ship2;
+				Ship shipToDestroy = candidateShip;
 				bool deduceCommandPointUpkeep = true;
 				bool partialLossDueToInvasion = false;
 				bool keepPopulation = false;
 				bool suppressStandardLogs = !recoverPopulation;
-				this.DestroyShip(ship3, deduceCommandPointUpkeep, partialLossDueToInvasion, keepPopulation, -1, suppressStandardLogs);
+				this.DestroyShip(shipToDestroy, deduceCommandPointUpkeep, partialLossDueToInvasion, keepPopulation, -1, suppressStandardLogs);
 			}
 		}
 	}
@@ -560,8 +560,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 							Fleet fleet = this.Fleets[k];
 							for (int l = 0; l < fleet.Ships.Count; l++)
 							{
-								Ship ship = fleet.Ships[l];
-								if (ship.ShipDesign == shipDesign)
+								Ship fleetShip = fleet.Ships[l];
+								if (fleetShip.ShipDesign == shipDesign)
 								{
 									designInUse = true;
 									break;
@@ -583,8 +583,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 								Hangar hangar = keyValuePair.Value;
 								for (int m = 0; m < hangar.Ships.Count; m++)
 								{
-									Ship ship2 = hangar.Ships[m];
-									if (ship2.ShipDesign == shipDesign)
+									Ship hangarShip = hangar.Ships[m];
+									if (hangarShip.ShipDesign == shipDesign)
 									{
 										designInUse = true;
 										break;
