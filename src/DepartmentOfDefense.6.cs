@@ -444,8 +444,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		bool hasPrivateeringFleet = false;
 		// The shared static role cache is cleared and refilled under a lock so concurrent checks
 		// cannot mix their role lists; it lasts only for this one call.
-		List<StaticString> obj = DepartmentOfDefense.uniqueRolesCache;
-		lock (obj)
+		List<StaticString> uniqueRolesLock = DepartmentOfDefense.uniqueRolesCache;
+		lock (uniqueRolesLock)
 		{
 			DepartmentOfDefense.uniqueRolesCache.Clear();
 			for (int i = 0; i < ships.Count; i++)
@@ -508,27 +508,27 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					}
 					DepartmentOfDefense.uniqueRolesCache.Add(ships[i].ShipDesign.Role.Name);
 				}
-				Fleet fleet = ships[i].Garrison as Fleet;
-				if (fleet != null)
+				Fleet sourceFleet = ships[i].Garrison as Fleet;
+				if (sourceFleet != null)
 				{
-					if (fleet.IsDocking)
+					if (sourceFleet.IsDocking)
 					{
 						failureInfo = new FailureInfo(FailureFlags.FleetIsDocking);
 						bool result = false;
 						return result;
 					}
 					// Ships in a moving fleet cannot be split off until the fleet stops.
-					if (fleet.Position.IsInMovement)
+					if (sourceFleet.Position.IsInMovement)
 					{
 						failureInfo = new FailureInfo(FailureFlags.FleetNotInOrbit);
 						bool result = false;
 						return result;
 					}
-					if (fleet.IsPrivateering)
+					if (sourceFleet.IsPrivateering)
 					{
 						hasPrivateeringFleet = true;
 					}
-					if (fleet.IsAttachedToSystem)
+					if (sourceFleet.IsAttachedToSystem)
 					{
 						failureInfo = new FailureInfo(FailureFlags.CannotDoThisOnAttachedMothership);
 						bool result = false;
@@ -539,18 +539,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				{
 					allShipsFromFleets = false;
 				}
-				Hangar hangar = ships[i].Garrison as Hangar;
-				if (hangar != null)
+				Hangar sourceHangar = ships[i].Garrison as Hangar;
+				if (sourceHangar != null)
 				{
-					StarSystemNode starSystemNode = hangar.GetGameNode() as StarSystemNode;
+					StarSystemNode sourceSystemNode = sourceHangar.GetGameNode() as StarSystemNode;
 					// A blacked-out system blocks the action only when it yields a non-empty
 					// failure flag for the ship's empire.
-					if (starSystemNode != null && starSystemNode.IsBlackedOut)
+					if (sourceSystemNode != null && sourceSystemNode.IsBlackedOut)
 					{
-						StaticString blackoutFailureFlag = starSystemNode.GetBlackoutFailureFlag(ships[i].Empire);
-						if (!StaticString.IsNullOrEmpty(blackoutFailureFlag))
+						StaticString sourceBlackoutFailureFlag = sourceSystemNode.GetBlackoutFailureFlag(ships[i].Empire);
+						if (!StaticString.IsNullOrEmpty(sourceBlackoutFailureFlag))
 						{
-							failureInfo = new FailureInfo(blackoutFailureFlag);
+							failureInfo = new FailureInfo(sourceBlackoutFailureFlag);
 							bool result = false;
 							return result;
 						}
@@ -595,12 +595,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// that fleet, so the action is disabled rather than reported as a failure.
 		if (hashSet.Count == 1)
 		{
-			Fleet fleet2;
-			if ((fleet2 = (hashSet.First<Garrison>() as Fleet)) != null)
+			Fleet singleSourceFleet;
+			if ((singleSourceFleet = (hashSet.First<Garrison>() as Fleet)) != null)
 			{
-				bool takesAllShips = fleet2.ShipsCount == ships.Count;
-				bool noHeroInvolved = hero == null && fleet2.AssignedHero == null;
-				bool isHeroAlreadyAssigned = hero != null && hero.IsAssigned && hero.Role.Assignation == fleet2;
+				bool takesAllShips = singleSourceFleet.ShipsCount == ships.Count;
+				bool noHeroInvolved = hero == null && singleSourceFleet.AssignedHero == null;
+				bool isHeroAlreadyAssigned = hero != null && hero.IsAssigned && hero.Role.Assignation == singleSourceFleet;
 				if ((noHeroInvolved || isHeroAlreadyAssigned) && takesAllShips)
 				{
 					failureInfo = new FailureInfo(FailureInfo.DisableFlag);
@@ -634,8 +634,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			failureInfo = new FailureInfo(FailureFlags.SystemIsBeingFrozen);
 			return false;
 		}
-		List<StaticString> obj = DepartmentOfDefense.uniqueRolesCache;
-		lock (obj)
+		List<StaticString> uniqueRolesLock = DepartmentOfDefense.uniqueRolesCache;
+		lock (uniqueRolesLock)
 		{
 			DepartmentOfDefense.uniqueRolesCache.Clear();
 			for (int i = 0; i < ships.Count; i++)
@@ -666,23 +666,23 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					bool result = false;
 					return result;
 				}
-				Fleet fleet = ships[i].Garrison as Fleet;
-				if (fleet != null && fleet.IsDocking)
+				Fleet sourceFleet = ships[i].Garrison as Fleet;
+				if (sourceFleet != null && sourceFleet.IsDocking)
 				{
 					failureInfo = new FailureInfo(FailureFlags.FleetIsDocking);
 					bool result = false;
 					return result;
 				}
-				Hangar hangar = ships[i].Garrison as Hangar;
-				if (hangar != null)
+				Hangar sourceHangar = ships[i].Garrison as Hangar;
+				if (sourceHangar != null)
 				{
-					StarSystemNode starSystemNode = hangar.GetGameNode() as StarSystemNode;
-					if (starSystemNode != null && starSystemNode.IsBlackedOut)
+					StarSystemNode sourceSystemNode = sourceHangar.GetGameNode() as StarSystemNode;
+					if (sourceSystemNode != null && sourceSystemNode.IsBlackedOut)
 					{
-						StaticString blackoutFailureFlag = starSystemNode.GetBlackoutFailureFlag(ships[i].Empire);
-						if (!StaticString.IsNullOrEmpty(blackoutFailureFlag))
+						StaticString sourceBlackoutFailureFlag = sourceSystemNode.GetBlackoutFailureFlag(ships[i].Empire);
+						if (!StaticString.IsNullOrEmpty(sourceBlackoutFailureFlag))
 						{
-							failureInfo = new FailureInfo(blackoutFailureFlag);
+							failureInfo = new FailureInfo(sourceBlackoutFailureFlag);
 							bool result = false;
 							return result;
 						}
@@ -727,51 +727,51 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// Command points start from the destination's current total, and ships already in the
 			// destination are not counted twice; e.g. a fleet at 6 receiving two outside ships of
 			// 2 each reaches 10.
-			Fleet fleet2 = destinationGarrison as Fleet;
-			if (fleet2 != null)
+			Fleet destinationFleet = destinationGarrison as Fleet;
+			if (destinationFleet != null)
 			{
-				float destinationCommandPoints = fleet2.CommandPoints;
+				float destinationCommandPoints = destinationFleet.CommandPoints;
 				for (int j = 0; j < ships.Count; j++)
 				{
 					if (ships[j].Garrison != destinationGarrison)
 					{
 						destinationCommandPoints += ships[j].CommandPoints;
 					}
-					Fleet fleet3 = ships[j].Garrison as Fleet;
-					if (fleet3 != null)
+					Fleet shipSourceFleet = ships[j].Garrison as Fleet;
+					if (shipSourceFleet != null)
 					{
 						// Privateering status must match on both sides: a privateer fleet takes
 						// ships only from other privateer fleets, and a normal fleet never takes
 						// ships from a privateer fleet.
-						if ((fleet3.IsPrivateering && !fleet2.IsPrivateering) || (!fleet3.IsPrivateering && fleet2.IsPrivateering))
+						if ((shipSourceFleet.IsPrivateering && !destinationFleet.IsPrivateering) || (!shipSourceFleet.IsPrivateering && destinationFleet.IsPrivateering))
 						{
 							failureInfo = new FailureInfo(FailureFlags.FleetIsPrivateers);
 							bool result = false;
 							return result;
 						}
 					}
-					else if (fleet2.IsPrivateering)
+					else if (destinationFleet.IsPrivateering)
 					{
 						failureInfo = new FailureInfo(FailureFlags.FleetIsPrivateers);
 						bool result = false;
 						return result;
 					}
 				}
-				float maximumCommandPoints = fleet2.MaximumCommandPoints;
+				float maximumCommandPoints = destinationFleet.MaximumCommandPoints;
 				if (destinationCommandPoints > maximumCommandPoints)
 				{
 					failureInfo = new FailureInfo(FailureFlags.TooManyCommandPoints, maximumCommandPoints);
 					bool result = false;
 					return result;
 				}
-				if (hero != null && !fleet2.CanHeroBeAssignedTo(hero, out failureInfo))
+				if (hero != null && !destinationFleet.CanHeroBeAssignedTo(hero, out failureInfo))
 				{
 					bool result = false;
 					return result;
 				}
-				for (int k = 0; k < fleet2.Ships.Count; k++)
+				for (int k = 0; k < destinationFleet.Ships.Count; k++)
 				{
-					if (fleet2.Ships[k].MustBeAlone)
+					if (destinationFleet.Ships[k].MustBeAlone)
 					{
 						failureInfo = new FailureInfo(FailureFlags.FleetCannotBeModified);
 						bool result = false;
@@ -779,14 +779,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					}
 					// Uses the roles gathered from the incoming ships, so a destination ship of a
 					// single-per-fleet role clashes with an incoming ship of the same role.
-					if (fleet2.Ships[k].OnlyOneOfRolePerFleet && DepartmentOfDefense.uniqueRolesCache.Contains(fleet2.Ships[k].ShipDesign.Role.Name))
+					if (destinationFleet.Ships[k].OnlyOneOfRolePerFleet && DepartmentOfDefense.uniqueRolesCache.Contains(destinationFleet.Ships[k].ShipDesign.Role.Name))
 					{
-						failureInfo = new FailureInfo(FailureFlags.OnlyOneOfTheseShipsPerFleet, fleet2.Ships[k].ShipDesign.LocalizedName);
+						failureInfo = new FailureInfo(FailureFlags.OnlyOneOfTheseShipsPerFleet, destinationFleet.Ships[k].ShipDesign.LocalizedName);
 						bool result = false;
 						return result;
 					}
 				}
-				if (fleet2.IsAttachedToSystem)
+				if (destinationFleet.IsAttachedToSystem)
 				{
 					failureInfo = new FailureInfo(FailureFlags.CannotDoThisOnAttachedMothership);
 					bool result = false;
@@ -798,16 +798,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				failureInfo = new FailureInfo(FailureFlags.NotHeroAssignation);
 				return false;
 			}
-			Hangar hangar2 = destinationGarrison as Hangar;
-			if (hangar2 != null)
+			Hangar receivingHangar = destinationGarrison as Hangar;
+			if (receivingHangar != null)
 			{
-				StarSystemNode starSystemNode2 = hangar2.GetGameNode() as StarSystemNode;
-				if (starSystemNode2 != null && starSystemNode2.IsBlackedOut)
+				StarSystemNode destinationSystemNode = receivingHangar.GetGameNode() as StarSystemNode;
+				if (destinationSystemNode != null && destinationSystemNode.IsBlackedOut)
 				{
-					StaticString blackoutFailureFlag2 = starSystemNode2.GetBlackoutFailureFlag(hangar2.Empire);
-					if (!StaticString.IsNullOrEmpty(blackoutFailureFlag2))
+					StaticString destinationBlackoutFailureFlag = destinationSystemNode.GetBlackoutFailureFlag(receivingHangar.Empire);
+					if (!StaticString.IsNullOrEmpty(destinationBlackoutFailureFlag))
 					{
-						failureInfo = new FailureInfo(blackoutFailureFlag2);
+						failureInfo = new FailureInfo(destinationBlackoutFailureFlag);
 						bool result = false;
 						return result;
 					}
