@@ -304,14 +304,14 @@ public class GroundBattleScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
         LeftCard.Bind(GroundBattle, BattleReport, GroundBattleViewer, LeftEmpire);
         RightCard.Bind(GroundBattle, BattleReport, GroundBattleViewer, RightEmpire, DisplayedRightEmpire);
         IntroductionLocationLabel.Text = Gui.Localize("%GroundBattleScreenLocationFormat", GroundBattle.DefenderNode.LocalizedName);
-        GuiGroundBattleStrategy guiGroundBattleStrategy = new GuiGroundBattleStrategy(GroundBattle.GetStrategyNameOfEmpire(LeftEmpire), null);
-        GuiGroundBattleStrategy guiGroundBattleStrategy2 = new GuiGroundBattleStrategy(GroundBattle.GetStrategyNameOfEmpire(RightEmpire), null);
-        IntroductionLeftStrategyNameLabel.Text = guiGroundBattleStrategy.Title;
-        IntroductionRightStrategyNameLabel.Text = guiGroundBattleStrategy2.Title;
-        GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(LeftEmpire);
-        IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire.GetLeaderName(GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire.Empire.DefaultColor);
-        GuiEmpire guiEmpire2 = Gui.GuiWrapperProviderService.GetGuiEmpire(DisplayedRightEmpire);
-        IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire2.GetLeaderName(GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire2.Empire.DefaultColor);
+        GuiGroundBattleStrategy leftStrategy = new GuiGroundBattleStrategy(GroundBattle.GetStrategyNameOfEmpire(LeftEmpire), null);
+        GuiGroundBattleStrategy rightStrategy = new GuiGroundBattleStrategy(GroundBattle.GetStrategyNameOfEmpire(RightEmpire), null);
+        IntroductionLeftStrategyNameLabel.Text = leftStrategy.Title;
+        IntroductionRightStrategyNameLabel.Text = rightStrategy.Title;
+        GuiEmpire leftGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(LeftEmpire);
+        IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(leftGuiEmpire.GetLeaderName(GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), leftGuiEmpire.Empire.DefaultColor);
+        GuiEmpire rightGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(DisplayedRightEmpire);
+        IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(rightGuiEmpire.GetLeaderName(GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), rightGuiEmpire.Empire.DefaultColor);
         // Banners, cards and the skip button start hidden with their modifiers reset; OnEndShow
         // reveals them and starts the animations once the window is fully shown.
         IntroductionGroup.Visible = false;
