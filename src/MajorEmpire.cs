@@ -339,11 +339,11 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             return;
         }
         bool revealSomething = false;
-        DepartmentOfTheTreasury agency = base.GetAgency<DepartmentOfTheTreasury>();
-        Game.AssertNotNull(agency);
+        DepartmentOfTheTreasury departmentOfTheTreasury = base.GetAgency<DepartmentOfTheTreasury>();
+        Game.AssertNotNull(departmentOfTheTreasury);
         float val = 0f;
         // If the treasury cannot report the value, the luxury stays unknown for this pass.
-        if (!agency.TryGetNetResourceValue(this, luxuryName, out val, false))
+        if (!departmentOfTheTreasury.TryGetNetResourceValue(this, luxuryName, out val, false))
         {
             return;
         }
@@ -351,7 +351,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         if (!revealSomething)
         {
             float luxuryStock;
-            if (!agency.TryGetResourceStockValue(this, luxuryName, out luxuryStock, false))
+            if (!departmentOfTheTreasury.TryGetResourceStockValue(this, luxuryName, out luxuryStock, false))
             {
                 return;
             }
@@ -359,16 +359,16 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         }
         if (!revealSomething)
         {
-            DepartmentOfTheInterior agency2 = base.GetAgency<DepartmentOfTheInterior>();
-            Game.AssertNotNull(agency2);
-            if (agency2 != null)
+            DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+            Game.AssertNotNull(departmentOfTheInterior);
+            if (departmentOfTheInterior != null)
             {
-                IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
-                if (service != null)
+                IPopulationsManagementService populationsManagementService = Services.GetService<IPopulationsManagementService>();
+                if (populationsManagementService != null)
                 {
-                    foreach (StaticString staticString in service.FindPopulationFromLuxury(luxuryName))
+                    foreach (StaticString staticString in populationsManagementService.FindPopulationFromLuxury(luxuryName))
                     {
-                        PopulationEmpire populationEmpire = agency2.GetPopulationByAffinity(staticString) as PopulationEmpire;
+                        PopulationEmpire populationEmpire = departmentOfTheInterior.GetPopulationByAffinity(staticString) as PopulationEmpire;
                         if (populationEmpire != null && populationEmpire.CanBeBoosted)
                         {
                             revealSomething = true;
@@ -573,16 +573,16 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         List<VictoryCondition> list = new List<VictoryCondition>(this.victoryConditions.Values);
         for (int i = 0; i < list.Count; i++)
         {
-            VictoryCondition victoryCondition = list[i];
-            if (victoryCondition.Definition == null || !allowedVictories.Contains(victoryCondition.VictoryConditionDefinitionName))
+            VictoryCondition existingCondition = list[i];
+            if (existingCondition.Definition == null || !allowedVictories.Contains(existingCondition.VictoryConditionDefinitionName))
             {
-                this.victoryConditions.Remove(victoryCondition.VictoryConditionDefinitionName);
+                this.victoryConditions.Remove(existingCondition.VictoryConditionDefinitionName);
             }
         }
         for (int j = 0; j < allowedVictories.Count; j++)
         {
-            VictoryCondition victoryCondition2 = this.GetVictoryCondition(allowedVictories[j]);
-            victoryCondition2.Initialize();
+            VictoryCondition allowedCondition = this.GetVictoryCondition(allowedVictories[j]);
+            allowedCondition.Initialize();
         }
     }
 
@@ -660,9 +660,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             return -1;
         }
-        VictoryCondition victoryCondition = this.GetVictoryCondition(victoryType);
-        VictoryCondition victoryCondition2 = other.GetVictoryCondition(victoryType);
-        return victoryCondition.CompareTo(victoryCondition2);
+        VictoryCondition ownCondition = this.GetVictoryCondition(victoryType);
+        VictoryCondition otherCondition = other.GetVictoryCondition(victoryType);
+        return ownCondition.CompareTo(otherCondition);
     }
 
     /// <summary>
@@ -839,15 +839,15 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
                 this.IsControlledByAI = false;
                 break;
         }
-        IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-        service.Register(player);
+        IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+        playerRepositoryService.Register(player);
         if (this.OnPlayerBond != null)
         {
             this.OnPlayerBond(this, player);
         }
-        IGameService service2 = Services.GetService<IGameService>();
-        Game.AssertNotNull(service2);
-        Game game = service2.Game as Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
+        Game game = gameService.Game as Game;
         Game.AssertNotNull(game);
         this.UpdateGameModifiers(game);
     }
@@ -881,20 +881,20 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     protected override IEnumerator OnLoad()
     {
         yield return base.OnLoad();
-        DepartmentOfTheTreasury @agency = base.GetAgency<DepartmentOfTheTreasury>();
-        if (@agency != null)
+        DepartmentOfTheTreasury departmentOfTheTreasury = base.GetAgency<DepartmentOfTheTreasury>();
+        if (departmentOfTheTreasury != null)
         {
-            @agency.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
-            @agency.ResourceCollectionPassEnded += this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
+            departmentOfTheTreasury.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
+            departmentOfTheTreasury.ResourceCollectionPassEnded += this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
         }
-        DepartmentOfIndustry agency2 = base.GetAgency<DepartmentOfIndustry>();
-        if (agency2 != null)
+        DepartmentOfIndustry departmentOfIndustry = base.GetAgency<DepartmentOfIndustry>();
+        if (departmentOfIndustry != null)
         {
-            agency2.ResourceSpentOnConstruction += this.DepartmentOfIndustry_ResourceSpentOnConstruction;
+            departmentOfIndustry.ResourceSpentOnConstruction += this.DepartmentOfIndustry_ResourceSpentOnConstruction;
         }
-        IGameService service = Services.GetService<IGameService>();
-        Game.AssertNotNull(service);
-        Game game = (Game)service.Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
+        Game game = (Game)gameService.Game;
         Game.AssertNotNull(game);
         this.galaxy = game.Galaxy;
         Game.AssertNotNull(this.galaxy);
@@ -928,16 +928,16 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     protected override void OnRelease()
     {
         this.galaxy = null;
-        DepartmentOfTheTreasury @agency = base.GetAgency<DepartmentOfTheTreasury>();
-        if (@agency != null)
+        DepartmentOfTheTreasury departmentOfTheTreasury = base.GetAgency<DepartmentOfTheTreasury>();
+        if (departmentOfTheTreasury != null)
         {
-            @agency.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
-            @agency.ResourceCollectionPassEnded -= this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
+            departmentOfTheTreasury.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
+            departmentOfTheTreasury.ResourceCollectionPassEnded -= this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
         }
-        DepartmentOfIndustry agency2 = base.GetAgency<DepartmentOfIndustry>();
-        if (agency2 != null)
+        DepartmentOfIndustry departmentOfIndustry = base.GetAgency<DepartmentOfIndustry>();
+        if (departmentOfIndustry != null)
         {
-            agency2.ResourceSpentOnConstruction -= this.DepartmentOfIndustry_ResourceSpentOnConstruction;
+            departmentOfIndustry.ResourceSpentOnConstruction -= this.DepartmentOfIndustry_ResourceSpentOnConstruction;
         }
         base.OnRelease();
     }
