@@ -402,8 +402,8 @@ public class GoldenAgePanel : GuiPanel
 			Fleet fleet = agency.Fleets[i];
 			for (int j = 0; j < fleet.Ships.Count; j++)
 			{
-				Ship ship = fleet.Ships[j];
-				if (ship.IsSuperColonizer)
+				Ship fleetShip = fleet.Ships[j];
+				if (fleetShip.IsSuperColonizer)
 				{
 					return fleet;
 				}
@@ -413,8 +413,8 @@ public class GoldenAgePanel : GuiPanel
 		{
 			for (int k = 0; k < item.Value.Ships.Count; k++)
 			{
-				Ship ship2 = item.Value.Ships[k];
-				if (ship2.IsSuperColonizer)
+				Ship hangarShip = item.Value.Ships[k];
+				if (hangarShip.IsSuperColonizer)
 				{
 					return item.Value;
 				}
@@ -439,10 +439,10 @@ public class GoldenAgePanel : GuiPanel
 			Fleet fleet = agency.Fleets[i];
 			for (int j = 0; j < fleet.Ships.Count; j++)
 			{
-				Ship ship = fleet.Ships[j];
-				if (ship.IsSuperColonizer)
+				Ship fleetShip = fleet.Ships[j];
+				if (fleetShip.IsSuperColonizer)
 				{
-					return ship;
+					return fleetShip;
 				}
 			}
 		}
@@ -450,10 +450,10 @@ public class GoldenAgePanel : GuiPanel
 		{
 			for (int k = 0; k < item.Value.Ships.Count; k++)
 			{
-				Ship ship2 = item.Value.Ships[k];
-				if (ship2.IsSuperColonizer)
+				Ship hangarShip = item.Value.Ships[k];
+				if (hangarShip.IsSuperColonizer)
 				{
-					return ship2;
+					return hangarShip;
 				}
 			}
 		}
