@@ -53,17 +53,17 @@ namespace Cyrotor.Gui
 			int longestDuration = -1;
 			for (int i = 0; i < step.ActionLog.Count; i++)
 			{
-				QuestActionDescription questActionDescription = step.ActionLog[i];
-				if (questActionDescription.IsOnGoing() && questActionDescription.Duration > longestDuration)
+				QuestActionDescription ongoingAction = step.ActionLog[i];
+				if (ongoingAction.IsOnGoing() && ongoingAction.Duration > longestDuration)
 				{
-					longestDuration = questActionDescription.Duration;
+					longestDuration = ongoingAction.Duration;
 				}
 			}
 			bool isFirstLine = true;
 			for (int j = 0; j < step.ActionLog.Count; j++)
 			{
-				QuestActionDescription questActionDescription2 = step.ActionLog[j];
-				if (questActionDescription2.IsOnGoing())
+				QuestActionDescription loggedAction = step.ActionLog[j];
+				if (loggedAction.IsOnGoing())
 				{
 					if (isFirstLine)
 					{
@@ -75,7 +75,7 @@ namespace Cyrotor.Gui
 					}
 					// The flag passed in is true for actions shorter than the longest one, so they
 					// can be marked apart from the headline duration.
-					text += questActionDescription2.ToGuiString(questActionDescription2.Duration < longestDuration);
+					text += loggedAction.ToGuiString(loggedAction.Duration < longestDuration);
 				}
 			}
 			// While a choice is pending, effect, icon and duration are blanked and only a prompt
