@@ -57,14 +57,14 @@ public class ProbeLaunchingCursor : GalaxyCursor
         {
             // Range, speed and lifetime are reread each frame so the preview reflects empire
             // property changes made while aiming.
-            float propertyValue = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
-            float propertyValue2 = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeSpeed);
-            float propertyValue3 = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeBaseLifetime);
+            float probeVisionRange = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+            float probeSpeed = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeSpeed);
+            float probeBaseLifetime = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeBaseLifetime);
             Vector3 endPos = (this.cameraService.Target.CameraController as GalaxyViewCameraController).InterpolateMousePositionOnWorldPlane(Input.mousePosition);
             this.probeLaunchingInstance.EndPos = endPos;
-            this.probeLaunchingInstance.Radius = propertyValue;
-            this.probeLaunchingInstance.LifeTime = propertyValue3;
-            this.probeLaunchingInstance.Speed = propertyValue2;
+            this.probeLaunchingInstance.Radius = probeVisionRange;
+            this.probeLaunchingInstance.LifeTime = probeBaseLifetime;
+            this.probeLaunchingInstance.Speed = probeSpeed;
         }
     }
 
@@ -91,14 +91,14 @@ public class ProbeLaunchingCursor : GalaxyCursor
         if (this.ProbeOriginFleet != null
             && !this.ProbeOriginFleet.IsDestroyed)
         {
-            IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
-            Gui.AssertNotNull(service);
-            DockingSlotCursorTarget dockingSlotWithFleet = service.GetDockingSlotWithFleet(this.ProbeOriginFleet);
+            IVisibleDockingSlotRepositoryService dockingSlotService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+            Gui.AssertNotNull(dockingSlotService);
+            DockingSlotCursorTarget dockingSlotWithFleet = dockingSlotService.GetDockingSlotWithFleet(this.ProbeOriginFleet);
             if (dockingSlotWithFleet != null)
             {
-                ICursorService service2 = Services.GetService<ICursorService>();
-                global::View.AssertNotNull(service2);
-                service2.Select(dockingSlotWithFleet);
+                ICursorService cursorService = Services.GetService<ICursorService>();
+                global::View.AssertNotNull(cursorService);
+                cursorService.Select(dockingSlotWithFleet);
                 return;
             }
         }
@@ -157,9 +157,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
                 global::View.AssertNotNull(component);
                 this.originPosition = component.Position;
                 this.originStatusColorIndex = component.StatusColorIndex;
-                float propertyValue = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+                float probeVisionRange = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
                 Vector3 pickPosition = this.cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-                this.probeLaunchingInstance = this.probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(this.originPosition, pickPosition, propertyValue, this.originStatusColorIndex, Color.grey);
+                this.probeLaunchingInstance = this.probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(this.originPosition, pickPosition, probeVisionRange, this.originStatusColorIndex, Color.grey);
                 return;
             }
             else
@@ -208,13 +208,13 @@ public class ProbeLaunchingCursor : GalaxyCursor
                 // below still runs either way.
                 if (entityActionContext != null && entityActionDefinition.CanBeExecuted(this.ProbeOriginFleet, entityActionContext, null, null))
                 {
-                    IAudioService service = Services.GetService<IAudioService>();
-                    global::View.AssertNotNull(service);
-                    service.Post2DEvent(1988358484u);
-                    IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-                    global::View.AssertNotNull(service2);
+                    IAudioService audioService = Services.GetService<IAudioService>();
+                    global::View.AssertNotNull(audioService);
+                    audioService.Post2DEvent(1988358484u);
+                    IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+                    global::View.AssertNotNull(playerControllerService);
                     Order order = new OrderEntityAction(this.ProbeOriginFleet.Empire.Index, entityActionDefinition, this.ProbeOriginFleet, entityActionContext);
-                    service2.ActivePlayerController.PostOrder(order);
+                    playerControllerService.ActivePlayerController.PostOrder(order);
                 }
                 DepartmentOfTheTreasury agency = this.ProbeOriginFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
                 global::View.AssertNotNull(agency);
@@ -262,9 +262,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
     /// </summary>
     private void InstanciateProbLaunchingInstance()
 	{
-		float propertyValue = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+		float probeVisionRange = this.ProbeOriginFleet.Empire.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
 		Vector3 pickPosition = (this.cameraService.Target.CameraController as GalaxyViewCameraController).InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-		this.probeLaunchingInstance = this.probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(this.originPosition, pickPosition, propertyValue, this.originStatusColorIndex, Color.grey);
+		this.probeLaunchingInstance = this.probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(this.originPosition, pickPosition, probeVisionRange, this.originStatusColorIndex, Color.grey);
 	}
 
 	private void Fleet_Teleported(object sender, EventArgs e)
