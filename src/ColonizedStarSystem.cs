@@ -255,9 +255,9 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         if (LevelUpRule != null)
         {
-            foreach (SimulationDescriptor descriptor in LevelUpRule.GetDescriptors())
+            foreach (SimulationDescriptor oldRuleDescriptor in LevelUpRule.GetDescriptors())
             {
-                RemoveDescriptor(descriptor);
+                RemoveDescriptor(oldRuleDescriptor);
             }
         }
         LevelUpRule = levelUpRule;
@@ -265,9 +265,9 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         {
             return;
         }
-        foreach (SimulationDescriptor descriptor2 in LevelUpRule.GetDescriptors())
+        foreach (SimulationDescriptor newRuleDescriptor in LevelUpRule.GetDescriptors())
         {
-            AddDescriptor(descriptor2);
+            AddDescriptor(newRuleDescriptor);
         }
     }
 
@@ -276,16 +276,16 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     /// </summary>
     public void UpdateLevel(bool silent)
     {
-        int level = Level;
+        int previousLevel = Level;
         UpdateLevel();
-        int level2 = Level;
-        if (level2 != level && !silent)
+        int updatedLevel = Level;
+        if (updatedLevel != previousLevel && !silent)
         {
-            IEventService service = Services.GetService<IEventService>();
-            Game.AssertNotNull(service);
-            if (service != null)
+            IEventService levelChangeEventService = Services.GetService<IEventService>();
+            Game.AssertNotNull(levelChangeEventService);
+            if (levelChangeEventService != null)
             {
-                service.Notify(new EventColonizedStarSystemLevelChanged(Empire, this, Level));
+                levelChangeEventService.Notify(new EventColonizedStarSystemLevelChanged(Empire, this, Level));
             }
         }
     }
@@ -392,8 +392,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     private void LoadRanks()
     {
         IDatabase<LevelUpRuleDefinition> database = Databases.GetDatabase<LevelUpRuleDefinition>();
-        LevelUpRuleDefinition value = database.GetValue(ColonizedStarSystemLevelUpRule);
-        SetLevelUpRule(value);
+        LevelUpRuleDefinition levelUpRuleDefinition = database.GetValue(ColonizedStarSystemLevelUpRule);
+        SetLevelUpRule(levelUpRuleDefinition);
         UpdateLevel(silent: true);
         UpdateRanks();
     }
@@ -495,13 +495,13 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         if (serializer.Mode == Serializer.SerializationMode.Read)
         {
             IDatabase<EncounterEntityDefinition> database = Databases.GetDatabase<EncounterEntityDefinition>();
-            EncounterEntityDefinition value = null;
+            EncounterEntityDefinition encounterEntityDefinition = null;
             encounterEntityDefinitions.Clear();
             for (int j = 0; j < encounterEntitiesSerializationList.Count; j++)
             {
-                if (database != null && database.TryGetValue(encounterEntitiesSerializationList[j], out value))
+                if (database != null && database.TryGetValue(encounterEntitiesSerializationList[j], out encounterEntityDefinition))
                 {
-                    encounterEntityDefinitions.Add(value);
+                    encounterEntityDefinitions.Add(encounterEntityDefinition);
                 }
             }
         }
@@ -563,15 +563,15 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         // zero GUID when there is none. That way, saves older than version 7 still construct a
         // Spaceport. An existing Spaceport is never replaced here.
         Dictionary<StaticString, Population> dictionary = ((Spaceport != null) ? Spaceport.PopulationsByAffinity : new Dictionary<StaticString, Population>());
-        ulong value2 = (ulong)((Spaceport != null && Spaceport.CurrentDestination != null) ? Spaceport.CurrentDestination.GUID : GameEntityGUID.Zero);
+        ulong spaceportDestinationGUID = (ulong)((Spaceport != null && Spaceport.CurrentDestination != null) ? Spaceport.CurrentDestination.GUID : GameEntityGUID.Zero);
         if (versionProvider.GetVersionNumber() >= 7)
         {
             dictionary = serializer.SerializeElement("SpaceportPopulationsByAffinity", dictionary);
-            value2 = serializer.SerializeElement("SpaceportDestinationGUID", value2);
+            spaceportDestinationGUID = serializer.SerializeElement("SpaceportDestinationGUID", spaceportDestinationGUID);
         }
         if (Spaceport == null)
         {
-            Spaceport = new Spaceport(dictionary, (GameEntityGUID)value2);
+            Spaceport = new Spaceport(dictionary, (GameEntityGUID)spaceportDestinationGUID);
         }
         if (versionProvider.GetVersionNumber() >= 9)
         {
@@ -704,13 +704,13 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
             {
                 if (starSystemImprovement.IsEternal)
                 {
-                    IEternalImprovementManagementService service = Services.GetService<IEternalImprovementManagementService>();
-                    Game.AssertNotNull(service);
-                    service.UnregisterEternalImprovement(starSystemImprovement);
+                    IEternalImprovementManagementService eternalImprovementService = Services.GetService<IEternalImprovementManagementService>();
+                    Game.AssertNotNull(eternalImprovementService);
+                    eternalImprovementService.UnregisterEternalImprovement(starSystemImprovement);
                 }
-                IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-                Game.AssertNotNull(service2);
-                service2.Unregister(starSystemImprovement);
+                IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+                Game.AssertNotNull(entityRepositoryService);
+                entityRepositoryService.Unregister(starSystemImprovement);
                 starSystemImprovement.Dispose();
             }
             RemoveChild(starSystemImprovement);
@@ -744,14 +744,14 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         }
         else if (constructionInProgress.ConstructibleElement is PlanetImprovementDefinition)
         {
-            if (!service.TryGetValue<ColonizedPlanet>(constructionInProgress.ConstructionContext.GUID, out var value))
+            if (!service.TryGetValue<ColonizedPlanet>(constructionInProgress.ConstructionContext.GUID, out var constructionPlanet))
             {
                 Game.LogError("Could not retrieve entity #{0}", constructionInProgress.ConstructionContext.GUID);
                 return;
             }
             PlanetImprovement planetImprovement = departmentOfTheInterior.CreatePlanetImprovement(constructionInProgress.ConstructibleElement, constructionInProgress.AdditionalGUIDs[0]);
             ApplyFastForwardedDescriptor(planetImprovement);
-            departmentOfTheInterior.AddPlanetImprovement(value, planetImprovement);
+            departmentOfTheInterior.AddPlanetImprovement(constructionPlanet, planetImprovement);
         }
         else
         {
@@ -770,17 +770,17 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         {
             IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
             Game.AssertNotNull(service);
-            if (service.TryGetValue<Improvement>(FastForwardedImprovementGUID, out var value))
+            if (service.TryGetValue<Improvement>(FastForwardedImprovementGUID, out var fastForwardedImprovement))
             {
-                if (value is StarSystemImprovement starSystemImprovement)
+                if (fastForwardedImprovement is StarSystemImprovement starSystemImprovement)
                 {
                     RemoveStarSystemImprovement(starSystemImprovement, erased: true);
                 }
-                else if (value is PlanetImprovement planetImprovement)
+                else if (fastForwardedImprovement is PlanetImprovement planetImprovement)
                 {
-                    ColonizedPlanet value2 = planetImprovement.Context as ColonizedPlanet;
-                    Game.AssertNotNull(value2);
-                    departmentOfTheInterior.RemovePlanetImprovement(value2, planetImprovement);
+                    ColonizedPlanet improvedPlanet = planetImprovement.Context as ColonizedPlanet;
+                    Game.AssertNotNull(improvedPlanet);
+                    departmentOfTheInterior.RemovePlanetImprovement(improvedPlanet, planetImprovement);
                 }
             }
             FastForwardedImprovementGUID = GameEntityGUID.Zero;
