@@ -123,19 +123,19 @@ public class ResourcesPanel : GuiPanel
 					guiLocatedResources.Add(new GuiLocatedResource(Gui.GuiWrapperProviderService.GuiResources[i].Name, location, departmentOfTheTreasury));
 				}
 			}
-			ICursorService service = Services.GetService<ICursorService>();
-			Gui.AssertNotNull(service);
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			Gui.AssertNotNull(cursorService);
 			// Unbind removes this handler.
-			service.CursorChanged += CursorService_CursorChanged;
+			cursorService.CursorChanged += CursorService_CursorChanged;
 		}
 	}
 
 	public void Unbind()
 	{
-		ICursorService service = Services.GetService<ICursorService>();
-		if (service != null)
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		if (cursorService != null)
 		{
-			service.CursorChanged -= CursorService_CursorChanged;
+			cursorService.CursorChanged -= CursorService_CursorChanged;
 		}
 		guiLocatedResources.Clear();
 		Location = null;
@@ -151,7 +151,7 @@ public class ResourcesPanel : GuiPanel
 
 	public List<GuiLocatedResource> GetFilteredResources(List<GuiLocatedResource> listLocatedResources)
 	{
-		List<GuiLocatedResource> list = new List<GuiLocatedResource>();
+		List<GuiLocatedResource> filteredResources = new List<GuiLocatedResource>();
 		for (int i = 0; i < listLocatedResources.Count; i++)
 		{
 			listLocatedResources[i].RefreshValuesCache();
@@ -163,10 +163,10 @@ public class ResourcesPanel : GuiPanel
 			// RefreshResourceItem instead of being removed.
 			if (SoftHide || ShowAllStock || (ShowIfNonZeroStock && hasNonZeroStock) || (ShowIfNonZeroNet && hasNonZeroNet))
 			{
-				list.Add(listLocatedResources[i]);
+				filteredResources.Add(listLocatedResources[i]);
 			}
 		}
-		return list;
+		return filteredResources;
 	}
 
 	protected override void Awake()
@@ -216,12 +216,12 @@ public class ResourcesPanel : GuiPanel
 			return;
 		}
 		tableItem.Visible = true;
-		ResourceItem component = tableItem.GetComponent<ResourceItem>();
-		if (!(component != null))
+		ResourceItem resourceItem = tableItem.GetComponent<ResourceItem>();
+		if (!(resourceItem != null))
 		{
 			return;
 		}
-		component.Bind(guiLocatedResource, firstRefresh, UsePlusForNet, ShowSmallValueDecimal);
+		resourceItem.Bind(guiLocatedResource, firstRefresh, UsePlusForNet, ShowSmallValueDecimal);
 		float stockValueFromCache = guiLocatedResource.GetStockValueFromCache();
 		float netValueFromCache = guiLocatedResource.GetNetValueFromCache();
 		bool hasNonZeroStock = stockValueFromCache > float.Epsilon;
@@ -233,21 +233,21 @@ public class ResourcesPanel : GuiPanel
 		{
 			if (SoftHide)
 			{
-				component.AgeTransform.Alpha *= 0.3f;
+				resourceItem.AgeTransform.Alpha *= 0.3f;
 			}
 			else
 			{
-				component.AgeTransform.Alpha = 0f;
+				resourceItem.AgeTransform.Alpha = 0f;
 			}
 		}
 		if (ItemsTooltipAnchor != null)
 		{
-			component.AgeTransform.AgeTooltip.Anchor = ItemsTooltipAnchor;
-			component.AgeTransform.AgeTooltip.AnchorMode = ItemsTooltipAnchorMode;
+			resourceItem.AgeTransform.AgeTooltip.Anchor = ItemsTooltipAnchor;
+			resourceItem.AgeTransform.AgeTooltip.AnchorMode = ItemsTooltipAnchorMode;
 		}
 		// Add throws on a duplicate name, so each located resource name must be unique within a
 		// refresh.
-		resourceItemsByName.Add(guiLocatedResource.Name, component);
+		resourceItemsByName.Add(guiLocatedResource.Name, resourceItem);
 	}
 
 	private void DepartmentOfTheTreasury_ResourcePropertyChange(object sender, ResourcePropertyChangeEventArgs e)
@@ -256,10 +256,10 @@ public class ResourcesPanel : GuiPanel
 		// refreshed; else the whole panel is marked dirty.
 		if (SoftHide || ShowAllStock)
 		{
-			if (resourceItemsByName.TryGetValue(e.ResourcePropertyName, out ResourceItem value))
+			if (resourceItemsByName.TryGetValue(e.ResourcePropertyName, out ResourceItem changedResourceItem))
 			{
-				value.GuiLocatedResource.RefreshValuesCache();
-				value.Refresh();
+				changedResourceItem.GuiLocatedResource.RefreshValuesCache();
+				changedResourceItem.Refresh();
 				return;
 			}
 		}
