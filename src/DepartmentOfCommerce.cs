@@ -673,14 +673,14 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				continue;
 			}
 			float tradingCompanyAccumulator = 0f;
-			for (int resourceIncomeIndex2 = 0; resourceIncomeIndex2 < TradingRouteIncomeResources.Length; resourceIncomeIndex2++)
+			for (int companyResourceIndex = 0; companyResourceIndex < TradingRouteIncomeResources.Length; companyResourceIndex++)
 			{
-				StaticString incomeResource2 = TradingRouteIncomeResources[resourceIncomeIndex2];
-				float incomeValue2 = tradingCompany.GetPropertyValue(incomeResource2);
-				float incomeExperience2;
-				if (incomeValue2 > 0f && DepartmentOfTheTreasury.TryConvertCostTo(IncomeToExperienceConverterName, TradingRouteIncomeResources[resourceIncomeIndex2], incomeValue2, base.Empire, out incomeExperience2) && incomeExperience2 > 0f)
+				StaticString companyIncomeResource = TradingRouteIncomeResources[companyResourceIndex];
+				float companyIncomeValue = tradingCompany.GetPropertyValue(companyIncomeResource);
+				float companyIncomeExperience;
+				if (companyIncomeValue > 0f && DepartmentOfTheTreasury.TryConvertCostTo(IncomeToExperienceConverterName, TradingRouteIncomeResources[companyResourceIndex], companyIncomeValue, base.Empire, out companyIncomeExperience) && companyIncomeExperience > 0f)
 				{
-					tradingCompanyAccumulator += incomeExperience2;
+					tradingCompanyAccumulator += companyIncomeExperience;
 				}
 			}
 			if (tradingCompanyAccumulator > 0f)
@@ -2559,15 +2559,15 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		{
 			while (enumerator.MoveNext())
 			{
-				Empire current = enumerator.Current;
-				if (current == empire)
+				Empire otherEmpire = enumerator.Current;
+				if (otherEmpire == empire)
 				{
 					continue;
 				}
-				DepartmentOfCommerce agency = current.GetAgency<DepartmentOfCommerce>();
-				Diagnostics.AssertNotNull(agency);
-				agency.TradingCompanyStructureCollectionChanged += OtherDepartmentOfCommerce_TradingCompanyStructureCollectionChanged;
-				otherDepartments.Add(agency);
+				DepartmentOfCommerce otherDepartment = otherEmpire.GetAgency<DepartmentOfCommerce>();
+				Diagnostics.AssertNotNull(otherDepartment);
+				otherDepartment.TradingCompanyStructureCollectionChanged += OtherDepartmentOfCommerce_TradingCompanyStructureCollectionChanged;
+				otherDepartments.Add(otherDepartment);
 			}
 		}
 		finally
