@@ -115,7 +115,7 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 	/// </summary>
 	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventEndTurn e)
 	{
-		GuardEmpireLocalAction guardEmpireLocalAction = null;
+		GuardEmpireLocalAction matchingGuardAction = null;
 		Empire empire;
 		if (!this.InputEmpire.TryGetValue<Empire>(out empire))
 		{
@@ -126,14 +126,14 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 			});
 			return QuestExecutionState.Failure;
 		}
-		DepartmentOfLabour agency = empire.GetAgency<DepartmentOfLabour>();
+		DepartmentOfLabour departmentOfLabour = empire.GetAgency<DepartmentOfLabour>();
 		// Walks the actions from last to first. Because a later match overwrites an earlier one,
 		// the action that is kept is the one with the lowest index.
-		for (int i = agency.EntityActions.Count - 1; i >= 0; i--)
+		for (int i = departmentOfLabour.EntityActions.Count - 1; i >= 0; i--)
 		{
-			EntityAction entityAction = agency.EntityActions[i];
-			GuardEmpireLocalAction guardEmpireLocalAction2 = entityAction as GuardEmpireLocalAction;
-			if (guardEmpireLocalAction2 != null)
+			EntityAction entityAction = departmentOfLabour.EntityActions[i];
+			GuardEmpireLocalAction candidateGuardAction = entityAction as GuardEmpireLocalAction;
+			if (candidateGuardAction != null)
 			{
 				if (this.InputNode != null)
 				{
@@ -148,15 +148,15 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 						return QuestExecutionState.Failure;
 					}
 					// With an input node set, a guard action on any other node is skipped.
-					if (guardEmpireLocalAction2.GameNode != gameNode)
+					if (candidateGuardAction.GameNode != gameNode)
 					{
 						continue;
 					}
 				}
-				Fleet fleet = null;
+				Fleet requiredFleet = null;
 				if (this.InputFleet != null)
 				{
-					if (!this.InputFleet.TryGetValue<Fleet>(out fleet))
+					if (!this.InputFleet.TryGetValue<Fleet>(out requiredFleet))
 					{
 						Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input fleet !", new object[]
 						{
@@ -196,20 +196,20 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 				}
 				// The fleet filters apply only when at least one of ship, fleet or GUID is given.
 				// An action qualifies if one of its fleets passes all the filters that are given.
-				if (ship != null || fleet != null || inputFleetGUID != 0uL)
+				if (ship != null || requiredFleet != null || inputFleetGUID != 0uL)
 				{
 					bool hasMatchingFleet = false;
-					foreach (Fleet fleet2 in guardEmpireLocalAction2.Fleets)
+					foreach (Fleet guardingFleet in candidateGuardAction.Fleets)
 					{
-						if (fleet != null && fleet2 != fleet)
+						if (requiredFleet != null && guardingFleet != requiredFleet)
 						{
 							continue;
 						}
-						if (inputFleetGUID != 0uL && fleet2.GUID != inputFleetGUID)
+						if (inputFleetGUID != 0uL && guardingFleet.GUID != inputFleetGUID)
 						{
 							continue;
 						}
-						if (ship != null && !fleet2.Ships.Contains(ship))
+						if (ship != null && !guardingFleet.Ships.Contains(ship))
 						{
 							continue;
 						}
@@ -220,10 +220,10 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 						continue;
 					}
 				}
-				guardEmpireLocalAction = guardEmpireLocalAction2;
+				matchingGuardAction = candidateGuardAction;
 			}
 		}
-		if (guardEmpireLocalAction != null)
+		if (matchingGuardAction != null)
 		{
 			// The count goes up by at most one per turn, however many actions match. With
 			// InputDuration 3 and MustBeInARow false, guarding on turns 1, 2 and 5 succeeds on
@@ -234,7 +234,7 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 			{
 				if (this.OutputNode != null && this.OutputNode.IsValid)
 				{
-					this.OutputNode.OutputVariable.Object = guardEmpireLocalAction.GameNode;
+					this.OutputNode.OutputVariable.Object = matchingGuardAction.GameNode;
 				}
 				return QuestExecutionState.Success;
 			}
