@@ -74,15 +74,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				string joiningMessage = Gui.Localize("%PlayerIsJoiningChatMessage", playerName);
 				this.chatClientService.Target.PostMessage(new ChatMessage(joiningMessage, ChatMessageOption.TypeSystem));
 			}
-			Cyrotor.Unity.Messaging.Message message2 = new GameServerInitiateConnectionResponseMessage(this.GameInProgress);
-			MessageBox.SendMessage(ref message2, new SteamID[]
+			Cyrotor.Unity.Messaging.Message connectionResponseMessage = new GameServerInitiateConnectionResponseMessage(this.GameInProgress);
+			MessageBox.SendMessage(ref connectionResponseMessage, new SteamID[]
 			{
 				steamIDRemote
 			});
-			foreach (GameClientConnection current in GameClientConnections.Values)
+			foreach (GameClientConnection connectedClient in GameClientConnections.Values)
 			{
-				Cyrotor.Unity.Messaging.Message message3 = new GameServerPlayerUpdateMessage(current.SteamIDRemote, current.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Add);
-				this.SendMessageToClients(ref message3);
+				Cyrotor.Unity.Messaging.Message playerUpdateMessage = new GameServerPlayerUpdateMessage(connectedClient.SteamIDRemote, connectedClient.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Add);
+				this.SendMessageToClients(ref playerUpdateMessage);
 			}
 			break;
 		}
@@ -131,11 +131,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				this.OnTicketRaised(this.PendingOrder.TicketNumber, PostOrderResponse.Processed, this.PendingOrder);
 				this.PendingOrder = null;
 			}
-			GameClientConnection gameClientConnection2;
-			if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection2))
+			GameClientConnection acknowledgingConnection;
+			if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out acknowledgingConnection))
 			{
 				GameClientPostOrderResponseMessage gameClientPostOrderResponseMessage = message as GameClientPostOrderResponseMessage;
-				gameClientConnection2.LastAcknowledgedOrderSerial = gameClientPostOrderResponseMessage.OrderSerial;
+				acknowledgingConnection.LastAcknowledgedOrderSerial = gameClientPostOrderResponseMessage.OrderSerial;
 			}
 			break;
 		case 2301:
@@ -153,13 +153,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			{
 			case GameClientDownloadGameMessage.SaveType.InitialGameState:
 			{
-				GameClientConnection gameClientConnection3;
-				if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection3))
+				GameClientConnection downloadingConnection;
+				if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out downloadingConnection))
 				{
-					gameClientConnection3.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
-					gameClientConnection3.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
-					Cyrotor.Unity.Messaging.Message message4 = new GameServerDownloadGameResponseMessage();
-					MessageBox.SendMessage(ref message4, new SteamID[]
+					downloadingConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
+					downloadingConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
+					Cyrotor.Unity.Messaging.Message downloadResponseMessage = new GameServerDownloadGameResponseMessage();
+					MessageBox.SendMessage(ref downloadResponseMessage, new SteamID[]
 					{
 						steamIDRemote
 					});
@@ -217,17 +217,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			break;
 		case 2103:
 		{
-			GameClientConnection gameClientConnection4;
-			if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection4))
+			GameClientConnection stateChangedConnection;
+			if (GameClientConnections.TryGetValue((ulong)steamIDRemote, out stateChangedConnection))
 			{
 				string assemblyQualifiedName = ((GameClientStateMessage)message).AssemblyQualifiedName;
 				Assert(!string.IsNullOrEmpty(assemblyQualifiedName));
-				gameClientConnection4.GameClientState = assemblyQualifiedName;
-				Cyrotor.Unity.Messaging.Message message5 = new GameServerPlayerUpdateMessage(steamIDRemote, assemblyQualifiedName, GameServerPlayerUpdateMessage.PlayerAction.Add);
-				this.SendMessageToClients(ref message5);
+				stateChangedConnection.GameClientState = assemblyQualifiedName;
+				Cyrotor.Unity.Messaging.Message stateUpdateMessage = new GameServerPlayerUpdateMessage(steamIDRemote, assemblyQualifiedName, GameServerPlayerUpdateMessage.PlayerAction.Add);
+				this.SendMessageToClients(ref stateUpdateMessage);
 				if (this.OnGameClientStateChange != null)
 				{
-					this.OnGameClientStateChange(this, new ServerGameClientStateChangeEventArgs(gameClientConnection4));
+					this.OnGameClientStateChange(this, new ServerGameClientStateChangeEventArgs(stateChangedConnection));
 				}
 			}
 			break;
@@ -265,16 +265,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					GameServerState gameServerState = FiniteStateMachine.CurrentState as GameServerState;
 					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, (StaticString)gameServerState.GetType().ToString(), OrderPolicyChainType.Order, out orderPolicy))
 					{
-						OrderPolicy orderPolicy2 = orderPolicy;
-						if (orderPolicy2 != OrderPolicy.Continue)
+						OrderPolicy resolvedOrderPolicy = orderPolicy;
+						if (resolvedOrderPolicy != OrderPolicy.Continue)
 						{
-							if (orderPolicy2 != OrderPolicy.Drop)
+							if (resolvedOrderPolicy != OrderPolicy.Drop)
 							{
-								if (orderPolicy2 != OrderPolicy.Log)
+								if (resolvedOrderPolicy != OrderPolicy.Log)
 								{
-									if (orderPolicy2 != OrderPolicy.Reject)
+									if (resolvedOrderPolicy != OrderPolicy.Reject)
 									{
-										if (orderPolicy2 == OrderPolicy.Unset)
+										if (resolvedOrderPolicy == OrderPolicy.Unset)
 										{
 											Diagnostics.LogError("OrderPolicy.Unset for order '{0}' @ '{1}'.", new object[]
 											{
@@ -282,7 +282,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 												gameServerState.GetType().ToString()
 											});
 										}
-										else if (orderPolicy2 == OrderPolicy.Queue)
+										else if (resolvedOrderPolicy == OrderPolicy.Queue)
 										{
 											throw new NotImplementedException("OrderPolicy.Queue");
 										}
@@ -350,8 +350,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 						{
 							this.PendingOrder = order;
 							this.PendingOrder.Serial = this.nextPendingOrderSerial++;
-							Cyrotor.Unity.Messaging.Message message = new GameServerPostOrderMessage(this.PendingOrder);
-							this.SendMessageToClients(ref message, true);
+							Cyrotor.Unity.Messaging.Message postOrderMessage = new GameServerPostOrderMessage(this.PendingOrder);
+							this.SendMessageToClients(ref postOrderMessage, true);
 							break;
 						}
 						else
@@ -365,8 +365,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					}
 					if (order.TicketNumber != 0uL)
 					{
-						Cyrotor.Unity.Messaging.Message message2 = new GameServerPostOrderResponseMessage(order, postOrderResponse);
-						this.SendMessageToClients(ref message2, true);
+						Cyrotor.Unity.Messaging.Message postOrderResponseMessage = new GameServerPostOrderResponseMessage(order, postOrderResponse);
+						this.SendMessageToClients(ref postOrderResponseMessage, true);
 						this.OnTicketRaised(order.TicketNumber, postOrderResponse, order);
 					}
 				}
