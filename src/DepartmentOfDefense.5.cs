@@ -52,8 +52,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// failing order leaves every garrison unchanged.
 		for (int index = 0; index < order.ShipGUIDs.Count; index++)
 		{
-			IGameEntity gameEntity = null;
-			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[index], out gameEntity))
+			IGameEntity requestedShipEntity = null;
+			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[index], out requestedShipEntity))
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: GameEntity {2} could not be found.", new object[]
 				{
@@ -63,8 +63,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				yield break;
 			}
-			Ship ship = gameEntity as Ship;
-			if (ship == null)
+			Ship requestedShip = requestedShipEntity as Ship;
+			if (requestedShip == null)
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: GameEntity {2} is not a Ship.", new object[]
 				{
@@ -76,13 +76,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			// Ships already in the destination are skipped, so a repeated or no-op order moves
 			// nothing.
-			if (!(ship.Garrison != null) || !(ship.Garrison.GUID == order.DestinationGarrisonGUID))
+			if (!(requestedShip.Garrison != null) || !(requestedShip.Garrison.GUID == order.DestinationGarrisonGUID))
 			{
-				ships.Add(ship);
-				Fleet fleet = ship.Garrison as Fleet;
+				ships.Add(requestedShip);
+				Fleet requestedShipFleet = requestedShip.Garrison as Fleet;
 				// The new fleet is made stealth when any moved ship came from an invisible fleet
 				// and carries anti-vision strength above zero.
-				if (fleet != null && fleet.IsInvisible && ship.GetPropertyValue(SimulationProperties.Fleet.AntiVisionStrengthForModule) > 0f)
+				if (requestedShipFleet != null && requestedShipFleet.IsInvisible && requestedShip.GetPropertyValue(SimulationProperties.Fleet.AntiVisionStrengthForModule) > 0f)
 				{
 					destinationShouldBeStealth = true;
 				}
@@ -105,8 +105,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		else
 		{
-			IGameEntity gameEntity2;
-			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.DestinationGarrisonGUID, out gameEntity2))
+			IGameEntity destinationEntity;
+			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.DestinationGarrisonGUID, out destinationEntity))
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot fetch destination garrison from game entity repository.", new object[]
 				{
@@ -115,7 +115,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				yield break;
 			}
-			destinationGarrison = (gameEntity2 as Garrison);
+			destinationGarrison = (destinationEntity as Garrison);
 			if (destinationGarrison == null)
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Destination garrison entity is not a Garrison.", new object[]
@@ -132,53 +132,53 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		System.Collections.Generic.Dictionary<GameEntityGUID, int> originalFleetsShipsCount = new System.Collections.Generic.Dictionary<GameEntityGUID, int>();
 		for (int i = 0; i < ships.Count; i++)
 		{
-			Ship ship2 = ships[i];
-			if (ship2.Garrison != null)
+			Ship countedShip = ships[i];
+			if (countedShip.Garrison != null)
 			{
-				if (!originalFleetsShipsCount.ContainsKey(ship2.Garrison.GUID))
+				if (!originalFleetsShipsCount.ContainsKey(countedShip.Garrison.GUID))
 				{
-					originalFleetsShipsCount.Add(ship2.Garrison.GUID, 0);
+					originalFleetsShipsCount.Add(countedShip.Garrison.GUID, 0);
 				}
-				originalFleetsShipsCount[ship2.Garrison.GUID]++;
+				originalFleetsShipsCount[countedShip.Garrison.GUID]++;
 			}
 		}
 		IEventService eventService = Services.GetService<IEventService>();
-		for (int index2 = 0; index2 < ships.Count; index2++)
+		for (int transferIndex = 0; transferIndex < ships.Count; transferIndex++)
 		{
-			Ship ship3 = ships[index2];
-			if (ship3.Garrison != null)
+			Ship transferredShip = ships[transferIndex];
+			if (transferredShip.Garrison != null)
 			{
-				Fleet fleet2 = ship3.Garrison as Fleet;
-				originalFleetsShipsCount[ship3.Garrison.GUID]--;
+				Fleet formerFleet = transferredShip.Garrison as Fleet;
+				originalFleetsShipsCount[transferredShip.Garrison.GUID]--;
 				// Count down the ships still leaving each source garrison. Only the removal that
 				// empties a source passes false as the third argument, so a source losing 3 ships
 				// gets true, true, false.
-				bool startBlackHoleCountdown = originalFleetsShipsCount[ship3.Garrison.GUID] == 0;
-				ship3.Garrison.RemoveShip(ship3, true, !startBlackHoleCountdown);
-				if (fleet2 != null)
+				bool startBlackHoleCountdown = originalFleetsShipsCount[transferredShip.Garrison.GUID] == 0;
+				transferredShip.Garrison.RemoveShip(transferredShip, true, !startBlackHoleCountdown);
+				if (formerFleet != null)
 				{
 					// The fleet is told where its last ship went before it is reported empty.
-					if (fleet2.IsEmpty)
+					if (formerFleet.IsEmpty)
 					{
 						if (destinationGarrison is Fleet)
 						{
-							fleet2.OnLastShipTransferredToFleet(destinationGarrison as Fleet);
+							formerFleet.OnLastShipTransferredToFleet(destinationGarrison as Fleet);
 						}
 						// The emptied fleet's own empire's department handles the emptying, which
 						// may not be this one.
-						DepartmentOfDefense agency = fleet2.Empire.GetAgency<DepartmentOfDefense>();
-						agency.OnFleetEmptied(fleet2);
+						DepartmentOfDefense formerFleetDefense = formerFleet.Empire.GetAgency<DepartmentOfDefense>();
+						formerFleetDefense.OnFleetEmptied(formerFleet);
 					}
 					if (destinationHangar != null && eventService != null)
 					{
-						eventService.Notify(new EventShipDisbanded(destinationHangar.Empire, ship3, destinationHangar, fleet2));
+						eventService.Notify(new EventShipDisbanded(destinationHangar.Empire, transferredShip, destinationHangar, formerFleet));
 					}
 				}
 			}
 			// Only the last ship added passes false, so the destination receives true for every
 			// earlier ship. With no ships to move, this loop does not run.
-			bool autoStateUpdateObjectModel = index2 == ships.Count - 1;
-			destinationGarrison.AddShip(ship3, !autoStateUpdateObjectModel);
+			bool autoStateUpdateObjectModel = transferIndex == ships.Count - 1;
+			destinationGarrison.AddShip(transferredShip, !autoStateUpdateObjectModel);
 		}
 		// The hero is assigned only after all ships are in place. A hero failure still leaves the
 		// ships moved, and only a Fleet destination can take a hero.
@@ -195,8 +195,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				yield break;
 			}
-			Fleet fleet3 = destinationGarrison as Fleet;
-			if (fleet3 == null)
+			Fleet destinationGarrisonFleet = destinationGarrison as Fleet;
+			if (destinationGarrisonFleet == null)
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} is not a valid Fleet GUID", new object[]
 				{
@@ -206,7 +206,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				yield break;
 			}
-			hero.SetRole(new HeroRole(fleet3), false);
+			hero.SetRole(new HeroRole(destinationGarrisonFleet), false);
 		}
 		yield break;
 	}
@@ -379,7 +379,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	/// </summary>
 	private bool UpgradeStartingShipsPreprocessor(OrderUpgradeStartingShips order)
 	{
-		System.Collections.Generic.List<OrderUpgradeStartingShips.ShipRetrofitData> list = new System.Collections.Generic.List<OrderUpgradeStartingShips.ShipRetrofitData>();
+		System.Collections.Generic.List<OrderUpgradeStartingShips.ShipRetrofitData> shipsToRetrofit = new System.Collections.Generic.List<OrderUpgradeStartingShips.ShipRetrofitData>();
 		for (int i = 0; i < this.Fleets.Count; i++)
 		{
 			for (int j = 0; j < this.Fleets[i].Ships.Count; j++)
@@ -388,12 +388,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				ShipDesign latestShipDesignOfModel = this.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
 				if (latestShipDesignOfModel != null && latestShipDesignOfModel.Revision > ship.ShipDesign.Revision)
 				{
-					list.Add(new OrderUpgradeStartingShips.ShipRetrofitData(ship.GUID, latestShipDesignOfModel.GUID));
+					shipsToRetrofit.Add(new OrderUpgradeStartingShips.ShipRetrofitData(ship.GUID, latestShipDesignOfModel.GUID));
 				}
 			}
 		}
 		// The processor retrofits only this list, without searching again.
-		order.ShipsToRetrofit = list.ToArray();
+		order.ShipsToRetrofit = shipsToRetrofit.ToArray();
 		return true;
 	}
 
@@ -702,35 +702,35 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			this.playSelectionsCount[playName]++;
 		}
-		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> list = null;
+		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> playSelectionCounters = null;
 		if (!this.playSelectionsCountByEmpireIndex.ContainsKey(opponentEmpireIndex))
 		{
-			list = new System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter>();
-			this.playSelectionsCountByEmpireIndex.Add(opponentEmpireIndex, list);
+			playSelectionCounters = new System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter>();
+			this.playSelectionsCountByEmpireIndex.Add(opponentEmpireIndex, playSelectionCounters);
 		}
 		else
 		{
-			list = this.playSelectionsCountByEmpireIndex[opponentEmpireIndex];
+			playSelectionCounters = this.playSelectionsCountByEmpireIndex[opponentEmpireIndex];
 		}
 		bool foundPlay = false;
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < playSelectionCounters.Count; i++)
 		{
-			if (list[i].PlayName == playName)
+			if (playSelectionCounters[i].PlayName == playName)
 			{
 				// The list entry is replaced rather than changed in place, so PlaySelectionCounter
 				// is treated as a value that cannot be modified here.
-				list[i] = new DepartmentOfDefense.PlaySelectionCounter(playName, list[i].SelectionsCount + 1);
+				playSelectionCounters[i] = new DepartmentOfDefense.PlaySelectionCounter(playName, playSelectionCounters[i].SelectionsCount + 1);
 				foundPlay = true;
 				break;
 			}
 		}
 		if (!foundPlay)
 		{
-			list.Add(new DepartmentOfDefense.PlaySelectionCounter(playName));
+			playSelectionCounters.Add(new DepartmentOfDefense.PlaySelectionCounter(playName));
 		}
-		if (list.Count > 1)
+		if (playSelectionCounters.Count > 1)
 		{
-			list.Sort();
+			playSelectionCounters.Sort();
 		}
 		this.playSelectionsCountOverall++;
 	}
@@ -756,14 +756,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	public int GetPlaySelectionsCountAgainstEmpire(StaticString playName, int opponentEmpireIndex)
 	{
-		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> list = null;
-		if (this.playSelectionsCountByEmpireIndex.TryGetValue(opponentEmpireIndex, out list))
+		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> playSelectionCounters = null;
+		if (this.playSelectionsCountByEmpireIndex.TryGetValue(opponentEmpireIndex, out playSelectionCounters))
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < playSelectionCounters.Count; i++)
 			{
-				if (list[i].PlayName == playName)
+				if (playSelectionCounters[i].PlayName == playName)
 				{
-					return list[i].SelectionsCount;
+					return playSelectionCounters[i].SelectionsCount;
 				}
 			}
 		}
@@ -773,12 +773,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	public int GetPlaySelectionsCountOverallAgainstEmpire(int opponentEmpireIndex)
 	{
 		int selectionsCount = 0;
-		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> list = null;
-		if (this.playSelectionsCountByEmpireIndex.TryGetValue(opponentEmpireIndex, out list))
+		System.Collections.Generic.List<DepartmentOfDefense.PlaySelectionCounter> playSelectionCounters = null;
+		if (this.playSelectionsCountByEmpireIndex.TryGetValue(opponentEmpireIndex, out playSelectionCounters))
 		{
-			for (int i = 0; i < list.Count; i++)
+			for (int i = 0; i < playSelectionCounters.Count; i++)
 			{
-				selectionsCount += list[i].SelectionsCount;
+				selectionsCount += playSelectionCounters[i].SelectionsCount;
 			}
 		}
 		return selectionsCount;
@@ -844,12 +844,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void OnPlayDeckChanged()
 	{
-		DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfTheTreasury treasuryAgency = this.empire.GetAgency<DepartmentOfTheTreasury>();
 		ICost[] costs = this.playDeckController.Deck.Costs;
 		for (int i = 0; i < costs.Length; i++)
 		{
 			// Each cost is paid by transferring its negated value out of the empire.
-			agency.TryTransferResources(this.empire.SimulationObject, costs[i].ResourceName, -costs[i].GetValue(this.playDeckCostInterpreterContext));
+			treasuryAgency.TryTransferResources(this.empire.SimulationObject, costs[i].ResourceName, -costs[i].GetValue(this.playDeckCostInterpreterContext));
 		}
 		// Changing the deck restarts the cooldown at its maximum number of turns.
 		this.empire.SetPropertyBaseValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns, this.empire.GetPropertyValue(SimulationProperties.Empire.PlayDeckChangeCostTurnsMax));
