@@ -327,16 +327,16 @@ public class PanelFeatureGarrisonInfo : GuiPanelFeature
 	/// </summary>
 	private void RefreshCountBySize(AgeTransform item, string shipSize, int index)
 	{
-		ValueDuplet component = item.GetComponent<ValueDuplet>();
-		component.Symbol.Image = Gui.GetTexture(shipSize, Gui.ImageSize.Small, null);
+		ValueDuplet shipSizeDuplet = item.GetComponent<ValueDuplet>();
+		shipSizeDuplet.Symbol.Image = Gui.GetTexture(shipSize, Gui.ImageSize.Small, null);
 		if (this.shipCountBySize.ContainsKey(shipSize))
 		{
-			component.Value.Text = this.shipCountBySize[shipSize].ToString();
+			shipSizeDuplet.Value.Text = this.shipCountBySize[shipSize].ToString();
 			item.Alpha = 1f;
 		}
 		else
 		{
-			component.Value.Text = "0";
+			shipSizeDuplet.Value.Text = "0";
 			item.Alpha = 0.1f;
 		}
 	}
@@ -355,8 +355,8 @@ public class PanelFeatureGarrisonInfo : GuiPanelFeature
 			return string.Empty;
 		}
 
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		if (agency == null)
+		DepartmentOfDefense empireDefense = empire.GetAgency<DepartmentOfDefense>();
+		if (empireDefense == null)
 		{
 			Gui.LogWarning("Could not retrieve the DepartmentOfDefense of empire {0}", new object[] { empire.Name });
 			return string.Empty;
@@ -365,7 +365,7 @@ public class PanelFeatureGarrisonInfo : GuiPanelFeature
 		for (int i = 0; i < GroundBattle.TroopTypeCount; i++)
 		{
 			var troopType = (GroundBattleTroopType)i;
-			if (agency.HasUnlockedTroopType(troopType))
+			if (empireDefense.HasUnlockedTroopType(troopType))
 			{
 				// The separator goes before any type whose index is above 0, so a leading space
 				// appears when type 0 is locked.
@@ -378,7 +378,7 @@ public class PanelFeatureGarrisonInfo : GuiPanelFeature
 				this.stringBuilder.Append(Gui.GetSymbolString("Troop" + troopType + "Common", false, false));
 				this.stringBuilder.Append(" ");
 				this.stringBuilder.Append("#REVERT#");
-				this.stringBuilder.Append(GetTroopCount(troopType, manpower, agency));
+				this.stringBuilder.Append(GetTroopCount(troopType, manpower, empireDefense));
 			}
 		}
 
