@@ -16,23 +16,23 @@ public class HackingOperationValidationComponent : ContextualPromptComponent
 	{
 		base.Bind(promptWindow, nodeGUID);
 		AgeTransform.Visible = true;
-		IHackingService service = Services.GetService<IHackingService>();
-		Gui.AssertNotNull(service);
+		IHackingService hackingService = Services.GetService<IHackingService>();
+		Gui.AssertNotNull(hackingService);
 		HackingOperationCursor hackingOperationCursor = Gui.GetCursor() as HackingOperationCursor;
 		if (hackingOperationCursor == null || hackingOperationCursor.OperationStart == null)
 		{
 			Unbind();
 			return;
 		}
-		IPositioningService service2 = Services.GetService<IPositioningService>();
-		Gui.AssertNotNull(service2);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		Gui.AssertNotNull(positioningService);
 		bool pathHasOwnBackdoor = false;
 		// Stops at the first node on the path that holds one of the player's own backdoors; only
 		// that one fact is needed for the warning.
 		for (int i = 0; i < hackingOperationCursor.OperationPathToCursor.Length; i++)
 		{
 			NodePosition nodePosition = hackingOperationCursor.OperationPathToCursor[i];
-			GameNode gameNode = service2.GetGameNode(nodePosition);
+			GameNode gameNode = positioningService.GetGameNode(nodePosition);
 			foreach (HackingOperationBackdoor backdoor in gameNode.HackingOperationBackdoors)
 			{
 				if (backdoor.Empire == Gui.PlayerEmpire)
@@ -48,7 +48,7 @@ public class HackingOperationValidationComponent : ContextualPromptComponent
 		}
 		// The duration is estimated over the whole path to the cursor, whether or not a player
 		// backdoor was found on it.
-		int estimatedDuration = service.EstimateHackingOperationDuration(hackingOperationCursor.OperationStart, hackingOperationCursor.OperationPathToCursor);
+		int estimatedDuration = hackingService.EstimateHackingOperationDuration(hackingOperationCursor.OperationStart, hackingOperationCursor.OperationPathToCursor);
 		string text = Gui.Localize("%HackingOperationEstimatedTimeTitle", (object)Gui.HighlightText(estimatedDuration.ToString()));
 		if (pathHasOwnBackdoor)
 		{
