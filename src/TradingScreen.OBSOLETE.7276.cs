@@ -202,9 +202,9 @@ public class MarketplacePanel : GuiPanel
         ExchangeInformationsPanel.Show(true);
         BuyableItemsPanel.Show(true);
         EventsBanner.Show(true);
-        ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-        Gui.AssertNotNull(service);
-        service.AddKey(GetType().ToString());
+        ITutorialManagementService tutorialService = Services.GetService<ITutorialManagementService>();
+        Gui.AssertNotNull(tutorialService);
+        tutorialService.AddKey(GetType().ToString());
         base.Dirty = true;
     }
 
@@ -216,9 +216,9 @@ public class MarketplacePanel : GuiPanel
         TaxesPanel.Hide(true);
         ExchangeInformationsPanel.Hide(true);
         BuyableItemsPanel.Hide(true);
-        ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-        Gui.AssertNotNull(service);
-        service.RemoveKey(GetType().ToString());
+        ITutorialManagementService tutorialService = Services.GetService<ITutorialManagementService>();
+        Gui.AssertNotNull(tutorialService);
+        tutorialService.RemoveKey(GetType().ToString());
     }
 
     /// <summary>
