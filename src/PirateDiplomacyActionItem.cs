@@ -131,11 +131,11 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 		});
 		if (this.PirateDiplomaticActionDefinition.CanBeExecuted(this.PlayerEmpire, entityActionContext, null, null))
 		{
-			IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-			Game.AssertNotNull(service);
+			IPlayerControllerRepositoryService playerControllerService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+			Game.AssertNotNull(playerControllerService);
 			Order order = new OrderEntityAction(this.PlayerEmpire.Index, this.PirateDiplomaticActionDefinition, this.PlayerEmpire, entityActionContext);
 			Ticket ticket;
-			service.ActivePlayerController.PostOrder(order, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderEntityActionProcessed));
+			playerControllerService.ActivePlayerController.PostOrder(order, out ticket, new System.EventHandler<TicketRaisedEventArgs>(this.OnOrderEntityActionProcessed));
 			Gui.PlaySound(3860319225u);
 		}
 		else
@@ -154,9 +154,9 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 		{
 			FailureInfo.Add(FailureFlags.NotInStateTurnMain, this.failureInfos);
 		}
-		DepartmentOfTheInterior agency = this.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
-		Gui.AssertNotNull(agency);
-		if (agency.HomeSystemNode == null)
+		DepartmentOfTheInterior departmentOfTheInterior = this.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
+		Gui.AssertNotNull(departmentOfTheInterior);
+		if (departmentOfTheInterior.HomeSystemNode == null)
 		{
 			FailureInfo.Add(FailureFlags.NoHomeSystemForAction, this.failureInfos);
 		}
