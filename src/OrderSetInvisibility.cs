@@ -50,15 +50,15 @@ public class OrderSetInvisibility : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		// Empire indexes are 4-byte ints, and targets are 8-byte GUIDs.
-		int num = ReadCount(reader, 4);
-		EmpireIndexes = new int[num];
+		int entryCount = ReadCount(reader, 4);
+		EmpireIndexes = new int[entryCount];
 		for (int i = 0; i < EmpireIndexes.Length; i++)
 		{
 			EmpireIndexes[i] = reader.ReadInt32();
 		}
 		Invisible = reader.ReadBoolean();
-		num = ReadCount(reader, 8);
-		Targets = new GameEntityGUID[num];
+		entryCount = ReadCount(reader, 8);
+		Targets = new GameEntityGUID[entryCount];
 		for (int j = 0; j < Targets.Length; j++)
 		{
 			Targets[j] = reader.ReadUInt64();
