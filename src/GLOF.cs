@@ -360,9 +360,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
 
     public void Load()
     {
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityPopulation in PopulationsByAffinity)
         {
-            keyValuePair.Value.Load(null);
+            affinityPopulation.Value.Load(null);
         }
     }
 
@@ -373,9 +373,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
     public void LoadGame(ColonizedStarSystem starSystem, Game game)
     {
         Bind(starSystem);
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityPopulation in PopulationsByAffinity)
         {
-            PopulationPlanet populationPlanet = keyValuePair.Value as PopulationPlanet;
+            PopulationPlanet populationPlanet = affinityPopulation.Value as PopulationPlanet;
             Game.AssertNotNull(populationPlanet);
             populationPlanet.LoadGame(this, game);
         }
@@ -627,9 +627,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
         }
 
         List<TransitingPopulation> transitingPopulations = new List<TransitingPopulation>();
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityPopulation in PopulationsByAffinity)
         {
-            transitingPopulations.Add(new TransitingPopulation(keyValuePair.Key, keyValuePair.Value.Count, false));
+            transitingPopulations.Add(new TransitingPopulation(affinityPopulation.Key, affinityPopulation.Value.Count, false));
         }
 
         OrderSendAutomatedShip order = new OrderSendAutomatedShip(StarSystem.Empire.Index, StarSystem.GUID, CurrentDestination.GUID, transitingPopulations.ToArray(), OrderSendAutomatedShip.AutomatedShipCostType.SpaceportPopulation);
@@ -656,9 +656,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
 
         if (PopulationsByAffinity != null)
         {
-            foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+            foreach (KeyValuePair<StaticString, Population> affinityPopulation in PopulationsByAffinity)
             {
-                keyValuePair.Value.Dispose();
+                affinityPopulation.Value.Dispose();
             }
 
             PopulationsByAffinity.Clear();
@@ -683,9 +683,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
 
     private IEnumerable<Population> GetPopulations()
     {
-        foreach (KeyValuePair<StaticString, Population> keyValuePair in PopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> affinityPopulation in PopulationsByAffinity)
         {
-            yield return keyValuePair.Value;
+            yield return affinityPopulation.Value;
         }
     }
 
