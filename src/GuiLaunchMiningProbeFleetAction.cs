@@ -125,28 +125,28 @@ public class GuiLaunchMiningProbeFleetAction : GuiProbeBasedFleetAction
 		{
 			return;
 		}
-		float propertyValue = fleet.GetPropertyValue(SimulationProperties.Fleet.MiningProbeDepositValueMultiplier);
-		if (propertyValue > 0f)
+		float depositValueMultiplier = fleet.GetPropertyValue(SimulationProperties.Fleet.MiningProbeDepositValueMultiplier);
+		if (depositValueMultiplier > 0f)
 		{
 			for (int i = 0; i < GuiLaunchMiningProbeFleetAction.DepositProperties.Length; i++)
 			{
 				// For example, a deposit of 2 with a multiplier of 1.5 gives a gain of 3. Only
 				// deposits with a positive gain are listed.
-				float depositGain = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.DepositProperties[i]) * propertyValue;
+				float depositGain = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.DepositProperties[i]) * depositValueMultiplier;
 				if (depositGain > 0f)
 				{
 					this.depositGains.Add(new GuiLaunchMiningProbeFleetAction.MiningProbeGain(GuiLaunchMiningProbeFleetAction.DepositProperties[i], depositGain));
 				}
 			}
 		}
-		float propertyValue2 = fleet.GetPropertyValue(SimulationProperties.Fleet.MiningProbePlanetStatsMultiplier);
-		if (propertyValue2 > 0f)
+		float planetStatsMultiplier = fleet.GetPropertyValue(SimulationProperties.Fleet.MiningProbePlanetStatsMultiplier);
+		if (planetStatsMultiplier > 0f)
 		{
 			for (int j = 0; j < GuiLaunchMiningProbeFleetAction.FIDSProperties.Length; j++)
 			{
 				// Unlike deposits, all five yields are listed whenever the multiplier is positive,
 				// including zero gains, so the displayed row set stays fixed.
-				float fidsGain = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.FIDSProperties[j]) * propertyValue2;
+				float fidsGain = planet.GetPropertyValue(GuiLaunchMiningProbeFleetAction.FIDSProperties[j]) * planetStatsMultiplier;
 				this.fidsGains.Add(new GuiLaunchMiningProbeFleetAction.MiningProbeGain(GuiLaunchMiningProbeFleetAction.FIDSProperties[j], fidsGain));
 			}
 		}
