@@ -128,12 +128,12 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
             string empty = string.Empty;
             if (this.EmpireDiplomaticActionDefinition is AssimilateEmpireActionDefinition)
             {
-                int facetValue = (int)this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-                int facetValue2 = (int)this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+                int overColonizationThreshold = (int)this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+                int ownedSystemCount = (int)this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
                 // The warning appears once the system count has reached the over-colonization
                 // threshold, as assimilating adds another system. Empires that can use honor get a
                 // separate text.
-                if (facetValue2 >= facetValue)
+                if (ownedSystemCount >= overColonizationThreshold)
                 {
                     if (this.PlayerEmpire.CanUseHonor)
                     {
