@@ -69,25 +69,25 @@ public class QuestExecutionTreeController_Parallel : QuestExecutionTreeControlle
 			{
 				if (this.RunningNodes[i])
 				{
-					QuestExecutionState state2 = QuestExecutionTreeCondition.Apply(this.Children[i], this.Children[i].Execute(context, e));
-					if (state2 == QuestExecutionState.Success)
+					QuestExecutionState childState = QuestExecutionTreeCondition.Apply(this.Children[i], this.Children[i].Execute(context, e));
+					if (childState == QuestExecutionState.Success)
 					{
 						this.RunningNodes[i] = false;
 					}
 					// First ends the loop on the first child that stops running, so later children
 					// are not executed on this call.
-					if (this.CompletionPolicy == QuestExecutionTreeCompletionPolicy.First && state2 != QuestExecutionState.Running)
+					if (this.CompletionPolicy == QuestExecutionTreeCompletionPolicy.First && childState != QuestExecutionState.Running)
 					{
-						state = state2;
+						state = childState;
 						break;
 					}
 					// With Any, one success makes the node succeed, but the remaining children are
 					// still executed on this call.
-					if (this.CompletionPolicy == QuestExecutionTreeCompletionPolicy.Any && state2 == QuestExecutionState.Success)
+					if (this.CompletionPolicy == QuestExecutionTreeCompletionPolicy.Any && childState == QuestExecutionState.Success)
 					{
 						state = QuestExecutionState.Success;
 					}
-					else if (this.CompletionPolicy == QuestExecutionTreeCompletionPolicy.All && state2 == QuestExecutionState.Failure)
+					else if (this.CompletionPolicy == QuestExecutionTreeCompletionPolicy.All && childState == QuestExecutionState.Failure)
 					{
 						state = QuestExecutionState.Failure;
 					}
