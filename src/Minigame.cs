@@ -150,8 +150,8 @@ public class Minigame : ISerializable, IGameEntity
             MinigameTeam minigameTeam = this.Teams[i];
             for (int j = 0; j < minigameTeam.Empires.Count; j++)
             {
-                Empire empire2 = minigameTeam.Empires[j];
-                if (empire2 == empire)
+                Empire teamEmpire = minigameTeam.Empires[j];
+                if (teamEmpire == empire)
                 {
                     return minigameTeam;
                 }
@@ -194,8 +194,8 @@ public class Minigame : ISerializable, IGameEntity
         IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(gameEntityRepositoryService);
 
-        IFleetMissionManagementService service = Services.GetService<IFleetMissionManagementService>();
-        Game.AssertNotNull(service);
+        IFleetMissionManagementService fleetMissionService = Services.GetService<IFleetMissionManagementService>();
+        Game.AssertNotNull(fleetMissionService);
         
         for (int teamIndex = 0; teamIndex < Teams.Length; teamIndex++)
         {
@@ -226,7 +226,7 @@ public class Minigame : ISerializable, IGameEntity
                     }
                     else
                     {
-                        FleetMission fleetMission = service.GetFleetMission(fleet.GUID);
+                        FleetMission fleetMission = fleetMissionService.GetFleetMission(fleet.GUID);
                         if (fleetMission != null)
                         {
                             // A fleet already heading for an unwon objective keeps its mission.
@@ -235,8 +235,8 @@ public class Minigame : ISerializable, IGameEntity
                             {
                                 continue;
                             }
-                            OrderCancelFleetMission order = new OrderCancelFleetMission(fleetMission.GUID);
-                            serverPlayerController.PostOrder(order);
+                            OrderCancelFleetMission cancelMissionOrder = new OrderCancelFleetMission(fleetMission.GUID);
+                            serverPlayerController.PostOrder(cancelMissionOrder);
                         }
                         MinigameObjective closestObjectiveToPosition = this.GetClosestObjectiveToPosition(fleet.GalaxyPosition);
                         if (closestObjectiveToPosition == null)
@@ -248,8 +248,8 @@ public class Minigame : ISerializable, IGameEntity
 						{
 							closestObjectiveToPosition.GameNode.GUID
 						};
-                        OrderCreateFleetMission order2 = new OrderCreateFleetMission(this.MinigameDefinition.FleetMissionName, fleet.GUID, teamEnemies, targetGUIDs);
-                        serverPlayerController.PostOrder(order2);
+                        OrderCreateFleetMission createMissionOrder = new OrderCreateFleetMission(this.MinigameDefinition.FleetMissionName, fleet.GUID, teamEnemies, targetGUIDs);
+                        serverPlayerController.PostOrder(createMissionOrder);
                     }
                 }
             }
@@ -263,13 +263,13 @@ public class Minigame : ISerializable, IGameEntity
 
     private void ServerSpawnBalancingFleets(PlayerController serverPlayerController, GameEntityGUID[] enemyEmpires, MinigameTeam team)
     {
-        Dictionary<GameEntityGUID, GalaxyPosition> dictionary = new Dictionary<GameEntityGUID, GalaxyPosition>();
+        Dictionary<GameEntityGUID, GalaxyPosition> spawnPositionsByFleet = new Dictionary<GameEntityGUID, GalaxyPosition>();
         // The team fills the dictionary with each new fleet's GUID and its spawn position. The
         // number of enemy empires is passed to it.
-        team.ServerSpawnBalancingFleets(serverPlayerController, enemyEmpires.Length, this.GetTeamDefinition(team), this.GUID, ref dictionary);
-        foreach (KeyValuePair<GameEntityGUID, GalaxyPosition> current in dictionary)
+        team.ServerSpawnBalancingFleets(serverPlayerController, enemyEmpires.Length, this.GetTeamDefinition(team), this.GUID, ref spawnPositionsByFleet);
+        foreach (KeyValuePair<GameEntityGUID, GalaxyPosition> spawnedFleet in spawnPositionsByFleet)
         {
-            MinigameObjective closestObjectiveToPosition = this.GetClosestObjectiveToPosition(current.Value);
+            MinigameObjective closestObjectiveToPosition = this.GetClosestObjectiveToPosition(spawnedFleet.Value);
             if (closestObjectiveToPosition == null)
             {
                 continue;
@@ -278,8 +278,8 @@ public class Minigame : ISerializable, IGameEntity
 			{
 				closestObjectiveToPosition.GameNode.GUID
 			};
-            OrderCreateFleetMission order = new OrderCreateFleetMission(this.MinigameDefinition.FleetMissionName, current.Key, enemyEmpires, targetGUIDs);
-            serverPlayerController.PostOrder(order);
+            OrderCreateFleetMission createMissionOrder = new OrderCreateFleetMission(this.MinigameDefinition.FleetMissionName, spawnedFleet.Key, enemyEmpires, targetGUIDs);
+            serverPlayerController.PostOrder(createMissionOrder);
         }
     }
 
@@ -289,7 +289,7 @@ public class Minigame : ISerializable, IGameEntity
     /// </summary>
     private GameEntityGUID[] GetTeamEnemies(MinigameTeam team)
     {
-        List<GameEntityGUID> list = new List<GameEntityGUID>();
+        List<GameEntityGUID> enemyEmpireGUIDs = new List<GameEntityGUID>();
         for (int index = 0; index < this.Teams.Length; index++)
         {
             MinigameTeam minigameTeam = this.Teams[index];
@@ -297,11 +297,11 @@ public class Minigame : ISerializable, IGameEntity
             {
                 for (int j = 0; j < minigameTeam.Empires.Count; j++)
                 {
-                    list.Add(minigameTeam.Empires[j].GUID);
+                    enemyEmpireGUIDs.Add(minigameTeam.Empires[j].GUID);
                 }
             }
         }
-        return list.ToArray();
+        return enemyEmpireGUIDs.ToArray();
     }
 
     private bool IsFleetMissionLinkedToActiveObjective(FleetMission fleetMission)
