@@ -368,8 +368,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     
     private bool AddExperienceToFleetsPreprocessor(OrderAddExperienceToFleets order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (entityRepositoryService == null)
         {
             Diagnostics.LogError(Diagnostics.Flags.Network, "The game entity repository cannot be found");
             return false;
@@ -390,7 +390,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 return false;
             }
             IGameEntity gameEntity;
-            if (!service.TryGetValue(gameEntityGUID, out gameEntity))
+            if (!entityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
             {
                 Diagnostics.LogError(Diagnostics.Flags.Network, "The fleet could not be found in the repository");
                 return false;
@@ -410,8 +410,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     
     private bool AddLevelsToHeroesPreprocessor(OrderAddLevelsToHeroes order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (entityRepositoryService == null)
         {
             global::Game.LogWarning("Preprocessor failed because the game entity repository service is not available", new object[0]);
             return false;
@@ -430,7 +430,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         for (int i = 0; i < order.HeroGUIDs.Length; i++)
         {
             Hero hero;
-            if (!service.TryGetValue<Hero>(order.HeroGUIDs[i], out hero))
+            if (!entityRepositoryService.TryGetValue<Hero>(order.HeroGUIDs[i], out hero))
             {
                 global::Game.LogWarning("Preprocessor failed because the hero#{0} could not be found", new object[]
                 {
