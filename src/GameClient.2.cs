@@ -64,32 +64,32 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			}
 			// Victory is recorded on each empire first, then on the victory service. Events are
 			// raised only after that.
-			IVictoryManagementService service = Services.GetService<IVictoryManagementService>();
-			global::Game.Assert(service != null);
-			if (service != null)
+			IVictoryManagementService victoryService = Services.GetService<IVictoryManagementService>();
+			global::Game.Assert(victoryService != null);
+			if (victoryService != null)
 			{
-				service.ClientSetAchievedVictory(order.VictoryTypes);
+				victoryService.ClientSetAchievedVictory(order.VictoryTypes);
 			}
 			// The indexes were validated in the loop above, so the casts here refer to the same
 			// major empires.
 			for (int j = 0; j < order.EmpireIndexes.Length; j++)
 			{
 				MajorEmpire empire = Game.Empires[order.EmpireIndexes[j]] as MajorEmpire;
-				IEventService service2 = Services.GetService<IEventService>();
+				IEventService victoryEventService = Services.GetService<IEventService>();
 				EventVictoryAchieved e = new EventVictoryAchieved(empire, order.VictoryTypes[j]);
-				service2.Notify(e);
+				victoryEventService.Notify(e);
 			}
 			VictoryAchievedModalWindow window = Gui.GuiService.GetWindow<VictoryAchievedModalWindow>(true);
 			int playerPosition = Array.IndexOf(order.EmpireIndexes, Gui.PlayerEmpire.Index);
 			window.Bind(order.VictoryTypes[Math.Max(playerPosition, 0)]);
 			Gui.GuiService.ShowWindow(window, false);
-			IPrismGameService service3 = Services.GetService<IPrismGameService>();
-			global::Game.AssertNotNull(service3);
-			IPlayerControllerRepositoryService service4 = Services.GetService<IPlayerControllerRepositoryService>();
-			global::Game.AssertNotNull(service4);
-			global::Game.AssertNotNull(service4.ActivePlayerController);
-			global::Game.AssertNotNull(service4.ActivePlayerController.Empire);
-			int index = service4.ActivePlayerController.Empire.Index;
+			IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+			global::Game.AssertNotNull(prismGameService);
+			IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+			global::Game.AssertNotNull(playerControllerService);
+			global::Game.AssertNotNull(playerControllerService.ActivePlayerController);
+			global::Game.AssertNotNull(playerControllerService.ActivePlayerController.Empire);
+			int index = playerControllerService.ActivePlayerController.Empire.Index;
 			bool isPlayerEmpireListed = false;
 			string text = string.Empty;
 			// The final text is the victory type paired with the active player's empire. If that
@@ -116,7 +116,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				text = stringBuilder.ToString();
 			}
 			// The outcome text is passed to the game service whether the player won or lost.
-			service3.OnGameEnded(text);
+			prismGameService.OnGameEnded(text);
 		}
 	}
 
@@ -171,18 +171,18 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		for (int i = 0; i < fleetGUIDs.Length; i++)
 		{
 			GameEntityGUID gameEntityGUID = fleetGUIDs[i];
-			IGameEntity value;
+			IGameEntity fleetEntity;
 			if (!gameEntityGUID.IsValid)
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Data, "The fleet GUID is invalid");
 				yield break;
 			}
-			if (!gameEntityRepositoryService.TryGetValue(gameEntityGUID, out value))
+			if (!gameEntityRepositoryService.TryGetValue(gameEntityGUID, out fleetEntity))
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Data, "The fleet could not be found in the repository");
 				yield break;
 			}
-			Fleet fleet = value as Fleet;
+			Fleet fleet = fleetEntity as Fleet;
 			if (fleet == null)
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Data, "The entity with GUID {0} is not a fleet", gameEntityGUID);
@@ -211,20 +211,20 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			// All heroes are resolved before any of them is levelled. One unknown GUID therefore
 			// stops the order before any hero gains a level.
-			List<Hero> list = new List<Hero>();
+			List<Hero> resolvedHeroes = new List<Hero>();
 			for (int i = 0; i < order.HeroGUIDs.Length; i++)
 			{
-				Hero value;
-				if (!repositoryService.TryGetValue(order.HeroGUIDs[i], out value))
+				Hero resolvedHero;
+				if (!repositoryService.TryGetValue(order.HeroGUIDs[i], out resolvedHero))
 				{
 					global::Game.LogError("Processor failed because the hero#{0} could not be found", order.HeroGUIDs[i]);
 					yield break;
 				}
-				list.Add(value);
+				resolvedHeroes.Add(resolvedHero);
 			}
-			for (int j = 0; j < list.Count; j++)
+			for (int j = 0; j < resolvedHeroes.Count; j++)
 			{
-				Hero hero = list[j];
+				Hero hero = resolvedHeroes[j];
 				// Amount is a float, so the loop runs once for each whole step below it. For
 				// Amount 3, k takes 0, 1 and 2. Only the step where k equals Amount - 1 (k = 2) is
 				// not silent, so only the last level-up is announced.
