@@ -468,16 +468,16 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 		specialEffectReferences = serializer.SerializeElement<Recipe.ReferenceSerializer>("SpecialEffectsReferences", specialEffectReferences);
 		if (serializer.Mode == Cyrotor.Serialization.Serializer.SerializationMode.Read)
 		{
-			Cyrotor.Unity.Framework.IDatabase<RecipeIngredientDefinition> database = Cyrotor.Unity.Framework.Databases.GetDatabase<RecipeIngredientDefinition>(false);
-			Cyrotor.Unity.Framework.IDatabase<RecipeSpecialEffectDefinition> database2 = Cyrotor.Unity.Framework.Databases.GetDatabase<RecipeSpecialEffectDefinition>(false);
+			Cyrotor.Unity.Framework.IDatabase<RecipeIngredientDefinition> ingredientDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<RecipeIngredientDefinition>(false);
+			Cyrotor.Unity.Framework.IDatabase<RecipeSpecialEffectDefinition> specialEffectDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<RecipeSpecialEffectDefinition>(false);
 			List<RecipeIngredientDefinition> resolvedIngredients = new List<RecipeIngredientDefinition>();
 			List<RecipeSpecialEffectDefinition> resolvedSpecialEffects = new List<RecipeSpecialEffectDefinition>();
 			// Names missing from the database are logged and dropped, so a loaded recipe can have
 			// fewer ingredients than it was saved with.
-			foreach (Recipe.ReferenceSerializer referenceSerializer in ingredientReferences)
+			foreach (Recipe.ReferenceSerializer ingredientReference in ingredientReferences)
 			{
 				RecipeIngredientDefinition resolvedIngredient;
-				if (database.TryGetValue(referenceSerializer.Name, out resolvedIngredient))
+				if (ingredientDatabase.TryGetValue(ingredientReference.Name, out resolvedIngredient))
 				{
 					resolvedIngredients.Add(resolvedIngredient);
 				}
@@ -485,14 +485,14 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 				{
 					Cyrotor.Diagnostics.LogError("Could not deserialize recipe : ingredient {0} not in database.", new object[]
 					{
-						referenceSerializer.Name
+						ingredientReference.Name
 					});
 				}
 			}
-			foreach (Recipe.ReferenceSerializer referenceSerializer2 in specialEffectReferences)
+			foreach (Recipe.ReferenceSerializer specialEffectReference in specialEffectReferences)
 			{
 				RecipeSpecialEffectDefinition resolvedSpecialEffect;
-				if (database2.TryGetValue(referenceSerializer2.Name, out resolvedSpecialEffect))
+				if (specialEffectDatabase.TryGetValue(specialEffectReference.Name, out resolvedSpecialEffect))
 				{
 					resolvedSpecialEffects.Add(resolvedSpecialEffect);
 				}
@@ -500,7 +500,7 @@ public class Recipe : IConstructible, Cyrotor.Serialization.ISerializable, IGame
 				{
 					Cyrotor.Diagnostics.LogError("Could not deserialize recipe : special effect {0} not in database.", new object[]
 					{
-						referenceSerializer2.Name
+						specialEffectReference.Name
 					});
 				}
 			}
