@@ -97,13 +97,13 @@ public class ObliteratorFireCursor : GalaxyCursor
 			}
 			OrderEntityAction order = new OrderEntityAction(empire.Index, this.actionDefinition, this.obliteratorFleet, entityActionContext);
 			empire.PlayerControllers.Client.PostOrder(order);
-			IAudioService service = Services.GetService<IAudioService>();
-			View.AssertNotNull(service);
-			service.Post2DEvent(4244732026u);
-			IGalaxyEntityFactoryService service2 = Services.GetService<IGalaxyEntityFactoryService>();
-			View.AssertNotNull(service2);
+			IAudioService audioService = Services.GetService<IAudioService>();
+			View.AssertNotNull(audioService);
+			audioService.Post2DEvent(4244732026u);
+			IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+			View.AssertNotNull(galaxyEntityFactoryService);
 			GameObject gameObject;
-			if (service2.TryGetValue(this.obliteratorFleet.GUID, out gameObject))
+			if (galaxyEntityFactoryService.TryGetValue(this.obliteratorFleet.GUID, out gameObject))
 			{
 				AudioEmitter component = gameObject.GetComponent<AudioEmitter>();
 				if (!component.Initialized)
@@ -130,8 +130,8 @@ public class ObliteratorFireCursor : GalaxyCursor
 	protected override void OnCursorEnter(CursorTarget[] cursorTargets)
 	{
 		base.OnCursorEnter(cursorTargets);
-		IGuiService service = Services.GetService<IGuiService>();
-		Game.AssertNotNull(service);
+		IGuiService guiService = Services.GetService<IGuiService>();
+		Game.AssertNotNull(guiService);
 		this.failureInfos.Clear();
 		StarSystemNode starSystemNode = this.GetValidTarget(cursorTargets, this.failureInfos);
 		if (starSystemNode != null)
@@ -168,10 +168,10 @@ public class ObliteratorFireCursor : GalaxyCursor
 					starDestructionOption.Weight
 				});
 			}
-			IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service2);
+			IColonizedStarSystemRepositoryService systemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(systemRepositoryService);
 			ColonizedStarSystem colonizedStarSystem;
-			if (service2.TryGetColony(starSystemNode.NodePosition, out colonizedStarSystem))
+			if (systemRepositoryService.TryGetColony(starSystemNode.NodePosition, out colonizedStarSystem))
 			{
 				// Only the stronger defense warning is shown when a colony has both.
 				if (colonizedStarSystem.HasObliteratorSuperDefense)
@@ -185,22 +185,22 @@ public class ObliteratorFireCursor : GalaxyCursor
 					this.stringBuilder.Append(AgeLocalizer.Instance.LocalizeString("%WarningSystemIsProtectedAgainstObliteratorDescription"));
 				}
 			}
-			service.SetFailureInfos(this.stringBuilder.ToString(), this.failureInfos);
+			guiService.SetFailureInfos(this.stringBuilder.ToString(), this.failureInfos);
 			return;
 		}
 		// An invalid target shows only the failure reasons, without the estimate text.
-		service.SetFailureInfos(this.failureInfos);
+		guiService.SetFailureInfos(this.failureInfos);
 	}
 
 	protected override void OnCursorExit(CursorTarget[] cursorTargets)
 	{
 		base.OnCursorExit(cursorTargets);
-		IPathRendererService service = Services.GetService<IPathRendererService>();
-		Game.AssertNotNull(service);
-		service.ClearPathData();
-		IGuiService service2 = Services.GetService<IGuiService>();
-		Game.AssertNotNull(service2);
-		service2.ClearFailureInfos();
+		IPathRendererService pathRendererService = Services.GetService<IPathRendererService>();
+		Game.AssertNotNull(pathRendererService);
+		pathRendererService.ClearPathData();
+		IGuiService guiService = Services.GetService<IGuiService>();
+		Game.AssertNotNull(guiService);
+		guiService.ClearFailureInfos();
 	}
 
 	private StarSystemNode GetValidTarget(CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
