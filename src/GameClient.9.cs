@@ -60,21 +60,21 @@ public partial class GameClient : GameInterface, IGameClient {
     var diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
 
     if (order.WarInstancesToDestroyGUIDs != null && order.WarInstancesToDestroyGUIDs.Length > 0) {
-      var list = new List<WarInstance>();
+      var resolvedWarInstances = new List<WarInstance>();
       for (int i = 0; i < order.WarInstancesToDestroyGUIDs.Length; i++) {
         WarInstance warInstance = null;
         if (!diplomaticWarRepositoryService.TryGetWarInstance(order.WarInstancesToDestroyGUIDs[i], out warInstance)) {
           global::Game.LogError("Order processor failed because the war instance #{0} could not be found in the repository.", order.WarInstancesToDestroyGUIDs[i]);
           yield break;
         }
-        list.Add(warInstance);
+        resolvedWarInstances.Add(warInstance);
       }
       // Every GUID is resolved before any war is destroyed, so one missing war instance aborts the
       // order with no war destroyed.
-      for (int i = 0; i < list.Count; i++) {
-        var warInstance2 = list[i];
+      for (int i = 0; i < resolvedWarInstances.Count; i++) {
+        var destroyedWarInstance = resolvedWarInstances[i];
         var diplomaticWarRepositoryControl = (IDiplomaticWarRepositoryControl)diplomaticWarRepositoryService;
-        diplomaticWarRepositoryControl.DestroyWarInstance(warInstance2, true);
+        diplomaticWarRepositoryControl.DestroyWarInstance(destroyedWarInstance, true);
       }
     }
 
@@ -299,9 +299,9 @@ public partial class GameClient : GameInterface, IGameClient {
     }
 
     for (int i = 0; i < order.EmpireIndices.Length; i++) {
-      Empire empire2 = null;
+      Empire leavingEmpire = null;
       try {
-        empire2 = this.Game.Empires[order.EmpireIndices[i]];
+        leavingEmpire = this.Game.Empires[order.EmpireIndices[i]];
       } catch {
         LogError("Order processor failed because the empire could not be retrieved.");
         // Leaving here keeps removals already done for earlier indexes, but sends no events and
@@ -310,37 +310,37 @@ public partial class GameClient : GameInterface, IGameClient {
       }
 
       // The empire is removed before the loop below, so it iterates only the members that remain.
-      alliance.RemoveEmpire(empire2);
+      alliance.RemoveEmpire(leavingEmpire);
 
       if (order.HandleRelationStateChanges) {
-        IForeignAffairsManagement forAffairAgent = empire2.GetAgency<DepartmentOfForeignAffairs>();
-        AssertNotNull(forAffairAgent);
+        IForeignAffairsManagement leavingForeignAffairs = leavingEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        AssertNotNull(leavingForeignAffairs);
 
         foreach (AllianceEmpire alliedEmpire in alliance) {
           // Members are matched by index, so the leaving empire never sets a relation with itself.
-          if (empire2.Index == alliedEmpire.Empire.Index) {
+          if (leavingEmpire.Index == alliedEmpire.Empire.Index) {
             continue;
           }
 
-          IForeignAffairsManagement forAffairAgent2 = alliedEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
-          AssertNotNull(forAffairAgent2);
+          IForeignAffairsManagement alliedForeignAffairs = alliedEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+          AssertNotNull(alliedForeignAffairs);
 
           // The relation is set in both directions, to the same state.
-          forAffairAgent.SetDiplomaticRelationState(alliedEmpire.Empire, order.NewRelationStateName, false, null);
-          forAffairAgent2.SetDiplomaticRelationState(empire2, order.NewRelationStateName, false, null);
+          leavingForeignAffairs.SetDiplomaticRelationState(alliedEmpire.Empire, order.NewRelationStateName, false, null);
+          alliedForeignAffairs.SetDiplomaticRelationState(leavingEmpire, order.NewRelationStateName, false, null);
         }
       }
     }
 
     // One remaining member counts as empty. The events are sent before the alliance is destroyed.
     if (alliance.EmpireCount <= 1 && order.DestroyAllianceIfEmpty) {
-      foreach (Empire empire3 in this.Game.EnumerableNonEliminatedMajorEmpires) {
-        eventService.Notify(new EventAllianceDestroyed(empire3, alliance, empire));
+      foreach (Empire allianceDestroyedRecipient in this.Game.EnumerableNonEliminatedMajorEmpires) {
+        eventService.Notify(new EventAllianceDestroyed(allianceDestroyedRecipient, alliance, empire));
       }
       allianceRepositoryService.DestroyAlliance(alliance, true);
     } else {
-      foreach (Empire empire4 in this.Game.EnumerableNonEliminatedMajorEmpires) {
-        eventService.Notify(new EventLeaveAlliance(empire4, alliance, empire));
+      foreach (Empire leaveAllianceRecipient in this.Game.EnumerableNonEliminatedMajorEmpires) {
+        eventService.Notify(new EventLeaveAlliance(leaveAllianceRecipient, alliance, empire));
       }
       allianceRepositoryService.RefreshAlliance(alliance);
     }
