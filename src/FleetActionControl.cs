@@ -174,10 +174,10 @@ public abstract class FleetActionControl : GuiBehaviour
 		{
 			if (EntityActionDefinition.CanBeExecuted(Fleet, entityActionContext, failureInfos))
 			{
-				IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-				Game.AssertNotNull(service);
+				IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+				Game.AssertNotNull(playerControllerService);
 				Order order = new OrderEntityAction(PlayerEmpire.Index, EntityActionDefinition, Fleet, entityActionContext);
-				service.ActivePlayerController.PostOrder(order);
+				playerControllerService.ActivePlayerController.PostOrder(order);
 				Gui.PlaySound(3860319225u);
 			}
 		}
@@ -222,10 +222,10 @@ public abstract class FleetActionControl : GuiBehaviour
 		}
 		// Searches the active player's running actions for one with this entity and definition;
 		// the first match wins.
-		DepartmentOfLabour agency = (Gui.GetActivePlayerController().Empire as Empire).GetAgency<DepartmentOfLabour>();
-		for (int i = 0; i < agency.EntityActions.Count; i++)
+		DepartmentOfLabour departmentOfLabour = (Gui.GetActivePlayerController().Empire as Empire).GetAgency<DepartmentOfLabour>();
+		for (int i = 0; i < departmentOfLabour.EntityActions.Count; i++)
 		{
-			EntityAction entityAction = agency.EntityActions[i];
+			EntityAction entityAction = departmentOfLabour.EntityActions[i];
 			if (entityAction.Initiator != null && entityAction.Initiator.GUID == Entity.GUID && entityAction.Definition == EntityActionDefinition)
 			{
 				return entityAction;
