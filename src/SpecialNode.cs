@@ -147,14 +147,14 @@ public class SpecialNode : StarSystemNode
         context.Register("LocalizedName", this.LocalizedName);
 
         const string Category = "CategorySpecialNode";
-        string value = this.SpecialNodeDefinition.Category;
+        string categorySuffix = this.SpecialNodeDefinition.Category;
         // The category must carry the "CategorySpecialNode" prefix. Only the remaining suffix is
         // registered, under both "Category" and "Type".
-        Game.Assert(value.StartsWith(Category), "'{0}' doesn't start with '{1}'", value, Category);
-        value = value.Remove(0, Category.Length);
+        Game.Assert(categorySuffix.StartsWith(Category), "'{0}' doesn't start with '{1}'", categorySuffix, Category);
+        categorySuffix = categorySuffix.Remove(0, Category.Length);
 
-        context.Register("Category", value);
-        context.Register("Type", value);
+        context.Register("Category", categorySuffix);
+        context.Register("Type", categorySuffix);
 
         IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
         Game.AssertNotNull(playerControllerRepositoryService);
@@ -381,13 +381,13 @@ public class SpecialNode : StarSystemNode
         if (this.SpecialNodeDefinition != null)
         {
             const string BaseCategory = "SpecialNode";
-            string value = this.SpecialNodeDefinition.Name;
+            string specialTypeSuffix = this.SpecialNodeDefinition.Name;
             // Definition names must start with "SpecialNode". The suffix becomes SpecialType for
             // arena prerequisites, and an empty string is used when there is no definition.
-            Game.Assert(value.StartsWith(BaseCategory), "'{0}' doesn't start with '{1}'", value, BaseCategory);
-            value = value.Remove(0, BaseCategory.Length);
+            Game.Assert(specialTypeSuffix.StartsWith(BaseCategory), "'{0}' doesn't start with '{1}'", specialTypeSuffix, BaseCategory);
+            specialTypeSuffix = specialTypeSuffix.Remove(0, BaseCategory.Length);
 
-            this.encounterArenaSelectionPrerequisiteContext.InterpreterContext.Register("SpecialType", value);
+            this.encounterArenaSelectionPrerequisiteContext.InterpreterContext.Register("SpecialType", specialTypeSuffix);
         }
         else
         {
