@@ -156,8 +156,8 @@ public class GuiHackingBeacon : GuiWrapper, IFinalCostsProvider, IProcessingPowe
 		}
 		// The penalty duration depends on the empire's best system as resolved by the interior
 		// department.
-		DepartmentOfTheInterior agency = this.Beacon.Empire.GetAgency<DepartmentOfTheInterior>();
-		penaltyDuration = Gui.HighlightText(this.DisplacementActionDefinition.GetDisplacementEffectDuration(agency.BestSystem).ToString());
+		DepartmentOfTheInterior beaconOwnerInterior = this.Beacon.Empire.GetAgency<DepartmentOfTheInterior>();
+		penaltyDuration = Gui.HighlightText(this.DisplacementActionDefinition.GetDisplacementEffectDuration(beaconOwnerInterior.BestSystem).ToString());
 		// This holds the turns left before full charge. Once charging is complete, no destruction
 		// percentage is shown.
 		int maxChargeTime = this.Beacon.MaxChargeTime - this.Beacon.GetCurrentChargeTime();
