@@ -77,10 +77,10 @@ public class GroundBattleOutcomeCreateGhostDefinition : GroundBattleOutcomeRazeD
             }
         }
 
-        DepartmentOfTheInterior agency = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheInterior>();
-        if (agency != null)
+        DepartmentOfTheInterior attackerInterior = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheInterior>();
+        if (attackerInterior != null)
         {
-            ColonizedStarSystem starSystem = agency.GetStarSystem(groundBattle.DefenderColonizedStarSystem.NodePosition, true);
+            ColonizedStarSystem starSystem = attackerInterior.GetStarSystem(groundBattle.DefenderColonizedStarSystem.NodePosition, true);
             if (starSystem != null && starSystem.State == StarSystemState.Lost)
             {
                 FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
@@ -121,11 +121,11 @@ public class GroundBattleOutcomeCreateGhostDefinition : GroundBattleOutcomeRazeD
 
     public override void ClientApplyEffects(GroundBattle groundBattle, ref int finalPopulationLoss, ref int finalImprovementsLoss, List<ResourceStock> finalLoot)
     {
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service);
+        IColonizedStarSystemRepositoryService systemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(systemRepositoryService);
         // Ghost systems at this node that the attacker could not see are raised to visibility
         // layer 1. This is the case where IsValid passed only because of visibility.
-        foreach (ColonizedStarSystem starSystem in service.GetValues(groundBattle.DefenderNode.NodePosition))
+        foreach (ColonizedStarSystem starSystem in systemRepositoryService.GetValues(groundBattle.DefenderNode.NodePosition))
         {
             if (starSystem.State == StarSystemState.Ghost && (byte)starSystem.Visibility[groundBattle.AttackerEmpire] < 1)
             {
