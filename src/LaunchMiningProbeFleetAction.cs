@@ -97,9 +97,9 @@ public class LaunchMiningProbeFleetAction : FleetActionWithFeedback
 			return false;
 		}
 		this.fleetShipComputedCosts = fleetActionShipComputedCosts;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
-		this.ProbeGUID = service.GenerateGUID();
+		IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(entityRepositoryService);
+		this.ProbeGUID = entityRepositoryService.GenerateGUID();
 		// Initialization fails unless a valid GUID was reserved for the probe.
 		return this.ProbeGUID.IsValid;
 	}
@@ -107,8 +107,8 @@ public class LaunchMiningProbeFleetAction : FleetActionWithFeedback
 	protected override void ClientInitialize()
 	{
 		base.ClientInitialize();
-		DepartmentOfTheTreasury agency = this.Fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.Fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		if (this.fleetShipComputedCosts != null)
 		{
 			Ship shipWhichWillPayMovementRelatedCosts = this.ShipWhichWillPayMovementRelatedCosts;
@@ -123,7 +123,7 @@ public class LaunchMiningProbeFleetAction : FleetActionWithFeedback
 				// Costs are stored positive and withdrawn as negative transfers.
 				float transferAmount = -entityActionComputedCost.Value;
 				// Insufficient resources only produce a warning; the probe is still launched.
-				if (!agency.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, transferAmount))
+				if (!departmentOfTheTreasury.TryTransferResources(costResolutionContext.StockLocationSimulationObject, entityActionComputedCost.ResourceName, transferAmount))
 				{
 					Game.LogWarning("Cannot afford {0} {1} on {2}.", new object[]
 					{
@@ -149,9 +149,9 @@ public class LaunchMiningProbeFleetAction : FleetActionWithFeedback
 		float depletionPointsOnPlanet = this.Fleet.GetPropertyValue(SimulationProperties.Fleet.MiningProbeDepletionPointsOnPlanet);
 		Planet planet = this.Context_Planet.Planet;
 		Game.AssertNotNull(planet);
-		DepartmentOfTheTreasury agency = this.Fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
-		agency.CreateMiningProbe(this.ProbeGUID, planet, lifetime, depositValueMultiplier, planetStatsMultiplier, depletionPointsOnPlanet);
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.Fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
+		departmentOfTheTreasury.CreateMiningProbe(this.ProbeGUID, planet, lifetime, depositValueMultiplier, planetStatsMultiplier, depletionPointsOnPlanet);
 		base.ClientTerminate();
 	}
 }
