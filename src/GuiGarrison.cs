@@ -396,8 +396,8 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
             {
                 return (float)1;
             }
-            IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-            Alliance alliance = service.FindAllianceOf(Gui.PlayerEmpire);
+            IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+            Alliance alliance = allianceRepositoryService.FindAllianceOf(Gui.PlayerEmpire);
             if (alliance != null && alliance.Contains(this.Empire))
             {
                 return (float)1;
@@ -425,8 +425,8 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
             {
                 return (float)1;
             }
-            IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-            Alliance alliance = service.FindAllianceOf(Gui.PlayerEmpire);
+            IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+            Alliance alliance = allianceRepositoryService.FindAllianceOf(Gui.PlayerEmpire);
             if (alliance != null && alliance.Contains(this.Empire))
             {
                 return (float)1;
