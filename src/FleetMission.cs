@@ -116,9 +116,9 @@ public class FleetMission : ISerializable, IGameEntity
 		bool result = false;
 		if (!assignedFleets.Contains(fleetGUID))
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
-			if (service.TryGetValue(fleetGUID, out Fleet fleet))
+			IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(entityRepositoryService);
+			if (entityRepositoryService.TryGetValue(fleetGUID, out Fleet fleet))
 			{
 				result = true;
 				if (fleet.Empire.GUID == OwnerEmpireGUID)
