@@ -368,17 +368,17 @@ public class GalaxyViewLevel_GalaxyOverview : GalaxyViewLevel
 		this.galaxyEntitiesThatCanBeFocused.Clear();
 		// Cleared without OnFocusEnd; the entities of the previous galaxy are dropped outright.
 		this.focusedGalaxyEntity = null;
-		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-		View.AssertNotNull(service);
-		IGameService service2 = Services.GetService<IGameService>();
-		if (service2 != null)
+		IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+		View.AssertNotNull(galaxyEntityFactoryService);
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null)
 		{
-			Galaxy galaxy = (service2.Game as global::Game).Galaxy;
+			Galaxy galaxy = (gameService.Game as global::Game).Galaxy;
 			for (int i = 0; i < galaxy.GameNodes.Length; i++)
 			{
 				GameObject gameObject = null;
 				// Nodes with no spawned view object are skipped.
-				if (!service.TryGetValue(galaxy.GameNodes[i].GUID, out gameObject))
+				if (!galaxyEntityFactoryService.TryGetValue(galaxy.GameNodes[i].GUID, out gameObject))
 				{
 					continue;
 				}
