@@ -43,20 +43,20 @@ namespace Cyrotor.Unity.Gui
             if (this.scanViewSwitchedEventRegistered)
             {
                 this.scanViewSwitchedEventRegistered = false;
-                global::IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<global::IViewService>();
-                if (service2 != null)
+                global::IViewService currentViewService = Cyrotor.Unity.Framework.Services.GetService<global::IViewService>();
+                if (currentViewService != null)
                 {
-                    service2.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
+                    currentViewService.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
                 }
             }
         }
 
         private void ViewService_ScanViewSwitched(object sender, ScanViewSwitchedEventArgs e)
         {
-            ScanViewBattleRenderer service = Cyrotor.Unity.Graphics.Services.GetService<ScanViewBattleRenderer>(1);
-            if (service != null)
+            ScanViewBattleRenderer battleRenderer = Cyrotor.Unity.Graphics.Services.GetService<ScanViewBattleRenderer>(1);
+            if (battleRenderer != null)
             {
-                service.Show(e.InScanViewMode);
+                battleRenderer.Show(e.InScanViewMode);
             }
         }
     }
