@@ -2551,8 +2551,8 @@ public class StarSystemLabel : GuiPanel
 						this.AcademyIcon.TintColor = Color.white;
 					}
 				}
-				IEternalImprovementManagementService service2 = Services.GetService<IEternalImprovementManagementService>();
-				if (service2.IsMarketplaceBuiltOnSystem(this.StarSystemNode))
+				IEternalImprovementManagementService eternalImprovementService = Services.GetService<IEternalImprovementManagementService>();
+				if (eternalImprovementService.IsMarketplaceBuiltOnSystem(this.StarSystemNode))
 				{
 					this.HomeAndTradingLine.Visible = true;
 					this.MarketplaceIconGroup.Visible = true;
@@ -3516,22 +3516,22 @@ public class StarSystemLabel : GuiPanel
 
 	private void OnGarrisonClicked(List<Garrison> garrisons)
 	{
-		Cyrotor.Unity.View.ICursorService service = Services.GetService<Cyrotor.Unity.View.ICursorService>();
-		Gui.AssertNotNull(service);
+		Cyrotor.Unity.View.ICursorService cursorService = Services.GetService<Cyrotor.Unity.View.ICursorService>();
+		Gui.AssertNotNull(cursorService);
 		// Only the first garrison of the clicked group is selected.
 		Garrison garrison = garrisons[0];
 		Fleet fleet = garrison as Fleet;
 		if (garrison is Fleet)
 		{
-			IVisibleDockingSlotRepositoryService service2 = Services.GetService<IVisibleDockingSlotRepositoryService>();
-			Gui.AssertNotNull(service2);
-			DockingSlotCursorTarget target = service2.GetDockingSlotWithFleet(fleet);
-			service.Select(target);
+			IVisibleDockingSlotRepositoryService dockingSlotService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+			Gui.AssertNotNull(dockingSlotService);
+			DockingSlotCursorTarget target = dockingSlotService.GetDockingSlotWithFleet(fleet);
+			cursorService.Select(target);
 		}
 		else if (garrison is Hangar)
 		{
 			GalaxyHangar galaxyHangar = GalaxyEntity.GetGalaxyEntity(garrison) as GalaxyHangar;
-			service.Select(galaxyHangar.CursorTarget);
+			cursorService.Select(galaxyHangar.CursorTarget);
 		}
 	}
 }
