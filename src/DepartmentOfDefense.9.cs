@@ -343,14 +343,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				hangar.Ships[k].AutoRepair();
 			}
 		}
-		DepartmentOfEducation agency = this.empire.GetAgency<DepartmentOfEducation>();
-		if (agency != null)
+		DepartmentOfEducation departmentOfEducation = this.empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation != null)
 		{
-			for (int l = 0; l < agency.ActiveHeroes.Count; l++)
+			for (int l = 0; l < departmentOfEducation.ActiveHeroes.Count; l++)
 			{
 				// Every active hero's ship is repaired, whether or not it sits in one of the
 				// fleets above.
-				agency.ActiveHeroes[l].Ship.AutoRepair();
+				departmentOfEducation.ActiveHeroes[l].Ship.AutoRepair();
 			}
 		}
 		yield break;
@@ -457,8 +457,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (notify)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
+			IEventService eventNotifier = Services.GetService<IEventService>();
+			eventNotifier.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
 		}
 		// Ownership is cleared before disposal, so any later call with this fleet fails the owner
 		// check above and returns early.
@@ -653,9 +653,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			return;
 		}
-		DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
-		agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
+		DepartmentOfTheTreasury empireTreasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(empireTreasury);
+		empireTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
 		manpowerHolder.SetLocalManpowerStock(maximumLocalManpower);
 	}
 
@@ -685,9 +685,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void NotifyGameplayUnlocked()
 	{
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		service.Notify(new EventGameplayUnlockedMilitary(this.empire));
+		IEventService eventNotifier = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventNotifier);
+		eventNotifier.Notify(new EventGameplayUnlockedMilitary(this.empire));
 	}
 
 	private void DepartmentOfDefense_ShipDesignConstructionchange(object sender, ConstructionChangeEventArgs e)
@@ -755,8 +755,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		ship.SetPropertyBaseValue(SimulationProperties.Ship.IndustryCost, propertyBaseValue);
 		ship.Refresh(false);
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventShipConstructed(base.Empire as Empire, ship));
+		IEventService eventNotifier = Services.GetService<IEventService>();
+		eventNotifier.Notify(new EventShipConstructed(base.Empire as Empire, ship));
 		StaticString staticString = new StaticString(string.Format("{0}Built", shipDesign.Role.Name));
 		// The per-role "{Role}Built" counter is incremented only when the empire defines that
 		// property.
@@ -781,9 +781,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (this.empire.PlayerControllers.Server != null)
 		{
-			IEndTurnService service = Services.GetService<IEndTurnService>();
-			Game.AssertNotNull(service);
-			IEndTurnControl endTurnControl = service as IEndTurnControl;
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			Game.AssertNotNull(endTurnService);
+			IEndTurnControl endTurnControl = endTurnService as IEndTurnControl;
 			Game.AssertNotNull(endTurnControl);
 			// Auto-upgrades are skipped during turn end, since the turn-begin step performs them.
 			if (!(endTurnControl.LastGameClientState is GameClientState_Turn_End))
@@ -821,8 +821,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// silent.
 		if (e.NewCount - e.OldCount == 1)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
+			IEventService eventNotifier = Services.GetService<IEventService>();
+			eventNotifier.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
 		}
 	}
 }
