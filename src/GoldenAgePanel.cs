@@ -288,8 +288,8 @@ public class GoldenAgePanel : GuiPanel
 		Ship superColonizerShip = GetSuperColonizerShip();
 		if (superColonizerShip != null)
 		{
-			DepartmentOfLabour agency = PlayerEmpire.GetAgency<DepartmentOfLabour>();
-			LockInGarrisonShipAction entityActionByEntityAndType = agency.GetEntityActionByEntityAndType<LockInGarrisonShipAction>(superColonizerShip);
+			DepartmentOfLabour departmentOfLabour = PlayerEmpire.GetAgency<DepartmentOfLabour>();
+			LockInGarrisonShipAction entityActionByEntityAndType = departmentOfLabour.GetEntityActionByEntityAndType<LockInGarrisonShipAction>(superColonizerShip);
 			if (entityActionByEntityAndType != null)
 			{
 				lockDuration = entityActionByEntityAndType.RemainingTurns;
@@ -327,9 +327,9 @@ public class GoldenAgePanel : GuiPanel
 		GoldenAgeGaugeTooltip.Content = Gui.Localize(GoldenAgeGaugeDescription, Gui.HighlightText(durationIncrement.ToString(1)), maximumDuration);
 		GoldenAgeGauge.Refresh(0f, maximumDuration, nextDuration, durationIncrement);
 		// Reads the global Gui.PlayerEmpire rather than the bound PlayerEmpire.
-		DepartmentOfDevelopment agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDevelopment>();
-		Gui.AssertNotNull(agency);
-		GuiTemporaryEffect userData = new GuiTemporaryEffect(agency.GetTemporaryEffectDefinition(StarSystemLabel.GoldenAgeInProgressTag), Gui.PlayerEmpire);
+		DepartmentOfDevelopment departmentOfDevelopment = Gui.PlayerEmpire.GetAgency<DepartmentOfDevelopment>();
+		Gui.AssertNotNull(departmentOfDevelopment);
+		GuiTemporaryEffect userData = new GuiTemporaryEffect(departmentOfDevelopment.GetTemporaryEffectDefinition(StarSystemLabel.GoldenAgeInProgressTag), Gui.PlayerEmpire);
 		GoldenAgeIconTooltip.Class = userData.TooltipClass;
 		GoldenAgeIconTooltip.Target = userData;
 		GoldenAgeIconTooltip.Anchor = null;
@@ -368,10 +368,10 @@ public class GoldenAgePanel : GuiPanel
 
 	private void RefreshGaugeThreshold(AgeTransform tableItem, GaugeThresholdData data, int index)
 	{
-		SimpleGaugeThresholdItem component = tableItem.GetComponent<SimpleGaugeThresholdItem>();
-		if (component != null)
+		SimpleGaugeThresholdItem simpleGaugeThresholdItem = tableItem.GetComponent<SimpleGaugeThresholdItem>();
+		if (simpleGaugeThresholdItem != null)
 		{
-			component.Bind(data.Value, data.Prefix);
+			simpleGaugeThresholdItem.Bind(data.Value, data.Prefix);
 		}
 	}
 
@@ -395,11 +395,11 @@ public class GoldenAgePanel : GuiPanel
 		{
 			return null;
 		}
-		DepartmentOfDefense agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
-		Gui.AssertNotNull(agency);
-		for (int i = 0; i < agency.Fleets.Count; i++)
+		DepartmentOfDefense departmentOfDefense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+		Gui.AssertNotNull(departmentOfDefense);
+		for (int i = 0; i < departmentOfDefense.Fleets.Count; i++)
 		{
-			Fleet fleet = agency.Fleets[i];
+			Fleet fleet = departmentOfDefense.Fleets[i];
 			for (int j = 0; j < fleet.Ships.Count; j++)
 			{
 				Ship fleetShip = fleet.Ships[j];
@@ -409,7 +409,7 @@ public class GoldenAgePanel : GuiPanel
 				}
 			}
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> item in agency.HangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> item in departmentOfDefense.HangarsByGameEntityGUID)
 		{
 			for (int k = 0; k < item.Value.Ships.Count; k++)
 			{
@@ -432,11 +432,11 @@ public class GoldenAgePanel : GuiPanel
 		{
 			return null;
 		}
-		DepartmentOfDefense agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
-		Gui.AssertNotNull(agency);
-		for (int i = 0; i < agency.Fleets.Count; i++)
+		DepartmentOfDefense departmentOfDefense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+		Gui.AssertNotNull(departmentOfDefense);
+		for (int i = 0; i < departmentOfDefense.Fleets.Count; i++)
 		{
-			Fleet fleet = agency.Fleets[i];
+			Fleet fleet = departmentOfDefense.Fleets[i];
 			for (int j = 0; j < fleet.Ships.Count; j++)
 			{
 				Ship fleetShip = fleet.Ships[j];
@@ -446,7 +446,7 @@ public class GoldenAgePanel : GuiPanel
 				}
 			}
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> item in agency.HangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> item in departmentOfDefense.HangarsByGameEntityGUID)
 		{
 			for (int k = 0; k < item.Value.Ships.Count; k++)
 			{
