@@ -66,8 +66,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         // The subscription keeps the system's skill descriptors in step with the hero's skills.
         // UnassignHero must remove it.
         AssignedHero.SkillsUpdated += Hero_SkillsUpdated;
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        Hangar hangar = agency.GetHangar(NodePosition);
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        Hangar hangar = departmentOfDefense.GetHangar(NodePosition);
         if (hangar != null)
         {
             hangar.HeroShip = hero.HeroShip;
@@ -90,13 +90,13 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         }
         AssignedHero.SkillsUpdated -= Hero_SkillsUpdated;
         AssignedHero = null;
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        Hangar hangar = agency.GetHangar(NodePosition);
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        Hangar hangar = departmentOfDefense.GetHangar(NodePosition);
         if (hangar != null)
         {
             // The hero ship is moved to a phantom garrison before the hangar drops its reference,
             // so the ship is never left without a garrison.
-            agency.BindShipToPhantomGarrison(hero.HeroShip, silent: true);
+            departmentOfDefense.BindShipToPhantomGarrison(hero.HeroShip, silent: true);
             hangar.HeroShip = null;
             hangar.Refresh();
         }
@@ -112,8 +112,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     public void BindHeroSimulation(Hero hero)
     {
         AddChild(hero);
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        Hangar hangar = agency.GetHangar(NodePosition);
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        Hangar hangar = departmentOfDefense.GetHangar(NodePosition);
         if (hangar != null)
         {
             hangar.AddChild(hero.HeroShip);
@@ -131,8 +131,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     public void UnbindHeroSimulation(Hero hero)
     {
         hero.Empire.AddChild(hero);
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-        agency.BindShipToPhantomGarrison(hero.HeroShip, silent: true);
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+        departmentOfDefense.BindShipToPhantomGarrison(hero.HeroShip, silent: true);
         hero.RemoveDescriptor(AssignedHeroDescriptor);
         Refresh();
         hero.Empire.Refresh();
@@ -733,8 +733,8 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     /// </summary>
     public void CreateFastForwardedImprovement(Construction constructionInProgress)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(entityRepositoryService);
         GameEntityGUID gameEntityGUID = constructionInProgress.AdditionalGUIDs[0];
         if (constructionInProgress.ConstructibleElement is StarSystemImprovementDefinition && ((StarSystemImprovementDefinition)constructionInProgress.ConstructibleElement).CanBeFastForwarded)
         {
@@ -744,7 +744,7 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         }
         else if (constructionInProgress.ConstructibleElement is PlanetImprovementDefinition)
         {
-            if (!service.TryGetValue<ColonizedPlanet>(constructionInProgress.ConstructionContext.GUID, out var constructionPlanet))
+            if (!entityRepositoryService.TryGetValue<ColonizedPlanet>(constructionInProgress.ConstructionContext.GUID, out var constructionPlanet))
             {
                 Game.LogError("Could not retrieve entity #{0}", constructionInProgress.ConstructionContext.GUID);
                 return;
@@ -768,9 +768,9 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
     {
         if (!Destroyed)
         {
-            IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-            Game.AssertNotNull(service);
-            if (service.TryGetValue<Improvement>(FastForwardedImprovementGUID, out var fastForwardedImprovement))
+            IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+            Game.AssertNotNull(entityRepositoryService);
+            if (entityRepositoryService.TryGetValue<Improvement>(FastForwardedImprovementGUID, out var fastForwardedImprovement))
             {
                 if (fastForwardedImprovement is StarSystemImprovement starSystemImprovement)
                 {
@@ -830,9 +830,9 @@ public partial class ColonizedStarSystem : SimulationObjectWrapper, IHackingOper
         {
             if (dispose)
             {
-                IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-                Game.AssertNotNull(service);
-                service.Unregister(recipeImprovement);
+                IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+                Game.AssertNotNull(entityRepositoryService);
+                entityRepositoryService.Unregister(recipeImprovement);
                 recipeImprovement.Dispose();
             }
             cachedAllImprovements = null;
