@@ -316,9 +316,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				{
 					continue;
 				}
-				DepartmentOfCommerce agency = empire.GetAgency<DepartmentOfCommerce>();
-				Diagnostics.AssertNotNull(agency);
-				foreach (TradingCompanyStructure tradingCompanySubsidiary in agency.EnumerableTradingCompanySubsidiaries)
+				DepartmentOfCommerce empireCommerce = empire.GetAgency<DepartmentOfCommerce>();
+				Diagnostics.AssertNotNull(empireCommerce);
+				foreach (TradingCompanyStructure tradingCompanySubsidiary in empireCommerce.EnumerableTradingCompanySubsidiaries)
 				{
 					ColonizedStarSystem colonizedStarSystem = tradingCompanySubsidiary.GetSupportingEntity() as ColonizedStarSystem;
 					if (colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Ghost && (byte)colonizedStarSystem.Visibility[base.Empire] < 1)
@@ -803,20 +803,20 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		Game.AssertNotNull(game);
 		foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
 		{
-			DepartmentOfCommerce agency = enumerableMajorEmpire.GetAgency<DepartmentOfCommerce>();
-			if (agency == null || !agency.HasBeenLoaded)
+			DepartmentOfCommerce empireCommerce = enumerableMajorEmpire.GetAgency<DepartmentOfCommerce>();
+			if (empireCommerce == null || !empireCommerce.HasBeenLoaded)
 			{
 				continue;
 			}
 			if (enumerableMajorEmpire == colonizedStarSystem.Empire)
 			{
-				TradingCompanyStructure tradingCompanySubsidiaryAtNodePosition = agency.GetTradingCompanySubsidiaryAtNodePosition(colonizedStarSystem.NodePosition);
+				TradingCompanyStructure tradingCompanySubsidiaryAtNodePosition = empireCommerce.GetTradingCompanySubsidiaryAtNodePosition(colonizedStarSystem.NodePosition);
 				if (tradingCompanySubsidiaryAtNodePosition != null)
 				{
-					agency.OnTradingCompanyStructureCollectionChanged(new TradingCompanyStructureCollectionChangedEventArgs(null, tradingCompanySubsidiaryAtNodePosition, CollectionChangeAction.Refresh));
+					empireCommerce.OnTradingCompanyStructureCollectionChanged(new TradingCompanyStructureCollectionChangedEventArgs(null, tradingCompanySubsidiaryAtNodePosition, CollectionChangeAction.Refresh));
 				}
 			}
-			agency.UpdateBlockadeOnNode(colonizedStarSystem.Node);
+			empireCommerce.UpdateBlockadeOnNode(colonizedStarSystem.Node);
 		}
 	}
 
@@ -826,10 +826,10 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		Game.AssertNotNull(game);
 		foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
 		{
-			DepartmentOfCommerce agency = enumerableMajorEmpire.GetAgency<DepartmentOfCommerce>();
-			if (agency != null && agency.HasBeenLoaded)
+			DepartmentOfCommerce empireCommerce = enumerableMajorEmpire.GetAgency<DepartmentOfCommerce>();
+			if (empireCommerce != null && empireCommerce.HasBeenLoaded)
 			{
-				agency.ColonizedStarSystem_TradeRouteSystemBaseIncomeChanged(colonizedStarSystem);
+				empireCommerce.ColonizedStarSystem_TradeRouteSystemBaseIncomeChanged(colonizedStarSystem);
 			}
 		}
 	}
@@ -842,10 +842,10 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		{
 			if (enumerableMajorEmpire != guardingEmpire)
 			{
-				DepartmentOfCommerce agency = enumerableMajorEmpire.GetAgency<DepartmentOfCommerce>();
-				if (agency != null && agency.HasBeenLoaded)
+				DepartmentOfCommerce empireCommerce = enumerableMajorEmpire.GetAgency<DepartmentOfCommerce>();
+				if (empireCommerce != null && empireCommerce.HasBeenLoaded)
 				{
-					agency.UpdateBlockadeOnNode(gameNode);
+					empireCommerce.UpdateBlockadeOnNode(gameNode);
 				}
 			}
 		}
@@ -859,10 +859,10 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 	{
 		if (diplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.BlockTradingRoutes || diplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.RelayTradingRoutes)
 		{
-			DepartmentOfCommerce agency = empireWithWhichTheAbilityChange.GetAgency<DepartmentOfCommerce>();
-			if (agency != null && agency.HasBeenLoaded)
+			DepartmentOfCommerce empireCommerce = empireWithWhichTheAbilityChange.GetAgency<DepartmentOfCommerce>();
+			if (empireCommerce != null && empireCommerce.HasBeenLoaded)
 			{
-				agency.AllRoutesBlockadeDirty = true;
+				empireCommerce.AllRoutesBlockadeDirty = true;
 			}
 		}
 		else if (diplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.ShareTradingRouteBranches)
@@ -887,26 +887,26 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		Empire empire = game.Empires[structure.EmpireOwnerIndex];
 		if (structure.IsLost)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			Diagnostics.AssertNotNull(service);
+			IEventService eventNotifier = Services.GetService<IEventService>();
+			Diagnostics.AssertNotNull(eventNotifier);
 			if (structure.TradingCompanyStructureType == TradingCompanyStructureType.Headquarters)
 			{
-				service.Notify(new EventTradingHeadquarterLost(structure));
+				eventNotifier.Notify(new EventTradingHeadquarterLost(structure));
 			}
 			else
 			{
-				service.Notify(new EventTradingSubsidiaryLost(structure));
+				eventNotifier.Notify(new EventTradingSubsidiaryLost(structure));
 			}
 		}
 		// A headquarters update reaches only its owner's department; foreign routes to it are not
 		// touched here.
 		if (structure.TradingCompanyStructureType == TradingCompanyStructureType.Headquarters)
 		{
-			DepartmentOfCommerce agency = empire.GetAgency<DepartmentOfCommerce>();
-			if (agency != null && agency.HasBeenLoaded)
+			DepartmentOfCommerce empireCommerce = empire.GetAgency<DepartmentOfCommerce>();
+			if (empireCommerce != null && empireCommerce.HasBeenLoaded)
 			{
-				agency.CreateNewTradingRoutes();
-				agency.CreateAndDestroyExternalRoutes();
+				empireCommerce.CreateNewTradingRoutes();
+				empireCommerce.CreateAndDestroyExternalRoutes();
 			}
 			return;
 		}
@@ -1088,9 +1088,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		// IsTransferOfResourcePossible takes the amount to add, so a purchase is checked as a
 		// negative transfer.
 		float price = 0f - order.Price;
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		Diagnostics.AssertNotNull(agency);
-		if (!agency.IsTransferOfResourcePossible(base.Empire, order.CurrencyName, ref price))
+		DepartmentOfTheTreasury empireTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		Diagnostics.AssertNotNull(empireTreasury);
+		if (!empireTreasury.IsTransferOfResourcePossible(base.Empire, order.CurrencyName, ref price))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", empire, order.GetType(), order.Price, order.CurrencyName);
 			return false;
@@ -1118,9 +1118,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve Tradable #{2}", empire, order.GetType(), order.TradableUID);
 			yield break;
 		}
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		Diagnostics.AssertNotNull(agency);
-		if (!agency.TryTransferResources(empire, order.CurrencyName, 0f - order.Price))
+		DepartmentOfTheTreasury empireTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		Diagnostics.AssertNotNull(empireTreasury);
+		if (!empireTreasury.TryTransferResources(empire, order.CurrencyName, 0f - order.Price))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", empire, order.GetType(), order.Price, order.CurrencyName);
 			yield break;
@@ -1181,8 +1181,8 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		{
 			ConstructionResourceStock[] resourceStocks = new ConstructionResourceStock[tradingCompanyImprovementDefinition.Costs.Length];
 			ICostResolutionContext costResolutionContext = empire;
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-			Diagnostics.AssertNotNull(agency);
+			DepartmentOfTheTreasury empireTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+			Diagnostics.AssertNotNull(empireTreasury);
 			lock (interpreterContext)
 			{
 				interpreterContext.Clear();
@@ -1193,7 +1193,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, tradingCompanyImprovementDefinition, tradingCompanyImprovementDefinition.Costs[i], interpreterContext);
 					float price = 0f - productionCostWithBonus;
 					// Costs are checked one by one against current stock, not as a combined total.
-					if (!agency.IsTransferOfResourcePossible(base.Empire, tradingCompanyImprovementDefinition.Costs[i].ResourceName, ref price))
+					if (!empireTreasury.IsTransferOfResourcePossible(base.Empire, tradingCompanyImprovementDefinition.Costs[i].ResourceName, ref price))
 					{
 						Game.LogWarning("[{0}] {1} preprocessor failed: Cannot afford {2} {3}", empire, order.GetType(), productionCostWithBonus, tradingCompanyImprovementDefinition.Costs[i].ResourceName);
 						return false;
@@ -1318,11 +1318,11 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 				return false;
 			}
 		}
-		ITradingCompanyRepositoryService service = Services.GetService<ITradingCompanyRepositoryService>();
-		Diagnostics.AssertNotNull(service);
+		ITradingCompanyRepositoryService tradingCompanyRepositoryService = Services.GetService<ITradingCompanyRepositoryService>();
+		Diagnostics.AssertNotNull(tradingCompanyRepositoryService);
 		// The definition name is chosen on the preprocessing side and stored in the order so every
 		// client builds the same company.
-		if (!service.TryGetNextTradingCompanyDefinitionName(base.Empire.Index, out var definitionName))
+		if (!tradingCompanyRepositoryService.TryGetNextTradingCompanyDefinitionName(base.Empire.Index, out var definitionName))
 		{
 			Game.LogWarning("{0} preprocessing failed because ITradingCompanyRepositoryService failed to find a name", order.GetType());
 			return false;
@@ -1489,9 +1489,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 
 	private IEnumerator PostMarketplaceAdvertisementProcessor(OrderPostMarketplaceAdvertisement order)
 	{
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		Diagnostics.AssertNotNull(agency);
-		if (!agency.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 0f - order.Price))
+		DepartmentOfTheTreasury empireTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		Diagnostics.AssertNotNull(empireTreasury);
+		if (!empireTreasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, 0f - order.Price))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} EmpireMoney", empire, order.GetType(), order.Price);
 			yield break;
@@ -1524,8 +1524,8 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			}
 			TradingManagementService.Target.NotifyTradableTransactionComplete(TradableTransactionType.Sellout, empire, reference, quantity, price, currency);
 		}
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		agency.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, price);
+		DepartmentOfTheTreasury empireTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		empireTreasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireMoney, price);
 		if (priceShareForOwner > 0f && TradingManagementService.Target.Owner != null)
 		{
 			DepartmentOfTheTreasury ownerTreasury = TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
@@ -1570,9 +1570,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		}
 		// The hero's ship is restored to health 1 before leaving the empire.
 		hero.Ship.SetHealth(1f);
-		DepartmentOfEducation agency = base.Empire.GetAgency<DepartmentOfEducation>();
-		Diagnostics.AssertNotNull(agency);
-		agency.RemoveHero(hero);
+		DepartmentOfEducation departmentOfEducation = base.Empire.GetAgency<DepartmentOfEducation>();
+		Diagnostics.AssertNotNull(departmentOfEducation);
+		departmentOfEducation.RemoveHero(hero);
 		TradableHeroDefinition tradableDefinition = TradableHeroDefinition.GetTradableDefinition(hero.Definition);
 		if (tradableDefinition == null)
 		{
@@ -1600,11 +1600,11 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Prerequisites failed with flag '{2}'", empire, order.GetType(), (failureFlags.Count <= 0) ? string.Empty : failureFlags[0].ToString());
 			return false;
 		}
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-		if (agency != null)
+		DepartmentOfTheTreasury empireTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		if (empireTreasury != null)
 		{
 			float quantity = 0f - order.Quantity;
-			if (!agency.IsTransferOfResourcePossible(base.Empire, order.ResourceName, ref quantity))
+			if (!empireTreasury.IsTransferOfResourcePossible(base.Empire, order.ResourceName, ref quantity))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", empire, order.GetType(), order.Quantity, order.ResourceName);
 				return false;
@@ -1620,9 +1620,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 
 	private IEnumerator SelloutTradableResourceProcessor(OrderSelloutTradableResource order)
 	{
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Diagnostics.AssertNotNull(agency);
-		if (!agency.TryTransferResources(base.Empire, order.ResourceName, 0f - order.Quantity))
+		DepartmentOfTheTreasury empireTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Diagnostics.AssertNotNull(empireTreasury);
+		if (!empireTreasury.TryTransferResources(base.Empire, order.ResourceName, 0f - order.Quantity))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", empire, order.GetType(), order.Quantity, order.ResourceName);
 			yield break;
@@ -1715,8 +1715,8 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			{
 				continue;
 			}
-			DepartmentOfDefense agency = base.Empire.GetAgency<DepartmentOfDefense>();
-			Diagnostics.AssertNotNull(agency);
+			DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
+			Diagnostics.AssertNotNull(departmentOfDefense);
 			Fleet fleet = soldShip.Garrison as Fleet;
 			garrisonShipCount[soldShip.Garrison.GUID]--;
 			// Example: two ships from one fleet; the first removal keeps the emptied fleet, the
@@ -1725,7 +1725,7 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			soldShip.Garrison.RemoveShip(soldShip, keepShipColliders: true, keepEmptyFleet);
 			if (fleet != null && fleet.IsEmpty)
 			{
-				agency.OnFleetEmptied(fleet);
+				departmentOfDefense.OnFleetEmptied(fleet);
 			}
 			GameEntityRepositoryService.Target.Unregister(soldShip);
 			TradableShipDefinition tradableDefinition = TradableShipDefinition.GetTradableDefinition(soldShip.ShipDesign.Role);
@@ -1923,11 +1923,11 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 	/// </summary>
 	private TradingRoute CreateTradingRoute(TradingCompany tradingCompany, TradingCompanyStructure subsidiary)
 	{
-		IPathfindingService service = Services.GetService<IPathfindingService>();
-		Diagnostics.AssertNotNull(service);
+		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
+		Diagnostics.AssertNotNull(pathfindingService);
 		PathfindingRequestSettings requestSetting = new PathfindingRequestSettings(PathfindingFlags.TradeRoutes);
 		PathfindingData pathfindingData = new PathfindingData(empire.BaseWarpSpeed, 0f, empire.BaseWormholeSpeed, 0f, 0f, empire.Index);
-		GalaxyPath galaxyPath = service.FindPath(pathfindingData, tradingCompany.HeadquartersNodePosition, subsidiary.NodePosition, requestSetting);
+		GalaxyPath galaxyPath = pathfindingService.FindPath(pathfindingData, tradingCompany.HeadquartersNodePosition, subsidiary.NodePosition, requestSetting);
 		if (galaxyPath == null)
 		{
 			return null;
@@ -1940,13 +1940,13 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 
 	private void RevealNodesOnTradingRoutePath(TradingRoute tradingRoute)
 	{
-		IPositioningService service = Services.GetService<IPositioningService>();
-		Diagnostics.AssertNotNull(service);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		Diagnostics.AssertNotNull(positioningService);
 		IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
 		Diagnostics.AssertNotNull(visibilityService);
 		for (int i = 0; i < tradingRoute.Path.Length; i++)
 		{
-			GameNode gameNode = service.GetGameNode(tradingRoute.Path[i]);
+			GameNode gameNode = positioningService.GetGameNode(tradingRoute.Path[i]);
 			Diagnostics.AssertNotNull(gameNode);
 			if ((byte)gameNode.Visibility.GetLayer(empire) < 1)
 			{
@@ -2257,9 +2257,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 		Diagnostics.AssertNotNull(game);
 		// Built structures record the current turn and this empire as owner.
 		TradingCompanyStructure tradingCompanyStructure = new TradingCompanyStructure(tradingCompanyStructureType, tradingCompanyStructureGuid, nodePosition, game.Turn, base.Empire.Index, starSystemImprovementGUID);
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Diagnostics.AssertNotNull(service);
-		ColonizedStarSystem colonizedStarSystem = service.GetValue(empire, nodePosition);
+		IColonizedStarSystemRepositoryService colonyRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Diagnostics.AssertNotNull(colonyRepositoryService);
+		ColonizedStarSystem colonizedStarSystem = colonyRepositoryService.GetValue(empire, nodePosition);
 		if (colonizedStarSystem != null)
 		{
 			// On an exploited system the supporting entity is the mothership, so loss and reclaim
@@ -2870,9 +2870,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 
 	private ResourceIncome ComputeResourceIncome(NodePosition nodePosition, ResourceIncome resourceIncome)
 	{
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Diagnostics.AssertNotNull(service);
-		foreach (ColonizedStarSystem value in service.GetValues(nodePosition))
+		IColonizedStarSystemRepositoryService colonyRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Diagnostics.AssertNotNull(colonyRepositoryService);
+		foreach (ColonizedStarSystem value in colonyRepositoryService.GetValues(nodePosition))
 		{
 			ResourceIncome systemIncome = ComputeResourceIncome(value);
 			if (systemIncome.Count > 0)
@@ -2920,9 +2920,9 @@ public class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClientState_
 			}
 			ComputeResourceIncome(tradingCompanyStructure.NodePosition, tradingCompanyStructure.ResourceIncome);
 			tradingCompanyStructure.ResourceIncome.Multiply(modifier);
-			IPositioningService service = Services.GetService<IPositioningService>();
-			Diagnostics.AssertNotNull(service);
-			GameNode gameNode = service.GetGameNode(tradingCompanyStructure.NodePosition);
+			IPositioningService positioningService = Services.GetService<IPositioningService>();
+			Diagnostics.AssertNotNull(positioningService);
+			GameNode gameNode = positioningService.GetGameNode(tradingCompanyStructure.NodePosition);
 			Diagnostics.AssertNotNull(gameNode);
 			foreach (GameNode neighbour in gameNode.GetNeighbours(empireHasWormholeTechnology, base.Empire.Index))
 			{
