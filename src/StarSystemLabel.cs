@@ -535,11 +535,11 @@ public class StarSystemLabel : GuiPanel
 			if (isAnySystemInvaded)
 			{
 				this.ContextualIconInvasion.Visible = true;
-				IGroundBattleRepositoryService service = Services.GetService<IGroundBattleRepositoryService>();
-				Gui.AssertNotNull(service);
+				IGroundBattleRepositoryService groundBattleRepositoryService = Services.GetService<IGroundBattleRepositoryService>();
+				Gui.AssertNotNull(groundBattleRepositoryService);
 				// This setter moves the ground battle event subscriptions to the battle found at
 				// this node.
-				this.CurrentGroundBattle = service.GetGroundBattleOnNode(this.GameNode.NodePosition);
+				this.CurrentGroundBattle = groundBattleRepositoryService.GetGroundBattleOnNode(this.GameNode.NodePosition);
 				if (this.CurrentGroundBattle != null)
 				{
 					this.ContextualIconInvasion.AgeTooltip.Class = "GroundBattle";
@@ -1692,8 +1692,8 @@ public class StarSystemLabel : GuiPanel
 		base.OnBeginShow(instant);
 		this.dirtyModifierTargets = true;
 		this.RefreshNow();
-		LabelMetaModifier component = this.ExplorationWinnerGroup.GetComponent<LabelMetaModifier>();
-		component.AnimateToLayerInstant(this.Parent.CurrentLayerDescriptor);
+		LabelMetaModifier explorationWinnerModifier = this.ExplorationWinnerGroup.GetComponent<LabelMetaModifier>();
+		explorationWinnerModifier.AnimateToLayerInstant(this.Parent.CurrentLayerDescriptor);
 	}
 
 
@@ -1794,8 +1794,8 @@ public class StarSystemLabel : GuiPanel
 			this.colonizedStarSystems[i].OnVisibilityLayerChanged -= this.ColonizedStarSystem_OnVisibilityLayerChanged;
 		}
 		this.colonizedStarSystems.Clear();
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		IEnumerable<ColonizedStarSystem> values = service.GetValues(this.GameNode.NodePosition);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(this.GameNode.NodePosition);
 		if (values != null)
 		{
 			this.colonizedStarSystems.AddRange(values);
@@ -1842,7 +1842,7 @@ public class StarSystemLabel : GuiPanel
 
 	private void RebuildLabelSize()
 	{
-		LabelMetaModifier component = this.StarSystemNameGroup.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier starSystemNameModifier = this.StarSystemNameGroup.GetComponent<LabelMetaModifier>();
 		// The label width is the text width plus the label's margins and offsets, clamped to the
 		// window's minimum and maximum. Half of it, as a negative value, centres the group on the
 		// star.
@@ -1850,10 +1850,10 @@ public class StarSystemLabel : GuiPanel
 		labelWidth = Mathf.Clamp(labelWidth, this.Parent.RealMinimumLabelWidth, this.Parent.RealMaximumLabelWidth);
 		// Only the informative-galaxy and constellation layers have their width set from the name;
 		// the other layers keep their authored widths.
-		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth;
-		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth;
-		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth * -0.5f;
-		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth * -0.5f;
+		starSystemNameModifier.TargetPositionsWidth[starSystemNameModifier.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth;
+		starSystemNameModifier.TargetPositionsWidth[starSystemNameModifier.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth;
+		starSystemNameModifier.TargetAnchorsLeftOffset[starSystemNameModifier.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth * -0.5f;
+		starSystemNameModifier.TargetAnchorsLeftOffset[starSystemNameModifier.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth * -0.5f;
 		this.StarSystemNameLabel.AgeTransform.Width = labelWidth;
 	}
 
@@ -1905,21 +1905,21 @@ public class StarSystemLabel : GuiPanel
 
 	private void BindPlanetCircleItem(AgeTransform tableItem, Planet planet, int index)
 	{
-		PlanetCircleItem component = tableItem.GetComponent<PlanetCircleItem>();
-		if (component != null)
+		PlanetCircleItem planetCircleItem = tableItem.GetComponent<PlanetCircleItem>();
+		if (planetCircleItem != null)
 		{
-			component.Bind(planet.StarSystemNode, index);
-			this.planetCircleItems.Add(component);
+			planetCircleItem.Bind(planet.StarSystemNode, index);
+			this.planetCircleItems.Add(planetCircleItem);
 		}
 	}
 
 
 	private void BindHauntCircleItem(AgeTransform tableItem, GuiPlanet guiPlanet, int index)
 	{
-		HauntCircleItem component = tableItem.GetComponent<HauntCircleItem>();
-		if (component != null)
+		HauntCircleItem hauntCircleItem = tableItem.GetComponent<HauntCircleItem>();
+		if (hauntCircleItem != null)
 		{
-			component.Bind(guiPlanet);
+			hauntCircleItem.Bind(guiPlanet);
 		}
 	}
 
@@ -1977,8 +1977,8 @@ public class StarSystemLabel : GuiPanel
 			}
 			return;
 		}
-		DepartmentOfTheInterior agency = hackingBeacon.Empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency == null || agency.HomeSystem == null)
+		DepartmentOfTheInterior interiorDepartment = hackingBeacon.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (interiorDepartment == null || interiorDepartment.HomeSystem == null)
 		{
 			if (wasButtonVisible)
 			{
@@ -2055,10 +2055,10 @@ public class StarSystemLabel : GuiPanel
 		for (int j = 0; j < list.Count; j++)
 		{
 			this.EmpireColoredBarsTable.Children[j].Alpha = 1f;
-			AgePrimitiveImage component = this.EmpireColoredBarsTable.Children[j].GetComponent<AgePrimitiveImage>();
-			if (component != null)
+			AgePrimitiveImage agePrimitiveImage = this.EmpireColoredBarsTable.Children[j].GetComponent<AgePrimitiveImage>();
+			if (agePrimitiveImage != null)
 			{
-				component.TintColor = list[j];
+				agePrimitiveImage.TintColor = list[j];
 			}
 		}
 		// Spare bars are faded out rather than removed, so ReserveChildren can reuse them.
@@ -2392,10 +2392,10 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshKingOfTheHillScoreLine(AgeTransform tableItem, KeyValuePair<KingOfTheHillMinigameObjective, Cyrotor.StaticString> kvp, int index)
 	{
-		KingOfTheHillScoreLine component = tableItem.GetComponent<KingOfTheHillScoreLine>();
-		if (component != null)
+		KingOfTheHillScoreLine kingOfTheHillScoreLine = tableItem.GetComponent<KingOfTheHillScoreLine>();
+		if (kingOfTheHillScoreLine != null)
 		{
-			component.Refresh(kvp.Key, kvp.Value);
+			kingOfTheHillScoreLine.Refresh(kvp.Key, kvp.Value);
 		}
 	}
 
@@ -2846,11 +2846,11 @@ public class StarSystemLabel : GuiPanel
 				this.DiplomacyButton.Visible = true;
 				this.DiplomacyFactionIcon.Image = guiFaction.GetImage(Gui.ImageSize.Medium);
 				this.DiplomacyFactionIcon.TintColor = minorEmpire.Color;
-				DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-				Game.AssertNotNull<DepartmentOfForeignAffairs>(agency);
-				float minorRelationPoints = agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire);
-				float minorRelationTrend = agency.GetMinorRelationTrend(Gui.PlayerEmpire as MajorEmpire);
-				MinorDiplomaticRelation minorDiplomaticRelation = agency.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+				Game.AssertNotNull<DepartmentOfForeignAffairs>(departmentOfForeignAffairs);
+				float minorRelationPoints = departmentOfForeignAffairs.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire);
+				float minorRelationTrend = departmentOfForeignAffairs.GetMinorRelationTrend(Gui.PlayerEmpire as MajorEmpire);
+				MinorDiplomaticRelation minorDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
 				if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.Unknown)
 				{
 					this.MinorRelationGauge.AgeTransform.Visible = false;
@@ -2893,9 +2893,9 @@ public class StarSystemLabel : GuiPanel
 			else if (this.ShowMajorDiplomacyButton)
 			{
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire);
-				IDiplomaticContractRepositoryService service = Services.GetService<IDiplomaticContractRepositoryService>();
+				IDiplomaticContractRepositoryService diplomaticContractRepositoryService = Services.GetService<IDiplomaticContractRepositoryService>();
 				DiplomaticContract diplomaticContract;
-				service.TryGetProposedDiplomaticContract(Gui.PlayerEmpire, this.MainColonizedStarSystem.Empire, out diplomaticContract);
+				diplomaticContractRepositoryService.TryGetProposedDiplomaticContract(Gui.PlayerEmpire, this.MainColonizedStarSystem.Empire, out diplomaticContract);
 				// Diplomacy is disabled while a proposed contract carries more than one option.
 				this.DiplomacyButton.Enable = (diplomaticContract == null || diplomaticContract.Options.Count <= 1);
 				this.DiplomacyButton.Visible = true;
@@ -3376,9 +3376,9 @@ public class StarSystemLabel : GuiPanel
 	{
 		if (this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.IsBeingConverted)
 		{
-			DepartmentOfTheTreasury agency = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury departmentOfTheTreasury = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
 			float buyoutCost = 0f;
-			if (agency != null && agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, null))
+			if (departmentOfTheTreasury != null && departmentOfTheTreasury.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, null))
 			{
 				string stringVarName;
 				if (this.MainColonizedStarSystem.SystemWhichInfluences.Empire.HasMotherships)
