@@ -463,11 +463,11 @@ public class ScanNodeLabel : GuiBehaviour
 		this.colonizedStarSystems.Clear();
 		this.filteredColonizedStarSystems.Clear();
 		this.visibleGhostStarSystems.Clear();
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Gui.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Gui.AssertNotNull(colonizedStarSystemRepositoryService);
 		// The repository is queried by node position, so GameNode must already be set. A null
 		// result leaves all lists empty.
-		IEnumerable<ColonizedStarSystem> values = service.GetValues(this.GameNode.NodePosition);
+		IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(this.GameNode.NodePosition);
 		if (values != null)
 		{
 			foreach (ColonizedStarSystem systemAtNode in values)
@@ -847,11 +847,11 @@ public class ScanNodeLabel : GuiBehaviour
 		this.BestSystemIcon.Visible = false;
 		if (this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire is MajorEmpire)
 		{
-			DepartmentOfTheInterior agency = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-			Gui.AssertNotNull(agency);
+			DepartmentOfTheInterior departmentOfTheInterior = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+			Gui.AssertNotNull(departmentOfTheInterior);
 			// The best-system icon compares the owner's best system with the main colony by GUID.
 			// It applies to any major empire, and only the tooltip text differs for the player.
-			this.BestSystemIcon.Visible = (agency.BestSystem != null && agency.BestSystem.GUID == this.MainColonizedStarSystem.GUID);
+			this.BestSystemIcon.Visible = (departmentOfTheInterior.BestSystem != null && departmentOfTheInterior.BestSystem.GUID == this.MainColonizedStarSystem.GUID);
 			if (this.BestSystemIcon.Visible)
 			{
 				this.BestSystemIcon.AgeTooltip.Content = ((this.MainColonizedStarSystem.Empire == Gui.PlayerEmpire) ? "%ScanNodeLabelBestSystemDescriptionMine" : "%ScanNodeLabelBestSystemDescription");
@@ -954,10 +954,10 @@ public class ScanNodeLabel : GuiBehaviour
 
 	private void RefreshBackdoorItem(AgeTransform tableItem, HackingOperationBackdoor backdoor, int index)
 	{
-		HackingOperationBackdoorItem component = tableItem.GetComponent<HackingOperationBackdoorItem>();
-		if (component != null)
+		HackingOperationBackdoorItem hackingOperationBackdoorItem = tableItem.GetComponent<HackingOperationBackdoorItem>();
+		if (hackingOperationBackdoorItem != null)
 		{
-			component.Bind(new GuiHackingOperationBackdoor(backdoor));
+			hackingOperationBackdoorItem.Bind(new GuiHackingOperationBackdoor(backdoor));
 		}
 	}
 
@@ -1077,10 +1077,10 @@ public class ScanNodeLabel : GuiBehaviour
 		{
 			return;
 		}
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
 		// The bonus is looked up on the owner's diplomatic object toward the player, by descriptor
 		// name. Any missing step leaves the icon hidden.
-		SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(Gui.PlayerEmpire.Index);
+		SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(Gui.PlayerEmpire.Index);
 		if (diplomaticEmpireSimulationObject == null)
 		{
 			return;
@@ -1187,11 +1187,11 @@ public class ScanNodeLabel : GuiBehaviour
 
 	private void BindPlanetCircleItem(AgeTransform tableItem, Planet planet, int index)
 	{
-		PlanetCircleItem component = tableItem.GetComponent<PlanetCircleItem>();
-		if (component != null)
+		PlanetCircleItem planetCircleItem = tableItem.GetComponent<PlanetCircleItem>();
+		if (planetCircleItem != null)
 		{
-			component.Bind(planet.StarSystemNode, index);
-			this.planetCircleItems.Add(component);
+			planetCircleItem.Bind(planet.StarSystemNode, index);
+			this.planetCircleItems.Add(planetCircleItem);
 		}
 	}
 
