@@ -99,12 +99,12 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         if(!refreshingHappinessStatus && (System.Math.Abs(hpv - previousHappinessValue) > float.Epsilon || System.Math.Abs(prev - hpv) > float.Epsilon))
         {
             RefreshHappinessStatus();
-            DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
+            DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
             // Star system statuses depend on the empire value, so they are refreshed after the
             // empire's own status. Destroyed systems are skipped.
-            for(int i = 0; i < agency.ColonizedStarSystems.Count; i++)
-                if(!agency.ColonizedStarSystems[i].Destroyed)
-                    agency.ColonizedStarSystems[i].RefreshHappinessStatus(false);
+            for(int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
+                if(!departmentOfTheInterior.ColonizedStarSystems[i].Destroyed)
+                    departmentOfTheInterior.ColonizedStarSystems[i].RefreshHappinessStatus(false);
         }
         // Any property value above zero turns the flag on.
         SeesAllFleets = GetPropertyValue(SimulationProperties.Empire.SeesAllFleets) > float.Epsilon;
@@ -253,11 +253,11 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         }
         else
         {
-            var agency = GetAgency<DepartmentOfTheInterior>();
-            if(agency != null)
+            var departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+            if(departmentOfTheInterior != null)
             {
-                agency.DefaultColonizedStarSystemHappinessStatusSet = happinessStatusSetDefinition;
-                foreach(ColonizedStarSystem colonizedStarSystem in agency.AllColonizedStarSystems)
+                departmentOfTheInterior.DefaultColonizedStarSystemHappinessStatusSet = happinessStatusSetDefinition;
+                foreach(ColonizedStarSystem colonizedStarSystem in departmentOfTheInterior.AllColonizedStarSystems)
                 {
                     if(overrideCurrentStatus)
                     {
@@ -522,9 +522,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-            Game.AssertNotNull(agency);
-            return agency.AllColonizedStarSystemsCount;
+            DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+            Game.AssertNotNull(departmentOfTheInterior);
+            return departmentOfTheInterior.AllColonizedStarSystemsCount;
         }
     }
 
@@ -532,9 +532,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-            Game.AssertNotNull(agency);
-            return agency.ColonizedStarSystems.Count;
+            DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+            Game.AssertNotNull(departmentOfTheInterior);
+            return departmentOfTheInterior.ColonizedStarSystems.Count;
         }
     }
 
@@ -542,14 +542,14 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-            Game.AssertNotNull(agency);
+            DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+            Game.AssertNotNull(departmentOfTheInterior);
             int levelSum = 0;
-            for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+            for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
             {
                 // Levels are counted from zero, so each system adds its level plus one. Two
                 // systems at levels 0 and 2 give 1 + 3 = 4.
-                levelSum += agency.ColonizedStarSystems[i].Level + 1;
+                levelSum += departmentOfTheInterior.ColonizedStarSystems[i].Level + 1;
             }
             return levelSum;
         }
@@ -745,14 +745,14 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            IMinigamesManagementService service = Services.GetService<IMinigamesManagementService>();
+            IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
             // Only the first active minigame is consulted. An empty string means there is no
             // minigame or no team.
-            if (service.ActiveMinigames.Count == 0)
+            if (minigamesManagementService.ActiveMinigames.Count == 0)
             {
                 return string.Empty;
             }
-            Minigame minigame = service.ActiveMinigames[0];
+            Minigame minigame = minigamesManagementService.ActiveMinigames[0];
             MinigameTeam team = minigame.GetTeam(this);
             if (team == null)
             {
@@ -863,8 +863,8 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             throw new NullReferenceException("player");
         }
         Game.Assert(this.Player == player);
-        IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-        service.Unregister(player);
+        IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+        playerRepositoryService.Unregister(player);
         this.Player = null;
     }
 
