@@ -375,10 +375,10 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 			if (this.ColonizedStarSystem != null && this.ColonizedStarSystem.Target != null && this.focusedColony != null)
 			{
 				int traitorsCount = this.focusedColony.GetTraitorsCount(Gui.PlayerEmpire);
-				IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-				Gui.AssertNotNull(service);
+				IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+				Gui.AssertNotNull(colonizedStarSystemRepositoryService);
 				ColonizedStarSystem playerStarSystem;
-				service.TryGetValue(Gui.PlayerEmpire, this.StarSystemNode.Target.NodePosition, out playerStarSystem);
+				colonizedStarSystemRepositoryService.TryGetValue(Gui.PlayerEmpire, this.StarSystemNode.Target.NodePosition, out playerStarSystem);
 				// The group shows when traitors exist or when the player holds a ghost here, since
 				// the ghost is what allows new traitors.
 				if (traitorsCount > 0 || (playerStarSystem != null && playerStarSystem.State == StarSystemState.Ghost))
@@ -524,10 +524,10 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 
 	private void RefreshGhostColorItem(AgeTransform item, Color color, int index)
 	{
-		AgePrimitiveImage component = item.GetComponent<AgePrimitiveImage>();
-		if (component != null)
+		AgePrimitiveImage ownerColorImage = item.GetComponent<AgePrimitiveImage>();
+		if (ownerColorImage != null)
 		{
-			component.TintColor = color;
+			ownerColorImage.TintColor = color;
 		}
 	}
 
@@ -622,11 +622,11 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 
 	private void OnClickGhostTraitorButtonCb(GameObject obj = null)
 	{
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Gui.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Gui.AssertNotNull(colonizedStarSystemRepositoryService);
 		ColonizedStarSystem colonizedStarSystem;
 		// The order targets the player's ghost at the node of the bound colony.
-		if (!service.TryGetValue(Gui.PlayerEmpire, this.ColonizedStarSystem.Target.NodePosition, out colonizedStarSystem))
+		if (!colonizedStarSystemRepositoryService.TryGetValue(Gui.PlayerEmpire, this.ColonizedStarSystem.Target.NodePosition, out colonizedStarSystem))
 		{
 			Gui.LogError("Failed to retrieve a Ghost system.");
 		}
