@@ -244,15 +244,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Fleet fleet = this.Fleets[i];
 			this.TransferExcessManpowerToEmpire(fleet);
 		}
-		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.hangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.hangarsByGameEntityGUID)
 		{
-			Hangar manpowerHolder = keyValuePair.Value;
-			this.TransferExcessManpowerToEmpire(manpowerHolder);
+			Hangar ownedHangar = hangarEntry.Value;
+			this.TransferExcessManpowerToEmpire(ownedHangar);
 		}
 		for (int j = 0; j < this.departmentOfTheInterior.ColonizedStarSystems.Count; j++)
 		{
-			ColonizedStarSystem manpowerHolder2 = this.departmentOfTheInterior.ColonizedStarSystems[j];
-			this.TransferExcessManpowerToEmpire(manpowerHolder2);
+			ColonizedStarSystem ownedSystem = this.departmentOfTheInterior.ColonizedStarSystems[j];
+			this.TransferExcessManpowerToEmpire(ownedSystem);
 		}
 		yield break;
 	}
@@ -343,14 +343,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				hangar.Ships[k].AutoRepair();
 			}
 		}
-		DepartmentOfEducation agency = this.empire.GetAgency<DepartmentOfEducation>();
-		if (agency != null)
+		DepartmentOfEducation departmentOfEducation = this.empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation != null)
 		{
-			for (int l = 0; l < agency.ActiveHeroes.Count; l++)
+			for (int l = 0; l < departmentOfEducation.ActiveHeroes.Count; l++)
 			{
 				// Every active hero's ship is repaired, whether or not it sits in one of the
 				// fleets above.
-				agency.ActiveHeroes[l].Ship.AutoRepair();
+				departmentOfEducation.ActiveHeroes[l].Ship.AutoRepair();
 			}
 		}
 		yield break;
@@ -457,8 +457,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (notify)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
+			IEventService eventNotifier = Services.GetService<IEventService>();
+			eventNotifier.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
 		}
 		// Ownership is cleared before disposal, so any later call with this fleet fails the owner
 		// check above and returns early.
@@ -473,8 +473,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		int firstNonMothershipIndex = -1;
 		for (int i = 0; i < fleet.Ships.Count; i++)
 		{
-			Ship ship = fleet.Ships[i];
-			if (!(ship is Mothership))
+			Ship scannedShip = fleet.Ships[i];
+			if (!(scannedShip is Mothership))
 			{
 				firstNonMothershipIndex = i;
 				break;
@@ -482,18 +482,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		for (int j = fleet.Ships.Count - 1; j >= 0; j--)
 		{
-			Ship ship2 = fleet.Ships[j];
-			if (!(ship2 is Mothership))
+			Ship candidateShip = fleet.Ships[j];
+			if (!(candidateShip is Mothership))
 			{
 				// The reverse loop reaches the lowest non-mothership index last, so exactly one
 				// destroyed ship recovers population and writes standard logs.
 				bool recoverPopulation = j == firstNonMothershipIndex;
-				Ship ship3 = ship2;
+				Ship shipToDestroy = candidateShip;
 				bool deduceCommandPointUpkeep = true;
 				bool partialLossDueToInvasion = false;
 				bool keepPopulation = false;
 				bool suppressStandardLogs = !recoverPopulation;
-				this.DestroyShip(ship3, deduceCommandPointUpkeep, partialLossDueToInvasion, keepPopulation, -1, suppressStandardLogs);
+				this.DestroyShip(shipToDestroy, deduceCommandPointUpkeep, partialLossDueToInvasion, keepPopulation, -1, suppressStandardLogs);
 			}
 		}
 	}
@@ -560,8 +560,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 							Fleet fleet = this.Fleets[k];
 							for (int l = 0; l < fleet.Ships.Count; l++)
 							{
-								Ship ship = fleet.Ships[l];
-								if (ship.ShipDesign == shipDesign)
+								Ship fleetShip = fleet.Ships[l];
+								if (fleetShip.ShipDesign == shipDesign)
 								{
 									designInUse = true;
 									break;
@@ -583,8 +583,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 								Hangar hangar = keyValuePair.Value;
 								for (int m = 0; m < hangar.Ships.Count; m++)
 								{
-									Ship ship2 = hangar.Ships[m];
-									if (ship2.ShipDesign == shipDesign)
+									Ship hangarShip = hangar.Ships[m];
+									if (hangarShip.ShipDesign == shipDesign)
 									{
 										designInUse = true;
 										break;
@@ -653,9 +653,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			return;
 		}
-		DepartmentOfTheTreasury agency = this.empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
-		agency.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
+		DepartmentOfTheTreasury empireTreasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(empireTreasury);
+		empireTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
 		manpowerHolder.SetLocalManpowerStock(maximumLocalManpower);
 	}
 
@@ -685,9 +685,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void NotifyGameplayUnlocked()
 	{
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		service.Notify(new EventGameplayUnlockedMilitary(this.empire));
+		IEventService eventNotifier = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventNotifier);
+		eventNotifier.Notify(new EventGameplayUnlockedMilitary(this.empire));
 	}
 
 	private void DepartmentOfDefense_ShipDesignConstructionchange(object sender, ConstructionChangeEventArgs e)
@@ -755,8 +755,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		ship.SetPropertyBaseValue(SimulationProperties.Ship.IndustryCost, propertyBaseValue);
 		ship.Refresh(false);
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventShipConstructed(base.Empire as Empire, ship));
+		IEventService eventNotifier = Services.GetService<IEventService>();
+		eventNotifier.Notify(new EventShipConstructed(base.Empire as Empire, ship));
 		StaticString staticString = new StaticString(string.Format("{0}Built", shipDesign.Role.Name));
 		// The per-role "{Role}Built" counter is incremented only when the empire defines that
 		// property.
@@ -781,9 +781,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (this.empire.PlayerControllers.Server != null)
 		{
-			IEndTurnService service = Services.GetService<IEndTurnService>();
-			Game.AssertNotNull(service);
-			IEndTurnControl endTurnControl = service as IEndTurnControl;
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			Game.AssertNotNull(endTurnService);
+			IEndTurnControl endTurnControl = endTurnService as IEndTurnControl;
 			Game.AssertNotNull(endTurnControl);
 			// Auto-upgrades are skipped during turn end, since the turn-begin step performs them.
 			if (!(endTurnControl.LastGameClientState is GameClientState_Turn_End))
@@ -821,8 +821,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// silent.
 		if (e.NewCount - e.OldCount == 1)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
+			IEventService eventNotifier = Services.GetService<IEventService>();
+			eventNotifier.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
 		}
 	}
 }
