@@ -933,13 +933,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             return;
         }
-        ColonizedStarSystem colonizedStarSystem = null;
-        ColonizedStarSystem colonizedStarSystem2 = null;
-        ColonizedStarSystem colonizedStarSystem3 = null;
-        ColonizedStarSystem colonizedStarSystem4 = null;
-        Color32 color = Color.white;
-        Color32 color2 = Color.white;
-        Color32 color3 = Color.white;
+        ColonizedStarSystem siegedSystem = null;
+        ColonizedStarSystem guardedOrBlockadedSystem = null;
+        ColonizedStarSystem lowManPowerSystem = null;
+        ColonizedStarSystem partiallyOwnedSystem = null;
+        Color32 manPowerFeedbackColor = Color.white;
+        Color32 siegeFeedbackColor = Color.white;
+        Color32 ownershipFeedbackColor = Color.white;
         bool slotRegistered = false;
         Empire playerEmpire = Gui.PlayerEmpire;
         bool isExposedToPlayer = base.Node.Visibility[playerEmpire] >= EntityVisibility.Layer.Exposed;
@@ -947,43 +947,43 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             for (int i = 0; i < this.colonizedStarSystems.Length; i++)
             {
-                ColonizedStarSystem colonizedStarSystem5 = this.colonizedStarSystems[i];
-                if (colonizedStarSystem5.Visibility[playerEmpire] >= EntityVisibility.Layer.Visible)
+                ColonizedStarSystem candidateSystem = this.colonizedStarSystems[i];
+                if (candidateSystem.Visibility[playerEmpire] >= EntityVisibility.Layer.Visible)
                 {
-                    if (colonizedStarSystem5.IsUnderSiege)
+                    if (candidateSystem.IsUnderSiege)
                     {
-                        colonizedStarSystem = colonizedStarSystem5;
+                        siegedSystem = candidateSystem;
                     }
-                    if (colonizedStarSystem5.IsBeingGuarded || colonizedStarSystem5.IsBeingBlockaded)
+                    if (candidateSystem.IsBeingGuarded || candidateSystem.IsBeingBlockaded)
                     {
-                        colonizedStarSystem2 = colonizedStarSystem5;
+                        guardedOrBlockadedSystem = candidateSystem;
                     }
                     Game.AssertNotNull(this.playerControllerRepository);
-                    bool isActivePlayerSystem = this.playerControllerRepository.ActivePlayerController.Empire.Index == colonizedStarSystem5.Empire.Index;
-                    if (isActivePlayerSystem && colonizedStarSystem5.HasPartialOwnership())
+                    bool isActivePlayerSystem = this.playerControllerRepository.ActivePlayerController.Empire.Index == candidateSystem.Empire.Index;
+                    if (isActivePlayerSystem && candidateSystem.HasPartialOwnership())
                     {
-                        colonizedStarSystem4 = colonizedStarSystem5;
+                        partiallyOwnedSystem = candidateSystem;
                         // Partial ownership outranks low manpower: the manpower candidate is
                         // dropped, so only the ownership feedback shows for the player's own
                         // system.
-                        colonizedStarSystem3 = null;
+                        lowManPowerSystem = null;
                     }
                     // Once a partially owned system of the active player is found, manpower checks
                     // stop for every later entry. Earlier manpower matches were already discarded
-                    // when colonizedStarSystem4 was set.
-                    if (colonizedStarSystem4 == null)
+                    // when partiallyOwnedSystem was set.
+                    if (partiallyOwnedSystem == null)
                     {
                         float manPowerRatio;
                         float nextTurnManPowerRatio;
-                        this.ExtractManPowerProportion(colonizedStarSystem5, out manPowerRatio, out nextTurnManPowerRatio);
+                        this.ExtractManPowerProportion(candidateSystem, out manPowerRatio, out nextTurnManPowerRatio);
                         if (manPowerRatio < 1f || nextTurnManPowerRatio < 1f)
                         {
-                            colonizedStarSystem3 = colonizedStarSystem5;
+                            lowManPowerSystem = candidateSystem;
                         }
                     }
                 }
             }
-            if (colonizedStarSystem != null || colonizedStarSystem2 != null || colonizedStarSystem3 != null || colonizedStarSystem4 != null || base.Node.IsGuarded)
+            if (siegedSystem != null || guardedOrBlockadedSystem != null || lowManPowerSystem != null || partiallyOwnedSystem != null || base.Node.IsGuarded)
             {
                 if (this.manPowerAndGuardFeedbackFirstSlotIndex == -1)
                 {
@@ -1006,22 +1006,22 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 // high byte of the feedback's color slot, and b/a hold the low and high byte of
                 // StatusColorIndex. Example: slot 300 becomes r=44 and g=1. Indices above 65535
                 // would lose their upper bits.
-                color = new Color32((byte)(this.manPowerAndGuardFeedbackFirstSlotIndex & lowByteMask), (byte)((this.manPowerAndGuardFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
-                color2 = new Color32((byte)(this.siegeFeedbackFirstSlotIndex & lowByteMask), (byte)((this.siegeFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
-                color3 = new Color32((byte)(this.ownershipFeedbackFirstSlotIndex & lowByteMask), (byte)((this.ownershipFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
+                manPowerFeedbackColor = new Color32((byte)(this.manPowerAndGuardFeedbackFirstSlotIndex & lowByteMask), (byte)((this.manPowerAndGuardFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
+                siegeFeedbackColor = new Color32((byte)(this.siegeFeedbackFirstSlotIndex & lowByteMask), (byte)((this.siegeFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
+                ownershipFeedbackColor = new Color32((byte)(this.ownershipFeedbackFirstSlotIndex & lowByteMask), (byte)((this.ownershipFeedbackFirstSlotIndex & highByteMask) >> 8), (byte)(this.StatusColorIndex & lowByteMask), (byte)((this.StatusColorIndex & highByteMask) >> 8));
             }
         }
         // When a slot was registered in this same pass, its default color is left in place this
         // frame. The per-system colors are pushed on a later update, once the slots already exist.
         if (!slotRegistered)
         {
-            this.UpdateSlotColor(colonizedStarSystem, colonizedStarSystem2, colonizedStarSystem3, colonizedStarSystem4);
+            this.UpdateSlotColor(siegedSystem, guardedOrBlockadedSystem, lowManPowerSystem, partiallyOwnedSystem);
         }
-        if (colonizedStarSystem != null)
+        if (siegedSystem != null)
         {
             if (this.siegeFeedback == null)
             {
-                this.CreateFeedbackObjectIFN(this.SiegeFeedbackPrefab, color2, ref this.siegeFeedback);
+                this.CreateFeedbackObjectIFN(this.SiegeFeedbackPrefab, siegeFeedbackColor, ref this.siegeFeedback);
             }
         }
         else if (this.siegeFeedback != null)
@@ -1029,11 +1029,11 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             UnityEngine.Object.Destroy(this.siegeFeedback, GalaxyNode.DefaultWaitingTimeForFadeOffAnimation);
             this.siegeFeedback = null;
         }
-        if (isExposedToPlayer && (colonizedStarSystem3 != null || colonizedStarSystem != null))
+        if (isExposedToPlayer && (lowManPowerSystem != null || siegedSystem != null))
         {
             if (this.ManPowerFeedbackPrefab != null)
             {
-                this.CreateFeedbackObjectIFN(this.ManPowerFeedbackPrefab, color, ref this.manPowerFeedback);
+                this.CreateFeedbackObjectIFN(this.ManPowerFeedbackPrefab, manPowerFeedbackColor, ref this.manPowerFeedback);
                 this.UpdateStatusColor();
             }
         }
@@ -1042,11 +1042,11 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             UnityEngine.Object.DestroyImmediate(this.manPowerFeedback);
             this.manPowerFeedback = null;
         }
-        if (isExposedToPlayer && colonizedStarSystem4 != null)
+        if (isExposedToPlayer && partiallyOwnedSystem != null)
         {
             if (this.ColonizationFeedbackPrefab != null)
             {
-                this.CreateFeedbackObjectIFN(this.ColonizationFeedbackPrefab, color3, ref this.ownershipFeedback);
+                this.CreateFeedbackObjectIFN(this.ColonizationFeedbackPrefab, ownershipFeedbackColor, ref this.ownershipFeedback);
             }
         }
         else if (this.ownershipFeedback != null)
@@ -1101,32 +1101,32 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         {
             // Priority for the source system: siege first, then guard or blockade, then low
             // manpower, then partial ownership.
-            ColonizedStarSystem colonizedStarSystem = colonizedStarSystemUnderSiege;
-            if (colonizedStarSystem == null)
+            ColonizedStarSystem feedbackSourceSystem = colonizedStarSystemUnderSiege;
+            if (feedbackSourceSystem == null)
             {
-                colonizedStarSystem = colonizedStarSystemUnderGuardOrBlockade;
+                feedbackSourceSystem = colonizedStarSystemUnderGuardOrBlockade;
             }
-            if (colonizedStarSystem == null)
+            if (feedbackSourceSystem == null)
             {
-                colonizedStarSystem = colonizedStarSystemWithNotFullManPower;
+                feedbackSourceSystem = colonizedStarSystemWithNotFullManPower;
             }
-            if (colonizedStarSystem == null)
+            if (feedbackSourceSystem == null)
             {
-                colonizedStarSystem = colonizedStarSystemPartialOwnership;
+                feedbackSourceSystem = colonizedStarSystemPartialOwnership;
             }
             float manPowerRatio = 1f;
             float nextTurnManPowerRatio = 1f;
             float ownershipRatio = 1f;
             Vector3 vector = new Vector3(1f, 1f, 1f);
-            if (colonizedStarSystem != null)
+            if (feedbackSourceSystem != null)
             {
                 // Manpower values come from the system that is short on manpower when there is
                 // one, even if the siege or guard system picked above is a different one. Hue and
                 // ownership still come from the picked system.
-                ColonizedStarSystem colonizedStarSystem2 = (colonizedStarSystemWithNotFullManPower != null) ? colonizedStarSystemWithNotFullManPower : colonizedStarSystem;
-                this.ExtractManPowerProportion(colonizedStarSystem2, out manPowerRatio, out nextTurnManPowerRatio);
-                ownershipRatio = colonizedStarSystem.GetOwnership();
-                vector = this.Rgb2Hsv(colonizedStarSystem.Empire.Color);
+                ColonizedStarSystem manPowerSourceSystem = (colonizedStarSystemWithNotFullManPower != null) ? colonizedStarSystemWithNotFullManPower : feedbackSourceSystem;
+                this.ExtractManPowerProportion(manPowerSourceSystem, out manPowerRatio, out nextTurnManPowerRatio);
+                ownershipRatio = feedbackSourceSystem.GetOwnership();
+                vector = this.Rgb2Hsv(feedbackSourceSystem.Empire.Color);
             }
             if (this.manPowerAndGuardFeedbackFirstSlotIndex != -1 && this.colorEvolutionService.Loaded)
             {
@@ -1163,19 +1163,19 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     private void ExtractManPowerProportion(ColonizedStarSystem colonizedStarSystem, out float manPowerProportion, out float nextTurnManPowerProportion)
     {
-        float propertyValue = colonizedStarSystem.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
-        float propertyValue2 = colonizedStarSystem.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
+        float manPowerStock = colonizedStarSystem.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+        float maximumManPower = colonizedStarSystem.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
         // A system with a maximum manpower of 0 reports a proportion of 0, not NaN, so it still
         // counts as below full in UpdateFeedbacks.
-        manPowerProportion = ((propertyValue2 > 0f) ? (propertyValue / propertyValue2) : 0f);
-        float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerLoss);
-        float propertyValue4 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower);
-        float netManPowerChange = propertyValue4 - propertyValue3;
-        float nextTurnManPowerStock = Math.Max(0f, Math.Min(propertyValue2, propertyValue + netManPowerChange));
+        manPowerProportion = ((maximumManPower > 0f) ? (manPowerStock / maximumManPower) : 0f);
+        float manPowerLoss = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerLoss);
+        float netManPower = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower);
+        float netManPowerChange = netManPower - manPowerLoss;
+        float nextTurnManPowerStock = Math.Max(0f, Math.Min(maximumManPower, manPowerStock + netManPowerChange));
         // Next-turn proportion: stock plus (net gain minus loss), clamped to [0, max], then
         // divided by max. Example: stock 40, max 100, net 10, loss 30 gives 40 - 20 = 20, so 0.2.
         // When max is 0 the clamp yields 0, so the division is skipped.
-        nextTurnManPowerProportion = ((nextTurnManPowerStock > 0f) ? (nextTurnManPowerStock / propertyValue2) : 0f);
+        nextTurnManPowerProportion = ((nextTurnManPowerStock > 0f) ? (nextTurnManPowerStock / maximumManPower) : 0f);
     }
 
     public override IEnumerator Ignite(IGameEntity gameEntity)
@@ -1533,51 +1533,51 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         View.AssertNotNull(this.playerControllerRepository);
         View.AssertNotNull(this.playerControllerRepository.ActivePlayerController);
         Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
-        ColonizedStarSystem colonizedStarSystem = null;
+        ColonizedStarSystem fallbackSystem = null;
         for (int i = 0; i < this.colonizedStarSystems.Length; i++)
         {
-            ColonizedStarSystem colonizedStarSystem2 = this.colonizedStarSystems[i];
+            ColonizedStarSystem inspectCandidate = this.colonizedStarSystems[i];
             // Lost systems and systems the player has not revealed are never candidates.
-            if (colonizedStarSystem2.State != StarSystemState.Lost && colonizedStarSystem2.Visibility[empire] >= EntityVisibility.Layer.Visible)
+            if (inspectCandidate.State != StarSystemState.Lost && inspectCandidate.Visibility[empire] >= EntityVisibility.Layer.Visible)
             {
-                if (colonizedStarSystem2.Empire == empire)
+                if (inspectCandidate.Empire == empire)
                 {
                     // With showOtherPlayerColoniesFirst set, the player's own system is kept only
                     // as a fallback. A rival system in the Colony state wins, and the last one
                     // found is used.
                     if (this.showOtherPlayerColoniesFirst)
                     {
-                        colonizedStarSystem = colonizedStarSystem2;
+                        fallbackSystem = inspectCandidate;
                     }
                     else
                     {
-                        this.inspectedColonizedStarSystem = colonizedStarSystem2;
+                        this.inspectedColonizedStarSystem = inspectCandidate;
                     }
                 }
-                else if (this.showOtherPlayerColoniesFirst && colonizedStarSystem2.State == StarSystemState.Colony)
+                else if (this.showOtherPlayerColoniesFirst && inspectCandidate.State == StarSystemState.Colony)
                 {
-                    this.inspectedColonizedStarSystem = colonizedStarSystem2;
+                    this.inspectedColonizedStarSystem = inspectCandidate;
                 }
-                else if (colonizedStarSystem == null)
+                else if (fallbackSystem == null)
                 {
-                    colonizedStarSystem = colonizedStarSystem2;
+                    fallbackSystem = inspectCandidate;
                 }
             }
         }
-        if (this.inspectedColonizedStarSystem == null && colonizedStarSystem != null)
+        if (this.inspectedColonizedStarSystem == null && fallbackSystem != null)
         {
-            this.inspectedColonizedStarSystem = colonizedStarSystem;
+            this.inspectedColonizedStarSystem = fallbackSystem;
         }
         for (int j = 0; j < this.colonizedStarSystems.Length; j++)
         {
-            ColonizedStarSystem colonizedStarSystem3 = this.colonizedStarSystems[j];
+            ColonizedStarSystem activeCandidate = this.colonizedStarSystems[j];
             // The active system is the first non-lost one, except that the inspected system is
             // chosen when it comes later. When nothing is inspected, the last non-lost system ends
             // up active.
-            if (colonizedStarSystem3.State != StarSystemState.Lost)
+            if (activeCandidate.State != StarSystemState.Lost)
             {
-                this.activeColonizedStarSystem = colonizedStarSystem3;
-                if (this.inspectedColonizedStarSystem == colonizedStarSystem3)
+                this.activeColonizedStarSystem = activeCandidate;
+                if (this.inspectedColonizedStarSystem == activeCandidate)
                 {
                     break;
                 }
