@@ -163,9 +163,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public IEnumerable<HackingOperationBackdoor> GetBackdoors(NodePosition position)
 	{
-		foreach (KeyValuePair<int, List<HackingOperationBackdoor>> current in this.hackingBackdoorsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperationBackdoor>> empireBackdoors in this.hackingBackdoorsByEmpireIndex)
 		{
-			List<HackingOperationBackdoor> backdoors = current.Value;
+			List<HackingOperationBackdoor> backdoors = empireBackdoors.Value;
 			for (int i = 0; i < backdoors.Count; i++)
 			{
 				HackingOperationBackdoor backdoor = backdoors[i];
@@ -405,9 +405,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			// position cast to int.
 			if (serializer.Mode == Serializer.SerializationMode.Load)
 			{
-				foreach (KeyValuePair<NodePosition, List<DefenseHackingProgramEncounter>> current in this.defenseHackingProgramEncounters)
+				foreach (KeyValuePair<NodePosition, List<DefenseHackingProgramEncounter>> nodeEncounters in this.defenseHackingProgramEncounters)
 				{
-					this.readOnlyDefenseHackingProgramEncounters[(int)current.Key] = current.Value.AsReadOnly();
+					this.readOnlyDefenseHackingProgramEncounters[(int)nodeEncounters.Key] = nodeEncounters.Value.AsReadOnly();
 				}
 			}
 		}
@@ -445,11 +445,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public IEnumerable<HackingOperation> GetHackingOperationsThroughNode(NodePosition nodePosition)
 	{
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			for (int i = 0; i < current.Value.Count; i++)
+			for (int i = 0; i < empireOperations.Value.Count; i++)
 			{
-				HackingOperation operation = current.Value[i];
+				HackingOperation operation = empireOperations.Value[i];
 				if (operation.PassesThrough(nodePosition))
 				{
 					yield return operation;
@@ -522,11 +522,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public HackingOperation GetHackingOperationByGUID(GameEntityGUID guid)
 	{
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			for (int i = current.Value.Count - 1; i >= 0; i--)
+			for (int i = empireOperations.Value.Count - 1; i >= 0; i--)
 			{
-				HackingOperation hackingOperation = current.Value[i];
+				HackingOperation hackingOperation = empireOperations.Value[i];
 				if (hackingOperation.GUID == guid)
 				{
 					return hackingOperation;
@@ -587,9 +587,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		service.Notify(new EventHackingOperationStarted(hackingOperation.Start.Empire, hackingOperation.StartNode, hackingOperation));
 		if (hackingOperation.IsTraceOperation)
 		{
-			HackingOperation hackingOperationByGUID = this.GetHackingOperationByGUID(hackingOperation.TracedOperationGUID);
-			Game.AssertNotNull(hackingOperationByGUID);
-			service.Notify(new EventHackingOperationTraceStarted(hackingOperationByGUID.Start.Empire, hackingOperation.StartNode, hackingOperation));
+			HackingOperation tracedOperation = this.GetHackingOperationByGUID(hackingOperation.TracedOperationGUID);
+			Game.AssertNotNull(tracedOperation);
+			service.Notify(new EventHackingOperationTraceStarted(tracedOperation.Start.Empire, hackingOperation.StartNode, hackingOperation));
 			// A trace starts at a node that already has an encounter list.
 			// AddDefenseHackingProgramEncounter is what creates one.
 			Game.Assert(this.defenseHackingProgramEncounters.ContainsKey(hackingOperation.Start.NodePosition), "A DefenseHackingProgramEncounter should have been created for NodePosition#{0}", new object[]
@@ -635,26 +635,26 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	public void SwapOperationsTarget(IHackingOperationTarget previousTarget, IHackingOperationTarget newTarget)
 	{
 		Game.Assert(previousTarget.NodePosition == newTarget.NodePosition);
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		IPositioningService service2 = Services.GetService<IPositioningService>();
-		Game.AssertNotNull(service2);
-		GameNode gameNode = service2.GetGameNode(newTarget.NodePosition);
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventService);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		Game.AssertNotNull(positioningService);
+		GameNode gameNode = positioningService.GetGameNode(newTarget.NodePosition);
 		Game.AssertNotNull(gameNode);
 		int targetEmpireIndex = (newTarget as IEmpireProvider != null) ? ((IEmpireProvider)newTarget).Empire.Index : -1;
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			if (current.Key != targetEmpireIndex)
+			if (empireOperations.Key != targetEmpireIndex)
 			{
-				for (int i = 0; i < current.Value.Count; i++)
+				for (int i = 0; i < empireOperations.Value.Count; i++)
 				{
-					HackingOperation hackingOperation = current.Value[i];
+					HackingOperation hackingOperation = empireOperations.Value[i];
 					if (!hackingOperation.IsTraceOperation)
 					{
 						if (hackingOperation.Target == previousTarget)
 						{
 							hackingOperation.SwapTarget(newTarget);
-							service.Notify(new EventHackingOperationTargetReplaced(hackingOperation.Start.Empire, gameNode, hackingOperation));
+							eventService.Notify(new EventHackingOperationTargetReplaced(hackingOperation.Start.Empire, gameNode, hackingOperation));
 						}
 					}
 				}
@@ -670,15 +670,15 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	public void NotifyHackingOperationReachedNode(HackingOperation operation, GameNode gameNode)
 	{
 		NodePosition nodePosition = gameNode.NodePosition;
-		foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 		{
-			for (int i = 0; i < current.Value.Count; i++)
+			for (int i = 0; i < empirePrograms.Value.Count; i++)
 			{
-				HackingProgram hackingProgram = current.Value[i];
-				ColonizedStarSystem colonizedStarSystem = hackingProgram.Target as ColonizedStarSystem;
-				if (colonizedStarSystem != null)
+				HackingProgram hackingProgram = empirePrograms.Value[i];
+				ColonizedStarSystem programTarget = hackingProgram.Target as ColonizedStarSystem;
+				if (programTarget != null)
 				{
-					if (colonizedStarSystem.NodePosition == nodePosition)
+					if (programTarget.NodePosition == nodePosition)
 					{
 						hackingProgram.OnHackingOperationReachedTarget(operation);
 					}
@@ -687,31 +687,31 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		}
 		if (operation.IsTraceOperation)
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service);
-			ColonizedStarSystem colonizedStarSystem2;
-			if (service.TryGetColony(nodePosition, out colonizedStarSystem2) && colonizedStarSystem2.EmpireIndex == operation.EmpireIndex)
+			IColonizedStarSystemRepositoryService colonyRepository = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(colonyRepository);
+			ColonizedStarSystem reachedColony;
+			if (colonyRepository.TryGetColony(nodePosition, out reachedColony) && reachedColony.EmpireIndex == operation.EmpireIndex)
 			{
-				colonizedStarSystem2.RevealAllTraitors(true);
+				reachedColony.RevealAllTraitors(true);
 			}
 		}
 		else
 		{
-			IEventService service2 = Services.GetService<IEventService>();
-			Game.AssertNotNull(service2);
-			foreach (KeyValuePair<int, List<HackingProgram>> current2 in this.hackingProgramsByEmpireIndex)
+			IEventService eventService = Services.GetService<IEventService>();
+			Game.AssertNotNull(eventService);
+			foreach (KeyValuePair<int, List<HackingProgram>> otherEmpirePrograms in this.hackingProgramsByEmpireIndex)
 			{
-				if (current2.Key != operation.EmpireIndex)
+				if (otherEmpirePrograms.Key != operation.EmpireIndex)
 				{
-					for (int j = 0; j < current2.Value.Count; j++)
+					for (int j = 0; j < otherEmpirePrograms.Value.Count; j++)
 					{
-						DefenseHackingProgram defenseHackingProgram = current2.Value[j] as DefenseHackingProgram;
+						DefenseHackingProgram defenseHackingProgram = otherEmpirePrograms.Value[j] as DefenseHackingProgram;
 						if (defenseHackingProgram != null)
 						{
-							ColonizedStarSystem colonizedStarSystem3 = defenseHackingProgram.Target as ColonizedStarSystem;
-							if (colonizedStarSystem3 != null)
+							ColonizedStarSystem defendedSystem = defenseHackingProgram.Target as ColonizedStarSystem;
+							if (defendedSystem != null)
 							{
-								if (colonizedStarSystem3.NodePosition == nodePosition)
+								if (defendedSystem.NodePosition == nodePosition)
 								{
 									if (defenseHackingProgram.CanDetectOperation(operation))
 									{
@@ -725,10 +725,10 @@ public class HackingManager : GameAncillary, IHackingService, IService
 										// empireIndexCache stops duplicate detection events for
 										// one empire with several defense programs on the node. It
 										// must be empty on entry and is cleared right after.
-										if (!this.empireIndexCache.Contains(current2.Key))
+										if (!this.empireIndexCache.Contains(otherEmpirePrograms.Key))
 										{
-											service2.Notify(new EventHackingOperationDetected(colonizedStarSystem3.Empire, gameNode));
-											this.empireIndexCache.Add(current2.Key);
+											eventService.Notify(new EventHackingOperationDetected(defendedSystem.Empire, gameNode));
+											this.empireIndexCache.Add(otherEmpirePrograms.Key);
 										}
 									}
 								}
@@ -740,7 +740,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			// The attacker gets one encounter event if at least one empire detected it.
 			if (this.empireIndexCache.Count > 0)
 			{
-				service2.Notify(new EventDefenseHackingProgramEncountered(operation.Start.Empire, gameNode, operation));
+				eventService.Notify(new EventDefenseHackingProgramEncountered(operation.Start.Empire, gameNode, operation));
 			}
 			this.empireIndexCache.Clear();
 		}
@@ -803,11 +803,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public void FillHackingOperationsPassingThroughLane(NodePosition firstNode, NodePosition secondNode, List<GameEntityGUID> hackingOperations, bool onlyMine)
 	{
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			for (int i = 0; i < current.Value.Count; i++)
+			for (int i = 0; i < empireOperations.Value.Count; i++)
 			{
-				HackingOperation hackingOperation = current.Value[i];
+				HackingOperation hackingOperation = empireOperations.Value[i];
 				if (!onlyMine || hackingOperation.EmpireIndex == Gui.PlayerEmpire.Index)
 				{
 					for (int j = 0; j < hackingOperation.NodePositions.Length - 1; j++)
@@ -840,17 +840,17 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			}
 		}
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		foreach (ColonizedStarSystem current in service.GetValues(starSystemNode.NodePosition))
+		foreach (ColonizedStarSystem colonizedSystem in service.GetValues(starSystemNode.NodePosition))
 		{
-			if (!current.Destroyed)
+			if (!colonizedSystem.Destroyed)
 			{
-				if (current.Visibility[activeEmpire] >= EntityVisibility.Layer.Visible)
+				if (colonizedSystem.Visibility[activeEmpire] >= EntityVisibility.Layer.Visible)
 				{
-					if (current.State == StarSystemState.Colony || current.State == StarSystemState.Ghost)
+					if (colonizedSystem.State == StarSystemState.Colony || colonizedSystem.State == StarSystemState.Ghost)
 					{
-						if (current.Empire == activeEmpire)
+						if (colonizedSystem.Empire == activeEmpire)
 						{
-							return current;
+							return colonizedSystem;
 						}
 					}
 				}
@@ -862,20 +862,20 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	public IHackingOperationTarget GetHackingOperationTarget(Empire activeEmpire, StarSystemNode starSystemNode)
 	{
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		foreach (ColonizedStarSystem current in service.GetValues(starSystemNode.NodePosition))
+		foreach (ColonizedStarSystem colonizedSystem in service.GetValues(starSystemNode.NodePosition))
 		{
-			if (!current.Destroyed)
+			if (!colonizedSystem.Destroyed)
 			{
-				if (current.Visibility[activeEmpire] >= EntityVisibility.Layer.Visible)
+				if (colonizedSystem.Visibility[activeEmpire] >= EntityVisibility.Layer.Visible)
 				{
-					if (current.State == StarSystemState.Colony)
+					if (colonizedSystem.State == StarSystemState.Colony)
 					{
-						ExploitedStarSystem exploitedStarSystem = current as ExploitedStarSystem;
+						ExploitedStarSystem exploitedStarSystem = colonizedSystem as ExploitedStarSystem;
 						if (exploitedStarSystem != null)
 						{
 							return exploitedStarSystem.Mothership;
 						}
-						return current;
+						return colonizedSystem;
 					}
 				}
 			}
@@ -888,9 +888,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		List<StaticString> list = new List<StaticString>();
 		IDatabase<HackingOperationOutcomeDefinition> database = Databases.GetDatabase<HackingOperationOutcomeDefinition>(false);
 		Game.AssertNotNull(database);
-		foreach (HackingOperationOutcomeDefinition current in database)
+		foreach (HackingOperationOutcomeDefinition outcomeDefinition in database)
 		{
-			if (current.IsValid(empire, target))
+			if (outcomeDefinition.IsValid(empire, target))
 			{
 				return true;
 			}
@@ -994,10 +994,10 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	private void UnlockProgramsForPirateEmpire()
 	{
-		IDatabase<HackingProgramDefinition> database = Databases.GetDatabase<HackingProgramDefinition>(false);
-		Game.AssertNotNull(database);
-		IDatabase<SimulationDescriptor> database2 = Databases.GetDatabase<SimulationDescriptor>(false);
-		Game.AssertNotNull(database2);
+		IDatabase<HackingProgramDefinition> programDatabase = Databases.GetDatabase<HackingProgramDefinition>(false);
+		Game.AssertNotNull(programDatabase);
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		Game.AssertNotNull(descriptorDatabase);
 		Empire empire = null;
 		for (int i = 0; i < base.Game.Empires.Length; i++)
 		{
@@ -1008,18 +1008,18 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			}
 		}
 		Game.AssertNotNull(empire);
-		foreach (HackingProgramDefinition current in database)
+		foreach (HackingProgramDefinition programDefinition in programDatabase)
 		{
-			if (current.IsValidForPirateLair)
+			if (programDefinition.IsValidForPirateLair)
 			{
 				SimulationDescriptor descriptor;
-				if (!database2.TryGetValue(current.UnlockDescriptorName, out descriptor))
+				if (!descriptorDatabase.TryGetValue(programDefinition.UnlockDescriptorName, out descriptor))
 				{
 					Data.LogError("Could not retrieve {0} (referenced in {1} {2}) in the Descriptors database", new object[]
 					{
-						current.UnlockDescriptorName,
-						current.GetType(),
-						current.Name
+						programDefinition.UnlockDescriptorName,
+						programDefinition.GetType(),
+						programDefinition.Name
 					});
 				}
 				empire.AddDescriptor(descriptor, false);
@@ -1035,22 +1035,22 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	/// </summary>
 	private void UnlockProgramsForMinorEmpires()
 	{
-		IDatabase<HackingProgramDefinition> database = Databases.GetDatabase<HackingProgramDefinition>(false);
-		Game.AssertNotNull(database);
+		IDatabase<HackingProgramDefinition> programDatabase = Databases.GetDatabase<HackingProgramDefinition>(false);
+		Game.AssertNotNull(programDatabase);
 		List<OffenseHackingProgramDefinition> offensePrograms = new List<OffenseHackingProgramDefinition>();
 		List<DefenseHackingProgramDefinition> defensePrograms = new List<DefenseHackingProgramDefinition>();
-		foreach (HackingProgramDefinition current in database)
+		foreach (HackingProgramDefinition programDefinition in programDatabase)
 		{
-			if (current.IsValidForMinorEmpire)
+			if (programDefinition.IsValidForMinorEmpire)
 			{
-				OffenseHackingProgramDefinition offenseProgramDefinition = current as OffenseHackingProgramDefinition;
+				OffenseHackingProgramDefinition offenseProgramDefinition = programDefinition as OffenseHackingProgramDefinition;
 				if (offenseProgramDefinition != null)
 				{
 					offensePrograms.Add(offenseProgramDefinition);
 				}
 				else
 				{
-					DefenseHackingProgramDefinition defenseProgramDefinition = current as DefenseHackingProgramDefinition;
+					DefenseHackingProgramDefinition defenseProgramDefinition = programDefinition as DefenseHackingProgramDefinition;
 					if (defenseProgramDefinition != null)
 					{
 						defensePrograms.Add(defenseProgramDefinition);
@@ -1065,8 +1065,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			Data.LogError("There are not enough hacking programs suitable for minor empires", new object[0]);
 			return;
 		}
-		IDatabase<SimulationDescriptor> database2 = Databases.GetDatabase<SimulationDescriptor>(false);
-		Game.AssertNotNull(database2);
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		Game.AssertNotNull(descriptorDatabase);
 		// The shuffle is seeded only by the galaxy seed, so the deal is the same for a given
 		// galaxy.
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)base.Game.Galaxy.Seed);
@@ -1080,7 +1080,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			if (minorEmpire != null)
 			{
 				SimulationDescriptor descriptor;
-				if (!database2.TryGetValue(offensePrograms[offenseProgramIndex].UnlockDescriptorName, out descriptor))
+				if (!descriptorDatabase.TryGetValue(offensePrograms[offenseProgramIndex].UnlockDescriptorName, out descriptor))
 				{
 					Data.LogError("Could not retrieve {0} (referenced in {1} {2}) in the Descriptors database", new object[]
 					{
@@ -1099,7 +1099,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				{
 					offenseProgramIndex++;
 				}
-				if (!database2.TryGetValue(defensePrograms[defenseProgramIndex].UnlockDescriptorName, out descriptor))
+				if (!descriptorDatabase.TryGetValue(defensePrograms[defenseProgramIndex].UnlockDescriptorName, out descriptor))
 				{
 					Data.LogError("Could not retrieve {0} (referenced in {1} {2}) in the Descriptors database", new object[]
 					{
@@ -1131,10 +1131,10 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	private void RefillPirateProgramsList<T>(List<StaticString> programs) where T : HackingProgramDefinition
 	{
 		programs.Clear();
-		IDatabase<HackingProgramDefinition> database = Databases.GetDatabase<HackingProgramDefinition>(false);
-		Game.AssertNotNull(database);
-		IDatabase<SimulationDescriptor> database2 = Databases.GetDatabase<SimulationDescriptor>(false);
-		Game.AssertNotNull(database2);
+		IDatabase<HackingProgramDefinition> programDatabase = Databases.GetDatabase<HackingProgramDefinition>(false);
+		Game.AssertNotNull(programDatabase);
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		Game.AssertNotNull(descriptorDatabase);
 		Empire empire = null;
 		for (int i = 0; i < base.Game.Empires.Length; i++)
 		{
@@ -1145,23 +1145,23 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			}
 		}
 		Game.AssertNotNull(empire);
-		foreach (HackingProgramDefinition current in database)
+		foreach (HackingProgramDefinition programDefinition in programDatabase)
 		{
-			if (current.IsValidForPirateLair)
+			if (programDefinition.IsValidForPirateLair)
 			{
-				if (current is T)
+				if (programDefinition is T)
 				{
-					programs.Add(current.Name);
-					if (!empire.GetTags().Contains(current.UnlockDescriptorName))
+					programs.Add(programDefinition.Name);
+					if (!empire.GetTags().Contains(programDefinition.UnlockDescriptorName))
 					{
 						SimulationDescriptor descriptor;
-						if (!database2.TryGetValue(current.UnlockDescriptorName, out descriptor))
+						if (!descriptorDatabase.TryGetValue(programDefinition.UnlockDescriptorName, out descriptor))
 						{
 							Data.LogError("Could not retrieve {0} (referenced in {1} {2}) in the Descriptors database", new object[]
 							{
-								current.UnlockDescriptorName,
-								current.GetType(),
-								current.Name
+								programDefinition.UnlockDescriptorName,
+								programDefinition.GetType(),
+								programDefinition.Name
 							});
 						}
 						// When the descriptor lookup fails, an error is logged and AddDescriptor
@@ -1190,11 +1190,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		outcomes.Clear();
 		IDatabase<HackingOperationOutcomeDefinition> database = Databases.GetDatabase<HackingOperationOutcomeDefinition>(false);
 		Game.AssertNotNull(database);
-		foreach (HackingOperationOutcomeDefinition current in database)
+		foreach (HackingOperationOutcomeDefinition outcomeDefinition in database)
 		{
-			if (current.IsValidForPVE)
+			if (outcomeDefinition.IsValidForPVE)
 			{
-				outcomes.Add(current.Name);
+				outcomes.Add(outcomeDefinition.Name);
 			}
 		}
 		Data.Assert(outcomes.Count > 0, "Could not find enough HackingOperationOutcomeDefinition suitable for pirates/minors.", new object[0]);
@@ -1226,14 +1226,14 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			}
 			if (majorEmpire.GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextPVEHack) <= 0f)
 			{
-				DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
-				Game.AssertNotNull(agency);
-				for (int j = 0; j < agency.ColonizedStarSystems.Count; j++)
+				DepartmentOfTheInterior majorInterior = majorEmpire.GetAgency<DepartmentOfTheInterior>();
+				Game.AssertNotNull(majorInterior);
+				for (int j = 0; j < majorInterior.ColonizedStarSystems.Count; j++)
 				{
-					ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[j];
-					if (colonizedStarSystem.State == StarSystemState.Colony)
+					ColonizedStarSystem majorColony = majorInterior.ColonizedStarSystems[j];
+					if (majorColony.State == StarSystemState.Colony)
 					{
-						list.Add(colonizedStarSystem);
+						list.Add(majorColony);
 					}
 				}
 				int count = list.Count;
@@ -1260,14 +1260,14 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			if (minorEmpire != null)
 			{
 				int empireRegularHackingOperationsCount = this.GetEmpireRegularHackingOperationsCount(minorEmpire);
-				int propertyValue = (int)minorEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
-				if (empireRegularHackingOperationsCount < propertyValue)
+				int maximumHackingOperationsCount = (int)minorEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingOperationsCount);
+				if (empireRegularHackingOperationsCount < maximumHackingOperationsCount)
 				{
-					DepartmentOfTheInterior agency2 = minorEmpire.GetAgency<DepartmentOfTheInterior>();
-					Game.AssertNotNull(agency2);
-					if (agency2.HomeSystem != null)
+					DepartmentOfTheInterior minorInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+					Game.AssertNotNull(minorInterior);
+					if (minorInterior.HomeSystem != null)
 					{
-						this.startCache.Add(agency2.HomeSystem);
+						this.startCache.Add(minorInterior.HomeSystem);
 					}
 				}
 			}
@@ -1283,39 +1283,39 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		int targetIndex = 0;
 		while (targetIndex < this.targetCache.Count && this.startCache.Count > 0)
 		{
-			ColonizedStarSystem colonizedStarSystem2 = this.targetCache[targetIndex];
-			Empire empire = colonizedStarSystem2.Empire;
-			ColonizedStarSystem colonizedStarSystem3 = null;
+			ColonizedStarSystem pveTarget = this.targetCache[targetIndex];
+			Empire empire = pveTarget.Empire;
+			ColonizedStarSystem startSystem = null;
 			GalaxyPath galaxyPath = null;
 			for (int m = 0; m < this.startCache.Count; m++)
 			{
-				ColonizedStarSystem colonizedStarSystem4 = this.startCache[m];
+				ColonizedStarSystem candidateStart = this.startCache[m];
 				// The target's owner must see the start node, and a hidden target system must be
 				// visible to the start's owner.
-				if (colonizedStarSystem4.Node.Visibility[empire] >= EntityVisibility.Layer.Visible)
+				if (candidateStart.Node.Visibility[empire] >= EntityVisibility.Layer.Visible)
 				{
-					if (!colonizedStarSystem2.IsHiddenSystem || colonizedStarSystem2.Visibility[colonizedStarSystem4.Empire] >= EntityVisibility.Layer.Visible)
+					if (!pveTarget.IsHiddenSystem || pveTarget.Visibility[candidateStart.Empire] >= EntityVisibility.Layer.Visible)
 					{
-						DepartmentOfForeignAffairs agency3 = colonizedStarSystem4.Empire.GetAgency<DepartmentOfForeignAffairs>();
-						DiplomaticRelation diplomaticRelation = agency3.GetDiplomaticRelation(empire);
+						DepartmentOfForeignAffairs startForeignAffairs = candidateStart.Empire.GetAgency<DepartmentOfForeignAffairs>();
+						DiplomaticRelation diplomaticRelation = startForeignAffairs.GetDiplomaticRelation(empire);
 						// The start's owner needs both the hack initiate ability and the known
 						// ability toward the target owner. A path must also exist under these
 						// settings.
 						bool canHackTarget = diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.MinorToMajorHackInitiate) && diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.IsKnown);
 						if (canHackTarget)
 						{
-							PathfindingData data = new PathfindingData(colonizedStarSystem4.Empire);
-							galaxyPath = service.FindPath(data, colonizedStarSystem4.NodePosition, colonizedStarSystem2.NodePosition, settings);
+							PathfindingData data = new PathfindingData(candidateStart.Empire);
+							galaxyPath = service.FindPath(data, candidateStart.NodePosition, pveTarget.NodePosition, settings);
 							if (galaxyPath != null)
 							{
-								colonizedStarSystem3 = colonizedStarSystem4;
+								startSystem = candidateStart;
 								break;
 							}
 						}
 					}
 				}
 			}
-			if (colonizedStarSystem3 == null)
+			if (startSystem == null)
 			{
 				// Only an unmatched target moves the index forward. A matched target is removed
 				// from the list, so the same index then holds the next one.
@@ -1323,16 +1323,16 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			}
 			else
 			{
-				OrderStartHackingOperation order = new OrderStartHackingOperation(colonizedStarSystem3.GUID, colonizedStarSystem2.GUID, galaxyPath.PathPositions);
+				OrderStartHackingOperation order = new OrderStartHackingOperation(startSystem.GUID, pveTarget.GUID, galaxyPath.PathPositions);
 				serverPlayerController.PostOrder(order);
 				OrderSetSimulationProperty orderSetSimulationProperty = new OrderSetSimulationProperty();
 				// The counter is reset to its maximum through an order, not set directly, so the
 				// change goes through order processing like any other.
-				float propertyValue2 = colonizedStarSystem2.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumTurnsBeforeNextPVEHack);
-				orderSetSimulationProperty.Add(colonizedStarSystem2.Empire.GUID, SimulationProperties.Empire.TurnsBeforeNextPVEHack, propertyValue2);
+				float maximumTurnsBeforeNextPVEHack = pveTarget.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumTurnsBeforeNextPVEHack);
+				orderSetSimulationProperty.Add(pveTarget.Empire.GUID, SimulationProperties.Empire.TurnsBeforeNextPVEHack, maximumTurnsBeforeNextPVEHack);
 				serverPlayerController.PostOrder(orderSetSimulationProperty);
-				this.targetCache.Remove(colonizedStarSystem2);
-				this.startCache.Remove(colonizedStarSystem3);
+				this.targetCache.Remove(pveTarget);
+				this.startCache.Remove(startSystem);
 			}
 		}
 		// Both caches are fields reused on every call, so they must end empty.
@@ -1365,10 +1365,10 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			bool hasPirateProgram = false;
 			for (int j = 0; j < pirateLair.Node.HackingPrograms.Count; j++)
 			{
-				HackingProgram hackingProgram = pirateLair.Node.HackingPrograms[j];
+				HackingProgram lairProgram = pirateLair.Node.HackingPrograms[j];
 				// For lairs, any program started by a pirate empire counts as present. For minors,
 				// the initiator must be that very minor empire.
-				if (hackingProgram.Initiator is PirateEmpire)
+				if (lairProgram.Initiator is PirateEmpire)
 				{
 					hasPirateProgram = true;
 					break;
@@ -1376,8 +1376,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			}
 			if (!hasPirateProgram)
 			{
-				OrderStartHackingProgram order = new OrderStartHackingProgram(pirateLair.Empire.GUID, pirateLair.DefenseProgram, pirateLair.GUID, null);
-				serverPlayerController.PostOrder(order);
+				OrderStartHackingProgram lairDefenseOrder = new OrderStartHackingProgram(pirateLair.Empire.GUID, pirateLair.DefenseProgram, pirateLair.GUID, null);
+				serverPlayerController.PostOrder(lairDefenseOrder);
 			}
 		}
 		Game.AssertNotNull(this.piratesManagementService);
@@ -1386,16 +1386,16 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			MinorEmpire minorEmpire = base.Game.Empires[k] as MinorEmpire;
 			if (minorEmpire != null)
 			{
-				DepartmentOfTheInterior agency = minorEmpire.GetAgency<DepartmentOfTheInterior>();
-				Game.AssertNotNull(agency);
-				ColonizedStarSystem homeSystem = agency.HomeSystem;
+				DepartmentOfTheInterior minorInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+				Game.AssertNotNull(minorInterior);
+				ColonizedStarSystem homeSystem = minorInterior.HomeSystem;
 				if (homeSystem != null)
 				{
 					bool hasMinorEmpireProgram = false;
 					for (int l = 0; l < homeSystem.Node.HackingPrograms.Count; l++)
 					{
-						HackingProgram hackingProgram2 = homeSystem.Node.HackingPrograms[l];
-						if (hackingProgram2.Initiator == minorEmpire)
+						HackingProgram homeSystemProgram = homeSystem.Node.HackingPrograms[l];
+						if (homeSystemProgram.Initiator == minorEmpire)
 						{
 							hasMinorEmpireProgram = true;
 							break;
@@ -1403,8 +1403,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 					}
 					if (!hasMinorEmpireProgram)
 					{
-						OrderStartHackingProgram order2 = new OrderStartHackingProgram(minorEmpire.GUID, minorEmpire.DefenseProgram, homeSystem.GUID, null);
-						serverPlayerController.PostOrder(order2);
+						OrderStartHackingProgram homeSystemDefenseOrder = new OrderStartHackingProgram(minorEmpire.GUID, minorEmpire.DefenseProgram, homeSystem.GUID, null);
+						serverPlayerController.PostOrder(homeSystemDefenseOrder);
 					}
 				}
 			}
@@ -1418,14 +1418,14 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	/// </summary>
 	private void ServerPickPVEOutcomesIFN(PlayerController serverPlayerController)
 	{
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			Empire empire = base.Game.Empires[current.Key];
+			Empire empire = base.Game.Empires[empireOperations.Key];
 			if (!(empire is MajorEmpire))
 			{
-				for (int i = 0; i < current.Value.Count; i++)
+				for (int i = 0; i < empireOperations.Value.Count; i++)
 				{
-					HackingOperation operation = current.Value[i];
+					HackingOperation operation = empireOperations.Value[i];
 					if (operation.CurrentStepIndex >= operation.Steps.Length)
 					{
 						if (operation.IsOtherActionDelayingOutcome || operation.IsTraceDelayingOutcome)
@@ -1490,20 +1490,20 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	{
 		if (operation.IsTraceOperation)
 		{
-			StaticString empty;
-			StaticString empty2;
-			operation.GetSelectedOrBestValidOutcome(out empty, out empty2);
-			Game.Assert(!StaticString.IsNullOrEmpty(empty));
-			OrderSelectHackingOperationOutcome order = new OrderSelectHackingOperationOutcome(operation.GUID, empty, empty2, true);
-			serverPlayerController.PostOrder(order);
+			StaticString traceOutcomeName;
+			StaticString traceOutcomeParameter;
+			operation.GetSelectedOrBestValidOutcome(out traceOutcomeName, out traceOutcomeParameter);
+			Game.Assert(!StaticString.IsNullOrEmpty(traceOutcomeName));
+			OrderSelectHackingOperationOutcome traceOutcomeOrder = new OrderSelectHackingOperationOutcome(operation.GUID, traceOutcomeName, traceOutcomeParameter, true);
+			serverPlayerController.PostOrder(traceOutcomeOrder);
 		}
 		else
 		{
 			Game.AssertNotNull(operation.TargetSystem);
 			List<StaticString> list = this.pveOutcomesByEmpireIndex[operation.TargetSystem.EmpireIndex];
 			Game.AssertNotNull(list);
-			OrderSelectHackingOperationOutcome order2 = new OrderSelectHackingOperationOutcome(operation.GUID, list[0], null, true);
-			serverPlayerController.PostOrder(order2);
+			OrderSelectHackingOperationOutcome pveOutcomeOrder = new OrderSelectHackingOperationOutcome(operation.GUID, list[0], null, true);
+			serverPlayerController.PostOrder(pveOutcomeOrder);
 			// The last entry is not removed. The queue is refilled instead, so it is never empty
 			// for the next pick.
 			if (list.Count > 1)
@@ -1563,11 +1563,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public HackingProgram GetHackingProgramByGUID(GameEntityGUID guid)
 	{
-		foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 		{
-			for (int i = current.Value.Count - 1; i >= 0; i--)
+			for (int i = empirePrograms.Value.Count - 1; i >= 0; i--)
 			{
-				HackingProgram hackingProgram = current.Value[i];
+				HackingProgram hackingProgram = empirePrograms.Value[i];
 				if (hackingProgram.GUID == guid)
 				{
 					return hackingProgram;
@@ -1752,28 +1752,28 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		service.RefreshTraitors(targetSystem.Node);
-		IDatabase<PopulationDefinition> database = Databases.GetDatabase<PopulationDefinition>(false);
-		Game.AssertNotNull(database);
-		StaticString staticString = empire.Faction.MajorPopulationAffinity.Affinity;
-		StaticString staticString2 = "Super" + staticString;
+		IDatabase<PopulationDefinition> populationDatabase = Databases.GetDatabase<PopulationDefinition>(false);
+		Game.AssertNotNull(populationDatabase);
+		StaticString majorAffinity = empire.Faction.MajorPopulationAffinity.Affinity;
+		StaticString superAffinity = "Super" + majorAffinity;
 		PopulationDefinition populationDefinition;
-		if (!database.TryGetValue(staticString2, out populationDefinition))
+		if (!populationDatabase.TryGetValue(superAffinity, out populationDefinition))
 		{
 			// Without a matching Super population, the traitors are still removed but nothing is
 			// converted or paid.
 			return;
 		}
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
-		ColonizedStarSystem bestSystem = agency.BestSystem;
+		DepartmentOfTheInterior interiorDepartment = empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(interiorDepartment);
+		ColonizedStarSystem bestSystem = interiorDepartment.BestSystem;
 		int convertedCount;
 		if (bestSystem != null)
 		{
-			convertedCount = Math.Min(bestSystem.GetPopulationCountByAffinity(staticString), count);
+			convertedCount = Math.Min(bestSystem.GetPopulationCountByAffinity(majorAffinity), count);
 			if (convertedCount > 0)
 			{
-				agency.TransferPopulationOnStarSystem(bestSystem, staticString, -convertedCount, null, false, null);
-				agency.TransferPopulationOnStarSystem(bestSystem, staticString2, convertedCount, null, false, null);
+				interiorDepartment.TransferPopulationOnStarSystem(bestSystem, majorAffinity, -convertedCount, null, false, null);
+				interiorDepartment.TransferPopulationOnStarSystem(bestSystem, superAffinity, convertedCount, null, false, null);
 			}
 		}
 		else
@@ -1784,12 +1784,12 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		if (paidOutCount > 0)
 		{
 			this.resourcesGainCache.Clear();
-			agency.FillResourcesGainFromPopulationLoss(paidOutCount, this.resourcesGainCache);
-			DepartmentOfTheTreasury agency2 = empire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency2);
-			foreach (KeyValuePair<StaticString, float> current in this.resourcesGainCache)
+			interiorDepartment.FillResourcesGainFromPopulationLoss(paidOutCount, this.resourcesGainCache);
+			DepartmentOfTheTreasury treasuryDepartment = empire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(treasuryDepartment);
+			foreach (KeyValuePair<StaticString, float> resourceGain in this.resourcesGainCache)
 			{
-				agency2.TryTransferResources(empire, current.Key, current.Value);
+				treasuryDepartment.TryTransferResources(empire, resourceGain.Key, resourceGain.Value);
 			}
 		}
 	}
@@ -1817,8 +1817,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				// empire's relation with itself is skipped.
 				if (i != k)
 				{
-					SimulationObjectWrapper simulationObjectWrapper = relationWrappers[k];
-					simulationObjectWrapper.RemoveDescriptorByType(TraitorBonusThresholdDefinition.DescriptorType);
+					SimulationObjectWrapper relationWrapper = relationWrappers[k];
+					relationWrapper.RemoveDescriptorByType(TraitorBonusThresholdDefinition.DescriptorType);
 					this.traitorGainsByEmpireIndex[i][k].Clear();
 				}
 			}
@@ -1853,7 +1853,7 @@ public class HackingManager : GameAncillary, IHackingService, IService
 							// The indices are swapped on purpose. The bonus is applied to wrapper
 							// [m][l], the object empire m holds about l, and the ratio properties
 							// are read from there.
-							SimulationObjectWrapper simulationObjectWrapper2 = this.relationSimulationObjectWrappers[m][l];
+							SimulationObjectWrapper holderRelationWrapper = this.relationSimulationObjectWrappers[m][l];
 							for (int descriptorIndex = 0; descriptorIndex < traitorBonusThresholdDefinition.Descriptors.Length; descriptorIndex++)
 							{
 								SimulationDescriptor simulationDescriptor = traitorBonusThresholdDefinition.Descriptors[descriptorIndex];
@@ -1862,23 +1862,23 @@ public class HackingManager : GameAncillary, IHackingService, IService
 									simulationDescriptor.Name,
 									TraitorBonusThresholdDefinition.DescriptorType
 								});
-								simulationObjectWrapper2.AddDescriptor(simulationDescriptor, false);
+								holderRelationWrapper.AddDescriptor(simulationDescriptor, false);
 							}
-							simulationObjectWrapper2.Refresh(true);
+							holderRelationWrapper.Refresh(true);
 							Empire empire = this.Game.Empires[m];
 							for (int resourceIndex = 0; resourceIndex < traitorBonusThresholdDefinition.TransferredResources.Length; resourceIndex++)
 							{
-								float propertyValue = simulationObjectWrapper2.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[resourceIndex].RatioPropertyName);
-								if (propertyValue > 0f)
+								float transferRatio = holderRelationWrapper.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[resourceIndex].RatioPropertyName);
+								if (transferRatio > 0f)
 								{
-									float propertyValue2 = empire.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[resourceIndex].EmpirePropertyName);
-									if (propertyValue2 > 0f)
+									float victimPropertyValue = empire.GetPropertyValue(traitorBonusThresholdDefinition.TransferredResources[resourceIndex].EmpirePropertyName);
+									if (victimPropertyValue > 0f)
 									{
 										// The gain is the victim's empire property times the
 										// ratio. Example: a property of 200 with a ratio of 0.1
 										// gives 20, which l gains from m. Only positive values on
 										// both sides are recorded.
-										float traitorGain = propertyValue2 * propertyValue;
+										float traitorGain = victimPropertyValue * transferRatio;
 										StaticString resourceName = traitorBonusThresholdDefinition.TransferredResources[resourceIndex].ResourceName;
 										this.traitorGainsByEmpireIndex[l][m][resourceName] = traitorGain;
 										if (!this.totalTraitorGains[l].ContainsKey(resourceName))
@@ -1889,8 +1889,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 										}
 										this.totalTraitorGains[l][resourceName] += traitorGain;
 										StaticString gainsPropertyName = traitorBonusThresholdDefinition.TransferredResources[resourceIndex].GainsPropertyName;
-										float propertyValue3 = simulationObject.GetPropertyValue(gainsPropertyName);
-										simulationObject.SetPropertyBaseValue(gainsPropertyName, propertyValue3 + traitorGain);
+										float currentGains = simulationObject.GetPropertyValue(gainsPropertyName);
+										simulationObject.SetPropertyBaseValue(gainsPropertyName, currentGains + traitorGain);
 										// Each affected empire is collected once so it is
 										// refreshed only once after the loop.
 										if (!this.empireIndexCache.Contains(l))
@@ -1932,17 +1932,17 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	{
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		Empire empire = service.ActivePlayerController.Empire as Empire;
-		IHackingService service2 = Services.GetService<IHackingService>();
-		ReadOnlyCollection<HackingOperation> empireHackingOperations = service2.GetEmpireHackingOperations(empire);
+		IHackingService hackingService = Services.GetService<IHackingService>();
+		ReadOnlyCollection<HackingOperation> empireHackingOperations = hackingService.GetEmpireHackingOperations(empire);
 		HackingOperation hackingOperation = empireHackingOperations[0];
 		ColonizedStarSystem colonizedStarSystem = null;
-		IColonizedStarSystemRepositoryService service3 = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonyRepository = Services.GetService<IColonizedStarSystemRepositoryService>();
 		for (int i = 0; i < hackingOperation.Steps.Length; i++)
 		{
 			NodeHackingOperationStep nodeHackingOperationStep = hackingOperation.Steps[i] as NodeHackingOperationStep;
 			if (nodeHackingOperationStep != null)
 			{
-				if (service3.TryGetColony(nodeHackingOperationStep.Position, out colonizedStarSystem))
+				if (colonyRepository.TryGetColony(nodeHackingOperationStep.Position, out colonizedStarSystem))
 				{
 					if (colonizedStarSystem.Empire == empire)
 					{
@@ -2011,8 +2011,8 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			for (int k = 0; k < hackingViewer.ViewedOperations.Count; k++)
 			{
 				HackingViewer.ViewedOperation viewedOperation = hackingViewer.ViewedOperations[k];
-				HackingOperation hackingOperationByGUID = this.GetHackingOperationByGUID(viewedOperation.OperationGUID);
-				this.AddHackingOperationRenderingInfo(hackingOperationByGUID, viewedOperation.StartingStep, hackingOperationRenderingInfos);
+				HackingOperation viewedHackingOperation = this.GetHackingOperationByGUID(viewedOperation.OperationGUID);
+				this.AddHackingOperationRenderingInfo(viewedHackingOperation, viewedOperation.StartingStep, hackingOperationRenderingInfos);
 			}
 		}
 		for (int l = 0; l < base.Game.Empires.Length; l++)
@@ -2026,11 +2026,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 					HackingOperation hackingOperation = readOnlyCollection[m];
 					if (hackingOperation.IsTraceOperation)
 					{
-						HackingOperation hackingOperationByGUID2 = this.GetHackingOperationByGUID(hackingOperation.TracedOperationGUID);
-						Game.AssertNotNull(hackingOperationByGUID2);
-						if (hackingOperationByGUID2.Start != null)
+						HackingOperation tracedOperation = this.GetHackingOperationByGUID(hackingOperation.TracedOperationGUID);
+						Game.AssertNotNull(tracedOperation);
+						if (tracedOperation.Start != null)
 						{
-							if (hackingOperationByGUID2.Start.Empire == playerEmpire)
+							if (tracedOperation.Start.Empire == playerEmpire)
 							{
 								this.AddHackingOperationRenderingInfo(hackingOperation, 0, hackingOperationRenderingInfos);
 							}
@@ -2103,17 +2103,17 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		// Must run before the loops below, which rely on every per-empire dictionary and hacking
 		// simulation object existing.
 		this.InitializeIFN(game);
-		foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 		{
-			for (int i = 0; i < current.Value.Count; i++)
+			for (int i = 0; i < empirePrograms.Value.Count; i++)
 			{
-				HackingProgram hackingProgram = current.Value[i];
+				HackingProgram hackingProgram = empirePrograms.Value[i];
 				// Programs that fail PreloadGame are disposed and dropped. i-- keeps the next
 				// entry from being skipped.
 				if (!hackingProgram.PreloadGame(game))
 				{
 					hackingProgram.Dispose();
-					current.Value.RemoveAt(i);
+					empirePrograms.Value.RemoveAt(i);
 					i--;
 				}
 				else
@@ -2122,67 +2122,67 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				}
 			}
 		}
-		foreach (KeyValuePair<int, List<HackingOperationBackdoor>> current2 in this.hackingBackdoorsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperationBackdoor>> empireBackdoors in this.hackingBackdoorsByEmpireIndex)
 		{
-			for (int j = 0; j < current2.Value.Count; j++)
+			for (int j = 0; j < empireBackdoors.Value.Count; j++)
 			{
-				HackingOperationBackdoor hackingOperationBackdoor = current2.Value[j];
+				HackingOperationBackdoor hackingOperationBackdoor = empireBackdoors.Value[j];
 				hackingOperationBackdoor.LoadGame(game);
 				this.hackingSimulationObjectsByEmpireIndex[hackingOperationBackdoor.Empire.Index].AddChild(hackingOperationBackdoor);
 				this.gameEntityRepositoryService.Register(hackingOperationBackdoor);
 			}
 		}
 		this.readOnlyHackingBeaconsByEmpireIndex = new Dictionary<int, ReadOnlyCollection<HackingBeacon>>();
-		foreach (KeyValuePair<int, List<HackingBeacon>> current3 in this.hackingBeaconsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingBeacon>> empireBeacons in this.hackingBeaconsByEmpireIndex)
 		{
-			this.readOnlyHackingBeaconsByEmpireIndex[current3.Key] = current3.Value.AsReadOnly();
-			for (int k = 0; k < current3.Value.Count; k++)
+			this.readOnlyHackingBeaconsByEmpireIndex[empireBeacons.Key] = empireBeacons.Value.AsReadOnly();
+			for (int k = 0; k < empireBeacons.Value.Count; k++)
 			{
-				HackingBeacon hackingBeacon = current3.Value[k];
+				HackingBeacon hackingBeacon = empireBeacons.Value[k];
 				hackingBeacon.LoadGame(game);
 				this.hackingSimulationObjectsByEmpireIndex[hackingBeacon.EmpireIndex].AddChild(hackingBeacon);
 				this.gameEntityRepositoryService.Register(hackingBeacon);
 			}
 		}
 		this.readOnlyHackingOperationsByEmpireIndex = new Dictionary<int, ReadOnlyCollection<HackingOperation>>();
-		foreach (KeyValuePair<int, List<HackingOperation>> current4 in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			this.readOnlyHackingOperationsByEmpireIndex[current4.Key] = current4.Value.AsReadOnly();
-			for (int l = 0; l < current4.Value.Count; l++)
+			this.readOnlyHackingOperationsByEmpireIndex[empireOperations.Key] = empireOperations.Value.AsReadOnly();
+			for (int l = 0; l < empireOperations.Value.Count; l++)
 			{
-				current4.Value[l].LoadGame(game);
-				this.gameEntityRepositoryService.Register(current4.Value[l]);
+				empireOperations.Value[l].LoadGame(game);
+				this.gameEntityRepositoryService.Register(empireOperations.Value[l]);
 			}
 		}
 		this.readOnlyHackingProgramsByEmpireIndex = new Dictionary<int, ReadOnlyCollection<HackingProgram>>();
-		foreach (KeyValuePair<int, List<HackingProgram>> current5 in this.hackingProgramsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingProgram>> empireProgramsToLoad in this.hackingProgramsByEmpireIndex)
 		{
-			this.readOnlyHackingProgramsByEmpireIndex[current5.Key] = current5.Value.AsReadOnly();
-			for (int m = 0; m < current5.Value.Count; m++)
+			this.readOnlyHackingProgramsByEmpireIndex[empireProgramsToLoad.Key] = empireProgramsToLoad.Value.AsReadOnly();
+			for (int m = 0; m < empireProgramsToLoad.Value.Count; m++)
 			{
-				HackingProgram hackingProgram2 = current5.Value[m];
+				HackingProgram programToLoad = empireProgramsToLoad.Value[m];
 				// A second pass after backdoors, beacons and operations are loaded. Programs that
 				// fail LoadGame are dropped the same way.
-				if (!hackingProgram2.LoadGame(game))
+				if (!programToLoad.LoadGame(game))
 				{
-					hackingProgram2.Dispose();
-					current5.Value.RemoveAt(m);
+					programToLoad.Dispose();
+					empireProgramsToLoad.Value.RemoveAt(m);
 					m--;
 				}
 				else
 				{
-					this.hackingSimulationObjectsByEmpireIndex[hackingProgram2.Initiator.Index].AddChild(hackingProgram2);
+					this.hackingSimulationObjectsByEmpireIndex[programToLoad.Initiator.Index].AddChild(programToLoad);
 				}
 			}
 		}
 		this.readOnlyHackingViewersByEmpireIndex = new Dictionary<int, ReadOnlyCollection<HackingViewer>>();
-		foreach (KeyValuePair<int, List<HackingViewer>> current6 in this.hackingViewersByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingViewer>> empireViewers in this.hackingViewersByEmpireIndex)
 		{
-			this.readOnlyHackingViewersByEmpireIndex[current6.Key] = current6.Value.AsReadOnly();
-			for (int n = 0; n < current6.Value.Count; n++)
+			this.readOnlyHackingViewersByEmpireIndex[empireViewers.Key] = empireViewers.Value.AsReadOnly();
+			for (int n = 0; n < empireViewers.Value.Count; n++)
 			{
-				current6.Value[n].LoadGame(game);
-				this.gameEntityRepositoryService.Register(current6.Value[n]);
+				empireViewers.Value[n].LoadGame(game);
+				this.gameEntityRepositoryService.Register(empireViewers.Value[n]);
 			}
 		}
 		// The traitor tables cover only major empires, indexed by empire index. The diagonal of
@@ -2195,9 +2195,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		this.departmentsOfIntelligence = new DepartmentOfIntelligence[majorEmpiresCount];
 		for (int majorEmpireIndex = 0; majorEmpireIndex < majorEmpiresCount; majorEmpireIndex++)
 		{
-			DepartmentOfForeignAffairs agency = game.Empires[majorEmpireIndex].GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			this.diplomacySimulationObjects[majorEmpireIndex] = agency.DiplomacySimulationObject;
+			DepartmentOfForeignAffairs foreignAffairs = game.Empires[majorEmpireIndex].GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(foreignAffairs);
+			this.diplomacySimulationObjects[majorEmpireIndex] = foreignAffairs.DiplomacySimulationObject;
 			this.departmentsOfIntelligence[majorEmpireIndex] = game.Empires[majorEmpireIndex].GetAgency<DepartmentOfIntelligence>();
 			Game.AssertNotNull(this.departmentsOfIntelligence[majorEmpireIndex]);
 			this.relationSimulationObjectWrappers[majorEmpireIndex] = new SimulationObjectWrapper[majorEmpiresCount];
@@ -2207,22 +2207,22 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			{
 				if (majorEmpireIndex != otherMajorEmpireIndex)
 				{
-					this.relationSimulationObjectWrappers[majorEmpireIndex][otherMajorEmpireIndex] = agency.GetDiplomaticEmpireSimulationObject(otherMajorEmpireIndex);
+					this.relationSimulationObjectWrappers[majorEmpireIndex][otherMajorEmpireIndex] = foreignAffairs.GetDiplomaticEmpireSimulationObject(otherMajorEmpireIndex);
 					this.traitorGainsByEmpireIndex[majorEmpireIndex][otherMajorEmpireIndex] = new Dictionary<StaticString, float>();
 				}
 			}
 		}
 		List<TraitorBonusThresholdDefinition> thresholds = new List<TraitorBonusThresholdDefinition>();
-		IDatabase<TraitorBonusThresholdDefinition> database = Databases.GetDatabase<TraitorBonusThresholdDefinition>(false);
-		Game.AssertNotNull(database);
-		foreach (TraitorBonusThresholdDefinition current7 in database)
+		IDatabase<TraitorBonusThresholdDefinition> thresholdDatabase = Databases.GetDatabase<TraitorBonusThresholdDefinition>(false);
+		Game.AssertNotNull(thresholdDatabase);
+		foreach (TraitorBonusThresholdDefinition thresholdDefinition in thresholdDatabase)
 		{
-			thresholds.Add(current7);
-			for (int resourceIndex = 0; resourceIndex < current7.TransferredResources.Length; resourceIndex++)
+			thresholds.Add(thresholdDefinition);
+			for (int resourceIndex = 0; resourceIndex < thresholdDefinition.TransferredResources.Length; resourceIndex++)
 			{
-				if (!this.traitorBonusProperties.Contains(current7.TransferredResources[resourceIndex].GainsPropertyName))
+				if (!this.traitorBonusProperties.Contains(thresholdDefinition.TransferredResources[resourceIndex].GainsPropertyName))
 				{
-					this.traitorBonusProperties.Add(current7.TransferredResources[resourceIndex].GainsPropertyName);
+					this.traitorBonusProperties.Add(thresholdDefinition.TransferredResources[resourceIndex].GainsPropertyName);
 				}
 			}
 		}
@@ -2239,9 +2239,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			// in Releasing.
 			if (empire is MinorEmpire || empire is PirateEmpire)
 			{
-				DepartmentOfForeignAffairs agency2 = empire.GetAgency<DepartmentOfForeignAffairs>();
-				this.registeredToForeignAffairs.Add(agency2);
-				agency2.DiplomaticRelationStateChange += new EventHandler<DiplomaticRelationStateChangeEventArgs>(this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange);
+				DepartmentOfForeignAffairs watchedForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+				this.registeredToForeignAffairs.Add(watchedForeignAffairs);
+				watchedForeignAffairs.DiplomaticRelationStateChange += new EventHandler<DiplomaticRelationStateChangeEventArgs>(this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange);
 			}
 		}
 		if (this.forbiddenSpecialCategories == null)
@@ -2267,66 +2267,66 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	{
 		if (this.hackingOperationsByEmpireIndex != null)
 		{
-			foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 			{
-				for (int i = 0; i < current.Value.Count; i++)
+				for (int i = 0; i < empireOperations.Value.Count; i++)
 				{
-					this.gameEntityRepositoryService.Unregister(current.Value[i]);
-					current.Value[i].Release();
+					this.gameEntityRepositoryService.Unregister(empireOperations.Value[i]);
+					empireOperations.Value[i].Release();
 				}
-				current.Value.Clear();
+				empireOperations.Value.Clear();
 			}
 			this.hackingOperationsByEmpireIndex.Clear();
 		}
 		if (this.hackingProgramsByEmpireIndex != null)
 		{
-			foreach (KeyValuePair<int, List<HackingProgram>> current2 in this.hackingProgramsByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 			{
-				for (int j = 0; j < current2.Value.Count; j++)
+				for (int j = 0; j < empirePrograms.Value.Count; j++)
 				{
-					this.gameEntityRepositoryService.Unregister(current2.Value[j]);
-					current2.Value[j].Dispose();
+					this.gameEntityRepositoryService.Unregister(empirePrograms.Value[j]);
+					empirePrograms.Value[j].Dispose();
 				}
-				current2.Value.Clear();
+				empirePrograms.Value.Clear();
 			}
 			this.hackingProgramsByEmpireIndex.Clear();
 		}
 		if (this.hackingBackdoorsByEmpireIndex != null)
 		{
-			foreach (KeyValuePair<int, List<HackingOperationBackdoor>> current3 in this.hackingBackdoorsByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingOperationBackdoor>> empireBackdoors in this.hackingBackdoorsByEmpireIndex)
 			{
-				for (int k = 0; k < current3.Value.Count; k++)
+				for (int k = 0; k < empireBackdoors.Value.Count; k++)
 				{
-					this.gameEntityRepositoryService.Unregister(current3.Value[k]);
-					current3.Value[k].Dispose();
+					this.gameEntityRepositoryService.Unregister(empireBackdoors.Value[k]);
+					empireBackdoors.Value[k].Dispose();
 				}
-				current3.Value.Clear();
+				empireBackdoors.Value.Clear();
 			}
 			this.hackingBackdoorsByEmpireIndex.Clear();
 		}
 		if (this.hackingBeaconsByEmpireIndex != null)
 		{
-			foreach (KeyValuePair<int, List<HackingBeacon>> current4 in this.hackingBeaconsByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingBeacon>> empireBeacons in this.hackingBeaconsByEmpireIndex)
 			{
-				for (int l = 0; l < current4.Value.Count; l++)
+				for (int l = 0; l < empireBeacons.Value.Count; l++)
 				{
-					this.gameEntityRepositoryService.Unregister(current4.Value[l]);
-					current4.Value[l].Dispose();
+					this.gameEntityRepositoryService.Unregister(empireBeacons.Value[l]);
+					empireBeacons.Value[l].Dispose();
 				}
-				current4.Value.Clear();
+				empireBeacons.Value.Clear();
 			}
 			this.hackingBeaconsByEmpireIndex.Clear();
 		}
 		if (this.hackingViewersByEmpireIndex != null)
 		{
-			foreach (KeyValuePair<int, List<HackingViewer>> current5 in this.hackingViewersByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingViewer>> empireViewers in this.hackingViewersByEmpireIndex)
 			{
-				for (int m = 0; m < current5.Value.Count; m++)
+				for (int m = 0; m < empireViewers.Value.Count; m++)
 				{
-					this.gameEntityRepositoryService.Unregister(current5.Value[m]);
-					current5.Value[m].Release();
+					this.gameEntityRepositoryService.Unregister(empireViewers.Value[m]);
+					empireViewers.Value[m].Release();
 				}
-				current5.Value.Clear();
+				empireViewers.Value.Clear();
 			}
 			this.hackingViewersByEmpireIndex.Clear();
 		}
@@ -2367,9 +2367,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			return;
 		}
 		this.serverCurrentTurn = service.Turn;
-		foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 		{
-			List<HackingProgram> value = current.Value;
+			List<HackingProgram> value = empirePrograms.Value;
 			for (int i = 0; i < value.Count; i++)
 			{
 				HackingProgram hackingProgram = value[i];
@@ -2395,15 +2395,15 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		// The loop stops at the first key at or above MajorEmpiresCount. This relies on major
 		// empires holding the lowest indices and being enumerated first, so minor and pirate
 		// operations are never gathered here.
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			if (current.Key >= majorEmpiresCount)
+			if (empireOperations.Key >= majorEmpiresCount)
 			{
 				break;
 			}
-			for (int i = 0; i < current.Value.Count; i++)
+			for (int i = 0; i < empireOperations.Value.Count; i++)
 			{
-				HackingOperation hackingOperation = current.Value[i];
+				HackingOperation hackingOperation = empireOperations.Value[i];
 				// An operation counts as completed once CurrentStepIndex is past its last step.
 				// Operations aimed at an invalid mothership are left out.
 				if (!hackingOperation.IsTargetingInvalidMothership && hackingOperation.CurrentStepIndex >= hackingOperation.Steps.Length)
@@ -2537,15 +2537,15 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	public void FillTracingOperations(GameEntityGUID mainOperationGUID, List<HackingOperation> tracingOperations)
 	{
 		tracingOperations.Clear();
-		foreach (KeyValuePair<int, ReadOnlyCollection<HackingOperation>> current in this.readOnlyHackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, ReadOnlyCollection<HackingOperation>> empireOperations in this.readOnlyHackingOperationsByEmpireIndex)
 		{
-			foreach (HackingOperation current2 in current.Value)
+			foreach (HackingOperation tracingCandidate in empireOperations.Value)
 			{
-				if (current2.IsTraceOperation)
+				if (tracingCandidate.IsTraceOperation)
 				{
-					if (current2.TracedOperationGUID == mainOperationGUID)
+					if (tracingCandidate.TracedOperationGUID == mainOperationGUID)
 					{
-						tracingOperations.Add(current2);
+						tracingOperations.Add(tracingCandidate);
 					}
 				}
 			}
@@ -2575,9 +2575,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public IEnumerable<HackingOperation> GetTraceOperations(GameEntityGUID tracedOperationGUID)
 	{
-		foreach (KeyValuePair<int, ReadOnlyCollection<HackingOperation>> current in this.readOnlyHackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, ReadOnlyCollection<HackingOperation>> empireOperations in this.readOnlyHackingOperationsByEmpireIndex)
 		{
-			ReadOnlyCollection<HackingOperation> operations = current.Value;
+			ReadOnlyCollection<HackingOperation> operations = empireOperations.Value;
 			int indexOperation = 0;
 			while (indexOperation < operations.Count)
 			{
@@ -2597,9 +2597,9 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	/// </summary>
 	public IEnumerable<HackingOperation> FindOperationsHackingNode(NodePosition position)
 	{
-		foreach (KeyValuePair<int, ReadOnlyCollection<HackingOperation>> current in this.readOnlyHackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, ReadOnlyCollection<HackingOperation>> empireOperations in this.readOnlyHackingOperationsByEmpireIndex)
 		{
-			ReadOnlyCollection<HackingOperation> operations = current.Value;
+			ReadOnlyCollection<HackingOperation> operations = empireOperations.Value;
 			int indexOperation = 0;
 			while (indexOperation < operations.Count)
 			{
@@ -2634,11 +2634,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 		this.clientCurrentTurn = service.Turn;
 		if (isNewTurn)
 		{
-			foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 			{
-				for (int i = current.Value.Count - 1; i >= 0; i--)
+				for (int i = empirePrograms.Value.Count - 1; i >= 0; i--)
 				{
-					HackingProgram hackingProgram = current.Value[i];
+					HackingProgram hackingProgram = empirePrograms.Value[i];
 					if (hackingProgram.State == HackingProgram.HackingProgramState.Initializing)
 					{
 						hackingProgram.ClientStart();
@@ -2646,22 +2646,22 @@ public class HackingManager : GameAncillary, IHackingService, IService
 				}
 			}
 		}
-		foreach (KeyValuePair<int, List<HackingOperation>> current2 in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			for (int j = current2.Value.Count - 1; j >= 0; j--)
+			for (int j = empireOperations.Value.Count - 1; j >= 0; j--)
 			{
-				HackingOperation hackingOperation = current2.Value[j];
+				HackingOperation hackingOperation = empireOperations.Value[j];
 				hackingOperation.ClientBeginTurn();
 			}
 		}
 		if (isNewTurn)
 		{
-			foreach (KeyValuePair<int, List<HackingProgram>> current3 in this.hackingProgramsByEmpireIndex)
+			foreach (KeyValuePair<int, List<HackingProgram>> empireProgramsToBegin in this.hackingProgramsByEmpireIndex)
 			{
-				for (int k = current3.Value.Count - 1; k >= 0; k--)
+				for (int k = empireProgramsToBegin.Value.Count - 1; k >= 0; k--)
 				{
-					HackingProgram hackingProgram2 = current3.Value[k];
-					hackingProgram2.ClientBeginTurn();
+					HackingProgram programToBegin = empireProgramsToBegin.Value[k];
+					programToBegin.ClientBeginTurn();
 				}
 			}
 		}
@@ -2669,11 +2669,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public void ClientUpdate()
 	{
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			for (int i = current.Value.Count - 1; i >= 0; i--)
+			for (int i = empireOperations.Value.Count - 1; i >= 0; i--)
 			{
-				HackingOperation hackingOperation = current.Value[i];
+				HackingOperation hackingOperation = empireOperations.Value[i];
 				hackingOperation.ClientUpdate();
 			}
 		}
@@ -2688,27 +2688,27 @@ public class HackingManager : GameAncillary, IHackingService, IService
 
 	public void ClientEndTurn()
 	{
-		foreach (KeyValuePair<int, List<HackingOperation>> current in this.hackingOperationsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperation>> empireOperations in this.hackingOperationsByEmpireIndex)
 		{
-			for (int i = current.Value.Count - 1; i >= 0; i--)
+			for (int i = empireOperations.Value.Count - 1; i >= 0; i--)
 			{
-				HackingOperation hackingOperation = current.Value[i];
+				HackingOperation hackingOperation = empireOperations.Value[i];
 				hackingOperation.ClientEndTurn();
 			}
 		}
-		foreach (KeyValuePair<int, List<HackingProgram>> current2 in this.hackingProgramsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 		{
-			for (int j = current2.Value.Count - 1; j >= 0; j--)
+			for (int j = empirePrograms.Value.Count - 1; j >= 0; j--)
 			{
-				HackingProgram hackingProgram = current2.Value[j];
+				HackingProgram hackingProgram = empirePrograms.Value[j];
 				hackingProgram.ClientEndTurn();
 			}
 		}
-		foreach (KeyValuePair<int, List<HackingOperationBackdoor>> current3 in this.hackingBackdoorsByEmpireIndex)
+		foreach (KeyValuePair<int, List<HackingOperationBackdoor>> empireBackdoors in this.hackingBackdoorsByEmpireIndex)
 		{
-			for (int k = current3.Value.Count - 1; k >= 0; k--)
+			for (int k = empireBackdoors.Value.Count - 1; k >= 0; k--)
 			{
-				HackingOperationBackdoor hackingOperationBackdoor = current3.Value[k];
+				HackingOperationBackdoor hackingOperationBackdoor = empireBackdoors.Value[k];
 				hackingOperationBackdoor.ClientEndTurn();
 			}
 		}
@@ -2723,11 +2723,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			ColonizedStarSystem colonizedStarSystem;
 			if (service.TryGetColony(nodePosition, out colonizedStarSystem))
 			{
-				foreach (KeyValuePair<int, List<HackingProgram>> current in this.hackingProgramsByEmpireIndex)
+				foreach (KeyValuePair<int, List<HackingProgram>> empirePrograms in this.hackingProgramsByEmpireIndex)
 				{
-					for (int i = 0; i < current.Value.Count; i++)
+					for (int i = 0; i < empirePrograms.Value.Count; i++)
 					{
-						HackingProgram hackingProgram = current.Value[i];
+						HackingProgram hackingProgram = empirePrograms.Value[i];
 						if (hackingProgram.Target == colonizedStarSystem)
 						{
 							hackingProgram.OnHackingOperationLeftTarget(operation);
