@@ -407,48 +407,48 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			this.Contenders[i].ParseSetup(contenderSetupByContenderIndex);
 		}
 		int flotillaSlot = 0;
-		int count = setup.FlotillaSetups.Count;
+		int theoreticalFlotillasCount = setup.FlotillaSetups.Count;
 		int effectiveFlotillasCount = 0;
 		// Flotillas are registered before their own ParseSetup, which is given the same
 		// repository. Each is added as a child of the group.
 		for (int j = 0; j < setup.FlotillaSetups.Count; j++)
 		{
-			EncounterFlotilla encounterFlotilla = new EncounterFlotilla(encounterEntityRepository.GenerateEncounterEntityGUID(), setup.FlotillaSetups[j].FlotillaDefinition, j, this, false);
-			encounterEntityRepository.Register(encounterFlotilla);
-			encounterFlotilla.ParseSetup(setup.FlotillaSetups[j], encounterEntityRepository);
-			this.Flotillas[flotillaSlot] = encounterFlotilla;
-			base.AddChild(encounterFlotilla);
+			EncounterFlotilla mainFlotilla = new EncounterFlotilla(encounterEntityRepository.GenerateEncounterEntityGUID(), setup.FlotillaSetups[j].FlotillaDefinition, j, this, false);
+			encounterEntityRepository.Register(mainFlotilla);
+			mainFlotilla.ParseSetup(setup.FlotillaSetups[j], encounterEntityRepository);
+			this.Flotillas[flotillaSlot] = mainFlotilla;
+			base.AddChild(mainFlotilla);
 			// Only main flotillas with at least one ship set hasMainFlotillaShips, so a group holding nothing but
 			// reinforcement ships ends up Invalid.
-			if (encounterFlotilla.Ships.Length > 0)
+			if (mainFlotilla.Ships.Length > 0)
 			{
 				effectiveFlotillasCount++;
 				hasMainFlotillaShips = true;
-				for (int k = 0; k < encounterFlotilla.Ships.Length; k++)
+				for (int k = 0; k < mainFlotilla.Ships.Length; k++)
 				{
-					this.AddShipInGarrison(encounterFlotilla.Ships[k]);
+					this.AddShipInGarrison(mainFlotilla.Ships[k]);
 				}
 			}
 			flotillaSlot++;
 		}
-		int count2 = setup.ReinforcementFlotillaSetups.Count;
+		int theoreticalReinforcementFlotillasCount = setup.ReinforcementFlotillaSetups.Count;
 		int effectiveReinforcementFlotillasCount = 0;
 		for (int l = 0; l < setup.ReinforcementFlotillaSetups.Count; l++)
 		{
-			EncounterFlotilla encounterFlotilla2 = new EncounterFlotilla(encounterEntityRepository.GenerateEncounterEntityGUID(), setup.ReinforcementFlotillaSetups[l].FlotillaDefinition, l, this, true);
-			encounterEntityRepository.Register(encounterFlotilla2);
-			encounterFlotilla2.ParseSetup(setup.ReinforcementFlotillaSetups[l], encounterEntityRepository);
+			EncounterFlotilla reinforcementFlotilla = new EncounterFlotilla(encounterEntityRepository.GenerateEncounterEntityGUID(), setup.ReinforcementFlotillaSetups[l].FlotillaDefinition, l, this, true);
+			encounterEntityRepository.Register(reinforcementFlotilla);
+			reinforcementFlotilla.ParseSetup(setup.ReinforcementFlotillaSetups[l], encounterEntityRepository);
 			// Reinforcement flotillas take their spawn parameters from the chosen play, at the
 			// index the setup selected.
-			encounterFlotilla2.SetSpawnParametersDefinition(setup.PlayDefinition.GetReinforcementSpawnParameters(setup.ReinforcementSpawnParametersIndex));
-			this.Flotillas[flotillaSlot] = encounterFlotilla2;
-			base.AddChild(encounterFlotilla2);
-			if (encounterFlotilla2.Ships.Length > 0)
+			reinforcementFlotilla.SetSpawnParametersDefinition(setup.PlayDefinition.GetReinforcementSpawnParameters(setup.ReinforcementSpawnParametersIndex));
+			this.Flotillas[flotillaSlot] = reinforcementFlotilla;
+			base.AddChild(reinforcementFlotilla);
+			if (reinforcementFlotilla.Ships.Length > 0)
 			{
 				effectiveReinforcementFlotillasCount++;
-				for (int m = 0; m < encounterFlotilla2.Ships.Length; m++)
+				for (int m = 0; m < reinforcementFlotilla.Ships.Length; m++)
 				{
-					this.AddShipInGarrison(encounterFlotilla2.Ships[m]);
+					this.AddShipInGarrison(reinforcementFlotilla.Ships[m]);
 				}
 			}
 			flotillaSlot++;
@@ -465,43 +465,43 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			this.AddShipInGarrison(this.UnassignedReinforcementShips[reinforcementShipIndex]);
 		}
-		StaticString checkOut = null;
-		StaticString checkOut2 = null;
+		StaticString modeDescriptorName = null;
+		StaticString opponentModeDescriptorName = null;
 		// The mode descriptor comes from the leader's mode. A retreating leader also marks the
 		// opposing group with "OpponentGroupModeRetreat".
 		switch (this.Leader.EncounterMode)
 		{
 		case EncounterMode.Auto:
-			checkOut = EncounterGroup.modeAutoDescriptorName;
+			modeDescriptorName = EncounterGroup.modeAutoDescriptorName;
 			break;
 		case EncounterMode.Manual:
-			checkOut = EncounterGroup.modeManualDescriptorName;
+			modeDescriptorName = EncounterGroup.modeManualDescriptorName;
 			break;
 		case EncounterMode.Retreat:
-			checkOut = EncounterGroup.modeRetreatDescriptorName;
-			checkOut2 = EncounterGroup.modeRetreatOpponentDescriptorName;
+			modeDescriptorName = EncounterGroup.modeRetreatDescriptorName;
+			opponentModeDescriptorName = EncounterGroup.modeRetreatOpponentDescriptorName;
 			break;
 		}
 		// The flotilla counts are written before the mode descriptors are added and before the
 		// Refresh below, so the refreshed properties see both.
-		this.SetFlotillasCount(count, effectiveFlotillasCount, count2, effectiveReinforcementFlotillasCount);
-		if (checkOut != null)
+		this.SetFlotillasCount(theoreticalFlotillasCount, effectiveFlotillasCount, theoreticalReinforcementFlotillasCount, effectiveReinforcementFlotillasCount);
+		if (modeDescriptorName != null)
 		{
-			SimulationDescriptor descriptor = null;
+			SimulationDescriptor modeDescriptor = null;
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 			global::Encounter.AssertNotNull(database);
-			if (database.TryGetValue(checkOut, out descriptor))
+			if (database.TryGetValue(modeDescriptorName, out modeDescriptor))
 			{
-				this.AddDescriptor(descriptor, false);
+				this.AddDescriptor(modeDescriptor, false);
 			}
-			if (checkOut2 != null)
+			if (opponentModeDescriptorName != null)
 			{
-				SimulationDescriptor descriptor2 = null;
-				if (database.TryGetValue(checkOut2, out descriptor2))
+				SimulationDescriptor opponentModeDescriptor = null;
+				if (database.TryGetValue(opponentModeDescriptorName, out opponentModeDescriptor))
 				{
 					EncounterGroup opponent = this.GetOpponent();
 					Game.AssertNotNull<EncounterGroup>(opponent);
-					opponent.AddDescriptor(descriptor2, false);
+					opponent.AddDescriptor(opponentModeDescriptor, false);
 				}
 			}
 		}
@@ -518,12 +518,12 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		// prerequisite context that CanAffordPlay used to check it.
 		if (this.PlayDefinition != null && this.PlayDefinition.Costs != null)
 		{
-			DepartmentOfTheTreasury agency = this.Leader.Empire.GetAgency<DepartmentOfTheTreasury>();
-			if (agency != null)
+			DepartmentOfTheTreasury treasuryDepartment = this.Leader.Empire.GetAgency<DepartmentOfTheTreasury>();
+			if (treasuryDepartment != null)
 			{
 				for (int costIndex = 0; costIndex < this.PlayDefinition.Costs.Length; costIndex++)
 				{
-					agency.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[costIndex].ResourceName, -this.PlayDefinition.Costs[costIndex].GetValue(this.playPrerequisiteContext.InterpreterContext));
+					treasuryDepartment.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[costIndex].ResourceName, -this.PlayDefinition.Costs[costIndex].GetValue(this.playPrerequisiteContext.InterpreterContext));
 				}
 			}
 		}
@@ -538,10 +538,10 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 					this.Leader.Garrisons[garrisonIndex].Garrison.PreferredEncounterShipsDistributionMethod = setup.CurrentDistributionMethod;
 				}
 			}
-			DepartmentOfDefense agency2 = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
-			if (agency2 != null)
+			DepartmentOfDefense defenseDepartment = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
+			if (defenseDepartment != null)
 			{
-				agency2.LastSelectedEncounterShipDistributionMethod = setup.CurrentDistributionMethod;
+				defenseDepartment.LastSelectedEncounterShipDistributionMethod = setup.CurrentDistributionMethod;
 			}
 		}
 	}
