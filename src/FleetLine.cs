@@ -114,8 +114,8 @@ public class FleetLine : GuiBehaviour
 	{
 		this.GuiGarrison = new GuiGarrison(garrison);
 		this.client = client;
-		ICursorService service = Services.GetService<ICursorService>();
-		service.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		cursorService.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
 		bool isGodMode = GodGalaxyCursor.IsGuiInGodMode();
 		this.MovementPointsGroup.Enable = isGodMode;
 		this.ActionPointIcon.AgeTransform.Enable = isGodMode;
@@ -166,16 +166,16 @@ public class FleetLine : GuiBehaviour
 		// is swapped only when it changes, and the old key is removed before the new one is added.
 		if (newTutorialKey != this.tutorialKey)
 		{
-			ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service2);
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(tutorialManagementService);
 			if (!string.IsNullOrEmpty(this.tutorialKey))
 			{
-				service2.RemoveKey(this.tutorialKey);
+				tutorialManagementService.RemoveKey(this.tutorialKey);
 			}
 			this.tutorialKey = newTutorialKey;
 			if (!string.IsNullOrEmpty(this.tutorialKey))
 			{
-				service2.AddKey(this.tutorialKey);
+				tutorialManagementService.AddKey(this.tutorialKey);
 			}
 		}
 		this.HonorIcon.Image = Gui.GetTexture(DepartmentOfTheTreasury.Resources.EmpireHonor, Gui.ImageSize.Small, null);
@@ -192,16 +192,16 @@ public class FleetLine : GuiBehaviour
 				this.highlightTargets[i].Unregister();
 			}
 		}
-		ICursorService service = Services.GetService<ICursorService>();
-		service.CursorChanged -= new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		cursorService.CursorChanged -= new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
 		this.FleetTooltip.ReleaseData();
 		this.GuiGarrison = null;
 		this.client = null;
 		if (!string.IsNullOrEmpty(this.tutorialKey))
 		{
-			ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service2);
-			service2.RemoveKey(this.tutorialKey);
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(tutorialManagementService);
+			tutorialManagementService.RemoveKey(this.tutorialKey);
 			this.tutorialKey = null;
 		}
 	}
