@@ -104,10 +104,10 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		List<Mothership> list = new List<Mothership>();
 		for (int i = 0; i < fleet.Ships.Count; i++)
 		{
-			Mothership mothership = fleet.Ships[i] as Mothership;
-			if (mothership != null)
+			Mothership mothershipInFleet = fleet.Ships[i] as Mothership;
+			if (mothershipInFleet != null)
 			{
-				list.Add(mothership);
+				list.Add(mothershipInFleet);
 			}
 		}
 		if (list.Count == 0)
@@ -122,12 +122,12 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		Mothership result = null;
 		for (int j = 0; j < list.Count; j++)
 		{
-			Mothership mothership2 = list[j];
-			float propertyValue = mothership2.GetPropertyValue(SimulationProperties.Mothership.AttachmentPriority);
-			if (propertyValue > highestAttachmentPriority)
+			Mothership candidateMothership = list[j];
+			float attachmentPriority = candidateMothership.GetPropertyValue(SimulationProperties.Mothership.AttachmentPriority);
+			if (attachmentPriority > highestAttachmentPriority)
 			{
-				highestAttachmentPriority = propertyValue;
-				result = mothership2;
+				highestAttachmentPriority = attachmentPriority;
+				result = candidateMothership;
 			}
 		}
 		return result;
@@ -511,9 +511,9 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			while (this.starSystemImprovements.Count > 0)
 			{
-				StarSystemImprovement starSystemImprovement = this.starSystemImprovements[0];
-				exploitedStarSystem.AddStarSystemImprovement(starSystemImprovement);
-				this.starSystemImprovements.Remove(starSystemImprovement);
+				StarSystemImprovement mothershipImprovement = this.starSystemImprovements[0];
+				exploitedStarSystem.AddStarSystemImprovement(mothershipImprovement);
+				this.starSystemImprovements.Remove(mothershipImprovement);
 			}
 			while (this.recipeImprovements.Count > 0)
 			{
@@ -532,13 +532,13 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			while (exploitedStarSystem.StarSystemImprovements.Count > 0)
 			{
-				StarSystemImprovement starSystemImprovement2 = exploitedStarSystem.StarSystemImprovements[0];
-				if (!starSystemImprovement2.IsEternal)
+				StarSystemImprovement systemImprovement = exploitedStarSystem.StarSystemImprovements[0];
+				if (!systemImprovement.IsEternal)
 				{
-					this.starSystemImprovements.Add(starSystemImprovement2);
-					base.AddChild(starSystemImprovement2);
+					this.starSystemImprovements.Add(systemImprovement);
+					base.AddChild(systemImprovement);
 				}
-				exploitedStarSystem.RemoveStarSystemImprovement(starSystemImprovement2, false);
+				exploitedStarSystem.RemoveStarSystemImprovement(systemImprovement, false);
 			}
 			while (exploitedStarSystem.RecipeImprovements.Count > 0)
 			{
@@ -678,27 +678,27 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 
 	public void DestroyAllPopulationsButOne()
 	{
-		StaticString staticString = null;
+		StaticString keptAffinity = null;
 		foreach (Population population in this.PopulationsByAffinity.Values)
 		{
 			if (population.Count > 0)
 			{
-				staticString = population.Affinity;
+				keptAffinity = population.Affinity;
 				break;
 			}
 		}
 		// With no affinity above zero, nothing is touched. Otherwise every population is disposed
 		// and exactly one unit of the first non-empty affinity found is re-added.
-		if (staticString == (StaticString)null)
+		if (keptAffinity == (StaticString)null)
 		{
 			return;
 		}
-		foreach (Population population2 in this.populationsByAffinity.Values)
+		foreach (Population disposedPopulation in this.populationsByAffinity.Values)
 		{
-			population2.Dispose();
+			disposedPopulation.Dispose();
 		}
 		this.populationsByAffinity.Clear();
-		this.AddPopulation(staticString, 1, true);
+		this.AddPopulation(keptAffinity, 1, true);
 	}
 
 	public void ReplaceAllPopulations(StaticString newAffinity)
@@ -1129,15 +1129,15 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		exploitedStarSystem.RebellionValue = this.RebellionValue;
 		exploitedStarSystem.StarSystemImprovementCollectionChange += this.ExploitedStarSystem_StarSystemImprovementCollectionChange;
 		exploitedStarSystem.RecipeImprovementCollectionChange += this.ExploitedStarSystem_RecipeImprovementCollectionChange;
-		DepartmentOfIndustry agency = this.Empire.GetAgency<DepartmentOfIndustry>();
+		DepartmentOfIndustry industryDepartment = this.Empire.GetAgency<DepartmentOfIndustry>();
 		if (this.constructionQueue != null)
 		{
-			agency.BindQueueTo<ExploitedStarSystem>(exploitedStarSystem, this.Empire, this.constructionQueue);
+			industryDepartment.BindQueueTo<ExploitedStarSystem>(exploitedStarSystem, this.Empire, this.constructionQueue);
 			this.constructionQueue = null;
 		}
 		else
 		{
-			agency.AddQueueTo<ExploitedStarSystem>(exploitedStarSystem);
+			industryDepartment.AddQueueTo<ExploitedStarSystem>(exploitedStarSystem);
 		}
 		SimulationDescriptor descriptor;
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
@@ -1154,10 +1154,10 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		this.UpdateSystemPopulation();
 		this.Empire.Refresh(false);
 		this.ExploitedStarSystem.OnMothershipAttached();
-		DepartmentOfCommerce agency2 = this.Empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce commerceDepartment = this.Empire.GetAgency<DepartmentOfCommerce>();
+		if (commerceDepartment != null)
 		{
-			agency2.AttachMothershipToColonizedStarSystem(this);
+			commerceDepartment.AttachMothershipToColonizedStarSystem(this);
 		}
 		IEventService service = Services.GetService<IEventService>();
 		if (service != null)
@@ -1184,11 +1184,11 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			exploitedStarSystem.Node.DiscoveryStatuses[this.Empire.Index] = true;
 		}
-		DepartmentOfTheTreasury agency3 = this.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency3);
+		DepartmentOfTheTreasury treasuryDepartment = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(treasuryDepartment);
 		// Stocks are clamped after the system and empire have been refreshed, so the clamp sees
 		// the capacities that include the new colony.
-		agency3.ClampResourceStocks(this.ExploitedStarSystem);
+		treasuryDepartment.ClampResourceStocks(this.ExploitedStarSystem);
 		if (this.OnAttachStatusChanged != null)
 		{
 			this.OnAttachStatusChanged();
@@ -1274,11 +1274,11 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			this.ExploitedStarSystem.AssignedHero.SetRole(new HeroRole(fleet), true);
 		}
-		DepartmentOfIndustry agency = this.ExploitedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
-		Game.AssertNotNull(agency);
+		DepartmentOfIndustry industryDepartment = this.ExploitedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
+		Game.AssertNotNull(industryDepartment);
 		// The system's construction queue is taken over by the ship so it survives detach. It is
 		// handed back in AttachToSystem through BindQueueTo.
-		this.constructionQueue = agency.GetConstructionQueue(this.ExploitedStarSystem);
+		this.constructionQueue = industryDepartment.GetConstructionQueue(this.ExploitedStarSystem);
 		Game.AssertNotNull(this.constructionQueue);
 		// The loop walks backwards because cancelling a construction can remove it from
 		// PendingConstructions. Only planet-curiosity expeditions, planet improvements and anomaly
@@ -1290,18 +1290,18 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 			if (construction is PlanetCuriosityExpeditionConstruction)
 			{
 				PlanetCuriosityExpeditionConstruction planetCuriosityExpeditionConstruction = construction as PlanetCuriosityExpeditionConstruction;
-				agency.ClientCancelConstruction(construction, planetCuriosityExpeditionConstruction.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
+				industryDepartment.ClientCancelConstruction(construction, planetCuriosityExpeditionConstruction.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
 			}
 			else if (construction.ConstructibleElement is PlanetImprovementDefinition)
 			{
-				agency.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
+				industryDepartment.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
 			}
 			else if (construction.ConstructibleElement is AnomalyReductionDefinition)
 			{
-				agency.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
+				industryDepartment.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
 			}
 		}
-		agency.UnbindQueueFrom<ExploitedStarSystem>(this.ExploitedStarSystem);
+		industryDepartment.UnbindQueueFrom<ExploitedStarSystem>(this.ExploitedStarSystem);
 		this.ExploitedStarSystem.StarSystemImprovementCollectionChange -= this.ExploitedStarSystem_StarSystemImprovementCollectionChange;
 		this.ExploitedStarSystem.RecipeImprovementCollectionChange -= this.ExploitedStarSystem_RecipeImprovementCollectionChange;
 		// Sealed properties are copied back from the system before the improvements move, so the
@@ -1316,10 +1316,10 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		base.RemoveDescriptorByName(Mothership.AttachedDescriptorName);
 		base.Refresh(false);
 		this.Empire.Refresh(false);
-		DepartmentOfCommerce agency2 = this.Empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce commerceDepartment = this.Empire.GetAgency<DepartmentOfCommerce>();
+		if (commerceDepartment != null)
 		{
-			agency2.DetachMothershipFromColonizedStarSystem(this);
+			commerceDepartment.DetachMothershipFromColonizedStarSystem(this);
 		}
 		this.ExploitedStarSystem.OnMothershipDetached();
 		// With the system cleared, the level is computed from recipeImprovements.Count instead of
@@ -1346,13 +1346,13 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 	public void OnMothershipReclaimed(GameNode node, Empire empire)
 	{
 		this.WreckageNodePosition = NodePosition.Invalid;
-		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-		agency.BindCouncilTo<Mothership>(this, this.empirelessCouncil);
+		DepartmentOfDomesticAffairs domesticAffairsDepartment = empire.GetAgency<DepartmentOfDomesticAffairs>();
+		domesticAffairsDepartment.BindCouncilTo<Mothership>(this, this.empirelessCouncil);
 		this.empirelessCouncil = null;
-		DepartmentOfCommerce agency2 = empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce commerceDepartment = empire.GetAgency<DepartmentOfCommerce>();
+		if (commerceDepartment != null)
 		{
-			agency2.ReclaimMothership(this);
+			commerceDepartment.ReclaimMothership(this);
 		}
 		StarSystemNode starSystemNode = node as StarSystemNode;
 		if (starSystemNode != null)
@@ -1393,25 +1393,25 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 		{
 			keyValuePair.Value.ClearActivePopulationEventModifiers();
 		}
-		DepartmentOfDomesticAffairs agency = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-		this.empirelessCouncil = agency.RemoveCouncilFrom<Mothership>(this);
-		DepartmentOfCommerce agency2 = this.Empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfDomesticAffairs domesticAffairsDepartment = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+		this.empirelessCouncil = domesticAffairsDepartment.RemoveCouncilFrom<Mothership>(this);
+		DepartmentOfCommerce commerceDepartment = this.Empire.GetAgency<DepartmentOfCommerce>();
+		if (commerceDepartment != null)
 		{
-			agency2.WreckMothership(this);
+			commerceDepartment.WreckMothership(this);
 		}
 		if (this.constructionQueue != null)
 		{
-			DepartmentOfIndustry agency3 = this.Empire.GetAgency<DepartmentOfIndustry>();
-			agency3.ClearConstructionQueue(this.constructionQueue, null);
+			DepartmentOfIndustry industryDepartment = this.Empire.GetAgency<DepartmentOfIndustry>();
+			industryDepartment.ClearConstructionQueue(this.constructionQueue, null);
 		}
 		Fleet fleet = this.Garrison as Fleet;
 		Game.AssertNotNull(fleet);
 		fleet.RemoveShip(this, true, false);
 		if (fleet.IsEmpty)
 		{
-			DepartmentOfDefense agency4 = fleet.Empire.GetAgency<DepartmentOfDefense>();
-			agency4.OnFleetEmptied(fleet);
+			DepartmentOfDefense fleetDefenseDepartment = fleet.Empire.GetAgency<DepartmentOfDefense>();
+			fleetDefenseDepartment.OnFleetEmptied(fleet);
 		}
 		StarSystemNode starSystemNode = node as StarSystemNode;
 		if (starSystemNode != null)
@@ -1420,9 +1420,9 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 			wreckedMothershipCount += 1f;
 			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 			starSystemNode.Refresh(false);
-			IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service2);
-			IEnumerable<ColonizedStarSystem> values = service2.GetValues(node.NodePosition);
+			IColonizedStarSystemRepositoryService colonyRepository = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(colonyRepository);
+			IEnumerable<ColonizedStarSystem> values = colonyRepository.GetValues(node.NodePosition);
 			if (values != null)
 			{
 				foreach (ColonizedStarSystem colonizedStarSystem in values)
@@ -1432,10 +1432,10 @@ public class Mothership : Ship, IHappinessProvider, ITraitorPopulationOwner, ICo
 				}
 			}
 		}
-		DepartmentOfTheInterior agency5 = this.Empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency5 != null)
+		DepartmentOfTheInterior interiorDepartment = this.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (interiorDepartment != null)
 		{
-			agency5.UpdatePopulationCollectionBonuses(false);
+			interiorDepartment.UpdatePopulationCollectionBonuses(false);
 		}
 	}
 
