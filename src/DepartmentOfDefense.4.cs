@@ -18,10 +18,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	private bool SendAutomatedShipPreprocessor(OrderSendAutomatedShip order)
 	{
 		Game.Assert(this.gameEntityRepositoryService != null && this.gameEntityRepositoryService.IsAlive);
-		ColonizedStarSystem colonizedStarSystem;
+		ColonizedStarSystem destinationSystem;
 		// The destination must be a colonized star system; it is also the pathfinding target
 		// below.
-		if (!this.gameEntityRepositoryService.Target.TryGetValue<ColonizedStarSystem>(order.DestinationSystemGUID, out colonizedStarSystem))
+		if (!this.gameEntityRepositoryService.Target.TryGetValue<ColonizedStarSystem>(order.DestinationSystemGUID, out destinationSystem))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 			{
@@ -36,8 +36,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// and no cost is checked or later paid.
 		if (order.OriginSystemGUID.IsValid)
 		{
-			ColonizedStarSystem colonizedStarSystem2;
-			if (!this.gameEntityRepositoryService.Target.TryGetValue<ColonizedStarSystem>(order.OriginSystemGUID, out colonizedStarSystem2))
+			ColonizedStarSystem originSystem;
+			if (!this.gameEntityRepositoryService.Target.TryGetValue<ColonizedStarSystem>(order.OriginSystemGUID, out originSystem))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 				{
@@ -49,20 +49,20 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			// A system with a planned encounter cannot send the ship; -1 means no empire is
 			// planning an attack there.
-			if (colonizedStarSystem2.Node.EmpirePlanningEncounterIndex != -1)
+			if (originSystem.Node.EmpirePlanningEncounterIndex != -1)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Empire #{2} is planning an attack on {3}", new object[]
 				{
 					this.empire,
 					order.GetType(),
-					colonizedStarSystem2.Node.EmpirePlanningEncounterIndex,
-					colonizedStarSystem2.Node
+					originSystem.Node.EmpirePlanningEncounterIndex,
+					originSystem.Node
 				});
 				return false;
 			}
 			// When an origin system is given, its node position replaces whatever
 			// OriginNodePosition the order carried.
-			originNodePosition = colonizedStarSystem2.NodePosition;
+			originNodePosition = originSystem.NodePosition;
 			// A GrowthStock of zero with a real cost type means "use the full growth range": e.g.
 			// limits 20 and 50 give a cost of 30. The processor repeats this computation, so the
 			// two must stay in step.
@@ -71,7 +71,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				float minGrowth;
 				float maxGrowth;
-				colonizedStarSystem2.GetGrowthLimits(out minGrowth, out maxGrowth);
+				originSystem.GetGrowthLimits(out minGrowth, out maxGrowth);
 				growthCost = maxGrowth - minGrowth;
 			}
 			switch (order.CostType)
@@ -81,8 +81,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				// count; a missing affinity fails just like a shortfall.
 				for (int i = 0; i < order.TransitingPopulation.Length; i++)
 				{
-					Population populationByAffinity = colonizedStarSystem2.GetPopulationByAffinity(order.TransitingPopulation[i].Affinity);
-					if (populationByAffinity == null || populationByAffinity.Count < order.TransitingPopulation[i].Count)
+					Population originPopulation = originSystem.GetPopulationByAffinity(order.TransitingPopulation[i].Affinity);
+					if (originPopulation == null || originPopulation.Count < order.TransitingPopulation[i].Count)
 					{
 						Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot transfer {2} {3}", new object[]
 						{
@@ -98,7 +98,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			case OrderSendAutomatedShip.AutomatedShipCostType.SpaceportPopulation:
 				// The spaceport is checked here because the processor reads Spaceport without a
 				// null check.
-				if (colonizedStarSystem2.Spaceport == null)
+				if (originSystem.Spaceport == null)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Origin system #{2} has no spaceport", new object[]
 					{
@@ -112,8 +112,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				{
 					// Only the requested counts are checked here, yet the processor empties every
 					// affinity in the spaceport.
-					Population populationByAffinity3 = colonizedStarSystem2.Spaceport.GetPopulationByAffinity(order.TransitingPopulation[k].Affinity);
-					if (populationByAffinity3 == null || populationByAffinity3.Count < order.TransitingPopulation[k].Count)
+					Population originSpaceportPopulation = originSystem.Spaceport.GetPopulationByAffinity(order.TransitingPopulation[k].Affinity);
+					if (originSpaceportPopulation == null || originSpaceportPopulation.Count < order.TransitingPopulation[k].Count)
 					{
 						Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot transfer {2} {3}", new object[]
 						{
@@ -128,7 +128,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				break;
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemGrowth:
 				// Only affordability is checked; the growth is deducted in the processor.
-				if (colonizedStarSystem2.SystemGrowthStock < growthCost)
+				if (originSystem.SystemGrowthStock < growthCost)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} SystemGrowth", new object[]
 					{
@@ -140,7 +140,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				break;
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemMigrationGrowthAndPopulation:
-				if (colonizedStarSystem2.SystemMigrationGrowthStock < growthCost)
+				if (originSystem.SystemMigrationGrowthStock < growthCost)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} SystemMigrationGrowth", new object[]
 					{
@@ -152,8 +152,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				for (int j = 0; j < order.TransitingPopulation.Length; j++)
 				{
-					Population populationByAffinity2 = colonizedStarSystem2.GetPopulationByAffinity(order.TransitingPopulation[j].Affinity);
-					if (populationByAffinity2 == null || populationByAffinity2.Count < order.TransitingPopulation[j].Count)
+					Population originMigrationPopulation = originSystem.GetPopulationByAffinity(order.TransitingPopulation[j].Affinity);
+					if (originMigrationPopulation == null || originMigrationPopulation.Count < order.TransitingPopulation[j].Count)
 					{
 						Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot transfer {2} {3}", new object[]
 						{
@@ -169,17 +169,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// This cost is paid from the destination's outpost migration flux, not from the origin
 			// system.
 			case OrderSendAutomatedShip.AutomatedShipCostType.SystemOutpostMigrationGrowth:
-				if (colonizedStarSystem.OutpostMigrationFlux == null)
+				if (destinationSystem.OutpostMigrationFlux == null)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} has no OutpostMigrationFlux", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						colonizedStarSystem
+						destinationSystem
 					});
 					return false;
 				}
-				if (colonizedStarSystem.OutpostMigrationFlux.SystemOutpostMigrationGrowthStock < growthCost)
+				if (destinationSystem.OutpostMigrationFlux.SystemOutpostMigrationGrowthStock < growthCost)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} SystemOutpostMigrationGrowthStock", new object[]
 					{
@@ -190,13 +190,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					return false;
 				}
 				// Caps how many automated ships can be heading to the same destination at once.
-				if (colonizedStarSystem.HasReachedMaximumIncomingShips)
+				if (destinationSystem.HasReachedMaximumIncomingShips)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: There are already enough AutomatedShips for {2}", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						colonizedStarSystem
+						destinationSystem
 					});
 					return false;
 				}
@@ -220,7 +220,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		PathfindingRequestSettings settings = new PathfindingRequestSettings(PathfindingFlags.IgnoreCloseBorder, 0L);
 		IPathfindingService service = Services.GetService<IPathfindingService>();
 		Game.AssertNotNull(service);
-		GalaxyPath galaxyPath = service.FindPath(pathfindingData, originNodePosition, colonizedStarSystem.NodePosition, settings);
+		GalaxyPath galaxyPath = service.FindPath(pathfindingData, originNodePosition, destinationSystem.NodePosition, settings);
 		if (galaxyPath == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find a path between GameNode#{2} and {3}", new object[]
@@ -228,15 +228,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				this.empire,
 				order.GetType(),
 				originNodePosition,
-				colonizedStarSystem.Node
+				destinationSystem.Node
 			});
 			return false;
 		}
 		// The automated ship design name comes from the empire's faction affinity, so that trait
 		// must be a FactionAffinity.
-		IDatabase<FactionTrait> database = Cyrotor.Unity.Framework.Databases.GetDatabase<FactionTrait>(false);
+		IDatabase<FactionTrait> factionTraitDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<FactionTrait>(false);
 		FactionTrait factionTrait = null;
-		if (!database.TryGetValue(this.empire.Faction.Affinity, out factionTrait))
+		if (!factionTraitDatabase.TryGetValue(this.empire.Faction.Affinity, out factionTrait))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find FactionTrait {2}", new object[]
 			{
@@ -248,9 +248,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		FactionAffinity factionAffinity = factionTrait as FactionAffinity;
 		Game.AssertNotNull(factionAffinity);
-		IDatabase<ShipDesignDefinition> database2 = Cyrotor.Unity.Framework.Databases.GetDatabase<ShipDesignDefinition>(false);
+		IDatabase<ShipDesignDefinition> shipDesignDefinitionDatabase = Cyrotor.Unity.Framework.Databases.GetDatabase<ShipDesignDefinition>(false);
 		ShipDesignDefinition shipDesignDefinition;
-		if (!database2.TryGetValue(factionAffinity.AutomatedShipShipDesignName, out shipDesignDefinition))
+		if (!shipDesignDefinitionDatabase.TryGetValue(factionAffinity.AutomatedShipShipDesignName, out shipDesignDefinition))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find ShipDesignDefinition {2}", new object[]
 			{
@@ -300,8 +300,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// Posted from the preprocessor with the pre-generated fleet GUID, so the fleet action
 		// targets the fleet the processor will create.
-		Order order2 = new OrderStartAutomatedFleetAction(this.empire.Index, order.FleetGUID, order.DestinationSystemGUID);
-		this.empire.PlayerControllers.Server.PostOrder(order2);
+		Order startAutomatedFleetActionOrder = new OrderStartAutomatedFleetAction(this.empire.Index, order.FleetGUID, order.DestinationSystemGUID);
+		this.empire.PlayerControllers.Server.PostOrder(startAutomatedFleetActionOrder);
 		return true;
 	}
 
@@ -613,8 +613,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// orders can reference it.
 		if (order.DestinationGarrisonGUID.IsValid)
 		{
-			IGameEntity gameEntity;
-			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.DestinationGarrisonGUID, out gameEntity))
+			IGameEntity destinationEntity;
+			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.DestinationGarrisonGUID, out destinationEntity))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 				{
@@ -624,14 +624,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				return false;
 			}
-			garrison = (gameEntity as Garrison);
+			garrison = (destinationEntity as Garrison);
 			if (garrison == null)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not of type Garrison.", new object[]
 				{
 					this.empire,
 					order.GetType(),
-					gameEntity
+					destinationEntity
 				});
 				return false;
 			}
@@ -668,11 +668,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 		}
 		float totalCommandPoints = 0f;
-		Fleet fleet = null;
+		Fleet privateeringFleet = null;
 		for (int i = 0; i < order.ShipGUIDs.Count; i++)
 		{
-			IGameEntity gameEntity2 = null;
-			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[i], out gameEntity2))
+			IGameEntity shipGameEntity = null;
+			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[i], out shipGameEntity))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}.", new object[]
 				{
@@ -682,14 +682,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				return false;
 			}
-			Ship ship = gameEntity2 as Ship;
+			Ship ship = shipGameEntity as Ship;
 			if (ship == null)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a Ship.", new object[]
 				{
 					this.empire,
 					order.GetType(),
-					gameEntity2
+					shipGameEntity
 				});
 				return false;
 			}
@@ -719,34 +719,34 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				totalCommandPoints += ship.CommandPoints;
 			}
-			Fleet fleet2 = ship.Garrison as Fleet;
-			if (fleet2 != null)
+			Fleet shipFleet = ship.Garrison as Fleet;
+			if (shipFleet != null)
 			{
-				if (fleet2.IsDocking)
+				if (shipFleet.IsDocking)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is docking.", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						fleet2
+						shipFleet
 					});
 					return false;
 				}
-				if (!fleet2.CanBeModified)
+				if (!shipFleet.CanBeModified)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot be modified (moving, in encounter, or readonly).", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						fleet2
+						shipFleet
 					});
 					return false;
 				}
 				// If any source fleet is privateering, the last such one is remembered so a new
 				// destination fleet can inherit privateer status.
-				if (fleet2.IsPrivateering)
+				if (shipFleet.IsPrivateering)
 				{
-					fleet = fleet2;
+					privateeringFleet = shipFleet;
 				}
 			}
 			// Disband-only garrisons may only send ships into a hangar.
@@ -786,14 +786,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// Posted before the hero checks below, so a later hero failure still leaves this order
 		// posted.
-		if (order.MustCreateDestinationFleet && fleet != null)
+		if (order.MustCreateDestinationFleet && privateeringFleet != null)
 		{
 			DepartmentOfLabour agency = this.empire.GetAgency<DepartmentOfLabour>();
 			Game.AssertNotNull(agency);
-			PrivateerFleetAction entityActionByEntityAndType = agency.GetEntityActionByEntityAndType<PrivateerFleetAction>(fleet);
+			PrivateerFleetAction entityActionByEntityAndType = agency.GetEntityActionByEntityAndType<PrivateerFleetAction>(privateeringFleet);
 			Game.AssertNotNull(entityActionByEntityAndType);
-			Order order2 = new OrderEntityAction(this.empire.Index, entityActionByEntityAndType.Definition.Name, order.DestinationGarrisonGUID, PrivateerFleetAction.FleetCreationFlag);
-			this.empire.PlayerControllers.Server.PostOrder(order2);
+			Order privateerActionOrder = new OrderEntityAction(this.empire.Index, entityActionByEntityAndType.Definition.Name, order.DestinationGarrisonGUID, PrivateerFleetAction.FleetCreationFlag);
+			this.empire.PlayerControllers.Server.PostOrder(privateerActionOrder);
 		}
 		if (order.HeroGUID.IsValid)
 		{
@@ -839,8 +839,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// whose current hero can be unassigned and which accepts this hero.
 			if (!order.MustCreateDestinationFleet)
 			{
-				Fleet fleet3 = garrison as Fleet;
-				if (fleet3 == null)
+				Fleet destinationFleet = garrison as Fleet;
+				if (destinationFleet == null)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not of type Fleet.", new object[]
 					{
@@ -850,25 +850,25 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					});
 					return false;
 				}
-				if (fleet3.AssignedHero != null && !fleet3.CanBeUnassignedFrom(out failureInfo))
+				if (destinationFleet.AssignedHero != null && !destinationFleet.CanBeUnassignedFrom(out failureInfo))
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Fleet {2}'s Hero cannot be unassigned ({3}).", new object[]
 					{
 						this.empire,
 						order.GetType(),
-						fleet3.GUID,
+						destinationFleet.GUID,
 						failureInfo
 					});
 					return false;
 				}
-				if (!fleet3.CanHeroBeAssignedTo(hero, out failureInfo))
+				if (!destinationFleet.CanHeroBeAssignedTo(hero, out failureInfo))
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Hero {2} cannot be assigned to Fleet {3} ({4}).", new object[]
 					{
 						this.empire,
 						order.GetType(),
 						hero.GUID,
-						fleet3.GUID,
+						destinationFleet.GUID,
 						failureInfo
 					});
 					return false;
