@@ -59,9 +59,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		List<Ship> shipsToDestroy = new List<Ship>();
 		// Number of destroyed ships per garrison GUID, used to detect the last loss in each
 		// garrison.
-		Dictionary<GameEntityGUID, int> dictionary = new Dictionary<GameEntityGUID, int>();
+		Dictionary<GameEntityGUID, int> destroyedShipsByGarrison = new Dictionary<GameEntityGUID, int>();
 		// New fleets per group index, built from the order so captured ships have a destination.
-		Dictionary<int, List<Fleet>> dictionary2 = new Dictionary<int, List<Fleet>>();
+		Dictionary<int, List<Fleet>> newFleetsByGroupIndex = new Dictionary<int, List<Fleet>>();
 		if (order.FleetsToCreate != null)
 		{
 			for (int fleetToCreateIndex = 0; fleetToCreateIndex < order.FleetsToCreate.Count; fleetToCreateIndex++)
@@ -73,45 +73,45 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				{
 					continue;
 				}
-				EncounterGroup encounterGroup2 = encounter.Groups[groupFleetsGUID.GroupIndex];
-				Empire empire = encounterGroup2.Leader.Empire;
+				EncounterGroup fleetsGroup = encounter.Groups[groupFleetsGUID.GroupIndex];
+				Empire empire = fleetsGroup.Leader.Empire;
 				if (empire == null)
 				{
 					continue;
 				}
-				DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-				if (agency == null)
+				DepartmentOfDefense fleetsGroupDefense = empire.GetAgency<DepartmentOfDefense>();
+				if (fleetsGroupDefense == null)
 				{
 					continue;
 				}
-				List<Fleet> value = null;
-				if (!dictionary2.TryGetValue(groupFleetsGUID.GroupIndex, out value))
+				List<Fleet> groupFleets = null;
+				if (!newFleetsByGroupIndex.TryGetValue(groupFleetsGUID.GroupIndex, out groupFleets))
 				{
-					value = new List<Fleet>(groupFleetsGUID.FleetGUIDs.Count);
-					dictionary2.Add(groupFleetsGUID.GroupIndex, value);
+					groupFleets = new List<Fleet>(groupFleetsGUID.FleetGUIDs.Count);
+					newFleetsByGroupIndex.Add(groupFleetsGUID.GroupIndex, groupFleets);
 				}
 				for (int i = 0; i < groupFleetsGUID.FleetGUIDs.Count; i++)
 				{
-					Fleet newFleet = agency.CreateFleet(groupFleetsGUID.FleetGUIDs[i], encounter.Orbit.NodePosition, false, null, false);
-					value.Add(newFleet);
+					Fleet newFleet = fleetsGroupDefense.CreateFleet(groupFleetsGUID.FleetGUIDs[i], encounter.Orbit.NodePosition, false, null, false);
+					groupFleets.Add(newFleet);
 				}
 			}
 		}
-		IEventService service2 = Services.GetService<IEventService>();
-		global::Game.AssertNotNull(service2);
+		IEventService gameEventService = Services.GetService<IEventService>();
+		global::Game.AssertNotNull(gameEventService);
 		for (int groupIndex = 0; groupIndex < encounter.Groups.Length; groupIndex++)
 		{
-			EncounterGroup encounterGroup3 = encounter.Groups[groupIndex];
-			DepartmentOfDefense agency2 = encounterGroup3.Leader.Empire.GetAgency<DepartmentOfDefense>();
-			EncounterContender opponentLeader = encounterGroup3.GetOpponentLeader();
-			EncounterGroup enemyGroup = encounter.GetEnemyGroup(encounterGroup3.Index);
+			EncounterGroup currentGroup = encounter.Groups[groupIndex];
+			DepartmentOfDefense currentGroupDefense = currentGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
+			EncounterContender opponentLeader = currentGroup.GetOpponentLeader();
+			EncounterGroup enemyGroup = encounter.GetEnemyGroup(currentGroup.Index);
 			// Simple encounters do not validate the play selection.
-			if (agency2 != null && opponentLeader != null && !encounter.IsSimpleEncounter)
+			if (currentGroupDefense != null && opponentLeader != null && !encounter.IsSimpleEncounter)
 			{
-				agency2.ValidatePlaySelectionAgainstEmpire(encounterGroup3.PlayDefinition.Name, opponentLeader.Empire.Index);
+				currentGroupDefense.ValidatePlaySelectionAgainstEmpire(currentGroup.PlayDefinition.Name, opponentLeader.Empire.Index);
 			}
 			bool hasCapturedShips = false;
-			foreach (EncounterShip encounterShip in encounterGroup3.GetNonHeroEncounterShips())
+			foreach (EncounterShip encounterShip in currentGroup.GetNonHeroEncounterShips())
 			{
 				if (encounterShip.Status == EncounterEntityStatus.Destroyed)
 				{
@@ -120,11 +120,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						continue;
 					}
 					shipsToDestroy.Add(encounterShip.Ship);
-					if (!dictionary.ContainsKey(encounterShip.Ship.Garrison.GUID))
+					if (!destroyedShipsByGarrison.ContainsKey(encounterShip.Ship.Garrison.GUID))
 					{
-						dictionary.Add(encounterShip.Ship.Garrison.GUID, 0);
+						destroyedShipsByGarrison.Add(encounterShip.Ship.Garrison.GUID, 0);
 					}
-					dictionary[encounterShip.Ship.Garrison.GUID]++;
+					destroyedShipsByGarrison[encounterShip.Ship.Garrison.GUID]++;
 				}
 				else if (encounterShip.Status == EncounterEntityStatus.Deactivated)
 				{
@@ -134,8 +134,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					}
 					if (enemyGroup != null)
 					{
-						List<Fleet> value2;
-						Fleet fleetForShip = ((!dictionary2.TryGetValue(enemyGroup.Index, out value2)) ? null : GetFleetForShip(value2, encounterShip.Ship));
+						List<Fleet> enemyGroupFleets;
+						Fleet fleetForShip = ((!newFleetsByGroupIndex.TryGetValue(enemyGroup.Index, out enemyGroupFleets)) ? null : GetFleetForShip(enemyGroupFleets, encounterShip.Ship));
 						if (fleetForShip == null)
 						{
 							// Captured ships are only moved into fleets the order asked to create
@@ -152,10 +152,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						// agency, not to the captor's.
 						if (fleet != null && fleet.IsEmpty)
 						{
-							DepartmentOfDefense agency3 = fleet.Empire.GetAgency<DepartmentOfDefense>();
-							if (agency3 != null)
+							DepartmentOfDefense emptiedFleetDefense = fleet.Empire.GetAgency<DepartmentOfDefense>();
+							if (emptiedFleetDefense != null)
 							{
-								agency3.OnFleetEmptied(fleet);
+								emptiedFleetDefense.OnFleetEmptied(fleet);
 							}
 						}
 						fleetForShip.AddShip(encounterShip.Ship, false);
@@ -165,10 +165,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						float propertyValue = encounterShip.Ship.GetPropertyValue((StaticString)"ActionPointStock");
 						if (propertyValue > 0f)
 						{
-							DepartmentOfTheTreasury agency4 = fleetForShip.Empire.GetAgency<DepartmentOfTheTreasury>();
-							if (agency4 != null)
+							DepartmentOfTheTreasury captorTreasury = fleetForShip.Empire.GetAgency<DepartmentOfTheTreasury>();
+							if (captorTreasury != null)
 							{
-								agency4.TryTransferResources(encounterShip.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, 0f - propertyValue);
+								captorTreasury.TryTransferResources(encounterShip.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, 0f - propertyValue);
 							}
 						}
 						hasCapturedShips = true;
@@ -186,7 +186,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			}
 			if (hasCapturedShips)
 			{
-				service2.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, encounterGroup3.Leader.Empire));
+				gameEventService.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, currentGroup.Leader.Empire));
 			}
 			for (int j = 0; j < shipsToDestroy.Count; j++)
 			{
@@ -194,18 +194,18 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				// The per-garrison count tells DestroyShip whether this is the last destroyed ship
 				// of its garrison. Example: two lost ships from one fleet count 2; the first call
 				// sees 1 and passes true, the second sees 0 and passes false.
-				dictionary[ship.Garrison.GUID]--;
-				DepartmentOfDefense agency5 = ship.Empire.GetAgency<DepartmentOfDefense>();
-				bool lastShipOfGarrison = dictionary[ship.Garrison.GUID] == 0;
+				destroyedShipsByGarrison[ship.Garrison.GUID]--;
+				DepartmentOfDefense destroyedShipDefense = ship.Empire.GetAgency<DepartmentOfDefense>();
+				bool lastShipOfGarrison = destroyedShipsByGarrison[ship.Garrison.GUID] == 0;
 				// The kill is credited to the opponent leader's empire of the group that lost the
 				// ship.
-				agency5.DestroyShip(ship, true, true, true, opponentLeader.Empire.Index, !lastShipOfGarrison);
+				destroyedShipDefense.DestroyShip(ship, true, true, true, opponentLeader.Empire.Index, !lastShipOfGarrison);
 			}
 			// The destroyed list and garrison counts are per group, so both are cleared before the
 			// next group is processed.
 			shipsToDestroy.Clear();
-			dictionary.Clear();
-			foreach (EncounterShip heroEncounterShip in encounterGroup3.GetHeroEncounterShips())
+			destroyedShipsByGarrison.Clear();
+			foreach (EncounterShip heroEncounterShip in currentGroup.GetHeroEncounterShips())
 			{
 				// A resurrected hero whose garrison has no healthy regular ship left is unassigned
 				// from its role and injured. In every other case the hero keeps its role and gains
@@ -233,14 +233,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		encounter.Orbit.OnEncounterReported(base.Game.Turn);
 		encounter.ReplayEmpire = null;
-		IDiplomaticWarRepositoryService service3 = Services.GetService<IDiplomaticWarRepositoryService>();
-		global::Game.AssertNotNull(service3);
+		IDiplomaticWarRepositoryService warRepository = Services.GetService<IDiplomaticWarRepositoryService>();
+		global::Game.AssertNotNull(warRepository);
 		WarInstance warInstance = null;
 		float warExhaustDescentSaliency = 0f;
 		// The attacker war-points trend is sampled before the battle events fire and again after
 		// them. The difference is stored as the war exhaust trend change. Example: a trend of 2
 		// before and 5 after stores 3.
-		if (service3.TryGetWarInstanceOpposingEmpires(encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker).Leader.Empire, encounter.GetFirstGroupByRole(EncounterGroupRole.Defender).Leader.Empire, out warInstance))
+		if (warRepository.TryGetWarInstanceOpposingEmpires(encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker).Leader.Empire, encounter.GetFirstGroupByRole(EncounterGroupRole.Defender).Leader.Empire, out warInstance))
 		{
 			warExhaustDescentSaliency -= warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
 		}
@@ -252,11 +252,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			int victoryLevel = reportedContender.Group.VictoryLevel;
 			if (victoryLevel > 0)
 			{
-				service2.Notify(new EventBattleWon(reportedContender.Empire, encounter));
+				gameEventService.Notify(new EventBattleWon(reportedContender.Empire, encounter));
 			}
 			else if (victoryLevel < 0)
 			{
-				service2.Notify(new EventBattleLost(reportedContender.Empire, encounter));
+				gameEventService.Notify(new EventBattleLost(reportedContender.Empire, encounter));
 			}
 		}
 		foreach (AttackSystemPirateDiplomaticAction pirateMark in AttackSystemPirateDiplomaticAction.GetActiveMarks())
@@ -266,7 +266,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		foreach (EncounterContender contender in enumerable)
 		{
 			EventBattleEnded gameEvent = new EventBattleEnded(contender.Empire, encounter);
-			service2.Notify(gameEvent);
+			gameEventService.Notify(gameEvent);
 		}
 		if (warInstance != null)
 		{
@@ -313,7 +313,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			}
 			// Counter is the starting value and acts as the ceiling. Any lower tag from an
 			// opponent replaces it.
-			EncounterPlayStatusTags encounterPlayStatusTags = EncounterPlayStatusTags.Counter;
+			EncounterPlayStatusTags playStatusTags = EncounterPlayStatusTags.Counter;
 			int theoreticalCount = 0;
 			int reinforcementTheoreticalCount = 0;
 			int effectiveCount = 0;
@@ -324,10 +324,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				{
 					continue;
 				}
-				EncounterPlayStatusTags encounterPlayStatusTags2 = encounter.Groups[i].PlayDefinition.ResolveStatusTags(encounter.Groups[j].PlayDefinition);
-				if (encounterPlayStatusTags2 < encounterPlayStatusTags)
+				EncounterPlayStatusTags opponentStatusTags = encounter.Groups[i].PlayDefinition.ResolveStatusTags(encounter.Groups[j].PlayDefinition);
+				if (opponentStatusTags < playStatusTags)
 				{
-					encounterPlayStatusTags = encounterPlayStatusTags2;
+					playStatusTags = opponentStatusTags;
 				}
 				for (int k = 0; k < encounter.Groups[j].Flotillas.Length; k++)
 				{
@@ -350,7 +350,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 			}
 			encounter.Groups[i].SetOpponentFlotillasCount(theoreticalCount, effectiveCount, reinforcementTheoreticalCount, reinforcementEffectiveCount);
-			encounter.Groups[i].SetPlayStatus(encounterPlayStatusTags);
+			encounter.Groups[i].SetPlayStatus(playStatusTags);
 			encounter.Groups[i].SetIsReady(true);
 		}
 		// This is called once all eligible groups have been marked ready.
