@@ -55,17 +55,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			return;
 		}
-		float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-		float propertyValue2 = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
+		float empireManpowerStock = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+		float netEmpireManpower = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
 		// Budget is this turn's projected stock, clamped so a negative net never takes manpower
 		// away from entities.
-		float remainingBudget = Math.Max(0f, propertyValue + propertyValue2);
+		float remainingBudget = Math.Max(0f, empireManpowerStock + netEmpireManpower);
 		float totalDistributed = 0f;
 		int unsaturatedEntityCount = 0;
 		for (int m = 0; m < this.entitiesWithManpower.Count; m++)
 		{
-			DepartmentOfDefense.ManpowerRefillableEntity manpowerRefillableEntity = this.entitiesWithManpower[m];
-			if (manpowerRefillableEntity.ManpowerRefillRate < manpowerRefillableEntity.MaximumManpowerRefillRate)
+			DepartmentOfDefense.ManpowerRefillableEntity countedEntity = this.entitiesWithManpower[m];
+			if (countedEntity.ManpowerRefillRate < countedEntity.MaximumManpowerRefillRate)
 			{
 				unsaturatedEntityCount++;
 			}
@@ -88,12 +88,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			for (int n = 0; n < this.entitiesWithManpower.Count; n++)
 			{
-				DepartmentOfDefense.ManpowerRefillableEntity manpowerRefillableEntity2 = this.entitiesWithManpower[n];
-				if (manpowerRefillableEntity2.ManpowerRefillRate < manpowerRefillableEntity2.MaximumManpowerRefillRate)
+				DepartmentOfDefense.ManpowerRefillableEntity refilledEntity = this.entitiesWithManpower[n];
+				if (refilledEntity.ManpowerRefillRate < refilledEntity.MaximumManpowerRefillRate)
 				{
-					float refillGap = manpowerRefillableEntity2.MaximumManpowerRefillRate - manpowerRefillableEntity2.ManpowerRefillRate;
+					float refillGap = refilledEntity.MaximumManpowerRefillRate - refilledEntity.ManpowerRefillRate;
 					float refillAmount = Math.Min(refillShare, refillGap);
-					manpowerRefillableEntity2.ManpowerRefillRate += refillAmount;
+					refilledEntity.ManpowerRefillRate += refillAmount;
 					// A gap below the epsilon counts as full so float residue cannot keep an
 					// entity eligible and the loop spinning.
 					if (refillGap - refillAmount < stopThreshold)
@@ -124,16 +124,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			return;
 		}
-		float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-		float propertyValue2 = base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
-		float propertyValue3 = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
-		float projectedManpower = propertyValue + propertyValue3;
+		float empireManpowerStock = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+		float maximumEmpireManpowerStock = base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
+		float netEmpireManpower = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
+		float projectedManpower = empireManpowerStock + netEmpireManpower;
 		// Hysteresis: the event fires once when projected manpower drops below the low threshold.
 		// It re-arms only when the current stock, not the projection, rises above the second
 		// registry fraction, so values near the threshold do not fire every turn.
 		if (!this.lowManpowerNotified)
 		{
-			if (projectedManpower < propertyValue2 * Runtime.Registry.GetValue<float>(DepartmentOfDefense.LowManpowerRelativeThresholdPath))
+			if (projectedManpower < maximumEmpireManpowerStock * Runtime.Registry.GetValue<float>(DepartmentOfDefense.LowManpowerRelativeThresholdPath))
 			{
 				IEventService service = Services.GetService<IEventService>();
 				if (service != null)
@@ -144,7 +144,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				return;
 			}
 		}
-		else if (propertyValue > propertyValue2 * Runtime.Registry.GetValue<float>(DepartmentOfDefense.LowManpowerRelativeHisteresisPath))
+		else if (empireManpowerStock > maximumEmpireManpowerStock * Runtime.Registry.GetValue<float>(DepartmentOfDefense.LowManpowerRelativeHisteresisPath))
 		{
 			this.lowManpowerNotified = false;
 		}
@@ -256,8 +256,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			return false;
 		}
 		HullDefinition hull = null;
-		IDatabase<HullDefinition> database = Databases.GetDatabase<HullDefinition>(false);
-		if (database != null && !database.TryGetValue(order.HullName, out hull))
+		IDatabase<HullDefinition> hullDatabase = Databases.GetDatabase<HullDefinition>(false);
+		if (hullDatabase != null && !hullDatabase.TryGetValue(order.HullName, out hull))
 		{
 			Game.LogError("{0} preprocessor failed: The hull {1} could not be found", new object[]
 			{
@@ -267,8 +267,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			return false;
 		}
 		ShipRoleDefinition role = null;
-		IDatabase<ShipRoleDefinition> database2 = Databases.GetDatabase<ShipRoleDefinition>(false);
-		if (database2 != null && !database2.TryGetValue(order.RoleName, out role))
+		IDatabase<ShipRoleDefinition> shipRoleDatabase = Databases.GetDatabase<ShipRoleDefinition>(false);
+		if (shipRoleDatabase != null && !shipRoleDatabase.TryGetValue(order.RoleName, out role))
 		{
 			Game.LogError("{0} preprocessor failed: The role {1} could not be found", new object[]
 			{
@@ -499,8 +499,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 						// default.
 						if (base.Empire is PirateEmpire)
 						{
-							float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
-							ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, propertyValue);
+							float maximumShipManpower = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+							ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, maximumShipManpower);
 						}
 						this.BoardPopulationOnShip(ship, fleet);
 					}
@@ -511,8 +511,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	}
 	private bool CreateFleetsFromGarrisonPreprocessor(OrderCreateFleetsFromGarrison order)
 	{
-		IGameEntity gameEntity;
-		if (!this.gameEntityRepositoryService.Target.TryGetValue(order.GarrisonGUID, out gameEntity))
+		IGameEntity garrisonEntity;
+		if (!this.gameEntityRepositoryService.Target.TryGetValue(order.GarrisonGUID, out garrisonEntity))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 			{
@@ -522,14 +522,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return false;
 		}
-		Garrison garrison = gameEntity as Garrison;
+		Garrison garrison = garrisonEntity as Garrison;
 		if (garrison == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a Garrison.", new object[]
 			{
 				base.Empire,
 				order.GetType(),
-				gameEntity
+				garrisonEntity
 			});
 			return false;
 		}
@@ -546,8 +546,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		for (int i = 0; i < order.ShipGUIDs.Length; i++)
 		{
-			IGameEntity gameEntity2;
-			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[i], out gameEntity2))
+			IGameEntity garrisonShipEntity;
+			if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[i], out garrisonShipEntity))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 				{
@@ -557,25 +557,25 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				});
 				return false;
 			}
-			Ship ship = gameEntity2 as Ship;
+			Ship ship = garrisonShipEntity as Ship;
 			if (ship == null)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a Ship.", new object[]
 				{
 					base.Empire,
 					order.GetType(),
-					gameEntity2
+					garrisonShipEntity
 				});
 				return false;
 			}
 			// Hero ships and attached motherships cannot be split off into new fleets.
-			if (gameEntity2 is HeroShip)
+			if (garrisonShipEntity is HeroShip)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is a HeroShip!", new object[]
 				{
 					base.Empire,
 					order.GetType(),
-					gameEntity2
+					garrisonShipEntity
 				});
 				return false;
 			}
@@ -853,18 +853,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		Fleet fleet = garrison as Fleet;
 		if (fleet != null)
 		{
-			float commandPoints = shipDesign.Ship.CommandPoints;
-			float commandPoints2 = fleet.CommandPoints;
+			float shipCommandPoints = shipDesign.Ship.CommandPoints;
+			float fleetCommandPoints = fleet.CommandPoints;
 			float maximumCommandPoints = fleet.MaximumCommandPoints;
 			// A ship fits only if the fleet total stays at or below the maximum. For example, a
 			// fleet at 8 of 10 accepts a ship of 2 but rejects one of 3. Garrisons that are not
 			// fleets skip this check.
-			if (commandPoints2 + commandPoints > maximumCommandPoints)
+			if (fleetCommandPoints + shipCommandPoints > maximumCommandPoints)
 			{
 				Game.LogError("Preprocessor failed because the ship has to much command points ({0}) to fit the fleet ({1}/{2}).", new object[]
 				{
-					commandPoints,
-					commandPoints2,
+					shipCommandPoints,
+					fleetCommandPoints,
 					maximumCommandPoints
 				});
 				return false;
