@@ -195,8 +195,8 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 								// Each resource formula gives an amount per captured population,
 								// scaled by the rolled count; e.g. 2.5 per pop with 4 captured
 								// transfers 10.
-								OrderTransferResource order = new OrderTransferResource(groundBattle.AttackerEmpire.Index, populationTransformationResource.ResourceName, resourcePerPopulation * (float)capturedPopulation);
-								serverPlayerController.PostOrder(order);
+								OrderTransferResource transferResourceOrder = new OrderTransferResource(groundBattle.AttackerEmpire.Index, populationTransformationResource.ResourceName, resourcePerPopulation * (float)capturedPopulation);
+								serverPlayerController.PostOrder(transferResourceOrder);
 							}
 							transformationApplied = true;
 							break;
@@ -221,8 +221,8 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 							{
 								new TransitingPopulation(staticString, capturedPopulation, ignoreUnmovable: false)
 							};
-							OrderSendAutomatedShip order2 = new OrderSendAutomatedShip(groundBattle.AttackerEmpire.Index, groundBattle.DefenderColonizedStarSystemGUID, populationLootDestination.GUID, fleetPopulations, OrderSendAutomatedShip.AutomatedShipCostType.SystemPopulation);
-							serverPlayerController.PostOrder(order2);
+							OrderSendAutomatedShip sendAutomatedShipOrder = new OrderSendAutomatedShip(groundBattle.AttackerEmpire.Index, groundBattle.DefenderColonizedStarSystemGUID, populationLootDestination.GUID, fleetPopulations, OrderSendAutomatedShip.AutomatedShipCostType.SystemPopulation);
+							serverPlayerController.PostOrder(sendAutomatedShipOrder);
 						}
 					}
 				}
@@ -232,8 +232,8 @@ public class GroundBattleOutcomeRazeGhostDefinition : GroundBattleOutcomeDefinit
 			GroundBattleOutcomeDefinition.PrerequisiteContext.Clear();
 		}
 		// Decolonization is posted on every path, even when nothing is captured.
-		OrderDecolonize order3 = new OrderDecolonize(groundBattle.DefenderEmpire.Index, groundBattle.DefenderColonizedStarSystemGUID, groupWithSourceOrder: false, destroyAllStructures: false);
-		serverPlayerController.PostOrder(order3);
+		OrderDecolonize decolonizeOrder = new OrderDecolonize(groundBattle.DefenderEmpire.Index, groundBattle.DefenderColonizedStarSystemGUID, groupWithSourceOrder: false, destroyAllStructures: false);
+		serverPlayerController.PostOrder(decolonizeOrder);
 	}
 
 	public override string GetDescription(GroundBattle groundBattle)
