@@ -288,7 +288,7 @@ public class TradingRoute : ISerializable
 	{
 		// Blockade is read here before the null check below, so a null Blockade fails on this
 		// line.
-		bool isBeingSoftBlockaded = this.Blockade.IsBeingSoftBlockaded;
+		bool wasRouteSoftBlockaded = this.Blockade.IsBeingSoftBlockaded;
 		bool[] wasNodeSoftBlockaded = new bool[this.Path.Length];
 		if (this.Blockade != null)
 		{
@@ -304,16 +304,16 @@ public class TradingRoute : ISerializable
 		this.Blockade.UpdateBlockade(owner, this);
 		// Nodes are only compared when the route-wide flag flips. A blockade moving between nodes
 		// while the route stays blockaded sends no event.
-		if (isBeingSoftBlockaded != this.Blockade.IsBeingSoftBlockaded)
+		if (wasRouteSoftBlockaded != this.Blockade.IsBeingSoftBlockaded)
 		{
 			for (int j = 0; j < this.Path.Length; j++)
 			{
-				bool isBeingSoftBlockaded2 = this.Blockade[j].IsBeingSoftBlockaded;
-				if (wasNodeSoftBlockaded[j] != isBeingSoftBlockaded2)
+				bool isNodeSoftBlockaded = this.Blockade[j].IsBeingSoftBlockaded;
+				if (wasNodeSoftBlockaded[j] != isNodeSoftBlockaded)
 				{
 					GameNode gameNode = this.PositioningService.GetGameNode(this.Path[j]);
 					EventOnGameNode gameEvent = null;
-					if (isBeingSoftBlockaded2)
+					if (isNodeSoftBlockaded)
 					{
 						gameEvent = new EventTradingBlockade(owner, gameNode);
 					}
