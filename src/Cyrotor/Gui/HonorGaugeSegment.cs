@@ -61,21 +61,21 @@ namespace Cyrotor.Gui
 			}
 			else
 			{
-				float propertyValue = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
+				float empireHonorStock = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
 				// Fill is the stock's position inside the band. For band 20..60 and stock 50 the
 				// fill is 30/40 = 0.75.
-				float stockInBand = Mathf.Clamp(propertyValue - bandMin, 0f, bandSpan);
+				float stockInBand = Mathf.Clamp(empireHonorStock - bandMin, 0f, bandSpan);
 				float fillRatio = stockInBand / bandSpan;
-				float propertyValue2 = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.NetEmpireHonor);
+				float netEmpireHonor = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.NetEmpireHonor);
 				float previewChange = 0f;
 				float previewRatio = 0f;
-				float nextTurnStock = propertyValue + propertyValue2;
+				float nextTurnStock = empireHonorStock + netEmpireHonor;
 				// Stock inside the band: the net change is clamped so the preview never goes below
 				// the band start or past its end. With stock 50, net +20 and band 20..60 the
 				// preview is +10, which is 0.25.
-				if (propertyValue >= bandMin && propertyValue <= bandMax)
+				if (empireHonorStock >= bandMin && empireHonorStock <= bandMax)
 				{
-					previewChange = Mathf.Clamp(propertyValue2, stockInBand * -1f, bandSpan - stockInBand);
+					previewChange = Mathf.Clamp(netEmpireHonor, stockInBand * -1f, bandSpan - stockInBand);
 					previewRatio = previewChange / bandSpan;
 				}
 				else if (nextTurnStock >= bandMin && nextTurnStock <= bandMax)
