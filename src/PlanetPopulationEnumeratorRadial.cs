@@ -111,13 +111,13 @@ public class PlanetPopulationEnumeratorRadial : PlanetPopulationEnumerator
                 // The arc runs from the first slot past the normal cap to the last slot under
                 // MaxPopulation; if either index has no marker, the arc keeps its previous
                 // geometry.
-                PlanetPopulationMarkerRadial radial = this.FindPopulationMarker(maxPopulationUnderOverPopulation) as PlanetPopulationMarkerRadial;
-                PlanetPopulationMarkerRadial radial2 = this.FindPopulationMarker(maxPopulation - 1) as PlanetPopulationMarkerRadial;
-                if ((radial != null) && (radial2 != null))
+                PlanetPopulationMarkerRadial firstOverPopulationMarker = this.FindPopulationMarker(maxPopulationUnderOverPopulation) as PlanetPopulationMarkerRadial;
+                PlanetPopulationMarkerRadial lastPopulationMarker = this.FindPopulationMarker(maxPopulation - 1) as PlanetPopulationMarkerRadial;
+                if ((firstOverPopulationMarker != null) && (lastPopulationMarker != null))
                 {
-                    this.OverPopulationSector.MinAngle = radial.MinAngle;
-                    this.OverPopulationSector.MaxAngle = radial2.MaxAngle;
-                    this.OverPopulationSector.MinRadius = radial.EndRadius + this.OverPopulationSectorRadiusDelta;
+                    this.OverPopulationSector.MinAngle = firstOverPopulationMarker.MinAngle;
+                    this.OverPopulationSector.MaxAngle = lastPopulationMarker.MaxAngle;
+                    this.OverPopulationSector.MinRadius = firstOverPopulationMarker.EndRadius + this.OverPopulationSectorRadiusDelta;
                     this.OverPopulationSector.MaxRadius = this.OverPopulationSector.MinRadius + this.OverPopulationSectorWidth;
                     this.OverPopulationSector.TintColor = this.overpopulationColor;
 
@@ -165,22 +165,22 @@ public class PlanetPopulationEnumeratorRadial : PlanetPopulationEnumerator
     {
         if (this.populationMarkers.Count != 0)
         {
-            PlanetPopulationMarkerRadial radial = (PlanetPopulationMarkerRadial)this.populationMarkers[0];
-            this.ShowSeparatorAt(radial.Sector.MinAngle);
+            PlanetPopulationMarkerRadial groupFirstMarker = (PlanetPopulationMarkerRadial)this.populationMarkers[0];
+            this.ShowSeparatorAt(groupFirstMarker.Sector.MinAngle);
             for (int i = 1; i < this.populationMarkers.Count; i++)
             {
                 // Compares by reference: markers share one GuiPopulation instance per group, and
                 // empty slots share null.
-                if (this.populationMarkers[i].GuiPopulation != radial.GuiPopulation)
+                if (this.populationMarkers[i].GuiPopulation != groupFirstMarker.GuiPopulation)
                 {
-                    radial = (PlanetPopulationMarkerRadial)this.populationMarkers[i];
-                    this.ShowSeparatorAt(radial.Sector.MinAngle);
+                    groupFirstMarker = (PlanetPopulationMarkerRadial)this.populationMarkers[i];
+                    this.ShowSeparatorAt(groupFirstMarker.Sector.MinAngle);
                 }
             }
             if (this.populationMarkers[this.populationMarkers.Count - 1].GuiPopulation != null)
             {
-                PlanetPopulationMarkerRadial radial2 = (PlanetPopulationMarkerRadial)this.populationMarkers[this.populationMarkers.Count - 1];
-                this.ShowSeparatorAt(radial2.Sector.MaxAngle);
+                PlanetPopulationMarkerRadial lastMarker = (PlanetPopulationMarkerRadial)this.populationMarkers[this.populationMarkers.Count - 1];
+                this.ShowSeparatorAt(lastMarker.Sector.MaxAngle);
             }
         }
     }
