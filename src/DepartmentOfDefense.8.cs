@@ -94,8 +94,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (ship.IsJuggernaut)
 		{
-			float propertyValue = this.empire.GetPropertyValue(SimulationProperties.Empire.LostJuggernautCount);
-			this.empire.SetPropertyBaseValue(SimulationProperties.Empire.LostJuggernautCount, propertyValue + 1f);
+			float lostJuggernautCount = this.empire.GetPropertyValue(SimulationProperties.Empire.LostJuggernautCount);
+			this.empire.SetPropertyBaseValue(SimulationProperties.Empire.LostJuggernautCount, lostJuggernautCount + 1f);
 			this.empire.Refresh(true);
 		}
 		// The owning empire is read from the ship before RemoveShip, because the ship may no
@@ -182,11 +182,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// health. For example, 30 + 20 with a maximum of 100 resets to 0.5. A negative amount
 			// can damage the ship, and a ship that ends at zero health or below is destroyed.
 			float newHealth = coreSection.GetPropertyValue(SimulationProperties.ShipSection.Health) + healthAmount;
-			float propertyValue = coreSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
-			coreSection.ResetHealth(newHealth / propertyValue);
+			float maximumCoreHealth = coreSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
+			coreSection.ResetHealth(newHealth / maximumCoreHealth);
 			ship.Refresh(false);
-			float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.Health);
-			if (propertyValue2 <= 0f)
+			float shipHealth = ship.GetPropertyValue(SimulationProperties.Ship.Health);
+			if (shipHealth <= 0f)
 			{
 				this.DestroyShip(ship, true, true, true, -1, false);
 			}
@@ -301,16 +301,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	{
 		for (int i = 0; i < this.Fleets.Count; i++)
 		{
-			foreach (Ship ship in this.Fleets[i].ShipsIncludingHero)
+			foreach (Ship fleetShip in this.Fleets[i].ShipsIncludingHero)
 			{
-				TransitingPopulation[] populationOnBoard = ship.PopulationOnBoard;
-				if (populationOnBoard != null)
+				TransitingPopulation[] fleetShipPopulation = fleetShip.PopulationOnBoard;
+				if (fleetShipPopulation != null)
 				{
-					for (int j = 0; j < populationOnBoard.Length; j++)
+					for (int j = 0; j < fleetShipPopulation.Length; j++)
 					{
-						if (populationOnBoard[j].Affinity == oldMajorPopulationAffinity)
+						if (fleetShipPopulation[j].Affinity == oldMajorPopulationAffinity)
 						{
-							populationOnBoard[j].SwitchAffinity(newMajorPopulationAffinity);
+							fleetShipPopulation[j].SwitchAffinity(newMajorPopulationAffinity);
 						}
 					}
 				}
@@ -319,16 +319,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
 		{
 			Hangar value = keyValuePair.Value;
-			foreach (Ship ship2 in value.ShipsIncludingHero)
+			foreach (Ship hangarShip in value.ShipsIncludingHero)
 			{
-				TransitingPopulation[] populationOnBoard2 = ship2.PopulationOnBoard;
-				if (populationOnBoard2 != null)
+				TransitingPopulation[] hangarShipPopulation = hangarShip.PopulationOnBoard;
+				if (hangarShipPopulation != null)
 				{
-					for (int k = 0; k < populationOnBoard2.Length; k++)
+					for (int k = 0; k < hangarShipPopulation.Length; k++)
 					{
-						if (populationOnBoard2[k].Affinity == oldMajorPopulationAffinity)
+						if (hangarShipPopulation[k].Affinity == oldMajorPopulationAffinity)
 						{
-							populationOnBoard2[k].SwitchAffinity(newMajorPopulationAffinity);
+							hangarShipPopulation[k].SwitchAffinity(newMajorPopulationAffinity);
 						}
 					}
 				}
@@ -351,21 +351,21 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		});
 		IDatabase<GroundBattleOutcomeDefinition> database = Databases.GetDatabase<GroundBattleOutcomeDefinition>(false);
 		Game.AssertNotNull<IDatabase<GroundBattleOutcomeDefinition>>(database);
-		GroundBattleOutcomeDefinition groundBattleOutcomeDefinition = null;
+		GroundBattleOutcomeDefinition bestOutcome = null;
 		// The outcome with the lowest Priority number among those valid for this battle wins. When
 		// two have equal priority, the one met first in database order is kept, because the test
 		// uses a strict less-than.
 		int bestPriority = int.MaxValue;
-		foreach (GroundBattleOutcomeDefinition groundBattleOutcomeDefinition2 in database)
+		foreach (GroundBattleOutcomeDefinition candidateOutcome in database)
 		{
-			if (groundBattleOutcomeDefinition2.Priority < bestPriority && groundBattleOutcomeDefinition2.IsValid(groundBattle, null))
+			if (candidateOutcome.Priority < bestPriority && candidateOutcome.IsValid(groundBattle, null))
 			{
-				groundBattleOutcomeDefinition = groundBattleOutcomeDefinition2;
-				bestPriority = groundBattleOutcomeDefinition2.Priority;
+				bestOutcome = candidateOutcome;
+				bestPriority = candidateOutcome.Priority;
 			}
 		}
-		Game.AssertNotNull<GroundBattleOutcomeDefinition>(groundBattleOutcomeDefinition);
-		this.pendingGroundBattleOutcomes.Add(groundBattle.GUID, groundBattleOutcomeDefinition.Name);
+		Game.AssertNotNull<GroundBattleOutcomeDefinition>(bestOutcome);
+		this.pendingGroundBattleOutcomes.Add(groundBattle.GUID, bestOutcome.Name);
 		IEventService service = Services.GetService<IEventService>();
 		Game.AssertNotNull<IEventService>(service);
 		service.Notify(new EventGroundBattleOutcomeSelection(this.empire, groundBattle));
@@ -411,8 +411,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		IDatabase<GroundBattleOutcomeDefinition> database = Databases.GetDatabase<GroundBattleOutcomeDefinition>(false);
 		Game.AssertNotNull<IDatabase<GroundBattleOutcomeDefinition>>(database);
-		GroundBattleOutcomeDefinition groundBattleOutcomeDefinition;
-		if (!database.TryGetValue(name, out groundBattleOutcomeDefinition))
+		GroundBattleOutcomeDefinition selectedOutcome;
+		if (!database.TryGetValue(name, out selectedOutcome))
 		{
 			Game.LogError("Could not retrieve GroundBattleOutcomeDefinition {0}", new object[]
 			{
@@ -420,21 +420,21 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return;
 		}
-		if (!groundBattleOutcomeDefinition.IsValid(groundBattle, null))
+		if (!selectedOutcome.IsValid(groundBattle, null))
 		{
-			groundBattleOutcomeDefinition = null;
+			selectedOutcome = null;
 			int bestPriority = int.MaxValue;
-			foreach (GroundBattleOutcomeDefinition groundBattleOutcomeDefinition2 in database)
+			foreach (GroundBattleOutcomeDefinition candidateOutcome in database)
 			{
-				if (groundBattleOutcomeDefinition2.Priority < bestPriority && groundBattleOutcomeDefinition2.IsValid(groundBattle, null))
+				if (candidateOutcome.Priority < bestPriority && candidateOutcome.IsValid(groundBattle, null))
 				{
-					groundBattleOutcomeDefinition = groundBattleOutcomeDefinition2;
-					bestPriority = groundBattleOutcomeDefinition2.Priority;
+					selectedOutcome = candidateOutcome;
+					bestPriority = candidateOutcome.Priority;
 				}
 			}
 		}
-		Game.AssertNotNull<GroundBattleOutcomeDefinition>(groundBattleOutcomeDefinition);
-		Order order = new OrderSelectGroundBattleOutcome(this.empire.Index, groundBattle.GUID, groundBattleOutcomeDefinition.Name, true);
+		Game.AssertNotNull<GroundBattleOutcomeDefinition>(selectedOutcome);
+		Order order = new OrderSelectGroundBattleOutcome(this.empire.Index, groundBattle.GUID, selectedOutcome.Name, true);
 		// The order is posted through the server controller, so this must only run where that
 		// controller exists.
 		this.empire.PlayerControllers.Server.PostOrder(order);
@@ -484,8 +484,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			this.availableShipDesigns.Clear();
 			for (int availableShipDesignsGuidsIndex = 0; availableShipDesignsGuidsIndex < this.availableShipDesignsGuids.Count; availableShipDesignsGuidsIndex++)
 			{
-				ShipDesign shipDesign;
-				if (!this.gameEntityRepositoryService.Target.TryGetValue<ShipDesign>(this.availableShipDesignsGuids[availableShipDesignsGuidsIndex], out shipDesign))
+				ShipDesign availableShipDesign;
+				if (!this.gameEntityRepositoryService.Target.TryGetValue<ShipDesign>(this.availableShipDesignsGuids[availableShipDesignsGuidsIndex], out availableShipDesign))
 				{
 					Game.LogWarning("Could not retrieve entity #{0}", new object[]
 					{
@@ -494,8 +494,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				else
 				{
-					this.availableShipDesigns.Add(shipDesign);
-					this.BindShipToPhantomGarrison(shipDesign.Ship, false);
+					this.availableShipDesigns.Add(availableShipDesign);
+					this.BindShipToPhantomGarrison(availableShipDesign.Ship, false);
 				}
 			}
 		}
@@ -504,8 +504,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			this.outdatedShipDesigns.Clear();
 			for (int outdatedShipDesignsGuidsIndex = 0; outdatedShipDesignsGuidsIndex < this.outdatedShipDesignsGuids.Count; outdatedShipDesignsGuidsIndex++)
 			{
-				ShipDesign shipDesign2;
-				if (!this.gameEntityRepositoryService.Target.TryGetValue<ShipDesign>(this.outdatedShipDesignsGuids[outdatedShipDesignsGuidsIndex], out shipDesign2))
+				ShipDesign outdatedShipDesign;
+				if (!this.gameEntityRepositoryService.Target.TryGetValue<ShipDesign>(this.outdatedShipDesignsGuids[outdatedShipDesignsGuidsIndex], out outdatedShipDesign))
 				{
 					Game.LogWarning("Could not retrieve entity #{0}", new object[]
 					{
@@ -514,7 +514,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				else
 				{
-					this.outdatedShipDesigns.Add(shipDesign2);
+					this.outdatedShipDesigns.Add(outdatedShipDesign);
 				}
 			}
 		}
