@@ -42,19 +42,19 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 
 	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)
 	{
-		DepartmentOfDefense agency = empireWithChoice.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfDefense defenseDepartment = empireWithChoice.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(defenseDepartment);
+		DepartmentOfTheInterior interiorDepartment = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(interiorDepartment);
 		bool hasPrivateerFleet = false;
 		bool hasInvisibleFleet = false;
 		bool hasDetectedInvisibleFleet = false;
-		for (int i = 0; i < agency.Fleets.Count; i++)
+		for (int i = 0; i < defenseDepartment.Fleets.Count; i++)
 		{
-			Fleet fleet = agency.Fleets[i];
+			Fleet fleet = defenseDepartment.Fleets[i];
 			if (!fleet.IsAutomated)
 			{
-				ColonizedStarSystem systemWhichInfluences = agency.Fleets[i].SystemWhichInfluences;
+				ColonizedStarSystem systemWhichInfluences = defenseDepartment.Fleets[i].SystemWhichInfluences;
 				if (systemWhichInfluences != null && systemWhichInfluences.Empire == otherEmpire)
 				{
 					if (fleet.IsPrivateering)
@@ -101,23 +101,23 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfDefense agency = empireWithChoice.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
-		DepartmentOfLabour agency3 = empireWithChoice.GetAgency<DepartmentOfLabour>();
-		Game.AssertNotNull(agency3);
+		DepartmentOfDefense defenseDepartment = empireWithChoice.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(defenseDepartment);
+		DepartmentOfTheInterior interiorDepartment = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(interiorDepartment);
+		DepartmentOfLabour labourDepartment = empireWithChoice.GetAgency<DepartmentOfLabour>();
+		Game.AssertNotNull(labourDepartment);
 		IPositioningService service = global::Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
 		Game.AssertNotNull(service);
-		for (int i = 0; i < agency.Fleets.Count; i++)
+		for (int i = 0; i < defenseDepartment.Fleets.Count; i++)
 		{
-			Fleet fleet = agency.Fleets[i];
+			Fleet fleet = defenseDepartment.Fleets[i];
 			// The same filter as IsValid, so a fleet that blocks validation is also a fleet this
 			// would try to move.
 			if (!fleet.IsAutomated && !fleet.IsPrivateering && fleet.Visibility[otherEmpire] >= EntityVisibility.Layer.Exposed)
 			{
-				GameNode gameNode = fleet.GetGameNode();
-				if (gameNode != null && gameNode.RelatedMinigameObjectives.Count > 0)
+				GameNode fleetNode = fleet.GetGameNode();
+				if (fleetNode != null && fleetNode.RelatedMinigameObjectives.Count > 0)
 				{
 					// Fleets on a node with minigame objectives stay in place.
 					continue;
@@ -138,7 +138,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						continue;
 					}
 					// A fleet sitting in one of the choosing empire's own systems stays put.
-					if (agency2.GetStarSystem(fleet.Position.NextValidNodePosition) != null)
+					if (interiorDepartment.GetStarSystem(fleet.Position.NextValidNodePosition) != null)
 					{
 						continue;
 					}
@@ -152,12 +152,12 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 					NodePosition nextValidNodePosition = NodePosition.Invalid;
 					// The nearest owned system is preferred by straight galaxy distance; the node
 					// search below runs only when the empire has no systems.
-					if (agency2.ColonizedStarSystems.Count > 0)
+					if (interiorDepartment.ColonizedStarSystems.Count > 0)
 					{
 						float nearestDistance = float.MaxValue;
-						for (int j = 0; j < agency2.ColonizedStarSystems.Count; j++)
+						for (int j = 0; j < interiorDepartment.ColonizedStarSystems.Count; j++)
 						{
-							ColonizedStarSystem colonizedStarSystem = agency2.ColonizedStarSystems[j];
+							ColonizedStarSystem colonizedStarSystem = interiorDepartment.ColonizedStarSystems[j];
 							float systemDistance = GalaxyPosition.Distance(fleet.GalaxyPosition, colonizedStarSystem.GalaxyPosition);
 							if (systemDistance < nearestDistance)
 							{
@@ -168,28 +168,28 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 					}
 					if (!nextValidNodePosition.IsValid)
 					{
-						GameNode gameNode2 = service.GetGameNode(fleet.Position.NextValidNodePosition);
-						gameNodeQueue.Enqueue(gameNode2);
-						testedGameNodes.Add(gameNode2.NodePosition);
+						GameNode searchStartNode = service.GetGameNode(fleet.Position.NextValidNodePosition);
+						gameNodeQueue.Enqueue(searchStartNode);
+						testedGameNodes.Add(searchStartNode.NodePosition);
 						// Breadth-first search over neighbours the choosing empire has revealed,
 						// stopping at the first node outside the other empire's influence.
 						while (!nextValidNodePosition.IsValid && gameNodeQueue.Count > 0)
 						{
-							GameNode gameNode3 = gameNodeQueue.Dequeue();
-							IEnumerable<GameNode> neighbours = gameNode3.GetNeighbours(empireWithChoice);
-							foreach (GameNode gameNode4 in neighbours)
+							GameNode searchedNode = gameNodeQueue.Dequeue();
+							IEnumerable<GameNode> neighbours = searchedNode.GetNeighbours(empireWithChoice);
+							foreach (GameNode neighbourNode in neighbours)
 							{
-								if (testedGameNodes.Contains(gameNode4.NodePosition) || gameNode4.Visibility.IsInvisible(empireWithChoice) || gameNode4.Visibility[empireWithChoice] < EntityVisibility.Layer.Visible)
+								if (testedGameNodes.Contains(neighbourNode.NodePosition) || neighbourNode.Visibility.IsInvisible(empireWithChoice) || neighbourNode.Visibility[empireWithChoice] < EntityVisibility.Layer.Visible)
 								{
 									continue;
 								}
-								if (gameNode4.SystemWhichInfluences == null || gameNode4.SystemWhichInfluences.Empire != otherEmpire)
+								if (neighbourNode.SystemWhichInfluences == null || neighbourNode.SystemWhichInfluences.Empire != otherEmpire)
 								{
-									nextValidNodePosition = gameNode4.NodePosition;
+									nextValidNodePosition = neighbourNode.NodePosition;
 									break;
 								}
-								gameNodeQueue.Enqueue(gameNode4);
-								testedGameNodes.Add(gameNode4.NodePosition);
+								gameNodeQueue.Enqueue(neighbourNode);
+								testedGameNodes.Add(neighbourNode.NodePosition);
 							}
 						}
 						// The queue and visited list are shared fields, so they are cleared before
@@ -198,9 +198,9 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						testedGameNodes.Clear();
 					}
 					// The home system node is the last fallback before the fleet is skipped.
-					if (!nextValidNodePosition.IsValid && agency2.HomeSystemNode != null)
+					if (!nextValidNodePosition.IsValid && interiorDepartment.HomeSystemNode != null)
 					{
-						nextValidNodePosition = agency2.HomeSystemNode.NodePosition;
+						nextValidNodePosition = interiorDepartment.HomeSystemNode.NodePosition;
 					}
 					if (!nextValidNodePosition.IsValid)
 					{
@@ -210,7 +210,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 					Game.AssertNotNull(nextValidNodePosition);
 					// Pending actions started by the fleet are cancelled before teleporting; the
 					// fleet may be destroyed by this, hence the check.
-					agency3.ClientCancelActions((EntityAction match) => match.Initiator == fleet);
+					labourDepartment.ClientCancelActions((EntityAction match) => match.Initiator == fleet);
 					if (!fleet.IsDestroyed)
 					{
 						fleet.Teleport(nextValidNodePosition);
@@ -230,19 +230,19 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 		{
 			return false;
 		}
-		DepartmentOfDefense agency = empireWithChoice.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
-		for (int i = 0; i < agency.Fleets.Count; i++)
+		DepartmentOfDefense defenseDepartment = empireWithChoice.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(defenseDepartment);
+		DepartmentOfTheInterior interiorDepartment = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(interiorDepartment);
+		for (int i = 0; i < defenseDepartment.Fleets.Count; i++)
 		{
-			Fleet fleet = agency.Fleets[i];
+			Fleet fleet = defenseDepartment.Fleets[i];
 			if (fleet.IsAutomated || fleet.IsPrivateering || fleet.Visibility[otherEmpire] < EntityVisibility.Layer.Exposed)
 			{
 				continue;
 			}
-			ColonizedStarSystem systemWhichInfluences = agency.Fleets[i].SystemWhichInfluences;
-			if (systemWhichInfluences != null && systemWhichInfluences.Empire == otherEmpire && agency2.GetStarSystem(fleet.Position.NextValidNodePosition) == null)
+			ColonizedStarSystem systemWhichInfluences = defenseDepartment.Fleets[i].SystemWhichInfluences;
+			if (systemWhichInfluences != null && systemWhichInfluences.Empire == otherEmpire && interiorDepartment.GetStarSystem(fleet.Position.NextValidNodePosition) == null)
 			{
 				if (fleet.IsInEncounter)
 				{
