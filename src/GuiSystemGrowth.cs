@@ -114,21 +114,21 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 			{
 				return this.ColonizedStarSystem.GetTurnsBeforePopulationChange(false);
 			}
-			float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
-			float propertyValue2 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
-			float propertyValue3 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+			float systemProductionStock = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
+			float maximumSystemProductionStock = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+			float netSystemProduction = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
 			// int.MaxValue means no change is coming when net production is exactly zero.
 			int result = int.MaxValue;
-			if (propertyValue3 > 0f)
+			if (netSystemProduction > 0f)
 			{
 				// Turns to fill the stock are rounded up with a floor of one: stock 10 of max 40
 				// at net 7 gives ceil(30/7) = 5.
-				result = (int)Math.Max(1.0, Math.Ceiling((double)((propertyValue2 - propertyValue) / propertyValue3)));
+				result = (int)Math.Max(1.0, Math.Ceiling((double)((maximumSystemProductionStock - systemProductionStock) / netSystemProduction)));
 			}
-			else if (propertyValue3 < 0f)
+			else if (netSystemProduction < 0f)
 			{
 				// Turns to drain the stock: stock 10 at net -4 gives ceil(2.5) = 3.
-				result = (int)Math.Max(1.0, Math.Ceiling((double)(propertyValue / -propertyValue3)));
+				result = (int)Math.Max(1.0, Math.Ceiling((double)(systemProductionStock / -netSystemProduction)));
 			}
 			return result;
 		}
