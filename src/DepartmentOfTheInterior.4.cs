@@ -2,14 +2,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 {
     public void NotifyNodeExplorationStateChange(GameNode node, bool silent = false)
     {
-        EntityExploration.State state = EntityExploration.State.Unrevealed;
+        EntityExploration.State previousState = EntityExploration.State.Unrevealed;
         if (nodeExplorationStates != null && nodeExplorationStates.ContainsKey(node))
         {
-            state = nodeExplorationStates[node];
+            previousState = nodeExplorationStates[node];
         }
         // The previous state is read before the null guard below, so the read above checks
         // nodeExplorationStates for null itself.
-        EntityExploration.State state2 = node.Exploration.GetState((Cyrotor.Unity.Game.Empire)this.empire);
+        EntityExploration.State newState = node.Exploration.GetState((Cyrotor.Unity.Game.Empire)this.empire);
         // Nodes flagged IgnoreForGalaxyDiscovery are never counted, so they never move the
         // discovery percentage or trigger a milestone.
         if (nodeExplorationStates == null || nodeExplorationStatesProgress == null || node.IgnoreForGalaxyDiscovery)
@@ -18,16 +18,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // The ratio before the update is needed to detect a milestone crossing. It is computed
         // only when not silent, so a silent call stays at zero and skips the milestone loop.
-        float nodesExplorationProgressRatio = 0f;
+        float previousExplorationPercent = 0f;
         if (!silent)
         {
-            nodesExplorationProgressRatio = GetNodesExplorationProgressRatio(EntityExploration.State.Identified) * 100f;
+            previousExplorationPercent = GetNodesExplorationProgressRatio(EntityExploration.State.Identified) * 100f;
         }
         // This seeds the bucket for the new state, so the increment below never hits a missing key
         // in the dictionary.
-        if (!nodeExplorationStatesProgress.ContainsKey(state2))
+        if (!nodeExplorationStatesProgress.ContainsKey(newState))
         {
-            nodeExplorationStatesProgress[state2] = 0;
+            nodeExplorationStatesProgress[newState] = 0;
         }
         // A node that has been seen before is moved out of its old bucket before going into the
         // new one. Each node is therefore counted in exactly one state, and calling again with an
@@ -36,24 +36,24 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             nodeExplorationStatesProgress[nodeExplorationStates[node]]--;
         }
-        nodeExplorationStates[node] = state2;
-        nodeExplorationStatesProgress[state2]++;
+        nodeExplorationStates[node] = newState;
+        nodeExplorationStatesProgress[newState]++;
         if (!silent)
         {
             // Only an upward crossing of the Identified threshold counts. A node that was already
             // Identified or better adds nothing, and neither does a node that stays below it.
-            if (state < EntityExploration.State.Identified && state2 >= EntityExploration.State.Identified)
+            if (previousState < EntityExploration.State.Identified && newState >= EntityExploration.State.Identified)
             {
                 this.NodesIdentifiedThisTurnCount++;
             }
-            float nodesExplorationProgressRatio2 = GetNodesExplorationProgressRatio(EntityExploration.State.Identified) * 100f;
+            float newExplorationPercent = GetNodesExplorationProgressRatio(EntityExploration.State.Identified) * 100f;
             // Each milestone fires once, on the call whose change crosses it. For example, with
             // milestones "50;100", going from 49.5 to 50.2 notifies 50. Going from 50.2 to 51
             // notifies nothing, since the old ratio is no longer below 50.
             for (int i = 0; i < discoveryMilestones.Length; i++)
             {
                 int milestonePercent = discoveryMilestones[i];
-                if (nodesExplorationProgressRatio < (float)milestonePercent && nodesExplorationProgressRatio2 >= (float)milestonePercent)
+                if (previousExplorationPercent < (float)milestonePercent && newExplorationPercent >= (float)milestonePercent)
                 {
                     Cyrotor.Unity.Event.IEventService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
                     global::Game.AssertNotNull(service);
@@ -187,9 +187,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             if (this.TimeBubblesStock != null)
             {
                 this.timeBubbleStockByName = new System.Collections.Generic.Dictionary<string, int>();
-                foreach (System.Collections.Generic.KeyValuePair<TimeBubbleDefinition, int> keyValuePair in this.TimeBubblesStock)
+                foreach (System.Collections.Generic.KeyValuePair<TimeBubbleDefinition, int> timeBubbleStock in this.TimeBubblesStock)
                 {
-                    this.timeBubbleStockByName.Add((string)keyValuePair.Key.Name, keyValuePair.Value);
+                    this.timeBubbleStockByName.Add((string)timeBubbleStock.Key.Name, timeBubbleStock.Value);
                 }
             }
             this.timeBubbleStockByName = serializer.SerializeElement<string, int>("TimeBubbleStock", this.timeBubbleStockByName, new Cyrotor.Serialization.SerializationOption[]
@@ -230,9 +230,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 ((Agency)this).Empire.AddChild(this.starSystemsLost[k]);
             }
-            foreach (System.Collections.Generic.KeyValuePair<Cyrotor.StaticString, Population> keyValuePair2 in this.PopulationsByAffinity)
+            foreach (System.Collections.Generic.KeyValuePair<Cyrotor.StaticString, Population> affinityPopulation in this.PopulationsByAffinity)
             {
-                ((Agency)this).Empire.AddChild(keyValuePair2.Value);
+                ((Agency)this).Empire.AddChild(affinityPopulation.Value);
             }
         }
         if (this.versionNumber >= 9U)
