@@ -83,10 +83,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			case (int)GameMessageType.GameServerPostOrder:
 			{
 				GameServerPostOrderMessage gameServerPostOrderMessage = message as GameServerPostOrderMessage;
-				Cyrotor.Unity.Game.Orders.Order order2 = gameServerPostOrderMessage.Order;
-				global::Game.AssertNotNull(order2);
+				Cyrotor.Unity.Game.Orders.Order postedOrder = gameServerPostOrderMessage.Order;
+				global::Game.AssertNotNull(postedOrder);
 				// Orders from the server are queued here rather than run on receipt.
-				this.orderQueue.Enqueue(order2);
+				this.orderQueue.Enqueue(postedOrder);
 				break;
 			}
 			case (int)GameMessageType.GameServerPostOrderResponse:
@@ -123,8 +123,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				{
 					return;
 				}
-				IGameSerializationService service = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
-				if (service != null)
+				IGameSerializationService gameSerializationService = Cyrotor.Unity.Framework.Services.GetService<IGameSerializationService>();
+				if (gameSerializationService != null)
 				{
 					GameClient.Log("Download game message has been acknowledged by server.");
 					GameServerDownloadGameResponseMessage gameServerDownloadGameResponseMessage = message as GameServerDownloadGameResponseMessage;
@@ -134,7 +134,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						string directoryPath = string.Empty;
 						string fileExtension = string.Empty;
 						string saveFileName = string.Empty;
-						ILocalizationService service2 = Cyrotor.Unity.Framework.Services.GetService<ILocalizationService>();
+						ILocalizationService localizationService = Cyrotor.Unity.Framework.Services.GetService<ILocalizationService>();
 						GameClientDownloadGameMessage.SaveType requestedSaveType = gameServerDownloadGameResponseMessage.RequestedSaveType;
 						if (requestedSaveType != GameClientDownloadGameMessage.SaveType.InitialGameState)
 						{
@@ -145,7 +145,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 								fileExtension = ".sav";
 								// The returned number is appended to the name. For example, 3
 								// gives "AutoSave 3".
-								int autoSaveNumber = service.ProcessIncremental(directoryPath, saveFileName);
+								int autoSaveNumber = gameSerializationService.ProcessIncremental(directoryPath, saveFileName);
 								saveFileName = string.Format("{0} {1}", saveFileName, autoSaveNumber);
 							}
 							else if (requestedSaveType == GameClientDownloadGameMessage.SaveType.OnUserRequest)
@@ -163,9 +163,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 								directoryPath = GameApplication.CurrentGameSaveDirectory;
 								saveFileName = gameServerDownloadGameResponseMessage.Title;
 								fileExtension = ".sav";
-								if (service2 != null && saveFileName.StartsWith("%"))
+								if (localizationService != null && saveFileName.StartsWith("%"))
 								{
-									saveFileName = service2.Localize(saveFileName, "Game ended at turn $Turn", null);
+									saveFileName = localizationService.Localize(saveFileName, "Game ended at turn $Turn", null);
 								}
 								// The turn fills {0} in the title. For example, "Game ended at
 								// turn {0}" at turn 120 gives "Game ended at turn 120".
@@ -181,9 +181,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						// Any name still starting with '%' is localized, with "QuickSave" as the
 						// fallback text. This covers the initial-state "%DownloadSaveFileName".
 						// Without a localization service the raw key becomes the file name.
-						if (service2 != null && saveFileName.StartsWith("%"))
+						if (localizationService != null && saveFileName.StartsWith("%"))
 						{
-							saveFileName = service2.Localize(saveFileName, "QuickSave", null);
+							saveFileName = localizationService.Localize(saveFileName, "QuickSave", null);
 						}
 						string saveFilePath = Path.Combine(directoryPath, saveFileName) + fileExtension;
 						// The title comes from the server message, so the combined path can point
@@ -204,8 +204,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						});
 						// The descriptor is read back from the written file and becomes the
 						// service's current one.
-						GameSaveDescriptor gameSaveDescriptor = service.RetrieveGameSaveDescriptor(saveFilePath);
-						service.GameSaveDescriptor = gameSaveDescriptor;
+						GameSaveDescriptor gameSaveDescriptor = gameSerializationService.RetrieveGameSaveDescriptor(saveFilePath);
+						gameSerializationService.GameSaveDescriptor = gameSaveDescriptor;
 					}
 				}
 				break;
@@ -264,15 +264,15 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			{
 				GameServerAIExecutionModeMessage gameServerAIExecutionModeMessage = message as GameServerAIExecutionModeMessage;
 				GameClient.AssertNotNull(gameServerAIExecutionModeMessage);
-				IPlayerRepositoryService service3 = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>();
-				if (service3 == null)
+				IPlayerRepositoryService playerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>();
+				if (playerRepositoryService == null)
 				{
 					// Without a player repository the message is dropped, not deferred.
 					GameClient.LogWarning("Could not process AIExecutionMode message. Client has no IPlayerRepositoryService (probably joining a game in progress).", new object[0]);
 				}
 				else
 				{
-					Player playerByEmpireIndex = service3.GetPlayerByEmpireIndex(gameServerAIExecutionModeMessage.EmpireIndex);
+					Player playerByEmpireIndex = playerRepositoryService.GetPlayerByEmpireIndex(gameServerAIExecutionModeMessage.EmpireIndex);
 					if (playerByEmpireIndex != null)
 					{
 						playerByEmpireIndex.AiExecutionMode = gameServerAIExecutionModeMessage.AIExecutionMode;
