@@ -162,10 +162,10 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
         }
         for (int l = 0; l < this.effectZoneProviders.Count; l++)
         {
-            EffectZone effectZone2 = this.effectZoneProviders[l].EffectZone;
-            if (effectZone2 != null)
+            EffectZone clearedEffectZone = this.effectZoneProviders[l].EffectZone;
+            if (clearedEffectZone != null)
             {
-                effectZone2.EffectZoneDirty = false;
+                clearedEffectZone.EffectZoneDirty = false;
             }
         }
         for (int m = 0; m < this.effectZoneTargets.Count; m++)
@@ -204,20 +204,20 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
                     });
                     return;
                 }
-                IEffectZoneProvider effectZoneProvider = gameEntity as IEffectZoneProvider;
-                IEffectZoneTarget effectZoneTarget = gameEntity as IEffectZoneTarget;
-                if (effectZoneProvider != null)
+                IEffectZoneProvider addedProvider = gameEntity as IEffectZoneProvider;
+                IEffectZoneTarget addedTarget = gameEntity as IEffectZoneTarget;
+                if (addedProvider != null)
                 {
-                    this.effectZoneProviders.Add(effectZoneProvider);
-                    if (effectZoneProvider.EffectZone != null)
+                    this.effectZoneProviders.Add(addedProvider);
+                    if (addedProvider.EffectZone != null)
                     {
-                        effectZoneProvider.EffectZone.EffectZoneDirty = true;
+                        addedProvider.EffectZone.EffectZoneDirty = true;
                     }
                 }
-                if (effectZoneTarget != null)
+                if (addedTarget != null)
                 {
-                    this.effectZoneTargets.Add(effectZoneTarget);
-                    effectZoneTarget.EffectZoneTargetDirty = true;
+                    this.effectZoneTargets.Add(addedTarget);
+                    addedTarget.EffectZoneTargetDirty = true;
                 }
                 break;
             }
@@ -225,21 +225,21 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
             {
                 for (int i = 0; i < this.effectZoneTargets.Count; i++)
                 {
-                    IEffectZoneTarget effectZoneTarget2 = this.effectZoneTargets[i];
-                    if (effectZoneTarget2.GUID == e.GameEntityGuid)
+                    IEffectZoneTarget removedTarget = this.effectZoneTargets[i];
+                    if (removedTarget.GUID == e.GameEntityGuid)
                     {
                         for (int j = 0; j < this.effectZoneProviders.Count; j++)
                         {
-                            EffectZone effectZone = this.effectZoneProviders[j].EffectZone;
-                            if (effectZone != null)
+                            EffectZone providerEffectZone = this.effectZoneProviders[j].EffectZone;
+                            if (providerEffectZone != null)
                             {
                                 // Only the host keeps ServerTargets. Every peer removes the
                                 // effects from the target locally.
                                 if (this.isHosting)
                                 {
-                                    effectZone.ServerTargets.Remove(effectZoneTarget2);
+                                    providerEffectZone.ServerTargets.Remove(removedTarget);
                                 }
-                                effectZone.RemoveTarget(effectZoneTarget2);
+                                providerEffectZone.RemoveTarget(removedTarget);
                             }
                         }
                         this.effectZoneTargets.RemoveAt(i);
@@ -248,11 +248,11 @@ public class EffectZoneController : GameAncillary, IServerEffectZoneService, ISe
                 }
                 for (int k = 0; k < this.effectZoneProviders.Count; k++)
                 {
-                    IEffectZoneProvider effectZoneProvider2 = this.effectZoneProviders[k];
+                    IEffectZoneProvider removedProvider = this.effectZoneProviders[k];
                     // A provider whose EffectZone is null is never removed from the list here.
-                    if (effectZoneProvider2.GUID == e.GameEntityGuid && effectZoneProvider2.EffectZone != null)
+                    if (removedProvider.GUID == e.GameEntityGuid && removedProvider.EffectZone != null)
                     {
-                        effectZoneProvider2.EffectZone.ClearTargets();
+                        removedProvider.EffectZone.ClearTargets();
                         this.effectZoneProviders.RemoveAt(k);
                         return;
                     }
