@@ -157,11 +157,11 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 	public void HighlightCell(HackingProgram program, bool state)
 	{
 		List<AllocatedProcessingPowerCell> children = this.AllocatedProcessingPowerCellTable.GetChildren<AllocatedProcessingPowerCell>(true);
-		foreach (AllocatedProcessingPowerCell current in children)
+		foreach (AllocatedProcessingPowerCell processingPowerCell in children)
 		{
-			if (current.GuiProgram != null && program.GUID == current.GuiProgram.Program.GUID)
+			if (processingPowerCell.GuiProgram != null && program.GUID == processingPowerCell.GuiProgram.Program.GUID)
 			{
-				current.Button.SimulateHover(state);
+				processingPowerCell.Button.SimulateHover(state);
 			}
 		}
 	}
@@ -379,15 +379,15 @@ public class ScanViewWindowHackingBanner : ScanViewWindowSection
 	{
 		this.hackingOperations.Clear();
 		this.traceOperations.Clear();
-		foreach (HackingOperation current in this.hackingService.GetEmpireHackingOperations(base.Empire))
+		foreach (HackingOperation empireOperation in this.hackingService.GetEmpireHackingOperations(base.Empire))
 		{
-			if (current.IsTraceOperation)
+			if (empireOperation.IsTraceOperation)
 			{
-				this.traceOperations.Add(current);
+				this.traceOperations.Add(empireOperation);
 			}
 			else
 			{
-				this.hackingOperations.Add(current);
+				this.hackingOperations.Add(empireOperation);
 			}
 		}
 		this.HackingOperationLinesTable.ReserveChildren(this.hackingOperations.Count, this.HackingOperationLinePrefab, "HackingOperationLine");
