@@ -239,13 +239,13 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		// and order.
 		for (int i = 0; i < this.Construction.ConstructibleElement.Costs.Length; i++)
 		{
-			ICost cost2 = this.Construction.ConstructibleElement.Costs[i];
-			IStock stock2 = this.Construction.CurrentStocks[i];
+			ICost elementCost = this.Construction.ConstructibleElement.Costs[i];
+			IStock constructionStock = this.Construction.CurrentStocks[i];
 			// Instant costs and costs paid on completion are left out of the progress totals.
-			if (!cost2.Instant && !cost2.InstantOnCompletion)
+			if (!elementCost.Instant && !elementCost.InstantOnCompletion)
 			{
-				cost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Construction.ConstructionContext, this.Construction.ConstructibleElement, cost2);
-				stock += stock2.Stock;
+				cost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Construction.ConstructionContext, this.Construction.ConstructibleElement, elementCost);
+				stock += constructionStock.Stock;
 			}
 		}
 	}
