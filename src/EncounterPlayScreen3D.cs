@@ -129,7 +129,7 @@ public class EncounterPlayScreen3D : AgePrimitive
 		this.UseSetup = useSetup;
 		for (int i = 0; i < this.PlayerEncounterPlayContainers.Length; i++)
 		{
-			EncounterPlayContainer encounterPlayContainer = this.PlayerEncounterPlayContainers[i];
+			EncounterPlayContainer playerPlayContainer = this.PlayerEncounterPlayContainers[i];
 			GuiWindow client = this.Client;
 			EncounterPlayScreen3D screen3D = this;
 			EncounterGroup encounterGroup = this.PlayerEncounterGroup;
@@ -137,13 +137,13 @@ public class EncounterPlayScreen3D : AgePrimitive
 			bool mirrored = false;
 			bool useSetup2 = useSetup;
 			string tutorialKeyPrefix2 = tutorialKeyPrefix;
-			encounterPlayContainer.Bind(client, screen3D, encounterGroup, opposingEncounterGroup, mirrored, useSetup2, null, tutorialKeyPrefix2);
+			playerPlayContainer.Bind(client, screen3D, encounterGroup, opposingEncounterGroup, mirrored, useSetup2, null, tutorialKeyPrefix2);
 		}
 		if (this.EnemyEncounterGroup != null)
 		{
 			for (int j = 0; j < this.EnemyEncounterPlayContainers.Length; j++)
 			{
-				EncounterPlayContainer encounterPlayContainer2 = this.EnemyEncounterPlayContainers[j];
+				EncounterPlayContainer enemyPlayContainer = this.EnemyEncounterPlayContainers[j];
 				GuiWindow client2 = this.Client;
 				EncounterPlayScreen3D screen3D2 = this;
 				EncounterGroup encounterGroup2 = this.EnemyEncounterGroup;
@@ -151,7 +151,7 @@ public class EncounterPlayScreen3D : AgePrimitive
 				string tutorialKeyPrefix2 = tutorialKeyPrefix;
 				bool useSetup2 = useSetup;
 				// Enemy containers are mirrored, with the player group as their opponent.
-				encounterPlayContainer2.Bind(client2, screen3D2, encounterGroup2, opposingEncounterGroup2, true, useSetup2, null, tutorialKeyPrefix2);
+				enemyPlayContainer.Bind(client2, screen3D2, encounterGroup2, opposingEncounterGroup2, true, useSetup2, null, tutorialKeyPrefix2);
 			}
 		}
 	}
