@@ -109,13 +109,13 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 		this.CursorService = null;
 		// Program lines are unbound before the lists are cleared so that no line keeps its bound
 		// program.
-		foreach (HackingProgramLine current in this.OffensiveProgramMenu.AgeTransform.GetChildren<HackingProgramLine>(true))
+		foreach (HackingProgramLine offensiveProgramLine in this.OffensiveProgramMenu.AgeTransform.GetChildren<HackingProgramLine>(true))
 		{
-			current.Unbind();
+			offensiveProgramLine.Unbind();
 		}
-		foreach (HackingProgramLine current2 in this.DefensiveProgramMenu.AgeTransform.GetChildren<HackingProgramLine>(true))
+		foreach (HackingProgramLine defensiveProgramLine in this.DefensiveProgramMenu.AgeTransform.GetChildren<HackingProgramLine>(true))
 		{
-			current2.Unbind();
+			defensiveProgramLine.Unbind();
 		}
 		this.defensiveHackingPrograms.Clear();
 		this.offensiveHackingPrograms.Clear();
@@ -173,21 +173,21 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 		this.HackingOperationModeToggle.AgeTooltip.Content = Gui.FormatFailureInfos(operationToggleDescription, this.failureInfosCache, Gui.Rounding.None);
 		this.defensiveHackingPrograms.Clear();
 		this.offensiveHackingPrograms.Clear();
-		foreach (GuiHackingProgram current in Gui.GuiWrapperProviderService.GuiHackingPrograms)
+		foreach (GuiHackingProgram guiHackingProgram in Gui.GuiWrapperProviderService.GuiHackingPrograms)
 		{
 			this.failureInfosCache.Clear();
 			// Programs whose failure list has the discard flag are left out entirely; other
 			// failures still list the program so its line can show why it cannot launch.
-			current.ProgramDefinition.CanBeLaunched(base.Empire, null, null, false, this.failureInfosCache);
+			guiHackingProgram.ProgramDefinition.CanBeLaunched(base.Empire, null, null, false, this.failureInfosCache);
 			if (!FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, this.failureInfosCache))
 			{
-				if (current.ProgramDefinition is DefenseHackingProgramDefinition)
+				if (guiHackingProgram.ProgramDefinition is DefenseHackingProgramDefinition)
 				{
-					this.defensiveHackingPrograms.Add(current);
+					this.defensiveHackingPrograms.Add(guiHackingProgram);
 				}
-				else if (current.ProgramDefinition is OffenseHackingProgramDefinition)
+				else if (guiHackingProgram.ProgramDefinition is OffenseHackingProgramDefinition)
 				{
-					this.offensiveHackingPrograms.Add(current);
+					this.offensiveHackingPrograms.Add(guiHackingProgram);
 				}
 			}
 		}
@@ -272,10 +272,10 @@ public class ScanViewWindowHackingDashboard : ScanViewWindowSection
 				menu.Hide(instant);
 			}
 			int lineIndex = 0;
-			foreach (HackingProgramLine current in menu.AgeTransform.GetChildren<HackingProgramLine>(true))
+			foreach (HackingProgramLine programLine in menu.AgeTransform.GetChildren<HackingProgramLine>(true))
 			{
 				// The increasing index is passed to each line's animation call.
-				current.Animate(show, lineIndex++);
+				programLine.Animate(show, lineIndex++);
 			}
 		}
 	}
