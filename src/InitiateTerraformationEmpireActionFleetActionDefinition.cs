@@ -40,11 +40,11 @@ public class InitiateTerraformationEmpireActionFleetActionDefinition : InitiateP
             {
                 IDatabase<IndustryConstructibleElement> database = Databases.GetDatabase<IndustryConstructibleElement>(false);
                 Game.AssertNotNull(database);
-                foreach (IndustryConstructibleElement current in database)
+                foreach (IndustryConstructibleElement industryConstructibleElement in database)
                 {
-                    if (current is PlanetTerraformationDefinition)
+                    if (industryConstructibleElement is PlanetTerraformationDefinition)
                     {
-                        this.constructiblesCache.Add(current);
+                        this.constructiblesCache.Add(industryConstructibleElement);
                     }
                 }
                 this.constructibleDefinitions = this.constructiblesCache.ToArray<IConstructible>();
@@ -137,16 +137,16 @@ public class InitiateTerraformationEmpireActionFleetActionDefinition : InitiateP
         float totalNetProduction = 0f;
         for (int i = 0; i < gameNode.DockedEntities.Count; i++)
         {
-            Fleet fleet2 = gameNode.DockedEntities[i];
-            if (fleet2.Empire == empire)
+            Fleet dockedFleet = gameNode.DockedEntities[i];
+            if (dockedFleet.Empire == empire)
             {
-                if (fleet == fleet2)
+                if (fleet == dockedFleet)
                 {
-                    totalNetProduction += fleet2.GetPropertyValue(this.NetPropertyName);
+                    totalNetProduction += dockedFleet.GetPropertyValue(this.NetPropertyName);
                 }
                 else
                 {
-                    totalNetProduction += fleet2.GetPropertyValue(this.NetPropertyName) * planetConstructionEmpireLocalActionDefinition.SecondaryFleetProductionMultiplier;
+                    totalNetProduction += dockedFleet.GetPropertyValue(this.NetPropertyName) * planetConstructionEmpireLocalActionDefinition.SecondaryFleetProductionMultiplier;
                 }
             }
         }
