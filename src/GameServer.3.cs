@@ -198,14 +198,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool ApplyNodeEffectPreprocessor(OrderApplyNodeEffect order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService entityRepository = Services.GetService<IGameEntityRepositoryService>();
+        if (entityRepository == null)
         {
             Diagnostics.LogError(EffectPreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
         }
-        INodeEffectRepositoryService service2 = Services.GetService<INodeEffectRepositoryService>();
-        if (service2 == null)
+        INodeEffectRepositoryService nodeEffectRepository = Services.GetService<INodeEffectRepositoryService>();
+        if (nodeEffectRepository == null)
         {
             Diagnostics.LogError(EffectPreprocessorLogFlags, "The node effect repository cannot be found");
             return false;
@@ -215,7 +215,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             // The order's GUID is filled in here when it arrives unset, so this preprocessor
             // changes the order as well as checking it. A GUID that is already valid is kept as it
             // is.
-            order.GUID = service.GenerateGUID();
+            order.GUID = entityRepository.GenerateGUID();
         }
         // GenerateGUID runs only when the GUID was invalid. This check therefore rejects the order
         // if generation did not produce a usable GUID.
@@ -241,7 +241,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 return false;
             }
             GameNode gameNode = null;
-            if (!service.TryGetValue<GameNode>(gameEntityGUID, out gameNode))
+            if (!entityRepository.TryGetValue<GameNode>(gameEntityGUID, out gameNode))
             {
                 Diagnostics.LogError(EffectPreprocessorLogFlags, "The entity could not be found in the repository or is not a game node.");
                 return false;
