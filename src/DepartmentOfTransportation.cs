@@ -234,17 +234,17 @@ public class DepartmentOfTransportation : Agency
       {
         Fleet fleet = this.departmentOfDefense.Fleets[i];
         // The hero ship is included, so its spent movement is cleared as well.
-        foreach (Ship ship in fleet.ShipsIncludingHero)
+        foreach (Ship fleetShip in fleet.ShipsIncludingHero)
         {
-          ship.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
+          fleetShip.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
         }
       }
       foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.departmentOfDefense.HangarsByGameEntityGUID)
       {
         Hangar value = keyValuePair.Value;
-        foreach (Ship ship2 in value.ShipsIncludingHero)
+        foreach (Ship hangarShip in value.ShipsIncludingHero)
         {
-          ship2.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
+          hangarShip.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
         }
       }
       yield break;
@@ -269,17 +269,17 @@ public class DepartmentOfTransportation : Agency
           // Backwards for the same reason: Continue can change the list.
           for (int i = this.departmentOfLabour.EntityActions.Count - 1; i >= 0; i--)
           {
-            EntityAction goToFleetAction = this.departmentOfLabour.EntityActions[i];
-            if (goToFleetAction is MoveToFleetAction)
+            EntityAction labourEntityAction = this.departmentOfLabour.EntityActions[i];
+            if (labourEntityAction is MoveToFleetAction)
             {
               movementsFinished = false;
               break;
             }
-            if (goToFleetAction is GoToFleetAction)
+            if (labourEntityAction is GoToFleetAction)
             {
-              GoToFleetAction goToFleetAction2 = (GoToFleetAction)goToFleetAction;
-              goToFleetAction2.Continue();
-              if (goToFleetAction2.IsReadyToMove)
+              GoToFleetAction goToAction = (GoToFleetAction)labourEntityAction;
+              goToAction.Continue();
+              if (goToAction.IsReadyToMove)
               {
                 movementsFinished = false;
                 break;
