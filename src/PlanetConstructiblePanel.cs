@@ -269,12 +269,12 @@ public class PlanetConstructiblePanel : GuiPanel
 		}
 		else if (this.TerraformationActionDefinition != null && this.OngoingFleetActionProvider != null)
 		{
-			Fleet fleetForActionDefinition = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.TerraformationActionDefinition);
-			if (fleetForActionDefinition == null)
+			Fleet terraformationFleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.TerraformationActionDefinition);
+			if (terraformationFleet == null)
 			{
 				return;
 			}
-			IEnumerable<IConstructible> constructibles = this.TerraformationActionDefinition.GetAvailableConstructibles(fleetForActionDefinition, this.Planet);
+			IEnumerable<IConstructible> constructibles = this.TerraformationActionDefinition.GetAvailableConstructibles(terraformationFleet, this.Planet);
 			foreach (IConstructible constructible in constructibles)
 			{
 				this.availableGuiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible));
@@ -287,10 +287,10 @@ public class PlanetConstructiblePanel : GuiPanel
 			{
 				return;
 			}
-			IEnumerable<IConstructible> availableConstructibles1 = this.AnomalyReductionActionDefinition.GetAvailableConstructibles(fleet, this.Planet);
-			foreach (IConstructible constructible1 in availableConstructibles1)
+			IEnumerable<IConstructible> anomalyReductionConstructibles = this.AnomalyReductionActionDefinition.GetAvailableConstructibles(fleet, this.Planet);
+			foreach (IConstructible anomalyReductionConstructible in anomalyReductionConstructibles)
 			{
-				this.availableGuiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(constructible1));
+				this.availableGuiConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(anomalyReductionConstructible));
 			}
 		}
 	}
@@ -363,30 +363,30 @@ public class PlanetConstructiblePanel : GuiPanel
 		if (component != null)
 		{
 			component.AgeTransform.Width = base.AgeTransform.Width;
-			Fleet fleetForActionDefinition = null;
-			Fleet fleetForActionDefinition1 = null;
+			Fleet terraformationFleet = null;
+			Fleet anomalyReductionFleet = null;
 			if (this.OngoingFleetActionProvider != null)
 			{
-				fleetForActionDefinition = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.TerraformationActionDefinition);
-				fleetForActionDefinition1 = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.AnomalyReductionActionDefinition);
+				terraformationFleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.TerraformationActionDefinition);
+				anomalyReductionFleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.AnomalyReductionActionDefinition);
 			}
 			ICostResolutionContext colonizedPlanet = null;
 			if (this.ColonizedPlanet != null)
 			{
 				colonizedPlanet = this.ColonizedPlanet;
 			}
-			else if (fleetForActionDefinition != null)
+			else if (terraformationFleet != null)
 			{
-				colonizedPlanet = fleetForActionDefinition;
+				colonizedPlanet = terraformationFleet;
 			}
-			else if (fleetForActionDefinition1 != null)
+			else if (anomalyReductionFleet != null)
 			{
-				colonizedPlanet = fleetForActionDefinition1;
+				colonizedPlanet = anomalyReductionFleet;
 			}
 			Gui.AssertNotNull(colonizedPlanet);
 			// The flag is false when a fleet is found for one of the set action definitions. The
 			// item is then bound with both trailing flags true.
-			bool terraformationActionDefinition = (this.TerraformationActionDefinition == null || fleetForActionDefinition == null) && (this.AnomalyReductionActionDefinition == null || fleetForActionDefinition1 == null);
+			bool terraformationActionDefinition = (this.TerraformationActionDefinition == null || terraformationFleet == null) && (this.AnomalyReductionActionDefinition == null || anomalyReductionFleet == null);
 			component.Bind(guiConstructible, colonizedPlanet, base.gameObject, !terraformationActionDefinition, !terraformationActionDefinition);
 			component.RefreshContent();
 			// Titles longer than two lines are always truncated. Otherwise the inspector setting
@@ -434,22 +434,22 @@ public class PlanetConstructiblePanel : GuiPanel
 		{
 			Fleet fleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.TerraformationActionDefinition);
 			Gui.AssertNotNull(fleet);
-			EntityActionContext entityActionContext = this.TerraformationActionDefinition.BuildEntityActionContext(fleet, new object[] { this.Planet, constructibleItem.GuiConstructible.Constructible.Name });
-			Gui.AssertNotNull(entityActionContext);
-			Order orderEntityAction = new OrderEntityAction(fleet.Empire.Index, this.TerraformationActionDefinition, fleet, entityActionContext);
-			Ticket ticket = null;
+			EntityActionContext terraformationContext = this.TerraformationActionDefinition.BuildEntityActionContext(fleet, new object[] { this.Planet, constructibleItem.GuiConstructible.Constructible.Name });
+			Gui.AssertNotNull(terraformationContext);
+			Order orderEntityAction = new OrderEntityAction(fleet.Empire.Index, this.TerraformationActionDefinition, fleet, terraformationContext);
+			Ticket terraformationTicket = null;
 			// The panel closes when the order's ticket is raised, not right after posting.
-			Gui.GetActivePlayerController().PostOrder(orderEntityAction, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
+			Gui.GetActivePlayerController().PostOrder(orderEntityAction, out terraformationTicket, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
 		}
 		else if (this.AnomalyReductionActionDefinition != null && this.OngoingFleetActionProvider != null)
 		{
-			Fleet fleetForActionDefinition = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.AnomalyReductionActionDefinition);
-			Gui.AssertNotNull(fleetForActionDefinition);
-			EntityActionContext entityActionContext1 = this.AnomalyReductionActionDefinition.BuildEntityActionContext(fleetForActionDefinition, new object[] { this.Planet, constructibleItem.GuiConstructible.Constructible.Name });
-			Gui.AssertNotNull(entityActionContext1);
-			Order order = new OrderEntityAction(fleetForActionDefinition.Empire.Index, this.AnomalyReductionActionDefinition, fleetForActionDefinition, entityActionContext1);
-			Ticket ticket1 = null;
-			Gui.GetActivePlayerController().PostOrder(order, out ticket1, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
+			Fleet anomalyReductionFleet = this.OngoingFleetActionProvider.GetFleetForActionDefinition(this.AnomalyReductionActionDefinition);
+			Gui.AssertNotNull(anomalyReductionFleet);
+			EntityActionContext anomalyReductionContext = this.AnomalyReductionActionDefinition.BuildEntityActionContext(anomalyReductionFleet, new object[] { this.Planet, constructibleItem.GuiConstructible.Constructible.Name });
+			Gui.AssertNotNull(anomalyReductionContext);
+			Order order = new OrderEntityAction(anomalyReductionFleet.Empire.Index, this.AnomalyReductionActionDefinition, anomalyReductionFleet, anomalyReductionContext);
+			Ticket anomalyReductionTicket = null;
+			Gui.GetActivePlayerController().PostOrder(order, out anomalyReductionTicket, new EventHandler<TicketRaisedEventArgs>(this.OrderEntityAction_TicketRaised));
 		}
 	}
 
