@@ -28,10 +28,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             });
             return false;
         }
-        IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-        global::Game.AssertNotNull(service2);
+        IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+        global::Game.AssertNotNull(gameEntityRepository);
         IHackingOperationStart hackingOperationStart;
-        if (!service2.TryGetValue(order.StartGUID, out hackingOperationStart))
+        if (!gameEntityRepository.TryGetValue(order.StartGUID, out hackingOperationStart))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity (IHackingOperationStart) #{2}", new object[]
             {
@@ -100,7 +100,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             }
         }
         IHackingOperationTarget hackingOperationTarget;
-        if (!service2.TryGetValue(order.TargetGUID, out hackingOperationTarget))
+        if (!gameEntityRepository.TryGetValue(order.TargetGUID, out hackingOperationTarget))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity (IHackingOperationTarget) #{2}", new object[]
             {
@@ -148,7 +148,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         }
         // The GUID is generated only after every check passes, so refused orders never consume an
         // identifier.
-        order.HackingOperationGUID = service2.GenerateGUID();
+        order.HackingOperationGUID = gameEntityRepository.GenerateGUID();
         if (!order.HackingOperationGUID.IsValid)
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate GUID", new object[]
@@ -178,10 +178,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             });
             return false;
         }
-        IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-        global::Game.AssertNotNull(service2);
+        IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+        global::Game.AssertNotNull(gameEntityRepository);
         Empire empire;
-        if (!service2.TryGetValue(order.InitiatorGUID, out empire))
+        if (!gameEntityRepository.TryGetValue(order.InitiatorGUID, out empire))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity (Empire) #{2}", new object[]
             {
@@ -207,7 +207,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // A definition with TargetType 0 takes no target. In that case the target stays null and
         // TargetGUID is ignored, and CanBeLaunched receives null.
         IHackingProgramTarget hackingProgramTarget = null;
-        if (hackingProgramDefinition.TargetType != 0 && !service2.TryGetValue(order.TargetGUID, out hackingProgramTarget))
+        if (hackingProgramDefinition.TargetType != 0 && !gameEntityRepository.TryGetValue(order.TargetGUID, out hackingProgramTarget))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity (IHackingProgramTarget) #{2}", new object[]
             {
@@ -241,7 +241,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             });
             return false;
         }
-        order.HackingProgramGUID = service2.GenerateGUID();
+        order.HackingProgramGUID = gameEntityRepository.GenerateGUID();
         if (!order.HackingProgramGUID.IsValid)
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate GUID", new object[]
