@@ -19,59 +19,59 @@ public class EncounterPlayFlotillaCardContainerInteractive : EncounterPlayFlotil
 		Vector2 center = shipItem.AgeTransform.Position.center;
 		for (int i = 0; i < this.shipCards.Count; i++)
 		{
-			EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive = this.shipCards[i] as EncounterPlayFlotillaCard3DInteractive;
-			Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive);
-			bool isInsideCard = encounterPlayFlotillaCard3DInteractive.CardRect.Contains(center);
-			bool canAddShip = encounterPlayFlotillaCard3DInteractive.CanAddShipItem(shipItem);
+			EncounterPlayFlotillaCard3DInteractive targetCard = this.shipCards[i] as EncounterPlayFlotillaCard3DInteractive;
+			Gui.AssertNotNull(targetCard);
+			bool isInsideCard = targetCard.CardRect.Contains(center);
+			bool canAddShip = targetCard.CanAddShipItem(shipItem);
 			if (isInsideCard)
 			{
-				EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive2 = shipItem.Card as EncounterPlayFlotillaCard3DInteractive;
-				Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive2);
+				EncounterPlayFlotillaCard3DInteractive sourceCard = shipItem.Card as EncounterPlayFlotillaCard3DInteractive;
+				Gui.AssertNotNull(sourceCard);
 				if (canAddShip)
 				{
 					// Removing before adding keeps a ship from being in two flotillas at once.
-					if (encounterPlayFlotillaCard3DInteractive2.RemoveShipItem(shipItem, true))
+					if (sourceCard.RemoveShipItem(shipItem, true))
 					{
-						encounterPlayFlotillaCard3DInteractive.AddShipItem(shipItem);
+						targetCard.AddShipItem(shipItem);
 						return true;
 					}
 					return false;
 				}
 				else if (shipItem.Size == Ship.ShipSizeJuggernaut)
 				{
-					EncounterShipSetup ship2;
+					EncounterShipSetup shipToSwapWith;
 					// Swapping is tried only for juggernauts that cannot join directly.
-					if (EncounterFlotillaSetup.TryFindShipToSwapWith(shipItem.ShipSetup, encounterPlayFlotillaCard3DInteractive2.EncounterFlotillaSetup, encounterPlayFlotillaCard3DInteractive.EncounterFlotillaSetup, out ship2))
+					if (EncounterFlotillaSetup.TryFindShipToSwapWith(shipItem.ShipSetup, sourceCard.EncounterFlotillaSetup, targetCard.EncounterFlotillaSetup, out shipToSwapWith))
 					{
-						EncounterPlayShipItemInteractive encounterPlayShipItemInteractive = null;
-						for (int j = 0; j < encounterPlayFlotillaCard3DInteractive.AllShips.Length; j++)
+						EncounterPlayShipItemInteractive swappedShipItem = null;
+						for (int j = 0; j < targetCard.AllShips.Length; j++)
 						{
-							EncounterPlayShipItemInteractive encounterPlayShipItemInteractive2 = encounterPlayFlotillaCard3DInteractive.AllShips[j] as EncounterPlayShipItemInteractive;
-							if (encounterPlayShipItemInteractive2 != null && encounterPlayShipItemInteractive2.ShipSetup == ship2)
+							EncounterPlayShipItemInteractive candidateShipItem = targetCard.AllShips[j] as EncounterPlayShipItemInteractive;
+							if (candidateShipItem != null && candidateShipItem.ShipSetup == shipToSwapWith)
 							{
-								encounterPlayShipItemInteractive = encounterPlayShipItemInteractive2;
+								swappedShipItem = candidateShipItem;
 								break;
 							}
 						}
-						if (encounterPlayShipItemInteractive == null)
+						if (swappedShipItem == null)
 						{
 							return false;
 						}
 						// Both removals skip the removable check, because the swap keeps each
 						// flotilla's size unchanged.
-						if (!encounterPlayFlotillaCard3DInteractive2.RemoveShipItem(shipItem, false))
+						if (!sourceCard.RemoveShipItem(shipItem, false))
 						{
 							return false;
 						}
-						if (!encounterPlayFlotillaCard3DInteractive.RemoveShipItem(encounterPlayShipItemInteractive, false))
+						if (!targetCard.RemoveShipItem(swappedShipItem, false))
 						{
 							// Rolls back the first removal so the dragged ship is not lost when
 							// the partner cannot be removed.
-							encounterPlayFlotillaCard3DInteractive2.AddShipItem(shipItem);
+							sourceCard.AddShipItem(shipItem);
 							return false;
 						}
-						encounterPlayFlotillaCard3DInteractive.AddShipItem(shipItem);
-						encounterPlayFlotillaCard3DInteractive2.AddShipItem(encounterPlayShipItemInteractive);
+						targetCard.AddShipItem(shipItem);
+						sourceCard.AddShipItem(swappedShipItem);
 						return true;
 					}
 				}
