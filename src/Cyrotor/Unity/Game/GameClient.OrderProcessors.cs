@@ -183,29 +183,29 @@ using UnityEngine;
 
         private IEnumerator ChangeDiplomaticRelationStateProcessor(OrderChangeDiplomaticRelationState order)
         {
-            Empire empire1;
-            Empire empire2;
+            Empire initiatorEmpire;
+            Empire targetEmpire;
             // An index outside the empire array throws, and that is caught here and reported as an
             // invalid index.
             try
             {
-                empire1 = this.Game.Empires[order.InitiatorEmpireIndex];
-                empire2 = this.Game.Empires[order.TargetEmpireIndex];
+                initiatorEmpire = this.Game.Empires[order.InitiatorEmpireIndex];
+                targetEmpire = this.Game.Empires[order.TargetEmpireIndex];
             }
             catch
             {
                 Diagnostics.LogError("OrderChangeDiplomaticRelationState, Empire index are invalid.");
                 yield break;
             }
-            DepartmentOfForeignAffairs departmentOfForeignAffairs = empire1.GetAgency<DepartmentOfForeignAffairs>();
-            if (departmentOfForeignAffairs != null)
+            DepartmentOfForeignAffairs initiatorForeignAffairs = initiatorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+            if (initiatorForeignAffairs != null)
             {
-                departmentOfForeignAffairs.SetDiplomaticRelationState(empire2, order.NewDiplomaticRelationStateName, order.Notify, null);
+                initiatorForeignAffairs.SetDiplomaticRelationState(targetEmpire, order.NewDiplomaticRelationStateName, order.Notify, null);
             }
-            DepartmentOfForeignAffairs departmentOfForeignAffairs2 = empire2.GetAgency<DepartmentOfForeignAffairs>();
-            if (departmentOfForeignAffairs2 != null)
+            DepartmentOfForeignAffairs targetForeignAffairs = targetEmpire.GetAgency<DepartmentOfForeignAffairs>();
+            if (targetForeignAffairs != null)
             {
-                departmentOfForeignAffairs2.SetDiplomaticRelationState(empire1, order.NewDiplomaticRelationStateName, order.Notify, null);
+                targetForeignAffairs.SetDiplomaticRelationState(initiatorEmpire, order.NewDiplomaticRelationStateName, order.Notify, null);
             }
             yield break;
         }
