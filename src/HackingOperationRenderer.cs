@@ -367,10 +367,10 @@ public class HackingOperationRenderer : GalaxyViewTechniqueAncillary, IHackingOp
         // The colour-slot index is split into bytes: the low byte goes in r and b, and the high
         // byte goes in g and a. For example, slot 300 gives (44, 1, 44, 1). Color0.a is then
         // overwritten with the fade alpha, while Color1 keeps the untouched packed slot.
-        int max = (1 << 8) - 1;
-        int max2 = max << 8;
+        int lowByteMask = (1 << 8) - 1;
+        int highByteMask = lowByteMask << 8;
         int colorSlot = this.gpuColorEvolutionService.GetPredefinedColorSlotIndex(PredefinedGPUColor.WhiteOpaque);
-        var color = new UnityEngine.Color32((byte)(colorSlot & max), (byte)((colorSlot & max2) >> 8), (byte)(colorSlot & max), (byte)((colorSlot & max2) >> 8));
+        var color = new UnityEngine.Color32((byte)(colorSlot & lowByteMask), (byte)((colorSlot & highByteMask) >> 8), (byte)(colorSlot & lowByteMask), (byte)((colorSlot & highByteMask) >> 8));
         var worldPositionV = new Vector3(worldPosition.X, 0f, worldPosition.Y);
 
         // The preview fades in while the free end stays within previewLineFadeDistance of where it
@@ -645,13 +645,13 @@ public class HackingOperationRenderer : GalaxyViewTechniqueAncillary, IHackingOp
 
         this.renderElements.MarkElementsAsPendingKill();
 
-        int max = (1 << 8) - 1;
-        int max2 = max << 8;
+        int lowByteMask = (1 << 8) - 1;
+        int highByteMask = lowByteMask << 8;
         int colorSlot = this.gpuColorEvolutionService.GetPredefinedColorSlotIndex(PredefinedGPUColor.WhiteOpaque);
-        var colorSlotColor = new UnityEngine.Color32((byte)(colorSlot & max),
-                                                     (byte)((colorSlot & max2) >> 8),
-                                                     (byte)(colorSlot & max),
-                                                     (byte)((colorSlot & max2) >> 8));
+        var colorSlotColor = new UnityEngine.Color32((byte)(colorSlot & lowByteMask),
+                                                     (byte)((colorSlot & highByteMask) >> 8),
+                                                     (byte)(colorSlot & lowByteMask),
+                                                     (byte)((colorSlot & highByteMask) >> 8));
 
         var operationRenderingInfos = new List<HackingOperationRenderingInfo>();
         this.hackingService.FillHackingOperationRenderingInfos(this.playerEmpire, operationRenderingInfos);
