@@ -49,26 +49,26 @@ public class QuestExecutionTreeDecorator_IsShipInGarrison : QuestExecutionTreeDe
 
 	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventGarrisonCompositionChanged e)
 	{
-		if (!Garrison.TryGetValue<Garrison>(out var input))
+		if (!Garrison.TryGetValue<Garrison>(out var watchedGarrison))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid garrison !", context.QuestDefinition.Name, GetType().ToString());
 		}
-		if (!Ship.TryGetValue<Ship>(out var input2))
+		if (!Ship.TryGetValue<Ship>(out var watchedShip))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid ship !", context.QuestDefinition.Name, GetType().ToString());
 		}
 		// Changes to any other garrison leave the node waiting.
-		if (e.Garrison != input)
+		if (e.Garrison != watchedGarrison)
 		{
 			return QuestExecutionState.Running;
 		}
 		// The membership test includes the hero ship. It runs only when both values resolved.
-		if (input != null && input2 != null)
+		if (watchedGarrison != null && watchedShip != null)
 		{
 			bool isShipInGarrison = false;
-			foreach (Ship garrisonShip in input.ShipsIncludingHero)
+			foreach (Ship garrisonShip in watchedGarrison.ShipsIncludingHero)
 			{
-				if (garrisonShip == input2)
+				if (garrisonShip == watchedShip)
 				{
 					isShipInGarrison = true;
 					break;
