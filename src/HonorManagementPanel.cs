@@ -190,9 +190,9 @@ public class HonorManagementPanel : GuiPanel
 		HonorThresholdDefinition currentHonorThreshold = InspectedDepartmentOfTheTreasury.CurrentHonorThreshold;
 		Gui.AssertNotNull(currentHonorThreshold);
 		HonorStateIcon.TintColor = guiSimPropertyNetEmpireHonor.Color;
-		float propertyValue = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
-		float propertyValue2 = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireHonor);
-		HonorValueField.SetValueAndDelta(propertyValue, propertyValue2);
+		float empireHonorStock = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireHonorStock);
+		float netEmpireHonor = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireHonor);
+		HonorValueField.SetValueAndDelta(empireHonorStock, netEmpireHonor);
 		// One gauge segment per threshold, reused between refreshes through ReserveChildren.
 		HonorGaugeSegmentsTable.ReserveChildren(CurrentHonorThresholdSetDefinition.HonorThresholdDefinitions.Length, HonorGaugeSegmentPrefab, "HonorGaugeSegment");
 		HonorGaugeSegmentsTable.RefreshChildrenArray(CurrentHonorThresholdSetDefinition.HonorThresholdDefinitions, RefreshHonorGaugeSegment);
