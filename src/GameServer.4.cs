@@ -137,8 +137,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			// Cancelling an operation costs its owner a malus program, posted as a separate order
 			// with no target. This is skipped when the target mothership is invalid, since the
 			// cancel did not come from the owner's own choice.
-			OrderStartHackingProgram order2 = new OrderStartHackingProgram(empire.GUID, TimedHackingProgram.OperationCancellationMalusReference, GameEntityGUID.Zero, null);
-			empire.PlayerControllers.Server.PostOrder(order2);
+			OrderStartHackingProgram cancellationMalusOrder = new OrderStartHackingProgram(empire.GUID, TimedHackingProgram.OperationCancellationMalusReference, GameEntityGUID.Zero, null);
+			empire.PlayerControllers.Server.PostOrder(cancellationMalusOrder);
 		}
 		return true;
 	}
