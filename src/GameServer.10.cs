@@ -96,16 +96,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			return false;
 		}
-		ISessionService service2 = Services.GetService<ISessionService>();
-		if (service2 != null && service2.Session != null)
+		ISessionService lobbySessionService = Services.GetService<ISessionService>();
+		if (lobbySessionService != null && lobbySessionService.Session != null)
 		{
-			bool lobbyData = service2.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleAutoStartTimer, false);
-			if (lobbyData)
+			bool isBattleAutoStartTimerEnabled = lobbySessionService.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleAutoStartTimer, false);
+			if (isBattleAutoStartTimerEnabled)
 			{
 				// The limit is absolute game time, not a duration. For example, at Game.Time 120
 				// with a duration setting of 30 the limit becomes 150. A missing duration setting
 				// reads as 0, so the limit equals the current time.
-				order.SetupTimeLimit = global::Game.Time + service2.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleAutoStartTimerDuration, 0f);
+				order.SetupTimeLimit = global::Game.Time + lobbySessionService.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleAutoStartTimerDuration, 0f);
 			}
 		}
 		// The state change is posted only after the timer has been decided, so the order carries
@@ -230,8 +230,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
-		Alliance alliance = null;
-		if (!service.TryGetAlliance(order.GUID, out alliance))
+		Alliance targetAlliance = null;
+		if (!service.TryGetAlliance(order.GUID, out targetAlliance))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve Alliance #{2}", new object[]
 			{
@@ -241,13 +241,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		if (alliance.EmpireCount >= alliance.MaxEmpireCount)
+		if (targetAlliance.EmpireCount >= targetAlliance.MaxEmpireCount)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Alliance is full (maximum {2} empires)", new object[]
 			{
 				base.GetType(),
 				order.GetType(),
-				alliance.MaxEmpireCount
+				targetAlliance.MaxEmpireCount
 			});
 			return false;
 		}
@@ -270,8 +270,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Belonging to any alliance is logged as an error, not a warning. The later Contains check
 		// only fires if FindAllianceOf missed this empire.
-		Alliance alliance2 = service.FindAllianceOf(empire);
-		if (alliance2 != null)
+		Alliance existingAlliance = service.FindAllianceOf(empire);
+		if (existingAlliance != null)
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} preprocessor critically failed: {2} is already in an alliance.", new object[]
 			{
@@ -281,23 +281,23 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		if (alliance.Contains(empire))
+		if (targetAlliance.Contains(empire))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is already in {3}", new object[]
 			{
 				base.GetType(),
 				order.GetType(),
 				empire,
-				alliance
+				targetAlliance
 			});
 			return false;
 		}
 		// The joining empire goes first, followed by current members. The array holds EmpireCount
 		// + 1 entries, which matches one slot per enumerated member plus the newcomer.
-		int[] mergingEmpireIndices = new int[alliance.EmpireCount + 1];
+		int[] mergingEmpireIndices = new int[targetAlliance.EmpireCount + 1];
 		int nextEmpireSlot = 0;
 		mergingEmpireIndices[nextEmpireSlot++] = order.EmpireIndex;
-		foreach (AllianceEmpire allianceEmpire in alliance)
+		foreach (AllianceEmpire allianceEmpire in targetAlliance)
 		{
 			mergingEmpireIndices[nextEmpireSlot++] = allianceEmpire.Empire.Index;
 		}
