@@ -305,8 +305,8 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 			// The system is claimed before the order is posted, so other fleets are refused while
 			// the order is in flight.
 			this.DestinationSystem.DeliveringPopulationFleet = this.Fleet.GUID;
-			Order order = new OrderTerminateEntityAction(playerController.Empire.Index, this.Id);
-			playerController.PostOrder(order);
+			Order terminateOrder = new OrderTerminateEntityAction(playerController.Empire.Index, this.Id);
+			playerController.PostOrder(terminateOrder);
 		}
 		else
 		{
@@ -315,8 +315,8 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 				this.HasPendingDeliveryOrder = true;
 				this.DestinationSystem.DeliveringPopulationFleet = this.Fleet.GUID;
 				Ticket ticket;
-				Order order2 = new OrderDeliverPopulation(this.DestinationSystem.Empire.Index, this.Fleet.GUID, this.DestinationSystem.GUID);
-				this.Fleet.Empire.PlayerControllers.Server.PostOrder(order2, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnDeliverPopulationOrderProcessed));
+				Order deliverPopulationOrder = new OrderDeliverPopulation(this.DestinationSystem.Empire.Index, this.Fleet.GUID, this.DestinationSystem.GUID);
+				this.Fleet.Empire.PlayerControllers.Server.PostOrder(deliverPopulationOrder, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnDeliverPopulationOrderProcessed));
 			}
 			// The fleet is still waiting, so watch docking and system refreshes to try again once
 			// room opens up.
@@ -348,16 +348,16 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 		{
 			this.SetAsWaitingForTerminationSignal();
 			this.DestinationSystem.DeliveringPopulationFleet = this.Fleet.GUID;
-			Order order = new OrderTerminateEntityAction(this.FleetEmpireIndex, this.Id);
-			this.Fleet.Empire.PlayerControllers.Server.PostOrder(order);
+			Order terminateOrder = new OrderTerminateEntityAction(this.FleetEmpireIndex, this.Id);
+			this.Fleet.Empire.PlayerControllers.Server.PostOrder(terminateOrder);
 		}
 		else if (!this.HasPendingDeliveryOrder && this.CanDeliver(false))
 		{
 			this.HasPendingDeliveryOrder = true;
 			this.DestinationSystem.DeliveringPopulationFleet = this.Fleet.GUID;
 			Ticket ticket;
-			Order order2 = new OrderDeliverPopulation(this.DestinationSystem.Empire.Index, this.Fleet.GUID, this.DestinationSystem.GUID);
-			this.Fleet.Empire.PlayerControllers.Server.PostOrder(order2, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnDeliverPopulationOrderProcessed));
+			Order deliverPopulationOrder = new OrderDeliverPopulation(this.DestinationSystem.Empire.Index, this.Fleet.GUID, this.DestinationSystem.GUID);
+			this.Fleet.Empire.PlayerControllers.Server.PostOrder(deliverPopulationOrder, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnDeliverPopulationOrderProcessed));
 		}
 	}
 
