@@ -171,8 +171,8 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 			ScanNodeLabel scanNodeLabel = this.scanNodeLabels[i];
 			for (int j = 0; j < scanNodeLabel.GameNode.HackingPrograms.Count; j++)
 			{
-				HackingProgram hackingProgram2 = scanNodeLabel.GameNode.HackingPrograms[j];
-				if (hackingProgram2.GUID == hackingProgram.GUID)
+				HackingProgram nodeProgram = scanNodeLabel.GameNode.HackingPrograms[j];
+				if (nodeProgram.GUID == hackingProgram.GUID)
 				{
 					return scanNodeLabel;
 				}
