@@ -84,11 +84,11 @@ public class HxFxSystemTimeParameterEncounter : HxFxSystemAbstractTimeParameter
 	{
 		if (this.encounter != null)
 		{
-			double currentTime2 = this.encounter.CurrentTime;
+			double encounterTime = this.encounter.CurrentTime;
 			// Delta follows the encounter clock, so it is zero while the encounter is paused.
-			deltaTime = (float)(currentTime2 - this.previousTime);
-			currentTime = currentTime2;
-			this.previousTime = currentTime2;
+			deltaTime = (float)(encounterTime - this.previousTime);
+			currentTime = encounterTime;
+			this.previousTime = encounterTime;
 		}
 		else
 		{
