@@ -126,12 +126,12 @@ using Cyrotor.Unity.Xml;
                     // Failures flagged as discardable from one curiosity are skipped when real
                     // failures are already collected, and they are replaced once a non-discardable
                     // failure arrives, so the most meaningful reasons are the ones kept.
-                    bool contains = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, ExpeditionFleetActionDefinition.failureInfosCache);
-                    bool contains2 = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, failureInfos);
-                    if (contains && contains2 == false && FailureInfo.Count(failureInfos) > 0)
+                    bool hasCachedDiscardFailure = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, ExpeditionFleetActionDefinition.failureInfosCache);
+                    bool hasCollectedDiscardFailure = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, failureInfos);
+                    if (hasCachedDiscardFailure && hasCollectedDiscardFailure == false && FailureInfo.Count(failureInfos) > 0)
                         continue;
 
-                    if (contains == false && contains2)
+                    if (hasCachedDiscardFailure == false && hasCollectedDiscardFailure)
                         FailureInfo.Clear(failureInfos);
 
                     FailureInfo.Merge(ExpeditionFleetActionDefinition.failureInfosCache, failureInfos);
