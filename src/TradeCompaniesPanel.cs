@@ -235,18 +235,18 @@ public class TradeCompaniesPanel : GuiPanel
 	{
 		// Lines are unbound before rebinding so that none stays tied to a company from the
 		// previous refresh.
-		foreach (AgeTransform tableItem in this.TradeCompanyLinesTable.Children)
+		foreach (AgeTransform activeTableItem in this.TradeCompanyLinesTable.Children)
 		{
-			TradeCompanyLine empireLine = tableItem.GetComponent<TradeCompanyLine>();
+			TradeCompanyLine empireLine = activeTableItem.GetComponent<TradeCompanyLine>();
 			if (empireLine != null)
 			{
 				empireLine.Unbind();
 			}
 		}
 
-		foreach (AgeTransform tableItem2 in this.LockedTradeCompanyLinesTable.Children)
+		foreach (AgeTransform lockedTableItem in this.LockedTradeCompanyLinesTable.Children)
 		{
-			TradeCompanyLockedLine lockLine = tableItem2.GetComponent<TradeCompanyLockedLine>();
+			TradeCompanyLockedLine lockLine = lockedTableItem.GetComponent<TradeCompanyLockedLine>();
 			if (lockLine != null)
 			{
 				lockLine.PrepareDestruction();
