@@ -240,20 +240,20 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             Game game = gameService.Game as Game;
             // Every empire index is checked before any entity is touched, so a bad index rejects
             // the whole order instead of leaving it half applied.
-            for (int empireIndex1 = 0; empireIndex1 < order.EmpireIndexes.Length; ++empireIndex1)
+            for (int checkedEmpireSlot = 0; checkedEmpireSlot < order.EmpireIndexes.Length; ++checkedEmpireSlot)
             {
-                int empireIndex2 = order.EmpireIndexes[empireIndex1];
-                if (empireIndex2 < 0 || empireIndex2 >= game.EmpiresCount)
+                int listedEmpireIndex = order.EmpireIndexes[checkedEmpireSlot];
+                if (listedEmpireIndex < 0 || listedEmpireIndex >= game.EmpiresCount)
                 {
-                    Diagnostics.LogError(Diagnostics.Flags.Game, "empire index {0} is invalid", empireIndex2);
+                    Diagnostics.LogError(Diagnostics.Flags.Game, "empire index {0} is invalid", listedEmpireIndex);
                     yield break;
                 }
             }
             // Targets, by contrast, are checked one at a time: an invalid or missing target stops
             // the loop, but targets before it have already had their invisibility changed.
-            for (int index1 = 0; index1 < order.Targets.Length; ++index1)
+            for (int targetSlot = 0; targetSlot < order.Targets.Length; ++targetSlot)
             {
-                GameEntityGUID target = order.Targets[index1];
+                GameEntityGUID target = order.Targets[targetSlot];
                 if (!target.IsValid)
                 {
                     Diagnostics.LogError(Diagnostics.Flags.Game, "One of the targets has an invalid GUID #{0}.", target);
@@ -273,9 +273,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                 }
                 // Each target is hidden from or shown to every listed empire; with an empty empire
                 // list nothing changes and the entity is not marked dirty.
-                for (int index2 = 0; index2 < order.EmpireIndexes.Length; ++index2)
+                for (int targetEmpireSlot = 0; targetEmpireSlot < order.EmpireIndexes.Length; ++targetEmpireSlot)
                 {
-                    Empire empire = game.Empires[order.EmpireIndexes[index2]];
+                    Empire empire = game.Empires[order.EmpireIndexes[targetEmpireSlot]];
                     entity.Visibility.SetInvisible(empire.Index, order.Invisible);
                     // Marks the entity for a visibility refresh; SetInvisible alone only records
                     // the flag per empire index.
@@ -348,9 +348,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             // All GUIDs are resolved and type-checked into this array first, and ownership is set
             // only in the second loop. A single bad GUID therefore leaves every system unchanged.
             ColonizedStarSystem[] set = new ColonizedStarSystem[order.ColonizedStarSystemGUIDs.Length];
-            for (int index1 = 0; index1 < order.ColonizedStarSystemGUIDs.Length; ++index1)
+            for (int resolvedSystemSlot = 0; resolvedSystemSlot < order.ColonizedStarSystemGUIDs.Length; ++resolvedSystemSlot)
             {
-                GameEntityGUID colonizedStarSystemGuid = order.ColonizedStarSystemGUIDs[index1];
+                GameEntityGUID colonizedStarSystemGuid = order.ColonizedStarSystemGUIDs[resolvedSystemSlot];
                 if (!colonizedStarSystemGuid.IsValid)
                 {
                     Diagnostics.LogError(Diagnostics.Flags.Game, "One of the targets has an invalid GUID #{0}.", colonizedStarSystemGuid);
@@ -370,7 +370,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                     Diagnostics.LogError(Diagnostics.Flags.Game, "The entity #{0} is not a colonized star system", colonizedStarSystemGuid);
                     yield break;
                 }
-                set[index1] = colonizedStarSystem;
+                set[resolvedSystemSlot] = colonizedStarSystem;
             }
             for (int index = 0; index < set.Length; ++index)
             {
