@@ -317,7 +317,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
         if (fleetsToMove.Count > 0)
         {
             Fleet fleetChoosen = null;
-            GalaxyPath galaxyPath = null;
+            GalaxyPath chosenPath = null;
             // The fleets are tried in order of movement points. The first fleet with a path is
             // used for the preview.
             for (int i = 0; i < fleetsToMove.Count; i++)
@@ -326,13 +326,13 @@ public class GalaxyGarrisonCursor : GalaxyCursor
                 // The list is cleared for each fleet, so only the last failed fleet's reasons
                 // remain if no fleet has a path.
                 movementPreviewFailureInfos.Clear();
-                GalaxyPath galaxyPath1 = this.GetGalaxyPathToTargets(fleet, cursorTargets, movementPreviewFailureInfos);
-                if (galaxyPath1 != null)
+                GalaxyPath candidatePath = this.GetGalaxyPathToTargets(fleet, cursorTargets, movementPreviewFailureInfos);
+                if (candidatePath != null)
                 {
                     EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
                     Game.AssertNotNull(entityActionDefinition);
 
-                    EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(fleet, new object[] { galaxyPath1 });
+                    EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(fleet, new object[] { candidatePath });
                     if (entityActionContext != null)
                     {
                         // The result is ignored. The call only adds execution failure reasons to
@@ -341,7 +341,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
                     }
 
                     fleetChoosen = fleet;
-                    galaxyPath = galaxyPath1;
+                    chosenPath = candidatePath;
                     break;
                 }
             }
@@ -357,7 +357,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
                 if (fleetChoosen.Empire == playerControllerRepositoryService.ActivePlayerController.Empire)
                 {
                     this.ClearPath();
-                    this.RenderPath(fleetChoosen, galaxyPath);
+                    this.RenderPath(fleetChoosen, chosenPath);
                 }
             }
             else if (movementPreviewFailureInfos.Count > 0)
