@@ -33,11 +33,11 @@ public class AssimilateEmpireAction : EmpireDiplomaticAction
 			});
 			return false;
 		}
-		OrderSwapColonizedStarSystemOwner order = new OrderSwapColonizedStarSystemOwner(this.Context_Empire.MinorEmpire.Index, agency.HomeSystem, this.Empire, this.Empire, true, false, true, false);
-		this.Empire.PlayerControllers.Server.PostOrder(order);
+		OrderSwapColonizedStarSystemOwner swapOwnerOrder = new OrderSwapColonizedStarSystemOwner(this.Context_Empire.MinorEmpire.Index, agency.HomeSystem, this.Empire, this.Empire, true, false, true, false);
+		this.Empire.PlayerControllers.Server.PostOrder(swapOwnerOrder);
 		// Posted after the ownership swap so the action terminates once the system changes owner.
-		OrderTerminateEntityAction order2 = new OrderTerminateEntityAction(this.Empire.Index, base.Id);
-		this.Empire.PlayerControllers.Server.PostOrder(order2);
+		OrderTerminateEntityAction terminateOrder = new OrderTerminateEntityAction(this.Empire.Index, base.Id);
+		this.Empire.PlayerControllers.Server.PostOrder(terminateOrder);
 		return true;
 	}
 
