@@ -298,10 +298,10 @@
                 // improvement, plus one for a bound Citadel. Example: 4 populations, 3
                 // improvements, a Citadel and a rate of 2 give ceil(8 / 2) = 4 turns.
                 var remainingDecayWork = (float)(this.PopulationCount + this.GetDestructibleImprovementsCount());
-                var propertyValue = this.GetPropertyValue(SimulationProperties.StarSystem.LostSystemDecayRate);
+                var lostSystemDecayRate = this.GetPropertyValue(SimulationProperties.StarSystem.LostSystemDecayRate);
                 // A rate of zero or less means decay never finishes, so int.MaxValue is returned
                 // instead of dividing by zero or by a negative number.
-                if (propertyValue <= 0f)
+                if (lostSystemDecayRate <= 0f)
                 {
                     return int.MaxValue;
                 }
@@ -309,7 +309,7 @@
                 {
                     remainingDecayWork += 1f;
                 }
-                return (int)Math.Ceiling((double)(remainingDecayWork / propertyValue));
+                return (int)Math.Ceiling((double)(remainingDecayWork / lostSystemDecayRate));
             }
         }
 
@@ -887,8 +887,8 @@
 
         private IEnumerable<Population> GetPopulations()
         {
-            foreach (var keyValuePair in this.populationsByAffinity)
-                yield return keyValuePair.Value;
+            foreach (var affinityPopulation in this.populationsByAffinity)
+                yield return affinityPopulation.Value;
         }
 
         IGameEntity ICostResolutionContext.StockLocation
