@@ -447,8 +447,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			// Growth uses the amount fixed at preprocess time. The ship's stock is reduced by
 			// exactly what was sent to the system.
 			system.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, deliveryInfo.GrowthStock, true);
-			float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
-			ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipGrowthStock, propertyValue - deliveryInfo.GrowthStock);
+			float automatedShipGrowthStock = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
+			ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipGrowthStock, automatedShipGrowthStock - deliveryInfo.GrowthStock);
 		}
 		fleet.Refresh(false);
 		fleet.OnVisualChanged();
