@@ -780,7 +780,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     private void UpdateDiplomaticScanView(IEnumerable<ColonizedStarSystem> colonizedStarSystems)
     {
         int usedLineCount = 0;
-        GalaxyPosition galaxyPosition = base.Node.GalaxyPosition;
+        GalaxyPosition nodeGalaxyPosition = base.Node.GalaxyPosition;
         EntityExploration.State state = EntityExploration.State.Revealed;
         DepartmentOfIntelligence departmentOfIntelligence = null;
         Empire empire = null;
@@ -821,8 +821,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     ColonizedStarSystem homeSystem = agency.HomeSystem;
                     if (homeSystem != null)
                     {
-                        GalaxyPosition galaxyPosition2 = homeSystem.GalaxyPosition;
-                        isHomeSystem = (galaxyPosition2.X == galaxyPosition.X && galaxyPosition2.Y == galaxyPosition.Y);
+                        GalaxyPosition homeSystemGalaxyPosition = homeSystem.GalaxyPosition;
+                        isHomeSystem = (homeSystemGalaxyPosition.X == nodeGalaxyPosition.X && homeSystemGalaxyPosition.Y == nodeGalaxyPosition.Y);
                     }
                     // The home-system content is dropped when this is no longer that empire's
                     // home, or when the viewing empire changed, so it gets rebuilt for the current
@@ -857,16 +857,16 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                         // trailing lines are hidden after the loop rather than released.
                         while (usedLineCount >= this.diplomaticCurvedLineToRenders.Count)
                         {
-                            CurvedLineToRender curvedLineToRender = this.curvedLineRendererService.CreateLine(Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, 0f, Color.white, Color.white, GalaxyStarSystem.CurvedLineRendererMaterialIndex);
-                            this.diplomaticCurvedLineToRenders.Add(curvedLineToRender);
+                            CurvedLineToRender createdLine = this.curvedLineRendererService.CreateLine(Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, 0f, Color.white, Color.white, GalaxyStarSystem.CurvedLineRendererMaterialIndex);
+                            this.diplomaticCurvedLineToRenders.Add(createdLine);
                         }
-                        CurvedLineToRender curvedLineToRender2 = this.diplomaticCurvedLineToRenders[usedLineCount];
-                        curvedLineToRender2.Init(position, v * GalaxyStarSystem.BezierLineStartWeight, b, v * GalaxyStarSystem.BezierLineEndWeight, 1f, color, Color.white, GalaxyStarSystem.CurvedLineRendererMaterialIndex);
+                        CurvedLineToRender diplomaticLine = this.diplomaticCurvedLineToRenders[usedLineCount];
+                        diplomaticLine.Init(position, v * GalaxyStarSystem.BezierLineStartWeight, b, v * GalaxyStarSystem.BezierLineEndWeight, 1f, color, Color.white, GalaxyStarSystem.CurvedLineRendererMaterialIndex);
                         // Lines that start on the empire's own home system are never shown; the
                         // home-system content draws the links there.
-                        if (!curvedLineToRender2.Visible && !isHomeSystem)
+                        if (!diplomaticLine.Visible && !isHomeSystem)
                         {
-                            this.curvedLineRendererService.ShowLine(curvedLineToRender2);
+                            this.curvedLineRendererService.ShowLine(diplomaticLine);
                         }
                         usedLineCount++;
                     }
