@@ -143,8 +143,8 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
         base.ClientApplyEffects(groundBattle, ref finalPopulationLoss, ref finalImprovementsLoss, finalLoot);
         // Adds one to the base value of the captured-systems counter, starting from its current
         // full value.
-        float propertyValue = ((SimulationObjectWrapper)groundBattle.AttackerEmpire).GetPropertyValue(SimulationProperties.Empire.SystemsCapturedCount);
-        ((SimulationObjectWrapper)groundBattle.AttackerEmpire).SetPropertyBaseValue(SimulationProperties.Empire.SystemsCapturedCount, propertyValue + 1f);
+        float systemsCapturedCount = ((SimulationObjectWrapper)groundBattle.AttackerEmpire).GetPropertyValue(SimulationProperties.Empire.SystemsCapturedCount);
+        ((SimulationObjectWrapper)groundBattle.AttackerEmpire).SetPropertyBaseValue(SimulationProperties.Empire.SystemsCapturedCount, systemsCapturedCount + 1f);
         ExploitedStarSystem exploitedStarSystem = groundBattle.DefenderColonizedStarSystem as ExploitedStarSystem;
         if (exploitedStarSystem != null)
         {
@@ -203,12 +203,12 @@ public class GroundBattleOutcomeCaptureDefinition : GroundBattleOutcomeDefinitio
             }
             if (killedPopulationCount > 0)
             {
-                Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
-                agency.FillResourcesGainFromPopulationLoss(killedPopulationCount, dictionary);
-                if (dictionary.Count > 0)
+                Dictionary<StaticString, float> resourcesGain = new Dictionary<StaticString, float>();
+                agency.FillResourcesGainFromPopulationLoss(killedPopulationCount, resourcesGain);
+                if (resourcesGain.Count > 0)
                 {
                     StringBuilder stringBuilder = new StringBuilder();
-                    foreach (KeyValuePair<StaticString, float> entry in dictionary)
+                    foreach (KeyValuePair<StaticString, float> entry in resourcesGain)
                     {
                         // Amounts under 10 show one decimal and larger amounts show none, both
                         // floored. For example, 7.86 shows as 7.8 and 12.9 shows as 12. A
