@@ -217,10 +217,10 @@ public class HackingOperationCursor : GalaxyCursor
             GalaxyPosition galaxyPosition = gameNode.GalaxyPosition - worldPosition;
 
             float mouseMagnitude = galaxyPosition.Magnitude;
-            float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingFreeMoveRange);
+            float maximumHackingFreeMoveRange = empire.GetPropertyValue(SimulationProperties.Empire.MaximumHackingFreeMoveRange);
             // The free-move marker is shown only when the mouse lies within the empire's free
             // hacking range of the snapped node and that node is reachable.
-            bool useFreeRange = mouseMagnitude < propertyValue;
+            bool useFreeRange = mouseMagnitude < maximumHackingFreeMoveRange;
 
             // Pathfinding runs only when the snapped node changes, not every frame. Resetting
             // lastClosestPosition to Invalid forces a rerun.
