@@ -198,12 +198,12 @@ public class NotificationOnContextualDiplomaticExchange : GuiNotification
         {
             // A mood override gives the key "%Contextual<Mood>Dialogue"; the version with the
             // faction suffix is preferred, then the plain key.
-            string str = "%Contextual" + Exchange.MoodMessageOverride + "Dialogue";
-            if (empire != null && Gui.TryLocalize(str + empire.FactionNameLocalizationSuffix, out textWithSuffix))
+            string moodDialogueKey = "%Contextual" + Exchange.MoodMessageOverride + "Dialogue";
+            if (empire != null && Gui.TryLocalize(moodDialogueKey + empire.FactionNameLocalizationSuffix, out textWithSuffix))
             {
                 return textWithSuffix;
             }
-            return Gui.Localize(str, new object[0]);
+            return Gui.Localize(moodDialogueKey, new object[0]);
         }
         else
         {
