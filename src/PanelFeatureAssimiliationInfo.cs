@@ -23,23 +23,23 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 			return;
 		}
 		string factionNames = string.Empty;
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		Dictionary<string, int> factionCounts = new Dictionary<string, int>();
 		// Counts providers per localized faction name so duplicates collapse into one entry.
 		for (int i = 0; i < assimilationInfoProvider.TraitProviders.Length; i++)
 		{
 			string localizedName = assimilationInfoProvider.TraitProviders[i].Faction.LocalizedName;
-			if (!dictionary.ContainsKey(localizedName))
+			if (!factionCounts.ContainsKey(localizedName))
 			{
-				dictionary.Add(localizedName, 1);
+				factionCounts.Add(localizedName, 1);
 			}
 			else
 			{
-				dictionary[localizedName]++;
+				factionCounts[localizedName]++;
 			}
 		}
 		int entryIndex = 0;
 		// Builds "A (2), B": a count only above one, with a comma after every entry but the last.
-		foreach (KeyValuePair<string, int> factionCount in dictionary)
+		foreach (KeyValuePair<string, int> factionCount in factionCounts)
 		{
 			factionNames += factionCount.Key;
 			if (factionCount.Value > 1)
@@ -47,7 +47,7 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 				string factionNamesSoFar = factionNames;
 				factionNames = factionNamesSoFar + " (" + factionCount.Value + ")";
 			}
-			if (entryIndex < dictionary.Count - 1)
+			if (entryIndex < factionCounts.Count - 1)
 			{
 				factionNames += ", ";
 			}
