@@ -99,10 +99,10 @@ public class RootNodeFleetAction : FleetAction
 			CancelAction();
 			return;
 		}
-		float propertyValue = base.Fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
+		float rootingIncreasePerTurn = base.Fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
 		// Example: value 0.7 plus 0.3 per turn gives 1.0, so the action terminates and
 		// ClientTerminate sets exactly 1 rather than writing the sum.
-		float newRootingValue = this.gameNode.Roots.RootingValue + propertyValue;
+		float newRootingValue = this.gameNode.Roots.RootingValue + rootingIncreasePerTurn;
 		if (newRootingValue >= 1f)
 		{
 			TerminateAction();
@@ -176,10 +176,10 @@ public class RootNodeFleetAction : FleetAction
 
 	private void Fleet_CompositionChanged(object sender, EventArgs e)
 	{
-		float propertyValue = base.Fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
+		float rootingIncreasePerTurn = base.Fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
 		// A fleet that lost every ship able to root would make no progress, so the action cancels
 		// instead of running forever.
-		if (propertyValue <= float.Epsilon)
+		if (rootingIncreasePerTurn <= float.Epsilon)
 		{
 			CancelAction();
 		}
