@@ -667,20 +667,20 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 			// Starts at float.MaxValue so the first population's score is always lower; the null
 			// check on population also forces the first pick.
 			float lowestScore = 3.40282347E+38f;
-			foreach (Population current in populations)
+			foreach (Population candidatePopulation in populations)
 			{
-				float propertyValue = current.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
+				float populationScoreStock = candidatePopulation.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
 				// Fewest members wins; on equal Count the lower PopulationScoreStock wins, and on
 				// a full tie the earlier population in enumeration order is kept.
-				if (population == null || current.Count < population.Count)
+				if (population == null || candidatePopulation.Count < population.Count)
 				{
-					population = current;
-					lowestScore = propertyValue;
+					population = candidatePopulation;
+					lowestScore = populationScoreStock;
 				}
-				else if (current.Count == population.Count && propertyValue < lowestScore)
+				else if (candidatePopulation.Count == population.Count && populationScoreStock < lowestScore)
 				{
-					population = current;
-					lowestScore = propertyValue;
+					population = candidatePopulation;
+					lowestScore = populationScoreStock;
 				}
 			}
 			return population;
