@@ -221,13 +221,13 @@ public class WarEmpire : ISerializable
 		float appliedWarPoints = Math.Max(descriptor.WarPoints, -this.WarPoints);
 		float appliedRatio = appliedWarPoints / descriptor.WarPoints;
 		this.WarPoints += appliedWarPoints;
-		foreach (KeyValuePair<StaticString, float> current in descriptor.WarPointsSources)
+		foreach (KeyValuePair<StaticString, float> warPointsSource in descriptor.WarPointsSources)
 		{
-			if (!this.warPointsSources.ContainsKey(current.Key))
+			if (!this.warPointsSources.ContainsKey(warPointsSource.Key))
 			{
-				this.warPointsSources[current.Key] = 0f;
+				this.warPointsSources[warPointsSource.Key] = 0f;
 			}
-			this.warPointsSources[current.Key] += current.Value * appliedRatio;
+			this.warPointsSources[warPointsSource.Key] += warPointsSource.Value * appliedRatio;
 		}
 	}
 
