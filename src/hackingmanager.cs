@@ -276,14 +276,14 @@ public class HackingManager : GameAncillary, IHackingService, IService
 	{
 		if (this.processingPowerFormulaTokens == null)
 		{
-			string value = Runtime.Registry.GetValue<string>(HackingManager.ProcessingPowerFormulaRegistryKey, "10");
+			string formulaText = Runtime.Registry.GetValue<string>(HackingManager.ProcessingPowerFormulaRegistryKey, "10");
 			try
 			{
-				this.processingPowerFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value);
+				this.processingPowerFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formulaText);
 			}
-			catch (Exception exception)
+			catch (Exception tokenizationException)
 			{
-				Game.LogException(exception);
+				Game.LogException(tokenizationException);
 			}
 		}
 		float result = 0f;
@@ -295,11 +295,11 @@ public class HackingManager : GameAncillary, IHackingService, IService
 			{
 				result = (float)Interpreter.Execute(this.processingPowerFormulaTokens, HackingManager.interpreterContext);
 			}
-			catch (Exception exception2)
+			catch (Exception executionException)
 			{
 				Diagnostics.LogError("An exception has been raised while executing the BeaconProcessingPowerAllocation formula : {0}", new object[]
 				{
-					exception2.ToString()
+					executionException.ToString()
 				});
 			}
 		}
