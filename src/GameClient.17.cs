@@ -447,9 +447,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			// ToArray still works on a closed MemoryStream.
 			stream.Close();
 			// The message carries the uncompressed length alongside the compressed bytes.
-			Cyrotor.Unity.Messaging.Message message2 = new GameClientDownloadDumpResponseMessage(fileName, fileData.LongLength, unconmpressedBuffer.ToArray());
+			Cyrotor.Unity.Messaging.Message dumpResponseMessage = new GameClientDownloadDumpResponseMessage(fileName, fileData.LongLength, unconmpressedBuffer.ToArray());
 			unconmpressedBuffer.Close();
-			this.SendMessageToServer(ref message2);
+			this.SendMessageToServer(ref dumpResponseMessage);
 		}
 		catch(Exception e)
 		{
@@ -457,8 +457,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			{
 				e.Message, e.StackTrace
 			});
-			Cyrotor.Unity.Messaging.Message message2 = new GameClientDownloadDumpFailureMessage();
-			this.SendMessageToServer(ref message2);
+			Cyrotor.Unity.Messaging.Message dumpFailureMessage = new GameClientDownloadDumpFailureMessage();
+			this.SendMessageToServer(ref dumpFailureMessage);
 		}
 	}
 }
