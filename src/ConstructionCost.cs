@@ -55,12 +55,13 @@ public class ConstructionCost : ICost
     }
     
     /// <summary>
-    /// Fields are read in the same order Serialize writes them: Instant, resource name, value.
-    /// InstantOnCompletion is not stored, so it keeps whatever value it had.
+    /// Fields are read in the same order Serialize writes them: Instant, InstantOnCompletion,
+    /// resource name, value.
     /// </summary>
     public void Deserialize(System.IO.BinaryReader reader)
     {
         this.Instant = reader.ReadBoolean();
+        this.InstantOnCompletion = reader.ReadBoolean();
         this.XmlSerializableResourceName = reader.ReadString();
         this.Value = reader.ReadSingle();
     }
@@ -68,6 +69,7 @@ public class ConstructionCost : ICost
     public void Serialize(System.IO.BinaryWriter writer)
     {
         writer.Write(this.Instant);
+        writer.Write(this.InstantOnCompletion);
         writer.Write(this.XmlSerializableResourceName);
         writer.Write(this.Value);
     }

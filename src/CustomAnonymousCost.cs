@@ -100,12 +100,13 @@ public class CustomAnonymousCost : ICost
     }
 
     /// <summary>
-    /// The order is Instant, resource name, expression text, the same as Serialize.
-    /// InstantOnCompletion is not stored.
+    /// The order is Instant, InstantOnCompletion, resource name, expression text, the same as
+    /// Serialize.
     /// </summary>
     public void Deserialize(System.IO.BinaryReader reader)
     {
         this.Instant = reader.ReadBoolean();
+        this.InstantOnCompletion = reader.ReadBoolean();
         this.ResourceName = reader.ReadString();
         this.XmlSerializableInterpreterValue = reader.ReadString();
     }
@@ -113,6 +114,7 @@ public class CustomAnonymousCost : ICost
     public void Serialize(System.IO.BinaryWriter writer)
     {
         writer.Write(this.Instant);
+        writer.Write(this.InstantOnCompletion);
         writer.Write((string)this.ResourceName);
         writer.Write(this.XmlSerializableInterpreterValue);
     }

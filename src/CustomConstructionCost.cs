@@ -92,12 +92,12 @@ public class CustomConstructionCost : ICost
     }
 
     /// <summary>
-    /// Fields are read in the same order Serialize writes them. InstantOnCompletion is not stored,
-    /// so it keeps whatever value it had.
+    /// Fields are read in the same order Serialize writes them.
     /// </summary>
     public void Deserialize(System.IO.BinaryReader reader)
     {
         this.Instant = reader.ReadBoolean();
+        this.InstantOnCompletion = reader.ReadBoolean();
         this.XmlSerializableResourceName = reader.ReadString();
         this.XmlSerializableInterperterValue = reader.ReadString();
     }
@@ -105,6 +105,7 @@ public class CustomConstructionCost : ICost
     public void Serialize(System.IO.BinaryWriter writer)
     {
         writer.Write(this.Instant);
+        writer.Write(this.InstantOnCompletion);
         writer.Write(this.XmlSerializableResourceName);
         writer.Write(this.XmlSerializableInterperterValue);
     }

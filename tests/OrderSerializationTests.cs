@@ -32,4 +32,37 @@ public class OrderSerializationTests
 		Assert.Equal(5f, received.Range);
 		Assert.Equal(stream.Length, stream.Position);
 	}
+
+	[Fact]
+	public void ACostReadBackFromItsBinaryFormIsStillPaidOnCompletion()
+	{
+		ConstructionCost cost = new ConstructionCost("Industry", 30f, false, true);
+		CustomConstructionCost customCost = new CustomConstructionCost();
+		customCost.XmlSerializableResourceName = "Dust";
+		customCost.XmlSerializableInterperterValue = "10";
+		customCost.InstantOnCompletion = true;
+		CustomAnonymousCost anonymousCost = new CustomAnonymousCost();
+		anonymousCost.XmlSerializableInterpreterValue = "5";
+		anonymousCost.InstantOnCompletion = true;
+		MemoryStream stream = new MemoryStream();
+		BinaryWriter writer = new BinaryWriter(stream);
+		cost.Serialize(writer);
+		customCost.Serialize(writer);
+		anonymousCost.Serialize(writer);
+		stream.Position = 0L;
+		BinaryReader reader = new BinaryReader(stream);
+		ConstructionCost receivedCost = new ConstructionCost();
+		receivedCost.Deserialize(reader);
+		CustomConstructionCost receivedCustomCost = new CustomConstructionCost();
+		receivedCustomCost.Deserialize(reader);
+		CustomAnonymousCost receivedAnonymousCost = new CustomAnonymousCost();
+		receivedAnonymousCost.Deserialize(reader);
+		Assert.True(receivedCost.InstantOnCompletion);
+		Assert.Equal(30f, receivedCost.Value);
+		Assert.True(receivedCustomCost.InstantOnCompletion);
+		Assert.Equal("10", receivedCustomCost.XmlSerializableInterperterValue);
+		Assert.True(receivedAnonymousCost.InstantOnCompletion);
+		Assert.Equal("5", receivedAnonymousCost.XmlSerializableInterpreterValue);
+		Assert.Equal(stream.Length, stream.Position);
+	}
 }
