@@ -19,10 +19,10 @@ public class OrderUnlockShipDesign : Order
 		}
 	}
 
-	[Flow(Order.Control.GameClient | Order.Control.GameServer)]
+	[Flow(Order.Control.GameServer)]
 	public GameEntityGUID ShipDesignGUID { get; set; }
 
-	[Flow(Order.Control.GameServer)]
+	[Flow(Order.Control.GameClient)]
 	public StaticString ShipDesignDefinitionName { get; set; }
 
 	/// <summary>
