@@ -131,8 +131,15 @@ public class BattleGroupSetupPanel : GuiPanel
 	protected override void Refresh()
 	{
 		base.Refresh();
-		this.AvailableReinforcementTitle.Visible = false;
-		this.ReinforcementGarrisonPanelsTable.Visible = false;
+		this.UnbindReinforcementGarrisonPanels();
+		this.AvailableReinforcementTitle.Visible = (this.reinforcementGuiBattleGarrisons.Count > 0);
+		this.ReinforcementGarrisonPanelsTable.Visible = (this.reinforcementGuiBattleGarrisons.Count > 0);
+		if (this.ReinforcementGarrisonPanelsTable.Visible)
+		{
+			this.ReinforcementGarrisonPanelsTable.ReserveChildren(this.reinforcementGuiBattleGarrisons.Count, this.ReinforcementGarrisonPanelPrefab, "ReinforcementGarrisonPanel");
+			this.ReinforcementGarrisonPanelsTable.RefreshChildrenIList<GuiBattleGarrison>(this.reinforcementGuiBattleGarrisons, new AgeTransform.RefreshTableItem<GuiBattleGarrison>(this.BindReinforcementGarrisonPanel));
+			this.ReinforcementGarrisonPanelsTable.ArrangeChildren(false);
+		}
 		// All three conditions must hold: a citadel exists, it guards the orbit, and it belongs to
 		// the leader's empire. An enemy citadel leaves the label hidden.
 		this.ProtectedByCitadelLabel.Visible = (this.EncounterGroup.Encounter.Orbit.Citadel != null && this.EncounterGroup.Encounter.Orbit.IsGuardedByCitadel && this.EncounterGroup.Encounter.Orbit.CitadelEmpire.Index == this.LeaderContender.Empire.Index);

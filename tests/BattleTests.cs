@@ -216,6 +216,42 @@ public class BattleTests
 		return user;
 	}
 
+	// Two fleets of scouts at the other empire's fleet, one attacking: the other is listed under the
+	// reinforcements' title of the player's group on the battle setup screen.
+	[Fact]
+	public void AFleetAtTheAttackersOrbitIsListedAsItsReinforcementOnTheBattleSetupScreen()
+	{
+		Fleet reinforcement = null;
+		BattleSetupScreenUser user = null;
+		EconomyJobTests.Play(3, (turn, empire) =>
+		{
+			Empire other = ((Game)Services.GetService<IGameService>().Game).Empires[1];
+			if (turn == 0)
+			{
+				for (int i = 0; i < 2; i++)
+				{
+					Dictionary<StaticString, int> designs = new Dictionary<StaticString, int>();
+					designs.Add(new StaticString("ShipDesignScout"), 3);
+					EconomyJobTests.PostAsThePlayer(new OrderCreateFleetFromShipDesignName(0, other.GetAgency<DepartmentOfDefense>().Fleets[0].NodePosition, designs));
+				}
+			}
+			else if (turn == 1)
+			{
+				Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.PostOrder(new OrderAddDiplomaticPressure(0, 1, 15f));
+				BattleTests.DeclareWar(other);
+				user = BattleTests.AnswerTheBattleSetupScreen(null);
+			}
+			else if (turn == 2)
+			{
+				reinforcement = empire.GetAgency<DepartmentOfDefense>().Fleets[2];
+				BattleTests.Press<FleetActionButtonAttack>(empire.GetAgency<DepartmentOfDefense>().Fleets[1]);
+			}
+		});
+
+		Assert.NotNull(user.ServerEncounter);
+		Assert.Equal(new[] { reinforcement.GUID }, user.Reinforcements.ToArray());
+	}
+
 	[Fact]
 	public void AfterASpaceBattleBothEmpiresGetItsReportAndThePlayersReportWindowShowsBothGroups()
 	{
@@ -829,6 +865,8 @@ public class BattleTests
 
 		public List<int> ReportedEmpires = new List<int>();
 
+		public List<GameEntityGUID> Reinforcements = new List<GameEntityGUID>();
+
 		public BattleReportNotificationWindow ReportWindow;
 
 		private int framesShown;
@@ -849,6 +887,11 @@ public class BattleTests
 
 			NotificationBattleSetup notification = (NotificationBattleSetup)window.GuiNotification;
 			EncounterGroup group = notification.GetEncounter().Groups[notification.LeftEmpireGroupIndex];
+			BattleGroupSetupPanel setup = window.LeftBattleGroupSetupPanel;
+			if (setup.AvailableReinforcementTitle.Visible && setup.ReinforcementGarrisonPanelsTable.Visible)
+			{
+				this.Reinforcements.AddRange(setup.ReinforcementGarrisonPanelsTable.GetChildren<ReinforcementGarrisonSetupPanel>(false).Select(panel => panel.GuiBattleGarrison.GUID));
+			}
 			if (this.Advanced)
 			{
 				// The advanced play button opens the window with a card for each play: the wanted one is chosen there.
