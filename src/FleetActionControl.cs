@@ -177,10 +177,14 @@ public abstract class FleetActionControl : GuiBehaviour
 				IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
 				Game.AssertNotNull(playerControllerService);
 				Order order = new OrderEntityAction(PlayerEmpire.Index, EntityActionDefinition, Fleet, entityActionContext);
-				playerControllerService.ActivePlayerController.PostOrder(order);
+				playerControllerService.ActivePlayerController.PostOrder(order, this.OnTicketRaised);
 				Gui.PlaySound(3860319225u);
 			}
 		}
+	}
+
+	protected virtual void OnTicketRaised(object sender, TicketRaisedEventArgs e)
+	{
 	}
 
 	protected virtual void CancelEntityAction(EntityAction entityAction)

@@ -143,7 +143,7 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 	/// After a processed order, waits for the node's colonization change to open its management
 	/// view; focusedNode is cleared in every case.
 	/// </summary>
-	private void OnTicketRaised(object sender, TicketRaisedEventArgs e)
+	protected override void OnTicketRaised(object sender, TicketRaisedEventArgs e)
 	{
 		if (e.Result == PostOrderResponse.Processed)
 		{
