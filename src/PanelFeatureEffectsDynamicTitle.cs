@@ -17,11 +17,9 @@ public class PanelFeatureEffectsDynamicTitle : PanelFeatureEffects
             base.AgeTransform.Visible = false;
             return;
         }
-        // TitleLabel is dereferenced here before the null check below, so this panel needs a
-        // TitleLabel assigned.
-        this.TitleLabel.Text = Gui.Localize(descriptorEffectProviderDynamicTitle.EffectsTitle, new object[0]);
         if (this.TitleLabel != null)
         {
+            this.TitleLabel.Text = Gui.Localize(descriptorEffectProviderDynamicTitle.EffectsTitle, new object[0]);
             // The margin is recomputed because the new title text may change the label's height.
             this.EffectMapper.EffectLinesTable.PixelMarginTop = this.TitleLabel.AgeTransform.Y + this.TitleLabel.AgeTransform.Height + 2f * AgeUtils.CurrentUpscaleFactor();
         }
