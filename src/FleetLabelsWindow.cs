@@ -44,6 +44,11 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 
 	protected override void OnGameReleasing()
 	{
+		// The labels go back to the pool, as HideLabel's do, without the handler ShowLabel added.
+		for (int i = 0; i < this.labels.Count; i++)
+		{
+			this.labels[i].AnchorMoved -= this.FleetLabel_PositionAndSizeRefreshed;
+		}
 		this.HideAllLabels();
 		this.VisibleGalaxyFleetRepository = null;
 		base.Dirty = false;
