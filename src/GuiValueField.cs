@@ -469,6 +469,10 @@ public class GuiValueField : GuiBehaviour
 		this.previousValue = this.targetValue;
 		this.previousDelta = this.targetDelta;
 		this.animationCoroutine = null;
+		if (this.OnAnimationCompleted != null)
+		{
+			this.OnAnimationCompleted();
+		}
 		yield break;
 	}
 
@@ -565,11 +569,6 @@ public class GuiValueField : GuiBehaviour
 		else
 		{
 			this.Label.Text = s + d;
-		}
-		// Fires on every update, not only once the animation has finished.
-		if (this.OnAnimationCompleted != null)
-		{
-			this.OnAnimationCompleted();
 		}
 	}
 }
