@@ -769,8 +769,8 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
 
     /// <summary>
     /// "-" marks ships with no manpower capacity. For a built ship the current and maximum crew
-    /// are printed as "{0}/{1}", followed by the refill rate, which ToString(0, true) formats with an
-    /// explicit sign.
+    /// are printed as "{0}/{1}" (a bare design's template ship prints its maximum twice), followed
+    /// by the refill rate, which ToString(0, true) formats with an explicit sign.
     /// </summary>
     public string ShipStatManpowerProperty
     {
@@ -788,7 +788,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
                 {
                     return string.Format(
                         "{0}/{1} ({2})", 
-                        this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock).ToString(0), 
+                        ((this.Ship != this.ShipDesign.Ship) ? this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) : max).ToString(0), 
                         max.ToString(0), 
                         this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerRefillRate).ToString(0, true));
                 }
