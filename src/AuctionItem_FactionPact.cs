@@ -23,10 +23,10 @@ public class AuctionItem_FactionPact : IAuctionItem
 
 	public int CompareTo(IAuctionItem item)
 	{
-		// Ties on score are broken by the other empire's GUID. item is assumed to be a faction
-		// pact; any other type throws on a tie.
+		// Ties on score with another faction pact are broken by the other empire's GUID; ties with
+		// other item types stay at 0.
 		int result = Score.CompareTo(item.Score);
-		if (result == 0)
+		if (result == 0 && item is AuctionItem_FactionPact)
 		{
 			AuctionItem_FactionPact auctionItem_FactionPact = item as AuctionItem_FactionPact;
 			result = FactionPact.Empire.GUID.CompareTo(auctionItem_FactionPact.FactionPact.Empire.GUID);
