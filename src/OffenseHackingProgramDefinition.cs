@@ -45,15 +45,14 @@ public class OffenseHackingProgramDefinition : HackingProgramDefinition
 			IHackingService hackingService = Services.GetService<IHackingService>();
 			Game.AssertNotNull(hackingService);
 			bool nodeIsReachable = false;
-			// Just the first operation through the node decides reachability; a trace listed first
-			// makes the node unreachable.
+			// Any non-trace operation through the node makes it reachable.
 			foreach (HackingOperation operation in hackingService.GetEmpireHackingOperationsThroughNode(initiator, colonizedStarSystem.NodePosition, false))
 			{
 				if (operation.IsTraceOperation == false)
 				{
 					nodeIsReachable = true;
+					break;
 				}
-				break;
 			}
 			if (nodeIsReachable == false)
 			{
