@@ -109,12 +109,17 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 
 	/// <summary>
 	/// Remove before apply so descriptors are never added twice and systems that no longer qualify
-	/// lose their effects.
+	/// lose their effects. A system that stays blockaded keeps its GUID, so its blockade event is not
+	/// notified again; one no longer blockaded is forgotten.
 	/// </summary>
 	private void RefreshEffects()
 	{
+		List<ColonizedStarSystem> previouslyBlockadedSystems = new List<ColonizedStarSystem>(blockadedSystems);
+		List<GameEntityGUID> notifiedSystemGUIDs = new List<GameEntityGUID>(systemsForWhichBlockadeEventWasFired);
 		RemoveEffects();
+		systemsForWhichBlockadeEventWasFired = notifiedSystemGUIDs;
 		ApplyEffects();
+		systemsForWhichBlockadeEventWasFired.RemoveAll(guid => previouslyBlockadedSystems.Exists(system => system.GUID == guid) && !blockadedSystems.Exists(system => system.GUID == guid));
 	}
 
 	/// <summary>
