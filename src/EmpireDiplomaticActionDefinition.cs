@@ -111,8 +111,8 @@ public class EmpireDiplomaticActionDefinition : EmpireActionDefinition
     public override EntityActionContext BuildEntityActionContext(IEntityActionInitiator initiator, params object[] parameters)
     {
 		// parameters[0] is a MinorEmpire or its GUID boxed as a ulong. An unknown GUID or any
-		// other type still builds a context, with a null MinorEmpire. A non-major initiator gives
-		// a null MajorEmpire.
+		// other type leaves no MinorEmpire, which the context's constructor refuses by throwing. A
+		// non-major initiator gives a null MajorEmpire.
 		if (parameters.Length > 0)
 		{
 			MinorEmpire minorEmpire = parameters[0] as MinorEmpire;
@@ -266,9 +266,9 @@ public class EmpireDiplomaticActionDefinition : EmpireActionDefinition
             EntityActionContext_EmpireWithRelation entityActionContext = context as EntityActionContext_EmpireWithRelation;
             Game.AssertNotNull(entityActionContext);
 
-            // Relies on enum order: Rebelling and every ownership type declared after it are
-            // refused.
-            if (entityActionContext.MinorEmpire.OwnershipType >= MinorEmpireOwnershipType.Integration)
+            // A context with no minor empire is refused. Relies on enum order: Integration and every
+            // ownership type declared after it are refused.
+            if (entityActionContext.MinorEmpire == null || entityActionContext.MinorEmpire.OwnershipType >= MinorEmpireOwnershipType.Integration)
             {
                 return false;
             }

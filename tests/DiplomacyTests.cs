@@ -218,6 +218,17 @@ public class DiplomacyTests
 		Assert.Equal(war.GUID, ((OrderDestroyWarInstance)serverOrders.Orders[1]).WarInstanceGUID);
 	}
 
+	[Fact]
+	public void AMinorDiplomaticActionWhoseContextNamesNoMinorEmpireIsRefused()
+	{
+		Empire initiator = DiplomacyTests.NewEmpire(0);
+		EmpireDiplomaticActionDefinition action = new EmpireDiplomaticActionDefinition();
+		// The context an order's reader makes before it names a minor empire.
+		EntityActionContext_EmpireWithRelation context = new EntityActionContext_EmpireWithRelation();
+
+		Assert.False(action.CanBeExecuted(initiator, context));
+	}
+
 	// A game of two empires.
 	private static Game NewGame()
 	{
