@@ -349,6 +349,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 	{
 		Game.AssertNotNull(base.GameNode);
 		TradingRoute[] allTradingRoutesPassingThroughNode = DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(base.GameNode.NodePosition).ToArray();
+		leechedIncome.ClearItems();
 		foreach (TradingRoute tradingRoute in allTradingRoutesPassingThroughNode)
 		{
 			if (tradingRoute.LeechedIncomeByEmpireIndex == null || !tradingRoute.LeechedIncomeByEmpireIndex.ContainsKey(Empire.Index) || tradingRoute.Blockade == null)
@@ -362,9 +363,10 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 			{
 				if (tradingRoute.Path[j] == base.GameNode.NodePosition)
 				{
-					// Each matching route overwrites the shared income with its own share rather
-					// than adding to it.
-					leechedIncome.Set(tradingRoute.RawResourceIncome, tradingRoute.Blockade[j].EffectiveSoftBlockadeLeechRatio);
+					// Each matching route adds its own share to the leeched income.
+					ResourceIncome routeLeechedIncome = new ResourceIncome();
+					routeLeechedIncome.Set(tradingRoute.RawResourceIncome, tradingRoute.Blockade[j].EffectiveSoftBlockadeLeechRatio);
+					leechedIncome.Add(routeLeechedIncome);
 					break;
 				}
 			}
