@@ -109,12 +109,17 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 
 	/// <summary>
 	/// Remove before apply so descriptors are never added twice and systems that no longer qualify
-	/// lose their effects.
+	/// lose their effects. A system that stays blockaded keeps its GUID, so its blockade event is not
+	/// notified again; one no longer blockaded is forgotten.
 	/// </summary>
 	private void RefreshEffects()
 	{
+		List<ColonizedStarSystem> previouslyBlockadedSystems = new List<ColonizedStarSystem>(blockadedSystems);
+		List<GameEntityGUID> notifiedSystemGUIDs = new List<GameEntityGUID>(systemsForWhichBlockadeEventWasFired);
 		RemoveEffects();
+		systemsForWhichBlockadeEventWasFired = notifiedSystemGUIDs;
 		ApplyEffects();
+		systemsForWhichBlockadeEventWasFired.RemoveAll(guid => previouslyBlockadedSystems.Exists(system => system.GUID == guid) && !blockadedSystems.Exists(system => system.GUID == guid));
 	}
 
 	/// <summary>
@@ -344,6 +349,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 	{
 		Game.AssertNotNull(base.GameNode);
 		TradingRoute[] allTradingRoutesPassingThroughNode = DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(base.GameNode.NodePosition).ToArray();
+		leechedIncome.ClearItems();
 		foreach (TradingRoute tradingRoute in allTradingRoutesPassingThroughNode)
 		{
 			if (tradingRoute.LeechedIncomeByEmpireIndex == null || !tradingRoute.LeechedIncomeByEmpireIndex.ContainsKey(Empire.Index) || tradingRoute.Blockade == null)
@@ -357,9 +363,10 @@ public class GuardEmpireLocalAction : EmpireLocalAction
 			{
 				if (tradingRoute.Path[j] == base.GameNode.NodePosition)
 				{
-					// Each matching route overwrites the shared income with its own share rather
-					// than adding to it.
-					leechedIncome.Set(tradingRoute.RawResourceIncome, tradingRoute.Blockade[j].EffectiveSoftBlockadeLeechRatio);
+					// Each matching route adds its own share to the leeched income.
+					ResourceIncome routeLeechedIncome = new ResourceIncome();
+					routeLeechedIncome.Set(tradingRoute.RawResourceIncome, tradingRoute.Blockade[j].EffectiveSoftBlockadeLeechRatio);
+					leechedIncome.Add(routeLeechedIncome);
 					break;
 				}
 			}
